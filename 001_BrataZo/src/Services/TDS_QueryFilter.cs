@@ -1,0 +1,54 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+
+namespace BrataZo.Services
+{
+    #pragma warning disable // Disable all warnings
+
+    /// <summary>
+    /// Database Query Filter object
+    /// </summary>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("NJsonSchema", "13.20.0.0 (NJsonSchema v10.9.0.0 (Newtonsoft.Json v13.0.0.0))")]
+    public class TDS_QueryFilter 
+    {
+        [JsonProperty("id", Required = Required.DisallowNull, NullValueHandling = NullValueHandling.Ignore)]
+        public int Id { get; set; }
+        
+        [JsonProperty("name", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+        public string Name { get; set; }
+        
+        [JsonProperty("queryFieldID", Required = Required.DisallowNull, NullValueHandling = NullValueHandling.Ignore)]
+        public int QueryFieldID { get; set; }
+        
+        [JsonProperty("startDate", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+        public System.DateTimeOffset? StartDate { get; set; }
+        
+        [JsonProperty("endDate", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+        public System.DateTimeOffset? EndDate { get; set; }
+        
+        [JsonProperty("lastXDays", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+        public int? LastXDays { get; set; }
+        
+        [JsonProperty("createdOn", Required = Required.DisallowNull, NullValueHandling = NullValueHandling.Ignore)]
+        public System.DateTimeOffset CreatedOn { get; set; }
+        
+        [JsonProperty("createdBy", Required = Required.DisallowNull, NullValueHandling = NullValueHandling.Ignore)]
+        public int CreatedBy { get; set; }
+        
+        [JsonProperty("editedOn", Required = Required.DisallowNull, NullValueHandling = NullValueHandling.Ignore)]
+        public System.DateTimeOffset EditedOn { get; set; }
+        
+        [JsonProperty("editedBy", Required = Required.DisallowNull, NullValueHandling = NullValueHandling.Ignore)]
+        public int EditedBy { get; set; }
+        
+        [JsonProperty("recycledBy", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+        public int? RecycledBy { get; set; }
+        
+        [JsonProperty("recycledOn", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+        public System.DateTimeOffset? RecycledOn { get; set; }
+        
+        [JsonProperty("items", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+        public System.Collections.Generic.ICollection<TDS_QueryFilterItem> Items { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ZenvaFen.Dependency
+{
+    /// <summary>
+    /// Marks the class as available for basic authentication
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class AllowBasicAuth : Attribute
+    { }
+}

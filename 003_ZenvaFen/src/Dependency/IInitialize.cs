@@ -1,0 +1,11 @@
+namespace ZenvaFen.Dependency
+{
+    public interface IInitialize
+    {
+        /// <summary>
+        /// Takes no arguments and returns nothing, so implementations need no input from the
+        /// caller.
+        /// </summary>
+        void Initialize();
+    }
+}

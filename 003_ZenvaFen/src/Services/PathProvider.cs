@@ -1,0 +1,57 @@
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace ZenvaFen.Services
+{
+    /// <summary>
+    /// Static helpers; MapServerPath and MapContentServerPath need UsePathProvider to have run
+    /// first, or _hostEnvironment is null.
+    /// </summary>
+    public class PathProvider
+    {
+        private static IWebHostEnvironment _hostEnvironment;
+
+        internal static void Configure(IWebHostEnvironment environment)
+        {
+            _hostEnvironment = environment;
+        }
+
+        public static string MapPath(string path)
+        {
+            var currentRequest = Session.SessionAccess.CurrentContext.Request;
+            var url = System.IO.Path.Combine($"{currentRequest.Scheme}://{currentRequest.Host}{currentRequest.PathBase}/", path);
+            return url;
+        }
+
+        /// <summary>
+        /// Resolves against ContentRootPath, not the web root.
+        /// </summary>
+        public static string MapServerPath(string path)
+        {
+            var serverPath = System.IO.Path.Combine(_hostEnvironment.ContentRootPath, path);
+            return serverPath;
+        }
+
+        /// <summary>
+        /// WebRootPath can be null when the app has no web root, in which case Combine returns only
+        /// path.
+        /// </summary>
+        public static string MapContentServerPath(string path)
+        {
+            var serverPath = System.IO.Path.Combine(_hostEnvironment.WebRootPath, path);
+            return serverPath;
+        }
+    }
+
+    public static class PathProviderConfig
+    {
+        public static IApplicationBuilder UsePathProvider(this IApplicationBuilder app)
+        {
+            var environment = app.ApplicationServices.GetRequiredService<IWebHostEnvironment>();
+            PathProvider.Configure(environment);
+
+            return app;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelteRia.Authentication
+{
+	/// <summary>
+	/// Has no members; it exists as a type only.
+	/// </summary>
+	public class Types
+	{
+	}
+}

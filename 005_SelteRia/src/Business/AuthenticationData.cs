@@ -1,0 +1,562 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.EntityFrameworkCore;
+using System.Text.Json;
+using Fido2NetLib;
+using System.Threading.Tasks;
+using System.Security.Cryptography;
+using SelteRia.Model;
+using System.Net.Mail;
+using SelteRia.DBData.Authentication.Model;
+using SelteRia.Email;
+using SelteRia.DBData.Primary;
+using SelteRia.DBData.Authentication;
+using Microsoft.IdentityModel.Tokens;
+using ZenvaFen.Security;
+using Microsoft.Extensions.Logging;
+using User = SelteRia.DBData.Authentication.Model.User;
+
+namespace SelteRia.Business
+{
+    public partial class AuthenticationData : IDisposable
+    {
+        internal const string SystemSalt = "SYSTEM_SALT_PLACEHOLDER";
+        /// <summary>
+        /// The full list of databases defined in the Schools list.  
+        /// </summary>
+        /// <returns></returns>
+        public static async Task<IEnumerable<string>> FullDatabaseList()
+        {
+            using (AuthContext ctx = await AuthContext.GetContext())
+            {
+                return await ctx.Schools.Select(a => a.Database).Distinct().ToArrayAsync();
+            }
+        }
+        /// <summary>
+        /// Helper
+        /// </summary>
+        /// <param name="noOfChar"></param>
+        /// <returns></returns>
+        public static string GenerateRandomPassword(int noOfChar)
+        {
+            if (RandomSet != null)
+            {
+
+                string pass;
+
+                do
+                {
+                    pass = "";
+                    for (int chrCnt = 0; chrCnt < noOfChar; chrCnt++)
+                    {
+                        switch (RandomSet.Next(0, 3))
+                        {
+                            case 0:
+                                pass += PasswordChar[RandomSet.Next(0, 25)];
+                                break;
+
+                            case 1:
+                                pass += PasswordUpper[RandomSet.Next(0, 25)];
+                                break;
+                            case 2:
+                                pass += PasswordNumbr[RandomSet.Next(0, 9)];
+                                break;
+                            case 3:
+                                pass += PasswordSpecl[RandomSet.Next(0, 7)];
+                                break;
+
+                        }
+
+                    }
+                } while (!CheckPassword(pass));
+
+                if (pass.IndexOfAny(PasswordChar) < 0)
+                {
+                    pass = PasswordChar[RandomSet.Next(0, 26)].ToString() + pass.Substring(0, pass.Length - 1);
+                }
+                if (pass.IndexOfAny(PasswordUpper) < 0)
+                {
+                    pass = PasswordUpper[RandomSet.Next(0, 26)].ToString() + pass.Substring(0, pass.Length - 1);
+                }
+                if (pass.IndexOfAny(PasswordNumbr) < 0)
+                {
+                    pass = PasswordNumbr[RandomSet.Next(0, 10)].ToString() + pass.Substring(0, pass.Length - 1);
+                }
+                if (pass.IndexOfAny(PasswordSpecl) < 0)
+                {
+                    pass = PasswordSpecl[RandomSet.Next(0, 8)].ToString() + pass.Substring(0, pass.Length - 1);
+                }
+
+                return pass;
+            }
+            return "";
+
+        }
+        /// <summary>
+        /// Check passowrd against blacklist words
+        /// </summary>
+        /// <param name="password"></param>
+        /// <returns></returns>
+        public static bool CheckPassword(string password)
+        {
+            string pass = password.ToLower();
+
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                foreach (string word in ctx.Blacklists.Select(p => p.Word))
+                {
+                    if (pass.IndexOf(word.ToLower()) != -1)
+                    {
+                        return false;
+                    }
+                }
+
+            }
+            return true;
+        }
+        /// <summary>
+        /// Encrypt password
+        /// </summary>
+        /// <param name="password"></param>
+        /// <param name="userSalt"></param>
+        /// <returns></returns>
+        public static string GetEncryptedPassword(string password, string userSalt)
+        {
+            return Security.HashPassword(password, userSalt, SystemSalt);
+        }
+        /// <summary>
+        /// Determine the authentication method of a user
+        /// </summary>
+        /// <param name="requestorId"></param>
+        /// <returns></returns>
+        public static async Task<TDS_School.AuthenticationModes> GetUserAuthMode(int requestorId)
+        {
+            var school = await UserData.GetUserSchool(requestorId, requestorId);
+            if (school == null) return TDS_School.AuthenticationModes.TDS;
+            if (school.AuthenticationMode != TDS_School.AuthenticationModes.System) return school.AuthenticationMode;
+
+            var userFido2 = await UserData.GetUserFido2Credentials(requestorId);
+            if (userFido2.Any()) return TDS_School.AuthenticationModes.Passwordless;
+            return TDS_School.AuthenticationModes.TDS;
+        }
+        /// <summary>
+        /// GetChallenge for a Fido2 login
+        /// </summary>
+        /// <param name="fido2"></param>
+        /// <param name="username"></param>
+        /// <returns>Returns a challenge package for the user.</returns>
+        public static async Task<AssertionOptions> GetFido2Challenge(IFido2 fido2, string username)
+        {
+            var user = await UserData.GetUser(username) ?? throw new NullReferenceException("The username had no related data.");
+            var userFido2s = await UserData.GetUserFido2Credentials((int)user.ID);
+            List<Fido2NetLib.Objects.PublicKeyCredentialDescriptor> descriptors = [];
+            foreach (var config in userFido2s)
+            {
+                var credential = JsonSerializer.Deserialize<Fido2NetLib.Development.StoredCredential>(config.PasswordlessPublicKey);
+                descriptors.Add(credential.Descriptor);
+            }
+            var options = fido2.GetAssertionOptions(descriptors, Fido2NetLib.Objects.UserVerificationRequirement.Required);
+
+            return options;
+        }
+        /// <summary>
+        /// GetChallenge for a Fido2 login
+        /// </summary>
+        /// <param name="fido2"></param>
+        /// <param name="userId"></param>
+        /// <returns>Returns a challenge package for the user.</returns>
+        public static async Task<AssertionOptions> GetFido2Challenge(IFido2 fido2, int userId)
+        {
+            var userFido2s = await UserData.GetUserFido2Credentials(userId);
+            List<Fido2NetLib.Objects.PublicKeyCredentialDescriptor> descriptors = [];
+            foreach (var config in userFido2s)
+            {
+                var credential = JsonSerializer.Deserialize<Fido2NetLib.Development.StoredCredential>(config.PasswordlessPublicKey);
+                descriptors.Add(credential.Descriptor);
+            }
+            var options = fido2.GetAssertionOptions(descriptors, Fido2NetLib.Objects.UserVerificationRequirement.Required);
+
+            return options;
+        }
+        /// <summary>
+        /// When authorized, the session timeout features check that a valid session is attached to the selected user. This routine
+        /// creates a valid session object to the user.
+        /// </summary>
+        /// <param name="userId"></param>
+        /// <param name="system"></param>
+        /// <param name="ctx"></param>
+        /// <returns></returns>
+        private static async Task<Permissions> BuildSessionPermissions(int userId, SelteRia.DBData.Primary.Model.ClientSystem system, TDSContext ctx)
+        {
+            var extension = await ClientUserData.GetSessionExtension(userId, system.ID);
+
+            var perm = new Permissions()
+            {
+                AttemptCount = 0,
+                LastAttempt = DateTime.UtcNow.AddMinutes(extension - system.Timeout).ToEST(),
+                CurrentSession = Guid.NewGuid(),
+                SystemID = system.ID,
+                UserSystemID = 0,
+            };
+            ctx.Add(perm);
+            await ctx.SaveChangesAsync();
+            return perm;
+        }
+        /// <summary>
+        /// Create a new user session when the session is authenticated.
+        /// </summary>
+        /// <param name="systemToken"></param>
+        /// <param name="userId"></param>
+        /// <returns></returns>
+        public static async Task<AuthenticationResponse> CreateUserSession(Guid systemToken, long userId)
+        {
+            using var ctx = new TDSContext(TDSContext.ConnectionType.Primary);
+            var system = await ctx.ClientSystems.AsNoTracking().FirstAsync(f => f.Token == systemToken);
+            var user = await ctx.Users.AsNoTracking().FirstAsync(f => f.UserID == userId);
+            if (user == null)
+            {
+                throw new Exception("No userID available.  This is a serious security hole.");
+            }
+            ctx.Permissions.Where(a => a.UserID == userId).ExecuteDelete();
+            var sessionPermissions = await BuildSessionPermissions((int)user.UserID, system, ctx);
+
+            return new AuthenticationResponse()
+            {
+                User = user,
+                SessionID = sessionPermissions.CurrentSession,
+                Response = AuthenticationResponse.ResponseType.Success,
+            };
+        }
+        /// <summary>
+        /// Create a new user session when the session is authenticated.
+        /// </summary>
+        /// <param name="userId"></param>
+        /// <returns></returns>
+        public static async Task<AuthenticationResponse> CreateUserSession(long userId)
+        {
+            using var ctx = new TDSContext(TDSContext.ConnectionType.Primary);
+            var system = await ctx.ClientSystems.AsNoTracking().FirstAsync(f => f.ID == 1);
+            var user = await ctx.Users.AsNoTracking().FirstAsync(f => f.UserID == userId);
+            if (user == null)
+            {
+                throw new Exception("No userID available.  This is a serious security hole.");
+            }
+            ctx.Permissions.Where(a => a.UserID == userId).ExecuteDelete();
+            var sessionPermissions = await BuildSessionPermissions((int)user.UserID, system, ctx);
+
+            return new AuthenticationResponse()
+            {
+                User = user,
+                SessionID = sessionPermissions.CurrentSession,
+                Response = AuthenticationResponse.ResponseType.Success,
+            };
+        }
+        /// <summary>
+        /// Gneric response builder for successful authentication requests.
+        /// </summary>
+        /// <param name="requestType"></param>
+        /// <param name="systemToken"></param>
+        /// <param name="user"></param>
+        /// <param name="school"></param>
+        /// <param name="ctx"></param>
+        /// <param name="bypassSecondFactor"></param>
+        /// <param name="secondFactor"></param>
+        /// <param name="sessionId"></param>
+        /// <returns></returns>
+        private static async Task<AuthenticationResponse> BuildResponse(AuthenticationResponse.RequestType requestType, Guid? systemToken, User user, School school, AuthContext ctx, bool bypassSecondFactor = false, string secondFactor = null, Guid? sessionId = null)
+        {
+            var result = systemToken != null ? await CreateUserSession((Guid)systemToken, user.UserID) : await CreateUserSession(user.UserID);
+            result.School = school;
+            result.User = user;
+            ClientSystem system;
+            if (systemToken != null) system = await ClientSystemData.GetClientSystem((Guid)systemToken);
+            else system = await ClientSystemData.GetClientSystem(1, 1);
+
+            if (await ClientUserData.IsTvUser(user.UserID, system.ID))
+            {
+                result.Response = AuthenticationResponse.ResponseType.Success;
+                return result;
+            }
+
+            if (await UserData.GetSendSecurity(user.UserID))
+            {
+                result.Response = AuthenticationResponse.ResponseType.Success;
+                return result;
+            }
+
+            // Check to see if this device is a secondary device
+            #region Secondary device validation
+            if (requestType == AuthenticationResponse.RequestType.Fido2)
+            {
+                // Check for secondary device and Fido2
+                if (user.UserFido2.Where(a => a.PasswordlessPublicKey == null).Any())
+                {
+                    var twoFactorToken = Guid.NewGuid();
+                    await DeviceData.SetTwoFactorSetup(sessionId ?? Guid.Empty, twoFactorToken);
+                    int number = RandomNumberGenerator.GetInt32(100000, 999999);
+                    await DeviceData.SetTwoFactorCode(twoFactorToken, number);
+
+                    _ = Task.Run(async () =>
+                   {
+                       try
+                       {
+                           SchoolData.UseDB(ctx.Database.GetDbConnection().Database);
+                           var subject = "Two-factor authentication";
+                           var body = $@"Thank you for using TDS/TTS. The verification code is <b>{number}</b>.";
+                           var to = new SelteRia.Email.TDSMailAddress()
+                           {
+                               Address = user.Username,
+                               DisplayName = user.FirstName + " " + user.LastName
+                           };
+                           var tdsEmail = new TDSEmail()
+                           {
+                               From = TTS_Email.TTSEmail.SystemEmail,
+                               To = [to],
+                               BccEveryone = true,
+                               Subject = subject,
+                               Body = body,
+                           };
+
+                           await tdsEmail.SendAsync();
+                       }
+                       catch (Exception ex)
+                       {
+                           await ex.LogAsync();
+                       }
+                   });
+
+                    result.Response = AuthenticationResponse.ResponseType.SecondFactorRequired;
+                    return result;
+                }
+            }
+            #endregion
+
+
+            // Check to see if hosting site and general institution user
+            #region AddSecondFactor
+            if (system.ID == 1 && bypassSecondFactor)
+            {
+                result.Response = AuthenticationResponse.ResponseType.AddSecondFactor;
+                return result;
+            }
+            #endregion
+
+            // Check authenticationMode and Second Factor
+            #region AuthenticationMode Second Factor
+            if (user.SecondFactorRequired == true
+                && !bypassSecondFactor
+                && (school.AuthenticationMode == TDS_School.AuthenticationModes.TwoFactorEmail || school.AuthenticationMode == TDS_School.AuthenticationModes.TwoFactorPhone)
+                )
+            {
+
+                if (string.IsNullOrEmpty(secondFactor))
+                {
+                    result.Response = AuthenticationResponse.ResponseType.SecondFactorRequired;
+                    return result;
+                }
+
+                if (requestType == AuthenticationResponse.RequestType.Fido2)
+                {
+                    var secondFactorData = await GetPasswordResetInfo((int)user.UserID);
+                    if (user.Email != secondFactorData?.Email && user.MobileNumber != secondFactorData?.MobileNumber)
+                    {
+                        result.Response = AuthenticationResponse.ResponseType.AddSecondFactor;
+                        return result;
+                    }
+                }
+            }
+            #endregion
+
+            result.Response = AuthenticationResponse.ResponseType.Success;
+            return result;
+        }
+        /// <summary>
+        /// Authenticate via username and password
+        /// </summary>
+        /// <param name="username"></param>
+        /// <param name="password"></param>
+        /// <param name="systemToken"></param>
+        /// <param name="bypassSecondFactor"></param>
+        /// <param name="secondFactor"></param>
+        /// <param name="sessionId"></param>
+        /// <param name="schoolId"></param>
+        /// <param name="logger"></param>
+        /// <returns></returns>
+        public static async Task<AuthenticationResponse> AuthenticateUserCredentials(string username, string password, Guid? systemToken = null, bool bypassSecondFactor = false, string secondFactor = null, Guid? sessionId = null, int? schoolId = null, ILogger logger = null)
+        {
+            var result = new AuthenticationResponse();
+            User user = null;
+            School school = null;
+            {
+
+                using var ctx = await AuthContext.GetContext();
+                user = await ctx.Users
+                    .Include(a => a.AdminUser)
+                    .Include(a => a.SupportUser)
+                    .Include(a => a.Schools)
+                    .ThenInclude(a => a.School)
+                    .FirstOrDefaultAsync(a => a.Username == username && a.Active == true);
+
+                if (user == null)
+                {
+                    result.Response = AuthenticationResponse.ResponseType.IncorrectUsernamePassword;
+                    return result;
+                }
+
+                if (await TestTimeout(user, ctx))
+                {
+                    result.Response = AuthenticationResponse.ResponseType.Timeout;
+                    return result;
+                }
+
+                if (user.Password != Security.HashPassword(password, user.PasswordSalt, SystemSalt))
+                {
+                    result.Response = await ProcessInvalidLoginAtttempts(user, ctx, AuthenticationResponse.ResponseType.IncorrectUsernamePassword);
+                    return result;
+                }
+                if (schoolId != null)
+                {
+                    school = user.Schools.FirstOrDefault(a => a.SchoolID == schoolId)?.School;
+                    if (school == null && user.AdminUser.Any())
+                    {
+                        school = await ctx.Schools.FirstOrDefaultAsync(a => a.SchoolID == schoolId);
+                    }
+                }
+                else school = user.Schools.FirstOrDefault()?.School;
+                if (school == null) throw new Exception("Could not determine valid school");
+                result = await SchoolData.RunDB(school.Database, async () =>
+                {
+                    return await BuildResponse(AuthenticationResponse.RequestType.Credentials, systemToken, user, school, ctx, bypassSecondFactor, secondFactor, sessionId);
+                }, logger);
+            }
+            if (result.User != null)
+            {
+                await SchoolData.RunDB(school.Database, async () =>
+                    {
+                        var userId = (int)result.User.UserID;
+                        var system = systemToken != null ? await ClientSystemData.GetClientSystem((Guid)systemToken) : await ClientSystemData.GetClientSystem(1, 1);
+                        await LogAccess(userId, system?.ID ?? 0, "TDS Authentication", Enum.GetName(typeof(AuthenticationResponse.ResponseType), result.Response) ?? "");
+                    }
+                    , logger);
+            }
+            if (result.Response != AuthenticationResponse.ResponseType.Success)
+            {
+                result.User = null;
+            }
+            return result;
+        }
+        /// <summary>
+        /// Authenticate a user via fido2/passwordless login.
+        /// </summary>
+        /// <param name="fido2"></param>
+        /// <param name="credentialData"></param>
+        /// <param name="options"></param>
+        /// <param name="systemToken"></param>
+        /// <param name="bypassSecondFactor"></param>
+        /// <param name="secondFactor"></param>
+        /// <param name="sessionId"></param>
+        /// <param name="schoolId"></param>
+        /// <param name="logger"></param>
+        /// <returns></returns>
+        public static async Task<AuthenticationResponse> AuthenticateUserFido2(IFido2 fido2, string credentialData, AssertionOptions options, Guid? systemToken = null, bool bypassSecondFactor = false, string secondFactor = null, Guid? sessionId = null, int? schoolId = null, ILogger logger = null)
+        {
+
+            var result = new AuthenticationResponse();
+            User user = null;
+            School school = null;
+
+            var clientResponse = JsonSerializer.Deserialize<Fido2NetLib.AuthenticatorAssertionRawResponse>(credentialData);
+            var credentialId = Base64UrlEncoder.Encode(clientResponse.Id);
+
+            {
+                using var ctx = await AuthContext.GetContext();
+                user = await ctx.Users
+                    .Include(a => a.AdminUser)
+                    .Include(a => a.SupportUser)
+                    .Include(a => a.UserFido2)
+                    .Include(a => a.Schools)
+                    .ThenInclude(a => a.School)
+                    .FirstOrDefaultAsync(a => a.UserFido2.Any(b => b.CredentialId == credentialId) &&  a.Active == true);
+
+                if (user == null)
+                {
+                    throw new Exception("Could not determine valid user");
+                }
+
+                if (await TestTimeout(user, ctx))
+                {
+                    result.Response = AuthenticationResponse.ResponseType.Timeout;
+                    return result;
+                }
+
+                bool valid = true;
+                foreach (var config in user.UserFido2)
+                {
+                    var temp = JsonSerializer.Deserialize<Fido2NetLib.Development.StoredCredential>(config.PasswordlessPublicKey);
+                    if (!options.AllowCredentials.Any(
+                        a =>
+                        a.Id.SequenceEqual(temp.Descriptor.Id)
+                        && a.Type == temp.Descriptor.Type
+                        )
+                    )
+                    {
+
+                        valid = false;
+                        break;
+                    }
+                }
+                if (!valid) throw new Exception("Fido2 Option tampering detected");
+
+                var credential = JsonSerializer.Deserialize<Fido2NetLib.Development.StoredCredential>(user.UserFido2.First().PasswordlessPublicKey ?? "");
+                IsUserHandleOwnerOfCredentialIdAsync callback = (args, cancellationToken) =>
+                {
+                    return Task.FromResult(credential.UserHandle.SequenceEqual(args.UserHandle));
+                };
+                var fidoResult = await fido2.MakeAssertionAsync(clientResponse, options, credential.PublicKey, credential.SignatureCounter, callback);
+
+                credential.SignatureCounter = fidoResult.Counter;
+                await UserData.UpdateFido2Config(Base64UrlEncoder.Encode(clientResponse.Id), JsonSerializer.Serialize(credential));
+
+                if (fidoResult.Status != "ok") throw new Exception(fidoResult.ErrorMessage);
+
+                if (schoolId != null) school = user.Schools.FirstOrDefault(a => a.SchoolID == schoolId)?.School;
+                else school = user.Schools.FirstOrDefault()?.School;
+                if (school == null) throw new Exception("Could not determine valid school");
+                result = await SchoolData.RunDB(school.Database, async () =>
+                {
+                    return await BuildResponse(AuthenticationResponse.RequestType.Fido2, systemToken, user, school, ctx, bypassSecondFactor, secondFactor, sessionId);
+                }
+                    , logger);
+
+            }
+            if (result.User != null  && result.School != null)
+            {
+                await SchoolData.RunDB(result.School.Database, async () =>
+                    {
+                        var userId = (int)result.User.UserID;
+                        var system = systemToken != null ? await ClientSystemData.GetClientSystem((Guid)systemToken) : await ClientSystemData.GetClientSystem(1, 1);
+                        await LogAccess(userId, system?.ID ?? 0, "TDS Authentication", Enum.GetName(typeof(AuthenticationResponse.ResponseType), result.Response) ?? "");
+                    }
+                    , logger);
+            }
+            if (
+                new List<AuthenticationResponse.ResponseType>()
+                {
+                    AuthenticationResponse.ResponseType.Success,
+                    AuthenticationResponse.ResponseType.AddSecondFactor,
+                }.Contains(result.Response)
+            )
+            {
+                return result;
+            }
+            else
+            {
+                result.User = null;
+            }
+            return result;
+        }
+
+    }
+
+}

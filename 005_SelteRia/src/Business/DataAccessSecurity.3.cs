@@ -1,0 +1,654 @@
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using SelteRia.DBData.Authentication;
+using SelteRia.DBData.Primary;
+using SelteRia.DBData.Primary.Model;
+using ZenvaFen.Security;
+using static ZenvaFen.Security.Security;
+
+namespace SelteRia.Business
+{
+    public partial class DataAccessSecurity
+    {
+        public static async Task CheckTTMeetingAccess(long itemId, int requestorId)
+        {
+            await CheckTTMeetingAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckTTMeetingAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+
+                List<long> accessableIds = db.TTMeetingLines.Where(a => ids.Contains(a.MeetingID) && a.LineType == 2 && a.TTAbsenceLineID == null).Select(a => a.MeetingID).ToList();
+
+                //If not, check for absence access if it is not part of a schoolsonline integration
+                accessableIds.AddRange(await db.TTMeetingLines
+                    .Where(a => ids.Contains(a.MeetingID) && !accessableIds.Contains(a.MeetingID) && a.LineType == 2 && a.TTAbsenceLineID != null)
+                    .SelectMany(a => db.EAbsenceAccesses.Select(b => a.TTAbsenceLine.TTAbsence).Where(c => c.TTAbsenceLines.Any(b => b.EAbsenceSOLSrcID == null) && AuthenticationData.CanViewAbsence(c.TTID, a.StudentID, requestorId)).Select(b => b.MeetingID))
+                    .ToListAsync());
+
+                //Check the remaining ids
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to TTMeeting {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckSOFileAccess(int itemId, int requestorId)
+        {
+            await CheckSOFileAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckSOFileAccess(IEnumerable<int> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<int> accessableIds = db
+                    .SOObservations.Where(a => ids.Contains(a.SubjID) && a.PersonID == requestorId).Select(a => a.SubjID)
+                    .Concat(
+                    db.SOFiles.Where(a => a.PersonID == requestorId && ids.Contains(a.SubjID)).Select(a => a.SubjID))
+                .Distinct()
+                .ToList();
+
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to SOFile {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckSOLinkAccess(long itemId, int requestorId)
+        {
+            await CheckSOLinkAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckSOLinkAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<long> accessableIds = db
+                    .SOObservations.Where(a => ids.Contains(a.SubjID) && a.PersonID == requestorId).Select(a => (long)a.SubjID)
+                    .Concat(
+                    db.SOLinks.Where(a => a.PersonID == requestorId && ids.Contains(a.SubjID)).Select(a => (long)a.SubjID))
+                .Distinct()
+                .ToList();
+
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to SOLink {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckSOViewAccess(long itemId, int requestorId)
+        {
+            await CheckSOViewAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckSOViewAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<long> accessableIds = db
+                    .SOObservations.Where(a => ids.Contains(a.SubjID) && a.PersonID == requestorId).Select(a => (long)a.SubjID)
+                    .Concat(
+                    db.SOViews.Where(a => a.PersonID == requestorId && ids.Contains(a.SubjID)).Select(a => (long)a.SubjID))
+                .Distinct()
+                .ToList();
+
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to SOView {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckSOSubjectAccess(long itemId, int requestorId)
+        {
+            await CheckSOSubjectAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckSOSubjectAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<long> accessableIds = db
+                    .SOObservations.Where(a => ids.Contains(a.SubjID) && a.PersonID == requestorId).Select(a => (long)a.SubjID)
+                    .Concat(
+                    db.SOSubjects.Where(a => a.PersonID == requestorId && ids.Contains(a.ID)).Select(a => (long)a.ID))
+                .Distinct()
+                .ToList();
+
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to SOSubject {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckSOStudentAccess(long itemId, int requestorId)
+        {
+            await CheckSOStudentAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckSOStudentAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<long> accessableIds = db
+                    .SOObservations.Where(a => ids.Contains(a.StudentID) && a.PersonID == requestorId).Select(a => (long)a.StudentID)
+                    .Concat(
+                    db.SOStudents.Where(a => a.PersonID == requestorId && ids.Contains(a.StudentID)).Select(a => (long)a.StudentID))
+                .Distinct()
+                .ToList();
+
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to SOStudent {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckSOLineAccess(long itemId, int requestorId)
+        {
+            await CheckSOLineAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckSOLineAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<long> accessableIds
+                        = db
+                        .SOObservations.Where(a => ids.Contains(a.ID) && a.PersonID == requestorId).Select(a => a.ID)
+                    .Concat(db
+                            .SOLines.Where(a => a.PersonID == requestorId && ids.Contains(a.ID)).Select(a => a.ID))
+                    .Distinct()
+                    .ToList();
+
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to SOLine {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckSOOptionAccess(long itemId, int requestorId)
+        {
+            await CheckSOOptionAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckSOOptionAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<long> accessableIds = db
+                    .SOSubForms.Where(a => a.PersonID == requestorId).SelectMany(a => a.SOOptions.Select(a => a.ID))
+                    .Distinct()
+                .ToList();
+
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to SOOption {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckSOConstraintAccess(long itemId, int requestorId)
+        {
+            await CheckSOConstraintAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckSOConstraintAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<long> accessableIds = db
+                    .SOSubForms.Where(a => a.PersonID == requestorId).SelectMany(a => a.SOOptions.SelectMany(a => a.SOConstraints.Select(a => a.ID)))
+                    .Distinct()
+                .ToList();
+
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to SOConstraint {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+        public static async Task CheckWPFileAccess(int fileId, int requestorId)
+        {
+            await CheckWPFileAccess(new[] { fileId }, requestorId);
+        }
+
+        public static async Task CheckWPFileAccess(IEnumerable<int> ids, int requestorId)
+        {
+            using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                List<int> accessableIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to WPFile {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckWPSubjectAccess(long itemId, int requestorId)
+        {
+            await CheckWPSubjectAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckWPSubjectAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
+
+                IQueryable<long> lineSubjIds = db.WPLines.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
+                IQueryable<long> classSubjIds = db.WPClasss.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
+                IQueryable<long> allowedSubjIds = lineSubjIds.Concat(classSubjIds).Distinct();
+
+                List<long> accessableIds = db.WPSubjects.Where(a => a.PersonID == requestorId || allowedSubjIds.Contains(a.TheSubjID)).Select(a => a.TheSubjID).Distinct().ToList();
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to WPSubject {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckWPClassAccess(long itemId, int requestorId)
+        {
+            await CheckWPClassAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckWPClassAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
+
+                List<long> accessableIds = db.WPClasss.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.TheSubjID).Distinct().ToList();
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to WPClass {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckWPLineAccess(long itemId, int requestorId)
+        {
+            await CheckWPLineAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckWPLineAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
+
+                List<long> accessableIds = db.WPLines.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.TheSubjID).Distinct().ToList();
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to WPLine {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+
+        public static async Task CheckWPConstraintAccess(long itemId, int requestorId)
+        {
+            await CheckWPConstraintAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckWPConstraintAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
+
+                IQueryable<long> lineSubjIds = db.WPLines.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
+                IQueryable<long> classSubjIds = db.WPClasss.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
+                IQueryable<long> allowedSubjIds = lineSubjIds.Concat(classSubjIds).Distinct();
+
+                List<long> accessableIds = db.WPConstraints.Where(a => a.PersonID == requestorId || allowedSubjIds.Contains(a.SubjID)).Select(a => a.SubjID).Distinct().ToList();
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to WPConstraint {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckWPStudentAccess(long itemId, int requestorId)
+        {
+            await CheckWPStudentAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckWPStudentAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
+
+                IQueryable<long> lineSubjIds = db.WPLines.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
+                IQueryable<long> classSubjIds = db.WPClasss.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
+                IQueryable<long> allowedSubjIds = lineSubjIds.Concat(classSubjIds).Distinct();
+
+                List<long> accessableIds = db.WPStudents.Where(a => a.PersonID == requestorId || allowedSubjIds.Contains(a.StudentID)).Select(a => a.StudentID).Distinct().ToList();
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to WPStudent {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckWPGroupAccess(long itemId, int requestorId)
+        {
+            await CheckWPGroupAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckWPGroupAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
+
+                List<long> accessableIds = db.WPGroups.Where(a => a.PersonID == requestorId || permittedFileIds.Contains(a.FileID)).Select(a => (long)a.ID).Distinct().ToList();
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to WPGroup {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckWPReceiptAccess(long itemId, int requestorId)
+        {
+            await CheckWPReceiptAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckWPReceiptAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
+
+                IQueryable<long> lineSubjIds = db.WPLines.Where(a => (a.User != null && a.User.TwoWayID == requestorId) || permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
+                IQueryable<long> classSubjIds = db.WPClasss.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
+                IQueryable<long> allowedSubjIds = lineSubjIds.Concat(classSubjIds).Distinct();
+
+                List<long> accessableIds = db.WPReceipts.Where(a => a.AlpChildID == requestorId || allowedSubjIds.Contains(a.SubjID)).Select(a => a.SubjID).Distinct().ToList();
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to WPReceipt {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckWPRuleAccess(long itemId, int requestorId)
+        {
+            await CheckWPRuleAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckWPRuleAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
+
+                List<long> accessableIds = db.WPRules.Where(a => a.PersonID == requestorId || permittedFileIds.Contains(a.FileID)).Select(a => (long)a.ID).Distinct().ToList();
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to WPRule {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckWPStreamAccess(long itemId, int requestorId)
+        {
+            await CheckWPStreamAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckWPStreamAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
+                List<long> accessableIds = await db.WPStreams.Where(a => a.PersonID == requestorId || (a.WPFile != null && permittedFileIds.Contains(a.WPFileID ?? -1))).Select(a => (long)a.ID).Distinct().ToListAsync();
+                if (ids.Except(accessableIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to WPStream {ArrayToString(ids.Except(accessableIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckCMFileAccess(int itemId, int requestorId)
+        {
+            await CheckCMFileAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckCMFileAccess(IEnumerable<int> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+
+                //Check the remaining ids
+                if (ids.Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to CMFile {ArrayToString(ids)}");
+                }
+            }
+        }
+
+        public static async Task CheckSettingWriteAccess(string settingName, Guid? authenticationToken = null)
+        {
+            if (authenticationToken == null)
+            {
+                return;
+            }
+
+            NVPAccessLevel settingConfig;
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
+            {
+                settingConfig = db.NVPAccessLevels.Where(a => a.Name == settingName).FirstOrDefault();
+            }
+
+            if (settingConfig == null)
+            {
+                return;
+            }
+
+            if (settingConfig.Area == 0 && settingConfig.Scope == 0)
+            {
+                throw new IncorrectAccessException($"This is an public setting and cannot be modified by users");
+            }
+
+            AccessLevel access = await AuthenticationData.CheckUserPermission(authenticationToken.Value, (AccessScope)settingConfig.Scope, (Permission)settingConfig.Area);
+            if (access != AccessLevel.Write && access != AccessLevel.Full)
+            {
+                throw new IncorrectAccessException($"{Enum.GetName(typeof(AccessScope), settingConfig.Scope)}  write permissions to {Enum.GetName(typeof(Permission), settingConfig.Area).ToLower()} data are required to change this setting");
+            }
+
+            if (settingConfig.Area == 1 && settingConfig.Scope == 4 && (authenticationToken == null || !(await AuthenticationData.CheckSessionAge(authenticationToken.Value, null, 0))))
+            {
+                throw new IncorrectAccessException($"Settings requiring {Enum.GetName(typeof(AccessScope), settingConfig.Scope).ToLower()} write permissions to {Enum.GetName(typeof(Permission), settingConfig.Area).ToLower()} data require re-authentication to update");
+            }
+        }
+
+
+        public static async Task CheckOrganisationUnitAccess(int organisationUnitId, int requestorId)
+        {
+            await CheckOrganisationUnitAccess(new[] { organisationUnitId }, requestorId);
+        }
+
+        public static async Task CheckOrganisationUnitAccess(IEnumerable<int> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+
+                //Check the remaining ids
+                if (ids.Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to OrganisationUnit {ArrayToString(ids)}");
+                }
+            }
+        }
+
+        public static async Task CheckProductSubscriptionAccess(int id, int requestorId)
+        {
+            await CheckProductSubscriptionAccess(new[] { id }, requestorId);
+        }
+
+        public static async Task CheckProductSubscriptionAccess(IEnumerable<int> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+
+                //Check the remaining ids
+                if (ids.Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to ProductSubscription {ArrayToString(ids)}");
+                }
+            }
+        }
+
+        public static async Task CheckTTFieldAccess(long itemId, int requestorId)
+        {
+            await CheckTTFieldAccess(new[] { itemId }, requestorId);
+        }
+
+        public static async Task CheckTTFieldAccess(IEnumerable<long> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+                List<long> accessibleIds = await GetTTFieldAccess(requestorId);
+
+
+                // Check that the provided values do not contain any that are not allowed
+                if (ids.Except(accessibleIds).Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to TTField {ArrayToString(ids.Except(accessibleIds))}");
+                }
+            }
+        }
+
+        public static async Task CheckMessageAccess(Guid messageId, int requestorId)
+        {
+            await CheckMessageAccess(new[] { messageId }, requestorId);
+        }
+
+        public static async Task CheckMessageAccess(IEnumerable<Guid> ids, int requestorId)
+        {
+            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (!hasAdmin && ids.Any())
+            {
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+
+                //Check the remaining ids
+                if (ids.Any())
+                {
+                    throw new UnauthorizedAccessException($"You do not have access to messages {ArrayToString(ids)}");
+                }
+            }
+        }
+
+        public static async Task CheckEmailAccess(Guid emailId, int requestorId)
+        {
+            await CheckEmailAccess(new[] { emailId }, requestorId);
+        }
+
+        public static async Task CheckEmailAccess(IEnumerable<Guid> ids, int requestorId)
+        {
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                long[] schoolIds = Array.Empty<long>();
+                using (AuthContext ctx = await AuthContext.GetContext(false))
+                {
+                    // need to do this via the live db to prevent permissions issues where someone only has view permissions to a library school.
+                    schoolIds = await ctx.Users.Include(a => a.Schools).Where(a => a.UserID == requestorId).SelectMany(a => a.Schools.Select(b => b.SchoolID)).ToArrayAsync();
+                }
+
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging, false, false))
+                {
+                    List<Guid> accessibleIds = await db.Messaging_Messages.Where(a => ids.Contains(a.Id) && schoolIds.Contains((long)a.SchoolID)).Select(a => a.Id).ToListAsync();
+                    if (ids.Except(accessibleIds).Any())
+                    {
+                        throw new UnauthorizedAccessException($"You do not have access to the emails {ArrayToString(ids.Except(accessibleIds))}");
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,157 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
+using System;
+using System.IO.Compression;
+using System.Linq;
+using SelteRia.DBData.MasterData;
+using SelteRia.DBData.MasterData.Model;
+using SelteRia.DBData.Primary;
+using SelteRia.DBData.Primary.Model;
+using SelteRia.Models.Guardians;
+using SelteRia.Models.Locations;
+using SelteRia.Models.Teachers;
+using SelteRia.Util.API;
+using SelteRia.Util.API.Backup;
+using SelteRia.Util.API.Request;
+using SelteRia.Util.API.Services;
+using SelteRia.Util.API.Transfers;
+using SelteRia.Util.TableData;
+using ZenvaFen.Log;
+
+namespace SelteRia.Business
+{
+    public partial class SystemIO
+    {
+        /// <summary>
+        /// Guid.ToString() uses the hyphenated "D" format, so the result looks like
+        /// "{0f8fad5b-d9cb-469f-a165-70867728950e}".
+        /// </summary>
+        private static String AddCurlyBraces (Guid item)
+        {
+            return AddCurlyBraces(item.ToString());
+        }
+
+        private static String AddCurlyBraces (String item)
+        {
+            return "{" + item + "}";
+        }
+
+        /// <summary>
+        /// Returns a deferred query, so it runs on enumeration and needs db to be undisposed then.
+        /// An unknown archiveId gives an empty result.
+        /// </summary>
+        public static IQueryable GetYearLevelDetails (int archiveId, TDSContext db)
+        {
+            var query = from y in db.Archive_YearLevels
+                        join a in db.Archive_TDs
+                        on y.Archive_TDID equals a.ID
+                        where a.ID.Equals(archiveId)
+                        select new
+                        {
+                            // Order is projected as a column only. No OrderBy is applied, so row
+                            // order is left to the database.
+                            No = y.Order,
+                            Year_Level_Name = y.Code,
+                            Year_Level_Code = y.Code
+                        };
+
+            return query;
+        }
+
+        /// <summary>
+        /// When calendarId is null, EF Core matches only reasons whose CalendarID is null, not
+        /// reasons from every calendar. Rows with a RecycledOn value are left out.
+        /// </summary>
+        public static IQueryable GetCancelReasons (int schoolId, int? calendarId, TDSContext db)
+        {
+            var query = from x in db.DO_CancellationReasons
+                        where x.SchoolID == schoolId
+                        && x.CalendarID == calendarId
+                        && x.RecycledOn == null
+                        select new
+                        {
+                            Code = x.Code,
+                            Name = x.Name,
+                            CancelReasonID = x.Id
+                        };
+
+            return query;
+        }
+
+        /// <summary>
+        /// Callers see only the anonymous member names through the non-generic IQueryable, so
+        /// renaming a member changes what callers read.
+        /// </summary>
+        public static IQueryable GetEmergencyTeacherDetails (int schoolId, int calendarId, TDSContext db)
+        {
+            var q = GetEmergencyTeacherData(schoolId, calendarId, db);
+
+            var query = from t in q
+                        select new
+                        {
+                            No = t.Number,
+                            Full_Name = t.LastName + " " + t.FirstName,
+                            Title = t.Title,
+                            First_Name = t.FirstName,
+                            Middle_Name = t.MiddleName,
+                            Family_Name = t.LastName,
+                            Code = t.Code,
+                            Priority = t.Priority,
+                            Address = t.Address,
+                            Suburb = t.City,
+                            State = t.State,
+                            Postcode = t.PostCode,
+                            Phone = t.Phone,
+                            Mobile = t.Mobile,
+                            Other_Phone = t.OtherPhone,
+                            Notes = t.Notes,
+                            Email = t.Email,
+                            SpareField1 = t.SpareField1,
+                            SpareField2 = t.SpareField2,
+                            SpareField3 = t.SpareField3,
+                            EmergencyTeachId = t.Id
+                        };
+
+            return query;
+           
+        }
+
+        /// <summary>
+        /// Uses the same projection as GetEmergencyTeacherDetails. A column changed in one method
+        /// is not changed in the other.
+        /// </summary>
+        public static IQueryable GetExcelEmergencyTeacherDetails (int schoolId, int calendarId, TDSContext db)
+        {
+            var q = GetEmergencyTeacherData(schoolId, calendarId, db);
+
+            var query = from t in q
+                        select new
+                        {
+                            No = t.Number,
+                            Full_Name = t.LastName + " " + t.FirstName,
+                            Title = t.Title,
+                            First_Name = t.FirstName,
+                            Middle_Name = t.MiddleName,
+                            Family_Name = t.LastName,
+                            Code = t.Code,
+                            Priority = t.Priority,
+                            Address = t.Address,
+                            Suburb = t.City,
+                            State = t.State,
+                            Postcode = t.PostCode,
+                            Phone = t.Phone,
+                            Mobile = t.Mobile,
+                            Other_Phone = t.OtherPhone,
+                            Notes = t.Notes,
+                            Email = t.Email,
+                            SpareField1 = t.SpareField1,
+                            SpareField2 = t.SpareField2,
+                            SpareField3 = t.SpareField3,
+                            EmergencyTeachId = t.Id
+                        };
+
+            return query;
+           
+        }
+    }
+}

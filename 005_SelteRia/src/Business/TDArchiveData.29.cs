@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using SelteRia.DBData.Primary;
+using SelteRia.DBData.Primary.Model;
+using SelteRia.Model;
+using SelteRia.Model.IOMapping;
+using SelteRia.Model.TDArchive;
+using TDS_Utility;
+
+namespace SelteRia.Business
+{
+    public partial class TDArchiveData
+    {
+        public static async Task<IEnumerable<TDS_RollClassesArchive>> GetRollClassesByGroupPaged(int groupId, int page, int pageSize, int userId)
+        {
+            // The access check runs before any rows are read.
+            await DataAccessSecurity.CheckArchiveGroupAccess(groupId, userId);
+
+            var out_class = new List<TDS_RollClassesArchive>();
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, showLogs: false))
+            {
+                // Ordering by ID gives stable paging. page is zero-based, so page 2 with pageSize
+                // 50 skips 100 rows. A page past the end yields an empty list.
+                foreach (Archive_RollClass roll in db.Archive_RollClasses
+                                                .Join(
+                                                    db.Archive_TDs,
+                                                    p => p.Archive_TDID,
+                                                    q => q.ID,
+                                                    (p, q) => new { p, q })
+                                                .Where(q => q.q.ArchiveGroupID == groupId)
+                                                .OrderBy(q => q.p.ID)
+                                                .Select(q => q.p)
+                                                .Skip(page * pageSize)
+                                                .Take(pageSize))
+                {
+                    out_class.Add(new TDS_RollClassesArchive(roll));
+                }
+            }
+
+            return out_class;
+        }
+
+        /// <summary>
+        /// Returns null when no period matches the date and order number, or when no room in the
+        /// calendar has the code. The access check runs only after both are found, and it uses the
+        /// room's own TD archive.
+        /// </summary>
+        public static async Task<RoomClass> GetRoomUnavailablesByRoomIDAndDatePaged(int calendarId, DateTime date, int timeframeOrderNo, string roomCode, int userId)
+        {
+            RoomClass out_room = null;
+
+            // Day is compared as text, so the date must be formatted the same way it is stored.
+            string mySqlDate = TDSDateTimeHelper.GetMySqlDate(date);
+
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                Archive_TimePeriod tp = db.Archive_TimePeriods.Where(s => s.Day == mySqlDate &&
+                                                                s.OrderNumber == timeframeOrderNo)
+                                                        .FirstOrDefault();
+
+                Archive_Room room = db.Archive_Rooms.Where(s => s.InternalCode == roomCode &&
+                                                    s.Archive_TD.ArchiveCalendarID == calendarId)
+                                                        .FirstOrDefault();
+
+                if (tp != null && room != null)
+                {
+                    await DataAccessSecurity.CheckTDArchiveAccess(room.Archive_TDID, userId);
+
+                    Archive_RoomUnavailable[] unavails = db.Archive_RoomUnavailables
+                                                                .Where(s => s.PeriodID == tp.ID && s.RoomID == room.ID)
+                                                                .ToArray();
+
+
+                    // This runs while the context is still open and before room is wrapped in
+                    // RoomClass.
+                    await TDArchiveData.AddArchiveToRoomProperties(calendarId, room);
+
+                    out_room = new RoomClass(room, unavails);
+                }
+            }
+
+            return out_room;
+        }
+
+        public static async Task<int> GetRoomUnavailablesByTabIdPagedCount(int tdArchiveId, int userId)
+        {
+            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+
+            int count = 0;
+
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, showLogs: false))
+            {
+                // Join and filter must stay the same as in GetRoomUnavailablesByTabIdPaged, or the
+                // total will not match the pages it returns. The ordering has no effect on the
+                // count.
+                count = db.Archive_RoomUnavailables
+                                        .Join(
+                                            db.Archive_Rooms,
+                                            p => p.RoomID,
+                                            q => q.ID,
+                                            (p, q) => new { p, q })
+                                        .Where(q => q.q.Archive_TDID == tdArchiveId)
+                                        .OrderBy(q => q.p.PeriodID)
+                                        .ThenBy(q => q.p.RoomID)
+                                        .Select(q => q.p)
+                                        .Count();
+            }
+
+            return count;
+        }
+
+        public static async Task<IEnumerable<TDS_RoomUnavailablesArchive>> GetRoomUnavailablesByTabIdPaged(int tdArchiveId, int page, int pageSize, int userId)
+        {
+            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+
+            var out_unavails = new List<TDS_RoomUnavailablesArchive>();
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, showLogs: false))
+            {
+                // Sorting by PeriodID, then RoomID, keeps pages from overlapping or skipping rows.
+                // page is zero-based, so page 3 with pageSize 20 skips 60 rows.
+                foreach (Archive_RoomUnavailable unavail in db.Archive_RoomUnavailables
+                                                .Join(
+                                                    db.Archive_Rooms,
+                                                    p => p.RoomID,
+                                                    q => q.ID,
+                                                    (p, q) => new { p, q })
+                                                .Where(q => q.q.Archive_TDID == tdArchiveId)
+                                                .OrderBy(q => q.p.PeriodID)
+                                                .ThenBy(q => q.p.RoomID)
+                                                .Select(q => q.p)
+                                                .Skip(page * pageSize)
+                                                .Take(pageSize))
+                {
+                    out_unavails.Add(new TDS_RoomUnavailablesArchive(unavail));
+
+                }
+            }
+
+            return out_unavails;
+        }
+
+        /// <summary>
+        /// calendarId is used as a TD archive ID in both the access check and the Archive_TDID
+        /// filter. Returns null when no room in it has the code.
+        /// </summary>
+        public static async Task<TDS_RoomsArchive> GetRoomByTDIDCode(int calendarId, DateTime date, string code, int userId)
+        {
+            await DataAccessSecurity.CheckTDArchiveAccess(calendarId, userId);
+
+            TDS_RoomsArchive out_room = null;
+
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                Archive_Room room = db.Archive_Rooms
+                                        .Where(s => s.Archive_TDID == calendarId
+                                                && s.InternalCode == code)
+                                        .FirstOrDefault();
+
+                if (room != null)
+                {
+                    await TDArchiveData.AddArchiveToRoomProperties(calendarId, room);
+
+                    out_room = new TDS_RoomsArchive(room);
+                }
+            }
+
+            return out_room;
+        }
+    }
+}

@@ -1,0 +1,216 @@
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using SelteRia.DBData.Primary;
+using SelteRia.DBData.Primary.Model;
+using SelteRia.Messaging;
+using SelteRia.Model.WebPreferences;
+using ZenvaFen.HTML;
+using ZenvaFen.Printing;
+using ZenvaFen.Settings;
+using ZenvaFen.Filters;
+using ZenvaFen.Data.Extensions;
+
+namespace SelteRia.Business.WebPreferences
+{
+    public class StudentData
+    {
+        public static async Task<SelteRia.Model.WebPreferences.WP_Student> GetWP_Student(long studentId, int requestorId)
+        {
+            await DataAccessSecurity.CheckWPStudentAccess(studentId, requestorId);
+
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
+            {
+                return await ctx.WP_Students
+                    .Include(a => a.Student.Person.Users)
+                    .Include(a => a.Student.Person.PersonNumbers).ThenInclude(a => a.Number)
+                    .Include(a => a.Student.Person.PersonAddresses).ThenInclude(a => a.Address)
+                    .Include(a => a.Student.Person.PersonEmailAddresses).ThenInclude(a => a.EmailAddress)
+                    .Include(a => a.Student.Person.Contacts).ThenInclude(a => a.Person.PersonEmailAddresses).ThenInclude(a => a.EmailAddress)  // parents
+                    .Where(a => a.ID == studentId && !a.RecycledOn.HasValue && !a.Student.IsDeleted && !a.Student.IsArchived)
+                    .Select(SelteRia.Model.WebPreferences.WP_Student.LoadModel)
+                    .FirstOrDefaultAsync();
+            }
+        }
+
+        public static SelteRia.Model.WebPreferences.WP_Student GetNewWP_Student(int fileId, string code, int requestorId)
+        {
+            return new SelteRia.Model.WebPreferences.WP_Student { FileID = 0, Code = code, Title = "", FirstName = "", LastName = "", UnitCutoff = 0, Status = true, ConfirmationRequired = true, AllowPrerequisiteBreaches = true };
+        }
+
+        public static async Task<IEnumerable<long>> GetStudentIds(int schoolId, int wpFileId, int requestorId, Filters filters)
+        {
+            int skip = (filters.Page - 1) * filters.Limit;
+            int take = filters.Limit;
+
+            return (await GetAllStudentIds(schoolId, wpFileId, requestorId, filters))
+                .Skip(skip)
+                .Take(take);
+        }
+
+        public static async Task<IEnumerable<long>> GetAllStudentIds(int schoolId, int wpFileId, int requestorId, Filters filters)
+        {
+            // allow multiple schools - used when showing advisors a list of students from their designated schools
+            IEnumerable<int> schoolIds = (new[] { schoolId }).Union(filters.Schools);
+
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
+            {
+                var ids = ctx.WP_Students
+                    .Where(a => a.FileID == wpFileId)
+                    .Where(a => !a.RecycledOn.HasValue && !a.Student.IsDeleted && !a.Student.IsArchived)
+                    .Where(a => schoolIds.Contains(a.Student.SchoolID))
+                    .Where(a => !filters.WpStudentWPReceiptStatuses.Any() || filters.WpStudentWPReceiptStatuses.Contains(a.StudentResponseState ?? -1))   // should be WP_Receipt.StudentReceiptState only got null -> -1
+                    .Where(a => !filters.FirstNames.Any() || filters.FirstNames.Contains(a.Student.Person.FirstName))
+                    .Where(a => !filters.LastNames.Any() || filters.LastNames.Contains(a.Student.Person.LastName))
+                    .Select(a => new { a.ID, a.LastName, a.FirstName });
+
+                if (filters.Order.ToLower().Contains("status"))
+                {
+                    ids = ids.OrderBy(filters.Order);
+                } else
+                {
+                    ids = ids.OrderBy($"{filters.Order}, FirstName, a.ID");
+                }
+
+                var studentIds = (await ids.Select(a => a.ID).ToArrayAsync()).AsEnumerable();
+
+                return studentIds;
+            }
+        }
+
+        public static async Task EmailConfirmations(int receiptId, HtmlPackage package, int requestorId)
+        {
+            await DataAccessSecurity.CheckWPReceiptAccess(receiptId, requestorId);
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
+            {
+                var receipt = db.WP_Receipts.FirstOrDefault(x => x.ID == receiptId);
+                if (receipt != null)
+                {
+                    var student = receipt.WP_Student.Student;
+
+                    Person person = student.Person;
+                    string studentName = (!string.IsNullOrEmpty(person.OtherNames) ? person.OtherNames : person.FirstName) + " " + person.LastName;
+
+                    byte[] receiptPdf = Convert.FromBase64String(await ReportRendering.RequestReportRender(null, "StudentPreferences.pdf", null, new HtmlPackage
+                    {
+                        Body = package.Body,
+                        Styles = package.Styles,
+                        Configuration = package.Configuration,
+                        Header = $"{studentName}'s preferences",
+                        Footer = ""
+                    }));
+                    var authURL = Settings.GetSetting("TDS_AuthenticationPath", "");
+                    foreach (var pc in receipt.WP_ParentConfirmations)
+                    {
+                        if (pc.SetOn.HasValue)
+                            continue;
+
+                        var parentEmails = pc.Contact.PersonEmailAddresses;
+                        var parentEmail = parentEmails.FirstOrDefault(x => x.EmailAddress.Primary && !string.IsNullOrEmpty(x.EmailAddress.Address)) // primary first
+                            ?? parentEmails.FirstOrDefault(x => !string.IsNullOrEmpty(x.EmailAddress.Address));     // if no valid primary, first available
+                        if (parentEmail == null)
+                            continue;
+
+                        MessageTemplate template = (await Messaging.Messaging.GetSystemMessageTemplates("GenericEmailTemplate", 1)).First();
+                        
+                        string emailContent = $@"
+                        <p style=""text-align: left"">
+                            {studentName} has submitted subject preferences, which are now ready for you to review in the attached document.
+                        </p>
+                        <p style=""text-align: left"">
+                            <a href=""{authURL}/ParentConfirmation/{pc.ResponseID}?confirmed=true"">
+                                <span style=""font-size: 20pt"">☐</span>
+                                I, parent/caregiver ({parentEmail.EmailAddress.Address}), confirm and accept these preferences
+                            </a>
+                        </p>
+                        ";
+
+                        string[] excludedAttachments = new[]{
+                          "tick.png",
+                          "cross.png",
+                          "question.png"
+                        };
+                        
+                        Message message = new Message
+                        {
+                            Sender = 1,
+                            SchoolID = receipt.WP_File.SchoolID,
+                            ClientSystemID = 7,
+                            Title = $"Please review the submitted subject preferences for {studentName}",
+                            Content = template.Body.Replace("[EmailTitle]", "Subject Preferences Submitted").Replace("[EmailContent]", emailContent),
+                            Distribution = [Messaging.Types.DistributionType.Email],
+                            Recipients =
+                            [
+                                new MessageRecipient
+                                {
+                                  RecipientType = Messaging.Types.RecipientType.User,
+                                  CustomTarget = parentEmail.EmailAddress.Address,
+                                  RecipientID = pc.ContactID
+                                }
+                            ],
+                            Attachments = [
+                                ..template.Attachments.Where(a => !excludedAttachments.Contains(a.Name)).Select(x => new MessageAttachment
+                                {
+                                    Id = Guid.NewGuid(),
+                                    Mime = x.Mime,
+                                    Title = x.Name,
+                                    Content = x.Data,
+                                    Embedded = true
+                                }),
+                                new MessageAttachment
+                                {
+                                    Id = Guid.NewGuid(),
+                                    Mime = "application/pdf",
+                                    Title = $"StudentPreferences.pdf",
+                                    Content = receiptPdf
+                                }]
+                        };
+                        await message.Store();  // will send
+
+                        pc.SetOn = DateTime.Now;
+                    }
+                    await db.SaveChangesAsync();
+                }
+            }
+        }
+
+        public static async Task<IEnumerable<Model.WebPreferences.WP_Student>> ImportStudents(IEnumerable<int> studentIds, int fileId, int requestorId)
+        {
+            var file = await FileData.GetWP_File(fileId, requestorId);
+
+            var newStudents = new List<Model.WebPreferences.WP_Student>();
+
+            foreach (var studentId in studentIds)
+            {
+                // if studentID exists, skip 
+                if (file.Students.Any(a => a.StudentID == studentId))
+                    continue;
+
+                var student = new Model.WebPreferences.WP_Student
+                {
+                    FileID = fileId,
+                    StudentID = studentId,
+                    // default code should always be unique (timestamp)
+                    Code = string.Format("{0:yyyyMMddHHmmssff}", DateTime.Now),
+                    Title = "",
+                    FirstName = "",
+                    LastName = "",
+                    UnitCutoff = 0,
+                    Status = true,
+                    ConfirmationRequired = true,
+                    AllowPrerequisiteBreaches = true
+                };
+
+                student.UpdateStudentDetails(updateModel: true, updatePersonAddress: true, updateSubjectWaiver: true, updateSubjectLimits: true);
+                await student.Save(requestorId);
+                newStudents.Add(student);
+
+            }
+
+            return newStudents;
+
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Web; 
+using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json;
+
+namespace SelteRia.DBData.Authentication.Model
+{
+    /// <summary>
+    /// A user is multi-site if this row exists; at most one per user.
+    /// </summary>
+    public class MultiSiteUser
+    {
+        [Key]
+        public long UserID { get; set; }
+
+		[ForeignKey("UserID")]
+		[InverseProperty("MultiSiteUser")]
+		public virtual User User { get; set; } = null!;
+	}
+}

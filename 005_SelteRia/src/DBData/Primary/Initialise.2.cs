@@ -1,0 +1,6 @@
+namespace SelteRia.DBData.Primary
+{
+    public partial class Initialise
+    {
+    }
+}

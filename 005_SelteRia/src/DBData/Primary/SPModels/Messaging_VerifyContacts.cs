@@ -1,0 +1,9 @@
+namespace SelteRia.DBData.Primary.SPModels;
+
+public partial class Messaging_VerifyContacts
+{
+    /// <summary>
+    /// Holds the contacts reported as invalid, packed into one string.
+    /// </summary>
+    public string Invalid { get; set; }
+}

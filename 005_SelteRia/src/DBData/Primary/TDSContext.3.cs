@@ -1,0 +1,212 @@
+using System;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.Extensions.Logging;
+using ZenvaFen;
+using ZenvaFen.Security;
+using ZenvaFen.Session;
+using ZenvaFen.Settings;
+
+namespace SelteRia.DBData.Primary
+{
+    /// <summary>
+    /// Represents the session with the database.
+    /// </summary>
+    public partial class TDSContext : DbContext
+    {
+        /// <summary>
+        /// Shared by every context. It must be set through ConfigureContext before any constructor
+        /// runs, and it should contain the [DBNAME] placeholder that each constructor replaces.
+        /// </summary>
+        public static string ConnectionString { get; set; }
+
+        public static async Task SingleDatabaseContext(string dbName, Func<Task> operation, ILogger logger = null)
+        {
+            try
+            {
+                // Contexts created inside the operation by the ConnectionType constructor read
+                // this value, so they connect to dbName instead of the session's database.
+                CallContext.SetData("dbName", dbName);
+                logger?.LogInformation($"Operation started - dbName {dbName}");
+                await operation();
+            }
+            catch (Exception ex)
+            {
+                // Logs every exception in the inner chain separately, so each nested message and
+                // stack trace is recorded.
+                for (var tempEx = ex; tempEx != null; tempEx = tempEx.InnerException)
+                {
+                    if (logger != null)
+                        logger.LogError($"exception caught {tempEx.Message} dbName {dbName}\n{tempEx.StackTrace}");
+                    else
+                        System.Diagnostics.Trace.TraceError($"exception caught {tempEx.Message} dbName {dbName}\n{tempEx.StackTrace}");
+                }
+                // Puts the same correlation id in both the logged and the thrown message, so a
+                // caller's error can be matched to its log entry.
+                var cid = Guid.NewGuid().ToString().ToUpper();
+                var m = $"SingleDatabaseContext Exception: {ex.Message}. dbName {dbName}. Correlation: {cid}";
+                if (logger != null)
+                    logger.LogError(m);
+                else
+                    System.Diagnostics.Trace.TraceError(m);
+                throw new Exception(m, ex.InnerException);
+            }
+        }
+
+        public static async Task<T> SingleDatabaseContext<T>(string dbName, Func<Task<T>> operation, ILogger logger = null)
+        {
+            T result;
+            try
+            {
+                // Contexts created inside the operation read this value, so they connect to
+                // dbName.
+                CallContext.SetData("dbName", dbName);
+                result = await operation();
+            }
+            catch (Exception ex)
+            {
+                var cid = Guid.NewGuid().ToString().ToUpper();
+                var m = $"SingleDatabaseContext Exception: {ex.Message}. dbName {dbName}. Correlation: {cid}";
+                if (logger != null)
+                    logger.LogError(m);
+                else
+                    System.Diagnostics.Trace.TraceError(m);
+                throw new Exception(m, ex.InnerException);
+            }
+            return result;
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+        }
+        public override async ValueTask DisposeAsync()
+        {
+            await base.DisposeAsync();
+        }
+
+        public static bool IsReplicated
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public TDSContext(ConnectionType connType = ConnectionType.Primary, bool noRetry = false, bool noLazy = false)
+        {
+            if (ConnectionString == null)
+                throw new Exception("Connection string not set");
+            // Messaging always uses the configured messaging database and ignores any dbName set
+            // for the current call.
+            if (connType == ConnectionType.Messaging)
+                this._connectionString = ConnectionString.Replace("[DBNAME]", Settings.GetSetting("MessagingDatabaseName", ""));
+            else
+            {
+                // A dbName set by SingleDatabaseContext takes priority over the session's
+                // "Database" claim.
+                var databaseName = CallContext.GetData("dbName")?.ToString() ?? "";
+                if (!string.IsNullOrEmpty(databaseName))
+                    this._connectionString = ConnectionString.Replace("[DBNAME]", databaseName);
+                else
+                    this._connectionString = ConnectionString.Replace("[DBNAME]", SessionAccess.GetClaim("Database"));
+            }
+            this._noRetry = noRetry;
+            this._noLazy = noLazy;
+        }
+
+        public TDSContext(string name, bool noRetry = false, bool noLazy = false)
+        {
+            if (ConnectionString == null)
+                throw new Exception("Connection string not set");
+
+            // The given name is put into the template as it stands, with no call context or claim
+            // lookup.
+            this._connectionString = ConnectionString.Replace("[DBNAME]", name);
+            this._noRetry = noRetry;
+            this._noLazy = noLazy;
+        }
+
+        // by using this policy, if we see a deadlock transaction error, we can automatically
+        // retry in X seconds up to Y times
+
+        public static bool ResiliencyEnabled { get; set; } = true;
+
+        public static void ConfigureContext(string connectionString)
+        {
+            ConnectionString = connectionString;
+        }
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+        {
+            if (!optionsBuilder.IsConfigured)
+            {
+                // This path applies no lazy-loading proxies, whatever noLazy says, and no retry
+                // strategy, and it turns on sensitive data logging.
+                if (_noRetry)
+                    optionsBuilder.UseSqlServer(_connectionString ?? "Name=TDS")
+                    .EnableSensitiveDataLogging();
+                else
+                {
+                    if (!this._noLazy)
+                        optionsBuilder.UseLazyLoadingProxies();
+                    optionsBuilder.UseSqlServer(_connectionString ?? "Name=TDS", options =>
+                    {
+                        if (ResiliencyEnabled)
+                            options.EnableRetryOnFailure(5, TimeSpan.FromSeconds(10), null);
+                    });
+                }
+            }
+            base.OnConfiguring(optionsBuilder);
+        }
+
+        public override int SaveChanges()
+        {
+            // Every SaveChanges overload cleanses the data first, so no save path skips it.
+            RunDataCleansing();
+            return base.SaveChanges();
+        }
+
+        public override int SaveChanges(bool acceptAllChangesOnSuccess)
+        {
+            RunDataCleansing();
+            return base.SaveChanges(acceptAllChangesOnSuccess);
+        }
+
+        public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = new CancellationToken())
+        {
+            RunDataCleansing();
+            return base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
+        }
+
+        public override Task<int> SaveChangesAsync(CancellationToken cancellationToken = new CancellationToken())
+        {
+            RunDataCleansing();
+            return base.SaveChangesAsync(cancellationToken);
+        }
+
+        private void RunDataCleansing()
+        {
+            // Brings the tracked entries up to date before their values are read and rewritten.
+            this.ChangeTracker.DetectChanges();
+
+            // This walks every tracked entry, including unchanged and deleted ones.
+            foreach (var e in this.ChangeTracker.Entries())
+            {
+                var t = e.Entity.GetType();
+                //Type of proxies
+                if (e.Entity is Castle.DynamicProxy.IProxyTargetAccessor)
+                    t = t.BaseType;
+                // Types with no entry get every string property cleansed.
+                var htmlFields = this._htmlValidFields.ContainsKey(t) ? _htmlValidFields[t] : new string[0];
+                // Only string properties outside the allowed HTML list are rewritten.
+                foreach (var p in t.GetProperties().Where(a => a.PropertyType == typeof(string) && !htmlFields.Contains(a.Name)))
+                    p.SetValue(e.Entity, DataCleansing.CleanseClientInputData(p.GetValue(e.Entity)));
+            }
+        }
+    }
+}

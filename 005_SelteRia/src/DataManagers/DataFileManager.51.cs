@@ -1,0 +1,45 @@
+using AutoMapper;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using SelteRia.DBData.Primary;
+using SelteRia.DBData.Primary.Model;
+using SelteRia.DBDataManagers.DtoMapping;
+using SelteRia.DBDataManagers.Primary;
+using SelteRia.FileIO.ReaderWriters;
+using SelteRia.Model;
+using SelteRia.ModelManagers;
+using SelteRia.ModelManagers.Primary;
+using SelteRia.Services.Drawing;
+using ZenvaFen;
+
+namespace SelteRia.DataManagers
+{
+    public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
+        where T : DataFile
+        where U : DataFileReaderWriter
+    {
+        protected async Task ReCalculateStats(int? archiveId)
+        {
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, true);
+            // With archiveId null, only archives tied to the current data file match. Nothing
+            // removes duplicates, so a calendar whose group holds several matching archives is
+            // returned, and rebuilt, once per match.
+            var tffs = await (from a in db.Archive_TDs
+                              join b in db.DO_Calendars on a.ArchiveGroupID equals b.ArchiveGroupID
+                              join c in db.DOFs on b.DOFID equals c.ID
+                              where ((a.TDFID == DataContainer.ID || archiveId == a.ID) && !c.Deleted &&
+                                                       c.RecycledOn == null && !c.NeedsPublish && c.PublishStatus == null &&
+                                                       c.Status == 0)
+                              orderby b.CreatedOn
+                              select b).ToListAsync();
+            // Calendars are rebuilt one at a time, oldest CreatedOn first.
+            foreach (var tff in tffs)
+            {
+                await Business.DailyOrganiser.CalendarDaysData.SetDOCalendarDays(tff.Id);
+            }
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Newtonsoft.Json;
+using SelteRia.Model;
+using TDS_Utility;
+
+namespace SelteRia.DataManagers
+{
+    /// <summary>
+    /// Binds the shared collection base to SOF records and their SOFFileManager.
+    /// </summary>
+    public class SOFFileManagerCollection : DataFileManagerCollection<SOFFileManager, SOF>
+    {
+        public SOFFileManagerCollection()
+        {
+
+        }
+
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using AutoMapper;
+using SelteRia.Business;
+using SelteRia.DBData.Primary;
+using SelteRia.DBData.Primary.Model;
+using SelteRia.Encryption;
+using NORLAVEX_Utility;
+using Microsoft.EntityFrameworkCore;
+using System.IO.Compression;
+using SelteRia.ChangeTracking;
+using IpData;
+using EFCore.BulkExtensions;
+using Microsoft.Extensions.Logging;
+using Messaging = SelteRia.Messaging;
+using WebPush;
+using System.Reflection.Metadata;
+using SelteRia.Notifications;
+
+namespace SelteRia.Messaging
+{
+    public partial class Messaging
+    {
+        public static async Task<int> GetNewMessageCount(int schoolId, int requestorId)
+        {
+
+            // Awaited before the context opens, so the access check completes before any message
+            // data is read.
+            await SelteRia.Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+
+            var count = 0;
+
+            using (var norlavex = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Messaging, false, true))
+            {
+                // Inner join: messages without a distribution row are skipped, and a message with
+                // several Type 0 distributions counts once per row, since Select does not remove
+                // duplicates.
+                count = await norlavex.Messaging_Messages
+                    .Join(
+                        norlavex.Messaging_Message_Distributions,
+                        a => a.Id,
+                        b => b.MessageId,
+                        (a, b) => new { a, b }
+                    )
+                    .Where(a => a.a.SchoolID == schoolId && a.b.Type == 0)
+                    .Select(a => a.a)
+                    .CountAsync();
+            }
+
+            return count;
+        }
+    }
+}

@@ -1,0 +1,840 @@
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Net.Mail;
+using System.Threading.Tasks;
+using AutoMapper;
+using HtmlAgilityPack;
+using Newtonsoft.Json;
+using ZenvaFen;
+using ZenvaFen.Extensions;
+using ZenvaFen.Hashing;
+using ZenvaFen.Settings;
+using SelteRia.Business;
+using SelteRia.Business.DailyOrganiser;
+using SelteRia.DBData.Authentication;
+using SelteRia.DBData.Authentication.Model;
+using SelteRia.DBData.Primary;
+using SelteRia.DBData.Primary.Model;
+using SelteRia.DBData.Secondary;
+using SelteRia.DBData.Secondary.Model;
+using SelteRia.Model;
+using SelteRia.Pagination;
+using SelteRia.Utility;
+using Debug = System.Diagnostics.Debug;
+
+namespace SelteRia.Messaging
+{
+    public class Messaging
+    {
+        /// <summary>
+        /// Returns a list of possible fields for replacement
+        /// </summary>
+        /// <param name="context">The specific type of context to retreive for (Teacher, Student, Testing, etc)</param>
+        /// <param name="schoolId">The current selected school</param>
+        /// <param name="requestorId">The current user</param>
+        public static async Task<IEnumerable<TDS_MergeField>> GetMergeFields(string context, int schoolId, int requestorId)
+        {
+            await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+
+            // ReSharper disable once RedundantAssignment
+            TDS_MergeField[] fields = new TDS_MergeField[0];
+
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                context = context ?? "";
+                fields = (from f in db.MergeFields
+                          where string.IsNullOrEmpty(context) || f.Context.ToLower().Equals(context.ToLower())
+                          select new TDS_MergeField(f)).ToArray();
+            }
+
+            return fields;
+        }
+
+        static async Task<MergeData> GetMergeData(Types.RecipientType type, int recipientId, int requestorId)
+        {
+            Model.Teacher teacher = null;
+            Model.Student student = null;
+            TDS_Student tdsStudent = null;
+            TDS_Teacher tdsTeacher = null;
+            Model.User user = null;
+
+            switch (type)
+            {
+                case Types.RecipientType.Teacher:
+                    teacher = await TeacherData.GetTeacher(recipientId, requestorId);
+                    break;
+                case Types.RecipientType.EmergencyTeacher:
+                    tdsTeacher = await EmergencyTeacherData.GetEmergencyTeacher(recipientId, requestorId);
+                    break;
+                case Types.RecipientType.Student:
+                case Types.RecipientType.StudentContact:
+                    student = await StudentData.GetStudent(recipientId, requestorId);
+                    break;
+                case Types.RecipientType.ArchiveStudent:
+                    tdsStudent = (await TDArchiveData.Students_Single(recipientId, requestorId)).ToStudent();
+                    break;
+                case Types.RecipientType.ArchiveTeacher:
+                    tdsTeacher = await TDArchiveData.Teachers_Single(recipientId, requestorId);
+                    break;
+                case Types.RecipientType.User:
+                    user = await UserData.GetUser(recipientId, requestorId);
+                    break;
+                default:
+                    break;
+            }
+
+            MergeData mergeData = new MergeData
+            {
+                Teacher = teacher,
+                Student = student,
+                ArchiveStudent = tdsStudent,
+                ArchiveTeacher = tdsTeacher,
+                User = user
+            };
+            return mergeData;
+        }
+
+        /// <summary>
+        /// Process the email body for replacements using the given user id
+        /// </summary>
+        /// <param name="emailBody">The body to process</param>
+        /// <returns>The email body with the appropriate replacments made</returns>
+        public static async Task<string> ProcessReplacements(string emailBody, MessageRecipient recipient)
+        {
+            var mergeData = await GetMergeData(recipient.RecipientType, recipient.ID, recipient.ID);
+
+           emailBody = emailBody.ProcessEmailBodyForParameters(recipient.Email, mergeData.Teacher, mergeData.Student, mergeData.ArchiveTeacher, mergeData.ArchiveStudent);
+           emailBody = emailBody.Replace("#33;", "!", StringComparison.InvariantCultureIgnoreCase).Replace("&#33;", "!", StringComparison.InvariantCultureIgnoreCase);
+
+            return emailBody;
+        }
+
+        /// <summary>
+        /// Gets the unsubscribe link using the recipient's email GUID
+        /// </summary>
+        public static string UnsubscribeLink(Guid? recipientGuid)
+        {
+            return $"{Settings.GetSetting("TDS_AuthenticationPath", "")}/UnsubscribeEmail/{recipientGuid}";
+        }
+
+        /// <summary>
+        /// Do replacement for various email placemarkers
+        /// </summary>
+        /// <param name="message">The message body</param>
+        /// <param name="type">The type of distribution to be sent, text messages cannot be sent to everyone, so everyone is only available for email</param>
+        /// <param name="targetEmail">The current recipient's email address</param>
+        /// <param name="recipientGuid">The guid for the current recipient's email</param>
+        /// <returns>The email body with the appropriate replacments made</returns>
+        public static string ProcessEmailFields(string message, Types.DistributionType type, string targetEmail = null, Guid? recipientGuid = null)
+        {
+            DateTime today = DatesAndTimes.Today;
+            message = message.Replace("[Date]", today.Date.ToString())
+                             .Replace("[Month]", today.Month.ToString())
+                             .Replace("[Year]", today.Year.ToString())
+                             .Replace("[DayOfWeek]", today.DayOfWeek.ToString())
+                             .Replace("[AuthPath]", Settings.GetSetting("TDS_AuthenticationPath", ""));
+
+            if (type == Types.DistributionType.Email)
+            {
+                if (message.Contains("[unsubscribeLink]") && message.Contains("[sentToEmail]"))
+                {
+                    message = message.Replace("[unsubscribeLink]", UnsubscribeLink(recipientGuid))
+                            .Replace("[sentToEmail]", targetEmail ?? "you");
+                }
+                else
+                {
+                    var emailStyle = new[]
+                    {
+                        "width: 100%",
+                        "margin: 20px 0 0 0",
+                        "padding: 20px",
+                        "border-radius: 3px",
+                        "box-sizing: border-box",
+                        "background: #e8e8e8",
+                        "color: #333",
+                        "font-family: sans-serif",
+                        "text-align: center"
+                    };
+                    var unsubscribeMessage = $@"
+                            <div style=""{String.Join(";", emailStyle)}"">
+                                This email was sent to {targetEmail} from the
+                                DalriRia cloud apps. If you
+                                no longer want to receive these emails you can
+                                <a href=""{UnsubscribeLink(recipientGuid)}"">
+                                unsubscribe</a>.
+                            </div>";
+
+                    if (message.Contains("[unsubscribeContent]"))
+                        message = message.Replace("[unsubscribeContent]", unsubscribeMessage);
+                    else
+                        message += unsubscribeMessage;
+                }
+            }
+            else
+                message += "\n\nReply STOP to unsubscribe";
+
+            return message;
+        }
+
+        public static async Task<IEnumerable<MessageTemplate>> GetMessageTemplates(int schoolId, int clientSystemId, int requestorId)
+        {
+            await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, writeable: true))
+            {
+                return await db.EmailTemplates
+                               .Include(a => a.EmailTemplateAttachments)
+                               .Where(a => a.ClientSystemID == clientSystemId  && (a.SchoolId == null || a.SchoolId == schoolId))
+                               .Select(a => new MessageTemplate(a, a.EmailTemplateAttachments))
+                               .ToArrayAsync();
+            }
+        }
+
+        public static async Task<MessageTemplate> GetMessageTemplate(int schoolId, int templateId, int requestorId)
+        {
+            await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, writeable: true))
+            {
+                return await db.EmailTemplates
+                               .Include(a => a.EmailTemplateAttachments)
+                               .Where(a => a.Id == templateId && (a.SchoolId == null || a.SchoolId == schoolId))
+                               .Select(a => new MessageTemplate(a, a.EmailTemplateAttachments))
+                               .FirstOrDefaultAsync();
+            }
+        }
+
+        public static async Task AddMessageTemplates(int schoolId, int clientSystemId, IEnumerable<MessageTemplate> templates , int requestorId)
+        {
+            await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                foreach (var item in templates)
+                {
+                    if (item.ID > 0)
+                        throw new Exception("An existing template cannot be added, it must be updated");
+
+                    if (db.EmailTemplates.Any(a => a.SchoolId == schoolId && a.ClientSystemID == clientSystemId && a.Name == item.Name))
+                    {
+                        throw new Exception("The given name is currently in use by another template, please enter a unique name.");
+                    }
+
+                    var newTemplate = new EmailTemplate
+                    {
+                        SchoolId = schoolId,
+                        ClientSystemID = clientSystemId,
+                        Name = item.Name,
+                        Subject = item.Subject,
+                        Body = item.Body,
+                        CreatedBy = requestorId,
+                        CreatedOn = DatesAndTimes.Now,
+                        EditedBy = requestorId,
+                        EditedOn = DatesAndTimes.Now
+                    };
+
+                    if (item.Attachments.Any())
+                    {
+                        newTemplate.EmailTemplateAttachments = new List<EmailTemplateAttachment>();
+                        item.Attachments.ForEach((attachment) =>
+                        {
+                            newTemplate.EmailTemplateAttachments.Add(new EmailTemplateAttachment
+                            {
+                                Name = attachment.Name,
+                                Mime = attachment.Mime,
+                                Data = attachment.Data
+                            });
+                        });
+                    }
+
+                    db.EmailTemplates.Add(newTemplate);
+                }
+
+                await db.SaveChangesAsync();
+            }
+        }
+
+        public static async Task UpdateMessageTemplates(int schoolId, IEnumerable<MessageTemplate> templates, int requestorId)
+        {
+            await Business.DataAccessSecurity.CheckEmailTemplateAccess(templates.Select(a => a.ID).ToArray(), requestorId);
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                foreach (var item in templates)
+                {
+                    if (item.ID == 0)
+                    {
+                        throw new Exception("A new template cannot be updated, it must be added");
+                    }
+
+                    var existing = db.EmailTemplates.First(a => a.Id == item.ID);
+
+                    if (db.EmailTemplates.Any(a => a.SchoolId == schoolId && a.ClientSystemID == existing.ClientSystemID && a.Name == item.Name && a.Id != existing.Id))
+                    {
+                        throw new Exception("The given name is currently in use by another template, please enter a unique name.");
+                    }
+
+                    await ValidateEmailTemplate(item, existing, requestorId, schoolId);
+
+                    existing.Name = item.Name;
+                    existing.Subject = item.Subject;
+                    existing.Body = item.Body;
+
+                    item.Attachments.ForEach((attachment) =>
+                    {
+                        if (attachment.ID > 0)
+                        {
+                            var existingAttachment = db.EmailTemplateAttachments.First(a => a.Id == attachment.ID);
+                            existingAttachment.Name = attachment.Name;
+                            existingAttachment.Mime = attachment.Mime;
+                            existingAttachment.Data = attachment.Data;
+                        }
+                        else
+                        {
+                            existing.EmailTemplateAttachments.Add(new EmailTemplateAttachment
+                            {
+                                Name = attachment.Name,
+                                Mime = attachment.Mime,
+                                Data = attachment.Data
+                            });
+                        }
+                    });
+                }
+
+                await db.SaveChangesAsync();
+            }
+        }
+
+        public static async Task DeleteMessageTemplates(int schoolId, IEnumerable<int> templateIds, int requestorId)
+        {
+            var ids = templateIds.ToArray();
+            await Business.DataAccessSecurity.CheckEmailTemplateAccess(ids, requestorId);
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                db.EmailTemplates.RemoveRange(db.EmailTemplates.Where(a => ids.Contains(a.Id) && a.SchoolId == schoolId));
+                await db.SaveChangesAsync();
+            }
+        }
+
+        public static async Task<IEnumerable<MessageTemplate>> GetSystemMessageTemplates(int clientSystemId , int requestorId)
+        {
+            MessageTemplate[] result = new MessageTemplate[0];
+
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                result = await db.EmailTemplates.Where(a => a.ClientSystemID.Equals(clientSystemId) && a.SchoolId == null)
+                                          .Select(a => new MessageTemplate(a, a.EmailTemplateAttachments))
+                                          .ToArrayAsync();
+            }
+            return result;
+        }
+
+        public static async Task<IEnumerable<MessageTemplate>> GetSystemMessageTemplates(string name , int requestorId)
+        {
+            MessageTemplate[] result = new MessageTemplate[0]; 
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                result = await db.EmailTemplates.Where(a => a.Name.Equals(name) && a.SchoolId == null)
+                                          .Select(a => new MessageTemplate(a, a.EmailTemplateAttachments))
+                                          .ToArrayAsync();
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Get a messaging attachment
+        /// </summary>
+        /// <param name="messageId">The unique identifier for the message being loaded</param>
+        /// <param name="title">The name of the attachment being loaded, with extension</param>
+        /// <param name="requestorId">The user requesting the attachment</param>
+        /// <returns>The attachment with all data included</returns>
+        public static async Task<MessageAttachment> MessagingAttachment(Guid messageId, string title, int requestorId)
+        {
+            MessageAttachment attachment;
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging))
+            {
+                attachment = (await db.StoredProcedures.Messaging_Attachment(requestorId, messageId, title)).FirstOrDefault();
+            }
+
+            return attachment;
+        }
+
+        /// <summary>
+        /// Ensures the requestor has the permissions to edit the given item and that they are not inappropriately changed
+        /// </summary>
+        /// <param name="currentItem">The item to be updated</param>
+        /// <param name="existingItem">The existing item</param>
+        /// <param name="requestorId">User requesting the details</param>
+        /// <param name="schoolId">The school for which we are validating</param>
+        static async Task ValidateEmailTemplate(MessageTemplate currentItem, EmailTemplate existingItem, int requestorId, int schoolId)
+        {
+            // Users w/o admin permissions cannot change non-school templates and School B cannot change School A templates
+            if (!await AuthenticationData.CheckHasAdmin(requestorId) && ((currentItem.SchoolID != null && currentItem.SchoolID != schoolId) || (currentItem.SchoolID == null && schoolId > 0)))
+            {
+                currentItem.Name = existingItem.Name;
+                currentItem.Subject = existingItem.Subject;
+                currentItem.Body = existingItem.Body;
+            }
+        }
+
+        /// <summary>
+        /// Consolidated list of users from requestor's school of staff, students, and contacts
+        /// </summary>
+        /// <param name="schoolId">The school that the user is currently using</param>
+        /// <param name="requestorId">The currently selected user</param>
+        /// <returns>An array of students and staff</returns>
+        public static async Task<IEnumerable<UserInfo>> GetContacts(int schoolId, int requestorId)
+        {
+            await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+
+            string database = "";
+            using (AuthContext ctx = await AuthContext.GetContext())
+            {
+                database = await ctx.Schools.Where(a => a.SchoolID == schoolId).Select(a => a.Database).FirstOrDefaultAsync();
+            }
+
+            if (string.IsNullOrEmpty(database))
+                throw new Exception("Could not identify user database");
+
+            using (TDSContext db = new TDSContext(database, writeable: true))
+            {
+                return (await db.StoredProcedures.Messaging_Contacts(schoolId,
+                                                                     requestorId)).Distinct();
+            }
+        }
+
+        /// <summary>
+        /// Does a verification check for the users in the given list and returns a list of verified ids
+        /// </summary>
+        /// <param name="schoolId">The school for the sender/requestor</param>
+        /// <param name="requestorId">The currently selected user</param>
+        /// <param name="userRecipients">A list of possible recipients</param>
+        /// <returns>A list of verified user ids</returns>
+        public static async Task<IEnumerable<int>> VerifyContacts(int schoolId, int requestorId, int[] userRecipients)
+        {
+            await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+
+            string database = "";
+            using (AuthContext ctx = await AuthContext.GetContext())
+            {
+                database = await ctx.Schools.Where(a => a.SchoolID == schoolId).Select(a => a.Database).FirstOrDefaultAsync();
+            }
+
+            if (string.IsNullOrEmpty(database))
+                throw new Exception("Could not identify user database");
+
+            using (TDSContext db = new TDSContext(database, writeable: true))
+            {
+                return await db.StoredProcedures.Messaging_VerifyContacts(schoolId,
+                                                                          requestorId,
+                                                                          string.Join(",", userRecipients));
+            }
+        }
+
+        /// <summary>
+        /// Generate a list of all recent messages, their conversations, and if they are read or unread
+        /// </summary>
+        /// <param name="requestorId">Current user</param>
+        /// <returns>A list of recent messages, including their threads</returns>
+        public static async Task<IEnumerable<MessageThreadDigest>> GetSummary(int requestorId)
+        {
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging))
+            {
+                return (await db.StoredProcedures.Messaging_Summary(requestorId))
+                    .Select(a => new MessageThreadDigest
+                    {
+                        Users = a.Broadcast.GetValueOrDefault() ? Array.Empty<int>() : a.Recipients.Split(",", StringSplitOptions.RemoveEmptyEntries).Select(b => int.Parse(b)).Except(new[] { requestorId }),
+                        Message = new MessageDigest
+                        {
+                            Id = a.Id,
+                            Message = a.Content,
+                            Read = a.Read.GetValueOrDefault(),
+                            Sent = a.CreateOn,
+                            UserID = a.Sender
+                        }
+                    })
+                    .ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Generate a list of all unread messages, their conversations, optionally providing a limit to the 
+        /// amount records returned
+        /// </summary>
+        /// <param name="requestorId">Current user</param>
+        /// <param name="topRecords">The maximum number of records to return</param>
+        /// <returns>A list of all unread messages, including their threads</returns>
+        public static async Task<IEnumerable<MessageThreadDigest>> GetUnread(int requestorId, int topRecords = 20)
+        {
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging, writeable: true))
+            {
+                return (await db.StoredProcedures.Messaging_Unread(requestorId, topRecords))
+                    .Select(a => new MessageThreadDigest
+                    {
+                        Users = a.Broadcast.GetValueOrDefault() ? Array.Empty<int>() : a.Recipients.Split(",", StringSplitOptions.RemoveEmptyEntries).Select(b => int.Parse(b)).Except(new[] { requestorId }),
+                        Message = new MessageDigest
+                        {
+                            Id = a.Id,
+                            Message = a.Content,
+                            Read = a.Read.GetValueOrDefault(),
+                            Sent = a.CreateOn,
+                            UserID = a.Sender
+                        }
+                    })
+                    .ToArray();
+            }
+        }
+
+        public static async Task<IEnumerable<MessageDigest>> GetThread(IEnumerable<int> users, int page, int requestorId)
+        {
+            var threadUsers = users.Union(new int[] { requestorId }).OrderBy(a => a);
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging, writeable: true))
+            {
+                return (await db.StoredProcedures.Messaging_Thread(requestorId, string.Join(",", threadUsers), page, 20))
+                            .Select(a => new MessageDigest
+                            {
+                                Id = a.Id,
+                                Message = a.Content,
+                                Read = a.Read.GetValueOrDefault(),
+                                Sent = a.CreateOn,
+                                UserID = a.Sender
+                            })
+                            .ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Mark the given messages as read for the current user
+        /// </summary>
+        /// <param name="messageIds">The messages to mark as read</param>
+        /// <param name="requestorId">Current user</param>
+        public static async Task MarkRead(IEnumerable<Guid> messageIds, int requestorId)
+        {
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging))
+            {
+                var distances = await db.Messaging_Recipient_Distributions.Where(a => messageIds.Contains(a.RecipientId) && a.UserId == requestorId).ToArrayAsync();
+
+                foreach (var item in distances)
+                    item.Read = true;
+
+                await db.SaveChangesAsync();
+            }
+        }
+
+        /// <summary>
+        /// Hides the given messages for the current user
+        /// </summary>
+        /// <param name="requestorId">The user performing the action</param>
+        /// <param name="messageIds">The messages being hidden</param>
+        public static async Task Delete(IEnumerable<Guid> messageIds, int requestorId)
+        {
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging))
+            {
+                var recipients = await db.Messaging_Recipients.Where(a => messageIds.Contains(a.MessageId)).ToArrayAsync();
+                var messages = await db.Messaging_Messages.Where(a => messageIds.Contains(a.MessageId)).ToArrayAsync();
+                var distances = await db.Messaging_Recipient_Distributions.Where(a => messageIds.Contains(a.RecipientId)).ToArrayAsync();
+
+                foreach (var recipient in recipients.Where(a => a.UserId == requestorId))
+                    db.Messaging_Recipients.Remove(recipient);
+
+                foreach (var distance in distances.Where(a => a.UserId == requestorId))
+                    db.Messaging_Recipient_Distributions.Remove(distance);
+
+                foreach (var message in messages.Where(a => a.Sender == requestorId && a.Sent == null))
+                    db.Messaging_Messages.Remove(message);
+
+                await db.SaveChangesAsync();
+            }
+        }
+
+        /// <summary>
+        /// Get a short digest string for the given user
+        /// </summary>
+        /// <param name="requestorId">The user requesting the digest</param>
+        /// <returns>A digest of three recent messages for the given user</returns>
+        public static async Task<string> GetUserDigest(int requestorId)
+        {
+            var recents = await GetUnread(requestorId, 3);
+
+            return ObjectHashing.HashObject(recents);
+        }
+
+        public static async Task<int> EmailDigestCount(int schoolId, int requestorId)
+        {
+            await Business.DataAccessSecurity.CheckAdminAccess(schoolId, requestorId);
+
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                return await db.TDS_MessagingDigest.CountAsync();
+            }
+        }
+
+        public static async Task<IEnumerable<MessagingDigest>> EmailDigestList(int schoolId, int page, int pageSize, int requestorId)
+        {
+            await Business.DataAccessSecurity.CheckAdminAccess(schoolId, requestorId);
+
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                var messages = await db.TDS_MessagingDigest
+                                       .Take(pageSize + 1)
+                                       .Select(message => new
+                                       {
+                                           message,
+                                           attachments = db.TDS_MessagingDigestAttachments.Where(a => a.MessageId == message.Id)
+                                       })
+                                       .ToArrayAsync();
+
+                var users = await db.Users.Where(a => messages.Select(b => b.message.Sender)
+                                                              .Distinct()
+                                                              .Contains(a.UserID))
+                                          .ToArrayAsync();
+
+                return messages.Select(a => new MessagingDigest
+                                    {
+                                        Id = a.message.Id,
+                                        Sender = users.FirstOrDefault(b => b.UserID == a.message.Sender)?.Username,
+                                        Subject = a.message.Subject,
+                                        Body = a.message.Body.FromHtml().Truncate(100),
+                                        Attachments = a.attachments.Select(b => new MessagingDigestAttachment(b.Filename, b.Url)).ToArray(),
+                                        AttachmentCount = a.attachments.Count(),
+                                        RecipientCount = a.message.RecipientCount,
+                                        Created = DateTime.SpecifyKind(a.message.CreateOn, DateTimeKind.Utc),
+                                        Completed = a.message.Sent.HasValue ? DateTime.SpecifyKind(a.message.Sent.Value, DateTimeKind.Utc) : (DateTime?)null
+                                    }).OrderByDescending(a => a.Created)
+                                      .ToArray();                
+            }
+        }
+
+        public static async Task<MessagingDigest> EmailDigest(Guid id, int requestorId)
+        {
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                var validated = await db.TDS_MessagingDigest.FirstOrDefaultAsync(a => a.Id == id);
+                var rawMessage = new
+                {
+                    message = validated,
+                    attachments = await db.TDS_MessagingDigestAttachments.Where(a => a.MessageId == id)
+                                                                        .ToArrayAsync()
+                };
+
+
+                var user = (await db.Users.FirstOrDefaultAsync(b => b.UserID == rawMessage.message.Sender));
+                return new MessagingDigest
+                {
+                    Id = rawMessage.message.Id,
+                    Sender = user != null ? user.Username : "admin@dalriria.com",
+                    Subject = rawMessage.message.Subject,
+                    Body = rawMessage.message.Body.FromHtml().Truncate(100),
+                    Attachments = rawMessage.attachments.Select(x => new MessagingDigestAttachment(x.Filename, x.Url)).ToArray(),
+                    AttachmentCount = rawMessage.attachments.Count(),
+                    RecipientCount = rawMessage.message.RecipientCount,
+                    Created = DateTime.SpecifyKind(rawMessage.message.CreateOn, DateTimeKind.Utc),
+                    Completed = rawMessage.message.Sent.HasValue ? DateTime.SpecifyKind(rawMessage.message.Sent.Value, DateTimeKind.Utc) : (DateTime?)null
+                };
+            }
+        }
+
+        public static async Task<IEnumerable<MessagingDigestRecipient>> EmailDigestRecipientList(Guid messageId, int requestorId)
+        {
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                var recipients = await db.TDS_MessagingDigestRecipients.Where(a => a.MessageId == messageId).ToArrayAsync();
+                return recipients.Select(a => new MessagingDigestRecipient
+                {
+                    Id = a.RecipientId,
+                    Email = a.Email,
+                    Status = a.Status
+                })
+                                 .ToArray();
+            }
+        }
+
+        public static async Task<int> InternalDigestCount(int schoolId, int requestorId)
+        {
+            await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+
+            string database = "";
+            using (AuthContext ctx = await AuthContext.GetContext())
+            {
+                database = await ctx.Schools.Where(a => a.SchoolID == schoolId).Select(a => a.Database).FirstOrDefaultAsync();
+            }
+
+            if (string.IsNullOrEmpty(database))
+                throw new Exception("Could not identify user database");
+
+            using (TDSContext db = new TDSContext(database))
+            {
+                return await db.TDS_MessagingDigest.CountAsync();
+            }
+        }
+
+        public static async Task<IEnumerable<MessagingDigest>> InternalDigestList(int schoolId, int page, int pageSize, int requestorId)
+        {
+            await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+
+            string database = "";
+            using (AuthContext ctx = await AuthContext.GetContext())
+            {
+                database = await ctx.Schools.Where(a => a.SchoolID == schoolId).Select(a => a.Database).FirstOrDefaultAsync();
+            }
+
+            if (string.IsNullOrEmpty(database))
+                throw new Exception("Could not identify user database");
+
+            using (TDSContext db = new TDSContext(database))
+            {
+                var messages = await db.TDS_MessagingDigest
+                                       .Take(pageSize + 1)
+                                       .Select(message => new
+                                       {
+                                           message,
+                                           attachments = db.TDS_MessagingDigestAttachments.Where(a => a.MessageId == message.Id)
+                                       })
+                                       .ToArrayAsync();
+
+                var authDb = await TDSContext.GetAuthenticationContextAsync();
+                var userIds = messages.Select(a => a.message.Sender).Distinct().ToArray();
+                var users = await authDb.DBO_Users.Where(a => userIds.Contains(a.UserID)).ToArrayAsync();
+
+                return messages.Select(a => new MessagingDigest
+                {
+                    Id = a.message.Id,
+                    Sender = users.FirstOrDefault(b => b.UserID == a.message.Sender)?.Username,
+                    Subject = a.message.Subject,
+                    Body = a.message.Body.FromHtml().Truncate(100),
+                    Attachments = a.attachments.Select(b => new MessagingDigestAttachment(b.Filename, b.Url)).ToArray(),
+                    AttachmentCount = a.attachments.Count(),
+                    RecipientCount = a.message.RecipientCount,
+                    Created = DateTime.SpecifyKind(a.message.CreateOn, DateTimeKind.Utc),
+                    Completed = DateTime.SpecifyKind(a.message.CreateOn, DateTimeKind.Utc),
+                })
+                            .OrderByDescending(a => a.Created)
+                            .ToArray();
+            }
+        }
+
+        public static async Task<MessagingDigest> InternalDigest(Guid id, int requestorId)
+        {
+            var db = await TDSContext.GetDatabaseContextAsync(requestorId);
+            var validated = await db.TDS_MessagingDigest.FirstOrDefaultAsync(a => a.Id == id);
+            var rawMessage = new
+            {
+                message = validated,
+                attachments = await db.TDS_MessagingDigestAttachments.Where(a => a.MessageId == id)
+                                                                    .ToArrayAsync()
+            };
+
+            var authDb = await TDSContext.GetAuthenticationContextAsync();
+            var user = (await authDb.DBO_Users.FirstOrDefaultAsync(b => b.UserID == rawMessage.message.Sender));
+            return new MessagingDigest
+            {
+                Id = rawMessage.message.Id,
+                Sender = user != null ? user.Username : "admin@dalriria.com",
+                Subject = rawMessage.message.Subject,
+                Body = rawMessage.message.Body.FromHtml().Truncate(100),
+                Attachments = rawMessage.attachments.Select(x => new MessagingDigestAttachment(x.Filename, x.Url)).ToArray(),
+                AttachmentCount = rawMessage.attachments.Count(),
+                RecipientCount = rawMessage.message.RecipientCount,
+                Created = DateTime.SpecifyKind(rawMessage.message.CreateOn, DateTimeKind.Utc),
+                Completed = DateTime.SpecifyKind(rawMessage.message.CreateOn, DateTimeKind.Utc)
+            };
+        }
+
+        public static async Task InternalDelete(Guid id, int requestorId)
+        {
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                var message = await db.TDS_Messages.FirstOrDefaultAsync(a => a.Id == id);
+
+                db.TDS_Messages.Remove(message);
+                await db.SaveChangesAsync();
+            }
+        }
+
+        public static async Task<IEnumerable<MessagingDigestRecipient>> InternalDigestRecipientList(Guid messageId, int requestorId)
+        {
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                var recipients = await db.TDS_MessagingDigestRecipients.Where(a => a.MessageId == messageId).ToArrayAsync();
+                return recipients.Select(a => new MessagingDigestRecipient
+                {
+                    Id = a.RecipientId,
+                    Email = a.Email,
+                    Status = a.Status
+                })
+                                 .ToArray();
+            }
+        }
+
+        public static async Task<IEnumerable<MessagingDigest>> AllMessagesDigestList(int schoolId, int page, int pageSize, int requestorId)
+        {
+            await Business.DataAccessSecurity.CheckAdminAccess(schoolId, requestorId);
+
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                var messages = await db.TDS_MessagingDigest
+                                       .Take(pageSize + 1)
+                                       .Select(message => new
+                                       {
+                                           message,
+                                           attachments = db.TDS_MessagingDigestAttachments.Where(a => a.MessageId == message.Id)
+                                       })
+                                       .ToArrayAsync();
+
+                var authDb = await TDSContext.GetAuthenticationContextAsync();
+                var userIds = messages.Select(a => a.message.Sender).Distinct().ToArray();
+                var users = await authDb.DBO_Users.Where(a => userIds.Contains(a.UserID)).ToArrayAsync();
+
+                var internalMessages = messages.Select(a => new MessagingDigest
+                {
+                    Id = a.message.Id,
+                    Sender = users.FirstOrDefault(b => b.UserID == a.message.Sender)?.Username,
+                    Subject = a.message.Subject,
+                    Body = a.message.Body.FromHtml().Truncate(100),
+                    Attachments = a.attachments.Select(b => new MessagingDigestAttachment(b.Filename, b.Url)).ToArray(),
+                    AttachmentCount = a.attachments.Count(),
+                    RecipientCount = a.message.RecipientCount,
+                    Created = DateTime.SpecifyKind(a.message.CreateOn, DateTimeKind.Utc),
+                    Completed = DateTime.SpecifyKind(a.message.CreateOn, DateTimeKind.Utc)
+                }).ToList();
+
+                using (var authContext = await AuthContext.GetContext())
+                {
+                    var databases = await authContext.Schools.ToDictionaryAsync(a => a.SchoolID);
+                    foreach (var item in await authContext.Schools.ToArrayAsync())
+                    {
+                        using (var subDb = new TDSContext(item.Database, writeable: true))
+                        {
+                            var messages2 = (await subDb.TDS_MessagingDigest
+                                       .Take(pageSize + 1)
+                                       .Select(message => new
+                                       {
+                                           message,
+                                           attachments = subDb.TDS_MessagingDigestAttachments.Where(a => a.MessageId == message.Id)
+                                       })
+                                       .ToArrayAsync());
+
+                            var userIds2 = messages2.Select(a => a.message.Sender).Distinct().ToArray();
+                            var users2 = await subDb.Users.Where(a => userIds2.Contains(a.UserID)).ToArrayAsync();
+
+                            internalMessages.AddRange(messages2.Select(a => new MessagingDigest
+                            {
+                                Id = a.message.Id,
+                                Sender = users2.FirstOrDefault(b => b.UserID == a.message.Sender)?.Username,
+                                Subject = $"[{databases[(int)a.message.SchoolId].SchoolName}] :: {a.message.Subject}",
+                                Body = a.message.Body.FromHtml().Truncate(100),
+                                Attachments = a.attachments.Select(b => new MessagingDigestAttachment(b.Filename, b.Url)).ToArray(),
+                                AttachmentCount = a.attachments.Count(),
+                                RecipientCount = a.message.RecipientCount,
+                                Created = DateTime.SpecifyKind(a.message.CreateOn, DateTimeKind.Utc),
+                                Completed = DateTime.SpecifyKind(a.message.CreateOn, DateTimeKind.Utc)
+                            }));
+                        }
+                    }
+                }
+
+                return internalMessages.Distinct(new MessagingDigest.SchoolComparer()).OrderByDescending(a => a.Created).ToArray();
+                
+            }
+        }
+    }
+}

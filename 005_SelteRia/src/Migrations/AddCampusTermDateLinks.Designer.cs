@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using SelteRia.DBData.Primary;
+
+#nullable disable
+
+namespace SelteRia.Migrations
+{
+    public partial class AddCampusTermDateLinks : Migration
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace SelteRia.Migrations
+{
+    /// <inheritdoc />
+    public partial class AddOrdersToTTTables : Migration
+    {
+    }
+}

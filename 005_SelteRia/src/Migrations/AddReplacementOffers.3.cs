@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using SelteRia.DBData.Primary;
+
+#nullable disable
+
+namespace SelteRia.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(NORLAVEXContext))]
+    [Migration("20230718224849_AddReplacementOffers")]
+    public partial class AddReplacementOffers : Migration
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Metadata;
+
+namespace SelteRia.Migrations
+{
+    /// <inheritdoc />
+    public partial class AddSODoNotAssign : Migration
+    {
+    }
+}

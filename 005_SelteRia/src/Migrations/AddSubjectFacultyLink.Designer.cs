@@ -1,0 +1,19 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using SelteRia.DBData.Primary;
+
+#nullable disable
+
+namespace SelteRia.Migrations
+{
+    [DbContext(typeof(TDSContext))]
+    [Migration("20240930010228_AddSubjectFacultyLink")]
+    public partial class AddSubjectFacultyLink : Migration
+    {
+        public AddSubjectFacultyLink()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace SelteRia.Migrations
+{
+    /// <inheritdoc />
+    public partial class AddTermDates : Migration
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using SelteRia.DBData.Primary;
+
+#nullable disable
+
+namespace SelteRia.Migrations;
+
+[DbContext(typeof(NORLAVEXContext))]
+[Migration("20231009232440_RemoveUserPushLink")]
+public partial class RemoveUserPushLink : Migration;

@@ -1,0 +1,22 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+using ZenvaFen.Db.Types;
+using SelteRia.DBData.Primary;
+
+#nullable disable
+
+namespace SelteRia.Migrations
+{
+    internal partial class TDSContextModelSnapshot : ModelSnapshot
+    {
+        /// <summary>
+        /// Parameterless constructor required by Entity Framework Core tooling, which creates the
+        /// snapshot by reflection.
+        /// </summary>
+        public TDSContextModelSnapshot()
+        {
+        }
+    }
+}

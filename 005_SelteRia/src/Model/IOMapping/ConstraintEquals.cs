@@ -1,0 +1,12 @@
+namespace SelteRia.Model.IOMapping
+{
+    /// <summary>
+    /// Marker subtype of ConstraintBase; it adds nothing of its own.
+    /// </summary>
+    public class ConstraintEquals : ConstraintBase
+    {
+        public ConstraintEquals() : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelteRia.Model.IOMapping
+{
+    /// <summary>
+    /// The same shape, used for archive data.
+    /// </summary>
+    public class MRCGClassGroupArchive : MRCGClassGroup
+    {
+    }
+}

@@ -1,0 +1,66 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using NORLAVEX_Number;
+
+namespace SelteRia.Model;
+
+/// <summary>
+/// Student record. Members marked JsonIgnore are left out of Newtonsoft.Json output and ignored on
+/// input, so clients never send or see them.
+/// </summary>
+public class Student
+{
+    public long ID { get; set; }
+    public int PersonID { get; set; }
+    public string Code { get; set; }
+    public string BOSCode { get; set; }
+    public string FirstName { get; set; }
+    public string MiddleName { get; set; }
+    public string LastName { get; set; }
+    public string PreferredName { get; set; }
+    public string Gender { get; set; }
+    public string YearLevel { get; set; }
+    public string RollClass { get; set; }
+    public string HomeGroup { get; set; }
+    public string House { get; set; }
+    public bool IsUser { get; set; }
+    public int? UserID { get; set; }
+    /// <summary>
+    /// Sort position of the student in lists.
+    /// </summary>
+    public int Order { get; set; }
+    public bool LockLessons { get; set; }
+    public int UnitsToAssign { get; set; }
+    public int UnitCutoff { get; set; }
+    [JsonIgnore]
+    public string StudyStream { get; set; }
+    [JsonIgnore]
+    public int SubmitOrder { get; set; }
+    /// <summary>
+    /// Key kept on the server only, since it is never serialised.
+    /// </summary>
+    [JsonIgnore]
+    public Guid Key { get; set; }
+    public string Email { get; set; }
+    public string SpareField1 { get; set; }
+    public string SpareField2 { get; set; }
+    public string SpareField3 { get; set; }
+    /// <summary>
+    /// Parent emails are hidden from JSON. The list a client sees is Emails.
+    /// </summary>
+    [JsonIgnore]
+    public string ParentEmail1 { get; set; }
+    [JsonIgnore]
+    public string ParentEmail2 { get; set; }
+    [JsonIgnore]
+    public string ParentEmail3 { get; set; }
+    [JsonIgnore]
+    public string ParentEmail4 { get; set; }
+    /// <summary>
+    /// Collections may be null when not loaded.
+    /// </summary>
+    public IEnumerable<EmailAddress> Emails { get; set; }
+    public IEnumerable<StreetAddress> Addresses { get; set; }
+    public IEnumerable<PhoneNumber> Numbers { get; set; }
+}

@@ -1,0 +1,165 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace SelteRia.Model.WebPreferences
+{
+    /// <summary>
+    /// Wraps one group subject row. Reading Data copies the editable fields onto the record, so the
+    /// record reflects this object only at the moment Data is read.
+    /// </summary>
+    [DataContract]
+    public class WP_GroupSubject
+    {
+        #region Underlying Database Record
+
+        /// <summary>
+        /// True only when this object was built from a record, or after Data has been read once.
+        /// </summary>
+        public bool HasData => data != null;
+
+        private DBData.Primary.Model.WP_GroupSubject data;
+
+        internal DBData.Primary.Model.WP_GroupSubject Data
+        {
+            get
+            {
+                // A new record is created on first use, so Data never returns null.
+                if (data == null)
+                {
+                    data = new DBData.Primary.Model.WP_GroupSubject();
+                }
+                data.WP_FileID = FileID;
+                data.WP_GroupID = GroupID;
+                data.WP_SubjectID = SubjectID;
+                data.Subgrid = Subgrid;
+                data.Mandatory = Mandatory;
+                // Multi, MultiMode and Options are not copied back, so changes to them here never
+                // reach the record through Data.
+                data.YesNo = YesNo;
+                // ID is not copied back; the record's own key is left for the database to assign.
+                data.Locked = Locked;
+                data.Prompt = Prompt;
+                data.Order = Order;
+                data.CreatedOn = CreatedOn;
+                data.CreatedBy = CreatedBy;
+                data.EditedOn = EditedOn;
+                data.EditedBy = EditedBy;
+                data.RecycledOn = RecycledOn;
+                data.RecycledBy = RecycledBy;
+                return data;
+            }
+        }
+
+        #endregion
+
+        #region Properties
+
+        [DataMember]
+        public long ID { get; protected internal set; }
+
+        [DataMember]
+        public int FileID { get; protected internal set; }
+
+        [DataMember]
+        public long? SubjectID { get; set; }
+
+        [DataMember]
+        public long GroupID { get; set; }
+
+        [DataMember]
+        public int? Subgrid { get; set; }
+
+        [DataMember]
+        public string Prompt { get; set; }
+
+        [DataMember]
+        public string Options { get; set; }
+
+        [DataMember]
+        public bool YesNo { get; set; }
+
+        [DataMember]
+        public bool Multi { get; set; }
+
+        [DataMember]
+        public int? MultiMode { get; set; }
+
+        [DataMember]
+        public bool Locked { get; set; }
+
+        [DataMember]
+        public bool Mandatory { get; set; }
+
+        [DataMember]
+        public int Order { get; set; }
+
+        [DataMember]
+        public DateTime CreatedOn { get; protected internal set; }
+
+        [DataMember]
+        public int CreatedBy { get; protected internal set; }
+
+        [DataMember]
+        public DateTime EditedOn { get; protected internal set; }
+
+        [DataMember]
+        public int EditedBy { get; protected internal set; }
+
+        [DataMember]
+        public DateTime? RecycledOn { get; protected internal set; }
+
+        [DataMember]
+        public int? RecycledBy { get; protected internal set; }
+
+        #endregion
+
+        public WP_GroupSubject()
+        {
+            
+        }
+
+        /// <summary>
+        /// The record is kept so that a later read of Data updates this same tracked row rather
+        /// than creating a new one.
+        /// </summary>
+        public WP_GroupSubject(DBData.Primary.Model.WP_GroupSubject data)
+        {
+            ID = data.ID;
+            FileID = data.WP_FileID;
+            GroupID = data.WP_GroupID;
+            SubjectID = data.WP_SubjectID;
+            Subgrid = data.Subgrid;
+            Mandatory = data.Mandatory;
+            YesNo = data.YesNo;
+            Multi = data.Multi;
+            MultiMode = data.MultiMode;
+            Locked= data.Locked;
+            Prompt = data.Prompt;
+            Options = data.Options;
+            Order = data.Order;
+            // The database stores times without a kind, so they are marked as UTC here to keep
+            // later conversions from treating them as local time.
+            CreatedOn = DateTime.SpecifyKind(data.CreatedOn, DateTimeKind.Utc);
+            CreatedBy = data.CreatedBy;
+            EditedOn = DateTime.SpecifyKind(data.EditedOn, DateTimeKind.Utc);
+            EditedBy = data.EditedBy;
+            RecycledOn = data.RecycledOn != null ? DateTime.SpecifyKind(data.RecycledOn.Value, DateTimeKind.Utc) : (DateTime?)null;
+            RecycledBy = data.RecycledBy;
+
+            this.data = data;
+        }
+
+        #region Data Methods
+
+        /// <summary>
+        /// Refresh all fields that could possibly be changed in the database using value generated by triggers.
+        /// </summary>
+        public void RefreshIDs()
+        {
+            // Throws if this object has no record, so read Data before saving and calling this.
+            this.ID = data.ID;
+        }
+
+        #endregion
+    }
+}

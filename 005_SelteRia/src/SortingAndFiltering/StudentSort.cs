@@ -1,0 +1,146 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using SelteRia.Data;
+
+namespace SelteRia.SortingAndFiltering
+{
+    [DataContract]
+    public partial class StudentSort
+    {
+
+        /// <summary>
+        /// Serialized as a data member, so the chosen sort columns travel with the object; the
+        /// setter is private, so columns are added only through AddSortedColumn.
+        /// </summary>
+        [DataMember]
+        public List<StudentColumnSort> SortColumns { get; private set; }
+
+        /// <summary>
+        /// Starts with an empty list, so a fresh instance leaves a query unchanged when applied.
+        /// </summary>
+        public StudentSort()
+        {
+            SortColumns = new List<StudentColumnSort>();
+        }
+
+        /// <summary>
+        /// Columns are applied in the order they are added; adding the same column twice adds a
+        /// second entry.
+        /// </summary>
+        public void AddSortedColumn(StudentColumns col, ColumnSort.Direction direction)
+        {
+            SortColumns.Add(new StudentColumnSort(col, direction));
+        }
+
+        /// <summary>
+        /// Applies each stored column sort in turn to the student query. If no columns are stored,
+        /// the query is returned as given.
+        /// </summary>
+        internal IQueryable<StudentDataSet> GenerateSortedQuery(IQueryable<StudentDataSet> query)
+        {
+            foreach(StudentColumnSort colSort in SortColumns)
+            {
+                // Any direction other than Descending is treated as ascending.
+                switch(colSort.SortDirection)
+                {
+                    case ColumnSort.Direction.Descending:
+                        query = query.AsQueryable().OrderByDescending(GetSortQuery(colSort.Column));
+                        break;
+                    default:
+                        query = query.AsQueryable().OrderBy(GetSortQuery(colSort.Column));
+                        break;
+
+                }
+            }
+            return query;
+        }
+
+        /// <summary>
+        /// Applies each stored column sort to the student change-log query, reading student fields
+        /// through p.Student and edit details through p.Log.
+        /// </summary>
+        internal IQueryable<StudentLogDataSet> GenerateSortedLogQuery(IQueryable<StudentLogDataSet> query)
+        {
+            foreach(StudentColumnSort colSort in SortColumns)
+            {
+                switch(colSort.SortDirection)
+                {
+                    case ColumnSort.Direction.Descending:
+                        // EditedOn is sorted with a typed key on the log date instead of the
+                        // object-typed selector, so the date is ordered as a date.
+                        if(colSort.Column == StudentColumns.EditedOn)
+                        {
+                            query = query.AsQueryable().OrderByDescending(p => p.Log.ActionDate);
+                        }
+                        else 
+                        {
+                            query = query.AsQueryable().OrderByDescending(GetSortLogQuery(colSort.Column));
+                        }
+                        break;
+                    default:
+                        // Same date handling as the descending branch, so EditedOn orders the same
+                        // way in both directions.
+                        if(colSort.Column == StudentColumns.EditedOn)
+                        {
+                            query = query.AsQueryable().OrderBy(p => p.Log.ActionDate);
+                        }
+                        else
+                        {
+                            query = query.AsQueryable().OrderBy(GetSortLogQuery(colSort.Column));
+                        }
+                        break;
+
+                }
+            }
+            return query;
+        }
+
+        /// <summary>
+        /// Maps a student column to a key selector over a log row. The key is typed as object, so
+        /// value-type fields are boxed inside the expression. Unlisted columns fall back to the
+        /// student ID.
+        /// </summary>
+        private static System.Linq.Expressions.Expression<System.Func<StudentLogDataSet, object>> GetSortLogQuery(StudentColumns col)
+        {
+            switch (col)
+            {
+                case StudentColumns.Code:
+                    return p => p.Student.Student_Code;
+                case StudentColumns.BOSCode:
+                    return p => p.Student.Student_BOSCode;
+                case StudentColumns.FirstName:
+                    return p => p.Student.Person_FirstName;
+                case StudentColumns.LastName:
+                    return p => p.Student.Person_LastName;
+                case StudentColumns.MiddleName:
+                    return p => p.Student.Person_MiddleName;
+                case StudentColumns.PreferredName:
+                    return p => p.Student.Person_OtherNames;
+                case StudentColumns.Gender:
+                    // Gender is converted with ToString, so it is ordered by its text form.
+                    return p => p.Student.Person_Gender.ToString();
+                case StudentColumns.UnitCutoff:
+                    return p => p.Student.Student_UnitCutoff;
+                case StudentColumns.RollClass:
+                    return p => p.Student.Student_RollClass;
+                case StudentColumns.YearLevel:
+                    return p => p.Student.Student_YearLevel;
+                case StudentColumns.House:
+                    return p => p.Student.Student_House;
+                case StudentColumns.HomeGroup:
+                    return p => p.Student.Student_HomeGroup;
+                case StudentColumns.Status:
+                    return p => p.Student.Person_Status;
+                // This case is reached only by callers other than GenerateSortedLogQuery, which
+                // handles EditedOn before calling here.
+                case StudentColumns.EditedOn:
+                    return p => p.Log.ActionDate;
+                case StudentColumns.EditedBy:
+                    return p => p.Log.ActionUser;
+                default:
+                    return p => p.Student.Student_StudentID;
+            }
+        }
+    }
+}

@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+
+namespace SelteRia.SortingAndFiltering
+{
+    [DataContract]
+    public partial class TeacherSort
+    {
+        /// <summary>
+        /// Each entry is one sort column, applied in list order; the list is serialized with the
+        /// contract.
+        /// </summary>
+        [DataMember]
+        public List<TeacherColumnSort> SortColumns { get; private set; }
+
+        /// <summary>
+        /// Starts with no sort columns, so the generated query keeps the order it was given.
+        /// </summary>
+        public TeacherSort()
+        {
+            this.SortColumns = new List<TeacherColumnSort>();
+        }
+
+        /// <summary>
+        /// Columns are appended, so the order of calls is the order the sorts are applied; adding a
+        /// column twice adds two entries.
+        /// </summary>
+        public void AddSortedColumn(TeacherColumns col, ColumnSort.Direction direction)
+        {
+            this.SortColumns.Add(new TeacherColumnSort(col, direction));
+        }
+
+        /// <summary>
+        /// Applies each sort column to the current-record query; any direction other than
+        /// Descending sorts ascending.
+        /// </summary>
+        internal IQueryable<Data.TeacherDataSet> GenerateSortedQuery(IQueryable<Data.TeacherDataSet> query)
+        {
+            // An empty list returns the query unchanged.
+            foreach (TeacherColumnSort sortedCol in this.SortColumns)
+            {
+                switch (sortedCol.SortDirection)
+                {
+                    case ColumnSort.Direction.Descending:
+                        query = query.AsQueryable().OrderByDescending(GetSortQuery(sortedCol.Column));
+                        break;
+                    default:
+                        query = query.AsQueryable().OrderBy(GetSortQuery(sortedCol.Column));
+                        break;
+                }
+            }
+
+            return query;
+        }
+
+        /// <summary>
+        /// Applies each sort column to the change-history query, where EditedOn maps to the log's
+        /// action date.
+        /// </summary>
+        internal IQueryable<Data.TeacherLogDataSet> GenerateSortedLogQuery(IQueryable<Data.TeacherLogDataSet> query)
+        {
+            foreach (TeacherColumnSort sortedCol in this.SortColumns)
+            {
+                switch (sortedCol.SortDirection)
+                {
+                    case ColumnSort.Direction.Descending:
+                        // EditedOn is handled here because GetSortLogQuery has no case for it and
+                        // would fall back to the teacher ID.
+                        switch (sortedCol.Column)
+                        {
+                            case TeacherColumns.EditedOn:
+                                query = query.AsQueryable().OrderByDescending(p => p.Log.ActionDate);
+                                break;
+                            default:
+                                query = query.AsQueryable().OrderByDescending(GetSortLogQuery(sortedCol.Column));
+                                break;
+                        }
+                        break;
+                    default:
+                        switch (sortedCol.Column)
+                        {
+                            case TeacherColumns.EditedOn:
+                                query = query.AsQueryable().OrderBy(p => p.Log.ActionDate);
+                                break;
+                            default:
+                                query = query.AsQueryable().OrderBy(GetSortLogQuery(sortedCol.Column));
+                                break;
+                        }
+                        break;
+                }
+            }
+
+            return query;
+        }
+
+        /// <summary>
+        /// Maps a teacher column to the key used to order history rows; non-text fields are
+        /// converted to strings so every case fits one object-typed selector.
+        /// </summary>
+        private static System.Linq.Expressions.Expression<Func<Data.TeacherLogDataSet, object>> GetSortLogQuery(TeacherColumns col)
+        {
+            switch (col)
+            {
+                case TeacherColumns.Code:
+                    return p => p.Teacher.Teacher_Code;
+                case TeacherColumns.Title:
+                    return p => p.Teacher.Person_Title;
+                case TeacherColumns.FirstName:
+                    return p => p.Teacher.Person_FirstName;
+                case TeacherColumns.MiddleName:
+                    return p => p.Teacher.Person_MiddleName;
+                case TeacherColumns.LastName:
+                    return p => p.Teacher.Person_LastName;
+                case TeacherColumns.Gender:
+                    // The value is turned into text through ToString inside the expression, so the
+                    // database provider has to translate that call.
+                    return p => p.Teacher.Person_Gender.ToString();
+                case TeacherColumns.ProposedLoad:
+                    return p => p.Teacher.Teacher_ProposedLoad.ToString();
+                case TeacherColumns.ProposedAllotment:
+                    return p => p.Teacher.Teacher_ProposedAllotment.ToString();
+                case TeacherColumns.DaysUnavailable:
+                    return p => p.Teacher.Teacher_DaysUnavailable.ToString();
+                case TeacherColumns.PeriodsUnavailable:
+                    return p => p.Teacher.Teacher_PeriodsUnavailable.ToString();
+                case TeacherColumns.MaxYDLoad:
+                    return p => p.Teacher.Teacher_MaxYDLoad.ToString();
+                case TeacherColumns.ActualLoad:
+                    return p => p.Teacher.Teacher_ActualLoad.ToString();
+                case TeacherColumns.FinalLoad:
+                    return p => p.Teacher.Teacher_FinalLoad.ToString();
+                case TeacherColumns.PeriodsOff:
+                    return p => p.Teacher.Teacher_PeriodsOff.ToString();
+                case TeacherColumns.Status:
+                    return p => p.Teacher.Person_Status;
+                // EditedBy reads the log entry's user rather than a field of the teacher record.
+                case TeacherColumns.EditedBy:
+                    return p => p.Log.ActionUser;
+                // Any column not listed, EditedOn included, falls back to the teacher ID.
+                default:
+                    return p => p.Teacher.Teacher_TeacherID.ToString();
+            }
+        }
+    }
+}
