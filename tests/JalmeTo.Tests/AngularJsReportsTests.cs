@@ -1,0 +1,31 @@
+using JalmeTo;
+
+namespace JalmeTo.Tests;
+
+public class AngularJsReportsTests
+{
+    [Fact]
+    public void ParseReportTemplate_FillsBindingsRepeatsAndConditions()
+    {
+        var template = "<div><h1>{{model.title}}</h1>" +
+                       "<p ng-repeat=\"s in model.students\">{{s.Name}}:{{s.Score}}</p>" +
+                       "<span ng-if=\"model.showNote\">note</span><em ng-if=\"!model.showNote\">none</em></div>";
+        var scope = new
+        {
+            model = new
+            {
+                title = "Year 10 <Options>",
+                students = new List<object> { new { Name = "Ava", Score = 3 }, new { Name = "Ben", Score = 5 } },
+                showNote = false
+            }
+        };
+
+        var html = AngularJsReports.ParseReportTemplate(template, scope);
+
+        Assert.Contains("<h1>Year 10 &lt;Options&gt;</h1>", html);
+        Assert.Contains("<p>Ava:3</p><p>Ben:5</p>", html.Replace(" ng-repeat=\"s in model.students\"", ""));
+        Assert.DoesNotContain("note</span>", html);
+        Assert.Contains("none</em>", html);
+        Assert.DoesNotContain("{{", html);
+    }
+}
