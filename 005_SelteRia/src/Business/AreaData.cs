@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using SelteRia.DataManagers;
@@ -8,7 +8,6 @@ using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Logging;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using ZenvaFen.DBEF;
 using ZenvaFen.Security.Errors;
 
 namespace SelteRia.Business
@@ -50,7 +49,7 @@ namespace SelteRia.Business
 
         public static async Task<Area> GetArea(int roomId, int requestorId)
         {
-            await DataAccessSecurity.CheckAreaAccess(roomId, requestorId);
+            await DataAccessSecurity.CheckAreasAccess(roomId requestorId);
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 Area area = await ctx.SchoolAreas.Include(a => a.Area).Where(a => a.AreaID == roomId).Select(a => a.Area).FirstOrDefaultAsync();
@@ -92,7 +91,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<Area>> UpdateArea(IEnumerable<Area> items, int schoolId, int requestorId)
         {
-            await DataAccessSecurity.CheckAreaAccess(items.Select(a => a.ID),requestorId);
+            await DataAccessSecurity.CheckAreasAccess(items.Select(a => a.ID)requestorId);
             TypedLogChangeSetCollection<Area> logs = new TypedLogChangeSetCollection<Area>();
             List<string> errors = new List<string>();
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -158,7 +157,7 @@ namespace SelteRia.Business
         }
         public static async Task DeleteAreas(IEnumerable<int> itemIds, int schoolId, int requestorId)
         {
-            await DataAccessSecurity.CheckAreaAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckAreasAccess(itemIds requestorId);
             List<string> errors = new List<string>();
             IEnumerable<Area> dbItems;
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -178,7 +177,7 @@ namespace SelteRia.Business
 
         public static async Task ArchiveAreas(IEnumerable<int> itemIds, int schoolId, int requestorId)
         {
-            await DataAccessSecurity.CheckAreaAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckAreasAccess(itemIds requestorId);
             List<string> errors = new List<string>();
             IEnumerable<Area> dbItems;
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -197,14 +196,14 @@ namespace SelteRia.Business
             await UpdateOrders(schoolId, requestorId);
         }
 
-        public static async Task<TDS_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, Microsoft.Extensions.Logging.ILogger logger, SchoolSetupOptions options = null)
+        public static async Task<NORLAVEX_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, Microsoft.Extensions.Logging.ILogger logger, SchoolSetupOptions options = null)
         {
             string typeName = "Areas";
             TDFFileManager tdfData = FileManager.GetTDF(tdfId, requestorId, logger, authenticationSession);
             Campus[] campuses = (await CampusData.ListCampus(schoolId, requestorId)).ToArray();
             TDFFileReaderWriter readerWriter = await tdfData.GetReaderWriter();
             IEnumerable<YardDutyArea> importAreas = readerWriter.ReadYardDutyAreas();
-            TDS_ImportLog result = new TDS_ImportLog();
+            NORLAVEX_ImportLog result = new NORLAVEX_ImportLog();
             List<Area> addItems = new List<Area>();
             List<Area> updItems = new List<Area>();
             List<Area> arcItems = new List<Area>();
@@ -215,7 +214,7 @@ namespace SelteRia.Business
                 IEnumerable<YardDutyArea> skippedItems = importAreas.Where(a => string.IsNullOrEmpty(a.Code));
                 if (skippedItems.Any())
                 {
-                    result.SkippedItems.Add(new TDS_SkippedRecordCount() { Name = typeName, Count = skippedItems.Count(), Reason = "Empty Codes" });
+                    result.SkippedItems.Add(new NORLAVEX_SkippedRecordCount() { Name = typeName, Count = skippedItems.Count(), Reason = "Empty Codes" });
                     importAreas = importAreas.Except(skippedItems).ToArray();
                 }
                 int index = 0;
@@ -273,7 +272,7 @@ namespace SelteRia.Business
                 if(addItems.Any())await Log.MultiLog(Log.Operation.Add, Log.DataType.SOLine, null, null, "ID", "Name", "Code", "Code", addItems, requestorId, ctx);
                 if (updItems.Any()) await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.SOLine, logs, requestorId, ctx);
 
-                result.UpsertCounts.Add(new TDS_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });
+                result.UpsertCounts.Add(new NORLAVEX_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });
             }
             await UpdateOrders(schoolId,requestorId);
             return result;

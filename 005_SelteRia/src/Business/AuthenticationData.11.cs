@@ -11,7 +11,7 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.Model;
-using TDS_Utility;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {

@@ -7,7 +7,6 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
-using ZenvaFen.Data;
 using System.Data;
 using SelteRia.DBData.Primary;
 

@@ -13,7 +13,7 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Messaging.Types;
+using static SelteRia.Messaging.Types;
 using SelteRia.Model;
 using ZenvaFen.Security;
 

@@ -13,11 +13,8 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
-using SelteRia.Microsoft;
 using SelteRia.Model;
-using TTI.Assessment.Common;
 using ZenvaFen.Security.Errors;
-using ZenvaFen.Security.Wse;
 
 namespace SelteRia.Business
 {

@@ -16,7 +16,6 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Primary.SPModels;
 using ZenvaFen.Security.Errors;
 using ZenvaFen.Session;
-using ZenvaFen.Foundation;
 using static ZenvaFen.Security.Security;
 using ZenvaFen.Security;
 using SelteRia.Authentication;
@@ -87,7 +86,7 @@ namespace SelteRia.Business
 
             AuthenticationSet result;
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 //check for expired header based on timestamp
                 DateTime headerDateTime = DateTime.Parse(headerValues["time"]);
@@ -137,7 +136,7 @@ namespace SelteRia.Business
 
             AuthenticationSet result;
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 //check for expired header based on timestamp
                 DateTime headerDateTime = DateTime.Parse(headerValues["time"]);
@@ -253,7 +252,7 @@ namespace SelteRia.Business
             if (school == null)
                 throw new Exception("The given school was not found");
 
-            using (var ctx = new NORLAVEXContext(school.Database, false, false))
+            using (var ctx = new TDSContext(school.Database, false, false))
             {
                 bool result = false;
                 bool passwordExpiryEnabled = await SettingsData.GetSetting<bool>(schoolId, "EnablePasswordExpiry", ctx);
@@ -409,7 +408,7 @@ namespace SelteRia.Business
 
         public async static Task<AccessLevel> CheckUserPermission(Guid authenticationToken, AccessScope scope, Permission permission, Guid? clientToken = null)
         {
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 var session = await db.UserSessions.Include(a => a.ClientSystem).Where(a => a.AuthenticationToken == authenticationToken && (clientToken == null || a.ClientSystem.IdentificationToken == clientToken)).Select(a => new CORE_GetSessionDetails
                 {
@@ -434,7 +433,7 @@ namespace SelteRia.Business
         }
         public async static Task<bool> CheckSessionAge(Guid authenticationToken, string database = null, int buffer = 0)
         {
-            using (var db = database != null ? new NORLAVEXContext(database, false, false) : new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (var db = database != null ? new TDSContext(database, false, false) : new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 var sessionCreated = await db.UserSessions.Include(a => a.ClientSystem).Where(a => a.AuthenticationToken == authenticationToken).Select(a => a.Created).FirstOrDefaultAsync();
 
@@ -445,7 +444,7 @@ namespace SelteRia.Business
 
         public async static Task<Access> GetUserHierarchyAccess(Guid authenticationToken, AccessLevel level, Permission permission)
         {
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 var session = await db.UserSessions.Where(a => a.AuthenticationToken == authenticationToken).FirstOrDefaultAsync();
                 if (session == null) throw new Exception("No valid session found");
@@ -474,7 +473,7 @@ namespace SelteRia.Business
         public async static Task<PermissionSet> GetUserPermissions(int userId, Guid? authenticationToken = null, string dbName = null)
         {
             PermissionSet result = new PermissionSet();
-            using (var db = dbName == null ? new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false) : new NORLAVEXContext(dbName, false, false))
+            using (var db = dbName == null ? new TDSContext(TDSContext.ConnectionType.Primary, false, false) : new TDSContext(dbName, false, false))
             {
                 await ClearExpiredSessions();
 

@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
-using SelteRia.DBData.Assessment;
 using SelteRia.DBData.Primary;
 using static SelteRia.Base.Utils;
 

@@ -36,7 +36,7 @@ namespace SelteRia.Business
             if (isAppAdminOrSchoolSupport)
                 return SchoolAppAccessResponse.Access;
 
-            using NORLAVEXContext dbContext = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary);
+            using TDSContext dbContext = new TDSContext(TDSContext.ConnectionType.Primary);
 
 
             // Union removes duplicates, and both fields are fixed by the arguments, so at most one

@@ -9,15 +9,13 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
 using SelteRia.Logging;
-using SelteRia.Utility;
 using ZenvaFen;
-using ZenvaFen.ExceptionRegisterService;
 using TDSPrimary = SelteRia.DBData.Primary.Model;
 using TDSAuth = SelteRia.DBData.Authentication.Model;
 
 namespace SelteRia.Business
 {
-  public class ClientSystemData
+  public partial class ClientSystemData
   {
     //we want this static as it isnt going to change
     static class ClientSystemGroupMappings

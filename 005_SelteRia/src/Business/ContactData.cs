@@ -12,9 +12,8 @@ using Microsoft.EntityFrameworkCore.Query;
 using System.Linq.Expressions;
 using AutoMapper;
 using SelteRia.Messaging;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.Model.Email;
-using SelteRia.Sync;
 using SelteRia.DBData.Authentication;
 
 namespace SelteRia.Business
@@ -33,7 +32,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckPersonAccess(principal, requestorId);
 
-            using (var ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 // This counts the principal's own person record, so the result is only ever 0 or
                 // 1.
@@ -45,7 +44,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckPersonAccess(contactId, requestorId);
 
-            using (var ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 // Only the first owner link is projected, so a person with several owners returns
                 // one Contact, and which owner is not defined by any ordering here.
@@ -65,7 +64,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckPersonAccess(principal, requestorId);
 
-            using (var ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 return await ctx.Contacts
                     .Include(a => a.Person).ThenInclude(a => a.PersonNumbers).ThenInclude(a => a.Number)
@@ -81,7 +80,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckPersonAccess(principals, requestorId);
 
-            using (var ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 return await ctx.Contacts
                     .Include(a => a.Person).ThenInclude(a => a.PersonNumbers).ThenInclude(a => a.Number)
@@ -99,7 +98,7 @@ namespace SelteRia.Business
             // do not exist yet.
             await DataAccessSecurity.CheckPersonAccess(items.Select(a => a.OwnerID).Distinct(), requestorId);
 
-            using (var ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 // Any positive ID means the record already exists and must go through
                 // UpdateContacts instead.
@@ -226,7 +225,7 @@ namespace SelteRia.Business
 
             TypedLogChangeSetCollection<Model.Contact> logs = new TypedLogChangeSetCollection<Model.Contact>();
 
-            using (var ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 // ID 0 marks an unsaved contact. Negative IDs get past this check and then fail to
                 // match any row.
@@ -425,7 +424,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckContactAccess(contactIds, requestorId);
 
-            using (var ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 // IDs with no matching contact are ignored. Both the contact and its person are
                 // marked, because the read queries filter on the person's RecycledOn.
@@ -454,7 +453,7 @@ namespace SelteRia.Business
 
             await DataAccessSecurity.CheckContactAccess(contactIds, requestorId);
 
-            using (var ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 // Restore clears both the contact and the person marks, which mirrors
                 // RecycleContacts.
@@ -479,7 +478,7 @@ namespace SelteRia.Business
 
             List<Model.Contact> contacts = new List<Model.Contact>();
 
-            using (var ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 DBData.Primary.Model.Contact[] items = await ctx.Contacts.Include(a => a.Person).Where(a => contactIds.Contains(a.ContactID)).ToArrayAsync();
 
@@ -499,12 +498,12 @@ namespace SelteRia.Business
         #endregion
 
         #region Address
-        public static async Task<Model.NORLAVEX_Address> GetAddress(int addressId, int requestorId)
+        public static async Task<Model.TDS_Address> GetAddress(int addressId, int requestorId)
         {
             await DataAccessSecurity.CheckAddressAccess(addressId, requestorId);
 
-            Model.NORLAVEX_Address result = null;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            Model.TDS_Address result = null;
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 IQueryable<DBData.Primary.Model.Address> query = db.Addresses
                     .Where(p => p.ID.Equals(addressId));
@@ -513,7 +512,7 @@ namespace SelteRia.Business
                 // row shares the ID.
                 if (query.Any())
                 {
-                    result = new Model.NORLAVEX_Address(query.Single());
+                    result = new Model.TDS_Address(query.Single());
                 }
             }
             return result;
@@ -525,11 +524,11 @@ namespace SelteRia.Business
         /// </summary>
         /// <param name="requestorId"></param>
         /// <returns></returns>
-        public static Model.NORLAVEX_Address GetNewAddress(int requestorId)
+        public static Model.TDS_Address GetNewAddress(int requestorId)
         {
             // State and Country default to 1, so the blank address always points at whatever row
             // has ID 1 in those lookups.
-            return new Model.NORLAVEX_Address
+            return new Model.TDS_Address
             {
                 Line1 = string.Empty,
                 Line2 = string.Empty,
@@ -550,12 +549,12 @@ namespace SelteRia.Business
         /// </summary>
         /// <param name="requestorId"></param>
         /// <returns></returns>
-        public static async Task<Model.NORLAVEX_Address> AddAddress(int requestorId)
+        public static async Task<Model.TDS_Address> AddAddress(int requestorId)
         {
             return await AddAddress(GetNewAddress(requestorId), requestorId);
         }
 
-        public static async Task<Model.NORLAVEX_Address> AddAddress(Model.NORLAVEX_Address address, int requestorId)
+        public static async Task<Model.TDS_Address> AddAddress(Model.TDS_Address address, int requestorId)
         {
             // Only IDs of 0 or less are accepted, so a saved address cannot be inserted twice.
             if (address.ID > 0)
@@ -563,7 +562,7 @@ namespace SelteRia.Business
                 throw new Exception("An existing address cannot be inserted, it must be updated");
             }
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 address.CreatedOn = DatesAndTimes.Now;
                 address.CreatedBy = requestorId;
@@ -578,26 +577,26 @@ namespace SelteRia.Business
                 address.RefreshIds();
             }
 
-            await Log.AddLog(Log.Operation.Add, Log.DataType.Address, address.ID, address.Line1, null, nameof(NORLAVEX_Address.Line1), null, address.Line1, requestorId);
+            await Log.AddLog(Log.Operation.Add, Log.DataType.Address, address.ID, address.Line1, null, nameof(TDS_Address.Line1), null, address.Line1, requestorId);
 
             return address;
         }
 
-        public static async Task<Model.NORLAVEX_Address> UpdateAddress(Model.NORLAVEX_Address address, int requestorId)
+        public static async Task<Model.TDS_Address> UpdateAddress(Model.TDS_Address address, int requestorId)
         {
-            return (await UpdateAddresses(new Model.NORLAVEX_Address[] { address }, null, null, requestorId)).FirstOrDefault();
+            return (await UpdateAddresses(new Model.TDS_Address[] { address }, null, null, requestorId)).FirstOrDefault();
         }
 
-        public static async Task<IEnumerable<Model.NORLAVEX_Address>> UpdateAddresses(IEnumerable<Model.NORLAVEX_Address> addresses, FileType? fileType, int? fileId, int requestorId)
+        public static async Task<IEnumerable<Model.TDS_Address>> UpdateAddresses(IEnumerable<Model.TDS_Address> addresses, FileType? fileType, int? fileId, int requestorId)
         {
             await DataAccessSecurity.CheckAddressAccess(addresses.Select(a=>a.ID), requestorId);
 
             // The district check can return extra addresses to update. These are merged in only
             // when their ID is not already present, so the caller's version always wins.
             var updatedDistricts = await TrueFileId.CheckDistrictUpdate(addresses, fileType, fileId, requestorId);
-            List<NORLAVEX_Address> mergedAddresses = addresses.ToList();
+            List<TDS_Address> mergedAddresses = addresses.ToList();
 
-            foreach (NORLAVEX_Address updatedDistrict in updatedDistricts)
+            foreach (TDS_Address updatedDistrict in updatedDistricts)
             {
                 if (!mergedAddresses.Any(a => a.ID == updatedDistrict.ID))
                     mergedAddresses.Add(updatedDistrict);
@@ -605,12 +604,12 @@ namespace SelteRia.Business
 
             addresses = mergedAddresses;
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                List<NORLAVEX_Address> updatedAddresses = new List<NORLAVEX_Address>();
-                TypedLogChangeSetCollection<NORLAVEX_Address> logs = new TypedLogChangeSetCollection<NORLAVEX_Address>();
+                List<TDS_Address> updatedAddresses = new List<TDS_Address>();
+                TypedLogChangeSetCollection<TDS_Address> logs = new TypedLogChangeSetCollection<TDS_Address>();
 
-                foreach (NORLAVEX_Address address in addresses)
+                foreach (TDS_Address address in addresses)
                 {
                     // Addresses are loaded one query per item, and unknown IDs are skipped without
                     // error.
@@ -619,7 +618,7 @@ namespace SelteRia.Business
                     if (thisAddress == null)
                         continue;
 
-                    TypedLogChangeSet<NORLAVEX_Address> changeSet = new TypedLogChangeSet<NORLAVEX_Address>( (int)thisAddress.ID, thisAddress.Line1, thisAddress.ID.ToString(), address);
+                    TypedLogChangeSet<TDS_Address> changeSet = new TypedLogChangeSet<TDS_Address>( (int)thisAddress.ID, thisAddress.Line1, thisAddress.ID.ToString(), address);
 
                     try
                     {
@@ -660,7 +659,7 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckPersonAddressAccess(addressId, requestorId);
 
             DBData.Primary.Model.Address[] addresses;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 // The ID is unique, so this array holds at most one address. It stays empty when
                 // the ID is unknown, and then nothing is changed and nothing is logged.
@@ -676,14 +675,14 @@ namespace SelteRia.Business
                 await db.SaveChangesAsync();
             }
 
-            await Log.MultiLog(Log.Operation.Recycle, Log.DataType.Address, nameof(NORLAVEX_Address.ID), "{Line1}", null, nameof(NORLAVEX_Address.Line1), addresses, requestorId);
+            await Log.MultiLog(Log.Operation.Recycle, Log.DataType.Address, nameof(TDS_Address.ID), "{Line1}", null, nameof(TDS_Address.Line1), addresses, requestorId);
         }
         public static async Task RestoreAddress(int addressId, int requestorId)
         {
             await DataAccessSecurity.CheckPersonAddressAccess(addressId, requestorId);
 
             DBData.Primary.Model.Address[] addresses;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 addresses = db.Addresses
                     .Where(p => p.ID.Equals(addressId)).ToArray();
@@ -697,14 +696,14 @@ namespace SelteRia.Business
                 await db.SaveChangesAsync();
             }
 
-            await Log.MultiLog(Log.Operation.Restore, Log.DataType.Address, nameof(NORLAVEX_Address.ID), "{Line1}", null, nameof(NORLAVEX_Address.Line1), addresses, requestorId);
+            await Log.MultiLog(Log.Operation.Restore, Log.DataType.Address, nameof(TDS_Address.ID), "{Line1}", null, nameof(TDS_Address.Line1), addresses, requestorId);
         }
         public static async Task DeleteAddress(int addressId, int requestorId)
         {
             await DataAccessSecurity.CheckPersonAddressAccess(addressId, requestorId);
 
             DBData.Primary.Model.Address[] addresses;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 addresses = db.Addresses
                     .Where(p => p.ID.Equals(addressId)).ToArray();
@@ -715,7 +714,7 @@ namespace SelteRia.Business
                 await db.SaveChangesAsync();
             }
 
-            await Log.MultiLog(Log.Operation.Delete, Log.DataType.Address, nameof(NORLAVEX_Address.ID), "{Line1}", null, nameof(NORLAVEX_Address.Line1), addresses, requestorId);
+            await Log.MultiLog(Log.Operation.Delete, Log.DataType.Address, nameof(TDS_Address.ID), "{Line1}", null, nameof(TDS_Address.Line1), addresses, requestorId);
         }
         #endregion
 
@@ -725,7 +724,7 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckNumberAccess(numberId, requestorId);
 
             Model.NORLAVEX_Number result = null;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 IQueryable<DBData.Primary.Model.Number> query = db.Numbers
                     .Where(p => p.ID.Equals(numberId));
@@ -790,7 +789,7 @@ namespace SelteRia.Business
                 throw new Exception("An existing number cannot be inserted, it must be updated");
             }
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 number.CreatedOn = DatesAndTimes.Now;
                 number.CreatedBy = requestorId;
@@ -830,7 +829,7 @@ namespace SelteRia.Business
 
             numbers = mergedNumbers;
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 List<NORLAVEX_Number> updatedNumbers = new List<NORLAVEX_Number>();
                 TypedLogChangeSetCollection<NORLAVEX_Number> logs = new TypedLogChangeSetCollection<NORLAVEX_Number>();
@@ -880,7 +879,7 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckPersonNumberAccess(numberId, requestorId);
 
             DBData.Primary.Model.Number[] numbers;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 numbers = db.Numbers
                     .Where(p => p.ID.Equals(numberId)).ToArray();
@@ -901,7 +900,7 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckPersonNumberAccess(numberId, requestorId);
 
             DBData.Primary.Model.Number[] numbers;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 numbers = db.Numbers
                     .Where(p => p.ID.Equals(numberId)).ToArray();
@@ -922,7 +921,7 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckPersonNumberAccess(numberId, requestorId);
 
             DBData.Primary.Model.Number[] numbers;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 numbers = db.Numbers.Where(p => p.ID.Equals(numberId)).ToArray();
 
@@ -936,19 +935,19 @@ namespace SelteRia.Business
 
         #region Email
 
-        public static async Task<NORLAVEX_EmailAddress> GetEmailAddress(int emailAddressId, int requestorId)
+        public static async Task<TDS_EmailAddress> GetEmailAddress(int emailAddressId, int requestorId)
         {
             await DataAccessSecurity.CheckPrimaryEmailAccess(emailAddressId, requestorId);
 
-            NORLAVEX_EmailAddress result = null;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            TDS_EmailAddress result = null;
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 IQueryable<DBData.Primary.Model.EmailAddress> query = db.EmailAddresses
                     .Where(p => p.ID.Equals(emailAddressId));
 
                 if (query.Any())
                 {
-                    result = new NORLAVEX_EmailAddress(query.Single());
+                    result = new TDS_EmailAddress(query.Single());
                     string address = result.Address;
                     // Unsubscription is keyed by the address text, not by the email ID, so it is
                     // shared by every record with the same address.
@@ -964,9 +963,9 @@ namespace SelteRia.Business
         /// </summary>
         /// <param name="requestorId"></param>
         /// <returns></returns>
-        public static NORLAVEX_EmailAddress GetNewEmailAddress(int requestorId)
+        public static TDS_EmailAddress GetNewEmailAddress(int requestorId)
         {
-            return new NORLAVEX_EmailAddress
+            return new TDS_EmailAddress
             {
                 Address = string.Empty,
                 Primary = false,
@@ -983,7 +982,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<bool> GetEmailAddressUnsubscribed(string emailAddress)
         {
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 return await db.Messaging_Unsubscriptions.AnyAsync(a => a.Address == emailAddress);
             }
@@ -995,19 +994,19 @@ namespace SelteRia.Business
         /// </summary>
         /// <param name="requestorId"></param>
         /// <returns></returns>
-        public static async Task<NORLAVEX_EmailAddress> AddEmailAddress(int requestorId)
+        public static async Task<TDS_EmailAddress> AddEmailAddress(int requestorId)
         {
             return await AddEmailAddress(GetNewEmailAddress(requestorId), requestorId);
         }
 
-        public static async Task<NORLAVEX_EmailAddress> AddEmailAddress(NORLAVEX_EmailAddress address, int requestorId)
+        public static async Task<TDS_EmailAddress> AddEmailAddress(TDS_EmailAddress address, int requestorId)
         {
             if (address.ID > 0)
             {
                 throw new Exception("An existing email address cannot be inserted, it must be updated");
             }
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 address.CreatedOn = DatesAndTimes.Now;
                 address.CreatedBy = requestorId;
@@ -1027,26 +1026,26 @@ namespace SelteRia.Business
                     await MessageUnsubscribe.RemoveUnsubscription(address.Address);
             }
 
-            await Log.AddLog(Log.Operation.Add, Log.DataType.EmailAddress, address.ID, address.Address, null, nameof(NORLAVEX_EmailAddress.Address), null, address.Address, requestorId);
+            await Log.AddLog(Log.Operation.Add, Log.DataType.EmailAddress, address.ID, address.Address, null, nameof(TDS_EmailAddress.Address), null, address.Address, requestorId);
 
             return address;
         }
 
-        public static async Task<NORLAVEX_EmailAddress> UpdateEmailAddress(NORLAVEX_EmailAddress address, int requestorId)
+        public static async Task<TDS_EmailAddress> UpdateEmailAddress(TDS_EmailAddress address, int requestorId)
         {
-            return (await UpdateEmailAddresses(new NORLAVEX_EmailAddress[] { address }, null, null, requestorId)).FirstOrDefault();
+            return (await UpdateEmailAddresses(new TDS_EmailAddress[] { address }, null, null, requestorId)).FirstOrDefault();
         }
 
-        public static async Task<IEnumerable<Model.Email.NORLAVEX_EmailAddress>> UpdateEmailAddresses(IEnumerable<NORLAVEX_EmailAddress> addresses, FileType? fileType, int? fileId, int requestorId)
+        public static async Task<IEnumerable<Model.Email.NORLAVEX_EmailAddress>> UpdateEmailAddresses(IEnumerable<TDS_EmailAddress> addresses, FileType? fileType, int? fileId, int requestorId)
         {
             await DataAccessSecurity.CheckPrimaryEmailAccess(addresses.Select(a=>a.ID), requestorId);
 
             // The email list goes through the phone-number district check. Extra emails it returns
             // are merged in only when their ID is not already present.
             var updatedDistricts = await TrueFileId.CheckDistrictPhoneNumberUpdate(addresses, fileType, fileId, requestorId);
-            List<NORLAVEX_EmailAddress> mergedNumbers = addresses.ToList();
+            List<TDS_EmailAddress> mergedNumbers = addresses.ToList();
 
-            foreach (NORLAVEX_EmailAddress updatedDistrict in updatedDistricts)
+            foreach (TDS_EmailAddress updatedDistrict in updatedDistricts)
             {
                 if (!mergedNumbers.Any(a => a.ID == updatedDistrict.ID))
                     mergedNumbers.Add(updatedDistrict);
@@ -1054,12 +1053,12 @@ namespace SelteRia.Business
 
             addresses = mergedNumbers;
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                List<NORLAVEX_EmailAddress> updatedEmails = new List<NORLAVEX_EmailAddress>();
-                TypedLogChangeSetCollection<NORLAVEX_EmailAddress> logs = new TypedLogChangeSetCollection<NORLAVEX_EmailAddress>();
+                List<TDS_EmailAddress> updatedEmails = new List<TDS_EmailAddress>();
+                TypedLogChangeSetCollection<TDS_EmailAddress> logs = new TypedLogChangeSetCollection<TDS_EmailAddress>();
 
-                foreach (NORLAVEX_EmailAddress email in addresses)
+                foreach (TDS_EmailAddress email in addresses)
                 {
                     DBData.Primary.Model.EmailAddress thisEmail =
                         await db.EmailAddresses.FirstOrDefaultAsync(p => p.ID.Equals(email.ID));
@@ -1067,7 +1066,7 @@ namespace SelteRia.Business
                     if (thisEmail == null)
                         continue;
 
-                    TypedLogChangeSet<NORLAVEX_EmailAddress> changeSet = new TypedLogChangeSet<NORLAVEX_EmailAddress>((int)thisEmail.ID, thisEmail.Address, thisEmail.ID.ToString(), email);
+                    TypedLogChangeSet<TDS_EmailAddress> changeSet = new TypedLogChangeSet<TDS_EmailAddress>((int)thisEmail.ID, thisEmail.Address, thisEmail.ID.ToString(), email);
 
                     try
                     {
@@ -1126,7 +1125,7 @@ namespace SelteRia.Business
 
             LogChangeSet changeSet = new LogChangeSet();
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 // Every email of the person is set so that only emailAddressId is primary. If the
                 // ID does not belong to this person, all of them become non-primary.
@@ -1140,7 +1139,7 @@ namespace SelteRia.Business
                     // Only emails whose flag actually changes are touched and logged.
                     if (address.Primary != nVal)
                     {
-                        changeSet.DoCheck(address.ID, address.Address, null, nameof(NORLAVEX_EmailAddress.Primary), address.Primary, nVal);
+                        changeSet.DoCheck(address.ID, address.Address, null, nameof(TDS_EmailAddress.Primary), address.Primary, nVal);
                         address.Primary = nVal;
                         address.EditedOn = DatesAndTimes.Now;
                         address.EditedBy = requestorId;
@@ -1159,7 +1158,7 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckPersonEmailAccess(emailAddressId, requestorId);
 
             DBData.Primary.Model.EmailAddress[] addresses;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 // FirstOrDefault gives 0 when no link exists. The user lookup then finds no user,
                 // and the safety check is skipped.
@@ -1170,10 +1169,10 @@ namespace SelteRia.Business
                 //Do some checking, we don't want to remove the last email address on the account and we don't want to remove the primary address without making another primary
                 if (userId > 0)
                 {
-                    IEnumerable<NORLAVEX_EmailAddress> emails = await PersonData.GetPersonEmailAddressList(personId, true, requestorId);
+                    IEnumerable<TDS_EmailAddress> emails = await PersonData.GetPersonEmailAddressList(personId, true, requestorId);
 
-                    NORLAVEX_EmailAddress thisEmail = emails.Where(a => a.ID == emailAddressId).FirstOrDefault();
-                    NORLAVEX_EmailAddress nextEmail = emails.Where(a => a.ID != emailAddressId).FirstOrDefault();
+                    TDS_EmailAddress thisEmail = emails.Where(a => a.ID == emailAddressId).FirstOrDefault();
+                    TDS_EmailAddress nextEmail = emails.Where(a => a.ID != emailAddressId).FirstOrDefault();
 
                     // thisEmail is null when the list does not contain this ID, and reading
                     // Primary then throws.
@@ -1218,14 +1217,14 @@ namespace SelteRia.Business
                 await db.SaveChangesAsync();
             }
 
-            await Log.MultiLog(Log.Operation.Recycle, Log.DataType.EmailAddress, nameof(NORLAVEX_EmailAddress.ID), "{Address}", null, nameof(NORLAVEX_EmailAddress.Address), addresses, requestorId);
+            await Log.MultiLog(Log.Operation.Recycle, Log.DataType.EmailAddress, nameof(TDS_EmailAddress.ID), "{Address}", null, nameof(TDS_EmailAddress.Address), addresses, requestorId);
         }
         public static async Task RestoreEmailAddress(int emailAddressId, int requestorId)
         {
             await DataAccessSecurity.CheckPersonEmailAccess(emailAddressId, requestorId);
 
             DBData.Primary.Model.EmailAddress[] addresses;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 addresses = db.EmailAddresses
                     .Where(p => p.ID.Equals(emailAddressId)).ToArray();
@@ -1239,14 +1238,14 @@ namespace SelteRia.Business
                 await db.SaveChangesAsync();
             }
 
-            await Log.MultiLog(Log.Operation.Restore, Log.DataType.EmailAddress, nameof(NORLAVEX_EmailAddress.ID), "{Address}", null, nameof(NORLAVEX_EmailAddress.Address), addresses, requestorId);
+            await Log.MultiLog(Log.Operation.Restore, Log.DataType.EmailAddress, nameof(TDS_EmailAddress.ID), "{Address}", null, nameof(TDS_EmailAddress.Address), addresses, requestorId);
         }
         public static async Task DeleteEmailAddress(int emailAddressId, int requestorId)
         {
             await DataAccessSecurity.CheckPersonEmailAccess(emailAddressId, requestorId);
 
             DBData.Primary.Model.EmailAddress[] addresses;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 int personId = await db.PersonEmailAddresses.Where(a => a.EmailAddressID == emailAddressId).Select(a => a.PersonID).FirstOrDefaultAsync();
 
@@ -1255,10 +1254,10 @@ namespace SelteRia.Business
                 //Do some checking, we don't want to remove the last email address on the account and we don't want to remove the primary address without making another primary
                 if (userId > 0)
                 {
-                    IEnumerable<NORLAVEX_EmailAddress> emails = await PersonData.GetPersonEmailAddressList(personId, true, requestorId);
+                    IEnumerable<TDS_EmailAddress> emails = await PersonData.GetPersonEmailAddressList(personId, true, requestorId);
 
-                    NORLAVEX_EmailAddress thisEmail = emails.Where(a => a.ID == emailAddressId).FirstOrDefault();
-                    NORLAVEX_EmailAddress nextEmail = emails.Where(a => a.ID != emailAddressId).FirstOrDefault();
+                    TDS_EmailAddress thisEmail = emails.Where(a => a.ID == emailAddressId).FirstOrDefault();
+                    TDS_EmailAddress nextEmail = emails.Where(a => a.ID != emailAddressId).FirstOrDefault();
 
                     // Same primary handover as for recycling, but followed by a hard delete.
                     if (thisEmail.Primary)
@@ -1291,7 +1290,7 @@ namespace SelteRia.Business
                 await db.SaveChangesAsync();
             }
 
-            await Log.MultiLog(Log.Operation.Delete, Log.DataType.EmailAddress, nameof(NORLAVEX_EmailAddress.ID), "{Address}", null, nameof(NORLAVEX_EmailAddress.Address), addresses, requestorId);
+            await Log.MultiLog(Log.Operation.Delete, Log.DataType.EmailAddress, nameof(TDS_EmailAddress.ID), "{Address}", null, nameof(TDS_EmailAddress.Address), addresses, requestorId);
         }
         #endregion
     }

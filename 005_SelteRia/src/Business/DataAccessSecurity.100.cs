@@ -27,7 +27,7 @@ namespace SelteRia.Business
                 // Administrators skip the school check.
                 if (!isAdmin)
                 {
-                    using (DBData.Primary.NORLAVEXContext db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, false))
+                    using (DBData.Primary.TDSContext db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false))
                     {
                         // True when any requested class's calendar belongs to a school not linked
                         // to the requestor's person, so one foreign class refuses the whole

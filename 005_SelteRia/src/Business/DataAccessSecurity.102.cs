@@ -9,6 +9,7 @@ public partial class DataAccessSecurity
     /// Throws UnauthorizedAccessException listing all requested IDs when any requested group with a
     /// nonzero SchoolID is outside the requestor's schools.
     /// </summary>
+    public static async Task RequireAccessToUserGroups(int id, int requestorId) => await RequireAccessToUserGroups(new int[] { id }, requestorId);
     public static async Task RequireAccessToUserGroups(IEnumerable<int> ids, int requestorId)
     {
         // Empty input returns without any lookup.

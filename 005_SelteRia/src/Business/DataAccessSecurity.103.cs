@@ -11,6 +11,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
+        public static async Task CheckUserRolesAccess(int id, int requestorId) => await CheckUserRolesAccess(new int[] { id }, requestorId);
         public static async Task CheckUserRolesAccess(IEnumerable<int> ids, int requestorId)
         {
             // An empty id list returns at once, without the admin lookup or any query.
@@ -20,7 +21,7 @@ namespace SelteRia.Business
                 bool isUnrestricted = await AuthenticationData.CheckHasAdmin(requestorId);
                 if (!isUnrestricted)
                 {
-                    using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+                    using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
                     {
                         // Fails if any requested role has a nonzero SchoolID outside the schools
                         // linked to the requestor's person; SchoolID 0 is exempt. Ids matching no

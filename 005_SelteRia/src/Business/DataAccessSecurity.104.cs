@@ -1,4 +1,3 @@
-using Castle.Core.Logging;
 using SelteRia.DBData.Primary;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -18,7 +17,7 @@ namespace SelteRia.Business
 			{
 				if (!await AuthenticationData.CheckHasAdmin(requestorId))
 				{
-					using (var db = new SelteRia.DBData.Primary.NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+					using (var db = new SelteRia.DBData.Primary.TDSContext(TDSContext.ConnectionType.Primary, false, false))
 					{
 						// Throws if any listed class's file belongs to a school the requestor
 						// isn't linked to; ids matching no class raise nothing.

@@ -10,19 +10,10 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using SelteRia.Business;
-using SelteRia.Business.Dashboard;
-using SelteRia.Business.EmailMonitor;
-using SelteRia.Business.WorkPlace;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using NORLAVEX_Utility;
-using NORLAVEX_Utility.Database;
-using NORLAVEX_Utility.Mapper;
-using NORLAVEX_Utility.SocialSecurity;
+using ZenvaFen;
 using static Microsoft.EntityFrameworkCore.DbLoggerCategory.Database;
-using static SelteRia.Business.LocaleManager;
-using static SelteRia.Business.UserEdits;
-using static SelteRia.Business.WorkPlace.CiceroneManager;
 
 
 namespace SelteRia.Business
@@ -43,7 +34,7 @@ namespace SelteRia.Business
 
                 if (!isAdmin)
                 {
-                    using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary))
+                    using (TDSContext db = new(TDSContext.ConnectionType.Primary))
                     {
                         // Refuses if any requested group's file has a school outside the
                         // requestor's linked schools. IDs matching no group are never checked.

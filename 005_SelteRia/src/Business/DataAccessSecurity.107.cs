@@ -1,8 +1,7 @@
 #nullable enable
 
 using SelteRia.DBData.Primary;
-using static SelteRia.DBData.Primary.Model;
-using static SelteRia.DBData.Primary.Model.ModelConstants;
+using SelteRia.DBData.Primary.Model;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using Fido2.Models;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
-using ZenvaFen.Extension;
 
 namespace SelteRia.Business
 {

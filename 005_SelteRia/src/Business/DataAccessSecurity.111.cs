@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.AutoMapperConfig.Visitor;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 

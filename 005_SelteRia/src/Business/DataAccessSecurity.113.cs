@@ -2,7 +2,6 @@ using AutoMapper;
 using HtmlAgilityPack;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
-using Models;
 using Org.BouncyCastle.Math.EC.Multiplier;
 using Org.BouncyCastle.Security;
 using System;
@@ -12,8 +11,7 @@ using System.Data;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using Utility;
-using Utility.MVC.Models;
+using ZenvaFen;
 using Primary = SelteRia.DBData.Primary;
 
 namespace SelteRia.Business

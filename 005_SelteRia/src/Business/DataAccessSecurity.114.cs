@@ -24,7 +24,7 @@ namespace SelteRia.Business
                 {
                     return;
                 }
-                using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
                 {
                     // One query finds any requested year level whose school is not among the
                     // requestor's linked schools, so a single unlinked ID denies the whole set.
@@ -50,7 +50,7 @@ namespace SelteRia.Business
                 return;
             }
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // With neither ID given, nothing is checked and the call returns without error.
                 if (searchId.HasValue && !await db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(v => v.v.UserID == requestorId).Select(u => u.u.SchoolID).ContainsAsync(searchId))
@@ -70,7 +70,7 @@ namespace SelteRia.Business
                 {
                     return;
                 }
-                using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     // Passes only when the roster exists and shares a school with the requestor,
                     // so an unknown roster ID is denied too.

@@ -6,10 +6,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
-using NORLAVEX_Shared.Data;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using NORLAVEX_Shared.Models;
 
 namespace SelteRia.Business
 {
@@ -24,7 +22,7 @@ namespace SelteRia.Business
                 // Administrators skip the school membership check.
                 if (!hasAdmin)
                 {
-                    using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+                    using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
                     {
                         // True when any requested roll class sits in a school the requestor is not
                         // linked to through SchoolPeople. Ids matching no row are ignored and
@@ -51,7 +49,7 @@ namespace SelteRia.Business
                 var hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
                 if (!hasAdmin)
                 { 
-                    using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+                    using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
                     {
                         // Same rule, but the school comes from the activity's own calendar.
                         var hasAccess = await db.DO_CalendarActivities

@@ -2,8 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Enums;
-using SelteRia.Extensions;
 
 namespace SelteRia.Business
 {
@@ -16,7 +14,7 @@ namespace SelteRia.Business
                 var hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
                 if (!hasAdmin)
                 {
-                    using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary);
+                    using var db = new TDSContext(TDSContext.ConnectionType.Primary);
                     var hasClasses = await db.DO_CalendarActivityRooms.Where(p => ids.Contains(p.Id) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
                                                                                          .Where(v => v.v.UserID == requestorId)
                                                                                          .Select(h => h.u.SchoolID)
@@ -35,7 +33,7 @@ namespace SelteRia.Business
                 var hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
                 if (!hasAdmin)
                 {
-                    using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary);
+                    using var db = new TDSContext(TDSContext.ConnectionType.Primary);
                     var hasClasses = await db.DO_CalendarActivityRolls.Where(p => ids.Contains(p.Id) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
                                                                                          .Where(v => v.v.UserID == requestorId)
                                                                                          .Select(h => h.u.SchoolID)

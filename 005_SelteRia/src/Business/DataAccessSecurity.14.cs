@@ -1,5 +1,4 @@
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.CustomPocoViewModels;
 using SelteRia.DBData.Primary.Model;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.WindowsAzure.Storage.Blob;

@@ -11,10 +11,6 @@ using Newtonsoft.Json.Serialization;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
-using ZenvaFen.Core;
-using ZenvaFen.Core.RM;
-using static SelteRia.Model.DataEntry;
-using static SelteRia.Model.ExportTransfer;
 
 namespace SelteRia.Business
 {
@@ -29,7 +25,7 @@ namespace SelteRia.Business
             {
                 if (await AuthenticationData.CheckHasAdmin(requestorId) == false)
                 {
-                    using NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, false, false);
+                    using TDSContext db = new(TDSContext.ConnectionType.Primary, false, false);
 
                     if (await db.DO_CalendarDayEdits.AnyAsync(p => ids.Contains(p.Id) && db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(v => v.v.UserID.Equals(requestorId)).Select(u => u.u.SchoolID).Contains(p.Calendar.SchoolID) == false))
                     {

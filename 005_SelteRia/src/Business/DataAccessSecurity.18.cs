@@ -4,16 +4,11 @@ using System.Net;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.PrimaryView;
-using SelteRia.DBData.Repository;
-using SelteRia.DBData.Secondary;
 using SelteRia.Model;
-using ZenvaFen.UtilityClasses;
-using DBUtility = SelteRia.Utility.DBUtility;
 
 namespace SelteRia.Business
 {
-    public class DataAccessSecurity
+    public partial class DataAccessSecurity
     {
         /// <summary>
         /// Ensures the requestor has access to the schools

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Helpers;
 using SelteRia.DBData.Primary.Model;
 using Microsoft.EntityFrameworkCore;
 

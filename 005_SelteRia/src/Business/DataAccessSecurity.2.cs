@@ -2,11 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
-using SelteRia.Models.Authentication;
-using SelteRia.Models.DataAccess;
-using SelteRia.Models.TimetableDistribution;
-using SelteRia.Models.Timetabling;
-using SelteRia.Models.Email;
 
 namespace SelteRia.Business
 {

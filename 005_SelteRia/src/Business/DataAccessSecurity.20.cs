@@ -7,13 +7,13 @@ using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
-using TDS_Utility;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {
   public partial class DataAccessSecurity
   {
-    public async Task TestClassGroupArchivesSecurity(int requestorId, IEnumerable<int> ids)
+    public static async Task TestClassGroupArchivesSecurity(int requestorId, IEnumerable<int> ids)
     {
       // Empty input or an administrator returns before any database query.
       if (!ids.Any() || await AuthenticationData.CheckHasAdmin(requestorId))

@@ -15,6 +15,7 @@ namespace SelteRia.Business
         /// <summary>
         /// Completing without an exception grants access; a refusal is thrown.
         /// </summary>
+        public static async Task CheckArchiveClassPermission(int id, int requestorId) => await CheckArchiveClassPermission(new int[] { id }, requestorId);
         public static async Task CheckArchiveClassPermission(IEnumerable<int> ids, int requestorId) 
         {
             // An empty id list passes without any lookup.

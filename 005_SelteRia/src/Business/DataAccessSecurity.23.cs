@@ -2,7 +2,6 @@ using Microsoft.EntityFrameworkCore;
 
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using ZenvaFen.Models;
 
 namespace SelteRia.Business
 {
@@ -14,7 +13,7 @@ namespace SelteRia.Business
             if (ids.Any())
                 if (!await AuthenticationData.CheckHasAdmin(requestorId))
                 {
-                    using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary);
+                    using var db = new TDSContext(TDSContext.ConnectionType.Primary);
 
                     // True when any requested system belongs to a school the requestor is not
                     // linked to via SchoolPeople and Users; SchoolID 0 means no school and is

@@ -1,15 +1,13 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.DBData.AppLog.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using TDS_Utility.Models;
-using static SelteRia.Business.SystemData;
 
 namespace SelteRia.Business;
 
 public partial class DataAccessSecurity
 {
+    public static async Task RestrictDofAccessAsync(int id, int requestorId) => await RestrictDofAccessAsync(new int[] { id }, requestorId);
     public static async Task RestrictDofAccessAsync(IEnumerable<int> ids, int requestorId = 0)
     {
         // Empty ids or an administrator skip all checks.

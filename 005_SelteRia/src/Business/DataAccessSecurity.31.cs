@@ -7,10 +7,6 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Secondary.Model;
-using SelteRia.DTO.ExtractService;
-using SelteRia.DTO.ExtractService.MathML;
-using VL_Business.DBData;
 
 #nullable disable
 namespace SelteRia.Business;
@@ -20,7 +16,8 @@ public partial class DataAccessSecurity
   /// <summary>
   /// ids is enumerated several times, so it must yield the same items on each pass.
   /// </summary>
-  public async Task CheckRequestorHasAccessToExecution(IEnumerable<int> ids, int requestorId)
+  public static async Task CheckRequestorHasAccessToExecution(int id, int requestorId) => await CheckRequestorHasAccessToExecution(new int[] { id }, requestorId);
+  public static async Task CheckRequestorHasAccessToExecution(IEnumerable<int> ids, int requestorId)
   {
     // An empty set passes without the admin lookup or any database query.
     if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))

@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using EFCore.BulkExtensions;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using TDS_Utility;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        private async static Task CheckFacultyGroupTDsArchives(IEnumerable<int> ids, int requestorId)
+        public static async Task CheckFacultyGroupTDsArchives(int id, int requestorId) => await CheckFacultyGroupTDsArchives(new int[] { id }, requestorId);
+        public async static Task CheckFacultyGroupTDsArchives(IEnumerable<int> ids, int requestorId)
         {
             // An empty id list returns without checking or querying, so it never throws.
             if (ids.Any())

@@ -10,6 +10,7 @@ namespace SelteRia.Business {
         /// <summary>
         /// Returns normally when access holds; otherwise throws UnauthorizedAccessException.
         /// </summary>
+        public static async Task CheckHasMRCGAccessAsync(int id, int requestorId) => await CheckHasMRCGAccessAsync(new int[] { id }, requestorId);
         public static async Task CheckHasMRCGAccessAsync(IEnumerable<int> ids, int requestorId) {
             // Empty input passes without an admin check or database query.
             if (ids.Any()) {

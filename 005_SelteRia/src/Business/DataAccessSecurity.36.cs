@@ -10,6 +10,7 @@ namespace SelteRia.Business
 {
 	public partial class DataAccessSecurity
 	{
+		public static async Task CheckMeetingAllocationsArchivesAccess(int id, int requestorId) => await CheckMeetingAllocationsArchivesAccess(new int[] { id }, requestorId);
 		public static async Task CheckMeetingAllocationsArchivesAccess(IEnumerable<int> ids, int requestorId)
 		{
 			// An empty id list returns without checking anything.

@@ -12,6 +12,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
+        public static async Task CheckHasArchiveMeetingsAccess(int id, int requestorId) => await CheckHasArchiveMeetingsAccess(new int[] { id }, requestorId);
         public static async Task CheckHasArchiveMeetingsAccess(IEnumerable<int> ids, int requestorId)
         {
             // An empty ids list returns without checking admin status or querying the database.

@@ -7,10 +7,6 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using TDS_Utility.Context;
-using static SelteRia.DataReader;
-using RoleCategory = SelteRia.DBData.Authentication.Model.RoleCategory;
-using RoleFunctionalityCategory = SelteRia.DBData.Authentication.Model.RoleFunctionalityCategory;
 using System.Linq.Expressions;
 
 namespace SelteRia.Business

@@ -28,8 +28,8 @@ namespace SelteRia.Business
                 }
             }
         }
-
-        public static async Task UserHasAccessToOccurrences(IEnumerable<int> ids, int requestorId)
+public static async Task UserHasAccessToOccurrences(int id, int requestorId) => await UserHasAccessToOccurrences(new int[] { id }, requestorId);
+public static async Task UserHasAccessToOccurrences(IEnumerable<int> ids, int requestorId)
         {
             if (ids.Any())
             {

@@ -11,8 +11,8 @@ namespace SelteRia.Business
     public partial class DataAccessSecurity
     {
         #region Action Check
-
-        static public async Task CheckAccessAlertActions(IEnumerable<int> ids, int requestorId)
+public static async Task CheckAccessAlertActions(int id, int requestorId) => await CheckAccessAlertActions(new int[] { id }, requestorId);
+static public async Task CheckAccessAlertActions(IEnumerable<int> ids, int requestorId)
         {
             // An empty request returns without even the admin lookup.
             if (ids.Any())

@@ -6,9 +6,7 @@ using System.Threading.Tasks;
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Secondary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Secondary.Model;
 
 namespace SelteRia.Business 
 {
@@ -19,6 +17,7 @@ namespace SelteRia.Business
         /// call throws if any requested archive period belongs to a school the requestor is not
         /// linked to. ids is enumerated more than once, so it should be a materialized collection.
         /// </summary>
+        public static async Task Check_Access_School_PeriodArchives(int id, int requestorId) => await Check_Access_School_PeriodArchives(new int[] { id }, requestorId);
         public static async Task Check_Access_School_PeriodArchives(IEnumerable<int> ids, int requestorId)
         {
             if (ids.Any())

@@ -16,8 +16,8 @@ namespace SelteRia.Business
     {
         #region Table Access
         #region Publish Actions
-
-        public static async Task RequestorCanAccessPublishActions_Throw(IEnumerable<int> ids, int requestorId)
+public static async Task RequestorCanAccessPublishActions_Throw(int id, int requestorId) => await RequestorCanAccessPublishActions_Throw(new int[] { id }, requestorId);
+public static async Task RequestorCanAccessPublishActions_Throw(IEnumerable<int> ids, int requestorId)
         {
             // An empty set returns without the admin lookup or a query.
             if (ids.Any())

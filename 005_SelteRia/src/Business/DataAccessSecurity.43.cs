@@ -1,8 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Primary.Model.FG;
-using SelteRia.DBData.Primary.Model.FormBuilderBlockData;
 
 namespace SelteRia.Business;
 

@@ -1,10 +1,6 @@
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Business;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Base;
-using SelteRia.Helpers;
-using SelteRia.DBData.Other;
-using SelteRia.DBData.Ods;
 using Microsoft.EntityFrameworkCore;
 using ZenvaFen.Security;
 
@@ -12,6 +8,7 @@ namespace SelteRia.Business;
 
 public partial class DataAccessSecurity
 {
+    public static async Task CheckHasAccessOnRollClassArchives(int id, int requestorId) => await CheckHasAccessOnRollClassArchives(new int[] { id }, requestorId);
     public static async Task CheckHasAccessOnRollClassArchives(IEnumerable<int> ids, int requestorId)
     {
         // An empty list returns without any check or database call.

@@ -9,6 +9,7 @@ namespace SelteRia.Business;
 
 public partial class DataAccessSecurity
 {
+    public static async Task CheckAreasAccess(int id, int requestorId) => await CheckAreasAccess(new int[] { id }, requestorId);
     public static async Task CheckAreasAccess(IEnumerable<int> ids, int requestorId)
     {
         // An empty list returns at once, skipping the admin lookup.

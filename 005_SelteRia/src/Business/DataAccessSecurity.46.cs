@@ -29,7 +29,7 @@ namespace SelteRia.Business
 				var hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
 				if (!hasAdmin)
 				{
-					using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+					using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
 					{
 						// One query looks for any requested extension whose calendar's school is
 						// not among the requestor's schools; ids with no matching row never cause
@@ -65,7 +65,7 @@ namespace SelteRia.Business
 				var hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
 				if (!hasAdmin)
 				{
-					using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+					using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
 					{
 						// Same check, but the owning school comes from the scheduling group's
 						// calendar instead of the extension's own calendar.

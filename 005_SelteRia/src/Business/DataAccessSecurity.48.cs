@@ -10,6 +10,7 @@ namespace SelteRia.Business
         /// <summary>
         /// Returns normally when access is allowed; the refusal is an UnauthorizedAccessException.
         /// </summary>
+        public static async Task AccessToArchiveRooms(int id, int requestorId) => await AccessToArchiveRooms(new int[] { id }, requestorId);
         public async static Task AccessToArchiveRooms(IEnumerable<int> ids, int requestorId)
         {
             // An empty id list returns without checking anything.

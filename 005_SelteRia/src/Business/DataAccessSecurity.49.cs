@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Authentication.Model;
-using SelteRia.Entity;
 
 namespace SelteRia.Business
 {

@@ -12,7 +12,6 @@ using System.Security.Cryptography;
 using System.Runtime.InteropServices.ComTypes;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using IpData;
 
 namespace SelteRia.Business
 {
@@ -22,6 +21,7 @@ namespace SelteRia.Business
         /// Returns normally when access is allowed and throws UnauthorizedAccessException
         /// otherwise, so callers must treat the exception as the refusal.
         /// </summary>
+        public static async Task CanAccessAllocationArchive(int id, int requestorId) => await CanAccessAllocationArchive(new int[] { id }, requestorId);
         public async static Task CanAccessAllocationArchive(IEnumerable<int> ids, int requestorId)
         {
             // An empty set is always allowed, with no database call.

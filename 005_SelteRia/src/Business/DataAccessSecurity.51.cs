@@ -4,9 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DataTransfer;
-using TDS_Shared.DataTransfer;
-using TDS_Shared.Exceptions;
 
 namespace SelteRia.Business;
 public partial class DataAccessSecurity {

@@ -8,11 +8,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.Models;
-using SelteRia.Models.PayloadModels;
-using SelteRia.Models.ResponseModels;
 using ZenvaFen;
-using auth = SelteRia.Classes.Authorization;
 using data = SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Business

@@ -23,7 +23,7 @@ namespace SelteRia.Business
             {
                 if (await AuthenticationData.CheckHasAdmin(requestorId))
                     return;
-                using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, false))
+                using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false))
                 {
                     // One SQL query that is true when any requested line's file belongs to a
                     // school the requestor has no SchoolPeople link to. Ids matching no option

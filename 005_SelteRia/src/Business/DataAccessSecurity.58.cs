@@ -7,16 +7,13 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData;
 using Azure.Core;
-using SelteRia.DBData.Secondary;
 using ZenvaFen;
-using SelteRia.API;
 using Fido2NetLib;
 using System.Net.Mail;
-using EFCore.BulkExtensions;
 
 namespace SelteRia.Business
 {
-    public class DataAccessSecurity
+    public partial class DataAccessSecurity
     {
         /// <summary>
         /// Validates access to all students in the ids array, throws exception if not.

@@ -16,7 +16,7 @@ namespace SelteRia.Business
             // check.
             if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
                 {
                     // Fails if any listed faculty's file belongs to a school not linked to the
                     // requester's person; IDs that match no faculty row never cause the exception.

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using NORLAVEX_Utility;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {
@@ -17,7 +17,7 @@ namespace SelteRia.Business
             // and the message, so it should yield the same items each time.
             if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId)) //Admins don't have to follow this rule
             {
-                using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     // Refuses if any requested teacher's file belongs to a school not linked to
                     // the requestor through SchoolPeople and Users. IDs with no matching row never
@@ -32,7 +32,7 @@ namespace SelteRia.Business
         {
             if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId)) //Admins don't have to follow this rule
             {
-                using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     // Same rule, applied to the school of each student's PNP file.
                     if (await db.PNP_Students.Where(p => ids.Contains(p.ID) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(v => v.v.UserID.Equals(requestorId)).Select(u => u.u.SchoolID).Contains(p.PNP_File.SchoolID)).AnyAsync())

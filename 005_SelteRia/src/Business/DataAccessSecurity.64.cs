@@ -10,8 +10,6 @@ using Microsoft.EntityFrameworkCore;
 using AutoMapper;
 using Newtonsoft.Json;
 using Microsoft.VisualBasic;
-using SelteRia.Business.Model;
-using EFCore.BulkExtensions;
 
 namespace SelteRia.Business
 {
@@ -25,7 +23,7 @@ namespace SelteRia.Business
                 // Administrators skip the per-school check.
                 if (!await AuthenticationData.CheckHasAdmin(requestorId))
                 {
-                    using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+                    using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
                     {
                         // Refused if any requested year level's file belongs to a school the user
                         // isn't linked to via SchoolPeople; ids with no year-level row pass. The

@@ -1,4 +1,3 @@
-using SelteRia.DBData.Base;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using Microsoft.EntityFrameworkCore;
@@ -14,7 +13,7 @@ namespace SelteRia.Business
             {
                 if (!await AuthenticationData.CheckHasAdmin(requestorId))
                 {
-                    using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false);
+                    using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
 
                     // Check if all students belong to schools that belong to the teacher
                     var access = await db.Students
@@ -46,7 +45,7 @@ namespace SelteRia.Business
         {
             if (!await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false);
+                using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
 
                 // Check if all students belong to schools that belong to the teacher
                 var access = await db.Students

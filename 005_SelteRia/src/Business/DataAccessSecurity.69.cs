@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using SelteRia.DBData.Primary.Model;
-using TDS_Utility;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {

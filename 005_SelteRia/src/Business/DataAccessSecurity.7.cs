@@ -9,7 +9,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace SelteRia.Business
 {
-    public class DataAccessSecurity
+    public partial class DataAccessSecurity
     {
         /// <summary>
         /// An exception is thrown if the requestor does not have access to the specific Schools
@@ -30,24 +30,6 @@ namespace SelteRia.Business
             }
         }
 
-        /// <summary>
-        /// An exception is thrown if the requestor does not have access to the specific Rooms
-        /// </summary>
-        public async static Task CheckRoomAccess(IEnumerable<int> ids, int requestorId)
-        {
-            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
-            {
-                using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
-                {
-                    if (await db.Rooms.Where(p => ids.Contains(p.ID) && !p.School.SchoolPeople.Join(db.Users,
-                            u => u.PersonID,
-                            v => v.PersonID,
-                            (u, v) => new { u, v }).Where(u => u.v.UserID == requestorId).Select(u => u.u.SchoolID).Contains(p.SchoolID)).AnyAsync())
-                        throw new UnauthorizedAccessException($"You do not have access to the rooms {ArrayToString(ids)}");
-                }
-            }
-        }
-        
         /// <summary>
         /// An exception is thrown if the requestor does not have access to the specific Schools
         /// </summary>

@@ -3,19 +3,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.Tools;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Primary.Model.Stored_Procedure;
 using Microsoft.EntityFrameworkCore;
 using System.Runtime.ConstrainedExecution;
 using AutoMapper;
 using System.Transactions;
 using HtmlAgilityPack;
-using Tds_WebUtility;
-using markEnteredtms.Util;
-using WebPush;
-using IpData;
 using System.Data;
 using System.Linq.Expressions;
 
@@ -30,7 +24,8 @@ namespace SelteRia.Business
         /// <summary>
         /// Throws an exception if a given user is not able to access one or more TD archives.
         /// </summary>
-        public async Task CheckTDArchivesAccessAsync(IEnumerable<int> ids, int requestorId)
+        public static async Task CheckTDArchivesAccessAsync(int id, int requestorId) => await CheckTDArchivesAccessAsync(new int[] { id }, requestorId);
+        public static async Task CheckTDArchivesAccessAsync(IEnumerable<int> ids, int requestorId)
         {
             // An empty id list returns at once, with no admin lookup and no exception.
             if (ids.Any())

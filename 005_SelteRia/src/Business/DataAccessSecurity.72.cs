@@ -6,11 +6,9 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.Configuration;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Business.Model.Requests;
-using SelteRia.Business.Model.Responses;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
-using static SelteRia.DBData.Primary.NORLAVEXContext;
+using static SelteRia.DBData.Primary.TDSContext;
 
 namespace SelteRia.Business
 {
@@ -24,12 +22,13 @@ namespace SelteRia.Business
         /// <param name="ids"></param>
         /// <param name="requestorId"></param>
         /// <returns></returns>
+        public static async Task CheckListForTDFX(int id, int requestorId) => await CheckListForTDFX(new int[] { id }, requestorId);
         public static async Task CheckListForTDFX(IEnumerable<int> ids, int requestorId)
         {
             // if the tdfx list is not empty and the user does not have the admin role check access
             if (ids.Any())
                 if (!await VisionData.AuthenticationData.CheckHasAdmin(requestorId))
-                    using (NORLAVEXContext db = new NORLAVEXContext(ConnectionType.Primary, false, false))
+                    using (TDSContext db = new TDSContext(ConnectionType.Primary, false, false))
                     {
                         //perform check to see if any of the tdfx in the list do not exist in the list of tdfx that they have access to
                         if (await db.TDFXes.Where(p => ids.Contains(p.ID) &&
@@ -49,7 +48,7 @@ namespace SelteRia.Business
         {
             // Unlike the list checks, this one has no admin bypass, so an administrator also needs
             // a school link to a training unit with this name.
-            using (NORLAVEXContext db = new NORLAVEXContext(ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(ConnectionType.Primary, false, false))
             {
                 // A unit passes only if its name matches and its school is one the requestor is
                 // linked to through SchoolPeople and Users. If several units share the name, any
@@ -91,7 +90,7 @@ namespace SelteRia.Business
             // if the list is not empty and the user does not have the admin role check access
             if (ids.Any())
                 if (!await VisionData.AuthenticationData.CheckHasAdmin(requestorId))
-                    using (NORLAVEXContext db = new NORLAVEXContext(ConnectionType.Primary, false, false))
+                    using (TDSContext db = new TDSContext(ConnectionType.Primary, false, false))
                     
                     {
                         //perform check to see if any of the ids in the list do not exist in the list of schools that they have access to

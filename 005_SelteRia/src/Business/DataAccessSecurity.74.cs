@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using SelteRia.DBData.Primary;
-using TDS_Utility;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {

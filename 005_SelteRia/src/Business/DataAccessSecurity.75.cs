@@ -30,7 +30,7 @@ namespace SelteRia.Business
                 return;
             }
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 // True when any requested day's timetable belongs to a school the requestor's
                 // person is not linked to. IDs matching no day are ignored and never cause

@@ -15,7 +15,7 @@ namespace SelteRia.Business
             // Empty input and administrators return without querying.
             if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     // Throws if any requested group's timetable file belongs to a school the
                     // requestor is not linked to through SchoolPeople. One such group refuses the

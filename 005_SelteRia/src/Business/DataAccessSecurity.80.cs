@@ -2,8 +2,6 @@ using AutoMapper;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using static SelteRia.Business.AuthenticationMiddleware;
-using static SelteRia.Business.TTCache;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using ZenvaFen.Managers;
 
 namespace SelteRia.Business
 {

@@ -7,21 +7,11 @@ using System.Text;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Properties;
-using ZenvaFen.DataProcessing.Extensions;
-using ZenvaFen.DataProcessing;
-using ZenvaFen.DataProcessing.Models;
-using ZenvaFen.Enum;
-using ZenvaFen.Extension;
 using ZenvaFen.Settings;
 using Microsoft.EntityFrameworkCore;
 using System.Security.Cryptography;
 using System.Collections;
-using SelteRia.DBData.Dedicated;
-using SelteRia.DTO;
 using System.Net.Mail;
-using EFCore.BulkExtensions;
-using SelteRia.DBData.Primary.Database;
 using static SelteRia.DBData.Primary.TDSContext;
 
 namespace SelteRia.Business

@@ -1,22 +1,18 @@
-using EFCore.BulkExtensions;
 using SelteRia.DBData.Primary.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.Overrides;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.Data.SqlClient;
 using System.Data;
-using SelteRia.DBData.Scheduling.Model;
 using SelteRia.DBData.Primary;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection.PortableExecutable;
 using ZenvaFen;
 using System.Reflection.Metadata.Ecma335;
 using AutoMapper.Internal;
-using SelteRia.Controllers;
 
 namespace SelteRia.Business
 {

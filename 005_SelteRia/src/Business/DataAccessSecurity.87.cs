@@ -3,12 +3,8 @@ using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using NORLAVEX_Utility;
-using EFCore.BulkExtensions;
+using ZenvaFen;
 using System.Text.Json;
-using static SelteRia.Business.AccountingProcess;
-using SelteRia.Video.QwikCutz;
-using SelteRia.Models;
 
 namespace SelteRia.Business
 {
@@ -19,7 +15,7 @@ namespace SelteRia.Business
             // Empty ids return without the admin lookup.
             if (ids.Any() && !(await AuthenticationData.CheckHasAdmin(requestorId)))
             {
-                using var db = new NORLAVEXContext();
+                using var db = new TDSContext();
 
                 // Refuses if any requested session's file belongs to a school the user has no
                 // SchoolPeople link to; users without links are refused outright, and unmatched

@@ -6,12 +6,12 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Primary.Repository;
 
 namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
+        public static async Task CheckHasAccessToTasks(int id, int requestorId) => await CheckHasAccessToTasks(new int[] { id }, requestorId);
         public async static Task CheckHasAccessToTasks(IEnumerable<int> ids, int requestorId)
         {
             // An empty id set returns at once, with no admin lookup or query.

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Enum;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Repository.Primary;
 
 namespace SelteRia.Business
 {

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
-using SelteRia.Tuition;
-using static SelteRia.Business.EmailInvoiceRequest;
 
 namespace SelteRia.Business
 {

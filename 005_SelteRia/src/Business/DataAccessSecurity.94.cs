@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.BusinessObjects;
-using SelteRia.BusinessObjects.TDSMapping;
 using SelteRia.DBData.Primary;
 
 namespace SelteRia.Business

@@ -21,7 +21,7 @@ namespace SelteRia.Business
                 if (!hasAdmin) {
 
 
-                    using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                    using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                     {
                         // One database query: a record fails when its calendar's school is not
                         // among the schools linked to the requestor's person through SchoolPeople

@@ -11,7 +11,7 @@ namespace SelteRia.Business
     using SelteRia.DBData.Primary;
     using SelteRia.DBData.Primary.Model;
 
-    using TDS_Utility;
+    using ZenvaFen;
 
     /// <summary>
     /// Class for checking permission to access items in the database

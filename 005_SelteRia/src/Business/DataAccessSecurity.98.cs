@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using TDS_Shared.Data;
 using SelteRia.Data;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using TDS_Shared.Security;
 using System.Linq;
 
 namespace SelteRia.Business

@@ -1,28 +1,16 @@
-using TDS_Common.Dtos.Assembler;
-using TDS_Common.Dtos.Audit;
-using TDS_Common.Dtos.Person;
-using TDS_Common.Dtos.School;
-using TDS_Common.Dtos.Log;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Authentication;
+using SelteRia.DBData.Primary;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using SelteRia.Business.CentralAPI;
 using SelteRia.DBData.Authentication.Model;
-using TDS_Common.Dtos.Person.Request;
-using TDS_Common.Dtos.User;
-using TDSQLibrary.Data;
-using TDSQLibrary.Data.DataFilter;
-using DORTATEC.SharedKernel.Extensions;
-using TDS_Common.Dtos.BackgroundService;
-using TDSFeatureManagement;
 
 namespace SelteRia.Business
 {
-    public class DataAccessSecurity
+    public partial class DataAccessSecurity
     {
         private static string ArrayToString(IEnumerable<int> ids)
         {
@@ -103,34 +91,12 @@ namespace SelteRia.Business
         }
         public static async Task CheckCampusAccess(IEnumerable<int> ids, int requestorId)
         {
-            StringBuilder sql = new StringBuilder(); 
-            sql.Append("CheckCampusAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var campuses = await SelteRia.Business.BaseData.CampusData.GetCampuses(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
- 
-                if (campuses != null)
-                {
-                    //contains check failure
-                    if (campuses.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.Campuses.AnyAsync(p => ids.Contains(p.ID) && !schoolIds.Contains(p.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the campuses {ArrayToString(ids)}");
             }
         }
 
@@ -140,34 +106,12 @@ namespace SelteRia.Business
         }
         public static async Task CheckYearLevelAccess(IEnumerable<int> ids, int requestorId)
         {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckYearLevelAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var years = await SelteRia.Business.BaseData.YearLevelData.GetYearLevels(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (years != null)
-                {
-                    //contains check failure
-                    if (years.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                //none of the requested records is accessible
-                else
-                {
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.YearLevels.AnyAsync(p => ids.Contains(p.ID) && !schoolIds.Contains(p.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the year levels {ArrayToString(ids)}");
             }
         }
 
@@ -177,34 +121,12 @@ namespace SelteRia.Business
         }
         public static async Task CheckTermDatesAccess(IEnumerable<int> ids, int requestorId)
         {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckTermDatesAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var dates = await SelteRia.Business.BaseData.TermDateData.GetTermDates(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (dates != null)
-                {
-                    //check that all the requested Ids are there
-                    if (dates.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.TermDates.AnyAsync(p => ids.Contains(p.ID) && !schoolIds.Contains(db.Campuses.Where(c => c.ID == p.CampusID).Select(c => c.SchoolID).FirstOrDefault())))
+                    throw new UnauthorizedAccessException($"You do not have access to the term dates {ArrayToString(ids)}");
             }
         }
 
@@ -214,34 +136,12 @@ namespace SelteRia.Business
         }
         public static async Task CheckSAMLIdentityProviderAccess(IEnumerable<int> ids, int requestorId)
         {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckSAMLIdentityProviderAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var samls = await SelteRia.Business.BaseData.SAMLIdentityProviderData.GetSAMLIdentityProviders(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (samls != null)
-                {
-                    //check that all the requested Ids are there 
-                    if (samls.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.SAMLIdentityProviders.AnyAsync(p => ids.Contains(p.Id) && !schoolIds.Contains(p.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the SAML identity providers {ArrayToString(ids)}");
             }
         }
 
@@ -292,17 +192,7 @@ namespace SelteRia.Business
         {
             if (!await SelteRia.Business.AuthenticationData.CheckHasAdmin(requestorId)
                 && !await SelteRia.Business.AuthenticationData.CheckHasSupport(requestorId))
-            {
-                using (Business.AuthContext ctx = await Business.AuthContext.GetContext())
-                {
-                    if (!await ctx.ClientSystems.AnyAsync(
-                            a => ids.Contains(a.ClientSystemID)
-                             && a.TenantKey == ctx.TenantContext.TenantKey
-                           )
-                    ) throw new UnauthorizedAccessException(string.Format("You do not have access to the client system {0}"
-                                            , ids.FirstOrDefault()));
-                }
-            }
+                await AssertClientSystemAccess(ids, requestorId);
         }
 
         public static async Task CheckSIFApplicationAccess(int id, int requestorId)
@@ -311,44 +201,12 @@ namespace SelteRia.Business
         }
         public static async Task CheckSIFApplicationAccess(IEnumerable<int> ids, int requestorId)
         {
-            using (Business.AuthContext ctx = await Business.AuthContext.GetContext())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-
-                if (!await ctx.SIFApplications.AnyAsync(
-                        a => ids.Contains(a.SIFApplicationID)
-                         && a.TenantKey == ctx.TenantContext.TenantKey))
-                    throw new UnauthorizedAccessException(
-                        string.Format("ApplicationSession not associated with the current user tenant."));
-
-                StringBuilder sql = new StringBuilder();
-                sql.Append("CheckSIFApplicationAccess (");
-                sql.Append(ArrayToString(ids));
-                sql.Append(") for UserId: ");
-                sql.Append(requestorId);
-
-                using (DataAccess data = await DataAccess.GetDataAccess())
-                {
-                    var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                    var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                    var sifs = await SelteRia.Business.SIFData.SIFApplicationData.GetSIFApplications(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                    if (sifs != null)
-                    {
-                        //contains check failure
-                        if (sifs.Count != ids.Distinct().Count())
-                            throw new UnauthorizedAccessException(sql.ToString());
-                    }
-                    //none of the requested records is accessible
-                    else
-                    {
-                        if (ids.Any())
-                            throw new UnauthorizedAccessException(sql.ToString());
-                    }
-                }
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.RegisteredApplications.AnyAsync(p => ids.Contains(p.ID) && !schoolIds.Contains(p.ClientSystem.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the SIF applications {ArrayToString(ids)}");
             }
         }
 
@@ -358,44 +216,12 @@ namespace SelteRia.Business
         }
         public static async Task CheckSIFConsumptionAccess(IEnumerable<int> ids, int requestorId)
         {
-            using (Business.AuthContext ctx = await Business.AuthContext.GetContext())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-
-                if (!await ctx.SIFConsumptions.AnyAsync(
-                        a => ids.Contains(a.SIFConsumptionID)
-                         && a.TenantKey == ctx.TenantContext.TenantKey))
-                    throw new UnauthorizedAccessException(
-                        string.Format("SIF Consumption not associated with the current user tenant."));
-
-                StringBuilder sql = new StringBuilder();
-                sql.Append("CheckSIFConsumptionAccess (");
-                sql.Append(ArrayToString(ids));
-                sql.Append(") for UserId: ");
-                sql.Append(requestorId);
-
-                using (DataAccess data = await DataAccess.GetDataAccess())
-                {
-                    var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                    var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                    var assessments = await SelteRia.Business.SIFData.SIFConsumptionData.GetSIFConsumptions(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                    if (assessments != null)
-                    {
-                        //contains check failure
-                        if (assessments.Count != ids.Distinct().Count())
-                            throw new UnauthorizedAccessException(sql.ToString());
-                    }
-                    else
-                    {
-                        //none of the requested records is accessible
-                        if (ids.Any())
-                            throw new UnauthorizedAccessException(sql.ToString());
-                    }
-                }
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.SIFConsumptions.AnyAsync(p => ids.Contains(p.ID) && !schoolIds.Contains(p.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the SIF consumptions {ArrayToString(ids)}");
             }
         }
 
@@ -405,44 +231,12 @@ namespace SelteRia.Business
         }
         public static async Task CheckSIFApplicationSessionAccess(IEnumerable<long> ids, int requestorId)
         {
-            using (Business.AuthContext ctx = await Business.AuthContext.GetContext())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-
-                if (!await ctx.SIFApplicationSessions.AnyAsync(
-                        a => ids.Contains(a.SIFApplicationSessionID)
-                         && a.TenantKey == ctx.TenantContext.TenantKey))
-                    throw new UnauthorizedAccessException(
-                        string.Format("ApplicationSession not associated with the current user tenant."));
-
-                StringBuilder sql = new StringBuilder();
-                sql.Append("CheckSIFApplicationSessionAccess (");
-                sql.Append(ArrayToString(ids));
-                sql.Append(") for UserId: ");
-                sql.Append(requestorId);
-
-                using (DataAccess data = await DataAccess.GetDataAccess())
-                {
-                    var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                    var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                    var sessions = await SelteRia.Business.SIFData.ApplicationSessionData.GetSIFApplicationSessions(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                    if (sessions != null)
-                    {
-                        //contains check failure
-                        if (sessions.Count != ids.Distinct().Count())
-                            throw new UnauthorizedAccessException(sql.ToString());
-                    }
-                    else
-                    {
-                        //none of the requested records is accessible
-                        if (ids.Any())
-                            throw new UnauthorizedAccessException(sql.ToString());
-                    }
-                }
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.ConsumerSessions.AnyAsync(p => ids.Contains(p.ID) && !schoolIds.Contains(p.ApplicationKeyNavigation.ClientSystem.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the SIF application sessions {ArrayToString(ids)}");
             }
         }
 
@@ -452,44 +246,12 @@ namespace SelteRia.Business
         }
         public static async Task CheckLissConsumptionAccess(IEnumerable<int> ids, int requestorId)
         {
-            using (Business.AuthContext ctx = await Business.AuthContext.GetContext())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-
-                if (!await ctx.LissConsumptions.AnyAsync(
-                        a => ids.Contains(a.LissConsumptionID)
-                         && a.TenantKey == ctx.TenantContext.TenantKey))
-                    throw new UnauthorizedAccessException(
-                        string.Format("LissConsumption not associated with the current user tenant."));
-
-                StringBuilder sql = new StringBuilder();
-                sql.Append("CheckLissConsumptionAccess (");
-                sql.Append(ArrayToString(ids));
-                sql.Append(") for UserId: ");
-                sql.Append(requestorId);
-
-                using (DataAccess data = await DataAccess.GetDataAccess())
-                {
-                    var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                    var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                    var assessments = await SelteRia.Business.LissData.LissConsumptionData.GetLissConsumptions(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                    if (assessments != null)
-                    {
-                        //contains check failure
-                        if (assessments.Count != ids.Distinct().Count())
-                            throw new UnauthorizedAccessException(sql.ToString());
-                    }
-                    else
-                    {
-                        //none of the requested records is accessible
-                        if (ids.Any())
-                            throw new UnauthorizedAccessException(sql.ToString());
-                    }
-                }
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.LISSConsumptions.AnyAsync(p => ids.Contains(p.ID) && !schoolIds.Contains(p.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the LISS consumptions {ArrayToString(ids)}");
             }
         }
 
@@ -500,34 +262,12 @@ namespace SelteRia.Business
 
         public static async Task CheckFileLockAccess(IEnumerable<int> ids, Guid? authenticationToken, int requestorId)
         {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckFileLockAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId, authenticationToken);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var entities = await SelteRia.Business.FileLockData.GetFileLocks(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (entities != null)
-                {
-                    //contains check failure
-                    if (entities.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.FileLocks.AnyAsync(p => ids.Contains(p.ID) && p.SchoolID != null && !schoolIds.Contains(p.SchoolID.Value)))
+                    throw new UnauthorizedAccessException($"You do not have access to the file locks {ArrayToString(ids)}");
             }
         }
 
@@ -538,35 +278,7 @@ namespace SelteRia.Business
 
         public static async Task CheckPersonAccess(IEnumerable<int> ids, int requestorId)
         {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckPersonAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.Distinct().ToList() };
-                var persons = await SelteRia.Business.PersonData.GetPersons(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (persons != null)
-                {
-                    //contains check failure
-                    if (persons.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-            }
+            await Check_Access_School_Person(ids, requestorId);
         }
 
         public static async Task CheckContactAccess(int contactId, int requestorId)
@@ -576,35 +288,7 @@ namespace SelteRia.Business
 
         public static async Task CheckContactAccess(IEnumerable<int> ids, int requestorId)
         {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckContactAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.Distinct().ToList() };
-                var persons = await SelteRia.Business.PersonData.GetPersons(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (persons != null)
-                {
-                    //contains check failure
-                    if (persons.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-            }
+            await Check_Access_School_Person(ids, requestorId);
         }
 
         public static async Task CheckResourceAccess(int resourceId, int requestorId)
@@ -614,34 +298,12 @@ namespace SelteRia.Business
 
         public static async Task CheckResourceAccess(IEnumerable<int> ids, int requestorId)
         {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckResourceAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.Distinct().ToList() };
-                var resources = await SelteRia.Business.ResourceData.GetResources(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (resources != null)
-                {
-                    //contains check failure
-                    if (resources.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.SchoolResources.AnyAsync(p => ids.Contains(p.Id) && !schoolIds.Contains(p.SchoolId)))
+                    throw new UnauthorizedAccessException($"You do not have access to the resources {ArrayToString(ids)}");
             }
         }
 
@@ -654,33 +316,12 @@ namespace SelteRia.Business
 
         public static async Task CheckUserAccess(long userId, int requestorId)
         {
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                List<long> ids = new List<long> { userId };
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var authenticationUsers = await SelteRia.Business.AuthenticationData.GetUsers(data: data, queryParameters: query, contextFilters: filters);
-
-                if (authenticationUsers == null)
-                {
-                    throw new UnauthorizedAccessException($"UserID: {requestorId} is not authorized to access User with Id: {userId}");
-                }
-            }
+            await UserAccess(requestorId, new long[] { userId });
         }
 
         public static async Task CheckUserAccess(IEnumerable<long> ids, int requestorId)
         {
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var authenticationUsers = await SelteRia.Business.AuthenticationData.GetUsers(data: data, queryParameters: query, contextFilters: filters);
-
-                if ((authenticationUsers == null)
-                    || (authenticationUsers.Count != ids.Distinct().Count())
-                   )
-                    throw new UnauthorizedAccessException($"UserID: {requestorId} is not authorized to access Users: {ArrayToString(ids)}");
-            }
+            await UserAccess(requestorId, ids);
         }
 
 
@@ -691,121 +332,72 @@ namespace SelteRia.Business
 
         public static async Task CheckUserSetAccess(IEnumerable<Guid> ids, int requestorId)
         {
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var userSet = await SelteRia.Business.AuthenticationData.GetUserSets(
-                   data: data,
-                   queryParameters: query,
-                   contextFilters: filters,
-                   autoCommunicate: false);
-
-                if ((userSet == null)
-                    || (userSet.Count != ids.Distinct().Count())
-                   )
-                    throw new UnauthorizedAccessException(
-                        string.Format("UserID: {0} is not authorized to access UserSet{1}: {2}",
-                            requestorId,
-                            ids.Count() > 1 ? "s" : "",
-                            ArrayToString(ids)
-                        )
-                );
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.UserSets.AnyAsync(p => ids.Contains(p.SetID) && !schoolIds.Contains(p.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the user sets {ArrayToString(ids)}");
             }
         }
 
         public static async Task CheckUserAccess(string userCode, int requestorId)
         {
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (!await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-                var query = new QueryParameters { UserCode = userCode };
-                var authenticationUsers = await SelteRia.Business.AuthenticationData.GetUsers(data: data, queryParameters: query, contextFilters: filters);
-
-                if (authenticationUsers == null)
-                {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (!await db.Users.AnyAsync(p => p.Username == userCode && db.SchoolPeople.Any(sp => sp.PersonID == p.PersonID && schoolIds.Contains(sp.SchoolID))))
                     throw new UnauthorizedAccessException($"UserID: {requestorId} is not authorized to access User with userCode: {userCode}");
-                }
             }
         }
 
         public static async Task CheckPersonAddressAccess(int addressId, int requestorId)
         {
-            var queryParams = new QueryParameters() { By = QueryBy.Like, AdvancedFilter = new[] { new string[] { ".".Join(nameof(AddressDto.AddressID), "equals", addressId.ToString(), "integer") } } };
-            var filters = QueryFilterContainer.GetQueryFilterContainer(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (!await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var addresses = await SelteRia.Business.PersonAddressData.GetPersonAddresses(data: data, queryParameters: queryParams, contextFilters: filters);
-                if (addresses.None())
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (!await db.PersonAddresses.AnyAsync(p => p.AddressID == addressId && db.SchoolPeople.Any(sp => sp.PersonID == p.PersonID && schoolIds.Contains(sp.SchoolID))))
                     throw new UnauthorizedAccessException($"UserID: {requestorId} is not authorized to access Address with addressId: {addressId}");
             }
         }
 
         public static async Task CheckSchoolAddressAccess(int addressId, int requestorId)
         {
-            var queryParams = new QueryParameters() { By = QueryBy.Like, AdvancedFilter = new[] { new string[] { ".".Join(nameof(AddressDto.AddressID), "equals", addressId.ToString(), "integer") } } };
-            var filters = QueryFilterContainer.GetQueryFilterContainer(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                var addresses = await SelteRia.Business.SchoolAddressData.GetSchoolAddresses(data: data, queryParameters: queryParams, contextFilters: filters);
-                if (addresses.None())
-                    throw new UnauthorizedAccessException($"UserID: {requestorId} is not authorized to access Address with addressId: {addressId}");
-            }
+            await Check_Access_School_Address(addressId, requestorId);
         }
 
         public static async Task CheckPersonNumberAccess(int numberId, int requestorId)
         {
-            var queryParams = new QueryParameters() { By = QueryBy.Like, AdvancedFilter = new[] { new string[] { ".".Join(nameof(NumberDto.NumberID), "equals", numberId.ToString(), "integer") } } };
-            var filters = QueryFilterContainer.GetQueryFilterContainer(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (!await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var phonenumbers = await SelteRia.Business.PersonNumberData.GetPersonNumbers(data: data, queryParameters: queryParams, contextFilters: filters);
-                if (phonenumbers.None())
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (!await db.PersonNumbers.AnyAsync(p => p.NumberID == numberId && db.SchoolPeople.Any(sp => sp.PersonID == p.PersonID && schoolIds.Contains(sp.SchoolID))))
                     throw new UnauthorizedAccessException($"UserID: {requestorId} is not authorized to access Phone with phoneId: {numberId}");
             }
         }
 
         public static async Task CheckSchoolNumberAccess(int numberId, int requestorId)
         {
-            var queryParams = new QueryParameters() { By = QueryBy.Like, AdvancedFilter = new[] { new string[] { ".".Join(nameof(NumberDto.NumberID), "equals", numberId.ToString(), "integer") } } };
-            var filters = QueryFilterContainer.GetQueryFilterContainer(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                var phonenumbers = await SelteRia.Business.SchoolNumberData.GetSchoolNumbers(data: data, queryParameters: queryParams, contextFilters: filters);
-                if (phonenumbers.None())
-                    throw new UnauthorizedAccessException($"UserID: {requestorId} is not authorized to access Phone with phoneId: {numberId}");
-            }
+            await Check_Access_School_Number(numberId, requestorId);
         }
 
         public static async Task CheckPersonEmailAccess(int emailId, int requestorId)
         {
-            var queryParams = new QueryParameters() { By = QueryBy.Like, AdvancedFilter = new[] { new string[] { ".".Join(nameof(EmailDto.EmailID), "equals", emailId.ToString(), "integer") } } };
-            var filters = QueryFilterContainer.GetQueryFilterContainer(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (!await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var emails = await SelteRia.Business.PersonEmailData.GetPersonEmails(data: data, queryParameters: queryParams, contextFilters: filters);
-                if (emails.None())
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (!await db.PersonEmailAddresses.AnyAsync(p => p.EmailAddressID == emailId && db.SchoolPeople.Any(sp => sp.PersonID == p.PersonID && schoolIds.Contains(sp.SchoolID))))
                     throw new UnauthorizedAccessException($"UserID: {requestorId} is not authorized to access Email with emailId: {emailId}");
             }
         }
 
         public static async Task CheckSchoolEmailAccess(int emailId, int requestorId)
         {
-            var queryParams = new QueryParameters() { By = QueryBy.Like, AdvancedFilter = new[] { new string[] { ".".Join(nameof(EmailDto.EmailID), "equals", emailId.ToString(), "integer") } } };
-            var filters = QueryFilterContainer.GetQueryFilterContainer(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                var emails = await SelteRia.Business.SchoolEmailData.GetSchoolEmails(data: data, queryParameters: queryParams, contextFilters: filters);
-                if (emails.None())
-                    throw new UnauthorizedAccessException($"UserID: {requestorId} is not authorized to access Email with emailId: {emailId}");
-            }
+            await Check_Access_School_Email(emailId, requestorId);
         }
 
         public static async Task CheckFolderAccess(int folderId, int requestorId)
@@ -814,35 +406,7 @@ namespace SelteRia.Business
         }
         public static async Task CheckFolderAccess(IEnumerable<int> ids, int requestorId)
         {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckFolderAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var files = await SelteRia.Business.FolderData.GetFolders(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (files != null)
-                {
-                    //contains check failure
-                    if (files.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-            }
+            await VerifyAccessForFolders(ids, requestorId);
         }
 
         public static async Task CheckArchiveGroupAccess(int archiveGroupId, int requestorId)
@@ -851,35 +415,7 @@ namespace SelteRia.Business
         }
         public static async Task CheckArchiveGroupAccess(IEnumerable<int> ids, int requestorId)
         {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckArchiveGroupAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var archiveGroups = await SelteRia.Business.ArchiveGroupData.GetArchiveGroups(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (archiveGroups != null)
-                {
-                    //contains check failure
-                    if (archiveGroups.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-            }
+            await VerifyAdminAccessToArchiveGroups(ids, requestorId);
         }
 
         public static async Task CheckStudentAccess(int studentId, int requestorId)
@@ -888,53 +424,12 @@ namespace SelteRia.Business
         }
         public static async Task CheckStudentAccess(IEnumerable<int> ids, int requestorId)
         {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckStudentAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var students = await SelteRia.Business.StudentData.GetStudents(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (students != null)
-                {
-                    //contains check failure
-                    if (students.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-            }
+            await AssertHasAccessToStudents(ids, requestorId);
         }
 
         public static async Task CheckStudentAccess(string studentCode, int requestorId)
         {
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-                var query = new QueryParameters { StudentID = studentCode };
-                var students = await SelteRia.Business.StudentData.GetStudents(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (students == null)
-                {
-                    throw new UnauthorizedAccessException($"UserID: {requestorId} is not authorized to access Student with studentCode: {studentCode}");
-                }
-            }
+            await AssertHasAccessToStudents(studentCode, requestorId);
         }
 
         public static async Task CheckTeacherAccess(int teacherId, int requestorId)
@@ -943,52 +438,17 @@ namespace SelteRia.Business
         }
         public static async Task CheckTeacherAccess(IEnumerable<int> ids, int requestorId)
         {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckTeacherAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var teachers = await SelteRia.Business.TeacherData.GetTeachers(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (teachers != null)
-                {
-                    //contains check failure
-                    if (teachers.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-            }
+            await ConfirmUserIDs(ids, requestorId);
         }
 
         public static async Task CheckTeacherAccess(string teacherCode, int requestorId)
         {
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (!await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-                var query = new QueryParameters { TeacherID = teacherCode };
-                var teachers = await SelteRia.Business.TeacherData.GetTeachers(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (teachers == null)
-                {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (!await db.Teachers.AnyAsync(p => p.Code == teacherCode && db.SchoolPeople.Any(sp => sp.PersonID == p.PersonID && schoolIds.Contains(sp.SchoolID))))
                     throw new UnauthorizedAccessException($"UserID: {requestorId} is not authorized to access Teacher with teacherCode: {teacherCode}");
-                }
             }
         }
 
@@ -996,54 +456,14 @@ namespace SelteRia.Business
         {
             await CheckSubjectAccess(new List<int> { subjectId }, requestorId);
         }
-        public static async Task CheckSubjectAccess(IEnumerable<int> ids, int requestorId)
-        {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckSubjectAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
-
-            using (DataAccess data = await DataAccess.GetDataAccess())
-            {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var subjects = await SelteRia.Business.SubjectData.GetSubjects(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (subjects != null)
-                {
-                    //contains check failure
-                    if (subjects.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
-            }
-        }
-
         public static async Task CheckSubjectAccess(string subjectCode, int requestorId)
         {
-            using (DataAccess data = await DataAccess.GetDataAccess())
+            if (!await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
-                var query = new QueryParameters { SubjectCode = subjectCode };
-                var subjects = await SelteRia.Business.SubjectData.GetSubjects(
-                        data: data,
-                        queryParameters: query,
-                        contextFilters: filters);
-
-                if (subjects == null)
-                {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (!await db.Subjects.AnyAsync(p => p.Code == subjectCode && schoolIds.Contains(p.SchoolID)))
                     throw new UnauthorizedAccessException($"UserID: {requestorId} is not authorized to access Subject with subjectCode: {subjectCode}");
-                }
             }
         }
 
@@ -1053,31 +473,168 @@ namespace SelteRia.Business
         }
         public static async Task CheckSOFAccess(IEnumerable<int> ids, int requestorId)
         {
-            StringBuilder sql = new StringBuilder();
-            sql.Append("CheckSOFAccess (");
-            sql.Append(ArrayToString(ids));
-            sql.Append(") for UserId: ");
-            sql.Append(requestorId);
+            await AssertAccessToSofs(ids, requestorId);
+        }
+    
 
-            using (DataAccess data = await DataAccess.GetDataAccess())
+        /// <summary>
+        /// The schools the requestor's person is linked to (SchoolPeople joined to Users), as the
+        /// sibling checks query them.
+        /// </summary>
+        private static IQueryable<int> RequestorSchoolIDs(TDSContext db, int requestorId)
+        {
+            return db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
+                .Where(x => x.v.UserID == requestorId).Select(x => x.u.SchoolID);
+        }
+
+        /// <summary>
+        /// An exception is thrown if the requestor does not have access to the calendar's school.
+        /// With throwException false nothing is thrown and the result says whether access is held.
+        /// </summary>
+        public static async Task<bool> CheckCalendarAccess(int calendarId, int requestorId, bool throwException = true)
+        {
+            try
             {
-                var filters = QueryFilterContainer.GetQueryFilterContainer(data, requestorId);
+                await CheckCalendarAccess(new int[] { calendarId }, requestorId);
+                return true;
+            }
+            catch (UnauthorizedAccessException) when (!throwException)
+            {
+                return false;
+            }
+        }
 
-                var query = new QueryParameters { By = QueryBy.IDArray, IdArray = ids.ToList() };
-                var services = await SelteRia.Business.SOFData.GetSOFs(data: data, queryParameters: query, contextFilters: filters);
+        /// <summary>
+        /// An exception is thrown if the requestor does not have access to the specific calendars
+        /// </summary>
+        public static async Task CheckCalendarAccess(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.DO_Calendars.AnyAsync(p => ids.Contains(p.Id) && !schoolIds.Contains(p.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the calendars {ArrayToString(ids)}");
+            }
+        }
 
-                if (services != null)
+        public static async Task CheckFacultyAccess(int facultyId, int requestorId)
+        {
+            await CheckFacultyAccess(new int[] { facultyId }, requestorId);
+        }
+
+        /// <summary>
+        /// An exception is thrown if the requestor does not have access to the specific faculties
+        /// </summary>
+        public static async Task CheckFacultyAccess(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.Faculties.AnyAsync(p => ids.Contains(p.ID) && !schoolIds.Contains(p.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the faculties {ArrayToString(ids)}");
+            }
+        }
+
+        public static async Task CheckFacultyAccess(string facultyCode, int requestorId)
+        {
+            if (!await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (!await db.Faculties.AnyAsync(p => p.Code == facultyCode && schoolIds.Contains(p.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the faculty {facultyCode}");
+            }
+        }
+
+        public static async Task CheckRoomAccess(int roomId, int requestorId)
+        {
+            await CheckRoomAccess(new int[] { roomId }, requestorId);
+        }
+
+        /// <summary>
+        /// An exception is thrown if the requestor does not have access to the specific Rooms
+        /// </summary>
+        public async static Task CheckRoomAccess(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
-                    //contains check failure
-                    if (services.Count != ids.Distinct().Count())
-                        throw new UnauthorizedAccessException(sql.ToString());
+                    if (await db.Rooms.Where(p => ids.Contains(p.ID) && !p.School.SchoolPeople.Join(db.Users,
+                            u => u.PersonID,
+                            v => v.PersonID,
+                            (u, v) => new { u, v }).Where(u => u.v.UserID == requestorId).Select(u => u.u.SchoolID).Contains(p.SchoolID)).AnyAsync())
+                        throw new UnauthorizedAccessException($"You do not have access to the rooms {ArrayToString(ids)}");
                 }
-                else
-                {
-                    //none of the requested records is accessible
-                    if (ids.Any())
-                        throw new UnauthorizedAccessException(sql.ToString());
-                }
+            }
+        }
+        
+
+        public static async Task CheckAddressAccess(int addressId, int requestorId)
+        {
+            await CheckAddressAccess(new int[] { addressId }, requestorId);
+        }
+
+        /// <summary>
+        /// An exception is thrown if any address is linked neither to a person nor to a school
+        /// of the requestor's schools
+        /// </summary>
+        public static async Task CheckAddressAccess(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.Addresses.AnyAsync(p => ids.Contains(p.ID)
+                    && !db.SchoolAddresses.Any(a => a.AddressID == p.ID && schoolIds.Contains(a.SchoolID))
+                    && !db.PersonAddresses.Any(a => a.AddressID == p.ID && db.SchoolPeople.Any(sp => sp.PersonID == a.PersonID && schoolIds.Contains(sp.SchoolID)))))
+                    throw new UnauthorizedAccessException($"You do not have access to the addresses {ArrayToString(ids)}");
+            }
+        }
+
+        public static async Task CheckNumberAccess(int numberId, int requestorId)
+        {
+            await CheckNumberAccess(new int[] { numberId }, requestorId);
+        }
+
+        /// <summary>
+        /// An exception is thrown if any number is linked neither to a person nor to a school
+        /// of the requestor's schools
+        /// </summary>
+        public static async Task CheckNumberAccess(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.Numbers.AnyAsync(p => ids.Contains(p.ID)
+                    && !db.SchoolNumbers.Any(a => a.NumberID == p.ID && schoolIds.Contains(a.SchoolID))
+                    && !db.PersonNumbers.Any(a => a.NumberID == p.ID && db.SchoolPeople.Any(sp => sp.PersonID == a.PersonID && schoolIds.Contains(sp.SchoolID)))))
+                    throw new UnauthorizedAccessException($"You do not have access to the numbers {ArrayToString(ids)}");
+            }
+        }
+
+        public static async Task CheckPrimaryEmailAccess(int emailAddressId, int requestorId)
+        {
+            await CheckPrimaryEmailAccess(new int[] { emailAddressId }, requestorId);
+        }
+
+        /// <summary>
+        /// An exception is thrown if any email address is linked neither to a person nor to a
+        /// school of the requestor's schools
+        /// </summary>
+        public static async Task CheckPrimaryEmailAccess(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.EmailAddresses.AnyAsync(p => ids.Contains(p.ID)
+                    && !db.SchoolEmailAddresses.Any(a => a.EmailAddressID == p.ID && schoolIds.Contains(a.SchoolID))
+                    && !db.PersonEmailAddresses.Any(a => a.EmailAddressID == p.ID && db.SchoolPeople.Any(sp => sp.PersonID == a.PersonID && schoolIds.Contains(sp.SchoolID)))))
+                    throw new UnauthorizedAccessException($"You do not have access to the email addresses {ArrayToString(ids)}");
             }
         }
     }

@@ -7,8 +7,7 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Model.DO;
-using TDS_Utility;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {

@@ -26,7 +26,7 @@ namespace SelteRia.Business
                     {
                         // Refused when any requested set belongs to a school not linked to the
                         // requestor's person record. Ids matching no set cause no refusal.
-                        using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                        using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                             if (await db.UserSets.AnyAsync(p => ids.Contains(p.SetID) && !db.SchoolPeople.Join(db.Users,  u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(v => v.v.UserID.Equals(requestorId)).Select(u => u.u.SchoolID).Contains(p.SchoolID)))
                                 throw new UnauthorizedAccessException(string.Format("You do not have access to the user ser {0}", ArrayToString(ids)));
                     }

@@ -1,8 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using TDS_Utility.Common;
-using TDS_Utility.ExtensionMethods;
 using Task = System.Threading.Tasks.Task;
 
 namespace SelteRia.Business;

@@ -11,7 +11,7 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using ZenvaFen;
 using SelteRia.Model.ExportQueue;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 
 namespace SelteRia.Business; 
 
@@ -22,7 +22,7 @@ public static class ExportQueue {
     /// </summary>
     /// <returns>A single export file to complete or null if one is not available.</returns>
     public static async Task<QueuedExportFile> NextFile() {
-        await using NORLAVEXContext db = new();
+        await using TDSContext db = new();
         // Oldest first, so files are handed out in the order they were queued.
         var file = await db.EXPORT_Files
             .OrderBy(x => x.CreatedOn)
@@ -35,7 +35,7 @@ public static class ExportQueue {
     /// </summary>
     /// <returns>A single export file to complete or null if one is not available.</returns>
     public static async Task<QueuedExportFile> NextFile(IEnumerable<Guid> ids) {
-        await using NORLAVEXContext db = new();
+        await using TDSContext db = new();
         // Same ordering as the overload above, limited to the given Ids; when no Id matches, the
         // result is null.
         var file = await db.EXPORT_Files.Where(x => ids.Contains(x.Id))
@@ -53,7 +53,7 @@ public static class ExportQueue {
     /// <param name="azureURL">The Azure URI of the completed export file.</param>
     /// <returns>The bundles whose files are now all completed.</returns>
     public static async Task<IEnumerable<QueuedExportBundle>> CompleteFile(Guid id, string azureURL) {
-        await using NORLAVEXContext db = new();
+        await using TDSContext db = new();
         EXPORT_File dbExport = await db.EXPORT_Files.FirstOrDefaultAsync(x => x.Id == id);
 
         // dbExport is null when no file has this Id, and this assignment then throws before
@@ -118,7 +118,7 @@ public static class ExportQueue {
             string customerCode = school.Customer.CustomerCode;
         }
          
-        await using NORLAVEXContext db = new();
+        await using TDSContext db = new();
         db.Database.SetCommandTimeout(TimeSpan.FromMinutes(20));
         
         // Files join the school's one open bundle when there is one (not completed, not skipped),
@@ -188,7 +188,7 @@ public static class ExportQueue {
         // Check that the user has permission to view the whole bundle
         await CheckBundleAccess(id, requestorId);
 
-        await using NORLAVEXContext db = new();
+        await using TDSContext db = new();
         EXPORT_Bundle dbBundle = await db.EXPORT_Bundles.FirstOrDefaultAsync(x => x.Id == id);
         return dbBundle == null ? null : new QueuedExportBundle(dbBundle);
     }
@@ -204,7 +204,7 @@ public static class ExportQueue {
         await DataAccessSecurity.CheckSOFAccess(schoolId, requestorId);
 
         // maintain 100 record limit, rough transference to EFCore.
-        await using NORLAVEXContext db = new();
+        await using TDSContext db = new();
         IQueryable<EXPORT_File> schoolFiles = db.EXPORT_Files.Where(f => f.SchoolID == schoolId);
         // A bundle counts as the school's if any one of its files belongs to the school; Distinct
         // removes duplicates when several of its files do.
@@ -233,7 +233,7 @@ public static class ExportQueue {
         // Check that the user has permission to view the whole bundle
         await CheckBundleAccess(id, requestorId);
 
-        await using NORLAVEXContext db = new();
+        await using TDSContext db = new();
         db.Database.SetCommandTimeout(TimeSpan.FromMinutes(20));
         EXPORT_Bundle dbBundle = await db.EXPORT_Bundles.FirstOrDefaultAsync(x => x.Id == id);
         if (dbBundle == null)
@@ -350,11 +350,11 @@ public static class ExportQueue {
     }
 
     public static async Task<bool> BundleExists(Guid id) {
-        await using NORLAVEXContext db = new();
+        await using TDSContext db = new();
         return await db.EXPORT_Bundles.AnyAsync(x => x.Id == id);
     }
     public static async Task<bool> FileExists(Guid id) {
-        await using NORLAVEXContext db = new();
+        await using TDSContext db = new();
         return await db.EXPORT_Files.AnyAsync(x => x.Id == id);
     }
 
@@ -367,11 +367,11 @@ public static class ExportQueue {
         // test.
         switch (file.Type) {
             case FileType.TDF:
-                await DataAccessSecurity.CheckTDFAccess((int)file.FileId, userId);
+                await DataAccessSecurity.CheckListForTDFX((int)file.FileId userId);
             break;
 
             case FileType.DOF:
-                await DataAccessSecurity.CheckDOFAccess((int)file.FileId, userId);
+                await DataAccessSecurity.RestrictDofAccessAsync((int)file.FileId userId);
             break;
 
             case FileType.SOF:
@@ -389,7 +389,7 @@ public static class ExportQueue {
         if (await AuthenticationData.CheckHasSupport(userId))
             return;
 
-        await using NORLAVEXContext db = new();
+        await using TDSContext db = new();
         // Every file in the bundle is checked, so one file the user cannot export blocks access to
         // the whole bundle.
         foreach (var file in await db.EXPORT_BundleFiles.Where(ebf => ebf.ExportBundleId == id)
@@ -403,7 +403,7 @@ public static class ExportQueue {
     /// <param name="cutoff">The max age of any bundle, in hours.</param>
     /// <returns>Returns a collection of expired export bundles, which can be empty.</returns>
     public static async Task<IEnumerable<QueuedExportBundle>> GetExpiredBundles(int cutoff = 48) {
-        await using NORLAVEXContext db = new();
+        await using TDSContext db = new();
         // With the default cutoff of 48, a bundle whose last file finished 49 hours ago is
         // expired, while one that finished 47 hours ago is not.
         var expiry = DatesAndTimes.Now.AddHours(-cutoff);

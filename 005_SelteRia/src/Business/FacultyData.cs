@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using System;
@@ -341,7 +341,7 @@ public class FacultyData
     /// archiving unmatched records, and returns counts of inserted, updated, archived and skipped
     /// items.
     /// </summary>
-    public static async Task<TDS_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, ILogger logger, SchoolSetupOptions options = null)
+    public static async Task<NORLAVEX_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, ILogger logger, SchoolSetupOptions options = null)
     {
         string typeName = "Faculties";
         //Open TDF file
@@ -350,7 +350,7 @@ public class FacultyData
         var importGroups = readerWriter.ReadFacultyGroups();
         var importFaculties = readerWriter.ReadFaculties();
         //Add logging
-        TDS_ImportLog importLog = new();
+        NORLAVEX_ImportLog importLog = new();
         //Save for later
         List<Faculty> addItems = [];
         List<Faculty> updItems = [];

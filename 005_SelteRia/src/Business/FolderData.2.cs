@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,57 +18,57 @@ namespace SelteRia.Business
     public class FolderData
     {
 
-        public static async Task<IEnumerable<TDS_Folder>> GetFolderList(int parentId, int schoolId, bool notRecycled, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_Folder>> GetFolderList(int parentId, int schoolId, bool notRecycled, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(parentId, requestorId);
-            IEnumerable<TDS_Folder> result;
+            IEnumerable<NORLAVEX_Folder> result;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 result = await db.Folders.
                     Where(p => p.ParentID.Equals(parentId) && p.SchoolID.Equals(schoolId) && p.RecycledOn.HasValue != notRecycled)
-                    .Select(TDS_Folder.ModelLoad)
+                    .Select(NORLAVEX_Folder.ModelLoad)
                     .ToArrayAsync();
             }
             return result.ToArray();
         }
-        public static async Task<IEnumerable<TDS_Folder>> GetArchiveFolderList(int parentId, bool notRecycled, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_Folder>> GetArchiveFolderList(int parentId, bool notRecycled, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(parentId, requestorId);
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                return await db.Folders.Where(x => x.ParentID.Equals(parentId) && x.RecycledOn.HasValue != true && x.Archive).Select(TDS_Folder.ModelLoad).ToArrayAsync();
+                return await db.Folders.Where(x => x.ParentID.Equals(parentId) && x.RecycledOn.HasValue != true && x.Archive).Select(NORLAVEX_Folder.ModelLoad).ToArrayAsync();
             }
         }
-        public static async Task<TDS_Folder> GetFolder(int folderId, int requestorId)
+        public static async Task<NORLAVEX_Folder> GetFolder(int folderId, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(folderId, requestorId);
-            TDS_Folder folder;
+            NORLAVEX_Folder folder;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                folder = await db.Folders.Where(a => a.ID == folderId).Select(TDS_Folder.ModelLoad).FirstOrDefaultAsync();
-            }
-            return folder;
-        }
-        public static async Task<TDS_Folder> GetBasicFolder(int folderId, int requestorId)
-        {
-            await DataAccessSecurity.CheckFolderAccess(folderId, requestorId);
-            TDS_Folder folder;
-            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
-            {
-                folder = await db.Folders.Where(a => a.ID == folderId).Select(TDS_Folder.BasicLoad).FirstOrDefaultAsync();
+                folder = await db.Folders.Where(a => a.ID == folderId).Select(NORLAVEX_Folder.ModelLoad).FirstOrDefaultAsync();
             }
             return folder;
         }
-        public static async Task<IEnumerable<TDS_Folder>> GetFolderPath(int folderId, int requestorId)
+        public static async Task<NORLAVEX_Folder> GetBasicFolder(int folderId, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(folderId, requestorId);
-            List<TDS_Folder> result = new List<TDS_Folder>();
+            NORLAVEX_Folder folder;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                TDS_Folder folder;
+                folder = await db.Folders.Where(a => a.ID == folderId).Select(NORLAVEX_Folder.BasicLoad).FirstOrDefaultAsync();
+            }
+            return folder;
+        }
+        public static async Task<IEnumerable<NORLAVEX_Folder>> GetFolderPath(int folderId, int requestorId)
+        {
+            await DataAccessSecurity.CheckFolderAccess(folderId, requestorId);
+            List<NORLAVEX_Folder> result = new List<NORLAVEX_Folder>();
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                NORLAVEX_Folder folder;
                 do
                 {
-                    folder = await db.Folders.Where(p => p.ID.Equals(folderId)).Take(1).Select(TDS_Folder.ModelLoad).FirstOrDefaultAsync();
+                    folder = await db.Folders.Where(p => p.ID.Equals(folderId)).Take(1).Select(NORLAVEX_Folder.ModelLoad).FirstOrDefaultAsync();
                     if (folder != null)
                     {
                         result.Add(folder);
@@ -80,21 +80,21 @@ namespace SelteRia.Business
             result.Reverse();
             return result;
         }
-        public static async Task<TDS_Folder> FindFolder(int parentId, string name, bool notRecycled, int requestorId)
+        public static async Task<NORLAVEX_Folder> FindFolder(int parentId, string name, bool notRecycled, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(parentId, requestorId);
-            TDS_Folder folder;
+            NORLAVEX_Folder folder;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                folder = await db.Folders.Where(a => a.ParentID == parentId && a.Name == name && a.RecycledOn.HasValue != notRecycled).Select(TDS_Folder.ModelLoad).FirstOrDefaultAsync();
+                folder = await db.Folders.Where(a => a.ParentID == parentId && a.Name == name && a.RecycledOn.HasValue != notRecycled).Select(NORLAVEX_Folder.ModelLoad).FirstOrDefaultAsync();
             }
             return folder;
         }
 
-        public static async Task<TDS_Folder> GetBaseFolder(int schoolId, int requestorId)
+        public static async Task<NORLAVEX_Folder> GetBaseFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder folder;
+            NORLAVEX_Folder folder;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 folder = await db.Folders.Where(p => p.SchoolID == schoolId)
@@ -104,15 +104,15 @@ namespace SelteRia.Business
                     q => new { SchoolID = q.SchoolID, Name = q.Name, ID = q.Value },
                     (p, q) => new { p, q }
                     )
-                    .Where(h => h.p.SchoolID.Equals(schoolId) && (!h.p.Published) && (!h.p.Archive) && (!h.p.Recycled)).Select(h => h.p).Select(TDS_Folder.ModelLoad).FirstOrDefaultAsync();
+                    .Where(h => h.p.SchoolID.Equals(schoolId) && (!h.p.Published) && (!h.p.Archive) && (!h.p.Recycled)).Select(h => h.p).Select(NORLAVEX_Folder.ModelLoad).FirstOrDefaultAsync();
             }
             return folder;
         }
 
-        public static async Task<IEnumerable<TDS_Folder>> GetBaseArchiveFolder(int schoolId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_Folder>> GetBaseArchiveFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            IEnumerable<TDS_Folder> folder;
+            IEnumerable<NORLAVEX_Folder> folder;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 folder = await db.Folders.Where(p => p.SchoolID == schoolId)
@@ -122,17 +122,17 @@ namespace SelteRia.Business
                     q => new { SchoolID = q.SchoolID, Name = q.Name, ID = q.Value },
                     (p, q) => new { p, q }
                     )
-                    .Where(h => h.p.SchoolID.Equals(schoolId) && (h.p.Published) && (h.p.Archive) && (!h.p.Recycled)).Select(h => h.p).Select(TDS_Folder.ModelLoad).ToArrayAsync();
+                    .Where(h => h.p.SchoolID.Equals(schoolId) && (h.p.Published) && (h.p.Archive) && (!h.p.Recycled)).Select(h => h.p).Select(NORLAVEX_Folder.ModelLoad).ToArrayAsync();
             }
             return folder;
         }
-        public static async Task<TDS_Folder> GetRecycledFolder(int schoolId, int requestorId)
+        public static async Task<NORLAVEX_Folder> GetRecycledFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder folder;
+            NORLAVEX_Folder folder;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                folder = await db.Folders.Where(a => (a.SchoolID == schoolId) && (!a.ParentID.HasValue) && (a.Recycled)).Select(TDS_Folder.ModelLoad).FirstOrDefaultAsync();
+                folder = await db.Folders.Where(a => (a.SchoolID == schoolId) && (!a.ParentID.HasValue) && (a.Recycled)).Select(NORLAVEX_Folder.ModelLoad).FirstOrDefaultAsync();
             }
             return folder;
         }
@@ -143,7 +143,7 @@ namespace SelteRia.Business
                 return await db.Folders.Where(a => (a.SchoolID == schoolId) && (!a.ParentID.HasValue) && (a.Recycled)).Select(a => a.ID).FirstOrDefaultAsync();
             }
         }
-        public static async Task<IEnumerable<TDS_Folder>> GetPublishedFolder(int schoolId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_Folder>> GetPublishedFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -155,13 +155,13 @@ namespace SelteRia.Business
                     q => new { SchoolID = q.SchoolID, Name = q.Name, ID = q.Value },
                     (p, q) => new { p, q }
                     )
-                    .Select(h => h.p).Select(TDS_Folder.ModelLoad).ToArrayAsync();
+                    .Select(h => h.p).Select(NORLAVEX_Folder.ModelLoad).ToArrayAsync();
             }
         }
-        public static async Task<TDS_Folder> GetIntegrationFolder(int schoolId, int requestorId)
+        public static async Task<NORLAVEX_Folder> GetIntegrationFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder folder;
+            NORLAVEX_Folder folder;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 folder = await db.Folders.Where(p => p.SchoolID == schoolId)
@@ -171,24 +171,24 @@ namespace SelteRia.Business
                     q => new { SchoolID = q.SchoolID, Name = q.Name, ID = q.Value },
                     (p, q) => new { p, q }
                     )
-                    .Where(h => h.p.SchoolID.Equals(schoolId) && (!h.p.Published) && (!h.p.Archive) && (!h.p.Recycled)).Select(h => h.p).Select(TDS_Folder.ModelLoad).FirstOrDefaultAsync();
+                    .Where(h => h.p.SchoolID.Equals(schoolId) && (!h.p.Published) && (!h.p.Archive) && (!h.p.Recycled)).Select(h => h.p).Select(NORLAVEX_Folder.ModelLoad).FirstOrDefaultAsync();
             }
             return folder;
         }
-        public static async Task<IEnumerable<TDS_Folder>> GetArchivededFolder(int schoolId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_Folder>> GetArchivededFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder[] folder;
+            NORLAVEX_Folder[] folder;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                folder = await db.Folders.Where(a => (a.SchoolID == schoolId) && (!a.ParentID.HasValue) && (a.Published) && (a.Archive) && (!a.Recycled)).Select(a => new TDS_Folder(a)).ToArrayAsync();
+                folder = await db.Folders.Where(a => (a.SchoolID == schoolId) && (!a.ParentID.HasValue) && (a.Published) && (a.Archive) && (!a.Recycled)).Select(a => new NORLAVEX_Folder(a)).ToArrayAsync();
             }
             return folder;
         }
 
-        public static TDS_Folder GetNewFolder(long schoolId, int requestorId)
+        public static NORLAVEX_Folder GetNewFolder(long schoolId, int requestorId)
         {
-            return new TDS_Folder()
+            return new NORLAVEX_Folder()
             {
                 SchoolID = (int)schoolId,
                 Name = "New Folder",
@@ -201,38 +201,38 @@ namespace SelteRia.Business
             };
         }
 
-        public static async Task<TDS_Folder> AddBaseFolder(int schoolId, int requestorId)
+        public static async Task<NORLAVEX_Folder> AddBaseFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder folder = GetNewFolder(schoolId, requestorId);
+            NORLAVEX_Folder folder = GetNewFolder(schoolId, requestorId);
             folder.Name = "Root";
             folder.ParentID = null;
             folder = await AddFolder(folder, schoolId, requestorId);
             return folder;
         }
-        public static async Task<TDS_Folder> AddRecycledFolder(int schoolId, int requestorId)
+        public static async Task<NORLAVEX_Folder> AddRecycledFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder folder = GetNewFolder(schoolId, requestorId);
+            NORLAVEX_Folder folder = GetNewFolder(schoolId, requestorId);
             folder.Name = "Recycled";
             folder.Recycled = true;
             folder.ParentID = null;
             folder = await AddFolder(folder, schoolId, requestorId);
             return folder;
         }
-        public static async Task<TDS_Folder> AddPublishedFolder(int schoolId, string name, int requestorId)
+        public static async Task<NORLAVEX_Folder> AddPublishedFolder(int schoolId, string name, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder folder = GetNewFolder(schoolId, requestorId);
+            NORLAVEX_Folder folder = GetNewFolder(schoolId, requestorId);
             folder.Name = name;
             folder.Published = true;
             folder = await AddFolder(folder, schoolId, requestorId);
             return folder;
         }
-        public static async Task<TDS_Folder> AddArchivedFolder(int schoolId, string name, int requestorId)
+        public static async Task<NORLAVEX_Folder> AddArchivedFolder(int schoolId, string name, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder folder = GetNewFolder(schoolId, requestorId);
+            NORLAVEX_Folder folder = GetNewFolder(schoolId, requestorId);
             folder.Name = name;
             folder.Published = true;
             folder.Archive = true;
@@ -240,7 +240,7 @@ namespace SelteRia.Business
             return folder;
         }
 
-        public static async Task<TDS_Folder> AddFolder(int parentId, string name, int requestorId)
+        public static async Task<NORLAVEX_Folder> AddFolder(int parentId, string name, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(parentId, requestorId);
             int schoolId = 0;
@@ -250,32 +250,32 @@ namespace SelteRia.Business
                 if (data == null) throw new InvalidInputException("Parent folder not found");
                 schoolId = data.SchoolID;
             }
-            TDS_Folder folder = GetNewFolder(schoolId, requestorId);
+            NORLAVEX_Folder folder = GetNewFolder(schoolId, requestorId);
             folder.ParentID = parentId;
             folder.Name = name;
             return await AddFolder(folder, schoolId, requestorId);
         }
-        public static async Task<TDS_Folder> AddParentlessFolder(int schoolId, string name, int requestorId)
+        public static async Task<NORLAVEX_Folder> AddParentlessFolder(int schoolId, string name, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder folder = GetNewFolder(schoolId, requestorId);
+            NORLAVEX_Folder folder = GetNewFolder(schoolId, requestorId);
             folder.Name = name;
             folder = await AddFolder(folder, schoolId, requestorId);
             return folder;
         }
 
-        public static async Task<TDS_Folder> AddFolder(TDS_Folder folder, int schoolId, int requestorId)
+        public static async Task<NORLAVEX_Folder> AddFolder(NORLAVEX_Folder folder, int schoolId, int requestorId)
         {
-            return (await AddFolders(new TDS_Folder[] { folder }, schoolId, null, null, requestorId)).FirstOrDefault();
+            return (await AddFolders(new NORLAVEX_Folder[] { folder }, schoolId, null, null, requestorId)).FirstOrDefault();
         }
-        public static async Task<IEnumerable<TDS_Folder>> AddFolders(IEnumerable<TDS_Folder> folders, int schoolId, FileType? fileType, int? fileId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_Folder>> AddFolders(IEnumerable<NORLAVEX_Folder> folders, int schoolId, FileType? fileType, int? fileId, int requestorId)
         {
-            List<TDS_Folder> result = new List<TDS_Folder>();
+            List<NORLAVEX_Folder> result = new List<NORLAVEX_Folder>();
             if (folders.Any())
             {
                 using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
-                    foreach (TDS_Folder folder in folders)
+                    foreach (NORLAVEX_Folder folder in folders)
                     {
                         if (folder.ParentID.HasValue && db.Folders.Any(a => a.Name == folder.Name && a.ParentID == folder.ParentID)) throw new InvalidInputException("The destination folder already contains a folder with the name " + folder.Name);
                         folder.CreatedBy = requestorId;
@@ -285,11 +285,11 @@ namespace SelteRia.Business
                         folder.SchoolID = schoolId;
                         folder.Published = folder.Archive || folder.Published;
                         db.Folders.Add(folder.FolderData);
-                        result.Add(new TDS_Folder(folder.FolderData));
+                        result.Add(new NORLAVEX_Folder(folder.FolderData));
                     }
                     await db.SaveChangesAsync();
 
-                    foreach (TDS_Folder subject in result)
+                    foreach (NORLAVEX_Folder subject in result)
                         subject.RefreshIds();
 
                     await Log.MultiLog(Log.Operation.Add, Log.DataType.Folder, fileType, fileId, "ID", "ParentID", "Name", "Name", "Name", result.ToArray(), requestorId, schoolId, db);
@@ -299,21 +299,21 @@ namespace SelteRia.Business
             return result;
         }
 
-        public static async Task<TDS_Folder> UpdateFolder(TDS_Folder folder, int requestorId)
+        public static async Task<NORLAVEX_Folder> UpdateFolder(NORLAVEX_Folder folder, int requestorId)
         {
-            return (await UpdateFolders(new TDS_Folder[] { folder }, null, null, requestorId)).FirstOrDefault();
+            return (await UpdateFolders(new NORLAVEX_Folder[] { folder }, null, null, requestorId)).FirstOrDefault();
         }
-        public static async Task<IEnumerable<TDS_Folder>> UpdateFolders(IEnumerable<TDS_Folder> folders, FileType? fileType, int? fileId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_Folder>> UpdateFolders(IEnumerable<NORLAVEX_Folder> folders, FileType? fileType, int? fileId, int requestorId)
         {
             if (folders.Any())
             {
                 await DataAccessSecurity.CheckFolderAccess(folders.Select(a => a.ID), requestorId);
                 using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
-                    TypedLogChangeSetCollection<TDS_Folder> logs = new TypedLogChangeSetCollection<TDS_Folder>();
-                    foreach (TDS_Folder folder in folders)
+                    TypedLogChangeSetCollection<NORLAVEX_Folder> logs = new TypedLogChangeSetCollection<NORLAVEX_Folder>();
+                    foreach (NORLAVEX_Folder folder in folders)
                     {
-                        TypedLogChangeSet<TDS_Folder> changeSet = new TypedLogChangeSet<TDS_Folder>(folder.ID, folder.Name, folder.ID.ToString(), folder, null, null, null);
+                        TypedLogChangeSet<NORLAVEX_Folder> changeSet = new TypedLogChangeSet<NORLAVEX_Folder>(folder.ID, folder.Name, folder.ID.ToString(), folder, null, null, null);
                         if (folder.ID == 0) throw new InvalidInputException("A new folder cannot be updated, it must be inserted");
 
                         Folder currFolder = await db.Folders.FirstOrDefaultAsync(a => a.ID == folder.ID);
@@ -357,17 +357,17 @@ namespace SelteRia.Business
                 else throw new InvalidInputException("Target folder not found.");
             }
             await DataAccessSecurity.CheckFolderAccess(targetFolderId, requestorId);
-            TDS_Folder moveFolder = await GetFolder(folderId, requestorId);
+            NORLAVEX_Folder moveFolder = await GetFolder(folderId, requestorId);
             moveFolder.ParentID = targetFolderId;
             await UpdateFolder(moveFolder, requestorId);
         }
-        public static async Task<TDS_Folder> CopyFolder(int folderId, int targetFolderId, int requestorId, Guid authenticationSession, ILogger logger)
+        public static async Task<NORLAVEX_Folder> CopyFolder(int folderId, int targetFolderId, int requestorId, Guid authenticationSession, ILogger logger)
         {
             await DataAccessSecurity.CheckFolderAccess(folderId, requestorId);
-            TDS_Folder targetFolder = await GetFolder(targetFolderId, requestorId);
+            NORLAVEX_Folder targetFolder = await GetFolder(targetFolderId, requestorId);
             if (targetFolder == null) throw new InvalidInputException("Target folder not found.");
-            TDS_Folder copyFolder = await GetFolder(folderId, requestorId);
-            TDS_Folder newFolder = GetNewFolder(copyFolder.SchoolID, requestorId);
+            NORLAVEX_Folder copyFolder = await GetFolder(folderId, requestorId);
+            NORLAVEX_Folder newFolder = GetNewFolder(copyFolder.SchoolID, requestorId);
             newFolder.ParentID = targetFolderId;
             newFolder = await AddFolder(newFolder, targetFolder.SchoolID, requestorId);
             IEnumerable<TDS_SystemFileDetails> contents = await SystemIO.GetFileList(copyFolder.SchoolID, folderId, true, requestorId);

@@ -1,4 +1,4 @@
-using static ImportExport;
+using static SelteRia.Business.ImportExport;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,22 +31,22 @@ namespace SelteRia.Business
         /// <param name="notRecycled">Should the returned folders list have been recycled (false) or NOT been recycled (true)</param>
         /// <param name="requestorId">ID of the requesting user</param>
         /// <returns>List of folders</returns>
-        public async static Task<IEnumerable<TDS_Folder>> GetFolderList(int parentId, int schoolId, bool notRecycled, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Folder>> GetFolderList(int parentId, int schoolId, bool notRecycled, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(parentId, requestorId);
 
-            IEnumerable<TDS_Folder> result;
+            IEnumerable<NORLAVEX_Folder> result;
             using (TDSContext db = new TDSContext())
             {
                 result = await db.Folders.Where(p => p.ParentID.Equals(parentId)
                     && p.SchoolID.Equals(schoolId)
-                    && p.RecycledOn != null != notRecycled).Select(TDS_Folder.ModelLoad).ToArrayAsync();
+                    && p.RecycledOn != null != notRecycled).Select(NORLAVEX_Folder.ModelLoad).ToArrayAsync();
             }
 
-            return result.ToArray<TDS_Folder>();
+            return result.ToArray<NORLAVEX_Folder>();
         }
 
-        public async static Task<IEnumerable<TDS_Folder>> GetArchiveFolderList(int parentId, bool notRecycled, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Folder>> GetArchiveFolderList(int parentId, bool notRecycled, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(parentId, requestorId);
             using (TDSContext db = new TDSContext())
@@ -55,7 +55,7 @@ namespace SelteRia.Business
                     .Where(x => x.ParentID.Equals(parentId)
                     && x.RecycledOn != null != true
                     && x.Archive == true)
-                    .Select(TDS_Folder.ModelLoad).ToArrayAsync();
+                    .Select(NORLAVEX_Folder.ModelLoad).ToArrayAsync();
             };
         }
 
@@ -64,15 +64,15 @@ namespace SelteRia.Business
         /// </summary>
         /// <param name="folderId">ID of the wanted folder</param>
         /// <param name="requestorId">ID of the requesting user</param>
-        /// <returns>TDS_Folder object</returns>
-        public async static Task<TDS_Folder> GetFolder(int folderId, int requestorId)
+        /// <returns>NORLAVEX_Folder object</returns>
+        public async static Task<NORLAVEX_Folder> GetFolder(int folderId, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(folderId, requestorId);
-            TDS_Folder folder;
+            NORLAVEX_Folder folder;
             using (TDSContext db = new TDSContext())
             {
                 folder = await db.Folders.Where(a => a.ID == folderId)
-                    .Select(TDS_Folder.ModelLoad).FirstOrDefaultAsync();
+                    .Select(NORLAVEX_Folder.ModelLoad).FirstOrDefaultAsync();
             }
             return folder;
         }
@@ -84,14 +84,14 @@ namespace SelteRia.Business
         /// <param name="folderId"></param>
         /// <param name="requestorId"></param>
         /// <returns></returns>
-        public async static Task<TDS_Folder> GetBasicFolder(int folderId, int requestorId)
+        public async static Task<NORLAVEX_Folder> GetBasicFolder(int folderId, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(folderId, requestorId);
-            TDS_Folder folder;
+            NORLAVEX_Folder folder;
             using (TDSContext db = new TDSContext())
             {
                 folder = await db.Folders.Where(a => a.ID == folderId)
-                    .Select(TDS_Folder.BasicLoad).FirstOrDefaultAsync();
+                    .Select(NORLAVEX_Folder.BasicLoad).FirstOrDefaultAsync();
             }
             return folder;
         }
@@ -100,16 +100,16 @@ namespace SelteRia.Business
         /// Get the path to a file or folder
         /// </summary>
         /// <param name="folderId">ID of either a system file or a folder</param>
-        public async static Task<IEnumerable<TDS_Folder>> GetFolderPath(int folderId, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Folder>> GetFolderPath(int folderId, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(folderId, requestorId);
-            List<TDS_Folder> result = new List<TDS_Folder>();
+            List<NORLAVEX_Folder> result = new List<NORLAVEX_Folder>();
 
             using (TDSContext db = new TDSContext())
             {
                 do
                 {
-                    TDS_Folder folder = await db.Folders.Where(p => p.ID.Equals(folderId)).Take(1).Select(TDS_Folder.ModelLoad).FirstOrDefaultAsync();
+                    NORLAVEX_Folder folder = await db.Folders.Where(p => p.ID.Equals(folderId)).Take(1).Select(NORLAVEX_Folder.ModelLoad).FirstOrDefaultAsync();
                     if (folder != null)
                     {
                         result.Add(folder);
@@ -134,17 +134,17 @@ namespace SelteRia.Business
         /// <param name="name">Name of the folder</param>
         /// <param name="parentId">ID of the parent folder</param>
         /// <param name="notRecycled">Search for a folder that is currently available (true) or has been recycled (false)</param>
-        /// <returns>TDS_Folder object, or null if none found</returns>
+        /// <returns>NORLAVEX_Folder object, or null if none found</returns>
         /// <param name="requestorId">ID of requesting user</param>
-        public async static Task<TDS_Folder> FindFolder(int parentId, string name, bool notRecycled, int requestorId)
+        public async static Task<NORLAVEX_Folder> FindFolder(int parentId, string name, bool notRecycled, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(parentId, requestorId);
 
-            TDS_Folder folder;
+            NORLAVEX_Folder folder;
             using (TDSContext db = new TDSContext())
             {
                 folder = await db.Folders.Where(a => a.ParentID == parentId && a.Name == name && a.RecycledOn != null != notRecycled)
-                                                .Select(TDS_Folder.ModelLoad)
+                                                .Select(NORLAVEX_Folder.ModelLoad)
                                                 .FirstOrDefaultAsync();
             }
             return folder;
@@ -157,14 +157,14 @@ namespace SelteRia.Business
         /// <param name="schoolId">ID of school</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns>Folder object</returns>
-        public async static Task<TDS_Folder> GetBaseFolder(int schoolId, int requestorId)
+        public async static Task<NORLAVEX_Folder> GetBaseFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder folder;
+            NORLAVEX_Folder folder;
             using (TDSContext db = new TDSContext())
             {
                 folder = await db.Folders.Where(a => a.SchoolID.HasValue && a.SchoolID == schoolId && !a.ParentID.HasValue)
-                    .Select(TDS_Folder.ModelLoad).FirstOrDefaultAsync();
+                    .Select(NORLAVEX_Folder.ModelLoad).FirstOrDefaultAsync();
             }
             return folder;
         }
@@ -176,13 +176,13 @@ namespace SelteRia.Business
         /// <param name="schoolId">ID of school</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns>Folder objects</returns>
-        public async static Task<IEnumerable<TDS_Folder>> GetBaseArchiveFolder(int schoolId, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Folder>> GetBaseArchiveFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             using (TDSContext db = new TDSContext())
             {
                 return await db.Folders.Where(a => a.SchoolID == schoolId && !a.ParentID.HasValue && a.Archive == true)
-                .Select(TDS_Folder.ModelLoad).ToArrayAsync();
+                .Select(NORLAVEX_Folder.ModelLoad).ToArrayAsync();
             }
         }
 
@@ -193,14 +193,14 @@ namespace SelteRia.Business
         /// <param name="schoolId">ID of school</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns>Folder object</returns>
-        public async static Task<TDS_Folder> GetRecycledFolder(int schoolId, int requestorId)
+        public async static Task<NORLAVEX_Folder> GetRecycledFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder folder;
+            NORLAVEX_Folder folder;
             using (TDSContext db = new TDSContext())
             {
                 folder = await db.Folders.Where(a => a.SchoolID == schoolId && !a.ParentID.HasValue && a.Recycled == true)
-                    .Select(TDS_Folder.ModelLoad).FirstOrDefaultAsync();
+                    .Select(NORLAVEX_Folder.ModelLoad).FirstOrDefaultAsync();
             }
             return folder;
         }
@@ -226,7 +226,7 @@ namespace SelteRia.Business
         /// <param name="schoolId">ID of school</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns>Folder object</returns>
-        public async static Task<IEnumerable<TDS_Folder>> GetPublishedFolder(int schoolId, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Folder>> GetPublishedFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
@@ -235,7 +235,7 @@ namespace SelteRia.Business
                 return await db.Folders.Where(
                     a => a.SchoolID == schoolId && !a.ParentID.HasValue && a.Published == true && a.Recycled != true
                     )
-                    .Select(a => new TDS_Folder(a))
+                    .Select(a => new NORLAVEX_Folder(a))
                     .ToArrayAsync();
             }
         }
@@ -247,15 +247,15 @@ namespace SelteRia.Business
         /// <param name="schoolId">ID of school</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns>Folder object</returns>
-        public async static Task<TDS_Folder> GetIntegrationFolder(int schoolId, int requestorId)
+        public async static Task<NORLAVEX_Folder> GetIntegrationFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            TDS_Folder folder;
+            NORLAVEX_Folder folder;
             using (TDSContext db = new TDSContext())
             {
                 folder = await db.Folders.Where(a => a.SchoolID == schoolId && !a.ParentID.HasValue && a.Published == true && a.Archive == true && a.Recycled == false)
-                    .Select(TDS_Folder.ModelLoad).FirstOrDefaultAsync();
+                    .Select(NORLAVEX_Folder.ModelLoad).FirstOrDefaultAsync();
             }
             return folder;
         }
@@ -266,14 +266,14 @@ namespace SelteRia.Business
         /// <param name="schoolId"></param>
         /// <param name="requestorId"></param>
         /// <returns></returns>
-        public async static Task<IEnumerable<TDS_Folder>> GetArchivededFolder(int schoolId, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Folder>> GetArchivededFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder[] folder;
+            NORLAVEX_Folder[] folder;
             using (TDSContext db = new TDSContext())
             {
                 folder = await db.Folders.Where(a => a.SchoolID == schoolId && !a.ParentID.HasValue && a.Published == true && a.Archive == true && a.Recycled == false)
-                    .Select(a => new TDS_Folder(a)).ToArrayAsync();
+                    .Select(a => new NORLAVEX_Folder(a)).ToArrayAsync();
             }
             return folder;
         }
@@ -288,9 +288,9 @@ namespace SelteRia.Business
         /// <param name="schoolId">ID of school</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns>Generated folder</returns>
-        public static TDS_Folder GetNewFolder(long schoolId, int requestorId)
+        public static NORLAVEX_Folder GetNewFolder(long schoolId, int requestorId)
         {
-            TDS_Folder result = new TDS_Folder()
+            NORLAVEX_Folder result = new NORLAVEX_Folder()
             {
                 SchoolID = (int)schoolId,
                 Name = "New Folder",
@@ -311,10 +311,10 @@ namespace SelteRia.Business
         /// <param name="schoolId">ID of school</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns></returns>
-        public async static Task<TDS_Folder> AddBaseFolder(int schoolId, int requestorId)
+        public async static Task<NORLAVEX_Folder> AddBaseFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder result = GetNewFolder(schoolId, requestorId);
+            NORLAVEX_Folder result = GetNewFolder(schoolId, requestorId);
             result.Name = "Root";
             result.ParentID = null;
             result = await AddFolder(result, schoolId, requestorId);
@@ -328,10 +328,10 @@ namespace SelteRia.Business
         /// <param name="schoolId">ID of school</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns></returns>
-        public async static Task<TDS_Folder> AddRecycledFolder(int schoolId, int requestorId)
+        public async static Task<NORLAVEX_Folder> AddRecycledFolder(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder result = GetNewFolder(schoolId, requestorId);
+            NORLAVEX_Folder result = GetNewFolder(schoolId, requestorId);
             result.Name = "Recycled";
             result.Recycled = true;
             result.ParentID = null;
@@ -346,10 +346,10 @@ namespace SelteRia.Business
         /// <param name="schoolId">ID of school</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns>Folder object</returns>
-        public async static Task<TDS_Folder> AddPublishedFolder(int schoolId, string name, int requestorId)
+        public async static Task<NORLAVEX_Folder> AddPublishedFolder(int schoolId, string name, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder result = GetNewFolder(schoolId, requestorId);
+            NORLAVEX_Folder result = GetNewFolder(schoolId, requestorId);
             result.Name = name;
             result.Published = true;
             result = await AddFolder(result, schoolId, requestorId);
@@ -363,10 +363,10 @@ namespace SelteRia.Business
         /// <param name="schoolId">ID of school</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns></returns>
-        public async static Task<TDS_Folder> AddArchivedFolder(int schoolId, string name, int requestorId)
+        public async static Task<NORLAVEX_Folder> AddArchivedFolder(int schoolId, string name, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder result = GetNewFolder(schoolId, requestorId);
+            NORLAVEX_Folder result = GetNewFolder(schoolId, requestorId);
             result.Name = name;
             result.Published = true;
             result.Archive = true;
@@ -382,7 +382,7 @@ namespace SelteRia.Business
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns>Generated folder object</returns>
         /// <param name="name">Name of folder</param>
-        public async static Task<TDS_Folder> AddFolder(int parentId, string name, int requestorId)
+        public async static Task<NORLAVEX_Folder> AddFolder(int parentId, string name, int requestorId)
         {
             await DataAccessSecurity.CheckFolderAccess(parentId, requestorId);
 
@@ -395,7 +395,7 @@ namespace SelteRia.Business
                 schoolId = data.SchoolID;
             }
 
-            TDS_Folder result = GetNewFolder(schoolId, requestorId);
+            NORLAVEX_Folder result = GetNewFolder(schoolId, requestorId);
             result.ParentID = parentId;
             result.Name = name;
             return await AddFolder(result, schoolId, requestorId);
@@ -408,10 +408,10 @@ namespace SelteRia.Business
         /// <param name="schoolId">ID of school</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns></returns>
-        public async static Task<TDS_Folder> AddParentlessFolder(int schoolId, string name, int requestorId)
+        public async static Task<NORLAVEX_Folder> AddParentlessFolder(int schoolId, string name, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            TDS_Folder result = GetNewFolder(schoolId, requestorId);
+            NORLAVEX_Folder result = GetNewFolder(schoolId, requestorId);
             result.Name = name;
             result = await AddFolder(result, schoolId, requestorId);
             return result;
@@ -425,9 +425,9 @@ namespace SelteRia.Business
         /// <param name="schoolId">ID of school</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns>Updated object</returns>
-        public async static Task<TDS_Folder> AddFolder(TDS_Folder folder, int schoolId, int requestorId)
+        public async static Task<NORLAVEX_Folder> AddFolder(NORLAVEX_Folder folder, int schoolId, int requestorId)
         {
-            return (await AddFolders(new TDS_Folder[] { folder }, schoolId, null, null, requestorId)).FirstOrDefault();
+            return (await AddFolders(new NORLAVEX_Folder[] { folder }, schoolId, null, null, requestorId)).FirstOrDefault();
         }
 
         /// <summary>
@@ -439,16 +439,16 @@ namespace SelteRia.Business
         /// <param name="fileId">The ID of the file the folder is being added from</param>
         /// <param name="requestorId">ID of the user making the change</param>
         /// <returns>Added folders</returns>
-        public async static Task<IEnumerable<TDS_Folder>> AddFolders(IEnumerable<TDS_Folder> folders, int schoolId, FileType? fileType, int? fileId, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Folder>> AddFolders(IEnumerable<NORLAVEX_Folder> folders, int schoolId, FileType? fileType, int? fileId, int requestorId)
         {
-            List<TDS_Folder> result = new List<TDS_Folder>();
+            List<NORLAVEX_Folder> result = new List<NORLAVEX_Folder>();
 
             if (folders.Any())
             {
                 using (TDSContext db = new TDSContext(readOnly: false))         //Force a write context (if a secondary with rep is in use)
                 {
 
-                    foreach (TDS_Folder folder in folders)
+                    foreach (NORLAVEX_Folder folder in folders)
                     {
                         // Folders must have a unique name in the same container.
                         if (folder.ParentID != null && db.Folders.Any(a => a.Name == folder.Name && a.ParentID == folder.ParentID))
@@ -463,13 +463,13 @@ namespace SelteRia.Business
                         folder.Published = folder.Archive || folder.Published;
 
                         db.Folders.Add(folder.FolderData);
-                        result.Add(new TDS_Folder(folder.FolderData));
+                        result.Add(new NORLAVEX_Folder(folder.FolderData));
                     }
 
                     await db.SaveChangesAsync();
 
                     //Refresh the added objects now couterparts have been added to the database and have an ID
-                    foreach (TDS_Folder folder in result)
+                    foreach (NORLAVEX_Folder folder in result)
                     {
                         folder.RefreshIds();
                     }
@@ -499,9 +499,9 @@ namespace SelteRia.Business
         /// <param name="folder">Folder to update</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns>Saved object</returns>
-        public async static Task<TDS_Folder> UpdateFolder(TDS_Folder folder, int requestorId)
+        public async static Task<NORLAVEX_Folder> UpdateFolder(NORLAVEX_Folder folder, int requestorId)
         {
-            return (await UpdateFolders(new TDS_Folder[] { folder }, null, null, requestorId)).FirstOrDefault();
+            return (await UpdateFolders(new NORLAVEX_Folder[] { folder }, null, null, requestorId)).FirstOrDefault();
         }
 
 
@@ -515,18 +515,18 @@ namespace SelteRia.Business
         /// <param name="fileId">The ID of the file the folder is being updated from</param>
         /// <param name="requestorId">ID of requesting user</param>
         /// <returns>Saved objects</returns>
-        public async static Task<IEnumerable<TDS_Folder>> UpdateFolders(IEnumerable<TDS_Folder> folders, FileType? fileType, int? fileId, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Folder>> UpdateFolders(IEnumerable<NORLAVEX_Folder> folders, FileType? fileType, int? fileId, int requestorId)
         {
             if (folders.Any())
             {
                 await DataAccessSecurity.CheckFolderAccess(folders.Select(a => a.ID), requestorId);
                 using (TDSContext db = new TDSContext())
                 {
-                    TypedLogChangeSetCollection<TDS_Folder> logs = new TypedLogChangeSetCollection<TDS_Folder>();
+                    TypedLogChangeSetCollection<NORLAVEX_Folder> logs = new TypedLogChangeSetCollection<NORLAVEX_Folder>();
 
-                    foreach (TDS_Folder folder in folders)
+                    foreach (NORLAVEX_Folder folder in folders)
                     {
-                        TypedLogChangeSet<TDS_Folder> changeSet = new TypedLogChangeSet<TDS_Folder>(folder.ID, folder.Name, folder.ID.ToString(), folder);
+                        TypedLogChangeSet<NORLAVEX_Folder> changeSet = new TypedLogChangeSet<NORLAVEX_Folder>(folder.ID, folder.Name, folder.ID.ToString(), folder);
 
                         if (folder.ID == 0) throw new InvalidInputException("A new folder cannot be updated, it must be inserted");
 
@@ -589,7 +589,7 @@ namespace SelteRia.Business
 
             }
 
-            TDS_Folder moveFolder = await GetFolder(folderId, requestorId);
+            NORLAVEX_Folder moveFolder = await GetFolder(folderId, requestorId);
 
             moveFolder.ParentID = targetFolderId;
 
@@ -608,17 +608,17 @@ namespace SelteRia.Business
         /// <param name="authenticationSession"></param>
         /// <param name="logger"></param>
         /// <returns></returns>
-        public async static Task<TDS_Folder> CopyFolder(int folderId, int targetFolderId, int requestorId, Guid authenticationSession, Microsoft.Extensions.Logging.ILogger logger)
+        public async static Task<NORLAVEX_Folder> CopyFolder(int folderId, int targetFolderId, int requestorId, Guid authenticationSession, Microsoft.Extensions.Logging.ILogger logger)
         {
             await DataAccessSecurity.CheckFolderAccess(folderId, requestorId);
 
-            TDS_Folder targetFolder = await GetFolder(targetFolderId, requestorId);
+            NORLAVEX_Folder targetFolder = await GetFolder(targetFolderId, requestorId);
 
             if (targetFolder == null) throw new InvalidInputException("Target folder not found.");
 
-            TDS_Folder copyFolder = await GetFolder(folderId, requestorId);
+            NORLAVEX_Folder copyFolder = await GetFolder(folderId, requestorId);
             //Now create a copy of the folder.
-            TDS_Folder newFolder = GetNewFolder(copyFolder.SchoolID, requestorId);
+            NORLAVEX_Folder newFolder = GetNewFolder(copyFolder.SchoolID, requestorId);
             newFolder.ParentID = targetFolderId;
             newFolder = await AddFolder(newFolder, targetFolder.SchoolID, requestorId);
 

@@ -7,17 +7,6 @@ using ITfoxtec.Identity.Saml2.Schemas;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
-using SelteRia.Enums;
-using SelteRia.Interfaces;
-using SelteRia.Models.Azure;
-using SelteRia.Models.Constants;
-using SelteRia.Models.Contexts;
-using SelteRia.Models.Entities;
-using SelteRia.Models.Request;
-using SelteRia.Models.Response;
-using SelteRia.Objects;
-using ZenvaFen.EventLog;
-using ZenvaFen.FileUtility;
 namespace SelteRia.Business
 {
     public partial class GeneralAccess

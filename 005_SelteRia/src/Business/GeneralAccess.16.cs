@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.Business.DailyOrganiser;
-using SelteRia.Business.DailyOrganiserBuilder;
 using SelteRia.Model;
 using SelteRia.Model.TDArchive;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Setup;
-using SelteRia.Model.DBModel;
 
 namespace SelteRia.Business
 {

@@ -10,7 +10,7 @@ using SelteRia.Model.TDArchive;
 
 namespace SelteRia.Business
 {
-    public class GeneralAccess
+    public partial class GeneralAccess
     {
         static IEnumerable<TimeframeArchive> Timeframes;
         static BaseTeacherDOData TeacherData;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.Constant;
 using SelteRia.DBData;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;

@@ -1,6 +1,5 @@
 #nullable disable
 using AutoMapper;
-using EFCore.BulkExtensions;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -12,13 +11,11 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
-using SelteRia.Hubs;
-using SelteRia.Model.TDView;
 using SelteRia.Model.TDArchive;
 
 namespace SelteRia.Business
 {
-    public class GeneralAccess
+    public partial class GeneralAccess
     {
         public static async Task<DayDetailContainer> GetDayDetail(int calendarId, int requestorId)
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.TDSchool;
 using TeacherAbsence = SelteRia.Model.Daily.TeacherAbsence;
 using TeacherReplacement = SelteRia.Model.Daily.TeacherReplacement;
 using EmergencyTeacher = SelteRia.Model.Daily.EmergencyTeacher;

@@ -3,9 +3,8 @@ using System.Linq;
 using System.Web;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Data.ResponseModel;
 using Microsoft.EntityFrameworkCore;
-using static SelteRia.DBData.Primary.NORLAVEXContext;
+using static SelteRia.DBData.Primary.TDSContext;
 using System.Text;
 
 namespace SelteRia.Business
@@ -15,7 +14,7 @@ namespace SelteRia.Business
         private static string GetNTeachType(int calenderID, int archiveId)
         {
             StringBuilder sb = new StringBuilder();
-            using (var context = new NORLAVEXContext(connectionType: ConnectionType.Primary))
+            using (var context = new TDSContext(connectionType: ConnectionType.Primary))
             {
                 // Union removes duplicate codes, so a teacher found in both the archive and the
                 // current details is listed once. The current-details half is not filtered by

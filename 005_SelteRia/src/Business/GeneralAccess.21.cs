@@ -1,4 +1,3 @@
-using SelteTix.Utility;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.IdentityModel.Tokens;
@@ -11,7 +10,6 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.TDArchive;
 using SelteRia.Model.Daily;
-using SelteRia.RedisCache;
 using Microsoft.AspNetCore.Http;
 
 namespace SelteRia.Business

@@ -11,20 +11,8 @@ using Nito.AsyncEx;
 using SelteRia.Business;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Primary.View_Model;
-using SelteRia.DBData.Secondary;
-using SelteRia.FileStore;
 using SelteRia.Model;
-using SelteRia.Model.Archive;
-using SelteRia.Model.FindUs;
-using SelteRia.Model.Import;
-using SelteRia.Model.Operational;
-using SelteRia.Model.VisitorSignIn;
-using SelteRia.NotificationProcess;
-using SelteRia.Process;
-using SelteRia.SAML;
 using ZenvaFen;
-using static SelteRia.DBData.Primary.Enums.Enums;
 
 namespace SelteRia.Business
 {

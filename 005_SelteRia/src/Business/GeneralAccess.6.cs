@@ -6,14 +6,10 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.Configuration;
-using SelteRia.DataAccess;
-using SelteRia.EntityModel;
-using SelteRia.Enums;
 using SelteRia.Model;
-using SelteRia.Model.Common;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
-using SelteRia.Utility;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {

@@ -6,12 +6,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading.Tasks;
-using TDS_Shared.Data;
-using TTS_Business;
-using TTS_Shared.Institution;
-using TTS_Shared.Security;
 using ZenvaFen;
-using YDAppOnly_TDS_Data;
 
 
 namespace SelteRia.Business

@@ -1,5 +1,4 @@
 using static ZenvaFen.DatesAndTimes;
-using SelteRia.DBData.Generic;
 using System.IO.Compression;
 using ZenvaFen;
 using Newtonsoft;
@@ -9,7 +8,6 @@ using System.Data.Common;
 using SelteRia.Model.TDArchive;
 using OfficeOpenXml;
 using SelteRia.Model.Daily;
-using Severity = SelteRia.Model.Daily.Severity;
 using System.Linq;
 using System;
 using System.Collections.Generic;

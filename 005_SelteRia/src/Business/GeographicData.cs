@@ -19,45 +19,45 @@ namespace SelteRia.Business
 {
 	public class GeographicData
 	{
-		public static async Task<IEnumerable<NORLAVEX_Country>> GetCountryList()
+		public static async Task<IEnumerable<TDS_Country>> GetCountryList()
 		{
-			var result = new List<NORLAVEX_Country>();
+			var result = new List<TDS_Country>();
 
-			using (var db = new NORLAVEXContext())
+			using (var db = new TDSContext())
 			{
 				foreach (var country in await db.Countries.Select(p => p).ToArrayAsync())
 				{
-					result.Add(new NORLAVEX_Country(country));
+					result.Add(new TDS_Country(country));
 				}
 			}
 			return result;
 		}
 
-		public static async Task<IEnumerable<NORLAVEX_State>> GetStateList(int countryId)
+		public static async Task<IEnumerable<TDS_State>> GetStateList(int countryId)
 		{
-			var result = new List<NORLAVEX_State>();
+			var result = new List<TDS_State>();
 
-			using (var db = new NORLAVEXContext())
+			using (var db = new TDSContext())
 			{
 				foreach (var state in await db.States.Where(p => p.CountryID.Equals(countryId)).ToArrayAsync())
 				{
-					result.Add(new NORLAVEX_State(state));
+					result.Add(new TDS_State(state));
 				}
 			}
 			return result;
 		}
 
-		public static async Task<Dictionary<int, List<NORLAVEX_State>>> GetStateListAll()
+		public static async Task<Dictionary<int, List<TDS_State>>> GetStateListAll()
 		{
-			Dictionary<int, List<NORLAVEX_State>> result;
+			Dictionary<int, List<TDS_State>> result;
 
-			using (var db = new NORLAVEXContext())
+			using (var db = new TDSContext())
 			{
 				// All states are loaded and grouped in memory; countries with no states get no
 				// key, so callers must handle a missing entry.
 				result = (await db.States.ToArrayAsync())
 					.GroupBy(p => p.CountryID)
-					.Select(p => new { CountryID = p.Key, States = p.Select(a => new NORLAVEX_State(a)) })
+					.Select(p => new { CountryID = p.Key, States = p.Select(a => new TDS_State(a)) })
 					.ToDictionary(a => a.CountryID, b => b.States.ToList())
 					;
 			}
@@ -71,7 +71,7 @@ namespace SelteRia.Business
 
 			if (stateId.HasValue)
 			{
-				using (var db = new NORLAVEXContext())
+				using (var db = new TDSContext())
 				{
 					var query = await db.States.Where(p => p.ID.Equals(stateId)).FirstOrDefaultAsync();
 					if (query != null)
@@ -86,7 +86,7 @@ namespace SelteRia.Business
 			int? result = null;
 			if (stateName != null)
 			{
-				using (var db = new NORLAVEXContext())
+				using (var db = new TDSContext())
 				{
 					var query = db.States.Where(p => p.Name.Equals(stateName));
 					if (query.Any())
@@ -104,7 +104,7 @@ namespace SelteRia.Business
 			State? result = null;
 			if (stateName != null)
 			{
-				using (var db = new NORLAVEXContext())
+				using (var db = new TDSContext())
 				{
 					var query = db.States.Where(p => p.Name.Equals(stateName));
 					// Single throws if more than one state shares the name, so duplicate names
@@ -121,7 +121,7 @@ namespace SelteRia.Business
 			var countryName = "";
 			if (countryId.HasValue)
 			{
-				using (var db = new NORLAVEXContext())
+				using (var db = new TDSContext())
 				{
 					var query = await db.Countries.Where(p => p.ID.Equals(countryId)).FirstOrDefaultAsync();
 					if (query != null)
@@ -137,7 +137,7 @@ namespace SelteRia.Business
 			var countryCode = 0;
 			if (countryId.HasValue)
 			{
-				using (var db = new NORLAVEXContext())
+				using (var db = new TDSContext())
 				{
 					var query = await db.Countries.Where(p => p.ID.Equals(countryId)).FirstOrDefaultAsync();
 					if (query != null)
@@ -152,7 +152,7 @@ namespace SelteRia.Business
 			int? result = null;
 			if (countryName != null)
 			{
-				using (var db = new NORLAVEXContext())
+				using (var db = new TDSContext())
 				{
 					var query = db.Countries.Where(p => p.Name.Equals(countryName));
 					if (query.Any())

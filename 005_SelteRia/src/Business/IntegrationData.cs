@@ -11,7 +11,7 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Messaging;
-using SelteRia.Messaging.Types;
+using static SelteRia.Messaging.Types;
 using SelteRia.Model;
 using ZenvaFen;
 using ZenvaFen.Dependency;

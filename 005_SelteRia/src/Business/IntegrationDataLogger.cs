@@ -5,10 +5,7 @@ using SelteRia.Logging;
 using SelteRia.Model;
 using ZenvaFen.Dependency;
 using SelteRia.DBData.Primary;
-using SelteRia.Utilities;
 using fi = SelteRia.DBData.Primary.Model;
-using fi2 = SelteRia.DBData.Debug.Model;
-using SelteRia.DBData.Debug;
 using Microsoft.Extensions.Logging;
 using SelteRia.DBData.Primary.Model;
 

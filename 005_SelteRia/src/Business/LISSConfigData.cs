@@ -6,12 +6,9 @@ using System.Threading.Tasks;
 using SelteRia.Model;
 using SelteRia.DBData.Primary;
 using System.Collections;
-using SelteRia.Utilities;
 using SelteRia.Logging;
 using Microsoft.Data.SqlClient;
 using fi = SelteRia.DBData.Primary.Model;
-using fi2 = SelteRia.DBData.Debug.Model;
-using SelteRia.DBData.Debug;
 
 namespace SelteRia.Business
 {

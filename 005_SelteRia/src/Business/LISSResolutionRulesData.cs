@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using SelteRia.Model;
 using SelteRia.DBData.Primary;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.Utilities;
 using SelteRia.Logging;
 using SelteRia.LISSValidation;
 

@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using ITfoxtec.Identity.Saml2;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;

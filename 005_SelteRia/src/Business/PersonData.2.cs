@@ -7,13 +7,9 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
 using SelteRia.Model.Email;
-using SelteRia.Model.NORLAVEXReferenceData;
-using SelteRia.Services;
-using NORLAVEX_Utility;
-using NORLAVEX_Utility.Extensions;
-using NORLAVEX_Utility.Security;
-using static SelteRia.Business.Base.SqlOperations;
-using static NORLAVEX_Utility.ComplexTypes;
+using ZenvaFen;
+using ZenvaFen.Extensions;
+using ZenvaFen.Security;
 
 namespace SelteRia.Business
 {
@@ -23,11 +19,11 @@ namespace SelteRia.Business
         /// Links an address to a person and returns it; if the person already has it, the passed-in
         /// address comes back without changes.
         /// </summary>
-        public static async Task<NORLAVEX_EmailAddress> RegisterEmailAddress(int requestorId, int personId, NORLAVEX_EmailAddress address)
+        public static async Task<TDS_EmailAddress> RegisterEmailAddress(int requestorId, int personId, TDS_EmailAddress address)
         {
             await DataAccessSecurity.CheckPersonAccess(personId, requestorId);
 
-            using NORLAVEXContext norlavexDb = new(NORLAVEXContext.ConnectionType.Primary);
+            using TDSContext norlavexDb = new(TDSContext.ConnectionType.Primary);
             
             //Error if not exists
             IQueryable<int> matchingPersonIds = norlavexDb.People.Where(p => p.ID.Equals(personId)).Select(p => p.ID);

@@ -3,17 +3,15 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Authentication;
-using SelteRia.DBData.Common;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
-using SelteRia.Util;
 
 namespace SelteRia.Business
 {
     public partial class PersonData
     {
-        public static async Task<TDS_Number> AddOrGetNumber(int personId, TDS_Number number, bool bypassDPL, int requestorId)
+        public static async Task<NORLAVEX_Number> AddOrGetNumber(int personId, NORLAVEX_Number number, bool bypassDPL, int requestorId)
         {
             // Access is checked before the person lookup.
             await DataAccessSecurity.CheckPersonAccess(personId, requestorId);
@@ -49,7 +47,7 @@ namespace SelteRia.Business
                     // if the account update fails.
                     await db.SaveChangesAsync();
 
-                    if (number.Type == TDS_Number.NumberType.Mobile)
+                    if (number.Type == NORLAVEX_Number.NumberType.Mobile)
                     {
                         // Only the first account linked to the person receives the mobile.
                         var primaryUser = await db.Users.FirstOrDefaultAsync(a => a.PersonID == personId);
@@ -71,7 +69,7 @@ namespace SelteRia.Business
                 {
                     // Take(1) keeps Single from throwing when several active numbers of this type
                     // are linked to the person.
-                    number = new TDS_Number(existingNumbers.Take(1).Single());
+                    number = new NORLAVEX_Number(existingNumbers.Take(1).Single());
                 }
             }
             else

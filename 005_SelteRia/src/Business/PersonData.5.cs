@@ -2,7 +2,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.DBData.Lookup;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using ZenvaFen;

@@ -11,7 +11,7 @@ namespace SelteRia.Business
 			await DataAccessSecurity.CheckPersonAccess(personId, requestorId);
 			await ContactData.RecycleAddress(addressId, requestorId);
 
-			using (var ctx = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false))
 			{
 				// Only this person's link to the address is stamped; other people's links to the
 				// same address are left unchanged.

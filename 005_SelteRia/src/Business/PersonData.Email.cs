@@ -8,11 +8,11 @@ namespace SelteRia.Business
 {
 	public partial class PersonData
 	{
-		public async Task<NORLAVEX_EmailAddress> GetPrimaryEmail(int personId, int requestorId)
+		public async Task<TDS_EmailAddress> GetPrimaryEmail(int personId, int requestorId)
 		{
 			await DataAccessSecurity.CheckPersonAccess(personId, requestorId);
-			NORLAVEX_EmailAddress? pe = null;
-			using (var ctx = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, false))
+			TDS_EmailAddress? pe = null;
+			using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false))
 			{
 				// Take(1) keeps a single primary, non-recycled address; with several, no ordering
 				// decides which one wins.
@@ -23,7 +23,7 @@ namespace SelteRia.Business
 			if (pe != null)
 			{
 				// prepopulate the email address with the unsubscribed flag
-				NORLAVEX_EmailAddress pe1 = pe;
+				TDS_EmailAddress pe1 = pe;
 				pe1.Unsubscribed = await MessageUnsubscribe.HasUnsubscription(pe.Address);
 			}
 			// With no match, callers get an empty instance, never null.

@@ -7,20 +7,12 @@ using System.Security.Cryptography;
 
 using ZenvaFen;
 
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.Model;
-using SelteRia.Security;
-using SelteRia.Security.User;
-using SelteRia.Security.Email;
-using SelteRia.Security.Group;
-using SelteRia.Extensions;
 using SelteRia.Model.Email;
-using SelteRia.Security.Role;
-using SelteRia.Security.Authentication;
 
 using DBp = SelteRia.DBData.Primary;
 using DBa = SelteRia.DBData.Authentication;
-using SelteRia.Business.Authentication;
 using SelteRia.Logging;
 
 namespace SelteRia.Business
@@ -29,7 +21,7 @@ namespace SelteRia.Business
     /// Static data-access helpers for people. Each public or internal operation checks the
     /// requestor's access to the affected person IDs before it touches the database.
     /// </summary>
-    public class PersonData
+    public partial class PersonData
     {
         #region Person Titles
         /// <summary>
@@ -653,8 +645,8 @@ namespace SelteRia.Business
         /// Gets a list of numbers associated with a person.
         /// </summary>
         /// <param name="personId">The PersonID for which to get the numbers.</param>
-        /// <returns>A TDS_Number array.</returns>
-        public static async Task<IEnumerable<TDS_Number>> GetPersonNumberList(int personId, bool notRecycled, int requestorId)
+        /// <returns>A NORLAVEX_Number array.</returns>
+        public static async Task<IEnumerable<NORLAVEX_Number>> GetPersonNumberList(int personId, bool notRecycled, int requestorId)
         {
             // The single-ID form wraps the ID in an array so that both forms go through one query
             // and one access check.
@@ -669,8 +661,8 @@ namespace SelteRia.Business
         /// Gets a list of numbers associated with a set of people.
         /// </summary>
         /// <param name="personIds">The PersonIDs for which to get the numbers.</param>
-        /// <returns>A TDS_Number array.</returns>
-        public static async Task<IEnumerable<TDS_Number>> GetPersonNumberList(int[] personIds, bool notRecycled, int requestorId)
+        /// <returns>A NORLAVEX_Number array.</returns>
+        public static async Task<IEnumerable<NORLAVEX_Number>> GetPersonNumberList(int[] personIds, bool notRecycled, int requestorId)
         {
             // An empty ID array returns before the access check.
             if (!personIds.Any()) return [];
@@ -680,7 +672,7 @@ namespace SelteRia.Business
                 requestorId
             );
 
-            List<TDS_Number> addressList = [];
+            List<NORLAVEX_Number> addressList = [];
 
             using (DBp.TDSContext db = new())
             {
@@ -706,7 +698,7 @@ namespace SelteRia.Business
         /// </summary>
         /// <param name="personId">The PersonID to link the number.</param>
         /// <returns>The new number.</returns>
-        public static async Task<TDS_Number> AddPersonNumber(int personId, int requestorId)
+        public static async Task<NORLAVEX_Number> AddPersonNumber(int personId, int requestorId)
         {
             await DataAccessSecurity.CheckPersonAccess(
                 personId,
@@ -725,7 +717,7 @@ namespace SelteRia.Business
         /// </summary>
         /// <param name="personId">The PersonID to link the number.</param>
         /// <returns>The new number.</returns>
-        public static async Task<TDS_Number> AddPersonNumber(int personId, string number, int requestorId)
+        public static async Task<NORLAVEX_Number> AddPersonNumber(int personId, string number, int requestorId)
         {
             await DataAccessSecurity.CheckPersonAccess(
                 personId,
@@ -745,8 +737,8 @@ namespace SelteRia.Business
         /// <param name="number">The number to add.</param>
         /// <param name="personId">The PersonID to link the number.</param>
         /// <returns>The new number.</returns>
-        public static async Task<TDS_Number> AddPersonNumber(
-            TDS_Number number,
+        public static async Task<NORLAVEX_Number> AddPersonNumber(
+            NORLAVEX_Number number,
             int personId, int requestorId
         )
         {
@@ -792,11 +784,11 @@ namespace SelteRia.Business
         /// Numbers are added one at a time, in input order. Each call runs its own access check and
         /// opens its own context, and each one is committed before the next starts.
         /// </summary>
-        public static async Task<IEnumerable<TDS_Number>> AddPersonNumbers(IEnumerable<TDS_Number> numbers, int personId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_Number>> AddPersonNumbers(IEnumerable<NORLAVEX_Number> numbers, int personId, int requestorId)
         {
-            List<TDS_Number> result = [];
+            List<NORLAVEX_Number> result = [];
 
-            foreach (TDS_Number number in numbers)
+            foreach (NORLAVEX_Number number in numbers)
                 result.Add(await AddPersonNumber(number, personId, requestorId));
             
             return result;

@@ -25,29 +25,29 @@ namespace SelteRia.Business
             }
             return productSubscriptionCount;
         }
-        public static async Task<IEnumerable<TDS_ProductSubscription>> GetProductSubscriptionList(int schoolId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_ProductSubscription>> GetProductSubscriptionList(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            List<TDS_ProductSubscription> results = new List<TDS_ProductSubscription>();
+            List<NORLAVEX_ProductSubscription> results = new List<NORLAVEX_ProductSubscription>();
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 var data = await db.ProductSubscriptions.Where(p => p.SchoolID.Equals(schoolId) && p.RecycledOn.HasValue == false).ToArrayAsync();
                 foreach (ProductSubscription d in data)
-                    results.Add(new TDS_ProductSubscription(d));
+                    results.Add(new NORLAVEX_ProductSubscription(d));
             }
 
             return results;
         }
         
-        public static async Task<IEnumerable<TDS_ProductSubscription>> GetExpiringProductSubscriptionList(int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_ProductSubscription>> GetExpiringProductSubscriptionList(int requestorId)
         {
             // Only support or admin users may pass, because this list spans every database and is
             // not limited to one school.
             if (!(await AuthenticationData.CheckHasSupport(requestorId) || await AuthenticationData.CheckHasAdmin(requestorId)))
                 throw new UnauthorizedAccessException("Unauthenticated: system admin access only");
 
-            List<TDS_ProductSubscription> results = new List<TDS_ProductSubscription>();
+            List<NORLAVEX_ProductSubscription> results = new List<NORLAVEX_ProductSubscription>();
       
             // RunEachDB returns one result set per database, and SelectMany flattens them into one
             // list.
@@ -60,33 +60,33 @@ namespace SelteRia.Business
         /// The systemToken parameter is not read. Access is checked against module settings rather
         /// than against the school.
         /// </summary>
-        public static async Task<IEnumerable<TDS_ProductSubscription>> GetProductSubscriptionList(Guid systemToken, int schoolId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_ProductSubscription>> GetProductSubscriptionList(Guid systemToken, int schoolId, int requestorId)
         {
-            await DataAccessSecurity.CheckModuleSettingsAccess(requestorId);
+            await DataAccessSecurity.CheckSupportAccess(requestorId);
 
-            List<TDS_ProductSubscription> results = new List<TDS_ProductSubscription>();
+            List<NORLAVEX_ProductSubscription> results = new List<NORLAVEX_ProductSubscription>();
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 var data = await db.ProductSubscriptions.Where(p => p.SchoolID.Equals(schoolId) && p.RecycledOn.HasValue == false).ToArrayAsync();
                 foreach (ProductSubscription d in data)
-                    results.Add(new TDS_ProductSubscription(d));
+                    results.Add(new NORLAVEX_ProductSubscription(d));
             }
 
             return results;
         }
 
-        public static async Task<TDS_ProductSubscription> GetProductSubscription(int productSubscriptionId, int requestorId)
+        public static async Task<NORLAVEX_ProductSubscription> GetProductSubscription(int productSubscriptionId, int requestorId)
         {
             await DataAccessSecurity.CheckProductSubscriptionAccess(productSubscriptionId, requestorId);
 
-            TDS_ProductSubscription result = new TDS_ProductSubscription();
+            NORLAVEX_ProductSubscription result = new NORLAVEX_ProductSubscription();
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // The access check runs before this lookup, so an unknown ID may be rejected there
                 // before the not-found error below is reached.
-                result = await db.ProductSubscriptions.Where(p => p.ID.Equals(productSubscriptionId)).Select(p => new TDS_ProductSubscription(p)).FirstOrDefaultAsync();
+                result = await db.ProductSubscriptions.Where(p => p.ID.Equals(productSubscriptionId)).Select(p => new NORLAVEX_ProductSubscription(p)).FirstOrDefaultAsync();
 
                 if (result == null)
                     throw new Exception("Error: product subscription not found.");
@@ -95,12 +95,12 @@ namespace SelteRia.Business
             return result;
         }
 
-        public static TDS_ProductSubscription GetNewProductSubscription(int schoolId, int requestorId, int clientSystemId)
+        public static NORLAVEX_ProductSubscription GetNewProductSubscription(int schoolId, int requestorId, int clientSystemId)
         {
             // Builds an unsaved subscription that has not been given an ID, set to expire 12
             // months from now; for example, created on 15 March it expires on 15 March of the next
             // year.
-            return new TDS_ProductSubscription(new ProductSubscription
+            return new NORLAVEX_ProductSubscription(new ProductSubscription
             {
                 SchoolID = schoolId,
                 ClientSystemID = clientSystemId,
@@ -112,12 +112,12 @@ namespace SelteRia.Business
             });
         }
 
-        public static async Task<TDS_ProductSubscription> AddProductSubscription(TDS_ProductSubscription productSubscription, int schoolId, int requestorId)
+        public static async Task<NORLAVEX_ProductSubscription> AddProductSubscription(NORLAVEX_ProductSubscription productSubscription, int schoolId, int requestorId)
         {
-            return (await ProductSubscriptionData.AddProductSubscription(new TDS_ProductSubscription[] { productSubscription }, schoolId, requestorId)).FirstOrDefault();
+            return (await ProductSubscriptionData.AddProductSubscription(new NORLAVEX_ProductSubscription[] { productSubscription }, schoolId, requestorId)).FirstOrDefault();
         }
 
-        public static async Task<IEnumerable<TDS_ProductSubscription>> AddProductSubscription(IEnumerable<TDS_ProductSubscription> productSubscriptions, int schoolId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_ProductSubscription>> AddProductSubscription(IEnumerable<NORLAVEX_ProductSubscription> productSubscriptions, int schoolId, int requestorId)
         {
             // Access is checked against the IDs passed in, which are expected to be 0 or less for
             // new records.
@@ -126,7 +126,7 @@ namespace SelteRia.Business
             {
                 using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
-                    foreach (TDS_ProductSubscription productSubscription in productSubscriptions)
+                    foreach (NORLAVEX_ProductSubscription productSubscription in productSubscriptions)
                     {
                         // Only new records (ID of 0 or less) may be inserted; a positive ID
                         // throws. Any rows saved earlier in the same batch stay saved, because
@@ -164,7 +164,7 @@ namespace SelteRia.Business
 
                     // IDs are refreshed again after the log has been saved, so callers get the
                     // final values.
-                    foreach (TDS_ProductSubscription productSubscription in productSubscriptions)
+                    foreach (NORLAVEX_ProductSubscription productSubscription in productSubscriptions)
                     {
                         productSubscription.RefreshIds();
                     }
@@ -174,23 +174,23 @@ namespace SelteRia.Business
             return productSubscriptions;
         }
 
-        public static async Task<TDS_ProductSubscription> UpdateProductSubscription(TDS_ProductSubscription productSubscription, int requestorId)
+        public static async Task<NORLAVEX_ProductSubscription> UpdateProductSubscription(NORLAVEX_ProductSubscription productSubscription, int requestorId)
         {
-            return (await ProductSubscriptionData.UpdateProductSubscription(new TDS_ProductSubscription[] { productSubscription }, requestorId)).FirstOrDefault();
+            return (await ProductSubscriptionData.UpdateProductSubscription(new NORLAVEX_ProductSubscription[] { productSubscription }, requestorId)).FirstOrDefault();
         }
 
-        public static async Task<IEnumerable<TDS_ProductSubscription>> UpdateProductSubscription(IEnumerable<TDS_ProductSubscription> productSubscriptions, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_ProductSubscription>> UpdateProductSubscription(IEnumerable<NORLAVEX_ProductSubscription> productSubscriptions, int requestorId)
         {
             await DataAccessSecurity.CheckProductSubscriptionAccess(productSubscriptions.Select(p => p.ID).ToArray(), requestorId);
 
-            List<TDS_ProductSubscription> returnTDSProductSubscriptions = new List<TDS_ProductSubscription>();
+            List<NORLAVEX_ProductSubscription> returnTDSProductSubscriptions = new List<NORLAVEX_ProductSubscription>();
 
             {
                 using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
 
-                    TypedLogChangeSetCollection<TDS_ProductSubscription> logs = new TypedLogChangeSetCollection<TDS_ProductSubscription>();
-                    foreach (TDS_ProductSubscription productSubscription in productSubscriptions)
+                    TypedLogChangeSetCollection<NORLAVEX_ProductSubscription> logs = new TypedLogChangeSetCollection<NORLAVEX_ProductSubscription>();
+                    foreach (NORLAVEX_ProductSubscription productSubscription in productSubscriptions)
                     {
                         //Check whether the product subscriptions table has this product subscription already
                         var result = db.ProductSubscriptions.Where(p => p.ID.Equals(productSubscription.ID));
@@ -200,7 +200,7 @@ namespace SelteRia.Business
                             // The change set stores the incoming values for logging. The shown
                             // lines never copy them onto currProductSubscription before
                             // SaveChangesAsync.
-                            TypedLogChangeSet<TDS_ProductSubscription> changeSet = new TypedLogChangeSet<TDS_ProductSubscription>(productSubscription.ID, productSubscription.ID.ToString(), productSubscription.ID.ToString(), productSubscription);
+                            TypedLogChangeSet<NORLAVEX_ProductSubscription> changeSet = new TypedLogChangeSet<NORLAVEX_ProductSubscription>(productSubscription.ID, productSubscription.ID.ToString(), productSubscription.ID.ToString(), productSubscription);
 
                             // Only the fields listed here are compared and logged; a field that is
                             // not listed never shows up in the edit log.
@@ -215,7 +215,7 @@ namespace SelteRia.Business
                             logs.Add(changeSet);
 
                             await db.SaveChangesAsync();
-                            returnTDSProductSubscriptions.Add(new TDS_ProductSubscription(currProductSubscription));
+                            returnTDSProductSubscriptions.Add(new NORLAVEX_ProductSubscription(currProductSubscription));
                         }
                         else
                         {
@@ -228,7 +228,7 @@ namespace SelteRia.Business
                     // handled.
                     await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.ProductSubscription, null, null, logs, requestorId, db);
 
-                    foreach (TDS_ProductSubscription productSubscription in returnTDSProductSubscriptions)
+                    foreach (NORLAVEX_ProductSubscription productSubscription in returnTDSProductSubscriptions)
                     {
                         productSubscription.RefreshIds();
                     }
@@ -297,7 +297,7 @@ namespace SelteRia.Business
             Int32 count = productSubscriptionIds.Count();
             int page = 0;
 
-            List<TDS_ProductSubscription> productSubscriptions = new List<TDS_ProductSubscription>();
+            List<NORLAVEX_ProductSubscription> productSubscriptions = new List<NORLAVEX_ProductSubscription>();
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -315,7 +315,7 @@ namespace SelteRia.Business
 
                     foreach (ProductSubscription dbProductSubscription in data)
                     {
-                        productSubscriptions.Add(new TDS_ProductSubscription(dbProductSubscription));
+                        productSubscriptions.Add(new NORLAVEX_ProductSubscription(dbProductSubscription));
                         dbProductSubscription.RecycledBy = null;
                         dbProductSubscription.RecycledOn = null;
                     }
@@ -343,7 +343,7 @@ namespace SelteRia.Business
             Int32 count = productSubscriptionIds.Count();
             int page = 0;
 
-            List<TDS_ProductSubscription> productSubscriptions = new List<TDS_ProductSubscription>();
+            List<NORLAVEX_ProductSubscription> productSubscriptions = new List<NORLAVEX_ProductSubscription>();
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -360,7 +360,7 @@ namespace SelteRia.Business
                     {
                         // Snapshots are taken before RemoveRange so the delete log still has each
                         // row's values once the rows are gone.
-                        productSubscriptions.Add(new TDS_ProductSubscription(dbProductSubscription));
+                        productSubscriptions.Add(new NORLAVEX_ProductSubscription(dbProductSubscription));
                     }
 
                     // This only marks the rows as removed; nothing is deleted until the single

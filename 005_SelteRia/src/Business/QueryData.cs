@@ -17,7 +17,7 @@ namespace SelteRia.Business
         {
             List<NORLAVEX_QueryField> result = new();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 foreach (var field in await db.QueryFields.Select(p => p).ToArrayAsync())
                     result.Add(new NORLAVEX_QueryField(field));
@@ -30,7 +30,7 @@ namespace SelteRia.Business
         {
             var result = new NORLAVEX_QueryField();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 var query = await db.QueryFields.Where(p => p.ID.Equals(queryFieldId)).FirstOrDefaultAsync();
                 if (query != null)
@@ -49,7 +49,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<IEnumerable<string>>> GetOperationTypes()
         {
             List<List<string>> result = new();
-            Type enumType = typeof(NORLAVEX_QueryFilterItem.OperationType);
+            Type enumType = typeof(TDS_QueryFilterItem.OperationType);
 
             foreach (int value in Enum.GetValues(enumType))
             {
@@ -68,22 +68,22 @@ namespace SelteRia.Business
                 return await GetOperationTypes();
 
             List<List<string>> result = new();
-            Type enumType = typeof(NORLAVEX_QueryFilterItem.OperationType);
+            Type enumType = typeof(TDS_QueryFilterItem.OperationType);
 
             foreach (int value in Enum.GetValues(enumType))
             {
                 if (dataTypeId == 3)
                 {
-                    if (value == (int)NORLAVEX_QueryFilterItem.OperationType.GreaterThan
-                        || value == (int)NORLAVEX_QueryFilterItem.OperationType.GreaterThanOrEqual
-                        || value == (int)NORLAVEX_QueryFilterItem.OperationType.LessThan
-                        || value == (int)NORLAVEX_QueryFilterItem.OperationType.LessThanOrEqual)
+                    if (value == (int)TDS_QueryFilterItem.OperationType.GreaterThan
+                        || value == (int)TDS_QueryFilterItem.OperationType.GreaterThanOrEqual
+                        || value == (int)TDS_QueryFilterItem.OperationType.LessThan
+                        || value == (int)TDS_QueryFilterItem.OperationType.LessThanOrEqual)
                         continue;
                 }
                 if (dataTypeId == 4)
                 {
-                    if (value != (int)NORLAVEX_QueryFilterItem.OperationType.Equals
-                        && value != (int)NORLAVEX_QueryFilterItem.OperationType.NotEquals)
+                    if (value != (int)TDS_QueryFilterItem.OperationType.Equals
+                        && value != (int)TDS_QueryFilterItem.OperationType.NotEquals)
                         continue;
                 }
 
@@ -98,18 +98,18 @@ namespace SelteRia.Business
 
         private static readonly Dictionary<int, string> OperationDict = new()
         {
-            {(int) NORLAVEX_QueryFilterItem.OperationType.Equals, " = "},
-            {(int) NORLAVEX_QueryFilterItem.OperationType.GreaterThan, " > "},
-            {(int) NORLAVEX_QueryFilterItem.OperationType.GreaterThanOrEqual, " >= "},
-            {(int) NORLAVEX_QueryFilterItem.OperationType.LessThan, " < "},
-            {(int) NORLAVEX_QueryFilterItem.OperationType.LessThanOrEqual, " <= "},
-            {(int) NORLAVEX_QueryFilterItem.OperationType.NotEquals, " != "},
+            {(int) TDS_QueryFilterItem.OperationType.Equals, " = "},
+            {(int) TDS_QueryFilterItem.OperationType.GreaterThan, " > "},
+            {(int) TDS_QueryFilterItem.OperationType.GreaterThanOrEqual, " >= "},
+            {(int) TDS_QueryFilterItem.OperationType.LessThan, " < "},
+            {(int) TDS_QueryFilterItem.OperationType.LessThanOrEqual, " <= "},
+            {(int) TDS_QueryFilterItem.OperationType.NotEquals, " != "},
         };
 
         public static async Task<IEnumerable<IEnumerable<string>>> GetLogics()
         {
             List<List<string>> result = new();
-            Type enumType = typeof(NORLAVEX_QueryFilterItem.LogicType);
+            Type enumType = typeof(TDS_QueryFilterItem.LogicType);
 
             foreach (int value in Enum.GetValues(enumType))
             {
@@ -126,7 +126,7 @@ namespace SelteRia.Business
         {
             List<NORLAVEX_Query> result = new();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 foreach (var query in await db.Queries.Where(p => p.RecycledOn == null).ToArrayAsync())
                     result.Add(new NORLAVEX_Query(query));
@@ -139,7 +139,7 @@ namespace SelteRia.Business
         {
             var result = new NORLAVEX_Query();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 var query = await db.Queries.Where(p => p.ID.Equals(queryId)).FirstOrDefaultAsync();
                 if (query != null)
@@ -179,7 +179,7 @@ namespace SelteRia.Business
 
             NORLAVEX_Query updatedQuery;
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 if (query.ID > 0)
                 {
@@ -241,7 +241,7 @@ namespace SelteRia.Business
 
             LogChangeSet taskSet = new();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 var dbQuery = await db.Queries.Where(p => p.ID.Equals(query.ID)).FirstOrDefaultAsync();
                 taskSet.LoggedChange(dbQuery, query, "Name");
@@ -268,7 +268,7 @@ namespace SelteRia.Business
 
             if (queryIds.Any())
             {
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
                 {
                     db.Database.SetCommandTimeout(600);
 
@@ -306,7 +306,7 @@ namespace SelteRia.Business
         {
             List<NORLAVEX_Query> queries = new();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 db.Database.SetCommandTimeout(600);
 
@@ -344,7 +344,7 @@ namespace SelteRia.Business
         {
             List<NORLAVEX_Query> queries = new();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 db.Database.SetCommandTimeout(600);
 
@@ -371,7 +371,7 @@ namespace SelteRia.Business
                 requestorId);
         }
 
-        private static async Task<bool> InsertQueryGroups(NORLAVEX_QueryGroupField queryGroup, IEnumerable<NORLAVEX_QueryGroupField> childGroups, int? queryId, int? queryGroupId, int requestorId)
+        private static async Task<bool> InsertQueryGroups(TDS_QueryGroupField queryGroup, IEnumerable<TDS_QueryGroupField> childGroups, int? queryId, int? queryGroupId, int requestorId)
         {
             var newQueryGroup = GetNewQueryGroup(queryId, requestorId);
             newQueryGroup.ID = queryGroup.ID;
@@ -407,15 +407,15 @@ namespace SelteRia.Business
 
         #region query group stuff
 
-        public static async Task<IEnumerable<NORLAVEX_QueryGroupField>> GetQueryGroups(int queryId)
+        public static async Task<IEnumerable<TDS_QueryGroupField>> GetQueryGroups(int queryId)
         {
-            List<NORLAVEX_QueryGroupField> result = new();
+            List<TDS_QueryGroupField> result = new();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 foreach (var queryGroup in await db.QueryGroupFields.Where(p => p.QueryID == queryId && p.RecycledOn == null).ToArrayAsync())
                 {
-                    result.Add(new NORLAVEX_QueryGroupField(queryGroup));
+                    result.Add(new TDS_QueryGroupField(queryGroup));
                     await GetChildQueryGroups(result, db, queryGroup.ID);
                 }
 
@@ -424,40 +424,40 @@ namespace SelteRia.Business
             return result;
         }
 
-        private static async Task<IEnumerable<NORLAVEX_QueryGroupField>> GetChildQueryGroups(List<NORLAVEX_QueryGroupField> result,
-            NORLAVEXContext db, int parentId)
+        private static async Task<IEnumerable<TDS_QueryGroupField>> GetChildQueryGroups(List<TDS_QueryGroupField> result,
+            TDSContext db, int parentId)
         {
             foreach (var queryGroup in await db.QueryGroupFields.Where(p => p.QueryGroupID == parentId && p.QueryID == null && p.RecycledOn == null).ToArrayAsync())
             {
-                result.Add(new NORLAVEX_QueryGroupField(queryGroup));
+                result.Add(new TDS_QueryGroupField(queryGroup));
                 await GetChildQueryGroups(result, db, queryGroup.ID);
             }
 
             return result;
         }
 
-        public static async Task<NORLAVEX_QueryGroupField> GetQueryGroupField(int queryGroupFieldId)
+        public static async Task<TDS_QueryGroupField> GetQueryGroupField(int queryGroupFieldId)
         {
-            var result = new NORLAVEX_QueryGroupField();
+            var result = new TDS_QueryGroupField();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 var query = await db.QueryGroupFields.Where(p => p.ID.Equals(queryGroupFieldId)).FirstOrDefaultAsync();
                 if (query != null)
                 {
-                    result = new NORLAVEX_QueryGroupField(query);
+                    result = new TDS_QueryGroupField(query);
                 }
             }
 
             return result;
         }
 
-        public static NORLAVEX_QueryGroupField GetNewQueryGroup(int? queryId, int requestorId)
+        public static TDS_QueryGroupField GetNewQueryGroup(int? queryId, int requestorId)
         {
-            return new NORLAVEX_QueryGroupField(new DBData.Primary.Model.QueryGroupField()
+            return new TDS_QueryGroupField(new DBData.Primary.Model.QueryGroupField()
             {
                 QueryID = queryId,
-                Logic = (int)NORLAVEX_QueryFilterItem.LogicType.AND,
+                Logic = (int)TDS_QueryFilterItem.LogicType.AND,
                 CreatedOn = DatesAndTimes.Now,
                 CreatedBy = requestorId,
                 EditedOn = DatesAndTimes.Now,
@@ -468,7 +468,7 @@ namespace SelteRia.Business
             );
         }
 
-        public static async Task<NORLAVEX_QueryGroupField> AddQueryGroupField(NORLAVEX_QueryGroupField queryGroup, int requestorId)
+        public static async Task<TDS_QueryGroupField> AddQueryGroupField(TDS_QueryGroupField queryGroup, int requestorId)
         {
             if (queryGroup.ID == 0)
             {
@@ -478,7 +478,7 @@ namespace SelteRia.Business
                 queryGroup.EditedBy = requestorId;
             }
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 if (queryGroup.ID > 0)
                 {
@@ -492,7 +492,7 @@ namespace SelteRia.Business
                     dbQueryGroupField.EditedBy = requestorId;
                     await db.SaveChangesAsync();
 
-                    queryGroup = new NORLAVEX_QueryGroupField(dbQueryGroupField);
+                    queryGroup = new TDS_QueryGroupField(dbQueryGroupField);
                 }
                 else
                 {
@@ -509,14 +509,14 @@ namespace SelteRia.Business
             return queryGroup;
         }
 
-        public static async Task<NORLAVEX_QueryGroupField> AddQueryGroupField(int queryId, IEnumerable<NORLAVEX_QueryItem> queryItems, int requestorId)
+        public static async Task<TDS_QueryGroupField> AddQueryGroupField(int queryId, IEnumerable<TDS_QueryItem> queryItems, int requestorId)
         {
-            NORLAVEX_QueryGroupField queryGroup = new();
-            NORLAVEX_QueryFilterItem.LogicType logic = NORLAVEX_QueryFilterItem.LogicType.AND;
-            if (queryItems.Where(items => items.Logic == (int)NORLAVEX_QueryFilterItem.LogicType.OR).Any())
-                logic = NORLAVEX_QueryFilterItem.LogicType.OR;
+            TDS_QueryGroupField queryGroup = new();
+            TDS_QueryFilterItem.LogicType logic = TDS_QueryFilterItem.LogicType.AND;
+            if (queryItems.Where(items => items.Logic == (int)TDS_QueryFilterItem.LogicType.OR).Any())
+                logic = TDS_QueryFilterItem.LogicType.OR;
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 queryGroup = GetNewQueryGroup(queryId, requestorId);
                 queryGroup.Logic = logic;
@@ -538,17 +538,17 @@ namespace SelteRia.Business
 
         #region query item stuff
 
-        public static async Task<IEnumerable<NORLAVEX_QueryItem>> GetQueryItems(IEnumerable<NORLAVEX_QueryGroupField> queryGroups)
+        public static async Task<IEnumerable<TDS_QueryItem>> GetQueryItems(IEnumerable<TDS_QueryGroupField> queryGroups)
         {
-            List<NORLAVEX_QueryItem> result = new();
+            List<TDS_QueryItem> result = new();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 foreach (var queryGroup in queryGroups)
                 {
                     foreach (var queryItem in await db.QueryItems.Where(p => p.QueryGroupID.Equals(queryGroup.ID) && p.RecycledOn == null).ToArrayAsync())
                     {
-                        var item = new NORLAVEX_QueryItem(queryItem);
+                        var item = new TDS_QueryItem(queryItem);
                         item.Logic = (int)queryGroup.Logic;
                         result.Add(item);
                     }
@@ -558,25 +558,25 @@ namespace SelteRia.Business
             return result;
         }
 
-        public static async Task<NORLAVEX_QueryItem> GetQueryItem(int queryItemId)
+        public static async Task<TDS_QueryItem> GetQueryItem(int queryItemId)
         {
-            var result = new NORLAVEX_QueryItem();
+            var result = new TDS_QueryItem();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 var query = await db.QueryItems.Where(p => p.ID.Equals(queryItemId)).FirstOrDefaultAsync();
                 if (query != null)
                 {
-                    result = new NORLAVEX_QueryItem(query);
+                    result = new TDS_QueryItem(query);
                 }
             }
 
             return result;
         }
 
-        public static NORLAVEX_QueryItem GetNewQueryItem(int requestorId)
+        public static TDS_QueryItem GetNewQueryItem(int requestorId)
         {
-            return new NORLAVEX_QueryItem()
+            return new TDS_QueryItem()
             {
                 QueryGroupID = 0,
                 QueryFieldID = 0,
@@ -589,7 +589,7 @@ namespace SelteRia.Business
             };
         }
 
-        public static async Task<NORLAVEX_QueryItem> AddQueryItem(NORLAVEX_QueryItem queryItem, int requestorId)
+        public static async Task<TDS_QueryItem> AddQueryItem(TDS_QueryItem queryItem, int requestorId)
         {
             if (queryItem.QueryFieldID <= 0 || !(queryItem.QueryGroupID > 0))
                 throw new Exception("An invalid query item cannot be added");
@@ -602,7 +602,7 @@ namespace SelteRia.Business
                 queryItem.EditedBy = requestorId;
             }
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 if (queryItem.ID > 0)
                 {
@@ -633,11 +633,11 @@ namespace SelteRia.Business
 
         public static async Task RecycleQueryItems(IEnumerable<int> queryItemIds, int requestorId)
         {
-            List<NORLAVEX_QueryItem> recycleFilterQueryItems = new();
+            List<TDS_QueryItem> recycleFilterQueryItems = new();
 
             if (queryItemIds.Any())
             {
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
                 {
                     db.Database.SetCommandTimeout(600);
 
@@ -645,7 +645,7 @@ namespace SelteRia.Business
 
                     foreach (var queryItem in await db.QueryItems.Where(p => queryItemIds.Contains(p.ID)).ToArrayAsync())
                     {
-                        recycleFilterQueryItems.Add(new NORLAVEX_QueryItem(queryItem));
+                        recycleFilterQueryItems.Add(new TDS_QueryItem(queryItem));
 
                         queryItem.RecycledOn = DatesAndTimes.Now;
                         queryItem.RecycledBy = requestorId;
@@ -664,7 +664,7 @@ namespace SelteRia.Business
         {
             string result = string.Empty;
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 foreach (var queryGroup in await db.QueryGroupFields.Where(p => p.QueryID.Equals(queryId) && p.QueryGroupID == null && p.RecycledOn == null).ToArrayAsync())
                 {
@@ -678,7 +678,7 @@ namespace SelteRia.Business
             }
         }
 
-        private static async Task<string> PrepareSubQuery(DBData.Primary.Model.QueryGroupField dbQueryGroup, NORLAVEXContext db)
+        private static async Task<string> PrepareSubQuery(DBData.Primary.Model.QueryGroupField dbQueryGroup, TDSContext db)
         {
             StringBuilder sb = new();
             int counter = 0;
@@ -686,7 +686,7 @@ namespace SelteRia.Business
             foreach (var item in await db.QueryItems.Where(p => p.QueryGroupID.Equals(dbQueryGroup.ID) && p.RecycledOn == null).ToArrayAsync())
             {
                 if (counter > 0)
-                    sb.Append(" ").Append(Enum.GetName(typeof(NORLAVEX_QueryFilterItem.LogicType), dbQueryGroup.Logic)).Append(" ");
+                    sb.Append(" ").Append(Enum.GetName(typeof(TDS_QueryFilterItem.LogicType), dbQueryGroup.Logic)).Append(" ");
 
                 sb.Append(GetQueryItemString(item));
 
@@ -696,7 +696,7 @@ namespace SelteRia.Business
             foreach (var childGroup in await db.QueryGroupFields.Where(p => p.QueryGroupID.Equals(dbQueryGroup.ID) && p.QueryID == null && p.RecycledOn == null).ToArrayAsync())
             {
                 if (sb.Length > 0)
-                    sb.Append(" ").Append(Enum.GetName(typeof(NORLAVEX_QueryFilterItem.LogicType), dbQueryGroup.Logic));
+                    sb.Append(" ").Append(Enum.GetName(typeof(TDS_QueryFilterItem.LogicType), dbQueryGroup.Logic));
 
                 sb.Append(" ( ");
                 sb.Append(await PrepareSubQuery(childGroup, db));
@@ -714,13 +714,13 @@ namespace SelteRia.Business
             return field + " " + operation + " " + item.Value;
         }
 
-        private static async Task<IEnumerable<NORLAVEX_QueryResult>> RunQueryFilter(int queryFilterId, int schoolId)
+        private static async Task<IEnumerable<TDS_QueryResult>> RunQueryFilter(int queryFilterId, int schoolId)
         {
             string sqlQueryToRun = await GetSqlQueryToRun(queryFilterId);
 
-            List<NORLAVEX_QueryResult> result = new();
+            List<TDS_QueryResult> result = new();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
             }
 
@@ -757,7 +757,7 @@ namespace SelteRia.Business
             foreach (var item in filterItems)
             {
                 if (counter > 0)
-                    sb.Append(" ").Append(Enum.GetName(typeof(NORLAVEX_QueryFilterItem.LogicType), item.Logic)).Append(" ");
+                    sb.Append(" ").Append(Enum.GetName(typeof(TDS_QueryFilterItem.LogicType), item.Logic)).Append(" ");
 
                 sb.Append(" COUNT(*) ");
                 sb.Append(OperationDict[(int)item.Operation]);
@@ -810,7 +810,7 @@ namespace SelteRia.Business
             {3, "[School]" }
         };
 
-        private static async Task<string> ReplaceQueryFilterTags(string emailMessageBody, NORLAVEX_QueryResult queryResult, int requestorId)
+        private static async Task<string> ReplaceQueryFilterTags(string emailMessageBody, TDS_QueryResult queryResult, int requestorId)
         {
             emailMessageBody = emailMessageBody.Replace("[Value]", queryResult.Value.ToString()).
                 Replace("[Owner]", queryResult.Owner).
@@ -827,7 +827,7 @@ namespace SelteRia.Business
         {
             List<NORLAVEX_QueryFilter> result = new();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 foreach (var query in await db.QueryFilters.Where(p => p.RecycledOn == null).ToArrayAsync())
                     result.Add(new NORLAVEX_QueryFilter(query));
@@ -840,7 +840,7 @@ namespace SelteRia.Business
         {
             var result = new NORLAVEX_QueryFilter();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 var query = await db.QueryFilters.Where(p => p.ID.Equals(queryFilterId)).FirstOrDefaultAsync();
                 if (query != null)
@@ -875,7 +875,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<IEnumerable<string>>> GetQueryTags()
         {
             List<List<string>> result = new();
-            Type enumType = typeof(NORLAVEX_QueryFilterItem.OperationType);
+            Type enumType = typeof(TDS_QueryFilterItem.OperationType);
 
             foreach (var tag in QueryTagsDict)
             {
@@ -900,7 +900,7 @@ namespace SelteRia.Business
 
             NORLAVEX_QueryFilter updatedQuery;
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 if (query.ID > 0)
                 {
@@ -970,7 +970,7 @@ namespace SelteRia.Business
 
             if (queryIds.Any())
             {
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
                 {
                     db.Database.SetCommandTimeout(600);
 
@@ -1002,7 +1002,7 @@ namespace SelteRia.Business
         {
             List<NORLAVEX_QueryFilter> queries = new();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 db.Database.SetCommandTimeout(600);
 
@@ -1034,7 +1034,7 @@ namespace SelteRia.Business
         {
             List<NORLAVEX_QueryFilter> queries = new();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 db.Database.SetCommandTimeout(600);
 
@@ -1061,44 +1061,44 @@ namespace SelteRia.Business
 
         #region query filter item stuff
 
-        public static async Task<IEnumerable<NORLAVEX_QueryFilterItem>> GetQueryFilterItems(int queryFilterID)
+        public static async Task<IEnumerable<TDS_QueryFilterItem>> GetQueryFilterItems(int queryFilterID)
         {
-            List<NORLAVEX_QueryFilterItem> result = new();
+            List<TDS_QueryFilterItem> result = new();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 foreach (var item in await db.QueryFilterItems.Where(p => p.QueryFilterID.Equals(queryFilterID) && p.RecycledOn == null).ToArrayAsync())
                 {
-                    result.Add(new NORLAVEX_QueryFilterItem(item));
+                    result.Add(new TDS_QueryFilterItem(item));
                 }
             }
 
             return result;
         }
 
-        public static async Task<NORLAVEX_QueryFilterItem> GetQueryFilterItem(int queryFilterItemId)
+        public static async Task<TDS_QueryFilterItem> GetQueryFilterItem(int queryFilterItemId)
         {
-            var result = new NORLAVEX_QueryFilterItem();
+            var result = new TDS_QueryFilterItem();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 var query = await db.QueryFilterItems.Where(p => p.ID.Equals(queryFilterItemId)).FirstOrDefaultAsync();
                 if (query != null)
                 {
-                    result = new NORLAVEX_QueryFilterItem(query);
+                    result = new TDS_QueryFilterItem(query);
                 }
             }
 
             return result;
         }
 
-        public static NORLAVEX_QueryFilterItem GetNewQueryFilterItem(int requestorId)
+        public static TDS_QueryFilterItem GetNewQueryFilterItem(int requestorId)
         {
-            return new NORLAVEX_QueryFilterItem()
+            return new TDS_QueryFilterItem()
             {
                 QueryFilterID = 0,
-                Logic = NORLAVEX_QueryFilterItem.LogicType.AND,
-                Operation = NORLAVEX_QueryFilterItem.OperationType.Equals,
+                Logic = TDS_QueryFilterItem.LogicType.AND,
+                Operation = TDS_QueryFilterItem.OperationType.Equals,
                 Value = string.Empty,
                 CreatedOn = DatesAndTimes.Now,
                 CreatedBy = requestorId,
@@ -1109,7 +1109,7 @@ namespace SelteRia.Business
             };
         }
 
-        public static async Task<NORLAVEX_QueryFilterItem> AddQueryFilterItem(NORLAVEX_QueryFilterItem item, int requestorId)
+        public static async Task<TDS_QueryFilterItem> AddQueryFilterItem(TDS_QueryFilterItem item, int requestorId)
         {
             if (!(item.QueryFilterID > 0))
                 throw new Exception("An invalid query item cannot be added");
@@ -1122,7 +1122,7 @@ namespace SelteRia.Business
                 item.EditedBy = requestorId;
             }
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 if (item.ID > 0)
                 {
@@ -1153,11 +1153,11 @@ namespace SelteRia.Business
 
         public static async Task RecycleQueryFilterItems(IEnumerable<int> queryFilterItemIds, int requestorId)
         {
-            List<NORLAVEX_QueryFilterItem> recycleFilterQueryItems = new();
+            List<TDS_QueryFilterItem> recycleFilterQueryItems = new();
 
             if (queryFilterItemIds.Any())
             {
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
                 {
                     db.Database.SetCommandTimeout(600);
 
@@ -1165,7 +1165,7 @@ namespace SelteRia.Business
 
                     foreach (var queryItem in await db.QueryFilterItems.Where(p => queryFilterItemIds.Contains(p.ID)).ToArrayAsync())
                     {
-                        recycleFilterQueryItems.Add(new NORLAVEX_QueryFilterItem(queryItem));
+                        recycleFilterQueryItems.Add(new TDS_QueryFilterItem(queryItem));
 
                         queryItem.RecycledOn = DatesAndTimes.Now;
                         queryItem.RecycledBy = requestorId;

@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Http;
 using System.Linq;
 namespace SelteRia.Business
 {
-    public class RateLimiting:IRateLimitRuleLoader
+    public partial class RateLimiting:IRateLimitRuleLoader
     {
         /// <summary>
         /// Both tokens of a client system become keys for the same tier.

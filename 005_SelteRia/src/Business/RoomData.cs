@@ -6,7 +6,6 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.DataManagers;
-using SelteRia.Helpers;
 using SelteRia.Model;
 using ZenvaFen.Security.Errors;
 using Microsoft.EntityFrameworkCore;
@@ -247,7 +246,7 @@ namespace SelteRia.Business
             await UpdateOrders(schoolId, requestorId);
         }
 
-        public static async Task<TDS_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, ILogger logger, SchoolSetupOptions options = null)
+        public static async Task<NORLAVEX_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, ILogger logger, SchoolSetupOptions options = null)
         {
             var typeName = "Rooms";
 
@@ -257,7 +256,7 @@ namespace SelteRia.Business
             var readerWriter = await tdfData.GetReaderWriter();
             var importRooms = readerWriter.ReadRooms();
 
-            var result = new TDS_ImportLog();
+            var result = new NORLAVEX_ImportLog();
 
             var addItems = new List<Room>();
             var updItems = new List<Room>();
@@ -272,7 +271,7 @@ namespace SelteRia.Business
                 var skippedItems = importRooms.Where(a => string.IsNullOrEmpty(a.RoomCode));
                 if (skippedItems.Any())
                 {
-                    result.SkippedItems.Add(new TDS_SkippedRecordCount() { Name = typeName, Count = skippedItems.Count(), Reason = "Empty Codes" });
+                    result.SkippedItems.Add(new NORLAVEX_SkippedRecordCount() { Name = typeName, Count = skippedItems.Count(), Reason = "Empty Codes" });
                     importRooms = importRooms.Except(skippedItems).ToArray();
                 }
 
@@ -347,7 +346,7 @@ namespace SelteRia.Business
                 if (updItems.Any())
                     await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Room, logs, requestorId, ctx);
 
-                result.UpsertCounts.Add(new TDS_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });
+                result.UpsertCounts.Add(new NORLAVEX_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });
 
             }
             await UpdateOrders(schoolId, requestorId);

@@ -1,8 +1,4 @@
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Primary.Interface;
-using SelteRia.Cache;
-using SelteRia.Enums;
-using SelteRia.DBData.Primary.Business;
 
 namespace SelteRia.Business
 {

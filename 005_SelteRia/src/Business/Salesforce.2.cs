@@ -116,8 +116,8 @@ namespace SelteRia.Business
 
                     // Get all of the school subscriptions
                     var subscriptions = await ProductSubscriptionData.GetProductSubscriptionList(school.ID);
-                    var toAdd = new List<TDS_ProductSubscription>();
-                    var toRemove = new List<TDS_ProductSubscription>();
+                    var toAdd = new List<NORLAVEX_ProductSubscription>();
+                    var toRemove = new List<NORLAVEX_ProductSubscription>();
 
                     // Get the subscriptions
                     var adminSubs = subscriptions.Where(a => a.ClientSystemID == csAdminConsole.ID);
@@ -159,7 +159,7 @@ namespace SelteRia.Business
                                 item.ExpiryDate = expiry.Value;
                             }
                         }
-                        else toAdd.Add(new TDS_ProductSubscription 
+                        else toAdd.Add(new NORLAVEX_ProductSubscription 
                         { 
                             SchoolID = school.ID, 
                             ClientSystemID = csAdminConsole.ID,
@@ -186,7 +186,7 @@ namespace SelteRia.Business
                                 item.ExpiryDate = expiry.Value;
                             }
                         }
-                        else toAdd.Add(new TDS_ProductSubscription 
+                        else toAdd.Add(new NORLAVEX_ProductSubscription 
                         { 
                             SchoolID = school.ID,
                             ClientSystemID = csDesktopClintV9.ID,
@@ -213,7 +213,7 @@ namespace SelteRia.Business
                                 item.ExpiryDate = expiry.Value;
                             }
                         }
-                        else toAdd.Add(new TDS_ProductSubscription 
+                        else toAdd.Add(new NORLAVEX_ProductSubscription 
                         { 
                             SchoolID = school.ID, 
                             ClientSystemID = csDesktopClintV10.ID,
@@ -243,7 +243,7 @@ namespace SelteRia.Business
                                 item.LicenceCount = dailyOrgsrAccounts;
                             }
                         }
-                        else toAdd.Add(new TDS_ProductSubscription 
+                        else toAdd.Add(new NORLAVEX_ProductSubscription 
                         { 
                             SchoolID = school.ID, 
                             ClientSystemID = csDailyOrgansr.ID, 
@@ -282,7 +282,7 @@ namespace SelteRia.Business
                                 item.LicenceCount = staffingAccounts;
                             }
                         }
-                        else toAdd.Add(new TDS_ProductSubscription 
+                        else toAdd.Add(new NORLAVEX_ProductSubscription 
                         { 
                             SchoolID = school.ID, 
                             ClientSystemID = csStaffingAppl.ID, 
@@ -310,7 +310,7 @@ namespace SelteRia.Business
                                 item.LicenceCount = coureMngrAccounts;
                             }
                         }
-                        else toAdd.Add(new TDS_ProductSubscription 
+                        else toAdd.Add(new NORLAVEX_ProductSubscription 
                         { 
                             SchoolID = school.ID, 
                             ClientSystemID = csCoureMngrAppl.ID, 
@@ -338,7 +338,7 @@ namespace SelteRia.Business
                                 item.LicenceCount = prefsMngrAccounts;
                             }
                         }
-                        else toAdd.Add(new TDS_ProductSubscription 
+                        else toAdd.Add(new NORLAVEX_ProductSubscription 
                         { 
                             SchoolID = school.ID, 
                             ClientSystemID = csPrefsMngrAppl.ID, 

@@ -239,7 +239,7 @@ namespace SelteRia.Business
                                                 // A new subscription starts neither expired nor
                                                 // suspended, with MaxAnnualScreenings 0 and an empty
                                                 // product group. A null CRM count is stored as 0.
-                                                sub = new TDS_ProductSubscription()
+                                                sub = new NORLAVEX_ProductSubscription()
                                                 {
                                                     All = sfProduct.isAllProduct__c ?? false,
                                                     ClientSystemID = 2,
@@ -259,7 +259,7 @@ namespace SelteRia.Business
                                                     {
                                                         Expired = false,
                                                         MaxAnnualScreenings = 0,
-                                                        ProductSubscription = new List<TDS_ProductSubscription>() { }
+                                                        ProductSubscription = new List<NORLAVEX_ProductSubscription>() { }
                                                     },
                                                     StartDate = startDate ?? default(DateTime),
                                                     Suspended = false,
@@ -349,7 +349,7 @@ namespace SelteRia.Business
                                         {
                                             // This is built the same way as in the targeted path
                                             // above, so keep the two in step.
-                                            sub = new TDS_ProductSubscription()
+                                            sub = new NORLAVEX_ProductSubscription()
                                             {
                                                 All = sfProduct.isAllProduct__c ?? false,
                                                 ClientSystemID = 2,
@@ -369,7 +369,7 @@ namespace SelteRia.Business
                                                 {
                                                     Expired = false,
                                                     MaxAnnualScreenings = 0,
-                                                    ProductSubscription = new List<TDS_ProductSubscription>() { }
+                                                    ProductSubscription = new List<NORLAVEX_ProductSubscription>() { }
                                                 },
                                                 StartDate = startDate ?? default(DateTime),
                                                 Suspended = false,

@@ -12,7 +12,7 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
-using TDS_Utility;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {

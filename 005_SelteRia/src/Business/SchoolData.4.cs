@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
-using SelteRia.Exceptions;
-using SelteRia.Helpers;
 using SelteRia.Model;
 
 namespace SelteRia.Business
@@ -106,16 +104,16 @@ namespace SelteRia.Business
             }
         }
 
-        public static async Task<IEnumerable<TDS_Number>> SchoolGetNumberList(int schoolId, bool notRecycled, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_Number>> SchoolGetNumberList(int schoolId, bool notRecycled, int requestorId)
         {
-            List<TDS_Number> numbers = new List<TDS_Number>();
+            List<NORLAVEX_Number> numbers = new List<NORLAVEX_Number>();
             using (var tds = new TDSContext())
             {
                 var qry = tds.Numbers.Where(a => a.SchoolID.Equals(schoolId) && (!notRecycled || !a.RecycledOn.HasValue));
                 foreach (var number in qry)
                 {
                     await TDSLogger.Application.Trace($"Building Number {number.ID}", 2, number.ID, requestorId);
-                    TDS_Number tn = new TDS_Number();
+                    NORLAVEX_Number tn = new NORLAVEX_Number();
                     TDSDataManager.MapNumberData(number, tn);
                     numbers.Add(tn);
                     await TDSLogger.Application.Trace($"Building Number {number.ID}", 2, number.ID, requestorId);

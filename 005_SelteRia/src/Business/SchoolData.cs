@@ -10,7 +10,7 @@ using Microsoft.Extensions.Logging;
 
 namespace SelteRia.Business
 {
-    public class SchoolData
+    public partial class SchoolData
     {
         public static async Task<int> GetSchoolCount(int requestorId)
         {
@@ -33,9 +33,9 @@ namespace SelteRia.Business
         }
 
         /// <summary>Returns the schools for the current user and puts security in place</summary>
-        public static async Task<IEnumerable<NORLAVEX_School>> GetSchoolList(int requestorId)
+        public static async Task<IEnumerable<TDS_School>> GetSchoolList(int requestorId)
         {
-            var result = new List<NORLAVEX_School>();
+            var result = new List<TDS_School>();
 
             //The schools list query covers all school access rights
             using (var ctx = await AuthContext.GetContext())
@@ -52,15 +52,15 @@ namespace SelteRia.Business
                 }
 
                 foreach (var school in schools.ToArray())
-                    result.Add(new NORLAVEX_School(school));
+                    result.Add(new TDS_School(school));
             }
 
             return result;
         }
 
-        public static async Task<IEnumerable<NORLAVEX_UserSchool>> GetUserSchoolList(int requestorId)
+        public static async Task<IEnumerable<TDS_UserSchool>> GetUserSchoolList(int requestorId)
         {
-            var result = new List<NORLAVEX_UserSchool>();
+            var result = new List<TDS_UserSchool>();
 
             //The schools list query covers all school access rights
             using (var ctx = await AuthContext.GetContext())
@@ -75,18 +75,18 @@ namespace SelteRia.Business
                 else if (!isAdmin) userSchools = userSchools.Where(a => a.UserID == requestorId);
 
                 foreach (var userSchool in userSchools.ToArray())
-                    result.Add(new NORLAVEX_UserSchool(userSchool));
+                    result.Add(new TDS_UserSchool(userSchool));
             }
 
             return result;
         }
 
         /// <summary>Return a list of schools by their identities</summary>
-        public static async Task<IEnumerable<NORLAVEX_School>> GetSchoolList(IEnumerable<int> schoolIds, int requestorId)
+        public static async Task<IEnumerable<TDS_School>> GetSchoolList(IEnumerable<int> schoolIds, int requestorId)
         {
-            var result = new List<NORLAVEX_School>();
+            var result = new List<TDS_School>();
 
-            using (new DBData.Primary.NORLAVEXContext())
+            using (new DBData.Primary.TDSContext())
             {
                 var schoolList = await GetSchoolList(requestorId);
                 foreach (var school in schoolList.Where(p => schoolIds.Contains(p.ID)))
@@ -114,7 +114,7 @@ namespace SelteRia.Business
             if (String.IsNullOrEmpty(dbName))
                 throw new ArgumentException("The database for could not be identified for the current school");
 
-            using (var ctx = new NORLAVEXContext(dbName, false, true))
+            using (var ctx = new TDSContext(dbName, false, true))
             {
                 var schoolStats = await ctx.Schools
                     .Where(a => a.ID == schoolId)
@@ -137,9 +137,9 @@ namespace SelteRia.Business
             }
         }
 
-        public static async Task<IEnumerable<NORLAVEX_School>> GetSchoolListPaged(int requestorId, int pageIndex, int pageSize, SortingAndFiltering.SchoolSort sortExpression, SortingAndFiltering.SchoolFilter filterExpression)
+        public static async Task<IEnumerable<TDS_School>> GetSchoolListPaged(int requestorId, int pageIndex, int pageSize, SortingAndFiltering.SchoolSort sortExpression, SortingAndFiltering.SchoolFilter filterExpression)
         {
-            var result = new List<NORLAVEX_School>();
+            var result = new List<TDS_School>();
             var isAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
             var isSuprt = await AuthenticationData.CheckHasSupport(requestorId);
 
@@ -155,7 +155,7 @@ namespace SelteRia.Business
                         authSchools = authSchools.Where(a => a.SchoolID == user.SchoolID.Value);
                 }
 
-                foreach (var school in await authSchools.Select(NORLAVEX_School.AuthSchool).ProcessFilterAndSort(filterExpression, sortExpression))
+                foreach (var school in await authSchools.Select(TDS_School.AuthSchool).ProcessFilterAndSort(filterExpression, sortExpression))
                      result.Add(school);
             }
 
@@ -163,15 +163,15 @@ namespace SelteRia.Business
         }
 
         /// <summary>Get school by identity</summary>
-        public static async Task<NORLAVEX_School> GetSchool(long schoolId, int requestorId)
+        public static async Task<TDS_School> GetSchool(long schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            NORLAVEX_School result;
+            TDS_School result;
 
             using (var ctx = await AuthContext.GetContext())
             {
                 result = await ctx.Schools.Where(a => a.SchoolID == schoolId)
-                    .Select(NORLAVEX_School.AuthSchool).FirstOrDefaultAsync();
+                    .Select(TDS_School.AuthSchool).FirstOrDefaultAsync();
 
                 if (result == null)
                     throw new Exception("Error: School not found.");
@@ -180,14 +180,14 @@ namespace SelteRia.Business
         }
 
         /// <summary>Get school by identity</summary>
-        public static async Task<NORLAVEX_School> GetSchool(string schoolKey, int requestorId)
+        public static async Task<TDS_School> GetSchool(string schoolKey, int requestorId)
         {
-            NORLAVEX_School result;
+            TDS_School result;
 
             using (var ctx = await AuthContext.GetContext())
             {
                 result = await ctx.Schools.Where(a => a.SchoolKey == schoolKey)
-                    .Select(NORLAVEX_School.AuthSchool).FirstOrDefaultAsync();
+                    .Select(TDS_School.AuthSchool).FirstOrDefaultAsync();
 
                 if (result == null)
                     throw new Exception("Error: School not found.");
@@ -196,9 +196,9 @@ namespace SelteRia.Business
         }
 
         /// <summary>Returns a new school with default property settings</summary>
-        public static NORLAVEX_School GetNewSchool(string key, int requestorId)
+        public static TDS_School GetNewSchool(string key, int requestorId)
         {
-            var result = new NORLAVEX_School(new DBData.Primary.Model.School()
+            var result = new TDS_School(new DBData.Primary.Model.School()
             {
                 Key = key,
                 Name = string.Empty,
@@ -214,21 +214,21 @@ namespace SelteRia.Business
         }
 
         /// <summary>Add the provided school to the data collection</summary>
-        public static async Task<NORLAVEX_School> AddSchool(string key, int requestorId)
+        public static async Task<TDS_School> AddSchool(string key, int requestorId)
         {
             return await AddSchool(GetNewSchool(key, requestorId), requestorId);
         }
 
         /// <summary>Add the provided school to the data collection</summary>
-        public static async Task<NORLAVEX_School> AddSchool(NORLAVEX_School school, int requestorId)
+        public static async Task<TDS_School> AddSchool(TDS_School school, int requestorId)
         {
-            return (await AddSchools(new NORLAVEX_School[] { school }, requestorId)).FirstOrDefault();
+            return (await AddSchools(new TDS_School[] { school }, requestorId)).FirstOrDefault();
         }
 
         /// <summary>Add the provided school to the data collection</summary>
-        public static async Task<IEnumerable<NORLAVEX_School>> AddSchools(IEnumerable<NORLAVEX_School> schools, int requestorId, ILogger? logger = null)
+        public static async Task<IEnumerable<TDS_School>> AddSchools(IEnumerable<TDS_School> schools, int requestorId, ILogger? logger = null)
         {
-            var newSchools = new List<NORLAVEX_School>();
+            var newSchools = new List<TDS_School>();
             foreach (var school in schools)
             {
                 if (school.ID > 0)
@@ -281,7 +281,7 @@ namespace SelteRia.Business
             int? schoolId = null)
         {
             using (var ctx = await AuthContext.GetContext())
-            using (var singleDbCtx = new NORLAVEXContext(dbName))
+            using (var singleDbCtx = new TDSContext(dbName))
             using (var transaction = singleDbCtx.Database.BeginTransaction(System.Data.IsolationLevel.Snapshot))
             {
                 var schoolData = new School()
@@ -369,7 +369,7 @@ namespace SelteRia.Business
             }
         }
 
-        private static async Task AddFolder(int schoolId, string name, bool archive, bool published, bool recycled, NORLAVEXContext ctx, int requestorId, string? setting = null)
+        private static async Task AddFolder(int schoolId, string name, bool archive, bool published, bool recycled, TDSContext ctx, int requestorId, string? setting = null)
         {
             var folder = new DBData.Primary.Model.Folder()
             {
@@ -392,7 +392,7 @@ namespace SelteRia.Business
                 await AddSetting(schoolId, setting, folder.ID.ToString(), ctx);
         }
 
-        private static async Task AddSetting(int schoolId, string name, string value, NORLAVEXContext ctx)
+        private static async Task AddSetting(int schoolId, string name, string value, TDSContext ctx)
         {
             await ctx.NVPs.AddAsync(new DBData.Primary.Model.NVP()
             {
@@ -405,7 +405,7 @@ namespace SelteRia.Business
             await ctx.SaveChangesAsync();
         }
 
-        private static async Task AddSubscription(int schoolId, string name, int requestorId, NORLAVEXContext ctx)
+        private static async Task AddSubscription(int schoolId, string name, int requestorId, TDSContext ctx)
         {
             var clientSystem = await ctx.ClientSystems.FirstOrDefaultAsync(a => a.Name == name);
 
@@ -422,7 +422,7 @@ namespace SelteRia.Business
             await ctx.SaveChangesAsync();
         }
 
-        private static async Task AddDefaultCampusLimit(int schoolId, string name, NORLAVEXContext ctx)
+        private static async Task AddDefaultCampusLimit(int schoolId, string name, TDSContext ctx)
         {
             var campusLimit = await ctx.SchoolAttributes.FirstOrDefaultAsync(a => a.Name == name && a.SchoolID == schoolId);
 
@@ -441,13 +441,13 @@ namespace SelteRia.Business
         }
 
         /// <summary>Update the provided existing school on the data collection</summary>
-        public static async Task<NORLAVEX_School> UpdateSchool(NORLAVEX_School school, int requestorId)
+        public static async Task<TDS_School> UpdateSchool(TDS_School school, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess((long)school.ID, requestorId);
             var changeSet = new Logging.LogChangeSet();
-            NORLAVEX_School result;
+            TDS_School result;
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.Schools.Where(p => p.ID.Equals(school.ID));
 
@@ -474,7 +474,7 @@ namespace SelteRia.Business
                     changeSet.LoggedChange(curOld, inbound, "AuthenticationDomain");
 
                     await db.SaveChangesAsync();
-                    result = new NORLAVEX_School(curOld);
+                    result = new TDS_School(curOld);
                 }
                 else
                 {
@@ -487,9 +487,9 @@ namespace SelteRia.Business
         }
 
         /// <summary>Update the provided existing school on the data collection</summary>
-        public static async Task<IEnumerable<NORLAVEX_School>> UpdateSchools(IEnumerable<NORLAVEX_School> schools, int requestorId)
+        public static async Task<IEnumerable<TDS_School>> UpdateSchools(IEnumerable<TDS_School> schools, int requestorId)
         {
-            var result = new List<NORLAVEX_School>();
+            var result = new List<TDS_School>();
 
             if (schools.Any())
             {
@@ -510,7 +510,7 @@ namespace SelteRia.Business
                             data.RequireTwoFactor = school.RequireTwoFactor;
                             data.RequireTwoFactorFido2 = school.RequireTwoFactorFido2;
 
-                            using (var ctx2 = new NORLAVEXContext(data.Database))
+                            using (var ctx2 = new TDSContext(data.Database))
                             {
                                 var norlavexData = await ctx2.Schools.FirstOrDefaultAsync(a => a.ID == school.ID);
 
@@ -531,7 +531,7 @@ namespace SelteRia.Business
 
                                 await ctx2.SaveChangesAsync();
 
-                                result.Add(new NORLAVEX_School(norlavexData));
+                                result.Add(new TDS_School(norlavexData));
                             }
 
                         }
@@ -553,7 +553,7 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
             DBData.Primary.Model.School[] schools;
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 schools = db.Schools.Where(p => p.ID.Equals(schoolId)).ToArray();
 
@@ -650,11 +650,11 @@ namespace SelteRia.Business
         }
 
         /// <summary>Get a list of contacts by school</summary>
-        public static async Task<IEnumerable<NORLAVEX_Contact>> GetSchoolContactList(int schoolId, bool notRecycled, int requestorId)
+        public static async Task<IEnumerable<TDS_Contact>> GetSchoolContactList(int schoolId, bool notRecycled, int requestorId)
         {
-            var resultList = new List<NORLAVEX_Contact>();
+            var resultList = new List<TDS_Contact>();
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolContacts.Where(p => p.SchoolID.Equals(schoolId));
 
@@ -663,7 +663,7 @@ namespace SelteRia.Business
 
                 foreach (var contact in query)
                 {
-                    resultList.Add(new NORLAVEX_Contact(contact.Contact, contact));
+                    resultList.Add(new TDS_Contact(contact.Contact, contact));
                 }
             }
 
@@ -671,11 +671,11 @@ namespace SelteRia.Business
         }
 
         /// <summary>Get a school contact by identity</summary>
-        public static async Task<NORLAVEX_Contact> GetSchoolContact(int contactId, int requestorId)
+        public static async Task<TDS_Contact> GetSchoolContact(int contactId, int requestorId)
         {
-            Model.NORLAVEX_Contact result = null;
+            Model.TDS_Contact result = null;
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.People.Where(p => p.ID.Equals(contactId));
 
@@ -683,7 +683,7 @@ namespace SelteRia.Business
                 {
                     var person = query.Single();
                     var contact = db.SchoolContacts.Where(p => p.ContactID.Equals(contactId)).Single();
-                    result = new NORLAVEX_Contact(person, contact);
+                    result = new TDS_Contact(person, contact);
                 }
                 else
                 {
@@ -695,9 +695,9 @@ namespace SelteRia.Business
         }
 
         /// <summary>Get a new school contact</summary>
-        public static NORLAVEX_Contact GetNewSchoolContact(int requestorId)
+        public static TDS_Contact GetNewSchoolContact(int requestorId)
         {
-            var result = new Model.NORLAVEX_Contact(
+            var result = new Model.TDS_Contact(
                 Business.PersonData.GetNewPerson(requestorId),
                 new DBData.Primary.Model.SchoolContact() { SchoolID = 0}
             );
@@ -705,27 +705,27 @@ namespace SelteRia.Business
         }
 
         /// <summary>Insert an school contact into the data collection</summary>
-        public static async Task<NORLAVEX_Contact> AddSchoolContact(int schoolId, int requestorId)
+        public static async Task<TDS_Contact> AddSchoolContact(int schoolId, int requestorId)
         {
             return await AddSchoolContact(GetNewSchoolContact(requestorId), schoolId, requestorId);
         }
 
         /// <summary>Insert a school contact into the data collection</summary>
-        public static async Task<NORLAVEX_Contact> AddSchoolContact(NORLAVEX_Contact contact, int schoolId, int requestorId)
+        public static async Task<TDS_Contact> AddSchoolContact(TDS_Contact contact, int schoolId, int requestorId)
         {
-            return (await AddSchoolContacts(new NORLAVEX_Contact[] { contact }, schoolId, null, null, requestorId)).FirstOrDefault();
+            return (await AddSchoolContacts(new TDS_Contact[] { contact }, schoolId, null, null, requestorId)).FirstOrDefault();
         }
 
         /// <summary>Insert a school contact into the data collection</summary>
-        public static async Task<IEnumerable<NORLAVEX_Contact>> AddSchoolContacts(IEnumerable<NORLAVEX_Contact> contacts, int schoolId, ImportExport.FileType? fileType, int? fileId, int requestorId)
+        public static async Task<IEnumerable<TDS_Contact>> AddSchoolContacts(IEnumerable<TDS_Contact> contacts, int schoolId, ImportExport.FileType? fileType, int? fileId, int requestorId)
         {
-            var result = new List<NORLAVEX_Contact>();
+            var result = new List<TDS_Contact>();
 
             if (contacts.Any())
             {
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-                using (var db = new NORLAVEXContext())
+                using (var db = new TDSContext())
                 {
                     foreach (var mContact in contacts)
                     {
@@ -758,7 +758,7 @@ namespace SelteRia.Business
 
                         db.SchoolContacts.Add(contact);
 
-                        result.Add(new Model.NORLAVEX_Contact(person, contact));
+                        result.Add(new Model.TDS_Contact(person, contact));
                     }
 
                     await Logging.Log.MultiLog(Logging.Log.Operation.Add, Logging.Log.DataType.Address, fileType, fileId, "ID", null, "FullName", "ID", "ID", result.ToArray(), requestorId, schoolId, db);
@@ -786,7 +786,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckContactAccess(contactId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 foreach (var contact in db.SchoolContacts.Where(p => p.ContactID.Equals(contactId)))
                 {
@@ -818,7 +818,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckContactAccess(contactId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 foreach (var contact in db.SchoolContacts.Where(p => p.ContactID.Equals(contactId)))
                 {
@@ -850,7 +850,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckContactAccess(contactId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 db.SchoolContacts.RemoveRange(db.SchoolContacts.Where(p => p.ContactID.Equals(contactId)));
                 db.SchoolPeople.RemoveRange(db.SchoolPeople.Where(p => p.PersonID.Equals(contactId)));
@@ -862,12 +862,12 @@ namespace SelteRia.Business
         }
 
         /// <summary>Get a list of school resources by school</summary>
-        public static async Task<IEnumerable<NORLAVEX_SchoolResource>> GetSchoolResourceList(int schoolId, bool notRecycled, int requestorId)
+        public static async Task<IEnumerable<TDS_SchoolResource>> GetSchoolResourceList(int schoolId, bool notRecycled, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
-            var resourceList = new List<Model.NORLAVEX_SchoolResource>();
+            var resourceList = new List<Model.TDS_SchoolResource>();
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolResources.Where(p => p.SchoolId.Equals(schoolId) && p.RecycledOn.HasValue != notRecycled);
 
@@ -875,7 +875,7 @@ namespace SelteRia.Business
                 {
                     foreach (var resource in query)
                     {
-                        resourceList.Add(new Model.NORLAVEX_SchoolResource(resource));
+                        resourceList.Add(new Model.TDS_SchoolResource(resource));
                     }
                 }
             }
@@ -884,19 +884,19 @@ namespace SelteRia.Business
         }
 
         /// <summary>Get a school resource by identity</summary>
-        public static async Task<NORLAVEX_SchoolResource> GetSchoolResource(int resourceId, int requestorId)
+        public static async Task<TDS_SchoolResource> GetSchoolResource(int resourceId, int requestorId)
         {
             await DataAccessSecurity.CheckResourceAccess(resourceId, requestorId);
-            Model.NORLAVEX_SchoolResource resource = null;
+            Model.TDS_SchoolResource resource = null;
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolResources.Where(p => p.Id.Equals(resourceId));
 
                 if (query.Any())
                 {
                     var data = query.Take(1).Single();
-                    resource = new Model.NORLAVEX_SchoolResource(data);
+                    resource = new Model.TDS_SchoolResource(data);
                 }
                 else
                 {
@@ -908,19 +908,19 @@ namespace SelteRia.Business
         }
 
         /// <summary>Get a school resource with the resource data populated by it's identity</summary>
-        public static async Task<NORLAVEX_SchoolResource> GetSchoolResourceDetails(int resourceId, int requestorId)
+        public static async Task<TDS_SchoolResource> GetSchoolResourceDetails(int resourceId, int requestorId)
         {
             await DataAccessSecurity.CheckResourceAccess(resourceId, requestorId);
-            Model.NORLAVEX_SchoolResource resource = null;
+            Model.TDS_SchoolResource resource = null;
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolResources.Where(p => p.Id.Equals(resourceId));
 
                 if (query.Any())
                 {
                     var data = query.Take(1).Single();
-                    resource = new Model.NORLAVEX_SchoolResource(data);
+                    resource = new Model.TDS_SchoolResource(data);
                 }
                 else
                 {
@@ -932,18 +932,18 @@ namespace SelteRia.Business
         }
 
         /// <summary>Find a school resource by its name</summary>
-        public static async Task<NORLAVEX_SchoolResource> FindSchoolResource(string resourceName, int requestorId)
+        public static async Task<TDS_SchoolResource> FindSchoolResource(string resourceName, int requestorId)
         {
-            Model.NORLAVEX_SchoolResource resource = null;
+            Model.TDS_SchoolResource resource = null;
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolResources.Where(p => p.Name.Equals(resourceName));
 
                 if (query.Any())
                 {
                     var data = query.Single();
-                    resource = new Model.NORLAVEX_SchoolResource(data);
+                    resource = new Model.TDS_SchoolResource(data);
                 }
             }
 
@@ -951,18 +951,18 @@ namespace SelteRia.Business
         }
 
         /// <summary>Find a school resource by its name</summary>
-        public static async Task<NORLAVEX_SchoolResource> FindSchoolResourceDetails(string resourceName, int requestorId)
+        public static async Task<TDS_SchoolResource> FindSchoolResourceDetails(string resourceName, int requestorId)
         {
-            Model.NORLAVEX_SchoolResource resource = null;
+            Model.TDS_SchoolResource resource = null;
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolResources.Where(p => p.Name.Equals(resourceName));
 
                 if (query.Any())
                 {
                     var data = query.Single();
-                    resource = new Model.NORLAVEX_SchoolResource(data);
+                    resource = new Model.TDS_SchoolResource(data);
                 }
             }
 
@@ -970,7 +970,7 @@ namespace SelteRia.Business
         }
 
         /// <summary>Get a new school resource</summary>
-        public static async Task<NORLAVEX_SchoolResource> GetNewSchoolResource(int requestorId)
+        public static async Task<TDS_SchoolResource> GetNewSchoolResource(int requestorId)
         {
             var resource = new DBData.Primary.Model.SchoolResource()
             {
@@ -985,17 +985,17 @@ namespace SelteRia.Business
                 EditedOn = ZenvaFen.DatesAndTimes.Now
             };
 
-            return new Model.NORLAVEX_SchoolResource(resource);
+            return new Model.TDS_SchoolResource(resource);
         }
 
         /// <summary>Insert a school resource into the data collection</summary>
-        public static async Task<NORLAVEX_SchoolResource> AddSchoolResource(int schoolId, int requestorId)
+        public static async Task<TDS_SchoolResource> AddSchoolResource(int schoolId, int requestorId)
         {
             return await AddSchoolResource(await GetNewSchoolResource(requestorId), schoolId, requestorId);
         }
 
         /// <summary>Insert a school resource into the data collection</summary>
-        public static async Task<NORLAVEX_SchoolResource> AddSchoolResource(NORLAVEX_SchoolResource resource, int schoolId, int requestorId)
+        public static async Task<TDS_SchoolResource> AddSchoolResource(TDS_SchoolResource resource, int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
 
@@ -1009,7 +1009,7 @@ namespace SelteRia.Business
             resource.EditedBy = requestorId;
             resource.EditedOn = ZenvaFen.DatesAndTimes.Now;
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 db.SchoolResources.Add(resource.SchoolResourceData);
                 await db.SaveChangesAsync();
@@ -1020,9 +1020,9 @@ namespace SelteRia.Business
         }
 
         /// <summary>Insert a school resource into the data collection</summary>
-        public static async Task<IEnumerable<NORLAVEX_SchoolResource>> AddSchoolResource(IEnumerable<NORLAVEX_SchoolResource> resources, int schoolId, int requestorId)
+        public static async Task<IEnumerable<TDS_SchoolResource>> AddSchoolResource(IEnumerable<TDS_SchoolResource> resources, int schoolId, int requestorId)
         {
-            var result = new List<NORLAVEX_SchoolResource>();
+            var result = new List<TDS_SchoolResource>();
 
             foreach (var resource in resources)
                 result.Add(await AddSchoolResource(resource, schoolId, requestorId));
@@ -1031,7 +1031,7 @@ namespace SelteRia.Business
         }
 
         /// <summary>Update an existing school resource on the data collection</summary>
-        public static async Task<NORLAVEX_SchoolResource> UpdateSchoolResource(NORLAVEX_SchoolResource resource, int requestorId)
+        public static async Task<TDS_SchoolResource> UpdateSchoolResource(TDS_SchoolResource resource, int requestorId)
         {
             await DataAccessSecurity.CheckResourceAccess(resource.ID, requestorId);
 
@@ -1040,7 +1040,7 @@ namespace SelteRia.Business
                 throw new Exception("A new school resource cannot be updated, it must be inserted");
             }
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var updateData = resource.SchoolResourceData;
                 var resourceData = db.SchoolResources.Where(p => p.Id.Equals(resource.ID)).Take(1).Single();
@@ -1052,16 +1052,16 @@ namespace SelteRia.Business
 
                 await db.SaveChangesAsync();
 
-                resource = new Model.NORLAVEX_SchoolResource(resourceData);
+                resource = new Model.TDS_SchoolResource(resourceData);
             }
 
             return resource;
         }
 
         /// <summary>Update an existing school resource on the data collection</summary>
-        public static async Task<IEnumerable<NORLAVEX_SchoolResource>> UpdateSchoolResource(IEnumerable<NORLAVEX_SchoolResource> resources, int requestorId)
+        public static async Task<IEnumerable<TDS_SchoolResource>> UpdateSchoolResource(IEnumerable<TDS_SchoolResource> resources, int requestorId)
         {
-            var result = new List<NORLAVEX_SchoolResource>();
+            var result = new List<TDS_SchoolResource>();
 
             foreach (var resource in resources)
                 result.Add(await UpdateSchoolResource(resource, requestorId));
@@ -1074,7 +1074,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckResourceAccess(resourceId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 foreach (var resource in db.SchoolResources.Where(p => p.Id.Equals(resourceId)))
                 {
@@ -1091,7 +1091,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckResourceAccess(resourceId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 foreach (var resource in db.SchoolResources.Where(p => p.Id.Equals(resourceId)))
                 {
@@ -1108,7 +1108,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckResourceAccess(resourceId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 db.SchoolResources.RemoveRange(db.SchoolResources.Where(p => p.Id.Equals(resourceId)));
                 await db.SaveChangesAsync();
@@ -1116,11 +1116,11 @@ namespace SelteRia.Business
         }
 
         /// <summary>Get a list of contact addresses by school</summary>
-        public static async Task<Dictionary<int, NORLAVEX_Address>> GetSchoolAddressList(bool notRecycled, int requestorId)
+        public static async Task<Dictionary<int, TDS_Address>> GetSchoolAddressList(bool notRecycled, int requestorId)
         {
             var canDeleteAll = await Business.DataAccessSecurity.CheckTable(Definitions.Enumerators.TablePermission.Delete, TableName.Address);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolAddresses.Join(db.Addresses, sa => sa.AddressID, a => a.ID, (sa, a) => new { SchoolID = sa.SchoolID, Address = a });
                 if (notRecycled)
@@ -1130,17 +1130,17 @@ namespace SelteRia.Business
 
                 return query.AsEnumerable()
                     .GroupBy(p => p.SchoolID)
-                    .Select(p => new { SchoolID = p.Key, Address = new NORLAVEX_Address(p.First().Address) })
+                    .Select(p => new { SchoolID = p.Key, Address = new TDS_Address(p.First().Address) })
                     .ToDictionary(p => p.SchoolID, p => p.Address);
             }
         }
 
         /// <summary>Get a list of contact addresses by school by id</summary>
-        public static async Task<IEnumerable<NORLAVEX_Address>> GetSchoolAddressList(int schoolId, bool notRecycled, int requestorId)
+        public static async Task<IEnumerable<TDS_Address>> GetSchoolAddressList(int schoolId, bool notRecycled, int requestorId)
         {
-            var resultList = new List<NORLAVEX_Address>();
+            var resultList = new List<TDS_Address>();
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var canDeleteAll = await Business.DataAccessSecurity.CheckTable(Definitions.Enumerators.TablePermission.Delete, TableName.Address);
                 var query = db.SchoolAddresses.Join(db.Addresses, sa => sa.AddressID, a => a.ID, (sa, a) => new { SchoolID = sa.SchoolID, Address = a })
@@ -1151,7 +1151,7 @@ namespace SelteRia.Business
 
                 foreach (var address in query)
                 {
-                    resultList.Add(new NORLAVEX_Address(address.Address));
+                    resultList.Add(new TDS_Address(address.Address));
                 }
             }
 
@@ -1159,27 +1159,27 @@ namespace SelteRia.Business
         }
 
         /// <summary>Insert an address into the data collection</summary>
-        public static async Task<NORLAVEX_Address> AddSchoolAddress(int schoolId, int requestorId)
+        public static async Task<TDS_Address> AddSchoolAddress(int schoolId, int requestorId)
         {
             return await AddSchoolAddress(ContactData.GetNewAddress(requestorId), schoolId, requestorId);
         }
 
         /// <summary>Insert an address into the data collection</summary>
-        public static async Task<NORLAVEX_Address> AddSchoolAddress(NORLAVEX_Address address, int schoolId, int requestorId)
+        public static async Task<TDS_Address> AddSchoolAddress(TDS_Address address, int schoolId, int requestorId)
         {
-            return (await AddSchoolAddresses(new NORLAVEX_Address[] { address }, schoolId, null, null, requestorId)).FirstOrDefault();
+            return (await AddSchoolAddresses(new TDS_Address[] { address }, schoolId, null, null, requestorId)).FirstOrDefault();
         }
 
         /// <summary>Insert an address into the data collection</summary>
-        public static async Task<IEnumerable<NORLAVEX_Address>> AddSchoolAddresses(IEnumerable<NORLAVEX_Address> addresses, int schoolId, ImportExport.FileType? fileType, int? fileId, int requestorId)
+        public static async Task<IEnumerable<TDS_Address>> AddSchoolAddresses(IEnumerable<TDS_Address> addresses, int schoolId, ImportExport.FileType? fileType, int? fileId, int requestorId)
         {
-            var result = new List<NORLAVEX_Address>();
+            var result = new List<TDS_Address>();
 
             if (addresses.Any())
             {
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-                using (var db = new NORLAVEXContext())
+                using (var db = new TDSContext())
                 {
                     foreach (var mAddress in addresses)
                     {
@@ -1206,7 +1206,7 @@ namespace SelteRia.Business
                             }
                         );
 
-                        result.Add(new NORLAVEX_Address(address));
+                        result.Add(new TDS_Address(address));
                     }
 
                     await Logging.Log.MultiLog(Logging.Log.Operation.Add, Logging.Log.DataType.Address, fileType, fileId, "ID", null, "Line1", "ID", "ID", result.ToArray(), requestorId, schoolId, db);
@@ -1228,7 +1228,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolAddresses.Where(p => p.SchoolID.Equals(schoolId) && p.AddressID.Equals(addressId));
 
@@ -1249,7 +1249,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolAddresses.Where(p => p.SchoolID.Equals(schoolId) && p.AddressID.Equals(addressId));
 
@@ -1270,7 +1270,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolAddresses.Where(p => p.SchoolID.Equals(schoolId) && p.AddressID.Equals(addressId));
 
@@ -1289,7 +1289,7 @@ namespace SelteRia.Business
         {
             var resultList = new List<NORLAVEX_Number>();
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var canDeleteAll = await Business.DataAccessSecurity.CheckTable(Definitions.Enumerators.TablePermission.Delete, TableName.Number);
                 var query = db.SchoolNumbers.Join(db.Numbers, sn => sn.NumberID, n => n.ID, (sn, n) => new { SchoolID = sn.SchoolID, Number = n })
@@ -1328,7 +1328,7 @@ namespace SelteRia.Business
             {
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-                using (var db = new NORLAVEXContext())
+                using (var db = new TDSContext())
                 {
                     foreach (var mNumber in numbers)
                     {
@@ -1377,7 +1377,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolNumbers.Where(p => p.SchoolID.Equals(schoolId) && p.NumberID.Equals(numberId));
 
@@ -1398,7 +1398,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolNumbers.Where(p => p.SchoolID.Equals(schoolId) && p.NumberID.Equals(numberId));
 
@@ -1419,7 +1419,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolNumbers.Where(p => p.SchoolID.Equals(schoolId) && p.NumberID.Equals(numberId));
 
@@ -1438,7 +1438,7 @@ namespace SelteRia.Business
         {
             var resultList = new List<Model.Email.NORLAVEX_EmailAddress>();
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolEmailAddresses.Join(db.EmailAddresses, uea => uea.EmailAddressID, ea => ea.ID, (uea, ea) => new { SchoolID = uea.SchoolID, EmailAddress = ea })
                                             .Where(p => p.SchoolID.Equals(schoolId));
@@ -1456,7 +1456,7 @@ namespace SelteRia.Business
         }
 
         /// <summary>Insert an address into the data collection</summary>
-        public static async Task<NORLAVEX_EmailAddress> AddSchoolEmailAddress(int schoolId, string address, int requestorId)
+        public static async Task<TDS_EmailAddress> AddSchoolEmailAddress(int schoolId, string address, int requestorId)
         {
             var emailAddress = ContactData.GetNewEmailAddress(requestorId);
             emailAddress.Address = address;
@@ -1464,21 +1464,21 @@ namespace SelteRia.Business
         }
 
         /// <summary>Insert an email address into the data collection</summary>
-        public static async Task<NORLAVEX_EmailAddress> AddSchoolEmailAddress(NORLAVEX_EmailAddress address, int schoolId, int requestorId)
+        public static async Task<TDS_EmailAddress> AddSchoolEmailAddress(TDS_EmailAddress address, int schoolId, int requestorId)
         {
-            return (await AddSchoolEmailAddresses(new NORLAVEX_EmailAddress[] { address }, schoolId, null, null, requestorId)).FirstOrDefault();
+            return (await AddSchoolEmailAddresses(new TDS_EmailAddress[] { address }, schoolId, null, null, requestorId)).FirstOrDefault();
         }
 
         /// <summary>Insert an email address into the data collection</summary>
-        public static async Task<IEnumerable<NORLAVEX_EmailAddress>> AddSchoolEmailAddresses(IEnumerable<NORLAVEX_EmailAddress> addresses, int schoolId, ImportExport.FileType? fileType, int? fileId, int requestorId)
+        public static async Task<IEnumerable<TDS_EmailAddress>> AddSchoolEmailAddresses(IEnumerable<TDS_EmailAddress> addresses, int schoolId, ImportExport.FileType? fileType, int? fileId, int requestorId)
         {
-            var result = new List<NORLAVEX_EmailAddress>();
+            var result = new List<TDS_EmailAddress>();
 
             if (addresses.Any())
             {
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-                using (var db = new NORLAVEXContext())
+                using (var db = new TDSContext())
                 {
                     foreach (var mAddress in addresses)
                     {
@@ -1505,7 +1505,7 @@ namespace SelteRia.Business
                             }
                         );
 
-                        result.Add(new NORLAVEX_EmailAddress(address, false));
+                        result.Add(new TDS_EmailAddress(address, false));
                     }
 
                     await Logging.Log.MultiLog(Logging.Log.Operation.Add, Logging.Log.DataType.EmailAddress, fileType, fileId, "ID", null, "Address", "ID", "ID", result.ToArray(), requestorId, schoolId, db);
@@ -1527,7 +1527,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolEmailAddresses.Where(p => p.SchoolID.Equals(schoolId) && p.EmailAddressID.Equals(emailAddressId));
 
@@ -1548,7 +1548,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolEmailAddresses.Where(p => p.SchoolID.Equals(schoolId) && p.EmailAddressID.Equals(emailAddressId));
 
@@ -1569,7 +1569,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var query = db.SchoolEmailAddresses.Where(p => p.SchoolID.Equals(schoolId) && p.EmailAddressID.Equals(emailAddressId));
 
@@ -1644,7 +1644,7 @@ namespace SelteRia.Business
             foreach (var dbName in dbList)
             {
                 logger?.LogInformation("Database context switched to " + dbName);
-                await DBData.Primary.NORLAVEXContext.SingleDatabaseContext(dbName, operation, logger);
+                await DBData.Primary.TDSContext.SingleDatabaseContext(dbName, operation, logger);
                 logger?.LogInformation("Database context switched from " + dbName);
             }
             logger?.LogInformation("Leaving database switching context");
@@ -1669,7 +1669,7 @@ namespace SelteRia.Business
             foreach (var dbName in dbList)
             {
                 Trace.WriteLine("Database context switched to " + dbName);
-                result.Add(await DBData.Primary.NORLAVEXContext.SingleDatabaseContext(dbName, operation, null));
+                result.Add(await DBData.Primary.TDSContext.SingleDatabaseContext(dbName, operation, null));
             }
             Trace.WriteLine("Leaving database switching context");
 
@@ -1694,7 +1694,7 @@ namespace SelteRia.Business
                 throw new Exception("School database could not be identified");
 
             Trace.WriteLine("Database context switched to " + dbName);
-            await DBData.Primary.NORLAVEXContext.SingleDatabaseContext(dbName, operation, logger);
+            await DBData.Primary.TDSContext.SingleDatabaseContext(dbName, operation, logger);
             Trace.WriteLine("Leaving database switching context");
         }
 
@@ -1704,7 +1704,7 @@ namespace SelteRia.Business
         public static async Task RunDB(string dbName, Func<Task> operation, ILogger logger)
         {
             Trace.WriteLine("Database context switched to " + dbName);
-            await DBData.Primary.NORLAVEXContext.SingleDatabaseContext(dbName, operation, logger);
+            await DBData.Primary.TDSContext.SingleDatabaseContext(dbName, operation, logger);
             Trace.WriteLine("Leaving database switching context");
         }
 
@@ -1714,7 +1714,7 @@ namespace SelteRia.Business
         public static async Task<T> RunDB<T>(string dbName, Func<Task<T>> operation, ILogger logger)
         {
             Trace.WriteLine("Database context switched to " + dbName);
-            var result = await DBData.Primary.NORLAVEXContext.SingleDatabaseContext(dbName, operation, logger);
+            var result = await DBData.Primary.TDSContext.SingleDatabaseContext(dbName, operation, logger);
             Trace.WriteLine("Leaving database switching context");
             return result;
         }

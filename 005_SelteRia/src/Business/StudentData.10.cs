@@ -2,19 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ExtensionMethods;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Sessions;
 using SelteRia.Model;
 using SelteRia.DBData;
 using SelteRia.Logging;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Authentication;
-using SelteRia.JSON;
-using SelteRia.Model.Homepage;
-using TDS_Utility;
+using ZenvaFen;
 using Microsoft.EntityFrameworkCore;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 
 namespace SelteRia.Business
 {

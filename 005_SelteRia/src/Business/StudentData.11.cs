@@ -1,18 +1,14 @@
 using AutoMapper;
-using EFCore.BulkExtensions;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using System.Collections;
 using System.Security.Permissions;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
-using SelteRia.FormatXLS;
 using SelteRia.Logging;
 using SelteRia.Model;
-using static SelteRia.Business.AgentData;
 using static SelteRia.Logging.Log;
 using static SelteRia.Model.User;
-using static ZenvaFen.UtilityHelper;
 
 namespace SelteRia.Business
 {
@@ -28,7 +24,7 @@ namespace SelteRia.Business
             // - Note that to some extent, this ignores the specified schoolId and based on studentIds only.  Which should be fine.  School ID is mostlyl for permissions.
             await DataAccessSecurity.CheckStudentAccess(studentIds, requestorId);
 
-            List<TDS_Student> tdsStudents = [];
+            List<NORLAVEX_Student> tdsStudents = [];
 
             // Manually delete data across databases that can't be deleted via cascade, even soft delete
             using var context = new TDSContext(TDSContext.ConnectionType.Primary, track: false, migrationLevelCheck: true);

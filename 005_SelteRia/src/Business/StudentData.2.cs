@@ -13,7 +13,7 @@ namespace SelteRia.Business
             // The access check runs before the context is opened, so no student data is queried
             // for a school the requestor may not access.
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            await using var ctx = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary);
+            await using var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary);
 
             // Each ThenInclude chain needs its own Include root, hence Student and Person are
             // repeated. Only students enrolled at this school, with no RecycledOn date and not

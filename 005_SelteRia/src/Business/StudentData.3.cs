@@ -315,7 +315,7 @@ namespace SelteRia.Business
         /// Variant without login accounts: each student gets exactly one email, always marked
         /// primary, and there are no uniqueness checks on codes.
         /// </summary>
-        public static async Task<IEnumerable<TDS_Student>> AddTDSStudents(IEnumerable<TDS_Student> items, int schoolId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_Student>> AddTDSStudents(IEnumerable<NORLAVEX_Student> items, int schoolId, int requestorId)
         {
             //Db context
             using (TDSContext ctx = new(TDSContext.ConnectionType.Primary, false, true))
@@ -330,8 +330,8 @@ namespace SelteRia.Business
                 if (items.Any(a => a.LastName.Length <= 0)) throw new InvalidInputException("Each student must have a last name with at least 1 characters");
 
                 //Create the student objects
-                Dictionary<TDS_Student, PrimaryModel.Student> results = new();
-                foreach (TDS_Student item in items)
+                Dictionary<NORLAVEX_Student, PrimaryModel.Student> results = new();
+                foreach (NORLAVEX_Student item in items)
                 {
                     //Create the student
                     PrimaryModel.Student newStudent = new()
@@ -415,7 +415,7 @@ namespace SelteRia.Business
             //Log
             await Log.MultiLog(Log.Operation.Add,
                 Log.DataType.Student,
-                nameof(TDS_Student.StudentID),
+                nameof(NORLAVEX_Student.StudentID),
                 "{FirstName} {LastName}",
                 nameof(Student.Code),
                 nameof(Student.Code),

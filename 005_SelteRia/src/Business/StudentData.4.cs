@@ -104,12 +104,12 @@ namespace SelteRia.Business
             return items;
         }
 
-        public async static Task<IEnumerable<TDS_Student>> UpdateTDSStudents(IEnumerable<TDS_Student> items, int schoolId, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Student>> UpdateTDSStudents(IEnumerable<NORLAVEX_Student> items, int schoolId, int requestorId)
         {
             // ensure that all the items belong to the school and that the user has access to them
             await DataAccessSecurity.CheckStudentAccess(items.Select(a => a.StudentID), requestorId);
 
-            TypedLogChangeSetCollection<TDS_Student> logs = new();
+            TypedLogChangeSetCollection<NORLAVEX_Student> logs = new();
 
             // establish db connection
             using (SelteRia.DBData.Primary.TDSContext ctx = new(SelteRia.DBData.Primary.TDSContext.ConnectionType.Primary, false, true))
@@ -138,14 +138,14 @@ namespace SelteRia.Business
                     .ToArrayAsync();
 
                 // loop through each item wanting to update
-                foreach (TDS_Student item in items)
+                foreach (NORLAVEX_Student item in items)
                 {
                     // find the db item from the database
                     Student dbItem = dbItems.FirstOrDefault(a => a.StudentID == item.StudentID);
                     if (dbItem == null) continue;
 
                     // track the properties to update
-                    TypedLogChangeSet<TDS_Student> changeSet = new(item.ID, item.FirstName + " " + item.LastName, item.ID.ToString(), item);
+                    TypedLogChangeSet<NORLAVEX_Student> changeSet = new(item.ID, item.FirstName + " " + item.LastName, item.ID.ToString(), item);
 
                     // update the student email address if it exists, or else add it
                     PersonEmailAddress itemEmail = dbItem.Person.PersonEmailAddresses.FirstOrDefault(a => a.EmailAddress.Primary);
@@ -153,29 +153,29 @@ namespace SelteRia.Business
                     else await PersonData.AddPersonEmailAddress(item.PersonID, item.Email, true, requestorId);
 
                     // track the strings to log the data that will be changed, and update the database versions with the new values
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.Code));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.BOSCode));
-                    changeSet.LoggedChange(dbItem.Person, item, nameof(Person.OtherNames), nameof(TDS_Student.PreferredName));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.Code));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.BOSCode));
+                    changeSet.LoggedChange(dbItem.Person, item, nameof(Person.OtherNames), nameof(NORLAVEX_Student.PreferredName));
                     changeSet.LoggedChange(dbItem.Person, item, nameof(Person.FirstName));
                     changeSet.LoggedChange(dbItem.Person, item, nameof(Person.MiddleName));
                     changeSet.LoggedChange(dbItem.Person, item, nameof(Person.LastName));
                     changeSet.LoggedChange(dbItem.Person, item, nameof(Person.Gender));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.HomeGroup));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.House));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.RollClass));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.YearLevel));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.UnitsToAssign));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.UnitCutoff));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.Number));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.AllowPrerequisiteBreaches));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.AllowGenderBreaches));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.AllowUnitBreaches));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.AllowMinPreferenceBreaches));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.LockLessons));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.SpareField1));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.SpareField2));
-                    changeSet.LoggedChange(dbItem, item, nameof(TDS_Student.SpareField3));
-                    changeSet.LoggedChange(dbItem, item, nameof(Student.Key), nameof(TDS_Student.StudentKey));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.HomeGroup));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.House));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.RollClass));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.YearLevel));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.UnitsToAssign));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.UnitCutoff));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.Number));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.AllowPrerequisiteBreaches));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.AllowGenderBreaches));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.AllowUnitBreaches));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.AllowMinPreferenceBreaches));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.LockLessons));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.SpareField1));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.SpareField2));
+                    changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.SpareField3));
+                    changeSet.LoggedChange(dbItem, item, nameof(Student.Key), nameof(NORLAVEX_Student.StudentKey));
                     dbItem.EditedBy = requestorId;
                     dbItem.EditedOn = DateTime.UtcNow;
                     dbItem.RecycledBy = null;

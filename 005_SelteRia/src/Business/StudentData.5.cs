@@ -1,5 +1,5 @@
 using AutoMapper;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -10,15 +10,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.Cache;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Helpers;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Enums;
-using SelteRia.Integration;
 using SelteRia.Logging;
 using SelteRia.Model;
-using SelteRia.Resources;
 using ZenvaFen;
 using TDS = SelteRia.DBData.Primary.Model;
 
@@ -193,7 +188,7 @@ namespace SelteRia.Business
         /// <returns></returns>
         public static async Task RestoreStudents(IEnumerable<int> studentIds, int requestorId)
         {
-            List<TDS_Student> students = new List<TDS_Student>();
+            List<NORLAVEX_Student> students = new List<NORLAVEX_Student>();
 
             await DataAccessSecurity.CheckStudentAccess(studentIds, requestorId);
 

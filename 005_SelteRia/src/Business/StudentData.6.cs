@@ -6,9 +6,8 @@ using System.Threading.Tasks;
 using SelteRia.Logging;
 using ZenvaFen;
 using Microsoft.Data.SqlClient;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.DataManagers;
-using ServiceBroker = SelteRia.ServiceBroker.ServiceBroker;
 using SelteRia.DBData.Primary;
 using SelteRia.Model;
 using DBStudent = SelteRia.DBData.Primary.Model.Student;
@@ -18,11 +17,9 @@ using EmailAddress = SelteRia.DBData.Primary.Model.EmailAddress;
 using Person = SelteRia.DBData.Primary.Model.Person;
 using PersonType = SelteRia.DBData.Primary.Model.PersonEmailAddress;
 using SchoolPerson = SelteRia.DBData.Primary.Model.SchoolPerson;
-using SelteRia.FileIO.Reader;
 using SelteRia.FileIO.ReaderWriters;
 using Student = SelteRia.Model.Student;
-using DateFormat = ImportExport.DateFormat;
-using FileType = ImportExport.FileType;
+using FileType = SelteRia.Business.ImportExport.FileType;
 using Microsoft.Extensions.Logging;
 
 namespace SelteRia.Business;
@@ -30,7 +27,7 @@ namespace SelteRia.Business;
 public partial class StudentData
 {
 
-    public async static Task<TDS_ImportLog> ImportFromSOF(int schoolId, int sofId, int requestorId, Guid authenticationSession, ILogger logger)
+    public async static Task<NORLAVEX_ImportLog> ImportFromSOF(int schoolId, int sofId, int requestorId, Guid authenticationSession, ILogger logger)
     {
         string ItemType = "Students";
 
@@ -41,7 +38,7 @@ public partial class StudentData
         SOFFileReaderWriter importer = await tdfData.GetReaderWriter();
         IEnumerable<Student> students = importer.ReadStudents();
 
-        TDS_ImportLog result = new();
+        NORLAVEX_ImportLog result = new();
 
         List<DBStudent> newItems = new();
         List<DBStudent> updatedItems = new();

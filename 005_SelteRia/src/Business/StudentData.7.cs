@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using SelteRia.DBData.Primary;
@@ -6,7 +6,6 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.DataManagers;
 using SelteRia.Logging;
 using SelteRia.Model;
-using SelteRia.Converters.Interfaces;
 using ZenvaFen;
 using DbModel= SelteRia.DBData.Primary.Model;
 using DbType = SelteRia.DBData.Authentication.Model;
@@ -27,14 +26,14 @@ namespace SelteRia.Business
         /// <param name="logger">A logging instance to record actions taken</param>
         /// <param name="options">Optional structured options that define which actions to take on the data set.</param>
         /// <returns>An ImportLog containing the result metrics of the operation performed</returns>
-        public static async Task<TDS_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, ILogger logger, SchoolSetupOptions options = null)
+        public static async Task<NORLAVEX_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, ILogger logger, SchoolSetupOptions options = null)
         {
             var typeName = "Students";
             var tdfData = DataManagers.FileManager.GetTDF(tdfId, requestorId, logger, authenticationSession);
             var readerWriter = await tdfData.GetReaderWriter();
             var importStudents = readerWriter.ReadStudents();
 
-            var result = new TDS_ImportLog();
+            var result = new NORLAVEX_ImportLog();
             var addItems = new List<DBData.Primary.Model.Student>();
             var updItems = new List<DBData.Primary.Model.Student>();
             var arcItems = new List<DBData.Primary.Model.Student>();
@@ -58,7 +57,7 @@ namespace SelteRia.Business
                 if (skippedItems.Any())
                 {
                     // Track count and reason in tracking log for later viewing of the situation.
-                    result.SkippedItems.Add(new TDS_SkippedRecordCount()
+                    result.SkippedItems.Add(new NORLAVEX_SkippedRecordCount()
                     {
                         Name = typeName,
                         Count = skippedItems.Count(),
@@ -304,7 +303,7 @@ namespace SelteRia.Business
                 if (updItems.Any()) await Log.LogTypedChangeSet<DbModel.Student>(Log.Operation.Edit, Log.DataType.Student, logs, requestorId, ctx);
 
                 // Compile Import Log result
-                result.UpsertCounts.Add(new TDS_UpsertCount()
+                result.UpsertCounts.Add(new NORLAVEX_UpsertCount()
                 {
                     Name = typeName,
                     InsertCount = addItems.Count(),

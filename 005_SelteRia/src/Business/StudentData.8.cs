@@ -9,15 +9,14 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Model;
-using ZenvaFen.Data.Model;
 
 namespace SelteRia.Business
 {
     public partial class StudentData
     {
-        public async Task<IEnumerable<TDS_Student>> GetManyForStateAsync(IEnumerable<int> studentIds, int stateId, int requestorId)
+        public async Task<IEnumerable<NORLAVEX_Student>> GetManyForStateAsync(IEnumerable<int> studentIds, int stateId, int requestorId)
         {
-            var tdsStudents = new List<TDS_Student>();
+            var tdsStudents = new List<NORLAVEX_Student>();
 
             using (var tdsContext = await TDSContext.CreateContextAsyncInstance(requestorId))
             using (var authContext = await AuthContext.CreateContextAsyncInstance(requestorId))
@@ -64,7 +63,7 @@ namespace SelteRia.Business
                     // list is empty, and then it matches nothing.
                     var hasBpSchool = bpUserSchools.Any();
 
-                    // One TDS_Student is produced per matching school, so a student enrolled in
+                    // One NORLAVEX_Student is produced per matching school, so a student enrolled in
                     // two schools of the state appears twice in the result.
                     foreach (var school in userSchools.Where(a => a.StateID == stateId && (hasBpSchool || bpUserSchools.Contains(a.ID))))
                     {
@@ -81,9 +80,9 @@ namespace SelteRia.Business
             return tdsStudents;
         }
 
-        public async Task<IEnumerable<TDS_Student>> GetManyForDistrictAsync(IEnumerable<int> studentIds, int schoolId, int requestorId)
+        public async Task<IEnumerable<NORLAVEX_Student>> GetManyForDistrictAsync(IEnumerable<int> studentIds, int schoolId, int requestorId)
         {
-            var tdsStudents = new List<TDS_Student>();
+            var tdsStudents = new List<NORLAVEX_Student>();
 
             using (var tdsContext = await TDSContext.CreateContextAsyncInstance(requestorId))
             using (var authContext = await AuthContext.CreateContextAsyncInstance(requestorId))
@@ -135,9 +134,9 @@ namespace SelteRia.Business
         /// Exactly one entry is produced per found user, even when that user is not linked to
         /// schoolId.
         /// </summary>
-        public async Task<IEnumerable<TDS_Student>> GetManyForSchoolAsync(IEnumerable<int> studentIds, int schoolId, int requestorId)
+        public async Task<IEnumerable<NORLAVEX_Student>> GetManyForSchoolAsync(IEnumerable<int> studentIds, int schoolId, int requestorId)
         {
-            var tdsStudents = new List<TDS_Student>();
+            var tdsStudents = new List<NORLAVEX_Student>();
 
             using (var tdsContext = await TDSContext.CreateContextAsyncInstance(requestorId))
             using (var authContext = await AuthContext.CreateContextAsyncInstance(requestorId))
@@ -166,7 +165,7 @@ namespace SelteRia.Business
                     authExternalContext.ProcessUserSchools(tdsUser);
                     var userSchools = tdsUser.Schools;
                     // FirstOrDefault gives null when the user has no school with this ID, and that
-                    // null is passed on to TDS_Student.
+                    // null is passed on to NORLAVEX_Student.
                     var student = dbStudent.TDS_Student(userSchools.FirstOrDefault(a => a.ID == schoolId));
                     tdsStudents.Add(student);
                 }
@@ -383,7 +382,7 @@ namespace SelteRia.Business
                 // One summary of all changes is sent after the loop, and only if anything changed.
                 if (changeLog.HasChanges)
                 {
-                    TDSLogger.SendChangeLog("TDS_Student changes", changeLog.Values());
+                    TDSLogger.SendChangeLog("NORLAVEX_Student changes", changeLog.Values());
                 }
 
                 return outItems;

@@ -10,7 +10,6 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Model;
-using SelteRia.ParamSubst;
 using ZenvaFen.Security;
 using ZenvaFen.Security.Errors;
 using Student = SelteRia.Model.Student;
@@ -196,7 +195,7 @@ public partial class StudentData
                 if (item.Numbers.Any())
                 {
                     //Find the mobile number for linking to the site
-                    var mobile = item.Numbers.FirstOrDefault(a => a.Type == Model.TDS_Number.NumberType.Mobile);
+                    var mobile = item.Numbers.FirstOrDefault(a => a.Type == Model.NORLAVEX_Number.NumberType.Mobile);
                     // Only the first mobile-type number is copied to the login; with no mobile the
                     // login number is left unchanged.
                     if (mobile != null && hasLinkedUser)
@@ -242,7 +241,7 @@ public partial class StudentData
                 {
                     //This student wants a user account
                     var username = (item.Emails.FirstOrDefault(a => a.Primary) ?? item.Emails.First()).Address;
-                    var mobile = item.Numbers.FirstOrDefault(a => a.Type == Model.TDS_Number.NumberType.Mobile)?.Number;
+                    var mobile = item.Numbers.FirstOrDefault(a => a.Type == Model.NORLAVEX_Number.NumberType.Mobile)?.Number;
 
                     // When the username already exists and isNewUser is false, no login is created
                     // and the student keeps no link.

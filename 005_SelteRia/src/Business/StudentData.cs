@@ -5,11 +5,8 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using MData = SelteRia.DBData.Primary.Model;
-using TDS_Utility;
-using TDS_Utility.Enum;
-using TDS_Utility.Extension;
+using ZenvaFen;
 using Microsoft.EntityFrameworkCore;
-using TDS_Utility.Enum.ModelEnum;
 using SerializationInfo = System.Runtime.Serialization.SerializationInfo;
 using SelteRia.Model;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using EFCore.BulkExtensions;
-using SelteRia.DataLayer;
 using SelteRia.DataManagers;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Logging;
@@ -13,16 +11,11 @@ using ZenvaFen.Security.Errors;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.StudentOptions;
 
-using ExcelIO.SOF;
-using GENIUSIO.TDF.DataConnector;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 
 using DBModel = SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary;
-using SelteRia.Security;
-using SelteRia.FileIO.StagedData;
-using SelteRia.Model.ConfigData;
 
 namespace SelteRia.Business
 {
@@ -474,7 +467,7 @@ namespace SelteRia.Business
         }
 
 
-        public static async Task<TDS_ImportLog> ImportFromSOF(int schoolId, int sofId, int requestorId, Guid authenticationSession, Microsoft.Extensions.Logging.ILogger logger)
+        public static async Task<NORLAVEX_ImportLog> ImportFromSOF(int schoolId, int sofId, int requestorId, Guid authenticationSession, Microsoft.Extensions.Logging.ILogger logger)
         {
             string typeName = "Subjects";
             // Load file 
@@ -482,7 +475,7 @@ namespace SelteRia.Business
             var readerWriter = await tdfData.GetReaderWriter();
             var importSubjects = readerWriter.ReadSubjects();
             // Prepare result set
-            var result = new TDS_ImportLog();
+            var result = new NORLAVEX_ImportLog();
             var addItems = new List<DBData.Primary.Model.Subject>();
             var updItems = new List<DBData.Primary.Model.Subject>();
             var logs = new TypedLogChangeSetCollection<DBData.Primary.Model.Subject>();
@@ -502,7 +495,7 @@ namespace SelteRia.Business
                 var skippedItems = importSubjects.Where(a => String.IsNullOrEmpty(a.Code));
                 if (skippedItems.Any())
                 {
-                    result.SkippedItems.Add(new TDS_SkippedRecordCount()
+                    result.SkippedItems.Add(new NORLAVEX_SkippedRecordCount()
                     {
                         Name = typeName,
                         Count = skippedItems.Count(),
@@ -594,7 +587,7 @@ namespace SelteRia.Business
                     await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Subject, logs, requestorId, ctx);
                 }
                 // Prepare result set
-                result.UpsertCounts.Add(new TDS_UpsertCount()
+                result.UpsertCounts.Add(new NORLAVEX_UpsertCount()
                 {
                     Name = typeName,
                     InsertCount = addItems.Count(),
@@ -605,7 +598,7 @@ namespace SelteRia.Business
             return result;
         }
 
-        public static async Task<TDS_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, Microsoft.Extensions.Logging.ILogger logger, SchoolSetupOptions options = null)
+        public static async Task<NORLAVEX_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, Microsoft.Extensions.Logging.ILogger logger, SchoolSetupOptions options = null)
         {
             string typeName = "Subjects";
             // Load file 
@@ -615,7 +608,7 @@ namespace SelteRia.Business
             var importFaculties = readerWriter.ReadFaculties();
             var importClasses = readerWriter.ReadClasses();
             // Prepare result set
-            var result = new TDS_ImportLog();
+            var result = new NORLAVEX_ImportLog();
             var addItems = new List<DBData.Primary.Model.Subject>();
             var updItems = new List<DBData.Primary.Model.Subject>();
             var arcItems = new List<DBData.Primary.Model.Subject>();
@@ -638,7 +631,7 @@ namespace SelteRia.Business
                 var skippedItems = importSubjects.Where(a => String.IsNullOrEmpty(a.Code));
                 if (skippedItems.Any())
                 {
-                    result.SkippedItems.Add(new TDS_SkippedRecordCount()
+                    result.SkippedItems.Add(new NORLAVEX_SkippedRecordCount()
                     {
                         Name = typeName,
                         Count = skippedItems.Count(),
@@ -783,7 +776,7 @@ namespace SelteRia.Business
                     await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Subject, logs, requestorId, ctx);
                 }
                 // Prepare result set
-                result.UpsertCounts.Add(new TDS_UpsertCount()
+                result.UpsertCounts.Add(new NORLAVEX_UpsertCount()
                 {
                     Name = typeName,
                     InsertCount = addItems.Count(),

@@ -7,7 +7,6 @@ using SelteRia.DBData.Primary;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
 using ZenvaFen;
-using static SelteRia.Business.BaseFunctionality;
 using static SelteRia.Business.DailyOrganiser.BundleData;
 using static SelteRia.Business.DailyOrganiser.TeacherDetailsData;
 

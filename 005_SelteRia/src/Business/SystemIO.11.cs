@@ -4,11 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
-using static SelteRia.Business.BaseBusiness;
 
 namespace SelteRia.Business;
 
-public class SystemIO
+public partial class SystemIO
 {
     public static IEnumerable GetTodayTeacherActivitiesDetails(
   DateTime date,

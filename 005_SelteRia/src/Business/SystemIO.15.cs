@@ -3,15 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using SelteRia.Model;
-using SelteRia.Model.Seeding;
 using SelteRia.Model.TDArchive;
-using TDS_Common;
-using TDS_DataAccess.Query;
-using TDS_DataAccess.Query.Context;
-using TDS_DataAccess.Repository;
-using static SelteRia.Business.TimetableSearch;
-using static TDS_Common.CommonEnum;
-using static TDS_Common.StaticValue;
 
 namespace SelteRia.Business
 {

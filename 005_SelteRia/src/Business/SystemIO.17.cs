@@ -6,8 +6,6 @@ using System.Net.Mail;
 using System.Xml.Serialization;
 using SelteRia.Model.TDArchive;
 using ZenvaFen;
-using static SelteRia.Business.Validate;
-using static TDS_Utility.Class.MiscFunctions;
 
 namespace SelteRia.Business
 {

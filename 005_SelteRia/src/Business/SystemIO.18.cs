@@ -6,15 +6,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Principal;
-using SelteRia.Interface.Base;
-using SelteRia.Model.Access;
-using SelteRia.Model.Base;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.Task;
-using SelteRia.Model.Tenant;
-using ZenvaFen.Base;
-using ZenvaFen.Interface;
 
 namespace SelteRia.Business
 {

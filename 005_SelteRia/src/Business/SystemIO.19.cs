@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
-using static SelteRia.Business.Enums;
 
 namespace SelteRia.Business
 {

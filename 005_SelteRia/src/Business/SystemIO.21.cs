@@ -1,10 +1,7 @@
 using System.Collections;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
-using SelteRia.Model.StudentAwards;
-using SelteRia.Model.StudentProfile;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.Topics;
 
 
 namespace SelteRia.Business

@@ -6,16 +6,10 @@ using CE= Newtonsoft.Json.JsonConvert;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Model.JsonModel;
-using SelteRia.Model.JsonModel.TDSData;
 using SelteRia.DBData.Primary;
 using Microsoft.EntityFrameworkCore;
 using Org.BouncyCastle.Ocsp;
 using System.Text.Json;
-using static SelteRia.Model.JsonModel.JsonModel;
-using SelteRia.Model.DemandRecord;
-using SelteRia.Model.JsonModel.TDJsonModel;
-using EFCore.BulkExtensions;
 using HtmlAgilityPack;
 using System.Linq;
 

@@ -1,4 +1,3 @@
-using Fido2.Models;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,12 +6,10 @@ using System.Dynamic;
 using System.Linq;
 using SelteRia.Model;
 using SelteRia.Model.TDArchive;
-using CALLANIXDatabase.Business;
-using static SelteRia.Business.Common;
 
 namespace SelteRia.Business
 {
-    public class SystemIO
+    public partial class SystemIO
     {
         /// <summary>
         /// Rows come from inner joins, so a duty whose area, session, timeframe, teacher or period

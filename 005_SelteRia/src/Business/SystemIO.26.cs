@@ -6,31 +6,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO.Compression;
 using System.Linq;
-using SelteRia.Constants;
-using SelteRia.EntityClass;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Report;
 using SelteRia.Model.TDArchive;
-using SelteRia.StringHelper;
-using SelteRia.Utility;
-using ZenvaFen.AppHelpers;
-using ZenvaFen.AppHelpers.Accounting;
-using ZenvaFen.AppHelpers.DateTimeHelpers;
-using ZenvaFen.AppHelpers.ExcelHelpers;
-using ZenvaFen.AppHelpers.ExportHelpers.Files;
-using ZenvaFen.AppHelpers.ExportHelpers.Interfaces;
-using ZenvaFen.AppHelpers.ExportHelpers.Models;
-using ZenvaFen.AppHelpers.GeneralHelpers;
-using ZenvaFen.AppHelpers.JobsHelpers;
-using ZenvaFen.AppHelpers.JobsHelpers.JobsLogHelpers;
-using ZenvaFen.AppHelpers.LayoutHelper.WordPrinting;
-using ZenvaFen.AppHelpers.LayoutHelpers.TableSettings;
-using ZenvaFen.AppHelpers.LogHelpers;
-using ZenvaFen.AppHelpers.NetworkHelpers;
-using ZenvaFen.AppHelpers.NetworkHelpers.HttpRequestHelpers.SMS.VoipMSSMS;
-using ZenvaFen.AppHelpers.ReflectionHelpers;
-using ZenvaFen.DataMigrationHelpers;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {

@@ -9,7 +9,7 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Teacher;
+using static SelteRia.Model.Teacher;
 using SelteRia.Model.TDArchive;
 using ZenvaFen;
 using ZenvaFen.Extensions;

@@ -8,9 +8,7 @@ using System.Linq;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
-using static SelteRia.Model.Enums;
-using static SelteRia.Utility.DateUtil;
-using SelteRia.Utility;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 
-using IpData;
 using Fido2NetLib;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;

@@ -8,36 +8,19 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Web;
 using SelteRia.Model;
-using SelteRia.Model.TDAdmin;
 using SelteRia.Model.TDArchive;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Daily.Metadata;
-using SelteRia.Model.TDAdmin.Metadata;
-using SelteRia.Model.TDArchive.Metadata;
-using SelteRia.Model.TDJobs;
-using SelteRia.Model.TDReports;
-using SelteRia.Model.Users.Metadata;
 using SelteRia.Model.Users;
-using SelteRia.Model.Utility;
-using SelteRia.Model.TDEmails;
-using SelteRia.Model.TDJobs.Metadata;
-using SelteRia.Model.TDReports.Metadata;
 using System.Text.Json;
-using EFCore.BulkExtensions;
 using AutoMapper;
-using TDS_Utility;
+using ZenvaFen;
 using System.Data.Common;
 using Microsoft.EntityFrameworkCore;
 using System.Net.Mail;
 using HtmlAgilityPack;
 using System.Text.Json.Serialization;
-using SelteRia.Model.TDAdmin.TimetableEdit;
 using System.Collections.Concurrent;
-using SelteRia.Model.TDAdmin.Utility;
 using System.Text.Json.Serialization.Metadata;
-using SelteRia.Model.Daily.DataExchange;
-using SelteRia.Model.Daily.Services;
-using static SelteRia.SQLConnect;
 
 namespace SelteRia.Business
 {

@@ -14,7 +14,6 @@ using Microsoft.WindowsAzure.Storage.Table;
 using Microsoft.WindowsAzure.Storage.RetryPolicies;
 using System.Text.Json;
 using Azure.Messaging.ServiceBus;
-using static SelteRia.Business.Message;
 using Azure;
 using Microsoft.WindowsAzure.Storage.Blob;
 using OfficeOpenXml;

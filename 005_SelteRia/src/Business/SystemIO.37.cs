@@ -4,11 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
-using SelteRia.Model.DATrack;
-using SelteRia.Model.Library;
-using SelteRia.Model.Messaging;
-using SelteRia.Model.Security;
-using SelteRia.Model.Security.Staff;
 
 namespace SelteRia.Business
 {

@@ -2,19 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using SelteRia.Controller;
 using OfficeOpenXml;
-using SelteRia.Controller.PM.Out;
 using SelteRia.Model.TDArchive;
 using SelteRia.Model.Daily;
-using SelteRia.Model.TDS;
 using System.IO.Compression;
-using SelteRia.Model.PrintMetadata;
 using Microsoft.Extensions.Primitives;
 using System.Xml.Serialization;
 using static SelteRia.Business.SystemIO;
-using SelteRia.Model.Message;
-using SelteRia.Model.PM;
 using System.Security.AccessControl;
 
 namespace SelteRia.Business

@@ -6,7 +6,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.Business.StaffStudentAP.Student;
+using static SelteRia.Business.StaffStudentAP.Student;
 using SelteRia.DataManagers;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
@@ -30,7 +30,7 @@ namespace SelteRia.Business
             // The access check runs before any school or archive data is loaded. If it throws,
             // nothing is read and no zip is built.
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
-            NORLAVEX_School school = await SchoolData.GetSchool(schoolId, requestorId);
+            TDS_School school = await SchoolData.GetSchool(schoolId, requestorId);
             // The date format comes from the culture of the country matched to the school's time
             // zone, not the server culture. It is used only for the Today's Date And Day file.
             string dateFormat = new CultureInfo(Geography.CountryCodeForTimeZone(school.Timezone)).DateTimeFormat.ShortDatePattern;
@@ -44,7 +44,7 @@ namespace SelteRia.Business
                 // give a truncated zip.
                 using (ZipArchive archive = new ZipArchive(ms, ZipArchiveMode.Create, true))
                 {
-                    using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                    using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                     {
                         // Only the first valid archive for the date is used. The database-backed
                         // files below are all built from this one archive ID.
@@ -165,7 +165,7 @@ namespace SelteRia.Business
 
                         Archive_TD[] archives;
                         XmlDailyOrganiserDayData? timetableDaysData;
-                        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                         {
                             //Fetch Data
                             archives = TDArchiveData.GetValidArchives(calendarId, currentDate, db).ToArray();
@@ -255,13 +255,13 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<string> GetEWorkSpaceExportData(int schoolId, int calendarId, DateTime currentDate, ExportOptions options, int requestorId)
         {
-            NORLAVEX_School school = await SchoolData.GetSchool(schoolId, requestorId);
+            TDS_School school = await SchoolData.GetSchool(schoolId, requestorId);
             string dateFormat = new CultureInfo(Geography.CountryCodeForTimeZone(school.Timezone)).DateTimeFormat.ShortDatePattern;
             using (MemoryStream ms = new MemoryStream())
             {
                 using (ZipArchive archive = new ZipArchive(ms, ZipArchiveMode.Create, true))
                 {
-                    using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary))
+                    using (TDSContext db = new(TDSContext.ConnectionType.Primary))
                     {
                         // The 300-second timeout applies only to commands run through this db
                         // context. The data calls below take no context argument, so they do not
@@ -336,7 +336,7 @@ namespace SelteRia.Business
         {
             bool res = false;
             int importCount;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // Union removes duplicate IDs, so the same ID found in two of the tables is
                 // counted once. Only whether the count is zero decides the result, and any match

@@ -9,18 +9,8 @@ using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
 using System.Text.Json;
-using SelteRia.EntityFramework;
-using SelteRia.Entity_Framework;
-using SelteRia.Entity_Framework.TDArchive;
-using SelteRia.Exceptions;
-using SelteRia.Model.Archive;
-using SelteRia.Model.Config;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.Upload;
-using SelteRia.Update;
-using TDS_Process;
-using TDSDbContext = SelteRia.EntityFramework.TDSDbContext;
 
 namespace SelteRia.Business
 {

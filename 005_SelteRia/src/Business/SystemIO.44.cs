@@ -2,17 +2,11 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Net.Http;
-using SelteRia.Context;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.Events;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.Cache;
-using SelteRia.Service;
 using System.Collections.Generic;
-using TDS_Utility;
-using SelteRia.Comparers;
-using TDS_School;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {

@@ -11,62 +11,17 @@ using System.Xml.Serialization;
 using Microsoft.Data.SqlClient;
 
 using ZenvaFen.Hashing;
-using ZenvaFen.Logging;
-using ZenvaFen.OpenXml;
 
-using SelteRia.Attributes;
-using SelteRia.CrossDB;
-using SelteRia.DBData.Common.EnumParams;
-using SelteRia.DBData.Common.Entities;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Entities;
 using SelteRia.DBData.Primary.SPModels;
-using SelteRia.EnumsConstants;
-using SelteRia.Extensions;
-using SelteRia.GroupedParams;
-using SelteRia.GroupedResults;
-using SelteRia.Localisation;
-using SelteRia.Logic;
-using SelteRia.Logic.Progress;
-using SelteRia.Logic.StaffDutyChart;
 using SelteRia.Model;
-using SelteRia.Model.Admin;
-using SelteRia.Model.Admin.School.LinkCourseToRoom;
-using SelteRia.Model.Admin.Upgrade;
-using SelteRia.Model.Admin.User;
-using SelteRia.Model.Aggregates;
-using SelteRia.Model.Aggregates.DownlevelEntities;
-using SelteRia.Model.Aggregates.StudentAbsences;
-using SelteRia.Model.Calendars;
 using SelteRia.Model.Daily;
-using SelteRia.Model.DailyOrganiser;
-using SelteRia.Model.DODPublic;
-using SelteRia.Model.GlobalDirectories;
-using SelteRia.Model.StaffReports;
-using SelteRia.Model.StaffReports.DutyCell;
 using SelteRia.Model.StaffStudentAP;
-using SelteRia.Model.StaffStudentAP.Absences.StudentAbsences;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.TeachingPeriod;
-using SelteRia.Model.TimetableDesigner;
-using SelteRia.Model.TimetableMail;
-using SelteRia.Model.TimetableMail.InstanceDates;
-using SelteRia.Model.TimetableMail.Mime.Interface;
-using SelteRia.Model.TimetableMail.Request;
-using SelteRia.Model.TimetableMail.Response;
-using SelteRia.Model.TimetableMail.Response.Contact;
-using SelteRia.Model.TimetableMail.Response.GetContactBook;
-using SelteRia.Model.TimetableMail.Response.SaveContactBook;
-using SelteRia.QueryFilter;
-using SelteRia.View;
 
-using SelteRia.Interface;
 
 using AutoMapper.Execution;
-using SelteRia.DBData.Primary.QueryParams;
-using SelteRia.Logic.TimetableChangeNotification;
 
-using static SelteRia.EnumsConstants.Timetabling;
 using Microsoft.Data.SqlClient.Server;
 
 namespace SelteRia.Business

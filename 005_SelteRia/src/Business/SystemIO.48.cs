@@ -19,20 +19,12 @@ using System.Text.Json;
 using System.Text.Encodings.Web;
 using System.Xml.Serialization;
 using System.Web;
-using SelteRia.Properties;
-using ZenvaFen.Helpers;
 using System.Data.Common;
 using Microsoft.EntityFrameworkCore.Metadata.Internal;
-using SelteRia.Model.Finance;
 using HtmlAgilityPack;
-using EFCore.BulkExtensions;
-using ZenvaFen.Mails;
 using System.Dynamic;
-using SelteRia.Model.Staff;
 using MC = SelteRia.Model;
-using WP = WebPush;
 using Nito.AsyncEx;
-using SelteRia.Model.Alert;
 
 namespace SelteRia.Business;
 

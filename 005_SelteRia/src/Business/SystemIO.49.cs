@@ -4,12 +4,11 @@ using System.Threading.Tasks;
 using System.IO.Compression;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
-using SelteRia.Model.Models;
 using SelteRia.Model;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
-using SelteRia.Business.StudentData;
+using static SelteRia.Business.StudentData;
 
 namespace SelteRia.Business
 {

@@ -3,20 +3,8 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.IO.Compression;
 using System.Linq;
-using SelteRia.DBData.MasterData;
-using SelteRia.DBData.MasterData.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Models.Guardians;
-using SelteRia.Models.Locations;
-using SelteRia.Models.Teachers;
-using SelteRia.Util.API;
-using SelteRia.Util.API.Backup;
-using SelteRia.Util.API.Request;
-using SelteRia.Util.API.Services;
-using SelteRia.Util.API.Transfers;
-using SelteRia.Util.TableData;
-using ZenvaFen.Log;
 
 namespace SelteRia.Business
 {

@@ -1,10 +1,8 @@
 using System.Linq;
 using System.Web;
-using SelteRia.StaticClasses;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using static SelteRia.StaticClasses.Utils2;
 
 namespace SelteRia.Business
 {

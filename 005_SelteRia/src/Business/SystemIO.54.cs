@@ -1,4 +1,3 @@
-using SelteRia.Framework;
 using Entities = SelteRia.Model;
 using HR_Entities = SelteRia.Model.TDArchive;
 using ICalendar_Entities = SelteRia.Model.Daily;
@@ -11,7 +10,7 @@ using BC = BCrypt.Net.BCrypt;
 
 namespace SelteRia.Business
 {
-    public class SystemIO
+    public partial class SystemIO
     {
         public static System.Collections.IEnumerable GetRoomPeriodReplacements(int calendarId, HR_Entities.BaseArchiveData baseData,
             IEnumerable<HR_Entities.TimeframeArchive> timeframes, ICalendar_Entities.BaseRoomDOData roomDOData,

@@ -1,11 +1,8 @@
 using AutoMapper;
 using SelteRia.Model.TDArchive;
-using TDS_Utility;
+using ZenvaFen;
 using SelteRia.Model.Daily;
 using System.Collections;
-using SelteRia.TDEntityFramework;
-using SelteRia.Mapping;
-using SelteRia.Model.NonPersistentTable.Constant;
 
 
 namespace SelteRia.Business

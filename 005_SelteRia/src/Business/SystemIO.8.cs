@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using SelteRia.Classes;
 using SelteRia.Model.TDArchive;
 using SelteRia.Model.Daily;
 

@@ -13,21 +13,17 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Events;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.Tests;
-using SelteRia.Model.User;
-using SelteRia.Utility;
-using SelteRia.Utility.Extensions;
+using static SelteRia.Model.User;
+using ZenvaFen;
+using ZenvaFen.Extensions;
 using OfficeOpenXml;
 using OfficeOpenXml.Table;
 using Fido2NetLib;
 using System.Net.Mail;
 using System.Net.Mime;
-using IpData;
 using Microsoft.EntityFrameworkCore.Internal;
 using Nito.AsyncEx.Synchronous;
-using SelteRia.DBData.Primary.ViewModels;
 using System.Diagnostics.Contracts;
 
 namespace SelteRia.Business

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.Exceptions;
 using System.Web;
 using ZenvaFen.Extensions;
 
@@ -17,7 +16,7 @@ public partial class TDArchiveData
 {
     public async static Task<IEnumerable<TDS_YearLevelArchive>> YearLevels_List(int tdArchiveId, int page, int pageSize, int userId)
     {
-        await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+        await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
         List<TDS_YearLevelArchive> result = new List<TDS_YearLevelArchive>();
 
@@ -54,7 +53,7 @@ public partial class TDArchiveData
 
     public async static Task<int> Timetables_Count(int tdArchiveId, int userId)
     {
-        await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+        await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
         int result = 0;
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
@@ -101,7 +100,7 @@ public partial class TDArchiveData
 
     public async static Task<IEnumerable<TDS_TimetablesArchive>> Timetables_List(int tdArchiveId, int? page, int? pageSize, int userId)
     {
-        await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+        await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
         List<TDS_TimetablesArchive> result = new List<TDS_TimetablesArchive>();
 
@@ -166,7 +165,7 @@ public partial class TDArchiveData
             int dayArchiveId = day.ID;
 
             // Access check
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -200,7 +199,7 @@ public partial class TDArchiveData
         else
         {
             // Access check
-            await DataAccessSecurity.CheckTDArchiveAccess(archiveId.Value, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveId.Value userId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {

@@ -9,24 +9,18 @@ using AutoMapper.QueryableExtensions;
 
 
 using ZenvaFen;
-using SelteRia.DTO.Model;
-using SelteRia.Utility;
 using SelteRia.DBData.Primary;
 using Microsoft.Data.SqlClient;
 
 using Microsoft.EntityFrameworkCore;
 using SelteRia.Model.TDArchive;
-using SelteRia.Enum;
 using System.Text.Json;
 using SelteRia.Model.IOMapping;
 
-using SelteRia.Model.TDArchive.Query;
-using SelteRia.Enum.Common;
-using SelteRia.Business.Constant;
 
 namespace SelteRia.Business;
 
-public class TDArchiveData
+public partial class TDArchiveData
 
 {
 

@@ -1,5 +1,4 @@
 using HtmlAgilityPack;
-using IpData.Model;
 using Microsoft.EntityFrameworkCore;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using System.Collections;
@@ -8,7 +7,6 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
 using SelteRia.Model.TDArchive;
-using TDS_Utility.Library;
 
 namespace SelteRia.Business
 {

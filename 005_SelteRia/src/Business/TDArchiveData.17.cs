@@ -5,12 +5,10 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
 using SelteRia.Model.TDArchive;
 using SelteRia.Model.Users;
-using TDS_Utility.GeneralHelpers;
-using static TDS_Utility.GeneralHelpers.DateHelpers;
 
 namespace SelteRia.Business;
 
-public class TDArchiveData
+public partial class TDArchiveData
 {
 
     public async static Task CreateTDArchive(int calendarId, int? weekMonday, DateTime? archiveDate = null, ProgressBarManager? progressBarManager = null, bool includeMRCGs = false, int currentUserId = 0, ITDSContextProvider? contextProvider = null)
@@ -514,7 +512,7 @@ public class TDArchiveData
     {
         try
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(archiveId, currentUserId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveId currentUserId);
 
             using TDSContext context = new TDSContext();
             var archivedLesson = await context.Archive_TDs.Where(x => x.ID == archiveId).FirstOrDefaultAsync();
@@ -746,7 +744,7 @@ public class TDArchiveData
     {
         try
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(archiveTDId, currentUserId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveTDId currentUserId);
 
             using TDSContext context = new TDSContext(); 
             var archiveTD = await context.Archive_TDs.Where(x => x.ID == archiveTDId).FirstOrDefaultAsync();

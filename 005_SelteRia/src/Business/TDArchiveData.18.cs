@@ -1,7 +1,7 @@
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.TDArchive;
-using SelteRia.Utility;
+using ZenvaFen;
 using Microsoft.EntityFrameworkCore;
 
 namespace SelteRia.Business

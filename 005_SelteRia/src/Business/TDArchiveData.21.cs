@@ -6,9 +6,8 @@ using System.Linq;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
-using SelteRia.Model.Calendar;
 using SelteRia.Model.TDArchive;
-using TDS_Utility;
+using ZenvaFen;
 using System.Threading.Tasks;
 namespace SelteRia.Business
 {
@@ -16,7 +15,7 @@ namespace SelteRia.Business
     {
         public async Task<IEnumerable<TDS_FacultyTeachersArchive>> getTDArchiveFacultyTeachersAsync(int tdArchiveId, int userId, int page, int pageSize)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             var archive_FacultyTeachers = new List<TDS_FacultyTeachersArchive>();
             using (var context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
@@ -116,7 +115,7 @@ namespace SelteRia.Business
 
         public static async Task<int> GetTDArchiveCount(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             int count = 0;
             using (var context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))

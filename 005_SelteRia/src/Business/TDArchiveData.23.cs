@@ -1,37 +1,24 @@
-using EF.Util;
-using EFCore.BulkExtensions;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
-using Model.DTO.Email;
 using Newtonsoft.Json;
 using System.Linq;
-using SelteRia.Business.User;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.TDManager.Model;
 using SelteRia.Model;
-using SelteRia.Model.Activity;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Enum;
-using SelteRia.Model.Export;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.Times;
-using SelteRia.Model.User;
-using SelteRia.Model.User.Enum;
-using SelteRia.Utils;
-using SelteRia.Utils.Export;
-using ZenvaFen.TTSEmail;
-using Utility;
+using static SelteRia.Model.User;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {
-    public class TDArchiveData
+    public partial class TDArchiveData
     {
         public async Task<IEnumerable<TDS_GroupUnavailablesArchive>> GetTDArchiveGroupUnavailables(int tdArchiveId, int page, int pageSize, int userId)
         {
             // The access check is awaited before any context is opened, so no data is read for a
             // user who fails it.
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
             var items = new List<TDS_GroupUnavailablesArchive>();
             using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {

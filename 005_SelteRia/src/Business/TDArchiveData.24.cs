@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.Reporting;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 
@@ -17,7 +16,7 @@ namespace SelteRia.Business
         {
             // The access check is awaited before the context is opened, so it finishes before any
             // query runs.
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
 
             int retVal;
@@ -35,7 +34,7 @@ namespace SelteRia.Business
         }
         public async Task<System.Collections.Generic.IEnumerable<SelteRia.Model.TDArchive.TDS_MRCGClassGroupsArchive>> GetMRCGClassGroups(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
             List<SelteRia.Model.TDArchive.TDS_MRCGClassGroupsArchive> retVal = new List<SelteRia.Model.TDArchive.TDS_MRCGClassGroupsArchive>();
 
             using (TDSContext conn = new TDSContext())

@@ -7,8 +7,7 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
 using SelteRia.Model.TDArchive;
-using TDS_Utility;
-using TDS_Utility.Helper;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {
@@ -17,7 +16,7 @@ namespace SelteRia.Business
             #region readonly operation
             public async Task<int> GetMeetingTeachersArchiveCount(int tdArchiveId, int userId)
             {
-                await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+                await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
                 using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
@@ -33,7 +32,7 @@ namespace SelteRia.Business
 
             public async Task<IEnumerable<TDS_MeetingTeachersArchive>> GetMeetingTeachersArchive(int tdArchiveId, int page, int pageSize, int userId)
             {
-                await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+                await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
                 List<TDS_MeetingTeachersArchive> meetingTeachersArchiveList = new List<TDS_MeetingTeachersArchive>();
                 using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -76,7 +75,7 @@ namespace SelteRia.Business
 
                 // calendarId is compared with Archive_TDID below, so it is checked as an archive
                 // id.
-                await DataAccessSecurity.CheckTDArchiveAccess(calendarId, userId);
+                await DataAccessSecurity.CheckTDArchivesAccessAsync(calendarId userId);
 
                 using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary))
                 {

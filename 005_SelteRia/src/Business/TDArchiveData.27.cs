@@ -2,14 +2,10 @@ using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.Model.Events;
 using SelteRia.Model;
 using System;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Model.GridManager;
-using SelteRia.DBData.Primary.Model.TabCustomizationSetting;
-using SelteRia.DBData.Primary.Model.TabCustomizationSetting.Base;
 using static SelteRia.Business.DataAccessSecurity;
 using SelteRia.Model.TDArchive;
 using System.Linq.Expressions;
@@ -22,7 +18,7 @@ namespace SelteRia.Business
         {
             // The access check runs before the context is opened, so no query is made for a user
             // who fails it.
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
             using var context = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
             // This is an inner join, so unavailables whose meeting is not in Archive_Meetings are
             // not counted. It uses the same join and filter as the paged overload, so the count
@@ -42,7 +38,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<IEnumerable<TDS_MeetingUnavailablesArchive>> GetMeetingUnavailablesArchive(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
             var meetingUnavailables = new List<TDS_MeetingUnavailablesArchive>();
             using var context = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
             // Ordering by MeetingID and then PeriodID fixes the row order, so consecutive pages

@@ -7,8 +7,7 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.TDArchive;
-using TDS_Utility;
-using TDS_Utility.Business;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {
@@ -79,7 +78,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<IEnumerable<TDS_RollClassesArchive>> GetRollClassArchives(int groupId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckGroupAccess(groupId, userId);
+            await DataAccessSecurity.RequireAccessToUserGroups(groupId, userId);
 
             List<TDS_RollClassesArchive> a = new List<TDS_RollClassesArchive>();
 
@@ -128,7 +127,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<IEnumerable<TDS_RollClassesArchive>> GetRollClassArchives(int groupId, int userId)
         {
-            await DataAccessSecurity.CheckGroupAccess(groupId, userId);
+            await DataAccessSecurity.RequireAccessToUserGroups(groupId, userId);
 
             List<TDS_RollClassesArchive> a = new List<TDS_RollClassesArchive>();
 

@@ -1,7 +1,6 @@
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.TDArchive;
-using TDS_Common;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

@@ -6,9 +6,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Model.ApiComm;
 using SelteRia.Model.TDArchive;
-using static SelteRia.Model.IOMapping;
+using SelteRia.Model.IOMapping;
 
 namespace SelteRia.Business
 {
@@ -62,7 +61,7 @@ namespace SelteRia.Business
 
         public static async Task<int> GetTeacherUnavailablesCountByTDArchiveId(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             int count = 0;
 
@@ -86,7 +85,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<TDS_TeacherUnavailablesArchive>> GetTeacherUnavailablesByTDArchiveId(int tdArchiveId,
             int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             List<TDS_TeacherUnavailablesArchive> models = new();
 

@@ -1,15 +1,9 @@
 using AutoMapper;
-using EFCore.BulkExtensions;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Model.Department;
-using SelteRia.Model.RollOver;
-using SelteRia.Model.RollOver.ADHD;
 using SelteRia.Model.TDArchive;
-using SelteRia.Resources;
-using ZenvaFen.Helper;
 
 namespace SelteRia.Business
 {

@@ -11,13 +11,8 @@ using System.Threading.Tasks;
 using SelteRia.Business;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Enum;
 using SelteRia.Model;
 using SelteRia.Model.TDArchive;
-using SelteRia.Properties;
-using SelteRia.Service;
-using TDS_Utility.Extension;
-using TDS_Utility.Util.Enumerable;
 
 namespace SelteRia.Business
 {
@@ -25,7 +20,7 @@ namespace SelteRia.Business
     {
         public static async Task<IEnumerable<TDS_MeetingsArchive>> Meetings_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             List<TDS_MeetingsArchive> result = new List<TDS_MeetingsArchive>();
 
@@ -69,7 +64,7 @@ namespace SelteRia.Business
 
         public static async Task<int> MeetingTeachers_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             int result = 0;
 
@@ -85,7 +80,7 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_MeetingTeachersArchive>> MeetingTeachers_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             List<TDS_MeetingTeachersArchive> result = new List<TDS_MeetingTeachersArchive>();
 
@@ -148,7 +143,7 @@ namespace SelteRia.Business
 
         public static async Task<int> MeetingUnavailables_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             int result = 0;
 
@@ -164,7 +159,7 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_MeetingUnavailablesArchive>> MeetingUnavailables_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             List<TDS_MeetingUnavailablesArchive> result = new List<TDS_MeetingUnavailablesArchive>();
 
@@ -228,7 +223,7 @@ namespace SelteRia.Business
 
         public static async Task<int> MRCGClassGroups_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             int result = 0;
 
@@ -244,7 +239,7 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_MRCGClassGroupsArchive>> MRCGClassGroups_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             List<TDS_MRCGClassGroupsArchive> result = new List<TDS_MRCGClassGroupsArchive>();
 
@@ -288,7 +283,7 @@ namespace SelteRia.Business
 
         public static async Task<int> MRCGs_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             int result = 0;
 
@@ -304,7 +299,7 @@ namespace SelteRia.Business
         }
         public static async Task<TDS_MRCGArchive> MRCGs_Single(int itemId, int userId)
         {
-            await DataAccessSecurity.CheckMRCGsArchiveAccess(itemId, userId);
+            await DataAccessSecurity.CheckHasMRCGAccessAsync(itemId userId);
 
             TDS_MRCGArchive result = null;
 
@@ -324,7 +319,7 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_MRCGArchive>> MRCGs_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             List<TDS_MRCGArchive> result = new List<TDS_MRCGArchive>();
 
@@ -388,7 +383,7 @@ namespace SelteRia.Business
 
         public static async Task<int> Periods_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             int result = 0;
 
@@ -404,7 +399,7 @@ namespace SelteRia.Business
         }
         public static async Task<TDS_PeriodsArchive> Periods_Single(int itemId, int userId)
         {
-            await DataAccessSecurity.CheckPeriodsArchiveAccess(itemId, userId);
+            await DataAccessSecurity.Check_Access_School_PeriodArchives(itemId userId);
 
             TDS_PeriodsArchive result = null;
 
@@ -424,7 +419,7 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_PeriodsArchive>> Periods_List(int tdArchiveId, int? page, int? pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             List<TDS_PeriodsArchive> result = new List<TDS_PeriodsArchive>();
 
@@ -497,7 +492,7 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_PeriodsArchive>> Periods_List(int tdArchiveId, int dayId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             List<TDS_PeriodsArchive> result = new List<TDS_PeriodsArchive>();
 
@@ -517,7 +512,7 @@ namespace SelteRia.Business
 
         public static async Task<int> RollClasses_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
 
             int result = 0;
 

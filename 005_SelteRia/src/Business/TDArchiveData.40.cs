@@ -8,17 +8,9 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.Model;
 using SelteRia.Model.TDArchive;
-using static SelteRia.Model.CustomEnums;
-using SelteRia.Business.EUI;
 using System.Transactions;
-using SelteRia.Model.EUI.Get;
-using SelteRia.Model.General;
-using SelteRia.Model.Display;
-using SelteRia.Model.CalendarChangeReports;
 using Microsoft.IdentityModel.Tokens;
 using Org.BouncyCastle.Asn1.X509.Qualified;
-using SelteRia.Model.TDArchive.Tier2;
-using SelteRia.DBData.Primary.Model.Tier3;
 
 namespace SelteRia.Business
 {
@@ -26,7 +18,7 @@ namespace SelteRia.Business
     /// Reads archived duties. Each method runs its access check before opening a context and
     /// returns a filled list, which is empty when nothing matches.
     /// </summary>
-    public class TDArchiveData
+    public partial class TDArchiveData
     {
         public async Task<IEnumerable<TDS_UnscheduledDutiesArchive>> GetUnscheduledDuties(int calendarId, DateTime date, int page, int pageSize, int userId)
         {

@@ -7,12 +7,12 @@ using Task = SelteRia.Model.ScheduledTasks.Task;
 
 namespace SelteRia.Business
 {
-    public class TasksData
+    public partial class TasksData
     {
         public static async Task<IEnumerable<Task>> GetUpcomingTasksAsync()
         {
             List<Task> tasks = new();
-            using (DBData.Primary.NORLAVEXContext context = new(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+            using (DBData.Primary.TDSContext context = new(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                 // The inner join yields a task once per unfinished run, so a task with several
                 // open runs appears several times in the result.
@@ -35,7 +35,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<Task>> GetScheduleTasksAsync(Task.LinkTypes linkType)
         {
-            using (DBData.Primary.NORLAVEXContext context = new(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (DBData.Primary.TDSContext context = new(DBData.Primary.TDSContext.ConnectionType.Primary, false, true))
             {
                 Task[] _tasks = await context
                     .Tasks_Tasks
@@ -62,7 +62,7 @@ namespace SelteRia.Business
             foreach (int dofID in dofIds)
                 result.Add(dofID, System.DateTime.MinValue);
 
-            using (DBData.Primary.NORLAVEXContext context = new(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+            using (DBData.Primary.TDSContext context = new(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                 var _publishes =
                 await context.Tasks_Executions

@@ -7,11 +7,7 @@ using System.Web;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DataValidation;
 using ZenvaFen;
-using ZenvaFen.DataConversion;
-using ZenvaFen.InheritanceHelper;
-using ZenvaFen.DatabaseHelper;
 using SelteRia.SortingAndFiltering;
 using ZenvaFen.TimeZones;
 using System.Xml.Serialization;
@@ -20,11 +16,11 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using SelteRia.Logging;
 using System.Net.NetworkInformation;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 
 namespace SelteRia.Business
 {
-	public class TasksData
+	public partial class TasksData
 	{
 		private static readonly object _lockTask = new object();
 		private static readonly object _lockOccurrence = new object();
@@ -210,7 +206,7 @@ namespace SelteRia.Business
 
 		public static async Task<Model.ScheduledTasks.Task> GetTask(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -322,7 +318,7 @@ namespace SelteRia.Business
 			if(task.ID == 0)
 				throw new Exception("A new TTSTask cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckTaskAccess(task.ID, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(task.ID requestorId);
 
 			LogChangeSet taskSet = new LogChangeSet();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -369,7 +365,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task RecycleTasks(IEnumerable<int> taskIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskIds, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskIds requestorId);
 
 			int page = 0;
 			int count = taskIds.Count();
@@ -437,7 +433,7 @@ namespace SelteRia.Business
 
 		public static async Task RestoreTasks(IEnumerable<int> taskIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskIds, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskIds requestorId);
 
 			int page = 0;
 			int count = taskIds.Count();
@@ -479,7 +475,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task DeleteTasks(IEnumerable<int> taskIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskIds, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskIds requestorId);
 
 			int page = 0;
 			int count = taskIds.Count();
@@ -526,7 +522,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<Model.ScheduledTasks.PublishAction>> GetTaskPublishActionList(int taskId, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
 
 			List<Model.ScheduledTasks.PublishAction> result = new List<Model.ScheduledTasks.PublishAction>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -543,7 +539,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<Model.ScheduledTasks.PublishAction>> GetTaskPublishActionList(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
 
 			List<Model.ScheduledTasks.PublishAction> result = new List<Model.ScheduledTasks.PublishAction>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -594,7 +590,7 @@ namespace SelteRia.Business
 
 		public static async Task<Model.ScheduledTasks.PublishAction> GetPublishAction(int actionId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckPublishActionAccess(actionId, requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionId requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -652,7 +648,7 @@ namespace SelteRia.Business
 			if (action.ID > 0)
 				throw new Exception("An existing publish action cannot be added, it must be updated");
 
-			await DataAccessSecurity.CheckPublishActionAccess(action.TaskID, requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(action.TaskID requestorId);
 
 			if (!action.HasData)
 			{
@@ -686,7 +682,7 @@ namespace SelteRia.Business
 			if(action.ID == 0)
 				throw new Exception("A new publish action cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckPublishActionAccess(action.ID, requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(action.ID requestorId);
 
 			LogChangeSet taskSet = new LogChangeSet();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -720,7 +716,7 @@ namespace SelteRia.Business
 
 		public static async Task RecyclePublishActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckPublishActionAccess(actionIds, requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionIds requestorId);
 			int page = 0;
 			int count = actionIds.Count();
 			List<Model.ScheduledTasks.PublishAction> tasks = new List<Model.ScheduledTasks.PublishAction>();
@@ -758,7 +754,7 @@ namespace SelteRia.Business
 
 		public static async Task RestorePublishActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckPublishActionAccess(actionIds, requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionIds requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -795,7 +791,7 @@ namespace SelteRia.Business
 
 		public static async Task DeletePublishActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckPublishActionAccess(actionIds, requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionIds requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -833,7 +829,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<Model.ScheduledTasks.Occurrence>> GetOccurrenceList(int taskId, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
 			{
@@ -846,7 +842,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<Model.ScheduledTasks.Occurrence>> GetOccurrenceList(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
 			{
@@ -862,7 +858,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<Model.ScheduledTasks.Occurrence> GetOccurrence(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -918,7 +914,7 @@ namespace SelteRia.Business
 				throw new Exception("An existing task occurrence cannot be added, it must be updated");
 
 			// The access check is given TaskID, since the new occurrence has no ID yet.
-			await DataAccessSecurity.CheckOccurrenceAccess(occurrence.TaskID, requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(occurrence.TaskID requestorId);
 
 			if (!occurrence.HasData)
 			{
@@ -959,7 +955,7 @@ namespace SelteRia.Business
 			if (occurrence.ID == 0)
 				throw new Exception("A new TTSTask occurrence cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckOccurrenceAccess(occurrence.ID, requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(occurrence.ID requestorId);
 
 			Tasks_Occurrence occData = occurrence.OccurrenceData;
 			LogChangeSet taskSet = new LogChangeSet();
@@ -1004,7 +1000,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task RecycleOccurrences(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckOccurrenceAccess(actionIds, requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(actionIds requestorId);
 			int page = 0;
 			int count = actionIds.Count();
 			List<Model.ScheduledTasks.Occurrence> tasks = new List<Model.ScheduledTasks.Occurrence>();
@@ -1040,7 +1036,7 @@ namespace SelteRia.Business
 
 		public static async Task RestoreOccurrences(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckOccurrenceAccess(actionIds, requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(actionIds requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1080,7 +1076,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task DeleteOccurrences(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckOccurrenceAccess(actionIds, requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(actionIds requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1404,7 +1400,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<IEnumerable<Model.ScheduledTasks.Execution>> GetExecutionListForTask(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
 
 			List<Model.ScheduledTasks.Execution> result = new List<Model.ScheduledTasks.Execution>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
@@ -1422,7 +1418,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<Model.ScheduledTasks.Execution> GetExecution(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckExecutionAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(taskId requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -1483,7 +1479,7 @@ namespace SelteRia.Business
 			if (action.ID > 0)
 				throw new Exception("An existing publish action cannot be added, it must be updated");
 
-			await DataAccessSecurity.CheckTaskAccess(action.TaskID, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(action.TaskID requestorId);
 			int schoolId = 0;
 			if (!action.HasData)
 			{
@@ -1521,7 +1517,7 @@ namespace SelteRia.Business
 			if (exec.ID == 0)
 				throw new Exception("A new TTSTask execution cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckExecutionAccess(exec.ID, requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(exec.ID requestorId);
 
 			LogChangeSet taskSet = new LogChangeSet();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -1561,7 +1557,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task RecycleExecutions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckExecutionAccess(actionIds, requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(actionIds requestorId);
 			int page = 0;
 			int count = actionIds.Count();
 			List<Model.ScheduledTasks.Execution> tasks = new List<Model.ScheduledTasks.Execution>();
@@ -1594,7 +1590,7 @@ namespace SelteRia.Business
 
 		public static async Task RestoreExecutions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckExecutionAccess(actionIds, requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(actionIds requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1632,7 +1628,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task DeleteExecutions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckExecutionAccess(actionIds, requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(actionIds requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1673,7 +1669,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<IEnumerable<Model.ScheduledTasks.AlertAction>> GetAlertActionList(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
 			List<Model.ScheduledTasks.AlertAction> result = new List<Model.ScheduledTasks.AlertAction>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -1690,7 +1686,7 @@ namespace SelteRia.Business
 
 		public static async Task<Model.ScheduledTasks.AlertAction> GetAlertAction(int actionId, int requestorId)
 		{
-			await DataAccessSecurity.CheckAlertActionAccess(actionId, requestorId);
+			await DataAccessSecurity.CheckAccessAlertActions(actionId requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -1736,7 +1732,7 @@ namespace SelteRia.Business
 			if (action.ID > 0)
 				throw new Exception("An existing alert action cannot be added, it must be updated");
 
-			await DataAccessSecurity.CheckTaskAccess(action.TaskID, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(action.TaskID requestorId);
 
 			if (!action.HasData)
 			{
@@ -1766,7 +1762,7 @@ namespace SelteRia.Business
 			if (action.ID == 0)
 				throw new Exception("A new Alert action cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckAlertActionAccess(action.ID, requestorId);
+			await DataAccessSecurity.CheckAccessAlertActions(action.ID requestorId);
 
 			LogChangeSet taskSet = new LogChangeSet();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -1802,7 +1798,7 @@ namespace SelteRia.Business
 
 		public static async Task RecycleAlertActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckAlertActionAccess(actionIds, requestorId);
+			await DataAccessSecurity.CheckAccessAlertActions(actionIds requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1838,7 +1834,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task DeleteAlertActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckAlertActionAccess(actionIds, requestorId);
+			await DataAccessSecurity.CheckAccessAlertActions(actionIds requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1878,7 +1874,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<IEnumerable<Model.ScheduledTasks.Action>> GetActions(int taskId, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
 
 			List<Model.ScheduledTasks.Action> result = new List<Model.ScheduledTasks.Action>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -1909,7 +1905,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task ApplyActions(int taskId, IEnumerable<Model.ScheduledTasks.Action> actions, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
 
 			// Type is matched exactly, so an action whose Type is not exactly "Report", "Email" or
 			// "Status" is ignored. Its stored row is then removed, because its ID is not in any

@@ -6,14 +6,14 @@ namespace SelteRia.Business
     using System.Threading.Tasks;
     using SelteRia.DBData.Primary;
     using SelteRia.Model.ScheduledTasks;
-    using TDS_Utility;
+    using ZenvaFen;
     using Task = SelteRia.Model.ScheduledTasks.Task;
 
     public partial class TasksData
     {
         public static async Task<Task> Get(int taskId, int requestorId, bool notRecycled = true)
         {
-            await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+            await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
 
             using var _context = new TDSContext(TDSContext.ConnectionType.Primary, false, true);
             return await _context.Tasks_Tasks

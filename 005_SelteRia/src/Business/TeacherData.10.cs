@@ -7,7 +7,6 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Interface;
 using SelteRia.Logging;
 
 namespace SelteRia.Business

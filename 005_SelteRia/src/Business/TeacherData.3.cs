@@ -1,14 +1,10 @@
-using ImportExport;
-using ImportExport.Validation.TED;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Helpers;
 using SelteRia.Logging;
 using SelteRia.Model;
-using ZenvaFen.Enum;
 using ZenvaFen.Extensions;
-using ZenvaFen.Extensions.Collections;
 using ZenvaFen.Security.Errors;
 using Teacher = SelteRia.DBData.Primary.Model.Teacher;
 

@@ -1,16 +1,14 @@
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
-using SelteRia.CachModels;
 using SelteRia.DataManagers;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Helpers;
 using SelteRia.Logging;
 using SelteRia.Model;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using OfficeOpenXml;
@@ -19,7 +17,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using static SelteRia.Model.TDS_Number;
+using static SelteRia.Model.NORLAVEX_Number;
 using ZenvaFen;
 
 namespace SelteRia.Business
@@ -29,14 +27,14 @@ namespace SelteRia.Business
     /// </summary>
     public partial class TeacherData
     {
-        public static async Task<TDS_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, ILogger logger, SchoolSetupOptions options = null)
+        public static async Task<NORLAVEX_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, ILogger logger, SchoolSetupOptions options = null)
         {
             int sac = 100;
             string typeName = "Teachers";
             TDFFileManager tdfData = FileManager.GetTDF(tdfId, requestorId, logger, authenticationSession);
             TDFFileReaderWriter readerWriter = await tdfData.GetReaderWriter();
             IEnumerable<TDS_Teacher> importTeachers = readerWriter.ReadTeachers();
-            TDS_ImportLog result = new TDS_ImportLog();
+            NORLAVEX_ImportLog result = new NORLAVEX_ImportLog();
             List<DBData.Primary.Model.Teacher> addItems = new List<DBData.Primary.Model.Teacher>();
             List<SelteRia.DBData.Primary.Model.Teacher> updItems = new List<SelteRia.DBData.Primary.Model.Teacher>();
             List<SelteRia.DBData.Primary.Model.Teacher> arcItems = new List<SelteRia.DBData.Primary.Model.Teacher>();
@@ -52,7 +50,7 @@ namespace SelteRia.Business
                 IEnumerable<TDS_Teacher> skippedItems = importTeachers.Where(a => string.IsNullOrEmpty(a.Code));
                 if (skippedItems.Any())
                 {
-                    result.SkippedItems.Add(new TDS_SkippedRecordCount() { Name = typeName, Count = skippedItems.Count(), Reason = "Empty Codes" });
+                    result.SkippedItems.Add(new NORLAVEX_SkippedRecordCount() { Name = typeName, Count = skippedItems.Count(), Reason = "Empty Codes" });
                     // Skipped entries are counted here and then removed, so later steps never see
                     // an empty code. ToArray fixes the sequence so the Where query is not run
                     // again.
@@ -218,7 +216,7 @@ namespace SelteRia.Business
                 // have the same count.
                 if (updItems.Any())
                     await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Teacher, logs, requestorId, ctx);
-                result.UpsertCounts.Add(new TDS_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });
+                result.UpsertCounts.Add(new NORLAVEX_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });
             }
             //re-ordering
             await UpdateOrders(schoolId, requestorId);

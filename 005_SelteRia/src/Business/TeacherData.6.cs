@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Authentication;
 using SelteRia.Logging;
 using SelteRia.Model;
-using ZenvaFen.Types;
 using USER_DB = SelteRia.DBData.Primary.Model.User;
 using TEACHER_DB = SelteRia.DBData.Primary.Model.Teacher;
 using AUTH_USER_DB = SelteRia.DBData.Authentication.Model.User;

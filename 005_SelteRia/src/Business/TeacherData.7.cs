@@ -1,11 +1,9 @@
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Authentication;
-using SelteRia.DBData.Memory;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary;
 using ZenvaFen.Security.Errors;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.DBData.Storage;
 using ZenvaFen.Security;
 using SelteRia.Logging;
 using Task = System.Threading.Tasks.Task;
@@ -228,7 +226,7 @@ namespace SelteRia.Business
                     {
                         // If several mobile numbers are sent, only the first is copied to the auth
                         // account.
-                        Model.PhoneNumber? mobile = item.Numbers.FirstOrDefault(a => a.Type == Model.TDS_Number.NumberType.Mobile);
+                        Model.PhoneNumber? mobile = item.Numbers.FirstOrDefault(a => a.Type == Model.NORLAVEX_Number.NumberType.Mobile);
                         // The account's mobile number is left unchanged when no mobile is sent or
                         // the teacher has no linked account.
                         if (mobile != null && hasLinkedUser) authContext.Users.First(a => a.UserID == item.UserID).MobileNumber = mobile.Number;
@@ -282,7 +280,7 @@ namespace SelteRia.Business
                     {
                         // Check if username is unique
                         string username = (item.Emails.FirstOrDefault(a => a.Primary) ?? item.Emails.First()).Address;
-                        string? mobileNumber = item.Numbers.FirstOrDefault(a => a.Type == Model.TDS_Number.NumberType.Mobile)?.Number;
+                        string? mobileNumber = item.Numbers.FirstOrDefault(a => a.Type == Model.NORLAVEX_Number.NumberType.Mobile)?.Number;
                         // A clashing username is an error only when isNewUser is true; otherwise
                         // the teacher is saved without an account and no error is raised.
                         if (await authContext.Users.AnyAsync(a => a.Username == username))

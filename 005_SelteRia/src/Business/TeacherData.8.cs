@@ -2,9 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.Model;
-using TDS_Utility.Data;
-using ZenvaFen.Converters;
-using static TDS_Utility.Data.ExActivity;
 
 namespace SelteRia.Business
 {

@@ -1,16 +1,12 @@
 using Microsoft.EntityFrameworkCore;
 using SelteRia.Logging;
 using static SelteRia.Logging.Log;
-using ExportResult = SelteRia.Model.ExportResult;
 using System.Data;
 using SelteRia.Model;
 using System.Net.NetworkInformation;
-using static SelteRia.Business.UploadProcessor;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Authentication;
-using ExportProvider;
-using EFCore.BulkExtensions;
 using ZenvaFen;
 
 namespace SelteRia.Business

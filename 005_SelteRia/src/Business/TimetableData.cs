@@ -1,5 +1,4 @@
-using EFCore.BulkExtensions;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
 using System;
@@ -9,14 +8,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Exceptions;
 using SelteRia.Logging;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.Timetable;
-using SelteRia.Timetable;
-using SelteRia.Utilities;
 using ZenvaFen;
 using Faculty = SelteRia.DBData.Primary.Model.Faculty;
 
@@ -417,7 +412,7 @@ namespace SelteRia.Business
 
             if (mRooms.Any())
             {
-                await DataAccessSecurity.CheckTDArchiveAccess(mRooms.Select(p => p.TDArchiveID).Distinct().ToArray(), requestorId);
+                await DataAccessSecurity.CheckTDArchivesAccessAsync(mRooms.Select(p => p.TDArchiveID).Distinct().ToArray() requestorId);
 
                 using (TDSContext db = new TDSContext())
                 {
@@ -676,17 +671,17 @@ namespace SelteRia.Business
         /// <summary>
         /// Unlike GetRoomList, the access check runs even when the id list is empty.
         /// </summary>
-        public async static Task<IEnumerable<TDS_Faculty>> GetFacultyList(IEnumerable<int> facultyIds, bool notRecycled, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Faculty>> GetFacultyList(IEnumerable<int> facultyIds, bool notRecycled, int requestorId)
         {
             await DataAccessSecurity.CheckFacultyAccess(facultyIds, requestorId);
 
-            List<TDS_Faculty> facultyList = new List<TDS_Faculty>();
+            List<NORLAVEX_Faculty> facultyList = new List<NORLAVEX_Faculty>();
 
             using (TDSContext db = new TDSContext())
             {
                 foreach (var item in await db.Faculties.Where(p => facultyIds.Contains(p.ID) && p.RecycledOn.HasValue != notRecycled).ToArrayAsync())
                 {
-                    facultyList.Add(new TDS_Faculty(item));
+                    facultyList.Add(new NORLAVEX_Faculty(item));
                 }
             }
 
@@ -696,17 +691,17 @@ namespace SelteRia.Business
         /// <summary>
         /// pageIndex is zero-based. For example, pageIndex 1 and pageSize 10 return rows 11 to 20.
         /// </summary>
-        public async static Task<IEnumerable<TDS_Faculty>> GetFacultyListPaged(int schoolId, bool notRecycled, int pageIndex, int pageSize, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Faculty>> GetFacultyListPaged(int schoolId, bool notRecycled, int pageIndex, int pageSize, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            List<TDS_Faculty> facultyList = new List<TDS_Faculty>();
+            List<NORLAVEX_Faculty> facultyList = new List<NORLAVEX_Faculty>();
 
             using (TDSContext db = new TDSContext())
             {
                 foreach (var item in await db.Faculties.Where(p => p.SchoolID.Equals(schoolId) && p.RecycledOn.HasValue != notRecycled).Distinct().Skip(pageIndex * pageSize).Take(pageSize).ToArrayAsync())
                 {
-                    facultyList.Add(new TDS_Faculty(item));
+                    facultyList.Add(new NORLAVEX_Faculty(item));
                 }
             }
 
@@ -716,17 +711,17 @@ namespace SelteRia.Business
         /// <summary>
         /// Returns every faculty of the school with no recycle filter.
         /// </summary>
-        public async static Task<IEnumerable<TDS_Faculty>> GetAllFaculties(int schoolId, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Faculty>> GetAllFaculties(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            List<TDS_Faculty> roomList = new List<TDS_Faculty>();
+            List<NORLAVEX_Faculty> roomList = new List<NORLAVEX_Faculty>();
 
             using (TDSContext db = new TDSContext())
             {
                 foreach (var item in await db.Faculties.Where(p => p.SchoolID.Equals(schoolId)).ToArrayAsync())
                 {
-                    roomList.Add(new TDS_Faculty(item));
+                    roomList.Add(new NORLAVEX_Faculty(item));
                 }
             }
 
@@ -736,35 +731,35 @@ namespace SelteRia.Business
         /// <summary>
         /// Despite the parameter name, the ids here are faculty ids.
         /// </summary>
-        public async static Task<IEnumerable<TDS_Faculty>> GetFacultyCollection(List<int> roomIds, bool notRecycled, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Faculty>> GetFacultyCollection(List<int> roomIds, bool notRecycled, int requestorId)
         {
             await DataAccessSecurity.CheckFacultyAccess(roomIds.ToArray(), requestorId);
 
-            List<TDS_Faculty> roomSet = new List<TDS_Faculty>();
+            List<NORLAVEX_Faculty> roomSet = new List<NORLAVEX_Faculty>();
 
             using (TDSContext db = new TDSContext())
             {
                 foreach (var room in await db.Faculties.Where(p => roomIds.Contains(p.ID) && p.RecycledOn.HasValue != notRecycled).ToArrayAsync())
                 {
-                    roomSet.Add(new TDS_Faculty(room));
+                    roomSet.Add(new NORLAVEX_Faculty(room));
                 }
             }
 
             return roomSet;
         }
 
-        public async static Task<TDS_Faculty> GetFaculty(int facultyId, int requestorId)
+        public async static Task<NORLAVEX_Faculty> GetFaculty(int facultyId, int requestorId)
         {
             await DataAccessSecurity.CheckFacultyAccess(facultyId, requestorId);
 
-            TDS_Faculty faculty = null;
+            NORLAVEX_Faculty faculty = null;
 
             using (TDSContext db = new TDSContext())
             {
                 var facultyData = await db.Faculties.Where(p => p.ID.Equals(facultyId)).FirstOrDefaultAsync();
                 if (facultyData != null)
                 {
-                    faculty = new TDS_Faculty(facultyData);
+                    faculty = new NORLAVEX_Faculty(facultyData);
                 }
             }
 
@@ -775,18 +770,18 @@ namespace SelteRia.Business
         /// Looks up by code across every faculty the query can see. If more than one faculty shares
         /// the code, the first row returned is used, and null is returned when none matches.
         /// </summary>
-        public async static Task<TDS_Faculty> GetFaculty(string facultyCode, int requestorId)
+        public async static Task<NORLAVEX_Faculty> GetFaculty(string facultyCode, int requestorId)
         {
             await DataAccessSecurity.CheckFacultyAccess(facultyCode, requestorId);
 
-            TDS_Faculty faculty = null;
+            NORLAVEX_Faculty faculty = null;
 
             using (TDSContext db = new TDSContext())
             {
                 var facultyData = await db.Faculties.Where(p => p.Code.Equals(facultyCode)).FirstOrDefaultAsync();
                 if (facultyData != null)
                 {
-                    faculty = new TDS_Faculty(facultyData);
+                    faculty = new NORLAVEX_Faculty(facultyData);
                 }
             }
 
@@ -817,9 +812,9 @@ namespace SelteRia.Business
         /// Builds an unsaved faculty in memory with no access check and with an empty code and
         /// name.
         /// </summary>
-        public static TDS_Faculty GetNewFaculty(int schoolId, int requestorId)
+        public static NORLAVEX_Faculty GetNewFaculty(int schoolId, int requestorId)
         {
-            return new TDS_Faculty(new Faculty()
+            return new NORLAVEX_Faculty(new Faculty()
             {
                 SchoolID = schoolId,
                 Code = "",
@@ -835,7 +830,7 @@ namespace SelteRia.Business
         /// <summary>
         /// The tdsLink argument passed here is not used by the overload that receives it.
         /// </summary>
-        public async static Task<TDS_Faculty> AddFaculty(int schoolId, int requestorId)
+        public async static Task<NORLAVEX_Faculty> AddFaculty(int schoolId, int requestorId)
         {
             return await TimetableData.AddFaculty(TimetableData.GetNewFaculty(schoolId, requestorId), true, requestorId);
         }
@@ -844,7 +839,7 @@ namespace SelteRia.Business
         /// Access is checked against the school carried on the faculty itself. The id becomes
         /// available only after SaveChanges, which is why RefreshIds follows it.
         /// </summary>
-        public async static Task<TDS_Faculty> AddFaculty(TDS_Faculty faculty, bool tdsLink, int requestorId)
+        public async static Task<NORLAVEX_Faculty> AddFaculty(NORLAVEX_Faculty faculty, bool tdsLink, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(faculty.SchoolID, requestorId);
 
@@ -909,28 +904,28 @@ namespace SelteRia.Business
             return facultyId;
         }
 
-        public async static Task<TDS_Faculty> UpdateFaculty(TDS_Faculty faculty, int requestorId)
+        public async static Task<NORLAVEX_Faculty> UpdateFaculty(NORLAVEX_Faculty faculty, int requestorId)
         {
-            return (await UpdateFaculty(new TDS_Faculty[] { faculty }, requestorId)).FirstOrDefault();
+            return (await UpdateFaculty(new NORLAVEX_Faculty[] { faculty }, requestorId)).FirstOrDefault();
         }
 
         /// <summary>
         /// Updates code, name and key. A missing id throws before the first save, so nothing is
         /// written.
         /// </summary>
-        public async static Task<IEnumerable<TDS_Faculty>> UpdateFaculty(IEnumerable<TDS_Faculty> faculty, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Faculty>> UpdateFaculty(IEnumerable<NORLAVEX_Faculty> faculty, int requestorId)
         {
             await DataAccessSecurity.CheckFacultyAccess(faculty.Select(a => a.ID).ToArray(), requestorId);
 
-            List<TDS_Faculty> returnRooms = new List<TDS_Faculty>();
+            List<NORLAVEX_Faculty> returnRooms = new List<NORLAVEX_Faculty>();
 
             using (TDSContext db = new TDSContext())
             {
-                TypedLogChangeSetCollection<TDS_Faculty> logs = new TypedLogChangeSetCollection<TDS_Faculty>();
+                TypedLogChangeSetCollection<NORLAVEX_Faculty> logs = new TypedLogChangeSetCollection<NORLAVEX_Faculty>();
 
-                foreach (TDS_Faculty fac in faculty)
+                foreach (NORLAVEX_Faculty fac in faculty)
                 {
-                    TypedLogChangeSet<TDS_Faculty> changeSet = new TypedLogChangeSet<TDS_Faculty>(fac.ID, string.Format("{0}", fac.Name), fac.Code, fac, null, null, fac.SchoolID);
+                    TypedLogChangeSet<NORLAVEX_Faculty> changeSet = new TypedLogChangeSet<NORLAVEX_Faculty>(fac.ID, string.Format("{0}", fac.Name), fac.Code, fac, null, null, fac.SchoolID);
                     Faculty currRoom = await db.Faculties.Where(p => p.ID.Equals(fac.ID)).FirstOrDefaultAsync();
                     if (currRoom != null)
                     {
@@ -942,7 +937,7 @@ namespace SelteRia.Business
                         currRoom.EditedBy = requestorId;
                         currRoom.EditedOn = DatesAndTimes.Now;
 
-                        returnRooms.Add(new TDS_Faculty(currRoom));
+                        returnRooms.Add(new NORLAVEX_Faculty(currRoom));
 
                         logs.Add(changeSet);
                     }
@@ -959,7 +954,7 @@ namespace SelteRia.Business
 
                 await db.SaveChangesAsync();
 
-                foreach (TDS_Faculty room in returnRooms)
+                foreach (NORLAVEX_Faculty room in returnRooms)
                 {
                     room.RefreshIds();
                 }

@@ -1,6 +1,5 @@
 using AutoMapper;
 using Fido2NetLib;
-using IpData.Model;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
@@ -16,23 +15,15 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Web;
 using SelteRia.Business;
-using SelteRia.Controllers;
-using SelteRia.DBData.Audit;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Authentication;
-using SelteRia.DBData.Common;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData;
-using SelteRia.DBService;
-using SelteRia.Emailing;
 using SelteRia.Model;
-using SelteRia.Notification;
-using SelteRia.UploadValidation;
-using SelteRia.Utility;
+using ZenvaFen;
 using SelteRia;
 using HtmlAgilityPack;
-using static SelteRia.UploadValidation.ImportPersonModel;
 
 namespace SelteRia.Business
 {

@@ -1,9 +1,5 @@
 using System.Linq.Expressions;
-using Common;
-using Common.TFoxDate;
-using MessagingTS;
 using Microsoft.EntityFrameworkCore;
-using Model.ImportExport;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -10,8 +10,6 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
 using SelteRia.Messaging;
 using SelteRia.Model;
-using SelteRia.Utilities;
-using static SelteRia.DBData.Primary.Model.Classtime;
 using AuthType = SelteRia.DBData.Authentication.Model;
 using PrimaryType = SelteRia.DBData.Primary.Model;
 

@@ -1,5 +1,5 @@
 using SelteRia.Messaging;
-using SelteRia.Messaging.Types;
+using static SelteRia.Messaging.Types;
 using SelteRia.Model;
 using ZenvaFen.Security;
 using ZenvaFen.Settings;

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ZenvaFen.WebClient;
 using SelteRia.Model;
 using SelteRia.DBData.Primary;
 

@@ -8,7 +8,7 @@ using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using PrimaryModel = SelteRia.DBData.Primary.Model;
 using AuthModel = SelteRia.DBData.Authentication.Model;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.Logging;
 using SelteRia.DBData.Authentication;
 
@@ -153,7 +153,7 @@ namespace SelteRia.Business
             }
         }
 
-        public static async Task<Model.TDS_ImportLog> ImportUsers(IEnumerable<Model.User> mUsers, int schoolId, Model.User.UserType userType, int requestorId)
+        public static async Task<Model.NORLAVEX_ImportLog> ImportUsers(IEnumerable<Model.User> mUsers, int schoolId, Model.User.UserType userType, int requestorId)
         {
             Model.User[] workingUsers = new Model.User[] { };
             List<Model.User> addUsers = new List<Model.User>();
@@ -169,7 +169,7 @@ namespace SelteRia.Business
             int addStudentCount = 0;
             int udpStudentCount = 0;
 
-            Model.TDS_ImportLog importLog = new Model.TDS_ImportLog();
+            Model.NORLAVEX_ImportLog importLog = new Model.NORLAVEX_ImportLog();
 
             switch (userType)
             {
@@ -181,7 +181,7 @@ namespace SelteRia.Business
                         int emptyTeacherCodes = mUsers.Where(a => String.IsNullOrEmpty(a.TeacherCode)).Count();
                         if (emptyTeacherCodes > 0)
                         {
-                            importLog.SkippedItems.Add(new Model.TDS_SkippedRecordCount { Name = "Teachers", Count = emptyTeacherCodes, Reason = "Empty Codes" });
+                            importLog.SkippedItems.Add(new Model.NORLAVEX_SkippedRecordCount { Name = "Teachers", Count = emptyTeacherCodes, Reason = "Empty Codes" });
                             mUsers = mUsers.Where(a => !String.IsNullOrEmpty(a.TeacherCode)).ToList();
                         }
                         break;
@@ -191,7 +191,7 @@ namespace SelteRia.Business
                         int emptyStudentCodes = mUsers.Where(a => String.IsNullOrEmpty(a.StudentCode)).Count();
                         if (emptyStudentCodes > 0)
                         {
-                            importLog.SkippedItems.Add(new Model.TDS_SkippedRecordCount { Name = "Students", Count = emptyStudentCodes, Reason = "Empty Codes" });
+                            importLog.SkippedItems.Add(new Model.NORLAVEX_SkippedRecordCount { Name = "Students", Count = emptyStudentCodes, Reason = "Empty Codes" });
                             mUsers = mUsers.Where(a => !String.IsNullOrEmpty(a.StudentCode)).ToList();
                         }
                         break;
@@ -217,7 +217,7 @@ namespace SelteRia.Business
             int emptyEmailAddress = mUsers.Where(a => String.IsNullOrEmpty(a.Username)).Count();
             if (emptyEmailAddress > 0)
             {
-                importLog.SkippedItems.Add(new Model.TDS_SkippedRecordCount { Name = typeName, Count = emptyEmailAddress, Reason = "Empty Email Address" });
+                importLog.SkippedItems.Add(new Model.NORLAVEX_SkippedRecordCount { Name = typeName, Count = emptyEmailAddress, Reason = "Empty Email Address" });
                 mUsers = mUsers.Where(a => !String.IsNullOrEmpty(a.Username)).ToList();
             }
 
@@ -229,7 +229,7 @@ namespace SelteRia.Business
 
             if (duplicateEmailCount > 0)
             {
-                importLog.SkippedItems.Add(new Model.TDS_SkippedRecordCount { Name = typeName, Count = duplicateEmailCount, Reason = "Duplicate Email Address" });
+                importLog.SkippedItems.Add(new Model.NORLAVEX_SkippedRecordCount { Name = typeName, Count = duplicateEmailCount, Reason = "Duplicate Email Address" });
                 mUsers = distUsers.ToList();
             }
 
@@ -407,27 +407,27 @@ namespace SelteRia.Business
             {
                 case Model.User.UserType.User:
                     {
-                        importLog.UpsertCounts.Add(new Model.TDS_UpsertCount { Name = "Users", InsertCount = addUserCount, UpdateCount = udpUserCount });
+                        importLog.UpsertCounts.Add(new Model.NORLAVEX_UpsertCount { Name = "Users", InsertCount = addUserCount, UpdateCount = udpUserCount });
                         break;
                     }
                 case Model.User.UserType.Teacher:
                     {
-                        importLog.UpsertCounts.Add(new Model.TDS_UpsertCount { Name = "Teachers", InsertCount = addTeacherCount, UpdateCount = udpTeacherCount });
+                        importLog.UpsertCounts.Add(new Model.NORLAVEX_UpsertCount { Name = "Teachers", InsertCount = addTeacherCount, UpdateCount = udpTeacherCount });
                         break;
                     }
                 case Model.User.UserType.Student:
                     {
-                        importLog.UpsertCounts.Add(new Model.TDS_UpsertCount { Name = "Students", InsertCount = addStudentCount, UpdateCount = udpStudentCount });
+                        importLog.UpsertCounts.Add(new Model.NORLAVEX_UpsertCount { Name = "Students", InsertCount = addStudentCount, UpdateCount = udpStudentCount });
                         break;
                     }
             }
             if (skpUserOtherSchool_Count > 0)
             {
-                importLog.SkippedItems.Add(new Model.TDS_SkippedRecordCount { Name = typeName, Count = skpUserOtherSchool_Count, Reason = "Email In Use by another school", ReasonDetails = string.Join("\n", skpUserOtherSchool_Detail) });
+                importLog.SkippedItems.Add(new Model.NORLAVEX_SkippedRecordCount { Name = typeName, Count = skpUserOtherSchool_Count, Reason = "Email In Use by another school", ReasonDetails = string.Join("\n", skpUserOtherSchool_Detail) });
             }
             if (skpUserCodeConflict_Count > 0)
             {
-                importLog.SkippedItems.Add(new Model.TDS_SkippedRecordCount { Name = typeName, Count = skpUserCodeConflict_Count, Reason = "Code In Use by another User", ReasonDetails = string.Join("\n", skpUserCodeConflict_Detail) });
+                importLog.SkippedItems.Add(new Model.NORLAVEX_SkippedRecordCount { Name = typeName, Count = skpUserCodeConflict_Count, Reason = "Code In Use by another User", ReasonDetails = string.Join("\n", skpUserCodeConflict_Detail) });
             }
             return importLog;
         }

@@ -16,7 +16,6 @@ using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.Graph;
 using SelteRia.Model.Users;
-using SelteRia.Resources;
 using ZenvaFen;
 using User = SelteRia.Model.User;
 
@@ -24,18 +23,18 @@ namespace SelteRia.Business
 {
     public partial class UserData
     {
-        public static async Task<TDS_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, User_ImportOptions options, Guid authenticationSession, ILogger logger)
+        public static async Task<NORLAVEX_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, User_ImportOptions options, Guid authenticationSession, ILogger logger)
         {
             var tdfData = FileManager.GetTDF(tdfId, requestorId, logger, authenticationSession);
             var readerWriter = await tdfData.GetReaderWriter(); ;
-            var result = new TDS_ImportLog();
+            var result = new NORLAVEX_ImportLog();
 
             if (options.ImportTeachers)
             {
                 // The email doubles as the username and the primary address. An empty mobile gives
                 // an empty number list rather than a blank entry.
                 var tResult = await ImportUsers(
-                    readerWriter.ReadTeachers().Select(a => new User() { Username = a.Email, Title = a.Title, FirstName = a.FirstName, MiddleName = a.MiddleName, LastName = a.LastName, Emails = new List<EmailAddress>() { new EmailAddress() { Primary = true, Address = a.Email } }, Numbers = (String.IsNullOrEmpty(a.Mobile) ? new PhoneNumber[] { } : new List<PhoneNumber>() { new PhoneNumber() { Type = TDS_Number.NumberType.Mobile, Number = a.Mobile } }), Gender = a.Gender, Addresses = new StreetAddress[] { }, TeacherCode = a.Code }),
+                    readerWriter.ReadTeachers().Select(a => new User() { Username = a.Email, Title = a.Title, FirstName = a.FirstName, MiddleName = a.MiddleName, LastName = a.LastName, Emails = new List<EmailAddress>() { new EmailAddress() { Primary = true, Address = a.Email } }, Numbers = (String.IsNullOrEmpty(a.Mobile) ? new PhoneNumber[] { } : new List<PhoneNumber>() { new PhoneNumber() { Type = NORLAVEX_Number.NumberType.Mobile, Number = a.Mobile } }), Gender = a.Gender, Addresses = new StreetAddress[] { }, TeacherCode = a.Code }),
 
                     schoolId, User.UserType.Teacher, requestorId);
 
@@ -47,7 +46,7 @@ namespace SelteRia.Business
             {
                 // Same mapping as for teachers, but the file code goes to StudentCode.
                 var tResult = await ImportUsers(
-                    readerWriter.ReadStudents().Select(a => new User() { Username = a.Email, Title = a.Title, FirstName = a.FirstName, MiddleName = a.MiddleName, LastName = a.LastName, Emails = new List<EmailAddress>() { new EmailAddress() { Primary = true, Address = a.Email } }, Numbers = (String.IsNullOrEmpty(a.Mobile) ? new PhoneNumber[] { } : new List<PhoneNumber>() { new PhoneNumber() { Type = TDS_Number.NumberType.Mobile, Number = a.Mobile } }), Gender = a.Gender, Addresses = new StreetAddress[] { }, StudentCode = a.Code }),
+                    readerWriter.ReadStudents().Select(a => new User() { Username = a.Email, Title = a.Title, FirstName = a.FirstName, MiddleName = a.MiddleName, LastName = a.LastName, Emails = new List<EmailAddress>() { new EmailAddress() { Primary = true, Address = a.Email } }, Numbers = (String.IsNullOrEmpty(a.Mobile) ? new PhoneNumber[] { } : new List<PhoneNumber>() { new PhoneNumber() { Type = NORLAVEX_Number.NumberType.Mobile, Number = a.Mobile } }), Gender = a.Gender, Addresses = new StreetAddress[] { }, StudentCode = a.Code }),
 
                     schoolId, User.UserType.Student, requestorId);
 
@@ -59,10 +58,10 @@ namespace SelteRia.Business
             return result;
         }
 
-        public static async Task<TDS_ImportLog> ImportFromAzureAD(int schoolId, Mapping mappingConfig, int requestorId)
+        public static async Task<NORLAVEX_ImportLog> ImportFromAzureAD(int schoolId, Mapping mappingConfig, int requestorId)
         {
-            TDS_ImportLog result = new TDS_ImportLog();
-            TDS_ImportLog sResult = new TDS_ImportLog();
+            NORLAVEX_ImportLog result = new NORLAVEX_ImportLog();
+            NORLAVEX_ImportLog sResult = new NORLAVEX_ImportLog();
 
             // Convert Azure AD data based on mapping JSON to TDS user objects
             if (mappingConfig.ImportUsers)

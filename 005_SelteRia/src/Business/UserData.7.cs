@@ -1,4 +1,3 @@
-using EFCore.BulkExtensions;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -9,9 +8,8 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.Messaging;
-using SelteRia.Messaging.Types;
+using static SelteRia.Messaging.Types;
 using SelteRia.Model;
-using SelteRia.Model.StaffAssignment;
 using ZenvaFen;
 using ZenvaFen.Security;
 

@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -11,7 +11,6 @@ using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.Logging;
 using SelteRia.Model;
-using SelteRia.Model.Enums;
 using ZenvaFen;
 using ZenvaFen.Security;
 using ZenvaFen.Security.Errors;
@@ -304,7 +303,7 @@ namespace SelteRia.Business
                   dbAuthUser.Gender = dbUser.Person.Gender;
                   // The first Mobile-type number becomes the mobile number. If there is none, it
                   // is set to null.
-                  if (!item.IsLimited) dbAuthUser.MobileNumber = item.Numbers.FirstOrDefault(a => a.Type == Model.TDS_Number.NumberType.Mobile)?.Number;
+                  if (!item.IsLimited) dbAuthUser.MobileNumber = item.Numbers.FirstOrDefault(a => a.Type == Model.NORLAVEX_Number.NumberType.Mobile)?.Number;
                   // A null status is stored as inactive (0).
                   dbAuthUser.Active = dbUser.Person.Status ?? 0;
 

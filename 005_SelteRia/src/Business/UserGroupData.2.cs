@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using ZenvaFen.Security;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 
 namespace SelteRia.Business
 {
@@ -21,11 +21,11 @@ namespace SelteRia.Business
     /// <param name="notRecycled">State whether recycled user groups will be included or excluded in list</param> 
     /// <param name="requestorId">Id of member requesting data</param>
     /// <returns></returns>
-    public static async Task<IEnumerable<Model.NORLAVEX_UserGroup>> GetUserGroupList(int schoolId, bool notRecycled, int requestorId)
+    public static async Task<IEnumerable<Model.TDS_UserGroup>> GetUserGroupList(int schoolId, bool notRecycled, int requestorId)
     {
       await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-      using (var db = new DBData.Primary.NORLAVEXContext())
+      using (var db = new DBData.Primary.TDSContext())
       {
         IEnumerable<DBData.Primary.Model.UserGroup> dbReturn;
         // When notRecycled is true, only groups with no RecycledOn are listed. Otherwise recycled
@@ -35,11 +35,11 @@ namespace SelteRia.Business
         else
           dbReturn = await db.UserGroups.Where(p => p.SchoolID.Equals(schoolId)).ToArrayAsync();
 
-        List<Model.NORLAVEX_UserGroup> returnArray = new List<Model.NORLAVEX_UserGroup>();
+        List<Model.TDS_UserGroup> returnArray = new List<Model.TDS_UserGroup>();
 
         foreach (DBData.Primary.Model.UserGroup query in dbReturn)
         {
-          returnArray.Add(new Model.NORLAVEX_UserGroup(query));
+          returnArray.Add(new Model.TDS_UserGroup(query));
         }
 
         return returnArray.ToArray();
@@ -52,19 +52,19 @@ namespace SelteRia.Business
     /// <param name="userGroupId">User Group Id</param>
     /// <param name="requestorId">Id of member requesting data</param>
     /// <returns></returns>
-    public static async Task<Model.NORLAVEX_UserGroup> GetUserGroup(int userGroupId, int requestorId)
+    public static async Task<Model.TDS_UserGroup> GetUserGroup(int userGroupId, int requestorId)
     {
-      await DataAccessSecurity.CheckUserGroupAccess(userGroupId, requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupId requestorId);
 
-      Model.NORLAVEX_UserGroup result = null;
-      using (var db = new DBData.Primary.NORLAVEXContext())
+      Model.TDS_UserGroup result = null;
+      using (var db = new DBData.Primary.TDSContext())
       {
         // The group named "Users" is never returned here. For it, or for an unknown ID, the result
         // is null.
         var query = await db.UserGroups.Where(p => p.GroupName != "Users" && p.ID.Equals(userGroupId)).FirstOrDefaultAsync();
         if (query != null)
         {
-          result = new Model.NORLAVEX_UserGroup(query);
+          result = new Model.TDS_UserGroup(query);
         }
       }
 
@@ -76,9 +76,9 @@ namespace SelteRia.Business
     /// </summary>
     /// <param name="requestorId">Id of member requesting data</param>
     /// <returns></returns>
-    public static Model.NORLAVEX_UserGroup GetNewUserGroup(int requestorId)
+    public static Model.TDS_UserGroup GetNewUserGroup(int requestorId)
     {
-      return new Model.NORLAVEX_UserGroup();
+      return new Model.TDS_UserGroup();
     }
 
     /// <summary>
@@ -88,10 +88,10 @@ namespace SelteRia.Business
     /// <param name="schoolId">School Id</param>
     /// <param name="requestorId">Id of member requesting data</param>
     /// <returns></returns>
-    public static async Task<Model.NORLAVEX_UserGroup> AddUserGroup(string groupName, int schoolId, int requestorId)
+    public static async Task<Model.TDS_UserGroup> AddUserGroup(string groupName, int schoolId, int requestorId)
     {
       // GetNewUserGroup only builds an empty model; requestorId is not used there.
-      Model.NORLAVEX_UserGroup group = UserGroupData.GetNewUserGroup(requestorId);
+      Model.TDS_UserGroup group = UserGroupData.GetNewUserGroup(requestorId);
       group.GroupName = groupName;
 
       return await UserGroupData.AddUserGroup(group, schoolId, requestorId);
@@ -104,11 +104,11 @@ namespace SelteRia.Business
     /// <param name="schoolId">School Id</param>
     /// <param name="requestorId">Id of member requesting data</param>
     /// <returns></returns>
-    public static async Task<Model.NORLAVEX_UserGroup> AddUserGroup(Model.NORLAVEX_UserGroup group, int schoolId, int requestorId)
+    public static async Task<Model.TDS_UserGroup> AddUserGroup(Model.TDS_UserGroup group, int schoolId, int requestorId)
     {
       // A single add goes through the batch path with no file info, so stripping and logging still
       // apply. It returns null only if the batch returns nothing.
-      return (await UserGroupData.AddUserGroups(new Model.NORLAVEX_UserGroup[] { group }, schoolId, null, null, requestorId)).FirstOrDefault();
+      return (await UserGroupData.AddUserGroups(new Model.TDS_UserGroup[] { group }, schoolId, null, null, requestorId)).FirstOrDefault();
     }
 
     /// <summary>
@@ -120,20 +120,20 @@ namespace SelteRia.Business
     /// <param name="fileId">File Id if data is imported</param>
     /// <param name="requestorId">Id of member requesting data</param>
     /// <returns></returns>
-    public static async Task<IEnumerable<Model.NORLAVEX_UserGroup>> AddUserGroups(IEnumerable<Model.NORLAVEX_UserGroup> groups, int schoolId, FileType? fileType, int? fileId, int requestorId)
+    public static async Task<IEnumerable<Model.TDS_UserGroup>> AddUserGroups(IEnumerable<Model.TDS_UserGroup> groups, int schoolId, FileType? fileType, int? fileId, int requestorId)
     {
-      List<Model.NORLAVEX_UserGroup> result = new List<Model.NORLAVEX_UserGroup>();
+      List<Model.TDS_UserGroup> result = new List<Model.TDS_UserGroup>();
 
       // Empty input returns an empty list without an access check or a database call.
       if (groups.Any())
       {
         await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-        using (var db = new DBData.Primary.NORLAVEXContext())
+        using (var db = new DBData.Primary.TDSContext())
         {
           // The 600-second timeout allows for large imported batches saved in one call.
           db.Database.SetCommandTimeout(600);
 
-          foreach (Model.NORLAVEX_UserGroup group in groups)
+          foreach (Model.TDS_UserGroup group in groups)
           {
             DBData.Primary.Model.UserGroup groupData = group.UserGroupData;
             groupData.SchoolID = schoolId;
@@ -156,7 +156,7 @@ namespace SelteRia.Business
 
             db.UserGroups.Add(groupData);
 
-            result.Add(new Model.NORLAVEX_UserGroup(groupData));
+            result.Add(new Model.TDS_UserGroup(groupData));
           }
 
           // The log entries go through the same context, so they are written by the
@@ -165,7 +165,7 @@ namespace SelteRia.Business
 
           await db.SaveChangesAsync();
 
-          foreach (Model.NORLAVEX_UserGroup group in result)
+          foreach (Model.TDS_UserGroup group in result)
           {
             // IDs are generated when the rows are saved. The returned models are refreshed so
             // callers see them.
@@ -182,11 +182,11 @@ namespace SelteRia.Business
     /// <param name="group">User Group to be updated</param>
     /// <param name="requestorId">Id of member requesting data</param>
     /// <returns></returns>
-    public static async Task<Model.NORLAVEX_UserGroup> UpdateUserGroup(Model.NORLAVEX_UserGroup group, int requestorId)
+    public static async Task<Model.TDS_UserGroup> UpdateUserGroup(Model.TDS_UserGroup group, int requestorId)
     {
       // A single update goes through the batch path, so it gets the same permission stripping and
       // change logging.
-      return (await UserGroupData.UpdateUserGroups(new Model.NORLAVEX_UserGroup[] { group }, null, null, requestorId)).FirstOrDefault();
+      return (await UserGroupData.UpdateUserGroups(new Model.TDS_UserGroup[] { group }, null, null, requestorId)).FirstOrDefault();
     }
 
     /// <summary>
@@ -197,22 +197,22 @@ namespace SelteRia.Business
     /// <param name="fileId">File Id if data is imported</param>
     /// <param name="requestorId">Id of member requesting data</param>
     /// <returns></returns>
-    public static async Task<IEnumerable<Model.NORLAVEX_UserGroup>> UpdateUserGroups(IEnumerable<Model.NORLAVEX_UserGroup> groups, FileType? fileType, int? fileId, int requestorId)
+    public static async Task<IEnumerable<Model.TDS_UserGroup>> UpdateUserGroups(IEnumerable<Model.TDS_UserGroup> groups, FileType? fileType, int? fileId, int requestorId)
     {
-      List<Model.NORLAVEX_UserGroup> result = new List<Model.NORLAVEX_UserGroup>();
+      List<Model.TDS_UserGroup> result = new List<Model.TDS_UserGroup>();
 
       if (groups.Any())
       {
         // Access is checked for every ID before any group is loaded or changed.
-        await DataAccessSecurity.CheckUserGroupAccess(groups.Select(p => p.ID).ToArray(), requestorId);
+        await DataAccessSecurity.RequireAccessToUserGroups(groups.Select(p => p.ID).ToArray() requestorId);
 
-        using (var db = new DBData.Primary.NORLAVEXContext())
+        using (var db = new DBData.Primary.TDSContext())
         {
           db.Database.SetCommandTimeout(600);
 
-          SelteRia.Logging.TypedLogChangeSetCollection<Model.NORLAVEX_UserGroup> logs = new Logging.TypedLogChangeSetCollection<Model.NORLAVEX_UserGroup>();
+          SelteRia.Logging.TypedLogChangeSetCollection<Model.TDS_UserGroup> logs = new Logging.TypedLogChangeSetCollection<Model.TDS_UserGroup>();
 
-          foreach (Model.NORLAVEX_UserGroup uGroup in groups)
+          foreach (Model.TDS_UserGroup uGroup in groups)
           {
             // An ID of 0 means the group was never inserted. The throw happens before
             // SaveChangesAsync, so no group in the batch is saved.
@@ -232,7 +232,7 @@ namespace SelteRia.Business
 
             // Groups with SchoolID 0 are system groups shared across schools. Reaching this line
             // means dbData belongs to a school.
-            var changeSet = new Logging.TypedLogChangeSet<Model.NORLAVEX_UserGroup>(uGroup.ID, uGroup.GroupName, uGroup.ID.ToString(), uGroup);
+            var changeSet = new Logging.TypedLogChangeSet<Model.TDS_UserGroup>(uGroup.ID, uGroup.GroupName, uGroup.ID.ToString(), uGroup);
 
             //Make sure only restricted permissions set request can update
             foreach (int permission in System.Enum.GetValues(typeof(ZenvaFen.Security.Security.RestrictedPermissions)))
@@ -266,7 +266,7 @@ namespace SelteRia.Business
 
             logs.Add(changeSet);
 
-            result.Add(new Model.NORLAVEX_UserGroup(dbData));
+            result.Add(new Model.TDS_UserGroup(dbData));
           }
 
           await Logging.Log.LogTypedChangeSet(Logging.Log.Operation.Edit, Logging.Log.DataType.UserGroup, fileType, fileId, logs, requestorId, db);
@@ -285,9 +285,9 @@ namespace SelteRia.Business
     /// <returns></returns>
     public static async Task RecycleUserGroup(int userGroupId, int requestorId)
     {
-      await DataAccessSecurity.CheckUserGroupAccess(userGroupId, requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupId requestorId);
 
-      using (var db = new DBData.Primary.NORLAVEXContext())
+      using (var db = new DBData.Primary.TDSContext())
       {
         var dbUserGroup = db.UserGroups.Where(p => p.ID.Equals(userGroupId)).FirstOrDefault();
         dbUserGroup.RecycledBy = requestorId;
@@ -325,9 +325,9 @@ namespace SelteRia.Business
     /// <returns></returns>
     public static async Task RestoreUserGroups(int[] userGroupIds, int requestorId)
     {
-      await DataAccessSecurity.CheckUserGroupAccess(userGroupIds, requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds requestorId);
 
-      using (var db = new DBData.Primary.NORLAVEXContext())
+      using (var db = new DBData.Primary.TDSContext())
       {
         // The query runs when the foreach enumerates it. Only tracked rows whose IDs were passed
         // are changed, and IDs with no row are ignored.
@@ -361,9 +361,9 @@ namespace SelteRia.Business
     /// <returns></returns>
     public static async Task DeleteUserGroups(int[] userGroupIds, int requestorId)
     {
-      await DataAccessSecurity.CheckUserGroupAccess(userGroupIds, requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds requestorId);
 
-      using (var db = new DBData.Primary.NORLAVEXContext())
+      using (var db = new DBData.Primary.TDSContext())
       {
         foreach (var group in db.UserGroups.Where(p => userGroupIds.Contains(p.ID)))
         {
@@ -392,7 +392,7 @@ namespace SelteRia.Business
 
       var returnArray = new int[0];
 
-      using (var db = new DBData.Primary.NORLAVEXContext())
+      using (var db = new DBData.Primary.TDSContext())
       {
         // A group is returned only when both the group and the user's membership in it are not
         // recycled.
@@ -417,13 +417,13 @@ namespace SelteRia.Business
     /// <param name="userId">User Id</param>
     /// <param name="requestorId">Id of member requesting data</param>
     /// <returns></returns>
-    public static async Task<IEnumerable<Model.NORLAVEX_UserGroup>> GetUserMemberUserGroups(int userId, int requestorId)
+    public static async Task<IEnumerable<Model.TDS_UserGroup>> GetUserMemberUserGroups(int userId, int requestorId)
     {
       await DataAccessSecurity.CheckUserAccess(userId, requestorId);
 
-      var returnArray = new List<Model.NORLAVEX_UserGroup>();
+      var returnArray = new List<Model.TDS_UserGroup>();
 
-      using (var db = new DBData.Primary.NORLAVEXContext())
+      using (var db = new DBData.Primary.TDSContext())
       {
         var resultSet =
           (
@@ -437,7 +437,7 @@ namespace SelteRia.Business
 
         foreach (DBData.Primary.Model.UserGroup member in resultSet)
         {
-          returnArray.Add(new Model.NORLAVEX_UserGroup(member));
+          returnArray.Add(new Model.TDS_UserGroup(member));
         }
       }
 
@@ -454,9 +454,9 @@ namespace SelteRia.Business
     public static async Task SetUserMemberUserGroupIds(int userId, int[] userGroupIds, int requestorId)
     {
       await DataAccessSecurity.CheckUserAccess(userId, requestorId);
-      await DataAccessSecurity.CheckUserGroupAccess(userGroupIds, requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds requestorId);
 
-      using (var db = new DBData.Primary.NORLAVEXContext())
+      using (var db = new DBData.Primary.TDSContext())
       {
         // Memberships for groups outside userGroupIds are removed, whether recycled or not. An
         // empty array removes all of the user's memberships.
@@ -489,9 +489,9 @@ namespace SelteRia.Business
     public static async Task AddUserMemberUserGroupIds(int userId, int[] userGroupIds, int requestorId)
     {
       await DataAccessSecurity.CheckUserAccess(userId, requestorId);
-      await DataAccessSecurity.CheckUserGroupAccess(userGroupIds, requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds requestorId);
 
-      using (var db = new DBData.Primary.NORLAVEXContext())
+      using (var db = new DBData.Primary.TDSContext())
       {
         // Unlike SetUserMemberUserGroupIds, this never removes memberships. It only reactivates or
         // adds the listed groups.
@@ -517,9 +517,9 @@ namespace SelteRia.Business
     {
       // Keys are widened to long to match the CheckUserAccess overload that takes an array.
       await DataAccessSecurity.CheckUserAccess(userGroupIds.Keys.Select(p => (long)p).ToArray(), requestorId);
-      await DataAccessSecurity.CheckUserGroupAccess(userGroupIds.Values.SelectMany(p => p).ToArray(), requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds.Values.SelectMany(p => p).ToArray() requestorId);
 
-      using (var db = new DBData.Primary.NORLAVEXContext())
+      using (var db = new DBData.Primary.TDSContext())
       {
         foreach (var entry in userGroupIds)
         {

@@ -8,8 +8,6 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
 using ZenvaFen.Security.Errors;
-using ZenvaFen.Logging;
-using ZenvaFen.Helpers;
 
 namespace SelteRia.Business
 {
@@ -96,7 +94,7 @@ namespace SelteRia.Business
         }
         public static async Task<UserRole> Update(int schoolId, UserRole role, int requestorId)
         {
-            await DataAccessSecurity.CheckUserRoleAccess(role.ID, requestorId);
+            await DataAccessSecurity.CheckUserRolesAccess(role.ID requestorId);
             using var db = new TDSContext();
             await CheckRoleAccess(role, requestorId, db);
             //Check License

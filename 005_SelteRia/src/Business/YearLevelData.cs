@@ -358,7 +358,7 @@ public class YearLevelData
     /// <param name="authenticationSession">An auth session</param>
     /// <param name="logger">A logger</param>
     /// <returns></returns>
-    public static async Task<Model.TDS_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, System.Guid authenticationSession, Microsoft.Extensions.Logging.ILogger logger, Model.SchoolSetupOptions? options = null)
+    public static async Task<Model.NORLAVEX_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, System.Guid authenticationSession, Microsoft.Extensions.Logging.ILogger logger, Model.SchoolSetupOptions? options = null)
     {
         // Label used for both the skipped and the upsert counts in the import result.
         const string typeName = "Year Levels";
@@ -372,7 +372,7 @@ public class YearLevelData
 
         var importYearLevels = readerWriter.ReadYearLevels(); // Codes must be unique
 
-        var result = new Model.TDS_ImportLog();
+        var result = new Model.NORLAVEX_ImportLog();
 
         var addItems = new List<DBData.Primary.Model.YearLevel>();
         var updItems = new List<DBData.Primary.Model.YearLevel>();
@@ -388,7 +388,7 @@ public class YearLevelData
             var skippedItems = importYearLevels.Where(a => string.IsNullOrEmpty(a.Code));
             if (skippedItems.Any())
             {
-                result.SkippedItems.Add(new Model.TDS_SkippedRecordCount() { Name = typeName, Count = skippedItems.Count(), Reason = "Empty Codes" });
+                result.SkippedItems.Add(new Model.NORLAVEX_SkippedRecordCount() { Name = typeName, Count = skippedItems.Count(), Reason = "Empty Codes" });
 
                 // Removes rows with empty codes so the merge only works on rows with a code; the
                 // count above records how many were dropped and why.
@@ -468,7 +468,7 @@ public class YearLevelData
             if (updItems.Any()) await Logging.Log.LogTypedChangeSet(Logging.Log.Operation.Edit, Logging.Log.DataType.YearLevel, logs, requestorId, ctx);
 
             // Build the result
-            result.UpsertCounts.Add(new Model.TDS_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });
+            result.UpsertCounts.Add(new Model.NORLAVEX_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });
         }
 
         // Renumbers after the import, so rows that were not archived are placed into one sequence
