@@ -27,5 +27,13 @@ namespace ZenvaFen
             return dateTime;
         }
 
+        /// <summary>
+        /// A stored date as UTC: local times are converted, unspecified ones are taken as UTC.
+        /// </summary>
+        public static DateTime ToDate(this DateTime value)
+        {
+            return value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : DateTime.SpecifyKind(value, DateTimeKind.Utc);
+        }
+
     }
 }

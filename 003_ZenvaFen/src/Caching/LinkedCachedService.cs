@@ -9,7 +9,7 @@ using ZenvaFen.Hashing;
 namespace ZenvaFen.Caching
 {
 	[CachedService()]
-    public abstract class LinkedCachedService : Service, ICachedLinkedItem
+    public abstract class LinkedCachedService : Service, ICacheWatch
 	{
 		public delegate void CachedItemReleased(string clientId, long linkId, string type, object changedData);
 		public static event CachedItemReleased CacheReleased;

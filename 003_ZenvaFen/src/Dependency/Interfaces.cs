@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Security.Claims;
 using System.Threading.Tasks;
-using ZenvaFen.Misc;
-using ZenvaFen.Misc.Data;
 using ZenvaFen.WebAPIExtensions;
 
 namespace ZenvaFen.Dependency {
@@ -176,7 +174,7 @@ namespace ZenvaFen.Dependency {
     }
 
     public interface IMapperConfig {
-        void AddMaps(AutoMapper.IMapperConfigurationExpression cfg);
+        void AddMaps(global::AutoMapper.IMapperConfigurationExpression cfg);
     }
 
     public interface INgApp {

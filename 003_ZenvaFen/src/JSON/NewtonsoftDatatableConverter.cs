@@ -10,7 +10,7 @@ namespace ZenvaFen.JSON;
 /// Reads a JSON array of flat objects into a DataTable, inferring column types from the first
 /// object's values, and writes a DataTable back out as an array of objects keyed by column name.
 /// </summary>
-public class NewtonsoftDatatableConverter : DataTableConverter
+public class NewtonsoftDatatableConverter : Newtonsoft.Json.Converters.DataTableConverter
 {
     /// <summary>
     /// Reads the specified JSON in to a data table

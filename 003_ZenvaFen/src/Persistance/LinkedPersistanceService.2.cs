@@ -2,7 +2,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System;
 using ZenvaFen.Dependency;
-using ZenvaFen.Mapping;
 using System.Collections.Generic;
 using System.Linq;
 

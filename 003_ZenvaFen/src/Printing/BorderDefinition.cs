@@ -1,6 +1,7 @@
 using DocumentFormat.OpenXml.Wordprocessing;
 
 using System.Drawing;
+using Color = System.Drawing.Color;
 
 namespace ZenvaFen.Printing
 {

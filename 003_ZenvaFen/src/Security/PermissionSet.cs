@@ -3,6 +3,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using ZenvaFen.Dependency;
+using static ZenvaFen.Security.Security;
 
 namespace ZenvaFen.Security;
 

@@ -13,19 +13,15 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
-using ZenvaFen.Cache;
-using ZenvaFen.Core;
-using ZenvaFen.Database;
 using ZenvaFen.Extensions;
-using ZenvaFen.Foundation;
 using ZenvaFen.Integration;
-using ZenvaFen.Interface.Security;
 using ZenvaFen.Session;
 using static ZenvaFen.UtilityMethods;
-using Settings = ZenvaFen.Settings.Settings;
 
 namespace ZenvaFen.Security
 {
+    using Settings = ZenvaFen.Settings.Settings;
+
     public class Security
     {
         public enum AccessScope
@@ -79,7 +75,9 @@ namespace ZenvaFen.Security
             CourseManager = 31,
             Applications = 32,
             Staffing = 33,
-            YearLevel = 34
+            YearLevel = 34,
+            ReadSchedule = 35,
+            ReadAssessment = 36
         }
 
         public enum RestrictedPermissions
@@ -112,6 +110,9 @@ namespace ZenvaFen.Security
         private const int IntervalLength = 30;
         private const int PinLength = 6;
 
+        // RFC 4648 Base32, the alphabet authenticator apps read secrets in.
+        private static readonly SimpleBase.Base32 Base32 = SimpleBase.Base32.Rfc4648;
+
         private static readonly int PinModulo = (int)Math.Pow(10, PinLength);
 
         public static List<AuthenticationDigestSet> DigestSessions = new List<AuthenticationDigestSet>();
@@ -121,7 +122,7 @@ namespace ZenvaFen.Security
         public static string GetNewUserSalt()
         {
 
-            return BCrypt.Net.BCrypt.GenerateSalt(BCrypt.Net.SaltRevision.Revision2B);
+            return BCrypt.Net.BCrypt.GenerateSalt(11, 'b');
         }
 
         public static string GenerateRandomSecurityCode()

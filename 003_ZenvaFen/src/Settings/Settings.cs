@@ -51,6 +51,31 @@ namespace ZenvaFen.Settings
             return value!;
         }
     
+        /// <summary>
+        /// The value of a "CALLANIX" key, or null when the key or the configuration is missing.
+        /// </summary>
+        public static string? GetSetting(string settingName)
+        {
+            return GetSection("CALLANIX")?[settingName];
+        }
+
+        /// <summary>
+        /// A typed lookup for any type the configuration binder converts; defaultValue when the key
+        /// is missing or does not convert.
+        /// </summary>
+        public static T GetSetting<T>(string settingName, T defaultValue)
+        {
+            try
+            {
+                var section = GetSection("CALLANIX");
+                return section?[settingName] != null ? section.GetValue<T>(settingName, defaultValue)! : defaultValue;
+            }
+            catch (InvalidOperationException)
+            {
+                return defaultValue;
+            }
+        }
+
         public static double GetSetting(string settingName, double defaultValue)
         {
             var value = defaultValue;

@@ -26,7 +26,7 @@ namespace ZenvaFen.Web
         /// </summary>
         public static async Task<byte[]> CheckSafeUrl(string url)
         {
-            return await HttpRequest.SendRaw($"{WebRiskPath.Value}/v1/uris:search?threatTypes=MALWARE&key={System.Web.HttpUtility.UrlEncode(WebRiskKey.Value)}&uri={System.Web.HttpUtility.UrlEncode(url)}");
+            return await HttpRequest.SendRaw($"{WebRiskPath.Value}/v1/uris:search?threatTypes=MALWARE&key={System.Web.HttpUtility.UrlEncode(WebRiskKey.Value)}&uri={System.Web.HttpUtility.UrlEncode(url)}", "GET", null);
         }
     }
 }

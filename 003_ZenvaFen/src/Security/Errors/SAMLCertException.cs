@@ -1,5 +1,4 @@
 using System;
-using ZenvaFen.Logging;
 
 namespace ZenvaFen.Security.Errors
 {

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using System.Net;
 using Newtonsoft.Json;
-using ZenvaFen.Logging;
 using System.Runtime.ExceptionServices;
 using System;
 using Microsoft.Extensions.Logging;

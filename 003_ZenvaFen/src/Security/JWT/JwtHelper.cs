@@ -5,11 +5,9 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Collections.Generic;
-using ZenvaFen.UtilityMethods;
 using ZenvaFen.Security.SAML;
 using ZenvaFen.Security.SAML.Schemas;
 using ZenvaFen.Extensions;
-using ZenvaFen.Security.HashAuthentication;
 
 namespace ZenvaFen.Security.JWT
 {
@@ -53,7 +51,7 @@ namespace ZenvaFen.Security.JWT
                 payloadData.Add(attr.Name.ToLower(), attr.Value);
             }
             payloadData.Add("tdssessionid", sessionId.ToUpper());
-            payloadData.Add("encryptionkey", UtilityMethods.UtilityMethods.GetEncryptionUserHash(long.Parse(responseData.Attributes.First(a => a.Name == "userId").Value)));
+            payloadData.Add("encryptionkey", UtilityMethods.GetEncryptionUserHash(long.Parse(responseData.Attributes.First(a => a.Name == "userId").Value)));
 
             string rawPayload = JsonConvert.SerializeObject(payloadData);
 

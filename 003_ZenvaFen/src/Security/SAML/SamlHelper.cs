@@ -16,7 +16,6 @@ using System.Security.Cryptography.X509Certificates;
 using ZenvaFen.Extensions;
 using ZenvaFen.Settings;
 using System.Security;
-using ZenvaFen.Security.Data;
 using System.Collections.Generic;
 using System.Security.Principal;
 using System.Net.Http;
