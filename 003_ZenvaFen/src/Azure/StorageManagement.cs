@@ -4,12 +4,13 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ZenvaFen.Settings;
-using Microsoft.Azure.Management.Storage;
+using Azure.ResourceManager;
+using Azure.ResourceManager.Resources;
+using Azure.ResourceManager.Storage;
+using Azure.ResourceManager.Storage.Models;
 using Microsoft.WindowsAzure.Storage.Blob;
-using Microsoft.Rest;
 using Azure.Identity;
 using System.Net.Http.Headers;
-using Microsoft.Azure.Management.Storage.Models;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 
@@ -49,33 +50,28 @@ namespace ZenvaFen.Azure
             string azureRG = Settings.Settings.GetSetting("AzureResourceGroup", "");
             string azureSL = Settings.Settings.GetSetting("AzureStorageLocation", "Australia Southeast");
 
-            var accessToken = await GetAccessToken(tenantId, clientId, secretKey);
-            var tokenCredentials = new TokenCredentials(accessToken);
-            var StorageManagement = new StorageManagementClient(tokenCredentials);
-            StorageManagement.SubscriptionId = Settings.Settings.GetSetting("AzureSubscriptionId", "");
-            var accounts = await StorageManagement.StorageAccounts.ListByResourceGroupAsync(azureRG);
+            var StorageManagement = GetStorageAccounts(tenantId, clientId, secretKey, azureRG);
+            var accounts = await StorageManagement.GetAllAsync().ToListAsync();
             // Exact, case-sensitive name match, limited to accounts in the configured resource
             // group.
-            var account = accounts.FirstOrDefault(a => a.Name == accountName);
+            var account = accounts.FirstOrDefault(a => a.Data.Name == accountName);
             if (account == null)
             {
                 // New accounts are locally redundant, blob-only and on the hot access tier.
-                account = await StorageManagement.StorageAccounts.CreateAsync(azureRG, accountName, new StorageAccountCreateParameters()
-                {
-                    Location = azureSL,
-                    Sku = new Sku("Standard_LRS"),
-                    Kind = "BlobStorage",
-                    AccessTier = AccessTier.Hot
-                });
+                account = (await StorageManagement.CreateOrUpdateAsync(global::Azure.WaitUntil.Completed, accountName,
+                    new StorageAccountCreateOrUpdateContent(new StorageSku(StorageSkuName.StandardLrs), StorageKind.BlobStorage, new global::Azure.Core.AzureLocation(azureSL))
+                    {
+                        AccessTier = StorageAccountAccessTier.Hot
+                    })).Value;
             }
 
             // Keys are listed after the create step so that a newly created account also yields a
             // key. First() throws if the account returns no keys.
-            var keys = await StorageManagement.StorageAccounts.ListKeysAsync(azureRG, accountName);
+            var keys = await account.GetKeysAsync().ToListAsync();
             // The result embeds an account key. It grants full access to the account and must be
             // handled as a credential.
             string storageEndpointsString =
-                $"DefaultEndpointsProtocol=https;AccountName={accountName};AccountKey={keys.Keys.First().Value};EndpointSuffix=core.windows.net";
+                $"DefaultEndpointsProtocol=https;AccountName={accountName};AccountKey={keys.First().Value};EndpointSuffix=core.windows.net";
             return storageEndpointsString;
         }
 
@@ -90,12 +86,20 @@ namespace ZenvaFen.Azure
             string azureRG = Settings.Settings.GetSetting("AzureResourceGroup", "");
             string azureSL = Settings.Settings.GetSetting("AzureStorageLocation", "Australia Southeast");
 
-            var accessToken = await GetAccessToken(tenantId, clientId, secretKey);
-            var tokenCredentials = new TokenCredentials(accessToken);
-            var StorageManagement = new StorageManagementClient(tokenCredentials);
-            StorageManagement.SubscriptionId = Settings.Settings.GetSetting("AzureSubscriptionId", "");
-            var accounts = await StorageManagement.StorageAccounts.ListByResourceGroupAsync(azureRG);
-            return accounts.Select(a => a.Name);
+            var StorageManagement = GetStorageAccounts(tenantId, clientId, secretKey, azureRG);
+            var accounts = await StorageManagement.GetAllAsync().ToListAsync();
+            return accounts.Select(a => a.Data.Name);
+        }
+
+        /// <summary>
+        /// The storage accounts of the resource group in the subscription named by the
+        /// AzureSubscriptionId setting, reached with the service principal's client secret.
+        /// </summary>
+        private static StorageAccountCollection GetStorageAccounts(string tenantId, string clientId, string clientSecret, string resourceGroup)
+        {
+            var client = new ArmClient(new ClientSecretCredential(tenantId, clientId, clientSecret));
+            var id = ResourceGroupResource.CreateResourceIdentifier(Settings.Settings.GetSetting("AzureSubscriptionId", ""), resourceGroup);
+            return client.GetResourceGroupResource(id).GetStorageAccounts();
         }
 
         public static async Task<byte[]> GetSchoolPermenantBlob(int schoolId, string token, string connection = null)

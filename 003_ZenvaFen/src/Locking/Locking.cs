@@ -18,14 +18,14 @@ namespace ZenvaFen.Locking
         /// </summary>
         public static async Task<IDisposable> CreateCrossProcessLock(string identifier=null)
         {            
-            ProcessLock processLock = new ProcessLock(TimeSpan.FromMinutes(DefaultTimoutInMinutes));
+            ProcessLock processLock = new ProcessLock(TimeSpan.FromMinutes(DefaultTimoutInMinutes), identifier);
             await processLock.WaitAsync();
             return processLock;            
         }
 
         public static async Task<IDisposable> CreateCrossProcessLock(TimeSpan timeout, string identifier=null)
         {
-            ProcessLock processLock = new ProcessLock(timeout);
+            ProcessLock processLock = new ProcessLock(timeout, identifier);
             await processLock.WaitAsync();
             return processLock;
         }

@@ -8,18 +8,21 @@ using System.Threading.Tasks;
 namespace ZenvaFen.Locking
 {
     /// <summary>
-    /// Each instance owns a separate one-slot SemaphoreSlim.
+    /// Instances made with the same identifier share one one-slot SemaphoreSlim, named by the MD5
+    /// of the identifier, so a second taker waits until the first disposes its lock.
     /// </summary>
     public class ProcessLock : IDisposable
     {
         private readonly TimeSpan _timeToWait;        
 
         private bool _owned = false;
-        private readonly SemaphoreSlim _globalSemaphoreLock = new SemaphoreSlim(1, 1);
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, SemaphoreSlim> _namedLocks = new();
+        private readonly SemaphoreSlim _globalSemaphoreLock;
 
-        internal ProcessLock(TimeSpan timeToWait)
+        internal ProcessLock(TimeSpan timeToWait, string identifier = null)
         {
             _timeToWait = timeToWait;
+            _globalSemaphoreLock = _namedLocks.GetOrAdd(GetMd5Guid(identifier ?? string.Empty), _ => new SemaphoreSlim(1, 1));
         }
 
         internal async Task WaitAsync()
@@ -40,7 +43,7 @@ namespace ZenvaFen.Locking
 
         public void Dispose()
         {
-            // Release the lock and its semaphore.
+            // Release the lock; the named semaphore stays for the next taker.
             Dispose(true);
             // Suppress finalization.
             GC.SuppressFinalize(this);
@@ -54,10 +57,9 @@ namespace ZenvaFen.Locking
         {
             if (_owned)
             {
+                _owned = false;
                 _globalSemaphoreLock.Release();
             }
-
-            _globalSemaphoreLock.Dispose();
         }
 
         private static string GetMd5Guid(string input)
