@@ -29,7 +29,7 @@ namespace TordaLio {
                             <td class=""onefifth"">
                                 {{preference.PrefNo}}
                             </td>
-                            <td class=""onequater text-right"">
+                            <td class=""onequarter text-right"">
                                 {{preference.Date.Locale().toUpperCase()}}
                             </td>
                         </tr>

@@ -15,7 +15,7 @@ namespace TordaLio
             // together with their edit date. Preference and reserve numbering restarts at 1 within
             // each group, because $index is taken from the innermost repeat.
             _template =
-                @"<div class=""pane double-buffer no - print - buffer scaling - pane center""
+                @"<div class=""pane double-buffer no-print-buffer scaling-pane center""
                  ng-if=""model.data&&model.data.length>0"">
             <div ng-class=""{'top-clearance':$index>0}""
             ng-repeat=""item in model.data"">
