@@ -49,7 +49,7 @@ namespace SelteRia.Business
 
         public static async Task<Area> GetArea(int roomId, int requestorId)
         {
-            await DataAccessSecurity.CheckAreasAccess(roomId requestorId);
+            await DataAccessSecurity.CheckAreasAccess(roomId, requestorId);
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 Area area = await ctx.SchoolAreas.Include(a => a.Area).Where(a => a.AreaID == roomId).Select(a => a.Area).FirstOrDefaultAsync();
@@ -91,7 +91,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<Area>> UpdateArea(IEnumerable<Area> items, int schoolId, int requestorId)
         {
-            await DataAccessSecurity.CheckAreasAccess(items.Select(a => a.ID)requestorId);
+            await DataAccessSecurity.CheckAreasAccess(items.Select(a => a.ID),requestorId);
             TypedLogChangeSetCollection<Area> logs = new TypedLogChangeSetCollection<Area>();
             List<string> errors = new List<string>();
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -157,7 +157,7 @@ namespace SelteRia.Business
         }
         public static async Task DeleteAreas(IEnumerable<int> itemIds, int schoolId, int requestorId)
         {
-            await DataAccessSecurity.CheckAreasAccess(itemIds requestorId);
+            await DataAccessSecurity.CheckAreasAccess(itemIds, requestorId);
             List<string> errors = new List<string>();
             IEnumerable<Area> dbItems;
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -177,7 +177,7 @@ namespace SelteRia.Business
 
         public static async Task ArchiveAreas(IEnumerable<int> itemIds, int schoolId, int requestorId)
         {
-            await DataAccessSecurity.CheckAreasAccess(itemIds requestorId);
+            await DataAccessSecurity.CheckAreasAccess(itemIds, requestorId);
             List<string> errors = new List<string>();
             IEnumerable<Area> dbItems;
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))

@@ -353,12 +353,12 @@ namespace SelteRia.Business
             {
                 case ImportExport.FileType.TDF:
 
-                    await DataAccessSecurity.CheckListForTDFX((int)file.FileId userId);
+                    await DataAccessSecurity.CheckListForTDFX((int)file.FileId, userId);
                     break;
 
                 case ImportExport.FileType.DOF:
 
-                    await DataAccessSecurity.RestrictDofAccessAsync((int)file.FileId userId);
+                    await DataAccessSecurity.RestrictDofAccessAsync((int)file.FileId, userId);
                     break;
 
                 case ImportExport.FileType.SOF:

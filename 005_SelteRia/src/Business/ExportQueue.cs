@@ -367,11 +367,11 @@ public static class ExportQueue {
         // test.
         switch (file.Type) {
             case FileType.TDF:
-                await DataAccessSecurity.CheckListForTDFX((int)file.FileId userId);
+                await DataAccessSecurity.CheckListForTDFX((int)file.FileId, userId);
             break;
 
             case FileType.DOF:
-                await DataAccessSecurity.RestrictDofAccessAsync((int)file.FileId userId);
+                await DataAccessSecurity.RestrictDofAccessAsync((int)file.FileId, userId);
             break;
 
             case FileType.SOF:

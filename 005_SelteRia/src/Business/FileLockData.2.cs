@@ -369,12 +369,12 @@ namespace SelteRia.Business
 
             if (fileLock.TDFID.HasValue)
             {
-                await DataAccessSecurity.CheckListForTDFX(fileLock.TDFID.Value requestorId);
+                await DataAccessSecurity.CheckListForTDFX(fileLock.TDFID.Value, requestorId);
             }
 
             if (fileLock.DOFID.HasValue)
             {
-                await DataAccessSecurity.RestrictDofAccessAsync(fileLock.DOFID.Value requestorId);
+                await DataAccessSecurity.RestrictDofAccessAsync(fileLock.DOFID.Value, requestorId);
             }
 
             if (fileLock.ID > 0)
@@ -715,7 +715,7 @@ namespace SelteRia.Business
 
         public static async Task DeleteTDFFileLocksAdmin(int tdfId, int requestorId)
         {
-            await DataAccessSecurity.CheckListForTDFX(tdfId requestorId);
+            await DataAccessSecurity.CheckListForTDFX(tdfId, requestorId);
 
             using (SelteRia.DBData.Primary.TDSContext db = new SelteRia.DBData.Primary.TDSContext(SelteRia.DBData.Primary.TDSContext.ConnectionType.Primary, false, false))
             {
@@ -728,7 +728,7 @@ namespace SelteRia.Business
 
         public static async Task DeleteDOFFileLocksAdmin(int dofId, int requestorId)
         {
-            await DataAccessSecurity.RestrictDofAccessAsync(dofId requestorId);
+            await DataAccessSecurity.RestrictDofAccessAsync(dofId, requestorId);
 
             using (SelteRia.DBData.Primary.TDSContext db = new SelteRia.DBData.Primary.TDSContext(SelteRia.DBData.Primary.TDSContext.ConnectionType.Primary, false, false))
             {

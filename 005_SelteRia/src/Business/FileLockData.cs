@@ -95,7 +95,7 @@ namespace SelteRia.Business
         /// <returns></returns>
         public async static Task<IEnumerable<Model.FileLock>> GetTDFLockList(int schoolId, int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckListForTDFX(itemId requestorId);
+            await DataAccessSecurity.CheckListForTDFX(itemId, requestorId);
             List<Model.FileLock> fileLocks = new List<Model.FileLock>();
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -118,7 +118,7 @@ namespace SelteRia.Business
         /// <returns></returns>
         public async static Task<IEnumerable<Model.FileLock>> GetDOFLockList(int schoolId, int itemId, int requestorId)
         {
-            await DataAccessSecurity.RestrictDofAccessAsync(itemId requestorId);
+            await DataAccessSecurity.RestrictDofAccessAsync(itemId, requestorId);
 
             List<Model.FileLock> fileLocks = new List<Model.FileLock>();
 
@@ -595,12 +595,12 @@ namespace SelteRia.Business
 
             if (fileLock.TDFID.HasValue)
             {
-                await DataAccessSecurity.CheckListForTDFX(fileLock.TDFID.Value requestorId);
+                await DataAccessSecurity.CheckListForTDFX(fileLock.TDFID.Value, requestorId);
             }
 
             if (fileLock.DOFID.HasValue)
             {
-                await DataAccessSecurity.RestrictDofAccessAsync(fileLock.DOFID.Value requestorId);
+                await DataAccessSecurity.RestrictDofAccessAsync(fileLock.DOFID.Value, requestorId);
             }
 
             if (fileLock.ID > 0)
@@ -980,7 +980,7 @@ namespace SelteRia.Business
         /// <returns></returns>
         public async static Task DeleteTDFFileLocksAdmin(int tdfId, int requestorId)
         {
-            await DataAccessSecurity.CheckListForTDFX(tdfId requestorId);
+            await DataAccessSecurity.CheckListForTDFX(tdfId, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -997,7 +997,7 @@ namespace SelteRia.Business
         /// <returns></returns>
         public async static Task DeleteDOFFileLocksAdmin(int dofId, int requestorId)
         {
-            await DataAccessSecurity.RestrictDofAccessAsync(dofId requestorId);
+            await DataAccessSecurity.RestrictDofAccessAsync(dofId, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {

@@ -411,9 +411,9 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<TDS_SystemFileDetails>> CopyFileItemsToSource(IEnumerable<TDS_SystemFileDetails> items, int requestorId, Guid authenticationSession, ILogger logger)
         {
             //all these will throw errors if the requestor doesn't have access
-            await DataAccessSecurity.CheckListForTDFX(items.Where(p => p.FileType.Equals(TDS_SystemFileDetails.SystemFileType.TimetableFile)).Select(p => p.FileId).ToArray() requestorId);
+            await DataAccessSecurity.CheckListForTDFX(items.Where(p => p.FileType.Equals(TDS_SystemFileDetails.SystemFileType.TimetableFile)).Select(p => p.FileId).ToArray(), requestorId);
             await DataAccessSecurity.CheckSOFAccess(items.Where(p => p.FileType.Equals(TDS_SystemFileDetails.SystemFileType.StudentOptionsFile)).Select(p => p.FileId).ToArray(), requestorId);
-            await DataAccessSecurity.RestrictDofAccessAsync(items.Where(p => p.FileType.Equals(TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile)).Select(p => p.FileId).ToArray() requestorId);
+            await DataAccessSecurity.RestrictDofAccessAsync(items.Where(p => p.FileType.Equals(TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile)).Select(p => p.FileId).ToArray(), requestorId);
             await DataAccessSecurity.CheckFolderAccess(items.Where(p => p.FileType.Equals(TDS_SystemFileDetails.SystemFileType.Folder)).Select(p => p.FileId).ToArray(), requestorId);
 
             List<TDS_SystemFileDetails> result = new();

@@ -82,9 +82,9 @@ namespace SelteRia.Business
         {
             // All four access checks run before anything is copied, so a failed check leaves the
             // target folder unchanged.
-            await DataAccessSecurity.CheckListForTDFX(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.TimetableFile).Select(a => a.FileId).ToArray() requestorId);
+            await DataAccessSecurity.CheckListForTDFX(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.TimetableFile).Select(a => a.FileId).ToArray(), requestorId);
             await DataAccessSecurity.CheckSOFAccess(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.StudentOptionsFile).Select(a => a.FileId).ToArray(), requestorId);
-            await DataAccessSecurity.RestrictDofAccessAsync(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile).Select(a => a.FileId).ToArray() requestorId);
+            await DataAccessSecurity.RestrictDofAccessAsync(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile).Select(a => a.FileId).ToArray(), requestorId);
             await DataAccessSecurity.CheckFolderAccess(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.Folder).Select(a => a.FileId).ToArray(), requestorId);
 
 
@@ -118,9 +118,9 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task CopyFileItemsWithNewName(IEnumerable<TDS_SystemFileDetails> items, int schoolId, int folderId, int requestorId, Guid authenticationSession, ILogger logger)
         {
-            await DataAccessSecurity.CheckListForTDFX(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.TimetableFile).Select(a => a.FileId).ToArray() requestorId);
+            await DataAccessSecurity.CheckListForTDFX(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.TimetableFile).Select(a => a.FileId).ToArray(), requestorId);
             await DataAccessSecurity.CheckSOFAccess(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.StudentOptionsFile).Select(a => a.FileId).ToArray(), requestorId);
-            await DataAccessSecurity.RestrictDofAccessAsync(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile).Select(a => a.FileId).ToArray() requestorId);
+            await DataAccessSecurity.RestrictDofAccessAsync(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile).Select(a => a.FileId).ToArray(), requestorId);
             await DataAccessSecurity.CheckFolderAccess(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.Folder).Select(a => a.FileId).ToArray(), requestorId);
 
 
@@ -150,9 +150,9 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<IEnumerable<TDS_SystemFileDetails>> MoveFileItemsToSource(IEnumerable<TDS_SystemFileDetails> items, int requestorId, Guid authenticationSession, ILogger logger)
         {
-            await DataAccessSecurity.CheckListForTDFX(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.TimetableFile).Select(a => a.FileId).ToArray() requestorId);
+            await DataAccessSecurity.CheckListForTDFX(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.TimetableFile).Select(a => a.FileId).ToArray(), requestorId);
             await DataAccessSecurity.CheckSOFAccess(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.StudentOptionsFile).Select(a => a.FileId).ToArray(), requestorId);
-            await DataAccessSecurity.RestrictDofAccessAsync(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile).Select(a => a.FileId).ToArray() requestorId);
+            await DataAccessSecurity.RestrictDofAccessAsync(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile).Select(a => a.FileId).ToArray(), requestorId);
             await DataAccessSecurity.CheckFolderAccess(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.Folder).Select(a => a.FileId).ToArray(), requestorId);
 
             var result = new List<TDS_SystemFileDetails>();
@@ -181,9 +181,9 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task MoveFileItems(IEnumerable<TDS_SystemFileDetails> items, int schoolId, int folderId, int requestorId, Guid authenticationSession, ILogger logger)
         {
-            await DataAccessSecurity.CheckListForTDFX(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.TimetableFile).Select(a => a.FileId).ToArray() requestorId);
+            await DataAccessSecurity.CheckListForTDFX(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.TimetableFile).Select(a => a.FileId).ToArray(), requestorId);
             await DataAccessSecurity.CheckSOFAccess(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.StudentOptionsFile).Select(a => a.FileId).ToArray(), requestorId);
-            await DataAccessSecurity.RestrictDofAccessAsync(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile).Select(a => a.FileId).ToArray() requestorId);
+            await DataAccessSecurity.RestrictDofAccessAsync(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile).Select(a => a.FileId).ToArray(), requestorId);
             await DataAccessSecurity.CheckFolderAccess(items.Where(a => a.FileType == TDS_SystemFileDetails.SystemFileType.Folder).Select(a => a.FileId).ToArray(), requestorId);
 
             var folder = await FolderData.GetFolder(folderId, requestorId);

@@ -155,11 +155,11 @@ namespace SelteRia.Business
 		public static async Task DeleteFileItems(IEnumerable<TDS_SystemFileDetails> items, int requestorId, Guid authenticationSession, Microsoft.Extensions.Logging.ILogger logger)
 		{
 			// Check for write access to all listed file items
-			await DataAccessSecurity.CheckListForTDFX(items.Where(p => p.FileType.Equals(TDS_SystemFileDetails.SystemFileType.TimetableFile)).Select(p=> p.FileId).ToArray() requestorId);
+			await DataAccessSecurity.CheckListForTDFX(items.Where(p => p.FileType.Equals(TDS_SystemFileDetails.SystemFileType.TimetableFile)).Select(p=> p.FileId).ToArray(), requestorId);
 			// All four checks run before anything is deleted, so a failed check leaves every item
 			// in place.
 			await DataAccessSecurity.CheckSOFAccess(items.Where(p => p.FileType.Equals(TDS_SystemFileDetails.SystemFileType.StudentOptionsFile)).Select(p => p.FileId).ToArray(), requestorId);
-			await DataAccessSecurity.RestrictDofAccessAsync(items.Where(p => p.FileType.Equals(TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile)).Select(p => p.FileId).ToArray() requestorId);
+			await DataAccessSecurity.RestrictDofAccessAsync(items.Where(p => p.FileType.Equals(TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile)).Select(p => p.FileId).ToArray(), requestorId);
 			await DataAccessSecurity.CheckFolderAccess(items.Where(p => p.FileType.Equals(TDS_SystemFileDetails.SystemFileType.Folder)).Select(p => p.FileId).ToArray(), requestorId);
 
 			// Items are deleted in list order with no shared transaction; a failure partway leaves

@@ -25,7 +25,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<IEnumerable<TDS_YardDutiesArchive>> YardDuties_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             List<TDS_YardDutiesArchive> list = new List<TDS_YardDutiesArchive>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
@@ -49,7 +49,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<IEnumerable<TDS_YardDutiesArchive>> YardDuties_ListForTeacher(int teacherId, int userId)
         {
-            await DataAccessSecurity.CheckTeacherAccess(teacherId userId).ConfigureAwait(false);
+            await DataAccessSecurity.CheckTeacherAccess(teacherId, userId).ConfigureAwait(false);
             List<TDS_YardDutiesArchive> list = new List<TDS_YardDutiesArchive>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
@@ -108,7 +108,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<IEnumerable<TDS_YardDutiesArchive>> YardDuties_ListForTeacher(int teacherId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTeacherAccess(teacherId userId).ConfigureAwait(false);
+            await DataAccessSecurity.CheckTeacherAccess(teacherId, userId).ConfigureAwait(false);
             List<TDS_YardDutiesArchive> list = new List<TDS_YardDutiesArchive>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
@@ -150,7 +150,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<int> YardDutyAreas_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             int item = 0;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
@@ -193,7 +193,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<IEnumerable<TDS_YardDutyAreasArchive>> YardDutyAreas_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             List<TDS_YardDutyAreasArchive> list = new List<TDS_YardDutyAreasArchive>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
@@ -291,7 +291,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<int> YardDutySessions_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             int item = 0;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
@@ -332,7 +332,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<IEnumerable<TDS_YardDutySessionsArchive>> YardDutySessions_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             List<TDS_YardDutySessionsArchive> list = new List<TDS_YardDutySessionsArchive>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
@@ -451,7 +451,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<int> YearLevels_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             int item = 0;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {

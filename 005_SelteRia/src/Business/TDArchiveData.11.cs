@@ -16,7 +16,7 @@ public partial class TDArchiveData
 {
     public async static Task<IEnumerable<TDS_YearLevelArchive>> YearLevels_List(int tdArchiveId, int page, int pageSize, int userId)
     {
-        await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+        await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
         List<TDS_YearLevelArchive> result = new List<TDS_YearLevelArchive>();
 
@@ -53,7 +53,7 @@ public partial class TDArchiveData
 
     public async static Task<int> Timetables_Count(int tdArchiveId, int userId)
     {
-        await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+        await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
         int result = 0;
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
@@ -100,7 +100,7 @@ public partial class TDArchiveData
 
     public async static Task<IEnumerable<TDS_TimetablesArchive>> Timetables_List(int tdArchiveId, int? page, int? pageSize, int userId)
     {
-        await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+        await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
         List<TDS_TimetablesArchive> result = new List<TDS_TimetablesArchive>();
 
@@ -165,7 +165,7 @@ public partial class TDArchiveData
             int dayArchiveId = day.ID;
 
             // Access check
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -199,7 +199,7 @@ public partial class TDArchiveData
         else
         {
             // Access check
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveId.Value userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveId.Value, userId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {

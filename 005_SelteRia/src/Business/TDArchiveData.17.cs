@@ -512,7 +512,7 @@ public partial class TDArchiveData
     {
         try
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveId currentUserId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveId, currentUserId);
 
             using TDSContext context = new TDSContext();
             var archivedLesson = await context.Archive_TDs.Where(x => x.ID == archiveId).FirstOrDefaultAsync();
@@ -744,7 +744,7 @@ public partial class TDArchiveData
     {
         try
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveTDId currentUserId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveTDId, currentUserId);
 
             using TDSContext context = new TDSContext(); 
             var archiveTD = await context.Archive_TDs.Where(x => x.ID == archiveTDId).FirstOrDefaultAsync();

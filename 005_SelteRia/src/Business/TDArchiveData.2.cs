@@ -44,7 +44,7 @@ namespace SelteRia.Business
         public static async Task<int> ClassGroups_Count(int tdArchiveId, int userId)
         {
             // permission check
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -80,7 +80,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<TDS_ClassGroupsArchive>> ClassGroups_List(int tdArchiveId, int page, int pageSize, int userId)
         {
             // permission check
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<TDS_ClassGroupsArchive> result = new List<TDS_ClassGroupsArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -159,7 +159,7 @@ namespace SelteRia.Business
         public static async Task<int> Courses_Count(int tdArchiveId, int userId)
         {
             // permission check
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -200,7 +200,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<TDS_CoursesArchive>> Courses_List(int tdArchiveId, int page, int pageSize, int userId)
         {
             // permission check
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<TDS_CoursesArchive> result = new List<TDS_CoursesArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -279,7 +279,7 @@ namespace SelteRia.Business
         public static async Task<int> Days_Count(int tdArchiveId, int userId)
         {
             // permission check
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -314,7 +314,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<TDS_DaysArchive>> Days_List(int tdArchiveId, int? page, int? pageSize, int userId)
         {
             // permission check
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<TDS_DaysArchive> result = new List<TDS_DaysArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))

@@ -15,7 +15,7 @@ namespace SelteRia.Business
     {
         public async Task<IEnumerable<TDS_FacultyTeachersArchive>> getTDArchiveFacultyTeachersAsync(int tdArchiveId, int userId, int page, int pageSize)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var archive_FacultyTeachers = new List<TDS_FacultyTeachersArchive>();
             using (var context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
@@ -115,7 +115,7 @@ namespace SelteRia.Business
 
         public static async Task<int> GetTDArchiveCount(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int count = 0;
             using (var context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))

@@ -43,7 +43,7 @@ namespace SelteRia.Business
 
         public static async Task<int> GetTDArchiveGroupUnavailablesCount(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var count = 0;
 

@@ -18,7 +18,7 @@ namespace SelteRia.Business
         {
             // The access check is awaited before any context is opened, so no data is read for a
             // user who fails it.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             var items = new List<TDS_GroupUnavailablesArchive>();
             using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {

@@ -16,7 +16,7 @@ namespace SelteRia.Business
         {
             // The access check is awaited before the context is opened, so it finishes before any
             // query runs.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
 
             int retVal;
@@ -34,7 +34,7 @@ namespace SelteRia.Business
         }
         public async Task<System.Collections.Generic.IEnumerable<SelteRia.Model.TDArchive.TDS_MRCGClassGroupsArchive>> GetMRCGClassGroups(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             List<SelteRia.Model.TDArchive.TDS_MRCGClassGroupsArchive> retVal = new List<SelteRia.Model.TDArchive.TDS_MRCGClassGroupsArchive>();
 
             using (TDSContext conn = new TDSContext())

@@ -16,7 +16,7 @@ namespace SelteRia.Business
             #region readonly operation
             public async Task<int> GetMeetingTeachersArchiveCount(int tdArchiveId, int userId)
             {
-                await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+                await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
                 using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
@@ -32,7 +32,7 @@ namespace SelteRia.Business
 
             public async Task<IEnumerable<TDS_MeetingTeachersArchive>> GetMeetingTeachersArchive(int tdArchiveId, int page, int pageSize, int userId)
             {
-                await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+                await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
                 List<TDS_MeetingTeachersArchive> meetingTeachersArchiveList = new List<TDS_MeetingTeachersArchive>();
                 using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -75,7 +75,7 @@ namespace SelteRia.Business
 
                 // calendarId is compared with Archive_TDID below, so it is checked as an archive
                 // id.
-                await DataAccessSecurity.CheckTDArchivesAccessAsync(calendarId userId);
+                await DataAccessSecurity.CheckTDArchivesAccessAsync(calendarId, userId);
 
                 using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary))
                 {

@@ -18,7 +18,7 @@ namespace SelteRia.Business
         {
             // The access check runs before the context is opened, so no query is made for a user
             // who fails it.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             using var context = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
             // This is an inner join, so unavailables whose meeting is not in Archive_Meetings are
             // not counted. It uses the same join and filter as the paged overload, so the count
@@ -38,7 +38,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<IEnumerable<TDS_MeetingUnavailablesArchive>> GetMeetingUnavailablesArchive(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             var meetingUnavailables = new List<TDS_MeetingUnavailablesArchive>();
             using var context = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
             // Ordering by MeetingID and then PeriodID fixes the row order, so consecutive pages

@@ -66,7 +66,7 @@ namespace SelteRia.Business
 
                 if (tp != null && room != null)
                 {
-                    await DataAccessSecurity.CheckTDArchivesAccessAsync(room.Archive_TDID userId);
+                    await DataAccessSecurity.CheckTDArchivesAccessAsync(room.Archive_TDID, userId);
 
                     Archive_RoomUnavailable[] unavails = db.Archive_RoomUnavailables
                                                                 .Where(s => s.PeriodID == tp.ID && s.RoomID == room.ID)
@@ -86,7 +86,7 @@ namespace SelteRia.Business
 
         public static async Task<int> GetRoomUnavailablesByTabIdPagedCount(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int count = 0;
 
@@ -113,7 +113,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<TDS_RoomUnavailablesArchive>> GetRoomUnavailablesByTabIdPaged(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var out_unavails = new List<TDS_RoomUnavailablesArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, showLogs: false))
@@ -147,7 +147,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<TDS_RoomsArchive> GetRoomByTDIDCode(int calendarId, DateTime date, string code, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(calendarId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(calendarId, userId);
 
             TDS_RoomsArchive out_room = null;
 

@@ -17,7 +17,7 @@ namespace SelteRia.Business
 		{
             // The access check is awaited before any query runs. Keep it first so the count is
             // never computed for a user the check rejects.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             int result = 0;
 			// Each call opens and disposes its own primary-connection context. Entities are mapped
 			// into archive models inside the using block, before the context is disposed.
@@ -54,7 +54,7 @@ namespace SelteRia.Business
 		{
             // The archive-level check covers every row returned. Each row is filtered by the same
             // tdArchiveId, so no per-row check is made.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             List<TDS_FacultiesArchive> result = new List<TDS_FacultiesArchive>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
@@ -83,7 +83,7 @@ namespace SelteRia.Business
 
 		public static async Task<int> FacultyGroups_Count(int tdArchiveId, int userId)
 		{
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             int result = 0;
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
@@ -96,7 +96,7 @@ namespace SelteRia.Business
 		public static async Task<TDS_FacultyGroupsArchive> FacultyGroups_Single(int itemId, int userId)
 		{
             // The record-level check runs before the lookup, matching Faculties_Single.
-            await DataAccessSecurity.CheckFacultyGroupTDsArchives(itemId userId);
+            await DataAccessSecurity.CheckFacultyGroupTDsArchives(itemId, userId);
             TDS_FacultyGroupsArchive result = null;
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
@@ -111,7 +111,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<TDS_FacultyGroupsArchive>> FacultyGroups_List(int tdArchiveId, int page, int pageSize, int userId)
 		{
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             List<TDS_FacultyGroupsArchive> result = new List<TDS_FacultyGroupsArchive>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
@@ -139,7 +139,7 @@ namespace SelteRia.Business
 
 		public static async Task<int> FacultyTeachers_Count(int tdArchiveId, int userId)
 		{
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             int result = 0;
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
@@ -151,7 +151,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<TDS_FacultyTeachersArchive>> FacultyTeachers_List(int tdArchiveId, int page, int pageSize, int userId)
 		{
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             List<TDS_FacultyTeachersArchive> result = new List<TDS_FacultyTeachersArchive>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
@@ -179,7 +179,7 @@ namespace SelteRia.Business
 
 		public static async Task<int> GroupUnavailables_Count(int tdArchiveId, int userId)
 		{
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             int result = 0;
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
@@ -191,7 +191,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<TDS_GroupUnavailablesArchive>> GroupUnavailables_List(int tdArchiveId, int page, int pageSize, int userId)
 		{
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             List<TDS_GroupUnavailablesArchive> result = new List<TDS_GroupUnavailablesArchive>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
@@ -213,7 +213,7 @@ namespace SelteRia.Business
 
 		public static async Task<int> MeetingAllocations_Count(int tdArchiveId, int userId)
 		{
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             int result = 0;
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
@@ -226,7 +226,7 @@ namespace SelteRia.Business
 		public static async Task<TDS_MeetingAllocationsArchive> MeetingAllocations_Single(int itemId, int userId)
 		{
             // The record-level check runs before the lookup, matching Faculties_Single.
-            await DataAccessSecurity.CheckMeetingAllocationsArchivesAccess(itemId userId);
+            await DataAccessSecurity.CheckMeetingAllocationsArchivesAccess(itemId, userId);
             TDS_MeetingAllocationsArchive result = null;
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
@@ -241,7 +241,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<TDS_MeetingAllocationsArchive>> MeetingAllocations_List(int tdArchiveId, int page, int pageSize, int userId)
 		{
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             List<TDS_MeetingAllocationsArchive> result = new List<TDS_MeetingAllocationsArchive>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
@@ -269,7 +269,7 @@ namespace SelteRia.Business
 
 		public static async Task<int> Meetings_Count(int tdArchiveId, int userId)
 		{
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
             int result = 0;
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
@@ -282,7 +282,7 @@ namespace SelteRia.Business
 		public static async Task<TDS_MeetingsArchive> Meetings_Single(int itemId, int userId)
 		{
             // The record-level check runs before the lookup, matching Faculties_Single.
-            await DataAccessSecurity.CheckHasArchiveMeetingsAccess(itemId userId);
+            await DataAccessSecurity.CheckHasArchiveMeetingsAccess(itemId, userId);
             TDS_MeetingsArchive result = null;
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{

@@ -61,7 +61,7 @@ namespace SelteRia.Business
 
         public static async Task<int> GetTeacherUnavailablesCountByTDArchiveId(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int count = 0;
 
@@ -85,7 +85,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<TDS_TeacherUnavailablesArchive>> GetTeacherUnavailablesByTDArchiveId(int tdArchiveId,
             int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<TDS_TeacherUnavailablesArchive> models = new();
 

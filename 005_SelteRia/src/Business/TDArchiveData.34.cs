@@ -42,7 +42,7 @@ namespace SelteRia.Business
 
         public async Task<IEnumerable<TDS_TeacherYardDutyUnavailablesArchive>> GetTDArchiveYDUnavailablesByTDArchiveId(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var unavailables = new List<TDS_TeacherYardDutyUnavailablesArchive>();
             using (var tdsContext = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -70,7 +70,7 @@ namespace SelteRia.Business
 
         public async Task<int> GetTDArchiveYDUnavailablesCountByTDArchiveId(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var recordCount = 0;
             using (var tdsContext = new TDSContext(TDSContext.ConnectionType.Primary))

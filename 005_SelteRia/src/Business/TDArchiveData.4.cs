@@ -20,7 +20,7 @@ namespace SelteRia.Business
     {
         public static async Task<IEnumerable<TDS_MeetingsArchive>> Meetings_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<TDS_MeetingsArchive> result = new List<TDS_MeetingsArchive>();
 
@@ -64,7 +64,7 @@ namespace SelteRia.Business
 
         public static async Task<int> MeetingTeachers_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
 
@@ -80,7 +80,7 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_MeetingTeachersArchive>> MeetingTeachers_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<TDS_MeetingTeachersArchive> result = new List<TDS_MeetingTeachersArchive>();
 
@@ -143,7 +143,7 @@ namespace SelteRia.Business
 
         public static async Task<int> MeetingUnavailables_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
 
@@ -159,7 +159,7 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_MeetingUnavailablesArchive>> MeetingUnavailables_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<TDS_MeetingUnavailablesArchive> result = new List<TDS_MeetingUnavailablesArchive>();
 
@@ -223,7 +223,7 @@ namespace SelteRia.Business
 
         public static async Task<int> MRCGClassGroups_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
 
@@ -239,7 +239,7 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_MRCGClassGroupsArchive>> MRCGClassGroups_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<TDS_MRCGClassGroupsArchive> result = new List<TDS_MRCGClassGroupsArchive>();
 
@@ -283,7 +283,7 @@ namespace SelteRia.Business
 
         public static async Task<int> MRCGs_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
 
@@ -299,7 +299,7 @@ namespace SelteRia.Business
         }
         public static async Task<TDS_MRCGArchive> MRCGs_Single(int itemId, int userId)
         {
-            await DataAccessSecurity.CheckHasMRCGAccessAsync(itemId userId);
+            await DataAccessSecurity.CheckHasMRCGAccessAsync(itemId, userId);
 
             TDS_MRCGArchive result = null;
 
@@ -319,7 +319,7 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_MRCGArchive>> MRCGs_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<TDS_MRCGArchive> result = new List<TDS_MRCGArchive>();
 
@@ -383,7 +383,7 @@ namespace SelteRia.Business
 
         public static async Task<int> Periods_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
 
@@ -399,7 +399,7 @@ namespace SelteRia.Business
         }
         public static async Task<TDS_PeriodsArchive> Periods_Single(int itemId, int userId)
         {
-            await DataAccessSecurity.Check_Access_School_PeriodArchives(itemId userId);
+            await DataAccessSecurity.Check_Access_School_PeriodArchives(itemId, userId);
 
             TDS_PeriodsArchive result = null;
 
@@ -419,7 +419,7 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_PeriodsArchive>> Periods_List(int tdArchiveId, int? page, int? pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<TDS_PeriodsArchive> result = new List<TDS_PeriodsArchive>();
 
@@ -492,7 +492,7 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_PeriodsArchive>> Periods_List(int tdArchiveId, int dayId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<TDS_PeriodsArchive> result = new List<TDS_PeriodsArchive>();
 
@@ -512,7 +512,7 @@ namespace SelteRia.Business
 
         public static async Task<int> RollClasses_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
 

@@ -32,7 +32,7 @@ namespace SelteRia.Business
 
         public async Task<int> GetYardDutyAreaUnavailableArchiveCount(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int count = 0;
 
@@ -48,7 +48,7 @@ namespace SelteRia.Business
 
         public async Task<IEnumerable<TDS_YardDutyAreaUnavailablesArchive>> GetYardDutyAreaUnavailableArchiveList(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var items = new List<TDS_YardDutyAreaUnavailablesArchive>();
 
@@ -76,7 +76,7 @@ namespace SelteRia.Business
 
                 foreach (int tdArchiveId in tdArchiveIds)
                 {
-                    await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+                    await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
                 }
 
                 // Drops the time of day. The equality below then matches only duties stored with

@@ -20,7 +20,7 @@ namespace SelteRia.Business
         {
             // The access check runs before the context is opened, so no row is read unless the
             // check passes.
-            await DataAccessSecurity.CheckHasAccessOnRollClassArchives(itemId userId);
+            await DataAccessSecurity.CheckHasAccessOnRollClassArchives(itemId, userId);
 
             MO.TDArchive.TDS_RollClassesArchive temp = null;
             using (var db = new DB.Primary.TDSContext(DB.Primary.TDSContext.ConnectionType.Primary, false, false))
@@ -40,7 +40,7 @@ namespace SelteRia.Business
         {
             // The check is against the archive ID, not the calendar, so callers reaching this
             // through RollClasses_ListForGroup are checked on the resolved archive.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<MO.TDArchive.TDS_RollClassesArchive> temp = new List<MO.TDArchive.TDS_RollClassesArchive>();
             using (var db = new DB.Primary.TDSContext(DB.Primary.TDSContext.ConnectionType.Primary, false, false))
@@ -152,7 +152,7 @@ namespace SelteRia.Business
         {
             // A count of 0 is returned both for an archive with no rooms and for one with no
             // matching rows.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int temp = 0;
             using (var db = new DB.Primary.TDSContext(DB.Primary.TDSContext.ConnectionType.Primary, false, false))
@@ -190,7 +190,7 @@ namespace SelteRia.Business
 
         public static async Task<MO.TDArchive.TDS_RoomsArchive> Rooms_Single(int itemId, int userId)
         {
-            await DataAccessSecurity.AccessToArchiveRooms(itemId userId);
+            await DataAccessSecurity.AccessToArchiveRooms(itemId, userId);
 
             MO.TDArchive.TDS_RoomsArchive temp = null;
             using (var db = new DB.Primary.TDSContext(DB.Primary.TDSContext.ConnectionType.Primary, false, false))
@@ -206,7 +206,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<MO.TDArchive.TDS_RoomsArchive>> Rooms_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<MO.TDArchive.TDS_RoomsArchive> temp = new List<MO.TDArchive.TDS_RoomsArchive>();
             using (var db = new DB.Primary.TDSContext(DB.Primary.TDSContext.ConnectionType.Primary, false, false))
@@ -287,7 +287,7 @@ namespace SelteRia.Business
             {
                 // Access is checked for the first returned room and the loop then stops. With no
                 // rooms, no room-level check runs and the result is null.
-                await DataAccessSecurity.AccessToArchiveRooms(item.ID.Value userId);
+                await DataAccessSecurity.AccessToArchiveRooms(item.ID.Value, userId);
                 break;
             }
 
@@ -359,7 +359,7 @@ namespace SelteRia.Business
 
         public static async Task<int> RoomUnavailables_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int temp = 0;
             using (var db = new DB.Primary.TDSContext(DB.Primary.TDSContext.ConnectionType.Primary, false, false))
@@ -373,7 +373,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<MO.TDArchive.TDS_RoomUnavailablesArchive>> RoomUnavailables_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<MO.TDArchive.TDS_RoomUnavailablesArchive> temp = new List<MO.TDArchive.TDS_RoomUnavailablesArchive>();
             using (var db = new DB.Primary.TDSContext(DB.Primary.TDSContext.ConnectionType.Primary, false, false))
@@ -415,7 +415,7 @@ namespace SelteRia.Business
 
         public static async Task<int> StudentLessons_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int temp = 0;
             using (var db = new DB.Primary.TDSContext(DB.Primary.TDSContext.ConnectionType.Primary, false, false))
@@ -445,7 +445,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<MO.TDArchive.TDS_StudentLessonsArchive>> StudentLessons_List(int tdArchiveId, int? page, int? pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<MO.TDArchive.TDS_StudentLessonsArchive> temp = new List<MO.TDArchive.TDS_StudentLessonsArchive>();
             using (var db = new DB.Primary.TDSContext(DB.Primary.TDSContext.ConnectionType.Primary, false, false))

@@ -52,7 +52,7 @@ namespace SelteRia.Business
 
         public static async Task<int> Students_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
             using (TDSContext db = new TDSContext())
@@ -90,7 +90,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<TDS_StudentsArchive>> Students_List(int tdArchiveId, int? page, int? pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<TDS_StudentsArchive> result = new List<TDS_StudentsArchive>();
             using (TDSContext db = new TDSContext())
@@ -281,7 +281,7 @@ namespace SelteRia.Business
 
         public static async Task<SelteRia.Model.TDArchive.TDArchive> TD_Single(int itemId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(itemId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(itemId, userId);
 
             SelteRia.Model.TDArchive.TDArchive result = null;
             using (TDSContext db = new TDSContext())

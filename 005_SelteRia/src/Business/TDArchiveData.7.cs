@@ -14,7 +14,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<Model.TDArchive.TDArchive>> TD_List(IEnumerable<int> timetableIds, int userId)
         {
             //Check user has permission to read timetables
-            await DataAccessSecurity.CheckTimetablesArchiveAccess(timetableIds userId);
+            await DataAccessSecurity.CheckTimetablesArchiveAccess(timetableIds, userId);
 
             List<Model.TDArchive.TDArchive> timetableList = [];
             using (DBData.Primary.TDSContext db = new() {  })
@@ -32,7 +32,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<Model.TDArchive.TDArchive>> TD_ListForTDF(int tdfId, int? page, int? pageSize, int userId)
         {
             //Check user has permission to read archive
-            await DataAccessSecurity.CheckListForTDFX(tdfId userId);
+            await DataAccessSecurity.CheckListForTDFX(tdfId, userId);
 
             List<Model.TDArchive.TDArchive> result = [];
             using (DBData.Primary.TDSContext db = new() {  })
@@ -215,7 +215,7 @@ namespace SelteRia.Business
             if (items.Any())
             {
 				//Check user has permission to update these
-				await DataAccessSecurity.CheckTimetablesArchiveAccess(items.Select(p => p.ID).ToArray() requestorId);
+				await DataAccessSecurity.CheckTimetablesArchiveAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
                 using (DBData.Primary.TDSContext db = new() { })
                 {
@@ -298,7 +298,7 @@ namespace SelteRia.Business
         public static async Task<Model.TDArchive.TDArchive?> CurrentTDArchive(int calendarId, DateTime date, int userId)
         {
             //Check user has permission to read archive
-            DBData.Primary.Model.TDFX? requestedTDF = await DataAccessSecurity.CheckListForTDFX(calendarId userId);
+            DBData.Primary.Model.TDFX? requestedTDF = await DataAccessSecurity.CheckListForTDFX(calendarId, userId);
             if (requestedTDF == null) return null;
 
             //Load the calendar 
@@ -379,7 +379,7 @@ namespace SelteRia.Business
         public static async Task<int> Teachers_Count(int tdArchiveId, int userId)
         {
             //Check user has permission to read teachers
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
             using (DBData.Primary.TDSContext db = new() {  })

@@ -26,7 +26,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<TDS_TeachersArchive>> Teachers_List(int tdArchiveId, int? page, int? pageSize, int userId)
         {
             // Access to the archive is checked before any data is read.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var result = new List<TDS_TeachersArchive>();
 
@@ -320,7 +320,7 @@ namespace SelteRia.Business
         {
             // Access is checked before counting. The count covers every unavailability in the
             // archive, whatever the page size.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -341,7 +341,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<TDS_TeacherUnavailablesArchive>> TeacherUnavailables_List(int tdArchiveId, int page, int pageSize, int userId)
         {
             // Access is checked against the archive before any rows are read.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var result = new List<TDS_TeacherUnavailablesArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -429,7 +429,7 @@ namespace SelteRia.Business
         public static async Task<int> TeacherYardDutyUnavailables_Count(int tdArchiveId, int userId)
         {
             // Access to the archive is checked before counting.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -450,7 +450,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<TDS_TeacherYardDutyUnavailablesArchive>> TeacherYardDutyUnavailables_List(int tdArchiveId, int page, int pageSize, int userId)
         {
             // Access to the archive is checked before any rows are read.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var result = new List<TDS_TeacherYardDutyUnavailablesArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))

@@ -22,7 +22,7 @@ namespace SelteRia.Business
         {
             // The access check is awaited before the context is opened, so no query runs for a
             // failed check.
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var result = 0;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -49,7 +49,7 @@ namespace SelteRia.Business
                 // The archive ID is read from the timeframe itself before the access check. An
                 // unknown itemId gives archive ID 0 to the check.
                 var archiveId = db.Archive_Timeframes.Where(a => a.Id.Equals(itemId)).Select(a => a.Archive_TDID).FirstOrDefault();
-                await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveId userId);
+                await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveId, userId);
 
                 result = await db.Archive_Timeframes
                     .Where(p => p.Id.Equals(itemId))
@@ -72,7 +72,7 @@ namespace SelteRia.Business
         /// <returns>List of Timeframes</returns>
         public static async Task<IEnumerable<TimeframeArchive>> Timeframe_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             TimeframeArchive[] result = new TimeframeArchive[0];
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -170,7 +170,7 @@ namespace SelteRia.Business
 
                     // Access is checked per archive rather than per calendar, so one archive the
                     // user may not see stops the whole call.
-                    await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveId userId);
+                    await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveId, userId);
 
                     var timeframeQuery = db.Archive_Timeframes.Where(t => t.Archive_TDID == archiveId);
 
@@ -195,7 +195,7 @@ namespace SelteRia.Business
         /// <returns>List of Timeframes</returns>
         public static async Task<IEnumerable<TimeframeArchive>> Timeframes_ListForArchive(int archiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(archiveId, userId);
 
             var result = new List<TimeframeArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -343,7 +343,7 @@ namespace SelteRia.Business
         /// <param name="userId">User ID.</param>
         public static async Task<int> TimetableEdits_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var result = 0;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -395,7 +395,7 @@ namespace SelteRia.Business
         /// <param name="userId">User ID.</param>
         public static async Task<IEnumerable<TDS_TimetableEditsArchive>> TimetableEdits_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var result = new List<TDS_TimetableEditsArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -454,7 +454,7 @@ namespace SelteRia.Business
         /// <param name="userId">User ID.</param>
         public static async Task<int> UnscheduledDuties_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var result = 0;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -504,7 +504,7 @@ namespace SelteRia.Business
         /// <param name="userId">User ID.</param>
         public static async Task<IEnumerable<TDS_UnscheduledDutiesArchive>> UnscheduledDuties_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var result = new List<TDS_UnscheduledDutiesArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -591,7 +591,7 @@ namespace SelteRia.Business
         /// <param name="userId">User ID.</param>
         public static async Task<int> YardDuties_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var result = 0;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))

@@ -200,7 +200,7 @@ namespace SelteRia.Business
 
         public static async Task<int> Allocations_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
 
@@ -216,7 +216,7 @@ namespace SelteRia.Business
 
         public static async Task<SelteRia.Model.TDArchive.TDS_AllocationsArchive> Allocations_Single(int itemId, int userId)
         {
-            await DataAccessSecurity.CanAccessAllocationArchive(itemId userId);
+            await DataAccessSecurity.CanAccessAllocationArchive(itemId, userId);
 
             SelteRia.Model.TDArchive.TDS_AllocationsArchive result = default;
 
@@ -235,7 +235,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<SelteRia.Model.TDArchive.TDS_AllocationsArchive>> Allocations_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<SelteRia.Model.TDArchive.TDS_AllocationsArchive> result = new List<SelteRia.Model.TDArchive.TDS_AllocationsArchive>();
 
@@ -301,7 +301,7 @@ namespace SelteRia.Business
 
         public static async Task<int> Classes_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
 
@@ -315,7 +315,7 @@ namespace SelteRia.Business
 
         public static async Task<SelteRia.Model.TDArchive.TDS_ClassesArchive> Classes_Single(int itemId, int userId)
         {
-            await DataAccessSecurity.CheckArchiveClassPermission(itemId userId);
+            await DataAccessSecurity.CheckArchiveClassPermission(itemId, userId);
 
             SelteRia.Model.TDArchive.TDS_ClassesArchive result = default;
 
@@ -332,7 +332,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<SelteRia.Model.TDArchive.TDS_ClassesArchive>> Classes_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<SelteRia.Model.TDArchive.TDS_ClassesArchive> result = new List<SelteRia.Model.TDArchive.TDS_ClassesArchive>();
 

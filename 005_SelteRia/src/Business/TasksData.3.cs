@@ -56,7 +56,7 @@ namespace SelteRia.Business
         public static async Task<Execution?> GetTaskExecution(int taskId, bool notRecycled, int requestorId)
         {
             //Check the requestor exists, and is allowed access to this task:
-            await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+            await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
             
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {

@@ -77,7 +77,7 @@ namespace SelteRia.Business
 
         public static async Task<Occurrence?> GetTopTaskOccurrenceAsync(int taskId, bool notRecycled, int requestorId)
         {
-            await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+            await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
             Occurrence? occurrence = null;
             using (TDSContext _context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
@@ -107,7 +107,7 @@ namespace SelteRia.Business
 
         public static async Task<PublishAction?> GetPublishActionsAsync(int actionId, bool notRecycled, int requestorId)
         {
-            await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionId requestorId);
+            await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionId, requestorId);
 
             PublishAction? result = null;
             using (TDSContext _context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))

@@ -18,7 +18,7 @@ namespace SelteRia.Business
         public static async Task<PublishAction> GetPublishAction(int actionId, bool notRecycled, int requestorId)
         {
             // Access is checked before anything is read from the database.
-            await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionId requestorId);
+            await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionId, requestorId);
 
             PublishAction action = null;
             using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false))

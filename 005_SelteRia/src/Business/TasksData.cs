@@ -206,7 +206,7 @@ namespace SelteRia.Business
 
 		public static async Task<Model.ScheduledTasks.Task> GetTask(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -318,7 +318,7 @@ namespace SelteRia.Business
 			if(task.ID == 0)
 				throw new Exception("A new TTSTask cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckHasAccessToTasks(task.ID requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(task.ID, requestorId);
 
 			LogChangeSet taskSet = new LogChangeSet();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -365,7 +365,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task RecycleTasks(IEnumerable<int> taskIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskIds requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskIds, requestorId);
 
 			int page = 0;
 			int count = taskIds.Count();
@@ -433,7 +433,7 @@ namespace SelteRia.Business
 
 		public static async Task RestoreTasks(IEnumerable<int> taskIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskIds requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskIds, requestorId);
 
 			int page = 0;
 			int count = taskIds.Count();
@@ -475,7 +475,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task DeleteTasks(IEnumerable<int> taskIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskIds requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskIds, requestorId);
 
 			int page = 0;
 			int count = taskIds.Count();
@@ -522,7 +522,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<Model.ScheduledTasks.PublishAction>> GetTaskPublishActionList(int taskId, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			List<Model.ScheduledTasks.PublishAction> result = new List<Model.ScheduledTasks.PublishAction>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -539,7 +539,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<Model.ScheduledTasks.PublishAction>> GetTaskPublishActionList(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			List<Model.ScheduledTasks.PublishAction> result = new List<Model.ScheduledTasks.PublishAction>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -590,7 +590,7 @@ namespace SelteRia.Business
 
 		public static async Task<Model.ScheduledTasks.PublishAction> GetPublishAction(int actionId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionId requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -648,7 +648,7 @@ namespace SelteRia.Business
 			if (action.ID > 0)
 				throw new Exception("An existing publish action cannot be added, it must be updated");
 
-			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(action.TaskID requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(action.TaskID, requestorId);
 
 			if (!action.HasData)
 			{
@@ -682,7 +682,7 @@ namespace SelteRia.Business
 			if(action.ID == 0)
 				throw new Exception("A new publish action cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(action.ID requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(action.ID, requestorId);
 
 			LogChangeSet taskSet = new LogChangeSet();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -716,7 +716,7 @@ namespace SelteRia.Business
 
 		public static async Task RecyclePublishActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionIds requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionIds, requestorId);
 			int page = 0;
 			int count = actionIds.Count();
 			List<Model.ScheduledTasks.PublishAction> tasks = new List<Model.ScheduledTasks.PublishAction>();
@@ -754,7 +754,7 @@ namespace SelteRia.Business
 
 		public static async Task RestorePublishActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionIds requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -791,7 +791,7 @@ namespace SelteRia.Business
 
 		public static async Task DeletePublishActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionIds requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -829,7 +829,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<Model.ScheduledTasks.Occurrence>> GetOccurrenceList(int taskId, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
 			{
@@ -842,7 +842,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<Model.ScheduledTasks.Occurrence>> GetOccurrenceList(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
 			{
@@ -858,7 +858,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<Model.ScheduledTasks.Occurrence> GetOccurrence(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -914,7 +914,7 @@ namespace SelteRia.Business
 				throw new Exception("An existing task occurrence cannot be added, it must be updated");
 
 			// The access check is given TaskID, since the new occurrence has no ID yet.
-			await DataAccessSecurity.UserHasAccessToOccurrences(occurrence.TaskID requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(occurrence.TaskID, requestorId);
 
 			if (!occurrence.HasData)
 			{
@@ -955,7 +955,7 @@ namespace SelteRia.Business
 			if (occurrence.ID == 0)
 				throw new Exception("A new TTSTask occurrence cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.UserHasAccessToOccurrences(occurrence.ID requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(occurrence.ID, requestorId);
 
 			Tasks_Occurrence occData = occurrence.OccurrenceData;
 			LogChangeSet taskSet = new LogChangeSet();
@@ -1000,7 +1000,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task RecycleOccurrences(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.UserHasAccessToOccurrences(actionIds requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(actionIds, requestorId);
 			int page = 0;
 			int count = actionIds.Count();
 			List<Model.ScheduledTasks.Occurrence> tasks = new List<Model.ScheduledTasks.Occurrence>();
@@ -1036,7 +1036,7 @@ namespace SelteRia.Business
 
 		public static async Task RestoreOccurrences(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.UserHasAccessToOccurrences(actionIds requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1076,7 +1076,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task DeleteOccurrences(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.UserHasAccessToOccurrences(actionIds requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1400,7 +1400,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<IEnumerable<Model.ScheduledTasks.Execution>> GetExecutionListForTask(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			List<Model.ScheduledTasks.Execution> result = new List<Model.ScheduledTasks.Execution>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
@@ -1418,7 +1418,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<Model.ScheduledTasks.Execution> GetExecution(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckRequestorHasAccessToExecution(taskId requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(taskId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -1479,7 +1479,7 @@ namespace SelteRia.Business
 			if (action.ID > 0)
 				throw new Exception("An existing publish action cannot be added, it must be updated");
 
-			await DataAccessSecurity.CheckHasAccessToTasks(action.TaskID requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(action.TaskID, requestorId);
 			int schoolId = 0;
 			if (!action.HasData)
 			{
@@ -1517,7 +1517,7 @@ namespace SelteRia.Business
 			if (exec.ID == 0)
 				throw new Exception("A new TTSTask execution cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckRequestorHasAccessToExecution(exec.ID requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(exec.ID, requestorId);
 
 			LogChangeSet taskSet = new LogChangeSet();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -1557,7 +1557,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task RecycleExecutions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckRequestorHasAccessToExecution(actionIds requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(actionIds, requestorId);
 			int page = 0;
 			int count = actionIds.Count();
 			List<Model.ScheduledTasks.Execution> tasks = new List<Model.ScheduledTasks.Execution>();
@@ -1590,7 +1590,7 @@ namespace SelteRia.Business
 
 		public static async Task RestoreExecutions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckRequestorHasAccessToExecution(actionIds requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1628,7 +1628,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task DeleteExecutions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckRequestorHasAccessToExecution(actionIds requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1669,7 +1669,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<IEnumerable<Model.ScheduledTasks.AlertAction>> GetAlertActionList(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 			List<Model.ScheduledTasks.AlertAction> result = new List<Model.ScheduledTasks.AlertAction>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -1686,7 +1686,7 @@ namespace SelteRia.Business
 
 		public static async Task<Model.ScheduledTasks.AlertAction> GetAlertAction(int actionId, int requestorId)
 		{
-			await DataAccessSecurity.CheckAccessAlertActions(actionId requestorId);
+			await DataAccessSecurity.CheckAccessAlertActions(actionId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -1732,7 +1732,7 @@ namespace SelteRia.Business
 			if (action.ID > 0)
 				throw new Exception("An existing alert action cannot be added, it must be updated");
 
-			await DataAccessSecurity.CheckHasAccessToTasks(action.TaskID requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(action.TaskID, requestorId);
 
 			if (!action.HasData)
 			{
@@ -1762,7 +1762,7 @@ namespace SelteRia.Business
 			if (action.ID == 0)
 				throw new Exception("A new Alert action cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckAccessAlertActions(action.ID requestorId);
+			await DataAccessSecurity.CheckAccessAlertActions(action.ID, requestorId);
 
 			LogChangeSet taskSet = new LogChangeSet();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -1798,7 +1798,7 @@ namespace SelteRia.Business
 
 		public static async Task RecycleAlertActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckAccessAlertActions(actionIds requestorId);
+			await DataAccessSecurity.CheckAccessAlertActions(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1834,7 +1834,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task DeleteAlertActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckAccessAlertActions(actionIds requestorId);
+			await DataAccessSecurity.CheckAccessAlertActions(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1874,7 +1874,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<IEnumerable<Model.ScheduledTasks.Action>> GetActions(int taskId, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			List<Model.ScheduledTasks.Action> result = new List<Model.ScheduledTasks.Action>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -1905,7 +1905,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task ApplyActions(int taskId, IEnumerable<Model.ScheduledTasks.Action> actions, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			// Type is matched exactly, so an action whose Type is not exactly "Report", "Email" or
 			// "Status" is ignored. Its stored row is then removed, because its ID is not in any

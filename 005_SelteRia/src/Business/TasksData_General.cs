@@ -13,7 +13,7 @@ namespace SelteRia.Business
     {
         public static async Task<Task> Get(int taskId, int requestorId, bool notRecycled = true)
         {
-            await DataAccessSecurity.CheckHasAccessToTasks(taskId requestorId);
+            await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
             using var _context = new TDSContext(TDSContext.ConnectionType.Primary, false, true);
             return await _context.Tasks_Tasks

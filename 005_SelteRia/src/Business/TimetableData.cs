@@ -412,7 +412,7 @@ namespace SelteRia.Business
 
             if (mRooms.Any())
             {
-                await DataAccessSecurity.CheckTDArchivesAccessAsync(mRooms.Select(p => p.TDArchiveID).Distinct().ToArray() requestorId);
+                await DataAccessSecurity.CheckTDArchivesAccessAsync(mRooms.Select(p => p.TDArchiveID).Distinct().ToArray(), requestorId);
 
                 using (TDSContext db = new TDSContext())
                 {

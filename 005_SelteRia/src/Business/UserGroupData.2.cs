@@ -54,7 +54,7 @@ namespace SelteRia.Business
     /// <returns></returns>
     public static async Task<Model.TDS_UserGroup> GetUserGroup(int userGroupId, int requestorId)
     {
-      await DataAccessSecurity.RequireAccessToUserGroups(userGroupId requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupId, requestorId);
 
       Model.TDS_UserGroup result = null;
       using (var db = new DBData.Primary.TDSContext())
@@ -204,7 +204,7 @@ namespace SelteRia.Business
       if (groups.Any())
       {
         // Access is checked for every ID before any group is loaded or changed.
-        await DataAccessSecurity.RequireAccessToUserGroups(groups.Select(p => p.ID).ToArray() requestorId);
+        await DataAccessSecurity.RequireAccessToUserGroups(groups.Select(p => p.ID).ToArray(), requestorId);
 
         using (var db = new DBData.Primary.TDSContext())
         {
@@ -285,7 +285,7 @@ namespace SelteRia.Business
     /// <returns></returns>
     public static async Task RecycleUserGroup(int userGroupId, int requestorId)
     {
-      await DataAccessSecurity.RequireAccessToUserGroups(userGroupId requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupId, requestorId);
 
       using (var db = new DBData.Primary.TDSContext())
       {
@@ -325,7 +325,7 @@ namespace SelteRia.Business
     /// <returns></returns>
     public static async Task RestoreUserGroups(int[] userGroupIds, int requestorId)
     {
-      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds, requestorId);
 
       using (var db = new DBData.Primary.TDSContext())
       {
@@ -361,7 +361,7 @@ namespace SelteRia.Business
     /// <returns></returns>
     public static async Task DeleteUserGroups(int[] userGroupIds, int requestorId)
     {
-      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds, requestorId);
 
       using (var db = new DBData.Primary.TDSContext())
       {
@@ -454,7 +454,7 @@ namespace SelteRia.Business
     public static async Task SetUserMemberUserGroupIds(int userId, int[] userGroupIds, int requestorId)
     {
       await DataAccessSecurity.CheckUserAccess(userId, requestorId);
-      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds, requestorId);
 
       using (var db = new DBData.Primary.TDSContext())
       {
@@ -489,7 +489,7 @@ namespace SelteRia.Business
     public static async Task AddUserMemberUserGroupIds(int userId, int[] userGroupIds, int requestorId)
     {
       await DataAccessSecurity.CheckUserAccess(userId, requestorId);
-      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds, requestorId);
 
       using (var db = new DBData.Primary.TDSContext())
       {
@@ -517,7 +517,7 @@ namespace SelteRia.Business
     {
       // Keys are widened to long to match the CheckUserAccess overload that takes an array.
       await DataAccessSecurity.CheckUserAccess(userGroupIds.Keys.Select(p => (long)p).ToArray(), requestorId);
-      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds.Values.SelectMany(p => p).ToArray() requestorId);
+      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds.Values.SelectMany(p => p).ToArray(), requestorId);
 
       using (var db = new DBData.Primary.TDSContext())
       {

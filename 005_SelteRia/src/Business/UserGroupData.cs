@@ -39,7 +39,7 @@ namespace SelteRia.Business
         public static async Task<TDS_UserGroup> GetUserGroup(int userGroupId, int requestorId)
         {
             TDS_UserGroup result = null;
-            await DataAccessSecurity.RequireAccessToUserGroups(userGroupId requestorId);
+            await DataAccessSecurity.RequireAccessToUserGroups(userGroupId, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
@@ -136,7 +136,7 @@ namespace SelteRia.Business
             {
                 // Access is checked for every group ID before anything is read, so one group the
                 // requestor cannot access rejects the whole batch.
-                await DataAccessSecurity.RequireAccessToUserGroups(groups.Select(p => p.ID).ToArray() requestorId);
+                await DataAccessSecurity.RequireAccessToUserGroups(groups.Select(p => p.ID).ToArray(), requestorId);
 
                 using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
                 {
@@ -205,7 +205,7 @@ namespace SelteRia.Business
 
         public static async Task RecycleUserGroup(int userGroupId, int requestorId)
         {
-            await DataAccessSecurity.RequireAccessToUserGroups(userGroupId requestorId);
+            await DataAccessSecurity.RequireAccessToUserGroups(userGroupId, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
@@ -250,7 +250,7 @@ namespace SelteRia.Business
 
         public static async Task RestoreUserGroups(int[] userGroupIds, int requestorId)
         {
-            await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds requestorId);
+            await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
@@ -284,7 +284,7 @@ namespace SelteRia.Business
 
         public static async Task DeleteUserGroups(int[] userGroupIds, int requestorId)
         {
-            await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds requestorId);
+            await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
@@ -365,7 +365,7 @@ namespace SelteRia.Business
         public static async Task SetUserMemberUserGroupIds(int userId, int[] userGroupIds, int requestorId)
         {
             await DataAccessSecurity.CheckUserAccess(userId, requestorId);
-            await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds requestorId);
+            await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
@@ -393,7 +393,7 @@ namespace SelteRia.Business
         public static async Task AddUserMemberUserGroupIds(int userId, int[] userGroupIds, int requestorId)
         {
             await DataAccessSecurity.CheckUserAccess(userId, requestorId);
-            await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds requestorId);
+            await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
@@ -419,7 +419,7 @@ namespace SelteRia.Business
             // Every user and every group in the whole dictionary is access-checked before any
             // change is made.
             await DataAccessSecurity.CheckUserAccess(userGroupIds.Keys.Select(p => (long)p), requestorId);
-            await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds.Values.SelectMany(p => p) requestorId);
+            await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds.Values.SelectMany(p => p), requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {

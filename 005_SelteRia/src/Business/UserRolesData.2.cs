@@ -94,7 +94,7 @@ namespace SelteRia.Business
         }
         public static async Task<UserRole> Update(int schoolId, UserRole role, int requestorId)
         {
-            await DataAccessSecurity.CheckUserRolesAccess(role.ID requestorId);
+            await DataAccessSecurity.CheckUserRolesAccess(role.ID, requestorId);
             using var db = new TDSContext();
             await CheckRoleAccess(role, requestorId, db);
             //Check License

@@ -36,7 +36,7 @@ namespace SelteRia.Business {
 		}
 
 		public static async Task<UserRole> Update(int schoolId, UserRole role, int requestorId) {
-			await DataAccessSecurity.CheckUserRolesAccess(role.ID requestorId);
+			await DataAccessSecurity.CheckUserRolesAccess(role.ID, requestorId);
 			using (var db = new TDSContext(TDSContext.ConnectionType.Primary)) {
 				await CheckRoleAccess(role, requestorId, db);
 				var minLicenceCount = db.ProductSubscriptions.Where(a => a.SchoolID == schoolId && role.Apps.Contains(a.ClientSystemID)).Select(a => a.LicenceCount).Min();
