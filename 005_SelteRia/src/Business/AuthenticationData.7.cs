@@ -20,52 +20,6 @@ namespace SelteRia.Business
     public partial class AuthenticationData : IDisposable
     {
         /// <summary>
-        /// Throws when the token has no session, or when the session grants nothing for this
-        /// permission at the requested level, so callers never receive a None access.
-        /// </summary>
-        public async static Task<Access> GetUserHierarchyAccess(Guid authenticationToken, Security.AccessLevel level, Security.Permission permission)
-        {
-            using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
-            {
-                var session = await ctx.UserSessions.FirstOrDefaultAsync(a => a.AuthenticationToken == authenticationToken);
-                if (session == null)
-                    throw new System.Exception("No valid session found");
-
-                var effectiveAccess = GetEffectiveAccess(session, level, permission);
-                if (effectiveAccess.AccessLevel == Security.AccessLevel.None || effectiveAccess.AccessScope == Security.AccessScope.None)
-                {
-                    throw new System.Exception("No access granted");
-                }
-
-                // School scope grants only the school's root units (those with no ParentID).
-                // Descendants are not loaded here.
-                if (effectiveAccess.AccessScope == Security.AccessScope.School)
-                {
-                    effectiveAccess.OrganisationAccess = await ctx.OrganisationUnits.Where(a => a.SchoolID == session.SchoolID && !a.ParentID.HasValue).ToArrayAsync();
-                }
-                else
-                {
-                    //Get multiple level organisational access
-                    var results = await ctx.StoredProcedures.CORE_UserOrganisationAccess(session.SchoolID, session.UserID, effectiveAccess.AccessScope == Security.AccessScope.Multiple);
-
-                    // The procedure flag above is true only for Multiple scope, so Individual
-                    // scope requests a different set. Rows are copied into new OrganisationUnit
-                    // objects with the integer type cast to OrganisationUnitType.
-                    effectiveAccess.OrganisationAccess = results.Select(a => new OrganisationUnit()
-                    {
-                        ID = a.ID,
-                        SchoolID = a.SchoolID,
-                        ParentID = a.ParentID,
-                        Name = a.Name,
-                        Type = (OrganisationUnitType)a.Type
-                    }).ToArray();
-                }
-
-                return effectiveAccess;
-            }
-        }
-
-        /// <summary>
         /// Resolves the widest scope that grants the requested level. It checks the admin masks
         /// (School scope) first, then the multi masks (Multiple), then the single masks
         /// (Individual), and the first match wins. A Read_Write request needs both the read and the
@@ -193,45 +147,6 @@ namespace SelteRia.Business
                 AccessLevel = Security.AccessLevel.None,
                 AccessScope = Security.AccessScope.None
             };
-        }
-
-        /// <summary>
-        /// Returns an empty PermissionSet when the procedure yields no row for this user and token.
-        /// A dbName selects that named database instead of the primary one.
-        /// </summary>
-        public static async Task<PermissionSet> GetUserPermissions(int userId, Guid? authenticationToken = null, string dbName = null)
-        {
-            PermissionSet set = new PermissionSet();
-
-            // Must use create context as could be called without being logged in
-            using (var db = dbName != null ? new TDSContext(dbName, false, false) : new TDSContext(TDSContext.ConnectionType.Primary, false, false))
-            {
-                await ClearExpiredSessions();
-
-                var userDetail = (await db.StoredProcedures.CORE_Permissions(userId, authenticationToken)).FirstOrDefault();
-                if (userDetail != null)
-                {
-                    set = new PermissionSet(userDetail.ReadSinglePermissions,
-                    userDetail.ReadMultiPermissions,
-                    userDetail.ReadAdminPermissions,
-                    userDetail.WriteSinglePermissions,
-                    userDetail.WriteMultiPermissions,
-                    userDetail.WriteAdminPermissions,
-                    await CheckHasAdmin(userId),
-                    await CheckHasSupport(userId),
-                                        userDetail.IsStudent);
-                }
-            }
-
-            return set;
-        }
-
-        /// <summary>
-        /// Same lookup with no token, against the primary database.
-        /// </summary>
-        public static async Task<PermissionSet> GetUserStaticPermissions(int userId)
-        {
-            return await GetUserPermissions(userId);
         }
 
         public static async Task InitialiseUserTimeoutData(long userId)

@@ -9,17 +9,6 @@ namespace SelteRia.Business
 {
     public partial class ClientSystemData
     {
-        /// <summary>
-        /// Serialized by name, so clients receive the member names rather than numbers.
-        /// </summary>
-        [JsonConverter(typeof(StringEnumConverter))]
-        public enum SchoolAppAccessResponse
-        {
-            Access,
-            NoSubscription,
-            NoAccess
-        }
-
         public static async Task<SchoolAppAccessResponse> GetSchoolAppAccess(int userId, int clientSystemId, int schoolId)
         {
             SchoolAppAccessResponse result = SchoolAppAccessResponse.NoAccess;

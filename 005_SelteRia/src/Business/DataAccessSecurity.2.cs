@@ -486,18 +486,6 @@ namespace SelteRia.Business
             }
         }
         public static async Task CheckTTClassAccess(long itemId, int requestorId) => await CheckTTClassAccess(new long[] { itemId }, requestorId);
-        public static async Task CheckTTClassAccess(IEnumerable<long> ids, int requestorId)
-        {
-            foreach (var itemId in ids)
-            {
-                var dbIitem = await DataGroupClasses.GetData(itemId);
-                if (dbIitem?.STTimetablesOid != null)
-                {
-                    // Timetable level edit access
-                    await TDS_Security.CanUserEditTimetable(dbIitem.STTimetablesOid.GetValueOrDefault(), requestorId);
-                }
-            }
-        }
         public static async Task CheckTTCourseAccess(long itemId, int requestorId) => await CheckTTCourseAccess(new long[] { itemId }, requestorId);
         public static async Task CheckTTCourseAccess(IEnumerable<long> ids, int requestorId)
         {

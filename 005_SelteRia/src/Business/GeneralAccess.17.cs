@@ -12,19 +12,6 @@ namespace SelteRia.Business
 {
     public partial class GeneralAccess
     {
-        static IEnumerable<TimeframeArchive> Timeframes;
-        static BaseTeacherDOData TeacherData;
-        static BaseEmergencyTeacherDOData EmergencyTeacherData;
-        static BaseArchiveData BaseData;
-        static BaseTeacherArchiveData TeacherArchiveData;
-        static BaseRoomDOData RoomData;
-        static IEnumerable<TeacherDetail> TeacherList;
-        static BaseStudentDOData StudentData;
-        static IEnumerable<TDS_StudentsArchive> StudentsList;
-        static BaseReasonData ReasonData;
-        static CalendarActivityBundle CalActivities;
-        static IEnumerable<EmergencyTeacher> EmergencyTeacherList;
-
         /// <summary>
         /// Fills the static fields shared by every caller of this class for one calendar and date.
         /// Each load is awaited in turn, and the lists are capped at 5000 rows.

@@ -80,53 +80,5 @@ namespace SelteRia.Business
             return number;
         }
 
-        public static async Task AddPersonEmailAddress(int personId, string address, int requestorId)
-        {
-            await DataAccessSecurity.CheckPersonAccess(personId, requestorId);
-
-            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
-
-            // An existing address row with the same text is reused rather than duplicated.
-            var emailAddresses = db.EmailAddresses.Where(e => e.Address == address);
-            var existingEmail = emailAddresses.FirstOrDefault();
-            if (existingEmail == null)
-            {
-                existingEmail = new EmailAddress()
-                {
-                    Address = address,
-                    CreatedOn = DateTime.Now,
-                    CreatedByID = requestorId,
-                    CreatedByType = 2,
-                };
-
-                db.EmailAddresses.Add(existingEmail);
-            }
-
-            var person = db.People.FirstOrDefault(p => p.ID.Equals(personId));
-            person.EmailAddress = address;
-            person.ModifiedBy = db.Users.Single(u => u.ID.Equals(requestorId));
-            person.ModifiedOn = DateTime.Now;
-
-            // Every earlier link of this person gets an end date, leaving the link added below as
-            // the only open one.
-            foreach (var perEmail in db.PersonEmailAddresses)
-            {
-                if (perEmail.PersonID == personId)
-                {
-                    perEmail.EndDate = DateTime.Now;
-                }
-            }
-
-            db.PersonEmailAddresses.Add(new PersonEmailAddress
-            {
-                EmailAddressID = existingEmail.ID,
-                PersonID = personId,
-                StartDate = DateTime.Now,
-                EndDate = null
-            });
-
-            // One save commits the address, person, ended links and new link together.
-            await db.SaveChangesAsync();
-        }
     }
 }

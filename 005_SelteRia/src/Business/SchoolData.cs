@@ -670,30 +670,6 @@ namespace SelteRia.Business
             return resultList;
         }
 
-        /// <summary>Get a school contact by identity</summary>
-        public static async Task<TDS_Contact> GetSchoolContact(int contactId, int requestorId)
-        {
-            Model.TDS_Contact result = null;
-
-            using (var db = new TDSContext())
-            {
-                var query = db.People.Where(p => p.ID.Equals(contactId));
-
-                if (query.Any())
-                {
-                    var person = query.Single();
-                    var contact = db.SchoolContacts.Where(p => p.ContactID.Equals(contactId)).Single();
-                    result = new TDS_Contact(person, contact);
-                }
-                else
-                {
-                    throw new Exception("Error: School contact not found.");
-                }
-            }
-
-            return result;
-        }
-
         /// <summary>Get a new school contact</summary>
         public static TDS_Contact GetNewSchoolContact(int requestorId)
         {

@@ -250,29 +250,5 @@ namespace SelteRia.Business
             }
         }
 
-        /// <summary>
-        /// Archiving only flags the student. It does not touch the person, users or recycle fields,
-        /// and archived students drop out of the order renumbering in UpdateOrders.
-        /// </summary>
-        public static async Task ArchiveStudents(IEnumerable<int> studentIds, int schoolId, int requestorId)
-        {
-            await DataAccessSecurity.CheckStudentAccess(studentIds, requestorId);
-
-            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
-            {
-                var items = await ctx.Students
-                    .Include(a => a.Person)
-                    .Where(a => studentIds.Contains(a.StudentID)).ToArrayAsync();
-
-                foreach (var item in items)
-                {
-                    item.IsArchived = true;
-                    item.IsArchivedOn = ZenvaFen.DatesAndTimes.Now;
-                }
-
-                await ctx.SaveChangesAsync();
-                await Log.MultiLog(Log.Operation.Archive, Log.DataType.Student, null, null, "SchoolID", "#{LocalID} {FirstName} {LastName}", "Archived", "Recovery Available", items, requestorId, ctx);
-            }
-        }
     }
 }

@@ -11,20 +11,6 @@ namespace SelteRia.Business
     public partial class SystemIO
     {
         /// <summary>
-        /// Guid.ToString() uses the hyphenated "D" format, so the result looks like
-        /// "{0f8fad5b-d9cb-469f-a165-70867728950e}".
-        /// </summary>
-        private static String AddCurlyBraces (Guid item)
-        {
-            return AddCurlyBraces(item.ToString());
-        }
-
-        private static String AddCurlyBraces (String item)
-        {
-            return "{" + item + "}";
-        }
-
-        /// <summary>
         /// Returns a deferred query, so it runs on enumeration and needs db to be undisposed then.
         /// An unknown archiveId gives an empty result.
         /// </summary>

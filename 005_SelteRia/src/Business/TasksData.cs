@@ -588,18 +588,6 @@ namespace SelteRia.Business
 			return result.ToArray();
 		}
 
-		public static async Task<Model.ScheduledTasks.PublishAction> GetPublishAction(int actionId, bool notRecycled, int requestorId)
-		{
-			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionId, requestorId);
-
-			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
-			{
-				return new Model.ScheduledTasks.PublishAction(await db.Tasks_PublishActions
-					.Where(p => p.ID.Equals(actionId) && p.RecycledOn.HasValue != notRecycled)
-					.FirstAsync());
-			}
-		}
-
 		public static Model.ScheduledTasks.PublishAction GetNewPublishAction(int taskId, int requestorId)
 		{
 			return new Model.ScheduledTasks.PublishAction(new Tasks_PublishAction()

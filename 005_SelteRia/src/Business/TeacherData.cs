@@ -7,25 +7,6 @@ namespace SelteRia.Business;
 public partial class TeacherData
 {
     /// <summary>
-    /// Counts the same rows that GetTeacherList returns: links to this school whose teacher is not
-    /// recycled, deleted or archived. Returns 0 when the school has none.
-    /// </summary>
-    public static async Task<int> GetTeacherCount(int schoolId, int requestorId)
-    {
-        using TDSContext ctx = new(allowChanges: false, secure: true);
-
-        // The filter reads through the link to Teacher, so the count is taken in the database and
-        // no rows are loaded.
-        return await ctx.SchoolTeachers
-            .Where(a => a.SchoolID == schoolId
-                && !a.Teacher.RecycledOn.HasValue
-                && !a.Teacher.IsDeleted
-                && !a.Teacher.IsArchived)
-            .CountAsync();
-
-    }  // end of method 
-
-    /// <summary>
     /// The access check runs before the context is opened, so no teacher data is read for a
     /// requester the check rejects.
     /// </summary>
