@@ -221,6 +221,22 @@ namespace SelteRia.Business
         }
 
         /// <summary>
+        /// The web preference files of the user's schools that the user may work on: files with no
+        /// linked users (WP_FileUsers) are open to the school, the others only to their linked users.
+        /// </summary>
+        public static async Task<List<int>> GetWPScopePermittedFiles(int userId)
+        {
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                var schoolIds = db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
+                    .Where(x => x.v.UserID == userId).Select(x => x.u.SchoolID);
+                return await db.WP_Files.Where(f => schoolIds.Contains(f.SchoolID)
+                        && (!db.WP_FileUsers.Any(l => l.WP_FileID == f.ID) || db.WP_FileUsers.Any(l => l.WP_FileID == f.ID && l.WP_UserID == userId)))
+                    .Select(f => f.ID).ToListAsync();
+            }
+        }
+
+        /// <summary>
         /// This uses one query to answer for both roles instead of calling CheckHasAdmin and
         /// CheckHasSupport separately.
         /// </summary>

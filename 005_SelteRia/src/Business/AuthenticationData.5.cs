@@ -455,7 +455,7 @@ namespace SelteRia.Business
                 {
                     throw new Exception("No access granted");
                 }
-                if (effectiveAccess.AccessScope == AccessScope.All)
+                if (effectiveAccess.AccessScope == AccessScope.Admin)
                 {
                     var organisationAccessT = db.OrganisationUnits.Where(a => a.SchoolID == session.SchoolID && a.ParentID == null).ToArrayAsync();
 
@@ -463,7 +463,7 @@ namespace SelteRia.Business
                 }
                 else
                 {
-                    var organisationAccessT = db.StoredProcedures.CORE_UserOrganisationAccess(session.SchoolID, session.UserID, effectiveAccess.AccessScope == AccessScope.User);
+                    var organisationAccessT = db.StoredProcedures.CORE_UserOrganisationAccess(session.SchoolID, session.UserID, effectiveAccess.AccessScope == AccessScope.Single);
                     var organisationAccess = await organisationAccessT;
                     effectiveAccess.OrganisationAccess = organisationAccess.Select(a => new OrganisationUnit { ID = a.ID, SchoolID = a.SchoolID, ParentID = a.ParentID, Name = a.Name, Type = (OrganisationUnitType)a.Type }).ToArray();
                 }

@@ -28,7 +28,7 @@ namespace SelteRia.Business
         /// </summary>
         private static Access GetEffectiveAccess(DBData.Primary.Model.UserSession session, Security.AccessLevel level, Security.Permission permission)
         {
-            if (level == Security.AccessLevel.Read_Write)
+            if (level == Security.AccessLevel.ReadWriteAccess)
             {
                 // The bit number is the permission's enum value, so permission 3 tests mask 2^3 =
                 // 8. Any nonzero result of the AND counts as granted.
@@ -37,114 +37,114 @@ namespace SelteRia.Business
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Read_Write,
-                        AccessScope = Security.AccessScope.School
+                        AccessLevel = Security.AccessLevel.ReadWriteAccess,
+                        AccessScope = Security.AccessScope.Admin
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Read)
+            if (level == Security.AccessLevel.ReadAccess)
             {
                 if ((session.ReadAdminPermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Read,
-                        AccessScope = Security.AccessScope.School
+                        AccessLevel = Security.AccessLevel.ReadAccess,
+                        AccessScope = Security.AccessScope.Admin
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Write)
+            if (level == Security.AccessLevel.WriteAccess)
             {
                 if ((session.WriteAdminPermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Write,
-                        AccessScope = Security.AccessScope.School
+                        AccessLevel = Security.AccessLevel.WriteAccess,
+                        AccessScope = Security.AccessScope.Admin
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Read_Write)
+            if (level == Security.AccessLevel.ReadWriteAccess)
             {
                 if ((session.ReadMultiPermissions & (long)Math.Pow(2, (int)permission)) > 0 &&
                     (session.WriteMultiPermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Read_Write,
-                        AccessScope = Security.AccessScope.Multiple
+                        AccessLevel = Security.AccessLevel.ReadWriteAccess,
+                        AccessScope = Security.AccessScope.Multi
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Read)
+            if (level == Security.AccessLevel.ReadAccess)
             {
                 if ((session.ReadMultiPermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Read,
-                        AccessScope = Security.AccessScope.Multiple
+                        AccessLevel = Security.AccessLevel.ReadAccess,
+                        AccessScope = Security.AccessScope.Multi
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Write)
+            if (level == Security.AccessLevel.WriteAccess)
             {
                 if ((session.WriteMultiPermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Write,
-                        AccessScope = Security.AccessScope.Multiple
+                        AccessLevel = Security.AccessLevel.WriteAccess,
+                        AccessScope = Security.AccessScope.Multi
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Read_Write)
+            if (level == Security.AccessLevel.ReadWriteAccess)
             {
                 if ((session.ReadSinglePermissions & (long)Math.Pow(2, (int)permission)) > 0 &&
                     (session.WriteSinglePermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Read_Write,
-                        AccessScope = Security.AccessScope.Individual
+                        AccessLevel = Security.AccessLevel.ReadWriteAccess,
+                        AccessScope = Security.AccessScope.Single
                     };
                 }
             }
 
 
-            if (level == Security.AccessLevel.Read)
+            if (level == Security.AccessLevel.ReadAccess)
             {
                 if ((session.ReadSinglePermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Read,
-                        AccessScope = Security.AccessScope.Individual
+                        AccessLevel = Security.AccessLevel.ReadAccess,
+                        AccessScope = Security.AccessScope.Single
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Write)
+            if (level == Security.AccessLevel.WriteAccess)
             {
                 if ((session.WriteSinglePermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Write,
-                        AccessScope = Security.AccessScope.Individual
+                        AccessLevel = Security.AccessLevel.WriteAccess,
+                        AccessScope = Security.AccessScope.Single
                     };
                 }
             }
 
             return new Access()
             {
-                AccessLevel = Security.AccessLevel.None,
+                AccessLevel = Security.AccessLevel.NoAccess,
                 AccessScope = Security.AccessScope.None
             };
         }

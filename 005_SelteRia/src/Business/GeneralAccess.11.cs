@@ -20,7 +20,7 @@ public partial class GeneralAccess
     private static async Task<string> GetStudentActivities(int calendarId, DateTime date, int requestorId)
     {
         DateTime baseDate = new (date.Year, date.Month, date.Day);
-        var calendar = await CalendarData.GetCalendar(calendarId, requestorId);
+        var calendar = await DailyOrganiser.CalendarData.GetCalendar(calendarId, requestorId);
 
         // Keeps only days from the requested calendar whose type is the student calendar.
         var activityDays = CalActivities.CalendarActivityDays.Where(x => x.CalendarType == (int)CalendarType.StudentCalendar).Where(x => x.CalendarId == calendarId);

@@ -18,7 +18,7 @@ namespace SelteRia.Business
         /// </summary>
         private static async Task<string> GetStudentAttendanceChanges(int calendarId, DateTime date, int requestorId)
         {
-            var calendar = await CalendarData.GetCalendar(calendarId, requestorId);
+            var calendar = await DailyOrganiser.CalendarData.GetCalendar(calendarId, requestorId);
 
             // The chained joins can match a change more than once, so Distinct removes repeated
             // rows before periods are attached.

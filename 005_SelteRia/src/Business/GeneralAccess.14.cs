@@ -17,7 +17,7 @@ namespace SelteRia.Business
             DateTime basedate = new DateTime(date.Year, date.Month, date.Day);
 
             //get the calendar here
-            var calendar = await CalendarData.GetCalendar(calendarId, requestorId);
+            var calendar = await DailyOrganiser.CalendarData.GetCalendar(calendarId, requestorId);
 
             //initialise the stringbuilder output
             var output = new StringBuilder();

@@ -15,7 +15,7 @@ namespace SelteRia.Business
         {
             var baseDate = new DateTime(date.Year, date.Month, date.Day);
 
-            var calendar = await CalendarData.GetCalendar(calendarId, requestorId);
+            var calendar = await DailyOrganiser.CalendarData.GetCalendar(calendarId, requestorId);
             var dayCode = await TDArchiveData.GetDayCode(calendarId, date, requestorId);
             var dayID = await TDArchiveData.GetDayID(calendarId, date, requestorId);
             // Timeframes are matched to absences later by their Order, so only this day's set may

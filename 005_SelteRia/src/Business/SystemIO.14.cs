@@ -22,7 +22,7 @@ namespace SelteRia.Business
             // date becomes 00:00 on the same date.
             DateTime baseDate = new DateTime(date.Year, date.Month, date.Day);
             // The calendar is loaded here but not read further on.
-            Calendar calendarData = await CalendarData.GetCalendar(calendarId, requestorId);
+            Calendar calendarData = await DailyOrganiser.CalendarData.GetCalendar(calendarId, requestorId);
 
             // Keeps only days of timetable-day activities that fall on the date; comparing with
             // the midnight baseDate means activity dates must carry no time part.
