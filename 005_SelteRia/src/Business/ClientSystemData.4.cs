@@ -54,5 +54,13 @@ namespace SelteRia.Business {
            await db.SaveChangesAsync();
 
         }
+
+        /// <summary>
+        /// A system is added for the user unless its access row was restored from the recycle bin above.
+        /// </summary>
+        private static bool CanAddClientSystemUser(int clientSystemId, int[] restoredSystemIds)
+        {
+            return !restoredSystemIds.Contains(clientSystemId);
+        }
     }
 }

@@ -159,7 +159,7 @@ namespace SelteRia.Business
             {
                 using (AuthContext ctx = await AuthContext.GetContext())
                 {
-                    if (!await ctx.Users.Include(a => a.Schools).AnyAsync(a => a.UserID == requestorId && a.Schools.Any(b=>b.SchoolKey == schoolKey)))
+                    if (!await ctx.Users.Include(a => a.Schools).AnyAsync(a => a.UserID == requestorId && a.Schools.Any(b=>b.School.SchoolKey == schoolKey)))
                         throw new UnauthorizedAccessException(string.Format("You do not have access to the school {0}", schoolKey));
                 }
             }
@@ -175,7 +175,7 @@ namespace SelteRia.Business
                     var countOfRequestedIDs = ctx.Users.Include(a => a.Schools)
                         .Where(a => a.UserID == requestorId)
                         .SelectMany(a => a.Schools)
-                        .Count(b => ids.Contains(b.SchoolID));
+                        .Count(b => ids.Contains((int)b.SchoolID));
 
                     if (countOfRequestedIDs != ids.Distinct().Count())
                         throw new UnauthorizedAccessException(string.Format("You do not have access to the school {0}", ids.FirstOrDefault()));
@@ -220,7 +220,7 @@ namespace SelteRia.Business
             {
                 using TDSContext db = new(TDSContext.ConnectionType.Primary);
                 var schoolIds = RequestorSchoolIDs(db, requestorId);
-                if (await db.SIFConsumptions.AnyAsync(p => ids.Contains(p.ID) && !schoolIds.Contains(p.SchoolID)))
+                if (await db.SIFConsumptions.AnyAsync(p => ids.Contains(p.ID) && !schoolIds.Contains(p.SchoolID.Value)))
                     throw new UnauthorizedAccessException($"You do not have access to the SIF consumptions {ArrayToString(ids)}");
             }
         }
@@ -635,6 +635,99 @@ namespace SelteRia.Business
                     && !db.SchoolEmailAddresses.Any(a => a.EmailAddressID == p.ID && schoolIds.Contains(a.SchoolID))
                     && !db.PersonEmailAddresses.Any(a => a.EmailAddressID == p.ID && db.SchoolPeople.Any(sp => sp.PersonID == a.PersonID && schoolIds.Contains(sp.SchoolID)))))
                     throw new UnauthorizedAccessException($"You do not have access to the email addresses {ArrayToString(ids)}");
+            }
+        }
+    
+
+        public static async Task CheckFacultiesArchiveAccess(int itemId, int requestorId)
+        {
+            await CheckFacultiesArchiveAccess(new int[] { itemId }, requestorId);
+        }
+
+        /// <summary>
+        /// An exception is thrown if the requestor does not have access to the schools of the
+        /// archives holding the Faculties Archives
+        /// </summary>
+        public static async Task CheckFacultiesArchiveAccess(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await (from p in db.Archive_Faculties
+                           join q in db.Archive_TDs on p.Archive_TDID equals q.ID
+                           where ids.Contains(p.ID) && !schoolIds.Contains(q.SchoolID)
+                           select p.ID).AnyAsync())
+                    throw new UnauthorizedAccessException($"You do not have access to the Faculties Archives {ArrayToString(ids)}");
+            }
+        }
+
+        public static async Task CheckCoursesArchiveAccess(int itemId, int requestorId)
+        {
+            await CheckCoursesArchiveAccess(new int[] { itemId }, requestorId);
+        }
+
+        /// <summary>
+        /// An exception is thrown if the requestor does not have access to the schools of the
+        /// archives holding the Courses Archives
+        /// </summary>
+        public static async Task CheckCoursesArchiveAccess(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await (from p in db.Archive_Courses
+                           join q in db.Archive_TDs on p.Archive_TDID equals q.ID
+                           where ids.Contains(p.ID) && !schoolIds.Contains(q.SchoolID)
+                           select p.ID).AnyAsync())
+                    throw new UnauthorizedAccessException($"You do not have access to the Courses Archives {ArrayToString(ids)}");
+            }
+        }
+
+        public static async Task CheckDaysArchiveAccess(int itemId, int requestorId)
+        {
+            await CheckDaysArchiveAccess(new int[] { itemId }, requestorId);
+        }
+
+        /// <summary>
+        /// An exception is thrown if the requestor does not have access to the schools of the
+        /// archives holding the Days Archives
+        /// </summary>
+        public static async Task CheckDaysArchiveAccess(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await (from p in db.Archive_Days
+                           join q in db.Archive_TDs on p.Archive_TDID equals q.ID
+                           where ids.Contains(p.ID) && !schoolIds.Contains(q.SchoolID)
+                           select p.ID).AnyAsync())
+                    throw new UnauthorizedAccessException($"You do not have access to the Days Archives {ArrayToString(ids)}");
+            }
+        }
+
+        public static async Task CheckTimeframeArchiveAccess(int itemId, int requestorId)
+        {
+            await CheckTimeframeArchiveAccess(new int[] { itemId }, requestorId);
+        }
+
+        /// <summary>
+        /// An exception is thrown if the requestor does not have access to the schools of the
+        /// archives holding the Timeframe Archives
+        /// </summary>
+        public static async Task CheckTimeframeArchiveAccess(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await (from p in db.Archive_Timeframes
+                           join q in db.Archive_TDs on p.Archive_TDID equals q.ID
+                           where ids.Contains(p.Id) && !schoolIds.Contains(q.SchoolID)
+                           select p.Id).AnyAsync())
+                    throw new UnauthorizedAccessException($"You do not have access to the Timeframe Archives {ArrayToString(ids)}");
             }
         }
     }

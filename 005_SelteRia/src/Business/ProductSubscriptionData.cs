@@ -55,6 +55,20 @@ namespace SelteRia.Business
 
             return results;
         }
+
+        /// <summary>
+        /// The subscriptions of the current database that are not recycled and expire within the
+        /// next month (or have expired), soonest first.
+        /// </summary>
+        private static async Task<IEnumerable<NORLAVEX_ProductSubscription>> GetExpiringProductSubscriptions()
+        {
+            DateTime limit = DatesAndTimes.Now.AddMonths(1);
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                var data = await db.ProductSubscriptions.Where(p => p.RecycledOn.HasValue == false && p.ExpiryDate <= limit).OrderBy(p => p.ExpiryDate).ToArrayAsync();
+                return data.Select(d => new NORLAVEX_ProductSubscription(d)).ToArray();
+            }
+        }
         
         /// <summary>
         /// The systemToken parameter is not read. Access is checked against module settings rather
@@ -385,7 +399,7 @@ namespace SelteRia.Business
 
         public static async Task SchoolHasProductSubscription(IEnumerable<int> clientSystemIds, int schoolId, int requestorId)
         {
-            await DataAccessSecurity.CheckProductSubscriptionAccess(requestorId);
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {

@@ -19,7 +19,7 @@ namespace SelteRia.Business
         }
         public static async Task< BaseArchiveData > GetBaseArchiveDataForStudent(int calendarId, DateTime selectedDate, string studentCode, int requestorId)
         {
-            Calendar calendar = await CalendarData.GetCalendar(calendarId, requestorId);
+            Calendar calendar = await DailyOrganiser.CalendarData.GetCalendar(calendarId, requestorId);
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
             BaseArchiveData result = new BaseArchiveData();
             if (selectedDate.Date < calendar.StartDate || selectedDate.Date > calendar.EndDate.Date)
@@ -51,7 +51,7 @@ namespace SelteRia.Business
         public static async Task< BaseArchiveData > GetReplacementArchiveDataForStudent(
             int calendarId, DateTime selectedDate, string studentCode, int requestorId)
         {
-            Calendar calendar = await CalendarData.GetCalendar(calendarId, requestorId);
+            Calendar calendar = await DailyOrganiser.CalendarData.GetCalendar(calendarId, requestorId);
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
             BaseArchiveData result = new BaseArchiveData();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))

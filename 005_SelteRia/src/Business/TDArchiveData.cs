@@ -32,6 +32,29 @@ namespace SelteRia.Business
             return await dbt.Distinct().ToListAsync();
         }
 
+        /// <summary>
+        /// The "Reflected" archives linked to the calendar that are in effect by the date, newest
+        /// first; with future set, those taking effect after the date, soonest first.
+        /// </summary>
+        public static IQueryable<Archive_TD> GetValidArchives(int calendarId, DateTime date, TDSContext db, bool future = false)
+        {
+            var dbt = db.Archive_TDs.Join(db.Archive_Calendars, et => et.ID, p => p.Archive_TDID, (et, p) => new { et, p }).Where(ds => ds.p.CalendarID.Equals(calendarId) && ds.et.State.Equals("Reflected") && (future ? ds.et.EffectiveDate.CompareTo(date) > 0 : ds.et.EffectiveDate.CompareTo(date) <= 0)).Select(m => m.et).Distinct();
+            return future ? dbt.OrderBy(p => p.EffectiveDate).ThenBy(p => p.ID) : dbt.OrderByDescending(p => p.ID);
+        }
+
+        /// <summary>
+        /// The archive in effect for the calendar on the date, or null.
+        /// </summary>
+        public static async Task<Archive_TD> GetValidArchive(int calendarId, DateTime date, TDSContext db)
+        {
+            return await GetValidArchives(calendarId, date, db).FirstOrDefaultAsync();
+        }
+
+        public static Archive_TD GetValidArchive(int calendarId, TDSContext db, DateTime date)
+        {
+            return GetValidArchives(calendarId, date, db).FirstOrDefault();
+        }
+
         public static async Task<IEnumerable<CalendarTDArchive>> GetValidArchives_ForSchool(int schoolId, TDSContext db)
         {
             // The inner query limits archive calendars to those with a school row for schoolId; a

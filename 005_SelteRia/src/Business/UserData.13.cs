@@ -14,7 +14,7 @@ public partial class UserData
         IEnumerable<User?> users = await GetUserList(userIds, requestorId);
         // First throws when no AccountActivateEmail template exists; the one template is reused
         // for every user.
-        MessageTemplate template = (await Messaging.Messaging.GetSystemMessageTemplates("AccountActivateEmail")).First();
+        MessageTemplate template = (await Messaging.Messaging.GetSystemMessageTemplates("AccountActivateEmail", requestorId)).First();
 
         foreach (var user in users)
         {
