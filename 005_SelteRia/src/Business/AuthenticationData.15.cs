@@ -11,6 +11,7 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
 using ZenvaFen.Security;
+using ClientSystem = SelteRia.Model.ClientSystem;
 
 
 namespace SelteRia.Business

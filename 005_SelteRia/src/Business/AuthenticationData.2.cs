@@ -16,6 +16,7 @@ using SelteRia.DBData.Primary.Model;
 using static SelteRia.Messaging.Types;
 using SelteRia.Model;
 using ZenvaFen.Security;
+using User = SelteRia.DBData.Authentication.Model.User;
 
 namespace SelteRia.Business
 {

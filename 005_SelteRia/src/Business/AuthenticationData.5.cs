@@ -19,6 +19,8 @@ using ZenvaFen.Session;
 using static ZenvaFen.Security.Security;
 using ZenvaFen.Security;
 using SelteRia.Authentication;
+using AccessLog = SelteRia.DBData.Authentication.Model.AccessLog;
+using School = SelteRia.DBData.Authentication.Model.School;
 
 namespace SelteRia.Business
 {

@@ -14,6 +14,7 @@ using SelteRia.Model;
 using ZenvaFen;
 using ZenvaFen.Security;
 using ZenvaFen.Settings;
+using User = SelteRia.DBData.Authentication.Model.User;
 
 namespace SelteRia.Business
 {

@@ -4,6 +4,7 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.ExportQueue;
 using ZenvaFen;
+using EXPORT_BundleFile = SelteRia.DBData.Primary.Model.EXPORT_BundleFile;
 
 namespace SelteRia.Business
 {

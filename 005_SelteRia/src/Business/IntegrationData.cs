@@ -20,6 +20,7 @@ using ZenvaFen.Session;
 using ZenvaFen.Settings;
 using LISSConsumption = SelteRia.Model.LISSConsumption;
 using SIFConsumption = SelteRia.Model.SIFConsumption;
+using LISSResolutionRule = SelteRia.DBData.Primary.Model.LISSResolutionRule;
 
 namespace SelteRia.Business
 {

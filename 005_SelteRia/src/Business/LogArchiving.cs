@@ -14,6 +14,7 @@ using ZenvaFen.Settings;
 using SelteRia.Messaging;
 using System.Text;
 using System.Globalization;
+using User = SelteRia.Model.User;
 
 namespace SelteRia.Business
 {

@@ -6,6 +6,7 @@ using SelteRia.Messaging;
 using SelteRia.Model;
 using SelteRia.Model.ScheduledTasks;
 using ZenvaFen;
+using Task = System.Threading.Tasks.Task;
 
 namespace SelteRia.Business
 {

@@ -9,6 +9,8 @@ namespace SelteRia.Business
     using ZenvaFen;
     using ZenvaFen.Security.Errors;
     using Student = SelteRia.DBData.Primary.Model.Student;
+using EmailAddress = SelteRia.DBData.Primary.Model.EmailAddress;
+using WP_Student = SelteRia.Model.WebPreferences.WP_Student;
 
     public partial class StudentData
     {

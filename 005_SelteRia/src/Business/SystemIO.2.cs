@@ -18,6 +18,7 @@ using static SelteRia.DBData.Primary.TDSContext;
 using System.Diagnostics;
 using Azure.Messaging.ServiceBus;
 using System.Security.Authentication;
+using SystemLog = SelteRia.Model.SystemLog;
 
 namespace SelteRia.Business
 {

@@ -15,6 +15,7 @@ using SelteRia.Model.Daily;
 using ZenvaFen;
 using ZenvaFen.Extensions;
 using ZenvaFen.Globalization;
+using Calendar = SelteRia.Model.Daily.Calendar;
 
 namespace SelteRia.Business
 {

@@ -10,6 +10,7 @@ using ZenvaFen;
 using System;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary.SPModels;
+using DOF = SelteRia.DBData.Primary.Model.DOF;
 
 namespace SelteRia.Business
 {

@@ -19,6 +19,7 @@ using SelteRia.Model;
 using ZenvaFen.Security;
 using ZenvaFen.Security.Errors;
 using static SelteRia.Logging.Log;
+using Teacher = SelteRia.Model.Teacher;
 
 public partial class TeacherData
 {

@@ -7,6 +7,7 @@ using SelteRia.Model;
 using ZenvaFen.Extensions;
 using ZenvaFen.Security.Errors;
 using Teacher = SelteRia.DBData.Primary.Model.Teacher;
+using EmailAddress = SelteRia.DBData.Primary.Model.EmailAddress;
 
 namespace SelteRia.Business;
 

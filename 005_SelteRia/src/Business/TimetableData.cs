@@ -14,6 +14,7 @@ using SelteRia.Model.IOMapping;
 using SelteRia.Model.TDArchive;
 using ZenvaFen;
 using Faculty = SelteRia.DBData.Primary.Model.Faculty;
+using Room = SelteRia.DBData.Primary.Model.Room;
 
 namespace SelteRia.Business
 {

@@ -18,6 +18,8 @@ using SelteRia.Model.Graph;
 using SelteRia.Model.Users;
 using ZenvaFen;
 using User = SelteRia.Model.User;
+using EmailAddress = SelteRia.Model.EmailAddress;
+using UserFido2 = SelteRia.DBData.Authentication.Model.UserFido2;
 
 namespace SelteRia.Business
 {

@@ -8,6 +8,7 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
 using ZenvaFen.Security.Errors;
+using UserRole = SelteRia.Model.UserRole;
 
 namespace SelteRia.Business
 {
