@@ -47,7 +47,7 @@ namespace ZenvaFen.Salesforce
             {
                 // On failure client stays null, so the next call retries the login instead of
                 // keeping a broken client.
-                await authClient.UsernamePasswordAsync(settings.ClientId, settings.ClientSecret, settings.Username, settings.Password);
+                await authClient.UsernamePasswordAsync(settings.ClientId, settings.ClientSecret, settings.Username, settings.Password, settings.TokenRequestEndpointUrl);
                 client = new ForceClient(authClient.AccessInfo.InstanceUrl, authClient.ApiVersion, authClient.AccessInfo.AccessToken);
                 return new OperationResult<object> { Success = true };
             }
