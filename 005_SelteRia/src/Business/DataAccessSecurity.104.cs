@@ -10,7 +10,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-		public async Task CheckWPClassBelongsToRegisteredUsersSchool(IEnumerable<long> ids, int requestorId)
+		public static async Task CheckWPClassBelongsToRegisteredUsersSchool(IEnumerable<long> ids, int requestorId)
 		{
 			// An empty id set passes without any check.
 			if (ids.Any())

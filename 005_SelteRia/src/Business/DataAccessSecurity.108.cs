@@ -11,7 +11,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task GetAllWPStreamAccess(IEnumerable<long> ids, int requestorId)
+        public static async Task GetAllWPStreamAccess(IEnumerable<long> ids, int requestorId)
         {
             // Empty ID sets and administrators skip the database check.
             if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))

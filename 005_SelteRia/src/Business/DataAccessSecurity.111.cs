@@ -12,7 +12,7 @@ namespace SelteRia.Business;
 
 public partial class DataAccessSecurity
 {
-    public async Task CheckArchiveYardDutyAreaList(IEnumerable<int> ids, int requestorId)
+    public static async Task CheckArchiveYardDutyAreaList(IEnumerable<int> ids, int requestorId)
     {
         // An empty id list returns at once, skipping the admin lookup and the query.
         if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))

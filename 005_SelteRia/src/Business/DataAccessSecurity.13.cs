@@ -7,7 +7,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task CheckAccessForClassRoles(IEnumerable<int> ids, int requestorId)
+        public static async Task CheckAccessForClassRoles(IEnumerable<int> ids, int requestorId)
         {
             if (ids.Any())
             {
@@ -26,7 +26,7 @@ namespace SelteRia.Business
             }
         }
 
-        public async Task CheckAccessForClassRolls(IEnumerable<int> ids, int requestorId)
+        public static async Task CheckAccessForClassRolls(IEnumerable<int> ids, int requestorId)
         {
             if (ids.Any())
             {

@@ -12,7 +12,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task ValidateAccessCalendarActivityStudentIdsAsync(IEnumerable<int> ids, int requestorId)
+        public static async Task ValidateAccessCalendarActivityStudentIdsAsync(IEnumerable<int> ids, int requestorId)
         {
             // An empty id list returns without any check.
             if (ids.Any())

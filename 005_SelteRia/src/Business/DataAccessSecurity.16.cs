@@ -11,7 +11,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(IEnumerable<int> ids, int requestorId)
+        public static async Task ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(IEnumerable<int> ids, int requestorId)
         {
             // An empty id list returns without checking admin rights or querying.
             if (ids.Any() && !(await AuthenticationData.CheckHasAdmin(requestorId)))

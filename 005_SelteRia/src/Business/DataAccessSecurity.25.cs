@@ -15,7 +15,7 @@ namespace SelteRia.Business
 {
 	public partial class DataAccessSecurity
     {
-        public async Task AssertUserHasAccessToDOSettings(IEnumerable<int> ids, int requestorId)
+        public static async Task AssertUserHasAccessToDOSettings(IEnumerable<int> ids, int requestorId)
         {
             // An empty id set returns at once, without the admin lookup. Administrators skip the
             // school check entirely.

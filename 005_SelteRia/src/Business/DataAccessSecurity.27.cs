@@ -21,7 +21,7 @@ namespace SelteRia.Business {
 /// they are not linked to. Servers with no SchoolID, and ids that match no row, never cause a
 /// refusal.
 /// </summary>
-private async Task SecurityCheck_EmailServer(IEnumerable<int> ids, int requestorId) {
+private static async Task SecurityCheck_EmailServer(IEnumerable<int> ids, int requestorId) {
                 // An empty id list returns at once, with no admin lookup and no database query.
                 if (ids.Any()) {
                     if (!(await AuthenticationData.CheckHasAdmin(requestorId))) {
@@ -44,7 +44,7 @@ private async Task SecurityCheck_EmailServer(IEnumerable<int> ids, int requestor
 /// <summary>
 /// Same rule as SecurityCheck_EmailServer, applied to SendEmails rows.
 /// </summary>
-private async Task SecurityCheck_Email(IEnumerable<int> ids, int requestorId) {
+private static async Task SecurityCheck_Email(IEnumerable<int> ids, int requestorId) {
                 if (ids.Any()) {
                     if (!(await AuthenticationData.CheckHasAdmin(requestorId))) {
                         using (SelteRia.DBData.Primary.TDSContext db = new (SelteRia.DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) 
@@ -64,7 +64,7 @@ private async Task SecurityCheck_Email(IEnumerable<int> ids, int requestorId) {
 /// Same rule as SecurityCheck_EmailServer, applied to EmailTemplates, whose school column is named
 /// SchoolId.
 /// </summary>
-private async Task SecurityCheck_EmailTemplate(IEnumerable<int> ids, int requestorId) {
+private static async Task SecurityCheck_EmailTemplate(IEnumerable<int> ids, int requestorId) {
                 if (ids.Any()) {
                     if (!(await AuthenticationData.CheckHasAdmin(requestorId))) {
                         using (SelteRia.DBData.Primary.TDSContext db = new (SelteRia.DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) 

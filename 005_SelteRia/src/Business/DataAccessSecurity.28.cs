@@ -9,7 +9,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task HasAccessToEmailTemplates(IEnumerable<int> ids, int requestorId)
+        public static async Task HasAccessToEmailTemplates(IEnumerable<int> ids, int requestorId)
         {
             // An empty id list passes without an admin check or query.
             var needsCheck = ids.Any();

@@ -14,7 +14,7 @@ namespace SelteRia.Business
         /// Returns normally when access is allowed and throws otherwise. An empty id list passes
         /// without checking admin status or querying.
         /// </summary>
-        public async Task CheckAccessToEmergencyTeacherAvailability(IEnumerable<int> ids, int requestorId)
+        public static async Task CheckAccessToEmergencyTeacherAvailability(IEnumerable<int> ids, int requestorId)
         {
             if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {

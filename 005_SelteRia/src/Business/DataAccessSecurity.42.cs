@@ -16,7 +16,7 @@ namespace SelteRia.Business {
         /// Returns normally when access is allowed, otherwise throws UnauthorizedAccessException.
         /// Ids matching no message are never refused.
         /// </summary>
-        public async Task CheckReminderMessage(IEnumerable<int> ids, int requestorId) {
+        public static async Task CheckReminderMessage(IEnumerable<int> ids, int requestorId) {
             // An empty id list passes without any database or admin lookup.
             if (ids.Any()) {
                 bool isAdmin = await AuthenticationData.CheckHasAdmin(requestorId);

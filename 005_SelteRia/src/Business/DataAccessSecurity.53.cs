@@ -15,7 +15,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task VerifyGetSoLinePermission(IEnumerable<long> ids, int requestorId)
+        public static async Task VerifyGetSoLinePermission(IEnumerable<long> ids, int requestorId)
         {
             // An empty set returns before any admin or database lookup.
             if (ids.Any())

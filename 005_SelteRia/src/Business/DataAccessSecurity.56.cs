@@ -10,7 +10,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public  async Task SO_StudentIBelong(IEnumerable<long> ids,  Int32 requestorId)
+        public static async Task SO_StudentIBelong(IEnumerable<long> ids,  Int32 requestorId)
         {
             //Access is denied if any one of the SO_Students is not in one of the requestor's schools
             //If denied, will throw exception

@@ -14,7 +14,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public static async Task CheckSubjectAccess(IEnumerable<int> ids, int requestorId)
+        public static async Task CheckSTSubjectAccess(IEnumerable<int> ids, int requestorId)
         {
 
             if (ids.Any())

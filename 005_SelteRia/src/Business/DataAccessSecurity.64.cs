@@ -15,7 +15,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task AssertProjectIDAccessByYearLevelID(IEnumerable<long> ids, int requestorId)
+        public static async Task AssertProjectIDAccessByYearLevelID(IEnumerable<long> ids, int requestorId)
         {
             // An empty id list passes without any lookup.
             if (ids.Any())

@@ -12,7 +12,7 @@ namespace SelteRia.Business
     {
 
 
-        public async Task CheckArchiveStudentLessonSecurity(int requestorId, IEnumerable<int> ids)
+        public static async Task CheckArchiveStudentLessonSecurity(int requestorId, IEnumerable<int> ids)
         {
 
             // Empty input passes with no admin lookup or query.

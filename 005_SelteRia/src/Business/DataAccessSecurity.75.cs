@@ -17,7 +17,7 @@ namespace SelteRia.Business
         /// Throws UnauthorizedAccessException unless the requestor is an administrator or every
         /// requested day lies in their schools.
         /// </summary>
-        public async Task CheckAccessTTDays(IEnumerable<long> ids, int requestorId)
+        public static async Task CheckAccessTTDays(IEnumerable<long> ids, int requestorId)
         {
             // An empty list passes without the admin check or any query.
             if (!ids.Any())

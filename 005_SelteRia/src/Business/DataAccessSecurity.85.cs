@@ -12,7 +12,7 @@ namespace SelteRia.Business
 {
 	public partial class DataAccessSecurity
 	{
-		public async Task CheckTTTeacherReadAccess(IEnumerable<long> ids, int requestorId)
+		public static async Task CheckTTTeacherReadAccess(IEnumerable<long> ids, int requestorId)
 		{
 			// Empty input returns before the admin lookup, and administrators skip the school
 			// check.
@@ -33,7 +33,7 @@ namespace SelteRia.Business
 			}
 		}
 
-		public async Task CheckTTTeacherWriteAccess(IEnumerable<long> ids, int requestorId)
+		public static async Task CheckTTTeacherWriteAccess(IEnumerable<long> ids, int requestorId)
 		{
 			if (ids.Any() && (!await AuthenticationData.CheckHasAdmin(requestorId)))
 			{

@@ -18,7 +18,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task CheckTTYardDutyAreaAllowed(IEnumerable<long> ids, int requestorId)
+        public static async Task CheckTTYardDutyAreaAllowed(IEnumerable<long> ids, int requestorId)
         {
             if (ids.Any())
                 if (!await AuthenticationData.CheckHasAdmin(requestorId))
@@ -26,7 +26,7 @@ namespace SelteRia.Business
                         if (await db.TT_YardDutyAreas.Where(p => ids.Contains(p.ID) && !(from u in db.SchoolPeople join v in db.Users on u.PersonID equals v.PersonID where v.UserID == requestorId select u.SchoolID).Contains(p.TT_File.SchoolID)).AnyAsync())
                             throw new UnauthorizedAccessException(String.Format($"You do not have access to the TT Yard Duty Area {ArrayToString(ids)}"));
         }
-        public async Task CheckTTFileAllowed(IEnumerable<long> ids, int requestorId)
+        public static async Task CheckTTFileAllowed(IEnumerable<long> ids, int requestorId)
         {
             if (ids.Any())
                 if (!await AuthenticationData.CheckHasAdmin(requestorId))

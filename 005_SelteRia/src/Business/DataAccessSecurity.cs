@@ -456,6 +456,10 @@ namespace SelteRia.Business
         {
             await CheckSubjectAccess(new List<int> { subjectId }, requestorId);
         }
+        public static async Task CheckSubjectAccess(IEnumerable<int> ids, int requestorId)
+        {
+            await CheckSubject(ids, requestorId);
+        }
         public static async Task CheckSubjectAccess(string subjectCode, int requestorId)
         {
             if (!await AuthenticationData.CheckHasAdmin(requestorId))

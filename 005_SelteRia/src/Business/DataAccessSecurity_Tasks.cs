@@ -10,7 +10,7 @@ public partial class DataAccessSecurity
     /// <summary>
     /// Returns normally when access is allowed and throws UnauthorizedAccessException otherwise.
     /// </summary>
-    public async Task CheckEmailActionAccess(IEnumerable<int> ids, int requestorId)
+    public static async Task CheckEmailActionAccess(IEnumerable<int> ids, int requestorId)
     {
         // An empty list passes without the admin lookup or any database query.
         if (ids.Any())
