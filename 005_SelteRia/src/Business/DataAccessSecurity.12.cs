@@ -64,5 +64,25 @@ namespace SelteRia.Business
                 }
             }
         }
+    
+
+        public static async Task CheckAccessForClassRoles(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any())
+            {
+                var hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+                if (!hasAdmin)
+                {
+                    using var db = new TDSContext(TDSContext.ConnectionType.Primary);
+                    var hasClasses = await db.DO_CalendarActivityRooms.Where(p => ids.Contains(p.Id) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
+                                                                                         .Where(v => v.v.UserID == requestorId)
+                                                                                         .Select(h => h.u.SchoolID)
+                                                                                         .Contains(p.CalendarActivityDay.CalendarActivity.Calendar.SchoolID))
+                                                                         .AnyAsync();
+                    if (hasClasses)
+                        throw new UnauthorizedAccessException($"You do not have access to the calendar activity roll classes {ArrayToString(ids)}");
+                }
+            }
+        }
     }
 }

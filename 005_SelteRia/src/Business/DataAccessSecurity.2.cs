@@ -237,5 +237,102 @@ namespace SelteRia.Business
         {
             await CheckMultiRollClassGroupAccess(ids, requestorId);
         }
+    
+
+        public static async Task CheckTTYardDutyAreaAllowed(IEnumerable<long> ids, int requestorId)
+        {
+            if (ids.Any())
+                if (!await AuthenticationData.CheckHasAdmin(requestorId))
+                    using (TDSContext db = new TDSContext())
+                        if (await db.TT_YardDutyAreas.Where(p => ids.Contains(p.ID) && !(from u in db.SchoolPeople join v in db.Users on u.PersonID equals v.PersonID where v.UserID == requestorId select u.SchoolID).Contains(p.TT_File.SchoolID)).AnyAsync())
+                            throw new UnauthorizedAccessException(String.Format($"You do not have access to the TT Yard Duty Area {ArrayToString(ids)}"));
+        }
+    
+
+        public static async Task CheckAllTTStudents(IEnumerable<long> ids, int requestorId)
+        {
+            // An empty list returns before the admin lookup, with no database call.
+            if (ids.Any())
+            {
+                var isAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+                if (!isAdmin)
+                {
+                    using var db = new TDSContext(TDSContext.ConnectionType.Primary);
+                    // Only existing rows are tested, so ids with no TT_Students row pass. A row
+                    // fails when its file's SchoolID is not among the requestor's schools, found
+                    // by joining SchoolPeople to Users on PersonID.
+                    var hasNoAccess = await db.TT_Students.AnyAsync(p => ids.Contains(p.ID) && db.SchoolPeople.Join(db.Users,
+                        u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
+                        .Where(v => v.v.UserID == requestorId)
+                        .Select(h0 => h0.u.SchoolID).Contains(p.TT_File.SchoolID) == false);
+                    if (hasNoAccess)
+                        throw new UnauthorizedAccessException($"You do not have access to the TT Student {ArrayToString(ids)}");
+                }
+            }
+        }
+    
+
+        /// <summary>
+        /// Throws UnauthorizedAccessException when a non-admin requests any email server tied to a school
+        /// they are not linked to. Servers with no SchoolID, and ids that match no row, never cause a
+        /// refusal.
+        /// </summary>
+        private static async Task SecurityCheck_EmailServer(IEnumerable<int> ids, int requestorId) {
+                        // An empty id list returns at once, with no admin lookup and no database query.
+                        if (ids.Any()) {
+                            if (!(await AuthenticationData.CheckHasAdmin(requestorId))) {
+                                // The requestor's schools come from SchoolPeople joined to Users on
+                                // PersonID, and the whole test runs as one AnyAsync query. The error
+                                // message lists every requested id, not only the refused ones.
+                                using (SelteRia.DBData.Primary.TDSContext db = new (SelteRia.DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) 
+                                    if (await db.EmailServers.Where(p => ids.Contains(p.Id) && p.SchoolID.HasValue &&
+                                        !db.SchoolPeople
+                                          .Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
+                                          .Where(h => h.v.UserID == requestorId)
+                                          .Select(u => u.u.SchoolID)
+                                          .Contains(p.SchoolID.Value)).AnyAsync()) throw new UnauthorizedAccessException(String.Format("You do not have access to the email server {0}", ArrayToString(ids)));
+                            }
+                        }
+
+
+        }
+
+        /// <summary>
+        /// Same rule as SecurityCheck_EmailServer, applied to EmailTemplates, whose school column is named
+        /// SchoolId.
+        /// </summary>
+        private static async Task SecurityCheck_EmailTemplate(IEnumerable<int> ids, int requestorId) {
+                        if (ids.Any()) {
+                            if (!(await AuthenticationData.CheckHasAdmin(requestorId))) {
+                                using (SelteRia.DBData.Primary.TDSContext db = new (SelteRia.DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) 
+                                    if (await db.EmailTemplates.Where(p => ids.Contains(p.Id) && p.SchoolId.HasValue &&
+                                        !db.SchoolPeople
+                                          .Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
+                                          .Where(h => h.v.UserID == requestorId)
+                                          .Select(u => u.u.SchoolID)
+                                          .Contains(p.SchoolId.Value)).AnyAsync()) throw new UnauthorizedAccessException(String.Format("You do not have access to the email template {0}", ArrayToString(ids)));
+                            }
+                        }
+
+
+        }
+    
+
+        public static async Task Check_ST_Teacher_ID(IEnumerable<int> ids, int requestorId)
+        {
+            // An empty list returns without the admin lookup. ids is enumerated again by the query
+            // and the message, so it should yield the same items each time.
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId)) //Admins don't have to follow this rule
+            {
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+                {
+                    // Refuses if any requested teacher's file belongs to a school not linked to
+                    // the requestor through SchoolPeople and Users. IDs with no matching row never
+                    // cause a refusal.
+                    if (await db.ST_Teachers.Where(p => ids.Contains(p.ID) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(v => v.v.UserID.Equals(requestorId)).Select(u => u.u.SchoolID).Contains(p.ST_File.SchoolID)).AnyAsync())
+                        throw new UnauthorizedAccessException(string.Format("You do not have access to the ST Teacher {0}", ArrayToString(ids)));
+                }
+            }
+        }
     }
 }

@@ -20,26 +20,7 @@ namespace SelteRia.Business
 
         public static async Task CheckTTMeetingAccess(IEnumerable<long> ids, int requestorId)
         {
-            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
-
-            if (!hasAdmin && ids.Any())
-            {
-                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
-
-                List<long> accessableIds = db.TTMeetingLines.Where(a => ids.Contains(a.MeetingID) && a.LineType == 2 && a.TTAbsenceLineID == null).Select(a => a.MeetingID).ToList();
-
-                //If not, check for absence access if it is not part of a schoolsonline integration
-                accessableIds.AddRange(await db.TTMeetingLines
-                    .Where(a => ids.Contains(a.MeetingID) && !accessableIds.Contains(a.MeetingID) && a.LineType == 2 && a.TTAbsenceLineID != null)
-                    .SelectMany(a => db.EAbsenceAccesses.Select(b => a.TTAbsenceLine.TTAbsence).Where(c => c.TTAbsenceLines.Any(b => b.EAbsenceSOLSrcID == null) && AuthenticationData.CanViewAbsence(c.TTID, a.StudentID, requestorId)).Select(b => b.MeetingID))
-                    .ToListAsync());
-
-                //Check the remaining ids
-                if (ids.Except(accessableIds).Any())
-                {
-                    throw new UnauthorizedAccessException($"You do not have access to TTMeeting {ArrayToString(ids.Except(accessableIds))}");
-                }
-            }
+            await CheckHasAccessTTMeeting(ids, requestorId);
         }
 
         public static async Task CheckSOFileAccess(int itemId, int requestorId)
@@ -49,22 +30,12 @@ namespace SelteRia.Business
 
         public static async Task CheckSOFileAccess(IEnumerable<int> ids, int requestorId)
         {
-            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
-
-            if (!hasAdmin && ids.Any())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
-                List<int> accessableIds = db
-                    .SOObservations.Where(a => ids.Contains(a.SubjID) && a.PersonID == requestorId).Select(a => a.SubjID)
-                    .Concat(
-                    db.SOFiles.Where(a => a.PersonID == requestorId && ids.Contains(a.SubjID)).Select(a => a.SubjID))
-                .Distinct()
-                .ToList();
-
-                if (ids.Except(accessableIds).Any())
-                {
-                    throw new UnauthorizedAccessException($"You do not have access to SOFile {ArrayToString(ids.Except(accessableIds))}");
-                }
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.SO_Files.AnyAsync(p => ids.Contains(p.ID) && !schoolIds.Contains(p.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the SO files {ArrayToString(ids)}");
             }
         }
 
@@ -75,23 +46,7 @@ namespace SelteRia.Business
 
         public static async Task CheckSOLinkAccess(IEnumerable<long> ids, int requestorId)
         {
-            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
-
-            if (!hasAdmin && ids.Any())
-            {
-                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
-                List<long> accessableIds = db
-                    .SOObservations.Where(a => ids.Contains(a.SubjID) && a.PersonID == requestorId).Select(a => (long)a.SubjID)
-                    .Concat(
-                    db.SOLinks.Where(a => a.PersonID == requestorId && ids.Contains(a.SubjID)).Select(a => (long)a.SubjID))
-                .Distinct()
-                .ToList();
-
-                if (ids.Except(accessableIds).Any())
-                {
-                    throw new UnauthorizedAccessException($"You do not have access to SOLink {ArrayToString(ids.Except(accessableIds))}");
-                }
-            }
+            await CheckSOLinksAccess(ids, requestorId);
         }
 
         public static async Task CheckSOViewAccess(long itemId, int requestorId)
@@ -101,23 +56,7 @@ namespace SelteRia.Business
 
         public static async Task CheckSOViewAccess(IEnumerable<long> ids, int requestorId)
         {
-            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
-
-            if (!hasAdmin && ids.Any())
-            {
-                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
-                List<long> accessableIds = db
-                    .SOObservations.Where(a => ids.Contains(a.SubjID) && a.PersonID == requestorId).Select(a => (long)a.SubjID)
-                    .Concat(
-                    db.SOViews.Where(a => a.PersonID == requestorId && ids.Contains(a.SubjID)).Select(a => (long)a.SubjID))
-                .Distinct()
-                .ToList();
-
-                if (ids.Except(accessableIds).Any())
-                {
-                    throw new UnauthorizedAccessException($"You do not have access to SOView {ArrayToString(ids.Except(accessableIds))}");
-                }
-            }
+            await CheckHasAccessToSOSubjects(requestorId, ids);
         }
 
         public static async Task CheckSOSubjectAccess(long itemId, int requestorId)
@@ -127,22 +66,12 @@ namespace SelteRia.Business
 
         public static async Task CheckSOSubjectAccess(IEnumerable<long> ids, int requestorId)
         {
-            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
-
-            if (!hasAdmin && ids.Any())
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
-                List<long> accessableIds = db
-                    .SOObservations.Where(a => ids.Contains(a.SubjID) && a.PersonID == requestorId).Select(a => (long)a.SubjID)
-                    .Concat(
-                    db.SOSubjects.Where(a => a.PersonID == requestorId && ids.Contains(a.ID)).Select(a => (long)a.ID))
-                .Distinct()
-                .ToList();
-
-                if (ids.Except(accessableIds).Any())
-                {
-                    throw new UnauthorizedAccessException($"You do not have access to SOSubject {ArrayToString(ids.Except(accessableIds))}");
-                }
+                using TDSContext db = new(TDSContext.ConnectionType.Primary);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                if (await db.SO_Subjects.AnyAsync(p => ids.Contains(p.ID) && !schoolIds.Contains(p.SO_File.SchoolID)))
+                    throw new UnauthorizedAccessException($"You do not have access to the SO subjects {ArrayToString(ids)}");
             }
         }
 
@@ -153,23 +82,7 @@ namespace SelteRia.Business
 
         public static async Task CheckSOStudentAccess(IEnumerable<long> ids, int requestorId)
         {
-            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
-
-            if (!hasAdmin && ids.Any())
-            {
-                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
-                List<long> accessableIds = db
-                    .SOObservations.Where(a => ids.Contains(a.StudentID) && a.PersonID == requestorId).Select(a => (long)a.StudentID)
-                    .Concat(
-                    db.SOStudents.Where(a => a.PersonID == requestorId && ids.Contains(a.StudentID)).Select(a => (long)a.StudentID))
-                .Distinct()
-                .ToList();
-
-                if (ids.Except(accessableIds).Any())
-                {
-                    throw new UnauthorizedAccessException($"You do not have access to SOStudent {ArrayToString(ids.Except(accessableIds))}");
-                }
-            }
+            await SO_StudentIBelong(ids, requestorId);
         }
 
         public static async Task CheckSOLineAccess(long itemId, int requestorId)
@@ -179,24 +92,7 @@ namespace SelteRia.Business
 
         public static async Task CheckSOLineAccess(IEnumerable<long> ids, int requestorId)
         {
-            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
-
-            if (!hasAdmin && ids.Any())
-            {
-                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
-                List<long> accessableIds
-                        = db
-                        .SOObservations.Where(a => ids.Contains(a.ID) && a.PersonID == requestorId).Select(a => a.ID)
-                    .Concat(db
-                            .SOLines.Where(a => a.PersonID == requestorId && ids.Contains(a.ID)).Select(a => a.ID))
-                    .Distinct()
-                    .ToList();
-
-                if (ids.Except(accessableIds).Any())
-                {
-                    throw new UnauthorizedAccessException($"You do not have access to SOLine {ArrayToString(ids.Except(accessableIds))}");
-                }
-            }
+            await VerifyGetSoLinePermission(ids, requestorId);
         }
 
         public static async Task CheckSOOptionAccess(long itemId, int requestorId)
@@ -206,21 +102,7 @@ namespace SelteRia.Business
 
         public static async Task CheckSOOptionAccess(IEnumerable<long> ids, int requestorId)
         {
-            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
-
-            if (!hasAdmin && ids.Any())
-            {
-                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
-                List<long> accessableIds = db
-                    .SOSubForms.Where(a => a.PersonID == requestorId).SelectMany(a => a.SOOptions.Select(a => a.ID))
-                    .Distinct()
-                .ToList();
-
-                if (ids.Except(accessableIds).Any())
-                {
-                    throw new UnauthorizedAccessException($"You do not have access to SOOption {ArrayToString(ids.Except(accessableIds))}");
-                }
-            }
+            await ValidateSecurityOSOLine(ids, requestorId);
         }
 
         public static async Task CheckSOConstraintAccess(long itemId, int requestorId)
@@ -230,21 +112,7 @@ namespace SelteRia.Business
 
         public static async Task CheckSOConstraintAccess(IEnumerable<long> ids, int requestorId)
         {
-            bool hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
-
-            if (!hasAdmin && ids.Any())
-            {
-                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
-                List<long> accessableIds = db
-                    .SOSubForms.Where(a => a.PersonID == requestorId).SelectMany(a => a.SOOptions.SelectMany(a => a.SOConstraints.Select(a => a.ID)))
-                    .Distinct()
-                .ToList();
-
-                if (ids.Except(accessableIds).Any())
-                {
-                    throw new UnauthorizedAccessException($"You do not have access to SOConstraint {ArrayToString(ids.Except(accessableIds))}");
-                }
-            }
+            await CheckSO_LinesPermission(ids, requestorId);
         }
         public static async Task CheckWPFileAccess(int fileId, int requestorId)
         {
@@ -280,12 +148,7 @@ namespace SelteRia.Business
             {
                 using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                 List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
-
-                IQueryable<long> lineSubjIds = db.WPLines.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
-                IQueryable<long> classSubjIds = db.WPClasss.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
-                IQueryable<long> allowedSubjIds = lineSubjIds.Concat(classSubjIds).Distinct();
-
-                List<long> accessableIds = db.WPSubjects.Where(a => a.PersonID == requestorId || allowedSubjIds.Contains(a.TheSubjID)).Select(a => a.TheSubjID).Distinct().ToList();
+                List<long> accessableIds = await db.WP_Subjects.Where(a => ids.Contains(a.ID) && permittedFileIds.Contains(a.WP_FileID)).Select(a => a.ID).ToListAsync();
                 if (ids.Except(accessableIds).Any())
                 {
                     throw new UnauthorizedAccessException($"You do not have access to WPSubject {ArrayToString(ids.Except(accessableIds))}");
@@ -306,8 +169,7 @@ namespace SelteRia.Business
             {
                 using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                 List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
-
-                List<long> accessableIds = db.WPClasss.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.TheSubjID).Distinct().ToList();
+                List<long> accessableIds = await db.WP_Classes.Where(a => ids.Contains(a.ID) && permittedFileIds.Contains(a.WP_FileID)).Select(a => a.ID).ToListAsync();
                 if (ids.Except(accessableIds).Any())
                 {
                     throw new UnauthorizedAccessException($"You do not have access to WPClass {ArrayToString(ids.Except(accessableIds))}");
@@ -328,8 +190,7 @@ namespace SelteRia.Business
             {
                 using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                 List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
-
-                List<long> accessableIds = db.WPLines.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.TheSubjID).Distinct().ToList();
+                List<long> accessableIds = await db.WP_Lines.Where(a => ids.Contains(a.ID) && permittedFileIds.Contains(a.WP_FileID)).Select(a => a.ID).ToListAsync();
                 if (ids.Except(accessableIds).Any())
                 {
                     throw new UnauthorizedAccessException($"You do not have access to WPLine {ArrayToString(ids.Except(accessableIds))}");
@@ -351,12 +212,7 @@ namespace SelteRia.Business
             {
                 using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                 List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
-
-                IQueryable<long> lineSubjIds = db.WPLines.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
-                IQueryable<long> classSubjIds = db.WPClasss.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
-                IQueryable<long> allowedSubjIds = lineSubjIds.Concat(classSubjIds).Distinct();
-
-                List<long> accessableIds = db.WPConstraints.Where(a => a.PersonID == requestorId || allowedSubjIds.Contains(a.SubjID)).Select(a => a.SubjID).Distinct().ToList();
+                List<long> accessableIds = await db.WP_Constraints.Where(a => ids.Contains(a.ID) && permittedFileIds.Contains(a.WP_FileID)).Select(a => a.ID).ToListAsync();
                 if (ids.Except(accessableIds).Any())
                 {
                     throw new UnauthorizedAccessException($"You do not have access to WPConstraint {ArrayToString(ids.Except(accessableIds))}");
@@ -377,12 +233,7 @@ namespace SelteRia.Business
             {
                 using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                 List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
-
-                IQueryable<long> lineSubjIds = db.WPLines.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
-                IQueryable<long> classSubjIds = db.WPClasss.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
-                IQueryable<long> allowedSubjIds = lineSubjIds.Concat(classSubjIds).Distinct();
-
-                List<long> accessableIds = db.WPStudents.Where(a => a.PersonID == requestorId || allowedSubjIds.Contains(a.StudentID)).Select(a => a.StudentID).Distinct().ToList();
+                List<long> accessableIds = await db.WP_Students.Where(a => ids.Contains(a.ID) && permittedFileIds.Contains(a.WP_FileID)).Select(a => a.ID).ToListAsync();
                 if (ids.Except(accessableIds).Any())
                 {
                     throw new UnauthorizedAccessException($"You do not have access to WPStudent {ArrayToString(ids.Except(accessableIds))}");
@@ -403,8 +254,7 @@ namespace SelteRia.Business
             {
                 using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                 List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
-
-                List<long> accessableIds = db.WPGroups.Where(a => a.PersonID == requestorId || permittedFileIds.Contains(a.FileID)).Select(a => (long)a.ID).Distinct().ToList();
+                List<long> accessableIds = await db.WP_Groups.Where(a => ids.Contains(a.ID) && permittedFileIds.Contains(a.WP_FileID)).Select(a => a.ID).ToListAsync();
                 if (ids.Except(accessableIds).Any())
                 {
                     throw new UnauthorizedAccessException($"You do not have access to WPGroup {ArrayToString(ids.Except(accessableIds))}");
@@ -425,12 +275,7 @@ namespace SelteRia.Business
             {
                 using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                 List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
-
-                IQueryable<long> lineSubjIds = db.WPLines.Where(a => (a.User != null && a.User.TwoWayID == requestorId) || permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
-                IQueryable<long> classSubjIds = db.WPClasss.Where(a => permittedFileIds.Contains(a.FileID)).Select(a => a.SubjID);
-                IQueryable<long> allowedSubjIds = lineSubjIds.Concat(classSubjIds).Distinct();
-
-                List<long> accessableIds = db.WPReceipts.Where(a => a.AlpChildID == requestorId || allowedSubjIds.Contains(a.SubjID)).Select(a => a.SubjID).Distinct().ToList();
+                List<long> accessableIds = await db.WP_Receipts.Where(a => ids.Contains(a.ID) && permittedFileIds.Contains(a.WP_FileID)).Select(a => a.ID).ToListAsync();
                 if (ids.Except(accessableIds).Any())
                 {
                     throw new UnauthorizedAccessException($"You do not have access to WPReceipt {ArrayToString(ids.Except(accessableIds))}");
@@ -451,8 +296,7 @@ namespace SelteRia.Business
             {
                 using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                 List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
-
-                List<long> accessableIds = db.WPRules.Where(a => a.PersonID == requestorId || permittedFileIds.Contains(a.FileID)).Select(a => (long)a.ID).Distinct().ToList();
+                List<long> accessableIds = await db.WP_Rules.Where(a => ids.Contains(a.ID) && permittedFileIds.Contains(a.WP_FileID)).Select(a => a.ID).ToListAsync();
                 if (ids.Except(accessableIds).Any())
                 {
                     throw new UnauthorizedAccessException($"You do not have access to WPRule {ArrayToString(ids.Except(accessableIds))}");
@@ -473,7 +317,7 @@ namespace SelteRia.Business
             {
                 using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                 List<int> permittedFileIds = await AuthenticationData.GetWPScopePermittedFiles(requestorId);
-                List<long> accessableIds = await db.WPStreams.Where(a => a.PersonID == requestorId || (a.WPFile != null && permittedFileIds.Contains(a.WPFileID ?? -1))).Select(a => (long)a.ID).Distinct().ToListAsync();
+                List<long> accessableIds = await db.WP_Streams.Where(a => ids.Contains(a.ID) && permittedFileIds.Contains(a.WP_FileID)).Select(a => a.ID).ToListAsync();
                 if (ids.Except(accessableIds).Any())
                 {
                     throw new UnauthorizedAccessException($"You do not have access to WPStream {ArrayToString(ids.Except(accessableIds))}");
@@ -526,7 +370,7 @@ namespace SelteRia.Business
             }
 
             AccessLevel access = await AuthenticationData.CheckUserPermission(authenticationToken.Value, (AccessScope)settingConfig.Scope, (Permission)settingConfig.Area);
-            if (access != AccessLevel.Write && access != AccessLevel.Full)
+            if (access != AccessLevel.WriteAccess && access != AccessLevel.ReadWriteAccess)
             {
                 throw new IncorrectAccessException($"{Enum.GetName(typeof(AccessScope), settingConfig.Scope)}  write permissions to {Enum.GetName(typeof(Permission), settingConfig.Area).ToLower()} data are required to change this setting");
             }
@@ -592,7 +436,8 @@ namespace SelteRia.Business
             if (!hasAdmin && ids.Any())
             {
                 using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
-                List<long> accessibleIds = await GetTTFieldAccess(requestorId);
+                var schoolIds = RequestorSchoolIDs(db, requestorId);
+                List<long> accessibleIds = await db.TT_Fields.Where(a => ids.Contains(a.ID) && schoolIds.Contains(a.TT_File.SchoolID)).Select(a => a.ID).ToListAsync();
 
 
                 // Check that the provided values do not contain any that are not allowed
@@ -649,6 +494,43 @@ namespace SelteRia.Business
                     }
                 }
             }
+        }
+    
+
+        /// <summary>
+        /// Returns normally when access is allowed, otherwise throws UnauthorizedAccessException
+        /// listing every requested ID.
+        /// </summary>
+        public static async Task CheckHasAccessToSOSubjects(int requestorId, IEnumerable<long> ids)
+        {
+            // An empty list returns without the admin lookup or any query.
+            if(ids.Any())
+            {
+                bool isAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+                if (!isAdmin)
+                {
+                    using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
+                    {
+                        // Looks for any requested view whose file's school is not among the
+                        // requestor's schools, found through SchoolPeople and Users. A single such
+                        // record denies the whole request. IDs with no matching row are never
+                        // found, so they never cause a refusal.
+                        bool exist =
+                            await db.SO_Views.Where(p => ids.Contains(p.ID) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
+                                        .Where(v => v.v.UserID == requestorId)
+                                        .Select(u => u.u.SchoolID)
+                                    .Contains(p.SO_File.SchoolID)).AnyAsync();
+
+                        if (exist)
+                        {
+                            throw new UnauthorizedAccessException(string.Format("You do not have access to the SO Subject {0}", DataAccessSecurity.ArrayToString(ids)));
+                        }
+
+                    }
+                }
+
+            }
+           
         }
     }
 }

@@ -14,42 +14,6 @@ namespace SelteRia.Business
 {
 	public partial class DataAccessSecurity
 	{
-		/// <summary>
-		/// Throws an exception if the requestor does not have access to the room extension
-		/// Does nothing if the requestor has access
-		/// </summary>
-		/// <param name="ids"></param>
-		/// <param name="requestorId"></param>
-		/// <returns></returns>
-		public static async Task ValidateRoomExtensionAccess(IEnumerable<int> ids, int requestorId)
-		{
-			// An empty id list returns at once, with no admin lookup or database query.
-			if (ids.Any())
-			{
-				var hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
-				if (!hasAdmin)
-				{
-					using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
-					{
-						// One query looks for any requested extension whose calendar's school is
-						// not among the requestor's schools; ids with no matching row never cause
-						// a refusal.
-						if (await db.DO_RoomExtensions
-							.Where(p => Enumerable.Contains(ids, p.Id) &&
-									!db.SchoolPeople
-										.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
-										.Where(pair => pair.v.UserID == requestorId)
-										.Select(pair => pair.u.SchoolID)
-										.Contains(p.Calendar.SchoolID))
-							.AnyAsync())
-						{
-							// The message lists every requested id, not only the refused ones.
-							throw new UnauthorizedAccessException($"You do not have access to the room extensions {ArrayToString(ids)}");
-						}
-					}
-				}
-			}
-		}
 
 		/// <summary>
 		/// Throws an exception if the requestor does not have access to the room extension

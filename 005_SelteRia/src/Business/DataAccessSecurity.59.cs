@@ -17,7 +17,7 @@ namespace SelteRia.Business
         {
             // An empty id list returns at once, before the admin lookup, so it never throws.
             // Administrators also skip the school check.
-            if (ids.Any() && !await DataAccess.AuthenticationData.CheckHasAdmin(requestorId))
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
                 using var db = new TDSContext(TDSContext.ConnectionType.Primary);
                 // Throws if any constraint's file belongs to a school not linked to the requestor
@@ -33,7 +33,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task CheckHasSTFileAccess(int requestorId, IEnumerable<int> ids)
         {
-            if (ids.Any() && !await DataAccess.AuthenticationData.CheckHasAdmin(requestorId))
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
                 using var db = new TDSContext(TDSContext.ConnectionType.Primary);
                 // Same rule as for constraints, but the school comes from the file itself. One

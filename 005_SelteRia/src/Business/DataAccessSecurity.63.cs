@@ -11,22 +11,6 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public static async Task Check_ST_Teacher_ID(IEnumerable<int> ids, int requestorId)
-        {
-            // An empty list returns without the admin lookup. ids is enumerated again by the query
-            // and the message, so it should yield the same items each time.
-            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId)) //Admins don't have to follow this rule
-            {
-                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
-                {
-                    // Refuses if any requested teacher's file belongs to a school not linked to
-                    // the requestor through SchoolPeople and Users. IDs with no matching row never
-                    // cause a refusal.
-                    if (await db.ST_Teachers.Where(p => ids.Contains(p.ID) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(v => v.v.UserID.Equals(requestorId)).Select(u => u.u.SchoolID).Contains(p.ST_File.SchoolID)).AnyAsync())
-                        throw new UnauthorizedAccessException(string.Format("You do not have access to the ST Teacher {0}", ArrayToString(ids)));
-                }
-            }
-        }
 
         public static async Task Check_PNP_Student_ID(IEnumerable<long> ids, int requestorId)
         {

@@ -55,7 +55,7 @@ namespace SelteRia.Business
                     r => r.PersonID,
                     (p, r) => new { p, r }
                     )
-                    .Where(p => p.p.StudentCode == studentCode && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(pair => pair.v.UserID.Equals(requestorId)).Select(pair => pair.u.SchoolID).Contains(p.r.SchoolID))
+                    .Where(p => p.p.Code == studentCode && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(pair => pair.v.UserID.Equals(requestorId)).Select(pair => pair.u.SchoolID).Contains(p.r.SchoolID))
                     .AnyAsync();
 
                 // A code that matches no pupil finds no row and passes.

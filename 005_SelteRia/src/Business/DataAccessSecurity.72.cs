@@ -14,29 +14,6 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        /// <summary>
-        /// Checks to see if the requestor can access the list of TDFX IDs passed in.  
-        /// If the list is not empty, the requestor is not an admin and the list has in it an ID
-        /// the requestor cannot access it will throw an exception
-        /// </summary>
-        /// <param name="ids"></param>
-        /// <param name="requestorId"></param>
-        /// <returns></returns>
-        public static async Task CheckListForTDFX(int id, int requestorId) => await CheckListForTDFX(new int[] { id }, requestorId);
-        public static async Task CheckListForTDFX(IEnumerable<int> ids, int requestorId)
-        {
-            // if the tdfx list is not empty and the user does not have the admin role check access
-            if (ids.Any())
-                if (!await VisionData.AuthenticationData.CheckHasAdmin(requestorId))
-                    using (TDSContext db = new TDSContext(ConnectionType.Primary, false, false))
-                    {
-                        //perform check to see if any of the tdfx in the list do not exist in the list of tdfx that they have access to
-                        if (await db.TDFXes.Where(p => ids.Contains(p.ID) &&
-                                !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new {u, v }).Where(v => v.v.UserID == requestorId).Select(pair => pair.u.SchoolID).Contains(p.SchoolID))
-                            .AnyAsync())
-                            throw new UnauthorizedAccessException($"You do not have access to the tdfx {ArrayToString(ids)}");
-                    }
-        }
 
         /// <summary>
         /// The same as the CheckListForTDFX method but for a single tdfx and not a list
@@ -89,7 +66,7 @@ namespace SelteRia.Business
         {
             // if the list is not empty and the user does not have the admin role check access
             if (ids.Any())
-                if (!await VisionData.AuthenticationData.CheckHasAdmin(requestorId))
+                if (!await AuthenticationData.CheckHasAdmin(requestorId))
                     using (TDSContext db = new TDSContext(ConnectionType.Primary, false, false))
                     
                     {

@@ -10,27 +10,6 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public static async Task CheckAllTTStudents(IEnumerable<long> ids, int requestorId)
-        {
-            // An empty list returns before the admin lookup, with no database call.
-            if (ids.Any())
-            {
-                var isAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
-                if (!isAdmin)
-                {
-                    using var db = new TDSContext(TDSContext.ConnectionType.Primary);
-                    // Only existing rows are tested, so ids with no TT_Students row pass. A row
-                    // fails when its file's SchoolID is not among the requestor's schools, found
-                    // by joining SchoolPeople to Users on PersonID.
-                    var hasNoAccess = await db.TT_Students.AnyAsync(p => ids.Contains(p.ID) && db.SchoolPeople.Join(db.Users,
-                        u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
-                        .Where(v => v.v.UserID == requestorId)
-                        .Select(h0 => h0.u.SchoolID).Contains(p.TT_File.SchoolID) == false);
-                    if (hasNoAccess)
-                        throw new UnauthorizedAccessException($"You do not have access to the TT Student {ArrayToString(ids)}");
-                }
-            }
-        }
 
         public static async Task CheckAllStudents(IEnumerable<long> ids, int requestorId)
         {

@@ -18,14 +18,6 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public static async Task CheckTTYardDutyAreaAllowed(IEnumerable<long> ids, int requestorId)
-        {
-            if (ids.Any())
-                if (!await AuthenticationData.CheckHasAdmin(requestorId))
-                    using (TDSContext db = new TDSContext())
-                        if (await db.TT_YardDutyAreas.Where(p => ids.Contains(p.ID) && !(from u in db.SchoolPeople join v in db.Users on u.PersonID equals v.PersonID where v.UserID == requestorId select u.SchoolID).Contains(p.TT_File.SchoolID)).AnyAsync())
-                            throw new UnauthorizedAccessException(String.Format($"You do not have access to the TT Yard Duty Area {ArrayToString(ids)}"));
-        }
         public static async Task CheckTTFileAllowed(IEnumerable<long> ids, int requestorId)
         {
             if (ids.Any())

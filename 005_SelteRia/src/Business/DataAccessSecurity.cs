@@ -365,7 +365,7 @@ namespace SelteRia.Business
 
         public static async Task CheckSchoolAddressAccess(int addressId, int requestorId)
         {
-            await Check_Access_School_Address(addressId, requestorId);
+            await CheckAddressAccess(addressId, requestorId);
         }
 
         public static async Task CheckPersonNumberAccess(int numberId, int requestorId)
@@ -381,7 +381,7 @@ namespace SelteRia.Business
 
         public static async Task CheckSchoolNumberAccess(int numberId, int requestorId)
         {
-            await Check_Access_School_Number(numberId, requestorId);
+            await CheckNumberAccess(numberId, requestorId);
         }
 
         public static async Task CheckPersonEmailAccess(int emailId, int requestorId)
@@ -397,7 +397,7 @@ namespace SelteRia.Business
 
         public static async Task CheckSchoolEmailAccess(int emailId, int requestorId)
         {
-            await Check_Access_School_Email(emailId, requestorId);
+            await CheckPrimaryEmailAccess(emailId, requestorId);
         }
 
         public static async Task CheckFolderAccess(int folderId, int requestorId)
@@ -732,6 +732,146 @@ namespace SelteRia.Business
                            where ids.Contains(p.Id) && !schoolIds.Contains(q.SchoolID)
                            select p.Id).AnyAsync())
                     throw new UnauthorizedAccessException($"You do not have access to the Timeframe Archives {ArrayToString(ids)}");
+            }
+        }
+    
+
+        /// <summary>
+        /// Empty ids skip every check. Administrators are passed without a query. Otherwise the
+        /// call throws if any requested archive period belongs to a school the requestor is not
+        /// linked to. ids is enumerated more than once, so it should be a materialized collection.
+        /// </summary>
+        public static async Task Check_Access_School_PeriodArchives(int id, int requestorId) => await Check_Access_School_PeriodArchives(new int[] { id }, requestorId);
+
+        public static async Task Check_Access_School_PeriodArchives(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any())
+            {
+                if (!await AuthenticationData.CheckHasAdmin(requestorId))
+                {
+                    using(TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+                    {
+                        // The subquery gives the school ids linked to the requestor's person. The
+                        // whole test runs as one database query, and only ids found in
+                        // Archive_Periods with a matching Archive_TD are tested.
+                        if (await (from p in db.Archive_Periods
+                                   join q in db.Archive_TDs on p.Archive_TDID equals q.ID
+                                   where ids.Contains(p.ID)
+                                   && !(from u in db.SchoolPeople
+                                          join v in db.Users on u.PersonID equals v.PersonID
+                                          where v.UserID.Equals(requestorId)
+                                          select u.SchoolID).Contains(q.SchoolID)
+                                   select p.ID).AnyAsync())
+                        {
+                            // The message lists every requested id, not only the refused ones.
+                            throw new UnauthorizedAccessException($"You do not have access to the Periods Archives {ArrayToString(ids)}");
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Every requested person must share at least one school with the requestor. An id with no
+        /// such link fails, whether or not the person exists.
+        /// </summary>
+        public static async Task Check_Access_School_Person(IEnumerable<int> ids, int requestorId)
+        {
+            if (ids.Any())
+            {
+                if (!await AuthenticationData.CheckHasAdmin(requestorId))
+                {
+                    using(TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+                    {
+                        // Distinct keeps the result small when a person shares several schools
+                        // with the requestor.
+                        List<int> accessibleIds = await (from sp in db.SchoolPeople
+                                   where ids.Contains(sp.PersonID)
+                                   && (from u in db.SchoolPeople
+                                          join v in db.Users on u.PersonID equals v.PersonID
+                                          where v.UserID.Equals(requestorId)
+                                          select u.SchoolID).Contains(sp.SchoolID)
+                                   select sp.PersonID).Distinct().ToListAsync();
+
+                        // Except also removes duplicates. For example, ids {4, 7, 7} with
+                        // accessible {4} leave {7}, so the call throws. With accessible {4, 7}
+                        // nothing is left and the call returns.
+                        if (ids.Except(accessibleIds).Any())
+                        {
+                            throw new UnauthorizedAccessException($"You do not have access to the School Users for Person ID {ArrayToString(ids)}");
+                        }
+                    }
+                }
+            }
+        }
+    
+
+        /// <summary>
+        /// Checks to see if the requestor can access the list of TDFX IDs passed in.  
+        /// If the list is not empty, the requestor is not an admin and the list has in it an ID
+        /// the requestor cannot access it will throw an exception
+        /// </summary>
+        /// <param name="ids"></param>
+        /// <param name="requestorId"></param>
+        /// <returns></returns>
+        public static async Task CheckListForTDFX(int id, int requestorId) => await CheckListForTDFX(new int[] { id }, requestorId);
+
+        public static async Task CheckListForTDFX(IEnumerable<int> ids, int requestorId)
+        {
+            // if the tdfx list is not empty and the user does not have the admin role check access
+            if (ids.Any())
+                if (!await AuthenticationData.CheckHasAdmin(requestorId))
+                    using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
+                    {
+                        //perform check to see if any of the tdfx in the list do not exist in the list of tdfx that they have access to
+                        if (await db.TDFXes.Where(p => ids.Contains(p.ID) &&
+                                !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new {u, v }).Where(v => v.v.UserID == requestorId).Select(pair => pair.u.SchoolID).Contains(p.SchoolID))
+                            .AnyAsync())
+                            throw new UnauthorizedAccessException($"You do not have access to the tdfx {ArrayToString(ids)}");
+                    }
+        }
+    
+
+        public async static Task CheckSubject(IEnumerable<int> ids, int requestorId)
+        {
+            // An empty list returns without the admin lookup or any query, so it never throws.
+            if (ids.Any())
+            {
+                // Administrators skip the school check entirely.
+                var hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+                if (!hasAdmin)
+                {
+                    using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
+                    {
+                        // Refuses the whole batch if even one requested subject belongs to a
+                        // school the requestor is not linked to, through SchoolPeople joined to
+                        // Users on PersonID. IDs that match no subject produce no row, so they
+                        // never cause a refusal.
+                        var invalidSubject = await db.Subjects.AnyAsync((p) => ids.Contains(p.ID) && !db.SchoolPeople.Join(db.Users,
+                                        u => u.PersonID,
+                                        v => v.PersonID,
+                                        (u, v) => new { u, v }).Where(pair => pair.v.UserID == requestorId)
+                                .Select(pair => pair.u.SchoolID).Contains(p.SchoolID));
+                        if (invalidSubject)
+                            throw new UnauthorizedAccessException(string.Format("You do not have access to the subject {0}", ArrayToString(ids)));
+                    }
+                }
+            }
+        }
+    
+
+        public static async Task RestrictDofAccessAsync(int id, int requestorId) => await RestrictDofAccessAsync(new int[] { id }, requestorId);
+
+        public static async Task RestrictDofAccessAsync(IEnumerable<int> ids, int requestorId = 0)
+        {
+            // Empty ids or an administrator skip all checks.
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
+            {
+                using var db = new TDSContext();
+                // Refuses when any requested DOF has a school not linked to the requestor's person;
+                // ids matching no DOF never cause refusal.
+                if (await db.DOFs.Where(p => ids.Contains(p.ID) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(h => h.v.UserID == requestorId).Select(u => u.u.SchoolID).Contains(p.SchoolID)).AnyAsync())
+                throw new UnauthorizedAccessException($"You do not have access to the dof {ArrayToString(ids)}");
             }
         }
     }

@@ -36,4 +36,32 @@ public partial class DataAccessSecurity
             }
         }
     }
+
+    public static async Task UserHasAccessToOccurrences(int id, int requestorId) => await UserHasAccessToOccurrences(new int[] { id }, requestorId);
+
+    public static async Task UserHasAccessToOccurrences(IEnumerable<int> ids, int requestorId)
+    {
+        if (ids.Any())
+        {
+            var hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (hasAdmin == false)
+            {
+                using (TDSContext db = new(TDSContext.ConnectionType.Primary, false, false))
+                {
+                    // True when any requested occurrence's task is at a school where the
+                    // requestor's person has no SchoolPeople row. A single such occurrence
+                    // refuses the whole request.
+                    bool hasAccess = await db.Tasks_Occurrences
+                            .Where(p => ids.Contains(p.ID) && !(from u in db.SchoolPeople
+                                                                join v in db.Users on u.PersonID equals v.PersonID
+                                                                where v.UserID == requestorId
+                                                                select u.SchoolID).Contains(p.Task.SchoolID))
+                                .AnyAsync();
+                    if (hasAccess)
+                        throw new UnauthorizedAccessException($"You do not have access to the occurrences {ArrayToString(ids)}");
+                }
+            }
+        }
+    }
 }
