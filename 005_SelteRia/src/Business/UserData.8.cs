@@ -25,7 +25,7 @@ namespace SelteRia.Business
       /// database. Returns the same items, with WorkTitle and Title set to empty where they were
       /// null. A user whose ID is not among the loaded primary users is skipped without error.
       /// </summary>
-      public static async Task<IEnumerable<User>> Update(IEnumerable<User> items, long schoolId, string requestorId)
+      public static async Task<IEnumerable<User>> Update(IEnumerable<User> items, int schoolId, int requestorId)
       {
          // The PasswordComplexity setting is read here and passed to GenerateRandomPassword when a
          // password is generated.
@@ -280,8 +280,8 @@ namespace SelteRia.Business
                      dbAuthUser.PasswordHistory.Add(new UserPasswordHistory { Password = dbAuthUser.Password, PasswordSalt = dbAuthUser.PasswordSalt, CreatedOn = DateTime.UtcNow });
                      // A generated password is hashed with the primary user's salt. A supplied
                      // password uses the auth user's salt.
-                     if (item.GeneratePassword) dbAuthUser.Password = Security.HashPassword(Security.GenerateRandomPassword(securitySalt), dbUser.PasswordSalt);
-                     else if (!string.IsNullOrEmpty(item.Password)) dbAuthUser.Password = Security.HashPassword(item.Password, dbAuthUser.PasswordSalt);
+                     if (item.GeneratePassword) dbAuthUser.Password = Security.HashPassword(Security.GenerateRandomPassword(securitySalt), dbUser.PasswordSalt, AuthenticationData.SystemSalt);
+                     else if (!string.IsNullOrEmpty(item.Password)) dbAuthUser.Password = Security.HashPassword(item.Password, dbAuthUser.PasswordSalt, AuthenticationData.SystemSalt);
                      // History keeps at most 5 entries. For example, 5 stored plus 1 just added
                      // gives 6, and the oldest by CreatedOn is dropped.
                      while (dbAuthUser.PasswordHistory.Count > 5)
@@ -305,7 +305,7 @@ namespace SelteRia.Business
                   // is set to null.
                   if (!item.IsLimited) dbAuthUser.MobileNumber = item.Numbers.FirstOrDefault(a => a.Type == Model.NORLAVEX_Number.NumberType.Mobile)?.Number;
                   // A null status is stored as inactive (0).
-                  dbAuthUser.Active = dbUser.Person.Status ?? 0;
+                  dbAuthUser.Active = dbUser.Person.Status ?? false;
 
                   // Schools the user is already linked to are skipped, so their school databases
                   // are not re-synced here.
