@@ -22,6 +22,12 @@ namespace SelteRia.Business
     public partial class AuthenticationData : IDisposable
     {
         internal const string SystemSalt = "SYSTEM_SALT_PLACEHOLDER";
+        // Character sets GenerateRandomPassword draws from: 26 lower, 26 upper, 10 digits, 8 specials.
+        private static readonly Random RandomSet = new Random();
+        private static readonly char[] PasswordChar = "abcdefghijklmnopqrstuvwxyz".ToCharArray();
+        private static readonly char[] PasswordUpper = "ABCDEFGHIJKLMNOPQRSTUVWXYZ".ToCharArray();
+        private static readonly char[] PasswordNumbr = "0123456789".ToCharArray();
+        private static readonly char[] PasswordSpecl = "!@#$%^&*".ToCharArray();
         /// <summary>
         /// The full list of databases defined in the Schools list.  
         /// </summary>

@@ -1152,12 +1152,12 @@ namespace SelteRia.Business
 				// Scheduling only continues while fewer than EndNumber runs have completed and the
 				// current time is still before EndDate. With EndNumber 3 and three completed runs,
 				// no new execution is added.
-				if ((!occ.EndNumber.HasValue || exCount < occ.EndNumber) && (!occ.EndDate.HasValue || currentDate.CompareWith(occ.EndDate.Value) == TimeZoneManagement.ComparisonResult.Before))
+				if ((!occ.EndNumber.HasValue || exCount < occ.EndNumber) && (!occ.EndDate.HasValue || currentDate.CompareWith(occ.EndDate.Value) == TimeZoneManagement.ComparisonResult.Date1_LessThan_Date2))
 				{
 					DateTime? nextDate = null;
 
 					// A first date still in the future always wins, even over a pending retry.
-					if (currentDate.CompareWith(occ.Date) == TimeZoneManagement.ComparisonResult.Before)
+					if (currentDate.CompareWith(occ.Date) == TimeZoneManagement.ComparisonResult.Date1_LessThan_Date2)
 					{
 						nextDate = occ.Date;
 					}
@@ -1167,17 +1167,17 @@ namespace SelteRia.Business
 						// and does not follow the repeat pattern.
 						nextDate = currentDate.AddMinutes(5);
 					}
-					else if (occ.Repeat != Model.ScheduledTasks.Occurrence.RepeatType.Once)
+					else if (occ.Repeat != Model.ScheduledTasks.Occurrence.RepeatType.None)
 					{
 						// The walk starts on the calendar day of the last run, at the occurrence's
 						// hour and minute with seconds cleared, and is marked UTC. For a last run
 						// on the 3rd and a 14:30 occurrence, it starts at the 3rd, 14:30.
 						DateTime workDate = DateTime.SpecifyKind(new DateTime(lastExecution.Year, lastExecution.Month, lastExecution.Day, occ.Date.Hour, occ.Date.Minute, 0, 0), DateTimeKind.Utc);
-						while (workDate.CompareWith(currentDate) == TimeZoneManagement.ComparisonResult.Before && (!occ.EndDate.HasValue || workDate.CompareWith(occ.EndDate.Value) == TimeZoneManagement.ComparisonResult.Before)) workDate = IncrementDate(workDate, occ);
+						while (workDate.CompareWith(currentDate) == TimeZoneManagement.ComparisonResult.Date1_LessThan_Date2 && (!occ.EndDate.HasValue || workDate.CompareWith(occ.EndDate.Value) == TimeZoneManagement.ComparisonResult.Date1_LessThan_Date2)) workDate = IncrementDate(workDate, occ);
 						// The candidate must be strictly after now and not after EndDate. If the
 						// walk stopped on EndDate itself it is still accepted; if it stopped past
 						// EndDate nothing is scheduled.
-						if (workDate.CompareWith(currentDate) == TimeZoneManagement.ComparisonResult.After && (!occ.EndDate.HasValue || workDate.CompareWith(occ.EndDate.Value) != TimeZoneManagement.ComparisonResult.After))
+						if (workDate.CompareWith(currentDate) == TimeZoneManagement.ComparisonResult.Date1_GreaterThan_Date2 && (!occ.EndDate.HasValue || workDate.CompareWith(occ.EndDate.Value) != TimeZoneManagement.ComparisonResult.Date1_GreaterThan_Date2))
 						{
 							nextDate = workDate;
 						}
