@@ -6,14 +6,16 @@ using Nito.AsyncEx.Synchronous;
 namespace ZenvaFen.Session
 {
     /// <summary>
-    /// Process-wide ISession used when no HTTP session is available. Values go to the shared cache,
-    /// and the static dictionary is used only when a cache call throws.
+    /// Process-wide ISession used when no HTTP session is available. Values go to the shared cache
+    /// under keys that are not scoped by school (the school claim itself may be stored here), and
+    /// the static dictionary is used only when a cache call throws.
     /// </summary>
     public class MockSession : ISession
     {
         private static MockSession _instance;
         private string _id = Guid.NewGuid().ToString();
         private List<string> _keys = new List<string>();
+        private static readonly ZenvaFen.Caching.CacheClient _store = new ZenvaFen.Caching.CacheClient();
         private static Dictionary<string, byte[]>? _appData;
         private static Dictionary<string, byte[]> AppData {  
             get {
@@ -64,11 +66,12 @@ namespace ZenvaFen.Session
 
         public void Remove(string key)
         {
+            _keys.Remove(key);
             try
             {
                 // The fallback dictionary is touched only when the cache throws. An entry stored
                 // there stays if later cache calls succeed.
-                ZenvaFen.Caching.Cache.Default.Remove(key).WaitAndUnwrapException();
+                _store.Remove("_" + key).WaitAndUnwrapException();
             }
             catch
             {
@@ -79,9 +82,11 @@ namespace ZenvaFen.Session
 
         public void Set(string key, byte[] value)
         {
+            if (!_keys.Contains(key))
+                _keys.Add(key);
             try
             {
-                ZenvaFen.Caching.Cache.Default.Set(key, value).WaitAndUnwrapException();
+                _store.Store<object>("_" + key, value).WaitAndUnwrapException();
             }
             catch
             {
@@ -100,7 +105,7 @@ namespace ZenvaFen.Session
                 {
                     // Any cache exception falls through to the fallback. A value the cache returns
                     // without throwing counts as found, even if it is null.
-                    value = ZenvaFen.Caching.Cache.Default.Get<byte[]>(key).WaitAndUnwrapException()!;
+                    value = _store.Get<byte[]>("_" + key).WaitAndUnwrapException()!;
                     return true;
                 }
                 catch

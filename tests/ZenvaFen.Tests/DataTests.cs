@@ -1,0 +1,55 @@
+using System.Text;
+using OfficeOpenXml;
+using ZenvaFen.Compression;
+using ZenvaFen.IO;
+using ZenvaFen.TimeZones;
+
+namespace ZenvaFen.Tests;
+
+public class DataTests
+{
+    [Fact]
+    public void CsvAndXlsxImportIntoTables()
+    {
+        var csv = Convert.ToBase64String(Encoding.UTF8.GetBytes("Code,Name\nMA,Maths\nEN,English\n"));
+        var table = ImportTools.CSVToDataTable(csv, new ImportOptions { FirstRowContainsColumns = true });
+        Assert.Equal(2, table.Rows.Count);
+        Assert.Equal("English", table.Rows[1]["Name"]);
+
+        var headerless = ImportTools.CSVToDataTable(csv, new ImportOptions { FirstRowContainsColumns = false });
+        Assert.Equal(3, headerless.Rows.Count);
+        Assert.Equal("Code", headerless.Rows[0]["Column 1"]);
+
+        using var package = new ExcelPackage();
+        var sheet = package.Workbook.Worksheets.Add("Rooms");
+        sheet.Cells[1, 1].Value = "Room"; sheet.Cells[1, 2].Value = "Seats";
+        sheet.Cells[2, 1].Value = "B12"; sheet.Cells[2, 2].Value = 30;
+        var data = ImportTools.XLSToDataSet(Convert.ToBase64String(package.GetAsByteArray()), new ImportOptions { FirstRowContainsColumns = true });
+        var rooms = Assert.Single(data.Tables.Cast<System.Data.DataTable>());
+        Assert.Equal("B12", rooms.Rows[0]["Room"].ToString());
+        Assert.Equal("30", rooms.Rows[0]["Seats"].ToString());
+    }
+
+    [Fact]
+    public void CompressionRoundTrips()
+    {
+        var bytes = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("Period 1 Maths B12; ", 200)));
+        var packed = UtilityMethods.CompressByteStream("week.tdf", bytes);
+        Assert.True(packed.Length < bytes.Length);
+        Assert.Equal(bytes, UtilityMethods.DecompressByteStream("week.tdf", packed));
+        Assert.Equal(bytes, UtilityMethods.DecompressEncodedByteStream("week.tdf", Encoding.ASCII.GetBytes(Convert.ToBase64String(packed))));
+        Assert.Equal(bytes, UtilityMethods.DecompressByteStreamByZIP("week.zip", packed)["week.tdf"].ToArray());
+
+        Assert.Equal("Teacher: Ms Ng", "Teacher: Ms Ng".Compress().Decompress());
+        Assert.Equal(new[] { 3, 1, 2 }, new[] { 3, 1, 2 }.CompressWebString().DecompressWebString<int[]>());
+    }
+
+    [Fact]
+    public void TimesConvertBetweenZonesByIanaOrWindowsName()
+    {
+        var utc = new DateTime(2026, 1, 15, 0, 0, 0, DateTimeKind.Utc);
+        Assert.Equal(new DateTime(2026, 1, 15, 11, 0, 0), TimeZoneManagement.ConvertTime(utc, "Australia/Sydney"));      // daylight saving
+        Assert.Equal(new DateTime(2026, 1, 15, 11, 0, 0), TimeZoneManagement.ConvertTime(utc, "AUS Eastern Standard Time"));
+        Assert.Equal(new DateTime(2026, 7, 15, 10, 0, 0), TimeZoneManagement.ConvertTime(utc.AddMonths(6), "Australia/Sydney"));
+    }
+}

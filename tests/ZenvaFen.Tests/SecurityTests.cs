@@ -1,0 +1,33 @@
+using System.Text;
+using static ZenvaFen.Security.Security;
+
+namespace ZenvaFen.Tests;
+
+public class SecurityTests
+{
+    [Fact]
+    public async Task PasswordsHashEncryptionRoundTripsAndPinsFollowTotp()
+    {
+        TestHost.Start();
+
+        // Double bcrypt: the same salts give the same hash, another password does not match.
+        string salt1 = GetNewUserSalt(), salt2 = GetNewUserSalt();
+        var hash = HashPassword("Correct Horse 1!", salt1, salt2);
+        Assert.StartsWith("$2b$", salt1);
+        Assert.Equal(hash, HashPassword("Correct Horse 1!", salt1, salt2));
+        Assert.NotEqual(hash, HashPassword("Correct Horse 2!", salt1, salt2));
+
+        // AES with an HMAC in front: round trip, and a changed byte is refused.
+        var cipher = await EncryptData("timetable secret");
+        Assert.Equal("timetable secret", await DecryptData(cipher));
+        var tampered = cipher[..^2] + (cipher[^2..] == "00" ? "01" : "00");
+        await Assert.ThrowsAsync<Exception>(() => DecryptData(tampered));
+
+        // RFC 6238 test vector (SHA-1 key "12345678901234567890", T = 59 s): 94287082, last six digits.
+        Assert.Equal("287082", GenerateAuthenticatorPin(Encoding.ASCII.GetBytes("12345678901234567890"), 59 / 30));
+        // The Base32 secret handed to authenticator apps decodes to the same key.
+        var secret = GenerateRandomAuthenticatorCode();
+        Assert.Equal(16, secret.Length);
+        Assert.Equal(6, GenerateAuthenticatorPin(secret).Length);
+    }
+}
