@@ -58,7 +58,7 @@ namespace ZenvaFen.Security.JWT
             string requestToken = rawHeaders.Base64Encode() + "." + rawPayload.Base64Encode();
 
             string signature = "";
-            using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
+            using (RSA rsa = signingCertificate.GetRSAPrivateKey())
             {
                 signature = Convert.ToBase64String(rsa.SignData(Encoding.UTF8.GetBytes(requestToken), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
             }
