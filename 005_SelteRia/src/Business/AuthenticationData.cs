@@ -162,7 +162,7 @@ namespace SelteRia.Business
                 var credential = JsonSerializer.Deserialize<Fido2NetLib.Development.StoredCredential>(config.PasswordlessPublicKey);
                 descriptors.Add(credential.Descriptor);
             }
-            var options = fido2.GetAssertionOptions(descriptors, Fido2NetLib.Objects.UserVerificationRequirement.Required);
+            var options = fido2.GetAssertionOptions(new GetAssertionOptionsParams { AllowedCredentials = descriptors, UserVerification = Fido2NetLib.Objects.UserVerificationRequirement.Required });
 
             return options;
         }
@@ -181,7 +181,7 @@ namespace SelteRia.Business
                 var credential = JsonSerializer.Deserialize<Fido2NetLib.Development.StoredCredential>(config.PasswordlessPublicKey);
                 descriptors.Add(credential.Descriptor);
             }
-            var options = fido2.GetAssertionOptions(descriptors, Fido2NetLib.Objects.UserVerificationRequirement.Required);
+            var options = fido2.GetAssertionOptions(new GetAssertionOptionsParams { AllowedCredentials = descriptors, UserVerification = Fido2NetLib.Objects.UserVerificationRequirement.Required });
 
             return options;
         }
@@ -473,7 +473,7 @@ namespace SelteRia.Business
             School school = null;
 
             var clientResponse = JsonSerializer.Deserialize<Fido2NetLib.AuthenticatorAssertionRawResponse>(credentialData);
-            var credentialId = Base64UrlEncoder.Encode(clientResponse.Id);
+            var credentialId = clientResponse.Id;
 
             {
                 using var ctx = await AuthContext.GetContext();
@@ -519,12 +519,11 @@ namespace SelteRia.Business
                 {
                     return Task.FromResult(credential.UserHandle.SequenceEqual(args.UserHandle));
                 };
-                var fidoResult = await fido2.MakeAssertionAsync(clientResponse, options, credential.PublicKey, credential.SignatureCounter, callback);
+                var fidoResult = await fido2.MakeAssertionAsync(new MakeAssertionParams { AssertionResponse = clientResponse, OriginalOptions = options, StoredPublicKey = credential.PublicKey, StoredSignatureCounter = credential.SignatureCounter, IsUserHandleOwnerOfCredentialIdCallback = callback });
 
-                credential.SignatureCounter = fidoResult.Counter;
-                await UserData.UpdateFido2Config(Base64UrlEncoder.Encode(clientResponse.Id), JsonSerializer.Serialize(credential));
+                credential.SignatureCounter = fidoResult.SignCount;
+                await UserData.UpdateFido2Config(clientResponse.Id, JsonSerializer.Serialize(credential));
 
-                if (fidoResult.Status != "ok") throw new Exception(fidoResult.ErrorMessage);
 
                 if (schoolId != null) school = user.Schools.FirstOrDefault(a => a.SchoolID == schoolId)?.School;
                 else school = user.Schools.FirstOrDefault()?.School;
