@@ -1,0 +1,101 @@
+// Generated from the operations BrataZo.Client calls; route and wire format: ServiceClientBase.cs.
+namespace BrataZo.Services
+{
+    public class SystemIOClient : ServiceClientBase
+    {
+        public SystemIOClient() : base("SystemIO") { }
+
+        public Task<DOF?> SystemIO_AddDOFAsync(int folderId, FileVersion fileVersion, DataPackage dataPackage) => Call<DOF?>(new { folderId, fileVersion, dataPackage });
+        public Task<DOF?> SystemIO_AddDOFCompressedAsync(int folderId, FileVersion fileVersion, DataPackage dataPackage) => Call<DOF?>(new { folderId, fileVersion, dataPackage });
+        public Task<SOF?> SystemIO_AddSOFAsync(int folderId, FileVersion fileVersion, DataPackage dataPackage) => Call<SOF?>(new { folderId, fileVersion, dataPackage });
+        public Task<SOF?> SystemIO_AddSOFCompressedAsync(int folderId, FileVersion fileVersion, DataPackage dataPackage) => Call<SOF?>(new { folderId, fileVersion, dataPackage });
+        public Task<TDF?> SystemIO_AddTDFAsync(int folderId, FileVersion fileVersion, DataPackage dataPackage) => Call<TDF?>(new { folderId, fileVersion, dataPackage });
+        public Task<TDF?> SystemIO_AddTDFCompressedAsync(int folderId, FileVersion fileVersion, DataPackage dataPackage) => Call<TDF?>(new { folderId, fileVersion, dataPackage });
+        public Task<ICollection<string>> SystemIO_AddZIPCompressedAsync(int folderId, DataPackage dataPackage) => Call<ICollection<string>>(new { folderId, dataPackage });
+        public Task<string> SystemIO_CompileExportBundleAsync(Guid id) => Call<string>(new { id });
+        public Task<DOF?> SystemIO_CopyDOFAsync(int fileId, int targetFolderId) => Call<DOF?>(new { fileId, targetFolderId });
+        public Task<DOF?> SystemIO_CopyDOFNewNameAsync(int fileId, int targetFolderId, string newFileName) => Call<DOF?>(new { fileId, targetFolderId, newFileName });
+        public Task SystemIO_CopyFileItemsAsync(int targetFolderId, IEnumerable<TDS_SystemFileDetails> files) => Call(new { targetFolderId, files });
+        public Task SystemIO_CopyFileItemsWithNewNameAsync(int targetFolderId, IEnumerable<TDS_SystemFileDetails> files) => Call(new { targetFolderId, files });
+        public Task<ICollection<TDS_SystemFileDetails>> SystemIO_CopyPublishedFileItemsToSourceAsync(IEnumerable<TDS_SystemFileDetails> files) => Call<ICollection<TDS_SystemFileDetails>>(new { files });
+        public Task<SOF?> SystemIO_CopySOFAsync(int sofId, int targetFolderId) => Call<SOF?>(new { sofId, targetFolderId });
+        public Task<TDF?> SystemIO_CopyTDFAsync(int tdfId, int targetFolderId) => Call<TDF?>(new { tdfId, targetFolderId });
+        public Task<TDF?> SystemIO_CopyTDFNewNameAsync(int tdfId, int targetFolderId, string newFileName) => Call<TDF?>(new { tdfId, targetFolderId, newFileName });
+        public Task SystemIO_DeleteBundleAsync(Guid id) => Call(new { id });
+        public Task SystemIO_DeleteDOFByIDAsync(int fileId) => Call(new { fileId });
+        public Task SystemIO_DeleteDOFByNameAsync(int folderId, string fileName) => Call(new { folderId, fileName });
+        public Task SystemIO_DeleteFileItemsAsync(IEnumerable<TDS_SystemFileDetails> files) => Call(new { files });
+        public Task SystemIO_DeleteSOFByIDAsync(int sofId) => Call(new { sofId });
+        public Task SystemIO_DeleteSOFByNameAsync(int folderId, string name) => Call(new { folderId, name });
+        public Task SystemIO_DeleteTDFByIDAsync(int tdfId) => Call(new { tdfId });
+        public Task SystemIO_DeleteTDFByIDNotifiedAsync(int tdfId) => Call(new { tdfId });
+        public Task SystemIO_DeleteTDFByNameAsync(int folderId, string name) => Call(new { folderId, name });
+        public Task SystemIO_ExportEnqueueMultiAsync(IEnumerable<QueuedExportFile> files) => Call(new { files });
+        public Task SystemIO_FileDeleteMPWidgetAsync(Guid storageToken) => Call(new { storageToken });
+        public Task<string> SystemIO_FileDownloadAsync(Guid storageToken) => Call<string>(new { storageToken });
+        public Task SystemIO_FileUploadAsync(Guid storageToken, string fileData) => Call(new { storageToken, fileData });
+        public Task<DOF?> SystemIO_FindDOFPublishedSourceAsync(int fileId) => Call<DOF?>(new { fileId });
+        public Task<SOF?> SystemIO_FindSOFPublishedSourceAsync(int fileId) => Call<SOF?>(new { fileId });
+        public Task<TDF?> SystemIO_FindTDFPublishedSourceAsync(int fileId) => Call<TDF?>(new { fileId });
+        public Task<QueuedExportBundle?> SystemIO_GetBundleAsync(Guid id) => Call<QueuedExportBundle?>(new { id });
+        public Task<ICollection<QueuedExportBundle>> SystemIO_GetBundlesAsync() => Call<ICollection<QueuedExportBundle>>(null);
+        public Task<string?> SystemIO_GetDOFAsync(int fileId) => Call<string?>(new { fileId });
+        public Task<string?> SystemIO_GetDOFByNameAsync(int folderId, string fileName) => Call<string?>(new { folderId, fileName });
+        public Task<string?> SystemIO_GetDOFCompressedAsync(int fileId) => Call<string?>(new { fileId });
+        public Task<DOF?> SystemIO_GetDOFDetailsAsync(int fileId) => Call<DOF?>(new { fileId });
+        public Task<DOF?> SystemIO_GetDOFDetailsByNameAsync(int folderId, string fileName) => Call<DOF?>(new { folderId, fileName });
+        public Task<ICollection<DOF>> SystemIO_GetDOFListAsync() => Call<ICollection<DOF>>(null);
+        public Task<ICollection<DOF>> SystemIO_GetDOFListRecycledAsync() => Call<ICollection<DOF>>(null);
+        public Task<ICollection<int>> SystemIO_GetExistingFileIdsInTargetFolderAsync(int targetFolderId, IEnumerable<TDS_SystemFileDetails> files) => Call<ICollection<int>>(new { targetFolderId, files });
+        public Task<ICollection<TDS_SystemFileDetails>> SystemIO_GetFileListAsync(int folderId) => Call<ICollection<TDS_SystemFileDetails>>(new { folderId });
+        public Task<ICollection<TDS_SystemFileDetails>> SystemIO_GetFileListRecycledAsync(int folderId) => Call<ICollection<TDS_SystemFileDetails>>(new { folderId });
+        public Task<ICollection<TDS_SystemFileDetails>> SystemIO_GetPublishingFileListAsync() => Call<ICollection<TDS_SystemFileDetails>>(null);
+        public Task<string?> SystemIO_GetSOFAsync(int fileId) => Call<string?>(new { fileId });
+        public Task<string?> SystemIO_GetSOFByNameAsync(int folderId, string fileName) => Call<string?>(new { folderId, fileName });
+        public Task<string?> SystemIO_GetSOFCompressedAsync(int fileId) => Call<string?>(new { fileId });
+        public Task<SOF?> SystemIO_GetSOFDetailsAsync(int fileId) => Call<SOF?>(new { fileId });
+        public Task<SOF?> SystemIO_GetSOFDetailsByNameAsync(int folderId, string sofFileName) => Call<SOF?>(new { folderId, sofFileName });
+        public Task<ICollection<SOF>> SystemIO_GetSOFListAsync() => Call<ICollection<SOF>>(null);
+        public Task<ICollection<SOF>> SystemIO_GetSOFListRecycledAsync() => Call<ICollection<SOF>>(null);
+        public Task<ICollection<TDS_SystemFileDetails>> SystemIO_GetSchoolArchivedFileListRecycledAsync() => Call<ICollection<TDS_SystemFileDetails>>(null);
+        public Task<ICollection<TDS_SystemFileDetails>> SystemIO_GetSchoolFileListAsync() => Call<ICollection<TDS_SystemFileDetails>>(null);
+        public Task<ICollection<TDS_SystemFileDetails>> SystemIO_GetSchoolFileListRecycledAsync() => Call<ICollection<TDS_SystemFileDetails>>(null);
+        public Task<ICollection<TDS_SystemFileDetails>> SystemIO_GetSchoolPublishedFileListRecycledAsync() => Call<ICollection<TDS_SystemFileDetails>>(null);
+        public Task<SystemLog?> SystemIO_GetSystemLogsAsync(int fileId) => Call<SystemLog?>(new { fileId });
+        public Task<string?> SystemIO_GetTDFAsync(int fileId) => Call<string?>(new { fileId });
+        public Task<string?> SystemIO_GetTDFByNameAsync(int folderId, string fileName) => Call<string?>(new { folderId, fileName });
+        public Task<string?> SystemIO_GetTDFCompressedAsync(int fileId) => Call<string?>(new { fileId });
+        public Task<TDF?> SystemIO_GetTDFDetailsAsync(int fileId) => Call<TDF?>(new { fileId });
+        public Task<TDF?> SystemIO_GetTDFDetailsByNameAsync(int folderId, string fileName) => Call<TDF?>(new { folderId, fileName });
+        public Task<ICollection<TDF>> SystemIO_GetTDFListAsync() => Call<ICollection<TDF>>(null);
+        public Task<ICollection<TDF>> SystemIO_GetTDFListRecycledAsync() => Call<ICollection<TDF>>(null);
+        public Task SystemIO_MoveDOFAsync(int fileId, int targetFolderId) => Call(new { fileId, targetFolderId });
+        public Task SystemIO_MoveFileItemsAsync(int targetFolderId, IEnumerable<TDS_SystemFileDetails> files) => Call(new { targetFolderId, files });
+        public Task<ICollection<TDS_SystemFileDetails>> SystemIO_MovePublishedFileItemsToSourceAsync(IEnumerable<TDS_SystemFileDetails> files) => Call<ICollection<TDS_SystemFileDetails>>(new { files });
+        public Task SystemIO_MoveSOFAsync(int sofId, int targetFolderId) => Call(new { sofId, targetFolderId });
+        public Task SystemIO_MoveTDFAsync(int tdfId, int targetFolderId) => Call(new { tdfId, targetFolderId });
+        public Task<DOF?> SystemIO_OverwriteDOFAsync(int folderId, FileVersion fileVersion, DataPackage dataPackage) => Call<DOF?>(new { folderId, fileVersion, dataPackage });
+        public Task<DOF?> SystemIO_OverwriteDOFCompressedAsync(int folderId, FileVersion fileVersion, DataPackage dataPackage) => Call<DOF?>(new { folderId, fileVersion, dataPackage });
+        public Task<SOF?> SystemIO_OverwriteSOFAsync(int folderId, FileVersion fileVersion, DataPackage dataPackage) => Call<SOF?>(new { folderId, fileVersion, dataPackage });
+        public Task<SOF?> SystemIO_OverwriteSOFCompressedAsync(int folderId, FileVersion fileVersion, DataPackage dataPackage) => Call<SOF?>(new { folderId, fileVersion, dataPackage });
+        public Task<TDF?> SystemIO_OverwriteTDFAsync(int folderId, FileVersion fileVersion, DataPackage dataPackage) => Call<TDF?>(new { folderId, fileVersion, dataPackage });
+        public Task<TDF?> SystemIO_OverwriteTDFCompressedAsync(int folderId, FileVersion fileVersion, DataPackage dataPackage) => Call<TDF?>(new { folderId, fileVersion, dataPackage });
+        public Task SystemIO_RecycleDOFByIDAsync(int fileId) => Call(new { fileId });
+        public Task SystemIO_RecycleDOFByNameAsync(int folderId, string fileName) => Call(new { folderId, fileName });
+        public Task SystemIO_RecycleFileItemsAsync(IEnumerable<TDS_SystemFileDetails> files) => Call(new { files });
+        public Task SystemIO_RecycleSOFByIDAsync(int sofId) => Call(new { sofId });
+        public Task SystemIO_RecycleSOFByNameAsync(int folderId, string name) => Call(new { folderId, name });
+        public Task SystemIO_RecycleTDFByIDAsync(int tdfId) => Call(new { tdfId });
+        public Task SystemIO_RecycleTDFByNameAsync(int folderId, string name) => Call(new { folderId, name });
+        public Task<DOF?> SystemIO_RenameDOFAsync(int dofId, string name) => Call<DOF?>(new { dofId, name });
+        public Task<SOF?> SystemIO_RenameSOFAsync(int sofId, string name) => Call<SOF?>(new { sofId, name });
+        public Task<TDF?> SystemIO_RenameTDFAsync(int tdfId, string name) => Call<TDF?>(new { tdfId, name });
+        public Task SystemIO_RepublishDOFAsync(int fileId) => Call(new { fileId });
+        public Task SystemIO_RepublishSOFAsync(int sofId) => Call(new { sofId });
+        public Task SystemIO_RepublishTDFAsync(int tdfId) => Call(new { tdfId });
+        public Task SystemIO_RestoreDOFAsync(int fileId) => Call(new { fileId });
+        public Task SystemIO_RestoreFileItemsAsync(IEnumerable<TDS_SystemFileDetails> files) => Call(new { files });
+        public Task SystemIO_RestoreSOFAsync(int sofId) => Call(new { sofId });
+        public Task SystemIO_RestoreTDFAsync(int tdfId) => Call(new { tdfId });
+    }
+}
