@@ -11,7 +11,7 @@ namespace BrataZo.Client
     /// </summary>
     public class Dashboard
     {
-        public static async Task<Services.Dashboard> Get()
+        public static async Task<SelteRia.DBData.Primary.Model.Dashboard> Get()
         {
             using (var client = new ServicesClient<DashboardClient>())
             {
@@ -40,7 +40,7 @@ namespace BrataZo.Client
         /// Add and Update both return the dashboard as stored by the service, which callers should
         /// keep instead of their input.
         /// </summary>
-        public static async Task<Services.Dashboard> Add(Services.Dashboard dashboard)
+        public static async Task<SelteRia.DBData.Primary.Model.Dashboard> Add(SelteRia.DBData.Primary.Model.Dashboard dashboard)
         {
             using (var client = new ServicesClient<DashboardClient>())
             {
@@ -48,7 +48,7 @@ namespace BrataZo.Client
             }
         }
 
-        public static async Task<Services.Dashboard> Update(Services.Dashboard dashboard)
+        public static async Task<SelteRia.DBData.Primary.Model.Dashboard> Update(SelteRia.DBData.Primary.Model.Dashboard dashboard)
         {
             using (var client = new ServicesClient<DashboardClient>())
             {

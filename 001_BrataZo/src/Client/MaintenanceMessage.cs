@@ -5,7 +5,7 @@ using BrataZo.Services;
 namespace BrataZo.Client
 {
     /// <summary>
-    /// This class shares its name with BrataZo.Services.MaintenanceMessage, so the service
+    /// This class shares its name with SelteRia.DBData.Primary.Model.MaintenanceMessage, so the service
     /// type is always written in full to avoid resolving to this class.
     /// </summary>
     public class MaintenanceMessage
@@ -23,9 +23,9 @@ namespace BrataZo.Client
         /// Returns whatever the service lists. Whether recycled messages are included is up to the
         /// service.
         /// </summary>
-        public static async Task<IEnumerable<BrataZo.Services.MaintenanceMessage>> List()
+        public static async Task<IEnumerable<SelteRia.DBData.Primary.Model.MaintenanceMessage>> List()
         {
-            var messages = default(IEnumerable<BrataZo.Services.MaintenanceMessage>);
+            var messages = default(IEnumerable<SelteRia.DBData.Primary.Model.MaintenanceMessage>);
             using (var client = new ServicesClient<MaintenanceMessagesClient>())
             {
                 messages = await client.GetClient().MaintenanceMessages_ListAsync();
@@ -35,20 +35,20 @@ namespace BrataZo.Client
         /// <summary>
         /// Gets a new message from the service. It is stored only once passed to Add.
         /// </summary>
-        public static async Task<BrataZo.Services.MaintenanceMessage> New()
+        public static async Task<SelteRia.DBData.Primary.Model.MaintenanceMessage> New()
         {
-            var message = default(BrataZo.Services.MaintenanceMessage);
+            var message = default(SelteRia.DBData.Primary.Model.MaintenanceMessage);
             using (var client = new ServicesClient<MaintenanceMessagesClient>())
             {
                 message = await client.GetClient().MaintenanceMessages_NewAsync();
             }
             return message;
         }
-        public static async Task<BrataZo.Services.MaintenanceMessage> Get(int maintenanceMessageId)
+        public static async Task<SelteRia.DBData.Primary.Model.MaintenanceMessage> Get(int maintenanceMessageId)
         {
             // This instance is always replaced by the service reply, so a missing message comes
             // back as the service returns it rather than as an empty object.
-            var message = new BrataZo.Services.MaintenanceMessage();
+            var message = new SelteRia.DBData.Primary.Model.MaintenanceMessage();
             using (var client = new ServicesClient<MaintenanceMessagesClient>())
             {
                 message = await client.GetClient().MaintenanceMessages_GetAsync(maintenanceMessageId);
@@ -58,19 +58,19 @@ namespace BrataZo.Client
         /// <summary>
         /// Batched. The reply replaces the input, so ids should be read from it.
         /// </summary>
-        public static async Task<IEnumerable<BrataZo.Services.MaintenanceMessage>> Add(BrataZo.Services.MaintenanceMessage[] messages)
+        public static async Task<IEnumerable<SelteRia.DBData.Primary.Model.MaintenanceMessage>> Add(SelteRia.DBData.Primary.Model.MaintenanceMessage[] messages)
         {
-            var added = default(IEnumerable<BrataZo.Services.MaintenanceMessage>);
+            var added = default(IEnumerable<SelteRia.DBData.Primary.Model.MaintenanceMessage>);
             using (var client = new ServicesClient<MaintenanceMessagesClient>())
             {
                 added = await client.GetClient().MaintenanceMessages_AddAsync(messages);
             }
             return added;
         }
-        public static async Task<IEnumerable<BrataZo.Services.MaintenanceMessage>> Update(BrataZo.Services.MaintenanceMessage[] messages)
+        public static async Task<IEnumerable<SelteRia.DBData.Primary.Model.MaintenanceMessage>> Update(SelteRia.DBData.Primary.Model.MaintenanceMessage[] messages)
         {
             // The name "added" holds the messages returned by the update.
-            var added = default(IEnumerable<BrataZo.Services.MaintenanceMessage>);
+            var added = default(IEnumerable<SelteRia.DBData.Primary.Model.MaintenanceMessage>);
             using (var client = new ServicesClient<MaintenanceMessagesClient>())
             {
                 added = await client.GetClient().MaintenanceMessages_UpdateAsync(messages);

@@ -112,9 +112,9 @@ namespace BrataZo.Client {
         /// This returns one import result per outcome reported by the service. Both the file id and
         /// the second id are passed through unchanged.
         /// </summary>
-        public async static Task<System.Collections.Generic.IEnumerable<WebService.ISpreadsheetImportResult>> File_Import(int fileId, int sofId, WebService.WP_ImportOptions options)
+        public async static Task<System.Collections.Generic.IEnumerable<ISpreadsheetImportResult>> File_Import(int fileId, int sofId, WebService.WP_ImportOptions options)
         {
-            System.Collections.Generic.IEnumerable<WebService.ISpreadsheetImportResult> result = new System.Collections.Generic.List<WebService.ISpreadsheetImportResult>();
+            System.Collections.Generic.IEnumerable<ISpreadsheetImportResult> result = new System.Collections.Generic.List<ISpreadsheetImportResult>();
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
                 result = await client.GetClient().PreferencesManager_File_ImportAsync(fileId, sofId, options);
@@ -122,7 +122,7 @@ namespace BrataZo.Client {
             return (result);
         }
 
-        public async static Task<byte[]> File_Export(int fileId, WebService.WP_ExportOptions options)
+        public async static Task<byte[]> File_Export(int fileId, WP_ExportOptions options)
         {
             byte[] result;
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
@@ -156,7 +156,7 @@ namespace BrataZo.Client {
         /// This returns the integer produced by the copy on the service side. The value is passed
         /// back as received, with no check here.
         /// </summary>
-        public async static Task<int> File_Copy(int fileId, WebService.WP_CopyOptions options)
+        public async static Task<int> File_Copy(int fileId, WP_CopyOptions options)
         {
             int result = 0;
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
@@ -175,7 +175,7 @@ namespace BrataZo.Client {
             }
             return (result);
         }
-        public async static Task<WebService.EditState> GetEditStateForFile(int fileId)
+        public async static Task<EditState> GetEditStateForFile(int fileId)
         {
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {                
@@ -213,9 +213,9 @@ namespace BrataZo.Client {
             return (result);
         }
 
-        public async static Task<System.Collections.Generic.IEnumerable<WebService.WP_Student>> Student_List(int fileId)
+        public async static Task<System.Collections.Generic.IEnumerable<WP_Student>> Student_List(int fileId)
         {
-            System.Collections.Generic.IEnumerable<WebService.WP_Student> result = new System.Collections.Generic.List<WebService.WP_Student>();
+            System.Collections.Generic.IEnumerable<WP_Student> result = new System.Collections.Generic.List<WP_Student>();
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
                 result = await client.GetClient().PreferencesManager_Student_ListAsync(fileId);
@@ -223,9 +223,9 @@ namespace BrataZo.Client {
             return (result);
         }
 
-        public async static Task<WebService.WP_Student> Student_Get(int itemId)
+        public async static Task<WP_Student> Student_Get(int itemId)
         {
-            WebService.WP_Student result;
+            WP_Student result;
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
                 result = await client.GetClient().PreferencesManager_Student_GetAsync(itemId);
@@ -233,9 +233,9 @@ namespace BrataZo.Client {
             return (result);
         }
 
-        public async static Task<System.Collections.Generic.IEnumerable<WebService.WP_Student>> Student_Import(int studentGroupId, System.Collections.Generic.IEnumerable<int> studentIds)
+        public async static Task<System.Collections.Generic.IEnumerable<WP_Student>> Student_Import(int studentGroupId, System.Collections.Generic.IEnumerable<int> studentIds)
         {
-            System.Collections.Generic.IEnumerable<WebService.WP_Student> result = new System.Collections.Generic.List<WebService.WP_Student>();
+            System.Collections.Generic.IEnumerable<WP_Student> result = new System.Collections.Generic.List<WP_Student>();
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
                 // The ids are passed through without being copied to an array. A lazy sequence is
@@ -245,9 +245,9 @@ namespace BrataZo.Client {
             return (result);
         }
 
-        public async static Task<System.Collections.Generic.IEnumerable<WebService.WP_Student>> Student_Update(System.Collections.Generic.IEnumerable<WebService.WP_Student> items)
+        public async static Task<System.Collections.Generic.IEnumerable<WP_Student>> Student_Update(System.Collections.Generic.IEnumerable<WP_Student> items)
         {
-            System.Collections.Generic.IEnumerable<WebService.WP_Student> result = new System.Collections.Generic.List<WebService.WP_Student>();
+            System.Collections.Generic.IEnumerable<WP_Student> result = new System.Collections.Generic.List<WP_Student>();
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
                 result = await client.GetClient().PreferencesManager_Student_UpdateAsync(items.ToArray());
@@ -332,7 +332,7 @@ namespace BrataZo.Client {
         /// The receipt id here is an int, while the other receipt methods take a long. Callers
         /// holding a long must convert it, and values above int.MaxValue will not fit.
         /// </summary>
-        public async static Task EmailConfirmations(int receiptId, WebService.HtmlPackage content)
+        public async static Task EmailConfirmations(int receiptId, HtmlPackage content)
         {
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
@@ -351,9 +351,9 @@ namespace BrataZo.Client {
             return (result);
         }
 
-        public async static Task<System.Collections.Generic.IEnumerable<WebService.WP_Subject>> Subject_List(int fileId)
+        public async static Task<System.Collections.Generic.IEnumerable<WP_Subject>> Subject_List(int fileId)
         {
-            System.Collections.Generic.IEnumerable<WebService.WP_Subject> result = new System.Collections.Generic.List<WebService.WP_Subject>();
+            System.Collections.Generic.IEnumerable<WP_Subject> result = new System.Collections.Generic.List<WP_Subject>();
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
                 result = await client.GetClient().PreferencesManager_Subject_ListAsync(fileId);
@@ -361,7 +361,7 @@ namespace BrataZo.Client {
             return (result);
         }
         
-        public async static Task<System.Collections.Generic.IEnumerable<WebService.WP_Subject>> Subject_Add(int fileId, System.Collections.Generic.IEnumerable<WebService.WP_Subject> items)
+        public async static Task<System.Collections.Generic.IEnumerable<WP_Subject>> Subject_Add(int fileId, System.Collections.Generic.IEnumerable<WP_Subject> items)
         {
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
@@ -372,9 +372,9 @@ namespace BrataZo.Client {
             }
         }
 
-        public async static Task<WebService.WP_Subject> Subject_Get(int itemId)
+        public async static Task<WP_Subject> Subject_Get(int itemId)
         {
-            WebService.WP_Subject result;
+            WP_Subject result;
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
                 result = await client.GetClient().PreferencesManager_Subject_GetAsync(itemId);
@@ -382,9 +382,9 @@ namespace BrataZo.Client {
             return (result);
         }
 
-        public async static Task<WebService.WP_Subject> Subject_New(int fileId, string code)
+        public async static Task<WP_Subject> Subject_New(int fileId, string code)
         {
-            WebService.WP_Subject result;
+            WP_Subject result;
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
                 result = await client.GetClient().PreferencesManager_Subject_NewAsync(fileId, code);
@@ -392,9 +392,9 @@ namespace BrataZo.Client {
             return (result);
         }
 
-        public async static Task<System.Collections.Generic.IEnumerable<WebService.WP_Subject>> Subject_Update(System.Collections.Generic.IEnumerable<WebService.WP_Subject> items)
+        public async static Task<System.Collections.Generic.IEnumerable<WP_Subject>> Subject_Update(System.Collections.Generic.IEnumerable<WP_Subject> items)
         {
-            System.Collections.Generic.IEnumerable<WebService.WP_Subject> result = new System.Collections.Generic.List<WebService.WP_Subject>();
+            System.Collections.Generic.IEnumerable<WP_Subject> result = new System.Collections.Generic.List<WP_Subject>();
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
                 result = await client.GetClient().PreferencesManager_Subject_UpdateAsync(items.ToArray());
@@ -426,9 +426,9 @@ namespace BrataZo.Client {
             }              
         }
 
-        public async static Task<System.Collections.Generic.IEnumerable<WebService.WP_Subject>> Subject_Import(int studentGroupId, System.Collections.Generic.IEnumerable<int> subjectIds)        
+        public async static Task<System.Collections.Generic.IEnumerable<WP_Subject>> Subject_Import(int studentGroupId, System.Collections.Generic.IEnumerable<int> subjectIds)        
         {
-            System.Collections.Generic.IEnumerable<WebService.WP_Subject> result = new System.Collections.Generic.List<WebService.WP_Subject>();
+            System.Collections.Generic.IEnumerable<WP_Subject> result = new System.Collections.Generic.List<WP_Subject>();
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
                 // As with Student_Import, the subject ids are handed on as the caller's sequence,
@@ -442,9 +442,9 @@ namespace BrataZo.Client {
         /// This has the same shape as File_Import but takes no options. Both ids are forwarded
         /// unchanged.
         /// </summary>
-        public async static Task<System.Collections.Generic.IEnumerable<WebService.ISpreadsheetImportResult>> File_Import_CompletedSubjects(int fileId, int sofId)
+        public async static Task<System.Collections.Generic.IEnumerable<ISpreadsheetImportResult>> File_Import_CompletedSubjects(int fileId, int sofId)
         {
-            System.Collections.Generic.IEnumerable<WebService.ISpreadsheetImportResult> result = new System.Collections.Generic.List<WebService.ISpreadsheetImportResult>();
+            System.Collections.Generic.IEnumerable<ISpreadsheetImportResult> result = new System.Collections.Generic.List<ISpreadsheetImportResult>();
             using (var client = new WebService.ServicesClient<WebService.PreferencesManagerClient>())
             {
                 result = await client.GetClient().PreferencesManager_File_Import_CompletedSubjectsAsync(fileId, sofId);

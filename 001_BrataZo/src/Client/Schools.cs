@@ -32,9 +32,9 @@ namespace BrataZo.Client
         /// <summary>
         /// Returns every school in a single response. PagedList limits the size for large sets.
         /// </summary>
-        public static async Task<ICollection<BrataZo.Services.NORLAVEX_School>> List()
+        public static async Task<ICollection<NORLAVEX_School>> List()
         {
-            ICollection<BrataZo.Services.NORLAVEX_School> result;
+            ICollection<NORLAVEX_School> result;
 
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SchoolsClient>())
             {
@@ -48,9 +48,9 @@ namespace BrataZo.Client
         /// Passes pageIndex and pageSize to the service unchanged, with no range checks here. Which
         /// base pageIndex counts from is decided by the service.
         /// </summary>
-        public static async Task<ICollection<BrataZo.Services.NORLAVEX_School>> PagedList(int pageIndex, int pageSize)
+        public static async Task<ICollection<NORLAVEX_School>> PagedList(int pageIndex, int pageSize)
         {
-            ICollection<BrataZo.Services.NORLAVEX_School> result;
+            ICollection<NORLAVEX_School> result;
 
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SchoolsClient>())
             {
@@ -63,9 +63,9 @@ namespace BrataZo.Client
         /// <summary>
         /// Takes no user id, so the user is whoever the service resolves for this client.
         /// </summary>
-        public static async Task<ICollection<BrataZo.Services.NORLAVEX_UserSchool>> ListForUser()
+        public static async Task<ICollection<NORLAVEX_UserSchool>> ListForUser()
         {
-            ICollection<BrataZo.Services.NORLAVEX_UserSchool> result;
+            ICollection<NORLAVEX_UserSchool> result;
 
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SchoolsClient>())
             {
@@ -75,9 +75,9 @@ namespace BrataZo.Client
             return result;
         }
 
-        public static async Task<BrataZo.Services.NORLAVEX_School> GetByID(int schoolId)
+        public static async Task<NORLAVEX_School> GetByID(int schoolId)
         {
-            BrataZo.Services.NORLAVEX_School result;
+            NORLAVEX_School result;
 
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SchoolsClient>())
             {
@@ -87,7 +87,7 @@ namespace BrataZo.Client
             return result;
         }
 
-        public static async Task<BrataZo.Services.SchoolStats> GetStatsByID(int schoolId)
+        public static async Task<SchoolStats> GetStatsByID(int schoolId)
         {
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SchoolsClient>())
             {
@@ -99,9 +99,9 @@ namespace BrataZo.Client
         /// The NoAccess default is overwritten by the awaited result. If the call throws, the
         /// exception propagates instead of a no-access answer.
         /// </summary>
-        public static async Task<BrataZo.Services.SchoolAppAccessResponse> GetSchoolSubscriptionAccess(int schoolId)
+        public static async Task<SchoolAppAccessResponse> GetSchoolSubscriptionAccess(int schoolId)
         {
-            var result = BrataZo.Services.SchoolAppAccessResponse.NoAccess;
+            var result = SchoolAppAccessResponse.NoAccess;
 
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SchoolsClient>())
             {
@@ -116,9 +116,9 @@ namespace BrataZo.Client
         /// may carry values the service assigns, so callers should use the returned items rather
         /// than the ones passed in.
         /// </summary>
-        public static async Task<IEnumerable<BrataZo.Services.NORLAVEX_School>> Add(IEnumerable<BrataZo.Services.NORLAVEX_School> schools)
+        public static async Task<IEnumerable<NORLAVEX_School>> Add(IEnumerable<NORLAVEX_School> schools)
         {
-            IEnumerable<BrataZo.Services.NORLAVEX_School> result;
+            IEnumerable<NORLAVEX_School> result;
 
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SchoolsClient>())
             {
@@ -132,9 +132,9 @@ namespace BrataZo.Client
         /// Like Add, this sends the batch in one call and returns the service's versions of the
         /// schools.
         /// </summary>
-        public static async Task<IEnumerable<BrataZo.Services.NORLAVEX_School>> Update(IEnumerable<BrataZo.Services.NORLAVEX_School> schools)
+        public static async Task<IEnumerable<NORLAVEX_School>> Update(IEnumerable<NORLAVEX_School> schools)
         {
-            IEnumerable<BrataZo.Services.NORLAVEX_School> result;
+            IEnumerable<NORLAVEX_School> result;
 
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SchoolsClient>())
             {
@@ -176,7 +176,7 @@ namespace BrataZo.Client
         /// Awaiting this means the request has completed. Use GetMigration to read the migration's
         /// state, and CancelMigration to stop it.
         /// </summary>
-        public static async Task Migrate(BrataZo.Services.MigrationOptions options)
+        public static async Task Migrate(MigrationOptions options)
         {
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SchoolsClient>())
             {
@@ -187,7 +187,7 @@ namespace BrataZo.Client
         /// <summary>
         /// Reads the single current migration. No id is passed, so only one is addressed at a time.
         /// </summary>
-        public static async Task<BrataZo.Services.DatabaseMigration> GetMigration()
+        public static async Task<DatabaseMigration> GetMigration()
         {
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SchoolsClient>())
             {
@@ -206,7 +206,7 @@ namespace BrataZo.Client
         /// <summary>
         /// The result is the service's import log for the setup run from the given tdfId.
         /// </summary>
-        public static async Task<BrataZo.Services.NORLAVEX_ImportLog> SetupFromTDF(int tdfId, BrataZo.Services.SchoolSetupOptions options)
+        public static async Task<NORLAVEX_ImportLog> SetupFromTDF(int tdfId, SchoolSetupOptions options)
         {
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SchoolsClient>())
             {
@@ -225,7 +225,7 @@ namespace BrataZo.Client
             }
         }
 
-        public static async Task SetSchoolTwoFactorSettings(BrataZo.Services.SchoolTwoFactor factors)
+        public static async Task SetSchoolTwoFactorSettings(SchoolTwoFactor factors)
         {
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SchoolsClient>())
             {

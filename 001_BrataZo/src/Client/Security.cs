@@ -18,7 +18,7 @@ namespace BrataZo.Client
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SecurityClient>())
             {
                 return await client.GetClient().Security_ValidatePasswordAsync(
-                    new BrataZo.Services.PasswordValidateSet()
+                    new PasswordValidateSet()
                     {
                         Password = password,
                         Username = username,
@@ -28,7 +28,7 @@ namespace BrataZo.Client
             }
         }
 
-        public static async Task<BrataZo.Services.UserTwoFactor> GetUserTwoFactorConfig(int userId)
+        public static async Task<UserTwoFactor> GetUserTwoFactorConfig(int userId)
         {
             using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SecurityClient>())
             {

@@ -23,9 +23,9 @@ namespace BrataZo.Client
         return result;
     }
 
-    public static async Task<IEnumerable<BrataZo.Services.ReportShare>> List()
+    public static async Task<IEnumerable<ReportShare>> List()
     {
-        IEnumerable<BrataZo.Services.ReportShare> result;
+        IEnumerable<ReportShare> result;
 
         using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SharingClient>())
         {
@@ -39,9 +39,9 @@ namespace BrataZo.Client
     /// The new ReportShare is always replaced by the awaited result. If the call fails, the
     /// exception propagates and that empty object is never seen.
     /// </summary>
-    public static async Task<BrataZo.Services.ReportShare> Get(Guid id)
+    public static async Task<ReportShare> Get(Guid id)
     {
-        var result = new BrataZo.Services.ReportShare();
+        var result = new ReportShare();
 
         using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SharingClient>())
         {
@@ -70,21 +70,21 @@ namespace BrataZo.Client
     /// Convenience overload that wraps the details and data into a package. It makes the same
     /// service call as the package overload.
     /// </summary>
-    public static async Task<BrataZo.Services.ReportShare> Add(BrataZo.Services.ReportShare share, byte[] data)
+    public static async Task<ReportShare> Add(ReportShare share, byte[] data)
     {
-        var result = new BrataZo.Services.ReportShare();
+        var result = new ReportShare();
 
         using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SharingClient>())
         {
-            result = await client.GetClient().Sharing_AddAsync(new BrataZo.Services.ReportSharePackage() { Details = share, Data = data });
+            result = await client.GetClient().Sharing_AddAsync(new ReportSharePackage() { Details = share, Data = data });
         }
 
         return result;
     }
 
-    public static async Task<BrataZo.Services.ReportShare> Add(BrataZo.Services.ReportSharePackage package)
+    public static async Task<ReportShare> Add(ReportSharePackage package)
     {
-        var result = new BrataZo.Services.ReportShare();
+        var result = new ReportShare();
 
         using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SharingClient>())
         {
@@ -97,9 +97,9 @@ namespace BrataZo.Client
     /// <summary>
     /// Sends only the details and no data, so this updates the share's details.
     /// </summary>
-    public static async Task<BrataZo.Services.ReportShare> Update(BrataZo.Services.ReportShare share)
+    public static async Task<ReportShare> Update(ReportShare share)
     {
-        var result = new BrataZo.Services.ReportShare();
+        var result = new ReportShare();
 
         using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SharingClient>())
         {

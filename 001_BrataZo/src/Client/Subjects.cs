@@ -33,9 +33,9 @@ namespace BrataZo.Client
             return result;
         }
 
-        public static async Task<System.Collections.Generic.IEnumerable<Services.Subject>> List()
+        public static async Task<System.Collections.Generic.IEnumerable<Subject>> List()
         {
-            System.Collections.Generic.IEnumerable<Services.Subject> result;
+            System.Collections.Generic.IEnumerable<Subject> result;
             using (var client = new Services.ServicesClient<Services.SubjectsClient>())
             {
                 result = await client.GetClient().Subjects_ListAsync();
@@ -44,9 +44,9 @@ namespace BrataZo.Client
             return result;
         }
 
-        public static async Task<System.Collections.Generic.IEnumerable<Services.Subject>> Archives()
+        public static async Task<System.Collections.Generic.IEnumerable<Subject>> Archives()
         {
-            System.Collections.Generic.IEnumerable<Services.Subject> result;
+            System.Collections.Generic.IEnumerable<Subject> result;
             using (var client = new Services.ServicesClient<Services.SubjectsClient>())
             {
                 result = await client.GetClient().Subjects_ArchivesAsync();
@@ -59,9 +59,9 @@ namespace BrataZo.Client
         /// Returns the service's copy of the added subjects, which may differ from the input, so
         /// callers should use the returned items.
         /// </summary>
-        public static async Task<System.Collections.Generic.IEnumerable<Services.Subject>> Add(System.Collections.Generic.IEnumerable<Services.Subject> subjects)
+        public static async Task<System.Collections.Generic.IEnumerable<Subject>> Add(System.Collections.Generic.IEnumerable<Subject> subjects)
         {
-            System.Collections.Generic.IEnumerable<Services.Subject> result;
+            System.Collections.Generic.IEnumerable<Subject> result;
             using (var client = new Services.ServicesClient<Services.SubjectsClient>())
             {
                 result = await client.GetClient().Subjects_AddAsync(subjects);
@@ -70,9 +70,9 @@ namespace BrataZo.Client
             return result;
         }
 
-        public static async Task<System.Collections.Generic.IEnumerable<Services.Subject>> Update(System.Collections.Generic.IEnumerable<Services.Subject> subjects)
+        public static async Task<System.Collections.Generic.IEnumerable<Subject>> Update(System.Collections.Generic.IEnumerable<Subject> subjects)
         {
-            System.Collections.Generic.IEnumerable<Services.Subject> result;
+            System.Collections.Generic.IEnumerable<Subject> result;
             using (var client = new Services.ServicesClient<Services.SubjectsClient>())
             {
                 result = await client.GetClient().Subjects_UpdateAsync(subjects);
@@ -102,13 +102,13 @@ namespace BrataZo.Client
         /// The import result is returned as a log object; this method does not inspect it or raise
         /// on failures it reports.
         /// </summary>
-        public static async Task<Services.TDS_ImportLog> ImportFromSOF(int sofId)
+        public static async Task<TDS_ImportLog> ImportFromSOF(int sofId)
         {
             using var client = new Services.ServicesClient<Services.SubjectsClient>();
             return await client.GetClient().Subjects_ImportFromSOFAsync(sofId);
         }
 
-        public static async Task<Services.TDS_ImportLog> ImportFromTDF(int tdfId)
+        public static async Task<TDS_ImportLog> ImportFromTDF(int tdfId)
         {
             using var client = new Services.ServicesClient<Services.SubjectsClient>();
             return await client.GetClient().Subjects_ImportFromTDFAsync(tdfId);

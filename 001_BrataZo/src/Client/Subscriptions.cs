@@ -22,11 +22,11 @@ namespace BrataZo.Client
             return count;
         }
 
-        public Services.Subscription Get(int itemId)
+        public Subscription Get(int itemId)
         {
             // Stays null only if the call throws, in which case the exception propagates and this
             // value is never returned.
-            Services.Subscription result = null;
+            Subscription result = null;
             using (var client = new Services.ServicesClient<Services.SubscriptionsClient>())
             {
                 result = client.GetClient().Subscriptions_GetAsync(itemId).WaitAndUnwrapException();
@@ -35,9 +35,9 @@ namespace BrataZo.Client
             return result;
         }
 
-        public System.Collections.Generic.ICollection<Services.Subscription> List()
+        public System.Collections.Generic.ICollection<Subscription> List()
         {
-            System.Collections.Generic.ICollection<Services.Subscription> result = null;
+            System.Collections.Generic.ICollection<Subscription> result = null;
             using (var client = new Services.ServicesClient<Services.SubscriptionsClient>())
             {
                 result = client.GetClient().Subscriptions_ListAsync().WaitAndUnwrapException();
@@ -46,9 +46,9 @@ namespace BrataZo.Client
             return result;
         }
 
-        public System.Collections.Generic.ICollection<Services.Subscription> Add(System.Collections.Generic.ICollection<Services.Subscription> items)
+        public System.Collections.Generic.ICollection<Subscription> Add(System.Collections.Generic.ICollection<Subscription> items)
         {
-            System.Collections.Generic.ICollection<Services.Subscription> result = null;
+            System.Collections.Generic.ICollection<Subscription> result = null;
             using (var client = new Services.ServicesClient<Services.SubscriptionsClient>())
             {
                 // The collection is copied to an array because the service call takes an array; a
@@ -59,9 +59,9 @@ namespace BrataZo.Client
             return result;
         }
 
-        public System.Collections.Generic.ICollection<Services.Subscription> Update(System.Collections.Generic.ICollection<Services.Subscription> items)
+        public System.Collections.Generic.ICollection<Subscription> Update(System.Collections.Generic.ICollection<Subscription> items)
         {
-            System.Collections.Generic.ICollection<Services.Subscription> result = null;
+            System.Collections.Generic.ICollection<Subscription> result = null;
             using (var client = new Services.ServicesClient<Services.SubscriptionsClient>())
             {
                 result = client.GetClient().Subscriptions_UpdateAsync(items.ToArray()).WaitAndUnwrapException();
@@ -78,9 +78,9 @@ namespace BrataZo.Client
             client.GetClient().Subscriptions_DeleteAsync(itemId).WaitAndUnwrapException();
         }
 
-        public System.Collections.Generic.ICollection<Services.SystemLogEntry> Read(int itemId)
+        public System.Collections.Generic.ICollection<SystemLogEntry> Read(int itemId)
         {
-            System.Collections.Generic.ICollection<Services.SystemLogEntry> result = null;
+            System.Collections.Generic.ICollection<SystemLogEntry> result = null;
             using (var client = new Services.ServicesClient<Services.SubscriptionsClient>())
             {
                 result = client.GetClient().Subscriptions_ReadAsync(itemId).WaitAndUnwrapException();
@@ -92,9 +92,9 @@ namespace BrataZo.Client
         /// <summary>
         /// Only the page size is sent; which page is returned is left to the service.
         /// </summary>
-        public System.Collections.Generic.ICollection<Services.SystemLogEntry> ReadPage(int itemId, int pageSize)
+        public System.Collections.Generic.ICollection<SystemLogEntry> ReadPage(int itemId, int pageSize)
         {
-            System.Collections.Generic.ICollection<Services.SystemLogEntry> result = null;
+            System.Collections.Generic.ICollection<SystemLogEntry> result = null;
             using (var client = new Services.ServicesClient<Services.SubscriptionsClient>())
             {
                 result = client.GetClient().Subscriptions_ReadPageAsync(itemId, pageSize).WaitAndUnwrapException();

@@ -182,9 +182,9 @@ namespace BrataZo.Client
         /// Lists actions of every kind for the task as the common Action type, unlike the per-kind
         /// listings above.
         /// </summary>
-        public static async Task<IEnumerable<Services.Action>> ListForAllAction(int taskId)
+        public static async Task<IEnumerable<SelteRia.Model.ScheduledTasks.Action>> ListForAllAction(int taskId)
         {
-            var actions = new Services.Action[0] as IEnumerable<Services.Action>;
+            var actions = new SelteRia.Model.ScheduledTasks.Action[0] as IEnumerable<SelteRia.Model.ScheduledTasks.Action>;
             using (var client = new ServicesClient<TaskActionsClient>())
             {
                 actions = await client.GetClient().TaskActions_ListAllActionsForTaskAsync(taskId);
@@ -198,9 +198,9 @@ namespace BrataZo.Client
         /// Sends the task's full action set in one call; what the service does with actions left
         /// out of the set is decided by the service, not here.
         /// </summary>
-        public static async Task<IEnumerable<Services.Action>> ApplyAllActions(int taskId, IEnumerable<Services.Action> actions)
+        public static async Task<IEnumerable<SelteRia.Model.ScheduledTasks.Action>> ApplyAllActions(int taskId, IEnumerable<SelteRia.Model.ScheduledTasks.Action> actions)
         {
-            var records = new Services.Action[0] as IEnumerable<Services.Action>;
+            var records = new SelteRia.Model.ScheduledTasks.Action[0] as IEnumerable<SelteRia.Model.ScheduledTasks.Action>;
             using (var client = new ServicesClient<TaskActionsClient>())
             {
                 records = await client.GetClient().TaskActions_ApplyAllActionsAsync(taskId, actions);

@@ -30,9 +30,9 @@ namespace BrataZo.Client
 
 
 
-        public static async Task<IEnumerable<Services.Task>> List()
+        public static async Task<IEnumerable<SelteRia.Model.ScheduledTasks.Task>> List()
         {
-            var tasks = new Services.Task[0] as IEnumerable<Services.Task>;
+            var tasks = new SelteRia.Model.ScheduledTasks.Task[0] as IEnumerable<SelteRia.Model.ScheduledTasks.Task>;
             using (var client = new ServicesClient<TasksClient>())
             {
                 tasks = await client.GetClient().Tasks_ListAsync();
@@ -42,9 +42,9 @@ namespace BrataZo.Client
 
 
 
-        public static async Task<IEnumerable<Services.Task>> ListForLink(LinkTypes type, int linkId)
+        public static async Task<IEnumerable<SelteRia.Model.ScheduledTasks.Task>> ListForLink(LinkTypes type, int linkId)
         {
-            var tasks = new Services.Task[0] as IEnumerable<Services.Task>;
+            var tasks = new SelteRia.Model.ScheduledTasks.Task[0] as IEnumerable<SelteRia.Model.ScheduledTasks.Task>;
             using (var client = new ServicesClient<TasksClient>())
             {
                 tasks = await client.GetClient().Tasks_ListForLinkAsync(type, linkId);
@@ -58,9 +58,9 @@ namespace BrataZo.Client
         /// Page index and size go to the service unchecked; their base and limits are set by the
         /// service.
         /// </summary>
-        public static async Task<IEnumerable<Services.Task>> PagedList(int pageIndex, int pageSize)
+        public static async Task<IEnumerable<SelteRia.Model.ScheduledTasks.Task>> PagedList(int pageIndex, int pageSize)
         {
-            var tasks = new Services.Task[0] as IEnumerable<Services.Task>;
+            var tasks = new SelteRia.Model.ScheduledTasks.Task[0] as IEnumerable<SelteRia.Model.ScheduledTasks.Task>;
             using (var client = new ServicesClient<TasksClient>())
             {
                 tasks = await client.GetClient().Tasks_PagedListAsync(pageIndex, pageSize);
@@ -73,9 +73,9 @@ namespace BrataZo.Client
         /// <summary>
         /// Combines the link filter of ListForLink with the paging of PagedList.
         /// </summary>
-        public static async Task<IEnumerable<Services.Task>> PagedListForLink(LinkTypes type, int linkId, int pageIndex, int pageSize)
+        public static async Task<IEnumerable<SelteRia.Model.ScheduledTasks.Task>> PagedListForLink(LinkTypes type, int linkId, int pageIndex, int pageSize)
         {
-            var tasks = new Services.Task[0] as IEnumerable<Services.Task>;
+            var tasks = new SelteRia.Model.ScheduledTasks.Task[0] as IEnumerable<SelteRia.Model.ScheduledTasks.Task>;
             using (var client = new ServicesClient<TasksClient>())
             {
                 tasks = await client.GetClient().Tasks_PagedListForLinkAsync(type, linkId, pageIndex, pageSize);
@@ -85,9 +85,9 @@ namespace BrataZo.Client
 
 
 
-        public static async Task<IEnumerable<Services.Task>> ListRecycled()
+        public static async Task<IEnumerable<SelteRia.Model.ScheduledTasks.Task>> ListRecycled()
         {
-            var tasks = new Services.Task[0] as IEnumerable<Services.Task>;
+            var tasks = new SelteRia.Model.ScheduledTasks.Task[0] as IEnumerable<SelteRia.Model.ScheduledTasks.Task>;
             using (var client = new ServicesClient<TasksClient>())
             {
                 tasks = await client.GetClient().Tasks_ListRecycledAsync();
@@ -97,9 +97,9 @@ namespace BrataZo.Client
 
 
 
-        public static async Task<Services.Task> Get(int taskId)
+        public static async Task<SelteRia.Model.ScheduledTasks.Task> Get(int taskId)
         {
-            Services.Task task;
+            SelteRia.Model.ScheduledTasks.Task task;
             using (var client = new ServicesClient<TasksClient>())
             {
                 task = await client.GetClient().Tasks_GetAsync(taskId);
@@ -113,9 +113,9 @@ namespace BrataZo.Client
         /// Looks a task up by name; whether a missing name gives null or an error depends on the
         /// service.
         /// </summary>
-        public static async Task<Services.Task> Find(string name)
+        public static async Task<SelteRia.Model.ScheduledTasks.Task> Find(string name)
         {
-            Services.Task task;
+            SelteRia.Model.ScheduledTasks.Task task;
             using (var client = new ServicesClient<TasksClient>())
             {
                 task = await client.GetClient().Tasks_FindAsync(name);
@@ -128,9 +128,9 @@ namespace BrataZo.Client
         /// <summary>
         /// Returns an unsaved task with the given name; Add stores it.
         /// </summary>
-        public static async Task<Services.Task> New(string name)
+        public static async Task<SelteRia.Model.ScheduledTasks.Task> New(string name)
         {
-            Services.Task task;
+            SelteRia.Model.ScheduledTasks.Task task;
             using (var client = new ServicesClient<TasksClient>())
             {
                 task = await client.GetClient().Tasks_NewAsync(name);
@@ -140,9 +140,9 @@ namespace BrataZo.Client
 
 
 
-        public static async Task<IEnumerable<Services.Task>> Add(IEnumerable<Services.Task> tasks)
+        public static async Task<IEnumerable<SelteRia.Model.ScheduledTasks.Task>> Add(IEnumerable<SelteRia.Model.ScheduledTasks.Task> tasks)
         {
-            var records = new Services.Task[0] as IEnumerable<Services.Task>;
+            var records = new SelteRia.Model.ScheduledTasks.Task[0] as IEnumerable<SelteRia.Model.ScheduledTasks.Task>;
             using (var client = new ServicesClient<TasksClient>())
             {
                 records = await client.GetClient().Tasks_AddAsync(tasks);
@@ -152,9 +152,9 @@ namespace BrataZo.Client
 
 
 
-        public static async Task<IEnumerable<Services.Task>> Update(IEnumerable<Services.Task> tasks)
+        public static async Task<IEnumerable<SelteRia.Model.ScheduledTasks.Task>> Update(IEnumerable<SelteRia.Model.ScheduledTasks.Task> tasks)
         {
-            var records = new Services.Task[0] as IEnumerable<Services.Task>;
+            var records = new SelteRia.Model.ScheduledTasks.Task[0] as IEnumerable<SelteRia.Model.ScheduledTasks.Task>;
             using (var client = new ServicesClient<TasksClient>())
             {
                 records = await client.GetClient().Tasks_UpdateAsync(tasks);

@@ -42,7 +42,7 @@ namespace BrataZo.Client
 
         public static async Task<IEnumerable<Teacher>> List()
         {
-            IEnumerable<Services.Teacher> teachers;
+            IEnumerable<Teacher> teachers;
             using (var client = new ServicesClient<TeachersClient>())
             {
                 teachers = await client.GetClient().Teachers_ListAsync();
@@ -58,7 +58,7 @@ namespace BrataZo.Client
         /// </summary>
         public static async Task<IEnumerable<Teacher>> Archives()
         {
-            IEnumerable<Services.Teacher> teachers;
+            IEnumerable<Teacher> teachers;
             using (var client = new ServicesClient<TeachersClient>())
             {
                 teachers = await client.GetClient().Teachers_ArchivesAsync();
@@ -71,7 +71,7 @@ namespace BrataZo.Client
 
         public static async Task<IEnumerable<Teacher>> Add(IEnumerable<Teacher> teachers)
         {
-            IEnumerable<Services.Teacher> records;
+            IEnumerable<Teacher> records;
             using (var client = new ServicesClient<TeachersClient>())
             {
                  records = await client.GetClient().Teachers_AddAsync(teachers);
@@ -84,7 +84,7 @@ namespace BrataZo.Client
 
         public static async Task<IEnumerable<Teacher>> Update(IEnumerable<Teacher> teachers)
         {
-            IEnumerable<Services.Teacher> records;
+            IEnumerable<Teacher> records;
             using (var client = new ServicesClient<TeachersClient>())
             {
                 records = await client.GetClient().Teachers_UpdateAsync(teachers);

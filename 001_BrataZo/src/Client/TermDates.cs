@@ -3,14 +3,14 @@ using BrataZo.Services;
 namespace BrataZo.Client
 {
     /// <summary>
-    /// Static wrapper over the generated TermDatesClient; Services.TermDates is the record type,
+    /// Static wrapper over the generated TermDatesClient; SelteRia.DBData.Primary.Model.TermDates is the record type,
     /// distinct from this class of the same name.
     /// </summary>
     public class TermDates
     {
-        public static async Task<IEnumerable<Services.TermDates>> List()
+        public static async Task<IEnumerable<SelteRia.DBData.Primary.Model.TermDates>> List()
         {
-            IEnumerable<Services.TermDates> result;
+            IEnumerable<SelteRia.DBData.Primary.Model.TermDates> result;
 
             // The await sits inside the using, so the connection is disposed only after the call
             // completes; each call opens and closes its own connection.
@@ -23,9 +23,9 @@ namespace BrataZo.Client
         /// <summary>
         /// Returns the records the service sends back, not the input sequence.
         /// </summary>
-        public static async Task<IEnumerable<Services.TermDates>> Add(IEnumerable<Services.TermDates> termDates)
+        public static async Task<IEnumerable<SelteRia.DBData.Primary.Model.TermDates>> Add(IEnumerable<SelteRia.DBData.Primary.Model.TermDates> termDates)
         {
-            IEnumerable<Services.TermDates> result;
+            IEnumerable<SelteRia.DBData.Primary.Model.TermDates> result;
 
             using (ServicesClient<TermDatesClient> client = new())
                 result = await client.GetClient().TermDates_AddAsync(termDates);
@@ -33,9 +33,9 @@ namespace BrataZo.Client
             return result;
         }
 
-        public static async Task<IEnumerable<Services.TermDates>> Update(IEnumerable<Services.TermDates> termDates)
+        public static async Task<IEnumerable<SelteRia.DBData.Primary.Model.TermDates>> Update(IEnumerable<SelteRia.DBData.Primary.Model.TermDates> termDates)
         {
-            IEnumerable<Services.TermDates> result;
+            IEnumerable<SelteRia.DBData.Primary.Model.TermDates> result;
 
             using (ServicesClient<TermDatesClient> client = new())
                 result = await client.GetClient().TermDates_UpdateAsync(termDates);

@@ -24,7 +24,7 @@ namespace BrataZo.Client
         }
         public static async Task<TDS_ArchiveGroup> ArchiveGroup_Get(int archiveGroupId)
         {
-            var result = new BrataZo.Services.TDS_ArchiveGroup();
+            var result = new TDS_ArchiveGroup();
             using (var client = new ServicesClient<TimetablesGroupsClient>())
             {
                 result = await client.GetClient().TimetablesGroups_ArchiveGroup_GetAsync(archiveGroupId);
@@ -37,7 +37,7 @@ namespace BrataZo.Client
         /// </summary>
         public static async Task<TDS_ArchiveGroup> ArchiveGroup_New()
         {
-            var result = new BrataZo.Services.TDS_ArchiveGroup();
+            var result = new TDS_ArchiveGroup();
             using (var client = new ServicesClient<TimetablesGroupsClient>())
             {
                 result = await client.GetClient().TimetablesGroups_ArchiveGroup_NewAsync();
@@ -46,7 +46,7 @@ namespace BrataZo.Client
         }
         public static async Task<TDS_ArchiveGroup> ArchiveGroup_Add(TDS_ArchiveGroup archiveGroup)
         {
-            var result = new BrataZo.Services.TDS_ArchiveGroup();
+            var result = new TDS_ArchiveGroup();
             using (var client = new ServicesClient<TimetablesGroupsClient>())
             {
                 // Returns the group as the service stored it, which may differ from the argument

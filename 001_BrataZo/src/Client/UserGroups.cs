@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using BrataZo.Services;
-using ZenvaFen.Client;
 
 namespace BrataZo.Client
 {

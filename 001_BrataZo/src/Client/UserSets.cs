@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using BrataZo.Services;
-using ZenvaFen.Client;
 
 namespace BrataZo.Client
 {

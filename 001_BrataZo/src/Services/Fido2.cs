@@ -4,6 +4,10 @@ using Newtonsoft.Json.Converters;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Mvc;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Fido2NetLib;
+using Fido2NetLib.Objects;
 
 namespace BrataZo.Services
 {

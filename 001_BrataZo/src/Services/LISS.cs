@@ -1,7 +1,7 @@
-using System = global::System;
-
 namespace BrataZo.Services
 {
+    using System = global::System;
+
     [System.CodeDom.Compiler.GeneratedCode("NJsonSchema", "13.20.0.0 (NJsonSchema v10.9.0.0 (Newtonsoft.Json v13.0.0.0))")]
     public class LISSConfig 
     {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TDS_Utility;
 using Newtonsoft.Json;
 
 namespace BrataZo.Services

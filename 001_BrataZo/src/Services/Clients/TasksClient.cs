@@ -5,25 +5,25 @@ namespace BrataZo.Services
     {
         public TasksClient() : base("Tasks") { }
 
-        public System.Threading.Tasks.Task<ICollection<Task>> Tasks_AddAsync(IEnumerable<Task> tasks) => Call<ICollection<Task>>(new { tasks });
-        public System.Threading.Tasks.Task<int> Tasks_CountAsync(TaskFilter filterExpression) => Call<int>(new { filterExpression });
-        public System.Threading.Tasks.Task Tasks_DeleteAllAsync(IEnumerable<int> taskIds) => Call(new { taskIds });
-        public System.Threading.Tasks.Task Tasks_DeleteAsync(int taskId) => Call(new { taskId });
-        public System.Threading.Tasks.Task<Task> Tasks_FindAsync(string name) => Call<Task>(new { name });
-        public System.Threading.Tasks.Task<Task> Tasks_GetAsync(int taskId) => Call<Task>(new { taskId });
-        public System.Threading.Tasks.Task<ICollection<Task>> Tasks_ListAsync() => Call<ICollection<Task>>(null);
-        public System.Threading.Tasks.Task<ICollection<Task>> Tasks_ListForLinkAsync(LinkTypes type, int linkId) => Call<ICollection<Task>>(new { type, linkId });
-        public System.Threading.Tasks.Task<ICollection<Task>> Tasks_ListRecycledAsync() => Call<ICollection<Task>>(null);
-        public System.Threading.Tasks.Task<Task> Tasks_NewAsync(string name) => Call<Task>(new { name });
-        public System.Threading.Tasks.Task<Execution> Tasks_NextTaskExecutionAsync(int taskId) => Call<Execution>(new { taskId });
-        public System.Threading.Tasks.Task<ICollection<Task>> Tasks_PagedListAsync(int pageIndex, int pageSize) => Call<ICollection<Task>>(new { pageIndex, pageSize });
-        public System.Threading.Tasks.Task<ICollection<Task>> Tasks_PagedListForLinkAsync(LinkTypes type, int linkId, int pageIndex, int pageSize) => Call<ICollection<Task>>(new { type, linkId, pageIndex, pageSize });
-        public System.Threading.Tasks.Task Tasks_RecycleAllAsync(IEnumerable<int> taskIds) => Call(new { taskIds });
-        public System.Threading.Tasks.Task Tasks_RecycleAllForSchoolAsync() => Call(null);
-        public System.Threading.Tasks.Task Tasks_RecycleAsync(int taskId) => Call(new { taskId });
-        public System.Threading.Tasks.Task Tasks_RestoreAllAsync(IEnumerable<int> taskIds) => Call(new { taskIds });
-        public System.Threading.Tasks.Task Tasks_RestoreAsync(int taskId) => Call(new { taskId });
-        public System.Threading.Tasks.Task<ICollection<Task>> Tasks_UpdateAsync(IEnumerable<Task> tasks) => Call<ICollection<Task>>(new { tasks });
-        public System.Threading.Tasks.Task<ICollection<Execution>> Tasks_UpdateExecutionAsync(IEnumerable<Execution> executions) => Call<ICollection<Execution>>(new { executions });
+        public Task<ICollection<SelteRia.Model.ScheduledTasks.Task>> Tasks_AddAsync(IEnumerable<SelteRia.Model.ScheduledTasks.Task> tasks) => Call<ICollection<SelteRia.Model.ScheduledTasks.Task>>(new { tasks });
+        public Task<int> Tasks_CountAsync(TaskFilter filterExpression) => Call<int>(new { filterExpression });
+        public Task Tasks_DeleteAllAsync(IEnumerable<int> taskIds) => Call(new { taskIds });
+        public Task Tasks_DeleteAsync(int taskId) => Call(new { taskId });
+        public Task<SelteRia.Model.ScheduledTasks.Task> Tasks_FindAsync(string name) => Call<SelteRia.Model.ScheduledTasks.Task>(new { name });
+        public Task<SelteRia.Model.ScheduledTasks.Task> Tasks_GetAsync(int taskId) => Call<SelteRia.Model.ScheduledTasks.Task>(new { taskId });
+        public Task<ICollection<SelteRia.Model.ScheduledTasks.Task>> Tasks_ListAsync() => Call<ICollection<SelteRia.Model.ScheduledTasks.Task>>(null);
+        public Task<ICollection<SelteRia.Model.ScheduledTasks.Task>> Tasks_ListForLinkAsync(LinkTypes type, int linkId) => Call<ICollection<SelteRia.Model.ScheduledTasks.Task>>(new { type, linkId });
+        public Task<ICollection<SelteRia.Model.ScheduledTasks.Task>> Tasks_ListRecycledAsync() => Call<ICollection<SelteRia.Model.ScheduledTasks.Task>>(null);
+        public Task<SelteRia.Model.ScheduledTasks.Task> Tasks_NewAsync(string name) => Call<SelteRia.Model.ScheduledTasks.Task>(new { name });
+        public Task<Execution> Tasks_NextTaskExecutionAsync(int taskId) => Call<Execution>(new { taskId });
+        public Task<ICollection<SelteRia.Model.ScheduledTasks.Task>> Tasks_PagedListAsync(int pageIndex, int pageSize) => Call<ICollection<SelteRia.Model.ScheduledTasks.Task>>(new { pageIndex, pageSize });
+        public Task<ICollection<SelteRia.Model.ScheduledTasks.Task>> Tasks_PagedListForLinkAsync(LinkTypes type, int linkId, int pageIndex, int pageSize) => Call<ICollection<SelteRia.Model.ScheduledTasks.Task>>(new { type, linkId, pageIndex, pageSize });
+        public Task Tasks_RecycleAllAsync(IEnumerable<int> taskIds) => Call(new { taskIds });
+        public Task Tasks_RecycleAllForSchoolAsync() => Call(null);
+        public Task Tasks_RecycleAsync(int taskId) => Call(new { taskId });
+        public Task Tasks_RestoreAllAsync(IEnumerable<int> taskIds) => Call(new { taskIds });
+        public Task Tasks_RestoreAsync(int taskId) => Call(new { taskId });
+        public Task<ICollection<SelteRia.Model.ScheduledTasks.Task>> Tasks_UpdateAsync(IEnumerable<SelteRia.Model.ScheduledTasks.Task> tasks) => Call<ICollection<SelteRia.Model.ScheduledTasks.Task>>(new { tasks });
+        public Task<ICollection<Execution>> Tasks_UpdateExecutionAsync(IEnumerable<Execution> executions) => Call<ICollection<Execution>>(new { executions });
     }
 }
