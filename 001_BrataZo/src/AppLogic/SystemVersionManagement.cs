@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using BrataZo.Client;
 using ZenvaFen.Security;
+using Security = ZenvaFen.Security.Security;
 
 namespace BrataZo.AppLogic
 {

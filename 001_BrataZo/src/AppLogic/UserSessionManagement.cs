@@ -16,6 +16,8 @@ using System.Net;
 using ZenvaFen.Integration;
 using ZenvaFen;
 using Settings = ZenvaFen.Settings.Settings;
+using Authentication = BrataZo.Client.Authentication;
+using Integrations = ZenvaFen.Integration.Integrations;
 
 namespace BrataZo.AppLogic
 {

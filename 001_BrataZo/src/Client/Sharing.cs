@@ -76,13 +76,13 @@ namespace BrataZo.Client
 
         using (var client = new BrataZo.Services.ServicesClient<BrataZo.Services.SharingClient>())
         {
-            result = await client.GetClient().Sharing_AddAsync(new ReportSharePackage() { Details = share, Data = data });
+            result = await client.GetClient().Sharing_AddAsync(new BrataZo.Services.ReportSharePackage() { Details = share, Data = data });
         }
 
         return result;
     }
 
-    public static async Task<ReportShare> Add(ReportSharePackage package)
+    public static async Task<ReportShare> Add(BrataZo.Services.ReportSharePackage package)
     {
         var result = new ReportShare();
 
