@@ -236,8 +236,8 @@ namespace BrataZo.AppLogic
         
                 result.Add(new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier", sessionUser.Username));
                 result.Add(new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", sessionUser.FirstName + " " + sessionUser.LastName));
-                result.Add(new Claim("UserID", sessionUser.Id.ToString()));
-                result.Add(new Claim("SchoolID", school.Id.ToString()));
+                result.Add(new Claim("UserID", sessionUser.ID.ToString()));
+                result.Add(new Claim("SchoolID", school.ID.ToString()));
                 result.Add(new Claim("SchoolName", school.Name));
                 result.Add(new Claim("SessionTimeout", timeout.ToString()));
                 result.Add(new Claim("IsSystemAdmin", permissions.IsSystemAdmin.ToString()));

@@ -1754,11 +1754,11 @@ namespace BrataZo.Client
                 result = await client.GetClient().Organisers_LessonCancellation_AddAsync(calendarId, new CancellationConfig
                 {
                     Cancellations = items,
-                    ForPeriod = forPeriod,
-                    ForRollClass = forRollClass,
-                    ForMrcg = forMrcg,
-                    IncludeMRCGs = includeMRCGs,
-                    IncludeComposites = includeComposites
+                    forPeriod = forPeriod,
+                    forRollClass = forRollClass,
+                    forMrcg = forMrcg,
+                    includeMRCGs = includeMRCGs,
+                    includeComposites = includeComposites
                 });
             }
 
@@ -1782,11 +1782,11 @@ namespace BrataZo.Client
                 result = await client.GetClient().Organisers_LessonCancellation_RemoveAsync(calendarId, new CancellationConfig
                 {
                     Cancellations = items,
-                    ForPeriod = forPeriod,
-                    ForRollClass = forRollClass,
-                    ForMrcg = forMrcg,
-                    IncludeMRCGs = includeMRCGs,
-                    IncludeComposites = includeComposites
+                    forPeriod = forPeriod,
+                    forRollClass = forRollClass,
+                    forMrcg = forMrcg,
+                    includeMRCGs = includeMRCGs,
+                    includeComposites = includeComposites
                 });
             }
 

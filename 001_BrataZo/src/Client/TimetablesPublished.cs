@@ -830,7 +830,7 @@ namespace BrataZo.Client
         public static async Task<int> TD_Add(int tdArchiveId, int archiveGroupId, System.DateTime startDate, string comment)
         {
             using (ServicesClient<BrataZo.Services.TimetablesPublishedClient> client = new ServicesClient<TimetablesPublishedClient>())
-                return (await client.GetClient().TimetablesPublished_TDArchive_AddAsync(tdArchiveId, archiveGroupId, new PublishedTimetableInfo() { StartDate = startDate, Comment = comment })).Id;
+                return (await client.GetClient().TimetablesPublished_TDArchive_AddAsync(tdArchiveId, archiveGroupId, new PublishedTimetableInfo() { StartDate = startDate, Comment = comment })).ID;
         }
 
         /// <summary>
@@ -860,7 +860,7 @@ namespace BrataZo.Client
                         Data = fileData
                     },
                     Version = fileVersion
-                })).Id;
+                })).ID;
         }
 
         /// <summary>
@@ -870,11 +870,11 @@ namespace BrataZo.Client
         public static async Task<int> TD_PublishExisting(int archiveGroupId, TDS_SystemFileDetails file, System.DateTime startDate, string comment)
         {
             using (ServicesClient<BrataZo.Services.TimetablesPublishedClient> client = new ServicesClient<TimetablesPublishedClient>())
-                return (await client.GetClient().TimetablesPublished_TDArchive_PublishExistingAsync(archiveGroupId, file.Id, new PublishedTimetableInfo()
+                return (await client.GetClient().TimetablesPublished_TDArchive_PublishExistingAsync(archiveGroupId, file.ID, new PublishedTimetableInfo()
                 {
                     StartDate = startDate,
                     Comment = comment
-                })).Id;
+                })).ID;
         }
 
         /// <summary>
@@ -894,7 +894,7 @@ namespace BrataZo.Client
                         Data = fileData
                     },
                     Version = fileVersion
-                })).Id;
+                })).ID;
         }
 
         /// <summary>
@@ -904,11 +904,11 @@ namespace BrataZo.Client
         public static async Task<int> TD_PublishExistingOverwrite(int archiveGroupId, string overwriteName, TDS_SystemFileDetails file, System.DateTime startDate, string comment)
         {
             using (ServicesClient<BrataZo.Services.TimetablesPublishedClient> client = new ServicesClient<TimetablesPublishedClient>())
-                return (await client.GetClient().TimetablesPublished_TDArchive_PublishExistingOverwriteAsync(archiveGroupId, file.Id, overwriteName, new PublishedTimetableInfo()
+                return (await client.GetClient().TimetablesPublished_TDArchive_PublishExistingOverwriteAsync(archiveGroupId, file.ID, overwriteName, new PublishedTimetableInfo()
                 {
                     StartDate = startDate,
                     Comment = comment
-                })).Id;
+                })).ID;
         }
 
         /// <summary>
