@@ -1,7 +1,6 @@
 using ActiveSoftware.Services;
 using ActivateSoftware.Logger;
 using ActivateSoftware.Tools;
-using ActivateSoftware.Windows;
 using ITfoxtec.Identity.Saml2;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -91,7 +90,7 @@ namespace ActivateSoftware
 
             // This must run before ConfigureServices so the TDS registrations read the registry
             // URL instead of the appsettings value.
-            if (!string.IsNullOrEmpty(_registry.TDSTimetableDatastoreURL)) configuration["TTS:TDS_ServicesPath"] = _registry.TDSTimetableDatastoreURL;
+            if (!string.IsNullOrEmpty(_registry.TDSTimetableDatastoreURL)) configuration["CALLANIX:TDS_ServicesPath"] = _registry.TDSTimetableDatastoreURL;
             _serviceCollection = new ServiceCollection();
             ConfigureServices(_serviceCollection, configuration);
 
@@ -610,8 +609,8 @@ namespace ActivateSoftware
             services.AddSingleton<SchoolList>();
             services.AddSingleton<MainWindow>();
             services.AddSingleton<SelectDateRange>();
-            services.AddTTSDependency(configuration);
-            services.AddTTSSettings(configuration);
+            services.AddCALLANIXDependency(configuration);
+            services.AddCALLANIXSettings(configuration);
             services.AddTDSAdapter(configuration);
         }
 

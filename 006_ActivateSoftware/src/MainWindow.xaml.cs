@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using System.Xml;
 using BrataZo;
-using BrataZo.Extentions;
 using BrataZo.Services;
 using ZenvaFen.Security.Errors;
 using ActiveSoftware.Services;
@@ -21,6 +20,7 @@ using ActivateSoftware.Model;
 using ActivateSoftware.Tools;
 using System.Windows.Input;
 using Calendar = BrataZo.Services.Calendar;
+using Client = BrataZo.Client;
 
 namespace ActivateSoftware
 {
@@ -987,7 +987,7 @@ namespace ActivateSoftware
         {
             if(e.AddedItems.Count > 0)
             {
-                Type termRange = e.AddedItems[0]!.GetType();
+                System.Type termRange = e.AddedItems[0]!.GetType();
                 
                 // Term items are anonymous types, so their Id is read through reflection. Renaming
                 // that property breaks this at run time.
@@ -1075,7 +1075,7 @@ namespace ActivateSoftware
         {
             if (e.AddedItems.Count > 0)
             {
-                Type termRange = e.AddedItems[0]!.GetType();
+                System.Type termRange = e.AddedItems[0]!.GetType();
 
                 // Reads the Id of the anonymous term item through reflection, the same way
                 // ddlTerm_SelectionChanged does.
