@@ -11,8 +11,8 @@ using System.Security.Cryptography.Xml;
 using ITfoxtec.Identity.Saml2;
 using ITfoxtec.Identity.Saml2.Schemas.Metadata;
 using ITfoxtec.Identity.Saml2.Schemas;
-using ITfoxtec.Identity.Saml2.Bindings;
 using ITfoxtec.Identity.Saml2.Cryptography;
+using ZenvaFen.Security.SAML.Schemas;
 using System.Security.Policy;
 
 namespace ActivateSoftware.SAML
