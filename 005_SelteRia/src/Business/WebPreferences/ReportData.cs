@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.Model.WebPreferences;
 using SelteRia.Model;
-using ZenvaFen.Filters;
+using SelteRia.Configuration;
 
 namespace SelteRia.Business.WebPreferences
 {
@@ -47,8 +47,9 @@ namespace SelteRia.Business.WebPreferences
         /// </summary>
         private class DisplaySub
         {
-            public string Display;
-            public int Type;
+            // Properties, not fields: the report templates see only public properties.
+            public string Display { get; set; }
+            public int Type { get; set; }
         }
 
         /// <summary>
@@ -63,16 +64,16 @@ namespace SelteRia.Business.WebPreferences
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    groups = groups.OrderBy(x => x.Order).Select(group =>
+                    data = groups.OrderBy(x => x.Order).Select(group =>
                         new
                         {
-                            group.Name,
+                            Name = group.Name ?? "",
                             group.MinPreferences,
                             group.PreferenceTotal,
                             group.ReserveTotal,
-                            subjects = group.Subjects
+                            Subjects = group.Subjects
                                 .Where(sub => sub.SubjectID.HasValue)
                                 .Select(sub =>
                                 {
@@ -96,7 +97,7 @@ namespace SelteRia.Business.WebPreferences
         /// its equals, excludes and requires lists. Type 4 rules where the subject is a child give
         /// its areas. Subjects with neither are left out.
         /// </summary>
-        public async static Task<object> SubjectRulesReportData(int fileId, int requestor, Filters filter = null)
+        public async static Task<object> SubjectRulesReportData(int fileId, int requestor, Filter filter = null)
         {
             var studentGroup = await FileData.GetWP_File(fileId, requestor);
             var subjects = await SubjectData.GetSubjectList(fileId, requestor, filter);
@@ -139,14 +140,16 @@ namespace SelteRia.Business.WebPreferences
                 // A subject with no child entries and no area membership produces no row at all.
                 if (childrenData.Count > 0 || areaRules.Length > 0)
                 {
+                    // equals are the corequisites, excludes the restrictions and requires the
+                    // prerequisites the template lists.
                     var subData = new
                     {
-                        code = subject.Code,
-                        name = subject.Name,
-                        equals = childrenData.Where(s => s.Type == 1).ToList(),
-                        excludes = childrenData.Where(s => s.Type == 2).ToList(),
-                        requires = childrenData.Where(s => s.Type == 3).ToList(),
-                        areas = areaRules.Select(r => new { name = r.Name }).ToList(),
+                        Code = subject.Code ?? "",
+                        Name = subject.Name ?? "",
+                        Corequisites = childrenData.Where(s => s.Type == 1).ToList(),
+                        Restrictions = childrenData.Where(s => s.Type == 2).ToList(),
+                        Prerequisites = childrenData.Where(s => s.Type == 3).ToList(),
+                        SubjectAreas = areaRules.Select(r => new { Name = r.Name ?? "" }).ToList(),
                     };
 
                     subjectData.Add(subData);
@@ -155,9 +158,9 @@ namespace SelteRia.Business.WebPreferences
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    subjects = subjectData,
+                    data = subjectData,
                 }
             };
 
@@ -190,18 +193,18 @@ namespace SelteRia.Business.WebPreferences
                 }
 
                 var studentData = new {
-                    studentCode = student.Code,
-                    studentName = $"{student.FirstName} {student.LastName}",
-                    subjectData,
+                    Code = student.Code ?? "",
+                    Display = $"{student.FirstName} {student.LastName}",
+                    CompletedSubjects = subjectData,
                 };
                 studentsData.Add(studentData);
             }
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    studentData = studentsData
+                    data = studentsData
                 }
             };
 
@@ -217,9 +220,9 @@ namespace SelteRia.Business.WebPreferences
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    subjectData = subjects.Select(sub => new { Display = $"{sub.Code} / {sub.Name}", Description = sub.Description ?? "" }).ToList()
+                    data = subjects.Select(sub => new { Display = $"{sub.Code} / {sub.Name}", Description = sub.Description ?? "" }).ToList()
                 }
             };
 
@@ -229,15 +232,15 @@ namespace SelteRia.Business.WebPreferences
         /// Per-student details for access guides, in Code order. Null text fields become empty
         /// strings.
         /// </summary>
-        public async static Task<object> StudentInstructionsReportData(int fileId, int requestor, Filters filter)
+        public async static Task<object> StudentInstructionsReportData(int fileId, int requestor, Filter filter)
         {
             var students = (await StudentData.GetWP_Student_List(fileId, true, requestor, filter)).OrderBy(s => s.Code);
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    studentData = students.Select(student => new { Code = student.Code, Name = $"{student.FirstName} {student.LastName}", House = student.House ?? "", YearLevel = student.YearLevel ?? "", HomeGroup = student.HomeGroup ?? "", RollClass = student.RollClass ?? ""}).ToList()
+                    data = students.Select(student => new { Code = student.Code ?? "", Display = $"{student.FirstName} {student.LastName}", House = student.House ?? "", YearLevel = student.YearLevel ?? "", HomeGroup = student.HomeGroup ?? "", RollClass = student.RollClass ?? ""}).ToList()
                 }
             };
 
@@ -285,9 +288,9 @@ namespace SelteRia.Business.WebPreferences
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    studentData = studentsData.ToList()
+                    data = studentsData.ToList()
                 }
             };
 
@@ -298,7 +301,7 @@ namespace SelteRia.Business.WebPreferences
         /// Sorts students into three lists: latest receipt still waiting for confirmation, latest
         /// receipt counted as done, and no Preference receipt at all.
         /// </summary>
-        public async static Task<object> StudentStatusReportData(int fileId, int requestor, Filters filter = null)
+        public async static Task<object> StudentStatusReportData(int fileId, int requestor, Filter filter = null)
         {
             var file = await FileData.GetWP_File(fileId, requestor);
             var school = await SchoolData.GetSchool(file.SchoolID, requestor);
@@ -314,9 +317,9 @@ namespace SelteRia.Business.WebPreferences
             // FindSystemTimeZoneById throws if the school's Timezone id is not known on the host.
             var projection = (WP_Student student, WP_Receipt receipt) => new
             {
-                studentName = $"{student.FirstName} {student.LastName}",
-                studentCode = $"{student.Code}",
-                submittedDate =  TimeZoneInfo
+                Display = $"{student.FirstName} {student.LastName}",
+                Code = $"{student.Code}",
+                ReceiptDate =  TimeZoneInfo
                     .ConvertTimeFromUtc(receipt.CreatedOn.ToUniversalTime(), TimeZoneInfo.FindSystemTimeZoneById(school.Timezone)).ToString("dd/MM/yyyy hh:mm:ss tt"),
             };
             // SignatureRequiredMode is a bit mask: the rule holds when every bit in mode is set.
@@ -358,18 +361,18 @@ namespace SelteRia.Business.WebPreferences
                 {
                     // Students with no receipt get a different shape, with house and class instead
                     // of a submission date, because they have nothing submitted to show.
-                    unpreferenced.Add(new { Name = $"{student.FirstName} {student.LastName}", House = student.House ?? "", HomeGroup = student.HomeGroup ?? "", RollClass = student.RollClass ?? "" });
+                    unpreferenced.Add(new { FullName = $"{student.FirstName} {student.LastName}", House = student.House ?? "", HomeGroup = student.HomeGroup ?? "", RollClass = student.RollClass ?? "" });
                 }
             }
 
             var data = new
             {
-                data = new
+                model = new
                 {
                     parentConfirmRequired = parentConfirmRequired(null, 2),
-                    unconfirmedData = unconfirmed,
-                    preferencedData = preferenced,
-                    unpreferencedData = unpreferenced,
+                    unconfirmed,
+                    preferenced,
+                    unpreferenced,
                 }
             };
 
@@ -380,7 +383,7 @@ namespace SelteRia.Business.WebPreferences
         /// For each student with at least one Preference receipt, shows the preferences and
         /// reserves from their newest receipt.
         /// </summary>
-        public async static Task<object> StudentsAndPreferencesReportData(int fileId, int requestor, Filters filter)
+        public async static Task<object> StudentsAndPreferencesReportData(int fileId, int requestor, Filter filter)
         {
             var allStudents = (await StudentData.GetWP_Student_List(fileId, true, requestor, filter)).OrderBy(s => s.Code);
             var subjects = await SubjectData.GetSubjectList(fileId, requestor, null);
@@ -406,10 +409,12 @@ namespace SelteRia.Business.WebPreferences
                     reserveData.Add(
                         new
                         {
-                            reserveData = new
+                            Subject = new
                             {
-                                subject = sub.Name,
-                            }
+                                Display = sub.Name ?? "",
+                            },
+                            IsManagerOverride = false,
+                            EditedOn = "",
                         }
                     );
                 }
@@ -426,27 +431,27 @@ namespace SelteRia.Business.WebPreferences
                     prefData.Add(
                         new
                         {
-                            prefdData = new
+                            Subject = new
                             {
-                                subject = $"{sub.Code} /{sub.Name}",
+                                Display = $"{sub.Code} /{sub.Name}",
                             },
-                            edited = receipts[0].IsManagerOverride && prevSubjectId.HasValue ? prevSubjectId != sub.ID : false,
-                            editedOn = pref.EditedOn.ToString(),
+                            IsManagerOverride = receipts[0].IsManagerOverride && prevSubjectId.HasValue ? prevSubjectId != sub.ID : false,
+                            EditedOn = pref.EditedOn.ToString("yyy-MM-ddTHH:mm:ss.fffffffK"),
                         }
                     );
                 }
 
                 var studentData = new
                 {
-                    code = student.Code ?? string.Empty,
-                    submissionDate = receipts[0].CreatedOn.ToLocalTime().ToString(),
-                    name = $"{student.FirstName} {student.LastName}",
-                    submissions = student.Receipts.Count(r => r.Type == WP_Receipt.ReceiptTypes.Preference),
-                    house = student.HomeGroup ?? "",
-                    preferences = new
+                    Code = student.Code ?? string.Empty,
+                    ReceiptDate = receipts[0].CreatedOn.ToLocalTime().ToString(),
+                    Display = $"{student.FirstName} {student.LastName}",
+                    ReceiptCount = student.Receipts.Count(r => r.Type == WP_Receipt.ReceiptTypes.Preference),
+                    HomeGroup = student.HomeGroup ?? "",
+                    PrimaryReceipt = new
                     {
-                        preference = prefData.ToList(),
-                        reserve = reserveData.ToList()
+                        DisplayPreferences = prefData.ToList(),
+                        DisplayReserves = reserveData.ToList()
                     }
                 };
 
@@ -455,9 +460,9 @@ namespace SelteRia.Business.WebPreferences
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    students = studentsData
+                    data = studentsData
                 }
             };
 
@@ -516,7 +521,7 @@ namespace SelteRia.Business.WebPreferences
                         var result = new
                         {
                             Subject = new { Display = $"{sub.Code} /{sub.Name}" },
-                            Edited = receipt.IsManagerOverride && prevSubjectId.HasValue ? prevSubjectId != sub.ID : false,
+                            IsManagerOverride = receipt.IsManagerOverride && prevSubjectId.HasValue ? prevSubjectId != sub.ID : false,
                             EditedOn = pref.EditedOn.ToString("yyy-MM-ddTHH:mm:ss.fffffffK"),
                         };
 
@@ -536,20 +541,20 @@ namespace SelteRia.Business.WebPreferences
                     receiptsData.Add(
                         new
                         {
-                            index = i + 1,
+                            SubmissionNo = i + 1,
                             CreatedOn = receipt.CreatedOn.ToString("yyy-MM-ddTHH:mm:ss.fffffffK"),
-                            Preferences = prefData.ToList(),
-                            Reserves = reserveData.ToList(),
-                            user,
+                            DisplayPreferences = prefData.ToList(),
+                            DisplayReserves = reserveData.ToList(),
+                            Author = Author(user),
                         }
                     );
                 }
 
                 var studentData = new
                 {
-                    StudentID = student.Code ?? string.Empty,
-                    StudentName = $"{student.FirstName} {student.LastName}",
-                    Receipts = receiptsData,
+                    Code = student.Code ?? string.Empty,
+                    FullName = $"{student.FirstName} {student.LastName}",
+                    DisplayReceipts = receiptsData,
                 };
 
                 studentsData.Add(studentData);
@@ -557,9 +562,9 @@ namespace SelteRia.Business.WebPreferences
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    students = studentsData
+                    data = studentsData
                 }
             };
 
@@ -604,7 +609,7 @@ namespace SelteRia.Business.WebPreferences
                         var prefData = new
                         {
                             Subject = new { Display = $"{sub.Code} /{sub.Name}" },
-                            Edited = receipts[0].IsManagerOverride && prevSubjectId.HasValue ? prevSubjectId != sub.ID : false,
+                            IsManagerOverride = receipts[0].IsManagerOverride && prevSubjectId.HasValue ? prevSubjectId != sub.ID : false,
                             EditedOn = pref.EditedOn.ToString("yyy-MM-ddTHH:mm:ss.fffffffK"),
                         };
                         prefsData.Add(prefData);
@@ -616,10 +621,12 @@ namespace SelteRia.Business.WebPreferences
                         reservesData.Add(
                             new
                             {
-                                reserveData = new
+                                Subject = new
                                 {
-                                    subject = sub.Name,
-                                }
+                                    Display = sub.Name ?? "",
+                                },
+                                IsManagerOverride = false,
+                                EditedOn = "",
                             }
                         );
                     }
@@ -639,35 +646,37 @@ namespace SelteRia.Business.WebPreferences
 
                         var questionData = new
                         {
-                            question = question.Prompt ?? "",
-                            answer = answerData,
+                            Question = question.Prompt ?? "",
+                            Response = answerData,
                         };
                         questionsData.Add(questionData);
                     }
                     var groupData = new
                     {
-                        group = new { name = group.Name },
-                        preference = prefsData,
-                        reserve = reservesData,
-                        question = questionsData,
+                        Group = new { Name = group.Name ?? "" },
+                        DisplayPreferences = prefsData,
+                        DisplayReserves = reservesData,
+                        DisplayQuestions = questionsData,
                     };
                     groupsData.Add(groupData);
                 }
 
+                // The newest receipt is the primary one; its submission number is the count of
+                // Preference receipts.
                 var studentData = new
                 {
-                    code = student.Code,
-                    name = $"{student.FirstName} {student.LastName}",
-                    house = student.House ?? "",
-                    yeargroup = student.YearLevel ?? "",
-                    homegroup = student.HomeGroup ?? "",
-                    rollclass = student.RollClass ?? "",
-                    receipts = new
+                    Code = student.Code ?? "",
+                    FullName = $"{student.FirstName} {student.LastName}",
+                    House = student.House ?? "",
+                    YearLevel = student.YearLevel ?? "",
+                    HomeGroup = student.HomeGroup ?? "",
+                    RollClass = student.RollClass ?? "",
+                    PrimaryReceipt = new
                     {
-                        count = receipts.Length,
-                        latest = receipts[0].CreatedOn.ToString("yyy-MM-ddTHH:mm:ss.fffffffK"),
+                        SubmissionNo = receipts.Length,
+                        CreatedOn = receipts[0].CreatedOn.ToString("yyy-MM-ddTHH:mm:ss.fffffffK"),
                     },
-                    groups = groupsData,
+                    DisplayGroups = groupsData,
                 };
 
                 studentsData.Add(studentData);
@@ -675,9 +684,9 @@ namespace SelteRia.Business.WebPreferences
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    students = studentsData
+                    data = studentsData
                 }
             };
 
@@ -702,7 +711,7 @@ namespace SelteRia.Business.WebPreferences
             for (int i = 0; i < groupSubjects.Length; i++)
             {
                 var groupSubject = groupSubjects[i];
-                var colData = new { Header = $"Question{(i + 1)}", Text = groupSubject.Prompt };
+                var colData = new { label = groupSubject.Prompt ?? "", fieldName = $"Question{(i + 1)}" };
                 colsData.Add(colData);
             }
 
@@ -767,10 +776,10 @@ namespace SelteRia.Business.WebPreferences
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    students = studentsData,
-                    columns = colsData
+                    data = studentsData,
+                    cols = colsData
                 }
             };
 
@@ -781,7 +790,7 @@ namespace SelteRia.Business.WebPreferences
         /// The receipt each submitting student sees: their newest receipt with every preference and
         /// answer, the file's instructions, and the list of free-text questions.
         /// </summary>
-        public async static Task<object> SubmittedStudentReceiptsReportData(int fileId, int requestor, Filters filter)
+        public async static Task<object> SubmittedStudentReceiptsReportData(int fileId, int requestor, Filter filter)
         {
             var studentGroup = await FileData.GetWP_File(fileId, requestor);
             var allStudents = (await StudentData.GetWP_Student_List(fileId, true, requestor, filter)).OrderBy(s => s.Code);
@@ -812,10 +821,11 @@ namespace SelteRia.Business.WebPreferences
 
             foreach (var groupSubject in groupSubjects)
             {
+                // ID is matched against each answer's GroupSubjectID in the template.
                 var questionData = new
                 {
-                    Prompt = groupSubject.Prompt,
-                    Order = groupSubject.ID
+                    ID = groupSubject.ID,
+                    Text = groupSubject.Prompt ?? ""
                 };
                 questionsData.Add(questionData);
             }
@@ -837,7 +847,7 @@ namespace SelteRia.Business.WebPreferences
                     // free-text answers leave those members out entirely.
                     dynamic prefData = new ExpandoObject();
 
-                    prefData.GroupSubjectID = pref.GroupSubjectID;
+                    prefData.GroupSubjectID = pref.GroupSubjectID ?? 0;
                     prefData.Reserve = pref.Reserve;
                     prefData.Response = pref.Response ?? "";
                     prefData.YesNo = pref.YesNo;
@@ -851,12 +861,12 @@ namespace SelteRia.Business.WebPreferences
                         prefData.SubjectID = pref.SubjectID;
                         prefData.Subject = new
                         {
-                            Display = $"{sub.Code} /{sub.Name}",
+                            Name = sub.Name ?? "",
                             CapType = sub.CapType,
                             CapCount = sub.CapCount,
                             AppendCap = sub.AppendCap,
-                            OverloadValue = sub.UnitValue,
-                            StudyValue = sub.SubjectValue ?? ""
+                            UnitValue = sub.UnitValue,
+                            SubjectValue = sub.SubjectValue ?? ""
                         };
                     }
 
@@ -874,13 +884,13 @@ namespace SelteRia.Business.WebPreferences
                     LastName = student.LastName,
                     HomeGroup = student.HomeGroup ?? "",
 
-                    Receipt = new
+                    PrimaryReceipt = new
                     {
                         Stream = new { Name = stream?.Name ?? "" },
-                        Author = author,
+                        Author = Author(author),
                         Key = receipts[0].Key.ToString(),
                         CreatedOn = receipts[0].CreatedOn.ToString("yyy-MM-ddTHH:mm:ss.fffffffK"),
-                        Receipts = receipts.Length,
+                        SubmissionNo = receipts.Length,
                         Preferences = prefsData.ToList()
                     }
                 };
@@ -889,15 +899,15 @@ namespace SelteRia.Business.WebPreferences
 
             var data = new
             {
-                info = new
+                actions = new
                 {
                     note = "at least one member is required for Jurassic engine to recognise this as an object"
                 },
-                data = new
+                model = new
                 {
-                    Instructions = new { studentGroup.ReceiptInstructions },
-                    Questions = questionsData,
-                    Students = studentsData
+                    studentGroup = new { ReceiptInstructions = studentGroup.ReceiptInstructions ?? "" },
+                    questionSet = questionsData,
+                    data = studentsData
                 }
             };
 
@@ -1047,20 +1057,20 @@ namespace SelteRia.Business.WebPreferences
             // prefIndexes3.
             for (var i = 0; i <= maxPref; i++)
             {
-                colData.Add(new { Header = "P" + (i + 1), Prop = "prefIndexes" + i });
+                colData.Add(new { label = "P" + (i + 1), fieldName = "prefIndexes" + i });
             }
             for (var i = 0; i <= maxRes; i++)
             {
-                colData.Add(new { Header = "R" + (i + 1), Prop = "rsvrIndexes" + i });
+                colData.Add(new { label = "R" + (i + 1), fieldName = "rsvrIndexes" + i });
             }
 
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    columns = colData,
-                    subjects = subjectsData,
+                    cols = colData,
+                    data = subjectsData,
                 }
             };
             return data;
@@ -1080,8 +1090,8 @@ namespace SelteRia.Business.WebPreferences
             subjectData.Add("Name", name);
             subjectData.Add("Code", code);
             subjectData.Add("UnitValue", subject.UnitValue);
-            subjectData.Add("SubjectValue", subject.SubjectValue);
-            subjectData.Add("Gender", subject.Gender);
+            subjectData.Add("SubjectValue", subject.SubjectValue ?? "");
+            subjectData.Add("Gender", subject.Gender ?? "");
             subjectData.Add("Status", subject.Status);
             subjectData.Add("preferences", prefCount);
             subjectData.Add("reserves", resCount);
@@ -1127,6 +1137,26 @@ namespace SelteRia.Business.WebPreferences
             }
             indexs[prefOrder]++;
         }
+
+        /// <summary>
+        /// The receipt author as the templates show it. An unknown author gives false, which hides
+        /// the "Submitted By" line; null is not passed because the template engine cannot read it.
+        /// </summary>
+        private static object Author(Model.User user) =>
+            user == null ? false : new { FirstName = user.FirstName ?? "", LastName = user.LastName ?? "", Username = user.Username ?? "" };
+
+        /// <summary>
+        /// A subject heading with its values and the students listed under it.
+        /// </summary>
+        private static object SubjectEntry(WP_Subject subject, string display, List<object> preferences) => new
+        {
+            Display = display,
+            subject.UnitValue,
+            SubjectValue = subject.SubjectValue ?? "",
+            Gender = subject.Gender ?? "",
+            subject.Status,
+            preferences
+        };
 
         /// <summary>
         /// For each capped subject, lists the students who missed a place, numbered in queue order.
@@ -1213,33 +1243,25 @@ namespace SelteRia.Business.WebPreferences
                         {
                             prefData.Add(new
                             {
-                                queueNo = prefData.Count + 1,
-                                studentId = student.Code,
-                                Display = "P" + (pref.Order + 1),
-                                submittedDate = receipt.CreatedOn.ToString("yyy-MM-ddTHH:mm:ss.fffffffK")
+                                Order = prefData.Count + 1,
+                                Student = student.Code ?? "",
+                                PrefNo = "P" + (pref.Order + 1),
+                                Date = receipt.CreatedOn.ToString("yyy-MM-ddTHH:mm:ss.fffffffK")
                             });
                         }
                     }
 
                 }
 
-                subjectsData.Add(new
-                {
-                    code = subject.Code,
-                    overloadValue = subject.UnitValue,
-                    studyValue = subject.SubjectValue,
-                    gender = subject.Gender,
-                    status = subject.Status,
-                    preferenceData = prefData
-                });
+                subjectsData.Add(SubjectEntry(subject, $"{subject.Code} / {subject.Name}", prefData));
             }
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    lastUpdated = DateTime.UtcNow.ToString("yyy-MM-ddTHH:mm:ss.fffffffK"),
-                    subjectsData
+                    date = DateTime.UtcNow.ToString("yyy-MM-ddTHH:mm:ss.fffffffK"),
+                    data = subjectsData
                 }
             };
 
@@ -1323,17 +1345,17 @@ namespace SelteRia.Business.WebPreferences
                         // lists without a named type.
                         dynamic prefEntry = new
                         {
-                            student = new
+                            Student = new
                             {
-                                name = $"{student.FirstName} {student.LastName}",
-                                id = student.Code
+                                FullName = $"{student.FirstName} {student.LastName}",
+                                Code = student.Code ?? ""
                             },
-                            submissionKey = new
+                            Receipt = new
                             {
-                                key = receipt.Key.ToString()
+                                Key = receipt.Key.ToString()
                             },
-                            submissionDisplay = (pref.Reserve ? "Reserve " : "Preference ") + (pref.Order + 1),
-                            submissionDate = receipt.CreatedOn.ToString("yyy-MM-ddTHH:mm:ss.fffffffK"),
+                            PrefNo = (pref.Reserve ? "Reserve " : "Preference ") + (pref.Order + 1),
+                            Date = receipt.CreatedOn.ToString("yyy-MM-ddTHH:mm:ss.fffffffK"),
                         };
 
                         if (isWaiting)
@@ -1348,44 +1370,22 @@ namespace SelteRia.Business.WebPreferences
 
                 }
 
-                var subjectEntry = new
-                {
-                    code = subject.Code,
-                    overloadValue = subject.UnitValue,
-                    studyValue = subject.SubjectValue,
-                    gender = subject.Gender,
-                    status = subject.Status,
-                    headerCode = subject.Code,
-                    headerName = subject.Name,
-                    students = prefData
-                };
-                subjectsData.Add(subjectEntry);
+                subjectsData.Add(SubjectEntry(subject, $"{subject.Code} / {subject.Name}", prefData));
 
                 // The wait-list entry is added only when someone is waiting, and it uses "-wl" so
                 // the code and header stay apart from the main entry.
                 if (waitingPrefData.Count > 0)
                 {
-                    subjectEntry = new
-                    {
-                        code = subject.Code + "-wl",
-                        overloadValue = subject.UnitValue,
-                        studyValue = subject.SubjectValue,
-                        gender = subject.Gender,
-                        status = subject.Status,
-                        headerCode = subject.Code + "-wl",
-                        headerName = subject.Name + " - wait list",
-                        students = waitingPrefData
-                    };
-                    subjectsData.Add(subjectEntry);
+                    subjectsData.Add(SubjectEntry(subject, $"{subject.Code}-wl / {subject.Name} - wait list", waitingPrefData));
                 }
 
             }
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    subjects = subjectsData
+                    data = subjectsData
                 }
             };
 
@@ -1393,18 +1393,29 @@ namespace SelteRia.Business.WebPreferences
         }
 
         /// <summary>
-        /// For each student with a Preference receipt, merges their Completed subjects with their
-        /// newest preferences into one list. visualMatch marks entries that appear on only one
-        /// side.
+        /// For each student with a Preference receipt, lists their Completed subjects and then the
+        /// newest receipt's preferences and reserves that are not already completed.
         /// </summary>
-        public async static Task<object> CompletedSubjectandPreferencesReportData(int fileId, int requestor, Filters filter)
+        public async static Task<object> CompletedSubjectandPreferencesReportData(int fileId, int requestor, Filter filter)
         {
             var allStudents = (await StudentData.GetWP_Student_List(fileId, true, requestor, filter)).OrderBy(s => s.Code);
             var subjects = await SubjectData.GetSubjectList(fileId, requestor, null);
 
+            // One line of the report per subject: its display and the values the template lists.
+            var entry = (WP_Subject sub, string type) => new
+            {
+                Type = type,
+                Display = $"{sub.Code} / {sub.Name}",
+                sub.UnitValue,
+                SubjectValue = sub.SubjectValue ?? "",
+                Gender = sub.Gender ?? "",
+                sub.Status
+            };
+
             var studentsData = new List<dynamic>();
             foreach (var student in allStudents.Where(s => s.Receipts.Any(r => r.Type == WP_Receipt.ReceiptTypes.Preference)))
             {
+                var completedData = new List<dynamic>();
                 var prefData = new List<dynamic>();
 
                 var receipts = student.Receipts
@@ -1422,20 +1433,7 @@ namespace SelteRia.Business.WebPreferences
                     // Completed entries are matched on ID and subgrid; First throws when nothing
                     // matches.
                     var sub = subjects.First(s => s.ID == completedPref.SubjectID && s.Subgrid == completedPref.Subgrid);
-                    // Finding a preference is matched on ID only, so a different subgrid still
-                    // counts as present; visualMatch is true when the completed subject was not
-                    // chosen.
-                    var prefMatch = prefs.FirstOrDefault(p => p.SubjectID == completedPref.SubjectID);
-                    prefData.Add(
-                        new
-                        {
-                            prefdData = new
-                            {
-                                display = $"{sub.Code} / {sub.Name}",
-                                visualMatch = prefMatch == null
-                            }
-                        }
-                    );
+                    completedData.Add(entry(sub, "Completed"));
                 }
 
                 foreach (var pref in prefs)
@@ -1445,37 +1443,30 @@ namespace SelteRia.Business.WebPreferences
                     var sub = subjects.First(s => s.ID == pref.SubjectID && s.Subgrid == pref.Subgrid);
 
                     // Preferences already listed as completed are skipped, so each subject appears
-                    // once; the rest are flagged with visualMatch true.
+                    // once.
                     if (completedSubs.FirstOrDefault(p => p.SubjectID == pref.SubjectID) == null)
                     {
-                        prefData.Add(
-                            new
-                            {
-                                prefdData = new
-                                {
-                                    display = $"{sub.Code} / {sub.Name}",
-                                    visualMatch = true,
-                                }
-                            }
-                        );
+                        prefData.Add(entry(sub, pref.Reserve ? "Reserve" : "Preference"));
                     }
 
                 }
 
                 var studentData = new
                 {
-                    studentCode = student.Code ?? string.Empty,
-                    studentName = $"{student.FirstName} {student.LastName}",
-                    subjectPreferences = prefData.ToList(),
+                    ReportDisplay = $"{student.FirstName} {student.LastName} ({student.Code})",
+                    ReceiptKey = receipts[0].Key.ToString(),
+                    ReceiptDate = receipts[0].CreatedOn.ToString("yyy-MM-ddTHH:mm:ss.fffffffK"),
+                    Completed = completedData.ToList(),
+                    Preferences = prefData.ToList(),
                 };
                 studentsData.Add(studentData);
             }
 
             var data = new
             {
-                data = new
+                model = new
                 {
-                    studentData = studentsData
+                    data = studentsData
                 }
             };
             return data;

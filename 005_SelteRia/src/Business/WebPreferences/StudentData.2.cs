@@ -10,12 +10,12 @@ using SelteRia.Model.WebPreferences;
 using ZenvaFen.HTML;
 using ZenvaFen.Printing;
 using ZenvaFen.Settings;
-using ZenvaFen.Filters;
+using SelteRia.Configuration;
 using ZenvaFen.Data.Extensions;
 
 namespace SelteRia.Business.WebPreferences
 {
-    public class StudentData
+    public partial class StudentData
     {
         public static async Task<SelteRia.Model.WebPreferences.WP_Student> GetWP_Student(long studentId, int requestorId)
         {
@@ -40,44 +40,18 @@ namespace SelteRia.Business.WebPreferences
             return new SelteRia.Model.WebPreferences.WP_Student { FileID = 0, Code = code, Title = "", FirstName = "", LastName = "", UnitCutoff = 0, Status = true, ConfirmationRequired = true, AllowPrerequisiteBreaches = true };
         }
 
-        public static async Task<IEnumerable<long>> GetStudentIds(int schoolId, int wpFileId, int requestorId, Filters filters)
+        public static async Task<IEnumerable<long>> GetStudentIds(int schoolId, int wpFileId, int requestorId, Filter filters)
         {
-            int skip = (filters.Page - 1) * filters.Limit;
-            int take = filters.Limit;
-
-            return (await GetAllStudentIds(schoolId, wpFileId, requestorId, filters))
-                .Skip(skip)
-                .Take(take);
+            return await GetAllStudentIds(schoolId, wpFileId, requestorId, filters);
         }
 
-        public static async Task<IEnumerable<long>> GetAllStudentIds(int schoolId, int wpFileId, int requestorId, Filters filters)
+        /// <summary>
+        /// The file's students (not recycled, student neither deleted nor archived) that the filter
+        /// selects, by Code; a null filter selects all of them.
+        /// </summary>
+        public static async Task<IEnumerable<long>> GetAllStudentIds(int schoolId, int wpFileId, int requestorId, Filter filters)
         {
-            // allow multiple schools - used when showing advisors a list of students from their designated schools
-            IEnumerable<int> schoolIds = (new[] { schoolId }).Union(filters.Schools);
-
-            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
-            {
-                var ids = ctx.WP_Students
-                    .Where(a => a.FileID == wpFileId)
-                    .Where(a => !a.RecycledOn.HasValue && !a.Student.IsDeleted && !a.Student.IsArchived)
-                    .Where(a => schoolIds.Contains(a.Student.SchoolID))
-                    .Where(a => !filters.WpStudentWPReceiptStatuses.Any() || filters.WpStudentWPReceiptStatuses.Contains(a.StudentResponseState ?? -1))   // should be WP_Receipt.StudentReceiptState only got null -> -1
-                    .Where(a => !filters.FirstNames.Any() || filters.FirstNames.Contains(a.Student.Person.FirstName))
-                    .Where(a => !filters.LastNames.Any() || filters.LastNames.Contains(a.Student.Person.LastName))
-                    .Select(a => new { a.ID, a.LastName, a.FirstName });
-
-                if (filters.Order.ToLower().Contains("status"))
-                {
-                    ids = ids.OrderBy(filters.Order);
-                } else
-                {
-                    ids = ids.OrderBy($"{filters.Order}, FirstName, a.ID");
-                }
-
-                var studentIds = (await ids.Select(a => a.ID).ToArrayAsync()).AsEnumerable();
-
-                return studentIds;
-            }
+            return (await GetWP_Student_List(wpFileId, true, requestorId, filters)).OrderBy(a => a.Code).Select(a => a.ID).ToArray();
         }
 
         public static async Task EmailConfirmations(int receiptId, HtmlPackage package, int requestorId)

@@ -7,12 +7,12 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.Model.WebPreferences;
 using ZenvaFen;
-using ZenvaFen.Filters;
+using SelteRia.Configuration;
 using static SelteRia.DataAccessSecurity;
 
 namespace SelteRia.Business.WebPreferences
 {
-    public class StudentData
+    public partial class StudentData
     {
         /// <summary>
         /// Counts the preference-file students that are not recycled and whose student record is
@@ -33,7 +33,7 @@ namespace SelteRia.Business.WebPreferences
             }
         }
 
-        public static async Task<IEnumerable<WP_Student>> GetWP_Student_List(int fileId, bool notRecycled, int requestorId, Filters filters = null)
+        public static async Task<IEnumerable<WP_Student>> GetWP_Student_List(int fileId, bool notRecycled, int requestorId, Filter filters = null)
         {
             await CheckWPFileAccess(fileId, requestorId);
 
@@ -56,7 +56,8 @@ namespace SelteRia.Business.WebPreferences
                             .Select(WP_Student.LoadModel)
                             .ToArrayAsync();
 
-                return result;
+                // A filter keeps only the students whose fields it accepts.
+                return filters == null ? result : result.Where(filters.Evaluate).ToArray();
             }
         }
 

@@ -11,7 +11,7 @@ using Microsoft.EntityFrameworkCore;
 using ImportExport;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
-using ZenvaFen.Filters;
+using SelteRia.Configuration;
 using SelteRia.Model.WebPreferences;
 using WP_Subject = SelteRia.Model.WebPreferences.WP_Subject;
 
@@ -53,7 +53,7 @@ namespace SelteRia.Business.WebPreferences {
 			}
 		}
 
-		public static async Task<IEnumerable<WP_Subject>> GetSubjectList(int fileId, int requestorId, Filters? filter = null) {
+		public static async Task<IEnumerable<WP_Subject>> GetSubjectList(int fileId, int requestorId, Filter filter = null) {
 
 			await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
 
@@ -95,7 +95,7 @@ namespace SelteRia.Business.WebPreferences {
 					var context = new ValidationContext(filter, null, null);
 					bool valid = Validator.TryValidateObject(filter, context, validationResults, true);
 					if (valid) {
-						items = filter.ApplyFilters(items);
+						items = items.Where(filter.Evaluate).ToArray();
 					}
 				}
 

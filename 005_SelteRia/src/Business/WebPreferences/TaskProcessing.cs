@@ -5,7 +5,7 @@ using SelteRia.Messaging;
 using SelteRia.Messaging.Types;
 using SelteRia.Model.ScheduledTasks;
 using TordaLio;
-using ZenvaFen.Filters;
+using SelteRia.Configuration;
 using Task = SelteRia.Model.ScheduledTasks.Task;
 using Action = SelteRia.Model.ScheduledTasks.Action;
 
@@ -81,7 +81,7 @@ namespace SelteRia.Business.WebPreferences
 
             // Filter must be non-null, because its Length is read. An empty string means no
             // filter, and null is passed so the student query applies no filtering.
-            Filters filters = action.Filter.Length > 0 ? new Filters(action.Filter) : null;
+            Filter filters = action.Filter.Length > 0 ? new Filter(action.Filter) : null;
             var studentIds = await StudentData.GetStudentIds(schoolId, fileId, userContext, filters);
 
             // Each recipient is typed as Student, so the messaging layer resolves the address from
@@ -112,7 +112,7 @@ namespace SelteRia.Business.WebPreferences
 
             // Same rule as in EmailAction: an empty filter string becomes null. Only reports 2, 5,
             // 7, 8, 12 and 16 pass the filter to their data query; the others ignore it.
-            Filters filter = action.Filter.Length > 0 ? new Filters(action.Filter) : null;
+            Filter filter = action.Filter.Length > 0 ? new Filter(action.Filter) : null;
 
             // For a Report action, TemplateID selects the report number from 1 to 16, not a
             // message template.
@@ -234,6 +234,11 @@ namespace SelteRia.Business.WebPreferences
                     var CompletedSubjectandPreferencesReportData = await ReportData.CompletedSubjectandPreferencesReportData(fileId, userContext, filter);
                     reportPdf = await new CompletedSubjectandPreferencesReport().GenerateReport(CompletedSubjectandPreferencesReportData, fileName, school.Name, reportName);
                     break;
+
+                // A TemplateID outside 1 to 16 makes no report, so nothing is mailed.
+                default:
+                    _logger.LogInformation($"Scheduled Task - no report {action.TemplateID}");
+                    return;
             }
 
             _logger.LogInformation($"Scheduled Task - reportName: {reportName}, fileName: {fileName}, reportPdf.length: {reportPdf.Length}");
