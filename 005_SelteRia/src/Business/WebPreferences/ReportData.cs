@@ -720,8 +720,7 @@ namespace SelteRia.Business.WebPreferences
                 var answers = new List<string>();
                 WP_Stream stream = null;
 
-                // Students with no Preference receipt get no stream and no Question keys, so their
-                // rows have fewer keys than the column list.
+                // Students with no Preference receipt get no stream and empty answers.
                 if (student.Receipts.Any(r => r.Type == WP_Receipt.ReceiptTypes.Preference))
                 {
                     var receipt = student.Receipts
@@ -747,6 +746,8 @@ namespace SelteRia.Business.WebPreferences
                         answers.Add(answer);
                     }
                 }
+                // Every row has a key for each column the template reads.
+                while (answers.Count < groupSubjects.Length) answers.Add("");
 
                 var studentData = new ExpandoObject() as IDictionary<string, object>;
 
@@ -1436,10 +1437,10 @@ namespace SelteRia.Business.WebPreferences
                     completedData.Add(entry(sub, "Completed"));
                 }
 
-                foreach (var pref in prefs)
+                // Free-text answers have no SubjectID and no subject to list.
+                foreach (var pref in prefs.Where(p => p.SubjectID.HasValue))
                 {
-                    // Free-text answers with no SubjectID reach this lookup too, and First throws
-                    // when no subject matches.
+                    // First throws when no subject matches.
                     var sub = subjects.First(s => s.ID == pref.SubjectID && s.Subgrid == pref.Subgrid);
 
                     // Preferences already listed as completed are skipped, so each subject appears
