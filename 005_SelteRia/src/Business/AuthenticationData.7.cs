@@ -20,52 +20,6 @@ namespace SelteRia.Business
     public partial class AuthenticationData : IDisposable
     {
         /// <summary>
-        /// Throws when the token has no session, or when the session grants nothing for this
-        /// permission at the requested level, so callers never receive a None access.
-        /// </summary>
-        public async static Task<Access> GetUserHierarchyAccess(Guid authenticationToken, Security.AccessLevel level, Security.Permission permission)
-        {
-            using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
-            {
-                var session = await ctx.UserSessions.FirstOrDefaultAsync(a => a.AuthenticationToken == authenticationToken);
-                if (session == null)
-                    throw new System.Exception("No valid session found");
-
-                var effectiveAccess = GetEffectiveAccess(session, level, permission);
-                if (effectiveAccess.AccessLevel == Security.AccessLevel.None || effectiveAccess.AccessScope == Security.AccessScope.None)
-                {
-                    throw new System.Exception("No access granted");
-                }
-
-                // School scope grants only the school's root units (those with no ParentID).
-                // Descendants are not loaded here.
-                if (effectiveAccess.AccessScope == Security.AccessScope.School)
-                {
-                    effectiveAccess.OrganisationAccess = await ctx.OrganisationUnits.Where(a => a.SchoolID == session.SchoolID && !a.ParentID.HasValue).ToArrayAsync();
-                }
-                else
-                {
-                    //Get multiple level organisational access
-                    var results = await ctx.StoredProcedures.CORE_UserOrganisationAccess(session.SchoolID, session.UserID, effectiveAccess.AccessScope == Security.AccessScope.Multiple);
-
-                    // The procedure flag above is true only for Multiple scope, so Individual
-                    // scope requests a different set. Rows are copied into new OrganisationUnit
-                    // objects with the integer type cast to OrganisationUnitType.
-                    effectiveAccess.OrganisationAccess = results.Select(a => new OrganisationUnit()
-                    {
-                        ID = a.ID,
-                        SchoolID = a.SchoolID,
-                        ParentID = a.ParentID,
-                        Name = a.Name,
-                        Type = (OrganisationUnitType)a.Type
-                    }).ToArray();
-                }
-
-                return effectiveAccess;
-            }
-        }
-
-        /// <summary>
         /// Resolves the widest scope that grants the requested level. It checks the admin masks
         /// (School scope) first, then the multi masks (Multiple), then the single masks
         /// (Individual), and the first match wins. A Read_Write request needs both the read and the
@@ -74,7 +28,7 @@ namespace SelteRia.Business
         /// </summary>
         private static Access GetEffectiveAccess(DBData.Primary.Model.UserSession session, Security.AccessLevel level, Security.Permission permission)
         {
-            if (level == Security.AccessLevel.Read_Write)
+            if (level == Security.AccessLevel.ReadWriteAccess)
             {
                 // The bit number is the permission's enum value, so permission 3 tests mask 2^3 =
                 // 8. Any nonzero result of the AND counts as granted.
@@ -83,155 +37,116 @@ namespace SelteRia.Business
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Read_Write,
-                        AccessScope = Security.AccessScope.School
+                        AccessLevel = Security.AccessLevel.ReadWriteAccess,
+                        AccessScope = Security.AccessScope.Admin
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Read)
+            if (level == Security.AccessLevel.ReadAccess)
             {
                 if ((session.ReadAdminPermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Read,
-                        AccessScope = Security.AccessScope.School
+                        AccessLevel = Security.AccessLevel.ReadAccess,
+                        AccessScope = Security.AccessScope.Admin
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Write)
+            if (level == Security.AccessLevel.WriteAccess)
             {
                 if ((session.WriteAdminPermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Write,
-                        AccessScope = Security.AccessScope.School
+                        AccessLevel = Security.AccessLevel.WriteAccess,
+                        AccessScope = Security.AccessScope.Admin
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Read_Write)
+            if (level == Security.AccessLevel.ReadWriteAccess)
             {
                 if ((session.ReadMultiPermissions & (long)Math.Pow(2, (int)permission)) > 0 &&
                     (session.WriteMultiPermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Read_Write,
-                        AccessScope = Security.AccessScope.Multiple
+                        AccessLevel = Security.AccessLevel.ReadWriteAccess,
+                        AccessScope = Security.AccessScope.Multi
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Read)
+            if (level == Security.AccessLevel.ReadAccess)
             {
                 if ((session.ReadMultiPermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Read,
-                        AccessScope = Security.AccessScope.Multiple
+                        AccessLevel = Security.AccessLevel.ReadAccess,
+                        AccessScope = Security.AccessScope.Multi
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Write)
+            if (level == Security.AccessLevel.WriteAccess)
             {
                 if ((session.WriteMultiPermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Write,
-                        AccessScope = Security.AccessScope.Multiple
+                        AccessLevel = Security.AccessLevel.WriteAccess,
+                        AccessScope = Security.AccessScope.Multi
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Read_Write)
+            if (level == Security.AccessLevel.ReadWriteAccess)
             {
                 if ((session.ReadSinglePermissions & (long)Math.Pow(2, (int)permission)) > 0 &&
                     (session.WriteSinglePermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Read_Write,
-                        AccessScope = Security.AccessScope.Individual
+                        AccessLevel = Security.AccessLevel.ReadWriteAccess,
+                        AccessScope = Security.AccessScope.Single
                     };
                 }
             }
 
 
-            if (level == Security.AccessLevel.Read)
+            if (level == Security.AccessLevel.ReadAccess)
             {
                 if ((session.ReadSinglePermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Read,
-                        AccessScope = Security.AccessScope.Individual
+                        AccessLevel = Security.AccessLevel.ReadAccess,
+                        AccessScope = Security.AccessScope.Single
                     };
                 }
             }
 
-            if (level == Security.AccessLevel.Write)
+            if (level == Security.AccessLevel.WriteAccess)
             {
                 if ((session.WriteSinglePermissions & (long)Math.Pow(2, (int)permission)) > 0)
                 {
                     return new Access()
                     {
-                        AccessLevel = Security.AccessLevel.Write,
-                        AccessScope = Security.AccessScope.Individual
+                        AccessLevel = Security.AccessLevel.WriteAccess,
+                        AccessScope = Security.AccessScope.Single
                     };
                 }
             }
 
             return new Access()
             {
-                AccessLevel = Security.AccessLevel.None,
+                AccessLevel = Security.AccessLevel.NoAccess,
                 AccessScope = Security.AccessScope.None
             };
-        }
-
-        /// <summary>
-        /// Returns an empty PermissionSet when the procedure yields no row for this user and token.
-        /// A dbName selects that named database instead of the primary one.
-        /// </summary>
-        public static async Task<PermissionSet> GetUserPermissions(int userId, Guid? authenticationToken = null, string dbName = null)
-        {
-            PermissionSet set = new PermissionSet();
-
-            // Must use create context as could be called without being logged in
-            using (var db = dbName != null ? new TDSContext(dbName, false, false) : new TDSContext(TDSContext.ConnectionType.Primary, false, false))
-            {
-                await ClearExpiredSessions();
-
-                var userDetail = (await db.StoredProcedures.CORE_Permissions(userId, authenticationToken)).FirstOrDefault();
-                if (userDetail != null)
-                {
-                    set = new PermissionSet(userDetail.ReadSinglePermissions,
-                    userDetail.ReadMultiPermissions,
-                    userDetail.ReadAdminPermissions,
-                    userDetail.WriteSinglePermissions,
-                    userDetail.WriteMultiPermissions,
-                    userDetail.WriteAdminPermissions,
-                    await CheckHasAdmin(userId),
-                    await CheckHasSupport(userId),
-                                        userDetail.IsStudent);
-                }
-            }
-
-            return set;
-        }
-
-        /// <summary>
-        /// Same lookup with no token, against the primary database.
-        /// </summary>
-        public static async Task<PermissionSet> GetUserStaticPermissions(int userId)
-        {
-            return await GetUserPermissions(userId);
         }
 
         public static async Task InitialiseUserTimeoutData(long userId)
