@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary.Model;
-using NORLAVEX_Utility.Extensions;
+using ZenvaFen.Extensions;
 
 namespace SelteRia.Business.CourseManager
 {

@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DataManagers;
 using SelteRia.DBData.Primary;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.Business.General;
 using SelteRia.DBData.Primary;
 using SelteRia.Model;
 using SelteRia.Model.StaffStudentAP;

@@ -3,8 +3,6 @@ using AutoMapper.QueryableExtensions;
 using Microsoft.EntityFrameworkCore;
 using OfficeOpenXml;
 using SelteRia.DBData.Primary;
-using SelteRia.Enums;
-using SelteRia.Import;
 using SelteRia.Model.Staffing;
 using ZenvaFen;
 using ZenvaFen.Extensions;

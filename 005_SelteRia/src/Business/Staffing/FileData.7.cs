@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using TDS_Utility.Extensions;
+using ZenvaFen.Extensions;
 using SelteRia.DBData.Primary;
-using TDS_Utility;
+using ZenvaFen;
 using SelteRia.DBData.Primary.Model;
 
 

@@ -11,12 +11,9 @@ using SelteRia.Logging;
 using SelteRia.Model;
 using SelteRia.Model.Staffing;
 using ZenvaFen;
-using SelteRia.Helpers;
-using SelteRia.Consts;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using System.Data.SqlTypes;
 using Microsoft.EntityFrameworkCore;
-using ZenvaFen.Misc;
 using ST_Subject = SelteRia.Model.Staffing.ST_Subject;
 using ST_SubjectFaculty = SelteRia.Model.Staffing.ST_SubjectFaculty;
 

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
-using SelteRia.Model.Other;
 using SelteRia.Model.StudentOptions;
 using ZenvaFen;
 using static SelteRia.Logging.Log;

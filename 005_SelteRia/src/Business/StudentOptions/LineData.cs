@@ -5,7 +5,7 @@ using SelteRia.Model.StudentOptions;
 using Microsoft.EntityFrameworkCore;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 
 namespace SelteRia.Business.StudentOptions
 {

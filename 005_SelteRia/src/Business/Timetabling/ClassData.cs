@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
@@ -12,7 +12,6 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Model.Timetabling;
 using ZenvaFen.Security.Errors;
-using ZenvaFen.Utils;
 using TT_Class = SelteRia.Model.Timetabling.TT_Class;
 
 namespace SelteRia.Business.Timetabling

@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using System;
@@ -8,10 +8,8 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
-using SelteRia.Model.Auth;
 using SelteRia.Model.Timetabling;
 using ZenvaFen;
-using ZenvaFen.Encryption;
 using ZenvaFen.Security.Errors;
 using TT_Faculty = SelteRia.Model.Timetabling.TT_Faculty;
 using TT_Faculty_v2 = SelteRia.DBData.Primary.Model.TT_Faculty;

@@ -3,7 +3,6 @@ using SelteRia.Logging;
 using SelteRia.Model.Timetabling;
 using ZenvaFen.Security.Errors;
 using Microsoft.EntityFrameworkCore;
-using ZenvaFen.Licensing;
 using System.Collections.Immutable;
 
 namespace SelteRia.Business.Timetabling

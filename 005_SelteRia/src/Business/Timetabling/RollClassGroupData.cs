@@ -8,18 +8,14 @@ using Newtonsoft.Json;
 using Microsoft.EntityFrameworkCore;
 
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Common;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Common.Model;
 using SelteRia.Model;
-using SelteRia.Model.Primary;
 using SelteRia.Model.Timetabling;
 using SelteRia.Logging;
 using ZenvaFen;
 using SelteRia.DBData;
 using static SelteRia.DBData.DataAccessFunctions;
-using ImportExport;
-using SelteRia.DBData.Common.Security.Model;
+using static SelteRia.Business.ImportExport;
 using TT_RollClassGroup = SelteRia.Model.Timetabling.TT_RollClassGroup;
 
 namespace SelteRia.Business.Timetabling

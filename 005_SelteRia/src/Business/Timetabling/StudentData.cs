@@ -1,8 +1,7 @@
 using SelteRia.DBData.Primary;
 using SelteRia.Model.Timetabling;
 using ZenvaFen;
-using ImportExport;
-using SelteRia.Model.Extensions;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;

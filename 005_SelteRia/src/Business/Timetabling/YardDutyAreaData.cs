@@ -1,10 +1,8 @@
 using AutoMapper;
-using EFCore.BulkExtensions;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.DBData.Primary;
 using SelteRia.Logging;
 using SelteRia.Model.Timetabling;
-using SelteRia.Security;
 using ZenvaFen.Security.Errors;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;

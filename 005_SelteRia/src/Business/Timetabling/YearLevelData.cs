@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -6,10 +6,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.Logging;
-using SelteRia.Model.Logging;
 using SelteRia.Model.Timetabling;
 using ZenvaFen;
-using ZenvaFen.Reflection;
 using ZenvaFen.Security.Errors;
 using TT_YearLevel_DM = SelteRia.DBData.Primary.Model.TT_YearLevel;
 

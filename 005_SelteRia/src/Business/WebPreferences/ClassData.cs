@@ -8,7 +8,7 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using ZenvaFen.Security.Errors;
 using ZenvaFen;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using SelteRia.Model.WebPreferences;

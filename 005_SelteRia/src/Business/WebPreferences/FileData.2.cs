@@ -1,5 +1,4 @@
-using EFCore.BulkExtensions;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Internal;
 using System;
@@ -9,31 +8,16 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using SelteRia.Business.Access;
-using SelteRia.Business.Users;
 using SelteRia.DataManagers;
 using SelteRia.DBData;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Connection;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Model.Abstract;
-using SelteRia.Model.CalendarEvents;
-using SelteRia.Model.CodeGen.Interface;
-using SelteRia.Model.Filters;
 using SelteRia.Model.IOMapping;
-using SelteRia.Model.Logs;
-using SelteRia.Model.Settings.School;
-using SelteRia.Model.Settings.User;
-using SelteRia.Model.StudentAttributes;
 using SelteRia.Model.WebPreferences;
-using NORLAVEX_Data.Entities;
 using ZenvaFen;
 using ZenvaFen.Dependency;
-using ZenvaFen.Error;
 using ZenvaFen.IO;
-using ZenvaFen.Serialization;
-using ZenvaFen.Strings;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace SelteRia.Business.WebPreferences

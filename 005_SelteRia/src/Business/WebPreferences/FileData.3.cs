@@ -1,9 +1,6 @@
-using IpData;
-using IpData.Exceptions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Internal;
 using Microsoft.Extensions.Logging;
-using Org.BouncyCastle.Ocsp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,20 +8,17 @@ using System.Threading.Tasks;
 using SelteRia.DataManagers;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO;
-using SelteRia.FileIO.Parameters;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.StudentOptions;
 using SelteRia.Model.WebPreferences;
-using NORLAVEX_Utility.DataManagement;
 
 using ZenvaFen;
 
 using ZenvaFen.Dependency;
-using ZenvaFen.Filters;
 using ZenvaFen.Security;
-using ZenvaFen.Utility.Extensions;
+using ZenvaFen.Extensions;
 
 
 using static ZenvaFen.Logging.Utility;

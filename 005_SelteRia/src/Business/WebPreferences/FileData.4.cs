@@ -13,10 +13,7 @@ using Newtonsoft.Json.Linq;
 using Nito.AsyncEx.Synchronous;
 
 using ZenvaFen;
-using ZenvaFen.Business;
-using ZenvaFen.Data;
 using ZenvaFen.Dependency;
-using ZenvaFen.Filters;
 using ZenvaFen.Hashing;
 using ZenvaFen.Security;
 
@@ -24,7 +21,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
-using SelteRia.Business.WebPreferences.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary.SPModels;

@@ -9,17 +9,13 @@ using System.Web;
 using SelteRia.Business.CourseManager;
 using SelteRia.DataManagers;
 using SelteRia.FileIO;
-using SelteRia.FileIO.Exceptions;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.CourseManager;
-using SelteRia.Model.ExceptionManager;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.StudentOptions;
-using SelteRia.Model.Timetabler;
-using SelteRia.Model.TDS_SystemFileDetails;
+using static SelteRia.Model.TDS_SystemFileDetails;
 using SelteRia.Model.WebPreferences;
-using ZenvaFen.Filters;
 
 namespace SelteRia.Business.WebPreferences
 {

@@ -10,7 +10,7 @@ using static SelteRia.Logging.Log;
 
 namespace SelteRia.Business.WebPreferences
 {
-    public class FileData
+    public partial class FileData
     {
         public static async Task<int> GetWP_FileCount(int schoolId, WP_File.FileMode mode, int requestorId, Guid authenticationSession)
         {

@@ -5,11 +5,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.Logging;
-using ZenvaFen.Logging;
 using ZenvaFen.Security.Errors;
 using SelteRia.Model;
-using SelteRia.Model.ContactRegistration;
-using SelteRia.Enums;
 using SelteRia.Model.WebPreferences;
 
 namespace SelteRia.Business.WebPreferences

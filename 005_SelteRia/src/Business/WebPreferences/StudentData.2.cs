@@ -11,7 +11,6 @@ using ZenvaFen.HTML;
 using ZenvaFen.Printing;
 using ZenvaFen.Settings;
 using SelteRia.Configuration;
-using ZenvaFen.Data.Extensions;
 
 namespace SelteRia.Business.WebPreferences
 {

@@ -12,7 +12,7 @@ namespace SelteRia.Business.WebPreferences
     /// Imports students into a preference file, and edits link attributes while recording each
     /// change as an adjustment.
     /// </summary>
-    public class StudentData
+    public partial class StudentData
     {
         internal static async Task<IEnumerable<WP_Student>> AddWP_Students(IEnumerable<WP_Student> items, int fileId, int schoolId, int requestorId, bool ignoreEmails = false)
         {

@@ -8,7 +8,7 @@ using SelteRia.DBData.Primary;
 using dbm = SelteRia.DBData.Primary.Model;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.Logging;
 using SelteRia.DBData.Authentication;
 using authm = SelteRia.DBData.Authentication.Model;

@@ -1,9 +1,7 @@
-using EFCore.BulkExtensions;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.Business.WebPreferences;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Common;
 using SelteRia.Logging;
 using SelteRia.Model.WebPreferences;
 using Microsoft.Data.SqlClient;

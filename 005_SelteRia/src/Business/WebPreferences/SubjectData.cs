@@ -8,7 +8,7 @@ using System;
 using static SelteRia.Logging.Log;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.EntityFrameworkCore;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
 using SelteRia.Configuration;
