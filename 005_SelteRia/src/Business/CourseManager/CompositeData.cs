@@ -18,7 +18,7 @@ namespace SelteRia.Business.CourseManager
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             int count = 0;
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                 count = await db.CM_Composites.CountAsync(a => a.SchoolID == schoolId);
             }
@@ -28,7 +28,7 @@ namespace SelteRia.Business.CourseManager
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId,requestorId);
             var result = new Model.CourseManager.CM_Composite[] { };
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                  // CM_Composite.Load maps each entity to the model inside the query.
                  result = await db.CM_Composites.Where(a=>a.SchoolID==schoolId).Select(Model.CourseManager.CM_Composite.Load).ToArrayAsync();
@@ -41,7 +41,7 @@ namespace SelteRia.Business.CourseManager
          {
              await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
              var result = new Model.CourseManager.CM_Composite[] { };
-             using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+             using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
              {
                  // Composites are linked to the file by file name, not by file ID. Both joins are
                  // inner joins. A composite whose ClassCode has no WP_Classes row is dropped. A
@@ -92,7 +92,7 @@ namespace SelteRia.Business.CourseManager
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             var result = new Model.CourseManager.CM_CompositeDigest[] { };
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                 var preResult = db.WP_Files.Where(a => a.SchoolID == schoolId && a.ID == fileId)
                             .Join(db.CM_Composites,
@@ -202,7 +202,7 @@ namespace SelteRia.Business.CourseManager
             {
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-                using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+                using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
                 {
                     // SchoolID always comes from the parameter, never from the item. The item's
                     // FileName is stored as WP_FileName.
@@ -227,7 +227,7 @@ namespace SelteRia.Business.CourseManager
             {
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-                using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+                using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
                 {
 
                     // Rows are first narrowed by CompositeId in SQL. AsEnumerable makes the
@@ -290,7 +290,7 @@ namespace SelteRia.Business.CourseManager
             // Access is checked for every SchoolID named in the items, and the check runs even
             // when the list is empty.
             await DataAccessSecurity.CheckSchoolAccess(items.Select(a => a.SchoolID).ToArray(), requestorId);
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                 var compositeIds = items.Select(a => a.CompositeId).Distinct().AsEnumerable();
                 // The filter on CompositeId runs in SQL, and the key match runs in memory.

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using TDB_Utility = ZenvaFen.Database.DatabaseUtility;
 using DATE = ZenvaFen.DatesAndTimes;
 using ZenvaFen.AutoMapper;
 using SelteRia.Logging;
@@ -406,10 +405,10 @@ public class FacultyData
             }
 
             // Update faculty altogether
-            List<SelteRia.Model.TDS_Faculty> faculties = new List<SelteRia.Model.TDS_Faculty>();
+            List<SelteRia.Model.NORLAVEX_Faculty> faculties = new List<SelteRia.Model.NORLAVEX_Faculty>();
             foreach (var item in items)
             {
-                var temp = MapperFactory.CreateInstance<ST_Faculty, SelteRia.Model.TDS_Faculty>(item);
+                var temp = MapperFactory.CreateInstance<ST_Faculty, SelteRia.Model.NORLAVEX_Faculty>(item);
                 // The timetable model's ID must carry FacultyID, not the ST_Faculty ID, or the
                 // wrong timetable faculty would be updated.
                 temp.ID = item.FacultyID; // Don't forget the ID field is reversed

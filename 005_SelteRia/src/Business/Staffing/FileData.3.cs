@@ -29,7 +29,7 @@ public partial class FileData {
 			// closing the stream; without it, ToArray would still work but the archive must be
 			// disposed before the bytes are read.
 			using (var archive = new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Create, true)) {
-				using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary)) {
+				using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary)) {
 					ExcelPackage xlsxPkg = new ExcelPackage();
 
 					xlsxPkg.Workbook.AddSheet("Year Levels", (await GetYearLevels(fileId, db)).ToDataTable("YearCode"));
@@ -63,7 +63,7 @@ public partial class FileData {
 	public static async Task<IEnumerable<byte>> File_ExportJson(int fileId, int requestorId) {
 		using (MemoryStream stream = new MemoryStream()) {
 			using (var archive = new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Create, true)) {
-				using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary)) {
+				using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary)) {
 					// Each query is awaited in turn because all share one context, which cannot
 					// run concurrent operations.
 					var staffingDataToExport = new {

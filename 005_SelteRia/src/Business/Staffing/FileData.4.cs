@@ -26,7 +26,6 @@ using Microsoft.Extensions.Logging;
 using System.Net.Mail;
 using ITfoxtec.Identity.Saml2;
 using System.Security.Cryptography;
-using static TDS_Model.Inspire.InspireModel;
 
 namespace SelteRia.Business.Staffing
 {

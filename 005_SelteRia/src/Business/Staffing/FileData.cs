@@ -35,7 +35,7 @@ namespace SelteRia.Business.Staffing
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             int result = 0;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 result = await (from p in db.ST_Files
                                 where p.SchoolID.Equals(schoolId)
@@ -52,7 +52,7 @@ namespace SelteRia.Business.Staffing
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             List<ST_File> result = new List<ST_File>();
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 // The condition keeps a row when "is recycled" differs from notRecycled. For
                 // example, notRecycled = true keeps rows where RecycledOn is null.
@@ -73,7 +73,7 @@ namespace SelteRia.Business.Staffing
         {
             await DataAccessSecurity.CheckSTFileAccess(itemId, requestorId);
             ST_File result = null;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 Primary.Model.ST_File query = await (from p in db.ST_Files
                                                      where p.ID.Equals(itemId)
@@ -128,7 +128,7 @@ namespace SelteRia.Business.Staffing
                 // The file limit is checked for the whole batch before any row is added. A batch
                 // that would exceed it therefore inserts nothing.
                 await SystemIO.EnsureWontExceedMaxAppFiles(schoolId, requestorId, items.Count());
-                using NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false);
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                 // Raises the command timeout to 600 seconds for large batches.
                 db.Database.SetCommandTimeout(600);
                 foreach (ST_File item in items)
@@ -202,7 +202,7 @@ namespace SelteRia.Business.Staffing
             {
                 // Access is checked for every ID in the batch before any row is read.
                 await DataAccessSecurity.CheckSTFileAccess(items.Select(p => p.ID).ToArray(), requestorId);
-                using NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false);
+                using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                 db.Database.SetCommandTimeout(600);
                 TypedLogChangeSetCollection<ST_File> logs = new TypedLogChangeSetCollection<ST_File>();
                 foreach (ST_File item in items)
@@ -270,7 +270,7 @@ namespace SelteRia.Business.Staffing
         {
             await DataAccessSecurity.CheckSTFileAccess(itemIds, requestorId);
             List<ST_File> items = new List<ST_File>();
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 db.Database.SetCommandTimeout(600);
                 foreach (Primary.Model.ST_File item in await (from p in db.ST_Files
@@ -302,7 +302,7 @@ namespace SelteRia.Business.Staffing
         {
             await DataAccessSecurity.CheckSTFileAccess(itemIds, requestorId);
             List<ST_File> items = new List<ST_File>();
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 db.Database.SetCommandTimeout(600);
                 // Counts the restored files per school, because the limit is enforced per school.
@@ -346,7 +346,7 @@ namespace SelteRia.Business.Staffing
         {
             await DataAccessSecurity.CheckSTFileAccess(itemIds, requestorId);
             List<ST_File> items = new List<ST_File>();
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 db.Database.SetCommandTimeout(600);
                 Primary.Model.ST_File[] temp = await (from p in db.ST_Files

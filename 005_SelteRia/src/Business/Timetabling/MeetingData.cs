@@ -21,7 +21,7 @@ namespace SelteRia.Business.Timetabling
         {
             await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
             int count = 0;
-            using (NORLAVEXContext db = new NORLAVEXContext())
+            using (TDSContext db = new TDSContext())
             {
                 count = await db.TT_Meetings.Where(p => (p.TT_FileID == fileId)).CountAsync();
             }
@@ -32,7 +32,7 @@ namespace SelteRia.Business.Timetabling
         {
             await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
             List<TT_Meeting> result = new List<TT_Meeting>();
-            using (NORLAVEXContext db = new NORLAVEXContext())
+            using (TDSContext db = new TDSContext())
             {
                 var meetings = await db.TT_Meetings.Where(a => a.TT_FileID == fileId).ToArrayAsync();
                 var instances = await db.TT_MeetingInstances.Where(a => a.TT_FileID == fileId).ToArrayAsync();
@@ -82,7 +82,7 @@ namespace SelteRia.Business.Timetabling
         {
             await DataAccessSecurity.CheckTTMeetingAccess(itemId, requestorId);
             TT_Meeting result = null;
-            using (NORLAVEXContext db = new NORLAVEXContext())
+            using (TDSContext db = new TDSContext())
             {
                 // An unknown ID returns null rather than throwing.
                 DBTT_Meeting item = await db.TT_Meetings.Where(p => (p.ID.Equals(itemId))).FirstOrDefaultAsync();
@@ -120,7 +120,7 @@ namespace SelteRia.Business.Timetabling
             if (items.Any())
             {
                 await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
-                using (NORLAVEXContext db = new NORLAVEXContext())
+                using (TDSContext db = new TDSContext())
                 {
                     foreach (TT_Meeting item in items)
                     {
@@ -230,7 +230,7 @@ namespace SelteRia.Business.Timetabling
             if (items.Any())
             {
                 await DataAccessSecurity.CheckTTMeetingAccess(items.Select(p => p.ID).ToArray(), requestorId);
-                using (NORLAVEXContext db = new NORLAVEXContext())
+                using (TDSContext db = new TDSContext())
                 {
                     TypedLogChangeSetCollection<TT_Meeting> logs = new TypedLogChangeSetCollection<TT_Meeting>();
                     List<DBTT_Meeting> dbItems = new List<DBTT_Meeting>();
@@ -376,7 +376,7 @@ namespace SelteRia.Business.Timetabling
         {
             await DataAccessSecurity.CheckTTMeetingAccess(itemIds, requestorId);
             List<TT_Meeting> items = new List<TT_Meeting>();
-            using (NORLAVEXContext db = new NORLAVEXContext())
+            using (TDSContext db = new TDSContext())
             {
                 // IDs with no matching meeting are skipped without error.
                 DBTT_Meeting[] temp = await db.TT_Meetings.Where(p => (itemIds.Contains(p.ID))).ToArrayAsync();

@@ -5,7 +5,6 @@ using Microsoft.EntityFrameworkCore;
 using SelteRia.Logging;
 using Newtonsoft.Json.Linq;
 using static SelteRia.Logging.Log;
-using static ImportExport.Utility;
 using TT_Setting = SelteRia.Model.Timetabling.TT_Setting;
 
 namespace SelteRia.Business.Timetabling
@@ -21,7 +20,7 @@ namespace SelteRia.Business.Timetabling
 
             var result = 0;
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 result = await db.TT_Settings.Where(p => p.TT_FileID == fileId).CountAsync();
             }
@@ -35,7 +34,7 @@ namespace SelteRia.Business.Timetabling
 
             var result = new List<TT_Setting>();
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 var items = await db.TT_Settings.Where(a => a.TT_FileID == fileId).ToArrayAsync();
                 foreach (var item in items)
@@ -52,7 +51,7 @@ namespace SelteRia.Business.Timetabling
         {
             TT_Setting result = null;
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 var item = await db.TT_Settings.Where(p => p.Id.Equals(itemId)).FirstOrDefaultAsync();
                 if (item != null)
@@ -90,7 +89,7 @@ namespace SelteRia.Business.Timetabling
             {
                 await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
 
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     foreach (var item in items)
                     {
@@ -151,7 +150,7 @@ namespace SelteRia.Business.Timetabling
             {
                 await DataAccessSecurity.CheckTTFileAccess(items.Select(p => p.FileID).ToArray(), requestorId);
 
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     var logs = new TypedLogChangeSetCollection<TT_Setting>();
                     var dbItems = new List<DBData.Primary.Model.TT_Setting>();
@@ -220,7 +219,7 @@ namespace SelteRia.Business.Timetabling
 
         public static async Task DeleteTT_Settings(IEnumerable<long> itemIds, int requestorId)
         {
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 var items = await db.TT_Settings.Where(p => itemIds.ToArray().Contains(p.Id)).ToArrayAsync();
                 // Access is checked against the files the stored settings belong to, not against

@@ -194,7 +194,7 @@ namespace SelteRia.Business.Timetabling
                         // Each timetable student is also created as a school-level TDS student
                         // under schoolId, and the new StudentID links the timetable row to it.
                         // This happens per item, before the timetable rows are saved.
-                        data.StudentID = (await Business.StudentData.AddTDSStudents(new TDS_Student[] { item }, schoolId, requestorId)).First().StudentID;
+                        data.StudentID = (await Business.StudentData.AddTDSStudents(new NORLAVEX_Student[] { item }, schoolId, requestorId)).First().StudentID;
 
                         db.TT_Students.Add(data);
 
@@ -290,7 +290,7 @@ namespace SelteRia.Business.Timetabling
                     // The row loaded above is used only to find the file for the code check. The
                     // changes themselves are written through the school-level student update,
                     // after every item in the batch has passed validation.
-                    await Business.StudentData.UpdateTDSStudents(items.Cast<TDS_Student>().ToArray(), schoolId, requestorId);
+                    await Business.StudentData.UpdateTDSStudents(items.Cast<NORLAVEX_Student>().ToArray(), schoolId, requestorId);
                 }
             }
             // These are the same objects that were passed in, not values reloaded from the

@@ -8,7 +8,6 @@ using SelteRia.DBData.Primary;
 using SelteRia.Logging;
 using SelteRia.Model.Timetabling;
 using ZenvaFen;
-using ImportExport = ZenvaFen.Units.ImportExport.Enum;
 
 namespace SelteRia.Business.Timetabling
 {
@@ -33,7 +32,7 @@ namespace SelteRia.Business.Timetabling
 
             int result = 0;
 
-            using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new(TDSContext.ConnectionType.Primary, false, false))
             {
                 result = await db.TT_Teachers.Where(p => p.TT_FileID.Equals(fileId)).CountAsync();
             }
@@ -57,7 +56,7 @@ namespace SelteRia.Business.Timetabling
 
             List<TT_Teacher> result = new();
 
-            using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new(TDSContext.ConnectionType.Primary, false, false))
             {
                 // When notRecycled is true this predicate passes every row, recycled ones
                 // included; when false only rows without RecycledOn are kept.
@@ -181,7 +180,7 @@ namespace SelteRia.Business.Timetabling
 
             List<TT_Teacher> result = new();
 
-            using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new(TDSContext.ConnectionType.Primary, false, false))
             {
                 var teacherFacultiesQuery = db.TT_TeacherFaculties
                     .Where(p => notRecycled || !p.RecycledOn.HasValue)
@@ -287,7 +286,7 @@ namespace SelteRia.Business.Timetabling
 
             TT_Teacher? result = null;
 
-            using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new(TDSContext.ConnectionType.Primary, false, false))
             {
                 var query = await db.TT_Teachers.Where(p => p.ID.Equals(itemId)).FirstOrDefaultAsync();
 
@@ -366,7 +365,7 @@ namespace SelteRia.Business.Timetabling
 
                 List<TT_Teacher> invalidItems = [];
 
-                using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, false, false))
+                using (TDSContext db = new(TDSContext.ConnectionType.Primary, false, false))
                 {
                     // Timeout is in seconds; batches may be large.
                     db.Database.SetCommandTimeout(600);
@@ -458,7 +457,7 @@ namespace SelteRia.Business.Timetabling
 
                         // The school-level teacher record is created first so its TeacherID can
                         // link this timetabling row to it.
-                        data.TeacherID = (await SelteRia.Business.TeacherData.AddNORLAVEXTeachers(new SelteRia.Model.NORLAVEX_Teacher[] { item }, schoolId, requestorId)).First().TeacherData.TeacherID;
+                        data.TeacherID = (await SelteRia.Business.TeacherData.AddTDSTeachers(new SelteRia.Model.TDS_Teacher[] { item }, schoolId, requestorId)).First().TeacherData.TeacherID;
 
                         db.TT_Teachers.Add(data);
 
@@ -553,7 +552,7 @@ namespace SelteRia.Business.Timetabling
 
                 List<TT_Teacher> invalidItems = [];
 
-                using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, false, false))
+                using (TDSContext db = new(TDSContext.ConnectionType.Primary, false, false))
                 {
                     db.Database.SetCommandTimeout(600);
 
@@ -669,7 +668,7 @@ namespace SelteRia.Business.Timetabling
 
                     // The school-level teacher records are updated only for items that were not
                     // skipped.
-                    await SelteRia.Business.TeacherData.UpdateNORLAVEXTeachers(items.Where(p => !invalidItems.Contains(p)).Cast<SelteRia.Model.NORLAVEX_Teacher>().ToArray(), schoolId, requestorId);
+                    await SelteRia.Business.TeacherData.UpdateTDSTeachers(items.Where(p => !invalidItems.Contains(p)).Cast<SelteRia.Model.TDS_Teacher>().ToArray(), schoolId, requestorId);
 
                     // The join runs in memory against the tracked context's query, so results
                     // follow the input order and IDs not in the database are dropped.
@@ -697,7 +696,7 @@ namespace SelteRia.Business.Timetabling
 
                 TypedLogChangeSetCollection<TT_Teacher> logs = new();
 
-                using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, false, false))
+                using (TDSContext db = new(TDSContext.ConnectionType.Primary, false, false))
                 {
                     foreach (TT_Teacher item in items)
                     {
@@ -744,7 +743,7 @@ namespace SelteRia.Business.Timetabling
 
             List<TT_Teacher> items = [];
 
-            using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new(TDSContext.ConnectionType.Primary, false, false))
             {
                 db.Database.SetCommandTimeout(600);
 
@@ -785,7 +784,7 @@ namespace SelteRia.Business.Timetabling
 
             List<TT_Teacher> items = [];
 
-            using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new(TDSContext.ConnectionType.Primary, false, false))
             {
                 db.Database.SetCommandTimeout(600);
 
@@ -822,7 +821,7 @@ namespace SelteRia.Business.Timetabling
 
             List<TT_Teacher> items = [];
 
-            using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new(TDSContext.ConnectionType.Primary, false, false))
             {
                 db.Database.SetCommandTimeout(600);
 

@@ -20,7 +20,7 @@ namespace SelteRia.Business.Timetabling
             await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
 
             var result = 0;
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                 result = await db.TT_YardDutySessions.Where(p => p.TT_FileID == fileId).CountAsync();
             }
@@ -32,7 +32,7 @@ namespace SelteRia.Business.Timetabling
             await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
 
             var result = new List<Model.Timetabling.TT_YardDutySession>();
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                 var query = await db.TT_YardDutySessions.Where(p => p.TT_FileID == fileId).ToArrayAsync();
                 foreach (var v in query)
@@ -47,7 +47,7 @@ namespace SelteRia.Business.Timetabling
             await DataAccessSecurity.CheckTTYardDutySessionAccess(itemId, requestorId);
 
             Model.Timetabling.TT_YardDutySession? result = null;
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                 // Returns null when the row is missing after the access check passes.
                 var query = await db.TT_YardDutySessions.Where(p => p.ID.Equals(itemId)).FirstOrDefaultAsync();
@@ -85,7 +85,7 @@ namespace SelteRia.Business.Timetabling
             {
                 await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
 
-                using var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary);
+                using var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary);
                 foreach (var item in items)
                 {
                     // The file comes from the fileId parameter, not from the item. Only Code and
@@ -133,7 +133,7 @@ namespace SelteRia.Business.Timetabling
                 // whole batch.
                 await DataAccessSecurity.CheckTTYardDutySessionAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
-                using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+                using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
                 {
                     // 600 seconds, so large batches are not cut off by the default command
                     // timeout.
@@ -193,7 +193,7 @@ namespace SelteRia.Business.Timetabling
             {
                 await DataAccessSecurity.CheckTTYardDutySessionAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
-                using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+                using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
                 {
                     db.Database.SetCommandTimeout(600);
 
@@ -250,7 +250,7 @@ namespace SelteRia.Business.Timetabling
             await DataAccessSecurity.CheckTTYardDutySessionAccess(itemIds, requestorId);
 
             DBData.Primary.Model.TT_YardDutySession[] temp;
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                 db.Database.SetCommandTimeout(600);
 

@@ -21,7 +21,6 @@ using ZenvaFen.Security;
 using ZenvaFen.Extensions;
 
 
-using static ZenvaFen.Logging.Utility;
 
 namespace SelteRia.Business.WebPreferences
 {

@@ -26,6 +26,7 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary.SPModels;
 using SelteRia.Model;
 using SelteRia.Model.WebPreferences;
+using WP_File = SelteRia.Model.WebPreferences.WP_File;
 
 namespace SelteRia.Business.WebPreferences
 {
@@ -40,7 +41,7 @@ namespace SelteRia.Business.WebPreferences
             {
                 File_Export_Output ffiles = Analytics.FileData.File_Exports_Get(fileId).SingleOrDefault();
 
-                using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
                 {
                     IList<SP_WP_File_Export_Result> file_export = await db.StoredProcedures.WP_File_Export(fileId);
 
@@ -115,7 +116,7 @@ namespace SelteRia.Business.WebPreferences
 
             await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 IList<PM_File_Import_Spreadsheet_Result> rawData = await db.StoredProcedures.WP_File_Import_Spreadsheet(fileId, null);
 
@@ -161,7 +162,7 @@ namespace SelteRia.Business.WebPreferences
 
             await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
             int result = 0;
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 // The new file's id or status comes from WP_Copy; the student and preference
                 // options decide what the copy brings across.
@@ -178,7 +179,7 @@ namespace SelteRia.Business.WebPreferences
             // because the search runs over every file of the school.
             await DataAccessSecurity.CheckAppSchoolFunction((int)Data.Enums.AppType.WebPreferences, schoolId, 1, 739);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 // Only files whose Code equals the student code and belong to this school are
                 // returned; an unknown code gives an empty list.
@@ -191,7 +192,7 @@ namespace SelteRia.Business.WebPreferences
         {
             await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 var result = (await db.StoredProcedures.WP_LastEdited(fileId)).FirstOrDefault();
 
@@ -211,7 +212,7 @@ namespace SelteRia.Business.WebPreferences
 
             var result = new int[0];
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 result = db.WP_FileUsers.Where(a => a.WP_FileID == fileId).Select(a => a.WP_UserID).ToArray();
             }
@@ -223,7 +224,7 @@ namespace SelteRia.Business.WebPreferences
         {
             await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 // Replaces the whole user list for the file: existing links are removed and the
                 // given ids added in one SaveChangesAsync, so an empty array leaves the file with

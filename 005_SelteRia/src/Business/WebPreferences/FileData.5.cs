@@ -12,7 +12,6 @@ using SelteRia.Model.IOMapping;
 using SelteRia.Model.StudentOptions;
 using SelteRia.Model.WebPreferences;
 using ZenvaFen.Extensions;
-using static SelteRia.Controller.WebPrefController;
 using static SelteRia.Model.WebPreferences.WP_File;
 
 

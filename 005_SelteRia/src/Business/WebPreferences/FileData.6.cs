@@ -27,7 +27,7 @@ namespace SelteRia.Business.WebPreferences
         /// restrictions and composite class sizes into the file named by the school's import-source
         /// setting.
         /// </summary>
-        public static async Task<byte[]> BuildTIF(int fileId, int schoolId, int requestorId, ImportOptions options, ILogger logger, Guid authenticationSession)
+        public static async Task<byte[]> BuildTIF(int fileId, int schoolId, int requestorId, WP_ExportOptions options, ILogger logger, Guid authenticationSession)
         {
             await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
 
@@ -313,9 +313,9 @@ namespace SelteRia.Business.WebPreferences
                 PropertyInfo studyStreamSpare = null;
                 var freqTable = new Dictionary<long, Dictionary<long, int>>();
                 if (primarySubmitOrderField.HasValue)
-                    studentMaxUnitsSpare = typeof(TDS_Student).GetProperty("SpareField" + primarySubmitOrderField);
+                    studentMaxUnitsSpare = typeof(NORLAVEX_Student).GetProperty("SpareField" + primarySubmitOrderField);
                 if (studyStreamField.HasValue)
-                    studyStreamSpare = typeof(TDS_Student).GetProperty("SpareField" + studyStreamField);
+                    studyStreamSpare = typeof(NORLAVEX_Student).GetProperty("SpareField" + studyStreamField);
                 var receipts = wpStudents.SelectMany(a => a.Receipts, (a, b) => new { a, b }).Where(a => a.b.Type == WP_Receipt.ReceiptTypes.Preference).OrderByDescending(a => a.b.CreatedOn);
                 var latestReceipts = receipts.GroupBy(a => a.a, a => a.b.CreatedOn).Select(c => new { StudentID = c.Key.StudentID, CreatedOn = c.First() });
                 // Students with a preference receipt come first, oldest latest-submission first,

@@ -5,7 +5,7 @@ using SelteRia.Logging;
 using SelteRia.Model.WebPreferences;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
-using static ImportExport;
+using static SelteRia.Business.ImportExport;
 using static SelteRia.Logging.Log;
 
 namespace SelteRia.Business.WebPreferences

@@ -5,6 +5,7 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Model;
 using SelteRia.Model.WebPreferences;
+using WP_Line = SelteRia.Model.WebPreferences.WP_Line;
 using ZenvaFen;
 using ZenvaFen.Extensions;
 using ZenvaFen.Security.Errors;

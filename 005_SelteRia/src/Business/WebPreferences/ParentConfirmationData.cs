@@ -20,7 +20,7 @@ namespace SelteRia.Business.WebPreferences
 
             int result = 0;
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 result = await db.WP_ParentConfirmations
                         .Where(p => p.WP_ReceiptID.Equals(receiptId))
@@ -36,7 +36,7 @@ namespace SelteRia.Business.WebPreferences
 
             List<WP_ParentConfirmation> result = new List<WP_ParentConfirmation>();
            
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 DBData.Primary.Model.WP_ParentConfirmation[] tempConfirmation = await db.WP_ParentConfirmations
                     .Where(a => a.WP_ReceiptID.Equals(receiptId)).
@@ -56,7 +56,7 @@ namespace SelteRia.Business.WebPreferences
             
             WP_ParentConfirmation result = null;
             
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 DBData.Primary.Model.WP_ParentConfirmation query = await db.WP_ParentConfirmations
                     .Where(a => a.WP_ReceiptID.Equals(receiptId) && a.ContactID.Equals(contactId))
@@ -75,7 +75,7 @@ namespace SelteRia.Business.WebPreferences
         {
             WP_ParentConfirmation result = null;
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 DBData.Primary.Model.WP_ParentConfirmation query = await db.WP_ParentConfirmations
                     .Where(a => a.ResponseID.Equals(responseId))
@@ -121,7 +121,7 @@ namespace SelteRia.Business.WebPreferences
             {
                 await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
 
-                using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
                 {
                     db.Database.SetCommandTimeout(600);
 
@@ -173,7 +173,7 @@ namespace SelteRia.Business.WebPreferences
             {
                 await DataAccessSecurity.CheckWPReceiptAccess(items.Select(p => p.ReceiptID).ToArray(), requestorId);
 
-                using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
                 {
                     db.Database.SetCommandTimeout(600);
 
@@ -235,7 +235,7 @@ namespace SelteRia.Business.WebPreferences
 
             List<WP_ParentConfirmation> items = new List<WP_ParentConfirmation>();
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 db.Database.SetCommandTimeout(600);
 

@@ -18,7 +18,7 @@ namespace SelteRia.Business.WebPreferences
 
 			int result = 0;
 
-			using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary))
+			using (TDSContext db = new(TDSContext.ConnectionType.Primary))
 			{
 				result = db.WP_Streams.Where(p => p.WP_FileID.Equals(fileId)).Count();
 			}
@@ -32,7 +32,7 @@ namespace SelteRia.Business.WebPreferences
 
 			List<WP_Stream> result = [];
 
-			using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary))
+			using (TDSContext db = new(TDSContext.ConnectionType.Primary))
 			{
 				var streamData = db.WP_Streams
 					.Where(a => a.WP_FileID.Equals(fileId) && a.RecycledOn.HasValue != notRecycled).ToArray();
@@ -64,7 +64,7 @@ namespace SelteRia.Business.WebPreferences
 
 			WP_Stream? result = null;
 
-			using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary))
+			using (TDSContext db = new(TDSContext.ConnectionType.Primary))
 			{
 				var query = db.WP_Streams
 					.Where(p => p.ID.Equals(itemId));
@@ -116,7 +116,7 @@ namespace SelteRia.Business.WebPreferences
 			{
 				await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
 
-				using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary))
+				using (TDSContext db = new(TDSContext.ConnectionType.Primary))
 				{
 					// Bulk operations allow up to 600 seconds per command.
 					db.Database.SetCommandTimeout(600);
@@ -220,7 +220,7 @@ namespace SelteRia.Business.WebPreferences
 				// Access to every stream ID is checked before any row is read or changed.
 				await DataAccessSecurity.CheckWPStreamAccess([.. items.Select(p => p.ID)], requestorId);
 
-				using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary))
+				using (TDSContext db = new(TDSContext.ConnectionType.Primary))
 				{
 					db.Database.SetCommandTimeout(600);
 
@@ -328,7 +328,7 @@ namespace SelteRia.Business.WebPreferences
 			int count = itemIds.Count();
 			List<WP_Stream> items = [];
 
-			using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary))
+			using (TDSContext db = new(TDSContext.ConnectionType.Primary))
 			{
 				db.Database.SetCommandTimeout(600);
 
@@ -369,7 +369,7 @@ namespace SelteRia.Business.WebPreferences
 			int count = itemIds.Count();
 			List<WP_Stream> items = [];
 
-			using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary))
+			using (TDSContext db = new(TDSContext.ConnectionType.Primary))
 			{
 				db.Database.SetCommandTimeout(600);
 
@@ -408,7 +408,7 @@ namespace SelteRia.Business.WebPreferences
 			int count = itemIds.Count();
 			List<WP_Stream> items = [];
 
-			using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary))
+			using (TDSContext db = new(TDSContext.ConnectionType.Primary))
 			{
 				db.Database.SetCommandTimeout(600);
 

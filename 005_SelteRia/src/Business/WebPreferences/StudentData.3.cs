@@ -23,7 +23,7 @@ namespace SelteRia.Business.WebPreferences
             {
                 await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
 
-                using var ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true);
+                using var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true);
                 // Ten minutes allows the school-wide queries and the batched save to run long
                 // without timing out.
                 ctx.Database.SetCommandTimeout(TimeSpan.FromMinutes(10));
@@ -284,7 +284,7 @@ namespace SelteRia.Business.WebPreferences
 
             await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
 
-            using var ctx = new NORLAVEXContext();
+            using var ctx = new TDSContext();
             ctx.Database.SetCommandTimeout(TimeSpan.FromMinutes(10));
 
             var existingAdjustments = new List<DBData.Primary.Model.WP_Adjustment>();

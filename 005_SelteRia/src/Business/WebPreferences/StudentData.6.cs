@@ -36,7 +36,7 @@ namespace SelteRia.Business.WebPreferences
 				// preferences are handled below in a separate context.
 				await UpdateWPStudents(students.ToArray(), schoolId, requestorId);
 
-				using (var context = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+				using (var context = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
 				{
 					// Set to 600 seconds because every preference issues its own subject and class
 					// lookups, which can add up to many round trips on large batches.

@@ -8,7 +8,7 @@ using SelteRia.DBData.Primary;
 using SelteRia.Model.WebPreferences;
 using ZenvaFen;
 using SelteRia.Configuration;
-using static SelteRia.DataAccessSecurity;
+using static SelteRia.Business.DataAccessSecurity;
 
 namespace SelteRia.Business.WebPreferences
 {
@@ -24,7 +24,7 @@ namespace SelteRia.Business.WebPreferences
             // requester who fails it.
             await CheckWPFileAccess(fileId, requestorId);
 
-            using (NORLAVEXContext ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 return await ctx.WP_Students
                         .Include(a => a.Student)
@@ -37,7 +37,7 @@ namespace SelteRia.Business.WebPreferences
         {
             await CheckWPFileAccess(fileId, requestorId);
 
-            using (NORLAVEXContext ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 WP_Student[] result;
 
@@ -69,7 +69,7 @@ namespace SelteRia.Business.WebPreferences
             // Access is checked against the given IDs themselves, not against a file.
             await CheckWPStudentAccess(studentIds, requestorId);
 
-            using (NORLAVEXContext ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 WP_Student[] result;
 
