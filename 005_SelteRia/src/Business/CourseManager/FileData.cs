@@ -233,7 +233,7 @@ public partial class FileData
     {
         //Do security checks
         await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-        await DataAccessSecurity.CheckTDFAccess(tdfId, requestorId);
+        await DataAccessSecurity.CheckListForTDFX(tdfId, requestorId);
 
         //Create/update the CM_File header
         TDFFileManager tdfData = FileManager.GetTDF(tdfId, requestorId, logger, session: authenticationSession);

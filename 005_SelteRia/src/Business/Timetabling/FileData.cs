@@ -131,7 +131,7 @@ namespace SelteRia.Business.Timetabling
         {
             // Access to the TDF is checked before the lookup. If several files share the TDFID,
             // the first one returned is used.
-            await DataAccessSecurity.CheckTDFAccess(tdfId, requestorId);
+            await DataAccessSecurity.CheckListForTDFX(tdfId, requestorId);
 
             TT_File? result = null;
 
