@@ -9,8 +9,18 @@ using SelteRia.Model.CourseManager;
 using SelteRia.Model.IOMapping;
 using ZenvaFen;
 using ZenvaFen.Dependency;
+using CM_Class = SelteRia.DBData.Primary.Model.CM_Class;
+using CM_Day = SelteRia.DBData.Primary.Model.CM_Day;
+using CM_Lesson = SelteRia.DBData.Primary.Model.CM_Lesson;
+using CM_Period = SelteRia.DBData.Primary.Model.CM_Period;
+using CM_Room = SelteRia.DBData.Primary.Model.CM_Room;
+using CM_Teacher = SelteRia.DBData.Primary.Model.CM_Teacher;
 
 namespace SelteRia.Business.CourseManager;
+
+// Inside the namespace so it wins over SelteRia.Path.
+using Path = System.IO.Path;
+using Room = SelteRia.Model.IOMapping.Room;
 
 public partial class FileData
 {
@@ -236,7 +246,7 @@ public partial class FileData
         await DataAccessSecurity.CheckListForTDFX(tdfId, requestorId);
 
         //Create/update the CM_File header
-        TDFFileManager tdfData = FileManager.GetTDF(tdfId, requestorId, logger, session: authenticationSession);
+        TDFFileManager tdfData = FileManager.GetTDF(tdfId, requestorId, logger, authenticationSession: authenticationSession);
 
         IEnumerable<Model.CourseManager.CM_File> currentFiles = await GetCM_File_List(schoolId, true, requestorId);
 
@@ -750,6 +760,24 @@ public partial class FileData
         if (cmFileId.HasValue)
         {
             await BuildFileLinks(schoolId, cmFileId.Value);
+        }
+    }
+
+    /// <summary>
+    /// Points each of the course file's links at the school's live preference file of the same
+    /// name; a link whose name matches none is cleared.
+    /// </summary>
+    private static async Task BuildFileLinks(int schoolId, int cmFileId)
+    {
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
+        {
+            foreach (CM_FileWPFile link in db.CM_FileWPFiles.Where(a => a.CM_FileID == cmFileId).ToArray())
+            {
+                link.WP_FileID = db.WP_Files.Where(a => a.SchoolID == schoolId && a.Name == link.FileName && !a.RecycledOn.HasValue)
+                    .Select(a => (int?)a.ID).FirstOrDefault();
+            }
+
+            await db.SaveChangesAsync();
         }
     }
 

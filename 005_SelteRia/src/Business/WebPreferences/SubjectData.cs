@@ -61,7 +61,7 @@ namespace SelteRia.Business.WebPreferences {
 
 				//Load the preferences of each student's latest receipt, counted per group and subject
 				var Preferences = (await ctx.WP_Preferences
-										.Select(a => new { a.WP_Receipt.CreatedOn, a.WP_ReceiptID, a.WP_StudentID, a.WP_SubjectID, a.WP_GroupID })
+										.Select(a => new { a.WP_Receipt.CreatedOn, a.WP_ReceiptID, a.WP_Receipt.WP_StudentID, a.WP_SubjectID, a.WP_GroupID })
 										.ToArrayAsync())
 										.GroupBy(a => a.WP_StudentID)
 										.SelectMany(a => a.GroupBy(b => new { b.WP_ReceiptID, b.CreatedOn })
