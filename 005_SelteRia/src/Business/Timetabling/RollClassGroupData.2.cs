@@ -81,7 +81,7 @@ namespace SelteRia.Business.Timetabling
 
         public static async Task<TT_RollClassGroup> AddTT_RollClassGroup(TT_RollClassGroup item, int fileId, int schoolId, int requestorId)
         {
-            return (await AddTT_RollClassGroups(new SingleItemSequence<TT_RollClassGroup>(item), fileId, schoolId, requestorId)).FirstOrDefault();
+            return (await AddTT_RollClassGroups(new[] { item }, fileId, schoolId, requestorId)).FirstOrDefault();
         }
 
         public static async Task<IEnumerable<TT_RollClassGroup>> AddTT_RollClassGroups(IEnumerable<TT_RollClassGroup> items, int fileId, int schoolId, int requestorId)

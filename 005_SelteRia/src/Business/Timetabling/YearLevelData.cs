@@ -244,7 +244,7 @@ public class YearLevelData
                 {
                     items.Add(new TT_YearLevel(item));
                 }
-                _ = db.TT_YearLevels.RemoveRange(temp);
+                db.TT_YearLevels.RemoveRange(temp);
                 // Count drops by a whole page each pass, so the loop ends once every id has been
                 // taken in a page, even when the last page is partial.
                 count -= 2000;

@@ -82,7 +82,7 @@ namespace SelteRia.Business.WebPreferences
         {
             // Wraps the single item so it goes through the same validation, logging and save path
             // as a batch; the first returned line, or null when none came back.
-            return (await AddWP_Lines(new FauxIEnumerable<WP_Line>(item), fileId, schoolId, requestorId)).FirstOrDefault();
+            return (await AddWP_Lines(new[] { item }, fileId, schoolId, requestorId)).FirstOrDefault();
         }
         public static async Task<IEnumerable<WP_Line>> AddWP_Lines(IEnumerable<WP_Line> items, int fileId, int schoolId, int requestorId)
         {
@@ -147,7 +147,7 @@ namespace SelteRia.Business.WebPreferences
 
         public static async Task<WP_Line?> UpdateWP_Line(WP_Line item, int requestorId)
         {
-            return (await UpdateWP_Lines(new FauxIEnumerable<WP_Line>(item), requestorId)).FirstOrDefault();
+            return (await UpdateWP_Lines(new[] { item }, requestorId)).FirstOrDefault();
         }
         public static async Task<IEnumerable<WP_Line>> UpdateWP_Lines(IEnumerable<WP_Line> items, int requestorId)
         {
