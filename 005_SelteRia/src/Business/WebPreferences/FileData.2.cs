@@ -15,6 +15,11 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.WebPreferences;
+using WP_File = SelteRia.Model.WebPreferences.WP_File;
+using WP_Preference = SelteRia.Model.WebPreferences.WP_Preference;
+using WP_Receipt = SelteRia.Model.WebPreferences.WP_Receipt;
+using WP_Student = SelteRia.Model.WebPreferences.WP_Student;
+using WP_Subject = SelteRia.Model.WebPreferences.WP_Subject;
 using ZenvaFen;
 using ZenvaFen.Dependency;
 using ZenvaFen.IO;
@@ -75,7 +80,7 @@ namespace SelteRia.Business.WebPreferences
             var sofData = SelteRia.DataManagers.FileManager.GetSOF(sofId, requestorId, logger, authenticationSession);
             var readerWriter = await sofData.GetReaderWriter();
             var file = await SelteRia.Business.WebPreferences.FileData.GetWP_File(fileId, requestorId);
-            var fileMode = file.Mode.GetValueOrDefault();
+            var fileMode = file.Mode;
 
             var subjects = await SelteRia.Business.SubjectData.GetSubjectList(schoolId, requestorId);
             var students = (await SelteRia.Business.WebPreferences.StudentData.GetWP_Student_List(fileId, true, requestorId)).ToList();
