@@ -13,6 +13,17 @@ using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.StudentOptions;
 using SelteRia.Model.WebPreferences;
+using WP_Class = SelteRia.Model.WebPreferences.WP_Class;
+using WP_Constraint = SelteRia.Model.WebPreferences.WP_Constraint;
+using WP_File = SelteRia.Model.WebPreferences.WP_File;
+using WP_Line = SelteRia.Model.WebPreferences.WP_Line;
+using WP_Preference = SelteRia.Model.WebPreferences.WP_Preference;
+using WP_Receipt = SelteRia.Model.WebPreferences.WP_Receipt;
+using WP_Student = SelteRia.Model.WebPreferences.WP_Student;
+using WP_Subject = SelteRia.Model.WebPreferences.WP_Subject;
+using Contact = SelteRia.Model.Contact;
+using EmailAddress = SelteRia.Model.EmailAddress;
+using Student = SelteRia.Model.Student;
 
 using ZenvaFen;
 
