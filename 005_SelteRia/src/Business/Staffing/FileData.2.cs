@@ -9,6 +9,7 @@ using AutoMapper;
 using Microsoft.Extensions.Logging;
 using SelteRia.FileIO;
 using SelteRia.Model.IOMapping;
+using TeacherClass = SelteRia.Model.Staffing.TeacherClass;
 using SelteRia.DataManagers;
 using System.ComponentModel;
 using System.Data.Common;
@@ -26,7 +27,7 @@ namespace SelteRia.Business.Staffing
         public static async Task<ST_ImportLog> File_ImportSOF(int schoolId, int fileId, ST_ImportOptions options, int requestorId, Guid authenticationSession, ILogger logger)
         {
             SelteRia.FileIO.ReaderWriters.SOFFileReaderWriter readerWriter;
-            SOFFileManager sofData = SelteRia.DataManagers.FileManager.GetSOF(options.FileId, requestorId, logger, authenticationSession);
+            SOFFileManager sofData = SelteRia.DataManagers.FileManager.GetSOF((int)options.FileId, requestorId, logger, authenticationSession);
             readerWriter = await sofData.GetReaderWriter();
 
             ST_ImportLog importLog = new ST_ImportLog()
