@@ -12,9 +12,7 @@ using SelteRia.Model;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.Authentication;
 using SelteRia.Business;
-using ZenvaFen.Guards;
 using ZenvaFen.Security;
-using ZenvaFen.Security.Auth;
 
 namespace SelteRia.Authentication
 {

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
+using AccessLog = SelteRia.Model.AccessLog;
 
 namespace SelteRia.Authentication
 {

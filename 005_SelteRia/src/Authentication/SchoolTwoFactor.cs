@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZenvaFen.Security.Auth;
 using Microsoft.EntityFrameworkCore;
 using System.Threading.Tasks;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using System.Runtime.Serialization;
+using TwoFactorTypes = SelteRia.DBData.Authentication.Model.UserTwoFactor.TwoFactorTypes;
 
 namespace SelteRia.Authentication
 {
@@ -27,12 +27,12 @@ namespace SelteRia.Authentication
         /// The supported authentication types 
         /// </summary>
         [DataMember]
-        public Dictionary<UserTwoFactor.TwoFactorTypes, bool> SupportedTypes { get; set; }
+        public Dictionary<TwoFactorTypes, bool> SupportedTypes { get; set; }
         /// <summary>
         /// The required authentication types 
         /// </summary>
         [DataMember]
-        public Dictionary<UserTwoFactor.TwoFactorTypes, bool> RequiredTypes { get; set; }
+        public Dictionary<TwoFactorTypes, bool> RequiredTypes { get; set; }
 
         /// <summary>
         /// Constructor
@@ -54,9 +54,9 @@ namespace SelteRia.Authentication
                 // needs the enum's underlying type to be int. Two rows for the same school and
                 // type would make Add throw on the duplicate key.
                 foreach (var type in
-                    ((int[])Enum.GetValues(typeof(UserTwoFactor.TwoFactorTypes)))
+                    ((int[])Enum.GetValues(typeof(TwoFactorTypes)))
                     .GroupJoin(items, a => a, b => b.Type, (a, b2) => new { a, b2 })
-                    .SelectMany(a => a.b2.DefaultIfEmpty(), (a, b) => new { Type = (UserTwoFactor.TwoFactorTypes)a.a, Include = b != null, Required = b != null && b.MustUse }))
+                    .SelectMany(a => a.b2.DefaultIfEmpty(), (a, b) => new { Type = (TwoFactorTypes)a.a, Include = b != null, Required = b != null && b.MustUse }))
                 {
                     SupportedTypes.Add(type.Type, type.Include);
                     // A type counts as required only when it is also supported.
@@ -79,9 +79,9 @@ namespace SelteRia.Authentication
             {
                 // Every enum value is visited. A type missing from SupportedTypes, or set to
                 // false, has its rows deleted.
-                foreach (var type in (int[])Enum.GetValues(typeof(UserTwoFactor.TwoFactorTypes)))
+                foreach (var type in (int[])Enum.GetValues(typeof(TwoFactorTypes)))
                 {
-                    if (SupportedTypes.ContainsKey((UserTwoFactor.TwoFactorTypes)type) && SupportedTypes[(UserTwoFactor.TwoFactorTypes)type])
+                    if (SupportedTypes.ContainsKey((TwoFactorTypes)type) && SupportedTypes[(TwoFactorTypes)type])
                     {
                         // Only the first matching row is updated if several exist.
                         var current = db.Authentication_SchoolSecondFactors.Where(a => a.Type == type && a.SchoolId == schoolId).FirstOrDefault();
@@ -93,7 +93,7 @@ namespace SelteRia.Authentication
 
                         // Required is stored only for supported types. A required but unsupported
                         // type falls into the delete branch.
-                        current.MustUse = RequiredTypes.ContainsKey((UserTwoFactor.TwoFactorTypes)type) && RequiredTypes[(UserTwoFactor.TwoFactorTypes)type];
+                        current.MustUse = RequiredTypes.ContainsKey((TwoFactorTypes)type) && RequiredTypes[(TwoFactorTypes)type];
                     }
                     else
                     {

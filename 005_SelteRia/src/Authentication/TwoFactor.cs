@@ -1,4 +1,3 @@
-using ZenvaFen.Security.Auth;
 using Microsoft.EntityFrameworkCore;
 
 namespace SelteRia.Authentication

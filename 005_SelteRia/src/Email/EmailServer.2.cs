@@ -11,8 +11,8 @@ namespace SelteRia.Email
         public static async Task<NORLAVEX_EmailServer?> GetConfiguredEmailServer(int schoolId, int? sendFromAddressId)
         {
             NORLAVEX_EmailServer? emailServer = null;
-            using (NORLAVEXContext db = new NORLAVEXContext(
-                NORLAVEXContext.ConnectionType.Primary,
+            using (TDSContext db = new TDSContext(
+                TDSContext.ConnectionType.Primary,
                 readOnly: false,
                 sensitiveDataLoggingEnabled: false))
             {
@@ -41,8 +41,8 @@ namespace SelteRia.Email
         public static async Task<NORLAVEX_SendFromAddress?> GetConfiguredSendAddress(int schoolId, int? sendFromAddressId)
         {
             NORLAVEX_SendFromAddress? sendFromAddress = null;
-            using (NORLAVEXContext db = new NORLAVEXContext(
-                NORLAVEXContext.ConnectionType.Primary,
+            using (TDSContext db = new TDSContext(
+                TDSContext.ConnectionType.Primary,
                 readOnly: false,
                 sensitiveDataLoggingEnabled: false))
             {
@@ -67,8 +67,8 @@ namespace SelteRia.Email
         public static async Task<Tuple<NORLAVEX_EmailServer?, NORLAVEX_SendFromAddress?>> GetConfiguredSendAddressAndServer(int schoolId, int? sendFromAddressId)
         {
             Tuple<NORLAVEX_EmailServer?, NORLAVEX_SendFromAddress?>? sendData = null;
-            using (NORLAVEXContext db = new NORLAVEXContext(
-                NORLAVEXContext.ConnectionType.Primary,
+            using (TDSContext db = new TDSContext(
+                TDSContext.ConnectionType.Primary,
                 readOnly: false,
                 sensitiveDataLoggingEnabled: false))
             {
@@ -96,8 +96,8 @@ namespace SelteRia.Email
         public static async Task<IEnumerable<NORLAVEX_SendFromAddress>> GetConfiguredSendAddresses(int schoolId, int? sendFromAddressId)
         {
             NORLAVEX_SendFromAddress[] sendFromAddresses = new NORLAVEX_SendFromAddress[] { };
-            using (NORLAVEXContext db = new NORLAVEXContext(
-                NORLAVEXContext.ConnectionType.Primary,
+            using (TDSContext db = new TDSContext(
+                TDSContext.ConnectionType.Primary,
                 readOnly: false,
                 sensitiveDataLoggingEnabled: false))
             {

@@ -17,7 +17,7 @@ public  class EmailServer
     public static async Task<NORLAVEX_EmailServer> GetConfiguredEmailServer(int schoolId, int? sendFromAddressId)
     {
         NORLAVEX_EmailServer EmailServer;
-        using var db = new NORLAVEXContext();
+        using var db = new TDSContext();
         EmailServer = await db.NORLAVEX_EmailServer.Where(x => x.SchoolID == schoolId).FirstOrDefaultAsync();
         if(EmailServer == null && sendFromAddressId != null)
         {
@@ -28,7 +28,7 @@ public  class EmailServer
         }
         if (EmailServer == null)
         {
-            using var db2 = new NORLAVEXContext("_NORLAVEXGlobalUniversal");
+            using var db2 = new TDSContext("_NORLAVEXGlobalUniversal");
             var query = await db2.ExecuteSQLStatement($"SELECT pkAccountID FROM tblAccount WHERE SchoolID = {schoolId}");
             // Assumes the school has exactly one account row; with none, Rows[0] throws.
             int accountID = Int32.Parse(query.Data.Tables[0].Rows[0][0].ToString());
@@ -69,7 +69,7 @@ public  class EmailServer
     public static async Task<NORLAVEX_SendFromAddress> GetConfiguredSendAddress(int schoolId, int? sendFromAddressId)
     {
         NORLAVEX_SendFromAddress sendFrom;
-        using var db = new NORLAVEXContext();
+        using var db = new TDSContext();
 
         if (sendFromAddressId != null)
             sendFrom = await db.NORLAVEX_SendFromAddress.Where(x => x.ID == sendFromAddressId.Value).FirstOrDefaultAsync();
@@ -78,7 +78,7 @@ public  class EmailServer
 
         if(sendFrom == null)
         {
-            using var db2 = new NORLAVEXContext("_NORLAVEXGlobalUniversal");
+            using var db2 = new TDSContext("_NORLAVEXGlobalUniversal");
             // No check for empty results: a school without an account-wide row makes Rows[0]
             // throw.
             var result = await db2.ExecuteSQLStatement($"Select [FromEmailAddress],[FromName],[ReplyToEmailAddress],[ReplyToName] from [tblGlobalUniversalEmailServer] where [fkAccountIDAllowedEmailServerSelection] in (Select [pkAccountID] from [tblAccount] where [SchoolID] = {schoolId})");
@@ -105,7 +105,7 @@ public  class EmailServer
     {
         NORLAVEX_EmailServer EmailServer;
         NORLAVEX_SendFromAddress sendFrom;
-        using var db = new NORLAVEXContext();
+        using var db = new TDSContext();
         EmailServer = await db.NORLAVEX_EmailServer.Where(x => x.SchoolID == schoolId).FirstOrDefaultAsync();
 
         if (sendFromAddressId != null)
@@ -128,7 +128,7 @@ public  class EmailServer
 
         if(EmailServer == null)
         {
-            using var db2 = new NORLAVEXContext("_NORLAVEXGlobalUniversal");
+            using var db2 = new TDSContext("_NORLAVEXGlobalUniversal");
             var query = await db2.ExecuteSQLStatement($"SELECT pkAccountID FROM tblAccount WHERE SchoolID = {schoolId}");
             int accountID = Int32.Parse(query.Data.Tables[0].Rows[0][0].ToString());
             var query2 = await db2.ExecuteSQLStatement($"SELECT pkGlobalUniversalEmailServerID FROM tblGlobalUniversalEmailServer WHERE fkAccountIDAllowedEmailServerSelection = {accountID}");
@@ -156,7 +156,7 @@ public  class EmailServer
 
         if (sendFrom == null)
         {
-            using var db2 = new NORLAVEXContext("_NORLAVEXGlobalUniversal");
+            using var db2 = new TDSContext("_NORLAVEXGlobalUniversal");
             var result = await db2.ExecuteSQLStatement($"Select [FromEmailAddress],[FromName],[ReplyToEmailAddress],[ReplyToName] from [tblGlobalUniversalEmailServer] where [fkAccountIDAllowedEmailServerSelection] in (Select [pkAccountID] from [tblAccount] where [SchoolID] = {schoolId})");
 
             sendFrom = new NORLAVEX_SendFromAddress
@@ -177,11 +177,11 @@ public  class EmailServer
     /// </summary>
     public static async Task<IEnumerable<NORLAVEX_SendFromAddress>> GetConfiguredSendAddresses(int schoolId, int? sendFromAddressId)
     {
-        using var db = new NORLAVEXContext();
+        using var db = new TDSContext();
         var addresses = await db.NORLAVEX_SendFromAddress.Where(x => x.SchoolID == schoolId).ToArrayAsync();
         if (!addresses.Any()) 
         {
-            using var db2 = new NORLAVEXContext("_NORLAVEXGlobalUniversal");
+            using var db2 = new TDSContext("_NORLAVEXGlobalUniversal");
             var result = await db2.ExecuteSQLStatement($"Select [FromEmailAddress],[FromName],[ReplyToEmailAddress],[ReplyToName] from [tblGlobalUniversalEmailServer] where [fkAccountIDAllowedEmailServerSelection] in (Select [pkAccountID] from [tblAccount] where [SchoolID] = {schoolId})");
             // addresses is empty here, so the result holds only the account-wide entry.
             var newAddresses = addresses.ToList();

@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Ef;
 using SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Messaging

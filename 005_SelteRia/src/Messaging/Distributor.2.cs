@@ -5,9 +5,6 @@ using System.Reflection.Metadata;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Messaging.StaticHelpers;
-using SelteRia.Reporting.StaticHelpers;
-using ZenvaFen.Encryption;
 using ZenvaFen.Settings;
 using static SelteRia.Messaging.Types;
 

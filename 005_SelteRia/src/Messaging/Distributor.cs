@@ -1,11 +1,9 @@
 using Microsoft.Extensions.Logging;
 using SelteRia.Business;
 using SelteRia.Model.Email;
-using SelteRia.Model.TDEntity;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Ef;
 using SelteRia.DBData.Primary.Model;
 namespace SelteRia.Messaging
 {

@@ -1,4 +1,3 @@
-using EFCoreSecondLevelCacheInterceptor;
 using HtmlAgilityPack;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -9,15 +8,11 @@ using SelteRia.Email;
 using SelteRia.Model;
 using SelteRia.Model.Email;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.TDEntity;
-using SelteRia.ViewModels.EmailList;
 using ZenvaFen.Settings;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Ef;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Model.Content;
 namespace SelteRia.Messaging
 {
     public class EmailDistributor : Distributor

@@ -56,9 +56,9 @@ namespace SelteRia.Messaging {
 			if (!isAdmin) {
 				var permissions = await Business.AuthenticationData.GetUserPermissions(Sender);
 
-				var singlePermissions = permissions.CanSingleWrite(Utility.Security.Security.Permission.Messaging);
-				var multiPermissions = permissions.CanMultiWrite(Utility.Security.Security.Permission.Messaging);
-				var adminPermissions = permissions.CanAdminWrite(Utility.Security.Security.Permission.Messaging);
+				var singlePermissions = permissions.CanSingleWrite(ZenvaFen.Security.Security.Permission.Messaging);
+				var multiPermissions = permissions.CanMultiWrite(ZenvaFen.Security.Security.Permission.Messaging);
+				var adminPermissions = permissions.CanAdminWrite(ZenvaFen.Security.Security.Permission.Messaging);
 
 				if (!singlePermissions && !multiPermissions && !adminPermissions) throw new UnauthorizedAccessException("You are not authorised to send messages");
 				if (!multiPermissions && !adminPermissions && Recipients.Count > 1) throw new UnauthorizedAccessException("You are not authorised to send group messages");
@@ -90,7 +90,7 @@ namespace SelteRia.Messaging {
 				Sender = Sender,
 				Title = Title,
 				Content = Content,
-				CreateOn = Utility.DatesAndTimes.Now
+				CreateOn = ZenvaFen.DatesAndTimes.Now
 			};
 			await db.Messaging_Messages.AddAsync(message);
 
@@ -151,7 +151,7 @@ namespace SelteRia.Messaging {
 			}
 
 			await db.SaveChangesAsync();
-			await Business.ServiceBus.SendMessage(Utility.Settings.Settings.GetSetting("ServiceBusQueue_Messaging", ""), $"Message:Process:{Id}");
+			await Business.ServiceBus.SendMessage(ZenvaFen.Settings.Settings.GetSetting("ServiceBusQueue_Messaging", ""), $"Message:Process:{Id}");
 
 			if (Distribution.Contains(Types.DistributionType.TDS)) ProcessPush();
 
@@ -204,7 +204,7 @@ namespace SelteRia.Messaging {
 			using var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Messaging);
 
 			var distribution = await db.Messaging_Message_Distributions.FirstOrDefaultAsync(a => a.MessageId == Id && a.Type == (int)type);
-			distribution!.Sent = Utility.DatesAndTimes.Now;
+			distribution!.Sent = ZenvaFen.DatesAndTimes.Now;
 			await db.SaveChangesAsync();
 		}
 	}

@@ -83,7 +83,7 @@ namespace SelteRia.Messaging {
 			var distribution = EnsureDistribution(type);
 			distribution.SendTries++;
 			if (distribution.SendTries >= 3) {
-				distribution.Sent = Utility.DatesAndTimes.Now;
+				distribution.Sent = ZenvaFen.DatesAndTimes.Now;
 			}
 			await distribution.Store(Id);
 		}
@@ -91,13 +91,13 @@ namespace SelteRia.Messaging {
 		public async Task SetFailed(Types.DistributionType type) {
 			var distribution = EnsureDistribution(type);
 			distribution.SendTries = 3;
-			distribution.Sent = Utility.DatesAndTimes.Now;
+			distribution.Sent = ZenvaFen.DatesAndTimes.Now;
 			await distribution.Store(Id);
 		}
 
 		public async Task SetSent(Types.DistributionType type) {
 			var distribution = EnsureDistribution(type);
-			distribution.Sent = Utility.DatesAndTimes.Now;
+			distribution.Sent = ZenvaFen.DatesAndTimes.Now;
 			await distribution.Store(Id);
 		}
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using static SelteRia.DBData.Primary.NORLAVEXContext;
+using static SelteRia.DBData.Primary.TDSContext;
 
 namespace SelteRia.Messaging
 {
@@ -21,7 +21,7 @@ namespace SelteRia.Messaging
 
       bool result = false;
 
-      using (NORLAVEXContext db = new NORLAVEXContext(ConnectionType.Messaging))
+      using (TDSContext db = new TDSContext(ConnectionType.Messaging))
       {
 
         // A recipient counts as unsubscribed when its CustomTarget equals an unsubscription
@@ -41,7 +41,7 @@ namespace SelteRia.Messaging
 
       bool result = false;
 
-      using (NORLAVEXContext db = new NORLAVEXContext(ConnectionType.Messaging))
+      using (TDSContext db = new TDSContext(ConnectionType.Messaging))
       {
 
         result = await db.Messaging_Unsubscriptions
@@ -56,7 +56,7 @@ namespace SelteRia.Messaging
     public static async Task AddUnsubscription(Guid recipientId)
     {
       
-      using (NORLAVEXContext db = new NORLAVEXContext(ConnectionType.Messaging))
+      using (TDSContext db = new TDSContext(ConnectionType.Messaging))
       {
 
         string? address = await db.Messaging_Recipients.Where(a => a.Id == recipientId)
@@ -74,7 +74,7 @@ namespace SelteRia.Messaging
     public static async Task AddUnsubscription(string emailAddress)
     {
 
-      using (NORLAVEXContext db = new NORLAVEXContext(ConnectionType.Messaging))
+      using (TDSContext db = new TDSContext(ConnectionType.Messaging))
       {
 
         var matching = db.Messaging_Unsubscriptions.Where(a => a.Address == emailAddress);
@@ -96,7 +96,7 @@ namespace SelteRia.Messaging
     public static async Task RemoveUnsubscription(Guid recipientId)
     {
 
-      using (NORLAVEXContext db = new NORLAVEXContext(ConnectionType.Messaging))
+      using (TDSContext db = new TDSContext(ConnectionType.Messaging))
       {
 
         var matchingRows = db.Messaging_Unsubscriptions;
@@ -120,7 +120,7 @@ namespace SelteRia.Messaging
     public static async Task RemoveUnsubscription(string emailAddress)
     {
 
-      using (NORLAVEXContext db = new NORLAVEXContext(ConnectionType.Messaging))
+      using (TDSContext db = new TDSContext(ConnectionType.Messaging))
       {
 
         // All rows with exactly this address are removed; when none match, the table stays

@@ -18,7 +18,7 @@ namespace SelteRia.Messaging
         {
             bool result = false;
 
-            using NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Messaging);
+            using TDSContext db = new(TDSContext.ConnectionType.Messaging);
 
             /* Get target from recipient */
             IQueryable<string> targetQuery = from a in db.Messaging_Recipients where a.Id == recipientId select a.CustomTarget;
@@ -40,7 +40,7 @@ namespace SelteRia.Messaging
         {
             bool result = false;
 
-            using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Messaging))
+            using (TDSContext db = new(TDSContext.ConnectionType.Messaging))
             {
                 // Checks for an exact match on the stored address. Null input only matches rows
                 // whose address is null.
@@ -52,7 +52,7 @@ namespace SelteRia.Messaging
 
         public static async Task AddUnsubscription(Guid recipientId)
         {
-            using NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Messaging);
+            using TDSContext db = new(TDSContext.ConnectionType.Messaging);
 
             // The recipient's address is looked up first. It is written as found, with no
             // existence check, so repeated calls add further rows.
@@ -69,7 +69,7 @@ namespace SelteRia.Messaging
 
         public static async Task AddUnsubscription(string emailAddress)
         {
-            using NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Messaging);
+            using TDSContext db = new(TDSContext.ConnectionType.Messaging);
 
             /* Ensure it doesn't already exist */
             if (!await db.Messaging_Unsubscriptions.Where(a => a.Address == emailAddress).AnyAsync())
@@ -88,7 +88,7 @@ namespace SelteRia.Messaging
 
         public static async Task RemoveUnsubscription(Guid recipientId)
         {
-            using NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Messaging);
+            using TDSContext db = new(TDSContext.ConnectionType.Messaging);
 
             string address = await db.Messaging_Recipients.Where(a => a.Id == recipientId).Select(a => a.CustomTarget).FirstOrDefaultAsync();
 
@@ -102,7 +102,7 @@ namespace SelteRia.Messaging
 
         public static async Task RemoveUnsubscription(string emailAddress)
         {
-            using NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Messaging);
+            using TDSContext db = new(TDSContext.ConnectionType.Messaging);
 
             var rows = db.Messaging_Unsubscriptions;
             // Removes every row with this address, not just the first, so duplicates are cleared

@@ -9,7 +9,7 @@ using SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Messaging
 {
-    public class Messaging
+    public partial class Messaging
     {
         /// <summary>
         /// Returns null when the message has no distribution of Type 1.
@@ -37,7 +37,7 @@ namespace SelteRia.Messaging
                 Attachments = (IEnumerable<MessagingDigestAttachment>?)null
             };
 
-            using (NORLAVEXContext context = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Messaging, false, true))
+            using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Messaging, false, true))
             {
                 // Only distributions with Type 1 qualify; Take(1) keeps one row even when several
                 // such distributions exist.
@@ -110,7 +110,7 @@ namespace SelteRia.Messaging
             if (rawMessage != null)
             {
                 // User names are read through the Primary connection, not the Messaging one.
-                using (NORLAVEXContext context_1 = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false)) {
+                using (TDSContext context_1 = new TDSContext(TDSContext.ConnectionType.Primary, false, false)) {
 
                     var sender = context_1.Users.FirstOrDefault(a => a.UserID == rawMessage.Message.Sender);
 

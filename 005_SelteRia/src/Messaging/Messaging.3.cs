@@ -1,14 +1,10 @@
 using SelteRia.Business;
 using SelteRia.DBData;
-using NORLAVEX_Utility;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Chat_History;
 using WebPush;
-using SelteRia.DBData.AppModel;
 using Microsoft.EntityFrameworkCore;
 using Org.BouncyCastle.Asn1.X509;
-using static SelteRia.DBData.AppModel.Raw.APPProcActions;
-using static SelteRia.DBData.Primary.Model;
+using SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Messaging
 {
@@ -21,7 +17,7 @@ namespace SelteRia.Messaging
             // completes.
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var DB = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Messaging, false, true))
+            using (var DB = new TDSContext(TDSContext.ConnectionType.Messaging, false, true))
             {
                 // This counts joined rows, so a message with several student distribution rows
                 // counts once per row. A school with none gives zero.

@@ -3,15 +3,8 @@ using Azure.Messaging.ServiceBus;
 using Azure.Messaging.ServiceBus.Administration;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.Business;
-using SelteRia.Business.AlphabetKey;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.FileStorage;
-using SelteRia.Messaging.ConversationType;
-using SelteRia.DBData.Secondary;
-using SelteRia.Messaging.Responses;
-using ZenvaFen.Encryption;
-using ZenvaFen.Mail;
 
 namespace SelteRia.Messaging;
 
@@ -38,7 +31,7 @@ public partial class Messaging {
                     AttachmentCount = 0
                 };
 
-        using (var context = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Messaging, false, true)) {
+        using (var context = new TDSContext(TDSContext.ConnectionType.Messaging, false, true)) {
             // Page is zero-based: page 2 with pageSize 20 skips 40 rows.
             var rows = await (from a in context.Messaging_Messages
                     join b in context.Messaging_Message_Distributions on a.Id equals b.MessageId
@@ -87,7 +80,7 @@ public partial class Messaging {
         if (digestRows != null && digestRows.Any()) {
             // Sender names come from the Primary connection, and that query is skipped for an
             // empty page.
-            using var pageContext = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false);
+            using var pageContext = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
             var userIds = (from a in digestRows select a.Message.Sender).ToArray();
             var users = pageContext.Users.Where(a => userIds.Contains(a.UserID)).ToArray();
 

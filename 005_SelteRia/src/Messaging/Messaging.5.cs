@@ -33,7 +33,7 @@ namespace SelteRia.Messaging
                 Attachments = (IEnumerable<MessagingDigestAttachment>)null
             };
 
-            using (NORLAVEXContext context = new(NORLAVEXContext.ConnectionType.Messaging, false, true))
+            using (TDSContext context = new(TDSContext.ConnectionType.Messaging, false, true))
             {
                 // Get messages details
 
@@ -94,7 +94,7 @@ namespace SelteRia.Messaging
             {
                 // Get sender
 
-                using (NORLAVEXContext context = new(NORLAVEXContext.ConnectionType.Primary, false, false))
+                using (TDSContext context = new(TDSContext.ConnectionType.Primary, false, false))
                 {
                     string sender = (from a in context.Users where a.UserID == rawMessage.Message.Sender select a).FirstOrDefault().Username;
 

@@ -5,18 +5,13 @@ using AutoMapper;
 using SelteRia.Business;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Encryption;
-using NORLAVEX_Utility;
 using Microsoft.EntityFrameworkCore;
 using System.IO.Compression;
-using SelteRia.ChangeTracking;
 using IpData;
-using EFCore.BulkExtensions;
 using Microsoft.Extensions.Logging;
 using Messaging = SelteRia.Messaging;
 using WebPush;
 using System.Reflection.Metadata;
-using SelteRia.Notifications;
 
 namespace SelteRia.Messaging
 {
@@ -31,7 +26,7 @@ namespace SelteRia.Messaging
 
             var count = 0;
 
-            using (var norlavex = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Messaging, false, true))
+            using (var norlavex = new TDSContext(TDSContext.ConnectionType.Messaging, false, true))
             {
                 // Inner join: messages without a distribution row are skipped, and a message with
                 // several Type 0 distributions counts once per row, since Select does not remove

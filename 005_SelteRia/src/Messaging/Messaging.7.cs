@@ -8,8 +8,6 @@ using Newtonsoft.Json.Linq;
 using SelteRia;
 using SelteRia.Business;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Accessor;
-using SelteRia.Models;
 using ZenvaFen;
 using User = SelteRia.DBData.Primary.Model.User;
 
@@ -44,7 +42,7 @@ namespace SelteRia.Messaging
                 AttachmentCount = 0
             });
 
-            using (NORLAVEXContext context = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Messaging, false, true))
+            using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Messaging, false, true))
             {
                 // Ordering comes before Skip/Take so each page is a stable slice, newest first.
                 // Content is cut to 2048 characters in the query, and a null body becomes an empty
@@ -93,7 +91,7 @@ namespace SelteRia.Messaging
 
             if (rows != null && rows.Any())
             {
-                using (NORLAVEXContext context = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+                using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
                 {
                     int[] userIds = rows.Select(a => a.Message.Sender).ToArray();
 

@@ -18,16 +18,12 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Secondary;
-using SelteRia.DBData.Secondary.Model;
 using SelteRia.Model;
-using SelteRia.Pagination;
-using SelteRia.Utility;
 using Debug = System.Diagnostics.Debug;
 
 namespace SelteRia.Messaging
 {
-    public class Messaging
+    public partial class Messaging
     {
         /// <summary>
         /// Returns a list of possible fields for replacement

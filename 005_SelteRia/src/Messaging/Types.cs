@@ -40,5 +40,13 @@ namespace SelteRia.Messaging
             StudentContact = 5,
             ArchiveTeacher = 6,
         }
+
+        /// <summary>
+        /// Users the system itself sends as; the bot is the sender of system email and two-factor codes.
+        /// </summary>
+        public enum StandardUser
+        {
+            Bot = 1
+        }
     }
 }
