@@ -8,9 +8,9 @@ namespace SelteRia.Email
 {
     public class EmailServer
     {
-        public static async Task<NORLAVEX_EmailServer?> GetConfiguredEmailServer(int schoolId, int? sendFromAddressId)
+        public static async Task<TDS_EmailServer?> GetConfiguredEmailServer(int schoolId, int? sendFromAddressId)
         {
-            NORLAVEX_EmailServer? emailServer = null;
+            TDS_EmailServer? emailServer = null;
             using (TDSContext db = new TDSContext(
                 TDSContext.ConnectionType.Primary,
                 readOnly: false,
@@ -29,7 +29,7 @@ namespace SelteRia.Email
                     .ThenBy(c => c.b.Default)
                     .ThenBy(c => c.b.Address)
                     .Select(c => c.a)
-                    .Select(a => new NORLAVEX_EmailServer(a))
+                    .Select(a => new TDS_EmailServer(a))
                     .FirstOrDefaultAsync());
             }
             return emailServer;
@@ -38,9 +38,9 @@ namespace SelteRia.Email
         /// Same filter and order as GetConfiguredEmailServer, so both pick the same row. Untested
         /// addresses can be returned here. Returns null when none is active.
         /// </summary>
-        public static async Task<NORLAVEX_SendFromAddress?> GetConfiguredSendAddress(int schoolId, int? sendFromAddressId)
+        public static async Task<TDS_SendFromAddress?> GetConfiguredSendAddress(int schoolId, int? sendFromAddressId)
         {
-            NORLAVEX_SendFromAddress? sendFromAddress = null;
+            TDS_SendFromAddress? sendFromAddress = null;
             using (TDSContext db = new TDSContext(
                 TDSContext.ConnectionType.Primary,
                 readOnly: false,
@@ -55,7 +55,7 @@ namespace SelteRia.Email
                     .ThenBy(c => c.b.Default)
                     .ThenBy(c => c.b.Address)
                     .Select(c => c.b)
-                    .Select(a => new NORLAVEX_SendFromAddress(a))
+                    .Select(a => new TDS_SendFromAddress(a))
                     .FirstOrDefaultAsync());
             }
             return sendFromAddress;
@@ -64,9 +64,9 @@ namespace SelteRia.Email
         /// Server and address come from the same row, so the address always belongs to the returned
         /// server. The tuple itself is null when nothing qualifies.
         /// </summary>
-        public static async Task<Tuple<NORLAVEX_EmailServer?, NORLAVEX_SendFromAddress?>> GetConfiguredSendAddressAndServer(int schoolId, int? sendFromAddressId)
+        public static async Task<Tuple<TDS_EmailServer?, TDS_SendFromAddress?>> GetConfiguredSendAddressAndServer(int schoolId, int? sendFromAddressId)
         {
-            Tuple<NORLAVEX_EmailServer?, NORLAVEX_SendFromAddress?>? sendData = null;
+            Tuple<TDS_EmailServer?, TDS_SendFromAddress?>? sendData = null;
             using (TDSContext db = new TDSContext(
                 TDSContext.ConnectionType.Primary,
                 readOnly: false,
@@ -83,7 +83,7 @@ namespace SelteRia.Email
                     .OrderBy(c => (c.b.Id == sendFromAddressId) ? 0 : 1)
                     .ThenBy(c => c.b.Default)
                     .ThenBy(c => c.b.Address)
-                    .Select(c => new Tuple<NORLAVEX_EmailServer, NORLAVEX_SendFromAddress>(new NORLAVEX_EmailServer(c.a), new NORLAVEX_SendFromAddress(c.b)))
+                    .Select(c => new Tuple<TDS_EmailServer, TDS_SendFromAddress>(new TDS_EmailServer(c.a), new TDS_SendFromAddress(c.b)))
                     .FirstOrDefaultAsync());
             }
             return sendData;
@@ -93,9 +93,9 @@ namespace SelteRia.Email
         /// Same filter as the combined lookup, minus the server Address and Port checks. Returns an
         /// empty array, never null, when nothing qualifies.
         /// </summary>
-        public static async Task<IEnumerable<NORLAVEX_SendFromAddress>> GetConfiguredSendAddresses(int schoolId, int? sendFromAddressId)
+        public static async Task<IEnumerable<TDS_SendFromAddress>> GetConfiguredSendAddresses(int schoolId, int? sendFromAddressId)
         {
-            NORLAVEX_SendFromAddress[] sendFromAddresses = new NORLAVEX_SendFromAddress[] { };
+            TDS_SendFromAddress[] sendFromAddresses = new TDS_SendFromAddress[] { };
             using (TDSContext db = new TDSContext(
                 TDSContext.ConnectionType.Primary,
                 readOnly: false,
@@ -109,7 +109,7 @@ namespace SelteRia.Email
                         .OrderBy(c => (c.b.Id == sendFromAddressId) ? 0 : 1)
                     .ThenBy(c => c.b.Default)
                     .ThenBy(c => c.b.Address)
-                    .Select(c => new NORLAVEX_SendFromAddress(c.b))
+                    .Select(c => new TDS_SendFromAddress(c.b))
                     .ToArrayAsync());
             }
 

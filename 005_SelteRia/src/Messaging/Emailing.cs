@@ -43,14 +43,14 @@ namespace SelteRia.Messaging
         {
             if (schoolID == null)
             {
-                using DBData.Primary.TDSContext db = new();
+                using DBData.Authentication.AuthContext db = await DBData.Authentication.AuthContext.GetContext();
 
-                User? usr = await db.Users.FirstOrDefaultAsync(a => a.ID == userId);
+                User? usr = await db.Users.Include(a => a.Schools).FirstOrDefaultAsync(a => a.UserID == userId);
 
                 if (usr == null)
                     return;
 
-                schoolID = usr.SchoolID;
+                schoolID = (int?)usr.Schools.FirstOrDefault()?.SchoolID ?? 1;
             }
 
             // First throws if no generic template is found.
@@ -97,7 +97,7 @@ namespace SelteRia.Messaging
         /// Queues one message for all the given users under school 1. Nothing is stored when the
         /// list is empty.
         /// </summary>
-        public static async Task SendGenericEmailTemplate(string subject, string title, string content, IEnumerable<User> users, IEnumerable<Types.DistributionType>? distributionTypes = null)
+        public static async Task SendGenericEmailTemplate(string subject, string title, string content, IEnumerable<Model.User> users, IEnumerable<Types.DistributionType>? distributionTypes = null)
         {
             if (users.Any())
             {
@@ -137,8 +137,8 @@ namespace SelteRia.Messaging
         }
 
         /// <summary>
-        /// Caller-supplied recipients may use any recipient type. SchoolID is left at its default,
-        /// and the stored message id is returned.
+        /// Caller-supplied recipients may use any recipient type. Sender, school and client system
+        /// come from the metadata when given, and the stored message id is returned.
         /// </summary>
         public async static Task<Guid> SendGenericEmailTemplate(string subject, string title, string content, IEnumerable<MessageRecipient> recipients, IEnumerable<Types.DistributionType>? distributionTypes = null, IEnumerable<MessageAttachment>? attachments = null, Dictionary<Types.DistributionType, int>? customDistribution = null, MessageMetadata? metadata = null)
         {
@@ -146,15 +146,15 @@ namespace SelteRia.Messaging
 
             Message message = new()
             {
-                Sender = 1,
-                ClientSystemID = 1,
+                Sender = metadata != null && metadata.Sender != 0 ? metadata.Sender : 1,
+                SchoolID = metadata?.SchoolID ?? 1,
+                ClientSystemID = metadata?.ClientSystemID ?? 1,
                 Title = subject,
                 Content = template.Body.Replace("[EmailTitle]", title).Replace("[EmailContent]", content),
                 Distribution = new(distributionTypes ?? [Types.DistributionType.Email]),
                 Attachments = [],
                 Recipients = [.. recipients],
-                CustomDistribution = customDistribution,
-                MetaData = metadata
+                CustomDistribution = customDistribution
             };
 
             foreach (MessageTemplateAttachment attachment in template.Attachments)
@@ -190,8 +190,8 @@ namespace SelteRia.Messaging
     {
         public Teacher? Teacher { get; set; }
         public Model.Student? Student { get; set; }
-        public Model.TDS_Student? ArchiveStudent { get; set; }
+        public Model.NORLAVEX_Student? ArchiveStudent { get; set; }
         public Model.TDS_Teacher? ArchiveTeacher { get; set; }
-        public User? User { get; set; }
+        public Model.User? User { get; set; }
     }
 }

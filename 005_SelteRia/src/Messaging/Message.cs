@@ -1,4 +1,7 @@
 using System.Runtime.Serialization;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using Microsoft.EntityFrameworkCore;
 
 namespace SelteRia.Messaging {
 	[DataContract]

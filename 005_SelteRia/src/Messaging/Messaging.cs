@@ -31,19 +31,19 @@ namespace SelteRia.Messaging
         /// <param name="context">The specific type of context to retreive for (Teacher, Student, Testing, etc)</param>
         /// <param name="schoolId">The current selected school</param>
         /// <param name="requestorId">The current user</param>
-        public static async Task<IEnumerable<TDS_MergeField>> GetMergeFields(string context, int schoolId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_MergeField>> GetMergeFields(string context, int schoolId, int requestorId)
         {
             await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             // ReSharper disable once RedundantAssignment
-            TDS_MergeField[] fields = new TDS_MergeField[0];
+            NORLAVEX_MergeField[] fields = new NORLAVEX_MergeField[0];
 
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 context = context ?? "";
                 fields = (from f in db.MergeFields
                           where string.IsNullOrEmpty(context) || f.Context.ToLower().Equals(context.ToLower())
-                          select new TDS_MergeField(f)).ToArray();
+                          select new NORLAVEX_MergeField(f)).ToArray();
             }
 
             return fields;
@@ -53,7 +53,7 @@ namespace SelteRia.Messaging
         {
             Model.Teacher teacher = null;
             Model.Student student = null;
-            TDS_Student tdsStudent = null;
+            NORLAVEX_Student tdsStudent = null;
             TDS_Teacher tdsTeacher = null;
             Model.User user = null;
 
