@@ -54,12 +54,13 @@ namespace SelteRia.Recommendations
                         int passwordMinLength = (int)Math.Floor((double)config / 10_000);
             int raw = config - passwordMinLength * 10_000;
 
-            // Each flag is a mask test against raw. With raw 31, masks 2, 3, 1 and 6 all match.
-            bool passwordIncludeUpperLetter = (2 & raw) > 0;
-            bool passwordIncludeLowerLetter = (3 & raw) > 0;
-            bool passwordIncludeNumber = (0 & raw) > 0;
-            bool passwordIncludeSpecial = (1 & raw) > 0;
-            bool passwordExcludeNames = (6 & raw) > 0;
+            // Each flag is a bit of raw, as Security.TestPasswordComplexityResult reads them:
+            // 1 upper, 2 lower, 4 number, 8 special, 16 exclude names. Raw 31 sets them all.
+            bool passwordIncludeUpperLetter = (1 & raw) > 0;
+            bool passwordIncludeLowerLetter = (2 & raw) > 0;
+            bool passwordIncludeNumber = (4 & raw) > 0;
+            bool passwordIncludeSpecial = (8 & raw) > 0;
+            bool passwordExcludeNames = (16 & raw) > 0;
 
             // Recommended when any check fails. A length under 8 is enough on its own.
             return !(
