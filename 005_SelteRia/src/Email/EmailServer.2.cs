@@ -11,10 +11,7 @@ namespace SelteRia.Email
         public static async Task<TDS_EmailServer?> GetConfiguredEmailServer(int schoolId, int? sendFromAddressId)
         {
             TDS_EmailServer? emailServer = null;
-            using (TDSContext db = new TDSContext(
-                TDSContext.ConnectionType.Primary,
-                readOnly: false,
-                sensitiveDataLoggingEnabled: false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // SelectMany is an inner join, so a server with no send-from addresses is never
                 // picked. Servers without a SchoolID are shared and match every school. The
@@ -41,10 +38,7 @@ namespace SelteRia.Email
         public static async Task<TDS_SendFromAddress?> GetConfiguredSendAddress(int schoolId, int? sendFromAddressId)
         {
             TDS_SendFromAddress? sendFromAddress = null;
-            using (TDSContext db = new TDSContext(
-                TDSContext.ConnectionType.Primary,
-                readOnly: false,
-                sensitiveDataLoggingEnabled: false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 sendFromAddress = await (
                     db.EmailServers
@@ -67,10 +61,7 @@ namespace SelteRia.Email
         public static async Task<Tuple<TDS_EmailServer?, TDS_SendFromAddress?>> GetConfiguredSendAddressAndServer(int schoolId, int? sendFromAddressId)
         {
             Tuple<TDS_EmailServer?, TDS_SendFromAddress?>? sendData = null;
-            using (TDSContext db = new TDSContext(
-                TDSContext.ConnectionType.Primary,
-                readOnly: false,
-                sensitiveDataLoggingEnabled: false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // Stricter than the single-value lookups: a school's own server counts only with a
                 // tested address, while a server with no SchoolID is used untested. The server
@@ -96,10 +87,7 @@ namespace SelteRia.Email
         public static async Task<IEnumerable<TDS_SendFromAddress>> GetConfiguredSendAddresses(int schoolId, int? sendFromAddressId)
         {
             TDS_SendFromAddress[] sendFromAddresses = new TDS_SendFromAddress[] { };
-            using (TDSContext db = new TDSContext(
-                TDSContext.ConnectionType.Primary,
-                readOnly: false,
-                sensitiveDataLoggingEnabled: false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 sendFromAddresses = await (
                     db.EmailServers

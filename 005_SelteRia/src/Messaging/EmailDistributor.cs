@@ -125,7 +125,7 @@ namespace SelteRia.Messaging
             if (!message.Recipients.Any())
             {
                 _logger.LogInformation($"[{message.Id}]: Skipping email due to no recipients");
-                await message.SetDistributionSent(DBData.Primary.Types.DistributionType.Email);
+                await message.SetDistributionSent(Types.DistributionType.Email);
                 return;
             }
 
@@ -147,7 +147,7 @@ namespace SelteRia.Messaging
             using SmtpClient client = SmtpEmail.GetSMTPServerClient(sendServer?.Item1 ?? mainServer?.Item1!);
             _logger.LogInformation($"[{message.Id}]: using email server {client.Host}");
 
-            foreach (MessageRecipient recipient in message.Recipients.Where(a => !a.IsSent(DBData.Primary.Types.DistributionType.Email)))
+            foreach (MessageRecipient recipient in message.Recipients.Where(a => !a.IsSent(Types.DistributionType.Email)))
             {
                 _logger.LogInformation($"[{message.Id}-{recipient.Id}]: processing recipient");
 
@@ -173,7 +173,8 @@ namespace SelteRia.Messaging
                                     Messaging.ProcessEmailFields(await Messaging.ProcessReplacements(message.Content, recipient), Types.DistributionType.Email, targetEmail, recipient.Id),
                                     sendServer!.Item2.Address,
                                     sendServer!.Item2.Name,
-                                    targetEmail);
+                                    targetEmail,
+                                    null);
 
                             // Mailing-list headers. Unsubscribe and subscribe carry the recipient
                             // id with dashes removed as the subject, so replies can be matched to

@@ -14,7 +14,7 @@ namespace SelteRia.Messaging
         /// <summary>
         /// Returns null when the message has no distribution of Type 1.
         /// </summary>
-        public async Task<MessagingDigest?> GetMessage(Guid id, Guid requestorId)
+        public async Task<MessagingDigest?> GetMessage(Guid id, int requestorId)
         {
             // Access is checked before any message data is read.
             await Business.DataAccessSecurity.CheckEmailAccess(id, requestorId);

@@ -86,13 +86,13 @@ public partial class Messaging {
 
             digests = (from a in digestRows
                 select new MessagingDigest {
-                    MessageId = a.Message.MessageId,
-                    MessagePreview = a.Message.Content,
+                    Id = a.Message.MessageId,
+                    Body = a.Message.Content,
                     Sender = users.Single(b => b.UserID == a.Message.Sender).FirstName + " " +
                              users.Single(b => b.UserID == a.Message.Sender).LastName,
-                    Date = a.Message.Sent ?? a.Message.CreateOn,
-                    Title = a.Message.Title,
-                    Recipientcount = a.Message.RecpipientCount,
+                    Created = a.Message.Sent ?? a.Message.CreateOn,
+                    Subject = a.Message.Title,
+                    RecipientCount = a.Message.RecpipientCount,
                     AttachmentCount = a.AttachmentCount
                 }).ToArray();
         }

@@ -12,7 +12,7 @@ namespace SelteRia.Messaging
 {
     public partial class Messaging
     {
-        public async Task<MessagingDigest> RetrieveMessageAsync(Guid id, Guid requestorId)
+        public async Task<MessagingDigest> RetrieveMessageAsync(Guid id, int requestorId)
         {
             // The access check runs before either context is opened.
             await DataAccessSecurity.CheckMessageAccess(id, requestorId);

@@ -100,9 +100,7 @@ namespace SelteRia.Messaging
         /// <returns>The email body with the appropriate replacments made</returns>
         public static async Task<string> ProcessReplacements(string emailBody, MessageRecipient recipient)
         {
-            var mergeData = await GetMergeData(recipient.RecipientType, recipient.ID, recipient.ID);
-
-           emailBody = emailBody.ProcessEmailBodyForParameters(recipient.Email, mergeData.Teacher, mergeData.Student, mergeData.ArchiveTeacher, mergeData.ArchiveStudent);
+           emailBody = await AdaptEmailBody(emailBody, recipient);
            emailBody = emailBody.Replace("#33;", "!", StringComparison.InvariantCultureIgnoreCase).Replace("&#33;", "!", StringComparison.InvariantCultureIgnoreCase);
 
             return emailBody;
@@ -178,7 +176,7 @@ namespace SelteRia.Messaging
         public static async Task<IEnumerable<MessageTemplate>> GetMessageTemplates(int schoolId, int clientSystemId, int requestorId)
         {
             await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, writeable: true))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 return await db.EmailTemplates
                                .Include(a => a.EmailTemplateAttachments)
@@ -191,7 +189,7 @@ namespace SelteRia.Messaging
         public static async Task<MessageTemplate> GetMessageTemplate(int schoolId, int templateId, int requestorId)
         {
             await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, writeable: true))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 return await db.EmailTemplates
                                .Include(a => a.EmailTemplateAttachments)
@@ -391,7 +389,7 @@ namespace SelteRia.Messaging
             if (string.IsNullOrEmpty(database))
                 throw new Exception("Could not identify user database");
 
-            using (TDSContext db = new TDSContext(database, writeable: true))
+            using (TDSContext db = new TDSContext(database))
             {
                 return (await db.StoredProcedures.Messaging_Contacts(schoolId,
                                                                      requestorId)).Distinct();
@@ -418,7 +416,7 @@ namespace SelteRia.Messaging
             if (string.IsNullOrEmpty(database))
                 throw new Exception("Could not identify user database");
 
-            using (TDSContext db = new TDSContext(database, writeable: true))
+            using (TDSContext db = new TDSContext(database))
             {
                 return await db.StoredProcedures.Messaging_VerifyContacts(schoolId,
                                                                           requestorId,
@@ -461,7 +459,7 @@ namespace SelteRia.Messaging
         /// <returns>A list of all unread messages, including their threads</returns>
         public static async Task<IEnumerable<MessageThreadDigest>> GetUnread(int requestorId, int topRecords = 20)
         {
-            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging, writeable: true))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging))
             {
                 return (await db.StoredProcedures.Messaging_Unread(requestorId, topRecords))
                     .Select(a => new MessageThreadDigest
@@ -483,7 +481,7 @@ namespace SelteRia.Messaging
         public static async Task<IEnumerable<MessageDigest>> GetThread(IEnumerable<int> users, int page, int requestorId)
         {
             var threadUsers = users.Union(new int[] { requestorId }).OrderBy(a => a);
-            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging, writeable: true))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging))
             {
                 return (await db.StoredProcedures.Messaging_Thread(requestorId, string.Join(",", threadUsers), page, 20))
                             .Select(a => new MessageDigest
@@ -798,7 +796,7 @@ namespace SelteRia.Messaging
                     var databases = await authContext.Schools.ToDictionaryAsync(a => a.SchoolID);
                     foreach (var item in await authContext.Schools.ToArrayAsync())
                     {
-                        using (var subDb = new TDSContext(item.Database, writeable: true))
+                        using (var subDb = new TDSContext(item.Database))
                         {
                             var messages2 = (await subDb.TDS_MessagingDigest
                                        .Take(pageSize + 1)
