@@ -48,31 +48,21 @@ namespace SelteRia.Authentication
 				var userIds = users.Select(a => a.UserID).ToArray();
 
                 // page is 1-based. Page 3 with pageSize 20 skips 40 rows and returns up to 20.
-                var logs = await ctx.AccessLogs.Where(a => userIds.Contains(a.UserID) || admin)
+                var logs = await ctx.AccessLogs.Include(a => a.User).Where(a => userIds.Contains(a.UserID) || admin)
 					.Skip((page - 1) * pageSize)
 					.Take(pageSize)
 					.ToArrayAsync();
 
                 // All client applications are loaded once to resolve names in memory instead of
                 // per log.
-                var clients = await ctx.ClientApplications.ToArrayAsync();
+                var clients = await ctx.Applications.ToArrayAsync();
 
-                // Names are null when no match is found. For admins, logs of users outside this
-                // school therefore have no FriendlyUserName.
+                // The name comes from the log's own user, so admins also see the names of users
+                // outside this school; an unknown application shows as "Unknown".
                 foreach (var log in logs)
 				{
 					//join details
-					results.Add(new AccessLog()
-					{
-						AccessTime = log.AccessTime,
-						AccessTier = log.AccessTier,
-                        ClientApplication = clients.FirstOrDefault(a => a.ClientApplicationID == log.ClientApplicationID)?.Name,
-						RequestId = log.RequestId,
-                        UserID = log.UserID,
-                        RequestURL = log.RequestURL,
-						AccessType = log.AccessType,
-						FriendlyUserName = users.FirstOrDefault(a => a.UserID == log.UserID)?.Username
-                    });
+					results.Add(new AccessLog(log, new Model.User { Username = log.User.Username }, clients.FirstOrDefault(a => a.ApplicationID == log.ApplicationID)));
                 }
 			}
 
