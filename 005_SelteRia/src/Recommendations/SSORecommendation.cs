@@ -54,7 +54,7 @@ namespace SelteRia.Recommendations
         /// </summary>
         public async override Task<bool> GetIsRecommended(TDSContext db, int schoolId)
         {
-            return await db.Schools.AnyAsync(a => a.ID == schoolId && a.AuthenticationMode == School.AuthenticationModeEnum.BasicAuthentication);
+            return await db.Schools.AnyAsync(a => a.ID == schoolId && a.AuthenticationMode == (int)Model.TDS_School.AuthenticationModes.TDS);
         }
     }
 }
