@@ -119,10 +119,10 @@ public partial class UserTwoFactor
         }
         else if (type == TwoFactorTypes.SMS)
         {
-            if (usr.Numbers == null || !usr.Numbers.Any(a => a.Type == TDS_Number.NumberType.Mobile))
+            if (usr.Numbers == null || !usr.Numbers.Any(a => a.Type == NORLAVEX_Number.NumberType.Mobile))
                 throw new Exception("You must have a mobile phone number on your account prior to enabling email based two factor authentication.");
 
-            return usr.Numbers.First(a => a.Type == TDS_Number.NumberType.Mobile).Number;
+            return usr.Numbers.First(a => a.Type == NORLAVEX_Number.NumberType.Mobile).Number;
         }
         else
             return "";
@@ -147,7 +147,7 @@ public partial class UserTwoFactor
         }
         else if (type == TwoFactorTypes.SMS)
         {
-            if (usr.Numbers == null || !usr.Numbers.Any(a => a.Type == TDS_Number.NumberType.Mobile))
+            if (usr.Numbers == null || !usr.Numbers.Any(a => a.Type == NORLAVEX_Number.NumberType.Mobile))
                 throw new Exception("You must have a mobile phone number on your account prior to enabling email based two factor authentication.");
 
             messageType = DistributionType.SMS;
@@ -189,7 +189,7 @@ public partial class UserTwoFactor
         }
         else if (type == TwoFactorTypes.SMS)
         {
-            if (usr.Numbers == null || !usr.Numbers.Any(a => a.Type == TDS_Number.NumberType.Mobile))
+            if (usr.Numbers == null || !usr.Numbers.Any(a => a.Type == NORLAVEX_Number.NumberType.Mobile))
             {
                 throw new Exception("You must have a mobile phone number on your account prior to enabling email based two factor authentication.");
             }

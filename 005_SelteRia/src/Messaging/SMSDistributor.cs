@@ -47,23 +47,23 @@ namespace SelteRia.Messaging
             switch (recipient.RecipientType)
             {
                 case RecipientType.User:
-                    User user = await UserData.GetUser(recipient.RecipientID, UserData.UserType.Staff, false);
+                    User user = await UserData.GetUser(recipient.RecipientID, (int)StandardUser.Bot);
                     // Unlike the teacher and student cases, this returns null rather than "" when
                     // the user has no mobile number.
-                    return user.Numbers.FirstOrDefault(a => a.Type == TDS_Number.NumberType.Mobile)?.Number;
+                    return user.Numbers.FirstOrDefault(a => a.Type == NORLAVEX_Number.NumberType.Mobile)?.Number;
                 case RecipientType.Teacher:
-                    Teacher teacher = await TeacherData.GetTeacher(recipient.RecipientID, TeacherData.TeacherType.Staff);
-                    return teacher.Numbers.FirstOrDefault(a => a.Type == TDS_Number.NumberType.Mobile)?.Number ?? "";
+                    Teacher teacher = await TeacherData.GetTeacher(recipient.RecipientID, (int)StandardUser.Bot);
+                    return teacher.Numbers.FirstOrDefault(a => a.Type == NORLAVEX_Number.NumberType.Mobile)?.Number ?? "";
                 case RecipientType.Student:
-                    Student student = await StudentData.GetStudent(recipient.RecipientID, StudentData.StudentType.TargetYear);
-                    return student.Numbers.FirstOrDefault(a => a.Type == TDS_Number.NumberType.Mobile)?.Number ?? "";
+                    Student student = await StudentData.GetStudent(recipient.RecipientID, (int)StandardUser.Bot);
+                    return student.Numbers.FirstOrDefault(a => a.Type == NORLAVEX_Number.NumberType.Mobile)?.Number ?? "";
                 case RecipientType.EmergencyTeacher:
-                    var emergencyTeacher = await Business.DailyOrganiser.EmergencyTeacherData.GetEmergencyTeacher(recipient.RecipientID, Business.DailyOrganiser.EmergencyTeacherData.EmergencyTeacherType.EasyClassCoveredByWithMobile);
+                    var emergencyTeacher = await Business.DailyOrganiser.EmergencyTeacherData.GetEmergencyTeacher(recipient.RecipientID, (int)StandardUser.Bot);
                     return emergencyTeacher.Mobile;
                 case RecipientType.ArchiveStudent:
                     return "";
                 case RecipientType.ArchiveTeacher:
-                    var archiveTeacher = await Business.TDArchiveData.Teachers_Single(recipient.RecipientID, Business.TDArchiveData.InfoType.Personal);
+                    var archiveTeacher = await Business.TDArchiveData.Teachers_Single(recipient.RecipientID, (int)StandardUser.Bot);
                     return archiveTeacher.Mobile;
                 default:
                     throw new Exception("Phone number not found");
