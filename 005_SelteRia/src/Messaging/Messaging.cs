@@ -18,16 +18,12 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Secondary;
-using SelteRia.DBData.Secondary.Model;
 using SelteRia.Model;
-using SelteRia.Pagination;
-using SelteRia.Utility;
 using Debug = System.Diagnostics.Debug;
 
 namespace SelteRia.Messaging
 {
-    public class Messaging
+    public partial class Messaging
     {
         /// <summary>
         /// Returns a list of possible fields for replacement
@@ -35,19 +31,19 @@ namespace SelteRia.Messaging
         /// <param name="context">The specific type of context to retreive for (Teacher, Student, Testing, etc)</param>
         /// <param name="schoolId">The current selected school</param>
         /// <param name="requestorId">The current user</param>
-        public static async Task<IEnumerable<TDS_MergeField>> GetMergeFields(string context, int schoolId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_MergeField>> GetMergeFields(string context, int schoolId, int requestorId)
         {
             await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             // ReSharper disable once RedundantAssignment
-            TDS_MergeField[] fields = new TDS_MergeField[0];
+            NORLAVEX_MergeField[] fields = new NORLAVEX_MergeField[0];
 
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 context = context ?? "";
                 fields = (from f in db.MergeFields
                           where string.IsNullOrEmpty(context) || f.Context.ToLower().Equals(context.ToLower())
-                          select new TDS_MergeField(f)).ToArray();
+                          select new NORLAVEX_MergeField(f)).ToArray();
             }
 
             return fields;
@@ -57,7 +53,7 @@ namespace SelteRia.Messaging
         {
             Model.Teacher teacher = null;
             Model.Student student = null;
-            TDS_Student tdsStudent = null;
+            NORLAVEX_Student tdsStudent = null;
             TDS_Teacher tdsTeacher = null;
             Model.User user = null;
 
@@ -104,9 +100,7 @@ namespace SelteRia.Messaging
         /// <returns>The email body with the appropriate replacments made</returns>
         public static async Task<string> ProcessReplacements(string emailBody, MessageRecipient recipient)
         {
-            var mergeData = await GetMergeData(recipient.RecipientType, recipient.ID, recipient.ID);
-
-           emailBody = emailBody.ProcessEmailBodyForParameters(recipient.Email, mergeData.Teacher, mergeData.Student, mergeData.ArchiveTeacher, mergeData.ArchiveStudent);
+           emailBody = await AdaptEmailBody(emailBody, recipient);
            emailBody = emailBody.Replace("#33;", "!", StringComparison.InvariantCultureIgnoreCase).Replace("&#33;", "!", StringComparison.InvariantCultureIgnoreCase);
 
             return emailBody;
@@ -182,7 +176,7 @@ namespace SelteRia.Messaging
         public static async Task<IEnumerable<MessageTemplate>> GetMessageTemplates(int schoolId, int clientSystemId, int requestorId)
         {
             await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, writeable: true))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 return await db.EmailTemplates
                                .Include(a => a.EmailTemplateAttachments)
@@ -195,7 +189,7 @@ namespace SelteRia.Messaging
         public static async Task<MessageTemplate> GetMessageTemplate(int schoolId, int templateId, int requestorId)
         {
             await Business.DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, writeable: true))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 return await db.EmailTemplates
                                .Include(a => a.EmailTemplateAttachments)
@@ -395,7 +389,7 @@ namespace SelteRia.Messaging
             if (string.IsNullOrEmpty(database))
                 throw new Exception("Could not identify user database");
 
-            using (TDSContext db = new TDSContext(database, writeable: true))
+            using (TDSContext db = new TDSContext(database))
             {
                 return (await db.StoredProcedures.Messaging_Contacts(schoolId,
                                                                      requestorId)).Distinct();
@@ -422,7 +416,7 @@ namespace SelteRia.Messaging
             if (string.IsNullOrEmpty(database))
                 throw new Exception("Could not identify user database");
 
-            using (TDSContext db = new TDSContext(database, writeable: true))
+            using (TDSContext db = new TDSContext(database))
             {
                 return await db.StoredProcedures.Messaging_VerifyContacts(schoolId,
                                                                           requestorId,
@@ -465,7 +459,7 @@ namespace SelteRia.Messaging
         /// <returns>A list of all unread messages, including their threads</returns>
         public static async Task<IEnumerable<MessageThreadDigest>> GetUnread(int requestorId, int topRecords = 20)
         {
-            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging, writeable: true))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging))
             {
                 return (await db.StoredProcedures.Messaging_Unread(requestorId, topRecords))
                     .Select(a => new MessageThreadDigest
@@ -487,7 +481,7 @@ namespace SelteRia.Messaging
         public static async Task<IEnumerable<MessageDigest>> GetThread(IEnumerable<int> users, int page, int requestorId)
         {
             var threadUsers = users.Union(new int[] { requestorId }).OrderBy(a => a);
-            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging, writeable: true))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging))
             {
                 return (await db.StoredProcedures.Messaging_Thread(requestorId, string.Join(",", threadUsers), page, 20))
                             .Select(a => new MessageDigest
@@ -802,7 +796,7 @@ namespace SelteRia.Messaging
                     var databases = await authContext.Schools.ToDictionaryAsync(a => a.SchoolID);
                     foreach (var item in await authContext.Schools.ToArrayAsync())
                     {
-                        using (var subDb = new TDSContext(item.Database, writeable: true))
+                        using (var subDb = new TDSContext(item.Database))
                         {
                             var messages2 = (await subDb.TDS_MessagingDigest
                                        .Take(pageSize + 1)
