@@ -13,9 +13,10 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Messaging.Types;
+using static SelteRia.Messaging.Types;
 using SelteRia.Model;
 using ZenvaFen.Security;
+using User = SelteRia.DBData.Authentication.Model.User;
 
 namespace SelteRia.Business
 {

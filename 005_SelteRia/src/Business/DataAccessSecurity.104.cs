@@ -1,4 +1,3 @@
-using Castle.Core.Logging;
 using SelteRia.DBData.Primary;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -11,14 +10,14 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-		public async Task CheckWPClassBelongsToRegisteredUsersSchool(IEnumerable<long> ids, int requestorId)
+		public static async Task CheckWPClassBelongsToRegisteredUsersSchool(IEnumerable<long> ids, int requestorId)
 		{
 			// An empty id set passes without any check.
 			if (ids.Any())
 			{
 				if (!await AuthenticationData.CheckHasAdmin(requestorId))
 				{
-					using (var db = new SelteRia.DBData.Primary.NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+					using (var db = new SelteRia.DBData.Primary.TDSContext(TDSContext.ConnectionType.Primary, false, false))
 					{
 						// Throws if any listed class's file belongs to a school the requestor
 						// isn't linked to; ids matching no class raise nothing.

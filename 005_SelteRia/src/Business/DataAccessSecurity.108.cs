@@ -1,4 +1,3 @@
-using Fido2.Models;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -7,13 +6,12 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
-using ZenvaFen.Extension;
 
 namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task GetAllWPStreamAccess(IEnumerable<long> ids, int requestorId)
+        public static async Task GetAllWPStreamAccess(IEnumerable<long> ids, int requestorId)
         {
             // Empty ID sets and administrators skip the database check.
             if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))

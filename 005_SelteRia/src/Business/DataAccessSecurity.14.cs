@@ -1,5 +1,4 @@
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.CustomPocoViewModels;
 using SelteRia.DBData.Primary.Model;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.WindowsAzure.Storage.Blob;
@@ -13,7 +12,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task ValidateAccessCalendarActivityStudentIdsAsync(IEnumerable<int> ids, int requestorId)
+        public static async Task ValidateAccessCalendarActivityStudentIdsAsync(IEnumerable<int> ids, int requestorId)
         {
             // An empty id list returns without any check.
             if (ids.Any())

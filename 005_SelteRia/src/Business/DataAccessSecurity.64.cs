@@ -10,14 +10,12 @@ using Microsoft.EntityFrameworkCore;
 using AutoMapper;
 using Newtonsoft.Json;
 using Microsoft.VisualBasic;
-using SelteRia.Business.Model;
-using EFCore.BulkExtensions;
 
 namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task AssertProjectIDAccessByYearLevelID(IEnumerable<long> ids, int requestorId)
+        public static async Task AssertProjectIDAccessByYearLevelID(IEnumerable<long> ids, int requestorId)
         {
             // An empty id list passes without any lookup.
             if (ids.Any())
@@ -25,7 +23,7 @@ namespace SelteRia.Business
                 // Administrators skip the per-school check.
                 if (!await AuthenticationData.CheckHasAdmin(requestorId))
                 {
-                    using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+                    using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
                     {
                         // Refused if any requested year level's file belongs to a school the user
                         // isn't linked to via SchoolPeople; ids with no year-level row pass. The

@@ -1,4 +1,3 @@
-using SelteRia.DBData.Base;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using Microsoft.EntityFrameworkCore;
@@ -14,7 +13,7 @@ namespace SelteRia.Business
             {
                 if (!await AuthenticationData.CheckHasAdmin(requestorId))
                 {
-                    using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false);
+                    using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
 
                     // Check if all students belong to schools that belong to the teacher
                     var access = await db.Students
@@ -46,7 +45,7 @@ namespace SelteRia.Business
         {
             if (!await AuthenticationData.CheckHasAdmin(requestorId))
             {
-                using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false);
+                using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
 
                 // Check if all students belong to schools that belong to the teacher
                 var access = await db.Students
@@ -56,7 +55,7 @@ namespace SelteRia.Business
                     r => r.PersonID,
                     (p, r) => new { p, r }
                     )
-                    .Where(p => p.p.StudentCode == studentCode && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(pair => pair.v.UserID.Equals(requestorId)).Select(pair => pair.u.SchoolID).Contains(p.r.SchoolID))
+                    .Where(p => p.p.Code == studentCode && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(pair => pair.v.UserID.Equals(requestorId)).Select(pair => pair.u.SchoolID).Contains(p.r.SchoolID))
                     .AnyAsync();
 
                 // A code that matches no pupil finds no row and passes.

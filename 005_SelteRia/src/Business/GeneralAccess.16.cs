@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.Business.DailyOrganiser;
-using SelteRia.Business.DailyOrganiserBuilder;
 using SelteRia.Model;
 using SelteRia.Model.TDArchive;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Setup;
-using SelteRia.Model.DBModel;
 
 namespace SelteRia.Business
 {
@@ -18,7 +15,7 @@ namespace SelteRia.Business
         {
             var baseDate = new DateTime(date.Year, date.Month, date.Day);
 
-            var calendar = await CalendarData.GetCalendar(calendarId, requestorId);
+            var calendar = await DailyOrganiser.CalendarData.GetCalendar(calendarId, requestorId);
             var dayCode = await TDArchiveData.GetDayCode(calendarId, date, requestorId);
             var dayID = await TDArchiveData.GetDayID(calendarId, date, requestorId);
             // Timeframes are matched to absences later by their Order, so only this day's set may

@@ -3,17 +3,15 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Authentication;
-using SelteRia.DBData.Common;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
-using SelteRia.Util;
 
 namespace SelteRia.Business
 {
     public partial class PersonData
     {
-        public static async Task<TDS_Number> AddOrGetNumber(int personId, TDS_Number number, bool bypassDPL, int requestorId)
+        public static async Task<NORLAVEX_Number> AddOrGetNumber(int personId, NORLAVEX_Number number, bool bypassDPL, int requestorId)
         {
             // Access is checked before the person lookup.
             await DataAccessSecurity.CheckPersonAccess(personId, requestorId);
@@ -49,7 +47,7 @@ namespace SelteRia.Business
                     // if the account update fails.
                     await db.SaveChangesAsync();
 
-                    if (number.Type == TDS_Number.NumberType.Mobile)
+                    if (number.Type == NORLAVEX_Number.NumberType.Mobile)
                     {
                         // Only the first account linked to the person receives the mobile.
                         var primaryUser = await db.Users.FirstOrDefaultAsync(a => a.PersonID == personId);
@@ -71,7 +69,7 @@ namespace SelteRia.Business
                 {
                     // Take(1) keeps Single from throwing when several active numbers of this type
                     // are linked to the person.
-                    number = new TDS_Number(existingNumbers.Take(1).Single());
+                    number = new NORLAVEX_Number(existingNumbers.Take(1).Single());
                 }
             }
             else
@@ -82,53 +80,5 @@ namespace SelteRia.Business
             return number;
         }
 
-        public static async Task AddPersonEmailAddress(int personId, string address, int requestorId)
-        {
-            await DataAccessSecurity.CheckPersonAccess(personId, requestorId);
-
-            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
-
-            // An existing address row with the same text is reused rather than duplicated.
-            var emailAddresses = db.EmailAddresses.Where(e => e.Address == address);
-            var existingEmail = emailAddresses.FirstOrDefault();
-            if (existingEmail == null)
-            {
-                existingEmail = new EmailAddress()
-                {
-                    Address = address,
-                    CreatedOn = DateTime.Now,
-                    CreatedByID = requestorId,
-                    CreatedByType = 2,
-                };
-
-                db.EmailAddresses.Add(existingEmail);
-            }
-
-            var person = db.People.FirstOrDefault(p => p.ID.Equals(personId));
-            person.EmailAddress = address;
-            person.ModifiedBy = db.Users.Single(u => u.ID.Equals(requestorId));
-            person.ModifiedOn = DateTime.Now;
-
-            // Every earlier link of this person gets an end date, leaving the link added below as
-            // the only open one.
-            foreach (var perEmail in db.PersonEmailAddresses)
-            {
-                if (perEmail.PersonID == personId)
-                {
-                    perEmail.EndDate = DateTime.Now;
-                }
-            }
-
-            db.PersonEmailAddresses.Add(new PersonEmailAddress
-            {
-                EmailAddressID = existingEmail.ID,
-                PersonID = personId,
-                StartDate = DateTime.Now,
-                EndDate = null
-            });
-
-            // One save commits the address, person, ended links and new link together.
-            await db.SaveChangesAsync();
-        }
     }
 }

@@ -7,20 +7,12 @@ using System.Security.Cryptography;
 
 using ZenvaFen;
 
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.Model;
-using SelteRia.Security;
-using SelteRia.Security.User;
-using SelteRia.Security.Email;
-using SelteRia.Security.Group;
-using SelteRia.Extensions;
 using SelteRia.Model.Email;
-using SelteRia.Security.Role;
-using SelteRia.Security.Authentication;
 
 using DBp = SelteRia.DBData.Primary;
 using DBa = SelteRia.DBData.Authentication;
-using SelteRia.Business.Authentication;
 using SelteRia.Logging;
 
 namespace SelteRia.Business
@@ -29,7 +21,7 @@ namespace SelteRia.Business
     /// Static data-access helpers for people. Each public or internal operation checks the
     /// requestor's access to the affected person IDs before it touches the database.
     /// </summary>
-    public class PersonData
+    public partial class PersonData
     {
         #region Person Titles
         /// <summary>
@@ -617,35 +609,6 @@ namespace SelteRia.Business
             await db.SaveChangesAsync();
         }
 
-        /// <summary>
-        /// Restores an address to the database.
-        /// </summary>
-        /// <param name="personId">The PersonID of the person whom to which the address belongs.</param>
-        /// <param name="addressId">The AddressIDof the address to restore.</param>
-        /// <returns>A Task to support async.</returns>
-        public static async Task RestorePersonAddress(int personId, int addressId, int requestorId)
-        {
-            await DataAccessSecurity.CheckPersonAccess(
-                personId,
-                requestorId
-            );
-
-            using DBp.TDSContext db = new();
-
-            // Only a recycled link is restored, so restoring an active link changes nothing.
-            foreach (DBp.Model.PersonAddress address in
-                db.PersonAddresses.Where(p =>
-                    p.PersonID.Equals(personId) &&
-                    p.AddressID.Equals(addressId) &&
-                    p.RecycledOn.HasValue
-            ))
-            {
-                address.RecycledOn = null;
-                address.RecycledBy = null;
-            }
-
-            await db.SaveChangesAsync();
-        }
         #endregion
 
         #region Phone Numbers
@@ -653,8 +616,8 @@ namespace SelteRia.Business
         /// Gets a list of numbers associated with a person.
         /// </summary>
         /// <param name="personId">The PersonID for which to get the numbers.</param>
-        /// <returns>A TDS_Number array.</returns>
-        public static async Task<IEnumerable<TDS_Number>> GetPersonNumberList(int personId, bool notRecycled, int requestorId)
+        /// <returns>A NORLAVEX_Number array.</returns>
+        public static async Task<IEnumerable<NORLAVEX_Number>> GetPersonNumberList(int personId, bool notRecycled, int requestorId)
         {
             // The single-ID form wraps the ID in an array so that both forms go through one query
             // and one access check.
@@ -669,8 +632,8 @@ namespace SelteRia.Business
         /// Gets a list of numbers associated with a set of people.
         /// </summary>
         /// <param name="personIds">The PersonIDs for which to get the numbers.</param>
-        /// <returns>A TDS_Number array.</returns>
-        public static async Task<IEnumerable<TDS_Number>> GetPersonNumberList(int[] personIds, bool notRecycled, int requestorId)
+        /// <returns>A NORLAVEX_Number array.</returns>
+        public static async Task<IEnumerable<NORLAVEX_Number>> GetPersonNumberList(int[] personIds, bool notRecycled, int requestorId)
         {
             // An empty ID array returns before the access check.
             if (!personIds.Any()) return [];
@@ -680,7 +643,7 @@ namespace SelteRia.Business
                 requestorId
             );
 
-            List<TDS_Number> addressList = [];
+            List<NORLAVEX_Number> addressList = [];
 
             using (DBp.TDSContext db = new())
             {
@@ -706,7 +669,7 @@ namespace SelteRia.Business
         /// </summary>
         /// <param name="personId">The PersonID to link the number.</param>
         /// <returns>The new number.</returns>
-        public static async Task<TDS_Number> AddPersonNumber(int personId, int requestorId)
+        public static async Task<NORLAVEX_Number> AddPersonNumber(int personId, int requestorId)
         {
             await DataAccessSecurity.CheckPersonAccess(
                 personId,
@@ -725,7 +688,7 @@ namespace SelteRia.Business
         /// </summary>
         /// <param name="personId">The PersonID to link the number.</param>
         /// <returns>The new number.</returns>
-        public static async Task<TDS_Number> AddPersonNumber(int personId, string number, int requestorId)
+        public static async Task<NORLAVEX_Number> AddPersonNumber(int personId, string number, int requestorId)
         {
             await DataAccessSecurity.CheckPersonAccess(
                 personId,
@@ -745,8 +708,8 @@ namespace SelteRia.Business
         /// <param name="number">The number to add.</param>
         /// <param name="personId">The PersonID to link the number.</param>
         /// <returns>The new number.</returns>
-        public static async Task<TDS_Number> AddPersonNumber(
-            TDS_Number number,
+        public static async Task<NORLAVEX_Number> AddPersonNumber(
+            NORLAVEX_Number number,
             int personId, int requestorId
         )
         {
@@ -792,73 +755,16 @@ namespace SelteRia.Business
         /// Numbers are added one at a time, in input order. Each call runs its own access check and
         /// opens its own context, and each one is committed before the next starts.
         /// </summary>
-        public static async Task<IEnumerable<TDS_Number>> AddPersonNumbers(IEnumerable<TDS_Number> numbers, int personId, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_Number>> AddPersonNumbers(IEnumerable<NORLAVEX_Number> numbers, int personId, int requestorId)
         {
-            List<TDS_Number> result = [];
+            List<NORLAVEX_Number> result = [];
 
-            foreach (TDS_Number number in numbers)
+            foreach (NORLAVEX_Number number in numbers)
                 result.Add(await AddPersonNumber(number, personId, requestorId));
             
             return result;
         }
 
-        /// <summary>
-        /// Recycles a number to the database.
-        /// </summary>
-        /// <param name="personId">The PersonID of the person whom to which the number belongs.</param>
-        /// <param name="numberId">The NumberIDof the number to delete.</param>
-        /// <returns>A Task to support async.</returns>
-        public static async Task RecyclePersonNumber(int personId, int numberId, int requestorId)
-        {
-            await DataAccessSecurity.CheckPersonAccess(
-                personId,
-                requestorId
-            );
-
-            using DBp.TDSContext db = new();
-
-            foreach (DBp.Model.PersonNumber number in
-                db.PersonNumbers.Where(p =>
-                    p.PersonID.Equals(personId) &&
-                    p.NumberID.Equals(numberId) &&
-                    !p.RecycledOn.HasValue
-            ))
-            {
-                number.RecycledOn = DatesAndTimes.Now;
-                number.RecycledBy = requestorId;
-            }
-
-            await db.SaveChangesAsync();
-        }
-
-        /// <summary>
-        /// Restores a number to the database.
-        /// </summary>
-        /// <param name="personId">The PersonID of the person whom to which the number belongs.</param>
-        /// <param name="numberId">The NumberIDof the number to restore.</param>
-        /// <returns>A Task to support async.</returns>
-        public static async Task RestorePersonNumber(int personId, int numberId, int requestorId)
-        {
-            await DataAccessSecurity.CheckPersonAccess(
-                personId,
-                requestorId
-            );
-
-            using DBp.TDSContext db = new();
-
-            foreach (DBp.Model.PersonNumber number in
-                db.PersonNumbers.Where(p =>
-                    p.PersonID.Equals(personId) &&
-                    p.NumberID.Equals(numberId) &&
-                    p.RecycledOn.HasValue
-            ))
-            {
-                number.RecycledOn = null;
-                number.RecycledBy = null;
-            }
-
-            await db.SaveChangesAsync();
-        }
         #endregion
         #endregion
 
@@ -1105,121 +1011,6 @@ namespace SelteRia.Business
                 result.Add(await AddPersonEmailAddress(emailaddress, personId, requestorId));
 
             return result;
-        }
-
-        /// <summary>
-        /// Recycles an email address to the database.
-        /// </summary>
-        /// <param name="personId">The PersonID of the person whom to which the email address belongs.</param>
-        /// <param name="emailAddressId">The EmailAddressIDof the email address to delete.</param>
-        /// <returns>A Task to support async.</returns>
-        public static async Task RecyclePersonEmailAddress(int personId, int emailAddressId, int requestorId)
-        {
-            await DataAccessSecurity.CheckPersonAccess(
-                personId,
-                requestorId
-            );
-
-            // The email address record is recycled through ContactData before the person link, and
-            // that happens in a separate context.
-            await ContactData.RecycleEmailAddress(
-                emailAddressId,
-                requestorId
-            );
-
-            using DBp.TDSContext db = new();
-
-            // A primary handover is only attempted when the person has a user account. A UserID of
-            // 0 means no account.
-            int userId = await db.Users
-                .Where(a => a.PersonID == personId)
-                .Select(a => a.UserID)
-                .FirstOrDefaultAsync();
-
-            if (userId > 0)
-            {
-                IEnumerable<TDS_EmailAddress> emails = await GetPersonEmailAddressList(personId, true, requestorId);
-                TDS_EmailAddress thisEmail = emails.Where(a => a.ID == emailAddressId).FirstOrDefault();
-                TDS_EmailAddress nextEmail = emails.Where(a => a.ID != emailAddressId).FirstOrDefault();
-
-                // A user account must keep a primary address. If the removed address was primary,
-                // another of the person's addresses is promoted. If there is no other address, the
-                // method throws before this method's link is recycled, although the address record
-                // was already recycled above.
-                if (thisEmail.Primary)
-                {
-                    if (nextEmail == null)
-                    {
-                        // you're trying to recycle the user primary and you have no other addresses
-                        throw new Exception($"You are attempting to remove the primary email address and there is no other address to make primary, user accounts require at least one email address.");
-                    }
-
-                    nextEmail.Primary = true;
-
-                    try
-                    {
-                        await ContactData.UpdateEmailAddress(
-                            nextEmail,
-                            requestorId
-                        );
-                    }
-                    catch (Exception ex)
-                    {
-                        // The inner error text is appended with its first letter lower-cased, so
-                        // it reads as the end of one sentence.
-                        throw new Exception($"We tried to make another email address the primary however {char.ToLower(ex.Message[0])}{ex.Message.Substring(1)}");
-                    }
-                }
-            }
-            // All links for this person and address are recycled, including ones that were already
-            // recycled, whose stamps are overwritten.
-            foreach (DBp.Model.PersonEmailAddress address in
-                await db.PersonEmailAddresses.Where(p =>
-                    p.PersonID.Equals(personId) &&
-                    p.EmailAddressID.Equals(emailAddressId)
-                ).ToArrayAsync()
-            )
-            {
-                address.RecycledOn = DatesAndTimes.Now;
-                address.RecycledBy = requestorId;
-            }
-
-            await db.SaveChangesAsync();
-        }
-
-        /// <summary>
-        /// Restores an email address to the database.
-        /// </summary>
-        /// <param name="personId">The PersonID of the person whom to which the email address belongs.</param>
-        /// <param name="emailAddressId">The EmailAddressIDof the email address to restore.</param>
-        /// <returns>A Task to support async.</returns>
-        public static async Task RestorePersonEmailAddress(int personId, int emailAddressId, int requestorId)
-        {
-            await DataAccessSecurity.CheckPersonAccess(
-                personId,
-                requestorId
-            );
-
-            // The address record is restored first, then every link between this person and the
-            // address.
-            await ContactData.RestoreEmailAddress(
-                emailAddressId,
-                requestorId
-            );
-
-            using DBp.TDSContext db = new();
-
-            foreach (DBp.Model.PersonEmailAddress address in
-                db.PersonEmailAddresses.Where(p =>
-                    p.PersonID.Equals(personId) &&
-                    p.EmailAddressID.Equals(emailAddressId)
-            ))
-            {
-                address.RecycledOn = null;
-                address.RecycledBy = null;
-            }
-
-            await db.SaveChangesAsync();
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 using AutoMapper;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -10,15 +10,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.Cache;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Helpers;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Enums;
-using SelteRia.Integration;
 using SelteRia.Logging;
 using SelteRia.Model;
-using SelteRia.Resources;
 using ZenvaFen;
 using TDS = SelteRia.DBData.Primary.Model;
 
@@ -193,7 +188,7 @@ namespace SelteRia.Business
         /// <returns></returns>
         public static async Task RestoreStudents(IEnumerable<int> studentIds, int requestorId)
         {
-            List<TDS_Student> students = new List<TDS_Student>();
+            List<NORLAVEX_Student> students = new List<NORLAVEX_Student>();
 
             await DataAccessSecurity.CheckStudentAccess(studentIds, requestorId);
 
@@ -255,29 +250,5 @@ namespace SelteRia.Business
             }
         }
 
-        /// <summary>
-        /// Archiving only flags the student. It does not touch the person, users or recycle fields,
-        /// and archived students drop out of the order renumbering in UpdateOrders.
-        /// </summary>
-        public static async Task ArchiveStudents(IEnumerable<int> studentIds, int schoolId, int requestorId)
-        {
-            await DataAccessSecurity.CheckStudentAccess(studentIds, requestorId);
-
-            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
-            {
-                var items = await ctx.Students
-                    .Include(a => a.Person)
-                    .Where(a => studentIds.Contains(a.StudentID)).ToArrayAsync();
-
-                foreach (var item in items)
-                {
-                    item.IsArchived = true;
-                    item.IsArchivedOn = ZenvaFen.DatesAndTimes.Now;
-                }
-
-                await ctx.SaveChangesAsync();
-                await Log.MultiLog(Log.Operation.Archive, Log.DataType.Student, null, null, "SchoolID", "#{LocalID} {FirstName} {LastName}", "Archived", "Recovery Available", items, requestorId, ctx);
-            }
-        }
     }
 }
