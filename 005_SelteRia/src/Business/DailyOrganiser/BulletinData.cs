@@ -1,5 +1,5 @@
 using Microsoft.EntityFrameworkCore;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.Logging;
 using ZenvaFen;
 using ZenvaFen.Security;
@@ -23,7 +23,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             // Each call opens and disposes its own context; results are copied into model objects
             // before disposal.
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, false)) //Read only data with async
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) //Read only data with async
                 result = await db.DO_BulletinMessages.Where(a => a.Calendar.Id == calendarId).Select(a => new Model.BulletinMessage(a)).ToArrayAsync();
 
             return result.ToArray();
@@ -35,7 +35,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             int result = 0;
 
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, false)) //Read only data with async
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) //Read only data with async
                 result = await db.DO_BulletinMessages.CountAsync(a => a.Calendar.Id == calendarId);
 
             return result;
@@ -49,7 +49,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             // Matches only one side of the recycle state: notRecycled true keeps notices with no
             // RecycledOn, false keeps only recycled ones.
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, false)) //Read only data with async
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) //Read only data with async
                 result = await db.DO_BulletinMessages.Where(a => a.Calendar.Id == calendarId && a.RecycledOn.HasValue != notRecycled).Select(a => new Model.BulletinMessage(a)).ToArrayAsync();
 
             return result;
@@ -62,7 +62,7 @@ namespace SelteRia.Business.DailyOrganiser
             Model.BulletinMessage[] result = [];
 
             // An empty calendarIds array matches no rows.
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, false)) //Read only data with async
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) //Read only data with async
                 result = await db.DO_BulletinMessages.Where(a => calendarIds.Contains(a.Calendar.Id)).Select(a => new Model.BulletinMessage(a)).ToArrayAsync();
 
             return result;
@@ -74,7 +74,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             Model.BulletinMessage? result = null;
 
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, false)) //Read only data with async
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) //Read only data with async
                 result = await db.DO_BulletinMessages.Where(a => a.Id == itemId).Select(a => new Model.BulletinMessage(a)).FirstOrDefaultAsync();
 
             return result;
@@ -103,7 +103,7 @@ namespace SelteRia.Business.DailyOrganiser
                 //Access check
                 await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
 
-                using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, false)) //Modifying data
+                using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) //Modifying data
                 {
                     // FirstAsync throws when the calendar does not exist, so nothing is added for
                     // an unknown calendar.
@@ -167,7 +167,7 @@ namespace SelteRia.Business.DailyOrganiser
                 //Access check
                 await DataAccessSecurity.CheckBulletinMessageAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
-                using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, false)) //Modifying data
+                using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) //Modifying data
                 {
                     //Logging collection
                     TypedLogChangeSetCollection<Model.BulletinMessage> logs = [];
@@ -225,7 +225,7 @@ namespace SelteRia.Business.DailyOrganiser
             DBModel.DO_BulletinMessage[] items = [];
             int? dofId = null;
 
-            using (var db = new DBData.Primary.NORLAVEXContext(DBData.Primary.NORLAVEXContext.ConnectionType.Primary, false, false)) //Modifying data
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) //Modifying data
             {
                 items = await db.DO_BulletinMessages.Where(p => itemIds.Contains(p.Id)).ToArrayAsync();
 

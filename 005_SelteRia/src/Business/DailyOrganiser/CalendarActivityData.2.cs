@@ -7,9 +7,6 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Enums;
-using SelteRia.Model.SystemData;
-using SelteRia.Utilities;
 using ZenvaFen;
 
 namespace SelteRia.Business.DailyOrganiser

@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.User;
 using SelteRia.Logging;
 using SelteRia.Model.Daily;
-using SelteRia.Model.User;
+using static SelteRia.Model.User;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
 using A = SelteRia.DBData.Primary.Model;
@@ -39,7 +38,7 @@ namespace SelteRia.Business.DailyOrganiser
                     await DataAccessSecurity.CheckCalendarAccess(itemCalendarId, requestorId);
                 int? dofId = null;
                 
-                using (NORLAVEXContext db = new NORLAVEXContext(cType: NORLAVEXContext.ConnectionType.Primary, useProxies: false, logChanges: false))
+                using (TDSContext db = new TDSContext(cType: TDSContext.ConnectionType.Primary, useProxies: false, logChanges: false))
                 {
                     //check for errors
                     foreach (CalendarActivity item in items)
@@ -98,7 +97,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             await DataAccessSecurity.CheckCalendarActivityAccess(itemIds, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(cType: NORLAVEXContext.ConnectionType.Primary, useProxies: false, logChanges: false))
+            using (TDSContext db = new TDSContext(cType: TDSContext.ConnectionType.Primary, useProxies: false, logChanges: false))
             {
                 // Ids that match no activity are skipped without error, so the sort-order cleanup
                 // and the log cover only rows that were found.
@@ -153,7 +152,7 @@ namespace SelteRia.Business.DailyOrganiser
                 await Business.DailyOrganiser.CalendarActivityData.DeleteCalendarActivities_V3(new[] { activity.ActivityId }, requestorId);
         }
 
-        private static async Task DeleteCalendarActivityDaysData(IEnumerable<A::DO_CalendarActivityDay> days, int calendarId, int requestorId, NORLAVEXContext db)
+        private static async Task DeleteCalendarActivityDaysData(IEnumerable<A::DO_CalendarActivityDay> days, int calendarId, int requestorId, TDSContext db)
         {
             foreach (var day in days)
             {
@@ -181,7 +180,7 @@ namespace SelteRia.Business.DailyOrganiser
             }
         }
 
-        private static async Task DeleteCalendarActivityRoomsData(IEnumerable<A::DO_CalendarActivityRoom> rooms, int calendarId, int requestorId, NORLAVEXContext db)
+        private static async Task DeleteCalendarActivityRoomsData(IEnumerable<A::DO_CalendarActivityRoom> rooms, int calendarId, int requestorId, TDSContext db)
         {
             if (rooms.Any())
             {
@@ -199,7 +198,7 @@ namespace SelteRia.Business.DailyOrganiser
             }
         }
 
-        private static async Task DeleteCalendarActivityTeachersData(IEnumerable<A::DO_CalendarActivityTeacher> teachers, int requestorId, NORLAVEXContext db)
+        private static async Task DeleteCalendarActivityTeachersData(IEnumerable<A::DO_CalendarActivityTeacher> teachers, int requestorId, TDSContext db)
         {
             if (teachers.Any())
             {
@@ -219,7 +218,7 @@ namespace SelteRia.Business.DailyOrganiser
             }
         }
 
-        private static async Task RemoveTeacherAssignments(A.DO_CalendarActivity activity, IEnumerable<int> activityDayIds, IEnumerable<int> timeframeIds, IEnumerable<int> teacherIds, int requestorId, NORLAVEXContext db)
+        private static async Task RemoveTeacherAssignments(A.DO_CalendarActivity activity, IEnumerable<int> activityDayIds, IEnumerable<int> timeframeIds, IEnumerable<int> teacherIds, int requestorId, TDSContext db)
         {
             var activityDays = await (from a in db.DO_CalendarActivityDays where a.CalendarActivityID == activity.Id select a).ToListAsync();
             // An empty filter list means every day of the activity. A non-empty list narrows the

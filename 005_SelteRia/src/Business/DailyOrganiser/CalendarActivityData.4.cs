@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.Daily;
-using TDS_Shared.Config;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace SelteRia.Business.DailyOrganiser {

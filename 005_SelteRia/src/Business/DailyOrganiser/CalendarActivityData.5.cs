@@ -17,7 +17,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// </summary>
         public async Task<IEnumerable<CalendarActivity>> GetCalendarActivitiesByIds(int[] calendarIds, DateTime startDate, DateTime endDate,int requestorId)
         {
-            NORLAVEXContext context = NORLAVEXContext.Create();
+            TDSContext context = TDSContext.Create();
             return (await context.DO_CalendarActivity.WhereIn(t => t.Calendar_Id, calendarIds.ToList()).Select(t => t.ToDbModel<DO_CalendarActivity, CalendarActivity>()).ToArrayAsync()).ToList();
 
         }
@@ -27,7 +27,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// </summary>
         public async Task<IEnumerable<CalendarActivity>> GetCalendarActivitiesByIdType(int calendarId, int type, int requestorId)
         {
-            NORLAVEXContext context = NORLAVEXContext.Create();
+            TDSContext context = TDSContext.Create();
             return (await context.DO_CalendarActivity.Where(t => t.Calendar_Id == calendarId && t.Type == type).Select(t => t.ToDbModel<DO_CalendarActivity, CalendarActivity>()).ToArrayAsync()).ToList();
 
         }
@@ -39,7 +39,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             List<CalendarActivity> result = new List<CalendarActivity>();
 
-            NORLAVEXContext context = NORLAVEXContext.Create();
+            TDSContext context = TDSContext.Create();
             TypedLogChangeSetCollection<CalendarActivity> scs = NORLAVEXLogChangeUtility.CreateCalendarActivityCollection(context, requestorId);
             DO_CalendarActivity[] currentItems = await context.DO_CalendarActivity.WhereIn(t => t.Id, items.Select(t => t.Id).ToList()).ToArrayAsync();
 

@@ -4,16 +4,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using SelteRia.BusinessObject.Exceptions;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.Daily;
-using TDS_Utility.Collection;
-using ZenvaFen.Extention;
 
 namespace SelteRia.Business.DailyOrganiser
 {
-    public class CalendarActivityData
+    public partial class CalendarActivityData
     {
         /// <summary>
         /// Access is checked before any database query runs.

@@ -5,13 +5,12 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Microsoft.EntityFrameworkCore;
+using static SelteRia.Business.ImportExport;
 
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.Daily;
 using SelteRia.Logging;
-using static ImportExport.Shared;
-using static SelteRia.Business.Shared.SharedData;
 
 namespace SelteRia.Business.DailyOrganiser
 {

@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using static SelteRia.Business.ImportExport;
 using SelteRia.Logging;
 using SelteRia.Model.Daily;
 using SelteRia.DBData.Primary;

@@ -10,10 +10,9 @@ using SelteRia.Logging;
 using static SelteRia.Logging.Log;
 using System.Transactions;
 using System.Data.Common;
-using ZenvaFen.DataManipulation;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.Data;
 
 

@@ -5,15 +5,12 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
-using SelteRia.Logging.Timings;
-using SelteRia.Model.Assets;
 using ZenvaFen;
-using ZenvaFen.Info;
 using ZenvaFen.Security.Errors;
 using Microsoft.EntityFrameworkCore;
+using static SelteRia.Business.ImportExport;
 using SelteRia.DBData;
 using SelteRia.Model.Daily;
-using SelteRia.DataAccess.Assets;
 using static SelteRia.Logging.Log;
 
 namespace SelteRia.Business.DailyOrganiser;

@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,6 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Model.Daily;
-using SelteRia.Storage;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
 using static SelteRia.Logging.Log;
@@ -24,7 +23,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 // Counts only links where the link, its activity, its calendar and the calendar's
                 // DOF are all unrecycled. The list methods below do not apply these parent checks.
@@ -40,7 +39,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 // When notRecycled is false, recycled links are returned too. Recycled activities
                 // or calendars are never filtered out here.
@@ -63,7 +62,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 // No recycled filter at all: recycled links are included.
                 foreach (DO_CalendarActivityRollClass data in await db.DO_CalendarActivityRollClasses.Where(a => a.DO_CalendarActivity.CalendarID == calendarId)
@@ -84,7 +83,7 @@ namespace SelteRia.Business.DailyOrganiser
             // to an activity the caller was cleared for.
             await DataAccessSecurity.CheckCalendarActivityAccess(activityIds, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 foreach (DO_CalendarActivityRollClass data in await db.DO_CalendarActivityRollClasses.Where(a => activityIds.Contains(a.CalendarActivityID))
                    .ToArrayAsync())
@@ -109,7 +108,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             await DataAccessSecurity.CheckCalendarAccess(calendarIds, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 foreach (DO_CalendarActivityRollClass data in await db.DO_CalendarActivityRollClasses.Where(a => calendarIds.Contains(a.DO_CalendarActivity.CalendarID))
                    .ToArrayAsync())
@@ -132,7 +131,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             await DataAccessSecurity.CheckCalendarAccess(calendarIds, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 // Single-day match: a null StartDate or EndDate matches any date. Otherwise the
                 // activity must start and end on that calendar day, and StartDate <= date only
@@ -161,7 +160,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             await DataAccessSecurity.CheckCalendarAccess(calendarIds, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 // Widens the scope from calendars to their organiser files (DOF): it walks every
                 // calendar of any DOF that owns one of calendarIds, then keeps only links whose
@@ -192,7 +191,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             CalendarActivityRollClass result = null;
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 foreach (DO_CalendarActivityRollClass item in await db.DO_CalendarActivityRollClasses.Where(p => p.Id.Equals(itemId)).Take(1).ToArrayAsync())
                 {
@@ -250,7 +249,7 @@ namespace SelteRia.Business.DailyOrganiser
                 int? dofId = null;
                 int calendarId = 0;
 
-                using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
                 {
                     foreach (CalendarActivityRollClass item in items)
                     {
@@ -321,7 +320,7 @@ namespace SelteRia.Business.DailyOrganiser
 
                 int calendarId = 0;
 
-                using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
                 {
                     TypedLogChangeSetCollection<CalendarActivityRollClass> logs = new TypedLogChangeSetCollection<CalendarActivityRollClass>();
 

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.Daily;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using ZenvaFen;
 using SelteRia.Logging;
 using ZenvaFen.Security.Errors;

@@ -12,13 +12,9 @@ using SelteRia.DBData.Primary.Model;
 using System.Collections;
 using ZenvaFen.Security.Errors;
 using SelteRia.Logging;
-using SelteRia.Business.Integration;
-using ZenvaFen.Collections;
 using SelteRia.Business;
-using ImportExport;
-using ZenvaFen.EntityFramework;
+using static SelteRia.Business.ImportExport;
 using System.Linq.Expressions;
-using static SelteRia.Utilities.AsyncLINQ;
 
 namespace SelteRia.Business.DailyOrganiser
 {

@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +8,6 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Model.Daily;
 using ZenvaFen;
-using ZenvaFen.Enums;
 using ZenvaFen.Security.Errors;
 
 namespace SelteRia.Business.DailyOrganiser

@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using SelteRia.DBData.Primary;
@@ -6,7 +6,6 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Model.Daily;
 using ZenvaFen;
-using ZenvaFen.Files;
 using ZenvaFen.Security.Errors;
 
 namespace SelteRia.Business.DailyOrganiser
@@ -21,7 +20,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             int result;
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 result = await db.DO_CalendarActivityTeachers
                     .Where(p => p.CalendarActivityDay.CalendarActivity.Calendar.SchoolID == schoolId)
@@ -39,7 +38,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 IQueryable<DO_CalendarActivityTeacher> query = db.DO_CalendarActivityTeachers
                     .Where(p => p.CalendarActivityDay.CalendarActivity.Calendar.SchoolID == schoolId);
@@ -62,7 +61,7 @@ namespace SelteRia.Business.DailyOrganiser
             DO_CalendarActivityTeacher[] temp;
             List<CalendarActivityTeacher> result = new List<CalendarActivityTeacher>();
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 IQueryable<DO_CalendarActivityTeacher> query = db.DO_CalendarActivityTeachers
                     .Where(p => p.CalendarActivityDay.CalendarActivity.CalendarID == calendarId);
@@ -86,7 +85,7 @@ namespace SelteRia.Business.DailyOrganiser
             DO_CalendarActivityTeacher[] temp;
             List<CalendarActivityTeacher> result = new List<CalendarActivityTeacher>();
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 temp = await db.DO_CalendarActivityTeachers
                     .Join(db.DO_CalendarActivityDays,
@@ -120,7 +119,7 @@ namespace SelteRia.Business.DailyOrganiser
             DO_CalendarActivityTeacher[] temp;
             List<CalendarActivityTeacher> result = new List<CalendarActivityTeacher>();
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 temp = await db.DO_CalendarActivityTeachers
                     .Where(p => calendarIds.Contains(p.CalendarActivityDay.CalendarActivity.CalendarID))
@@ -148,7 +147,7 @@ namespace SelteRia.Business.DailyOrganiser
             DO_CalendarActivityTeacher[] temp;
             List<CalendarActivityTeacher> result = new List<CalendarActivityTeacher>();
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 temp = await db.DO_CalendarActivityTeachers
                     .Where(p => calendarIds.Contains(p.CalendarActivityDay.CalendarActivity.CalendarID))
@@ -176,7 +175,7 @@ namespace SelteRia.Business.DailyOrganiser
             await CheckCalendarsAccess(calendarIds, requestorId);
             CalendarActivityTeacher[] result;
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 IQueryable<DO_CalendarActivityTeacher> query;
 
@@ -197,7 +196,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             await DataAccessSecurity.CheckCalendarActivityTeacherAccess(itemId, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 result = await db.DO_CalendarActivityTeachers
                     .Where(a => a.Id == itemId)
@@ -214,7 +213,7 @@ namespace SelteRia.Business.DailyOrganiser
             int[] ids = calendarIds.ToArray();
             int?[] schoolIds;
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 schoolIds = await db.DO_Calendars
                     .Where(a => ids.Contains(a.Id))
@@ -255,7 +254,7 @@ namespace SelteRia.Business.DailyOrganiser
                 int? dofId = null;
                 int calendarId = 0;
 
-                using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     foreach (CalendarActivityTeacher item in items)
                     {
@@ -320,7 +319,7 @@ namespace SelteRia.Business.DailyOrganiser
 
                 int calendarId = 0;
 
-                using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     TypedLogChangeSetCollection<CalendarActivityTeacher> logs = new();
 
@@ -391,7 +390,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             await DataAccessSecurity.CheckCalendarActivityTeacherAccess(itemIds, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 DO_CalendarActivityTeacher[] temp = await db.DO_CalendarActivityTeachers
                     .Where(p => itemIds.Contains(p.Id))
@@ -420,7 +419,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckCalendarActivityTeacherAccess(itemIds, requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 DO_CalendarActivityTeacher[] temp = await db.DO_CalendarActivityTeachers
                     .Where(p => itemIds.Contains(p.Id))

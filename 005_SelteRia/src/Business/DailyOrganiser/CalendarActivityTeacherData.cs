@@ -5,16 +5,11 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Validation;
 using ZenvaFen.Security.Errors;
 using SelteRia.Model.Daily;
-using SelteRia.Contracts.DataAccess;
-using CacheUpdates = SelteRia.Cache.CacheUpdates;
 using SelteRia.Logging;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using ZenvaFen;
-using SelteRia.Hangfire;
-using SelteRia.Model.PBS;
 
 namespace SelteRia.Business.DailyOrganiser
 {
@@ -22,7 +17,7 @@ namespace SelteRia.Business.DailyOrganiser
 	{            
 		public static async Task<int> GetCalendarActivityTeacherCount(int schoolId, int requestorId)
 		{
-            using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false);
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false);
             await DataAccessSecurity.CheckSchoolAccess(schoolId, null, requestorId);
 			// Counts assignments across every calendar of the school, reached through day,
 			// activity and calendar.
@@ -31,7 +26,7 @@ namespace SelteRia.Business.DailyOrganiser
 		                
 		public static async Task<IEnumerable<CalendarActivityTeacher>> GetCalendarActivityTeacher_List(int schoolId, bool notRecycled, int requestorId)
 		{
-            using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false);
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false);
             await DataAccessSecurity.CheckSchoolAccess(schoolId, null, requestorId);
 			// Results are ordered by teacher code, as in every list method here.
 			var temp = await (from p in db.DO_CalendarActivityTeachers where (p.CalendarActivityDay.CalendarActivity.Calendar.SchoolID.Equals(schoolId) ) orderby p.TeacherCode select p).ToArrayAsync();
@@ -43,7 +38,7 @@ namespace SelteRia.Business.DailyOrganiser
 		                
 		public static async Task<IEnumerable<CalendarActivityTeacher>> GetCalendarActivityTeacher_List(int calendarId, int requestorId)
 		{
-            using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false);
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false);
             await DataAccessSecurity.CheckCalendarAccess(calendarId, null, requestorId);
             var temp = await (from p in db.DO_CalendarActivityTeachers where (p.CalendarActivityDay.CalendarActivity.CalendarID.Equals(calendarId) ) orderby p.TeacherCode select p).ToArrayAsync();
 			List<CalendarActivityTeacher> result = new List<CalendarActivityTeacher>();
@@ -54,7 +49,7 @@ namespace SelteRia.Business.DailyOrganiser
 		                
 		public static async Task<IEnumerable<CalendarActivityTeacher>> GetCalendarActivityTeacher_ListForActivityDays(IEnumerable<int> activityDayIds, int requestorId)
 		{
-            using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false);
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false);
             await DataAccessSecurity.CheckCalendarActivityDayAccess(activityDayIds, null, requestorId);
 			// The id list becomes an IN filter. An empty list matches no rows.
 			var temp = await (from p in db.DO_CalendarActivityTeachers where (activityDayIds.Contains(p.CalendarActivityDayId) ) orderby p.TeacherCode select p).ToArrayAsync();
@@ -72,7 +67,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task<IEnumerable<CalendarActivityTeacher>> GetCalendarActivityTeacher_ListForCalendars(int[] calendarIds, int requestorId)
         {
-            using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false);
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false);
             // Access must be granted for every calendar in the array, not just one of them.
             await DataAccessSecurity.CheckCalendarAccessAll(calendarIds, null, requestorId);
             var temp = await (from p in db.DO_CalendarActivityTeachers where (calendarIds.Contains(p.CalendarActivityDay.CalendarActivity.CalendarID)) orderby p.TeacherCode select p).ToArrayAsync();
@@ -87,7 +82,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task<IEnumerable<CalendarActivityTeacher>> GetCalendarActivityTeacher_ListForCalendars(int[] calendarIds, DateTime date, int requestorId)
         {
-            using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false);
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false);
             await DataAccessSecurity.CheckCalendarAccessAll(calendarIds, null, requestorId);
             // Only the date parts are compared, so any time of day on the given date matches.
             var temp = await (from p in db.DO_CalendarActivityTeachers where (calendarIds.Contains(p.CalendarActivityDay.CalendarActivity.CalendarID) && p.CalendarActivityDay.Date.Date == date.Date) orderby p.TeacherCode select p).ToArrayAsync();
@@ -102,7 +97,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task<IEnumerable<CalendarActivityTeacher>> GetCalendarActivityTeacher_ListForCalendars(int[] calendarIds, DateTime startDate, DateTime endDate, int requestorId)
         {
-            using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false);
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false);
             await DataAccessSecurity.CheckCalendarAccessAll(calendarIds, null, requestorId);
             // The range is inclusive at both ends, by date only. A start of Monday 10:00 and an
             // end of Wednesday 08:00 covers all of Monday to Wednesday.
@@ -113,7 +108,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             // Access is checked before the context is opened.
             await DataAccessSecurity.CheckCalendarActivityTeacherAccess(itemId, requestorId);
-            using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false);
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false);
             // Returns null when no row has this id.
             return await (from a in db.DO_CalendarActivityTeachers where a.Id == itemId select new CalendarActivityTeacher(a)).Take(1).FirstOrDefaultAsync();
         }
@@ -132,7 +127,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 int calendarId = 0;
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
                 {
                     var changeSet = new TypedLogChangeSetCollection<CalendarActivityTeacher>();
                     foreach (var item in items)
@@ -190,7 +185,7 @@ namespace SelteRia.Business.DailyOrganiser
 				// Access is checked for every id up front, before any row is read.
 				await DataAccessSecurity.CheckCalendarActivityTeacherAccess(items.Select(p => p.ID).ToArray(), requestorId);
                 int calendarId = 0;
-				using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+				using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
 				{
 					var logs = new TypedLogChangeSetCollection<CalendarActivityTeacher>();
 					foreach (var item in items)
@@ -239,7 +234,7 @@ namespace SelteRia.Business.DailyOrganiser
             int count = itemIds.Count();
             List<CalendarActivityTeacher> items = new List<CalendarActivityTeacher>();
             await DataAccessSecurity.CheckCalendarActivityTeacherAccess(itemIds, requestorId);
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 // Ids that match no row are silently skipped.
                 var temp = await (from p in db.DO_CalendarActivityTeachers where itemIds.Contains(p.Id) select p).ToArrayAsync();
@@ -263,7 +258,7 @@ namespace SelteRia.Business.DailyOrganiser
             // Access is checked for all ids before the context is opened.
             await DataAccessSecurity.CheckCalendarActivityTeacherAccess(itemIds, requestorId);
             List<CalendarActivityTeacher> items = new List<CalendarActivityTeacher>();
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 var dicts = await (from r in db.DO_CalendarActivityTeachers where itemIds.Contains(r.Id) select r).ToArrayAsync();
                 foreach (var item in dicts)

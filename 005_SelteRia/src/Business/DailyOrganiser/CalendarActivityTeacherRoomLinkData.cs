@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -17,7 +17,7 @@ namespace SelteRia.Business.DailyOrganiser
 		public static async Task<int> GetCalendarActivityTeacherRoomLinkCount(int schoolId, int requestorId)
 		{
 			int result = 0;
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 				result = await db.DO_CalendarActivityTeacherRoomLinks.Where(a => a.CalendarActivityDay.CalendarActivity.Calendar.SchoolID == schoolId).CountAsync();
 			return result;
 		}
@@ -25,7 +25,7 @@ namespace SelteRia.Business.DailyOrganiser
 		public static async Task<IEnumerable<CalendarActivityTeacherRoomLink>> GetCalendarActivityTeacherRoomLink_List(int schoolId, int requestorId)
 		{
 			List<CalendarActivityTeacherRoomLink> results = new List<CalendarActivityTeacherRoomLink>();
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				var data = await db.DO_CalendarActivityTeacherRoomLinks.Where(a => a.CalendarActivityDay.CalendarActivity.Calendar.SchoolID == schoolId).ToArrayAsync();
 				foreach (var item in data)
@@ -37,7 +37,7 @@ namespace SelteRia.Business.DailyOrganiser
 		public static async Task<IEnumerable<CalendarActivityTeacherRoomLink>> GetCalendarActivityTeacherRoomLink_List(int schoolId, bool notRecycled, int requestorId)
 		{
 			List<CalendarActivityTeacherRoomLink> results = new List<CalendarActivityTeacherRoomLink>();
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				var data = await db.DO_CalendarActivityTeacherRoomLinks.Where(a => a.CalendarActivityDay.CalendarActivity.Calendar.SchoolID == schoolId && (!notRecycled || a.RecycledOn == null)).ToArrayAsync();
 				foreach (var item in data)
@@ -54,7 +54,7 @@ namespace SelteRia.Business.DailyOrganiser
 		public static async Task<IEnumerable<CalendarActivityTeacherRoomLink>> GetCalendarActivityTeacherRoomLink_ListForCalendars(int[] calendarIds, int requestorId)
 		{
 			List<CalendarActivityTeacherRoomLink> results = new List<CalendarActivityTeacherRoomLink>();
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				// actdays -> actlinks
 				var data = await db.DO_CalendarActivityTeacherRoomLinks.Where(a => calendarIds.Contains(a.CalendarActivityDay.CalendarActivity.Calendar.Id)).ToArrayAsync();
@@ -71,7 +71,7 @@ namespace SelteRia.Business.DailyOrganiser
 		public static async Task<IEnumerable<CalendarActivityTeacherRoomLink>> GetCalendarActivityTeacherRoomLink_ListForCalendars(int[] calendarIds, DateTime date, int requestorId)
 		{
 			List<CalendarActivityTeacherRoomLink> results = new List<CalendarActivityTeacherRoomLink>();
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				// actdays -> actlinks
 				var data = await GetCalendarActivityTeacherRoomLink_ListForCalendars(calendarIds, requestorId);
@@ -88,7 +88,7 @@ namespace SelteRia.Business.DailyOrganiser
 		public static async Task<IEnumerable<CalendarActivityTeacherRoomLink>> GetCalendarActivityTeacherRoomLink_ListForCalendars(int[] calendarIds, DateTime startDate, DateTime endDate, int requestorId)
 		{
 			List<CalendarActivityTeacherRoomLink> results = new List<CalendarActivityTeacherRoomLink>();
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				// actdays -> actlinks
 				var data = await GetCalendarActivityTeacherRoomLink_ListForCalendars(calendarIds, requestorId);
@@ -103,7 +103,7 @@ namespace SelteRia.Business.DailyOrganiser
 			await DataAccessSecurity.CheckCalendarActivityTeacherRoomLinkAccess(itemId, requestorId);
 
 			CalendarActivityTeacherRoomLink result = null;
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				var item = await db.DO_CalendarActivityTeacherRoomLinks.Where(p => p.Id.Equals(itemId)).FirstOrDefaultAsync();
 
@@ -149,7 +149,7 @@ namespace SelteRia.Business.DailyOrganiser
 			if (!(items?.Any() ?? false))
 				return results;
 
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var item in items)
 				{
@@ -212,7 +212,7 @@ namespace SelteRia.Business.DailyOrganiser
 			if (!(items?.Any() ?? false))
 				return results;
 
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var item in items)
 				{
@@ -279,7 +279,7 @@ namespace SelteRia.Business.DailyOrganiser
 			if (!(items?.Any() ?? false))
 				return results;
 
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var item in items)
 				{
@@ -374,7 +374,7 @@ namespace SelteRia.Business.DailyOrganiser
 			if (!(items?.Any() ?? false))
 				return results;
 
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var item in items)
 				{
@@ -467,7 +467,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 			foreach (var checkId in itemIds)
 				await DataAccessSecurity.CheckCalendarActivityTeacherRoomLinkAccess(checkId, requestorId);
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var itemId in itemIds)
 				{
@@ -510,7 +510,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 			foreach (var checkId in itemIds)
 				await DataAccessSecurity.CheckCalendarActivityTeacherRoomLinkAccess(checkId, requestorId);
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var itemId in itemIds)
 				{
@@ -554,7 +554,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 			foreach (var checkId in itemIds)
 				await DataAccessSecurity.CheckCalendarActivityTeacherRoomLinkAccess(checkId, requestorId);
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var itemId in itemIds)
 				{
@@ -592,7 +592,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 			foreach (var checkId in itemIds)
 				await DataAccessSecurity.CheckCalendarActivityTeacherRoomLinkAccess(checkId, requestorId);
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var itemId in itemIds)
 				{
@@ -624,7 +624,7 @@ namespace SelteRia.Business.DailyOrganiser
 		#region Assistance Functions
 		public static async Task BuildLinkData(int activityId, IEnumerable<CalActLinkage> linkages, int requestorId)
 		{
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				DO_CalendarActivityDay[] days = await db.DO_CalendarActivityDays.Where(a => a.CalendarActivityID == activityId).ToArrayAsync();
 				for (int i = 0; i < days.Length; i++)
@@ -682,7 +682,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 		public static async Task UpdateLinkOrders(int[] calendarActivityId)
 		{
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var id in calendarActivityId)
 				{
@@ -698,7 +698,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 		public static async Task UpdateLinkOrdersByDay(int[] calendarActivityDayId)
 		{
-			using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				var preData = await db.DO_CalendarActivityTeacherRoomLinks.ToListAsync();
 				var data = preData.Where(a => calendarActivityDayId.Contains(a.CalendarActivityDayID)).ToList();

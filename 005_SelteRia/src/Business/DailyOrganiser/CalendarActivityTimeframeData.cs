@@ -1,6 +1,6 @@
 #region Using Directives
 
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

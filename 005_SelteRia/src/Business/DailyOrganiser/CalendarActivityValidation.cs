@@ -7,7 +7,6 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 
 using SelteRia.Model.Daily;
-using SelteRia.Factories.Daily_Organiser;
 
 namespace SelteRia.Business.DailyOrganiser
 {

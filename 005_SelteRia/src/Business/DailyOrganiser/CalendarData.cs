@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using static SelteRia.Business.ImportExport;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary.SPModels;
@@ -16,7 +17,7 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task<int> GetSchoolIDFromCalendarID(int calendarId, int requestorId)
         {
             var result = 0;
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 result = await db.DO_Calendars.Where(p => p.Id.Equals(calendarId)).Select(p => p.SchoolID).FirstOrDefaultAsync();
             }
@@ -29,7 +30,7 @@ namespace SelteRia.Business.DailyOrganiser
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             var result = 0;
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 result = await db.DO_Calendars.Where(p => p.DOF.SchoolID.Equals(schoolId) && p.DOF.Status == (short)FileStatus.Status.Pass).CountAsync();
             }
@@ -40,7 +41,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 var calendars = await db.DO_Calendars
                     .Where(a =>
@@ -72,7 +73,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 return (await db.DO_Calendars.Include(a => a.DO_CalendarPublisheds)
                     .Where(a =>
@@ -97,7 +98,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckCalendarAccess(itemIds, requestorId);
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 return (await db.DO_Calendars
                     .Where(a =>
@@ -115,7 +116,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 return (await db.DO_Calendars
                     .Where(a =>
@@ -149,7 +150,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckDOFAccess(dofIds, requestorId);
             var result = new List<Calendar>();
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 foreach (var item in await db.DO_Calendars
                     .Where(p =>
@@ -174,7 +175,7 @@ namespace SelteRia.Business.DailyOrganiser
             await DataAccessSecurity.CheckCalendarAccess(itemId, requestorId);
 
             Calendar result = null;
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var data = await db.DO_Calendars
                     .Where(p =>
@@ -190,7 +191,7 @@ namespace SelteRia.Business.DailyOrganiser
             return result;
         }
 
-        public static async Task<Calendar> GetCalendar(int itemId, int requestorId, NORLAVEXContext db)
+        public static async Task<Calendar> GetCalendar(int itemId, int requestorId, TDSContext db)
         {
             await DataAccessSecurity.CheckCalendarAccess(itemId, requestorId);
 
@@ -236,7 +237,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 await TeacherReplacementData.SetReplacementCounts(calendarId, date, null, db);
             }
@@ -250,7 +251,7 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task<int> GetPublishedCalendarID(int schoolId, int requestorId)
         {
             var result = 0;
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 result = await db.DO_CalendarPublisheds.Where(p => p.SchoolID.Equals(schoolId)).Select(p => p.CalendarID).FirstOrDefaultAsync();
             }
@@ -297,7 +298,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 startDate = startDate.Date;
                 endDate = endDate.Date;
-                using (NORLAVEXContext db = new NORLAVEXContext())
+                using (TDSContext db = new TDSContext())
                 {
                     var archives = (await TDArchiveData.GetValidArchivesAll(calendarId, db)).OrderByDescending(x => x.StartDate).ToArray();
                     var validArchives = new List<Archive_TD>(archives.Length);
@@ -332,7 +333,7 @@ namespace SelteRia.Business.DailyOrganiser
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
 
             Calendar result;
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 db.Database.SetCommandTimeout(600);
 
@@ -359,7 +360,7 @@ namespace SelteRia.Business.DailyOrganiser
             await DataAccessSecurity.CheckCalendarAccess(targetCalendarId, requestorId);
 
             Calendar result;
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 int returnedValue = 0;
                 returnedValue = await db.StoredProcedures.DO_ImportCalendar(sourceCalendarId, targetCalendarId, requestorId, options.EmergencyTeacherDetails, options.CalendarSettings, options.LessonCancellationReasons, options.RoomAvailabilityReasons,
@@ -430,7 +431,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 await DataAccessSecurity.CheckCalendarAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
-                using (var db = new NORLAVEXContext())
+                using (var db = new TDSContext())
                 {
                     var logs = new TypedLogChangeSetCollection<Calendar>();
                     foreach (var item in items)
@@ -508,7 +509,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 await DataAccessSecurity.CheckCalendarAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
-                using (var db = new NORLAVEXContext())
+                using (var db = new TDSContext())
                 {
                     var logs = new TypedLogChangeSetCollection<DOSetting>();
                     foreach (var item in items)
@@ -567,7 +568,7 @@ namespace SelteRia.Business.DailyOrganiser
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             DataManagers.DOFFileManager dof;
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var calendarPublished = await db.DO_CalendarPublisheds.Where(p => p.SchoolID.Equals(schoolId)).FirstOrDefaultAsync();
                 if(calendarPublished != null && calendarPublished.CalendarID != calendarId)
@@ -613,7 +614,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             bool result = false;
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var calendar = await db.DO_Calendars.Where(a => a.Id == calendarId).FirstOrDefaultAsync();
 
@@ -680,7 +681,7 @@ namespace SelteRia.Business.DailyOrganiser
             int? dofId = null;
             var count = itemIds.Count();
             var items = new List<Calendar>();
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 foreach (var item in await db.DO_Calendars.Where(p => itemIds.Contains(p.Id)).ToArrayAsync())
                 {
@@ -716,7 +717,7 @@ namespace SelteRia.Business.DailyOrganiser
             int? dofId = null;
             var count = itemIds.Count();
             var items = new List<Calendar>();
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 Dictionary<int, int> insertCounts = new Dictionary<int, int>();
                 foreach (var item in await db.DO_Calendars.Where(p => itemIds.Contains(p.Id)).ToArrayAsync())
@@ -756,7 +757,7 @@ namespace SelteRia.Business.DailyOrganiser
             int? dofId = null;
             var count = itemIds.Count();
             var items = new List<Calendar>();
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 var temp = await db.DO_Calendars.Where(p => itemIds.Contains(p.Id)).ToArrayAsync();
 
@@ -784,7 +785,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckArchiveGroupAccess(archiveGroupId, requestorId);
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 Calendar calendar;
 
@@ -840,7 +841,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 var result = (await db.StoredProcedures.DO_LastEdited(calendarId)).FirstOrDefault();
                 return new CalendarEditState()
@@ -854,7 +855,7 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task<IEnumerable<DO_GetFileUncountedResult>> GetFileUncountedStatistics(int calendarId, int requestorId)
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 return await db.StoredProcedures.DO_GetFileUncounted(calendarId);
             }
@@ -874,7 +875,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             Calendar result = null;
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 var data = await db.DO_Calendars
                     .Where(a =>
@@ -907,7 +908,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             Calendar result = null;
 
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 var data = await db.DO_Calendars
                     .Where(a =>
@@ -960,7 +961,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using (var db = new NORLAVEXContext())
+            using (var db = new TDSContext())
             {
                 return await db.Archive_NorlaVex.Where(u =>
                 u.ID == archiveId &&

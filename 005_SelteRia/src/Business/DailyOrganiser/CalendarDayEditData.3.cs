@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +12,7 @@ using SelteRia.Logging;
 
 namespace SelteRia.Business.DailyOrganiser
 {
-    public class CalendarDayEditData
+    public partial class CalendarDayEditData
     {
 
         public static async Task<IEnumerable<CalendarDayEdit>> UpdateCalendarDayEditsNG(IEnumerable<CalendarDayEdit> items, int calendarId, int schoolId, int requestorId)

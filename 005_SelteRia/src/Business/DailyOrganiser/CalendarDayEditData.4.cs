@@ -3,19 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.CustomClass;
-using SelteRia.CustomClass.Grid;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Primary.Procedures.Accounting;
-using SelteRia.DBData.Primary.Procedures.Common;
-using SelteRia.DBData.Primary.Procedures.ScheduleCalendar;
-using SelteRia.FileManagement;
-using SelteRia.Model.Common;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Grid;
-using SelteRia.Model.Grid.Response;
-using NORLAVEX_Utility.Extensions;
 using ZenvaFen.Extensions;
 
 namespace SelteRia.Business.DailyOrganiser {
@@ -31,8 +21,8 @@ namespace SelteRia.Business.DailyOrganiser {
             // The shared connection is opened before the timed context is created, and it stays
             // open until both using blocks end. This method allows 15 seconds, while the other
             // methods in this class allow 45.
-            using (await NORLAVEXContext.OpenConnectionAsync())
-            using (NORLAVEXContext procedureContext = NORLAVEXContext.CreateTimedContext(TimeSpan.FromSeconds(15))) {
+            using (await TDSContext.OpenConnectionAsync())
+            using (TDSContext procedureContext = TDSContext.CreateTimedContext(TimeSpan.FromSeconds(15))) {
 
                 // Confirm access and all that jazz
                 NorlavexSchoolAccess schoolAccess = await SchoolPermissionData.GetNorlavexSchoolAccessAsync(procedureContext, requestorId, schoolId);
@@ -130,8 +120,8 @@ namespace SelteRia.Business.DailyOrganiser {
         /// <returns></returns>
         public async Task<IEnumerable<CalendarDayEdit>> GetCalendarDayEditsForECAsync(int schoolId, int requestorId) {
             List<CalendarDayEdit> calendarDayEdits = new List<CalendarDayEdit>();
-            using (await NORLAVEXContext.OpenConnectionAsync())
-            using (NORLAVEXContext procedureContext = NORLAVEXContext.CreateTimedContext(TimeSpan.FromSeconds(45))) {
+            using (await TDSContext.OpenConnectionAsync())
+            using (TDSContext procedureContext = TDSContext.CreateTimedContext(TimeSpan.FromSeconds(45))) {
                 // Uses the same openable-days procedure as OpenForECAsync, so this lists the days
                 // that call treats as already open.
                 var row = await procedureContext.ECSP_GridCommon_CalendarOpenableDays(schoolId, requestorId);
@@ -163,8 +153,8 @@ namespace SelteRia.Business.DailyOrganiser {
         /// <param name="requestorId"></param>
         /// <returns></returns>
         public async Task<CalendarDayEdit> GetCalendarDayEditAsync(int calendarId, DateTime date, int type, int requestorId) {
-            using (await NORLAVEXContext.OpenConnectionAsync())
-            using (NORLAVEXContext procedureContext = NORLAVEXContext.CreateTimedContext(TimeSpan.FromSeconds(45))) {
+            using (await TDSContext.OpenConnectionAsync())
+            using (TDSContext procedureContext = TDSContext.CreateTimedContext(TimeSpan.FromSeconds(45))) {
                 // Action 1 is sent with school and teacher both set to -1, so the row is selected
                 // by calendar, date and type alone.
                 var row = await procedureContext.ECSP_GridCommon_CalendarDayEditCUDAsync(new CalendarDayEditCUDParameters() {
@@ -198,8 +188,8 @@ namespace SelteRia.Business.DailyOrganiser {
         /// <returns></returns>
         /// <exception cref="Exception"></exception>
         public async Task<IEnumerable<CalendarDayEdit>> AdjustCalendarDayEditAsync(int schoolId, CalendarDayEditAdjust adjust, int requestorId) {
-            using (await NORLAVEXContext.OpenConnectionAsync())
-            using (NORLAVEXContext procedureContext = NORLAVEXContext.CreateTimedContext(TimeSpan.FromSeconds(45))) {
+            using (await TDSContext.OpenConnectionAsync())
+            using (TDSContext procedureContext = TDSContext.CreateTimedContext(TimeSpan.FromSeconds(45))) {
 
                 // Confirm access and all that jazz
                 NorlavexSchoolAccess schoolAccess = await SchoolPermissionData.GetNorlavexSchoolAccessAsync(procedureContext, requestorId, schoolId);
@@ -275,8 +265,8 @@ namespace SelteRia.Business.DailyOrganiser {
         /// <returns></returns>
         public async Task<IEnumerable<CalendarDayEdit>> GetCalendarDayEditsForECAsync(DateOnly startDate, DateOnly endDate, int schoolId, int requestorId, bool notRecycled) {
             List<CalendarDayEdit> calendarDayEdits = new List<CalendarDayEdit>();
-            using (await NORLAVEXContext.OpenConnectionAsync())
-            using (NORLAVEXContext procedureContext = NORLAVEXContext.CreateTimedContext(TimeSpan.FromSeconds(45))) {
+            using (await TDSContext.OpenConnectionAsync())
+            using (TDSContext procedureContext = TDSContext.CreateTimedContext(TimeSpan.FromSeconds(45))) {
                 // The range and the recycled filter are applied by the procedure. Only rows the
                 // requestor can see for this school come back.
                 DO_CalendarDayEdit[] row = await procedureContext.ECSP_GridCommon_CalendarDayEditForRangeAsync(new CalendarDayEditRangeParameters() {

@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.Business.Public;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Primary.TDSContextMethods;
 using SelteRia.Model.Daily;
 
 namespace SelteRia.Business.DailyOrganiser

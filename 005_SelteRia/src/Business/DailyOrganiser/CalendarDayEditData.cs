@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;

@@ -13,7 +13,7 @@ namespace SelteRia.Business.DailyOrganiser
     {
         public static async Task SetDOCalendarDays(int calendarId)
         {
-            using NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true);
+            using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true);
             DO_Calendar calendar =await  db.DO_Calendars.FirstOrDefaultAsync(a => a.Id == calendarId);
             if (calendar == null) throw (new Exception($"Calendar {calendarId} not found"));
             TermDates termDates = null;

@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +7,6 @@ using Microsoft.EntityFrameworkCore;
 using SelteRia.Logging;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Primary.System;
 using SelteRia.Model.Daily;
 using ZenvaFen;
 using ZenvaFen.Security;

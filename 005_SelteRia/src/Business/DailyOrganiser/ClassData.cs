@@ -1,8 +1,6 @@
 using Microsoft.EntityFrameworkCore;
-using SelteRia.CloudData;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Model.Class;
 using SelteRia.Model.Daily;
 using ZenvaFen;
 

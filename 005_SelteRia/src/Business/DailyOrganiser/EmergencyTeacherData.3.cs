@@ -1,5 +1,4 @@
-using ImportExport;
-using ImportExport.Process;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -7,10 +6,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Primary.Model.Staff;
 using SelteRia.Logging;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Homepage;
 using SelteRia.Model.Users;
 using ZenvaFen;
 

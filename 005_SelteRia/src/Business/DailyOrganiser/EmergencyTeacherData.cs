@@ -1,25 +1,20 @@
 using Microsoft.Data.SqlClient;
 using AutoMapper.Internal;
-using SelteRia.Cache.ModelUpdateCallback;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary.SPModels;
 using SelteRia.Logging;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.DBData.Primary.Migrations;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.ContextData;
-using SelteRia.DBData.Primary.Extensions;
-using SelteRia.Business.Roles;
 using Microsoft.EntityFrameworkCore;
 
 namespace SelteRia.Business.DailyOrganiser
@@ -370,18 +365,18 @@ namespace SelteRia.Business.DailyOrganiser
 
                         // Each number type uses the first matching number only. A missing type is
                         // added with the item's value, which may be null.
-                        var phone = dItem.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Phone)).FirstOrDefault();
-                        var mobile = dItem.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Mobile)).FirstOrDefault();
-                        var other = dItem.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Other)).FirstOrDefault();
+                        var phone = dItem.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone)).FirstOrDefault();
+                        var mobile = dItem.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Mobile)).FirstOrDefault();
+                        var other = dItem.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Other)).FirstOrDefault();
                         if (phone != null)
                         {
                             changeSet.LoggedChange(phone, item, "PhoneNumber", "Phone");
                         }
                         else
                         {
-                            TDS_Number number = new TDS_Number
+                            NORLAVEX_Number number = new NORLAVEX_Number
                             {
-                                Type = TDS_Number.NumberType.Phone,
+                                Type = NORLAVEX_Number.NumberType.Phone,
                                 PhoneNumber = item.Phone,
                             };
                             await PersonData.AddPersonNumber(number, dItem.Teacher.PersonID, requestorId);
@@ -392,9 +387,9 @@ namespace SelteRia.Business.DailyOrganiser
                         }
                         else
                         {
-                            TDS_Number number = new TDS_Number
+                            NORLAVEX_Number number = new NORLAVEX_Number
                             {
-                                Type = TDS_Number.NumberType.Mobile,
+                                Type = NORLAVEX_Number.NumberType.Mobile,
                                 PhoneNumber = item.Mobile,
                             };
                             await PersonData.AddPersonNumber(number, dItem.Teacher.PersonID, requestorId);
@@ -405,9 +400,9 @@ namespace SelteRia.Business.DailyOrganiser
                         }
                         else
                         {
-                            TDS_Number number = new TDS_Number
+                            NORLAVEX_Number number = new NORLAVEX_Number
                             {
-                                Type = TDS_Number.NumberType.Other,
+                                Type = NORLAVEX_Number.NumberType.Other,
                                 PhoneNumber = item.OtherPhone,
                             };
                             await PersonData.AddPersonNumber(number, dItem.Teacher.PersonID, requestorId);

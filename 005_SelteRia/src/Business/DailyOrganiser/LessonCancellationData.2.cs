@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
@@ -6,12 +6,9 @@ using System.Net.NetworkInformation;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.Daily;
 using SelteRia.Logging;
-using SelteRia.Model.Validation;
-using ZenvaFen.Configuration;
-using ZenvaFen.DatesAndTimes;
+using static ZenvaFen.DatesAndTimes;
 using ZenvaFen.Extensions;
 using ZenvaFen.Security.Errors;
-using static SelteRia.DAO.MSSQL.DailyOrganiser.LessonCancellation;
 
 namespace SelteRia.Business.DailyOrganiser;
 
@@ -21,7 +18,7 @@ public partial class LessonCancellationData
     /// Only the first item per calendar, date, timeframe and group row is stored and returned.
     /// Later duplicates are dropped.
     /// </summary>
-    public static async Task<IEnumerable<LessonCancellation>> Add(IEnumerable<LessonCancellation> items, int requestorId, int schoolId, TDbContext useDb, int calendarId, bool skipStats = false)
+    public static async Task<IEnumerable<LessonCancellation>> Add(IEnumerable<LessonCancellation> items, int requestorId, int schoolId, TDSContext useDb, int calendarId, bool skipStats = false)
     {
         List<LessonCancellation> newItems = new();
         List<int> affectedDOFs = new();

@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -9,9 +9,9 @@ using SelteRia.Logging;
 
 namespace SelteRia.Business.DailyOrganiser
 {
-    public class LessonCancellationData
+    public partial class LessonCancellationData
     {
-        public static async Task<Dictionary<DateTime, List<string>>> SaveIfAny(int schoolId, int dofId, int calendarId, DO_LessonCancellation[] items, TDSDbContext useDb)
+        public static async Task<Dictionary<DateTime, List<string>>> SaveIfAny(int schoolId, int dofId, int calendarId, DO_LessonCancellation[] items, TDSContext useDb)
         {
             // Per date, a list of teacher codes without repeats: replacement teachers freed by
             // removals and teachers of the cancelled lessons.

@@ -10,14 +10,8 @@ using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.Model.Daily;
-using ZenvaFen.Helpers;
 using System.Transactions;
-using SelteRia.Business.CQ;
-using TDS_Utility;
-using SelteRia.Business.CQ.Logic.Data;
-using SelteRia.Misc;
-using SelteRia.Misc.CNotification;
-using static SelteRia.Business.CQ.Logic.Data.TimeTableData;
+using ZenvaFen;
 
 namespace SelteRia.Business.DailyOrganiser
 {

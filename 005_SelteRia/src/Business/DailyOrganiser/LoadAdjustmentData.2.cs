@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
@@ -19,7 +19,7 @@ public class LoadAdjustmentData
     {
         await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
         int returnValue = 0;
-        using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+        using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
         {
             returnValue = await (from p in db.DO_LoadAdjustments
                                  join q in db.DO_Calendars on p.CalendarID equals q.Id
@@ -36,7 +36,7 @@ public class LoadAdjustmentData
     {
         await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
         List<LoadAdjustment> returnValue = new();
-        using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+        using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
         {
             foreach (DO_LoadAdjustment item in await (from p in db.DO_LoadAdjustments
                                                       join q in db.DO_Calendars on p.CalendarID equals q.Id
@@ -53,7 +53,7 @@ public class LoadAdjustmentData
     {
         await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
         List<LoadAdjustment> returnValue = new();
-        using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+        using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
         {
             foreach (DO_LoadAdjustment item in await (from p in db.DO_LoadAdjustments
                                                       join q in db.DO_Calendars on p.CalendarID equals q.Id
@@ -70,7 +70,7 @@ public class LoadAdjustmentData
     {
         await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
         List<LoadAdjustment> returnValue = new();
-        using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+        using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
         {
             foreach (DO_LoadAdjustment item in await (from p in db.DO_LoadAdjustments
                                                       join q in db.DO_Calendars on p.CalendarID equals q.Id
@@ -87,7 +87,7 @@ public class LoadAdjustmentData
     {
         await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
         List<LoadAdjustment> returnValue = new();
-        using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+        using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
         {
             foreach (DO_LoadAdjustment item in await (from p in db.DO_LoadAdjustments
                                                       join q in db.DO_Calendars on p.CalendarID equals q.Id
@@ -107,7 +107,7 @@ public class LoadAdjustmentData
     {
         await DataAccessSecurity.CheckCalendarAccess(calendarIds, requestorId);
         List<LoadAdjustment> result = new();
-        using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+        using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
         {
             foreach (DO_LoadAdjustment item in await db.DO_LoadAdjustments.Where(p => calendarIds.Contains(p.CalendarID)).ToArrayAsync())
             {
@@ -124,7 +124,7 @@ public class LoadAdjustmentData
     {
         await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
         List<LoadAdjustment> result = new();
-        using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+        using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
         {
             foreach (DO_LoadAdjustment item in await db.DO_LoadAdjustments.Where(p => p.CalendarID.Equals(calendarId) && p.TeacherCode.Equals(teacherCode)).ToArrayAsync())
             {
@@ -140,7 +140,7 @@ public class LoadAdjustmentData
     {
         await DataAccessSecurity.CheckLoadAdjustmentAccess(itemId, requestorId);
         LoadAdjustment? result = null;
-        using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+        using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
         {
             foreach (DO_LoadAdjustment item in await db.DO_LoadAdjustments.Where(p => p.Id.Equals(itemId)).Take(1).ToArrayAsync())
             {
@@ -188,7 +188,7 @@ public class LoadAdjustmentData
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             // Each distinct calendar is checked once, in a single call for the batch.
             await DataAccessSecurity.CheckCalendarAccess(items.Select(p => p.CalendarID).Distinct().ToArray(), requestorId);
-            using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+            using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
             {
                 foreach (LoadAdjustment item in items)
                 {
@@ -242,7 +242,7 @@ public class LoadAdjustmentData
             // Collects each distinct calendar touched by the batch, so the cache below is released
             // once per calendar rather than once per item.
             Dictionary<int, List<DateTime>> calendarIds = new();
-            using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+            using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
             {
                 TypedLogChangeSetCollection<LoadAdjustment> logs = new();
                 foreach (LoadAdjustment item in items)
@@ -310,7 +310,7 @@ public class LoadAdjustmentData
         await DataAccessSecurity.CheckLoadAdjustmentAccess(itemIds, requestorId);
         int? dofId = null;
         List<LoadAdjustment> items = new();
-        using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+        using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
         {
             // Ids with no matching row are skipped without error. Recycling marks rows as recycled
             // and does not remove them.
@@ -338,7 +338,7 @@ public class LoadAdjustmentData
         await DataAccessSecurity.CheckLoadAdjustmentAccess(itemIds, requestorId);
         int? dofId = null;
         List<LoadAdjustment> items = new();
-        using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+        using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
         {
             foreach (DO_LoadAdjustment item in await db.DO_LoadAdjustments.Where(p => itemIds.Contains(p.Id)).ToArrayAsync())
             {
@@ -364,7 +364,7 @@ public class LoadAdjustmentData
         await DataAccessSecurity.CheckLoadAdjustmentAccess(itemIds, requestorId);
         int? dofId = null;
         List<LoadAdjustment> items = new();
-        using (NORLAVEXContext db = new(NORLAVEXContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
+        using (TDSContext db = new(TDSContext.ConnectionType.Primary, noTracking: false, truncateLongStrings: false))
         {
             // This is a hard delete. Unlike recycling, the row is removed, and ids with no
             // matching row are skipped.

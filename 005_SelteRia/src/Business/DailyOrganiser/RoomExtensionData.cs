@@ -1,5 +1,5 @@
 using System;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;

@@ -11,7 +11,7 @@ using ZenvaFen;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 
 using SelteRia;
 using SelteRia.Model.Daily;

@@ -9,9 +9,8 @@ using SelteRia.Logging;
 using SelteRia.Model.Daily;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
-using SelteRia.Business.Site;
 using Microsoft.EntityFrameworkCore;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using static SelteRia.Logging.Log;
 
 namespace SelteRia.Business.DailyOrganiser

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
-using SelteRia.StaticReferences;
 using ZenvaFen;
 
 namespace SelteRia.Business.DailyOrganiser
@@ -19,19 +18,19 @@ namespace SelteRia.Business.DailyOrganiser
         private static void ProcessLessonReplacements(
             DateTime date,
             IEnumerable<TeacherReplacement> teacherReplacements,
-            IEnumerable<NORLAVEX_RollClassesArchive> rollClasses,
-            IEnumerable<NORLAVEX_ClassesArchive> classes,
-            IEnumerable<NORLAVEX_RoomsArchive> rooms,
+            IEnumerable<TDS_RollClassesArchive> rollClasses,
+            IEnumerable<TDS_ClassesArchive> classes,
+            IEnumerable<TDS_RoomsArchive> rooms,
             IEnumerable<TeacherAbsence> teacherAbsences,
             IEnumerable<TeacherAbsenceReason> absenceReasons,
             BaseRoomDOData baseRoomData,
-            IEnumerable<NORLAVEX_StudentsArchive> allStudents,
-            IEnumerable<NORLAVEX_StudentLessonsArchive> studentLessons,
+            IEnumerable<TDS_StudentsArchive> allStudents,
+            IEnumerable<TDS_StudentLessonsArchive> studentLessons,
             IEnumerable<TimeframeArchive> periods,
             IEnumerable<TeacherChangeCodeDetails> allTeacherList,
-            IEnumerable<NORLAVEX_TimetablesArchive> timetables,
-            IEnumerable<NORLAVEX_CoursesArchive> courses,
-            IEnumerable<NORLAVEX_ClassGroupsArchive> classGroups,
+            IEnumerable<TDS_TimetablesArchive> timetables,
+            IEnumerable<TDS_CoursesArchive> courses,
+            IEnumerable<TDS_ClassGroupsArchive> classGroups,
             BaseStudentDOData baseStudentData,
             CalendarActivityBundle calActs,
             IEnumerable<LessonDigest> digest,

@@ -7,7 +7,7 @@ using SelteRia.Model.TDArchive;
 
 namespace SelteRia.Business.DailyOrganiser
 {
-    public class TeacherChangesData
+    public partial class TeacherChangesData
     {
         /// <summary>
         /// Adds one yard duty change per matched replacement to teacherChangeDetails, filed under

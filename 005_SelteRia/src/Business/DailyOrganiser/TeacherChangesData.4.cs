@@ -19,11 +19,11 @@ namespace SelteRia.Business.DailyOrganiser
             IEnumerable<CalendarActivityRoom> calActivitiesRoom, IEnumerable<CalendarActivityTeacherRoomLink> calActRoomTeacherLink, 
             IEnumerable<CalendarActivityStudent> calActStudents, IEnumerable<CalendarActivityTimeframe> calActTimeframes,
             IEnumerable<TeacherReplacement> teacherReplacements, IEnumerable<TeacherAbsence> teacherAbsences,
-            IEnumerable<NORLAVEX_YardDutySessionsArchive> yardSessions,
-            IEnumerable<NORLAVEX_YardDutiesArchive> teacherYardDuties,
+            IEnumerable<TDS_YardDutySessionsArchive> yardSessions,
+            IEnumerable<TDS_YardDutiesArchive> teacherYardDuties,
             IEnumerable<TeacherChangeCodeDetails> allTeachers,
-            IEnumerable<NORLAVEX_TimetablesArchive> timetables,
-            IEnumerable<NORLAVEX_StudentsArchive> allStudents,            
+            IEnumerable<TDS_TimetablesArchive> timetables,
+            IEnumerable<TDS_StudentsArchive> allStudents,            
             BaseRoomDOData baseRoomData, BaseArchiveData baseData,
             ref TeacherChangesInfoCollection teacherChangeDetails) 
         {

@@ -5,10 +5,6 @@ using System.Net.NetworkInformation;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
-using SelteRia.Utility;
-using ZenvaFen.ModelHelper;
-using static SelteRia.Model.Daily.TeacherChange;
-using static SelteRia.Business.Administration.ExportData;
 
 namespace SelteRia.Business.DailyOrganiser
 {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
-using TDS_Database;
 
 namespace SelteRia.Business.DailyOrganiser
 {

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
 using SelteRia.Messaging;
-using SelteRia.Messaging.Types;
+using static SelteRia.Messaging.Types;
 
 namespace SelteRia.Business.DailyOrganiser
 {

@@ -5,19 +5,16 @@ using System.Data;
 
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.Classification;
-using SelteRia.DashboardOld;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
-using SelteRia.Services;
 using ZenvaFen;
 
 namespace SelteRia.Business.DailyOrganiser
 {
-    public class TeacherDetailsData
+    public partial class TeacherDetailsData
     {
 
         #region Bulk Delete

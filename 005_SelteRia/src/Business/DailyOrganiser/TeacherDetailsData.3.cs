@@ -6,10 +6,6 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
-using SelteRia.Model.DailyOrganiser;
-using SelteRia.Model.SchoolData;
-using SelteRia.Reporting;
-using SelteRia.Types;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
 

@@ -90,38 +90,38 @@ namespace SelteRia.Business.DailyOrganiser
 
                         // An existing phone is logged and updated through the log. Otherwise a new
                         // phone number is added from the item, even when it is empty.
-                        var teacherPhones = detail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Phone));
+                        var teacherPhones = detail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone));
                         if (teacherPhones.Any())
                         {
                             tlog.LoggedChange(teacherPhones.First(), item, "PhoneNumber", "Phone");
                         }
                         else
                         {
-                            var number = new TDS_Number() { PhoneNumber = item.Phone, Type = TDS_Number.NumberType.Phone };
+                            var number = new NORLAVEX_Number() { PhoneNumber = item.Phone, Type = NORLAVEX_Number.NumberType.Phone };
                             await PersonData.AddPersonNumber(number, detail.Teacher.PersonID, requestorId);
                         }
 
 
-                        teacherPhones = detail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Mobile));
+                        teacherPhones = detail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Mobile));
                         if (teacherPhones.Any())
                         {
                             tlog.LoggedChange(teacherPhones.First(), item, "PhoneNumber", "Mobile");
                         }
                         else
                         {
-                            var number = new TDS_Number() { PhoneNumber = item.Mobile, Type = TDS_Number.NumberType.Mobile };
+                            var number = new NORLAVEX_Number() { PhoneNumber = item.Mobile, Type = NORLAVEX_Number.NumberType.Mobile };
                             await PersonData.AddPersonNumber(number, detail.Teacher.PersonID, requestorId);
                         }
 
 
-                        var teacherNumber = detail.Teacher.Person.PersonNumbers.Select(q => q.Number).FirstOrDefault(a => a.Type == (int)TDS_Number.NumberType.Other);
+                        var teacherNumber = detail.Teacher.Person.PersonNumbers.Select(q => q.Number).FirstOrDefault(a => a.Type == (int)NORLAVEX_Number.NumberType.Other);
                         if (teacherNumber != null)
                         {
                             tlog.LoggedChange(teacherNumber, item, "PhoneNumber", "OtherPhone");
                         }
                         else
                         {
-                            await PersonData.AddPersonNumber(new TDS_Number() { PhoneNumber = item.OtherPhone, Type = TDS_Number.NumberType.Other }, detail.Teacher.PersonID, requestorId);
+                            await PersonData.AddPersonNumber(new NORLAVEX_Number() { PhoneNumber = item.OtherPhone, Type = NORLAVEX_Number.NumberType.Other }, detail.Teacher.PersonID, requestorId);
                         }
 
                         // Only the first stored e-mail address is compared and updated.

@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using Nito.AsyncEx.Synchronous;
 using System;
@@ -21,7 +21,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
             var response = 0;
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 response = db.DO_TeacherDetails
                     .Where(p => p.CalendarID.Equals(calendarId))
@@ -33,7 +33,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
             var response = new List<TeacherDetail>();
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 response = db.StoredProcedures.DO_GetTeacherDetails(calendarId, date.Date).WaitAndUnwrapException()
                     .Where(a => !a.RecycledOn.HasValue && !a.ArchiveId.HasValue && !a.IsDeleted)
@@ -45,7 +45,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
             var response = new List<TeacherDetail>();
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 var query = (await db.StoredProcedures.DO_GetTeacherDetails(calendarId, date.Date))
                     .Where(a => !a.RecycledOn.HasValue && a.ArchiveId.HasValue);
@@ -62,7 +62,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
             var response = new List<TeacherDetail>();
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 var query = (await db.StoredProcedures.DO_GetTeacherDetails(calendarId, date.Date))
                     .Where(a => !a.RecycledOn.HasValue);
@@ -78,7 +78,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
             var response = new TeacherDetail[0];
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 var query = (await db.StoredProcedures.DO_GetTeacherDetails(calendarId, null))
                     .Where(a => !a.RecycledOn.HasValue);
@@ -94,7 +94,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckTeacherDetailAccess(itemId, requestorId);
             TeacherDetail response;
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 var calendarId = db.DO_TeacherDetails
                     .Where(a => a.Id == itemId)
@@ -131,7 +131,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 var dbItems = new List<DO_TeacherDetail>();
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     var dofId = await db.DO_Calendars
                             .Where(p => p.Id.Equals(items.First().CalendarID))
@@ -179,7 +179,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             return (await UpdateTeacherDetails(calendarId, date, new[] { item }, null, null, requestorId)).FirstOrDefault();
         }
-        private static async Task<List<TeacherUncounted>> UpdateTeacherUncounted(int calendarId, DateTime date, int teacherId, decimal uncounted, decimal? cycleLimit, int requestorId, NORLAVEXContext db)
+        private static async Task<List<TeacherUncounted>> UpdateTeacherUncounted(int calendarId, DateTime date, int teacherId, decimal uncounted, decimal? cycleLimit, int requestorId, TDSContext db)
         {
             var response = new List<TeacherUncounted>();
             var cycleStart = await db.DO_CalendarDays
@@ -212,7 +212,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 await DataAccessSecurity.CheckTeacherDetailAccess(items.Select(p => p.ID).ToArray(), requestorId);
                 int? dofId = null;
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     var logs = new TypedLogChangeSetCollection<TeacherDetail>();
                     foreach (var item in items)
@@ -244,7 +244,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarIds, requestorId);
             var response = new List<TeacherUncounted>();
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 foreach (var item in await db.DO_TeacherUncounteds
                     .Where(p => calendarIds.Contains(p.Calendar.Id))
@@ -266,7 +266,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 var dbItems = new List<DO_TeacherUncounted>();
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     foreach (var item in items)
                     {
@@ -320,7 +320,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 var ids = items.Select(a => a.ID).ToArray();
                 await DataAccessSecurity.CheckTeacherUncountedAccess(ids, requestorId);
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     var dbData = db.DO_TeacherUncounteds.Where(a => ids.Contains(a.Id)).ToArray();
                     foreach (var (input, exist) in items.Join(dbData, a => a.ID, b => b.Id, (a, b) => (input: a, exist: b)))
@@ -343,7 +343,7 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task DeleteTeacherUncounted(int[] ids, int requestorId)
         {
             await DataAccessSecurity.CheckTeacherUncountedAccess(ids, requestorId);
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 var temp = await db.DO_TeacherUncounteds
                     .Where(p => ids.Contains(p.Id))
@@ -363,7 +363,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 var dbItems = new List<DO_TeacherDetail>();
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-                using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+                using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
                 {
                     var dofId = await db.DO_Calendars
                             .Where(p => p.Id == calendarId)
@@ -419,7 +419,7 @@ namespace SelteRia.Business.DailyOrganiser
             await DataAccessSecurity.CheckTeacherDetailAccess(itemIds, requestorId);
             int? dofId = null;
             var items = new List<TeacherDetail>();
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 foreach (var item in await db.DO_TeacherDetails.Where(p => itemIds.Contains(p.Id)).ToArrayAsync())
                 {
@@ -441,7 +441,7 @@ namespace SelteRia.Business.DailyOrganiser
             await DataAccessSecurity.CheckTeacherDetailAccess(itemIds, requestorId);
             int? dofId = null;
             var items = new List<TeacherDetail>();
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 foreach (var item in await db.DO_TeacherDetails.Where(p => itemIds.Contains(p.Id)).ToArrayAsync())
                 {
@@ -463,7 +463,7 @@ namespace SelteRia.Business.DailyOrganiser
             await DataAccessSecurity.CheckTeacherDetailAccess(itemIds, requestorId);
             int? dofId = null;
             var items = new List<TeacherDetail>();
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 var temp = await db.DO_TeacherDetails.Where(p => itemIds.Contains(p.Id)).ToArrayAsync();
                 foreach (var item in temp)
@@ -488,7 +488,7 @@ namespace SelteRia.Business.DailyOrganiser
             var calendarId = 0;
             var addTeachers = new List<EmergencyTeacher>();
             //remove from teacher detail
-            using (var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 foreach (var item in await db.DO_TeacherDetails.Where(p => itemIds.Contains(p.Id)).ToArrayAsync())
                 {

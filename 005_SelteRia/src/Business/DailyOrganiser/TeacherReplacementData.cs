@@ -1,4 +1,4 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
@@ -21,7 +21,7 @@ public partial class TeacherReplacementData
 
         await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
             var items = await db.DO_TeacherReplacements.Include(a => a.TeacherAbsence).ThenInclude(a => a.Calendar)
                 .Where(a => a.TeacherAbsence.Calendar.SchoolID == schoolId)
@@ -41,7 +41,7 @@ public partial class TeacherReplacementData
 
         await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
             var items = await db.DO_TeacherReplacements.Include(a => a.TeacherAbsence).ThenInclude(a => a.Calendar)
                 .Where(a => a.TeacherAbsence.Calendar.SchoolID == schoolId)
@@ -62,7 +62,7 @@ public partial class TeacherReplacementData
 
         await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
             var items = await db.DO_TeacherReplacements.Include(a => a.TeacherAbsence).ThenInclude(a => a.Calendar)
                 .Where(a => a.TeacherAbsence.Calendar.SchoolID == schoolId && (!notRecycled || a.RecycledOn == null))
@@ -83,7 +83,7 @@ public partial class TeacherReplacementData
     {
         await DataAccessSecurity.CheckCalendarAccess(calendarIds, requestorId);
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
         {
             var items = await db.DO_TeacherReplacements.Include(a => a.TeacherAbsence)
                 .Where(a => calendarIds.Contains(a.TeacherAbsence.CalendarID))
@@ -106,7 +106,7 @@ public partial class TeacherReplacementData
     {
         List<TeacherReplacement> returnData = new List<TeacherReplacement>();
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
             DO_TeacherReplacement[] items = await db.DO_TeacherReplacements.Where(a=> teacherIds.Contains(a.TeacherAbsence.TeacherID))
                 .ToArrayAsync();
@@ -136,7 +136,7 @@ public partial class TeacherReplacementData
     {
         List<TeacherReplacement> returnData = new List<TeacherReplacement>();
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
                 DO_TeacherReplacement[] items = await db.DO_TeacherReplacements.Where(a => teacherIds.Contains(a.ReplacementTeacherID))
                 .ToArrayAsync();
@@ -165,7 +165,7 @@ public partial class TeacherReplacementData
     {
         await DataAccessSecurity.CheckCalendarAccess(calendarIds, requestorId);
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
             var items = await db.DO_TeacherReplacements.Include(a => a.TeacherAbsence)
                 .Where(a => calendarIds.Contains(a.TeacherAbsence.CalendarID) && a.TeacherAbsence.Date == date)
@@ -187,7 +187,7 @@ public partial class TeacherReplacementData
     {
         await DataAccessSecurity.CheckCalendarAccess(calendarIds, requestorId);
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
             var items = await db.DO_TeacherReplacements.Include(a => a.TeacherAbsence)
                 .Where(a => calendarIds.Contains(a.TeacherAbsence.CalendarID) && a.TeacherAbsence.Date >= startDate && a.TeacherAbsence.Date <= endDate)
@@ -203,7 +203,7 @@ public partial class TeacherReplacementData
 
         TeacherReplacement returnItem;
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
         {
             returnItem = await db.DO_TeacherReplacements.Where(a => a.Id == itemId)
                 .Select(a => new TeacherReplacement(a)).FirstOrDefaultAsync();
@@ -256,7 +256,7 @@ public partial class TeacherReplacementData
 
         if (items.Any())
         {
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
 
                 foreach (TeacherReplacement item in items)
@@ -301,7 +301,7 @@ public partial class TeacherReplacementData
 
         if (items.Any())
         {
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
 
                 foreach (TeacherReplacement item in items)
@@ -393,7 +393,7 @@ public partial class TeacherReplacementData
         {
             await DataAccessSecurity.CheckTeacherReplacementAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
 
                 TypedLogChangeSetCollection<TeacherReplacement> logs = new TypedLogChangeSetCollection<TeacherReplacement>();
@@ -471,7 +471,7 @@ public partial class TeacherReplacementData
         {
             await DataAccessSecurity.CheckTeacherReplacementAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
 
                 TypedLogChangeSetCollection<TeacherReplacement> logs = new TypedLogChangeSetCollection<TeacherReplacement>();
@@ -533,7 +533,7 @@ public partial class TeacherReplacementData
         {
             await DataAccessSecurity.CheckTeacherReplacementAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
 
                 TypedLogChangeSetCollection<TeacherReplacement> logs = new TypedLogChangeSetCollection<TeacherReplacement>();
@@ -597,7 +597,7 @@ public partial class TeacherReplacementData
 
         List<TeacherReplacement> items = new List<TeacherReplacement>();
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
         {
             bool done = false;
             int count = 5;
@@ -661,7 +661,7 @@ public partial class TeacherReplacementData
         // and, later, the replacement row.
         await DataAccessSecurity.CheckTeacherAbsenceAccess(replacements.Select(a => a.ReplacementID).ToArray(), requestorId);
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
             var calendar = await db.DO_Calendars.Where(a => a.Id == calendarId).FirstOrDefaultAsync();
             var orgCalendar = await db.DO_Calendars.Where(a => a.DOFID == calendar.DOFID && a.Id != calendar.Id)
@@ -804,7 +804,7 @@ public partial class TeacherReplacementData
     /// Deletes all duplicates linked to the replacement, deepest first; codes collects the teacher
     /// codes seen along the way.
     /// </summary>
-    private static async Task RemoveDuplicateReplacement(DO_TeacherReplacement replacement, IEnumerable<string?> teacherCodes, NORLAVEXContext db)
+    private static async Task RemoveDuplicateReplacement(DO_TeacherReplacement replacement, IEnumerable<string?> teacherCodes, TDSContext db)
     {
         List<string?> codes = teacherCodes.ToList();
 
@@ -832,7 +832,7 @@ public partial class TeacherReplacementData
 
         await DataAccessSecurity.CheckTeacherReplacementAccess(new FlattenedList<int>(replacementId), requestorId);
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
         {
             var rep = await db.DO_TeacherReplacements.Where(a => a.Id == replacementId).FirstOrDefaultAsync();
 
@@ -882,7 +882,7 @@ public partial class TeacherReplacementData
     {
         await DataAccessSecurity.CheckTeacherReplacementAccess(new FlattenedList<int>(replacementId), requestorId);
 
-        using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+        using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
         {
             var rep = await db.DO_TeacherReplacements.Where(a => a.Id == replacementId).FirstOrDefaultAsync();
 
@@ -924,7 +924,7 @@ public partial class TeacherReplacementData
     /// partner for the same DOF; when there are no absences there and this is the original
     /// calendar, the timeframe number is passed to the split calendars. Changes are not saved here.
     /// </summary>
-    public static async Task UpdateReplacementCode(int calendarId, DateTime date, int timeframeOrderNo, string replacementCode, int requestorId, NORLAVEXContext? db)
+    public static async Task UpdateReplacementCode(int calendarId, DateTime date, int timeframeOrderNo, string replacementCode, int requestorId, TDSContext? db)
     {
         // this is because to split a yard duty, we get the calendar to create one new calendar with a modified settings
         // then a second calendar exactly the same as the original but without the timeframe, so this assignment needs to work on both of them.
@@ -1038,7 +1038,7 @@ public partial class TeacherReplacementData
     /// full work only for the teacherCode given; nothing runs when teacherCode is null or empty.
     /// Changes go into db but are not saved here, so the caller must save.
     /// </summary>
-    public static async Task SetReplacementCounts(int calendarId, DateTime date, string? teacherCode, NORLAVEXContext db)
+    public static async Task SetReplacementCounts(int calendarId, DateTime date, string? teacherCode, TDSContext db)
     {
         var calendar = await db.DO_Calendars.Include(a => a.School).FirstOrDefaultAsync(a => a.Id == calendarId);
         var cycleInfo = CalendarData.GetCycleInfo(calendar, date, calendar.School);

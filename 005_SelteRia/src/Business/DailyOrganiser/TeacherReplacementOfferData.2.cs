@@ -7,15 +7,10 @@ using AutoMapper;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using ZenvaFen.Security.Errors;
-using ZenvaFen.Cache;
 using ZenvaFen.Session;
 using System.Threading.Tasks;
 using ZenvaFen;
-using ZenvaFen.Datetimes;
-using SelteRia.Model.Calendar;
-using SelteRia.Business.Permissions;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Model.Daily.SimpleUI;
 using System.Diagnostics;
 
 namespace SelteRia.Business.DailyOrganiser
@@ -319,12 +314,12 @@ namespace SelteRia.Business.DailyOrganiser
                 case Messaging.Types.RecipientType.User:
 
                     var user = await UserData.GetUser(recipient.TeacherID, 1, false);
-                    return new TeacherDetails(user.FirstName, user.Numbers.FirstOrDefault(a => a.Type == TDS_Number.NumberType.Mobile)?.Number);
+                    return new TeacherDetails(user.FirstName, user.Numbers.FirstOrDefault(a => a.Type == NORLAVEX_Number.NumberType.Mobile)?.Number);
 
                 case Messaging.Types.RecipientType.Teacher:
 
                     var teacher = await TeacherData.GetTeacher(recipient.TeacherID, 1);
-                    return new TeacherDetails(teacher.FirstName, teacher.Numbers.FirstOrDefault(a => a.Type == TDS_Number.NumberType.Mobile)?.Number ?? "");
+                    return new TeacherDetails(teacher.FirstName, teacher.Numbers.FirstOrDefault(a => a.Type == NORLAVEX_Number.NumberType.Mobile)?.Number ?? "");
 
                 case Messaging.Types.RecipientType.EmergencyTeacher:
 

@@ -7,10 +7,8 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
 using SelteRia.Model;
-using SelteRia.Model.Messaging;
-using SelteRia.Model.Timetable;
 using ZenvaFen.ClickSend;
-using SelteRia.Messaging.Types;
+using static SelteRia.Messaging.Types;
 using Microsoft.IdentityModel.Tokens;
 using ZenvaFen.Communication;
 using ZenvaFen;
@@ -326,10 +324,10 @@ public class TeacherReplacementOfferData
         {
             case RecipientType.User:
                 SelteRia.Model.User teacher = await UserData.GetUser(recipient.TeacherID, 1, false);
-                return new TeacherDetails(teacher.FirstName, teacher.Numbers.FirstOrDefault(a => a.Type == SelteRia.Model.TDS_Number.NumberType.Mobile)?.Number);
+                return new TeacherDetails(teacher.FirstName, teacher.Numbers.FirstOrDefault(a => a.Type == SelteRia.Model.NORLAVEX_Number.NumberType.Mobile)?.Number);
             case RecipientType.Teacher:
                 SelteRia.Model.Teacher stTeacher = await TeacherData.GetTeacher(recipient.TeacherID, 1);
-                return new TeacherDetails(stTeacher.FirstName, stTeacher.Numbers.FirstOrDefault(a => a.Type == SelteRia.Model.TDS_Number.NumberType.Mobile)?.Number ?? "");
+                return new TeacherDetails(stTeacher.FirstName, stTeacher.Numbers.FirstOrDefault(a => a.Type == SelteRia.Model.NORLAVEX_Number.NumberType.Mobile)?.Number ?? "");
             case RecipientType.EmergencyTeacher:
                 EmergencyTeacher emTeacher = await EmergencyTeacherData.GetEmergencyTeacher(recipient.TeacherID, 1);
                 return new TeacherDetails(emTeacher.FirstName, emTeacher.Mobile);

@@ -5,7 +5,6 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
-using NORLAVEX_Shared.Model;
 
 namespace SelteRia.Business.DailyOrganiser
 {
@@ -46,7 +45,7 @@ namespace SelteRia.Business.DailyOrganiser
             // connection.
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
                 
-            using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false);
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
 
             // The updateCalendarDays parameter is not read anywhere in this method.
             var joinedDays = await db.DO_CalendarDays.Where(a => a.CalendarID == calendarId)
@@ -90,7 +89,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
 
-            using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false);
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
 
             // Returns every calendar day, with no ordering; an unknown calendar gives an empty
             // array.

@@ -17,7 +17,7 @@ using SelteRia.Logging;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
 using Services = Microsoft.EntityFrameworkCore;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 
 namespace SelteRia.Business.DailyOrganiser
 {
