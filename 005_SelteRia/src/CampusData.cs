@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using SelteRia.Business;
 using SelteRia.Business.DailyOrganiser;
-using SelteRia.Business.ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using ZenvaFen.Security.Errors;

@@ -1,8 +1,4 @@
-global using static SelteRia.URLs;
 using ZenvaFen;
-using static ZenvaFen.Utility;
-using static SelteRia.Utility;
-using static SelteRia.AppConnect;
 namespace SelteRia
 {
     /// <summary>

@@ -12,6 +12,9 @@ namespace SelteRia
     using SelteRia.Logging;
     using SelteRia.SortingAndFiltering;
 
+// repeat: TermDateData.cs holds the built copy of TermDateData (with Add and Update); this file
+// adds the change-log sort and filter classes below.
+#if REPEAT_TERMDATEDATA
     /// <summary>
     /// Term Dates Data Class
     /// </summary>
@@ -136,6 +139,7 @@ namespace SelteRia
             await Log.MultiLog(Log.Operation.Delete, Log.DataType.TermDates, nameof(TermDates.ID), nameof(TermDates.Year), nameof(TermDates.Year), nameof(TermDates.Year), dbItems, requestorId);
         }
     }
+#endif
 }
 namespace SelteRia.SortingAndFiltering
 {

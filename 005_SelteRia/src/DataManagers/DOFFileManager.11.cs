@@ -4,10 +4,8 @@ using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Data;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using ZenvaFen.Encryption;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Primary.Providers;
 
 namespace SelteRia.DataManagers
 {

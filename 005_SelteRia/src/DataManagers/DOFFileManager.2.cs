@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.Business.AdminData;
 using SelteRia.Business.DailyOrganiser;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
@@ -14,15 +13,10 @@ using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Logging;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Daily.Activities;
-using SelteRia.Model.Daily.Cycle;
 using SelteRia.Model.IOMapping;
-using SelteRia.Model.School;
-using SelteRia.Model.Stateful;
+using static SelteRia.Model.Stateful;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.TDS_System;
-using SelteRia.Model.TDS_SystemFileDetails;
-using SelteRia.Model.Timetable;
+using static SelteRia.Model.TDS_SystemFileDetails;
 using ZenvaFen;
 using ZenvaFen.Azure;
 using ZenvaFen.Security;
@@ -629,7 +623,7 @@ namespace SelteRia.DataManagers
             Guid? storageToken,
             FileVersion fileVersion)
         {
-            TDS_Folder folder = await Business.FolderData.GetFolder(folderId, UserContext);
+            NORLAVEX_Folder folder = await Business.FolderData.GetFolder(folderId, UserContext);
 
             // The file-count limit depends on the folder. Plain working folders count against the
             // raw-file limit, published or archive folders count against the app-file limit, and a
@@ -661,7 +655,7 @@ namespace SelteRia.DataManagers
                     FolderID = folderId,
                     Status = (int)CurrentStatus.Processing,
                     StatusMessage = "Publishing Daily Organiser Data...",
-                    Version = (int)(GetExtensionVersion(Path.GetExtension(fileName)) ?? fileVersion),
+                    Version = (int)(GetExtensionVersion(System.IO.Path.GetExtension(fileName)) ?? fileVersion),
                     CreatedBy = UserContext,
                     CreatedOn = ZenvaFen.DatesAndTimes.Now,
                     EditedBy = UserContext,
@@ -841,7 +835,7 @@ namespace SelteRia.DataManagers
                     {
                         nameCounter += 1;
 
-                        targetName = string.Format("{0} ({1}){2}", Path.GetFileNameWithoutExtension(name), nameCounter, Path.GetExtension(name));
+                        targetName = string.Format("{0} ({1}){2}", System.IO.Path.GetFileNameWithoutExtension(name), nameCounter, System.IO.Path.GetExtension(name));
                     }
                     else
                     {

@@ -8,9 +8,7 @@ using SelteRia.DBData.Primary.SPModels;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using SelteRia.Model.Meeting;
 using SelteRia.Model.TDArchive;
-using TDS_Utility;
 
 namespace SelteRia.DataManagers;
 

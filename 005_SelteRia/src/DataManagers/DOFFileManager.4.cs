@@ -71,20 +71,20 @@ namespace SelteRia.DataManagers
             return result;
         }
 
-        public override async Task<TDS_Folder> FindPublishSourceFolder()
+        public override async Task<NORLAVEX_Folder> FindPublishSourceFolder()
         {
-            TDS_Folder result = null;
+            NORLAVEX_Folder result = null;
             using (var db = new TDSContext())
             {
                 // Returns null when the file has no source-folder link.
                 var data = await db.PublishedDOFSourceFolders.Where(p => p.DOFID == FileID).Select(p => p.Folder).FirstOrDefaultAsync();
                 if (data != null)
-                    result = new TDS_Folder(data);
+                    result = new NORLAVEX_Folder(data);
             }
             return result;
         }
 
-        public override Dictionary<string, TDS_Student> GetStudentLookup()
+        public override Dictionary<string, NORLAVEX_Student> GetStudentLookup()
         {
             // Student lookups do not apply to this file type, so callers must not request them
             // here.

@@ -2,22 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.Controllers;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DTO;
 using SelteRia.FileIO.ReaderWriters;
-using TDS_API.Models.Results;
 using SelteRia.Configuration;
-using SelteRia.FileIO.Helpers;
-using SelteRia.Utility;
 using SelteRia.Model.IOMapping;
 using SelteRia.Logging;
 using System.Text.Json.Nodes;
-using TDS_Utility.LoggingModule;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.CustomExceptions;
-using SelteRia.Model.UploadObjects;
 using SelteRia.Model;
 
 namespace SelteRia.DataManagers

@@ -4,14 +4,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.Business.DailyOrganiser;
-using SelteRia.Config;
-using SelteRia.DBData.DTIMS.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using TDS_Utility.Encryption;
 
 namespace SelteRia.DataManagers;
 

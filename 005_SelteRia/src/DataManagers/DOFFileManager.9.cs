@@ -1,13 +1,9 @@
 using SelteRia.Business.DailyOrganiser;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Interfaces;
-using SelteRia.Interfaces.Repositories.TDDO;
 using SelteRia.Model.Daily;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.NORLAVEX_SystemFileDetails;
-using ZenvaFen.Services.WebRequestManager.WebRequestServices.Timetabling;
 using PriorityPeriodAvailability = SelteRia.Model.IOMapping.PriorityPeriodAvailability;
 using YardDutyReplacement = SelteRia.Model.IOMapping.YardDutyReplacement;
 

@@ -7,8 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.Business;
 using SelteRia.Business.DailyOrganiser;
-using SelteRia.Business.ImportExport;
-using SelteRia.DataManagers.DataItemManagers;
+using static SelteRia.Business.ImportExport;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
@@ -17,14 +16,14 @@ using SelteRia.Model;
 using SelteRia.Model.Daily;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.TDS_SystemFileDetails;
+using static SelteRia.Model.TDS_SystemFileDetails;
 using ZenvaFen;
 using ZenvaFen.Azure;
 using DOF = SelteRia.Model.DOF;
 
 namespace SelteRia.DataManagers
 {
-    public class DOFFileManager : DataFileManager<DOF, DOFFileReaderWriter>
+    public partial class DOFFileManager : DataFileManager<DOF, DOFFileReaderWriter>
     {
         private DateTime? CurrentDate = null;
 
@@ -48,7 +47,7 @@ namespace SelteRia.DataManagers
 
         protected override string GetStrippedName(string name)
         {
-            return Path.GetFileNameWithoutExtension(name);
+            return System.IO.Path.GetFileNameWithoutExtension(name);
         }
 
         protected override string GetFileExtension(FileVersion version, bool isPublished)

@@ -7,11 +7,6 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
-using SelteRia.Type;
-using CALLANIX.Dornetia.TDS.Core;
-using SelteRia.Utility;
-using TDS_Utility.Helper;
-using TDS_Utility.Helper.SQLBulkHelper;
 using Microsoft.EntityFrameworkCore;
 
 namespace SelteRia.DataManagers

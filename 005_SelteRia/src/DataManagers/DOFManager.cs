@@ -30,7 +30,7 @@ namespace SelteRia.DataManagers
                 {
                     // For example, "plan.dofx" gives "DOFX"; any other extension, or none, is
                     // stored as the DOF type.
-                    string extension = Path.GetExtension(this.FilePath).Replace(".", "").ToUpper();
+                    string extension = System.IO.Path.GetExtension(this.FilePath).Replace(".", "").ToUpper();
 
                     changeSetLogger.LoggedChange(dof, nameof(DOF.Version), extension == "DOFX" ? (int)DOFType.DOFX : (int)DOFType.DOF);
 

@@ -1,4 +1,3 @@
-using SelteRia.DataConnectors;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using ZenvaFen;
@@ -6,24 +5,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.DataSchemaSuppliers;
 using OfficeOpenXml;
-using SelteRia.Model.Review;
-using SelteRia.Model.Documents;
-using SelteRia.Model.Documents.Processing;
-using SelteRia.Model.Identity;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary;
 using AutoMapper;
 using SelteRia.Model.IOMapping;
-using SelteRia.Services;
 using static SelteRia.Services.DocumentProcessor;
-using SelteRia.Model.Documents.Interfaces.HostedServices.BackgroundQueueMessages;
-using SelteRia.Model.Documents.Interfaces.HostedServices;
 
 namespace SelteRia.DataManagers
 {
-	public abstract class DataFileManager<T, U> : TypedFileManager<T> where T : DataFile where U : DataFileReaderWriter
+	public abstract partial class DataFileManager<T, U> : TypedFileManager<T> where T : DataFile where U : DataFileReaderWriter
 	{		
 		protected async Task<Dictionary<Guid, int>> ProcessImportYardDutySessionsArchive(IEnumerable<YardDutySession> importYardDutySessions, IEnumerable<YardDuty> importYardDuties, Dictionary<Guid, int> periodIdLookup, int tdArchiveId)
 		{

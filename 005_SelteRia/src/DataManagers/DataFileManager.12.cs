@@ -7,12 +7,9 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Extensions;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Manager;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using TDS_Utility;
 
 namespace SelteRia.DataManagers;
 

@@ -4,16 +4,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Enum;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.FileIO.Configuration;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 
 namespace SelteRia.DataManagers
 {
-    public abstract class DataFileManager<T, U> : TypedFileManager<T> where T : DataFile where U : DataFileReaderWriter
+    public abstract partial class DataFileManager<T, U> : TypedFileManager<T> where T : DataFile where U : DataFileReaderWriter
     {
 
         protected async Task ProcessImportYardDutyUnavailablesArchive(IEnumerable<TeacherYardDutyUnavailable> importTeacherYardDutyUnavailables, Dictionary<Guid, int> yardDutySessionIdLookup, int tdArchiveId, bool isV10)

@@ -9,7 +9,6 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using ZenvaFen.DataUtilities;
 
 namespace SelteRia.DataManagers
 {

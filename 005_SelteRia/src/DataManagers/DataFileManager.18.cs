@@ -1,13 +1,11 @@
 using System.Data;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.DataManagers.Archive;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using SelteRia.UtilityManagers;
 using ZenvaFen;
 
 namespace SelteRia.DataManagers
@@ -19,7 +17,7 @@ namespace SelteRia.DataManagers
     /// and U the ReaderWriter class which deals with reading and writing the central model
     /// class items from and to the file system.
     /// </summary>
-    public abstract class DataFileManager<T, U> : TypedFileManager<T>
+    public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
         where T : DataFile
         where U : DataFileReaderWriter
     {

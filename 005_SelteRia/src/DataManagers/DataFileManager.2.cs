@@ -6,22 +6,21 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Nito.AsyncEx.Synchronous;
 using SelteRia.Business;
-using SelteRia.Business.ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
-using SelteRia.Extensions;
 using SelteRia.FileIO;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Messaging;
-using SelteRia.Messaging.Types;
+using static SelteRia.Messaging.Types;
 using SelteRia.Model;
-using SelteRia.Model.Stateful;
+using static SelteRia.Model.Stateful;
 using ZenvaFen;
 using ZenvaFen.Extensions;
 using ZenvaFen.Settings;
 
 namespace SelteRia.DataManagers;
-public abstract class DataFileManager<T, U> : TypedFileManager<T>
+public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
     where T : DataFile
     where U : DataFileReaderWriter
 {
@@ -484,7 +483,7 @@ public abstract class DataFileManager<T, U> : TypedFileManager<T>
         return this;
     }
 
-    protected virtual async Task<T> PerformMove(TDS_Folder target, bool forcePublish)
+    protected virtual async Task<T> PerformMove(NORLAVEX_Folder target, bool forcePublish)
     {
         if (await DoesFolderHaveMatchingFile(target.ID)) throw new Exception($"The destination folder already contains a file with the name {DataContainer.DisplayName}");
 

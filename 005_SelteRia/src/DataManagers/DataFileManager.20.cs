@@ -8,27 +8,12 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using SelteRia.BigDataLogger;
 using SelteRia.DBData;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Functions;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.SpillCache;
-using SelteRia.Exceptions;
-using SelteRia.FileIO.Importing;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.FileIO.Syncing;
-using SelteRia.MasterData;
 using SelteRia.Model;
-using SelteRia.Model.Archives;
-using SelteRia.Model.Extracts;
 using SelteRia.Model.IOMapping;
-using SelteRia.Statics;
-using TDS_Calculate;
-using ZenvaFen.Drawing;
-using ZenvaFen.StringTools;
-using ZenvaFen.TimeTools;
-using ZenvaFen.Validation;
 
 #nullable enable
 namespace SelteRia.DataManagers;

@@ -5,16 +5,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.CrossExchange.Webcamps.Errors;
-using SelteRia.CrossExchange.Webcamps.V1;
-using SelteRia.CrossExchange.Webcamps.V1.IOModel;
-using SelteRia.DataManagers.DataDisplay;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using TDS_Utility;
 
 namespace SelteRia.DataManagers {
 	/// <summary>

@@ -5,7 +5,7 @@ using SelteRia.FileIO.ReaderWriters;
 
 namespace SelteRia.DataManagers
 {
-    public abstract class DataFileManager<T, U> : TypedFileManager<T>
+    public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
         where T : DataFile
         where U : DataFileReaderWriter
     {

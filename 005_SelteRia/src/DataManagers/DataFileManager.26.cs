@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Helpers;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using ZenvaFen;

@@ -3,19 +3,11 @@ using EFCore.BulkExtensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Newtonsoft.Json;
-using SelteRia.DBData.Cookie;
-using SelteRia.DBData.Cookie.Model;
-using SelteRia.DBData.EF.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.File;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
-using SelteRia.Model.Custom;
-using SelteRia.Model.File;
 using SelteRia.Model.IOMapping;
-using SelteRia.Model.Utility;
-using SelteRia.System;
 using ZenvaFen;
 using static SelteRia.DataManagers.DataFileValidationManager;
 using static SelteRia.DBData.Cookie.SchemaContext;
@@ -30,7 +22,7 @@ namespace SelteRia.DataManagers
         protected async Task ProcessImportAvailabilityReasons(IEnumerable<RoomAvailabilityReason> importData, int calendarId)
         {
             var itemList = new List<RoomAvailabilityReason>(importData);
-            using var db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false);
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
 
             var existing = db.DO_RoomAvailabilityReasons.Where(p => p.CalendarID.Equals(calendarId)).ToList();
 

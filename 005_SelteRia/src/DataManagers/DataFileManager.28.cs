@@ -5,27 +5,16 @@ using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.DataHelpers;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 
-using SelteRia.FileIO.Configurations;
-using SelteRia.FileIO.FileValidators;
 using SelteRia.FileIO.ReaderWriters;
 
-using SelteRia.Import;
 using SelteRia.Model.IOMapping;
 
-using TDS_Common.Enum;
-using TDS_Common.Model.DBData;
-using TDS_Common.Model.FileFormats;
 
-using TDS_Common.Model.ModelData;
-using TDS_Common.Model.Schema;
-using TDS_Common.Model.Security;
 using ZenvaFen;
 using ZenvaFen.Extensions;
-using SelteRia.DBData.Primary.QueryModels.Tables.Simple;
 
 namespace SelteRia.DataManagers
 {

@@ -3,23 +3,12 @@ using System.Collections;
 using System.ComponentModel.DataAnnotations;
 using System.Linq.Expressions;
 using System.Security.Cryptography.X509Certificates;
-using SelteRia.DataFilePOCO.V4;
 using SelteRia.DataManagers;
-using SelteRia.DataManagers.Contracts;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Secondary;
-using SelteRia.FileIO.Mapping;
-using SelteRia.FileIO.POCO;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.FileIO.ReaderWriters.Helpers;
 using SelteRia.Model;
-using SelteRia.Model.ETL;
-using SelteRia.Model.Helpers;
 using SelteRia.Model.IOMapping;
-using SelteRia.Shared;
-using SelteRia.Shared.Contracts;
-using SelteRia.Shared.Helpers;
 using ZenvaFen;
 
 namespace SelteRia.DataManagers {

@@ -2,15 +2,12 @@ using AutoMapper;
 using EFCore.BulkExtensions;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.DBData.Models;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.ReadOnly;
 using SelteRia.FileIO;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.TDArchive;
-using SelteRia.Utilities;
 using static SelteRia.Utilities.GeneralUtilities;
 
 namespace SelteRia.DataManagers;

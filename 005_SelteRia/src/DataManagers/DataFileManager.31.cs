@@ -9,7 +9,7 @@ using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using ZenvaFen;
-using static SelteRia.DBData.Primary.NORLAVEXContext;
+using static SelteRia.DBData.Primary.TDSContext;
 
 namespace SelteRia.DataManagers
 {
@@ -22,7 +22,7 @@ namespace SelteRia.DataManagers
             // same stable list.
             List<CalendarActivityRollClass> importList = new List<CalendarActivityRollClass>(importData);
             
-            using (NORLAVEXContext db = new NORLAVEXContext(ConnectionType.Primary, false, false))
+            using (TDSContext db = new TDSContext(ConnectionType.Primary, false, false))
             {
                 // The timeout is in seconds, so 1800 allows 30 minutes, because each add and each
                 // delete below is saved separately.

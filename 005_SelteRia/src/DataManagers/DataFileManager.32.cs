@@ -11,11 +11,9 @@ using SelteRia.Model.IOMapping;
 using static SelteRia.FileIO.ReaderWriters.DataFileType;
 using ZenvaFen;
 using SelteRia.Business;
-using SelteRia.Model.Types;
 using WebPush;
 using Newtonsoft.Json;
 using EFCore.BulkExtensions;
-using SelteRia.Model.SearchResults;
 
 namespace SelteRia.DataManagers
 {

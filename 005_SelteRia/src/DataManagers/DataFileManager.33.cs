@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.ActionLog;
-using SelteRia.BusinessLogic;
-using SelteRia.BusLogic;
-using SelteRia.CustomExceptions;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using TDS_Utility;
 using EFCore.BulkExtensions;
 
 

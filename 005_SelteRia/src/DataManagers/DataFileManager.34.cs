@@ -25,7 +25,7 @@ namespace SelteRia.DataManagers
             List<CalendarActivityStudent> importList = new List<CalendarActivityStudent>(importData);
             List<CalendarActivityTeacherRoomLink> importRoomLinkList = new List<CalendarActivityTeacherRoomLink>(importRoomLinks);
 
-            using (NORLAVEXContext db = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // Maps each activity day key to its database Id; ToDictionary throws if two days
                 // in the calendar share a key.

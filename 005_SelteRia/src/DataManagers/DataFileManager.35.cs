@@ -6,11 +6,8 @@ using System.Threading.Tasks;
 using System.Web;
 using OfficeOpenXml;
 using System.Xml.Serialization;
-using SelteRia.DBData.Azure;
-using SelteRia.DBData.Versatile;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model.IOMapping;
-using SelteRia.Outlook;
 using ZenvaFen;
 
 namespace SelteRia.DataManagers

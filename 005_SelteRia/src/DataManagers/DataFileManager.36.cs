@@ -18,7 +18,7 @@ namespace SelteRia.DataManagers
     /// It should follow this naming convention: 
     /// <Type Name>FileManager - e.g. ExportFileManager
     /// </summary>
-    public abstract class DataFileManager<T, U> : TypedFileManager<T>
+    public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
         where T : Model.DataFile
         where U : DataFileReaderWriter
     {

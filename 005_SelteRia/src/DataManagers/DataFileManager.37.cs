@@ -13,8 +13,6 @@ using TDSMdl = SelteRia.DBData.Primary.Model;
 using DBG = SelteRia.DBData.Primary;
 using IOModel = SelteRia.Model.IOMapping;
 using TXT = SelteRia.FileIO.ReaderWriters.TDSTextHelper;
-using TTS_Core.Log;
-using SelteRia.Business.ImportExport.Utilities;
 using Nito.AsyncEx;
 using Microsoft.EntityFrameworkCore;
 

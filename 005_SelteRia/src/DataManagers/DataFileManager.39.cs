@@ -7,10 +7,7 @@ using SelteRia.Business;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Misc;
 using SelteRia.Model;
-using ZenvaFen.Logging;
-using ZenvaFen.Logging.Model;
 
 namespace SelteRia.DataManagers
 {

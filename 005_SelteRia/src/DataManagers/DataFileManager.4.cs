@@ -8,28 +8,13 @@ using SelteRia;
 using SelteRia.Business;
 using SelteRia.DBData.Primary;
 using SelteRia.FileIO;
-using SelteRia.FileIO.Import;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.FileIO.ReaderWriters.DataFiles;
 using SelteRia.Model;
-using SelteRia.Business.Validation;
-using SelteRia.Model.Import;
-using SelteRia.FileIO.Import.Validation;
 using SelteRia.DataManagers;
-using SelteRia.Model.Rander;
 using Newtonsoft.Json.Linq;
-using SelteRia.Ultis;
-using TDS_Utility.Resolution;
-using SelteRia.Business.Import;
 using SelteRia.Authentication;
-using SelteRia.Business.Security;
 using System.Security.Claims;
-using TDS_Utility.Domain;
-using TDS_Utility.FileManagement;
-using TDS_Utility.Logging;
-using SelteRia.Business.FileImport;
-using SelteRia.Business.ImportExport;
-using TDS_Utility;
+using static SelteRia.Business.ImportExport;
 
 namespace SelteRia.DataManagers
 {
@@ -44,9 +29,9 @@ namespace SelteRia.DataManagers
         /// key to its archive record ID and covers every student stored in the archive after the
         /// save.
         /// </summary>
-        protected async Task<Dictionary<Guid, int>> ProcessImportStudentsArchive(IEnumerable<TDS_Student> importStudents, int tdArchiveId)
+        protected async Task<Dictionary<Guid, int>> ProcessImportStudentsArchive(IEnumerable<NORLAVEX_Student> importStudents, int tdArchiveId)
         {
-            var importList = new List<TDS_Student>(importStudents);
+            var importList = new List<NORLAVEX_Student>(importStudents);
 
             #region Remove import duplicates
 

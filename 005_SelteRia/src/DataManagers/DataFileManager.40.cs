@@ -1,6 +1,5 @@
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
-using SelteRia.MultiTanent;
 
 namespace SelteRia.DataManagers
 {

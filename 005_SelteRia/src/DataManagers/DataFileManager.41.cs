@@ -10,8 +10,6 @@ using SelteRia.DBData;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.FileIO.Results;
-using SelteRia.FileIO.ValidationResults;
 using ZenvaFen;
 namespace SelteRia.DataManagers
 {

@@ -3,14 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
-using SelteRia.Auditing;
-using SelteRia.DataManagers.Helpers;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Login.Identity.Model;
 using SelteRia.Model;
-using SelteRia.Model.FileHistory;
 using SelteRia.Model.IOMapping;
-using ZenvaFen.Helpers;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 

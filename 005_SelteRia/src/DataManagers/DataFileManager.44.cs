@@ -13,7 +13,7 @@ using SelteRia.Model.IOMapping;
 
 namespace SelteRia.DataManagers
 {    
-    public abstract class DataFileManager<T, U> : TypedFileManager<T>
+    public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
         where T : DataFile
         where U : DataFileReaderWriter
     {        

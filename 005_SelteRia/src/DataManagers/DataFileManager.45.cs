@@ -6,19 +6,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.Business.DailyOrganiser;
-using SelteRia.Business.ImportExport;
-using SelteRia.Business.Management;
+using static SelteRia.Business.ImportExport;
 using SelteRia.DBData.Primary;
-using SelteRia.DataManagers.Helpers;
 using SelteRia.FileIO;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Exceptions;
-using SelteRia.Model.Management;
-using SelteRia.Model.Wrappers;
-using SelteRia.Model.XDocuments;
-using SelteRia.Utility;
 
 
 namespace SelteRia.DataManagers
@@ -46,7 +39,7 @@ namespace SelteRia.DataManagers
                                   a.b.IsAvailable
                               }).ToArray();
 
-            using var context = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary);
+            using var context = new TDSContext(TDSContext.ConnectionType.Primary);
             // FirstAsync throws if the calendar does not exist, before anything is removed.
             var calendar = await context.DO_Calendars.Where(a => a.Id == calendarId).FirstAsync();
             // Both range ends are inclusive.

@@ -1,12 +1,10 @@
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using SelteRia.Business.DailyOrganiser;
-using SelteRia.Business.ImportExport;
-using SelteRia.Business.Managers;
+using static SelteRia.Business.ImportExport;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Handlers.Security;
 using SelteRia.Model;
 using SelteRia.Model.Daily;
 using SelteRia.Model.IOMapping;
@@ -27,7 +25,7 @@ namespace SelteRia.DataManagers
                 .Where(a => !string.IsNullOrEmpty(a.a.b.PeriodCode))
                 .Select(a => new { a.a.a.Date, a.a.b.TeacherCode, a.a.b.PeriodCode, a.a.b.SessionNo, a.a.b.Precedes, ReasonID = a.c.Value }).ToArray();
 
-            using (var context = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, false))
+            using (var context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 // 300 seconds.
                 context.Database.SetCommandTimeout(300);

@@ -2,15 +2,12 @@ using HtmlAgilityPack;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using System.Net.Mime;
-using TDDatabase;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
-using SelteRia.Model.Exchange;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.TDArchive;
-using SelteRia.Services;
 using ZenvaFen.Settings;
 
 namespace SelteRia.DataManagers;

@@ -7,7 +7,6 @@ using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Helpers;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using ZenvaFen;

@@ -6,13 +6,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBDataManagers.DtoMapping;
-using SelteRia.DBDataManagers.Primary;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
-using SelteRia.ModelManagers;
-using SelteRia.ModelManagers.Primary;
-using SelteRia.Services.Drawing;
 using ZenvaFen;
 
 namespace SelteRia.DataManagers

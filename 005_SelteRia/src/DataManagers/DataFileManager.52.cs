@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using TDS_DAL.ModelExtensions;
 using SelteRia.Model;
 using SelteRia.FileIO.ReaderWriters;
 

@@ -6,10 +6,8 @@ using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Helpers;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using ZenvaFen.Json.Converters;
 
 namespace SelteRia.DataManagers
 {

@@ -4,23 +4,20 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using SelteRia.FileIO.FileTypes;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using Newtonsoft.Json;
-using TdApiHelpers;
 using Microsoft.EntityFrameworkCore;
 using AutoMapper;
 using vAMs = SelteRia.DBData.Primary.Views.AMS;
 using ZenvaFen;
-using SelteRia.Model.IMIS;
 
 namespace SelteRia.DataManagers
 {
-    public abstract class DataFileManager<T, U> : TypedFileManager<T> where T : DataFile where U : DataFileReaderWriter
+    public abstract partial class DataFileManager<T, U> : TypedFileManager<T> where T : DataFile where U : DataFileReaderWriter
     {
         /// <summary>
         /// Synchronises the archived classes of one timetable with the import. Import rows are

@@ -4,8 +4,6 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using SelteRia.Model.SIF;
-using TDS_Utility.Repository;
 
 namespace SelteRia.DataManagers;
 

@@ -4,11 +4,9 @@ using SelteRia.Business.DailyOrganiser;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Helpers;
-using SelteRia.Interfaces;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using SelteRia.Model.TDS_SystemFileDetails;
+using static SelteRia.Model.TDS_SystemFileDetails;
 using ZenvaFen;
 
 namespace SelteRia.DataManagers;

@@ -3,12 +3,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using Nito.AsyncEx.Synchronous;
 using SelteRia.Business;
-using SelteRia.Business.ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.FileIO;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Logging;
 using SelteRia.Model;
-using SelteRia.Model.Stateful;
+using static SelteRia.Model.Stateful;
 
 namespace SelteRia.DataManagers
 {

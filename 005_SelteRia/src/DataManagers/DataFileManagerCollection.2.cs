@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TDS_DAL.ModelExtensions;
 using SelteRia.DataManagers;
 using SelteRia.Model;
 using System.IO.Compression;

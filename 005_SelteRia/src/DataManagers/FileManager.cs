@@ -69,7 +69,7 @@ public abstract class FileManager : IDisposable
 			if (FileIO.FileAdapter.CurrentPersistenceMode != FileIO.FileAdapter.PersistenceMode.AzureBlobStorage || 
 				(MaskVersion.HasValue ? MaskVersion.Value : GetFileVersion()) == FileVersion.V8)
 			{
-				rval = Path.Combine(Path.GetTempPath(), filename);
+				rval = System.IO.Path.Combine(System.IO.Path.GetTempPath(), filename);
 			}
 			else
 			{
@@ -94,7 +94,7 @@ public abstract class FileManager : IDisposable
 	/// <summary>
 	/// The wrapping iteration folder that contains this file.
 	/// </summary>
-	public TDS_Folder Folder { get; protected set; }
+	public NORLAVEX_Folder Folder { get; protected set; }
 	/// <summary>
 	/// This is generated once per manager instance and serves as both FilePath's base name and
 	/// FileToken.
@@ -519,7 +519,7 @@ public abstract class FileManager : IDisposable
 	public abstract Task				Rename(string name);
 	public abstract Task				UpdateContainer();
 
-	public abstract Dictionary<string, TDS_Student>		GetStudentLookup();
+	public abstract Dictionary<string, NORLAVEX_Student>		GetStudentLookup();
 	public abstract Dictionary<string, TDS_Subject>		GetSubjectLookup();
 
 	public abstract void				Close();
@@ -745,7 +745,7 @@ public abstract class FileManager : IDisposable
 			// of position.
 			entry.Value.Position = 0;
 
-			switch (Path.GetExtension(entry.Key).ToLower())
+			switch (System.IO.Path.GetExtension(entry.Key).ToLower())
 			{
 				case ".tdf9":
 				case ".ptf9":

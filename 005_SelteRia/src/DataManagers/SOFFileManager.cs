@@ -8,22 +8,15 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using System.Security.Cryptography;
-using SelteRia.Business.ImportExport;
+using static SelteRia.Business.ImportExport;
 
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Extensions;
-using SelteRia.Exceptions.Exports;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Logging;
-using SelteRia.Model.FileIO;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.StudentOptions;
-using SelteRia.Model.Stateful;
-using SelteRia.Model.Tasks;
-using SelteRia.Publish;
+using static SelteRia.Model.Stateful;
 using ZenvaFen;
-using ZenvaFen.FileManagement;
-using ZenvaFen.Messaging;
 
 using UtilityMethods = ZenvaFen.UtilityMethods;
 
@@ -32,17 +25,13 @@ namespace SelteRia.DataManagers
 {
 	using SelteRia.Business;
 	using SelteRia.Business.StudentOptions;
-	using SelteRia.Business.SubjectSharing;
-	using SelteRia.Exceptions;
 	using SelteRia.DBData.Primary;
 	using SelteRia.DBData.Primary.Model;
 	using SelteRia.FileIO.ReaderWriters;
 	using SelteRia.Logging;
 	using SelteRia.Model;
-	using SelteRia.Model.FileIO;
-	using SelteRia.Model.Stateful;
+	using static SelteRia.Model.Stateful;
 	using SelteRia.Model.StudentOptions;
-	using SelteRia.Model.Ext;
 	using ZenvaFen;
 
 	using Model = SelteRia.DBData.Primary.Model;
@@ -117,7 +106,7 @@ namespace SelteRia.DataManagers
 
 		#region Sync Handling
 		protected override bool ShouldRunSync() => true;
-		protected override string GetStrippedName(string name) => Path.GetFileNameWithoutExtension(name);
+		protected override string GetStrippedName(string name) => System.IO.Path.GetFileNameWithoutExtension(name);
 
 		#endregion
 		#region Extention and Name Handling
@@ -727,7 +716,7 @@ namespace SelteRia.DataManagers
 					FolderID = folderId,
 					Status = (int)ProcessState.Processing,
 					StatusMessage = "Publishing Student Options Data...",
-					Version = (int)(GetExtensionVersion(Path.GetExtension(fileName)) ?? fileVersion), // Prioritise the filename version (if any)
+					Version = (int)(GetExtensionVersion(System.IO.Path.GetExtension(fileName)) ?? fileVersion), // Prioritise the filename version (if any)
 					CreatedBy = UserContext,
 					CreatedOn = DatesAndTimes.Now,
 					EditedBy = UserContext,
@@ -907,7 +896,7 @@ namespace SelteRia.DataManagers
 					if (exists)
 					{
 						counter++;
-						result = $"{Path.GetFileNameWithoutExtension(name)} ({counter}){Path.GetExtension(name)}";
+						result = $"{System.IO.Path.GetFileNameWithoutExtension(name)} ({counter}){System.IO.Path.GetExtension(name)}";
 					}
 					else
 					{
@@ -1006,16 +995,16 @@ namespace SelteRia.DataManagers
 			return result;
 		}
 
-		public override async Task<TDS_Folder> FindPublishSourceFolder()
+		public override async Task<NORLAVEX_Folder> FindPublishSourceFolder()
 		{
-			TDS_Folder result = null;
+			NORLAVEX_Folder result = null;
 			using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
 				var data = await db.PublishedSOFXSourceFolders
 					.Where(p => p.SOFXID == this.FileID)
 					.Select(p => p.Folder)
 					.FirstOrDefaultAsync();
-				if (data != null) result = new TDS_Folder(data);
+				if (data != null) result = new NORLAVEX_Folder(data);
 			}
 			return result;
 		}
@@ -1091,7 +1080,7 @@ namespace SelteRia.DataManagers
 				foreach (var link in readerWriter.ReadLinkedFiles())
 				{
 					// Only the names are compared, so links match across version extensions.
-					if (Path.GetFileNameWithoutExtension(link.FileName) == Path.GetFileNameWithoutExtension(this.DataContainer.Name))
+					if (System.IO.Path.GetFileNameWithoutExtension(link.FileName) == System.IO.Path.GetFileNameWithoutExtension(this.DataContainer.Name))
 					{
 						if (db.TT_SOLinks.Where(a => a.SO_FileID == file.ID && a.TT_FileID == ttID).Count() == 0)
 						{

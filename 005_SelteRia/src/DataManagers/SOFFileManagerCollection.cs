@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using SelteRia.Model;
-using TDS_Utility;
 
 namespace SelteRia.DataManagers
 {

@@ -6,11 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Model.Base;
-using SelteRia.Model.Collections;
-using SelteRia.Model.General;
 using SelteRia.Model.IOMapping;
-using TDS_Utility;
 
 namespace SelteRia.DataManagers
 {

@@ -2,16 +2,10 @@ using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SelteRia.Audit;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Interface;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Exceptions;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Model.FileResponses;
 using SelteRia.Model.IOMapping;
-using SelteRia.Paths;
-using SelteRia.TimeTabling;
 using Model = SelteRia.Model;
 
 namespace SelteRia.DataManagers

@@ -9,7 +9,6 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using TDS_Utility;
 
 namespace SelteRia.DataManagers
 {
@@ -148,7 +147,7 @@ namespace SelteRia.DataManagers
                 foreach (var link in links)
                 {
                     //If the name of the SO file is the name of the link for this TDF...
-                    if (Path.GetFileNameWithoutExtension(link.FileName) == Path.GetFileNameWithoutExtension(soFile.DataContainer.Name))
+                    if (System.IO.Path.GetFileNameWithoutExtension(link.FileName) == System.IO.Path.GetFileNameWithoutExtension(soFile.DataContainer.Name))
                     {
                         //...create the SO link
                         if (db.TT_SOLinks.Where(a => (a.SO_FileID == soID) && (a.TT_FileID == file.ID)).Count() == 0)

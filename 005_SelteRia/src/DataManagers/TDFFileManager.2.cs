@@ -1,8 +1,7 @@
 using System.Diagnostics.Metrics;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.Model.Stateful;
-using TDS_Shared.Options;
+using static SelteRia.Model.Stateful;
 
 namespace SelteRia.DataManagers;
 

@@ -10,24 +10,17 @@ using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.Runtime.CompilerServices;
 using SelteRia.Business;
-using SelteRia.DataManagers.Async;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Logging;
 using SelteRia.Messaging;
-using SelteRia.Messaging.Types;
+using static SelteRia.Messaging.Types;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.Timetable.FileImport;
-using SelteRia.Milestones;
-using SelteRia.Notifications;
-using SelteRia.Scheduling;
 using ZenvaFen.Azure;
-using ZenvaFen.Enumerables;
-using SelteRia.Utility;
 
 #endregion
 
@@ -83,7 +76,7 @@ namespace SelteRia.DataManagers
                 {
                     // Names are matched without their extensions, and a link is added only if this
                     // pair is not linked already. The new link is not saved here.
-                    if (Path.GetFileNameWithoutExtension(link.FileName) == Path.GetFileNameWithoutExtension(soFile.DataContainer.Name) &&
+                    if (System.IO.Path.GetFileNameWithoutExtension(link.FileName) == System.IO.Path.GetFileNameWithoutExtension(soFile.DataContainer.Name) &&
                         db.TT_SOLinks.Where(a => a.SO_FileID == soID && a.TT_FileID == file.ID).Count() == 0)
                     {
                         db.TT_SOLinks.Add(new TT_SOLink
@@ -106,8 +99,8 @@ namespace SelteRia.DataManagers
             // the reader/writer is just flushed as it is.
             if (MaskVersion != null && MaskVersion != DataContainer.Version)
             {
-                string fileName = Path.GetFileName(FilePath);
-                string readName = Path.ChangeExtension(fileName, GetFileExtension(DataContainer.Version, false));
+                string fileName = System.IO.Path.GetFileName(FilePath);
+                string readName = System.IO.Path.ChangeExtension(fileName, GetFileExtension(DataContainer.Version, false));
                 // This makes a sibling path whose extension matches the stored version, so the
                 // adapter chosen below reads it in its own format. Replace swaps every place the
                 // file name appears in the path, not just the last one.
@@ -271,7 +264,7 @@ namespace SelteRia.DataManagers
         public override async Task<TDF> New(int schoolId, int folderId, string fileName, string displayName, byte[] fileData, string fileHash,
                                             Guid? storageToken, TDS_SystemFileDetails.FileVersion fileVersion)
         {
-            TDS_Folder publishFolder = await FolderData.GetFolder(folderId, UserContext);
+            NORLAVEX_Folder publishFolder = await FolderData.GetFolder(folderId, UserContext);
 
             // A folder that is neither published, recycled nor archived counts toward the raw-file
             // quota, while published or archived folders count toward the app-file quota. A folder
@@ -300,7 +293,7 @@ namespace SelteRia.DataManagers
                     FolderID = folderId,
                     Status = (int)CurrentStatus.Processing,
                     StatusMessage = "Publishing Timetable Data...",
-                    Version = (int)(GetExtensionVersion(Path.GetExtension(fileName)) ?? fileVersion),
+                    Version = (int)(GetExtensionVersion(System.IO.Path.GetExtension(fileName)) ?? fileVersion),
                     CreatedBy = UserContext,
                     CreatedOn = ZenvaFen.DatesAndTimes.Now,
                     EditedBy = UserContext,
@@ -365,7 +358,7 @@ namespace SelteRia.DataManagers
                             tdf.FileHash != DataContainer.FileHash ||
                             tdf.DisplayName != DataContainer.DisplayName)
                         {
-                            int version = (int)(GetExtensionVersion(Path.GetExtension(DataContainer.DisplayName)) ?? DataContainer.Version);
+                            int version = (int)(GetExtensionVersion(System.IO.Path.GetExtension(DataContainer.DisplayName)) ?? DataContainer.Version);
                             int newCycles = GetCycleLengthFromFile(DataContainer);
                             int currentCycles = tdf.CycleLength;
                             bool changedCycle = newCycles != currentCycles;
@@ -527,7 +520,7 @@ namespace SelteRia.DataManagers
                         // The suffix is built from the original name and not from the last
                         // candidate, so the names stay flat: "Week.tdf", then "Week (1).tdf", then
                         // "Week (2).tdf", never "Week (1) (2).tdf".
-                        result = string.Format("{0} ({1}){2}", Path.GetFileNameWithoutExtension(name), i, Path.GetExtension(name));
+                        result = string.Format("{0} ({1}){2}", System.IO.Path.GetFileNameWithoutExtension(name), i, System.IO.Path.GetExtension(name));
                     }
                     else
                     {
@@ -621,15 +614,15 @@ namespace SelteRia.DataManagers
             return result;
         }
 
-        public override async Task<TDS_Folder> FindPublishSourceFolder()
+        public override async Task<NORLAVEX_Folder> FindPublishSourceFolder()
         {
-            TDS_Folder result = null;
+            NORLAVEX_Folder result = null;
 
             using (TDSContext db = new TDSContext())
             {
                 Folder data = await db.PublishedTDFXSourceFolders.Where(p => p.TDFXID == FileID).Select(p => p.Folder).FirstOrDefaultAsync();
 
-                if (data != null) result = new TDS_Folder(data);
+                if (data != null) result = new NORLAVEX_Folder(data);
             }
 
             return result;

@@ -3,26 +3,16 @@ using System.Data.SqlClient;
 using System.Linq;
 using SelteRia.Model;
 using SelteRia.DBData.Primary;
-using SelteRia.DBData.Primary.Repositories;
-using SelteRia.Utility;
 using ZenvaFen;
 using SelteRia.FileIO;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DataManagers.BulkOperations;
 using SelteRia.Model.IOMapping;
-using SelteRia.Utility.Common;
-using SelteRia.Model.Instruction;
 using EFCore.BulkExtensions;
-using SelteRia.Model.IOMapping.NameRunMatching;
 using System.Runtime.CompilerServices;
 using Microsoft.EntityFrameworkCore;
 using System.Net.Http.Headers;
-using SelteRia.FileIO.ReaderWriters.TDA2024;
 using System.Runtime.ExceptionServices;
-using SelteRia.FileIO.Uploaders;
-using SelteRia.Model.Dashboard;
-using SelteRia.FileIO.ReaderWriters.TDA2025;
 
 namespace SelteRia.DataManagers
 {
@@ -166,7 +156,7 @@ namespace SelteRia.DataManagers
         /// Matches each imported student to this file's TT_Student by Student.Key, creating the
         /// missing ones and refreshing codes, names and details on all of them.
         /// </summary>
-        void Import_CreateStudents(TT_File file, IEnumerable<TDS_Student> importData, TDSContext db)
+        void Import_CreateStudents(TT_File file, IEnumerable<NORLAVEX_Student> importData, TDSContext db)
         {
 
             var existingData = db.TT_Students

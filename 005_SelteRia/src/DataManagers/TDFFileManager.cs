@@ -1,17 +1,13 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using SelteRia.BackgroundWorker;
 using SelteRia.Business;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.FileIO.Adapters;
 using SelteRia.FileIO.ReaderWriters;
-using SelteRia.FileIO.ReaderWriters.FileModels;
 using SelteRia.Logging;
 using SelteRia.Model;
-using SelteRia.Model.Stateful;
+using static SelteRia.Model.Stateful;
 using ZenvaFen;
-using ZenvaFen.Data;
 
 namespace SelteRia.DataManagers;
 
@@ -37,7 +33,7 @@ public partial class TDFFileManager : DataFileManager<TDF, TDFFileReaderWriter>
 
     protected override string GetStrippedName(string name)
     {
-        return Path.GetFileNameWithoutExtension(name);
+        return System.IO.Path.GetFileNameWithoutExtension(name);
     }
 
     protected override string GetFileExtension(TDS_SystemFileDetails.FileVersion version, bool isPublished)

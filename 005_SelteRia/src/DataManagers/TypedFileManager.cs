@@ -72,7 +72,7 @@ namespace SelteRia.DataManagers
             DataContainer = dataContainer;
             // A name with no extension gets one derived from the version, so a stored name of
             // "Week1" becomes "Week1" plus the extension for that version.
-            if (String.IsNullOrEmpty(Path.GetExtension(DataContainer.Name)))
+            if (String.IsNullOrEmpty(System.IO.Path.GetExtension(DataContainer.Name)))
                 AppendExtension();
             Folder = await FolderData.GetFolder(DataContainer.FolderID, UserContext);
         }
@@ -121,7 +121,7 @@ namespace SelteRia.DataManagers
 
         public abstract Task<T> FindPublishSource();
 
-        public abstract Task<TDS_Folder> FindPublishSourceFolder();
+        public abstract Task<NORLAVEX_Folder> FindPublishSourceFolder();
 
         public override async Task UpdateContainer()
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ZenvaFen.Enums;
 using SelteRia.Configuration;
 using System.Reflection;
 using System.Xml.Serialization;

@@ -36,7 +36,7 @@ namespace SelteRia.FileIO
             // Even in Azure mode, files whose extension is in V8Extensions stay on local disk. The
             // extension is compared lower-cased, with its leading dot.
             if (CurrentPersistenceMode == PersistenceMode.AzureBlobStorage
-                && !FileManager.V8Extensions.Contains(Path.GetExtension(fileName).ToLower())
+                && !FileManager.V8Extensions.Contains(System.IO.Path.GetExtension(fileName).ToLower())
                 )
             {
                  // The blob is keyed by school and token. In this branch fileName only decides
@@ -52,7 +52,7 @@ namespace SelteRia.FileIO
             // Trailing zero bytes are removed before storing, on both paths.
             data = TrimBuffer(data);
             if (CurrentPersistenceMode == PersistenceMode.AzureBlobStorage
-                && !FileManager.V8Extensions.Contains(Path.GetExtension(fileName).ToLower())
+                && !FileManager.V8Extensions.Contains(System.IO.Path.GetExtension(fileName).ToLower())
                 )
             {
                 await StorageManagement.SetSchoolTemporaryBlob(schoolId, token, data);
@@ -71,7 +71,7 @@ namespace SelteRia.FileIO
         {
             data = TrimBuffer(data);
             if (CurrentPersistenceMode == PersistenceMode.AzureBlobStorage
-                && !FileManager.V8Extensions.Contains(Path.GetExtension(fileName).ToLower())
+                && !FileManager.V8Extensions.Contains(System.IO.Path.GetExtension(fileName).ToLower())
                 )
             {
                 await StorageManagement.SetSchoolTemporaryBlob(schoolId, token, data);

@@ -6,7 +6,7 @@ using System.Xml;
 using System.Xml.Xsl;
 using Nito.AsyncEx.Synchronous;
 using SelteRia.Configuration;
-using SelteRia.Configuration.MappingDefinition;
+using static SelteRia.Configuration.MappingDefinition;
 using ZenvaFen.Extensions;
 
 namespace SelteRia.FileIO

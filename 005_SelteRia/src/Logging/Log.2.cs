@@ -12,7 +12,7 @@ using SelteRia.DBData.Primary.Model;
 using ZenvaFen.Security;
 using System.Text.RegularExpressions;
 using System.Runtime.Serialization;
-using SelteRia.Business.ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.SortingAndFiltering;
 
 namespace SelteRia.Logging

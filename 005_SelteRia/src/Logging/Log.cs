@@ -3,7 +3,7 @@ using Enum = System.Enum;
 namespace SelteRia.Logging
 {
     using Base;
-    using Business.ImportExport;
+    using static SelteRia.Business.ImportExport;
     using DBData.Primary;
     using DBData.Primary.Model;
     using SortingAndFiltering;

@@ -103,7 +103,7 @@ namespace SelteRia.Logging
         /// <summary>
         /// Override point for saving this set's parent entry; the base does nothing.
         /// </summary>
-        public virtual async Task LogParent(SystemLog log, NORLAVEXContext db)
+        public virtual async Task LogParent(SystemLog log, TDSContext db)
         {
             //do nothing
         }

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore;
 using System.Threading.Tasks;
 using SelteRia.Business;
-using SelteRia.Business.ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.Data;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
@@ -159,10 +159,10 @@ namespace SelteRia.Logging
             return result;
         }
 
-        public static async Task<IEnumerable<TDS_Student>> GetStudentLogEntries(int studentId, int pageIndex, int pageSize,
+        public static async Task<IEnumerable<NORLAVEX_Student>> GetStudentLogEntries(int studentId, int pageIndex, int pageSize,
             StudentSort sortExpression, StudentFilter filterExpression, int requestorId)
         {
-            var result = new List<TDS_Student>();
+            var result = new List<NORLAVEX_Student>();
 
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -179,7 +179,7 @@ namespace SelteRia.Logging
                              .Take(pageSize)
                              .ToArrayAsync())
                 {
-                    TDS_Student logEntry = new TDS_Student(dbLog.Student);
+                    NORLAVEX_Student logEntry = new NORLAVEX_Student(dbLog.Student);
                     logEntry.EditedOn = dbLog.Log.ActionDate;
                     logEntry.EditedBy = dbLog.Log.ActionUser;
                     result.Add(logEntry);

@@ -14,6 +14,7 @@ using SelteRia.Data;
 using SelteRia.SortingAndFiltering;
 using SelteRia.Business;
 using static SelteRia.DBData.Primary.TDSContext;
+using SystemLog = SelteRia.DBData.Primary.Model.SystemLog;
 
 namespace SelteRia.Logging
 {
@@ -126,9 +127,9 @@ namespace SelteRia.Logging
             return rv;
         }
 
-        public static async Task<IEnumerable<TDS_Student>> GetStudentLogEntries(int studentId, int pageIndex, int pageSize, StudentSort sortExpression, StudentFilter filterExpression, int requestorId)
+        public static async Task<IEnumerable<NORLAVEX_Student>> GetStudentLogEntries(int studentId, int pageIndex, int pageSize, StudentSort sortExpression, StudentFilter filterExpression, int requestorId)
         {
-            List<TDS_Student> rv = new List<TDS_Student>();
+            List<NORLAVEX_Student> rv = new List<NORLAVEX_Student>();
 
             using (TDSContext db = new TDSContext(ConnectionType.Primary, false, false))
             {
@@ -149,7 +150,7 @@ namespace SelteRia.Logging
 
                 foreach (StudentLogDataSet student in queryResults)
                 {
-                    TDS_Student newStudent = new TDS_Student();
+                    NORLAVEX_Student newStudent = new NORLAVEX_Student();
                     newStudent.DateModified = student.Date;
                     newStudent.ModifierName = student.ActionUser;
                     newStudent.DataId = student.DataId;

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using SelteRia.Business.ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 

@@ -7,7 +7,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20241110221231_AddAbilityToVarySOSubjectMax")]
     public partial class AddAbilityToVarySOSubjectMax : Migration
     {

@@ -7,7 +7,7 @@ using SelteRia.DBData.Primary;
 #nullable disable
 
 namespace SelteRia.Migrations;
-[DbContext(typeof(NORLAVEXContext))]
+[DbContext(typeof(TDSContext))]
 [Migration("20241229011406_AddCampusAndTermDatesToSOFile")]
 public partial class AddCampusAndTermDatesToSOFile : Migration
 {

@@ -7,7 +7,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20240918041614_AddCampusTermDateLinks")]
     public partial class AddCampusTermDateLinks : Migration
     {

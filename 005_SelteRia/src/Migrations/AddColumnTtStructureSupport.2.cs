@@ -8,7 +8,7 @@ using SelteRia.DBData.Primary;
 
 namespace SelteRia.Migrations
 {
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20250911011853_AddColumnTtStructureSupport")]
     public partial class AddColumnTtStructureSupport : Migration
     {

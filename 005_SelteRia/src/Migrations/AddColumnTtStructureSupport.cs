@@ -7,7 +7,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20250911011853_AddColumnTtStructureSupport")]
     public partial class AddColumnTtStructureSupport : Migration
     {

@@ -7,7 +7,7 @@ using SelteRia.DBData.Primary;
 
 namespace SelteRia.Migrations
 {
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20230926234339_AddConstraintDefaults")]
     public partial class AddConstraintDefaults : Migration
     {

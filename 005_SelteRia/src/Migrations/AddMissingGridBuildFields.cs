@@ -7,7 +7,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20241122013542_AddMissingGridBuildFields")]
     public partial class AddMissingGridBuildFields : Migration
     {

@@ -7,7 +7,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20241118033438_AddMissingSOConstraintField")]
     public partial class AddMissingSOConstraintField : Migration
     {

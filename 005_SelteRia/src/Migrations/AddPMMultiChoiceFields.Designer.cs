@@ -10,7 +10,7 @@ using SelteRia.DBData.Primary;
 
 namespace SelteRia.Migrations
 {
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20250318042607_AddPMMultiChoiceFields")]
     public partial class AddPMMultiChoiceFields : Migration
     {

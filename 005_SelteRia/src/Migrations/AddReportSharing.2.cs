@@ -5,13 +5,12 @@ using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage;
 using SelteRia.DBData.Primary;
-using SelteRia.Models;
 
 #nullable disable
 
 namespace SelteRia.Migrations
 {
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20240403030330_AddReportSharing")]
     public partial class AddReportSharing : Migration
     {

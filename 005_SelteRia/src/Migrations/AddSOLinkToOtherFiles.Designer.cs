@@ -8,7 +8,7 @@ using SelteRia.DBData.Primary;
 
 namespace SelteRia.Migrations
 {
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20241114232619_AddSOLinkToOtherFiles")]
     public partial class AddSOLinkToOtherFiles : Migration
     {

@@ -4,13 +4,12 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
-using NORLAVEX_Shared_Application.Security;
 
 #nullable disable
 
 namespace SelteRia.Migrations
 {
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20241118230038_AddSOOptionAdditionNoteField")]
     public partial class AddSOOptionAdditionNoteField : Migration
     {

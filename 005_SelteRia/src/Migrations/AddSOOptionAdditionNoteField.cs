@@ -7,7 +7,7 @@ using SelteRia.DBData.Primary;
 
 namespace SelteRia.Migrations
 {
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20241118230038_AddSOOptionAdditionNoteField")]
     public partial class AddSOOptionAdditionNoteField : Migration
     {

@@ -5,7 +5,7 @@ using SelteRia.DBData.Primary;
 #nullable disable
 
 namespace SelteRia.Migrations {
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20241016002658_AddSchoolAttributes")]
     public partial class AddSchoolAttributes : Migration {
     }

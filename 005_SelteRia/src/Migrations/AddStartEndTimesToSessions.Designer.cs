@@ -7,7 +7,7 @@ using SelteRia.DBData.Primary;
 
 namespace SelteRia.Migrations
 {
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20240123225529_AddStartEndTimesToSessions")]
     public partial class AddStartEndTimesToSessions : Migration
     {

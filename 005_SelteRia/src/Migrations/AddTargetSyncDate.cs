@@ -8,7 +8,7 @@ using SelteRia.DBData.Primary;
 
 namespace SelteRia.Migrations
 {
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20250908025519_AddTargetSyncDate")]
     public partial class AddTargetSyncDate : Migration
     {

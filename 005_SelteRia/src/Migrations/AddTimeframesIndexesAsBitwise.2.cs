@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(SelteRia.DBData.Primary.NORLAVEXContext))]
+    [DbContext(typeof(SelteRia.DBData.Primary.TDSContext))]
     [Migration("20251104044813_AddTimeframesIndexesAsBitwise")]
     public partial class AddTimeframesIndexesAsBitwise : Migration
     {

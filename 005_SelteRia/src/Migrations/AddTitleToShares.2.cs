@@ -5,7 +5,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20250413020259_AddTitleToShares")]
     public partial class AddTitleToShares : Migration
     {

@@ -8,7 +8,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20241107033308_AddViewsToSODataset")]
     public partial class AddViewsToSODataset : Migration
     {

@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
-using ZenvaFen.DataAccess.Helper;
 
 namespace SelteRia.Migrations
 {

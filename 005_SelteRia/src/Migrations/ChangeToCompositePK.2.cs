@@ -9,7 +9,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20250828001126_ChangeToCompositePK")]
     public partial class ChangeToCompositePK : Migration
     {

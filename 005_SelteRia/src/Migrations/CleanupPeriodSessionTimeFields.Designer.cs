@@ -10,7 +10,7 @@ using System.Text.Json;
 
 namespace SelteRia.Migrations
 {
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20240130032645_CleanupPeriodSessionTimeFields")]
     partial class CleanupPeriodSessionTimeFields
     {

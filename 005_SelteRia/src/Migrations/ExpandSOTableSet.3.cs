@@ -8,7 +8,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20241101053849_ExpandSOTableSet")]
     public partial class ExpandSOTableSet : Migration
     {

@@ -8,7 +8,7 @@ using Microsoft.EntityFrameworkCore;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20240527035016_ExtendGenderColumn")]
     public partial class ExtendGenderColumn : Migration
     {

@@ -13,7 +13,7 @@ namespace SelteRia.Migrations
         /// Column expressions are built from names because TColumns is only known as a type
         /// parameter here.
         /// </summary>
-        private sealed class TableBuilders
+        private sealed partial class TableBuilders
         {
             internal void ConfigureParentConfirmation<TColumns>(CreateTableBuilder<TColumns> table)
             {

@@ -5,7 +5,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20230703023821_InitialCreate")]
     public partial class InitialCreate : Migration
     {

@@ -9,7 +9,7 @@ namespace SelteRia.Migrations;
 public partial class InitialCreate : Migration
 {
     [Serializable]
-    private sealed class TableBuilders
+    private sealed partial class TableBuilders
     {
         internal void CreateSessionApplicationsTable(CreateTableBuilder<SessionApplicationRow<Column, Column, Column, Column, Column>> table)
         {

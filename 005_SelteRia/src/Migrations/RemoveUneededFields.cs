@@ -5,7 +5,7 @@ using SelteRia.DBData.Primary;
 
 namespace SelteRia.Migrations
 {
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20240930035052_RemoveUneededFields")]
     public partial class RemoveUneededFields : Migration
     {

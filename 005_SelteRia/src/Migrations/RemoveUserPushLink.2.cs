@@ -6,6 +6,6 @@ using SelteRia.DBData.Primary;
 
 namespace SelteRia.Migrations;
 
-[DbContext(typeof(NORLAVEXContext))]
+[DbContext(typeof(TDSContext))]
 [Migration("20231009232440_RemoveUserPushLink")]
 public partial class RemoveUserPushLink : Migration;

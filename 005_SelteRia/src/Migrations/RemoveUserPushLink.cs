@@ -7,7 +7,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20231009232440_RemoveUserPushLink")]
     public partial class RemoveUserPushLink : Migration
     {

@@ -10,7 +10,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20250721062311_TimetableStructure")]
     public partial class TimetableStructure : Migration
     {

@@ -8,7 +8,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20250309044454_WpFileReloadPrefs")]
     public partial class WpFileReloadPrefs : Migration
     {

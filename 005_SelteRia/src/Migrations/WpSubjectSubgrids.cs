@@ -8,7 +8,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20250306224204_WpSubjectSubgrids")]
     public partial class WpSubjectSubgrids : Migration
     {

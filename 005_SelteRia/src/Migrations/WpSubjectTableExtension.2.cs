@@ -5,7 +5,7 @@ namespace SelteRia.Migrations
     using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
     using SelteRia.DBData.Primary;
 
-    [DbContext(typeof(NORLAVEXContext))]
+    [DbContext(typeof(TDSContext))]
     [Migration("20250113041055_WpSubjectTableExtension")]
     public partial class WpSubjectTableExtension : Migration
     {

@@ -79,7 +79,7 @@ namespace SelteRia.Model
     public class ActivitySummaryEntry_Publishing
     {
         [DataMember]
-        public NORLAVEX_SystemFileDetails.SystemFileType Type { set; get; }
+        public TDS_SystemFileDetails.SystemFileType Type { set; get; }
 
         [DataMember]
         public long ID { set; get; }

@@ -35,7 +35,7 @@ namespace SelteRia.Model
         public Stateful.CurrentStatus Status { set; get; }
 
         [DataMember]
-        public NORLAVEX_SystemFileDetails.FileVersion Version { set; get; }
+        public TDS_SystemFileDetails.FileVersion Version { set; get; }
 
         [DataMember]
         public string StatusMessage { set; get; }
@@ -85,7 +85,7 @@ namespace SelteRia.Model
         public DataFile()
         {
             this.Status = Stateful.CurrentStatus.Normal;
-            this.Version = NORLAVEX_SystemFileDetails.FileVersion.V9;
+            this.Version = TDS_SystemFileDetails.FileVersion.V9;
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace SelteRia.Model
                 // Stored integers are cast straight to enums with no range check, so an unknown
                 // value passes through as a number with no named member.
                 this.Status = (Stateful.CurrentStatus)tdfx.Status;
-                this.Version = (NORLAVEX_SystemFileDetails.FileVersion)tdfx.Version;
+                this.Version = (TDS_SystemFileDetails.FileVersion)tdfx.Version;
                 this.StatusMessage = tdfx.StatusMessage;
                 this.PublishDate = publishDate;
                 this.CreatedBy = tdfx.CreatedBy;
@@ -152,7 +152,7 @@ namespace SelteRia.Model
                     this.FileData = null;
                 }
                 this.Status = (Stateful.CurrentStatus)sofx.Status;
-                this.Version = (NORLAVEX_SystemFileDetails.FileVersion)sofx.Version;
+                this.Version = (TDS_SystemFileDetails.FileVersion)sofx.Version;
                 this.PublishDate = publishDate;
                 this.StatusMessage = sofx.StatusMessage;
                 this.CreatedBy = sofx.CreatedBy;

@@ -1,4 +1,4 @@
-using static SelteRia.Model.NORLAVEX_SystemFileDetails;
+using static SelteRia.Model.TDS_SystemFileDetails;
 
 namespace SelteRia.Model
 {

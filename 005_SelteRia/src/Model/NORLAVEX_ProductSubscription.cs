@@ -89,7 +89,7 @@ namespace SelteRia.Model
         [DataMember]
         public int? LicenceCount { get; set; }
         [DataMember]
-        public NORLAVEX_Contact Contact { get; set; }
+        public TDS_Contact Contact { get; set; }
 
         /// <summary>
         /// Recorded to note the user responsible for creating this entity object
@@ -147,7 +147,7 @@ namespace SelteRia.Model
             {
                 // First() throws when the owner has no school contact. Contact stays null whenever
                 // OwnerID is null.
-                this.Contact = new NORLAVEX_Contact(clientSystemSubscription.Owner, clientSystemSubscription.Owner.SchoolContacts.First());
+                this.Contact = new TDS_Contact(clientSystemSubscription.Owner, clientSystemSubscription.Owner.SchoolContacts.First());
             }
             this.CreatedBy = clientSystemSubscription.CreatedBy;
             this.CreatedOn = DateTime.SpecifyKind(clientSystemSubscription.CreatedOn, DateTimeKind.Utc);

@@ -58,10 +58,10 @@ namespace SelteRia.Model
         public DateTime? RecycledOn { get; internal set; }
 
         [DataMember]
-        public IEnumerable<NORLAVEX_QueryGroupField> Groups { get; internal set; }
+        public IEnumerable<TDS_QueryGroupField> Groups { get; internal set; }
 
         [DataMember]
-        public IEnumerable<NORLAVEX_QueryItem> Items { get; internal set; }
+        public IEnumerable<TDS_QueryItem> Items { get; internal set; }
 
         public NORLAVEX_Query() { }
 
@@ -73,8 +73,8 @@ namespace SelteRia.Model
         {
             this.ID = query.ID;
             this.Name = query.Name;
-            this.Groups = new NORLAVEX_QueryGroupField[0];
-            this.Items = new NORLAVEX_QueryItem[0];
+            this.Groups = new TDS_QueryGroupField[0];
+            this.Items = new TDS_QueryItem[0];
             this.CreatedOn = DateTime.SpecifyKind(query.CreatedOn, DateTimeKind.Utc);
             this.CreatedBy = query.CreatedBy;
             this.EditedOn = DateTime.SpecifyKind(query.EditedOn, DateTimeKind.Utc);

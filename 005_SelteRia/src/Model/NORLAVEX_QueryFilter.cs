@@ -81,7 +81,7 @@ namespace SelteRia.Model
         public DateTime? RecycledOn { get; internal set; }
 
         [DataMember]
-        public IEnumerable<NORLAVEX_QueryFilterItem> Items { get; internal set; }
+        public IEnumerable<TDS_QueryFilterItem> Items { get; internal set; }
 
         public NORLAVEX_QueryFilter() { }
 
@@ -98,7 +98,7 @@ namespace SelteRia.Model
             this.StartDate = filter.StartDate;
             this.EndDate = filter.EndDate;
             this.LastXDays = filter.LastXDays;
-            this.Items = new List<NORLAVEX_QueryFilterItem>();
+            this.Items = new List<TDS_QueryFilterItem>();
             this.CreatedOn = DateTime.SpecifyKind(filter.CreatedOn, DateTimeKind.Utc);
             this.CreatedBy = filter.CreatedBy;
             this.EditedOn = DateTime.SpecifyKind(filter.EditedOn, DateTimeKind.Utc);

@@ -27,7 +27,7 @@ namespace SelteRia.Model
     /// the constructors, so the cache check always misses and every call queries the student data
     /// again.
     /// </summary>
-    protected NORLAVEX_EmailAddress _primaryEmailAddress;
+    protected TDS_EmailAddress _primaryEmailAddress;
     protected readonly bool _primaryEmailAddressLoaded;
 
     #endregion
@@ -578,7 +578,7 @@ namespace SelteRia.Model
     #region Methods
 
     #region Email Methods
-    public async Task<NORLAVEX_EmailAddress> GetPrimaryEmailAddress(int requestorId)
+    public async Task<TDS_EmailAddress> GetPrimaryEmailAddress(int requestorId)
     {
       if (!_primaryEmailAddressLoaded)
       {
@@ -589,7 +589,7 @@ namespace SelteRia.Model
         // student has no addresses.
         EmailAddress email = student.Emails.FirstOrDefault(a => a.Primary) ?? student.Emails.FirstOrDefault();
 
-        _primaryEmailAddress = email != null ? new NORLAVEX_EmailAddress()
+        _primaryEmailAddress = email != null ? new TDS_EmailAddress()
         {
           ID = email.ID,
           Address = email.Address,

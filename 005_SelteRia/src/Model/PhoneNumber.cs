@@ -1,5 +1,4 @@
-using NORLAVEX_Number;
-
+using static SelteRia.Model.NORLAVEX_Number;
 namespace SelteRia.Model;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using SelteRia.DBData.Primary.Model;
-using NORLAVEX_SystemFileDetails;
 
 namespace SelteRia.Model;
 

@@ -1,7 +1,7 @@
+using static SelteRia.Model.NORLAVEX_Number;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using NORLAVEX_Number;
 
 namespace SelteRia.Model;
 

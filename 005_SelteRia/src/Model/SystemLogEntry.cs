@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using SelteRia.Model;
-using TDS_Utility;
 
 namespace SelteRia.Model
 {

@@ -10,9 +10,9 @@ namespace SelteRia.Model
   /// <summary>
   /// The TDS_Contact class used to manage a <see cref="Model.Contact" />.
   /// </summary>
-  /// <seealso cref="TDS_Person" />
+  /// <seealso cref="NORLAVEX_Person" />
   [DataContract]
-  public class TDS_Contact : TDS_Person
+  public class TDS_Contact : NORLAVEX_Person
   {
     /// <summary>
     /// A contact is built from either a contact record or a school contact record, so normally only

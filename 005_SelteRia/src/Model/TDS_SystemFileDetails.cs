@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Update;
 using static SelteRia.DBData.Primary.Model.TDFX;
 using static SelteRia.DBData.Primary.Model.SOFX;
 

@@ -8,17 +8,16 @@ using System.Runtime.Serialization;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary.SPModels;
 using SelteRia.Model.IOMapping;
-using TDS_Utility.Extensions;
 using DbTeacher = SelteRia.DBData.Primary.Model.Teacher;
 
 namespace SelteRia.Model
 {
     /// <summary>
-    /// Business view of a teacher row layered on TDS_Person. It keeps the database entity it was
+    /// Business view of a teacher row layered on NORLAVEX_Person. It keeps the database entity it was
     /// built from, so writes update that same tracked instance instead of a new one.
     /// </summary>
     [DataContract]
-    public class TDS_Teacher : TDS_Person
+    public class TDS_Teacher : NORLAVEX_Person
     {
         protected DbTeacher _Teacher;
         protected string _Code;

@@ -2,7 +2,6 @@ using AutoMapper;
 using System;
 using System.Runtime.Serialization;
 using SelteRia.DBData.Primary.Model;
-using TDS_Utility.Extensions;
 
 namespace SelteRia.Model
 {

@@ -28,7 +28,7 @@ namespace SelteRia.Model
         [DataMember]
         public User User { get; set; }
         [DataMember]
-        public List<TDS_Number> Numbers { get; set; }
+        public List<NORLAVEX_Number> Numbers { get; set; }
         [DataMember]
         public List<TDS_Address> Address { get; set; }
         [DataMember]

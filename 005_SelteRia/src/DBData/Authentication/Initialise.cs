@@ -19,7 +19,7 @@ namespace SelteRia.DBData.Authentication
             // whose name ends in "Users".
             string primaryDatabase = "";
 
-            using (SelteRia.DBData.Primary.NORLAVEXContext primaryContext = new SelteRia.DBData.Primary.NORLAVEXContext())
+            using (SelteRia.DBData.Primary.TDSContext primaryContext = new SelteRia.DBData.Primary.TDSContext())
             {
                 // Splits the main connection string into its semicolon-separated settings so only
                 // the database name is rewritten.
@@ -49,7 +49,7 @@ namespace SelteRia.DBData.Authentication
                 {
                     // ---------------------------------------------------------------------------------------
                     using (var authContextSchools = new AuthContext())
-                    using (var primaryContext = new SelteRia.DBData.Primary.NORLAVEXContext())
+                    using (var primaryContext = new SelteRia.DBData.Primary.TDSContext())
                     using (var primaryTransaction = primaryContext.Database.BeginTransaction())
                     {
                         // Shares the main context's transaction so both contexts work within one
@@ -125,7 +125,7 @@ namespace SelteRia.DBData.Authentication
                     }
                     // ---------------------------------------------------------------------------------------
                     using (var authContextUsers = new AuthContext())
-                    using (var primaryContext = new SelteRia.DBData.Primary.NORLAVEXContext())
+                    using (var primaryContext = new SelteRia.DBData.Primary.TDSContext())
                     using (var primaryTransaction = primaryContext.Database.BeginTransaction())
                     {
                         // Same shared transaction as the schools stage, applied to the users
@@ -260,7 +260,7 @@ namespace SelteRia.DBData.Authentication
                     }
                     // ---------------------------------------------------------------------------------------
                     using (var authContextClients = new AuthContext())
-                    using (var primaryContext = new SelteRia.DBData.Primary.NORLAVEXContext())
+                    using (var primaryContext = new SelteRia.DBData.Primary.TDSContext())
                     using (var primaryTransaction = primaryContext.Database.BeginTransaction())
                     {
                         // The client applications stage uses the shared transaction as well.
@@ -325,7 +325,7 @@ namespace SelteRia.DBData.Authentication
                     }
                     // ---------------------------------------------------------------------------------------
                     using (var authContextSubscriptions = new AuthContext())
-                    using (var primaryContext = new SelteRia.DBData.Primary.NORLAVEXContext())
+                    using (var primaryContext = new SelteRia.DBData.Primary.TDSContext())
                     using (var primaryTransaction = primaryContext.Database.BeginTransaction())
                     {
                         // Same shared transaction pattern as the previous stages.
@@ -356,7 +356,7 @@ namespace SelteRia.DBData.Authentication
                     }
                     // ---------------------------------------------------------------------------------------
                     using (var authContextLogs = new AuthContext())
-                    using (var primaryContext = new SelteRia.DBData.Primary.NORLAVEXContext())
+                    using (var primaryContext = new SelteRia.DBData.Primary.TDSContext())
                     using (var primaryTransaction = primaryContext.Database.BeginTransaction())
                     {
                         authContextLogs.SetTransaction(primaryTransaction);

@@ -10,8 +10,6 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Primary.Stores;
-using ZenvaFen.Helpers;
 using SelteRia.Model;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging;

@@ -12,9 +12,9 @@ namespace SelteRia.DBData.Primary
         /// </summary>
         public static async Task MigrateUserData(int schoolId, IEnumerable<int> userIds, string primaryDatabase, string dbName)
         {
-            using (NORLAVEXContext context = new NORLAVEXContext(primaryDatabase, false, true))
+            using (TDSContext context = new TDSContext(primaryDatabase, false, true))
             {
-                using (var secondaryContext = new NORLAVEXContext(dbName, true, false))
+                using (var secondaryContext = new TDSContext(dbName, true, false))
                 {
                     using (var secondaryContextTransaction = secondaryContext.Database.BeginTransaction())
                     {

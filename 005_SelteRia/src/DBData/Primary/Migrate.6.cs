@@ -32,7 +32,7 @@ namespace SelteRia.DBData.Primary
             // 75), and it only grows after a stage has saved every one of its tables.
             double stageProgress;
 
-            using NORLAVEXContext newContext = new NORLAVEXContext(dbName);
+            using TDSContext newContext = new TDSContext(dbName);
             using IDbContextTransaction trans = newContext.Database.BeginTransaction();
             // Every SaveChangesAsync below runs inside this one transaction. A failure in any
             // group discards the rows of all earlier groups too, and nothing is committed until
@@ -49,7 +49,7 @@ namespace SelteRia.DBData.Primary
                 // while newContext and its transaction last for the whole run.
                 foreach (int[] userIdGroup in Extensions.GetCombinations(userIds))
                 {
-                    using NORLAVEXContext legacyContext = new NORLAVEXContext(primaryDatabase, true, false);
+                    using TDSContext legacyContext = new TDSContext(primaryDatabase, true, false);
 
                     //WP_File & WP_FileUser
                     if (stageProgress <= 15.0)
@@ -463,7 +463,7 @@ namespace SelteRia.DBData.Primary
             SelteRia.DBData.Primary.Model.School school
        )
         {
-            using NORLAVEXContext newContext = new NORLAVEXContext(dbName);
+            using TDSContext newContext = new TDSContext(dbName);
             using IDbContextTransaction trans = newContext.Database.BeginTransaction();
             try
             {
@@ -504,7 +504,7 @@ namespace SelteRia.DBData.Primary
             // all earlier stages and groups.
             double stageProgress;
 
-            using NORLAVEXContext newContext = new NORLAVEXContext(dbName);
+            using TDSContext newContext = new TDSContext(dbName);
             using IDbContextTransaction trans = newContext.Database.BeginTransaction();
             try
             {
@@ -515,7 +515,7 @@ namespace SelteRia.DBData.Primary
                 // newContext and the transaction are shared by all groups.
                 foreach (int[] userIdGroup in Extensions.GetCombinations(userIds))
                 {
-                    using NORLAVEXContext legacyContext = new NORLAVEXContext(primaryDatabase, true, false);
+                    using TDSContext legacyContext = new TDSContext(primaryDatabase, true, false);
 
                     //ST_File
                     if (stageProgress <= 20.0)
@@ -820,7 +820,7 @@ namespace SelteRia.DBData.Primary
             // across groups.
             double stageProgress;
 
-            using NORLAVEXContext newContext = new NORLAVEXContext(dbName);
+            using TDSContext newContext = new TDSContext(dbName);
             using IDbContextTransaction trans = newContext.Database.BeginTransaction();
             try
             {
@@ -831,7 +831,7 @@ namespace SelteRia.DBData.Primary
                 // group, and newContext stays the same throughout.
                 foreach (int[] userIdGroup in Extensions.GetCombinations(userIds))
                 {
-                    using NORLAVEXContext legacyContext = new NORLAVEXContext(primaryDatabase, true, false);
+                    using TDSContext legacyContext = new TDSContext(primaryDatabase, true, false);
 
                     //SO_File
                     if (stageProgress <= 20.0)

@@ -15,12 +15,12 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Messaging;
-using SelteRia.Messaging.Types;
+using static SelteRia.Messaging.Types;
 using static SelteRia.DBData.Authentication.Model.DatabaseMigration;
 
 namespace SelteRia.DBData.Primary
 {
-    public class Migrate
+    public partial class Migrate
     {
         /// <summary>
         /// This is not referenced in the code shown here.

@@ -252,13 +252,13 @@ namespace SelteRia.DBData.Primary
            );
         }
 
-        public Task<SystemLog[]> CORE_GetSystemLogSummary(
+        public Task<Model.SystemLog[]> CORE_GetSystemLogSummary(
             int FileType,
             int FileID,
             int Page,
             int PageSize)
         {
-            return execSPSelect<SystemLog>("CORE_GetSystemLogSummary",
+            return execSPSelect<Model.SystemLog>("CORE_GetSystemLogSummary",
                 new SqlParameter("@FileType", FileType),
                 new SqlParameter("@FileID", FileID),
                 new SqlParameter("@Page", Page),
@@ -498,10 +498,10 @@ namespace SelteRia.DBData.Primary
             });
         }
 
-        public Task<SystemLog[]> DO_GetSystemLogs(
+        public Task<Model.SystemLog[]> DO_GetSystemLogs(
             int DOFID)
         {
-            return execSPSelect<SystemLog>("DO_GetSystemLogs",
+            return execSPSelect<Model.SystemLog>("DO_GetSystemLogs",
                 new SqlParameter("@DOFID", DOFID)
            );
         }
@@ -685,29 +685,29 @@ namespace SelteRia.DBData.Primary
                 new SqlParameter("@Date", Date),
             }, new Type[]
             {
-                typeof(NORLAVEX_DaysArchive),
-                typeof(NORLAVEX_PeriodsArchive),
-                typeof(NORLAVEX_TimetablesArchive),
-                typeof(NORLAVEX_ClassesArchive),
-                typeof(NORLAVEX_CoursesArchive),
-                typeof(NORLAVEX_ClassGroupsArchive),
-                typeof(NORLAVEX_RollClassesArchive),
-                typeof(NORLAVEX_RoomsArchive),
-                typeof(NORLAVEX_MeetingsArchive),
-                typeof(NORLAVEX_MeetingAllocationsArchive),
-                typeof(NORLAVEX_YardDutySessionsArchive),
-                typeof(NORLAVEX_YardDutyAreasArchive),
-                typeof(NORLAVEX_MRCGArchive),
-                typeof(NORLAVEX_MRCGClassGroupsArchive),
-                typeof(NORLAVEX_RoomUnavailablesArchive),
-                typeof(NORLAVEX_TeacherUnavailablesArchive),
-                typeof(NORLAVEX_YardDutyAreaUnavailablesArchive),
-                typeof(NORLAVEX_StudentLessonsArchive),
-                typeof(NORLAVEX_TimetableEditsArchive),
-                typeof(NORLAVEX_MeetingTeachersArchive),
-                typeof(NORLAVEX_FacultiesArchive),
-                typeof(NORLAVEX_FacultyGroupsArchive),
-                typeof(NORLAVEX_YardDutiesArchive),
+                typeof(TDS_DaysArchive),
+                typeof(TDS_PeriodsArchive),
+                typeof(TDS_TimetablesArchive),
+                typeof(TDS_ClassesArchive),
+                typeof(TDS_CoursesArchive),
+                typeof(TDS_ClassGroupsArchive),
+                typeof(TDS_RollClassesArchive),
+                typeof(TDS_RoomsArchive),
+                typeof(TDS_MeetingsArchive),
+                typeof(TDS_MeetingAllocationsArchive),
+                typeof(TDS_YardDutySessionsArchive),
+                typeof(TDS_YardDutyAreasArchive),
+                typeof(TDS_MRCGArchive),
+                typeof(TDS_MRCGClassGroupsArchive),
+                typeof(TDS_RoomUnavailablesArchive),
+                typeof(TDS_TeacherUnavailablesArchive),
+                typeof(TDS_YardDutyAreaUnavailablesArchive),
+                typeof(TDS_StudentLessonsArchive),
+                typeof(TDS_TimetableEditsArchive),
+                typeof(TDS_MeetingTeachersArchive),
+                typeof(TDS_FacultiesArchive),
+                typeof(TDS_FacultyGroupsArchive),
+                typeof(TDS_YardDutiesArchive),
             });
         }
 
@@ -729,29 +729,29 @@ namespace SelteRia.DBData.Primary
             }, new Type[]
             {
                 typeof(TDArchive),
-                typeof(NORLAVEX_DaysArchive),
-                typeof(NORLAVEX_PeriodsArchive),
-                typeof(NORLAVEX_YardDutySessionsArchive),
+                typeof(TDS_DaysArchive),
+                typeof(TDS_PeriodsArchive),
+                typeof(TDS_YardDutySessionsArchive),
                 typeof(TimeframeArchive),
-                typeof(NORLAVEX_MeetingsArchive),
-                typeof(NORLAVEX_ClassesArchive),
-                typeof(NORLAVEX_CoursesArchive),
-                typeof(NORLAVEX_ClassGroupsArchive),
-                typeof(NORLAVEX_RollClassesArchive),
-                typeof(NORLAVEX_MRCGArchive),
-                typeof(NORLAVEX_RoomsArchive),
-                typeof(NORLAVEX_YardDutyAreasArchive),
-                typeof(NORLAVEX_FacultiesArchive),
-                typeof(NORLAVEX_FacultyGroupsArchive),
-                typeof(NORLAVEX_FacultyTeachersArchive),
+                typeof(TDS_MeetingsArchive),
+                typeof(TDS_ClassesArchive),
+                typeof(TDS_CoursesArchive),
+                typeof(TDS_ClassGroupsArchive),
+                typeof(TDS_RollClassesArchive),
+                typeof(TDS_MRCGArchive),
+                typeof(TDS_RoomsArchive),
+                typeof(TDS_YardDutyAreasArchive),
+                typeof(TDS_FacultiesArchive),
+                typeof(TDS_FacultyGroupsArchive),
+                typeof(TDS_FacultyTeachersArchive),
                 typeof(OrganiserTeacher),
-                typeof(NORLAVEX_StudentsArchive),
-                typeof(NORLAVEX_StudentLessonsArchive),
+                typeof(TDS_StudentsArchive),
+                typeof(TDS_StudentLessonsArchive),
                 typeof(DO_GetLessonDigestResult),
-                typeof(NORLAVEX_TeacherYardDutyUnavailablesArchive),
-                typeof(NORLAVEX_TeacherUnavailablesArchive),
-                typeof(NORLAVEX_RoomUnavailablesArchive),
-                typeof(NORLAVEX_YardDutiesArchive),
+                typeof(TDS_TeacherYardDutyUnavailablesArchive),
+                typeof(TDS_TeacherUnavailablesArchive),
+                typeof(TDS_RoomUnavailablesArchive),
+                typeof(TDS_YardDutiesArchive),
             });
         }
 
@@ -765,12 +765,12 @@ namespace SelteRia.DBData.Primary
                 new SqlParameter("@Date", Date),
             }, new Type[]
             {
-                typeof(NORLAVEX_TeachersArchive),
-                typeof(NORLAVEX_TeacherUnavailablesArchive),
-                typeof(NORLAVEX_TeacherYardDutyUnavailablesArchive),
-                typeof(NORLAVEX_MeetingTeachersArchive),
-                typeof(NORLAVEX_YardDutiesArchive),
-                typeof(NORLAVEX_FacultyTeachersArchive),
+                typeof(TDS_TeachersArchive),
+                typeof(TDS_TeacherUnavailablesArchive),
+                typeof(TDS_TeacherYardDutyUnavailablesArchive),
+                typeof(TDS_MeetingTeachersArchive),
+                typeof(TDS_YardDutiesArchive),
+                typeof(TDS_FacultyTeachersArchive),
             });
         }
 
@@ -812,25 +812,25 @@ namespace SelteRia.DBData.Primary
                 },
                 new Type[]
                 {
-                    typeof(NORLAVEX_DaysArchive),
-                    typeof(NORLAVEX_PeriodsArchive),
-                    typeof(NORLAVEX_TimetablesArchive),
-                    typeof(NORLAVEX_ClassesArchive),
-                    typeof(NORLAVEX_CoursesArchive),
-                    typeof(NORLAVEX_ClassGroupsArchive),
-                    typeof(NORLAVEX_RollClassesArchive),
-                    typeof(NORLAVEX_MeetingsArchive),
-                    typeof(NORLAVEX_MeetingAllocationsArchive),
-                    typeof(NORLAVEX_YardDutySessionsArchive),
-                    typeof(NORLAVEX_YardDutyAreasArchive),
-                    typeof(NORLAVEX_YardDutiesArchive),
-                    typeof(NORLAVEX_MRCGArchive),
-                    typeof(NORLAVEX_MRCGClassGroupsArchive),
-                    typeof(NORLAVEX_RoomUnavailablesArchive),
-                    typeof(NORLAVEX_TeacherUnavailablesArchive),
-                    typeof(NORLAVEX_TeacherYardDutyUnavailablesArchive),
-                    typeof(NORLAVEX_StudentLessonsArchive),
-                    typeof(NORLAVEX_TimetableEditsArchive),
+                    typeof(TDS_DaysArchive),
+                    typeof(TDS_PeriodsArchive),
+                    typeof(TDS_TimetablesArchive),
+                    typeof(TDS_ClassesArchive),
+                    typeof(TDS_CoursesArchive),
+                    typeof(TDS_ClassGroupsArchive),
+                    typeof(TDS_RollClassesArchive),
+                    typeof(TDS_MeetingsArchive),
+                    typeof(TDS_MeetingAllocationsArchive),
+                    typeof(TDS_YardDutySessionsArchive),
+                    typeof(TDS_YardDutyAreasArchive),
+                    typeof(TDS_YardDutiesArchive),
+                    typeof(TDS_MRCGArchive),
+                    typeof(TDS_MRCGClassGroupsArchive),
+                    typeof(TDS_RoomUnavailablesArchive),
+                    typeof(TDS_TeacherUnavailablesArchive),
+                    typeof(TDS_TeacherYardDutyUnavailablesArchive),
+                    typeof(TDS_StudentLessonsArchive),
+                    typeof(TDS_TimetableEditsArchive),
                 });
         }
 
@@ -846,15 +846,15 @@ namespace SelteRia.DBData.Primary
                 },
                 new Type[]
                 {
-                    typeof(NORLAVEX_TimetablesArchive),
-                    typeof(NORLAVEX_ClassesArchive),
-                    typeof(NORLAVEX_CoursesArchive),
-                    typeof(NORLAVEX_ClassGroupsArchive),
-                    typeof(NORLAVEX_RollClassesArchive),
-                    typeof(NORLAVEX_YardDutyAreasArchive),
-                    typeof(NORLAVEX_MRCGArchive),
-                    typeof(NORLAVEX_MRCGClassGroupsArchive),
-                    typeof(NORLAVEX_StudentLessonsArchive),
+                    typeof(TDS_TimetablesArchive),
+                    typeof(TDS_ClassesArchive),
+                    typeof(TDS_CoursesArchive),
+                    typeof(TDS_ClassGroupsArchive),
+                    typeof(TDS_RollClassesArchive),
+                    typeof(TDS_YardDutyAreasArchive),
+                    typeof(TDS_MRCGArchive),
+                    typeof(TDS_MRCGClassGroupsArchive),
+                    typeof(TDS_StudentLessonsArchive),
                 });
         }
 
@@ -968,16 +968,16 @@ namespace SelteRia.DBData.Primary
                 },
                 new Type[]
                 {
-                    typeof(NORLAVEX_DaysArchive),
-                    typeof(NORLAVEX_PeriodsArchive),
-                    typeof(NORLAVEX_TimetablesArchive),
-                    typeof(NORLAVEX_ClassesArchive),
-                    typeof(NORLAVEX_CoursesArchive),
-                    typeof(NORLAVEX_ClassGroupsArchive),
-                    typeof(NORLAVEX_RollClassesArchive),
-                    typeof(NORLAVEX_MRCGArchive),
-                    typeof(NORLAVEX_MRCGClassGroupsArchive),
-                    typeof(NORLAVEX_TimetableEditsArchive),
+                    typeof(TDS_DaysArchive),
+                    typeof(TDS_PeriodsArchive),
+                    typeof(TDS_TimetablesArchive),
+                    typeof(TDS_ClassesArchive),
+                    typeof(TDS_CoursesArchive),
+                    typeof(TDS_ClassGroupsArchive),
+                    typeof(TDS_RollClassesArchive),
+                    typeof(TDS_MRCGArchive),
+                    typeof(TDS_MRCGClassGroupsArchive),
+                    typeof(TDS_TimetableEditsArchive),
                 });
         }
 
@@ -991,13 +991,13 @@ namespace SelteRia.DBData.Primary
                 },
                 new Type[]
                 {
-                    typeof(NORLAVEX_TimetablesArchive),
-                    typeof(NORLAVEX_ClassesArchive),
-                    typeof(NORLAVEX_CoursesArchive),
-                    typeof(NORLAVEX_ClassGroupsArchive),
-                    typeof(NORLAVEX_RollClassesArchive),
-                    typeof(NORLAVEX_MRCGArchive),
-                    typeof(NORLAVEX_MRCGClassGroupsArchive),
+                    typeof(TDS_TimetablesArchive),
+                    typeof(TDS_ClassesArchive),
+                    typeof(TDS_CoursesArchive),
+                    typeof(TDS_ClassGroupsArchive),
+                    typeof(TDS_RollClassesArchive),
+                    typeof(TDS_MRCGArchive),
+                    typeof(TDS_MRCGClassGroupsArchive),
                 });
         }
 

@@ -4,7 +4,7 @@ using SelteRia.DBData.Primary.Model;
 namespace SelteRia.DBData.Primary;
 public partial class TDSContext : DbContext
 {
-	protected override void OnModelCreating(ModelBuilder modelBuilder)
+	private void OnModelCreatingWP(ModelBuilder modelBuilder)
 	{
 		modelBuilder.Entity<WP_ConstraintSubject>(entity =>
 		{
@@ -59,13 +59,6 @@ public partial class TDSContext : DbContext
 				.OnDelete(DeleteBehavior.ClientSetNull)
 				.HasConstraintName("FK_WP_RestrictedClass_WP_Student");
 		});
-	}
-	public enum ConnectionType
-	{
-		Primary,
-		Authentication,
-		Writable,
-		Messaging
 	}
 
 }

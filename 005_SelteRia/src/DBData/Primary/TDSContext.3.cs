@@ -98,7 +98,8 @@ namespace SelteRia.DBData.Primary
             }
         }
 
-        public TDSContext(ConnectionType connType = ConnectionType.Primary, bool noRetry = false, bool noLazy = false)
+        public TDSContext(ConnectionType connType = ConnectionType.Primary, bool noRetry = false, bool noLazy = false,
+            bool contextLogging = false, bool noTracking = false, bool editTracking = true)
         {
             if (ConnectionString == null)
                 throw new Exception("Connection string not set");
@@ -118,7 +119,12 @@ namespace SelteRia.DBData.Primary
             }
             this._noRetry = noRetry;
             this._noLazy = noLazy;
+            this._contextLogging = contextLogging;
+            this._noTracking = noTracking || !editTracking;
         }
+
+        private bool _contextLogging;
+        private bool _noTracking;
 
         public TDSContext(string name, bool noRetry = false, bool noLazy = false)
         {
@@ -160,6 +166,12 @@ namespace SelteRia.DBData.Primary
                             options.EnableRetryOnFailure(5, TimeSpan.FromSeconds(10), null);
                     });
                 }
+                // Read-only contexts (noTracking, or editTracking off) track no query results;
+                // contextLogging writes the context's commands to the trace.
+                if (_noTracking)
+                    optionsBuilder.UseQueryTrackingBehavior(QueryTrackingBehavior.NoTracking);
+                if (_contextLogging)
+                    optionsBuilder.LogTo(m => System.Diagnostics.Trace.WriteLine(m), LogLevel.Information);
             }
             base.OnConfiguring(optionsBuilder);
         }

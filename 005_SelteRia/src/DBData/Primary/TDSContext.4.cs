@@ -19,7 +19,13 @@ namespace SelteRia.DBData.Primary
             Primary,
             Authentication,
             Writable,
-            Messaging
+            Messaging,
+            Secondary,
+            Archive,
+            Primary_ReadOnly,
+            Read,
+            Daily,
+            Background
         }
     }
 }

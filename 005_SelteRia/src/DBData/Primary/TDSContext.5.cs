@@ -15,7 +15,6 @@ using DBModel = SelteRia.DBData.Primary.Model;
 using static Microsoft.EntityFrameworkCore.DbLoggerCategory;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;
-using ZenvaFen.Helpers;
 
 namespace SelteRia.DBData.Primary
 {
@@ -25,6 +24,8 @@ namespace SelteRia.DBData.Primary
         /// Keys and constraint names set here replace the names EF Core would otherwise derive, so
         /// each must match the name the database uses.
         /// </summary>
+        partial void OnModelCreatingPartial(ModelBuilder modelBuilder);
+
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.Entity<Archive_FacultyTeacher>(entity =>
@@ -165,6 +166,42 @@ namespace SelteRia.DBData.Primary
                     .OnDelete(DeleteBehavior.ClientSetNull)
                     .HasConstraintName("FK_TeacherUnavailablesArchive_TeachersArchive");
             });
+
+            // The other parts of the model: the school and web-preference fragments, the
+            // per-entity configurations and the partial hook.
+            OnModelCreatingSchool(modelBuilder);
+            OnModelCreatingWP(modelBuilder);
+            var cfg = new EntityConfigurations();
+            modelBuilder.Entity<Archive_TeacherYardDutyUnavailable>(cfg.ConfigureArchiveTeacherYardDutyUnavailable);
+            modelBuilder.Entity<Archive_YardDutyAreaUnavailable>(cfg.ConfigureArchiveYardDutyAreaUnavailable);
+            modelBuilder.Entity<CM_ClassStudent>(cfg.ConfigureClassStudent);
+            modelBuilder.Entity<DO_CalendarPublished>(cfg.ConfigureCalendarPublished);
+            modelBuilder.Entity<EXPORT_BundleFile>(cfg.ConfigureExportBundleFile);
+            modelBuilder.Entity<Messaging_Message_Attachment>(cfg.ConfigureMessageAttachment);
+            modelBuilder.Entity<Messaging_Notification_Message>(cfg.ConfigureNotificationMessage);
+            modelBuilder.Entity<Messaging_Recipient_Attachment>(cfg.ConfigureMessagingRecipientAttachment);
+            modelBuilder.Entity<NVP>(cfg.ConfigureNVP);
+            modelBuilder.Entity<OrganisationPerson>(cfg.ConfigureOrganisationPerson);
+            modelBuilder.Entity<PersonNumber>(cfg.ConfigurePersonNumber);
+            modelBuilder.Entity<PublishedDOFSource>(cfg.ConfigurePublishedDOFSource);
+            modelBuilder.Entity<PublishedDOFSourceFolder>(cfg.ConfigurePublishedDOFSourceFolder);
+            modelBuilder.Entity<PublishedSOFXSource>(cfg.ConfigurePublishedSOFXSource);
+            modelBuilder.Entity<PublishedSOFXSourceFolder>(cfg.ConfigurePublishedSOFXSourceFolder);
+            modelBuilder.Entity<PublishedTDFXSource>(cfg.ConfigurePublishedTDFXSource);
+            modelBuilder.Entity<PublishedTDFXSourceFolder>(cfg.ConfigurePublishedTDFXSourceFolder);
+            modelBuilder.Entity<RecycledDOFSourceFolder>(cfg.ConfigureRecycledDOFSourceFolder);
+            modelBuilder.Entity<RecycledFolderSourceFolder>(cfg.ConfigureRecycledFolderSourceFolder);
+            modelBuilder.Entity<RecycledSOFXSourceFolder>(cfg.ConfigureRecycledSOFXSourceFolder);
+            modelBuilder.Entity<RecycledTDFXSourceFolder>(cfg.ConfigureRecycledTDFXSourceFolder);
+            modelBuilder.Entity<SO_ConstraintOption>(cfg.ConfigureSOConstraintOption);
+            modelBuilder.Entity<SO_OptionLineJoin>(cfg.ConfigureSOOptionLineJoin);
+            modelBuilder.Entity<TT_Settings_Teacher>(cfg.ConfigureTTSettingsTeacher);
+            modelBuilder.Entity<UserGroupMembership>(cfg.ConfigureUserGroupMemberships);
+            modelBuilder.Entity<UserRole_App>(cfg.ConfigureUserRoleApps);
+            modelBuilder.Entity<UserRole_Group>(cfg.ConfigureUserRoleGroups);
+            modelBuilder.Entity<UserRole_Membership>(cfg.ConfigureUserRoleMemberships);
+            modelBuilder.Entity<UserSystemAccess>(cfg.ConfigureUserSystemAccess);
+            OnModelCreatingPartial(modelBuilder);
         }
     }
 }

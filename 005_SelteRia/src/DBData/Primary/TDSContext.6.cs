@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Models;
 using Microsoft.AspNetCore.Http;
-using SelteRia.DBData.Shared;
 using System.Linq.Expressions;
 using System.Data.Common;
 

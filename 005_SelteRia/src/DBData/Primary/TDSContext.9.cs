@@ -5,7 +5,7 @@ namespace SelteRia.DBData.Primary
 {
     public partial class TDSContext : DbContext
     {
-        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        private void OnModelCreatingSchool(ModelBuilder modelBuilder)
         {
             // SO_OptionLineRestriction
 

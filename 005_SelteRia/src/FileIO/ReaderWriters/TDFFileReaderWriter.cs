@@ -6,7 +6,6 @@ using System.Text.Json;
 using SelteRia.Model.TDArchive;
 using Path = System.IO.Path;
 using File = System.IO.File;
-using SelteRia.FileIO.Adapters;
 
 namespace SelteRia.FileIO.ReaderWriters
 {
@@ -23,7 +22,7 @@ namespace SelteRia.FileIO.ReaderWriters
         /// </summary>
         public IEnumerable<TDFLinkedFile> ReadLinkedFiles() => ReadData<TDFLinkedFile>();
         public IEnumerable<TDSettings> ReadTDSettings() => ReadData<TDSettings>();
-        public IEnumerable<TDS_Student> ReadStudents() => ReadData<TDS_Student>();
+        public IEnumerable<NORLAVEX_Student> ReadStudents() => ReadData<NORLAVEX_Student>();
         public IEnumerable<TDS_Teacher> ReadTeachers() => ReadData<TDS_Teacher>();
         public IEnumerable<TDS_Subject> ReadSubjects() => ReadData<TDS_Subject>();
         public IEnumerable<Faculty> ReadFaculties() => ReadData<Faculty>();
@@ -72,7 +71,7 @@ namespace SelteRia.FileIO.ReaderWriters
         /// name with the live ones and are chosen by the element type of the sequence passed in.
         /// </summary>
         public void WriteLinkedFiles(IEnumerable<TDFLinkedFile> data) => WriteData(data);
-        public void WriteStudents(IEnumerable<TDS_Student> data) => WriteData(data);
+        public void WriteStudents(IEnumerable<NORLAVEX_Student> data) => WriteData(data);
         public void WriteStudents(IEnumerable<TDS_StudentsArchive> data) => WriteData(data);
 
         public void WriteTeachers(IEnumerable<TDS_Teacher> data) => WriteData(data);

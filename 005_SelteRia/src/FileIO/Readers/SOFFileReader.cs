@@ -22,9 +22,9 @@ namespace SelteRia.FileIO.Readers
             return ReadData<NORLAVEX_Student>();
         }
 
-        public IEnumerable<NORLAVEX_Subject> ReadSubjects()
+        public IEnumerable<TDS_Subject> ReadSubjects()
         {
-            return ReadData<NORLAVEX_Subject>();
+            return ReadData<TDS_Subject>();
         }
 
         public IEnumerable<ClassStudent> ReadClassStudents()

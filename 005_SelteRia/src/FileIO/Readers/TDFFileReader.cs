@@ -35,14 +35,14 @@ namespace SelteRia.FileIO.Readers
             return ReadData<NORLAVEX_Student>();
         }
 
-        public IEnumerable<NORLAVEX_Teacher> ReadTeachers() 
+        public IEnumerable<TDS_Teacher> ReadTeachers() 
         {
-            return ReadData<NORLAVEX_Teacher>();
+            return ReadData<TDS_Teacher>();
         }
 
-        public IEnumerable<NORLAVEX_Subject> ReadSubjects() 
+        public IEnumerable<TDS_Subject> ReadSubjects() 
         {
-            return ReadData<NORLAVEX_Subject>();
+            return ReadData<TDS_Subject>();
         }
 
         public IEnumerable<Faculty> ReadFaculties()

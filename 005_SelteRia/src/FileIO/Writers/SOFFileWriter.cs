@@ -13,10 +13,10 @@ namespace SelteRia.FileIO.Writers
         public SOFFileWriter(IFileAdapter adapter) : base(adapter)
         {}
         /// <summary>
-        /// TDS_Student and TDS_Subject are also written by TDFFileWriter; each writer keeps its own
+        /// NORLAVEX_Student and TDS_Subject are also written by TDFFileWriter; each writer keeps its own
         /// cache, so the same types can go to different files without clashing.
         /// </summary>
-        public void WriteStudents(IEnumerable<TDS_Student> data) => WriteData(data);
+        public void WriteStudents(IEnumerable<NORLAVEX_Student> data) => WriteData(data);
         public void WriteSubjects(IEnumerable<TDS_Subject> data) => WriteData(data);
         public void WriteClassStudents(IEnumerable<ClassStudent> data) => WriteData(data);
         public void WriteCompletedSubjects(IEnumerable<CompletedSubject> data) => WriteData(data);

@@ -14,9 +14,9 @@ namespace SelteRia.FileIO.Writers
         public TDFFileWriter(IFileAdapter adapter) : base(adapter)
         {}
         public void WriteLinkedFiles(IEnumerable<TDFLinkedFile> data) => WriteData(data);
-        public void WriteStudents(IEnumerable<TDS_Student> data) => WriteData(data);
+        public void WriteStudents(IEnumerable<NORLAVEX_Student> data) => WriteData(data);
         /// <summary>
-        /// Overloads are chosen by element type, so passing live students reaches the TDS_Student
+        /// Overloads are chosen by element type, so passing live students reaches the NORLAVEX_Student
         /// slot and archived students the TDS_StudentsArchive slot; the two never overwrite each
         /// other.
         /// </summary>

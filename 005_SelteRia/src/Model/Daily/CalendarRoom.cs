@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Model.API;
-using SelteRia.Model.Auth;
 
 namespace SelteRia.Model.Daily
 {

@@ -102,14 +102,14 @@ namespace SelteRia.Model.Daily
                     // Each number type is handled the same way. If no number of that type exists,
                     // one is added, then the first number of that type receives the value. Where
                     // makes a deferred query, so it sees the number added just before it.
-                    var temp = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Phone));
+                    var temp = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone));
                     if (temp.Count() == 0)
                     {
                         emergencyTeacher.Teacher.Person.PersonNumbers.Add((new PersonNumber
                         {
                             Number = new Number
                             {
-                                Type = (int)TDS_Number.NumberType.Phone,
+                                Type = (int)NORLAVEX_Number.NumberType.Phone,
                                 CreatedBy = this.CreatedBy,
                                 CreatedOn = this.CreatedOn,
                                 EditedBy = this.EditedBy,
@@ -117,17 +117,17 @@ namespace SelteRia.Model.Daily
                             }
                         }));
                     }
-                    temp = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Phone));
+                    temp = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone));
                     temp.First().PhoneNumber = Phone;
 
-                    var temp1 = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Mobile));
+                    var temp1 = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Mobile));
                     if (temp1.Count() == 0)
                     {
                         emergencyTeacher.Teacher.Person.PersonNumbers.Add((new PersonNumber
                         {
                             Number = new Number
                             {
-                                Type = (int)TDS_Number.NumberType.Mobile,
+                                Type = (int)NORLAVEX_Number.NumberType.Mobile,
                                 CreatedBy = this.CreatedBy,
                                 CreatedOn = this.CreatedOn,
                                 EditedBy = this.EditedBy,
@@ -139,14 +139,14 @@ namespace SelteRia.Model.Daily
                     // Where query is evaluated again when First runs.
                     temp1.First().PhoneNumber = Mobile;
 
-                    var temp2 = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Other));
+                    var temp2 = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Other));
                     if (temp2.Count() == 0)
                     {
                         emergencyTeacher.Teacher.Person.PersonNumbers.Add((new PersonNumber
                         {
                             Number = new Number
                             {
-                                Type = (int)TDS_Number.NumberType.Other,
+                                Type = (int)NORLAVEX_Number.NumberType.Other,
                                 CreatedBy = this.CreatedBy,
                                 CreatedOn = this.CreatedOn,
                                 EditedBy = this.EditedBy,
@@ -482,11 +482,11 @@ namespace SelteRia.Model.Daily
 
                 if (emergencyTeacher.Teacher.Person.PersonNumbers.Count > 0)
                 {
-                    var temp = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Phone));
+                    var temp = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone));
                     this.Phone = temp.Any() ? temp.First().PhoneNumber : string.Empty;
-                    var temp1 = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Mobile));
+                    var temp1 = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Mobile));
                     this.Mobile = temp1.Any() ? temp1.First().PhoneNumber : string.Empty;
-                    var temp2 = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Other));
+                    var temp2 = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Other));
                     this.OtherPhone = temp2.Any() ? temp2.First().PhoneNumber : string.Empty;
                 }
                 else
@@ -536,11 +536,11 @@ namespace SelteRia.Model.Daily
 
                 if (teacherDetail.Teacher.Person.PersonNumbers.Count > 0)
                 {
-                    var temp = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Phone));
+                    var temp = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone));
                     this.Phone = temp.Any() ? temp.First().PhoneNumber : string.Empty;
-                    var temp1 = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Mobile));
+                    var temp1 = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Mobile));
                     this.Mobile = temp1.Any() ? temp1.First().PhoneNumber : string.Empty;
-                    var temp2 = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Other));
+                    var temp2 = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Other));
                     this.OtherPhone = temp2.Any() ? temp2.First().PhoneNumber : string.Empty;
                 }
                 else
@@ -589,11 +589,11 @@ namespace SelteRia.Model.Daily
 
                 if (emergencyTeacher.Teacher.Person.PersonNumbers.Count > 0)
                 {
-                    var temp = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Phone));
+                    var temp = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone));
                     this.Phone = temp.Any() ? temp.First().PhoneNumber : string.Empty;
-                    var temp1 = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Mobile));
+                    var temp1 = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Mobile));
                     this.Mobile = temp1.Any() ? temp1.First().PhoneNumber : string.Empty;
-                    var temp2 = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)TDS_Number.NumberType.Other));
+                    var temp2 = emergencyTeacher.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Other));
                     this.OtherPhone = temp2.Any() ? temp2.First().PhoneNumber : string.Empty;
                 }
                 else

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using System.Runtime.Serialization;
-using SelteRia.Interface.Daily;
 using ZenvaFen;
 using SelteRia.DBData.Primary.Model;
 

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.Runtime.Serialization;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Interface.Daily;
 
 namespace SelteRia.Model.Daily
 {

@@ -1,5 +1,4 @@
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Model.Calendar;
 
 namespace SelteRia.Model.Daily
 {

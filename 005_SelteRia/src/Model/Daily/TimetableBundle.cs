@@ -1,12 +1,5 @@
 using System.Collections.Generic;
-using SelteRia.Model.Calendar;
-using SelteRia.Model.Activity;
-using SelteRia.Model.Meetings;
-using SelteRia.Model.Structure;
-using SelteRia.Model.Setting;
 using SelteRia.DBData.Primary.SPModels;
-using SelteRia.Model.YardDuty;
-using SelteRia.Model.Archive;
 using SelteRia.Model.TDArchive;
 
 namespace SelteRia.Model.Daily

@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using static SelteRia.Model.Daily.SubstitutionPlannerPane;
 
 namespace SelteRia.Model.Daily
 {

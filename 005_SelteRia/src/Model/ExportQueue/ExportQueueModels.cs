@@ -2,7 +2,7 @@ using System.IO.Compression;
 using System.Runtime.Serialization;
 using System.Web;
 using SelteRia.Business;
-using SelteRia.Business.ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.DBData.Primary.Model;
 using ZenvaFen;
 using ZenvaFen.Azure;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using SelteRia.Model;
 using SelteRia.Model.TDArchive;
-using SelteRia.DBData.Migration.Model;
 using System.Linq;
 using SelteRia.DBData.Primary.Model;
 

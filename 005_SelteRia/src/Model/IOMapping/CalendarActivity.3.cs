@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.TDArchive;
-using ZenvaFen.CommonUtility;
 
 namespace SelteRia.Model.IOMapping
 {

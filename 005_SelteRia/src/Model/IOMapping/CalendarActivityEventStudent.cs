@@ -20,7 +20,7 @@ namespace SelteRia.Model.IOMapping
         /// Inner joins throughout: a student with no timeframe on the day, or with no archive row
         /// for its code, produces no row.
         /// </summary>
-        public static IEnumerable<CalendarActivityEventStudent> Map(IEnumerable<DO_CalendarActivity> activities, IEnumerable<DO_CalendarActivityDay> days, IEnumerable<DO_CalendarActivityTimeframe> timeframes, IEnumerable<DO_CalendarActivityStudent> students, IEnumerable<NORLAVEX_StudentsArchive> studentsArchive)
+        public static IEnumerable<CalendarActivityEventStudent> Map(IEnumerable<DO_CalendarActivity> activities, IEnumerable<DO_CalendarActivityDay> days, IEnumerable<DO_CalendarActivityTimeframe> timeframes, IEnumerable<DO_CalendarActivityStudent> students, IEnumerable<TDS_StudentsArchive> studentsArchive)
         {
             return activities
                 .Join(days, a => a.Id, b => b.CalendarActivityID, (a, b) => new { a, b })
@@ -41,11 +41,11 @@ namespace SelteRia.Model.IOMapping
                 }).ToArray();
         }
 
-        public static IEnumerable<CalendarActivityEventStudent> Map(DO_CalendarActivity activity, DO_CalendarActivityDay day, IEnumerable<DO_CalendarActivityTimeframe> timeframes, IEnumerable<DO_CalendarActivityStudent> students, Dictionary<DateTime, IEnumerable<NORLAVEX_StudentsArchive>> studentsArchiveCollections)
+        public static IEnumerable<CalendarActivityEventStudent> Map(DO_CalendarActivity activity, DO_CalendarActivityDay day, IEnumerable<DO_CalendarActivityTimeframe> timeframes, IEnumerable<DO_CalendarActivityStudent> students, Dictionary<DateTime, IEnumerable<TDS_StudentsArchive>> studentsArchiveCollections)
         {
             // The archive snapshot is chosen by this day's date, so students are named as they
             // stood in that snapshot.
-            IEnumerable<NORLAVEX_StudentsArchive> studentsArchive = studentsArchiveCollections[LookupKey(studentsArchiveCollections.Keys.ToArray(), day.Date)];
+            IEnumerable<TDS_StudentsArchive> studentsArchive = studentsArchiveCollections[LookupKey(studentsArchiveCollections.Keys.ToArray(), day.Date)];
             // The outer key ignores the timeframe and is always day.Id, so every timeframe is
             // paired with every student of this day. The Where below keeps only this day's
             // timeframes. Example: 3 timeframes on the day, 1 student gives NoPeriods 3.
@@ -65,7 +65,7 @@ namespace SelteRia.Model.IOMapping
                     NoPeriods = e.Count()
                 }).ToArray();
         }
-        public static IEnumerable<CalendarActivityEventStudent> Map(DO_CalendarActivity activity, IEnumerable<DO_CalendarActivityDay> days, IEnumerable<DO_CalendarActivityTimeframe> timeframes, IEnumerable<DO_CalendarActivityStudent> students, IEnumerable<NORLAVEX_StudentsArchive> studentsArchive)
+        public static IEnumerable<CalendarActivityEventStudent> Map(DO_CalendarActivity activity, IEnumerable<DO_CalendarActivityDay> days, IEnumerable<DO_CalendarActivityTimeframe> timeframes, IEnumerable<DO_CalendarActivityStudent> students, IEnumerable<TDS_StudentsArchive> studentsArchive)
         {
             return days.Join(timeframes, b => b.Id, c => c.CalendarActivityDayID, (b, c) => new { b, c })
                 .Join(students, a => a.b.Id, d => d.CalendarActivityDayID, (a, d) => new { a, d })
@@ -88,7 +88,7 @@ namespace SelteRia.Model.IOMapping
         /// Calls the per-day overload so each day uses the snapshot for its own date, rather than
         /// one archive for all days.
         /// </summary>
-        public static IEnumerable<CalendarActivityEventStudent> Map(IEnumerable<DO_CalendarActivity> activities, IEnumerable<DO_CalendarActivityDay> days, IEnumerable<DO_CalendarActivityTimeframe> timeframes, IEnumerable<DO_CalendarActivityStudent> students, Dictionary<DateTime, IEnumerable<NORLAVEX_StudentsArchive>> studentsArchiveCollections)
+        public static IEnumerable<CalendarActivityEventStudent> Map(IEnumerable<DO_CalendarActivity> activities, IEnumerable<DO_CalendarActivityDay> days, IEnumerable<DO_CalendarActivityTimeframe> timeframes, IEnumerable<DO_CalendarActivityStudent> students, Dictionary<DateTime, IEnumerable<TDS_StudentsArchive>> studentsArchiveCollections)
         {
             List<CalendarActivityEventStudent> calendarActivityEventStudents = new List<CalendarActivityEventStudent>();
             foreach (DO_CalendarActivity activity in activities)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization.Formatters;
-using SelteRia.BusinessLogic.Admin;
 using SelteRia.DBData.Primary.Model;
 using ZenvaFen;
 using static System.Net.Mime.MediaTypeNames;

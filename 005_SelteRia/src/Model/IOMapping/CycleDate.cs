@@ -1,7 +1,7 @@
+using static SelteRia.Model.TDS_SystemFileDetails;
 using System;
 using System.Collections.Generic;
 using SelteRia.DBData.Primary.Model;
-using TDS_SystemFileDetails;
 using ZenvaFen;
 
 namespace SelteRia.Model.IOMapping;

@@ -1,10 +1,9 @@
+using static SelteRia.Model.TDS_SystemFileDetails;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SelteRia.DBData.LoadDb;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.TDArchive;
-using TDS_SystemFileDetails;
 
 namespace SelteRia.Model.IOMapping;
 

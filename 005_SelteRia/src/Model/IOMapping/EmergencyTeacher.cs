@@ -8,7 +8,6 @@ using SelteRia.Model.IOMapping;
 using SelteRia.Model.TDArchive;
 using SelteRia.Model.Users;
 using ZenvaFen;
-using ZenvaFen.Async;
 using ZenvaFen.Security.Errors;
 
 namespace SelteRia.Model.IOMapping
@@ -115,7 +114,7 @@ namespace SelteRia.Model.IOMapping
             TDS_Address teacherAddress = (await Business.PersonData.GetPersonAddressList(teacher.PersonID, true, userId)).FirstOrDefault();
             // Each phone field below takes the first number of its type from this list, so extra
             // numbers of the same type are dropped.
-            IEnumerable<TDS_Number> teacherNumbers = await Business.PersonData.GetPersonNumberList(teacher.PersonID, true, userId);
+            IEnumerable<NORLAVEX_Number> teacherNumbers = await Business.PersonData.GetPersonNumberList(teacher.PersonID, true, userId);
             int postCodeNo = 0;
             // A missing address or a non-numeric postcode leaves PostcodeNo at 0; TryParse writes
             // 0 on failure, so the result is never an exception.
@@ -136,9 +135,9 @@ namespace SelteRia.Model.IOMapping
                 State = teacherAddress?.StateName,
                 Postcode = teacherAddress?.Postcode,
                 PostcodeNo = postCodeNo,
-                Phone = teacherNumbers.Where(p => p.Type.Equals(TDS_Number.NumberType.Phone)).Select(p => p.PhoneNumber).FirstOrDefault(),
-                Mobile = teacherNumbers.Where(p => p.Type.Equals(TDS_Number.NumberType.Mobile)).Select(p => p.PhoneNumber).FirstOrDefault(),
-                OtherPhone = teacherNumbers.Where(p => p.Type.Equals(TDS_Number.NumberType.Other)).Select(p => p.PhoneNumber).FirstOrDefault(),
+                Phone = teacherNumbers.Where(p => p.Type.Equals(NORLAVEX_Number.NumberType.Phone)).Select(p => p.PhoneNumber).FirstOrDefault(),
+                Mobile = teacherNumbers.Where(p => p.Type.Equals(NORLAVEX_Number.NumberType.Mobile)).Select(p => p.PhoneNumber).FirstOrDefault(),
+                OtherPhone = teacherNumbers.Where(p => p.Type.Equals(NORLAVEX_Number.NumberType.Other)).Select(p => p.PhoneNumber).FirstOrDefault(),
                 Priority = teacher.Priority,
                 Notes = data.Notes,
                 SpareField1 = data.SpareField1,
@@ -318,7 +317,7 @@ namespace SelteRia.Model.IOMapping
                 {
                     Number = new Number()
                     {
-                        Type = (int)TDS_Number.NumberType.Phone,
+                        Type = (int)NORLAVEX_Number.NumberType.Phone,
                         PhoneNumber = data.Phone,
                         CreatedOn = DatesAndTimes.Now,
                         CreatedBy = userId,
@@ -337,7 +336,7 @@ namespace SelteRia.Model.IOMapping
                 {
                     Number = new Number()
                     {
-                        Type = (int)TDS_Number.NumberType.Mobile,
+                        Type = (int)NORLAVEX_Number.NumberType.Mobile,
                         PhoneNumber = data.Mobile,
                         CreatedOn = DatesAndTimes.Now,
                         CreatedBy = userId,
@@ -356,7 +355,7 @@ namespace SelteRia.Model.IOMapping
                 {
                     Number = new Number()
                     {
-                        Type = (int)TDS_Number.NumberType.Other,
+                        Type = (int)NORLAVEX_Number.NumberType.Other,
                         PhoneNumber = data.OtherPhone,
                         CreatedOn = DatesAndTimes.Now,
                         CreatedBy = userId,

@@ -22,7 +22,7 @@ public class Faculty
     /// <summary>
     /// LoadLimit is always set to 0 here and FacultyGroupID and FacultyTeachers stay unset.
     /// </summary>
-    public static Faculty MapFaculty(TDS_Faculty faculty)
+    public static Faculty MapFaculty(NORLAVEX_Faculty faculty)
     {
         var result = new Faculty
         {
@@ -38,7 +38,7 @@ public class Faculty
     /// <summary>
     /// One Faculty per input item in input order; an empty input gives an empty list.
     /// </summary>
-    public static IEnumerable<Faculty> MapFaculties(IEnumerable<TDS_Faculty> faculties)
+    public static IEnumerable<Faculty> MapFaculties(IEnumerable<NORLAVEX_Faculty> faculties)
     {
         var result = new List<Faculty>();
 

@@ -1,6 +1,6 @@
+using static SelteRia.Model.TDS_SystemFileDetails;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.TDArchive;
-using TDS_SystemFileDetails;
 
 namespace SelteRia.Model.IOMapping;
 /// <summary>

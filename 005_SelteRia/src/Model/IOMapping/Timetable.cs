@@ -1,6 +1,4 @@
-using SelteRia.Model.Calendar;
 using SelteRia.Model.Daily;
-using SelteRia.Model.Structure;
 
 namespace SelteRia.Model.IOMapping
 {

@@ -1,5 +1,4 @@
 using SelteRia.Model.Daily;
-using SelteRia.Model.Structure;
 
 namespace SelteRia.Model.IOMapping
 {

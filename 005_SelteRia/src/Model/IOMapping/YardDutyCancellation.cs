@@ -22,7 +22,7 @@ namespace SelteRia.Model.IOMapping
         public string ArchiveTimetableReference { get; set; }
         public int ArchiveErrorType { get; set; }
 
-        public static YardDutyCancellation Map(DateTime date, DO_YardDutyCancellation data, IEnumerable<NORLAVEX_DaysArchive> dayLookup, IEnumerable<TimeframeArchive> timeframeLookup, IEnumerable<NORLAVEX_PeriodsArchive> periodLookup, IEnumerable<NORLAVEX_YardDutySessionsArchive> yardDutyLookup, IEnumerable<NORLAVEX_YardDutyAreasArchive> yardAreaLookup, Dictionary<Guid, DO_CancellationReason> cancelReasonLookup)
+        public static YardDutyCancellation Map(DateTime date, DO_YardDutyCancellation data, IEnumerable<TDS_DaysArchive> dayLookup, IEnumerable<TimeframeArchive> timeframeLookup, IEnumerable<TDS_PeriodsArchive> periodLookup, IEnumerable<TDS_YardDutySessionsArchive> yardDutyLookup, IEnumerable<TDS_YardDutyAreasArchive> yardAreaLookup, Dictionary<Guid, DO_CancellationReason> cancelReasonLookup)
         {
             // The session is found through the timeframe whose Order equals the record's
             // TimeframeOrderNo; with no match every session-derived field falls back to a default
@@ -75,7 +75,7 @@ namespace SelteRia.Model.IOMapping
         /// Maps each record independently; output order follows input order, and an empty input
         /// gives an empty list.
         /// </summary>
-        public static IEnumerable<YardDutyCancellation> Map(DateTime date, IEnumerable<DO_YardDutyCancellation> data, IEnumerable<NORLAVEX_DaysArchive> dayLookup, IEnumerable<TimeframeArchive> timeframeLookup, IEnumerable<NORLAVEX_PeriodsArchive> periodLookup, IEnumerable<NORLAVEX_YardDutySessionsArchive> yardDutyLookup, IEnumerable<NORLAVEX_YardDutyAreasArchive> yardAreaLookup, Dictionary<Guid, DO_CancellationReason> cancelReasonLookup)
+        public static IEnumerable<YardDutyCancellation> Map(DateTime date, IEnumerable<DO_YardDutyCancellation> data, IEnumerable<TDS_DaysArchive> dayLookup, IEnumerable<TimeframeArchive> timeframeLookup, IEnumerable<TDS_PeriodsArchive> periodLookup, IEnumerable<TDS_YardDutySessionsArchive> yardDutyLookup, IEnumerable<TDS_YardDutyAreasArchive> yardAreaLookup, Dictionary<Guid, DO_CancellationReason> cancelReasonLookup)
         {
             var ret = new List<YardDutyCancellation>();
             foreach (var item in data)

@@ -36,7 +36,7 @@ namespace SelteRia.Model.IOMapping
         /// duplicateTeacher is the record this one points to through DuplicateId; duplicateID is a
         /// record that points back to this one.
         /// </summary>
-        public static YardDutyReplacement Map(DateTime date, PeriodReplacementLookup data, PeriodReplacementLookup? duplicateTeacher, PeriodReplacementLookup? duplicateID, IEnumerable<NORLAVEX_DaysArchive> dayLookup, IEnumerable<TimeframeArchive> timeframeLookup, IEnumerable<NORLAVEX_PeriodsArchive> periodLookup, IEnumerable<NORLAVEX_YardDutySessionsArchive> yardDutyLookup, IEnumerable<NORLAVEX_YardDutyAreasArchive> yardAreaLookup)
+        public static YardDutyReplacement Map(DateTime date, PeriodReplacementLookup data, PeriodReplacementLookup? duplicateTeacher, PeriodReplacementLookup? duplicateID, IEnumerable<TDS_DaysArchive> dayLookup, IEnumerable<TimeframeArchive> timeframeLookup, IEnumerable<TDS_PeriodsArchive> periodLookup, IEnumerable<TDS_YardDutySessionsArchive> yardDutyLookup, IEnumerable<TDS_YardDutyAreasArchive> yardAreaLookup)
         {
             var session = timeframeLookup
                 .Join(yardDutyLookup, a => a.YardDutySessionId, b => (int?)b.ID, (a, b) => new { a, b })
@@ -88,7 +88,7 @@ namespace SelteRia.Model.IOMapping
             };
         }
 
-        public static IEnumerable<YardDutyReplacement> Map(DateTime date, IEnumerable<PeriodReplacementLookup> data, IEnumerable<NORLAVEX_DaysArchive> dayLookup, IEnumerable<TimeframeArchive> timeframeLookup, IEnumerable<NORLAVEX_PeriodsArchive> periodLookup, IEnumerable<NORLAVEX_YardDutySessionsArchive> yardDutyLookup, IEnumerable<NORLAVEX_YardDutyAreasArchive> yardAreaLookup)
+        public static IEnumerable<YardDutyReplacement> Map(DateTime date, IEnumerable<PeriodReplacementLookup> data, IEnumerable<TDS_DaysArchive> dayLookup, IEnumerable<TimeframeArchive> timeframeLookup, IEnumerable<TDS_PeriodsArchive> periodLookup, IEnumerable<TDS_YardDutySessionsArchive> yardDutyLookup, IEnumerable<TDS_YardDutyAreasArchive> yardAreaLookup)
         {
             var ret = new List<YardDutyReplacement>();
             foreach (var item in data)

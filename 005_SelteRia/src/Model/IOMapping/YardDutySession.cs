@@ -19,7 +19,7 @@ namespace SelteRia.Model.IOMapping
         /// A session with no stored SessionKey gets a new Guid on each mapping, so its identity is
         /// not stable across exports.
         /// </summary>
-        public static YardDutySession MapYardDutySessions(NORLAVEX_YardDutySessionsArchive yardDutySession, Guid periodId)
+        public static YardDutySession MapYardDutySessions(TDS_YardDutySessionsArchive yardDutySession, Guid periodId)
         {
             return new YardDutySession
             {
@@ -40,7 +40,7 @@ namespace SelteRia.Model.IOMapping
         /// Every session's PeriodID must be present in periodIdLookup, or the indexer throws
         /// KeyNotFoundException.
         /// </summary>
-        public static IEnumerable<YardDutySession> MapYardDutySessions(IEnumerable<NORLAVEX_YardDutySessionsArchive> yardDutySessions, Dictionary<int, Guid> periodIdLookup)
+        public static IEnumerable<YardDutySession> MapYardDutySessions(IEnumerable<TDS_YardDutySessionsArchive> yardDutySessions, Dictionary<int, Guid> periodIdLookup)
         {
             var ret = new List<YardDutySession>();
 
@@ -52,9 +52,9 @@ namespace SelteRia.Model.IOMapping
             return ret;
         }
 
-        public static NORLAVEX_YardDutySessionsArchive MapArchiveYardDutySessions(YardDutySession yardDutySession, int tdArchiveId, int periodId)
+        public static TDS_YardDutySessionsArchive MapArchiveYardDutySessions(YardDutySession yardDutySession, int tdArchiveId, int periodId)
         {
-            return new NORLAVEX_YardDutySessionsArchive
+            return new TDS_YardDutySessionsArchive
             {
                 TDArchiveID = tdArchiveId,
                 PeriodID = periodId,
@@ -73,9 +73,9 @@ namespace SelteRia.Model.IOMapping
         /// <summary>
         /// Every PeriodID must be a key of periodIdLookup, or the lookup throws.
         /// </summary>
-        public static IEnumerable<NORLAVEX_YardDutySessionsArchive> MapArchiveYardDutySessions(IEnumerable<YardDutySession> yardDutySessions, int tdArchiveId, Dictionary<Guid, int> periodIdLookup)
+        public static IEnumerable<TDS_YardDutySessionsArchive> MapArchiveYardDutySessions(IEnumerable<YardDutySession> yardDutySessions, int tdArchiveId, Dictionary<Guid, int> periodIdLookup)
         {
-            var ret = new List<NORLAVEX_YardDutySessionsArchive>();
+            var ret = new List<TDS_YardDutySessionsArchive>();
             var i = 1;
 
             foreach (var item in yardDutySessions)

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 
-using TTSI.Utility;
 
 using SelteRia.DBData.Primary;
 

@@ -5,11 +5,11 @@ using System.Runtime.Serialization;
 namespace SelteRia.Model.Staffing
 {
     /// <summary>
-    /// Faculty placed within a staffing file. The shared faculty fields come from TDS_Faculty, and
+    /// Faculty placed within a staffing file. The shared faculty fields come from NORLAVEX_Faculty, and
     /// Data attaches that base record as Faculty.
     /// </summary>
     [DataContract]
-    public class ST_Faculty : TDS_Faculty
+    public class ST_Faculty : NORLAVEX_Faculty
     {
         private SelteRia.DBData.Primary.Model.ST_Faculty item;
 

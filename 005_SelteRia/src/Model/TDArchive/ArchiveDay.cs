@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using SelteRia.Model.Days;
 using Model = SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Model.TDArchive

@@ -1,5 +1,4 @@
 using Model = SelteRia.DBData.Primary.Model;
-using DataModTT = SelteRia.DBData.Primary.Model.Timetable;
 
 namespace SelteRia.Model.TDArchive
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using static SelteRia.Model.SIMS.TDS_SystemFileDetails;
-using SelteRia.Model.SetDetails;
+using static SelteRia.Model.TDS_SystemFileDetails;
 
 namespace SelteRia.Model.TDArchive
 {

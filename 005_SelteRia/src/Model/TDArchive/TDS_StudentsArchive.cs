@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore;
 namespace SelteRia.Model.TDArchive
 {
     /// <summary>
-    /// Data-contract copy of an archived student. ToStudent turns it into a live TDS_Student.
+    /// Data-contract copy of an archived student. ToStudent turns it into a live NORLAVEX_Student.
     /// </summary>
     [DataContract]
     public class TDS_StudentsArchive
@@ -142,9 +142,9 @@ namespace SelteRia.Model.TDArchive
         /// Builds a live student from the archived values. The fields not set here keep their
         /// defaults.
         /// </summary>
-        public TDS_Student ToStudent()
+        public NORLAVEX_Student ToStudent()
         {
-            TDS_Student student = new TDS_Student();
+            NORLAVEX_Student student = new NORLAVEX_Student();
 
             student.LastName = FamilyName;
             student.FirstName = FirstName;

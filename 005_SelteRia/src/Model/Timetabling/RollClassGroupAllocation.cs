@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using SelteRia.DBData.Helper;
 using SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Model.Timetabling;

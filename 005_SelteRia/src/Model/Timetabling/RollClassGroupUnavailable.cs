@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Runtime.Serialization;
-using SelteRia.DBData.Helper;
 using SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Model.Timetabling;

@@ -10,7 +10,7 @@ namespace SelteRia.Model.Timetabling;
 /// Timetabling faculty on a Timetabling <see cref="TT_File"/>
 /// </summary>
 [DataContract]
-public class TT_Faculty : TDS_Faculty
+public class TT_Faculty : NORLAVEX_Faculty
 {
     /// <summary>
     /// Timetabling <see cref="TT_Faculty"/> data
@@ -58,7 +58,7 @@ public class TT_Faculty : TDS_Faculty
     public long ID { get; protected internal set; }
 
     /// <summary>
-    /// Gets or sets the <see cref="TDS_Faculty"/> ID
+    /// Gets or sets the <see cref="NORLAVEX_Faculty"/> ID
     /// </summary>
     [DataMember]
     public int FacultyID { get; set; }

@@ -7,7 +7,7 @@ namespace SelteRia.Model.Timetabling
     /// base class.
     /// </summary>
     [System.Runtime.Serialization.DataContract]
-    public class TT_Student : TDS_Student
+    public class TT_Student : NORLAVEX_Student
     {
         private DBData.Primary.Model.TT_Student data;
         internal DBData.Primary.Model.TT_Student Data

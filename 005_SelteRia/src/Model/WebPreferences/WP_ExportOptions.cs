@@ -22,5 +22,5 @@ public class WP_ExportOptions
     /// The version of the blank SOF to use when generating the new SOF - if <see cref="Overwrite"/> is false.
     /// </summary>
     [DataMember]
-    public NORLAVEX_SystemFileDetails.FileVersion Version { get; set; }
+    public TDS_SystemFileDetails.FileVersion Version { get; set; }
 }

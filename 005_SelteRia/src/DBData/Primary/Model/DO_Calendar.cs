@@ -97,10 +97,10 @@ namespace SelteRia.DBData.Primary.Model
         [InverseProperty(nameof(User.DO_CalendarCreatedByNavigations))]
         public virtual User CreatedByNavigation { get; set; }        
         /// <summary>
-        /// Model.DOF is written out in full because the DOF property shares its name with the type.
+        /// DBData.Primary.Model.DOF is written out in full because the DOF property shares its name with the type.
         /// </summary>
         [ForeignKey(nameof(DOFID))]
-        [InverseProperty(nameof(Model.DOF.DO_Calendars))]
+        [InverseProperty(nameof(DBData.Primary.Model.DOF.DO_Calendars))]
         public virtual DOF DOF { get; set; }
         /// <summary>
         /// Campus and TermDates are left out of JSON so that a serialised calendar does not recurse

@@ -3,7 +3,7 @@ using Microsoft.EntityFrameworkCore.Metadata;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using SelteRia.Messaging.Types;
+using static SelteRia.Messaging.Types;
 
 namespace SelteRia.DBData.Primary.Model;
 
