@@ -82,7 +82,7 @@ namespace SelteRia.Business
             List<TDS_YardDutiesArchive> list = new List<TDS_YardDutiesArchive>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                Archive_TD? archiveTD = await GetValidArchives(calendarId, date, db).ConfigureAwait(false);
+                Archive_TD? archiveTD = await GetValidArchive(calendarId, date, db).ConfigureAwait(false);
                 // With no matching archive, the paging arguments are never used.
                 if (archiveTD != null)
                 {
@@ -220,7 +220,7 @@ namespace SelteRia.Business
             List<TDS_YardDutyAreasArchive> list = new List<TDS_YardDutyAreasArchive>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                Archive_TD? archiveTD = await GetValidArchives(calendarId, date, db).ConfigureAwait(false);
+                Archive_TD? archiveTD = await GetValidArchive(calendarId, date, db).ConfigureAwait(false);
                 if (archiveTD != null)
                 {
                     foreach (Archive_YardDutyArea item in
@@ -359,7 +359,7 @@ namespace SelteRia.Business
             List<TDS_YardDutySessionsArchive> list = new List<TDS_YardDutySessionsArchive>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                Archive_TD? archiveTD = await GetValidArchives(calendarId, date, db).ConfigureAwait(false);
+                Archive_TD? archiveTD = await GetValidArchive(calendarId, date, db).ConfigureAwait(false);
                 if (archiveTD != null)
                 {
                     foreach (Archive_YardDutySession item in
@@ -420,7 +420,7 @@ namespace SelteRia.Business
             List<TDS_YardDutySessionsArchive> list = new List<TDS_YardDutySessionsArchive>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                Archive_TD? archiveTD = await GetValidArchives(calendarId, date, db).ConfigureAwait(false);
+                Archive_TD? archiveTD = await GetValidArchive(calendarId, date, db).ConfigureAwait(false);
                 if (archiveTD != null)
                 {
                     foreach (Archive_YardDutySession item in

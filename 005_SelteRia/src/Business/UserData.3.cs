@@ -70,6 +70,17 @@ namespace SelteRia.Business
 
         }
 
+        /// <summary>
+        /// The users whose people belong to the school, through the same access check and mapping.
+        /// </summary>
+        public static async Task<IEnumerable<Model.User>> GetUserList(int schoolId, int requestorId)
+        {
+            long[] userIds;
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
+                userIds = await ctx.Users.Where(a => a.Person.SchoolPeople.Any(b => b.SchoolID == schoolId)).Select(a => (long)a.UserID).ToArrayAsync();
+            return await GetUserList(userIds, requestorId);
+        }
+
         public static async Task<IEnumerable<Model.User>> GetUserList(IEnumerable<long> userIds, int requestorId)
         {
             // Access is checked for the whole requested id list before either database is queried.
@@ -143,7 +154,7 @@ namespace SelteRia.Business
                     .Where(a => roles.Contains(a.UserRole.Name) && a.User.Person.SchoolPeople.Any(b => b.SchoolID == schoolId))
                     .Select(a => a.UserID).ToArrayAsync();
 
-                return await UserData.GetUserList(userIds, requestorId);
+                return await UserData.GetUserList(userIds.Select(a => (long)a), requestorId);
             }
         }
     }
