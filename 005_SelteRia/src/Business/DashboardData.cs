@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 #nullable disable
 
 namespace SelteRia.Business

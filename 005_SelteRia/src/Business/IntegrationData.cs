@@ -897,7 +897,7 @@ namespace SelteRia.Business
             return result;
         }
 
-        protected internal static async Task LogSIFError(int consumptionId, string message, ErrorSeverity sev = ErrorSeverity.Critical)
+        protected internal static async Task LogSIFError(int consumptionId, string message, ErrorSeverity sev = ErrorSeverity.Fatal)
         {
             await LogSIFError(consumptionId, message, null, sev);
         }
@@ -907,7 +907,7 @@ namespace SelteRia.Business
             { ErrorSeverity.Fatal, "Fatal Error"},
             { ErrorSeverity.Error, "Error"},
             { ErrorSeverity.Warning, "Warning"},
-            { ErrorSeverity.Critical, "Information"},
+            { ErrorSeverity.Fatal, "Information"},
             { ErrorSeverity.Trace, "Trace"},
         });
 
@@ -972,7 +972,7 @@ namespace SelteRia.Business
             return result;
         }
 
-        protected internal static async Task LogLISSError(int consumptionId, string message, ErrorSeverity sev = ErrorSeverity.Critical)
+        protected internal static async Task LogLISSError(int consumptionId, string message, ErrorSeverity sev = ErrorSeverity.Fatal)
         {
             await LogLISSError(consumptionId, message, null, sev);
         }

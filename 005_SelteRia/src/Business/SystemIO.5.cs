@@ -11,6 +11,7 @@ using System;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.DBData.Primary.SPModels;
 using DOF = SelteRia.DBData.Primary.Model.DOF;
+using ZenvaFen.Settings;
 
 namespace SelteRia.Business
 {

@@ -25,13 +25,13 @@ namespace SelteRia.Business
             {
                 // A student is kept only when its archive is among those GetValidArchives returns
                 // for this calendar and date.
-                var q = from p in context.Archive_Students
+                var query = from p in context.Archive_Students
                         join q in GetValidArchives(calendarId, date, context) on p.Archive_TDID equals q.ID
                         orderby p.ID
                         select new { p, q };
 
                 // The archive from the join only filters rows, so just the student row is kept.
-                var results = q.Select(p => p.p);
+                var results = query.Select(p => p.p);
 
                 // results is deferred, so it must be enumerated here, before the context is
                 // disposed.
@@ -67,7 +67,7 @@ namespace SelteRia.Business
 
             using (TDSContext context = new(TDSContext.ConnectionType.Primary))
             {
-                var q = from p in context.Archive_TeacherUnavailables
+                var query = from p in context.Archive_TeacherUnavailables
                         join q in context.Archive_Teachers on
                             p.TeacherID equals q.ID
                         where q.Archive_TDID == tdArchiveId
@@ -76,7 +76,7 @@ namespace SelteRia.Business
 
                 // This uses the same join and archive filter as the paged query, so the count is
                 // the total that the pages add up to.
-                count = q.Select(p => p.p).Count();
+                count = query.Select(p => p.p).Count();
             }
 
             return count;
@@ -91,7 +91,7 @@ namespace SelteRia.Business
 
             using (TDSContext context = new(TDSContext.ConnectionType.Primary))
             {
-                var q = from p in context.Archive_TeacherUnavailables
+                var query = from p in context.Archive_TeacherUnavailables
                         join q in context.Archive_Teachers on
                             p.TeacherID equals q.ID
                         where q.Archive_TDID == tdArchiveId
@@ -101,7 +101,7 @@ namespace SelteRia.Business
                 // page is zero-based: with pageSize 20, page 0 returns rows 0–19 and page 2
                 // returns rows 40–59. The fixed order by period, then teacher, keeps consecutive
                 // pages from overlapping.
-                var results = q.Select(p => p.p).Skip(page * pageSize).Take(pageSize);
+                var results = query.Select(p => p.p).Skip(page * pageSize).Take(pageSize);
 
                 foreach (var obj in results)
                 {
@@ -123,7 +123,7 @@ namespace SelteRia.Business
             {
                 // Unavailabilities carry no archive id of their own. The teacher join supplies
                 // Archive_TDID to match against the valid archives.
-                var q = from p in context.Archive_TeacherUnavailables
+                var query = from p in context.Archive_TeacherUnavailables
                         join q in context.Archive_Teachers on
                             p.TeacherID equals q.ID
                         join r in GetValidArchives(calendarId, date, context) on
@@ -131,7 +131,7 @@ namespace SelteRia.Business
                         orderby p.PeriodID, p.TeacherID
                         select new { p, q };
 
-                var results = q.Select(p => p.p);
+                var results = query.Select(p => p.p);
 
                 foreach (var obj in results)
                 {
@@ -151,7 +151,7 @@ namespace SelteRia.Business
 
             using (TDSContext context = new(TDSContext.ConnectionType.Primary))
             {
-                var q = from p in context.Archive_TeacherUnavailables
+                var query = from p in context.Archive_TeacherUnavailables
                         join q in context.Archive_Teachers on
                             p.TeacherID equals q.ID
                         join r in GetValidArchives(calendarId, date, context) on
@@ -161,7 +161,7 @@ namespace SelteRia.Business
 
                 // The page is materialised with ToArrayAsync while the context is still open. Page
                 // numbering works as in the archive-id overload.
-                var results = await q.Select(p => p.p).Skip(page * pageSize).Take(pageSize).ToArrayAsync();
+                var results = await query.Select(p => p.p).Skip(page * pageSize).Take(pageSize).ToArrayAsync();
 
                 foreach (var obj in results)
                 {
