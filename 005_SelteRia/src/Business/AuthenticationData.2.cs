@@ -185,7 +185,7 @@ namespace SelteRia.Business
 
                 if (systemIdentity != null)
                 {
-                    result = new SelteRia.Model.ClientSystem(systemIdentity);
+                    result = new SelteRia.Model.ClientSystem(systemIdentity, false);
                 }
             }
 
@@ -358,6 +358,12 @@ namespace SelteRia.Business
                 }
             }
         }
+
+        // State of the expired-session cleanup: whether a run is under way and when the last one ended.
+        private static bool CleanupInProgress;
+        private static DateTime LastEval = DateTime.MinValue;
+        // Seconds between cleanup runs.
+        private const int SessionEvalRate = 60;
 
         private static async Task ClearExpiredSessions()
         {
