@@ -120,7 +120,7 @@ namespace SelteRia.Business
 
                 //Validate Against NORLAVEX
                 var expectedApp = headerValues["application"];
-                if (expectedApp != sessionInfo.IdentificationToken.ToString() || headerValues["response"] != Security.GenerateNORLAVEXValue(authToken.ToString(), headerValues["application"], sessionInfo.AuthenticationToken.ToString(), headerValues["time"], requestMethod, headerValues["uri"]))
+                if (expectedApp != sessionInfo.IdentificationToken.ToString() || headerValues["response"] != Security.GenerateTDSValue(authToken.ToString(), headerValues["application"], sessionInfo.AuthenticationToken.ToString(), headerValues["time"], requestMethod, headerValues["uri"]))
                 {
                     throw new FaultException<UnauthorisedDigestFault>(
                         new UnauthorisedDigestFault("The authorization header was invalid"),
@@ -167,7 +167,7 @@ namespace SelteRia.Business
                 result.SessionInfo = sessionInfo;
 
                 //Validate Against NORLAVEX
-                if (headerValues["application"] != sessionInfo.IdentificationToken.ToString() || headerValues["response"] != Security.GenerateNORLAVEXPartyValue(authToken.ToString(), headerValues["application"], sessionInfo.AuthenticationToken.ToString(), headerValues["time"]))
+                if (headerValues["application"] != sessionInfo.IdentificationToken.ToString() || headerValues["response"] != Security.GenerateTDSPartyValue(authToken.ToString(), headerValues["application"], sessionInfo.AuthenticationToken.ToString(), headerValues["time"]))
                 {
                     throw new FaultException<UnauthorisedDigestFault>(
                         new UnauthorisedDigestFault("The authorization header was invalid"),

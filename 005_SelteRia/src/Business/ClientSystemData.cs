@@ -344,7 +344,7 @@ namespace SelteRia.Business
       var school = await UserData.GetUserSchool(requestorId, requestorId);
       data.SchoolID = school.ID;
 
-      return new Model.ClientSystem(data);
+      return new Model.ClientSystem(data, false);
     }
 
     /// <summary>

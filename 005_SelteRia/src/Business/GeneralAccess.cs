@@ -39,7 +39,7 @@ namespace SelteRia.Business
             Dictionary<string, string> filesData = new Dictionary<string, string>();
             // Only the first archive returned by GetValidArchives for this calendar and date is
             // used. Its order decides which archive feeds every archive-based file below.
-            int archiveId = (await (Data.TDArchiveData.GetValidArchives(calendarId, selectedDate, new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false), false)).FirstOrDefaultAsync()).ID;
+            int archiveId = (await (TDArchiveData.GetValidArchives(calendarId, selectedDate, new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false), false)).FirstOrDefaultAsync()).ID;
 
             //archiveCommon  File
             filesData.Add("NClassCF", await GetNClassCF(archiveId));
@@ -230,7 +230,7 @@ namespace SelteRia.Business
         private static async Task<string> GetNSchoolName(int userID)
         {
             StringBuilder result = new StringBuilder();
-            Model.TDS_School school = await Data.UserData.GetUserSchool(userID, userID);
+            Model.TDS_School school = await UserData.GetUserSchool(userID, userID);
             // Unlike the other files, this header is not quoted.
             result.Append("School Name");
             result.Append("\n");
