@@ -8,13 +8,10 @@ namespace SelteRia.Email
 {
     public class EmailServer
     {
-        public static async Task<NORLAVEX_EmailServer?> GetConfiguredEmailServer(int schoolId, int? sendFromAddressId)
+        public static async Task<TDS_EmailServer?> GetConfiguredEmailServer(int schoolId, int? sendFromAddressId)
         {
-            NORLAVEX_EmailServer? emailServer = null;
-            using (NORLAVEXContext db = new NORLAVEXContext(
-                NORLAVEXContext.ConnectionType.Primary,
-                readOnly: false,
-                sensitiveDataLoggingEnabled: false))
+            TDS_EmailServer? emailServer = null;
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // SelectMany is an inner join, so a server with no send-from addresses is never
                 // picked. Servers without a SchoolID are shared and match every school. The
@@ -29,7 +26,7 @@ namespace SelteRia.Email
                     .ThenBy(c => c.b.Default)
                     .ThenBy(c => c.b.Address)
                     .Select(c => c.a)
-                    .Select(a => new NORLAVEX_EmailServer(a))
+                    .Select(a => new TDS_EmailServer(a))
                     .FirstOrDefaultAsync());
             }
             return emailServer;
@@ -38,13 +35,10 @@ namespace SelteRia.Email
         /// Same filter and order as GetConfiguredEmailServer, so both pick the same row. Untested
         /// addresses can be returned here. Returns null when none is active.
         /// </summary>
-        public static async Task<NORLAVEX_SendFromAddress?> GetConfiguredSendAddress(int schoolId, int? sendFromAddressId)
+        public static async Task<TDS_SendFromAddress?> GetConfiguredSendAddress(int schoolId, int? sendFromAddressId)
         {
-            NORLAVEX_SendFromAddress? sendFromAddress = null;
-            using (NORLAVEXContext db = new NORLAVEXContext(
-                NORLAVEXContext.ConnectionType.Primary,
-                readOnly: false,
-                sensitiveDataLoggingEnabled: false))
+            TDS_SendFromAddress? sendFromAddress = null;
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 sendFromAddress = await (
                     db.EmailServers
@@ -55,7 +49,7 @@ namespace SelteRia.Email
                     .ThenBy(c => c.b.Default)
                     .ThenBy(c => c.b.Address)
                     .Select(c => c.b)
-                    .Select(a => new NORLAVEX_SendFromAddress(a))
+                    .Select(a => new TDS_SendFromAddress(a))
                     .FirstOrDefaultAsync());
             }
             return sendFromAddress;
@@ -64,13 +58,10 @@ namespace SelteRia.Email
         /// Server and address come from the same row, so the address always belongs to the returned
         /// server. The tuple itself is null when nothing qualifies.
         /// </summary>
-        public static async Task<Tuple<NORLAVEX_EmailServer?, NORLAVEX_SendFromAddress?>> GetConfiguredSendAddressAndServer(int schoolId, int? sendFromAddressId)
+        public static async Task<Tuple<TDS_EmailServer?, TDS_SendFromAddress?>> GetConfiguredSendAddressAndServer(int schoolId, int? sendFromAddressId)
         {
-            Tuple<NORLAVEX_EmailServer?, NORLAVEX_SendFromAddress?>? sendData = null;
-            using (NORLAVEXContext db = new NORLAVEXContext(
-                NORLAVEXContext.ConnectionType.Primary,
-                readOnly: false,
-                sensitiveDataLoggingEnabled: false))
+            Tuple<TDS_EmailServer?, TDS_SendFromAddress?>? sendData = null;
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // Stricter than the single-value lookups: a school's own server counts only with a
                 // tested address, while a server with no SchoolID is used untested. The server
@@ -83,7 +74,7 @@ namespace SelteRia.Email
                     .OrderBy(c => (c.b.Id == sendFromAddressId) ? 0 : 1)
                     .ThenBy(c => c.b.Default)
                     .ThenBy(c => c.b.Address)
-                    .Select(c => new Tuple<NORLAVEX_EmailServer, NORLAVEX_SendFromAddress>(new NORLAVEX_EmailServer(c.a), new NORLAVEX_SendFromAddress(c.b)))
+                    .Select(c => new Tuple<TDS_EmailServer, TDS_SendFromAddress>(new TDS_EmailServer(c.a), new TDS_SendFromAddress(c.b)))
                     .FirstOrDefaultAsync());
             }
             return sendData;
@@ -93,13 +84,10 @@ namespace SelteRia.Email
         /// Same filter as the combined lookup, minus the server Address and Port checks. Returns an
         /// empty array, never null, when nothing qualifies.
         /// </summary>
-        public static async Task<IEnumerable<NORLAVEX_SendFromAddress>> GetConfiguredSendAddresses(int schoolId, int? sendFromAddressId)
+        public static async Task<IEnumerable<TDS_SendFromAddress>> GetConfiguredSendAddresses(int schoolId, int? sendFromAddressId)
         {
-            NORLAVEX_SendFromAddress[] sendFromAddresses = new NORLAVEX_SendFromAddress[] { };
-            using (NORLAVEXContext db = new NORLAVEXContext(
-                NORLAVEXContext.ConnectionType.Primary,
-                readOnly: false,
-                sensitiveDataLoggingEnabled: false))
+            TDS_SendFromAddress[] sendFromAddresses = new TDS_SendFromAddress[] { };
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 sendFromAddresses = await (
                     db.EmailServers
@@ -109,7 +97,7 @@ namespace SelteRia.Email
                         .OrderBy(c => (c.b.Id == sendFromAddressId) ? 0 : 1)
                     .ThenBy(c => c.b.Default)
                     .ThenBy(c => c.b.Address)
-                    .Select(c => new NORLAVEX_SendFromAddress(c.b))
+                    .Select(c => new TDS_SendFromAddress(c.b))
                     .ToArrayAsync());
             }
 

@@ -7,12 +7,12 @@ using System.Threading.Tasks;
 using SelteRia.DBData.Primary;
 using SelteRia.Model.WebPreferences;
 using ZenvaFen;
-using ZenvaFen.Filters;
-using static SelteRia.DataAccessSecurity;
+using SelteRia.Configuration;
+using static SelteRia.Business.DataAccessSecurity;
 
 namespace SelteRia.Business.WebPreferences
 {
-    public class StudentData
+    public partial class StudentData
     {
         /// <summary>
         /// Counts the preference-file students that are not recycled and whose student record is
@@ -24,7 +24,7 @@ namespace SelteRia.Business.WebPreferences
             // requester who fails it.
             await CheckWPFileAccess(fileId, requestorId);
 
-            using (NORLAVEXContext ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 return await ctx.WP_Students
                         .Include(a => a.Student)
@@ -33,11 +33,11 @@ namespace SelteRia.Business.WebPreferences
             }
         }
 
-        public static async Task<IEnumerable<WP_Student>> GetWP_Student_List(int fileId, bool notRecycled, int requestorId, Filters filters = null)
+        public static async Task<IEnumerable<WP_Student>> GetWP_Student_List(int fileId, bool notRecycled, int requestorId, Filter filters = null)
         {
             await CheckWPFileAccess(fileId, requestorId);
 
-            using (NORLAVEXContext ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 WP_Student[] result;
 
@@ -56,7 +56,8 @@ namespace SelteRia.Business.WebPreferences
                             .Select(WP_Student.LoadModel)
                             .ToArrayAsync();
 
-                return result;
+                // A filter keeps only the students whose fields it accepts.
+                return filters == null ? result : result.Where(filters.Evaluate).ToArray();
             }
         }
 
@@ -68,7 +69,7 @@ namespace SelteRia.Business.WebPreferences
             // Access is checked against the given IDs themselves, not against a file.
             await CheckWPStudentAccess(studentIds, requestorId);
 
-            using (NORLAVEXContext ctx = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary, false, true))
+            using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 WP_Student[] result;
 
