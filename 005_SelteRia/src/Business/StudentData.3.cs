@@ -10,7 +10,7 @@ namespace SelteRia.Business
     using ZenvaFen;
     using ZenvaFen.Security;
     using PrimaryModel = DBData.Primary.Model;
-using User = SelteRia.DBData.Authentication.Model.User;
+    using User = SelteRia.DBData.Authentication.Model.User;
 
     public partial class StudentData
     {

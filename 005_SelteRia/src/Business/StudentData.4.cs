@@ -9,8 +9,8 @@ namespace SelteRia.Business
     using ZenvaFen;
     using ZenvaFen.Security.Errors;
     using Student = SelteRia.DBData.Primary.Model.Student;
-using EmailAddress = SelteRia.DBData.Primary.Model.EmailAddress;
-using WP_Student = SelteRia.Model.WebPreferences.WP_Student;
+    using EmailAddress = SelteRia.DBData.Primary.Model.EmailAddress;
+    using WP_Student = SelteRia.Model.WebPreferences.WP_Student;
 
     public partial class StudentData
     {
@@ -54,7 +54,7 @@ using WP_Student = SelteRia.Model.WebPreferences.WP_Student;
                             FirstName = item.FirstName,
                             MiddleName = item.MiddleName,
                             LastName = item.LastName,
-                            Gender = item.Gender.GenderToShort(),
+                            Gender = ZenvaFen.UtilityMethods.GenderToShort(item.Gender),
                             SchoolPeople = new List<SchoolPerson>
                             {
                                 new SchoolPerson

@@ -57,7 +57,7 @@ namespace SelteRia.Business
                     case FormatName.F: // The Teacher or Class or Room or YardDuty, will have a class session timetable.
                         // A P5040 row is dropped from every total, including RealTime, unless
                         // ccode is Teaching, Rostered or Other.
-                        if (r.ClassCode == "P5040" && !ccode.In(new[] {"Teaching", "Rostered", "Other" })) // skip VE classes. unless the ClassType is Teacher.
+                        if (r.ClassCode == "P5040" && !new[] {"Teaching", "Rostered", "Other" }.Contains(ccode)) // skip VE classes. unless the ClassType is Teacher.
                             break;
 
                         var diff = End - Start;
