@@ -55,17 +55,17 @@ namespace SelteRia.Business
                         {
                             case ExportOptions.Type.CSV:
                                 string dayCode = await TDArchiveData.GetDayCode(calendarId, currentDate, requestorId);
-                                TDArchive.BaseArchiveData baseData = await TDArchiveData.GetBaseArchiveData(calendarId, currentDate, requestorId);
-                                TDArchive.BaseTeacherArchiveData baseTcData = await TDArchiveData.GetBaseTeacherArchiveData(calendarId, currentDate, requestorId);
+                                Model.TDArchive.BaseArchiveData baseData = await TDArchiveData.GetBaseArchiveData(calendarId, currentDate, requestorId);
+                                Model.TDArchive.BaseTeacherArchiveData baseTcData = await TDArchiveData.GetBaseTeacherArchiveData(calendarId, currentDate, requestorId);
                                 // The list calls below ask for at most 5000 rows from offset 0.
                                 // Anything past that limit does not appear in the export.
-                                IEnumerable<TDArchive.TimeframeArchive> timeframes = await TDArchiveData.Timeframes_ListForCalendar(calendarId, currentDate, 0, 5000, requestorId);
+                                IEnumerable<Model.TDArchive.TimeframeArchive> timeframes = await TDArchiveData.Timeframes_ListForCalendar(calendarId, currentDate, 0, 5000, requestorId);
                                 CalendarActivityBundle calActData = await SelteRia.Business.DailyOrganiser.BundleData.GetCalendarActivityData(calendarId, requestorId);
                                 BaseTeacherDOData teachrData = await SelteRia.Business.DailyOrganiser.BundleData.GetBaseTeacherDOData_ForDate(calendarId, currentDate, requestorId);
                                 BaseRoomDOData roomDOData = await SelteRia.Business.DailyOrganiser.BundleData.GetBaseRoomDOData_ForDate(calendarId, currentDate, requestorId);
                                 IEnumerable<TeacherDetail> teachrList = await SelteRia.Business.DailyOrganiser.TeacherDetailsData.GetTeacherDetails_List(calendarId, currentDate, requestorId, 0, 5000);
                                 IEnumerable<EmergencyTeacher> emTeacList = await SelteRia.Business.DailyOrganiser.EmergencyTeacherData.GetEmergencyTeacher_List(calendarId, currentDate, requestorId);
-                                IEnumerable<TDArchive.NORLAVEX_StudentsArchive> studntList = await TDArchiveData.Students_ListForCalendar(calendarId, currentDate, 0, 5000, requestorId);
+                                IEnumerable<Model.TDArchive.TDS_StudentsArchive> studntList = await TDArchiveData.Students_ListForCalendar(calendarId, currentDate, 0, 5000, requestorId);
                                 BaseReasonData reasonData = await SelteRia.Business.DailyOrganiser.BundleData.GetBaseReasonData(calendarId, currentDate, requestorId);
                                 IEnumerable<TimetableData> timetables = GetTimetableData(timeframes, baseData, teachrData, roomDOData, teachrList, emTeacList);
 
@@ -229,8 +229,8 @@ namespace SelteRia.Business
         public static async Task<string> GetSimonExport(int calendarId, DateTime currentDate, ExportOptions options, int requestorId)
         {
             //Fetch Data
-            TDArchive.BaseArchiveData baseData = await TDArchiveData.GetBaseArchiveData(calendarId, currentDate, requestorId);
-            IEnumerable<TDArchive.TimeframeArchive> timeframes = await TDArchiveData.Timeframes_ListForCalendar(calendarId, currentDate, 0, 5000, requestorId);
+            Model.TDArchive.BaseArchiveData baseData = await TDArchiveData.GetBaseArchiveData(calendarId, currentDate, requestorId);
+            IEnumerable<Model.TDArchive.TimeframeArchive> timeframes = await TDArchiveData.Timeframes_ListForCalendar(calendarId, currentDate, 0, 5000, requestorId);
             BaseTeacherDOData teachrData = await SelteRia.Business.DailyOrganiser.BundleData.GetBaseTeacherDOData_ForDate(calendarId, currentDate, requestorId);
             BaseRoomDOData roomDOData = await SelteRia.Business.DailyOrganiser.BundleData.GetBaseRoomDOData_ForDate(calendarId, currentDate, requestorId);
             IEnumerable<TeacherDetail> teachrList = await SelteRia.Business.DailyOrganiser.TeacherDetailsData.GetTeacherDetails_List(calendarId, currentDate, requestorId, 0, 5000);
@@ -268,8 +268,8 @@ namespace SelteRia.Business
                         // context. The data calls below take no context argument, so they do not
                         // use it.
                         db.Database.SetCommandTimeout(300);
-                        TDArchive.BaseArchiveData baseData = await TDArchiveData.GetBaseArchiveDataAll(calendarId, currentDate, requestorId);
-                        IEnumerable<TDArchive.TimeframeArchive> timeframes = await TDArchiveData.Timeframes_ListForCalendar(calendarId, currentDate, 0, 5000, requestorId);
+                        Model.TDArchive.BaseArchiveData baseData = await TDArchiveData.GetBaseArchiveDataAll(calendarId, currentDate, requestorId);
+                        IEnumerable<Model.TDArchive.TimeframeArchive> timeframes = await TDArchiveData.Timeframes_ListForCalendar(calendarId, currentDate, 0, 5000, requestorId);
                         CalendarActivityBundle calActData = await SelteRia.Business.DailyOrganiser.BundleData.GetCalendarActivityData(calendarId, requestorId);
                         BaseTeacherDOData teachrData = await SelteRia.Business.DailyOrganiser.BundleData.GetBaseTeacherDOData(calendarId, requestorId);
                         BaseRoomDOData roomDOData = await SelteRia.Business.DailyOrganiser.BundleData.GetBaseRoomDOData(calendarId, requestorId);
