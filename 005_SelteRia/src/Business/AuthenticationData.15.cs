@@ -64,10 +64,10 @@ namespace SelteRia.Business
 
         public static async Task GetAsDelegate(int userId, int requestorId, Guid authenticationToken)
         {
-            // Only Admin or System access to SetUserPermissions may impersonate. Both checks run
+            // Only write access to user permissions at admin scope may impersonate. Both checks run
             // before any session row is loaded or changed.
-            Security.AccessLevel accessLevel = await CheckUserPermission(authenticationToken, Security.AccessScope.Admin, Security.Permission.SetUserPermissions);
-            if (accessLevel != Security.AccessLevel.Admin && accessLevel != Security.AccessLevel.System) {
+            Security.AccessLevel accessLevel = await CheckUserPermission(authenticationToken, Security.AccessScope.Admin, Security.Permission.Permissions);
+            if (accessLevel != Security.AccessLevel.WriteAccess && accessLevel != Security.AccessLevel.ReadWriteAccess) {
                 throw new AuthenticationException("You are not authorised to impersonate other users");
             }
 
