@@ -257,8 +257,8 @@ namespace SelteRia.Business
             using (var ctx = new TDSContext(school.Database, false, false))
             {
                 bool result = false;
-                bool passwordExpiryEnabled = await SettingsData.GetSetting<bool>(schoolId, "EnablePasswordExpiry", ctx);
-                int passwordExpiredMonthCounter = await SettingsData.GetSetting<int>(schoolId, "PasswordExpiredAfterNMonth", ctx, 0);
+                bool passwordExpiryEnabled = await SettingsData.GetSetting(schoolId, "EnablePasswordExpiry", ctx, false);
+                int passwordExpiredMonthCounter = await SettingsData.GetSetting(schoolId, "PasswordExpiredAfterNMonth", ctx, 0);
                 if (passwordExpiryEnabled && passwordExpiredMonthCounter > 0)
                 {
                     var passwordHistory = (await GetPasswordHistories(userId)).FirstOrDefault();
@@ -431,6 +431,26 @@ namespace SelteRia.Business
                 var result = CheckUserPermission(session, scope, permission);
 
                 return result;
+            }
+        }
+
+        /// <summary>
+        /// The session's access to the permission at the scope, read from its six permission masks;
+        /// no session gives no access.
+        /// </summary>
+        private static AccessLevel CheckUserPermission(CORE_GetSessionDetails session, AccessScope scope, Permission permission)
+        {
+            if (session == null)
+                return AccessLevel.NoAccess;
+
+            var permissions = new PermissionSet(session.ReadSinglePermissions, session.ReadMultiPermissions, session.ReadAdminPermissions,
+                session.WriteSinglePermissions, session.WriteMultiPermissions, session.WriteAdminPermissions, session.IsAdmin, session.IsSupport, false);
+            switch (scope)
+            {
+                case AccessScope.Single: return permissions.GetSinglePermission(permission);
+                case AccessScope.Multi: return permissions.GetMultiPermission(permission);
+                case AccessScope.Admin: return permissions.GetAdminPermission(permission);
+                default: return AccessLevel.NoAccess;
             }
         }
         public async static Task<bool> CheckSessionAge(Guid authenticationToken, string database = null, int buffer = 0)
