@@ -409,10 +409,10 @@ namespace SelteRia.Business
                     return await ValidateBasic(information, method, sessionRequired);
 
                 case "tds":
-                    return await ValidateTDS(information, requestUri, method, sessionRequired);
+                    return await ValidateNORLAVEX(information, requestUri, method, sessionRequired);
 
                 case "tdsparty":
-                    return await ValidateTDSParty(information);
+                    return await ValidateNORLAVEXParty(information);
 
                 default:
                     throw new FaultException<UnauthorisedDigestFault>(new UnauthorisedDigestFault("The authorization header was missing, blank, or malformed"));
