@@ -23,7 +23,7 @@ public partial class StudentData
     /// allows removing logins for students that no longer want one. Returns the same items, with
     /// UserID filled in for logins created here.
     /// </summary>
-    public static async Task<IEnumerable<Student>> AddOrUpdateStudents(int schoolId, long requestorId, IEnumerable<Student> items, bool isNewUser)
+    public static async Task<IEnumerable<Student>> AddOrUpdateStudents(int schoolId, int requestorId, IEnumerable<Student> items, bool isNewUser)
     {
         // Access is checked for every submitted ID before any context is opened, so a denied
         // request touches no data.

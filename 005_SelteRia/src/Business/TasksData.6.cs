@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using static SelteRia.Model.ScheduledTasks.PublishAction;
+using PublishAction = SelteRia.Model.ScheduledTasks.PublishAction;
 using ZenvaFen;
 
 namespace SelteRia.Business
