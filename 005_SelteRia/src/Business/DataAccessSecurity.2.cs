@@ -10,6 +10,7 @@ namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
+		public static async Task CheckStudentLessonsArchiveAccess(int itemId, int requestorId) => await CheckStudentLessonsArchiveAccess(new int[] { itemId }, requestorId);
 		public static async Task CheckStudentLessonsArchiveAccess(IEnumerable<int> ids, int requestorId)
 		{
             await CheckArchiveStudentLessonSecurity(requestorId, ids);

@@ -37,7 +37,7 @@ namespace SelteRia.Business
                 // below runs.
                 var allUserIds = allStudents
                     .SelectMany(a => a.Person?.Users)
-                    .Select(a => a.UserID);
+                    .Select(a => (long)a.UserID);
                 // Auth users live in a separate context, so they are loaded in one query and
                 // matched in memory inside the loop.
                 var allAuthUsers = await authDb.Users

@@ -37,7 +37,7 @@ namespace SelteRia.Business
                     .ToArrayAsync();
             // User IDs come from the primary database and are matched against the separate auth
             // database. IDs with no auth row are skipped at the removal step.
-            List<long> allUserIds = dbTeachers.SelectMany(a => a.Person.Users).Select(a => a.UserID).ToList();
+            List<long> allUserIds = dbTeachers.SelectMany(a => a.Person.Users).Select(a => (long)a.UserID).ToList();
             var dbUsers = await authContext.Users
                 .Where(a => allUserIds.Contains(a.UserID))
                 .ToArrayAsync();
