@@ -120,7 +120,7 @@ namespace SelteRia.Business
 
                 //Validate Against NORLAVEX
                 var expectedApp = headerValues["application"];
-                if (expectedApp != sessionInfo.IdentificationToken.ToString() || headerValues["response"] != Security.GenerateNORLAVEXValue(authToken.ToString(), headerValues["application"], sessionInfo.AuthenticationToken.ToString(), headerValues["time"], requestMethod, headerValues["uri"]))
+                if (expectedApp != sessionInfo.IdentificationToken.ToString() || headerValues["response"] != Security.GenerateTDSValue(authToken.ToString(), headerValues["application"], sessionInfo.AuthenticationToken.ToString(), headerValues["time"], requestMethod, headerValues["uri"]))
                 {
                     throw new FaultException<UnauthorisedDigestFault>(
                         new UnauthorisedDigestFault("The authorization header was invalid"),
@@ -167,7 +167,7 @@ namespace SelteRia.Business
                 result.SessionInfo = sessionInfo;
 
                 //Validate Against NORLAVEX
-                if (headerValues["application"] != sessionInfo.IdentificationToken.ToString() || headerValues["response"] != Security.GenerateNORLAVEXPartyValue(authToken.ToString(), headerValues["application"], sessionInfo.AuthenticationToken.ToString(), headerValues["time"]))
+                if (headerValues["application"] != sessionInfo.IdentificationToken.ToString() || headerValues["response"] != Security.GenerateTDSPartyValue(authToken.ToString(), headerValues["application"], sessionInfo.AuthenticationToken.ToString(), headerValues["time"]))
                 {
                     throw new FaultException<UnauthorisedDigestFault>(
                         new UnauthorisedDigestFault("The authorization header was invalid"),
@@ -257,8 +257,8 @@ namespace SelteRia.Business
             using (var ctx = new TDSContext(school.Database, false, false))
             {
                 bool result = false;
-                bool passwordExpiryEnabled = await SettingsData.GetSetting<bool>(schoolId, "EnablePasswordExpiry", ctx);
-                int passwordExpiredMonthCounter = await SettingsData.GetSetting<int>(schoolId, "PasswordExpiredAfterNMonth", ctx, 0);
+                bool passwordExpiryEnabled = await SettingsData.GetSetting(schoolId, "EnablePasswordExpiry", ctx, false);
+                int passwordExpiredMonthCounter = await SettingsData.GetSetting(schoolId, "PasswordExpiredAfterNMonth", ctx, 0);
                 if (passwordExpiryEnabled && passwordExpiredMonthCounter > 0)
                 {
                     var passwordHistory = (await GetPasswordHistories(userId)).FirstOrDefault();
@@ -431,6 +431,26 @@ namespace SelteRia.Business
                 var result = CheckUserPermission(session, scope, permission);
 
                 return result;
+            }
+        }
+
+        /// <summary>
+        /// The session's access to the permission at the scope, read from its six permission masks;
+        /// no session gives no access.
+        /// </summary>
+        private static AccessLevel CheckUserPermission(CORE_GetSessionDetails session, AccessScope scope, Permission permission)
+        {
+            if (session == null)
+                return AccessLevel.NoAccess;
+
+            var permissions = new PermissionSet(session.ReadSinglePermissions, session.ReadMultiPermissions, session.ReadAdminPermissions,
+                session.WriteSinglePermissions, session.WriteMultiPermissions, session.WriteAdminPermissions, session.IsAdmin, session.IsSupport, false);
+            switch (scope)
+            {
+                case AccessScope.Single: return permissions.GetSinglePermission(permission);
+                case AccessScope.Multi: return permissions.GetMultiPermission(permission);
+                case AccessScope.Admin: return permissions.GetAdminPermission(permission);
+                default: return AccessLevel.NoAccess;
             }
         }
         public async static Task<bool> CheckSessionAge(Guid authenticationToken, string database = null, int buffer = 0)
