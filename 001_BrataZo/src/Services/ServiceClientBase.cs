@@ -24,10 +24,9 @@ namespace BrataZo.Services
         private static string _basePath;
         private readonly string _controller;
 
-        internal static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
+        private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
         {
-            Converters = { new StringEnumConverter() },
-            NullValueHandling = NullValueHandling.Ignore
+            Converters = { new StringEnumConverter() }
         };
 
         protected ServiceClientBase(string controller)
