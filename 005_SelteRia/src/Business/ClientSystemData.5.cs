@@ -9,17 +9,6 @@ namespace SelteRia.Business
 {
     public partial class ClientSystemData
     {
-        /// <summary>
-        /// Serialized by name, so clients receive the member names rather than numbers.
-        /// </summary>
-        [JsonConverter(typeof(StringEnumConverter))]
-        public enum SchoolAppAccessResponse
-        {
-            Access,
-            NoSubscription,
-            NoAccess
-        }
-
         public static async Task<SchoolAppAccessResponse> GetSchoolAppAccess(int userId, int clientSystemId, int schoolId)
         {
             SchoolAppAccessResponse result = SchoolAppAccessResponse.NoAccess;
@@ -36,7 +25,7 @@ namespace SelteRia.Business
             if (isAppAdminOrSchoolSupport)
                 return SchoolAppAccessResponse.Access;
 
-            using NORLAVEXContext dbContext = new NORLAVEXContext(NORLAVEXContext.ConnectionType.Primary);
+            using TDSContext dbContext = new TDSContext(TDSContext.ConnectionType.Primary);
 
 
             // Union removes duplicates, and both fields are fixed by the arguments, so at most one

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.AutoMapperConfig.Visitor;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 
@@ -13,7 +12,7 @@ namespace SelteRia.Business;
 
 public partial class DataAccessSecurity
 {
-    public async Task CheckArchiveYardDutyAreaList(IEnumerable<int> ids, int requestorId)
+    public static async Task CheckArchiveYardDutyAreaList(IEnumerable<int> ids, int requestorId)
     {
         // An empty id list returns at once, skipping the admin lookup and the query.
         if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))

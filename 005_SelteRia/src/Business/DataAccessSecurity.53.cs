@@ -8,18 +8,14 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading.Tasks;
-using SelteRia.Models;
-using SelteRia.Models.PayloadModels;
-using SelteRia.Models.ResponseModels;
 using ZenvaFen;
-using auth = SelteRia.Classes.Authorization;
 using data = SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task VerifyGetSoLinePermission(IEnumerable<long> ids, int requestorId)
+        public static async Task VerifyGetSoLinePermission(IEnumerable<long> ids, int requestorId)
         {
             // An empty set returns before any admin or database lookup.
             if (ids.Any())

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using SelteRia.DBData.Primary.Model;
-using TDS_Utility;
+using ZenvaFen;
 
 namespace SelteRia.Business
 {
@@ -18,7 +18,7 @@ namespace SelteRia.Business
         /// <param name="requestorId"></param>
         /// <param name="ids"></param>
         /// <exception cref="UnauthorizedAccessException"></exception>
-        public async Task CheckArchiveTestDeliveryAccess(int requestorId, IEnumerable<int> ids)
+        public static async Task CheckArchiveTestDeliveryAccess(int requestorId, IEnumerable<int> ids)
         {
             if (ids.Any())
             {

@@ -1,36 +1,24 @@
-using EFCore.BulkExtensions;
 using SelteRia.DBData.Primary.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using SelteRia.Overrides;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.Data.SqlClient;
 using System.Data;
-using SelteRia.DBData.Scheduling.Model;
 using SelteRia.DBData.Primary;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection.PortableExecutable;
 using ZenvaFen;
 using System.Reflection.Metadata.Ecma335;
 using AutoMapper.Internal;
-using SelteRia.Controllers;
 
 namespace SelteRia.Business
 {
     public partial class DataAccessSecurity
     {
-        public async Task CheckTTYardDutyAreaAllowed(IEnumerable<long> ids, int requestorId)
-        {
-            if (ids.Any())
-                if (!await AuthenticationData.CheckHasAdmin(requestorId))
-                    using (TDSContext db = new TDSContext())
-                        if (await db.TT_YardDutyAreas.Where(p => ids.Contains(p.ID) && !(from u in db.SchoolPeople join v in db.Users on u.PersonID equals v.PersonID where v.UserID == requestorId select u.SchoolID).Contains(p.TT_File.SchoolID)).AnyAsync())
-                            throw new UnauthorizedAccessException(String.Format($"You do not have access to the TT Yard Duty Area {ArrayToString(ids)}"));
-        }
-        public async Task CheckTTFileAllowed(IEnumerable<long> ids, int requestorId)
+        public static async Task CheckTTFileAllowed(IEnumerable<long> ids, int requestorId)
         {
             if (ids.Any())
                 if (!await AuthenticationData.CheckHasAdmin(requestorId))

@@ -1,8 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using TDS_Utility.Common;
-using TDS_Utility.ExtensionMethods;
 using Task = System.Threading.Tasks.Task;
 
 namespace SelteRia.Business;
@@ -12,7 +10,7 @@ public partial class DataAccessSecurity
     /// <summary>
     /// Returns normally when access is allowed and throws UnauthorizedAccessException otherwise.
     /// </summary>
-    public async Task CheckEmailActionAccess(IEnumerable<int> ids, int requestorId)
+    public static async Task CheckEmailActionAccess(IEnumerable<int> ids, int requestorId)
     {
         // An empty list passes without the admin lookup or any database query.
         if (ids.Any())
@@ -34,6 +32,34 @@ public partial class DataAccessSecurity
                                                                    .Contains(p.Task.SchoolID))
                             .AnyAsync())
                         throw new UnauthorizedAccessException($"You do not have access to the email actions {ArrayToString(ids)}");
+                }
+            }
+        }
+    }
+
+    public static async Task UserHasAccessToOccurrences(int id, int requestorId) => await UserHasAccessToOccurrences(new int[] { id }, requestorId);
+
+    public static async Task UserHasAccessToOccurrences(IEnumerable<int> ids, int requestorId)
+    {
+        if (ids.Any())
+        {
+            var hasAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
+
+            if (hasAdmin == false)
+            {
+                using (TDSContext db = new(TDSContext.ConnectionType.Primary, false, false))
+                {
+                    // True when any requested occurrence's task is at a school where the
+                    // requestor's person has no SchoolPeople row. A single such occurrence
+                    // refuses the whole request.
+                    bool hasAccess = await db.Tasks_Occurrences
+                            .Where(p => ids.Contains(p.ID) && !(from u in db.SchoolPeople
+                                                                join v in db.Users on u.PersonID equals v.PersonID
+                                                                where v.UserID == requestorId
+                                                                select u.SchoolID).Contains(p.Task.SchoolID))
+                                .AnyAsync();
+                    if (hasAccess)
+                        throw new UnauthorizedAccessException($"You do not have access to the occurrences {ArrayToString(ids)}");
                 }
             }
         }

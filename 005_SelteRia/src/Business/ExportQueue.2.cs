@@ -4,6 +4,7 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.ExportQueue;
 using ZenvaFen;
+using EXPORT_BundleFile = SelteRia.DBData.Primary.Model.EXPORT_BundleFile;
 
 namespace SelteRia.Business
 {
@@ -353,12 +354,12 @@ namespace SelteRia.Business
             {
                 case ImportExport.FileType.TDF:
 
-                    await DataAccessSecurity.CheckTDFAccess((int)file.FileId, userId);
+                    await DataAccessSecurity.CheckListForTDFX((int)file.FileId, userId);
                     break;
 
                 case ImportExport.FileType.DOF:
 
-                    await DataAccessSecurity.CheckDOFAccess((int)file.FileId, userId);
+                    await DataAccessSecurity.RestrictDofAccessAsync((int)file.FileId, userId);
                     break;
 
                 case ImportExport.FileType.SOF:

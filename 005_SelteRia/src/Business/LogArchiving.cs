@@ -4,16 +4,17 @@ using Microsoft.WindowsAzure.Storage.Blob;
 using SelteRia.Model;
 using ZenvaFen.Azure;
 using ZenvaFen.Extensions;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using SelteRia.DBData.Primary;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Messaging.Types;
+using static SelteRia.Messaging.Types;
 using ZenvaFen;
 using ZenvaFen.Settings;
 using SelteRia.Messaging;
 using System.Text;
 using System.Globalization;
+using User = SelteRia.Model.User;
 
 namespace SelteRia.Business
 {

@@ -2,13 +2,10 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
-using SelteRia.Administration;
 using System.Data.OleDb;
 using SelteRia.DataManagers;
-using SelteRia.Exceptions;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBComparer;
 using SelteRia.Model;
 using System.Data.SqlClient;
 using System.Text;
@@ -16,15 +13,12 @@ using ZenvaFen;
 using BCrypt.Net;
 using Microsoft.WindowsAzure.Storage.Blob;
 using Microsoft.Extensions.Logging;
-using SelteRia.DataManagers.DBManagers;
 using HtmlAgilityPack;
 using static SelteRia.DBData.Primary.TDSContext;
-using IpData.Contracts;
-using IpData.Services;
-using IpData;
 using System.Diagnostics;
 using Azure.Messaging.ServiceBus;
 using System.Security.Authentication;
+using SystemLog = SelteRia.Model.SystemLog;
 
 namespace SelteRia.Business
 {

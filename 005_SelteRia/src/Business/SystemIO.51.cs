@@ -3,39 +3,13 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.IO.Compression;
 using System.Linq;
-using SelteRia.DBData.MasterData;
-using SelteRia.DBData.MasterData.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Models.Guardians;
-using SelteRia.Models.Locations;
-using SelteRia.Models.Teachers;
-using SelteRia.Util.API;
-using SelteRia.Util.API.Backup;
-using SelteRia.Util.API.Request;
-using SelteRia.Util.API.Services;
-using SelteRia.Util.API.Transfers;
-using SelteRia.Util.TableData;
-using ZenvaFen.Log;
 
 namespace SelteRia.Business
 {
     public partial class SystemIO
     {
-        /// <summary>
-        /// Guid.ToString() uses the hyphenated "D" format, so the result looks like
-        /// "{0f8fad5b-d9cb-469f-a165-70867728950e}".
-        /// </summary>
-        private static String AddCurlyBraces (Guid item)
-        {
-            return AddCurlyBraces(item.ToString());
-        }
-
-        private static String AddCurlyBraces (String item)
-        {
-            return "{" + item + "}";
-        }
-
         /// <summary>
         /// Returns a deferred query, so it runs on enumeration and needs db to be undisposed then.
         /// An unknown archiveId gives an empty result.

@@ -8,10 +8,7 @@ using System.Web;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Model.Calendar;
 using SelteRia.Model.TDArchive;
-using SelteRia.Model.WorkflowAction;
-using ZenvaFen.FileSystem.CSV;
 
 namespace SelteRia.Business
 {
@@ -33,6 +30,29 @@ namespace SelteRia.Business
             // linked to the calendar, future ones included.
             var dbt = db.Archive_TDs.Join(db.Archive_Calendars, et => et.ID, p => p.Archive_TDID, (et, p) => new { et, p }).Where(ds => ds.p.CalendarID.Equals(calendarId) && ds.et.State.Equals("Reflected")).OrderByDescending(ds => ds.et.State).ThenByDescending(p => p.et.ID).Select(m => m.et);
             return await dbt.Distinct().ToListAsync();
+        }
+
+        /// <summary>
+        /// The "Reflected" archives linked to the calendar that are in effect by the date, newest
+        /// first; with future set, those taking effect after the date, soonest first.
+        /// </summary>
+        public static IQueryable<Archive_TD> GetValidArchives(int calendarId, DateTime date, TDSContext db, bool future = false)
+        {
+            var dbt = db.Archive_TDs.Join(db.Archive_Calendars, et => et.ID, p => p.Archive_TDID, (et, p) => new { et, p }).Where(ds => ds.p.CalendarID.Equals(calendarId) && ds.et.State.Equals("Reflected") && (future ? ds.et.EffectiveDate.CompareTo(date) > 0 : ds.et.EffectiveDate.CompareTo(date) <= 0)).Select(m => m.et).Distinct();
+            return future ? dbt.OrderBy(p => p.EffectiveDate).ThenBy(p => p.ID) : dbt.OrderByDescending(p => p.ID);
+        }
+
+        /// <summary>
+        /// The archive in effect for the calendar on the date, or null.
+        /// </summary>
+        public static async Task<Archive_TD> GetValidArchive(int calendarId, DateTime date, TDSContext db)
+        {
+            return await GetValidArchives(calendarId, date, db).FirstOrDefaultAsync();
+        }
+
+        public static Archive_TD GetValidArchive(int calendarId, TDSContext db, DateTime date)
+        {
+            return GetValidArchives(calendarId, date, db).FirstOrDefault();
         }
 
         public static async Task<IEnumerable<CalendarTDArchive>> GetValidArchives_ForSchool(int schoolId, TDSContext db)
@@ -203,7 +223,7 @@ namespace SelteRia.Business
 
         public static async Task<int> Allocations_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
 
@@ -219,7 +239,7 @@ namespace SelteRia.Business
 
         public static async Task<SelteRia.Model.TDArchive.TDS_AllocationsArchive> Allocations_Single(int itemId, int userId)
         {
-            await DataAccessSecurity.CheckAllocationArchiveAccess(itemId, userId);
+            await DataAccessSecurity.CanAccessAllocationArchive(itemId, userId);
 
             SelteRia.Model.TDArchive.TDS_AllocationsArchive result = default;
 
@@ -238,7 +258,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<SelteRia.Model.TDArchive.TDS_AllocationsArchive>> Allocations_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<SelteRia.Model.TDArchive.TDS_AllocationsArchive> result = new List<SelteRia.Model.TDArchive.TDS_AllocationsArchive>();
 
@@ -304,7 +324,7 @@ namespace SelteRia.Business
 
         public static async Task<int> Classes_Count(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             int result = 0;
 
@@ -318,7 +338,7 @@ namespace SelteRia.Business
 
         public static async Task<SelteRia.Model.TDArchive.TDS_ClassesArchive> Classes_Single(int itemId, int userId)
         {
-            await DataAccessSecurity.CheckClassesArchiveAccess(itemId, userId);
+            await DataAccessSecurity.CheckArchiveClassPermission(itemId, userId);
 
             SelteRia.Model.TDArchive.TDS_ClassesArchive result = default;
 
@@ -335,7 +355,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<SelteRia.Model.TDArchive.TDS_ClassesArchive>> Classes_List(int tdArchiveId, int page, int pageSize, int userId)
         {
-            await DataAccessSecurity.CheckTDArchiveAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             List<SelteRia.Model.TDArchive.TDS_ClassesArchive> result = new List<SelteRia.Model.TDArchive.TDS_ClassesArchive>();
 

@@ -7,11 +7,7 @@ using System.Web;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DataValidation;
 using ZenvaFen;
-using ZenvaFen.DataConversion;
-using ZenvaFen.InheritanceHelper;
-using ZenvaFen.DatabaseHelper;
 using SelteRia.SortingAndFiltering;
 using ZenvaFen.TimeZones;
 using System.Xml.Serialization;
@@ -20,11 +16,11 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using SelteRia.Logging;
 using System.Net.NetworkInformation;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 
 namespace SelteRia.Business
 {
-	public class TasksData
+	public partial class TasksData
 	{
 		private static readonly object _lockTask = new object();
 		private static readonly object _lockOccurrence = new object();
@@ -210,7 +206,7 @@ namespace SelteRia.Business
 
 		public static async Task<Model.ScheduledTasks.Task> GetTask(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -322,7 +318,7 @@ namespace SelteRia.Business
 			if(task.ID == 0)
 				throw new Exception("A new TTSTask cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckTaskAccess(task.ID, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(task.ID, requestorId);
 
 			LogChangeSet taskSet = new LogChangeSet();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -369,7 +365,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task RecycleTasks(IEnumerable<int> taskIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskIds, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskIds, requestorId);
 
 			int page = 0;
 			int count = taskIds.Count();
@@ -437,7 +433,7 @@ namespace SelteRia.Business
 
 		public static async Task RestoreTasks(IEnumerable<int> taskIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskIds, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskIds, requestorId);
 
 			int page = 0;
 			int count = taskIds.Count();
@@ -479,7 +475,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task DeleteTasks(IEnumerable<int> taskIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskIds, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskIds, requestorId);
 
 			int page = 0;
 			int count = taskIds.Count();
@@ -526,7 +522,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<Model.ScheduledTasks.PublishAction>> GetTaskPublishActionList(int taskId, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			List<Model.ScheduledTasks.PublishAction> result = new List<Model.ScheduledTasks.PublishAction>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -543,7 +539,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<Model.ScheduledTasks.PublishAction>> GetTaskPublishActionList(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			List<Model.ScheduledTasks.PublishAction> result = new List<Model.ScheduledTasks.PublishAction>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -590,18 +586,6 @@ namespace SelteRia.Business
 			}
 
 			return result.ToArray();
-		}
-
-		public static async Task<Model.ScheduledTasks.PublishAction> GetPublishAction(int actionId, bool notRecycled, int requestorId)
-		{
-			await DataAccessSecurity.CheckPublishActionAccess(actionId, requestorId);
-
-			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
-			{
-				return new Model.ScheduledTasks.PublishAction(await db.Tasks_PublishActions
-					.Where(p => p.ID.Equals(actionId) && p.RecycledOn.HasValue != notRecycled)
-					.FirstAsync());
-			}
 		}
 
 		public static Model.ScheduledTasks.PublishAction GetNewPublishAction(int taskId, int requestorId)
@@ -652,7 +636,7 @@ namespace SelteRia.Business
 			if (action.ID > 0)
 				throw new Exception("An existing publish action cannot be added, it must be updated");
 
-			await DataAccessSecurity.CheckPublishActionAccess(action.TaskID, requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(action.TaskID, requestorId);
 
 			if (!action.HasData)
 			{
@@ -686,7 +670,7 @@ namespace SelteRia.Business
 			if(action.ID == 0)
 				throw new Exception("A new publish action cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckPublishActionAccess(action.ID, requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(action.ID, requestorId);
 
 			LogChangeSet taskSet = new LogChangeSet();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -720,7 +704,7 @@ namespace SelteRia.Business
 
 		public static async Task RecyclePublishActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckPublishActionAccess(actionIds, requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionIds, requestorId);
 			int page = 0;
 			int count = actionIds.Count();
 			List<Model.ScheduledTasks.PublishAction> tasks = new List<Model.ScheduledTasks.PublishAction>();
@@ -758,7 +742,7 @@ namespace SelteRia.Business
 
 		public static async Task RestorePublishActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckPublishActionAccess(actionIds, requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -795,7 +779,7 @@ namespace SelteRia.Business
 
 		public static async Task DeletePublishActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckPublishActionAccess(actionIds, requestorId);
+			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -833,7 +817,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<Model.ScheduledTasks.Occurrence>> GetOccurrenceList(int taskId, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
 			{
@@ -846,7 +830,7 @@ namespace SelteRia.Business
 
 		public static async Task<IEnumerable<Model.ScheduledTasks.Occurrence>> GetOccurrenceList(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
 			{
@@ -862,7 +846,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<Model.ScheduledTasks.Occurrence> GetOccurrence(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -918,7 +902,7 @@ namespace SelteRia.Business
 				throw new Exception("An existing task occurrence cannot be added, it must be updated");
 
 			// The access check is given TaskID, since the new occurrence has no ID yet.
-			await DataAccessSecurity.CheckOccurrenceAccess(occurrence.TaskID, requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(occurrence.TaskID, requestorId);
 
 			if (!occurrence.HasData)
 			{
@@ -959,7 +943,7 @@ namespace SelteRia.Business
 			if (occurrence.ID == 0)
 				throw new Exception("A new TTSTask occurrence cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckOccurrenceAccess(occurrence.ID, requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(occurrence.ID, requestorId);
 
 			Tasks_Occurrence occData = occurrence.OccurrenceData;
 			LogChangeSet taskSet = new LogChangeSet();
@@ -1004,7 +988,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task RecycleOccurrences(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckOccurrenceAccess(actionIds, requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(actionIds, requestorId);
 			int page = 0;
 			int count = actionIds.Count();
 			List<Model.ScheduledTasks.Occurrence> tasks = new List<Model.ScheduledTasks.Occurrence>();
@@ -1040,7 +1024,7 @@ namespace SelteRia.Business
 
 		public static async Task RestoreOccurrences(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckOccurrenceAccess(actionIds, requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1080,7 +1064,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task DeleteOccurrences(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckOccurrenceAccess(actionIds, requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1168,12 +1152,12 @@ namespace SelteRia.Business
 				// Scheduling only continues while fewer than EndNumber runs have completed and the
 				// current time is still before EndDate. With EndNumber 3 and three completed runs,
 				// no new execution is added.
-				if ((!occ.EndNumber.HasValue || exCount < occ.EndNumber) && (!occ.EndDate.HasValue || currentDate.CompareWith(occ.EndDate.Value) == TimeZoneManagement.ComparisonResult.Before))
+				if ((!occ.EndNumber.HasValue || exCount < occ.EndNumber) && (!occ.EndDate.HasValue || currentDate.CompareWith(occ.EndDate.Value) == TimeZoneManagement.ComparisonResult.Date1_LessThan_Date2))
 				{
 					DateTime? nextDate = null;
 
 					// A first date still in the future always wins, even over a pending retry.
-					if (currentDate.CompareWith(occ.Date) == TimeZoneManagement.ComparisonResult.Before)
+					if (currentDate.CompareWith(occ.Date) == TimeZoneManagement.ComparisonResult.Date1_LessThan_Date2)
 					{
 						nextDate = occ.Date;
 					}
@@ -1183,17 +1167,17 @@ namespace SelteRia.Business
 						// and does not follow the repeat pattern.
 						nextDate = currentDate.AddMinutes(5);
 					}
-					else if (occ.Repeat != Model.ScheduledTasks.Occurrence.RepeatType.Once)
+					else if (occ.Repeat != Model.ScheduledTasks.Occurrence.RepeatType.None)
 					{
 						// The walk starts on the calendar day of the last run, at the occurrence's
 						// hour and minute with seconds cleared, and is marked UTC. For a last run
 						// on the 3rd and a 14:30 occurrence, it starts at the 3rd, 14:30.
 						DateTime workDate = DateTime.SpecifyKind(new DateTime(lastExecution.Year, lastExecution.Month, lastExecution.Day, occ.Date.Hour, occ.Date.Minute, 0, 0), DateTimeKind.Utc);
-						while (workDate.CompareWith(currentDate) == TimeZoneManagement.ComparisonResult.Before && (!occ.EndDate.HasValue || workDate.CompareWith(occ.EndDate.Value) == TimeZoneManagement.ComparisonResult.Before)) workDate = IncrementDate(workDate, occ);
+						while (workDate.CompareWith(currentDate) == TimeZoneManagement.ComparisonResult.Date1_LessThan_Date2 && (!occ.EndDate.HasValue || workDate.CompareWith(occ.EndDate.Value) == TimeZoneManagement.ComparisonResult.Date1_LessThan_Date2)) workDate = IncrementDate(workDate, occ);
 						// The candidate must be strictly after now and not after EndDate. If the
 						// walk stopped on EndDate itself it is still accepted; if it stopped past
 						// EndDate nothing is scheduled.
-						if (workDate.CompareWith(currentDate) == TimeZoneManagement.ComparisonResult.After && (!occ.EndDate.HasValue || workDate.CompareWith(occ.EndDate.Value) != TimeZoneManagement.ComparisonResult.After))
+						if (workDate.CompareWith(currentDate) == TimeZoneManagement.ComparisonResult.Date1_GreaterThan_Date2 && (!occ.EndDate.HasValue || workDate.CompareWith(occ.EndDate.Value) != TimeZoneManagement.ComparisonResult.Date1_GreaterThan_Date2))
 						{
 							nextDate = workDate;
 						}
@@ -1404,7 +1388,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<IEnumerable<Model.ScheduledTasks.Execution>> GetExecutionListForTask(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			List<Model.ScheduledTasks.Execution> result = new List<Model.ScheduledTasks.Execution>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
@@ -1422,7 +1406,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<Model.ScheduledTasks.Execution> GetExecution(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckExecutionAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(taskId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -1483,7 +1467,7 @@ namespace SelteRia.Business
 			if (action.ID > 0)
 				throw new Exception("An existing publish action cannot be added, it must be updated");
 
-			await DataAccessSecurity.CheckTaskAccess(action.TaskID, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(action.TaskID, requestorId);
 			int schoolId = 0;
 			if (!action.HasData)
 			{
@@ -1521,7 +1505,7 @@ namespace SelteRia.Business
 			if (exec.ID == 0)
 				throw new Exception("A new TTSTask execution cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckExecutionAccess(exec.ID, requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(exec.ID, requestorId);
 
 			LogChangeSet taskSet = new LogChangeSet();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -1561,7 +1545,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task RecycleExecutions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckExecutionAccess(actionIds, requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(actionIds, requestorId);
 			int page = 0;
 			int count = actionIds.Count();
 			List<Model.ScheduledTasks.Execution> tasks = new List<Model.ScheduledTasks.Execution>();
@@ -1594,7 +1578,7 @@ namespace SelteRia.Business
 
 		public static async Task RestoreExecutions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckExecutionAccess(actionIds, requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1632,7 +1616,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task DeleteExecutions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckExecutionAccess(actionIds, requestorId);
+			await DataAccessSecurity.CheckRequestorHasAccessToExecution(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1673,7 +1657,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<IEnumerable<Model.ScheduledTasks.AlertAction>> GetAlertActionList(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 			List<Model.ScheduledTasks.AlertAction> result = new List<Model.ScheduledTasks.AlertAction>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -1690,7 +1674,7 @@ namespace SelteRia.Business
 
 		public static async Task<Model.ScheduledTasks.AlertAction> GetAlertAction(int actionId, int requestorId)
 		{
-			await DataAccessSecurity.CheckAlertActionAccess(actionId, requestorId);
+			await DataAccessSecurity.CheckAccessAlertActions(actionId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
@@ -1736,7 +1720,7 @@ namespace SelteRia.Business
 			if (action.ID > 0)
 				throw new Exception("An existing alert action cannot be added, it must be updated");
 
-			await DataAccessSecurity.CheckTaskAccess(action.TaskID, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(action.TaskID, requestorId);
 
 			if (!action.HasData)
 			{
@@ -1766,7 +1750,7 @@ namespace SelteRia.Business
 			if (action.ID == 0)
 				throw new Exception("A new Alert action cannot be updated, it must be inserted");
 
-			await DataAccessSecurity.CheckAlertActionAccess(action.ID, requestorId);
+			await DataAccessSecurity.CheckAccessAlertActions(action.ID, requestorId);
 
 			LogChangeSet taskSet = new LogChangeSet();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -1802,7 +1786,7 @@ namespace SelteRia.Business
 
 		public static async Task RecycleAlertActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckAlertActionAccess(actionIds, requestorId);
+			await DataAccessSecurity.CheckAccessAlertActions(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1838,7 +1822,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task DeleteAlertActions(IEnumerable<int> actionIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckAlertActionAccess(actionIds, requestorId);
+			await DataAccessSecurity.CheckAccessAlertActions(actionIds, requestorId);
 
 			int page = 0;
 			int count = actionIds.Count();
@@ -1878,7 +1862,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<IEnumerable<Model.ScheduledTasks.Action>> GetActions(int taskId, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			List<Model.ScheduledTasks.Action> result = new List<Model.ScheduledTasks.Action>();
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
@@ -1909,7 +1893,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task ApplyActions(int taskId, IEnumerable<Model.ScheduledTasks.Action> actions, int requestorId)
 		{
-			await DataAccessSecurity.CheckTaskAccess(taskId, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			// Type is matched exactly, so an action whose Type is not exactly "Report", "Email" or
 			// "Status" is ignored. Its stored row is then removed, because its ID is not in any

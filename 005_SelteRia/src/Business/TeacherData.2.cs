@@ -2,7 +2,6 @@ namespace SelteRia.Business;
 
 using AutoMapper.Execution;
 using AutoMapper.Internal;
-using EFCore.BulkExtensions;
 using Fido2NetLib.Objects;
 using HtmlAgilityPack;
 using ITfoxtec.Identity.Saml2;
@@ -12,19 +11,15 @@ using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Query;
 using Newtonsoft.Json;
 using Org.BouncyCastle.Security;
-using SelteRia.Business.Report;
 using SelteRia.DBData.Authentication;
-using SelteRia.DBData.Integration;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.DBData.Primary.Model.Views.Person;
-using SelteRia.Integrations;
-using SelteRia.Logic;
 using SelteRia.Logging;
 using SelteRia.Model;
 using ZenvaFen.Security;
 using ZenvaFen.Security.Errors;
 using static SelteRia.Logging.Log;
+using Teacher = SelteRia.Model.Teacher;
 
 public partial class TeacherData
 {

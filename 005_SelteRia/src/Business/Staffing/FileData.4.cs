@@ -3,19 +3,11 @@ using ZenvaFen;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using SelteRia.DBData.Primary;
-using SelteRia.FileIO.EGSST;
-using TDS_Model.Helper;
-using TDS_Utility;
 using SelteRia.Model;
-using SelteRia.Model.Admin;
-using TDS_Model.Interface;
-using SelteRia.RequestResponse;
 using System.Data.OleDb;
 using System.Data;
 using System.Data.Common;
 using System.Text;
-using SelteRia.DBData.Staffing;
-using SelteRia.Data.Administration;
 using SelteRia.DataManagers;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
@@ -33,10 +25,7 @@ using SelteRia.FileIO;
 using Microsoft.Extensions.Logging;
 using System.Net.Mail;
 using ITfoxtec.Identity.Saml2;
-using IpData;
-using SelteRia.Tools;
 using System.Security.Cryptography;
-using static TDS_Model.Inspire.InspireModel;
 
 namespace SelteRia.Business.Staffing
 {

@@ -5,17 +5,13 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DataManagers;
 using SelteRia.FileIO;
-using SelteRia.FileIO.EE;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.CourseManager;
-using SelteRia.Model.Generic;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.StudentOptions;
 using SelteRia.Model.WebPreferences;
-using ZenvaFen.Enums;
 using ZenvaFen.Extensions;
-using static SelteRia.Controller.WebPrefController;
 using static SelteRia.Model.WebPreferences.WP_File;
 
 

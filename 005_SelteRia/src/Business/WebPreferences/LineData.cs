@@ -1,10 +1,11 @@
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Model;
 using SelteRia.Model.WebPreferences;
+using WP_Line = SelteRia.Model.WebPreferences.WP_Line;
 using ZenvaFen;
 using ZenvaFen.Extensions;
 using ZenvaFen.Security.Errors;
@@ -81,7 +82,7 @@ namespace SelteRia.Business.WebPreferences
         {
             // Wraps the single item so it goes through the same validation, logging and save path
             // as a batch; the first returned line, or null when none came back.
-            return (await AddWP_Lines(new FauxIEnumerable<WP_Line>(item), fileId, schoolId, requestorId)).FirstOrDefault();
+            return (await AddWP_Lines(new[] { item }, fileId, schoolId, requestorId)).FirstOrDefault();
         }
         public static async Task<IEnumerable<WP_Line>> AddWP_Lines(IEnumerable<WP_Line> items, int fileId, int schoolId, int requestorId)
         {
@@ -146,7 +147,7 @@ namespace SelteRia.Business.WebPreferences
 
         public static async Task<WP_Line?> UpdateWP_Line(WP_Line item, int requestorId)
         {
-            return (await UpdateWP_Lines(new FauxIEnumerable<WP_Line>(item), requestorId)).FirstOrDefault();
+            return (await UpdateWP_Lines(new[] { item }, requestorId)).FirstOrDefault();
         }
         public static async Task<IEnumerable<WP_Line>> UpdateWP_Lines(IEnumerable<WP_Line> items, int requestorId)
         {
