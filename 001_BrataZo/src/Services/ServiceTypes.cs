@@ -15,7 +15,6 @@ global using ISpreadsheetImportResult = ZenvaFen.Dependency.ISpreadsheetImportRe
 global using LessonDigestCycle = SelteRia.Model.Daily.LessonDigestCycle;
 global using LogSummaryEntry = SelteRia.Logging.LogSummaryEntry;
 global using Mapping = SelteRia.Model.Graph.Mapping;
-global using Message = SelteRia.Model.IOMapping.Message;
 global using MessageAttachment = SelteRia.Messaging.MessageAttachment;
 global using MessageDigest = SelteRia.Messaging.MessageDigest;
 global using MessageThreadDigest = SelteRia.Messaging.MessageThreadDigest;

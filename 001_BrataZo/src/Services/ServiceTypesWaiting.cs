@@ -59,6 +59,7 @@ global using MaintenanceMessage = SelteRia.DBData.Primary.Model.MaintenanceMessa
 global using MeetingInstance = SelteRia.Model.Timetabling.MeetingInstance;
 global using MeetingTeacher = SelteRia.Model.Timetabling.MeetingTeacher;
 global using MeetingUnavailable = SelteRia.Model.Timetabling.MeetingUnavailable;
+global using Message = SelteRia.Messaging.Message;
 global using MessageRecipient = SelteRia.Messaging.MessageRecipient;
 global using MessageTemplate = SelteRia.Messaging.MessageTemplate;
 global using MessagingDigest = SelteRia.Messaging.MessagingDigest;
