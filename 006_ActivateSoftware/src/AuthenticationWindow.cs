@@ -75,7 +75,7 @@ public partial class AuthenticationWindow : Window
     /// </summary>
     public async void SetSession(SAML.ResponseDigest response)
     {
-        BrataZo.Services.PermissionSet permissionSets = new BrataZo.Services.PermissionSet();
+        ZenvaFen.Security.PermissionSet permissionSets = new ZenvaFen.Security.PermissionSet();
         try
         {
             Log.Write("Loading School request from Session", Microsoft.Extensions.Logging.LogLevel.Information);
