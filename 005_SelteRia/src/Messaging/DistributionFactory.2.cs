@@ -77,7 +77,7 @@ namespace SelteRia.Messaging
         {
             Initialize(logger);
 
-            School school;
+            DBData.Authentication.Model.School school;
             using (AuthContext ctx = await AuthContext.GetContext())
             {
                 // FirstAsync throws when the school is missing, so no channel is attempted.

@@ -52,63 +52,35 @@ namespace SelteRia.Messaging
         };
 
         /// <summary>
-        /// Looks up the addresses for a recipient in the message's own database. Returns an empty
-        /// sequence when the recipient or their school context is missing, or when the type is
-        /// unknown.
+        /// Looks up the addresses for a recipient through the same business lookups as the SMS
+        /// distributor, as the bot user, in the database the distribution runs in. Returns an empty
+        /// sequence when the recipient is missing or the type has no address.
         /// </summary>
         private async Task<IEnumerable<string>> GetContextEmailAddress(MessageRecipient recipient)
         {
-            using DBData.Primary.TDSContext db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Messaging, externalDatabaseName: recipient.Message.Database);
-
             switch (recipient.RecipientType)
             {
                 case Types.RecipientType.User:
-                    User? u = await db.Users.Include(p => p.Emails).FirstOrDefaultAsync(p => p.ID == recipient.RecipientID);
+                    var u = await UserData.GetUser(recipient.RecipientID, (int)Types.StandardUser.Bot);
                     if (u == null) return [];
                     // Only primary addresses are used, so a person with no primary address gets no
                     // email.
                     return u.Emails.Where(a => a.Primary).Select(email => email.Address);
 
                 case Types.RecipientType.Teacher:
-                    var t = await db.Teachers.Include(p => p.Emails).FirstOrDefaultAsync(p => p.ID == recipient.RecipientID);
+                    var t = await TeacherData.GetTeacher(recipient.RecipientID, (int)Types.StandardUser.Bot);
                     if (t == null) return [];
                     return t.Emails.Where(a => a.Primary).Select(email => email.Address);
                 case Types.RecipientType.EmergencyTeacher:
-                    var etContext = School.CreateBogusSchoolContextFromSchoolId(recipient.Message.SchoolID);
-
-                    if(etContext == null)
-                        return [];
-
-                    using (TDSContext ctx = new(TDSContext.ConnectionType.Daily, schoolCtx: etContext))
-                    {
-                        // Materialised before the context is disposed, so the projection runs in
-                        // memory.
-                        return (await ctx.EmergencyTeachers.Where(a => a.ID == recipient.RecipientID).ToArrayAsync()).Select(a => a.Email);
-                    }
+                    var et = await Business.DailyOrganiser.EmergencyTeacherData.GetEmergencyTeacher(recipient.RecipientID, (int)Types.StandardUser.Bot);
+                    return string.IsNullOrEmpty(et?.Email) ? [] : [et.Email];
                 case Types.RecipientType.Student:
-                    var s = await db.Students.Include(p => p.Emails).FirstOrDefaultAsync(p => p.TDSStudentID == recipient.RecipientID);
+                    var s = await StudentData.GetStudent(recipient.RecipientID, (int)Types.StandardUser.Bot);
                     if (s == null) return [];
                     return s.Emails.Where(a => a.Primary).Select(email => email.Address);
-                // Returns nothing when the id is not in the student archive, or when the same id
-                // also appears in the teacher archive.
                 case Types.RecipientType.ArchiveStudent:
-                    using (AuthContext ctx = await AuthContext.GetContext())
-                    {
-                        School school = await ctx.Schools.FirstAsync(a => a.SchoolID == recipient.Message.SchoolID);
-                        var archStudent = await db.TDS_StudentsArchives.AnyAsync(a => a.TDSStudentID == recipient.RecipientID);
-                        if (!archStudent) return [];
-
-                        var archStudentArch = await db.TDS_TeachersArchives.AnyAsync(a => a.TDSTeacherID == recipient.RecipientID);
-                        if (archStudentArch) return [];
-
-                        List<string> result = [];
-
-                        var archStudEmails = await db.TDS_StudentsEmailArchives.AsNoTracking().Where(a => a.TDSStudentID == recipient.RecipientID).AsNoTracking().ToArrayAsync();
-
-                        result.AddRange(archStudEmails.Select(a => a.Email));
-
-                        return result;
-                    }
+                    var archStudent = await TDArchiveData.Students_Single(recipient.RecipientID, (int)Types.StandardUser.Bot);
+                    return string.IsNullOrEmpty(archStudent?.Email) ? [] : [archStudent.Email];
                 default:
                     return [];
             }
@@ -129,8 +101,8 @@ namespace SelteRia.Messaging
                 return;
             }
 
-            var mainServer = await EmailServer.GetConfiguredSendAddressAndServer(1);
-            var sendServer = await EmailServer.GetConfiguredSendAddressAndServer(message.SchoolID, message.CustomDistribution != null && message.CustomDistribution.ContainsKey(Types.DistributionType.Email) ? message.CustomDistribution[Types.DistributionType.Email] : null);
+            var mainServer = await Email.EmailServer.GetConfiguredSendAddressAndServer(1, null);
+            var sendServer = await Email.EmailServer.GetConfiguredSendAddressAndServer(message.SchoolID, message.CustomDistribution != null && message.CustomDistribution.ContainsKey(Types.DistributionType.Email) ? message.CustomDistribution[Types.DistributionType.Email] : null);
             var outbound = new List<MailMessage>();
             // An untested or missing school server is replaced by the main server, which may
             // itself be null.
@@ -286,7 +258,7 @@ namespace SelteRia.Messaging
             if (recipient == null)
                 return false;
 
-            School school;
+            DBData.Authentication.Model.School school;
             using (AuthContext ctx = await AuthContext.GetContext())
             {
                 school = await ctx.Schools.FirstAsync(a => a.SchoolID == recipient.Message.SchoolID);

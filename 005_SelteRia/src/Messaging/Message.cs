@@ -192,7 +192,7 @@ namespace SelteRia.Messaging {
 		}
 
 		private static readonly Regex EmailContent = new("<table class=\"main tble\".+?>(.*?)</table>", RegexOptions.Singleline);
-		private string TextFromHtml(string html) {
+		internal static string TextFromHtml(string html) {
 			html = html.Replace(">", "> ");
 			HtmlAgilityPack.HtmlDocument doc = new HtmlAgilityPack.HtmlDocument();
 			doc.LoadHtml(html);

@@ -25,31 +25,6 @@ namespace SelteRia.Messaging
      public partial class Messaging
      {
           /// <summary>
-          /// Lists the user recipients of one message with a delivery address and completion time.
-          /// The join to distributions yields one row per recipient per distribution row, and no
-          /// rows when the message has no distribution row.
-          /// </summary>
-          public async static Task<IEnumerable<MessagingDigestRecipient>> GetMessagingDigestRecipients(Guid messageId, int requestorId)
-          {
-               // Awaited before the context opens, so if the check throws, no recipient data is
-               // read.
-               await DataAccessSecurity.CheckMessageAccess(messageId, requestorId);
-               using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging))
-               {
-                    return await (from r in db.Messaging_Recipients
-                                  join u in db.Sys_Users on r.RecipientID equals u.Id
-                                  join d in db.Messaging_Recipient_Distributions on r.MessageId equals d.MessageId
-                                  where r.RecipientType == RecipientType.User && r.MessageId == messageId
-                                  select new MessagingDigestRecipient()
-                                  {
-                                       Id = r.MessageId,
-                                       Address = (!string.IsNullOrWhiteSpace(u.Email)) ? u.Email : u.Username + "@nowhere.com",
-                                       Completed = (r.Completed == d.Created) ? r.Completed : null
-                                  }).ToArrayAsync();
-               }
-          }
-
-          /// <summary>
           /// Fills template tokens from the recipient's merge data. The blocks run in a fixed order
           /// and each replaces every occurrence of a token, so when several merge records are
           /// present the earliest block sets shared tokens such as [FirstName]. Tokens no block

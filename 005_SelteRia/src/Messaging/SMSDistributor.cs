@@ -92,7 +92,7 @@ namespace SelteRia.Messaging
 
                     // HTML is flattened to plain text before per-recipient replacements, then
                     // email fields are processed for SMS.
-                    string messageBody = Messaging.ProcessEmailFields(await Messaging.ProcessReplacements(HTMLConverter.ConvertHTMLToPlainText(message.Content), recipient), DistributionType.SMS);
+                    string messageBody = Messaging.ProcessEmailFields(await Messaging.ProcessReplacements(Message.TextFromHtml(message.Content), recipient), DistributionType.SMS);
 
                     // Each send is awaited in turn, so the pending count never exceeds one.
                     await DespatchSMSAync(accountSID,
