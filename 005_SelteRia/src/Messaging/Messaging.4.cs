@@ -82,14 +82,14 @@ public partial class Messaging {
             // empty page.
             using var pageContext = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
             var userIds = (from a in digestRows select a.Message.Sender).ToArray();
-            var users = pageContext.Users.Where(a => userIds.Contains(a.UserID)).ToArray();
+            var users = pageContext.Users.Include(a => a.Person).Where(a => userIds.Contains(a.UserID)).ToArray();
 
             digests = (from a in digestRows
                 select new MessagingDigest {
                     Id = a.Message.MessageId,
                     Body = a.Message.Content,
-                    Sender = users.Single(b => b.UserID == a.Message.Sender).FirstName + " " +
-                             users.Single(b => b.UserID == a.Message.Sender).LastName,
+                    Sender = users.Single(b => b.UserID == a.Message.Sender).Person.FirstName + " " +
+                             users.Single(b => b.UserID == a.Message.Sender).Person.LastName,
                     Created = a.Message.Sent ?? a.Message.CreateOn,
                     Subject = a.Message.Title,
                     RecipientCount = a.Message.RecpipientCount,

@@ -250,7 +250,7 @@ namespace SelteRia.Messaging
 
         public static async Task UpdateMessageTemplates(int schoolId, IEnumerable<MessageTemplate> templates, int requestorId)
         {
-            await Business.DataAccessSecurity.CheckEmailTemplateAccess(templates.Select(a => a.ID).ToArray(), requestorId);
+            await Business.DataAccessSecurity.HasAccessToEmailTemplates(templates.Select(a => a.ID).ToArray(), requestorId);
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 foreach (var item in templates)
@@ -301,7 +301,7 @@ namespace SelteRia.Messaging
         public static async Task DeleteMessageTemplates(int schoolId, IEnumerable<int> templateIds, int requestorId)
         {
             var ids = templateIds.ToArray();
-            await Business.DataAccessSecurity.CheckEmailTemplateAccess(ids, requestorId);
+            await Business.DataAccessSecurity.HasAccessToEmailTemplates(ids, requestorId);
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 db.EmailTemplates.RemoveRange(db.EmailTemplates.Where(a => ids.Contains(a.Id) && a.SchoolId == schoolId));
