@@ -45,7 +45,7 @@ namespace SelteRia.Messaging
             {
                 using DBData.Authentication.AuthContext db = await DBData.Authentication.AuthContext.GetContext();
 
-                User? usr = await db.Users.Include(a => a.Schools).FirstOrDefaultAsync(a => a.UserID == userId);
+                var usr = await db.Users.Include(a => a.Schools).FirstOrDefaultAsync(a => a.UserID == userId);
 
                 if (usr == null)
                     return;
