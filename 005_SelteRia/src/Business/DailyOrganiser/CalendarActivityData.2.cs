@@ -323,7 +323,7 @@ namespace SelteRia.Business.DailyOrganiser
                             // The dayIds filter limits the match to days that belong to this
                             // activity. A new day (ID 0) never matches, so its note can only be
                             // added.
-                            var dbReminder = db.DO_ReminderMessages.Where(a => inDay.ID == a.CalendarActivityDayID && dayIds.Contains(a.CalendarActivityDayID)).FirstOrDefault();
+                            var dbReminder = db.DO_ReminderMessages.Where(a => inDay.ID == a.CalendarActivityDayID && a.CalendarActivityDayID.HasValue && dayIds.Contains(a.CalendarActivityDayID.Value)).FirstOrDefault();
 
                             // The content decides what happens. An empty string removes a stored
                             // note. Non-empty content updates the stored note or adds a new one.

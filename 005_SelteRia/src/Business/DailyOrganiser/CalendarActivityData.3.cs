@@ -87,7 +87,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task DeleteCalendarActivity(int itemId, int schoolId, int requestorId)
         {
-            await DeleteCalendarActivities(new List<int>() { itemId }, schoolId, requestorId);
+            await DeleteCalendarActivities_V3(new List<int>() { itemId }, requestorId);
         }
 
         public static async Task DeleteCalendarActivities_V3(IEnumerable<int> itemIds, int requestorId)

@@ -37,6 +37,35 @@ namespace SelteRia.Business.DailyOrganiser
         {
             return await GetCalendarActivity_ListForCalendars(calendarIds, null, requestorId);
         }
+        public static async Task<IEnumerable<CalendarActivity>> GetCalendarActivity_ListForCalendars(int[] calendarIds, int[] activityTypes, int requestorId)
+        {
+            return await GetCalendarActivity_ListForCalendars(calendarIds, activityTypes, null, null, requestorId);
+        }
+        public static async Task<IEnumerable<CalendarActivity>> GetCalendarActivity_ListForCalendars(int[] calendarIds, int[] activityTypes, DateTime date, int requestorId)
+        {
+            return await GetCalendarActivity_ListForCalendars(calendarIds, activityTypes, date, date, requestorId);
+        }
+        /// <summary>
+        /// Activities of the calendars whose type is among activityTypes (any type when null) and,
+        /// when a range is given, that have a day within it.
+        /// </summary>
+        public static async Task<IEnumerable<CalendarActivity>> GetCalendarActivity_ListForCalendars(int[] calendarIds, int[] activityTypes, DateTime? startDate, DateTime? endDate, int requestorId)
+        {
+            await DataAccessSecurity.CheckCalendarAccess(calendarIds, requestorId);
+
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                IQueryable<DO_CalendarActivity> query = db.DO_CalendarActivities.Where(p => calendarIds.Contains(p.CalendarID));
+                if (activityTypes != null)
+                    query = query.Where(p => activityTypes.Contains(p.ActivityType));
+                if (startDate.HasValue && endDate.HasValue)
+                {
+                    DateTime start = startDate.Value, end = endDate.Value;
+                    query = query.Where(p => p.DO_CalendarActivityDays.Any(d => d.Date >= start && d.Date <= end));
+                }
+                return (await query.ToArrayAsync()).Select(p => new CalendarActivity(p)).ToArray();
+            }
+        }
         public static async Task<IEnumerable<CalendarActivity>> GetCalendarActivity_ListForCalendar(int calendarId, DateTime date, int requestorId)
         {
             return await GetCalendarActivity_ListForCalendars([calendarId], date, requestorId);
@@ -335,8 +364,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckCalendarAccess(activity.CalendarID, requestorId);
 
-            var schoolContext = new SchoolContext(schoolId).Get(true);
-            await schoolContext.CalendarActivity_BulkSave(activity, requestorId, updateStats);
+            await CalendarActivity_BulkSave_V3(activity, requestorId);
         }
     }
 }

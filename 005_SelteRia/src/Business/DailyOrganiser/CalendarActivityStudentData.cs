@@ -444,7 +444,7 @@ namespace SelteRia.Business.DailyOrganiser
 				int calendarId = 0;
 				using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
 				{
-					foreach (DO_CalendarActivityStudent item in await db.DO_CalendarActivityStudents.Where(p => p.Id.In(itemIds)).ToArrayAsync())
+					foreach (DO_CalendarActivityStudent item in await db.DO_CalendarActivityStudents.Where(p => itemIds.Contains(p.Id)).ToArrayAsync())
 					{
 						item.RecycledOn = DatesAndTimes.Now;
 						item.RecycledBy = requestorId;
@@ -485,7 +485,7 @@ namespace SelteRia.Business.DailyOrganiser
 				int calendarId = 0;
 				using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
 				{
-					foreach (DO_CalendarActivityStudent item in await db.DO_CalendarActivityStudents.Where(p => p.Id.In(itemIds)).ToArrayAsync())
+					foreach (DO_CalendarActivityStudent item in await db.DO_CalendarActivityStudents.Where(p => itemIds.Contains(p.Id)).ToArrayAsync())
 					{
 						item.RecycledOn = null;
 						item.RecycledBy = null;
@@ -540,7 +540,7 @@ namespace SelteRia.Business.DailyOrganiser
 				int calendarId = 0;
 				using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
 				{
-					foreach (DO_CalendarActivityStudent item in await db.DO_CalendarActivityStudents.Where(p => p.Id.In(itemIds)).ToArrayAsync())
+					foreach (DO_CalendarActivityStudent item in await db.DO_CalendarActivityStudents.Where(p => itemIds.Contains(p.Id)).ToArrayAsync())
 					{
 						if (calendarId <= 0)
 						{

@@ -339,13 +339,13 @@ namespace SelteRia.Business.DailyOrganiser
                         if (item.ID == 0) throw new InvalidInputException("A new calendar activity teacher cannot be updated, it must be inserted");
 
                         TypedLogChangeSet<CalendarActivityTeacher> changeSet = new TypedLogChangeSet<CalendarActivityTeacher>(
-                            recordID: item.ID,
-                            itemID: item.ID.ToString(),
-                            itemName: item.ID.ToString(),
-                            after: item,
-                            dataType: FileType.DOF,
-                            fileID: dofId,
-                            schoolID: schoolId);
+                            item.ID,
+                            item.ID.ToString(),
+                            item.ID.ToString(),
+                            item,
+                            FileType.DOF,
+                            dofId,
+                            schoolId);
 
                         logs.Add(changeSet);
 
@@ -353,8 +353,8 @@ namespace SelteRia.Business.DailyOrganiser
                             p.Id.Equals(item.ID)).Take(1).Single();
 
                         changeSet.LoggedChange(
-                            before: dItem,
-                            after: item,
+                            dItem,
+                            item,
                             "TeacherCode");
 
                         dItem.EditedOn = DatesAndTimes.Now;

@@ -32,7 +32,7 @@ namespace SelteRia.Business.DailyOrganiser
             var result = 0;
             using (var db = new TDSContext())
             {
-                result = await db.DO_Calendars.Where(p => p.DOF.SchoolID.Equals(schoolId) && p.DOF.Status == (short)FileStatus.Status.Pass).CountAsync();
+                result = await db.DO_Calendars.Where(p => p.DOF.SchoolID.Equals(schoolId) && p.DOF.Status == (short)Stateful.CurrentStatus.Normal).CountAsync();
             }
             return result;
         }
@@ -47,7 +47,7 @@ namespace SelteRia.Business.DailyOrganiser
                     .Where(a =>
                         a.SchoolID == schoolId
                         && a.RecycledOn.HasValue != notRecycled
-                        && a.DOF.Status == (short)FileStatus.Status.Pass
+                        && a.DOF.Status == (short)Stateful.CurrentStatus.Normal
                         && !a.DOF.Deleted
                         && a.CampusID.HasValue
                         && a.TermDatesID.HasValue
@@ -79,7 +79,7 @@ namespace SelteRia.Business.DailyOrganiser
                     .Where(a =>
                         a.SchoolID == schoolId
                         && a.RecycledOn.HasValue != notRecycled
-                        && a.DOF.Status == (short)FileStatus.Status.Pass
+                        && a.DOF.Status == (short)Stateful.CurrentStatus.Normal
                         && !a.DOF.Deleted
                         && !a.CampusID.HasValue
                         && !a.TermDatesID.HasValue
@@ -104,7 +104,7 @@ namespace SelteRia.Business.DailyOrganiser
                     .Where(a =>
                         itemIds.Contains(a.Id)
                         && a.RecycledOn.HasValue != notRecycled
-                        && a.DOF.Status == (short)FileStatus.Status.Pass
+                        && a.DOF.Status == (short)Stateful.CurrentStatus.Normal
                         && !a.DOF.Deleted
                 )
                 .ToArrayAsync())
@@ -317,6 +317,58 @@ namespace SelteRia.Business.DailyOrganiser
             return null;
         }
 
+        /// <summary>
+        /// Gives the calendar a teacher detail for each teacher of its valid timetable archives
+        /// (those valid on date, or all of them when no date is given) that has none yet
+        /// </summary>
+        /// <param name="calendarId"></param>
+        /// <param name="date"></param>
+        /// <param name="requestorId"></param>
+        /// <returns></returns>
+        public static async Task ImportTeachersForCalendar(int calendarId, DateTime? date, int requestorId)
+        {
+            await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
+
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                DO_Calendar calendar = await db.DO_Calendars.FirstAsync(a => a.Id == calendarId);
+                IEnumerable<Archive_TD> archives = date.HasValue
+                    ? await TDArchiveData.GetValidArchives(calendarId, date.Value, db).ToArrayAsync()
+                    : await TDArchiveData.GetValidArchivesAll(calendarId, db);
+                int[] archiveIds = archives.Select(a => a.ID).ToArray();
+                int[] teacherIds = await db.Archive_Teachers
+                    .Where(a => archiveIds.Contains(a.Archive_TDID))
+                    .Select(a => a.TeacherID)
+                    .Distinct()
+                    .ToArrayAsync();
+                var existing = await db.DO_TeacherDetails
+                    .Where(a => a.CalendarID == calendarId)
+                    .Select(a => new { a.TeacherID, a.Order })
+                    .ToArrayAsync();
+                int nextOrder = existing.Any() ? existing.Max(a => a.Order) : 0;
+                int[] newTeacherIds = teacherIds.Except(existing.Select(a => a.TeacherID)).ToArray();
+                foreach (int teacherId in newTeacherIds)
+                {
+                    db.DO_TeacherDetails.Add(new DO_TeacherDetail
+                    {
+                        SchoolID = calendar.SchoolID,
+                        CalendarID = calendarId,
+                        TeacherID = teacherId,
+                        Order = ++nextOrder,
+                        CreatedOn = DatesAndTimes.Now,
+                        CreatedBy = requestorId,
+                        EditedOn = DatesAndTimes.Now,
+                        EditedBy = requestorId
+                    });
+                }
+                if (newTeacherIds.Any())
+                {
+                    await db.SaveChangesAsync();
+                    await db.StoredProcedures.DO_ReleaseTeacherCache(calendarId);
+                }
+            }
+        }
+
         #endregion Logging
 
         #region Database
@@ -397,6 +449,66 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task<Calendar> AddCalendar(Calendar item, int schoolId, FileType? fileType, int? fileId, int requestorId, Microsoft.Extensions.Logging.ILogger logger, bool noPublish = false)
         {
             return (await AddCalendars(new Calendar[] { item }, schoolId, default, default, requestorId, logger, noPublish)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Add new calendars to the database
+        /// </summary>
+        /// <param name="items"></param>
+        /// <returns></returns>
+        public static async Task<IEnumerable<Calendar>> AddCalendars(IEnumerable<Calendar> items, int schoolId, FileType? fileType, int? fileId, int requestorId, Microsoft.Extensions.Logging.ILogger logger, bool noPublish = false)
+        {
+            List<Calendar> result = new List<Calendar>();
+            if (items.Any())
+            {
+                await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+
+                using (var db = new TDSContext())
+                {
+                    foreach (var item in items)
+                    {
+                        if (item.ID > 0)
+                        {
+                            throw new ZenvaFen.Security.Errors.InvalidInputException("An existing calendar cannot be added, it must be updated");
+                        }
+
+                        if (item.EndDate > item.StartDate.AddMonths(12))
+                        {
+                            throw new ZenvaFen.Security.Errors.InvalidInputException("Calendar end date must be less than or equal to 12 months from the start date.");
+                        }
+
+                        if (!item.HasData)
+                        {
+                            item.CreatedOn = DatesAndTimes.Now;
+                            item.CreatedBy = requestorId;
+                            item.EditedOn = DatesAndTimes.Now;
+                            item.EditedBy = requestorId;
+                        }
+                        item.SchoolID = schoolId;
+                        item.StartDate = item.StartDate.ToUniversalTime();
+                        item.EndDate = item.EndDate.ToUniversalTime();
+                        db.DO_Calendars.Add(item.CalendarData);
+                        result.Add(item);
+                    }
+                    await db.SaveChangesAsync();
+
+                    foreach (var item in result)
+                        item.RefreshIDs();
+
+                    await Log.MultiLog(Log.Operation.Add, Log.DataType.Calendar, fileType, fileId, nameof(Calendar.ID), "{" + nameof(Calendar.Name) + "}", nameof(Calendar.ID), nameof(Calendar.ID), result.ToArray(), requestorId);
+                }
+
+                foreach (var item in result)
+                {
+                    await CalendarDaysData.SetDOCalendarDays(item.ID);
+
+                    await ImportTeachersForCalendar(item.ID, default, requestorId);
+                }
+
+                if (!noPublish)
+                    ServiceBus.SendMessage(ZenvaFen.Settings.Settings.GetSetting("ServiceBusQueue_Publishing", ""), "Publish:" + ZenvaFen.Session.SessionAccess.GetClaim("Database") + ":DOF:" + string.Join(',', result.Select(a => a.DOFID)), default, null).Wait();
+            }
+            return result;
         }
 
         /// <summary>
@@ -580,7 +692,7 @@ namespace SelteRia.Business.DailyOrganiser
                     dof = DataManagers.FileManager.GetDOF(dofId.Value, requestorId, logger, authenticationContext);
                     db.DO_CalendarPublisheds.Remove(calendarPublished);
                     await db.SaveChangesAsync();
-                    await Log.MultiLog(Log.Operation.Unpublish, Log.DataType.DOF, nameof(DBData.Primary.Model.DO_DOF.ID), nameof(DBData.Primary.Model.DO_DOF.Name), nameof(DBData.Primary.Model.DO_DOF.Name), nameof(DBData.Primary.Model.DO_DOF.Name), new[] { dof.DataContainer }, requestorId);
+                    await Log.MultiLog(Log.Operation.Unpublish, Log.DataType.DOF, nameof(DBData.Primary.Model.DOF.ID), nameof(DBData.Primary.Model.DOF.Name), nameof(DBData.Primary.Model.DOF.Name), nameof(DBData.Primary.Model.DOF.Name), new[] { dof.DataContainer }, requestorId);
                 }
                 else if (calendarPublished != null)
                     return true;
@@ -729,7 +841,7 @@ namespace SelteRia.Business.DailyOrganiser
                     item.RecycledBy = null;
                     dofId = dofId ?? item.DOFID;
                 }
-                foreach (var school in insertCounts) await DataManagers.SystemIO.EnsureWontExceedMaxAppFiles(school.Key, requestorId, school.Value);
+                foreach (var school in insertCounts) await SystemIO.EnsureWontExceedMaxAppFiles(school.Key, requestorId, school.Value);
                 await db.SaveChangesAsync();
             }
             await Log.MultiLog(Log.Operation.Restore, Log.DataType.Calendar, FileType.DOF, dofId, nameof(Calendar.ID), "{" + nameof(Calendar.Name) + "}", nameof(Calendar.ID), nameof(Calendar.ID), items.ToArray(), requestorId);
@@ -789,9 +901,9 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 Calendar calendar;
 
-                DateTime? timetablesStart = await db.Archive_NorlaVex
+                DateTime? timetablesStart = await db.Archive_TDs
                     .Include(a => a.TDF)
-                    .Where(a => a.ArchiveGroupID == archiveGroupId && !a.TDF.RecycledOn.HasValue && a.TDF.Status == (short)TDF.Status.Pass && !a.TDF.Deleted && !a.TDF.PublishStatus.HasValue && !a.TDF.NeedsPublish)
+                    .Where(a => a.ArchiveGroupID == archiveGroupId && !a.TDF.RecycledOn.HasValue && a.TDF.Status == (short)Stateful.CurrentStatus.Normal && !a.TDF.Deleted && !a.TDF.PublishStatus.HasValue && !a.TDF.NeedsPublish)
                     .OrderBy(a => a.StartDate)
                     .Select(a => (DateTime?)a.StartDate)
                     .FirstOrDefaultAsync();
@@ -805,7 +917,7 @@ namespace SelteRia.Business.DailyOrganiser
                     .Include(a => a.Archive_TD)
                     .ThenInclude(a => a.TDF)
                     .Include(a => a.Archive_TD).ThenInclude(a => a.ArchiveGroup)
-                    .Where(a => a.Archive_TD.ArchiveGroupID == archiveGroupId && !a.Archive_TD.TDF.RecycledOn.HasValue && a.Archive_TD.TDF.Status == (short)TDF.Status.Pass && !a.Archive_TD.TDF.Deleted && !a.Archive_TD.TDF.PublishStatus.HasValue && !a.Archive_TD.TDF.NeedsPublish)
+                    .Where(a => a.Archive_TD.ArchiveGroupID == archiveGroupId && !a.Archive_TD.TDF.RecycledOn.HasValue && a.Archive_TD.TDF.Status == (short)Stateful.CurrentStatus.Normal && !a.Archive_TD.TDF.Deleted && !a.Archive_TD.TDF.PublishStatus.HasValue && !a.Archive_TD.TDF.NeedsPublish)
                     .ToArrayAsync();
 
                 int firstDayOrder = days.Select(a => a.Order).Union(new[] { 1 }).Min(); //default to the first day order of day orders, or 1
@@ -963,11 +1075,11 @@ namespace SelteRia.Business.DailyOrganiser
 
             using (var db = new TDSContext())
             {
-                return await db.Archive_NorlaVex.Where(u =>
+                return await db.Archive_TDs.Where(u =>
                 u.ID == archiveId &&
                 !u.TDF.RecycledOn.HasValue &&
                 !u.TDF.Deleted &&
-                u.TDF.Status == (short)TDF.Status.Pass &&
+                u.TDF.Status == (short)Stateful.CurrentStatus.Normal &&
                 !u.TDF.PublishStatus.HasValue &&
                 !u.TDF.NeedsPublish).FirstOrDefaultAsync();
             }

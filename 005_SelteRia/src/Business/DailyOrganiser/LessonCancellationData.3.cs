@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 

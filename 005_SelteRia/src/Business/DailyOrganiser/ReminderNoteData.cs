@@ -190,6 +190,52 @@ namespace SelteRia.Business.DailyOrganiser
         }
 
         /// <summary>
+        /// Save a set of new ReminderMessage entries to the DB
+        /// </summary>
+        /// <param name="items">List of SelteRia.Model.Daily.ReminderMessage, to be inserted</param>
+        /// <param name="schoolId">School.ID</param>
+        /// <param name="requestorId">UserProfile.ID of reuqestor</param>
+        public static async Task<IEnumerable<ReminderMessage>> AddReminderMessages(IEnumerable<ReminderMessage> items, int schoolId, FileType? fileType, int? fileId, int requestorId)
+        {
+            var result = new List<ReminderMessage>();
+            if (items.Any())
+            {
+                await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+                using (TDSContext db = new TDSContext())
+                {
+                    foreach (ReminderMessage item in items)
+                    {
+                        if (item.ID > 0)
+                        {
+                            throw new InvalidInputException("An existing reminder message cannot be inserted, it must be updated");
+                        }
+                        await DataAccessSecurity.CheckCalendarAccess(item.CalendarID, requestorId);
+                        if (!item.HasData)
+                        {
+                            item.CreatedOn = DatesAndTimes.Now;
+                            item.CreatedBy = requestorId;
+                            item.EditedOn = DatesAndTimes.Now;
+                            item.EditedBy = requestorId;
+                        }
+                        item.SchoolID = schoolId;
+                        item.Date = item.Date.Date;
+                        item.Order = (db.DO_ReminderMessages.Where(a => a.CalendarID.Equals(item.CalendarID) && a.Date.Date.Equals(item.Date)).Select(a => (int?)a.Order).Max() ?? 0) + 1;
+                        db.DO_ReminderMessages.Add(item.ReminderMessageData);
+                        result.Add(item);
+                    }
+                    await db.SaveChangesAsync();
+                    foreach (ReminderMessage item in result)
+                    {
+                        item.RefreshIDs();
+                    }
+                    await Log.MultiLog(Log.Operation.Add, Log.DataType.ReminderMessage, fileType, fileId, "ID", "{Date}", "ID", "Content", result.ToArray(), requestorId);
+                }
+                await RefreshReminderMessageOrder(schoolId);
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Save a single ReminderMessage entry, to an existing one, in the DB (must have an ID defined)
         /// </summary>
         /// <param name="item">Instance of SelteRia.Model.Daily.ReminderMessage, to be updated</param>

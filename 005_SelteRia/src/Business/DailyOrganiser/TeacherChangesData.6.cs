@@ -1,6 +1,5 @@
 using AutoMapper;
 using Azure;
-using EFCore.BulkExtensions;
 using Microsoft.EntityFrameworkCore;
 using Org.BouncyCastle.Asn1.Cms;
 using System;

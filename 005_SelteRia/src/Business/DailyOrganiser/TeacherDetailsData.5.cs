@@ -15,7 +15,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// Returns only the refreshed records whose IDs were submitted. An empty list skips the
         /// access check and all writes, and yields an empty list.
         /// </summary>
-        public static async Task<IEnumerable<TeacherDetail>> UpdateTeacherDetails_List(int calendarId, IEnumerable<TeacherDetail> items, DateTime date, ImportExport.FileType fileType, int fileId, int requestorId)
+        public static async Task<IEnumerable<TeacherDetail>> UpdateTeacherDetails_List(int calendarId, IEnumerable<TeacherDetail> items, DateTime date, ImportExport.FileType? fileType, int? fileId, int requestorId)
         {
             if (items.Any())
             {

@@ -177,7 +177,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task<TeacherDetail> UpdateTeacherDetail(int calendarId, DateTime date, TeacherDetail item, int requestorId)
         {
-            return (await UpdateTeacherDetails(calendarId, date, new[] { item }, null, null, requestorId)).FirstOrDefault();
+            return (await UpdateTeacherDetails_List(calendarId, new[] { item }, date, null, null, requestorId)).FirstOrDefault();
         }
         private static async Task<List<TeacherUncounted>> UpdateTeacherUncounted(int calendarId, DateTime date, int teacherId, decimal uncounted, decimal? cycleLimit, int requestorId, TDSContext db)
         {

@@ -226,8 +226,8 @@ namespace SelteRia.Business.DailyOrganiser
                                    Log.DataType.UnsupervisedClass,
                                    FileType.DOF,
                                    dofId,
-                                   nameof(result.First().ID), null, "{ClassCode} {RollClassCode}",
-                                   nameof(result.First().ClassCode), nameof(result.First().ClassCode),
+                                   nameof(UnsupervisedClass.ID), null, "{ClassCode} {RollClassCode}",
+                                   nameof(UnsupervisedClass.ClassCode), nameof(UnsupervisedClass.ClassCode),
                                    result.ToArray(),
                                    requestorId,
                                    schoolId,
@@ -278,10 +278,10 @@ namespace SelteRia.Business.DailyOrganiser
                     var dItem = db.DO_UnsupervisedClasses.Where(p => p.Id.Equals(item.ID)).Take(1).Single();
 
                     // Each LoggedChange call records the named property for the change set.
-                    changeSet.LoggedChange(dItem, item, nameof(result.First().CalendarID));
-                    changeSet.LoggedChange(dItem, item, nameof(result.First().ClassCode));
-                    changeSet.LoggedChange(dItem, item, nameof(result.First().RollClassCode));
-                    changeSet.LoggedChange(dItem, item, nameof(result.First().Order));
+                    changeSet.LoggedChange(dItem, item, nameof(UnsupervisedClass.CalendarID));
+                    changeSet.LoggedChange(dItem, item, nameof(UnsupervisedClass.ClassCode));
+                    changeSet.LoggedChange(dItem, item, nameof(UnsupervisedClass.RollClassCode));
+                    changeSet.LoggedChange(dItem, item, nameof(UnsupervisedClass.Order));
 
                     // Edit stamps go on the tracked entity and are saved by SaveChangesAsync.
                     dItem.EditedOn = DatesAndTimes.Now;
@@ -345,8 +345,8 @@ namespace SelteRia.Business.DailyOrganiser
                                 Log.DataType.UnsupervisedClass,
                                 FileType.DOF,
                                 dofId,
-                                nameof(items.First().ID), "{ClassCode} {RollClassCode}",
-                                nameof(items.First().ClassCode), nameof(items.First().ClassCode),
+                                nameof(UnsupervisedClass.ID), "{ClassCode} {RollClassCode}",
+                                nameof(UnsupervisedClass.ClassCode), nameof(UnsupervisedClass.ClassCode),
                                 items.ToArray(),
                                 requestorId);
         }
