@@ -30,7 +30,7 @@ public class CalendarActivityDayData
     await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
     var result = new List<CalendarActivityDay>();
     using var db = new TDSContext();
-    foreach (var item in await db.DO_CalendarActivityDays.Where(p => p.DO_CalendarActivity.CalendarID == calendarId).ToArrayAsync())
+    foreach (var item in await db.DO_CalendarActivityDays.Where(p => p.CalendarActivity.CalendarID == calendarId).ToArrayAsync())
       result.Add(new CalendarActivityDay(item));
     return result;
   }
@@ -66,7 +66,7 @@ public class CalendarActivityDayData
     var result = new List<CalendarActivityDay>();
     using var db = new TDSContext();
     foreach (var item in await db.DO_CalendarActivityDays
-               .Where(p => p.DO_CalendarActivity.CalendarID == calendarId && p.Date == date).ToArrayAsync())
+               .Where(p => p.CalendarActivity.CalendarID == calendarId && p.Date == date).ToArrayAsync())
       result.Add(new CalendarActivityDay(item));
     return result;
   }

@@ -145,7 +145,7 @@ public class CalendarActivityRollClassData
              join r in db.DO_CalendarActivityDays
                  on q.Id equals r.CalendarActivityID
              where calendarIds.Contains(q.CalendarID) &&
-                     r.ActivityDate >= date && r.ActivityDate <= date
+                     r.Date >= date && r.Date <= date
              select p)
                 .ToArrayAsync();
 
@@ -175,7 +175,7 @@ public class CalendarActivityRollClassData
              join r in db.DO_CalendarActivityDays
                  on q.Id equals r.CalendarActivityID
              where calendarIds.Contains(q.CalendarID) &&
-                     r.ActivityDate >= startDate && r.ActivityDate <= endDate
+                     r.Date >= startDate && r.Date <= endDate
              select p)
                 .ToArrayAsync();
 

@@ -115,7 +115,7 @@ namespace SelteRia.Business.DailyOrganiser
 			List<CalendarActivityTimeframe> result = new List<CalendarActivityTimeframe>();
 			using (var db = new TDSContext())
 			{
-				var items = await db.DO_CalendarActivityTimeframes.Where(a => calendarIds.Contains(a.CalendarActivityDay.CalendarActivity.CalendarID) && a.CalendarActivityDay.CalendarActivity.Date.Equals(date.Date)).ToArrayAsync();
+				var items = await db.DO_CalendarActivityTimeframes.Where(a => calendarIds.Contains(a.CalendarActivityDay.CalendarActivity.CalendarID) && a.CalendarActivityDay.Date.Equals(date.Date)).ToArrayAsync();
 				foreach (var item in items)
 				{
 					result.Add(new CalendarActivityTimeframe(item));
@@ -136,7 +136,7 @@ namespace SelteRia.Business.DailyOrganiser
 			using (var db = new TDSContext())
 			{
 				result = await db.DO_CalendarActivityTimeframes.Where(a => calendarIds.Contains(a.CalendarActivityDay.CalendarActivity.CalendarID))
-					 .Select(a => new { a.CalendarActivityDay.CalendarActivity.Date, a.TimeframeOrderNo, TOD = a })
+					 .Select(a => new { a.CalendarActivityDay.Date, a.TimeframeOrderNo, TOD = a })
 					 .Where(x => (x.Date.Date.CompareTo(startDate.Date) >= 0) && (x.Date.Date.CompareTo(endDate.Date) <= 0))
 					 .Select(a => new CalendarActivityTimeframe(a.TOD))
 					 .ToArrayAsync();
@@ -217,7 +217,7 @@ namespace SelteRia.Business.DailyOrganiser
 						}
 						dofId = dofId == null ? (await db.DO_Calendars.Where(a => a.Id.Equals(calendarId)).Select(a => a.DOFID).FirstAsync()) : dofId;
 					}
-					await Log.MultiLog(Log.Operation.Add, DataType.CalendarActivityTimeframe, ImportExport.FileType.DOF, dofId, nameof(Model.CalendarActivityTimeframe.ID), null, $"{{{nameof(CalendarActivityTimeframe.TimeframeOrderNo)}}}", nameof(CalendarActivityTimeframe.TimeframeOrderNo), nameof(CalendarActivityTimeframe.TimeframeOrderNo), result.ToArray(), requestorId, schoolId, db);
+					await Log.MultiLog(Log.Operation.Add, DataType.CalendarActivityTimeframe, ImportExport.FileType.DOF, dofId, nameof(CalendarActivityTimeframe.ID), null, $"{{{nameof(CalendarActivityTimeframe.TimeframeOrderNo)}}}", nameof(CalendarActivityTimeframe.TimeframeOrderNo), nameof(CalendarActivityTimeframe.TimeframeOrderNo), result.ToArray(), requestorId, schoolId, db);
 					await db.SaveChangesAsync();
 					foreach (var item in result)
 					{

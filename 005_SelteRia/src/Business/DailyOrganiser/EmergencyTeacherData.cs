@@ -299,7 +299,7 @@ namespace SelteRia.Business.DailyOrganiser
                         // First throws when the id is not in the active rows of the first item's
                         // calendar. This covers recycled teachers and items from another calendar.
                         var dItem = existing.Where(p => p.Id.Equals(item.ID)).First();
-                        var changeSet = new TypedLogChangeSet<EmergencyTeacher>(item.ID, item.ID.ToString(), item.ID.ToString(), item, fileType: FileType.DOF, fileId: dItem.Calendar.DOFID, schoolId: dItem.Calendar.SchoolID);
+                        var changeSet = new TypedLogChangeSet<EmergencyTeacher>(item.ID, item.ID.ToString(), item.ID.ToString(), item, fileType: FileType.DOF, fileId: dItem.Calendar.DOFID, currentSchoolId: dItem.Calendar.SchoolID);
                         logs.Add(changeSet);
 
                         // Code Remaps to fix calendar cache
@@ -516,7 +516,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <param name="itemId">The primary key of the item to delete.</param>
         public static async Task DeleteEmergencyTeacher(int itemId, int requestorId)
         {
-            await DeleteEmergencyTeachers(new int[] { itemId }, requestorId);
+            await Delete(new int[] { itemId }, requestorId);
         }
 
         /// <summary>

@@ -228,7 +228,7 @@ namespace SelteRia.Business.DailyOrganiser
                         .Select(a => a.a.a)
                         .ToList();
 
-                    result = (await AddLessonCancellations(calendarId, db, result, schoolId, requestorId, false)).ToList();
+                    result = (await Add(result, requestorId, schoolId, db, calendarId, false)).ToList();
                 }
             }
             return result;
@@ -315,7 +315,7 @@ namespace SelteRia.Business.DailyOrganiser
                             b => new { b.CalendarID, b.Date, b.GroupRowID, b.TimeframeOrderNo },
                             (a, b) => new LessonCancellation(a)).ToList();
 
-                    await DeleteLessonCancellations(result.Select(a => a.ID).ToArray(), requestorId);
+                    await DeleteLessonCancellations_V3(result.Select(a => a.ID).ToArray(), requestorId);
                 }
             }
             return result;
@@ -332,7 +332,7 @@ namespace SelteRia.Business.DailyOrganiser
                 {
                     db.Database.SetCommandTimeout(300);
 
-                    result = (await AddLessonCancellations(calendarId, db, items, schoolId, requestorId, false)).ToList();
+                    result = (await Add(items, requestorId, schoolId, db, calendarId, false)).ToList();
                 }
             }
 
@@ -386,7 +386,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task DeleteLessonCancellation(int itemId, int requestorId)
         {
-            await DeleteLessonCancellations(new int[] { itemId }, requestorId);
+            await DeleteLessonCancellations_V3(new int[] { itemId }, requestorId);
         }
 
         public static async Task DeleteLessonCancellations_V3(IEnumerable<int> itemIds, int requestorId)

@@ -408,7 +408,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task<TeacherDetail> UpdateTeacherDetailNG(TeacherDetail item, int calendarId, int schoolId, int requestorId)
         {
-            return (await UpdateTeacherDetailNG(new[] { item }, calendarId, schoolId, requestorId)).FirstOrDefault();
+            return (await CreateImportedTeacherDetails(new[] { item }, calendarId, schoolId, requestorId)).FirstOrDefault();
         }
         public static async Task RecycleTeacherDetail(int itemId, int requestorId)
         {

@@ -28,7 +28,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             using TDSContext db = new();
 
-            return await db.DO_YardDutyCancellations.Where(p => p.CalendarSchoolID == schoolId).CountAsync();
+            return await db.DO_YardDutyCancellations.Where(p => p.Calendar.SchoolID == schoolId).CountAsync();
         }
 
         public static async Task<IEnumerable<YardDutyCancellation>> GetYardDutyCancellation_List(int schoolId, int requestorId)
@@ -39,7 +39,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             using TDSContext db = new(TDSContext.ConnectionType.Archive);
             result = await db.DO_YardDutyCancellations
-                .Where(p => p.CalendarSchoolID == schoolId)
+                .Where(p => p.Calendar.SchoolID == schoolId)
                 .Select(p =>  new YardDutyCancellation(p))
                 .ToArrayAsync();
 
@@ -53,7 +53,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             using TDSContext db = new(TDSContext.ConnectionType.Archive);
             result = await db.DO_YardDutyCancellations
-                .Where(p => p.CalendarSchoolID == schoolId && (notRecycled ? p.RecycledOn == null : true))
+                .Where(p => p.Calendar.SchoolID == schoolId && (notRecycled ? p.RecycledOn == null : true))
                 .Select(p => new YardDutyCancellation(p))
                 .ToArrayAsync();
 
@@ -67,7 +67,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             using TDSContext db = new(TDSContext.ConnectionType.Archive);
             result = await db.DO_YardDutyCancellations
-                .Where(p => p.Date == date.Date && p.CalendarSchoolID == schoolId && (notRecycled ? p.RecycledOn == null : true))
+                .Where(p => p.Date == date.Date && p.Calendar.SchoolID == schoolId && (notRecycled ? p.RecycledOn == null : true))
                 .Select(p => new YardDutyCancellation(p))
                 .ToArrayAsync();
 
