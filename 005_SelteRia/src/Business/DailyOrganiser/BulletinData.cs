@@ -8,6 +8,7 @@ namespace SelteRia.Business.DailyOrganiser
 {
     using Model = SelteRia.Model.Daily;
     using DBModel = SelteRia.DBData.Primary.Model;
+    using Errors = ZenvaFen.Security.Errors;
 
     /// <summary>
     /// Static data access for calendar notices; every public entry point checks the requester's
@@ -139,8 +140,8 @@ namespace SelteRia.Business.DailyOrganiser
                     foreach (Model.BulletinMessage res in result) res.RefreshIDs();
 
                     //Log
-                    foreach (dm<int, Model.BulletinMessage[]> item in result.GroupBy(a => a.CalendarID).Select(b => new dm<int, Model.BulletinMessage[]>(b.Key, b.ToArray())))
-                        await Log.MultiLog(Log.Operation.Add, Log.DataType.BulletinMessage, FileType.DOF, dofId, nameof(Model.BulletinMessage.ID), null, "{" + nameof(Model.BulletinMessage.Heading) + "}", nameof(Model.BulletinMessage.ID), nameof(Model.BulletinMessage.Heading), item.Data, requestorId, schoolId, db);
+                    foreach (Model.BulletinMessage[] item in result.GroupBy(a => a.CalendarID).Select(b => b.ToArray()))
+                        await Log.MultiLog(Log.Operation.Add, Log.DataType.BulletinMessage, FileType.DOF, dofId, nameof(Model.BulletinMessage.ID), null, "{" + nameof(Model.BulletinMessage.Heading) + "}", nameof(Model.BulletinMessage.ID), nameof(Model.BulletinMessage.Heading), item, requestorId, schoolId, db);
 
                     // A second save is needed to persist the log entries written through this
                     // context.
@@ -257,8 +258,8 @@ namespace SelteRia.Business.DailyOrganiser
             }
 
             //Log
-            foreach (dm<int, DBModel.DO_BulletinMessage[]> item in items.GroupBy(a => a.CalendarID).Select(b => new dm<int, DBModel.DO_BulletinMessage[]>(b.Key, b.ToArray())))
-                await Log.MultiLog(Log.Operation.Delete, Log.DataType.BulletinMessage, FileType.DOF, dofId, nameof(DBModel.DO_BulletinMessage.Id), "{" + nameof(DBModel.DO_BulletinMessage.Heading) + "}", nameof(DBModel.DO_BulletinMessage.Id), nameof(DBModel.DO_BulletinMessage.Heading), item.Data, requestorId);
+            foreach (DBModel.DO_BulletinMessage[] item in items.GroupBy(a => a.CalendarID).Select(b => b.ToArray()))
+                await Log.MultiLog(Log.Operation.Delete, Log.DataType.BulletinMessage, FileType.DOF, dofId, nameof(DBModel.DO_BulletinMessage.Id), "{" + nameof(DBModel.DO_BulletinMessage.Heading) + "}", nameof(DBModel.DO_BulletinMessage.Id), nameof(DBModel.DO_BulletinMessage.Heading), item, requestorId);
         }
     }
 }

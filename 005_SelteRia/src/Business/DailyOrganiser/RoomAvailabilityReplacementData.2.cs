@@ -52,7 +52,7 @@ namespace SelteRia.Business.DailyOrganiser
                 // returns only those on obsolete ones, never both.
                 return await db.DO_RoomReplacements
                     .Where( x => x.RoomAvailability.Calendar.SchoolID == schoolId &&
-                                 x.RoomAvailability.Calendar.Obsolete == !notRecycled )
+                                 (x.RoomAvailability.Calendar.RecycledOn == null) == notRecycled )
                     .Select( y => new Model.Daily.RoomReplacement( y ) ).ToArrayAsync();
             }
         }

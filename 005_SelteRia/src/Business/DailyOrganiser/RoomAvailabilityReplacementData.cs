@@ -103,7 +103,7 @@ namespace SelteRia.Business.DailyOrganiser
 				{
 					string useRoomCode = roomCode;
 					TypedLogChangeSet<RoomReplacement> logSet = new TypedLogChangeSet<RoomReplacement>(update.Value.Id, update.Key.Calendar.ImportDOFID, update.Key.Calendar.ImportDOFID, new RoomReplacement(update.Value), FileType.DOF, update.Key.Calendar.DOFID, update.Key.Calendar.SchoolID);
-					logSet.LoggedChange(update.Key, "ReplacementRoomCode", useRoomCode);
+					logSet.LoggedChange(update.Key, "ReplacementRoomCode", (object)useRoomCode);
 
 					update.Value.ReplacementRoomCode = useRoomCode;
 					update.Value.EditedBy = requestorId;

@@ -29,9 +29,9 @@ namespace SelteRia.Business.DailyOrganiser
             int result = 0;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                result = await (from c in db.DO_Calendars
-                                where c.SchoolID.Equals(schoolId) &&
-                                c.DeletedOn == null
+                result = await (from c in db.DO_StudentAttendanceChanges
+                                where c.Calendar.SchoolID.Equals(schoolId) &&
+                                c.RecycledOn == null
                                 select c.Id).CountAsync();
             }
             return result;
@@ -49,10 +49,10 @@ namespace SelteRia.Business.DailyOrganiser
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // Newest calendar date first.
-                result = await (from p in db.DO_Calendars
-                                where p.SchoolID.Equals(schoolId) &&
-                                p.DeletedOn == null
-                                orderby p.CalendarDate descending
+                result = await (from p in db.DO_StudentAttendanceChanges
+                                where p.Calendar.SchoolID.Equals(schoolId) &&
+                                p.RecycledOn == null
+                                orderby p.Date descending
                                 select new StudentAttendanceChange(p)).ToArrayAsync();
             }
             return result;

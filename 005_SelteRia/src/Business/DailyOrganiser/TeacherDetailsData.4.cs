@@ -105,7 +105,7 @@ namespace SelteRia.Business.DailyOrganiser
                         {
                             // A null input is passed as an empty string. An existing number is
                             // only logged against the input, never removed here.
-                            set.LoggedChange(first.phone.Number, "PhoneNumber", first.input.Phone ?? "");
+                            set.LoggedChange(first.phone.Number, "PhoneNumber", (object)(first.input.Phone ?? ""));
                         }
                         else if (first.input.Phone?.Length > 0)
                         {
@@ -133,7 +133,7 @@ namespace SelteRia.Business.DailyOrganiser
 
                         if (first.mobile != null)
                         {
-                            set.LoggedChange(first.mobile.Number, "PhoneNumber", first.input.Mobile ?? "");
+                            set.LoggedChange(first.mobile.Number, "PhoneNumber", (object)(first.input.Mobile ?? ""));
                         }
                         else if (first.input.Mobile?.Length > 0)
                         {
@@ -157,7 +157,7 @@ namespace SelteRia.Business.DailyOrganiser
 
                         if (first.other != null)
                         {
-                            set.LoggedChange(first.other.Number, "PhoneNumber", first.input.OtherPhone ?? "");
+                            set.LoggedChange(first.other.Number, "PhoneNumber", (object)(first.input.OtherPhone ?? ""));
                         }
                         else if (first.input.OtherPhone?.Length > 0)
                         {
