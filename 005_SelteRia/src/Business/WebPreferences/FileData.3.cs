@@ -1,9 +1,6 @@
-using IpData;
-using IpData.Exceptions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Internal;
 using Microsoft.Extensions.Logging;
-using Org.BouncyCastle.Ocsp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,23 +8,30 @@ using System.Threading.Tasks;
 using SelteRia.DataManagers;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO;
-using SelteRia.FileIO.Parameters;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.StudentOptions;
 using SelteRia.Model.WebPreferences;
-using NORLAVEX_Utility.DataManagement;
+using WP_Class = SelteRia.Model.WebPreferences.WP_Class;
+using WP_Constraint = SelteRia.Model.WebPreferences.WP_Constraint;
+using WP_File = SelteRia.Model.WebPreferences.WP_File;
+using WP_Line = SelteRia.Model.WebPreferences.WP_Line;
+using WP_Preference = SelteRia.Model.WebPreferences.WP_Preference;
+using WP_Receipt = SelteRia.Model.WebPreferences.WP_Receipt;
+using WP_Student = SelteRia.Model.WebPreferences.WP_Student;
+using WP_Subject = SelteRia.Model.WebPreferences.WP_Subject;
+using Contact = SelteRia.Model.Contact;
+using EmailAddress = SelteRia.Model.EmailAddress;
+using Student = SelteRia.Model.Student;
 
 using ZenvaFen;
 
 using ZenvaFen.Dependency;
-using ZenvaFen.Filters;
 using ZenvaFen.Security;
-using ZenvaFen.Utility.Extensions;
+using ZenvaFen.Extensions;
 
 
-using static ZenvaFen.Logging.Utility;
 
 namespace SelteRia.Business.WebPreferences
 {

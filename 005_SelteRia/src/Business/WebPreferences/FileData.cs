@@ -5,12 +5,12 @@ using SelteRia.Logging;
 using SelteRia.Model.WebPreferences;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
-using static ImportExport;
+using static SelteRia.Business.ImportExport;
 using static SelteRia.Logging.Log;
 
 namespace SelteRia.Business.WebPreferences
 {
-    public class FileData
+    public partial class FileData
     {
         public static async Task<int> GetWP_FileCount(int schoolId, WP_File.FileMode mode, int requestorId, Guid authenticationSession)
         {

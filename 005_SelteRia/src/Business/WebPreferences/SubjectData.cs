@@ -8,10 +8,10 @@ using System;
 using static SelteRia.Logging.Log;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.EntityFrameworkCore;
-using ImportExport;
+using static SelteRia.Business.ImportExport;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
-using ZenvaFen.Filters;
+using SelteRia.Configuration;
 using SelteRia.Model.WebPreferences;
 using WP_Subject = SelteRia.Model.WebPreferences.WP_Subject;
 
@@ -53,7 +53,7 @@ namespace SelteRia.Business.WebPreferences {
 			}
 		}
 
-		public static async Task<IEnumerable<WP_Subject>> GetSubjectList(int fileId, int requestorId, Filters? filter = null) {
+		public static async Task<IEnumerable<WP_Subject>> GetSubjectList(int fileId, int requestorId, Filter filter = null) {
 
 			await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
 
@@ -61,7 +61,7 @@ namespace SelteRia.Business.WebPreferences {
 
 				//Load the preferences of each student's latest receipt, counted per group and subject
 				var Preferences = (await ctx.WP_Preferences
-										.Select(a => new { a.WP_Receipt.CreatedOn, a.WP_ReceiptID, a.WP_StudentID, a.WP_SubjectID, a.WP_GroupID })
+										.Select(a => new { a.WP_Receipt.CreatedOn, a.WP_ReceiptID, a.WP_Receipt.WP_StudentID, a.WP_SubjectID, a.WP_GroupID })
 										.ToArrayAsync())
 										.GroupBy(a => a.WP_StudentID)
 										.SelectMany(a => a.GroupBy(b => new { b.WP_ReceiptID, b.CreatedOn })
@@ -95,7 +95,7 @@ namespace SelteRia.Business.WebPreferences {
 					var context = new ValidationContext(filter, null, null);
 					bool valid = Validator.TryValidateObject(filter, context, validationResults, true);
 					if (valid) {
-						items = filter.ApplyFilters(items);
+						items = items.Where(filter.Evaluate).ToArray();
 					}
 				}
 
