@@ -107,7 +107,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             var yds = await db.DO_YardDutyCancellations
                 .Where(p => p.TeacherCode != null &&
-                       teacherIds.Contains(p.CalendarTeacher.TeacherID))
+                       db.DO_TeacherDetails.Any(t => t.CalendarID == p.CalendarID && t.Teacher.Code == p.TeacherCode && teacherIds.Contains(t.TeacherID)))
                 .Select(p => new YardDutyCancellation(p))
                 .ToArrayAsync();
 
