@@ -24,7 +24,7 @@ namespace SelteRia.Business.DailyOrganiser
 			List<TeacherAbsence> returnItems = new List<TeacherAbsence>();
 			using (var db = new DBData.Primary.TDSContext())
 			{
-				var items = await db.DO_TeacherAbsences.Where(a => teacherIds.Contains(a.TeacherID)).ToArrayAsync();
+				var items = await db.DO_TeacherAbsences.Where(a => db.DO_TeacherDetails.Any(t => t.CalendarID == a.CalendarID && t.Teacher.Code == a.TeacherCode && teacherIds.Contains(t.TeacherID))).ToArrayAsync();
 				if (items.Any())
 					await DataAccessSecurity.CheckTeacherAbsenceAccess(items.Select(a => a.Id).ToArray(), requestorId);
 				foreach (var item in items)
