@@ -13,6 +13,7 @@ using SelteRia.Model;
 using SelteRia.SortingAndFiltering;
 using static System.String;
 using static SelteRia.Logging.Log;
+using SystemLog = SelteRia.DBData.Primary.Model.SystemLog;
 
 namespace SelteRia.Logging
 {

@@ -2,6 +2,7 @@ using System;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using SelteRia.DBData.Primary.Model;
+using static SelteRia.Model.TDS_SystemFileDetails;
 
 namespace SelteRia.Model;
 

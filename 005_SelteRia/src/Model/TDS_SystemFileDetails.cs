@@ -164,11 +164,11 @@ namespace SelteRia.Model
             FileHash = tdfx.FileHash;
         }
 
-        public TDS_SystemFileDetails(DOF dof) : this(dof, null)
+        public TDS_SystemFileDetails(DBData.Primary.Model.DOF dof) : this(dof, null)
         {
         }
 
-        public TDS_SystemFileDetails(DOF dof, DateTime? publishDate) : this(dof, publishDate, null)
+        public TDS_SystemFileDetails(DBData.Primary.Model.DOF dof, DateTime? publishDate) : this(dof, publishDate, null)
         {
         }
 
@@ -176,7 +176,7 @@ namespace SelteRia.Model
         /// linkedFiles may be null, which leaves an empty list. Otherwise the entries are copied in
         /// the given order.
         /// </summary>
-        public TDS_SystemFileDetails(DOF dof, DateTime? publishDate, string[] linkedFiles)
+        public TDS_SystemFileDetails(DBData.Primary.Model.DOF dof, DateTime? publishDate, string[] linkedFiles)
         {
             LinkedFiles = new List<string>();
             if (linkedFiles != null)

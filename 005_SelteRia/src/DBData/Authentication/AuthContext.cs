@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using ZenvaFen.Extensions;
 using System.Data.Common;
 using SelteRia.DBData.Primary.SPModels;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 
 namespace SelteRia.DBData.Authentication
 {

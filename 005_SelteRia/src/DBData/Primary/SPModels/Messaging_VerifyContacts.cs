@@ -6,4 +6,9 @@ public partial class Messaging_VerifyContacts
     /// Holds the contacts reported as invalid, packed into one string.
     /// </summary>
     public string Invalid { get; set; }
+
+    /// <summary>
+    /// One verified recipient ID per row, as the procedure returns it.
+    /// </summary>
+    public string Recipients { get; set; }
 }
