@@ -129,7 +129,7 @@ namespace SelteRia
                 if (dbItem == null)
                     continue;
 
-                TypedLogChangeSet<TermDates> logChanges = new(item.ID, item.Year.ToString(), item.ID.ToString(), source: item);
+                TypedLogChangeSet<TermDates> logChanges = new(item.ID, item.Year.ToString(), item.ID.ToString(), parent: item);
                 //Log all changes
                 logChanges.LoggedChange(dbItem, item, nameof(TermDates.Year));
 

@@ -406,7 +406,7 @@ namespace SelteRia.Model
             }
         }
 
-        public static System.Linq.Expressions.Expression<Func<DOF, TDS_SystemFileDetails>> WithoutDataDOFLoad
+        public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.DOF, TDS_SystemFileDetails>> WithoutDataDOFLoad
         {
             get
             {

@@ -101,6 +101,49 @@ namespace SelteRia.SortingAndFiltering
         /// value-type fields are boxed inside the expression. Unlisted columns fall back to the
         /// student ID.
         /// </summary>
+        /// <summary>
+        /// Maps a student column to the key used to order current student rows, the same columns
+        /// as GetSortLogQuery reads from the history rows.
+        /// </summary>
+        private static System.Linq.Expressions.Expression<System.Func<StudentDataSet, object>> GetSortQuery(StudentColumns col)
+        {
+            switch (col)
+            {
+                case StudentColumns.Code:
+                    return p => p.Student.Code;
+                case StudentColumns.BOSCode:
+                    return p => p.Student.BOSCode;
+                case StudentColumns.FirstName:
+                    return p => p.Person.FirstName;
+                case StudentColumns.LastName:
+                    return p => p.Person.LastName;
+                case StudentColumns.MiddleName:
+                    return p => p.Person.MiddleName;
+                case StudentColumns.PreferredName:
+                    return p => p.Person.OtherNames;
+                case StudentColumns.Gender:
+                    return p => p.Person.Gender.ToString();
+                case StudentColumns.UnitCutoff:
+                    return p => p.Student.UnitCutoff;
+                case StudentColumns.RollClass:
+                    return p => p.Student.RollClass;
+                case StudentColumns.YearLevel:
+                    return p => p.Student.YearLevel;
+                case StudentColumns.House:
+                    return p => p.Student.House;
+                case StudentColumns.HomeGroup:
+                    return p => p.Student.HomeGroup;
+                case StudentColumns.Status:
+                    return p => p.Person.Status;
+                case StudentColumns.EditedOn:
+                    return p => p.Student.EditedOn;
+                case StudentColumns.EditedBy:
+                    return p => p.Student.EditedBy;
+                default:
+                    return p => p.Student.StudentID;
+            }
+        }
+
         private static System.Linq.Expressions.Expression<System.Func<StudentLogDataSet, object>> GetSortLogQuery(StudentColumns col)
         {
             switch (col)

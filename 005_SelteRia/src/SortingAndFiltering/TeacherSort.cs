@@ -96,6 +96,53 @@ namespace SelteRia.SortingAndFiltering
         }
 
         /// <summary>
+        /// Maps a teacher column to the key used to order current teacher rows, the same columns
+        /// as GetSortLogQuery reads from the history rows.
+        /// </summary>
+        private static System.Linq.Expressions.Expression<Func<Data.TeacherDataSet, object>> GetSortQuery(TeacherColumns col)
+        {
+            switch (col)
+            {
+                case TeacherColumns.Code:
+                    return p => p.Teacher.Code;
+                case TeacherColumns.Title:
+                    return p => p.Person.Title;
+                case TeacherColumns.FirstName:
+                    return p => p.Person.FirstName;
+                case TeacherColumns.MiddleName:
+                    return p => p.Person.MiddleName;
+                case TeacherColumns.LastName:
+                    return p => p.Person.LastName;
+                case TeacherColumns.Gender:
+                    return p => p.Person.Gender.ToString();
+                case TeacherColumns.ProposedLoad:
+                    return p => p.Teacher.ProposedLoad.ToString();
+                case TeacherColumns.ProposedAllotment:
+                    return p => p.Teacher.ProposedAllotment.ToString();
+                case TeacherColumns.DaysUnavailable:
+                    return p => p.Teacher.DaysUnavailable.ToString();
+                case TeacherColumns.PeriodsUnavailable:
+                    return p => p.Teacher.PeriodsUnavailable.ToString();
+                case TeacherColumns.MaxYDLoad:
+                    return p => p.Teacher.MaxYDLoad.ToString();
+                case TeacherColumns.ActualLoad:
+                    return p => p.Teacher.ActualLoad.ToString();
+                case TeacherColumns.FinalLoad:
+                    return p => p.Teacher.FinalLoad.ToString();
+                case TeacherColumns.PeriodsOff:
+                    return p => p.Teacher.PeriodsOff.ToString();
+                case TeacherColumns.Status:
+                    return p => p.Person.Status;
+                case TeacherColumns.EditedOn:
+                    return p => p.Teacher.EditedOn;
+                case TeacherColumns.EditedBy:
+                    return p => p.Teacher.EditedBy;
+                default:
+                    return p => p.Teacher.TeacherID.ToString();
+            }
+        }
+
+        /// <summary>
         /// Maps a teacher column to the key used to order history rows; non-text fields are
         /// converted to strings so every case fits one object-typed selector.
         /// </summary>

@@ -8,6 +8,7 @@ using System.Runtime.Serialization;
 
 namespace SelteRia.Model.Daily
 {
+    using EmailAddress = SelteRia.DBData.Primary.Model.EmailAddress;
     [DataContract]
     public class EmergencyTeacher : TDS_Teacher
     {

@@ -8,6 +8,8 @@ using ZenvaFen;
 
 namespace SelteRia.Model.Daily
 {
+    using Teacher = SelteRia.DBData.Primary.Model.Teacher;
+    using EmailAddress = SelteRia.DBData.Primary.Model.EmailAddress;
 	[DataContract]
 	public class TeacherDetail : TDS_Teacher
 	{

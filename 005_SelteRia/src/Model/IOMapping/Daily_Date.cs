@@ -7,6 +7,8 @@ using SelteRia.Model.TDArchive;
 
 namespace SelteRia.Model.IOMapping;
 
+using Teacher = SelteRia.DBData.Primary.Model.Teacher;
+
 /// <summary>
 /// All the changes recorded for a single day. Date is an OLE Automation serial, and DateString uses
 /// the dd/MM/yyyy format.

@@ -7,6 +7,10 @@ using ZenvaFen;
 
 namespace SelteRia.Model.IOMapping;
 
+using Teacher = SelteRia.DBData.Primary.Model.Teacher;
+using EmailAddress = SelteRia.DBData.Primary.Model.EmailAddress;
+using User = SelteRia.DBData.Primary.Model.User;
+
 /// <summary>
 /// Archived teacher details in file form, layered over TeacherDetail.
 /// </summary>

@@ -6,6 +6,8 @@ using SelteRia.Model.TDArchive;
 
 namespace SelteRia.Model.IOMapping;
 
+using Teacher = SelteRia.DBData.Primary.Model.Teacher;
+
 public class EmergencyTeacherYardDutyAvailable
 {
     public Guid EmergencyTeacherAvailabilityID { get; set; }

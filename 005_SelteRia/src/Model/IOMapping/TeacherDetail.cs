@@ -4,6 +4,8 @@ using ZenvaFen;
 
 namespace SelteRia.Model.IOMapping
 {
+    using Teacher = SelteRia.DBData.Primary.Model.Teacher;
+    using EmailAddress = SelteRia.DBData.Primary.Model.EmailAddress;
    
 
     public class TeacherDetail

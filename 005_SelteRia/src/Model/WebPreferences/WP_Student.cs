@@ -4,6 +4,7 @@ using System.Linq;
 using SelteRia.Model.Email;
 using SelteRia.DBData.Primary.Model;
 using ZenvaFen;
+using static SelteRia.Model.NORLAVEX_Number;
 using WP_Student_Data = SelteRia.DBData.Primary.Model.WP_Student;
 using Student_Data = SelteRia.DBData.Primary.Model.Student;
 using Person_Data = SelteRia.DBData.Primary.Model.Person;
