@@ -370,7 +370,7 @@ namespace SelteRia.DBData.Authentication
                             // Logs are copied in pages of this size to bound memory and the size
                             // of each save.
                             int chunk = 1000;
-                            int total = await primaryContext.Authentication_AccessLog.CountAsync();
+                            int total = await primaryContext.Authentication_AccessLogs.CountAsync();
                             // Fractional page count, e.g. 2500 rows gives 2.5 and the loop runs
                             // for pages 0, 1 and 2.
                             double pages = Convert.ToDouble(total) / Convert.ToDouble(chunk);
@@ -381,7 +381,7 @@ namespace SelteRia.DBData.Authentication
                             {
                                 // Ordering by Logged gives Skip and Take a stable order between
                                 // pages; rows with equal timestamps may still shift.
-                                var logs = (await primaryContext.Authentication_AccessLog
+                                var logs = (await primaryContext.Authentication_AccessLogs
                                             .OrderBy(log => log.Logged)
                                             .Skip(count * chunk)
                                             .Take(chunk)

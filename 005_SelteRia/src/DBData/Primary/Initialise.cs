@@ -284,7 +284,7 @@ namespace SelteRia.DBData.Primary
                             SchoolID = 0
                         };
 
-                        await ctx.UserSystemAccess.AddAsync(use);
+                        await ctx.UserSystemAccesses.AddAsync(use);
                         await ctx.SaveChangesAsync();
 
                         // The setting must have the form "guid|guid", identification first and

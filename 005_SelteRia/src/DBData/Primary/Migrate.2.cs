@@ -661,7 +661,7 @@ exec [dbo].[sp_MT_GetMeetingByUserDate] @UserIDSet, @DateRange;").ToArrayAsync()
         public static async Task MigrateSetings(TDSContext contextPrimary, TDSContext context)
         {
             var requests = await contextPrimary.School.AsNoTracking().ToArrayAsync();
-            await context.School.BulkInsertAsync(requests);
+            await context.Schools.BulkInsertAsync(requests);
 
             await UpdateSchoolMayDatabase(context.Database.GetConnectionString());
             // Writes anything still pending in this context's change tracker.

@@ -1093,7 +1093,7 @@ namespace SelteRia.DBData.Primary
                     {
                         var data = await ctx1.TDFX.Where(a => folderIds.Contains((int)a.FolderID)).ToArrayAsync();
                         tdfIds = data.Select(a => a.ID).ToArray();
-                        await CopyData(userIds, data, ctx, nameof(ctx.TDFX), nameof(TDFX));
+                        await CopyData(userIds, data, ctx, nameof(ctx.TDFXes), nameof(TDFX));
                     }
 
                     // publishedTDFXSource
@@ -1123,7 +1123,7 @@ namespace SelteRia.DBData.Primary
                     {
                         var data = await ctx1.SOFX.Where(a => folderIds.Contains((int)a.FolderID)).ToArrayAsync();
                         sofIds = data.Select(a => a.ID).ToArray();
-                        await CopyData(userIds, data, ctx, nameof(ctx.SOFX), nameof(SOFX));
+                        await CopyData(userIds, data, ctx, nameof(ctx.SOFXes), nameof(SOFX));
                     }
 
                     // publishedSOFXSource
@@ -1153,7 +1153,7 @@ namespace SelteRia.DBData.Primary
                     {
                         var data = await ctx1.DOF.Where(a => folderIds.Contains((int)a.FolderID)).ToArrayAsync();
                         dofIds = data.Select(a => a.ID).ToArray();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DOF), nameof(DOF));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DOFs), nameof(DOF));
                     }
 
                     // publishedDOFSource
@@ -1206,147 +1206,147 @@ namespace SelteRia.DBData.Primary
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_TD.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_TD), nameof(Archive_TD));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_TDs), nameof(Archive_TD));
                     }
 
                     // archiveDay
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_Day.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Day), nameof(Archive_Day));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Days), nameof(Archive_Day));
                     }
 
                     // archivePeriod
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_Period.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Period), nameof(Archive_Period));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Periods), nameof(Archive_Period));
                     }
 
                     // archiveRoom
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_Room.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Room), nameof(Archive_Room));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Rooms), nameof(Archive_Room));
                     }
 
                     // archiveYardDutyArea
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_YardDutyArea.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_YardDutyArea), nameof(Archive_YardDutyArea));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_YardDutyAreas), nameof(Archive_YardDutyArea));
                     }
 
                     // archiveYardDutySession
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_YardDutySession.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_YardDutySession), nameof(Archive_YardDutySession));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_YardDutySessions), nameof(Archive_YardDutySession));
                     }
 
                     // archiveTimeframe
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_Timeframe.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Timeframe), nameof(Archive_Timeframe));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Timeframes), nameof(Archive_Timeframe));
                     }
 
                     // archiveFacultyGroup
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_FacultyGroup.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_FacultyGroup), nameof(Archive_FacultyGroup));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_FacultyGroups), nameof(Archive_FacultyGroup));
                     }
 
                     // archiveFaculty
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_Faculty.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Faculty), nameof(Archive_Faculty));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Faculties), nameof(Archive_Faculty));
                     }
 
                     // archiveYearLevel
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_YearLevel.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_YearLevel), nameof(Archive_YearLevel));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_YearLevels), nameof(Archive_YearLevel));
                     }
 
                     // archiveRollClass
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_RollClass.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_RollClass), nameof(Archive_RollClass));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_RollClasses), nameof(Archive_RollClass));
                     }
 
                     // archiveMeeting
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_Meeting.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Meeting), nameof(Archive_Meeting));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Meetings), nameof(Archive_Meeting));
                     }
 
                     // archiveMeetingAllocation
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_MeetingAllocation.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_MeetingAllocation), nameof(Archive_MeetingAllocation));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_MeetingAllocations), nameof(Archive_MeetingAllocation));
                     }
 
                     // archiveMeetingUnavailable
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_MeetingUnavailable.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_MeetingUnavailable), nameof(Archive_MeetingUnavailable));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_MeetingUnavailables), nameof(Archive_MeetingUnavailable));
                     }
 
                     // archiveClass
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_Class.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Class), nameof(Archive_Class));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Classes), nameof(Archive_Class));
                     }
 
                     // archiveClassGroup
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_ClassGroup.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_ClassGroup), nameof(Archive_ClassGroup));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_ClassGroups), nameof(Archive_ClassGroup));
                     }
 
                     // archiveMRCG
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_MRCG.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_MRCG), nameof(Archive_MRCG));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_MRCGs), nameof(Archive_MRCG));
                     }
 
                     // archiveMRCGClassGroup
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_MRCGClassGroup.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_MRCGClassGroup), nameof(Archive_MRCGClassGroup));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_MRCGClassGroups), nameof(Archive_MRCGClassGroup));
                     }
 
                     // archiveRoomUnavailable
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_RoomUnavailable.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_RoomUnavailable), nameof(Archive_RoomUnavailable));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_RoomUnavailables), nameof(Archive_RoomUnavailable));
                     }
 
                     // archiveAllocation
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_Allocation.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Allocation), nameof(Archive_Allocation));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Allocations), nameof(Archive_Allocation));
                     }
 
                     // archiveGroupUnavailable
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_GroupUnavailable.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_GroupUnavailable), nameof(Archive_GroupUnavailable));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_GroupUnavailables), nameof(Archive_GroupUnavailable));
                     }
 
                     // Teacher IDs already in the target are read before the archived teachers are
@@ -1357,7 +1357,7 @@ namespace SelteRia.DBData.Primary
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_TimetableEdit.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_TimetableEdit), nameof(Archive_TimetableEdit));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_TimetableEdits), nameof(Archive_TimetableEdit));
                     }
 
                     // archiveTeacher
@@ -1366,7 +1366,7 @@ namespace SelteRia.DBData.Primary
                     {
                         teachers = await ctx1.Teachers.ToArrayAsync();
                         var data = await ctx1.Archive_Teacher.Where(a => archiveGroupIds.Contains((int)a.GroupID) && !existingTeachers.Contains((int)a.TargetID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Teacher), nameof(Archive_Teacher));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Teachers), nameof(Archive_Teacher));
                     }
 
                     // The list is read again after the archived teachers are copied, so the next
@@ -1377,77 +1377,77 @@ namespace SelteRia.DBData.Primary
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_Student.Where(a => archiveGroupIds.Contains((int)a.GroupID) && !existingTeachers.Contains((int)a.TargetID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Student), nameof(Archive_Student));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Students), nameof(Archive_Student));
                     }
 
                     // archiveFacultyTeacher
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_FacultyTeacher.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_FacultyTeacher), nameof(Archive_FacultyTeacher));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_FacultyTeachers), nameof(Archive_FacultyTeacher));
                     }
 
                     // archiveMeetingTeacher
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_MeetingTeacher.Where(a => archiveGroupIds.Contains((int)a.GroupID) && !existingTeachers.Contains((int)a.TargetID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_MeetingTeacher), nameof(Archive_MeetingTeacher));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_MeetingTeachers), nameof(Archive_MeetingTeacher));
                     }
 
                     // archiveTeacherUnavailable
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_TeacherUnavailable.Where(a => archiveGroupIds.Contains((int)a.GroupID) && !existingTeachers.Contains((int)a.TargetID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_TeacherUnavailable), nameof(Archive_TeacherUnavailable));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_TeacherUnavailables), nameof(Archive_TeacherUnavailable));
                     }
 
                     // archiveTeacherYardDutyUnavailable
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_TeacherYardDutyUnavailable.Where(a => archiveGroupIds.Contains((int)a.GroupID) && !existingTeachers.Contains((int)a.TargetID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_TeacherYardDutyUnavailable), nameof(Archive_TeacherYardDutyUnavailable));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_TeacherYardDutyUnavailables), nameof(Archive_TeacherYardDutyUnavailable));
                     }
 
                     // archiveYardDutyAreaUnavailable
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_YardDutyAreaUnavailable.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_YardDutyAreaUnavailable), nameof(Archive_YardDutyAreaUnavailable));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_YardDutyAreaUnavailables), nameof(Archive_YardDutyAreaUnavailable));
                     }
 
                     // archiveYardDuty
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_YardDuty.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_YardDuty), nameof(Archive_YardDuty));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_YardDuties), nameof(Archive_YardDuty));
                     }
 
                     // archiveUnscheduledYardDuty
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_UnscheduledDuty.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_UnscheduledDuty), nameof(Archive_UnscheduledDuty));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_UnscheduledDuties), nameof(Archive_UnscheduledDuty));
                     }
 
                     // archiveStudentLesson
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_StudentLesson.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_StudentLesson), nameof(Archive_StudentLesson));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_StudentLessons), nameof(Archive_StudentLesson));
                     }
 
                     // archiveTimetable
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_Timetable.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Timetable), nameof(Archive_Timetable));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Timetables), nameof(Archive_Timetable));
                     }
 
                     // archiveCourse
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.Archive_Course.Where(a => archiveGroupIds.Contains((int)a.GroupID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Course), nameof(Archive_Course));
+                        await CopyData(userIds, data, ctx, nameof(ctx.Archive_Courses), nameof(Archive_Course));
                     }
                 }
             }
@@ -1488,35 +1488,35 @@ namespace SelteRia.DBData.Primary
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_CalendarPublished.Where(a => calendarIds.Contains((int)a.CalendarID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarPublished), nameof(DO_CalendarPublished));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarPublisheds), nameof(DO_CalendarPublished));
                     }
 
                     // doCalendarDayEdit
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_CalendarDayEdit.Where(a => calendarIds.Contains((int)a.CalendarID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarDayEdit), nameof(DO_CalendarDayEdit));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarDayEdits), nameof(DO_CalendarDayEdit));
                     }
 
                     // doCancellationReason
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_CancellationReason.Where(a => a.SchoolID == schoolId).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_CancellationReason), nameof(DO_CancellationReason));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_CancellationReasons), nameof(DO_CancellationReason));
                     }
 
                     // doRoomAvailabilityReason
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_RoomAvailabilityReason.Where(a => a.SchoolID == schoolId).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_RoomAvailabilityReason), nameof(DO_RoomAvailabilityReason));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_RoomAvailabilityReasons), nameof(DO_RoomAvailabilityReason));
                     }
 
                     // doTeacherAbsenceReasons
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_TeacherAbsenceReason.Where(a => a.SchoolID == schoolId).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_TeacherAbsenceReason), nameof(DO_TeacherAbsenceReason));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_TeacherAbsenceReasons), nameof(DO_TeacherAbsenceReason));
                     }
 
                     // doBulletinMessages
@@ -1530,7 +1530,7 @@ namespace SelteRia.DBData.Primary
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_CalendarActivity.Where(a => calendarIds.Contains((int)a.CalendarID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivity), nameof(DO_CalendarActivity));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivities), nameof(DO_CalendarActivity));
                     }
 
                     // doCalendarActivityDay
@@ -1538,71 +1538,71 @@ namespace SelteRia.DBData.Primary
                         // Activity IDs are read from the target after activities are copied, so
                         // only children of migrated activities are brought over. Each child block
                         // reads this list again.
-                        var calendarActivityIds = ctx.DO_CalendarActivity.Select(a => a.Id).ToArray();
+                        var calendarActivityIds = ctx.DO_CalendarActivities.Select(a => a.Id).ToArray();
                         using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                         {
                             var data = await ctx1.DO_CalendarActivityDay.Where(a => calendarActivityIds.Contains((int)a.CalendarActivityID)).ToArrayAsync();
-                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityDay), nameof(DO_CalendarActivityDay));
+                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityDays), nameof(DO_CalendarActivityDay));
                         }
                     }
 
                     // doCalendarActivityRollClass
                     {
-                        var calendarActivityIds = ctx.DO_CalendarActivity.Select(a => a.Id).ToArray();
+                        var calendarActivityIds = ctx.DO_CalendarActivities.Select(a => a.Id).ToArray();
                         using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                         {
                             var data = await ctx1.DO_CalendarActivityRollClass.Where(a => calendarActivityIds.Contains((int)a.CalendarActivityID)).ToArrayAsync();
-                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityRollClass), nameof(DO_CalendarActivityRollClass));
+                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityRollClasses), nameof(DO_CalendarActivityRollClass));
                         }
                     }
 
                     // doCalendarActivityRoom
                     {
-                        var calendarActivityIds = ctx.DO_CalendarActivity.Select(a => a.Id).ToArray();
+                        var calendarActivityIds = ctx.DO_CalendarActivities.Select(a => a.Id).ToArray();
                         using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                         {
                             var data = await ctx1.DO_CalendarActivityRoom.Where(a => calendarActivityIds.Contains((int)a.CalendarActivityID)).ToArrayAsync();
-                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityRoom), nameof(DO_CalendarActivityRoom));
+                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityRooms), nameof(DO_CalendarActivityRoom));
                         }
                     }
 
                     // doCalendarActivityTeacher
                     {
-                        var calendarActivityIds = ctx.DO_CalendarActivity.Select(a => a.Id).ToArray();
+                        var calendarActivityIds = ctx.DO_CalendarActivities.Select(a => a.Id).ToArray();
                         using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                         {
                             var data = await ctx1.DO_CalendarActivityTeacher.Where(a => calendarActivityIds.Contains((int)a.CalendarActivityID)).ToArrayAsync();
-                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityTeacher), nameof(DO_CalendarActivityTeacher));
+                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityTeachers), nameof(DO_CalendarActivityTeacher));
                         }
                     }
 
                     // doCalendarActivityTeacherRoomLink
                     {
-                        var calendarActivityIds = ctx.DO_CalendarActivity.Select(a => a.Id).ToArray();
+                        var calendarActivityIds = ctx.DO_CalendarActivities.Select(a => a.Id).ToArray();
                         using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                         {
                             var data = await ctx1.DO_CalendarActivityTeacherRoomLink.Where(a => calendarActivityIds.Contains((int)a.CalendarActivityID)).ToArrayAsync();
-                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityTeacherRoomLink), nameof(DO_CalendarActivityTeacherRoomLink));
+                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityTeacherRoomLinks), nameof(DO_CalendarActivityTeacherRoomLink));
                         }
                     }
 
                     // doCalendarActivityStudent
                     {
-                        var calendarActivityIds = ctx.DO_CalendarActivity.Select(a => a.Id).ToArray();
+                        var calendarActivityIds = ctx.DO_CalendarActivities.Select(a => a.Id).ToArray();
                         using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                         {
                             var data = await ctx1.DO_CalendarActivityStudent.Where(a => calendarActivityIds.Contains((int)a.CalendarActivityID)).ToArrayAsync();
-                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityStudent), nameof(DO_CalendarActivityStudent));
+                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityStudents), nameof(DO_CalendarActivityStudent));
                         }
                     }
 
                     // doCalendarActivityTimeframe
                     {
-                        var calendarActivityIds = ctx.DO_CalendarActivity.Select(a => a.Id).ToArray();
+                        var calendarActivityIds = ctx.DO_CalendarActivities.Select(a => a.Id).ToArray();
                         using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                         {
                             var data = await ctx1.DO_CalendarActivityTimeframe.Where(a => calendarActivityIds.Contains((int)a.CalendarActivityID)).ToArrayAsync();
-                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityTimeframe), nameof(DO_CalendarActivityTimeframe));
+                            await CopyData(userIds, data, ctx, nameof(ctx.DO_CalendarActivityTimeframes), nameof(DO_CalendarActivityTimeframe));
                         }
                     }
 
@@ -1611,7 +1611,7 @@ namespace SelteRia.DBData.Primary
                         using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                         {
                             var data = await ctx1.DO_LessonCancellation.Where(a => calendarIds.Contains((int)a.CalendarID)).ToArrayAsync();
-                            await CopyData(userIds, data, ctx, nameof(ctx.DO_LessonCancellation), nameof(DO_LessonCancellation));
+                            await CopyData(userIds, data, ctx, nameof(ctx.DO_LessonCancellations), nameof(DO_LessonCancellation));
                         }
                     }
 
@@ -1619,42 +1619,42 @@ namespace SelteRia.DBData.Primary
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_LoadAdjustment.Where(a => calendarIds.Contains((int)a.CalendarID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_LoadAdjustment), nameof(DO_LoadAdjustment));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_LoadAdjustments), nameof(DO_LoadAdjustment));
                     }
 
                     // doReminderMessages
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_ReminderMessage.Where(a => calendarIds.Contains((int)a.CalendarID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_ReminderMessage), nameof(DO_ReminderMessage));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_ReminderMessages), nameof(DO_ReminderMessage));
                     }
 
                     // doRoomExtensions
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_RoomExtension.Where(a => a.SchoolID == schoolId).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_RoomExtension), nameof(DO_RoomExtension));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_RoomExtensions), nameof(DO_RoomExtension));
                     }
 
                     // doRoomAvailability
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_RoomAvailability.Where(a => calendarIds.Contains((int)a.CalendarID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_RoomAvailability), nameof(DO_RoomAvailability));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_RoomAvailabilities), nameof(DO_RoomAvailability));
                     }
 
                     // doRoomReplacements
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_RoomReplacement.Where(a => calendarIds.Contains((int)a.CalendarID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_RoomReplacement), nameof(DO_RoomReplacement));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_RoomReplacements), nameof(DO_RoomReplacement));
                     }
 
                     // doStudentAttendanceChange
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_StudentAttendanceChange.Where(a => calendarIds.Contains((int)a.CalendarID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_StudentAttendanceChange), nameof(DO_StudentAttendanceChange));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_StudentAttendanceChanges), nameof(DO_StudentAttendanceChange));
                     }
 
                     // Absences, replacements and cache rows whose teacher already exists in the
@@ -1665,35 +1665,35 @@ namespace SelteRia.DBData.Primary
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_TeacherAbsence.Where(a => calendarIds.Contains((int)a.CalendarID) && !existingTeachers.Contains((int)a.TeacherID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_TeacherAbsence), nameof(DO_TeacherAbsence));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_TeacherAbsences), nameof(DO_TeacherAbsence));
                     }
 
                     // doTeacherReplacements
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_TeacherReplacement.Where(a => calendarIds.Contains((int)a.CalendarID) && !existingTeachers.Contains((int)a.ReplacementTeacherID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_TeacherReplacement), nameof(DO_TeacherReplacement));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_TeacherReplacements), nameof(DO_TeacherReplacement));
                     }
 
                     // doTeacherCache
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_TeacherCache.Where(a => calendarIds.Contains((int)a.CalendarID) && !existingTeachers.Contains((int)a.TargetID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_TeacherCache), nameof(DO_TeacherCache));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_TeacherCaches), nameof(DO_TeacherCache));
                     }
 
                     // doUnsupervisedClasses
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_UnsupervisedClass.Where(a => calendarIds.Contains((int)a.CalendarID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_UnsupervisedClass), nameof(DO_UnsupervisedClass));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_UnsupervisedClasses), nameof(DO_UnsupervisedClass));
                     }
 
                     // doYardDutyCancellations
                     using (var ctx1 = new TDSContext(primaryDatabase, false, true))
                     {
                         var data = await ctx1.DO_YardDutyCancellation.Where(a => calendarIds.Contains((int)a.CalendarID)).ToArrayAsync();
-                        await CopyData(userIds, data, ctx, nameof(ctx.DO_YardDutyCancellation), nameof(DO_YardDutyCancellation));
+                        await CopyData(userIds, data, ctx, nameof(ctx.DO_YardDutyCancellations), nameof(DO_YardDutyCancellation));
                     }
 
                     // teachers
@@ -1746,7 +1746,7 @@ namespace SelteRia.DBData.Primary
                                         (a.ToDate == null || a.ToDate >= DateTime.UtcNow.AddYears(-5)))
                                         .ToArrayAsync();
 
-                                    await CopyData(userIds, emergencyTeacherAvailabilities, ctx, nameof(ctx.DO_EmergencyTeacherAvailability), nameof(DO_EmergencyTeacherAvailability));
+                                    await CopyData(userIds, emergencyTeacherAvailabilities, ctx, nameof(ctx.DO_EmergencyTeacherAvailabilities), nameof(DO_EmergencyTeacherAvailability));
                                 }
 
                                 // teacherUncounted
