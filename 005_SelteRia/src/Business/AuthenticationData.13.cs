@@ -28,7 +28,7 @@ namespace SelteRia.Business
                     throw new Exception("Session not found");
                 var school = await authContext.Users.Include(a => a.Schools).ThenInclude(a => a.School).Where(a => a.UserID == session.UserID).Select(a => a.Schools.FirstOrDefault().School).FirstOrDefaultAsync();
 
-                using TDSContext context = new TDSContext(session.Database, isReadOnly: true);
+                using TDSContext context = new TDSContext(session.Database);
                 // Recycled client systems are skipped, and each version becomes its own row, so a
                 // system with three versions gives three rows sharing one ID.
                 var query = context.ClientSystems

@@ -131,7 +131,7 @@ namespace SelteRia.Business
         /// </summary>
         private static async Task SendTwoFactorMessage(DistributionType type, string code, long userId)
         {
-            using (var ctx = new TDSContext(TDSContext.ConnectionType.Messaging, forceIgnore: false))
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Messaging))
             {
                 ctx.Messaging_Messages.Add(new Messaging_Message
                 {
@@ -245,7 +245,7 @@ namespace SelteRia.Business
                             // The tenant database is cleared before the central auth rows, so if
                             // it fails the auth rows remain and a retry can find the sessions
                             // again.
-                            using (var ctx2 = new TDSContext(group.Key, forceIgnore: false))
+                            using (var ctx2 = new TDSContext(group.Key))
                             {
                                 // FileLocks are loaded with each session so they are removed along
                                 // with it when the tenant database rows are deleted.
@@ -290,7 +290,7 @@ namespace SelteRia.Business
                         {
                             var authIds = group.Select(a => a.AuthenticationID).ToArray();
 
-                            using (var ctx2 = new TDSContext(group.Key, forceIgnore: false))
+                            using (var ctx2 = new TDSContext(group.Key))
                             {
                                 var entities = await ctx2.UserSessions.Include(a => a.FileLocks).Where(a => authIds.Contains(a.AuthenticationToken)).ToArrayAsync();
 
@@ -333,7 +333,7 @@ namespace SelteRia.Business
                         {
                             var authIds = group.Select(a => a.AuthenticationID).ToArray();
 
-                            using (var ctx2 = new TDSContext(group.Key, forceIgnore: false))
+                            using (var ctx2 = new TDSContext(group.Key))
                             {
                                 var entities = await ctx2.UserSessions.Include(a => a.FileLocks).Where(a => authIds.Contains(a.AuthenticationToken)).ToArrayAsync();
 
@@ -393,7 +393,7 @@ namespace SelteRia.Business
                             {
                                 var authIds = group.Select(a => a.AuthenticationID).ToArray();
 
-                                using (var ctx2 = new TDSContext(group.Key, forceIgnore: false))
+                                using (var ctx2 = new TDSContext(group.Key))
                                 {
                                     var entities = await ctx2.UserSessions.Include(a => a.FileLocks).Where(a => authIds.Contains(a.AuthenticationToken)).ToArrayAsync();
 

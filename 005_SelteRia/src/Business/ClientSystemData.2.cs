@@ -15,13 +15,13 @@ namespace SelteRia.Business {
             DBData.Primary.Model.UserPreference[] preferences;
             // Preferences live in the school's own database and are loaded into memory so the join
             // below runs in memory.
-            using (var tds = new TDSContext(school.Database, readOnlyMode: true))
+            using (var tds = new TDSContext(school.Database, noTracking: true))
             {
                 preferences = await tds.UserPreferences.Where(a => a.UserID == userId).ToArrayAsync();
             }
 
             using var authCon = await AuthContext.GetContext();
-            using var priCon = new TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, readOnlyMode: true);
+            using var priCon = new TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, noTracking: true);
 
             // Application 1 is left out, matching the ID != 1 filter on the client system queries.
             var applications = await authCon.Applications.Include(a => a.Versions).Where(a => (a.SchoolID == school.SchoolID || a.SchoolID == null) && a.ApplicationID != 1).ToArrayAsync();

@@ -47,7 +47,7 @@ namespace SelteRia.Business
       bool isSystemAdmin = await AuthenticationData.CheckHasAdminOrSupport(requestorId);
 
       using (var ctx =
-          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false, poolable:true))
+          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false))
       {
         // Counts the same set GetClientSystemList returns. System 1 and recycled rows are always
         // left out. Shared rows (SchoolID 0) count only if they have at least one product
@@ -102,7 +102,7 @@ namespace SelteRia.Business
       await DataAccessSecurity.CheckClientSystemAccess(id, requestorId);
 
       using (var ctx =
-          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false, poolable:true))
+          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false))
       {
         // Returns null when the system is recycled, missing, or is system 1, even after the access
         // check passes.
@@ -118,7 +118,7 @@ namespace SelteRia.Business
     public static async Task<Model.ClientSystem> GetClientSystem(string name)
     {
       using (var ctx =
-          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false, poolable:true))
+          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false))
       {
         // No access check is made here, so callers get any non-recycled system with this name. If
         // names repeat, the one with the lowest Order wins.
@@ -134,7 +134,7 @@ namespace SelteRia.Business
     public static async Task<Model.ClientSystem> GetClientSystem(Guid indentificaitonToken)
     {
       using (var ctx =
-          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false, poolable:true))
+          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false))
       {
         // No access check is made here; the identification token alone selects the system.
         return await ctx.ClientSystems.Where(a => a.IdentificationToken == indentificaitonToken && !a.RecycledOn.HasValue && a.ID != 1)
@@ -153,9 +153,9 @@ namespace SelteRia.Business
 
       bool isSystemAdmin = await AuthenticationData.CheckHasAdminOrSupport(requestorId);
 
-      using (var authCtx = await AuthContext.GetContext(editTracking: false))
+      using (var authCtx = await AuthContext.GetContext())
       using (var ctx =
-          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false, poolable:true))
+          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false))
       {
         // Loaded up front so each client system can be matched to its authentication application
         // in memory. The application id is the same number as the client system id.
@@ -202,7 +202,7 @@ namespace SelteRia.Business
       await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
       using (var ctx =
-          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false, poolable:true))
+          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false))
       {
         // Unlike GetClientSystemList, shared systems are returned whether or not they have
         // subscriptions.
@@ -222,7 +222,7 @@ namespace SelteRia.Business
       await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
       using (var ctx =
-          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false, poolable:true))
+          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false))
       {
         // Only systems flagged Live are returned, whether shared or owned by the school.
         return await ctx.ClientSystems.Where(a => !a.RecycledOn.HasValue && a.ID != 1 && a.Live &&
@@ -239,9 +239,9 @@ namespace SelteRia.Business
       var school = await UserData.GetUserSchool(userId, userId);
       bool isAdmin = await AuthenticationData.CheckHasAdminOrSupport(userId);
 
-      using (var authCtx = await AuthContext.GetContext(editTracking: false))
+      using (var authCtx = await AuthContext.GetContext())
       using (var ctx =
-          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false, poolable:true))
+          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false))
       {
         // Version preferences are stored per user as rows named "System_<id>", whose Value holds
         // the chosen version string.
@@ -291,7 +291,7 @@ namespace SelteRia.Business
     /// </summary>
     public static async Task<IEnumerable<Uri>> GetClientSystemPathList()
     {
-      using (var ctx = await AuthContext.GetContext(editTracking: false))
+      using (var ctx = await AuthContext.GetContext())
       {
         // Yields one Uri per version when versions exist, otherwise the application's own path.
         // The "[domain]" placeholder is stripped before parsing. A malformed path makes the Uri
@@ -682,7 +682,7 @@ namespace SelteRia.Business
       await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
       using (var ctx =
-          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false, poolable:true))
+          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false))
       {
         // A version is listed only if it has at least one school mapping and every mapping is
         // shared (0) or this school. Results are ordered by the subscription start of the mapping
@@ -1075,7 +1075,7 @@ namespace SelteRia.Business
       List<Model.ClientSystem> filteredResult = new List<Model.ClientSystem>();
 
       using (var ctx =
-          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false, poolable:true))
+          new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false))
       {
         // All access rows for the user are included, recycled ones too; only recycled or id 1
         // systems are filtered out.

@@ -16,7 +16,7 @@ namespace SelteRia.Business
             // An empty id list returns without checking admin rights or querying.
             if (ids.Any() && !(await AuthenticationData.CheckHasAdmin(requestorId)))
             {
-                using var db = new TDSContext(TDSContext.ConnectionType.Primary, disableLogging: false, loadSavedFilters: false);
+                using var db = new TDSContext(TDSContext.ConnectionType.Primary);
 
                 // Fails if any requested link belongs to a calendar whose school is not one of the
                 // requestor's schools. Ids that match no link never cause a refusal.

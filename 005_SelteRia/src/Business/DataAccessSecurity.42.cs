@@ -21,7 +21,7 @@ namespace SelteRia.Business {
             if (ids.Any()) {
                 bool isAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
                 if (!isAdmin) {
-                    using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, autoHistory: false)) {
+                    using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary)) {
                         // Refused if any message's calendar school is missing from the schools
                         // linked to the requestor's person.
                         if (await db.DO_ReminderMessages.Where(p => ids.Contains(p.Id)

@@ -14,7 +14,7 @@ namespace SelteRia.Business
         private static string GetNTeachType(int calenderID, int archiveId)
         {
             StringBuilder sb = new StringBuilder();
-            using (var context = new TDSContext(connectionType: ConnectionType.Primary))
+            using (var context = new TDSContext())
             {
                 // Union removes duplicate codes, so a teacher found in both the archive and the
                 // current details is listed once. The current-details half is not filtered by

@@ -200,7 +200,7 @@ namespace SelteRia.Business
             var errors = new List<string>();
 
             IEnumerable<Room> dbItems;
-            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, freshData: true))
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
 
                 //Room must exist, but it's not an error if not
@@ -226,7 +226,7 @@ namespace SelteRia.Business
             var errors = new List<string>();
 
             IEnumerable<Room> dbItems;
-            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, freshData: true))
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
 
                 //Room must exist, but it's not an error if not

@@ -24,7 +24,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using var primaryContext = new TDSContext(TDSContext.ConnectionType.Primary, track: false, migrationLevelCheck: true);
+            using var primaryContext = new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false);
             {
                 // Get all Students
                 return await (
@@ -44,7 +44,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using var primaryContext = new TDSContext(TDSContext.ConnectionType.Primary, track: false, migrationLevelCheck: true);
+            using var primaryContext = new TDSContext(TDSContext.ConnectionType.Primary, editTracking: false);
             {
                 // Get all Students
                 var query =

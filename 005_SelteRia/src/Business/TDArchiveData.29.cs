@@ -19,7 +19,7 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckArchiveGroupAccess(groupId, userId);
 
             var out_class = new List<TDS_RollClassesArchive>();
-            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, showLogs: false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // Ordering by ID gives stable paging. page is zero-based, so page 2 with pageSize
                 // 50 skips 100 rows. A page past the end yields an empty list.
@@ -90,7 +90,7 @@ namespace SelteRia.Business
 
             int count = 0;
 
-            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, showLogs: false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // Join and filter must stay the same as in GetRoomUnavailablesByTabIdPaged, or the
                 // total will not match the pages it returns. The ordering has no effect on the
@@ -116,7 +116,7 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var out_unavails = new List<TDS_RoomUnavailablesArchive>();
-            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, showLogs: false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // Sorting by PeriodID, then RoomID, keeps pages from overlapping or skipping rows.
                 // page is zero-based, so page 3 with pageSize 20 skips 60 rows.

@@ -58,7 +58,7 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckArchiveGroupAccess(groupId, userId);
 
             List<Model.TDArchive.TDArchive> result = [];
-            using (DBData.Primary.TDSContext db = new(includeRO: true))
+            using (DBData.Primary.TDSContext db = new())
             {
                 foreach (var item in await db.Archive_TDs
                     .Include(a => a.TDF).ThenInclude(a => a.Folder)

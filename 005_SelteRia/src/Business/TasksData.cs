@@ -819,7 +819,7 @@ namespace SelteRia.Business
 		{
 			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
-			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
 				return (await db.Tasks_Occurrences
 					.Where(p => p.TaskID == taskId)
@@ -832,7 +832,7 @@ namespace SelteRia.Business
 		{
 			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
-			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
 				return (await db.Tasks_Occurrences
 					.Where(p => p.TaskID == taskId && p.RecycledOn.HasValue != notRecycled)
@@ -1266,7 +1266,7 @@ namespace SelteRia.Business
 		/// </summary>
 		public static async Task<Model.ScheduledTasks.Execution> GetNextExecution(int taskId)
 		{
-			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
 				return (await db.Tasks_Executions
 					.Where(p => p.TaskID == taskId && p.Complete == false)
@@ -1391,7 +1391,7 @@ namespace SelteRia.Business
 			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
 
 			List<Model.ScheduledTasks.Execution> result = new List<Model.ScheduledTasks.Execution>();
-			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false, enableLazyLoading: true))
+			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
 				return (await db.Tasks_Executions
 					.Where(a => a.TaskID == taskId && a.RecycledOn.HasValue != notRecycled)

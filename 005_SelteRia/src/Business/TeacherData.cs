@@ -15,7 +15,7 @@ public partial class TeacherData
         // check that requestor has permissions on teacher
         await DataAccessSecurity.CheckTeacherAccess(teacherId, requestorId);
 
-        using TDSContext ctx = new(allowChanges: false, secure: true);
+        using TDSContext ctx = new();
 
         // Returns null when no teacher has this ID, or when that teacher is recycled, deleted or
         // archived.
@@ -38,7 +38,7 @@ public partial class TeacherData
         // The school-level check runs before any query on the school's teachers.
         await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-        using TDSContext ctx = new(allowChanges: false, secure: true);
+        using TDSContext ctx = new();
 
         var query = ctx.SchoolTeachers
             .Include(a => a.Teacher).ThenInclude(a => a.Person).ThenInclude(a => a.PersonEmailAddresses).ThenInclude(a => a.EmailAddress)
@@ -62,7 +62,7 @@ public partial class TeacherData
     {
         await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-        using TDSContext ctx = new(allowChanges: false, secure: true);
+        using TDSContext ctx = new();
 
         // This filter is the mirror of GetTeacherList: it keeps only archived teachers. Recycled
         // and deleted records are still left out, so each listed teacher falls into exactly one of

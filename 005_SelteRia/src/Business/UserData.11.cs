@@ -30,7 +30,7 @@ namespace SelteRia.Business
             long[] activeUserIds;
             if (!isAdminOrSupport)
             {
-                using (TDSContext dbContext = new TDSContext(TDSContext.ConnectionType.Primary, showArchive: false, showRecycled: true))
+                using (TDSContext dbContext = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     // Only the requester's school links that are not recycled count here, unlike
                     // the schoolId 0 path of ListBySchool, which ignores RecycledOn.
@@ -80,7 +80,7 @@ namespace SelteRia.Business
             {
                 if (isAdminOrSupport)
                 {
-                    using (TDSContext dbContext = new TDSContext(TDSContext.ConnectionType.Primary, showArchive:true, showRecycled:true))
+                    using (TDSContext dbContext = new TDSContext(TDSContext.ConnectionType.Primary))
                     {
                         var userIds = await dbContext.Users
                             .Join(dbContext.SchoolPeople, p => p.PersonID, r => r.PersonID, (p, r) => new { p, r })
@@ -107,7 +107,7 @@ namespace SelteRia.Business
             if (schoolId == 0)
             {
                 // get all districts this user is associate with
-                using (TDSContext tdsContext = new TDSContext(TDSContext.ConnectionType.Primary, showArchive: true, showRecycled: true))
+                using (TDSContext tdsContext = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     // This path is open to any requester, admin or not, and covers every school
                     // the requester is linked to, including recycled links.
@@ -134,7 +134,7 @@ namespace SelteRia.Business
                 }
             } else
             {
-                using (TDSContext tdsContext = new TDSContext(TDSContext.ConnectionType.Primary, showArchive: true, showRecycled: true))
+                using (TDSContext tdsContext = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     // A non-admin requester with no link to this school gets an empty result
                     // instead of an exception.

@@ -23,7 +23,7 @@ namespace SelteRia.Business
             // query.
             await DataAccessSecurity.CheckUserAccess(userId, requestorId);
 
-            using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, isAsyncAllowed: true))
+            using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             using (var ctx2 = await DBData.Authentication.AuthContext.GetContext())
             {
                 var authUser = await ctx2.Users.Include(a => a.AdminUser)
@@ -79,7 +79,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckUserAccess(userId, requestorId);
 
-            using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, isAsyncAllowed: true))
+            using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             using (var ctx2 = await DBData.Authentication.AuthContext.GetContext())
             {
                 var authUser = await ctx2.Users.Include(a => a.AdminUser)
@@ -116,7 +116,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<Model.User> GetUserByStudent(string studentCode, int schoolId, int requestorId)
         {
-            using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, isAsyncAllowed: true))
+            using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                 var userId = await ctx.Users.Include(a => a.Person).ThenInclude(a => a.Students)
                                       .Include(a => a.Person).ThenInclude(a => a.SchoolPeople)
@@ -134,7 +134,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<Model.User> GetUserByTeacher(string teacherCode, int schoolId, int requestorId)
         {
-            using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, isAsyncAllowed: true))
+            using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                 var userId = await ctx.Users.Include(a => a.Person).ThenInclude(a => a.Teachers)
                                       .Include(a => a.Person).ThenInclude(a => a.SchoolPeople)

@@ -147,7 +147,7 @@ namespace SelteRia.Business
         {
             // A context is opened with cache-allowed retrieval but is not passed to GetUserList.
             // The hash covers the whole list, so any change to a listed field changes the digest.
-            using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary, alwaysRetrieveFromDB: false))
+            using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 return ObjectHashing.HashObject(await GetUserList(schoolId, requestorId));
             }

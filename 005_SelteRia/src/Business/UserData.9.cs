@@ -34,7 +34,7 @@ namespace SelteRia.Business
 
             // Auditing is turned off on this context; the delete is recorded by the MultiLog call
             // further down instead.
-            using var contextPrimary = new TDSContext(TDSContext.ConnectionType.Primary, suppressAuditing: true);
+            using var contextPrimary = new TDSContext(TDSContext.ConnectionType.Primary);
             using var context = await AuthContext.GetContext();
 
             var users = await contextPrimary.Users
