@@ -1036,7 +1036,7 @@ namespace SelteRia.Business
             return (await UpdateEmailAddresses(new TDS_EmailAddress[] { address }, null, null, requestorId)).FirstOrDefault();
         }
 
-        public static async Task<IEnumerable<Model.Email.NORLAVEX_EmailAddress>> UpdateEmailAddresses(IEnumerable<TDS_EmailAddress> addresses, FileType? fileType, int? fileId, int requestorId)
+        public static async Task<IEnumerable<Model.Email.TDS_EmailAddress>> UpdateEmailAddresses(IEnumerable<TDS_EmailAddress> addresses, FileType? fileType, int? fileId, int requestorId)
         {
             await DataAccessSecurity.CheckPrimaryEmailAccess(addresses.Select(a=>a.ID), requestorId);
 

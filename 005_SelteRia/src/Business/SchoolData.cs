@@ -1410,9 +1410,9 @@ namespace SelteRia.Business
         }
 
         /// <summary>Get a list of contact email addresses by school</summary>
-        public static async Task<IEnumerable<Model.Email.NORLAVEX_EmailAddress>> GetSchoolEmailAddressList(int schoolId, bool notRecycled, int requestorId)
+        public static async Task<IEnumerable<Model.Email.TDS_EmailAddress>> GetSchoolEmailAddressList(int schoolId, bool notRecycled, int requestorId)
         {
-            var resultList = new List<Model.Email.NORLAVEX_EmailAddress>();
+            var resultList = new List<Model.Email.TDS_EmailAddress>();
 
             using (var db = new TDSContext())
             {
@@ -1424,7 +1424,7 @@ namespace SelteRia.Business
 
                 foreach (var address in query)
                 {
-                    resultList.Add(new Model.Email.NORLAVEX_EmailAddress(address.EmailAddress));
+                    resultList.Add(new Model.Email.TDS_EmailAddress(address.EmailAddress));
                 }
             }
 
