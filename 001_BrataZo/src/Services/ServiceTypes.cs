@@ -1,5 +1,6 @@
 // The TDS services' data types that stand in SelteRia (005) or ZenvaFen (003), under the name BrataZo uses.
 global using AccessLog = SelteRia.Model.AccessLog;
+global using ArchiveDay = SelteRia.Model.TDArchive.ArchiveDay;
 global using ArchiveLog = SelteRia.Model.ArchiveLog;
 global using CalendarActivityRoomClash = SelteRia.Model.Daily.CalendarActivityRoomClash;
 global using CalendarActivityTeacherClash = SelteRia.Model.Daily.CalendarActivityTeacherClash;
@@ -20,7 +21,9 @@ global using MessageDigest = SelteRia.Messaging.MessageDigest;
 global using MessageThreadDigest = SelteRia.Messaging.MessageThreadDigest;
 global using MigrationOptions = SelteRia.Model.MigrationOptions;
 global using MP_GetActivityResult = SelteRia.DBData.Primary.SPModels.MP_GetActivityResult;
+global using MP_GetContactResult = SelteRia.DBData.Primary.SPModels.MP_GetContactResult;
 global using NORLAVEX_ImportLog = SelteRia.Model.NORLAVEX_ImportLog;
+global using OrganiserTimeframe = SelteRia.Model.Daily.OrganiserTimeframe;
 global using PasswordValidateSet = SelteRia.Model.PasswordValidateSet;
 global using PermissionSet = ZenvaFen.Security.PermissionSet;
 global using PublishLink = SelteRia.Model.Daily.PublishLink;
@@ -34,6 +37,8 @@ global using SO_Constraint = SelteRia.Model.StudentOptions.SO_Constraint;
 global using ST_FileMode = SelteRia.Model.Staffing.ST_FileMode;
 global using ST_YearLevel = SelteRia.Model.Staffing.ST_YearLevel;
 global using SubjectMatchType = SelteRia.Model.Staffing.ST_ImportOptions.SubjectMatchType;
+global using SystemLog = SelteRia.Model.SystemLog;
+global using SystemLogEntry = SelteRia.Model.SystemLogEntry;
 global using TDS_ImportLog = SelteRia.Model.NORLAVEX_ImportLog;
 global using TDS_MergeField = SelteRia.Model.NORLAVEX_MergeField;
 global using TextChange = SelteRia.Model.Staffing.TextChange;
