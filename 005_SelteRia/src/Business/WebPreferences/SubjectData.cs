@@ -14,6 +14,7 @@ using ZenvaFen.Security.Errors;
 using SelteRia.Configuration;
 using SelteRia.Model.WebPreferences;
 using WP_Subject = SelteRia.Model.WebPreferences.WP_Subject;
+using DataType = SelteRia.Logging.Log.DataType;
 
 namespace SelteRia.Business.WebPreferences {
 	public class SubjectData {
