@@ -260,8 +260,8 @@ public class FacultyData
 
                 // The log entry is added through the same context, so the SaveChangesAsync that
                 // follows persists it.
-                await Logging.Log.MultiLog(Log.Operation.Add, Log.DataType.STFaculty, keyProperty: "ID", newValuesJSON: "{Name}", previousValuesJSON: "Code",
-                    oldFields: "Code", newObjects: result.ToArray(), userId: requestorId, schoolId: schoolId, db: db);
+                await Logging.Log.MultiLog(Log.Operation.Add, Log.DataType.STFaculty, null, null, "ID", null, "{Name}", "Code",
+                    "Code", result.ToArray(), requestorId, schoolId, db);
                 await db.SaveChangesAsync();
 
                 // IDs are refreshed only after both saves, once the database has assigned keys to
@@ -476,8 +476,8 @@ public class FacultyData
         }
 
         // Log it
-        await Logging.Log.MultiLog(Log.Operation.Recycle, Log.DataType.STFaculty, keyProperty: "ID", newValuesJSON: "{Name}", previousValuesJSON: "Code",
-            oldFields: "Code", newObjects: items.ToArray(), userId: requestorId, schoolId: items.FirstOrDefault()?.SchoolID);
+        await Logging.Log.MultiLog(Log.Operation.Recycle, Log.DataType.STFaculty, null, null, "ID", "{Name}", "Code",
+            "Code", items.ToArray(), requestorId, items.FirstOrDefault()?.SchoolID);
     }
 
     /// <summary>
@@ -528,8 +528,8 @@ public class FacultyData
         }
 
         // Log it
-        await Logging.Log.MultiLog(Log.Operation.Restore, Log.DataType.STFaculty, keyProperty: "ID", newValuesJSON: "{Name}", previousValuesJSON: "ID",
-            oldFields: "ID", newObjects: items.ToArray(), userId: requestorId, schoolId: items.FirstOrDefault()?.SchoolID);
+        await Logging.Log.MultiLog(Log.Operation.Restore, Log.DataType.STFaculty, null, null, "ID", "{Name}", "ID",
+            "ID", items.ToArray(), requestorId, items.FirstOrDefault()?.SchoolID);
     }
 
     /// <summary>
@@ -588,8 +588,8 @@ public class FacultyData
                 await CleanupST_Faculties(fileId, requestorId);
 
             // SchoolID is taken from the first item only and is null when nothing was deleted.
-            await Log.MultiLog(Log.Operation.Delete, Log.DataType.STFaculty, keyProperty: "ID", newValuesJSON: "{Name}", previousValuesJSON: "Code", 
-                oldFields: "Code", newObjects: items.ToArray(), userId: requestorId, schoolId: items.FirstOrDefault()?.SchoolID);
+            await Log.MultiLog(Log.Operation.Delete, Log.DataType.STFaculty, null, null, "ID", "{Name}", "Code",
+                "Code", items.ToArray(), requestorId, items.FirstOrDefault()?.SchoolID);
         }
     }
 }

@@ -169,8 +169,8 @@ public class ConstraintData
             , fileType: ImportExport.FileType.StudentOptions
             , fileId: dbItems.FirstOrDefault()?.SO_FileID
             , logs
-            , requestorId: requestorId
-            , ctx: ctx
+            , userId: requestorId
+            , db: ctx
         );
         await ctx.SaveChangesAsync();
         return items;
@@ -195,7 +195,7 @@ public class ConstraintData
         await Log.MultiLog(Log.Operation.Recycle, Log.DataType.SOConstraint,
             ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID,
             "ID", "Note", "Type", "Type",
-            items, requestorId, ctx: ctx);
+            items, requestorId, db: ctx);
     }
 
     public static async Task RestoreConstraints(IEnumerable<long> constraintIds, int requestorId)
@@ -215,7 +215,7 @@ public class ConstraintData
         await Log.MultiLog(Log.Operation.Restore, Log.DataType.SOConstraint,
             ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID,
             "ID", "Note", "Type", "Type",
-            items, requestorId, ctx: ctx);
+            items, requestorId, db: ctx);
     }
 
     public static async Task DeleteConstraints(IEnumerable<long> constraintIds, int requestorId)
@@ -237,6 +237,6 @@ public class ConstraintData
         await Log.MultiLog(Log.Operation.Delete, Log.DataType.SOConstraint,
             ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID,
             "ID", "Note", "Type", "Type",
-            items, requestorId, ctx: ctx);
+            items, requestorId, db: ctx);
     }
 }

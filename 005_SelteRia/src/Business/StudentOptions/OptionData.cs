@@ -117,7 +117,7 @@ public class OptionData
         foreach (var entry in pendingAdds)
             entry.Key.ID = entry.Value.ID;
 
-        await Log.MultiLog(Log.Operation.Add, Log.DataType.SOOption, ImportExport.FileType.StudentOptions, fileId, "ID", "Name", "Code", "Code", items, requestorId: requestorId);
+        await Log.MultiLog(Log.Operation.Add, Log.DataType.SOOption, ImportExport.FileType.StudentOptions, fileId, "ID", "Name", "Code", "Code", items, userId: requestorId);
 
         return items;
     }
@@ -352,7 +352,7 @@ public class OptionData
             item.RecycledBy = requestorId;
         }
         await ctx.SaveChangesAsync();
-        await Log.MultiLog(Log.Operation.Recycle, Log.DataType.SOOption, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Name", "Code", "Code", items, requestorId: requestorId, ctx: ctx);
+        await Log.MultiLog(Log.Operation.Recycle, Log.DataType.SOOption, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Name", "Code", "Code", items, userId: requestorId, db: ctx);
     }
 
     public static async Task RestoreOptions(IEnumerable<long> optionIds, int requestorId)
@@ -367,7 +367,7 @@ public class OptionData
             item.RecycledBy = null;
         }
         await ctx.SaveChangesAsync();
-        await Log.MultiLog(Log.Operation.Restore, Log.DataType.SOOption, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Name", "Code", "Code", items, requestorId: requestorId, ctx: ctx);
+        await Log.MultiLog(Log.Operation.Restore, Log.DataType.SOOption, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Name", "Code", "Code", items, userId: requestorId, db: ctx);
     }
 
     public static async Task DeleteOptions(IEnumerable<long> optionIds, int requestorId)
@@ -378,6 +378,6 @@ public class OptionData
         var items = await ctx.SO_Options.Where(a => optionIds.Contains(a.ID)).ToArrayAsync();
         ctx.SO_Options.RemoveRange(items);
         await ctx.SaveChangesAsync();
-        await Log.MultiLog(Log.Operation.Delete, Log.DataType.SOOption, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Name", "Code", "Code", items, requestorId: requestorId, ctx: ctx);
+        await Log.MultiLog(Log.Operation.Delete, Log.DataType.SOOption, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Name", "Code", "Code", items, userId: requestorId, db: ctx);
     }
 }

@@ -161,7 +161,7 @@ namespace SelteRia.Business.Timetabling
 
                     // The audit entries are written through the same context before
                     // SaveChangesAsync, so they are saved together with the new days in one call.
-                    await Log.MultiLog(Log.Operation.Add, Log.DataType.TTDay, keyField: "ID", valuePattern: "{Name}", idField: "ID", refField: "ID", dataItems: result.ToArray(), connectData: db, requestorId: requestorId, schoolId: schoolId);
+                    await Log.MultiLog(Log.Operation.Add, Log.DataType.TTDay, null, null, "ID", null, "{Name}", "ID", "ID", result.ToArray(), requestorId, schoolId, db);
 
                     await db.SaveChangesAsync();
 
@@ -309,7 +309,7 @@ namespace SelteRia.Business.Timetabling
 
             // Deletion is logged after the context is disposed and without connectData. This means
             // the audit entries are not part of the delete's save.
-            await Log.MultiLog(Log.Operation.Delete, Log.DataType.TTDay, keyField: "ID", valuePattern: "{Name}", idField: "ID", refField: "ID", dataItems: items.ToArray(), requestorId: requestorId);
+            await Log.MultiLog(Log.Operation.Delete, Log.DataType.TTDay, null, null, "ID", "{Name}", "ID", "ID", items.ToArray(), requestorId);
         }
     }
 }

@@ -119,7 +119,7 @@ namespace SelteRia.Business.Timetabling
 
                     // This is logged through the same context ahead of the save, so the log and
                     // the new rows are written in one SaveChangesAsync.
-                    await Log.MultiLog(Log.Operation.Add, Log.DataType.TTRollClassGroup, idName: "ID", linkName: "{ID}", cfName: "ID", items: result.ToArray(), requestorId: requestorId, schoolId: schoolId, db: db);
+                    await Log.MultiLog(Log.Operation.Add, Log.DataType.TTRollClassGroup, null, null, "ID", null, "{ID}", "ID", "ID", result.ToArray(), requestorId, schoolId, db);
                     await db.SaveChangesAsync();
 
                     // Generated IDs are known only after the save, so each wrapper is refreshed
@@ -305,7 +305,7 @@ namespace SelteRia.Business.Timetabling
 
                     // The change log goes through the same context before SaveChangesAsync, so log
                     // rows and data changes are saved together.
-                    await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.TTRollClassGroup, typedChangeSets: typedChangeSets, requestorId: requestorId, db: db);
+                    await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.TTRollClassGroup, null, null, typedChangeSets, requestorId, db);
                     await db.SaveChangesAsync();
 
                     // IDs of rows created in this call exist only after the save, so the wrappers
@@ -351,7 +351,7 @@ namespace SelteRia.Business.Timetabling
 
             // Logging happens only after the delete is saved, and without the context, so a failed
             // save writes no log entry. IDs that match no row are neither deleted nor logged.
-            await Log.MultiLog(Log.Operation.Delete, Log.DataType.TTRollClassGroup, idName: "ID", linkName: "{ID}", cfName: "ID", items: items.ToArray(), requestorId: requestorId);
+            await Log.MultiLog(Log.Operation.Delete, Log.DataType.TTRollClassGroup, null, null, "ID", "{ID}", "ID", "ID", items.ToArray(), requestorId);
         }
     }
 }

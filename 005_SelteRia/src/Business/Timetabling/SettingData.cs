@@ -118,7 +118,7 @@ namespace SelteRia.Business.Timetabling
 
                     // The audit entries are written before any save, so they record the new
                     // settings as submitted, without their generated keys.
-                    await Log.MultiLog(Operation.Add, DataType.TTSetting, iD: "ID", data: result.ToArray(), requestorId: requestorId, schoolId: schoolId, db: db);
+                    await Log.MultiLog(Operation.Add, DataType.TTSetting, null, null, "ID", null, "{ID}", "ID", "ID", result.ToArray(), requestorId, schoolId, db);
 
                     // The first save assigns database keys to the new settings; teacher links need
                     // those keys, so they are written only after it and saved in a second call.
@@ -199,7 +199,7 @@ namespace SelteRia.Business.Timetabling
                         dbItems.Add(dItem);
                     }
 
-                    await Log.LogTypedChangeSet(Operation.Edit, DataType.TTSetting, requestorId: requestorId, logItems: logs, db: db);
+                    await Log.LogTypedChangeSet(Operation.Edit, DataType.TTSetting, null, null, logs, requestorId, db);
 
                     await db.SaveChangesAsync();
                     foreach (var dItem in dbItems)
@@ -237,7 +237,7 @@ namespace SelteRia.Business.Timetabling
 
                 // The log is written only after the save succeeds, and lists the deleted settings
                 // without their teachers.
-                await Log.MultiLog(Operation.Delete, DataType.TTSetting, iD: "ID", data: items.Select(x => new TT_Setting(x, Array.Empty<long>())).ToArray(), requestorId: requestorId);
+                await Log.MultiLog(Operation.Delete, DataType.TTSetting, null, null, "ID", "{ID}", "ID", "ID", items.Select(x => new TT_Setting(x, Array.Empty<long>())).ToArray(), requestorId);
             }
         }
 

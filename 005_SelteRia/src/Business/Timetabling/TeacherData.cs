@@ -498,7 +498,7 @@ namespace SelteRia.Business.Timetabling
 
                     // The audit log is written through the same context before SaveChangesAsync,
                     // so it is stored in the same save as the new teachers.
-                    await Log.MultiLog(Log.Operation.Add, Log.DataType.TTTeacher, fileType: null, related1ID: null,
+                    await Log.MultiLog(Log.Operation.Add, Log.DataType.TTTeacher, null, null,
                         "TeacherID", null, "{FirstName} {LastName}", "Code", "Code",
                         result.ToArray(), requestorId, schoolId, db);
                     await db.SaveChangesAsync();
@@ -702,7 +702,7 @@ namespace SelteRia.Business.Timetabling
                     {
                         // The change set captures the inbound item so the log records before and
                         // after values.
-                        TypedLogChangeSet<TT_Teacher> changeSet = new(item.ID, item.FullName, item.Code, item, fileType: null, schoolId: schoolId, related1ID: null);
+                        TypedLogChangeSet<TT_Teacher> changeSet = new(item.ID, item.FullName, item.Code, item, fileType: null, fileId: null, currentSchoolId: schoolId);
 
                         var dbData = await db.TT_Teachers.Where(a => a.ID.Equals(item.ID)).FirstOrDefaultAsync();
 
@@ -716,7 +716,7 @@ namespace SelteRia.Business.Timetabling
 
                     // Logs are written through the same context before saving so they are stored
                     // in the same save.
-                    await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.TTTeacher, fileType: null, related1ID: null, changeSets: logs, requestorId: requestorId, db: db);
+                    await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.TTTeacher, null, null, logs, requestorId, db);
 
                     await db.SaveChangesAsync();
                 }
@@ -762,9 +762,9 @@ namespace SelteRia.Business.Timetabling
             }
 
             // Logging happens after the context is disposed and the change is saved.
-            await Log.MultiLog(Log.Operation.Recycle, Log.DataType.TTTeacher, fileType: null, related1ID: null,
-                idFieldName: "TeacherID", titleFieldName: "{FirstName} {LastName}", codeFieldName: "Code", codeFieldNameDisplayHint: "Code",
-                data: items.ToArray(), requestorId: requestorId);
+            await Log.MultiLog(Log.Operation.Recycle, Log.DataType.TTTeacher, null, null,
+                "TeacherID", "{FirstName} {LastName}", "Code", "Code",
+                items.ToArray(), requestorId);
         }
 
         public static async Task RestoreTT_Teacher(long itemId, int requestorId)
@@ -800,9 +800,9 @@ namespace SelteRia.Business.Timetabling
                 await db.SaveChangesAsync();
             }
 
-            await Log.MultiLog(Log.Operation.Restore, Log.DataType.TTTeacher, fileType: null, related1ID: null,
-                idFieldName: "TeacherID", titleFieldName: "{FirstName} {LastName}", codeFieldName: "Code", codeFieldNameDisplayHint: "Code",
-                data: items.ToArray(), requestorId: requestorId);
+            await Log.MultiLog(Log.Operation.Restore, Log.DataType.TTTeacher, null, null,
+                "TeacherID", "{FirstName} {LastName}", "Code", "Code",
+                items.ToArray(), requestorId);
         }
 
         public static async Task DeleteTT_Teacher(long itemId, int requestorId)
@@ -856,9 +856,9 @@ namespace SelteRia.Business.Timetabling
             }
 
             // The log uses the snapshots taken before removal because the rows no longer exist.
-            await Log.MultiLog(Log.Operation.Delete, Log.DataType.TTTeacher, fileType: null, related1ID: null,
-                idFieldName: "TeacherID", titleFieldName: "{FirstName} {LastName}", codeFieldName: "Code", codeFieldNameDisplayHint: "Code",
-                data: items.ToArray(), requestorId: requestorId);
+            await Log.MultiLog(Log.Operation.Delete, Log.DataType.TTTeacher, null, null,
+                "TeacherID", "{FirstName} {LastName}", "Code", "Code",
+                items.ToArray(), requestorId);
         }
 
         #endregion Add/Update/Recycle/Restore/Delete

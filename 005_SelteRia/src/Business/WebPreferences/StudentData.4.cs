@@ -288,7 +288,7 @@ namespace SelteRia.Business.WebPreferences
             // and stops once count drops to -1500.
             var count = itemIds.Count();
             var items = new List<WP_Student>();
-            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, logging: false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
             {
                 // The ten-minute timeout allows for large batches, since every page's query shares
                 // this context.
@@ -333,7 +333,7 @@ namespace SelteRia.Business.WebPreferences
             // found rows are logged.
             var count = itemIds.Count();
             var items = new List<WP_Student>();
-            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, logging: false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
             {
                 db.Database.SetCommandTimeout(600);
                 while (count > 0)
