@@ -362,5 +362,40 @@ namespace SelteRia.Business.WebPreferences
         {
             await DeleteWP_Students(new[] { itemId }, requestorId);
         }
+
+		public static async Task DeleteWP_Students(IEnumerable<long> itemIds, int requestorId)
+		{
+			await DataAccessSecurity.CheckWPStudentAccess(itemIds, requestorId);
+   
+            int page = 0;
+            int count = itemIds.Count();
+
+            List<Model.WebPreferences.WP_Student> items = new List<Model.WebPreferences.WP_Student>();
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                db.Database.SetCommandTimeout(600);
+                List<int> files = new List<int>();
+                IQueryable<DBData.Primary.Model.WP_Student> temp;
+                while (count > 0)
+                {
+                    long[] tempIds = itemIds.Skip(page * 2000).Take(2000).ToArray();
+                    temp = db.WP_Students.Where(p => tempIds.Contains(p.ID));
+                    foreach (DBData.Primary.Model.WP_Student item in temp)
+                    {
+                        if (!files.Contains((int)item.WP_FileID)) files.Add((int)item.WP_FileID);
+                        items.Add(new Model.WebPreferences.WP_Student(item));
+                    }
+                    db.WP_Preferences.RemoveRange(temp.SelectMany(a => a.WP_Receipts.SelectMany(b => b.WP_Preferences)));
+                    db.WP_Receipts.RemoveRange(temp.SelectMany(a => a.WP_Receipts));
+                    db.WP_Students.RemoveRange(temp);
+                    count = count - 2000;
+                    page++;
+                }
+                await db.SaveChangesAsync();
+            }
+            
+            await Logging.Log.MultiLog(Logging.Log.Operation.Delete, Logging.Log.DataType.WPStudent, null, null,
+               nameof(Model.WebPreferences.WP_Student.ID), "{FirstName} {LastName}", nameof(Model.WebPreferences.WP_Student.ID), nameof(Model.WebPreferences.WP_Student.ID), items.ToArray(), requestorId);
+        }
     }
 }
