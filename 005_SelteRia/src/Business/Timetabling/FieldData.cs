@@ -19,7 +19,7 @@ public class FieldData
         await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
 
         int result = 0;
-        using TDSContext db = new(TDSContext.ConnectionType.Primary, enableLocking: false);
+        using TDSContext db = new(TDSContext.ConnectionType.Primary);
         result = await db.TT_Fields.Where(p => p.TT_FileID.Equals(fileId) && !p.RecycledOn.HasValue).CountAsync();
         return result;
     }
@@ -33,7 +33,7 @@ public class FieldData
     {
         await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
 
-        using TDSContext db = new(TDSContext.ConnectionType.Primary, enableLocking: false);
+        using TDSContext db = new(TDSContext.ConnectionType.Primary);
 
         // No recycled filter is applied here, so values belonging to recycled fields of this file
         // and type are still returned.
@@ -63,7 +63,7 @@ public class FieldData
 
         List<Model.Timetabling.TT_Field> result = [];
 
-        using TDSContext db = new(TDSContext.ConnectionType.Primary, enableLocking: false);
+        using TDSContext db = new(TDSContext.ConnectionType.Primary);
         // Recycled fields are left out, matching the count returned by GetTT_FieldCount.
         var temp = await db.TT_Fields.Where(p => p.TT_FileID.Equals(fileId) && !p.RecycledOn.HasValue).ToArrayAsync();
         foreach (SelteRia.DBData.Primary.Model.TT_Field item in temp)
@@ -84,7 +84,7 @@ public class FieldData
         await DataAccessSecurity.CheckTTFieldAccess(itemId, requestorId);
 
         Model.Timetabling.TT_Field? result = null;
-        using TDSContext db = new(TDSContext.ConnectionType.Primary, enableLocking: false);
+        using TDSContext db = new(TDSContext.ConnectionType.Primary);
         // Recycled fields are treated as absent and give null, even though the access check has
         // already passed for the ID.
         var item = await db.TT_Fields.Where(p => p.ID.Equals(itemId)).Where(p => !p.RecycledOn.HasValue).FirstOrDefaultAsync();
@@ -137,7 +137,7 @@ public class FieldData
         {
             await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
             await DataAccessSecurity.CheckTTFieldAccess(fileId, requestorId);
-            using TDSContext db = new(TDSContext.ConnectionType.Primary, enableLocking: false);
+            using TDSContext db = new(TDSContext.ConnectionType.Primary);
             // The long timeout allows for large batches, because each item makes its own
             // duplicate-name query.
             db.Database.SetCommandTimeout(600);
@@ -223,7 +223,7 @@ public class FieldData
         if (items.Any())
         {
             await DataAccessSecurity.CheckTTFieldAccess(items.Select(p => p.ID).ToArray(), requestorId);
-            using TDSContext db = new(TDSContext.ConnectionType.Primary, enableLocking: false);
+            using TDSContext db = new(TDSContext.ConnectionType.Primary);
             db.Database.SetCommandTimeout(600);
             TypedLogChangeSetCollection<Model.Timetabling.TT_Field> logs = [];
             foreach (SelteRia.Model.Timetabling.TT_Field item in items)
@@ -279,7 +279,7 @@ public class FieldData
     public static async Task<IEnumerable<Model.Timetabling.TT_FieldData>> UpdateTT_FieldData(Model.Timetabling.TT_FieldData[] items, int requestorId)
     {
         await DataAccessSecurity.CheckTTFieldAccess(items.Select(p => p.FieldID).ToArray(), requestorId);
-        using TDSContext db = new(TDSContext.ConnectionType.Primary, enableLocking: false);
+        using TDSContext db = new(TDSContext.ConnectionType.Primary);
         db.Database.SetCommandTimeout(600);
         foreach (var item in items)
         {
@@ -331,7 +331,7 @@ public class FieldData
         await DataAccessSecurity.CheckTTFieldAccess(itemIds, requestorId);
 
         List<Model.Timetabling.TT_Field> items = [];
-        using TDSContext db = new(TDSContext.ConnectionType.Primary, enableLocking: false);
+        using TDSContext db = new(TDSContext.ConnectionType.Primary);
         db.Database.SetCommandTimeout(600);
         // Recycled fields are included, and the rows are removed outright rather than recycled.
         // IDs that match no row are ignored.

@@ -40,7 +40,7 @@ namespace SelteRia.Business.Timetabling
 
             // This context is read-only because the list is only read. Both child collections are
             // included for the wrappers.
-            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, readOnly: true))
+            using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, noTracking: true))
             {
                 foreach (var item in await
                     db.TT_RollClassGroups.Include(a => a.TT_RollClassGroupAllocations)
@@ -148,7 +148,7 @@ namespace SelteRia.Business.Timetabling
                 // the whole batch.
                 await DataAccessSecurity.CheckTTRollClassGroupAccess(items.Select((p) => p.ID).ToArray(), requestorId);
 
-                using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, readOnly: true))
+                using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
                 {
                     db.Database.SetCommandTimeout(600);
 
