@@ -288,7 +288,7 @@ namespace SelteRia.Business.WebPreferences
             // and stops once count drops to -1500.
             var count = itemIds.Count();
             var items = new List<WP_Student>();
-            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, logging: false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
             {
                 // The ten-minute timeout allows for large batches, since every page's query shares
                 // this context.
@@ -333,7 +333,7 @@ namespace SelteRia.Business.WebPreferences
             // found rows are logged.
             var count = itemIds.Count();
             var items = new List<WP_Student>();
-            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, logging: false))
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
             {
                 db.Database.SetCommandTimeout(600);
                 while (count > 0)
@@ -361,6 +361,41 @@ namespace SelteRia.Business.WebPreferences
         public static async Task DeleteWP_Student(long itemId, int requestorId)
         {
             await DeleteWP_Students(new[] { itemId }, requestorId);
+        }
+
+		public static async Task DeleteWP_Students(IEnumerable<long> itemIds, int requestorId)
+		{
+			await DataAccessSecurity.CheckWPStudentAccess(itemIds, requestorId);
+   
+            int page = 0;
+            int count = itemIds.Count();
+
+            List<Model.WebPreferences.WP_Student> items = new List<Model.WebPreferences.WP_Student>();
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                db.Database.SetCommandTimeout(600);
+                List<int> files = new List<int>();
+                IQueryable<DBData.Primary.Model.WP_Student> temp;
+                while (count > 0)
+                {
+                    long[] tempIds = itemIds.Skip(page * 2000).Take(2000).ToArray();
+                    temp = db.WP_Students.Where(p => tempIds.Contains(p.ID));
+                    foreach (DBData.Primary.Model.WP_Student item in temp)
+                    {
+                        if (!files.Contains((int)item.WP_FileID)) files.Add((int)item.WP_FileID);
+                        items.Add(new Model.WebPreferences.WP_Student(item));
+                    }
+                    db.WP_Preferences.RemoveRange(temp.SelectMany(a => a.WP_Receipts.SelectMany(b => b.WP_Preferences)));
+                    db.WP_Receipts.RemoveRange(temp.SelectMany(a => a.WP_Receipts));
+                    db.WP_Students.RemoveRange(temp);
+                    count = count - 2000;
+                    page++;
+                }
+                await db.SaveChangesAsync();
+            }
+            
+            await Logging.Log.MultiLog(Logging.Log.Operation.Delete, Logging.Log.DataType.WPStudent, null, null,
+               nameof(Model.WebPreferences.WP_Student.ID), "{FirstName} {LastName}", nameof(Model.WebPreferences.WP_Student.ID), nameof(Model.WebPreferences.WP_Student.ID), items.ToArray(), requestorId);
         }
     }
 }
