@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using SelteRia.DBData.Primary.Model;
-using SelteRia.Update;
 using static SelteRia.DBData.Primary.Model.TDFX;
 using static SelteRia.DBData.Primary.Model.SOFX;
 
@@ -165,11 +164,11 @@ namespace SelteRia.Model
             FileHash = tdfx.FileHash;
         }
 
-        public TDS_SystemFileDetails(DOF dof) : this(dof, null)
+        public TDS_SystemFileDetails(DBData.Primary.Model.DOF dof) : this(dof, null)
         {
         }
 
-        public TDS_SystemFileDetails(DOF dof, DateTime? publishDate) : this(dof, publishDate, null)
+        public TDS_SystemFileDetails(DBData.Primary.Model.DOF dof, DateTime? publishDate) : this(dof, publishDate, null)
         {
         }
 
@@ -177,7 +176,7 @@ namespace SelteRia.Model
         /// linkedFiles may be null, which leaves an empty list. Otherwise the entries are copied in
         /// the given order.
         /// </summary>
-        public TDS_SystemFileDetails(DOF dof, DateTime? publishDate, string[] linkedFiles)
+        public TDS_SystemFileDetails(DBData.Primary.Model.DOF dof, DateTime? publishDate, string[] linkedFiles)
         {
             LinkedFiles = new List<string>();
             if (linkedFiles != null)
