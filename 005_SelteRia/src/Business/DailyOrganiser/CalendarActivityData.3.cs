@@ -38,7 +38,7 @@ namespace SelteRia.Business.DailyOrganiser
                     await DataAccessSecurity.CheckCalendarAccess(itemCalendarId, requestorId);
                 int? dofId = null;
                 
-                using (TDSContext db = new TDSContext(cType: TDSContext.ConnectionType.Primary, useProxies: false, logChanges: false))
+                using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, noLazy: true, editTracking: false))
                 {
                     //check for errors
                     foreach (CalendarActivity item in items)
@@ -97,7 +97,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             await DataAccessSecurity.CheckCalendarActivityAccess(itemIds, requestorId);
 
-            using (TDSContext db = new TDSContext(cType: TDSContext.ConnectionType.Primary, useProxies: false, logChanges: false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, noLazy: true, editTracking: false))
             {
                 // Ids that match no activity are skipped without error, so the sort-order cleanup
                 // and the log cover only rows that were found.

@@ -288,7 +288,7 @@ namespace SelteRia.Business.DailyOrganiser
                     }
 
                     await Log.MultiLog(Log.Operation.Add, Log.DataType.CalendarActivityTeacher, FileType.DOF, dofId,
-                        idColumn: "ID", dataSelectColumns: null, dataNameFormat: "{TeacherCode}",
+                        "ID", null, "{TeacherCode}",
                         "TeacherCode", "TeacherCode", result.ToArray(), requestorId, schoolId, db);
 
                     await db.SaveChangesAsync();

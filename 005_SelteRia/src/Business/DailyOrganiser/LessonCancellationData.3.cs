@@ -66,7 +66,7 @@ namespace SelteRia.Business.DailyOrganiser
             }
 
             await Log.MultiLog(Log.Operation.Add, Log.DataType.LessonCancellation, FileType.DOF, dofId, "Id", null, "{Date} {TimeframeOrderNo}", "GroupRowID", "TimeframeOrderNo",
-                items.Select(a => (object)a).ToArray(), 1, schoolId: schoolId, useDb: useDb);
+                items.Select(a => (object)a).ToArray(), 1, schoolId, useDb);
 
             return TeacherDetailsBefore;
         }
