@@ -460,7 +460,7 @@ namespace SelteRia.Business.DailyOrganiser
 						DO_Calendar? calendar = await db.DO_Calendars.Where(a => a.Id.Equals(calendarId)).FirstOrDefaultAsync();
 						int? dofId = calendar?.DOFID;
 						int? schoolId = calendar?.SchoolID;
-						await Log.Log_Action(Log.Operation.Recycle, Log.DataType.CalendarActivityStudent, FileType.DOF, dofId, new CalendarActivityStudent(item), item.Id, requestorId, schoolId, db);
+						await Log.MultiLog(Log.Operation.Recycle, Log.DataType.CalendarActivityStudent, FileType.DOF, dofId, "ID", null, "{StudentCode}", "StudentCode", "StudentCode", new[] { new CalendarActivityStudent(item) }, requestorId, schoolId, db);
 					}
 					await db.SaveChangesAsync();
 				}
@@ -501,7 +501,7 @@ namespace SelteRia.Business.DailyOrganiser
 						DO_Calendar? calendar = await db.DO_Calendars.Where(a => a.Id.Equals(calendarId)).FirstOrDefaultAsync();
 						int? dofId = calendar?.DOFID;
 						int? schoolId = calendar?.SchoolID;
-						await Log.Log_Action(Log.Operation.Restore, Log.DataType.CalendarActivityStudent, FileType.DOF, dofId, new CalendarActivityStudent(item), item.Id, requestorId, schoolId, db);
+						await Log.MultiLog(Log.Operation.Restore, Log.DataType.CalendarActivityStudent, FileType.DOF, dofId, "ID", null, "{StudentCode}", "StudentCode", "StudentCode", new[] { new CalendarActivityStudent(item) }, requestorId, schoolId, db);
 					}
 					await db.SaveChangesAsync();
 				}
@@ -553,7 +553,7 @@ namespace SelteRia.Business.DailyOrganiser
 						DO_Calendar? calendar = await db.DO_Calendars.Where(a => a.Id.Equals(calendarId)).FirstOrDefaultAsync();
 						int? dofId = calendar?.DOFID;
 						int? schoolId = calendar?.SchoolID;
-						await Log.Log_Action(Log.Operation.Delete, Log.DataType.CalendarActivityStudent, FileType.DOF, dofId, new CalendarActivityStudent(item), item.Id, requestorId, schoolId, db);
+						await Log.MultiLog(Log.Operation.Delete, Log.DataType.CalendarActivityStudent, FileType.DOF, dofId, "ID", null, "{StudentCode}", "StudentCode", "StudentCode", new[] { new CalendarActivityStudent(item) }, requestorId, schoolId, db);
 						db.DO_CalendarActivityStudents.Remove(item);
 					}
 					await db.SaveChangesAsync();
