@@ -31,7 +31,7 @@ namespace SelteRia.Business.DailyOrganiser
             // whole batch.
             await DataAccessSecurity.CheckCalendarDayEditAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
-            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, skipAudit: false, skipTransaction: false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                // Allow long running queries, since linked data may be re-applied in the same
                // context.
@@ -126,7 +126,7 @@ namespace SelteRia.Business.DailyOrganiser
          int? dofId = null;
          int count = itemIds.Count();
          List<SelteRia.Model.Daily.CalendarDayEdit> items = new List<Model.Daily.CalendarDayEdit>();
-         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, skipAudit: false, skipTransaction: false))
+         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
          {
             // IDs with no matching row are skipped without an error.
             foreach (Primary.Model.DO_CalendarDayEdit item in await db.DO_CalendarDayEdits.Where(p => itemIds.Contains(p.Id)).ToArrayAsync())
@@ -166,7 +166,7 @@ namespace SelteRia.Business.DailyOrganiser
          int? dofId = null;
          int count = itemIds.Count();
          List<SelteRia.Model.Daily.CalendarDayEdit> items = new List<Model.Daily.CalendarDayEdit>();
-         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, skipAudit: false, skipTransaction: false))
+         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
          {
             foreach (Primary.Model.DO_CalendarDayEdit item in await db.DO_CalendarDayEdits.Where(p => itemIds.Contains(p.Id)).ToArrayAsync())
             {
@@ -205,7 +205,7 @@ namespace SelteRia.Business.DailyOrganiser
          int? dofId = null;
          int count = itemIds.Count();
          List<SelteRia.Model.Daily.CalendarDayEdit> edits = new List<Model.Daily.CalendarDayEdit>();
-         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, skipAudit: false, skipTransaction: false))
+         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
          {
             // Allow long running queries
             db.Database.SetCommandTimeout(300);
@@ -352,7 +352,7 @@ namespace SelteRia.Business.DailyOrganiser
          {
             // Access is checked against the calendar, because new edits have no IDs to check yet.
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
-            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, skipAudit: false, skipTransaction: false))
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                var temp = new List<Primary.Model.DO_CalendarDayEdit>();
                // If the calendar is not found, dofId stays null and the log carries no DOF.

@@ -39,7 +39,7 @@ namespace SelteRia.Business.DailyOrganiser
 			/// this could throw a security exception - all must belong to same school
 			/// the first time will tell it all for this set
 			List<TeacherAbsence> result = new List<TeacherAbsence>();
-			using (var db = new DBData.Primary.TDSContext(useTracking: true))
+			using (var db = new DBData.Primary.TDSContext())
 			{
 				db.Database.SetCommandTimeout(1200);
 
