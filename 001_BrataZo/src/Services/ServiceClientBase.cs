@@ -79,13 +79,16 @@ namespace BrataZo.Services
             return (status, headers, body);
         }
 
-        // The session token of the call context (CallContext.CallInAuthContext), else of the session or claims,
+        // The session token of the call context (CallContext.CallInAuthContext), else of the claims, else of the session
+        // (where the desktop app keeps it),
         // else the client system's own token for calls made before sign-in.
         private static string AuthorizationToken()
         {
             var token = CallContext.GetData("TDSAuthorization")?.ToString();
             if (string.IsNullOrEmpty(token) || token == Guid.Empty.ToString())
                 token = SessionAccess.GetClaim("TDSAuthorization");
+            if (string.IsNullOrEmpty(token) || token == Guid.Empty.ToString())
+                token = SessionAccess.Get("TDSAuthorization")?.ToString();
             if (string.IsNullOrEmpty(token) || token == Guid.Empty.ToString())
                 token = ZenvaFen.Settings.Settings.GetSetting("SystemToken", "");
             return token;
