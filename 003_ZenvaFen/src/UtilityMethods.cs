@@ -126,12 +126,22 @@ namespace ZenvaFen
         /// <summary>
         /// "Male"/"M" gives "M", "Female"/"F" gives "F", anything else "N".
         /// </summary>
-        public static string GenderToShort(string? gender)
+        public static string GenderToShort(this string? gender)
         {
             var value = gender?.Trim().ToUpperInvariant();
             if (value == "M" || value == "MALE") return "M";
             if (value == "F" || value == "FEMALE") return "F";
             return "N";
+        }
+
+        public static string GenderToLong(this string? gender)
+        {
+            switch (GenderToShort(gender))
+            {
+                case "M": return "Male";
+                case "F": return "Female";
+                default: return "Unknown";
+            }
         }
 
         public static bool ValidateEmail(this string? email)

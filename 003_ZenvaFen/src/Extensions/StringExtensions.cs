@@ -5,6 +5,14 @@ namespace ZenvaFen.Extensions
     public static class StringExtensions
     {
         /// <summary>
+        /// The same text always gives the same Guid (ZenvaFen.Hashing.GuidGeneration).
+        /// </summary>
+        public static Guid ToGuid(this string value)
+        {
+            return ZenvaFen.Hashing.GuidGeneration.GenerateGuid(value);
+        }
+
+        /// <summary>
         /// "LinkedStudentService" gives "linkedStudentService".
         /// </summary>
         public static string ToCamelCase(this string value)
