@@ -39,6 +39,8 @@ namespace SelteRia.DynamicQuery
 		/// </summary>
 		internal Func<T, bool> Del { get; set; }
 
+		internal Expression<Func<T, bool>> LambdaExpr { get; set; }
+
 		public Condition()
 		{
 		}
