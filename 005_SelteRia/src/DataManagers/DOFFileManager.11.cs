@@ -9,7 +9,7 @@ using SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.DataManagers
 {
-	public partial class DOFFileManager : DataFileManager<DOF, DOFFileReaderWriter>
+	public partial class DOFFileManager : DataFileManager<Model.DOF, DOFFileReaderWriter>
 	{
 		/// <summary>
 		/// Returns the activity days of every activity in the calendar, or null if any step throws,

@@ -7,6 +7,7 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model.ScheduledTasks;
+using Task = System.Threading.Tasks.Task;
 
 namespace SelteRia.DataManagers
 {

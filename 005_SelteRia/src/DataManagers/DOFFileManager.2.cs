@@ -20,6 +20,8 @@ using static SelteRia.Model.TDS_SystemFileDetails;
 using ZenvaFen;
 using ZenvaFen.Azure;
 using ZenvaFen.Security;
+using LoadAdjustment = SelteRia.Model.IOMapping.LoadAdjustment;
+using TeacherAbsence = SelteRia.Model.IOMapping.TeacherAbsence;
 
 namespace SelteRia.DataManagers
 {

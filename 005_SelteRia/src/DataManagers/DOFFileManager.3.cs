@@ -12,7 +12,7 @@ using SelteRia.Model.TDArchive;
 
 namespace SelteRia.DataManagers;
 
-public partial class DOFFileManager : DataFileManager<DOF, DOFFileReaderWriter>
+public partial class DOFFileManager : DataFileManager<Model.DOF, DOFFileReaderWriter>
 {
     /// <summary>
     /// Renumbers each item's PeriodNo from its 1-based position in the full period list to its

@@ -11,6 +11,7 @@ using SelteRia.Logging;
 using System.Text.Json.Nodes;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.Model;
+using Teacher = SelteRia.DBData.Primary.Model.Teacher;
 
 namespace SelteRia.DataManagers
 {

@@ -12,7 +12,7 @@ using SelteRia.Model.IOMapping;
 
 namespace SelteRia.DataManagers;
 
-public partial class DOFFileManager : DataFileManager<DOF, DOFFileReaderWriter>
+public partial class DOFFileManager : DataFileManager<Model.DOF, DOFFileReaderWriter>
 {
     public async Task<IEnumerable<TDS_DailyDate>> GetDailyDates(int calendarId)
     {

@@ -10,7 +10,7 @@ using SelteRia.Model.IOMapping;
 
 namespace SelteRia.DataManagers;
 
-public partial class DOFFileManager : DataFileManager<DOF, DOFFileReaderWriter>
+public partial class DOFFileManager : DataFileManager<Model.DOF, DOFFileReaderWriter>
 {
     /// <summary>
     /// Writable only when a folder with this ID exists and its type code is neither "FIN" nor

@@ -8,7 +8,7 @@ using PriorityPeriodAvailability = SelteRia.Model.IOMapping.PriorityPeriodAvaila
 using YardDutyReplacement = SelteRia.Model.IOMapping.YardDutyReplacement;
 
 namespace SelteRia.DataManagers;
-public partial class DOFFileManager : DataFileManager<DOF, DOFFileReaderWriter>
+public partial class DOFFileManager : DataFileManager<Model.DOF, DOFFileReaderWriter>
 {
     public override FileVersion? MaskVersion
     {

@@ -10,7 +10,6 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary;
 using AutoMapper;
 using SelteRia.Model.IOMapping;
-using static SelteRia.Services.DocumentProcessor;
 
 namespace SelteRia.DataManagers
 {

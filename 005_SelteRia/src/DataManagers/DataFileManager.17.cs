@@ -8,7 +8,6 @@ using SelteRia.Model.IOMapping;
 using SelteRia.DBData.Primary.Model;
 using Allocation = SelteRia.Model.IOMapping.Allocation;
 using Course = SelteRia.Model.IOMapping.Course;
-using Class = SelteRia.Model.IOMapping.Class;
 using Archive_Class = SelteRia.DBData.Primary.Model.Archive_Class;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;

@@ -24,19 +24,6 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
     where T : DataFile
     where U : DataFileReaderWriter
 {
-    public bool WithData { get; set; }
-
-    #region "Abstract Methods"
-    protected abstract Task<bool> DoesFolderHaveMatchingFile(int folderId);
-    protected abstract DataFileManager<T, U> NewManager(int userContext, Guid? authenticationSession, ILogger logger);
-    protected abstract DataFileManager<T, U> NewManager(int fileId, bool withData, int userContext, Guid? authenticationSession, ILogger logger);
-    protected abstract DataFileManager<T, U> NewManager(string fileName, int folderId, bool withData, int userContext, Guid? authenticationSession, ILogger logger);
-
-    protected abstract Task<bool> PrePublishInternal(U readerWriter);
-    protected abstract Task PublishInternal(U readerWriter);
-    protected abstract Task<byte[]> Export(U readerWriter);
-    #endregion
-
     #region "Behaviour / Methods"
     private async Task RunInternalPublish(U reader)
     {

@@ -14,6 +14,7 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
+using Room = SelteRia.Model.IOMapping.Room;
 
 #nullable enable
 namespace SelteRia.DataManagers;

@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using SelteRia.Model;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
+using IOMapping = SelteRia.Model.IOMapping;
 
 namespace SelteRia.DataManagers
 {

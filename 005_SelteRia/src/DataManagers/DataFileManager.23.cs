@@ -6,23 +6,9 @@ using SelteRia.DBData.Primary;
 using Microsoft.EntityFrameworkCore;
 using SelteRia.Model;
 using SelteRia.DBData.Primary.Model;
-using Archive_SPAxis = SelteRia.DBData.Primary.Model.Archive_SPAxis;
 using SelteRia.Model.IOMapping;
 using SelteRia.FileIO.ReaderWriters;
 using IOMappingPeriod = SelteRia.Model.IOMapping.Period;
-using IOMappingDataType = SelteRia.Model.IOMapping.DataType;
-using IOMappingAxis = SelteRia.Model.IOMapping.Axis;
-using IOMappingAxisElement = SelteRia.Model.IOMapping.AxisElement;
-using IOMappingActuals = SelteRia.Model.IOMapping.Actuals;
-using IOMappingMeasure = SelteRia.Model.IOMapping.Measure;
-using IOMappingPeriodFactorsEvent = SelteRia.Model.IOMapping.PeriodFactorsEvent;
-using IOMappingSlot = SelteRia.Model.IOMapping.Slot;
-using IOMappingThresholdClassification = SelteRia.Model.IOMapping.ThresholdClassification;
-using IOMappingTransaction = SelteRia.Model.IOMapping.Transaction;
-using IOMappingTransactionCorrection = SelteRia.Model.IOMapping.TransactionCorrection;
-using IOMappingOpeningStock = SelteRia.Model.IOMapping.OpeningStock;
-using IOMappingThreshold = SelteRia.Model.IOMapping.Threshold;
-using IOMappingTransactionFact = SelteRia.Model.IOMapping.TransactionFact;
 
 namespace SelteRia.DataManagers
 {

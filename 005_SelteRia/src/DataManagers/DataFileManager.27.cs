@@ -9,9 +9,6 @@ using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using ZenvaFen;
-using static SelteRia.DataManagers.DataFileValidationManager;
-using static SelteRia.DBData.Cookie.SchemaContext;
-using static SelteRia.FileIO.ReaderWriters.Logic.ImportDefinitions;
 
 
 namespace SelteRia.DataManagers

@@ -21,7 +21,7 @@ namespace SelteRia.DataManagers
     /// <summary>
     /// Base class for managing "data files".  These include imports and exports
     /// </summary>
-    public abstract partial class DataFileManager<T, U> : TypedFileManager<T> where T : DataFile where U : DataFileReaderWriter
+    public abstract partial class DataFileManager<T, U> : TypedFileManager<T> where T : Model.DataFile where U : DataFileReaderWriter
     {
 
         /// <summary>

@@ -8,7 +8,6 @@ using SelteRia.FileIO;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.TDArchive;
-using static SelteRia.Utilities.GeneralUtilities;
 
 namespace SelteRia.DataManagers;
 

@@ -8,7 +8,6 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
-using static SelteRia.FileIO.ReaderWriters.DataFileType;
 using ZenvaFen;
 using SelteRia.Business;
 using WebPush;

@@ -5,14 +5,10 @@ using System.Threading.Tasks;
 using SelteRia.Model;
 using SelteRia.FileIO.ReaderWriters;
 using DO = SelteRia.Business.DailyOrganiser;
-using DSB = SelteRia.Business.SchoolDevelopmentPlanning;
-using DLL = SelteRia.Business.Load;
-using DLC = SelteRia.Business.Common;
 using TDSCtx = SelteRia.DBData.Primary.TDSContext;
 using TDSMdl = SelteRia.DBData.Primary.Model;
 using DBG = SelteRia.DBData.Primary;
 using IOModel = SelteRia.Model.IOMapping;
-using TXT = SelteRia.FileIO.ReaderWriters.TDSTextHelper;
 using Nito.AsyncEx;
 using Microsoft.EntityFrameworkCore;
 

@@ -13,7 +13,6 @@ using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using ZenvaFen;
-using Group = SelteRia.Model.IOMapping.Group;
 using Task=System.Threading.Tasks.Task;
 
 namespace SelteRia.DataManagers

@@ -8,6 +8,7 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
+using Faculty = SelteRia.Model.IOMapping.Faculty;
 
 namespace SelteRia.DataManagers
 {

@@ -12,7 +12,6 @@ using SelteRia.DBData.Primary.Model;
 using Newtonsoft.Json;
 using Microsoft.EntityFrameworkCore;
 using AutoMapper;
-using vAMs = SelteRia.DBData.Primary.Views.AMS;
 using ZenvaFen;
 
 namespace SelteRia.DataManagers

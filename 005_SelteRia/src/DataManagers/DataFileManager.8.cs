@@ -7,8 +7,7 @@ using SelteRia.Model.IOMapping;
 
 namespace SelteRia.DataManagers;
 
-public abstract partial class DataFileManager<T, U>(int fileId, int brokerId, int timeout) : TypedFileManager<T>(fileId, brokerId,
-    timeout) 
+public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
     where T : DataFile where U : DataFileReaderWriter
 {
     protected async Task<Dictionary<Guid, int>> ProcessImportYearLevelsRollClassesArchive(IEnumerable<Model.IOMapping.YearLevel> importArchiveYearLevels, IEnumerable<Model.IOMapping.RollClass> importArchiveRollClasses, int tdArchiveId)

@@ -1863,5 +1863,16 @@ namespace SelteRia.DataManagers
 		#endregion
 		#endregion
 
+		public override Dictionary<string, SelteRia.Model.NORLAVEX_Student> GetStudentLookup()
+		{
+			// Student lookups by code are not used for this file type.
+			throw new Exception("Unsupported method");
+		}
+
+		public override Dictionary<string, SelteRia.Model.TDS_Subject> GetSubjectLookup()
+		{
+			// Subject lookups by code are not used for this file type.
+			throw new Exception("Unsupported method");
+		}
 	}
 }

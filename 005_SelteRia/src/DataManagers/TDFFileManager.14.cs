@@ -9,7 +9,6 @@ using ZenvaFen;
 using Course = SelteRia.Model.IOMapping.Course;
 using Meeting = SelteRia.Model.IOMapping.Meeting;
 using Timetable = SelteRia.Model.IOMapping.Timetable;
-using Venue = SelteRia.Model.IOMapping.Venue;
 
 namespace SelteRia.DataManagers
 {

@@ -7,6 +7,7 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
+using YearLevel = SelteRia.Model.IOMapping.YearLevel;
 
 namespace SelteRia.DataManagers
 {

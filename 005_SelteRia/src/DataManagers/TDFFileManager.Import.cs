@@ -3,7 +3,7 @@ using System.Linq;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.DBData.Primary;
 using SelteRia.Model;
-using static SelteRia.Data.DBConstants;
+using IOMapping = SelteRia.Model.IOMapping;
 
 namespace SelteRia.DataManagers;
 

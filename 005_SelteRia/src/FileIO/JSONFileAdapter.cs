@@ -435,6 +435,14 @@ namespace SelteRia.FileIO
         #endregion
 
         #region Write
+        /// <summary>
+        /// A single object is written as a source holding that one record
+        /// </summary>
+        protected override bool WriteSingleObject<U>(U writeData)
+        {
+            return WriteMultiObject(new[] { writeData });
+        }
+
         protected override bool WriteMultiObject<U>(IEnumerable<U> writeData)
         {
             Type type = typeof(U);
