@@ -162,6 +162,16 @@ namespace ZenvaFen
         }
 
         /// <summary>
+        /// Runs action over the list in consecutive pages of at most pageSize items, in order, so
+        /// that each page can go into one bounded query.
+        /// </summary>
+        public static void CollectionPaging<T>(this List<T> items, int pageSize, Action<List<T>> action)
+        {
+            for (int i = 0; i < items.Count; i += pageSize)
+                action(items.GetRange(i, Math.Min(pageSize, items.Count - i)));
+        }
+
+        /// <summary>
         /// Whole months from start to end (negative when end is earlier).
         /// </summary>
         public static int GetMonthDifference(DateTime start, DateTime end)

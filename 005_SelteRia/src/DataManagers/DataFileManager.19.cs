@@ -10,6 +10,7 @@ using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using ZenvaFen;
+using Microsoft.EntityFrameworkCore;
 
 namespace SelteRia.DataManagers
 {

@@ -8,6 +8,7 @@ using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using EFCore.BulkExtensions;
+using ZenvaFen;
 
 
 namespace SelteRia.DataManagers

@@ -9,6 +9,7 @@ using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using SelteRia.Model.TDArchive;
 using ZenvaFen.Settings;
+using Settings = ZenvaFen.Settings.Settings;
 
 namespace SelteRia.DataManagers;
 

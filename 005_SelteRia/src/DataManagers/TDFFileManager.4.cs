@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 using Nito.AsyncEx.Synchronous;
 using OfficeOpenXml;
 using System.Data;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.Runtime.CompilerServices;
 using SelteRia.Business;
@@ -19,6 +19,7 @@ using SelteRia.Messaging;
 using static SelteRia.Messaging.Types;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
+using static SelteRia.Model.Stateful;
 using SelteRia.Model.TDArchive;
 using ZenvaFen.Azure;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 using System.Linq;
 using SelteRia.Model;
 using SelteRia.DBData.Primary;
@@ -13,6 +13,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.EntityFrameworkCore;
 using System.Net.Http.Headers;
 using System.Runtime.ExceptionServices;
+using Student = SelteRia.DBData.Primary.Model.Student;
 
 namespace SelteRia.DataManagers
 {

@@ -6,6 +6,7 @@ using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.IOMapping;
 using ZenvaFen;
+using Teacher = SelteRia.DBData.Primary.Model.Teacher;
 
 namespace SelteRia.DataManagers
 {

@@ -168,7 +168,7 @@ public partial class TDFFileManager : DataFileManager<TDF, TDFFileReaderWriter>
 
     protected override async Task CheckFileAccess()
     {
-        await DataAccessSecurity.CheckTDFAccess(FileID, UserContext);
+        await DataAccessSecurity.CheckListForTDFX(FileID, UserContext);
     }
 
     protected override byte[] GetVersionTemplate(TDS_SystemFileDetails.FileVersion version)

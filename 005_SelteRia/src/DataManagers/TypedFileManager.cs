@@ -81,7 +81,7 @@ namespace SelteRia.DataManagers
         {
             // MaskVersion, when set, takes precedence over the container's own version in choosing
             // the extension.
-            DataContainer.Name += GetFileExtension(MaskVersion.HasValue ? MaskVersion.Value : DataContainer.Version);
+            DataContainer.Name += GetFileExtension(MaskVersion.HasValue ? MaskVersion.Value : DataContainer.Version, false);
         }
 
         protected void ClearFile()

@@ -15,6 +15,7 @@ using Microsoft.Extensions.Logging;
 using static SelteRia.Configuration.MappingDefinition;
 using System.Globalization;
 using System.Linq.Expressions;
+using MappingType = SelteRia.Configuration.MappingDefinition.MappingType;
 
 namespace SelteRia.FileIO
 {

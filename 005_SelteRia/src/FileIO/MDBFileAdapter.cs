@@ -133,7 +133,7 @@ namespace SelteRia.FileIO
         protected override U ReadSingleObject<U>(DataRow sourceData)
         {
             Type objectType = typeof(U);
-            U returnObject = new U();
+            U returnObject = Activator.CreateInstance<U>();
 
             try
             {

@@ -113,6 +113,10 @@ public class Stateful
         /// Cleanup step of a publish.
         /// </summary>
         PublishingCleanup,
-        PublishingTeacherStatistics
+        PublishingTeacherStatistics,
+        /// <summary>
+        /// No stage known, as when an error is set on a file that was not publishing.
+        /// </summary>
+        Unknown
     }
 }

@@ -29,5 +29,10 @@ namespace SelteRia.DBData.Primary.Model
         [ForeignKey("ClassGroupID")]
         [InverseProperty("Archive_Allocations")]
         public virtual Archive_ClassGroup ClassGroup { get; set; }
+
+        /// <summary>
+        /// The key the imported file gives the row, matched on re-import.
+        /// </summary>
+        public Guid? Key { get; set; }
     }
 }

@@ -54,5 +54,10 @@ namespace SelteRia.DBData.Primary.Model
         public virtual ICollection<Archive_StudentLesson> Archive_StudentLessons { get; set; } = new HashSet<Archive_StudentLesson>();
         [InverseProperty("Class")]
         public virtual ICollection<Archive_Timetable> Archive_Timetables { get; set; } = new HashSet<Archive_Timetable>();
+
+        /// <summary>
+        /// The key the imported file gives the row, matched on re-import.
+        /// </summary>
+        public Guid? ClassKey { get; set; }
     }
 }

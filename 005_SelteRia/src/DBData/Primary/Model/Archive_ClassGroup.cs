@@ -40,5 +40,10 @@ namespace SelteRia.DBData.Primary.Model
         public virtual ICollection<Archive_MRCGClassGroup> Archive_MRCGClassGroups { get; set; } = new HashSet<Archive_MRCGClassGroup>();
         [InverseProperty("ClassGroup")]
         public virtual ICollection<Archive_TimetableEdit> Archive_TimetableEdits { get; set; } = new HashSet<Archive_TimetableEdit>();
+
+        /// <summary>
+        /// The key the imported file gives the row, matched on re-import.
+        /// </summary>
+        public Guid? ClassGroupKey { get; set; }
     }
 }

@@ -37,5 +37,10 @@ namespace SelteRia.DBData.Primary.Model
         [InverseProperty("Faculty")]
         public virtual ICollection<Archive_Course> Archive_Courses { get; set; } = new HashSet<Archive_Course>();
         public virtual ICollection<Archive_FacultyTeacher> Archive_FacultyTeachers { get; set; } = new HashSet<Archive_FacultyTeacher>();
+
+        /// <summary>
+        /// The key the imported file gives the row, matched on re-import.
+        /// </summary>
+        public Guid? FacultyKey { get; set; }
     }
 }

@@ -28,5 +28,10 @@ namespace SelteRia.DBData.Primary.Model
         public virtual Archive_TD Archive_TD { get; set; }
         [InverseProperty("FacultyGroup")]
         public virtual ICollection<Archive_Faculty> Archive_Faculties { get; set; } = new HashSet<Archive_Faculty>();
+
+        /// <summary>
+        /// The key the imported file gives the row, matched on re-import.
+        /// </summary>
+        public Guid? Key { get; set; }
     }
 }

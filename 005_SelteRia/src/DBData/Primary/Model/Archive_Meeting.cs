@@ -34,5 +34,10 @@ namespace SelteRia.DBData.Primary.Model
         public virtual ICollection<Archive_MeetingTeacher> Archive_MeetingTeachers { get; set; } = new HashSet<Archive_MeetingTeacher>();
         [InverseProperty("Meeting")]
         public virtual ICollection<Archive_MeetingUnavailable> Archive_MeetingUnavailables { get; set; } = new HashSet<Archive_MeetingUnavailable>();
+
+        /// <summary>
+        /// The key the imported file gives the row, matched on re-import.
+        /// </summary>
+        public Guid? Key { get; set; }
     }
 }
