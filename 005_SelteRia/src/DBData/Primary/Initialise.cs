@@ -13,6 +13,8 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.Model;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging;
+using ClientSystem = SelteRia.DBData.Primary.Model.ClientSystem;
+using ClientSystemVersion = SelteRia.DBData.Primary.Model.ClientSystemVersion;
 
 #pragma warning disable EF1002
 
