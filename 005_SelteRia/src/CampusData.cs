@@ -14,7 +14,7 @@ namespace SelteRia
     /// <summary>
     /// Methods relating to loading and managing CampusData
     /// </summary>
-    public class CampusData
+    public partial class CampusData
     {
         /// <summary>
         /// Count total number of campuses at the school
@@ -514,85 +514,6 @@ namespace SelteRia
             // Logging runs after the context is disposed and uses the entities loaded before
             // deletion, so names are still available for the log.
             await Log.MultiLog(Log.Operation.Delete, Log.DataType.Campus, "ID", "Name", "Name", "Name", dbItems, requestorId);
-        }
-
-        /// <summary>
-        /// Gets teacher campuses assigned for the given teacher
-        /// </summary>
-        /// <param name="schoolId">The id of the school proced</param>
-        ///  <param name="teacherCode"> The teacherscode</param>
-        /// <returns>A task</returns>
-        public static async Task<IEnumerable<DBData.Primary.Model.Campus>> GetTeacherCampuses(int schoolId, string teacherCode)
-        {
-            using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
-            {
-                var result = await ctx.Campuses
-                    .Include(a => a.Address)
-                    .Include(a => a.Terms)
-                    .ThenInclude(a => a.Ranges)
-                    .ThenInclude(a => a.Children)
-
-                    .Where(a => a.SchoolID == schoolId &&
-                        (!ctx.Teachers
-                            .Where(c => c.SchoolID == schoolId &&
-                                c.Code == teacherCode).Any() ||
-                                ctx.Teachers
-                                    .Where(c => c.SchoolID == schoolId &&
-                                                c.Code == teacherCode &&
-                                                c.Campuses.Select(d => d.Id).Contains(a.ID))
-                                    .Any()
-                                )
-                    )
-                    
-                    .ToArrayAsync();
-
-                foreach (var campus in result)
-                {
-                    campus.Terms = campus.Terms.Where(a => a.Year >= DateTime.UtcNow.Year - 7).ToList();
-                    TermDateData.SetTermGeography(campus.Terms);
-                }
-                
-                return result;
-            }
-
-            
-        }
-
-        /// <summary>
-        /// Gets student campuses assigned for the given student code
-        /// </summary>
-        /// <param name="schoolId">The id of the school proced</param>
-        ///  <param name="studentCode"> The studentscode</param>
-        /// <returns>A task</returns>
-        public static async Task<IEnumerable<DBData.Primary.Model.Campus>> GetStudentCampuses(int schoolId, string studentCode)
-        {
-            using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
-            {
-                var campus = await ctx.Campuses
-                    .Include(a => a.Address)
-                    .Include(a => a.Terms)
-                    .ThenInclude(a => a.Ranges)
-                    .ThenInclude(a => a.Children)
-                    .Where(a => a.SchoolID == schoolId &&
-                        (!ctx.PeriodAttendances
-                        .Where(p => p.Session.SchoolYear.SchoolId == schoolId && p.StudentCode == studentCode).Any()
-                        ||
-                        ctx.PeriodAttendances
-                            .Where(p => p.Session.SchoolYear.SchoolId == schoolId && p.StudentCode == studentCode
-                                        && p.Session.Rotation.TermDate.Campus.Id == a.ID)
-                            .Any())
-                        )
-                    .ToArrayAsync();
-
-                foreach (var item in campus)
-                {
-                    item.Terms = item.Terms.Where(a => a.Year >= DateTime.UtcNow.Year - 7).ToList();
-                    TermDateData.SetTermGeography(item.Terms);
-                }
-                
-                return campus;
-            }
-
         }
     }
 }

@@ -303,5 +303,199 @@ namespace SelteRia.SortingAndFiltering
             // above.
             return null;
         }
+
+        /// <summary>
+        /// The same predicates over the teacher change log, whose rows hold the logged teacher and
+        /// person fields; the log keeps no e-mail addresses, so Email falls to the TeacherID test.
+        /// </summary>
+        private static Expression<Func<TeacherLogDataSet, bool>> GetFilterLogQuery(TeacherColumns col, ColumnFilter.FilterTypes type, object filterValue)
+        {
+            switch (col)
+            {
+                case TeacherColumns.Code:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.BeginsWith:
+                            return (p => p.Teacher.Teacher_Code.StartsWith(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.EndsWith:
+                            return (p => p.Teacher.Teacher_Code.EndsWith(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.Contains:
+                            return (p => p.Teacher.Teacher_Code.Contains(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.DoesntContain:
+                            return (p => !p.Teacher.Teacher_Code.Contains(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Teacher_Code.Equals(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Teacher_Code.Equals(filterValue.ToString()));
+                    }
+                    break;
+                case TeacherColumns.Title:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.BeginsWith:
+                            return (p => p.Teacher.Person_Title.StartsWith(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.EndsWith:
+                            return (p => p.Teacher.Person_Title.EndsWith(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.Contains:
+                            return (p => p.Teacher.Person_Title.Contains(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.DoesntContain:
+                            return (p => !p.Teacher.Person_Title.Contains(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Person_Title.Equals(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Person_Title.Equals(filterValue.ToString()));
+                    }
+                    break;
+                case TeacherColumns.FirstName:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.BeginsWith:
+                            return (p => p.Teacher.Person_FirstName.StartsWith(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.EndsWith:
+                            return (p => p.Teacher.Person_FirstName.EndsWith(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.Contains:
+                            return (p => p.Teacher.Person_FirstName.Contains(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.DoesntContain:
+                            return (p => !p.Teacher.Person_FirstName.Contains(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Person_FirstName.Equals(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Person_FirstName.Equals(filterValue.ToString()));
+                    }
+                    break;
+                case TeacherColumns.MiddleName:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.BeginsWith:
+                            return (p => p.Teacher.Person_MiddleName.StartsWith(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.EndsWith:
+                            return (p => p.Teacher.Person_MiddleName.EndsWith(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.Contains:
+                            return (p => p.Teacher.Person_MiddleName.Contains(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.DoesntContain:
+                            return (p => !p.Teacher.Person_MiddleName.Contains(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Person_MiddleName.Equals(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Person_MiddleName.Equals(filterValue.ToString()));
+                    }
+                    break;
+                case TeacherColumns.LastName:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.BeginsWith:
+                            return (p => p.Teacher.Person_LastName.StartsWith(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.EndsWith:
+                            return (p => p.Teacher.Person_LastName.EndsWith(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.Contains:
+                            return (p => p.Teacher.Person_LastName.Contains(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.DoesntContain:
+                            return (p => !p.Teacher.Person_LastName.Contains(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Person_LastName.Equals(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Person_LastName.Equals(filterValue.ToString()));
+                    }
+                    break;
+                case TeacherColumns.Gender:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Person_Gender.Equals(filterValue.ToString()));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Person_Gender.Equals(filterValue.ToString()));
+                    }
+                    break;
+                case TeacherColumns.Status:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Person_Status.Equals(Boolean.Parse(filterValue.ToString())));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Person_Status.Equals(Boolean.Parse(filterValue.ToString())));
+                    }
+                    break;
+                case TeacherColumns.ProposedLoad:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Teacher_ProposedLoad.Equals(long.Parse(filterValue.ToString())));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Teacher_ProposedLoad.Equals(long.Parse(filterValue.ToString())));
+                    }
+                    break;
+                case TeacherColumns.ProposedAllotment:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Teacher_ProposedAllotment.Equals(long.Parse(filterValue.ToString())));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Teacher_ProposedAllotment.Equals(long.Parse(filterValue.ToString())));
+                    }
+                    break;
+                case TeacherColumns.DaysUnavailable:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Teacher_DaysUnavailable.Equals(long.Parse(filterValue.ToString())));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Teacher_DaysUnavailable.Equals(long.Parse(filterValue.ToString())));
+                    }
+                    break;
+                case TeacherColumns.PeriodsUnavailable:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Teacher_PeriodsUnavailable.Equals(long.Parse(filterValue.ToString())));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Teacher_PeriodsUnavailable.Equals(long.Parse(filterValue.ToString())));
+                    }
+                    break;
+                case TeacherColumns.MaxYDLoad:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Teacher_MaxYDLoad.Equals(long.Parse(filterValue.ToString())));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Teacher_MaxYDLoad.Equals(long.Parse(filterValue.ToString())));
+                    }
+                    break;
+                case TeacherColumns.ActualLoad:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Teacher_ActualLoad.Equals(long.Parse(filterValue.ToString())));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Teacher_ActualLoad.Equals(long.Parse(filterValue.ToString())));
+                    }
+                    break;
+                case TeacherColumns.FinalLoad:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Teacher_FinalLoad.Equals(long.Parse(filterValue.ToString())));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Teacher_FinalLoad.Equals(long.Parse(filterValue.ToString())));
+                    }
+                    break;
+                case TeacherColumns.PeriodsOff:
+                    switch (type)
+                    {
+                        case ColumnFilter.FilterTypes.Equals:
+                            return (p => p.Teacher.Teacher_PeriodsOff.Equals(long.Parse(filterValue.ToString())));
+                        case ColumnFilter.FilterTypes.DoesntEqual:
+                            return (p => !p.Teacher.Teacher_PeriodsOff.Equals(long.Parse(filterValue.ToString())));
+                    }
+                    break;
+            }
+            switch (type)
+            {
+                case ColumnFilter.FilterTypes.Equals:
+                    return (p => p.Teacher.Teacher_TeacherID.Equals(int.Parse(filterValue.ToString())));
+                case ColumnFilter.FilterTypes.DoesntEqual:
+                    return (p => !p.Teacher.Teacher_TeacherID.Equals(int.Parse(filterValue.ToString())));
+            }
+            return null;
+        }
     }
 }

@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using System;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
 using SelteRia.DBData.Authentication.Model;
 using System.Threading.Tasks;
 using ZenvaFen.Extensions;
@@ -61,6 +62,24 @@ namespace SelteRia.DBData.Authentication
         }
 
         public AuthContext(DbContextOptions<AuthContext> options) : base(options) { }
+
+        /// <summary>
+        /// A context of its own, outside the pool, on the static ConnectionString and with no retry
+        /// strategy, so it can join another context's transaction (SetTransaction).
+        /// </summary>
+        public AuthContext() : base(new DbContextOptionsBuilder<AuthContext>().UseSqlServer(ConnectionString).Options) { }
+
+        /// <summary>
+        /// Runs this context on the connection and inside the transaction of another context, so
+        /// the work of both commits or rolls back together. Call it before this context opens its
+        /// own connection.
+        /// </summary>
+        public void SetTransaction(IDbContextTransaction transaction)
+        {
+            var dbTransaction = transaction.GetDbTransaction();
+            Database.SetDbConnection(dbTransaction.Connection);
+            Database.UseTransaction(dbTransaction);
+        }
 
         /// <summary>
         /// Must run before the first GetContext call; later changes do not reach the factory

@@ -267,14 +267,14 @@ namespace SelteRia.DBData.Authentication
                         authContextClients.SetTransaction(primaryTransaction);
 
                         // Runs only while no client applications exist.
-                        if (await authContextClients.ClientApplications.AnyAsync() == false)
+                        if (await authContextClients.Applications.AnyAsync() == false)
                         {
                             // Applications and versions are loaded whole and copied in one save,
                             // so versions can refer to applications added in the same batch.
                             var clientSystems = await primaryContext.ClientSystems.ToArrayAsync();
                             var clientSystemVersions = await primaryContext.ClientSystemVersions.ToArrayAsync();
 
-                            await authContextClients.ClientApplications.AddRangeAsync(from clientSystem in clientSystems
+                            await authContextClients.Applications.AddRangeAsync(from clientSystem in clientSystems
                                                                                        select new ClientApplication()
                                                                                        {
                                                                                            // A SchoolID of 0 is stored as null, meaning the
@@ -307,7 +307,7 @@ namespace SelteRia.DBData.Authentication
 
                             // Versions keep their source application ID, which matches
                             // ApplicationID copied above.
-                            await authContextClients.ClientApplicationVersions.AddRangeAsync(from version in clientSystemVersions
+                            await authContextClients.ApplicationVersions.AddRangeAsync(from version in clientSystemVersions
                                                                                               select new ClientApplicationVersion()
                                                                                               {
                                                                                                   ApplicationID = version.ClientSystemID,

@@ -565,7 +565,7 @@ namespace SelteRia.Model.Daily
             // The person references and PersonID are cleared after the base constructor has read
             // them.
             this.person = null;
-            this.xkm = null;
+            this._Teacher = null;
             this.PersonID = 0;
 
             this.emergencyTeacher = null;

@@ -22,6 +22,18 @@ namespace SelteRia.Model.Daily
 		}
 
 		/// <summary>
+		/// Builds from the rows' navigations: the live teacher with its person, numbers, e-mail
+		/// addresses and user, and the archived teacher's row when archiveDetail is given.
+		/// </summary>
+		public TeacherDetail(DO_TeacherDetail teacherDetail, Archive_Teacher archiveDetail)
+			: this(teacherDetail, archiveDetail, teacherDetail.Teacher.Person, teacherDetail.Teacher, archiveDetail?.Teacher,
+				archiveDetail?.Teacher.Person.PersonNumbers.Select(a => a.Number), archiveDetail?.Teacher.Person.PersonEmailAddresses.Select(a => a.EmailAddress),
+				teacherDetail.Teacher.Person.PersonNumbers.Select(a => a.Number), teacherDetail.Teacher.Person.PersonEmailAddresses.Select(a => a.EmailAddress),
+				teacherDetail.Teacher.Person.Users.Where(a => !a.RecycledOn.HasValue && !a.IsDeleted).FirstOrDefault()?.UserID)
+		{
+		}
+
+		/// <summary>
 		/// Archive data, when given, overrides current data for loads, spare fields and contact
 		/// details. aTeacher must be non-null whenever archiveDetail is.
 		/// </summary>
@@ -305,7 +317,7 @@ namespace SelteRia.Model.Daily
 			// The person and teacher links are dropped so that TeacherDetailData starts from fresh
 			// data.
 			this.person = null;
-			this.teacher = null;
+			this._Teacher = null;
 			this.TeacherID = 0;
 			this.PersonID = 0;
 			this.teacherDetail = null;

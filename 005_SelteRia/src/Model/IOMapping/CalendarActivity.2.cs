@@ -51,7 +51,7 @@ namespace SelteRia.Model.IOMapping
                 {
                     a = a,
                     c = c,
-                }).Where(a => a.a.a.a.Order == (startCalDay != null ? timeframes.Where(b => b.CalendarActivityDayID == startCalDay.Id).Min(c => c.TimeframeOrderNo) : 0)).Select(a => a.a.a.b?.Name ?? a.c?.Name ?? "").FirstOrDefault() ?? "";
+                }).Where(a => a.a.a.a.a.Order == (startCalDay != null ? timeframes.Where(b => b.CalendarActivityDayID == startCalDay.Id).Min(c => c.TimeframeOrderNo) : 0)).Select(a => a.a.a.b?.Name ?? a.c?.Name ?? "").FirstOrDefault() ?? "";
             } catch (Exception)
             {
             }
@@ -128,7 +128,7 @@ namespace SelteRia.Model.IOMapping
                 {
                     a = a,
                     c = c,
-                }).Where(a => a.a.a.a.Order == (endCalDay != null ? timeframes.Where(b => b.CalendarActivityDayID == endCalDay.Id).Max(c => c.TimeframeOrderNo) : 0)).Select(a => a.a.a.b?.Name ?? a.c?.Name ?? "").FirstOrDefault() ?? "";
+                }).Where(a => a.a.a.a.a.Order == (endCalDay != null ? timeframes.Where(b => b.CalendarActivityDayID == endCalDay.Id).Max(c => c.TimeframeOrderNo) : 0)).Select(a => a.a.a.b?.Name ?? a.c?.Name ?? "").FirstOrDefault() ?? "";
             }
             catch (Exception)
             {

@@ -229,7 +229,7 @@ public class Daily_TeacherArchive : TeacherDetail
         {
             Username = $"{schoolId}-T{data.TeacherID}",
             Password = string.Empty,
-            PasswordSalt = BCrypt.Net.BCrypt.GenerateSalt(BCrypt.Net.SaltRevision.Revision2B),
+            PasswordSalt = BCrypt.Net.BCrypt.GenerateSalt(11, 'b'),
             CreatedOn = DatesAndTimes.Now,
             CreatedBy = userId,
             EditedOn = DatesAndTimes.Now,

@@ -63,7 +63,7 @@ public class EmergencyTeacherYardDutyAvailable
             YardDutySessionCode = session != null ? session.Code : "",
             DayNo = day != null ? dayLookup.ToList().IndexOf(day) + 1 : 1,
             Precedes = session?.Precedes ?? false,
-            SessionNo = session != null ? session.SessionNo ?? 1 : 0,
+            SessionNo = session != null ? session.SessionNo : 0,
             PeriodNo = period != null ? periodLookup
                 .OrderBy(a => a.DayOrder)
                 .ThenBy(a => a.Order).ToList()

@@ -93,7 +93,7 @@ namespace SelteRia.Model.IOMapping
                 RoomAvailablityReasonID = roomAvailablityResonIdLookup.Where(x => x.Value == data.RoomAvailabilityReasonID).FirstOrDefault().Key,
                 Available = data.Available,
                 ArchiveTimetableReference = "",
-                ArchiveErrorType = (int)Dodlive.ErrorType.None,
+                ArchiveErrorType = 0,
             };
         }
 

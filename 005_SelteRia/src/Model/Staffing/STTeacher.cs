@@ -174,6 +174,17 @@ public class TeacherClass
         Current = true;
         AutoAllocated = true;
     }
+    public TeacherClass(DBData.Primary.Model.ST_TeacherClass item)
+    {
+        LinkID = item.ID;
+        ClassID = item.ST_ClassID;
+        SplitID = item.ST_ConstraintSplitID;
+        Subgrid = GetClassSubGrid(item.ST_ClassID);
+        Load = item.Load;
+        Current = item.Current ?? true;
+        AutoAllocated = item.AutoAllocated ?? true;
+        TeacherID = item.ST_TeacherID;
+    }
     /// <summary>
     /// Opens its own context per call. FirstOrDefault with the null-forgiving operator throws when
     /// no class has this ID.

@@ -545,14 +545,14 @@ namespace SelteRia.Model.WebPreferences
           RecycledOn = f.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(f.RecycledOn.Value, DateTimeKind.Utc),
           RecycledBy = f.RecycledBy,
           // Advanced
-          SubmissionCount = f.WP_Students.SelectMany(a => a.WP_Receipts.Where(b => b.Type == (byte)WP_Receipt.ReceiptType.Receipt).Select(s => s.WP_StudentID).Distinct()).Count(),
+          SubmissionCount = f.WP_Students.SelectMany(a => a.WP_Receipts.Where(b => b.Type == (byte)WP_Receipt.ReceiptTypes.Preference).Select(s => s.WP_StudentID).Distinct()).Count(),
           ActiveStudents = f.WP_Students.Count(a => mode != WP_File.FileMode.PreferencesManager || a.Student.Person.Status == true),
           InactiveStudents = f.WP_Students.Count(a => mode == WP_File.FileMode.PreferencesManager && a.Student.Person.Status == false),
           ActiveSubjects = f.WP_Subjects.Count(a => mode != WP_File.FileMode.PreferencesManager || a.Status == true),
           InactiveSubjects = f.WP_Subjects.Count(a => mode == WP_File.FileMode.PreferencesManager && a.Status == false),
           GroupCount = f.WP_Groups.Count(),
           StreamCount = f.WP_Streams.Count(),
-          TaskCount = f.School.Tasks_Tasks.Where(a => a.LinkType == (byte)SelteRia.DBData.Primary.Reference.Enum.TaskLinkType.WP_File && a.LinkID == f.ID && a.RecycledBy == null).Count(),
+          TaskCount = f.School.Tasks_Tasks.Where(a => a.LinkType == (int)SelteRia.Model.ScheduledTasks.Task.LinkTypes.WebPreferences && a.LinkID == f.ID && a.RecycledBy == null).Count(),
         }
       // WithoutPrefs, IncompletePrefs, HasReserves, IncompleteCourse, AssignedReserves and
       // ClassCount are not projected and stay 0.
@@ -614,7 +614,7 @@ namespace SelteRia.Model.WebPreferences
 
       // Receipts of type Receipt are made distinct per student, then counted and summed, so each
       // student counts at most once. For example, a student with three receipts adds 1.
-      this.SubmissionCount = file.WP_Students.Select(a => a.WP_Receipts.Where(b => b.Type == (byte)WP_Receipt.ReceiptType.Receipt).Select(s => new { StudentID = s.WP_StudentID, Type = s.Type }).Distinct()).Sum(a => a.Count(b => b.Type == (byte)WP_Receipt.ReceiptType.Receipt));
+      this.SubmissionCount = file.WP_Students.Select(a => a.WP_Receipts.Where(b => b.Type == (byte)WP_Receipt.ReceiptTypes.Preference).Select(s => new { StudentID = s.WP_StudentID, Type = s.Type }).Distinct()).Sum(a => a.Count(b => b.Type == (byte)WP_Receipt.ReceiptTypes.Preference));
 
       this.ActiveStudents = file.WP_Students.Count(a => a.Student.Person.Status == true);
       this.InactiveStudents = file.WP_Students.Count(a => a.Student.Person.Status == false);
