@@ -180,7 +180,8 @@ namespace SelteRia.Business
 
         public static async Task<ClientSystem> GetSystem(Guid authenticationToken)
         {
-            return (await GetUserSession(authenticationToken)).System;
+            var session = await GetUserSession(authenticationToken);
+            return session == null ? null : await GetClientSystemBySession(session.AuthenticationID, (int)session.UserID);
         }
 
         /// <summary>
@@ -196,11 +197,8 @@ namespace SelteRia.Business
 
             if (session.User != null)
             {
-                using (var ctx = await DBData.Primary.TDSContext.GetContext(session))
-                {
-                    var user = await ctx.Users.Include(a => a.Person).FirstAsync(a => a.UserID == session.UserID);
-                    return new Tuple<string, string>(user.Version, user.CultureName);
-                }
+                return new Tuple<string, string>(await SettingsData.GetPreference("Version", session.Database, (int)session.UserID),
+                    await SettingsData.GetPreference("CultureName", session.Database, (int)session.UserID));
             }
             else
             {
@@ -326,36 +324,20 @@ namespace SelteRia.Business
 
         public static async Task<bool> CheckSchoolAccess(int schoolId, int requestorId, string dbName)
         {
-            return await TDSQueryProxy.RunAdHocQuery("authentication", DBData.Authentication.AuthContext.GetInstanceKey("TDSAuthentication"),
-            async (authQuery) =>
+            try
             {
-                // Check the school exists
-                await authQuery.School.FirstAsync(a => a.SchoolID == schoolId);
-
-                try
+                // Check user has a login to the school, if so they can handover, otherwise return false to prevent the handover
+                using (var ctx = new DBData.Primary.TDSContext(dbName))
                 {
-                    var emailAllowed = await authQuery.EmailAllowed
-                        .AsNoTracking()
-                        .FirstOrDefaultAsync(a => a.EmailAddress == _User.Email);
-
-                    // Check user has a login to the school, if so they can handover, otherwise return false to prevent the handover
-                    var result = await TDSQueryProxy.RunAdHocQuery(dbName, DBData.TDSContext.GetInstanceKey("TDSMain"), async (query) =>
-                    {
-                        return await query.User.AsNoTracking().Include(a => a.SchoolPerson).FirstOrDefaultAsync(a => a.UserID == requestorId
-                            && (a.SchoolPerson.Any(b => b.SchoolID == schoolId)
-                            || (emailAllowed != null && emailAllowed.SchoolID == schoolId && a.Person.Email == emailAllowed.EmailAddress))
-                        ) != default;
-                    });
-
-                    return result;
+                    return await ctx.Users.AsNoTracking().AnyAsync(a => a.UserID == requestorId && a.Person.SchoolPeople.Any(b => b.SchoolID == schoolId));
                 }
-                catch (Exception ex)
-                {
-                    // Database may not exist yet, or the user may not have a login. Either will result in an exception
-                    Debug.WriteLine("AuthenticationData.CheckSchoolAccess: " + ex.Message);
-                    return false;
-                }
-            });
+            }
+            catch (Exception ex)
+            {
+                // Database may not exist yet, or the user may not have a login. Either will result in an exception
+                Debug.WriteLine("AuthenticationData.CheckSchoolAccess: " + ex.Message);
+                return false;
+            }
         }
 
         /// <summary>

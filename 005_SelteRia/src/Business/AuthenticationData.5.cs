@@ -18,6 +18,7 @@ using ZenvaFen.Security.Errors;
 using ZenvaFen.Session;
 using static ZenvaFen.Security.Security;
 using ZenvaFen.Security;
+using ZenvaFen.Foundation;
 using SelteRia.Authentication;
 using AccessLog = SelteRia.DBData.Authentication.Model.AccessLog;
 using School = SelteRia.DBData.Authentication.Model.School;
@@ -285,125 +286,42 @@ namespace SelteRia.Business
 
         public static async Task ImpersonateUser(int userId, int requestorId, Guid authenticationToken)
         {
-            var user = await GetUserFromID(userId);
-            if (user == null)
-            {
-                throw new Exception("Failed to find user.");
-            }
-
-            var school = await GetSchoolFromUserId(requestorId);
-            if (school == null)
-            {
-                throw new Exception("Failed to find user.");
-            }
-
-            var access = new AuthenticationSet();
-            access.AuthenticationToken = authenticationToken;
-
-            var linqAuth = await GetClientSystemByAuthenticationToken(school.AuthenticationToken);
-            if (linqAuth == null)
-            {
-                throw new Exception("Failed to find Client System.");
-            }
-
-            var sessionInfo = await GetSessionDetails(access.AuthenticationToken);
-            if (sessionInfo == null)
-            {
-                throw new Exception("Failed to find Session Info.");
-            }
-
-            await CreateImpersonation(requestorId, sessionInfo.UserID, linqAuth.ID);
+            await GetAsDelegate(userId, requestorId, authenticationToken);
         }
         public static async Task ImpersonateTeacher(string teacherCode, int schoolId, int requestorId, Guid authenticationToken)
         {
-            var users = await GetUsersFromSchoolByCodes(new List<string> { teacherCode }, schoolId);
-            User user = users.FirstOrDefault();
-            if (user == null)
-            {
-                throw new Exception("Failed to find user.");
-            }
-            var school = await GetSchoolFromUserId(requestorId);
-            if (school == null)
-            {
-                throw new Exception("Failed to find user.");
-            }
-
-            var access = new AuthenticationSet();
-            access.AuthenticationToken = authenticationToken;
-
-            var linqAuth = await GetClientSystemByAuthenticationToken(school.AuthenticationToken);
-            if (linqAuth == null)
-            {
-                throw new Exception("Failed to find Client System.");
-            }
-
-            var sessionInfo = await GetSessionDetails(access.AuthenticationToken);
-            if (sessionInfo == null)
-            {
-                throw new Exception("Failed to find Session Info.");
-            }
-
-            await CreateImpersonation(requestorId, sessionInfo.UserID, linqAuth.ID);
+            await ImpersonatePerson(ctx => ctx.Teachers.Where(a => a.Code == teacherCode && a.RecycledOn == null).Select(a => a.Person), schoolId, requestorId, authenticationToken, "Failed to find user.");
         }
 
         public static async Task ImpersonateStudent(string studentCode, int schoolId, int requestorId, Guid authenticationToken)
         {
-            var student = await GetStudentByCodeAndSchoolId(studentCode, schoolId);
-            if (student == null)
+            await ImpersonatePerson(ctx => ctx.Students.Where(a => a.Code == studentCode && a.RecycledOn == null).Select(a => a.Person), schoolId, requestorId, authenticationToken, "Failed to find student.");
+        }
+
+        /// <summary>
+        /// Impersonates the login of the first of the people who belong to the school.
+        /// </summary>
+        private static async Task ImpersonatePerson(Func<TDSContext, IQueryable<DBData.Primary.Model.Person>> people, int schoolId, int requestorId, Guid authenticationToken, string notFound)
+        {
+            int userId;
+            using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                throw new Exception("Failed to find student.");
+                userId = await people(ctx).Where(a => a.SchoolPeople.Any(b => b.SchoolID == schoolId))
+                    .SelectMany(a => a.Users).Where(a => a.RecycledOn == null).Select(a => a.UserID).FirstOrDefaultAsync();
             }
-
-            var school = await GetSchoolFromUserId(requestorId);
-            if (school == null)
+            if (userId == 0)
             {
-                throw new Exception("Failed to find user.");
+                throw new Exception(notFound);
             }
-
-            var access = new AuthenticationSet();
-            access.AuthenticationToken = authenticationToken;
-
-            var linqAuth = await GetClientSystemByAuthenticationToken(school.AuthenticationToken);
-            if (linqAuth == null)
-            {
-                throw new Exception("Failed to find Client System.");
-            }
-
-            var sessionInfo = await GetSessionDetails(access.AuthenticationToken);
-            if (sessionInfo == null)
-            {
-                throw new Exception("Failed to find Session Info.");
-            }
-
-            await CreateImpersonation(requestorId, sessionInfo.UserID, linqAuth.ID);
+            await GetAsDelegate(userId, requestorId, authenticationToken);
         }
 
         public static async Task EndImpersonation(Guid authenticationToken)
         {
-            var session = await GetUserSessionByAuthenticationToken(authenticationToken);
-            if (session == null)
+            using (var ctx = new AuthenticationData())
             {
-                throw new Exception("Failed to find session.");
+                await ctx.ImpersonateEnd(authenticationToken);
             }
-
-            var requestorId = session.ImpersonatingID ?? session.UserID;
-
-            var school = await GetSchoolFromUserId(requestorId);
-            if (school == null)
-            {
-                throw new Exception("Failed to find user.");
-            }
-
-            var access = new AuthenticationSet();
-            access.AuthenticationToken = authenticationToken;
-
-            var linqAuth = await GetClientSystemByAuthenticationToken(school.AuthenticationToken);
-            if (linqAuth == null)
-            {
-                throw new Exception("Failed to find Client System.");
-            }
-
-            await EndActiveImpersonation(session.UserID, linqAuth.ID);
         }
 
         #region Authorisation
@@ -525,7 +443,11 @@ namespace SelteRia.Business
         {
             PermissionSet result = new PermissionSet();
 
-            var userDetail = (await UserPermissions(userId));
+            CORE_PermissionsResult userDetail;
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
+            {
+                userDetail = (await db.StoredProcedures.CORE_Permissions(userId, null)).FirstOrDefault();
+            }
             if (userDetail != null)
             {
                 result = new PermissionSet

@@ -15,6 +15,7 @@ using ZenvaFen;
 using ZenvaFen.Security;
 using ZenvaFen.Settings;
 using User = SelteRia.DBData.Authentication.Model.User;
+using AccessLog = SelteRia.DBData.Authentication.Model.AccessLog;
 
 namespace SelteRia.Business
 {
@@ -349,244 +350,47 @@ namespace SelteRia.Business
         }
 
         /// <summary>
-        /// When the requestor has no organisation permissions, every user of the school is listed.
-        /// Otherwise only rows matched through the requestor's organisation units or accessible
-        /// organisations are kept.
+        /// The active sessions of each user of the school, per client system (see GetSummaryForSchool).
         /// </summary>
         public static async Task<IEnumerable<ActivitySummaryEntry>> GetActivitySummary(int schoolId, int requestorId)
         {
-            //Build list of users
-            var db = new TDSContext();
-            var outcome = new List<ActivitySummaryEntry>();
-            var userSet = await db.OrganisationPermissions.Where(a => a.UserID == requestorId).Select(a => a.OrganisationUnitID).ToArrayAsync();
-
-            // Check for no admin area permissions -- assume all users can be seen
-            if (userSet.Length == 0)
-            {
-                // Assume all students
-                //Check for organisation view permisions
-                var orgViewTasks = new List<Task<StoredProcedures.CORE_OrganisationWithUserSummaryResult[]>>();
-
-                // Both summary queries are started before either is awaited. Results from the true
-                // query are appended before those from the false one.
-                orgViewTasks.Add(db.StoredProcedures.CORE_OrganisationWithUserSummary(schoolId, true));
-                orgViewTasks.Add(db.StoredProcedures.CORE_OrganisationWithUserSummary(schoolId, false));
-
-                //Parallelise the query
-                var processTasks = new List<Task<IEnumerable<ActivitySummaryEntry>>>();
-                // For each user detail record found genereate outcome
-                foreach (var orgView in orgViewTasks)
-                {
-                    //Initial outcome using individuals with no organisation
-                    processTasks.Add(Task.Run(async () =>
-                    {
-                        var results = await orgView;
-                        var locOutcome = new List<ActivitySummaryEntry>();
-
-                        foreach (var summaryRecord in results)
-                        {
-                            var record = new ActivitySummaryEntry();
-                            record.UserID = summaryRecord.UserID;
-                            record.Name = summaryRecord.Name;
-                            record.OrganisationID = summaryRecord.OrganisationID;
-                            record.Organisation = summaryRecord.Organisation;
-                            record.Login = summaryRecord.Login;
-                            record.IsStudent = summaryRecord.IsStudent;
-
-                            // Missing values become 0. Math.Round uses banker's rounding by
-                            // default, so 2.5 becomes 2 and 3.5 becomes 4.
-                            record.AverageLogins = summaryRecord.AverageLogins.HasValue ? (int)Math.Round(summaryRecord.AverageLogins.Value, 0) : 0;
-                            record.AverageTestsCompleted = summaryRecord.AverageTestsCompleted.HasValue ? (int)Math.Round(summaryRecord.AverageTestsCompleted.Value, 0) : 0;
-                            record.AverageTestsStarted = summaryRecord.AverageTestsStarted.HasValue ? (int)Math.Round(summaryRecord.AverageTestsStarted.Value, 0) : 0;
-                            record.AverageTimeSpent = summaryRecord.AverageTimeSpent.HasValue ? (int)Math.Round(summaryRecord.AverageTimeSpent.Value, 0) : 0;
-
-                            record.TotalLogins = summaryRecord.TotalLogins.HasValue ? (int)Math.Round(summaryRecord.TotalLogins.Value, 0) : 0;
-                            record.TotalTestsCompleted = summaryRecord.TotalTestsCompleted.HasValue ? (int)Math.Round(summaryRecord.TotalTestsCompleted.Value, 0) : 0;
-                            record.TotalTestsStarted = summaryRecord.TotalTestsStarted.HasValue ? (int)Math.Round(summaryRecord.TotalTestsStarted.Value, 0) : 0;
-                            record.TotalTimeSpent = summaryRecord.TotalTimeSpent.HasValue ? (int)Math.Round(summaryRecord.TotalTimeSpent.Value, 0) : 0;
-                            locOutcome.Add(record);
-                        }
-
-                        return locOutcome;
-                    }));
-                }
-
-                // Everything is awaited first, so reading Result below does not block.
-                await Task.WhenAll(processTasks);
-
-                foreach (var task in processTasks)
-                {
-                    outcome.AddRange(task.Result);
-                }
-            }
-            else
-            {
-                //Obtain list of orgs the requestor has onetime permission for
-                var orgSet = (await db.StoredProcedures.CORE_UserOrganisationAccess(schoolId, requestorId, true)).Select(a => a.ID);
-
-                // orgSet is a deferred projection over rows already fetched, and it is
-                // re-enumerated on each Contains call.
-                var results = (await db.StoredProcedures.CORE_OrganisationWithUserSummary(schoolId, true, null)).Where(a => userSet.Contains(a.OrganisationID) || orgSet.Contains(a.OrganisationID)).ToList();
-                results.AddRange((await db.StoredProcedures.CORE_OrganisationWithUserSummary(schoolId, false, null)).Where(a => userSet.Contains(a.UserID) || orgSet.Contains(a.OrganisationID)));
-
-                outcome.AddRange(results.Select(a => new ActivitySummaryEntry()
-                {
-                    UserID = a.UserID,
-                    Name = a.Name,
-                    OrganisationID = a.OrganisationID,
-                    Organisation = a.Organisation,
-                    Login = a.Login,
-                    IsStudent = a.IsStudent,
-                    AverageLogins = a.AverageLogins.HasValue ? (int)Math.Round(a.AverageLogins.Value, 0) : 0,
-                    AverageTestsCompleted = a.AverageTestsCompleted.HasValue ? (int)Math.Round(a.AverageTestsCompleted.Value, 0) : 0,
-                    AverageTestsStarted = a.AverageTestsStarted.HasValue ? (int)Math.Round(a.AverageTestsStarted.Value, 0) : 0,
-                    AverageTimeSpent = a.AverageTimeSpent.HasValue ? (int)Math.Round(a.AverageTimeSpent.Value, 0) : 0,
-                    TotalLogins = a.TotalLogins.HasValue ? (int)Math.Round(a.TotalLogins.Value, 0) : 0,
-                    TotalTestsCompleted = a.TotalTestsCompleted.HasValue ? (int)Math.Round(a.TotalTestsCompleted.Value, 0) : 0,
-                    TotalTestsStarted = a.TotalTestsStarted.HasValue ? (int)Math.Round(a.TotalTestsStarted.Value, 0) : 0,
-                    TotalTimeSpent = a.TotalTimeSpent.HasValue ? (int)Math.Round(a.TotalTimeSpent.Value, 0) : 0,
-                }));
-            }
-
-
-            return outcome;
+            return await GetSummaryForSchool(schoolId, requestorId);
         }
 
         /// <summary>
-        /// Throws "No access" when no schools come back for the requestor. Otherwise both summary
-        /// sets are fetched for each school and concatenated in school order, true results before
-        /// false ones within each school.
+        /// The active sessions of every school, for admin and support users (see GetActivitySummaryLog).
         /// </summary>
         public static async Task<IEnumerable<ActivitySummaryEntry>> GetActivitySummary_Admin(int requestorId)
         {
-            //Build list of users
-            var db = new TDSContext();
-            var outcome = new List<ActivitySummaryEntry>();
-            var schoolSet = await db.StoredProcedures.CORE_GetAdminStatistics(requestorId);
-
-            // Check for no admin area permissions -- assume all users can be seen
-            if (schoolSet.Count() != 0)
-            {
-                // Assume all students
-                //Check for organisation view permisions
-                var orgViewTasks = new List<Task<StoredProcedures.CORE_OrganisationWithUserSummaryResult[]>>();
-
-                foreach (var school in schoolSet)
-                {
-                    orgViewTasks.Add(db.StoredProcedures.CORE_OrganisationWithUserSummary(school.ID, true));
-                    orgViewTasks.Add(db.StoredProcedures.CORE_OrganisationWithUserSummary(school.ID, false));
-                }
-
-                //Parallelise the query
-                var processTasks = new List<Task<IEnumerable<ActivitySummaryEntry>>>();
-                // For each user detail record found genereate outcome
-                foreach (var orgView in orgViewTasks)
-                {
-                    //Initial outcome using individuals with no organisation
-                    processTasks.Add(Task.Run(async () =>
-                    {
-                        var results = await orgView;
-                        var locOutcome = new List<ActivitySummaryEntry>();
-
-                        foreach (var summaryRecord in results)
-                        {
-                            var record = new ActivitySummaryEntry();
-                            record.UserID = summaryRecord.UserID;
-                            record.Name = summaryRecord.Name;
-                            record.OrganisationID = summaryRecord.OrganisationID;
-                            record.Organisation = summaryRecord.Organisation;
-                            record.Login = summaryRecord.Login;
-                            record.IsStudent = summaryRecord.IsStudent;
-
-                            record.AverageLogins = summaryRecord.AverageLogins.HasValue ? (int)Math.Round(summaryRecord.AverageLogins.Value, 0) : 0;
-                            record.AverageTestsCompleted = summaryRecord.AverageTestsCompleted.HasValue ? (int)Math.Round(summaryRecord.AverageTestsCompleted.Value, 0) : 0;
-                            record.AverageTestsStarted = summaryRecord.AverageTestsStarted.HasValue ? (int)Math.Round(summaryRecord.AverageTestsStarted.Value, 0) : 0;
-                            record.AverageTimeSpent = summaryRecord.AverageTimeSpent.HasValue ? (int)Math.Round(summaryRecord.AverageTimeSpent.Value, 0) : 0;
-
-                            record.TotalLogins = summaryRecord.TotalLogins.HasValue ? (int)Math.Round(summaryRecord.TotalLogins.Value, 0) : 0;
-                            record.TotalTestsCompleted = summaryRecord.TotalTestsCompleted.HasValue ? (int)Math.Round(summaryRecord.TotalTestsCompleted.Value, 0) : 0;
-                            record.TotalTestsStarted = summaryRecord.TotalTestsStarted.HasValue ? (int)Math.Round(summaryRecord.TotalTestsStarted.Value, 0) : 0;
-                            record.TotalTimeSpent = summaryRecord.TotalTimeSpent.HasValue ? (int)Math.Round(summaryRecord.TotalTimeSpent.Value, 0) : 0;
-                            locOutcome.Add(record);
-                        }
-
-                        return locOutcome;
-                    }));
-                }
-
-                await Task.WhenAll(processTasks);
-
-                foreach (var task in processTasks)
-                {
-                    outcome.AddRange(task.Result);
-                }
-            }
-            else
-            {
-                throw new Exception("No access");
-            }
-
-            return outcome;
+            return await GetActivitySummaryLog(requestorId);
         }
 
         /// <summary>
-        /// Counts cover users in organisations the requestor can administer. Summaries whose UserID
-        /// is the requestor are dropped before their users are flattened. Duplicate user IDs are
-        /// not removed before joining.
+        /// Counts the access log entries of the school's users by client system, location, platform,
+        /// browser, status and day.
         /// </summary>
         public static async Task<ActivitySummaryEntry_Aggregate> GetActivitySummary_Logins(int schoolId, int requestorId)
         {
-            //Build list of users
-            var db = new TDSContext();
-            var outcome = new ActivitySummaryEntry_Aggregate() { ID = "ALL", Name = "All" };
-            var organisationAccess = await AuthenticationData.GetUserHierarchyAccess(requestorId, Permission.General, Security.GeneralPermissions.UserAdministration);
-            var organisationUsers = (await ActivitiesData.GetOrganisationSummaries(organisationAccess.OrganisationIDs(), false)).Where(a => a.UserID != requestorId).SelectMany(a => a.Users).Select(a => a.UserID);
-
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+            AccessLog[] logs;
+            using (var ctx = await AuthContext.GetContext())
             {
-                // User IDs are passed as one comma-separated string. Each null count in the result
-                // becomes 0, and the rest are rounded with banker's rounding.
-                var results = await db.StoredProcedures.CORE_GetLoginSummaryMatrix(schoolId, string.Join(',', organisationUsers));
-
-                // For each user detail record found genereate outcome
-                outcome.Day1_4Logins = results.Day1_4Logins.HasValue ? (int)Math.Round(results.Day1_4Logins.Value, 0) : 0;
-                outcome.Day2_4Logins = results.Day2_4Logins.HasValue ? (int)Math.Round(results.Day2_4Logins.Value, 0) : 0;
-                outcome.Day3_4Logins = results.Day3_4Logins.HasValue ? (int)Math.Round(results.Day3_4Logins.Value, 0) : 0;
-
-                outcome.Day1_24Logins = results.Day1_24Logins.HasValue ? (int)Math.Round(results.Day1_24Logins.Value, 0) : 0;
-                outcome.Day2_24Logins = results.Day2_24Logins.HasValue ? (int)Math.Round(results.Day2_24Logins.Value, 0) : 0;
-                outcome.Day3_24Logins = results.Day3_24Logins.HasValue ? (int)Math.Round(results.Day3_24Logins.Value, 0) : 0;
-
-                outcome.Day1_1WLogins = results.Day1_1WLogins.HasValue ? (int)Math.Round(results.Day1_1WLogins.Value, 0) : 0;
-                outcome.Day2_1WLogins = results.Day2_1WLogins.HasValue ? (int)Math.Round(results.Day2_1WLogins.Value, 0) : 0;
-                outcome.Day3_1WLogins = results.Day3_1WLogins.HasValue ? (int)Math.Round(results.Day3_1WLogins.Value, 0) : 0;
-
-                outcome.Day1_1MLogins = results.Day1_1MLogins.HasValue ? (int)Math.Round(results.Day1_1MLogins.Value, 0) : 0;
-                outcome.Day2_1MLogins = results.Day2_1MLogins.HasValue ? (int)Math.Round(results.Day2_1MLogins.Value, 0) : 0;
-                outcome.Day3_1MLogins = results.Day3_1MLogins.HasValue ? (int)Math.Round(results.Day3_1MLogins.Value, 0) : 0;
-
-                outcome.Day1_3MLogins = results.Day1_3MLogins.HasValue ? (int)Math.Round(results.Day1_3MLogins.Value, 0) : 0;
-                outcome.Day2_3MLogins = results.Day2_3MLogins.HasValue ? (int)Math.Round(results.Day2_3MLogins.Value, 0) : 0;
-                outcome.Day3_3MLogins = results.Day3_3MLogins.HasValue ? (int)Math.Round(results.Day3_3MLogins.Value, 0) : 0;
-
-                outcome.Day1_6MLogins = results.Day1_6MLogins.HasValue ? (int)Math.Round(results.Day1_6MLogins.Value, 0) : 0;
-                outcome.Day2_6MLogins = results.Day2_6MLogins.HasValue ? (int)Math.Round(results.Day2_6MLogins.Value, 0) : 0;
-                outcome.Day3_6MLogins = results.Day3_6MLogins.HasValue ? (int)Math.Round(results.Day3_6MLogins.Value, 0) : 0;
-
-                outcome.Day1_1YLogins = results.Day1_1YLogins.HasValue ? (int)Math.Round(results.Day1_1YLogins.Value, 0) : 0;
-                outcome.Day2_1YLogins = results.Day2_1YLogins.HasValue ? (int)Math.Round(results.Day2_1YLogins.Value, 0) : 0;
-                outcome.Day3_1YLogins = results.Day3_1YLogins.HasValue ? (int)Math.Round(results.Day3_1YLogins.Value, 0) : 0;
-
-                outcome.Day1_3YLogins = results.Day1_3YLogins.HasValue ? (int)Math.Round(results.Day1_3YLogins.Value, 0) : 0;
-                outcome.Day2_3YLogins = results.Day2_3YLogins.HasValue ? (int)Math.Round(results.Day2_3YLogins.Value, 0) : 0;
-                outcome.Day3_3YLogins = results.Day3_3YLogins.HasValue ? (int)Math.Round(results.Day3_3YLogins.Value, 0) : 0;
-
-                outcome.Day1_5YLogins = results.Day1_5YLogins.HasValue ? (int)Math.Round(results.Day1_5YLogins.Value, 0) : 0;
-                outcome.Day2_5YLogins = results.Day2_5YLogins.HasValue ? (int)Math.Round(results.Day2_5YLogins.Value, 0) : 0;
-                outcome.Day3_5YLogins = results.Day3_5YLogins.HasValue ? (int)Math.Round(results.Day3_5YLogins.Value, 0) : 0;
-
+                logs = await ctx.AccessLogs.AsNoTracking().Where(a => a.User.Schools.Any(b => b.SchoolID == schoolId)).ToArrayAsync();
             }
-
-            return outcome;
+            Dictionary<int, string> systems;
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                systems = await db.ClientSystems.AsNoTracking().ToDictionaryAsync(a => a.ID, a => a.Name);
+            }
+            return new ActivitySummaryEntry_Aggregate()
+            {
+                ClientSystems = logs.GroupBy(a => systems.TryGetValue(a.ApplicationID, out var name) ? name : a.ApplicationID.ToString()).ToDictionary(a => a.Key, a => a.Count()),
+                Locations = logs.GroupBy(a => a.Location ?? "").ToDictionary(a => a.Key, a => a.Count()),
+                Platforms = logs.GroupBy(a => a.Platform ?? "").ToDictionary(a => a.Key, a => a.Count()),
+                Browsers = logs.GroupBy(a => a.Browser ?? "").ToDictionary(a => a.Key, a => a.Count()),
+                States = logs.GroupBy(a => a.Status ?? "").ToDictionary(a => a.Key, a => a.Count()),
+                Logged = logs.GroupBy(a => a.Logged.Date).ToDictionary(a => a.Key, a => a.Count()),
+            };
         }
     }
 }

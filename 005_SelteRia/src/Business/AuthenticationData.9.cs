@@ -15,8 +15,9 @@ namespace SelteRia.Business
         /// Authenticate the user in the database by user id
         /// </summary>
         /// <param name="userId">User Id to authenticate</param>
+        /// <param name="systemToken">Identification token of the client system; none is client system 1</param>
         /// <returns>AuthenticationResponse for the user</returns>
-        public static async Task<Model.AuthenticationResponse> AuthenticateUser(long userId)
+        public static async Task<Model.AuthenticationResponse> AuthenticateUser(long userId, Guid? systemToken = null)
         {
             // Response returned for the session
             Model.AuthenticationResponse response = new Model.AuthenticationResponse();
@@ -47,8 +48,9 @@ namespace SelteRia.Business
             // Open the user's context
             using (DBData.Primary.TDSContext tdsCtx = new DBData.Primary.TDSContext(dbSchool.Database, false, false))
             {
+                int systemId = systemToken == null ? 1 : await tdsCtx.ClientSystems.Where(r => r.IdentificationToken == systemToken).Select(r => r.ID).FirstOrDefaultAsync();
                 // Validate the user
-                var data = await tdsCtx.Users.Join(tdsCtx.ClientSystems, p => 1, r => r.ID, (p, r) => new { p, r })
+                var data = await tdsCtx.Users.Join(tdsCtx.ClientSystems, p => systemId, r => r.ID, (p, r) => new { p, r })
                                        .Where(p => p.p.Person.Status == true
                                                    && p.p.UserID == userId
                                                    && !p.p.RecycledOn.HasValue
@@ -60,7 +62,7 @@ namespace SelteRia.Business
                 // context is disposed.
                 if (data != null)
                 {
-                    // The join key 1 ties every user to the client system whose ID is 1. Item3 is
+                    // The join key ties every user to the chosen client system (ID 1 by default). Item3 is
                     // the school of the person's first SchoolPeople entry, and its ID drives the
                     // session, the timeout setting and the central school lookup.
                     userData = new Tuple<DBData.Primary.Model.User, DBData.Primary.Model.ClientSystem, DBData.Primary.Model.School>(data.User, data.System, data.School);

@@ -140,7 +140,7 @@ namespace SelteRia.Business
         {
             var school = await UserData.GetUserSchool(requestorId, requestorId);
             if (school == null) return TDS_School.AuthenticationModes.TDS;
-            if (school.AuthenticationMode != TDS_School.AuthenticationModes.System) return school.AuthenticationMode;
+            if (school.AuthenticationMode != TDS_School.AuthenticationModes.TDS) return school.AuthenticationMode;
 
             var userFido2 = await UserData.GetUserFido2Credentials(requestorId);
             if (userFido2.Any()) return TDS_School.AuthenticationModes.Passwordless;
@@ -186,8 +186,7 @@ namespace SelteRia.Business
             return options;
         }
         /// <summary>
-        /// When authorized, the session timeout features check that a valid session is attached to the selected user. This routine
-        /// creates a valid session object to the user.
+        /// The session's permission masks: every group the user belongs to, merged by bitwise OR.
         /// </summary>
         /// <param name="userId"></param>
         /// <param name="system"></param>
@@ -195,19 +194,16 @@ namespace SelteRia.Business
         /// <returns></returns>
         private static async Task<Permissions> BuildSessionPermissions(int userId, SelteRia.DBData.Primary.Model.ClientSystem system, TDSContext ctx)
         {
-            var extension = await ClientUserData.GetSessionExtension(userId, system.ID);
-
-            var perm = new Permissions()
+            var groups = await ctx.UserGroupMemberships.Where(a => a.UserID == userId).Join(ctx.UserGroups, a => a.GroupID, b => b.ID, (a, b) => b).ToArrayAsync();
+            return new Permissions()
             {
-                AttemptCount = 0,
-                LastAttempt = DateTime.UtcNow.AddMinutes(extension - system.Timeout).ToEST(),
-                CurrentSession = Guid.NewGuid(),
-                SystemID = system.ID,
-                UserSystemID = 0,
+                ReadSinglePermissions = groups.Aggregate(0L, (p, g) => p | g.ReadSinglePermissions),
+                ReadMultiPermissions = groups.Aggregate(0L, (p, g) => p | g.ReadMultiPermissions),
+                ReadAdminPermissions = groups.Aggregate(0L, (p, g) => p | g.ReadAdminPermissions),
+                WriteSinglePermissions = groups.Aggregate(0L, (p, g) => p | g.WriteSinglePermissions),
+                WriteMultiPermissions = groups.Aggregate(0L, (p, g) => p | g.WriteMultiPermissions),
+                WriteAdminPermissions = groups.Aggregate(0L, (p, g) => p | g.WriteAdminPermissions),
             };
-            ctx.Add(perm);
-            await ctx.SaveChangesAsync();
-            return perm;
         }
         /// <summary>
         /// Create a new user session when the session is authenticated.
@@ -217,22 +213,7 @@ namespace SelteRia.Business
         /// <returns></returns>
         public static async Task<AuthenticationResponse> CreateUserSession(Guid systemToken, long userId)
         {
-            using var ctx = new TDSContext(TDSContext.ConnectionType.Primary);
-            var system = await ctx.ClientSystems.AsNoTracking().FirstAsync(f => f.Token == systemToken);
-            var user = await ctx.Users.AsNoTracking().FirstAsync(f => f.UserID == userId);
-            if (user == null)
-            {
-                throw new Exception("No userID available.  This is a serious security hole.");
-            }
-            ctx.Permissions.Where(a => a.UserID == userId).ExecuteDelete();
-            var sessionPermissions = await BuildSessionPermissions((int)user.UserID, system, ctx);
-
-            return new AuthenticationResponse()
-            {
-                User = user,
-                SessionID = sessionPermissions.CurrentSession,
-                Response = AuthenticationResponse.ResponseType.Success,
-            };
+            return await AuthenticateUser(userId, systemToken);
         }
         /// <summary>
         /// Create a new user session when the session is authenticated.
@@ -241,25 +222,11 @@ namespace SelteRia.Business
         /// <returns></returns>
         public static async Task<AuthenticationResponse> CreateUserSession(long userId)
         {
-            using var ctx = new TDSContext(TDSContext.ConnectionType.Primary);
-            var system = await ctx.ClientSystems.AsNoTracking().FirstAsync(f => f.ID == 1);
-            var user = await ctx.Users.AsNoTracking().FirstAsync(f => f.UserID == userId);
-            if (user == null)
-            {
-                throw new Exception("No userID available.  This is a serious security hole.");
-            }
-            ctx.Permissions.Where(a => a.UserID == userId).ExecuteDelete();
-            var sessionPermissions = await BuildSessionPermissions((int)user.UserID, system, ctx);
-
-            return new AuthenticationResponse()
-            {
-                User = user,
-                SessionID = sessionPermissions.CurrentSession,
-                Response = AuthenticationResponse.ResponseType.Success,
-            };
+            return await AuthenticateUser(userId);
         }
         /// <summary>
-        /// Gneric response builder for successful authentication requests.
+        /// Gneric response builder for successful authentication requests: the user's second factor
+        /// is asked for (and checked) before a session is made.
         /// </summary>
         /// <param name="requestType"></param>
         /// <param name="systemToken"></param>
@@ -272,105 +239,35 @@ namespace SelteRia.Business
         /// <returns></returns>
         private static async Task<AuthenticationResponse> BuildResponse(AuthenticationResponse.RequestType requestType, Guid? systemToken, User user, School school, AuthContext ctx, bool bypassSecondFactor = false, string secondFactor = null, Guid? sessionId = null)
         {
+            #region AuthenticationMode Second Factor
+            if (!bypassSecondFactor)
+            {
+                var twoFactor = await CheckTwoFactor(user, secondFactor, ctx);
+                if (twoFactor != UserTwoFactor.TwoFactorTypes.None)
+                {
+                    return new AuthenticationResponse()
+                    {
+                        User = user,
+                        School = school,
+                        TwoFactorType = twoFactor,
+                        Response = string.IsNullOrEmpty(secondFactor) ? AuthenticationResponse.ResponseType.TwoFactorRequired : AuthenticationResponse.ResponseType.TwoFactorIncorrect,
+                    };
+                }
+            }
+            #endregion
+
             var result = systemToken != null ? await CreateUserSession((Guid)systemToken, user.UserID) : await CreateUserSession(user.UserID);
             result.School = school;
             result.User = user;
-            ClientSystem system;
-            if (systemToken != null) system = await ClientSystemData.GetClientSystem((Guid)systemToken);
-            else system = await ClientSystemData.GetClientSystem(1, 1);
-
-            if (await ClientUserData.IsTvUser(user.UserID, system.ID))
-            {
-                result.Response = AuthenticationResponse.ResponseType.Success;
-                return result;
-            }
-
-            if (await UserData.GetSendSecurity(user.UserID))
-            {
-                result.Response = AuthenticationResponse.ResponseType.Success;
-                return result;
-            }
-
-            // Check to see if this device is a secondary device
-            #region Secondary device validation
-            if (requestType == AuthenticationResponse.RequestType.Fido2)
-            {
-                // Check for secondary device and Fido2
-                if (user.UserFido2.Where(a => a.PasswordlessPublicKey == null).Any())
-                {
-                    var twoFactorToken = Guid.NewGuid();
-                    await DeviceData.SetTwoFactorSetup(sessionId ?? Guid.Empty, twoFactorToken);
-                    int number = RandomNumberGenerator.GetInt32(100000, 999999);
-                    await DeviceData.SetTwoFactorCode(twoFactorToken, number);
-
-                    _ = Task.Run(async () =>
-                   {
-                       try
-                       {
-                           SchoolData.UseDB(ctx.Database.GetDbConnection().Database);
-                           var subject = "Two-factor authentication";
-                           var body = $@"Thank you for using TDS/TTS. The verification code is <b>{number}</b>.";
-                           var to = new SelteRia.Email.TDSMailAddress()
-                           {
-                               Address = user.Username,
-                               DisplayName = user.FirstName + " " + user.LastName
-                           };
-                           var tdsEmail = new TDSEmail()
-                           {
-                               From = TTS_Email.TTSEmail.SystemEmail,
-                               To = [to],
-                               BccEveryone = true,
-                               Subject = subject,
-                               Body = body,
-                           };
-
-                           await tdsEmail.SendAsync();
-                       }
-                       catch (Exception ex)
-                       {
-                           await ex.LogAsync();
-                       }
-                   });
-
-                    result.Response = AuthenticationResponse.ResponseType.SecondFactorRequired;
-                    return result;
-                }
-            }
-            #endregion
-
+            // No token, or a token that GetClientSystem does not list, is the hosting site (client system 1)
+            ClientSystem system = systemToken != null ? await ClientSystemData.GetClientSystem((Guid)systemToken) : null;
 
             // Check to see if hosting site and general institution user
             #region AddSecondFactor
-            if (system.ID == 1 && bypassSecondFactor)
+            if ((system?.ID ?? 1) == 1 && bypassSecondFactor)
             {
                 result.Response = AuthenticationResponse.ResponseType.AddSecondFactor;
                 return result;
-            }
-            #endregion
-
-            // Check authenticationMode and Second Factor
-            #region AuthenticationMode Second Factor
-            if (user.SecondFactorRequired == true
-                && !bypassSecondFactor
-                && (school.AuthenticationMode == TDS_School.AuthenticationModes.TwoFactorEmail || school.AuthenticationMode == TDS_School.AuthenticationModes.TwoFactorPhone)
-                )
-            {
-
-                if (string.IsNullOrEmpty(secondFactor))
-                {
-                    result.Response = AuthenticationResponse.ResponseType.SecondFactorRequired;
-                    return result;
-                }
-
-                if (requestType == AuthenticationResponse.RequestType.Fido2)
-                {
-                    var secondFactorData = await GetPasswordResetInfo((int)user.UserID);
-                    if (user.Email != secondFactorData?.Email && user.MobileNumber != secondFactorData?.MobileNumber)
-                    {
-                        result.Response = AuthenticationResponse.ResponseType.AddSecondFactor;
-                        return result;
-                    }
-                }
             }
             #endregion
 

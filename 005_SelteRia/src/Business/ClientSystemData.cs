@@ -999,7 +999,7 @@ namespace SelteRia.Business
       using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
       {
         // Matches on the client system's identification token instead of its numeric id.
-        isMember = await db.UserSystemAccesses.Include(a => a.ClientSystem).AnyAsync(m => m.UserID.Equals(userId) && m.ClientSystem.IdentificationToken.Equals(clientSystemId) && !m.RecycledOn.HasValue);
+        isMember = await db.UserSystemAccesses.Include(a => a.System).AnyAsync(m => m.UserID.Equals(userId) && m.System.IdentificationToken.Equals(clientSystemId) && !m.RecycledOn.HasValue);
       }
 
       return isMember;
@@ -1035,12 +1035,9 @@ namespace SelteRia.Business
       using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
       {
         // Admins always count as subscribed. Otherwise a non-recycled subscription for this school
-        // and system must have both dates set, cover the current time, and have a ForceEnd that is
-        // null or still in the future. An overriding version, when set, must also match the
-        // version rule.
+        // and system must not have expired.
         bool isSubscribed = isSysAdmin || await db.ProductSubscriptions.AnyAsync(s => !s.RecycledOn.HasValue && s.SchoolID.Equals(schoolId) && s.ClientSystemID.Equals(clientSystemId)
-        && s.SubscriptionStart.HasValue && s.SubscriptionEnd.HasValue && s.SubscriptionStart.Value <= DatesAndTimes.Now && s.SubscriptionEnd.Value >= DatesAndTimes.Now && (s.ForceEnd == null || s.ForceEnd.Value > DateTime.Now)
-        && (s.OverridingApplicationVersion == null || (s.OverridingApplicationVersion.Application.Versions.All(v => v.VersionID == s.OverridingApplicationVersionID || (!v.Default && v.Application.Versions.Any(w => w.VersionID == s.OverridingApplicationVersionID))))));
+        && s.ExpiryDate > DatesAndTimes.Now);
         if (isSubscribed)
         {
           // A subscribed school still returns NoAccess when the user has no active access row for
@@ -1285,16 +1282,16 @@ namespace SelteRia.Business
         TDSPrimary.ClientSystem system = db.ClientSystems.Where(p => p.ID.Equals(clientSystemId) && !p.RecycledOn.HasValue)
             .Include(a => a.ProductSubscriptions).First();
 
-        // Uses the Units of the first non-recycled subscription that is current and for this
-        // school or for all schools. Null or 0 Units means no limit.
-        int? userLimit = system.ProductSubscriptions.FirstOrDefault(a => !a.RecycledOn.HasValue && (!a.SchoolID.HasValue || a.SchoolID.Value == schoolId) && a.SubscriptionStart <= DatesAndTimes.Now && a.SubscriptionEnd >= DatesAndTimes.Now && (!a.ForceEnd.HasValue || a.ForceEnd.Value > DatesAndTimes.Now))?.Units;
+        // Uses the LicenceCount of the first non-recycled subscription of this school that has not
+        // expired. Null or 0 means no limit.
+        int? userLimit = system.ProductSubscriptions.FirstOrDefault(a => !a.RecycledOn.HasValue && a.SchoolID == schoolId && a.ExpiryDate > DatesAndTimes.Now)?.LicenceCount;
 
         if (userLimit.HasValue && userLimit.Value > 0)
         {
           // Proposed users are left out of the count so users who already have access are not
           // counted twice. For example, with a limit of 10 and 9 other active users, adding 1
           // gives 10 and is allowed, but adding 2 gives 11 and throws.
-          TDSPrimary.UserSystemAccess[] appUsers = await db.UserSystemAccesses.Include(a => a.ClientSystem).Where(a => !a.RecycledOn.HasValue && a.ClientSystem.SchoolID == schoolId && !proposedUserIds.Contains(a.UserID) && a.SystemID == clientSystemId).ToArrayAsync();
+          TDSPrimary.UserSystemAccess[] appUsers = await db.UserSystemAccesses.Include(a => a.System).Where(a => !a.RecycledOn.HasValue && a.System.SchoolID == schoolId && !proposedUserIds.Contains(a.UserID) && a.SystemID == clientSystemId).ToArrayAsync();
 
           if (appUsers.Length + proposedUserIds.Count() > userLimit.Value)
           {

@@ -47,8 +47,7 @@ namespace SelteRia.Business
                 if (isSuprt && !isAdmin) schools = schools.Where(a => a.SupportAccess);
                 else if (!isAdmin)
                 {
-                    var user = await AuthenticationData.GetUser(requestorId);
-                    if (user.SchoolID.HasValue) schools = schools.Where(a => a.SchoolID == user.SchoolID.Value);                    
+                    schools = schools.Where(a => a.Users.Any(b => b.UserID == requestorId));
                 }
 
                 foreach (var school in schools.ToArray())
@@ -68,7 +67,7 @@ namespace SelteRia.Business
                 var isAdmin = await AuthenticationData.CheckHasAdmin(requestorId);
                 var isSuprt = await AuthenticationData.CheckHasSupport(requestorId);
 
-                var userSchools = (IQueryable<UserSchoolLink>)ctx.UserSchools
+                var userSchools = (IQueryable<UserSchoolLink>)ctx.Users.SelectMany(a => a.Schools)
                     .Include(x => x.School);
 
                 if (isSuprt && !isAdmin) userSchools = userSchools.Where(a => a.School.SupportAccess);
@@ -150,9 +149,7 @@ namespace SelteRia.Business
                     authSchools = authSchools.Where(a => a.SupportAccess);
                 else if (!isAdmin)
                 {
-                    var user = await AuthenticationData.GetUser(requestorId);
-                    if (user.SchoolID.HasValue)
-                        authSchools = authSchools.Where(a => a.SchoolID == user.SchoolID.Value);
+                    authSchools = authSchools.Where(a => a.Users.Any(b => b.UserID == requestorId));
                 }
 
                 foreach (var school in await authSchools.Select(TDS_School.AuthSchool).ProcessFilterAndSort(filterExpression, sortExpression))

@@ -34,7 +34,7 @@ namespace SelteRia.Model
         /// User and School have internal setters and no DataMember mark, so contract serialisation
         /// skips them.
         /// </summary>
-        public User User { get; internal set; }
+        public DBData.Authentication.Model.User User { get; internal set; }
         public School School { get; internal set; }
 
         /// <summary>

@@ -207,6 +207,11 @@ namespace SelteRia.Model
             }
         }
 
+        /// <summary>
+        /// Query projection of a stored client system, as a caller that is not a system administrator sees it.
+        /// </summary>
+        public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.ClientSystem, ClientSystem>> Projection => data => new ClientSystem(data, false);
+
         public ClientSystem()
         {
             ID = 0;

@@ -20,6 +20,10 @@ namespace SelteRia.Model
         {
         }
 
+        internal TDS_UserSchool(DBData.Authentication.Model.UserSchoolLink link) : base(link.School)
+        {
+        }
+
         public TDS_UserSchool(CORE_GetUserSchoolsResult data, System.Globalization.TextInfo textInfo)
         {
             ID = data.ID;
