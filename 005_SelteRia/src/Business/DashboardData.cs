@@ -24,7 +24,7 @@ namespace SelteRia.Business
             {
                 // Both branches currently run the same query, so the permission result does not
                 // change what is returned. Returns null when the school has no dashboard.
-                if(permissions.CanAdminWrite(Security.Permission.ManageApp))
+                if(permissions.CanAdminWrite(ZenvaFen.Security.Security.Permission.Applications))
                     return await ctx.Dashboards.Include(a => a.Banner)
                         .Include(a => a.Widgets).ThenInclude(a => a.Contacts)
                         .Include(a => a.Widgets).ThenInclude(a => a.Files)

@@ -166,7 +166,7 @@ namespace SelteRia.Business
             using (var db = new TDSContext())
             {
                 var logs = new TypedLogChangeSetCollection<TDS_EmailServer>();
-                var changeSet = new TypedLogChangeSet<TDS_EmailServer>(server.ID, server.Address, data: server);
+                var changeSet = new TypedLogChangeSet<TDS_EmailServer>(server.ID, server.Address, server.Address, server);
 
                 // Zero marks an unsaved server; only stored servers can be updated.
                 if (server.ID == 0)
@@ -202,7 +202,7 @@ namespace SelteRia.Business
                 changeSet.LoggedChange(currServer, server, "UseSSL");
                 changeSet.LoggedChange(currServer, server, "UserName");
                 changeSet.LoggedChange(currServer, server, "Password");
-                ((LogChangeSet)changeSet).LoggedChange(currServer, "Tested", null);
+                ((LogChangeSet)changeSet).LoggedChange(currServer, "Tested", (object)null);
                 changeSet.LoggedChange(currServer, server, "ErrorMessage");
 
 
@@ -293,7 +293,7 @@ namespace SelteRia.Business
         static async Task EditSendFromAddress(TDSContext db, TDS_SendFromAddress address, int requestorId)
         {
             var logs = new TypedLogChangeSetCollection<TDS_SendFromAddress>();
-            var changeSet = new TypedLogChangeSet<TDS_SendFromAddress>(address.ID, address.Address, data: address);
+            var changeSet = new TypedLogChangeSet<TDS_SendFromAddress>(address.ID, address.Address, address.Address, address);
 
             ValidateAddress(address);
 
@@ -323,7 +323,7 @@ namespace SelteRia.Business
                 changeSet.LoggedChange(currAddress, address, "Default");
                 changeSet.LoggedChange(currAddress, address, "Address");
                 changeSet.LoggedChange(currAddress, address, "Global");
-                ((LogChangeSet)changeSet).LoggedChange(currAddress, "Tested", null);
+                ((LogChangeSet)changeSet).LoggedChange(currAddress, "Tested", (object)null);
                 currAddress.EditedBy = requestorId;
                 currAddress.EditedOn = DatesAndTimes.Now;
                 logs.Add(changeSet);
@@ -604,11 +604,11 @@ namespace SelteRia.Business
                 var logs = new TypedLogChangeSetCollection<TDS_EmailServer>();
                 // The stored address is used for the log label. The incoming server supplies the
                 // values to compare against.
-                var changeSet = new TypedLogChangeSet<TDS_EmailServer>(server.ID, currServer.Address, data: server); // Send 'new' server to check changes against
+                var changeSet = new TypedLogChangeSet<TDS_EmailServer>(server.ID, currServer.Address, currServer.Address, server); // Send 'new' server to check changes against
 
                 // Records the test outcome and message as a logged change on the stored row.
                 changeSet.LoggedChange(currServer, "Tested", passed);
-                changeSet.LoggedChange(currServer, "ErrorMessage", message);
+                changeSet.LoggedChange(currServer, "ErrorMessage", (object)message);
 
                 currServer.EditedBy = requestorId;
                 currServer.EditedOn = DatesAndTimes.Now;
@@ -641,9 +641,9 @@ namespace SelteRia.Business
                 var logs = new TypedLogChangeSetCollection<TDS_SendFromAddress>();
                 // The stored address is the log label, and the incoming address is compared
                 // against.
-                var changeSet = new TypedLogChangeSet<TDS_SendFromAddress>(address.ID, currAddress.Address, data: address); // Send 'new' address to check against
+                var changeSet = new TypedLogChangeSet<TDS_SendFromAddress>(address.ID, currAddress.Address, currAddress.Address, address); // Send 'new' address to check against
                 changeSet.LoggedChange(currAddress, "Tested", passed);
-                changeSet.LoggedChange(currAddress, "ErrorMessage", message);
+                changeSet.LoggedChange(currAddress, "ErrorMessage", (object)message);
 
                 currAddress.EditedBy = requestorId;
                 currAddress.EditedOn = DatesAndTimes.Now;

@@ -93,57 +93,26 @@ namespace SelteRia.Business
         {
             await Enqueue(new QueuedExportFile[] { new QueuedExportFile() { FileId = fileId, Type = type, SubType = subType, Date = date } }, schoolId, requestorId);
         }
-        /// <summary>
-        /// The sequence is enumerated twice, for the count and for the loop, so it must yield the
-        /// same files both times.
-        /// </summary>
         public static async Task Enqueue(IEnumerable<QueuedExportFile> files, int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             using (var db = new TDSContext())
             {
-                using(var dbAuth = new DBData.Authentication.AuthContext())
                 {
-                    DBData.Authentication.Model.School school = (await dbAuth.GetSchool(schoolId));
-
                     EXPORT_Bundle bundle = new EXPORT_Bundle()
                     {
-                        RequestedBy = requestorId,
-                        SchoolID = schoolId,
-                        CreatedOn = DateTime.UtcNow,
-                        ModifiedOn = DateTime.UtcNow,
-                        ExpectedFiles = files.Count()
+                        Id = Guid.NewGuid(),
+                        CreatedBy = requestorId,
+                        CreatedOn = DateTime.UtcNow
                     };
-
-                    //This is all wrapped in the school check above, so we don't need to check it again.
-                    DBData.Authentication.Model.Export export = (await dbAuth.GetExports_ForSchool(schoolId)).
-                        FirstOrDefault(a => a.Type == (int)ExportTypes.ExportData);
-
-                    if(export == null)
-                    {
-                        export = new DBData.Authentication.Model.Export()
-                        {
-                            Type = 5, //Copied from our current flow of data. We don't currently use a proper template and just work with the defaults
-                            SchoolID = schoolId,
-                            CreatedOn = DateTime.UtcNow,
-                            ModifiedOn = DateTime.UtcNow,
-                            CreatedBy = requestorId,
-                            ModifiedBy = requestorId
-                        };
-
-                        // Saved first so its ID exists before the bundle refers to it.
-                        await export.Save();
-                    }
-
-                    bundle.ExportID = export.ID;
 
                     db.EXPORT_Bundles.Add(bundle);
 
                     foreach (QueuedExportFile file in files)
                     {
                         // A failing file check stops the method before SaveChangesAsync, so none
-                        // of the bundle is stored, though a new export created above stays saved.
+                        // of the bundle is stored.
                         await CheckPermissionToExport(file, requestorId);
 
                         DBData.Primary.Model.EXPORT_File fle = new DBData.Primary.Model.EXPORT_File()
@@ -154,7 +123,7 @@ namespace SelteRia.Business
                             FileId = (long)file.FileId,
                             SchoolID = schoolId,
                             SubType = file.SubType == QueuedExportSubType.Undefined ? null : (int)file.SubType,
-                            ExportDate = file.Date
+                            Date = file.Date
                         };
 
                         bundle.EXPORT_BundleFiles.Add(new EXPORT_BundleFile()
@@ -226,54 +195,7 @@ namespace SelteRia.Business
 
             using (var db = new TDSContext())
             {
-                //Get the list of files so that we can see which of them
-                //are not part of any other bundle
                 EXPORT_Bundle dbBundle = await db.EXPORT_Bundles.FirstAsync(x => x.Id == id);
-                // Files also linked to another bundle stay tied to it; only files used by this
-                // bundle alone are released below.
-                var links = await db.EXPORT_BundleFiles.Where(ebf => ebf.ExportBundleId == id)
-                    .Join(db.EXPORT_BundleFiles, ebf => ebf.ExportFileId, other => other.ExportFileId, (ebf, other) => new { ebf, other })
-                    .Join(db.EXPORT_Files, a => a.ebf.ExportFileId, fle => fle.Id, (a, fle) => new { a.ebf, a.other, fle })
-                    .ToArrayAsync();
-                // Each link is paired with every link to the same file, its own included, so a
-                // group of one means no other bundle uses that file.
-                var unlinked = links
-                    .GroupBy(a => new { a.ebf, a.fle }, a => a.other)
-                    .Where(g => g.Count() == 1)
-                    .Select(g => g.Key.fle).ToArray();
-
-                // Left lazy, so each of the queries below filters by these ids when it runs.
-                var dbFileIds = unlinked.Select(x => x.FileId);
-
-                if (unlinked.Count(x => x.Type == 0) > 0) //TDF
-                {
-                    var dbFiles = db.TDFXes.Where(x => dbFileIds.Contains(x.ID));
-
-                    foreach (var file in dbFiles)
-                    {
-                        file.UnBundledBundleId = null;
-                    }
-                }
-
-                if (unlinked.Count(x => x.Type == 2) > 0) //DOF
-                {
-                    var dbFiles = db.DOFs.Where(x => dbFileIds.Contains(x.ID));
-
-                    foreach (var file in dbFiles)
-                    {
-                        file.UnBundledBundleId = null;
-                    }
-                }
-
-                if (unlinked.Count(x => x.Type == 1) > 0) //SOF
-                {
-                    var dbFiles = db.SOFXes.Where(x => dbFileIds.Contains(x.ID));
-
-                    foreach (var file in dbFiles)
-                    {
-                        file.UnBundledBundleId = null;
-                    }
-                }
 
                 db.EXPORT_Bundles.Remove(dbBundle);
 

@@ -330,11 +330,11 @@ namespace SelteRia.Business
                 {
                     user.FirstName = GetPropertyByName(displayValues, mappingConfig.FirstName);
                     user.LastName = GetPropertyByName(displayValues, mappingConfig.LastName);
-                    user.Emails = new LockableCollection<Model.EmailAddress>(new Model.EmailAddress
+                    user.Emails = new List<Model.EmailAddress> { new Model.EmailAddress
                     {
                         Primary = true,
                         Address = GetPropertyByName(displayValues, mappingConfig.EmailAddress)
-                    });
+                    } };
 
                     // Only the code for the requested user type is filled in. Any other UserType
                     // value leaves both codes unset, and the user is still added.

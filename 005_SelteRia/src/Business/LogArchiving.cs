@@ -117,30 +117,21 @@ namespace SelteRia.Business
 						&& p.ActionDate < DatesAndTimes.Now.Date.AddDays(-expiredDays))
 						.Select(schoolSystemLog => new SchoolLog
 						{
-							RowType = "SystemLog",
-							Id = schoolSystemLog.ID,
-							SourceType = schoolSystemLog.SourceType,
-							ActionDate = schoolSystemLog.ActionDate,
-							Action = schoolSystemLog.Action,
-							ActionResult = schoolSystemLog.ActionResult,
-							ActionDetails = schoolSystemLog.ActionDetails,
-							UserID = schoolSystemLog.UserID,
-							ActionRequested = schoolSystemLog.ActionRequested,
-							ClassID = (long)schoolSystemLog.ClassID,
-							TestAdminID = (long)schoolSystemLog.TestAdminID,
-							TestID = (long)schoolSystemLog.TestID,
-							ItemID1 = (long)schoolSystemLog.ItemID1,
-							ItemID2 = (long)schoolSystemLog.ItemID2,
-							ItemID3 = (long)schoolSystemLog.ItemID3,
-							Score1 = (decimal)schoolSystemLog.Score1,
-							Score2 = (decimal)schoolSystemLog.Score2,
-							Score3 = (decimal)schoolSystemLog.Score3,
-							FixedForm = (int)schoolSystemLog.FixedForm,
-							Offset = (int)schoolSystemLog.Offset,
-							Length = (int)schoolSystemLog.Length,
-							GroupID = (long)schoolSystemLog.GroupID,
-							VideoTimestamp = schoolSystemLog.VideoTimestamp,
-							SesssionID = schoolSystemLog.SesssionID
+							ID = schoolSystemLog.ID,
+							Operation = ((Logging.Log.Operation)schoolSystemLog.Operation).ToString(),
+							DataType = ((Logging.Log.DataType)schoolSystemLog.DataType).ToString(),
+							SchoolID = schoolSystemLog.SchoolID,
+							FileType = schoolSystemLog.FileType.ToString(),
+							FileID = schoolSystemLog.FileID,
+							DataID = schoolSystemLog.DataID,
+							SecondaryDataID = schoolSystemLog.SecondaryDataID,
+							DataName = schoolSystemLog.DataName,
+							DataCode = schoolSystemLog.DataCode,
+							FieldName = schoolSystemLog.FieldName,
+							StartValue = schoolSystemLog.StartValue,
+							EndValue = schoolSystemLog.EndValue,
+							ActionUser = schoolSystemLog.ActionUser.ToString(),
+							ActionDate = schoolSystemLog.ActionDate
 						}).ToListAsync();
 				return result;
 			}

@@ -76,9 +76,9 @@ namespace SelteRia.Business
                 if (dataTypeId == 3)
                 {
                     if (value == (int)TDS_QueryFilterItem.OperationType.GreaterThan
-                        || value == (int)TDS_QueryFilterItem.OperationType.GreaterThanOrEqual
+                        || value == (int)TDS_QueryFilterItem.OperationType.GreaterThanEqual
                         || value == (int)TDS_QueryFilterItem.OperationType.LessThan
-                        || value == (int)TDS_QueryFilterItem.OperationType.LessThanOrEqual)
+                        || value == (int)TDS_QueryFilterItem.OperationType.LessThanEqual)
                         continue;
                 }
                 if (dataTypeId == 4)
@@ -101,9 +101,9 @@ namespace SelteRia.Business
         {
             {(int) TDS_QueryFilterItem.OperationType.Equals, " = "},
             {(int) TDS_QueryFilterItem.OperationType.GreaterThan, " > "},
-            {(int) TDS_QueryFilterItem.OperationType.GreaterThanOrEqual, " >= "},
+            {(int) TDS_QueryFilterItem.OperationType.GreaterThanEqual, " >= "},
             {(int) TDS_QueryFilterItem.OperationType.LessThan, " < "},
-            {(int) TDS_QueryFilterItem.OperationType.LessThanOrEqual, " <= "},
+            {(int) TDS_QueryFilterItem.OperationType.LessThanEqual, " <= "},
             {(int) TDS_QueryFilterItem.OperationType.NotEquals, " != "},
         };
 

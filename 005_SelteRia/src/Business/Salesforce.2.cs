@@ -26,10 +26,11 @@ namespace SelteRia.Business
         /// <summary>
         /// Synchronise the TDS school and subscriber data from the Salesforce selected accounts.
         /// </summary>
+        /// <param name="requestorId">The admin user the sync runs as; every school, setting and subscription write is checked against it</param>
         /// <param name="singleSchool">Gets a single Salesforce account by school ID</param>
         /// <param name="activation">Activation email for the school administrator</param>
         /// <param name="targetSchool">The target school ID to synchronised</param>
-        public static async Task SyncWithSalesforce(string singleSchool = "", string activation = null, long? targetSchool = null)
+        public static async Task SyncWithSalesforce(int requestorId, string singleSchool = "", string activation = null, long? targetSchool = null)
         {
             // Initialise salesforce bulk client
             SalesforceClient client = new SalesforceClient();
@@ -38,7 +39,7 @@ namespace SelteRia.Business
             var accounts = await client.GetSalesforceAccounts(singleSchool);
 
             // Product subscriptions are matched to client systems by these names.
-            var clientSystems = await ClientSystemData.GetClientSystemList();
+            var clientSystems = await ClientSystemData.GetClientSystemList(0, requestorId);
 
             // First throws if a client system name is missing. This happens before the per-account
             // try, so it aborts the whole sync rather than one account.
@@ -59,8 +60,8 @@ namespace SelteRia.Business
                 {
                     // Get the account school from account
                     TDS_School school = targetSchool != null 
-                        ? await SchoolData.GetSchool(targetSchool.Value) 
-                        : await SchoolData.GetSchool(account.Id);
+                        ? await SchoolData.GetSchool(targetSchool.Value, requestorId) 
+                        : await SchoolData.GetSchool(account.Id, requestorId);
                     
                     // A missing school is created only in multi-account mode. With a target
                     // school, a lookup miss fails this account instead.
@@ -69,7 +70,7 @@ namespace SelteRia.Business
                         // School not found in TDS, check if this is a new school
                         if (targetSchool != null) throw new Exception("Target school not found");
 
-                        school = SchoolData.GetNewSchool(account.Id);
+                        school = SchoolData.GetNewSchool(account.Id, requestorId);
                     }
 
                     // Update school record details
@@ -80,14 +81,14 @@ namespace SelteRia.Business
 
                     // A school whose ID is not above zero is treated as new and added. The
                     // returned record supplies the ID used for every later write.
-                    if (school.ID > 0) school = await SchoolData.UpdateSchool(school);
-                    else school = await SchoolData.AddSchool(school);
+                    if (school.ID > 0) school = await SchoolData.UpdateSchool(school, requestorId);
+                    else school = await SchoolData.AddSchool(school, requestorId);
 
                     // Add sync status message
-                    await SettingsData.AddSetting(school.ID, "Salesforce_Sync_Status", "Synchronising school data...");
+                    await SettingsData.AddSetting(school.ID, "Salesforce_Sync_Status", "Synchronising school data...", requestorId);
 
                     // Check if portal address exists
-                    var portalAddress = await SchoolData.GetSchoolAddressList(school.ID, true);
+                    var portalAddress = await SchoolData.GetSchoolAddressList(school.ID, true, requestorId);
                     // Only the first portal address is kept in sync. One is created when none
                     // exists.
                     var address = portalAddress.FirstOrDefault();
@@ -95,27 +96,26 @@ namespace SelteRia.Business
                     if (address is null)
                     {
                         // Add a new address
-                        address = await SchoolData.AddSchoolAddress(school.ID);
+                        address = await SchoolData.AddSchoolAddress(school.ID, requestorId);
                     }
 
                     address.City = account.Suburb ?? "";
                     // City is capped at 40 characters, so a 45-character suburb keeps its first
                     // 40. A null suburb becomes an empty string first, so Length is safe.
                     address.City = address.City.Length > 40 ? address.City.Substring(0, 40) : address.City;
-                    // The state ID depends on the country as well as the state name.
-                    address.State = GeographicData.GetStateID(account.State, account.Country);
+                    address.State = GeographicData.GetStateID(account.State);
                     address.Country = GeographicData.GetCountryID(account.Country);
-                    await ContactData.UpdateAddress(address);
+                    await ContactData.UpdateAddress(address, requestorId);
 
                     // Add sync status message
-                    await SettingsData.AddSetting(school.ID, "Salesforce_Sync_Status", "Synchronising subscription data...");
+                    await SettingsData.AddSetting(school.ID, "Salesforce_Sync_Status", "Synchronising subscription data...", requestorId);
 
                     // Get all of the school user roles
-                    var roles = await UserRolesData.List(school.ID, true);
+                    var roles = await UserRolesData.List(school.ID, true, requestorId);
                     var rolesToUpdate = new List<UserRole>();
 
                     // Get all of the school subscriptions
-                    var subscriptions = await ProductSubscriptionData.GetProductSubscriptionList(school.ID);
+                    var subscriptions = await ProductSubscriptionData.GetProductSubscriptionList(school.ID, requestorId);
                     var toAdd = new List<NORLAVEX_ProductSubscription>();
                     var toRemove = new List<NORLAVEX_ProductSubscription>();
 
@@ -349,10 +349,10 @@ namespace SelteRia.Business
                     else if (prefsMngrSubs.Any()) toRemove.AddRange(prefsMngrSubs);
 
                     // Add sync status message
-                    await SettingsData.AddSetting(school.ID, "Salesforce_Sync_Status", "Synchronising user data...");
+                    await SettingsData.AddSetting(school.ID, "Salesforce_Sync_Status", "Synchronising user data...", requestorId);
 
                     // Check if school contact exists
-                    var schoolContacts = await SchoolData.GetSchoolContactList(school.ID, true);
+                    var schoolContacts = await SchoolData.GetSchoolContactList(school.ID, true, requestorId);
                     // The invoice contact is matched to a school contact by exact first and last
                     // name. If several people share a name, the first pair whose sales contact has
                     // EmailInvoice wins.
@@ -380,16 +380,16 @@ namespace SelteRia.Business
                     }
 
                     // Add or update the subscription records
-                    await ProductSubscriptionData.AddProductSubscription(toAdd, school.ID);
+                    await ProductSubscriptionData.AddProductSubscription(toAdd, school.ID, requestorId);
                     // Subscriptions queued in toRemove are still in subscriptions, so they are
                     // updated here before being deleted below. The in-place edits made above are
                     // saved only because this list is passed back.
-                    await ProductSubscriptionData.UpdateProductSubscription(subscriptions);
+                    await ProductSubscriptionData.UpdateProductSubscription(subscriptions, requestorId);
                     // This call is made even when nothing is queued, in which case it gets an
                     // empty array.
-                    await ProductSubscriptionData.DeleteProductSubscription(toRemove.Select(a => a.ID).ToArray());
+                    await ProductSubscriptionData.DeleteProductSubscription(toRemove.Select(a => a.ID).ToArray(), requestorId);
 
-                    foreach (var item in rolesToUpdate) await UserRolesData.Update(school.ID, item);
+                    foreach (var item in rolesToUpdate) await UserRolesData.Update(school.ID, item, requestorId);
                 }
                 catch (Exception ex)
                 {
@@ -407,14 +407,14 @@ namespace SelteRia.Business
             {
                 // Update status message
                 if (targetSchool != null)
-                    await SettingsData.AddSetting((int)targetSchool.Value, "Salesforce_Sync_Status", "Sending user activation emails...");
+                    await SettingsData.AddSetting((int)targetSchool.Value, "Salesforce_Sync_Status", "Sending user activation emails...", requestorId);
 
                 // Retrieve the target user
-                var user = await UserData.GetUserByEmail(activation);
+                var user = await UserData.GetUserByEmail(activation, requestorId);
                 
                 // Check user exists then send activation email
                 if (user != null)
-                    await UserData.SendActivationEmails([user.ID]);
+                    await new UserData().SendActivationEmail([user.ID], requestorId);
             }
         }
     }

@@ -79,7 +79,7 @@ namespace SelteRia.Business
             var results = await GetSchoolFileList(schoolId, notRecycled, requestorId);
             // Item IDs come from separate tables, so the same ID can appear under different types.
             // The type is part of the match for that reason. Returns null when nothing matches.
-            return results.Where(p => p.Type == type && p.ID == itemId).FirstOrDefault();
+            return results.Where(p => p.FileType == type && p.ID == itemId).FirstOrDefault();
         }
 
         public static async Task<IEnumerable<TDS_SystemFileDetails>> GetSchoolFileList(int schoolId, bool notRecycled, int requestorId)
@@ -121,12 +121,12 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_SystemFileDetails>> GetPublishingSchoolFileList(int schoolId, bool notRecycled, int requestorId)
         {
-            // Folders are kept only while not ItemPublished. Every other type passes through
+            // Folders are kept only while not Published. Every other type passes through
             // untouched. The grouping exists only to apply that rule to folders alone.
             return (await GetSchoolFileList(schoolId, notRecycled, requestorId))
-                .GroupBy(p => p.Type)
+                .GroupBy(p => p.FileType)
                 .Select(p => p.Key == TDS_SystemFileDetails.SystemFileType.Folder ?
-                    p.Where(q => !q.ItemPublished)
+                    p.Where(q => !q.Published)
                 : p
                 ).SelectMany(p => p).ToArray();
 
@@ -135,7 +135,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<TDS_SystemFileDetails>> GetArchivedSchoolFileList(int schoolId, bool notRecycled, int requestorId)
         {
             return (await GetSchoolFileList(schoolId, notRecycled, requestorId))
-                .Where(p => p.FolderType != TDS_SystemFileDetails.SystemFileType.Project)
+                .Where(p => p.Archived)
                 .ToArray();
 
         }

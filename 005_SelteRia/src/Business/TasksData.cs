@@ -37,9 +37,8 @@ namespace SelteRia.Business
 			{
 				// Distinct before counting keeps this total in step with the paged list, which
 				// applies the same filter.
-				result = await db.Tasks_Tasks
-					.Where(p => p.SchoolID.Equals(schoolId) && p.RecycledOn.HasValue != notRecycled)
-					.GenerateFilteredQuery(filterExpression)
+				result = await filterExpression.GenerateFilteredQuery(db.Tasks_Tasks
+					.Where(p => p.SchoolID.Equals(schoolId) && p.RecycledOn.HasValue != notRecycled))
 					.Distinct()
 					.CountAsync();
 			}
@@ -562,7 +561,7 @@ namespace SelteRia.Business
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
 				foreach (Tasks_PublishAction task in db.Tasks_PublishActions
-					.Where(p => p.SchoolID.Equals(schoolId)))
+					.Where(p => p.Task.SchoolID.Equals(schoolId)))
 				{
 					result.Add(new Model.ScheduledTasks.PublishAction(task));
 				}
@@ -579,7 +578,7 @@ namespace SelteRia.Business
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
 				foreach (Tasks_PublishAction task in db.Tasks_PublishActions
-					.Where(p => p.SchoolID.Equals(schoolId) && p.RecycledOn.HasValue != notRecycled))
+					.Where(p => p.Task.SchoolID.Equals(schoolId) && p.RecycledOn.HasValue != notRecycled))
 				{
 					result.Add(new Model.ScheduledTasks.PublishAction(task));
 				}
@@ -1356,7 +1355,7 @@ namespace SelteRia.Business
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
 				foreach (Tasks_Execution task in db.Tasks_Executions
-					.Where(p => p.SchoolID.Equals(schoolId)))
+					.Where(p => p.Task.SchoolID.Equals(schoolId)))
 				{
 					result.Add(new Model.ScheduledTasks.Execution(task));
 				}
@@ -1373,7 +1372,7 @@ namespace SelteRia.Business
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
 				foreach (Tasks_Execution task in db.Tasks_Executions
-					.Where(p => p.SchoolID.Equals(schoolId) && p.RecycledOn.HasValue != notRecycled))
+					.Where(p => p.Task.SchoolID.Equals(schoolId) && p.RecycledOn.HasValue != notRecycled))
 				{
 					result.Add(new Model.ScheduledTasks.Execution(task));
 				}
@@ -2022,8 +2021,8 @@ namespace SelteRia.Business
 				// FileType 1 picks this file kind; the SOF and DOF versions differ only in using 2
 				// and 3.
 				foreach (var temp in await db.Tasks_Executions
-					.Where(a => tdfIds.Contains(a.TDF_Publish_Action.FileID) && a.TDF_Publish_Action.MT_TDF.FileType == 1 && a.Complete == false && now <= a.Date)
-					.Select(a => new { a.TDF_Publish_Action.FileID, a.Date })
+					.Where(a => a.Complete == false && now <= a.Date)
+					.SelectMany(a => a.Task.Tasks_PublishActions.Where(p => p.Type == 1 && tdfIds.Contains(p.FileID)), (a, p) => new { p.FileID, a.Date })
 					.ToArrayAsync())
 				{
 					results.Add(temp.FileID, temp.Date);
@@ -2040,8 +2039,8 @@ namespace SelteRia.Business
 			{
 				DateTime now = DateTime.Now;
 				foreach (var temp in await db.Tasks_Executions
-					.Where(a => sofIds.Contains(a.TDF_Publish_Action.FileID) && a.TDF_Publish_Action.MT_TDF.FileType == 2 && a.Complete == false && now <= a.Date)
-					.Select(a => new { a.TDF_Publish_Action.FileID, a.Date })
+					.Where(a => a.Complete == false && now <= a.Date)
+					.SelectMany(a => a.Task.Tasks_PublishActions.Where(p => p.Type == 2 && sofIds.Contains(p.FileID)), (a, p) => new { p.FileID, a.Date })
 					.ToArrayAsync())
 				{
 					results.Add(temp.FileID, temp.Date);
@@ -2058,8 +2057,8 @@ namespace SelteRia.Business
 			{
 				DateTime now = DateTime.Now;
 				foreach (var temp in await db.Tasks_Executions
-					.Where(a => dofIds.Contains(a.TDF_Publish_Action.FileID) && a.TDF_Publish_Action.MT_TDF.FileType == 3 && a.Complete == false && now <= a.Date)
-					.Select(a => new { a.TDF_Publish_Action.FileID, a.Date })
+					.Where(a => a.Complete == false && now <= a.Date)
+					.SelectMany(a => a.Task.Tasks_PublishActions.Where(p => p.Type == 3 && dofIds.Contains(p.FileID)), (a, p) => new { p.FileID, a.Date })
 					.ToArrayAsync())
 				{
 					results.Add(temp.FileID, temp.Date);

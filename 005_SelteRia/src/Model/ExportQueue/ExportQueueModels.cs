@@ -48,6 +48,22 @@ namespace SelteRia.Model.ExportQueue
         [DataMember]
         public QueuedExportFile[] EXPORT_Files { get; set; }
 
+        public QueuedExportBundle()
+        {
+        }
+
+        /// <summary>
+        /// A bundle is complete once every one of its files is.
+        /// </summary>
+        public QueuedExportBundle(DBData.Primary.Model.EXPORT_Bundle baseData)
+        {
+            Id = baseData.Id;
+            CreatedOn = baseData.CreatedOn;
+            CreatedBy = baseData.CreatedBy;
+            EXPORT_Files = baseData.EXPORT_BundleFiles.Where(a => a.ExportFile != null).Select(a => new QueuedExportFile(a.ExportFile)).ToArray();
+            Complete = EXPORT_Files.All(a => a.CompletedOn.HasValue);
+        }
+
         /// <summary>
         /// Refuses to build until Complete, so callers never get a partial archive.
         /// </summary>

@@ -68,6 +68,9 @@ public class Execution
     /// <summary>
     /// Date keeps the kind it was read with, unlike the audit dates.
     /// </summary>
+    /// <summary>Query projection through the mapping constructor below.</summary>
+    public static System.Linq.Expressions.Expression<Func<MDB.Model.Tasks_Execution, Execution>> Projection => a => new Execution(a);
+
     internal Execution(MDB.Model.Tasks_Execution execution)
     {
         ID = execution.ID;

@@ -98,6 +98,9 @@ namespace SelteRia.Model.ScheduledTasks
         /// <summary>
         /// The specific constructor is for when retrieving the first list of business objects and the primary object is known to exist
         /// </summary>
+        /// <summary>Query projection through the mapping constructor below.</summary>
+        public static System.Linq.Expressions.Expression<Func<DBModel.Tasks_Occurrence, Occurrence>> Projection => a => new Occurrence(a);
+
         internal Occurrence(DBModel.Tasks_Occurrence occurrence)
         {
             //This gives the business layer secondary access to fields and property setters without allowing others layers to use non-public methods

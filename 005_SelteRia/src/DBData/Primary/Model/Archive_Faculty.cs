@@ -37,5 +37,7 @@ namespace SelteRia.DBData.Primary.Model
         [InverseProperty("Faculty")]
         public virtual ICollection<Archive_Course> Archive_Courses { get; set; } = new HashSet<Archive_Course>();
         public virtual ICollection<Archive_FacultyTeacher> Archive_FacultyTeachers { get; set; } = new HashSet<Archive_FacultyTeacher>();
+        /// <summary>The faculty's key in the published file, matching archived faculties on republish.</summary>
+        public Guid? FacultyKey { get; set; }
     }
 }
