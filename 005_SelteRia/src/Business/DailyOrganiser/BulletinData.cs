@@ -71,7 +71,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task<Model.BulletinMessage?> GetBulletinMessage(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckBulletinMessageAccess(itemId, requestorId);
+            await DataAccessSecurity.CanAccessBulletin(itemId, requestorId);
 
             Model.BulletinMessage? result = null;
 
@@ -166,7 +166,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 //Access check
-                await DataAccessSecurity.CheckBulletinMessageAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.CanAccessBulletin(items.Select(p => p.ID).ToArray(), requestorId);
 
                 using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false)) //Modifying data
                 {
@@ -221,7 +221,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task DeleteBulletinMessages(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckBulletinMessageAccess(itemIds, requestorId);
+            await DataAccessSecurity.CanAccessBulletin(itemIds, requestorId);
 
             DBModel.DO_BulletinMessage[] items = [];
             int? dofId = null;

@@ -490,7 +490,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// </summary>
         public static async Task<TimetableBundle> GetTimetableBundle(int timetableId, int requestorId)
         {
-            await DataAccessSecurity.CheckTimetableArchiveAccess(timetableId, requestorId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(timetableId, requestorId);
 
             TimetableBundle data = new TimetableBundle();
 

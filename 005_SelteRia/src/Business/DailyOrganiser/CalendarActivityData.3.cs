@@ -95,7 +95,7 @@ namespace SelteRia.Business.DailyOrganiser
             int? dofId = null;
             List<SelteRia.Model.Daily.CalendarActivity> items = new List<SelteRia.Model.Daily.CalendarActivity>();
 
-            await DataAccessSecurity.CheckCalendarActivityAccess(itemIds, requestorId);
+            await DataAccessSecurity.ValidateUserAccessToCalendarActivities(itemIds, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, noLazy: true, editTracking: false))
             {

@@ -38,7 +38,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 //access checking
-                await DataAccessSecurity.CheckCalendarActivityAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.ValidateUserAccessToCalendarActivities(items.Select(p => p.ID).ToArray(), requestorId);
 
                 //placeholders defined here for access outside of using
                 bool logChange = false;

@@ -93,7 +93,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// </summary>
         public static async Task<CalendarActivity?> GetCalendarActivity(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckCalendarActivityAccess(itemId, requestorId);
+            await DataAccessSecurity.ValidateUserAccessToCalendarActivities(itemId, requestorId);
 
             CalendarActivity? result = null;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
@@ -199,7 +199,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 // Access is checked once for the whole batch before any row is read.
-                await DataAccessSecurity.CheckCalendarActivityAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.ValidateUserAccessToCalendarActivities(items.Select(p => p.ID).ToArray(), requestorId);
 
                 var dirty = false;
                 int? dofId = null;
@@ -280,7 +280,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 // Access is checked once for the whole batch before any row is read.
-                await DataAccessSecurity.CheckCalendarActivityAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.ValidateUserAccessToCalendarActivities(items.Select(p => p.ID).ToArray(), requestorId);
 
                 var dirty = false;
                 int? dofId = null;

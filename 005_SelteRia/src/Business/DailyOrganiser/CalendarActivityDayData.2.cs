@@ -74,7 +74,7 @@ public class CalendarActivityDayData
   public static async Task<IEnumerable<CalendarActivityDay>> GetCalendarActivityDay_ListForActivities(
     IEnumerable<int> activityIds, int requestorId)
   {
-    await DataAccessSecurity.CheckCalendarActivityAccess(activityIds, requestorId);
+    await DataAccessSecurity.ValidateUserAccessToCalendarActivities(activityIds, requestorId);
     var result = new CalendarActivityDay[] { };
     using var db = new TDSContext();
     result = await
@@ -157,7 +157,7 @@ public class CalendarActivityDayData
 
   public static async Task<CalendarActivityDay?> GetCalendarActivityDay(int itemId, int requestorId)
   {
-    await DataAccessSecurity.CheckCalendarActivityDayAccess(itemId, requestorId);
+    await DataAccessSecurity.CheckAccessCalendarActivityDays(itemId, requestorId);
     CalendarActivityDay? result = null;
     using var db = new TDSContext();
     var data = await db.DO_CalendarActivityDays.FirstOrDefaultAsync(p => p.Id == itemId);
@@ -251,7 +251,7 @@ public class CalendarActivityDayData
     var result = new List<CalendarActivityDay>();
     if (items.Any())
     {
-      await DataAccessSecurity.CheckCalendarActivityDayAccess(
+      await DataAccessSecurity.CheckAccessCalendarActivityDays(
         items.Select(p => p.ID).ToArray(), requestorId);
       var calendarId = 0;
       using var db = new TDSContext();
@@ -304,7 +304,7 @@ public class CalendarActivityDayData
   {
     int? dofId = null;
     var items = new List<CalendarActivityDay>();
-    await DataAccessSecurity.CheckCalendarActivityDayAccess(itemIds, requestorId);
+    await DataAccessSecurity.CheckAccessCalendarActivityDays(itemIds, requestorId);
     using var db = new TDSContext();
     var retries = 5;
     var concurrencyError = true;

@@ -76,7 +76,7 @@ public class CalendarActivityRollClassData
 
     public static async Task<IEnumerable<CalendarActivityRollClass>> GetCalendarActivityRollClass_ListForActivities(IEnumerable<int> activityIds, int requestorId)
     {
-        await DataAccessSecurity.CheckCalendarActivityAccess(activityIds, requestorId);
+        await DataAccessSecurity.ValidateUserAccessToCalendarActivities(activityIds, requestorId);
         using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary);
 
         var items = await db.DO_CalendarActivityRollClasses
@@ -189,7 +189,7 @@ public class CalendarActivityRollClassData
 
     public static async Task<CalendarActivityRollClass> GetCalendarActivityRollClass(int itemId, int requestorId)
     {
-        await DataAccessSecurity.CheckCalendarActivityRollClassAccess(itemId, requestorId);
+        await DataAccessSecurity.ValidateUserAccessToCalendarActivityRollClasses(itemId, requestorId);
         CalendarActivityRollClass result = null;
         using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary);
 
@@ -299,7 +299,7 @@ public class CalendarActivityRollClassData
         var result = new List<CalendarActivityRollClass>();
         if (items.Any())
         {
-            await DataAccessSecurity.CheckCalendarActivityRollClassAccess(items.Select(p => p.ID).ToArray(), requestorId);
+            await DataAccessSecurity.ValidateUserAccessToCalendarActivityRollClasses(items.Select(p => p.ID).ToArray(), requestorId);
             // just a calendarid cache
             int calendarId = 0;
 
@@ -344,7 +344,7 @@ public class CalendarActivityRollClassData
 
     public static async Task DeleteCalendarActivityRollClasss_V3(IEnumerable<int> itemIds, int requestorId)
     {
-        await DataAccessSecurity.CheckCalendarActivityRollClassAccess(itemIds, requestorId);
+        await DataAccessSecurity.ValidateUserAccessToCalendarActivityRollClasses(itemIds, requestorId);
         int? dofId = null;
         var loggedItems = new List<CalendarActivityRollClass>();
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))

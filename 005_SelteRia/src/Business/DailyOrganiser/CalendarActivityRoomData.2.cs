@@ -64,7 +64,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public async static Task<IEnumerable<CalendarActivityRoom>> GetCalendarActivityRoom_ListForActivityDays(IEnumerable<int> activityDayIds, int requestorId)
         {
-            await DataAccessSecurity.CheckCalendarActivityDayAccess(activityDayIds, requestorId);
+            await DataAccessSecurity.CheckAccessCalendarActivityDays(activityDayIds, requestorId);
             var result = new List<CalendarActivityRoom>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
@@ -136,7 +136,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public async static Task<CalendarActivityRoom> GetCalendarActivityRoom(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckCalendarActivityRoomAccess(itemId, requestorId);
+            await DataAccessSecurity.CheckAccessForClassRoles(itemId, requestorId);
             CalendarActivityRoom result = null;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
@@ -211,7 +211,7 @@ namespace SelteRia.Business.DailyOrganiser
             var result = new List<CalendarActivityRoom>();
             if (items.Any())
             {
-                await DataAccessSecurity.CheckCalendarActivityRoomAccess(items.Select(p=>p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.CheckAccessForClassRoles(items.Select(p=>p.ID).ToArray(), requestorId);
                 int calendarId = 0;
 
                 using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
@@ -254,7 +254,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task DeleteCalendarActivityRooms_V3(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckCalendarActivityRoomAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckAccessForClassRoles(itemIds, requestorId);
             int? dofId = null;
             var logData = new List<CalendarActivityRoom>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))

@@ -56,7 +56,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 		public static async Task<IEnumerable<CalendarActivityStudent>> GetCalendarActivityStudent_ListForActivityDays(IEnumerable<int> activityDayIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckCalendarActivityDayAccess(activityDayIds, requestorId);
+			await DataAccessSecurity.CheckAccessCalendarActivityDays(activityDayIds, requestorId);
 
 			List<CalendarActivityStudent> result = new List<CalendarActivityStudent>();
 			using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -71,7 +71,7 @@ namespace SelteRia.Business.DailyOrganiser
 		
 		public static async Task<IEnumerable<string>> Student_ListForActivityLink(int teacherRoomLinkID, int requestorId)
 		{
-			await DataAccessSecurity.CheckCalendarActivityTeacherRoomLinkAccess(new[] { teacherRoomLinkID }, requestorId);
+			await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(new[] { teacherRoomLinkID }, requestorId);
 
 			List<string> result = new List<string>();
 			List<string> temp = new List<string>();
@@ -159,7 +159,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 		public static async Task<CalendarActivityStudent?> GetCalendarActivityStudent(int itemId, int requestorId)
 		{
-			await DataAccessSecurity.CheckCalendarActivityStudentAccess(itemId, requestorId);
+			await DataAccessSecurity.ValidateAccessCalendarActivityStudentIdsAsync(itemId, requestorId);
 
 			CalendarActivityStudent? result = null;
 			using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -316,7 +316,7 @@ namespace SelteRia.Business.DailyOrganiser
 			{
 				#region Check
 
-				await DataAccessSecurity.CheckCalendarActivityStudentAccess(items.Select(p => p.ID).ToArray(), requestorId);
+				await DataAccessSecurity.ValidateAccessCalendarActivityStudentIdsAsync(items.Select(p => p.ID).ToArray(), requestorId);
 
 				#endregion
 
@@ -376,7 +376,7 @@ namespace SelteRia.Business.DailyOrganiser
 			{
 				#region Check
 
-				await DataAccessSecurity.CheckCalendarActivityStudentAccess(items.Select(p => p.ID).ToArray(), requestorId);
+				await DataAccessSecurity.ValidateAccessCalendarActivityStudentIdsAsync(items.Select(p => p.ID).ToArray(), requestorId);
 
 				#endregion
 
@@ -435,7 +435,7 @@ namespace SelteRia.Business.DailyOrganiser
 		{
 			#region Check
 
-			await DataAccessSecurity.CheckCalendarActivityStudentAccess(itemIds, requestorId);
+			await DataAccessSecurity.ValidateAccessCalendarActivityStudentIdsAsync(itemIds, requestorId);
 
 			#endregion
 
@@ -476,7 +476,7 @@ namespace SelteRia.Business.DailyOrganiser
 		{
 			#region Check
 
-			await DataAccessSecurity.CheckCalendarActivityStudentAccess(itemIds, requestorId);
+			await DataAccessSecurity.ValidateAccessCalendarActivityStudentIdsAsync(itemIds, requestorId);
 
 			#endregion
 
@@ -517,7 +517,7 @@ namespace SelteRia.Business.DailyOrganiser
 		{
 			#region Check
 
-			await DataAccessSecurity.CheckCalendarActivityStudentAccess(itemIds, requestorId);
+			await DataAccessSecurity.ValidateAccessCalendarActivityStudentIdsAsync(itemIds, requestorId);
 
 			#endregion
 
@@ -531,7 +531,7 @@ namespace SelteRia.Business.DailyOrganiser
 		{
 			#region Check
 
-			await DataAccessSecurity.CheckCalendarActivityStudentAccess(itemIds, requestorId);
+			await DataAccessSecurity.ValidateAccessCalendarActivityStudentIdsAsync(itemIds, requestorId);
 
 			#endregion
 
@@ -569,7 +569,7 @@ namespace SelteRia.Business.DailyOrganiser
 		{
 			#region Check
 
-			await DataAccessSecurity.CheckCalendarActivityTeacherRoomLinkAccess(oldIds, requestorId);
+			await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(oldIds, requestorId);
 			#endregion
 
 			using (var db = new TDSContext(TDSContext.ConnectionType.Primary))

@@ -80,7 +80,7 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task<IEnumerable<CalendarActivityTeacher>> GetCalendarActivityTeacher_ListForActivityDays(
             IEnumerable<int> activityDayIds, int requestorId)
         {
-            await DataAccessSecurity.CheckCalendarActivityDayAccess(activityDayIds, requestorId);
+            await DataAccessSecurity.CheckAccessCalendarActivityDays(activityDayIds, requestorId);
 
             DO_CalendarActivityTeacher[] temp;
             List<CalendarActivityTeacher> result = new List<CalendarActivityTeacher>();
@@ -194,7 +194,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             CalendarActivityTeacher result;
 
-            await DataAccessSecurity.CheckCalendarActivityTeacherAccess(itemId, requestorId);
+            await DataAccessSecurity.ReadDOCalendarActivityTeacherById(itemId, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -313,7 +313,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             if (items.Any())
             {
-                await DataAccessSecurity.CheckCalendarActivityTeacherAccess(
+                await DataAccessSecurity.ReadDOCalendarActivityTeacherById(
                     items.Select(p => p.ID).ToArray(),
                     requestorId);
 
@@ -388,7 +388,7 @@ namespace SelteRia.Business.DailyOrganiser
             int count = itemIds.Count();
             List<CalendarActivityTeacher> items = new List<CalendarActivityTeacher>();
 
-            await DataAccessSecurity.CheckCalendarActivityTeacherAccess(itemIds, requestorId);
+            await DataAccessSecurity.ReadDOCalendarActivityTeacherById(itemIds, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -417,7 +417,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task DeleteCalendarActivityTeachers_V3(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckCalendarActivityTeacherAccess(itemIds, requestorId);
+            await DataAccessSecurity.ReadDOCalendarActivityTeacherById(itemIds, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {

@@ -100,7 +100,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 		public static async Task<CalendarActivityTeacherRoomLink> GetCalendarActivityTeacherRoomLink(int itemId, int requestorId)
 		{
-			await DataAccessSecurity.CheckCalendarActivityTeacherRoomLinkAccess(itemId, requestorId);
+			await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(itemId, requestorId);
 
 			CalendarActivityTeacherRoomLink result = null;
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
@@ -466,7 +466,7 @@ namespace SelteRia.Business.DailyOrganiser
 				return;
 
 			foreach (var checkId in itemIds)
-				await DataAccessSecurity.CheckCalendarActivityTeacherRoomLinkAccess(checkId, requestorId);
+				await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(checkId, requestorId);
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var itemId in itemIds)
@@ -509,7 +509,7 @@ namespace SelteRia.Business.DailyOrganiser
 				return;
 
 			foreach (var checkId in itemIds)
-				await DataAccessSecurity.CheckCalendarActivityTeacherRoomLinkAccess(checkId, requestorId);
+				await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(checkId, requestorId);
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var itemId in itemIds)
@@ -553,7 +553,7 @@ namespace SelteRia.Business.DailyOrganiser
 				return;
 
 			foreach (var checkId in itemIds)
-				await DataAccessSecurity.CheckCalendarActivityTeacherRoomLinkAccess(checkId, requestorId);
+				await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(checkId, requestorId);
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var itemId in itemIds)
@@ -591,7 +591,7 @@ namespace SelteRia.Business.DailyOrganiser
 				return;
 
 			foreach (var checkId in itemIds)
-				await DataAccessSecurity.CheckCalendarActivityTeacherRoomLinkAccess(checkId, requestorId);
+				await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(checkId, requestorId);
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				foreach (var itemId in itemIds)

@@ -64,7 +64,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 		public static async Task<IEnumerable<CalendarActivityTimeframe>> GetCalendarActivityTimeframe_ListForDays(IEnumerable<int> activityDayIds, int requestorId)
 		{
-			await DataAccessSecurity.CheckCalendarActivityDayAccess(activityDayIds, requestorId);
+			await DataAccessSecurity.CheckAccessCalendarActivityDays(activityDayIds, requestorId);
 			var result = new CalendarActivityTimeframe[0];
 			using (var db = new TDSContext())
 			{

@@ -148,7 +148,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <returns></returns>
         public static async Task<IEnumerable<Calendar>> GetCalendarListForDOFs(int[] dofIds, bool notRecycled, int requestorId)
         {
-            await DataAccessSecurity.CheckDOFAccess(dofIds, requestorId);
+            await DataAccessSecurity.RestrictDofAccessAsync(dofIds, requestorId);
             var result = new List<Calendar>();
             using (var db = new TDSContext())
             {

@@ -49,7 +49,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <param name="requestorId">Primary system identifier of the requestor of the information</param>
         public async static Task<int> GetCancellationReasonInUseCount(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckCancellationReasonAccess(itemId, requestorId);
+            await DataAccessSecurity.RequestorCanAccessCancellationReasons(itemId, requestorId);
 
             var result = 0;
             using (TDSContext db = new TDSContext())
@@ -168,7 +168,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <param name="requestorId">Primary system identifier of the requestor of the information</param>
         public async static Task<CancellationReason> GetCancellationReason(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckCancellationReasonAccess(itemId, requestorId);
+            await DataAccessSecurity.RequestorCanAccessCancellationReasons(itemId, requestorId);
 
             // Stays null when no reason has this id.
             CancellationReason result = null;
@@ -355,7 +355,7 @@ namespace SelteRia.Business.DailyOrganiser
             var result = new List<CancellationReason>();
             if (items.Any())
             {
-                await DataAccessSecurity.CheckCancellationReasonAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.RequestorCanAccessCancellationReasons(items.Select(p => p.ID).ToArray(), requestorId);
 
                 using (TDSContext db = new TDSContext())
                 {
@@ -451,7 +451,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <exception cref="InvalidInputException">Thrown if any ID less than one is supplied</exception>
         public async static Task RecycleCancellationReasons(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckCancellationReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.RequestorCanAccessCancellationReasons(itemIds, requestorId);
             int? dofId = null;
             int count = itemIds.Count();
             var schoolId = 0;
@@ -502,7 +502,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <exception cref="InvalidInputException">Thrown if any ID less than one is supplied</exception>
         public async static Task RestoreCancellationReasons(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckCancellationReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.RequestorCanAccessCancellationReasons(itemIds, requestorId);
             int? dofId = null;
             int count = itemIds.Count();
             var schoolId = 0;
@@ -540,7 +540,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <exception cref="InvalidInputException">Thrown if any ID less than one is supplied</exception>
         public async static Task ReallocateCancellationReasons(IEnumerable<int> itemIds, int relocateItemId, int requestorId)
         {
-            await DataAccessSecurity.CheckCancellationReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.RequestorCanAccessCancellationReasons(itemIds, requestorId);
 
             using (TDSContext db = new TDSContext())
             {
@@ -589,7 +589,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <exception cref="InvalidInputException">Thrown if any ID less than one is supplied</exception>
         public async static Task DeleteCancellationReasons(IEnumerable<int> itemIds, int relocateItemId, int requestorId)
         {
-            await DataAccessSecurity.CheckCancellationReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.RequestorCanAccessCancellationReasons(itemIds, requestorId);
             int? dofId = null;
             int count = itemIds.Count();
             var schoolId = 0;
@@ -676,7 +676,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <exception cref="InvalidInputException">Thrown if any ID less than one is supplied</exception>
         public async static Task DeleteCancellationReasons_V3(IEnumerable<int> itemIds, int relocateItemId, int requestorId)
         {
-            await DataAccessSecurity.CheckCancellationReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.RequestorCanAccessCancellationReasons(itemIds, requestorId);
             int? dofId = null;
             int count = itemIds.Count();
             var schoolId = 0;

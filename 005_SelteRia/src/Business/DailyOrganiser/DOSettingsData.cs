@@ -64,7 +64,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task<DOSetting> GetDOSetting(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckDOSettingAvailableAccess(itemId, requestorId);
+            await DataAccessSecurity.AssertUserHasAccessToDOSettings(itemId, requestorId);
             DOSetting result = null;
             using (TDSContext db = new())
             {
@@ -175,7 +175,7 @@ namespace SelteRia.Business.DailyOrganiser
             List<DOSetting> result = new();
             if (items.Any())
             {
-                await DataAccessSecurity.CheckDOSettingAvailableAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.AssertUserHasAccessToDOSettings(items.Select(p => p.ID).ToArray(), requestorId);
 
                 using (TDSContext db = new())
                 {
@@ -249,7 +249,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task RecycleDOSettings(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckDOSettingAvailableAccess(itemIds, requestorId);
+            await DataAccessSecurity.AssertUserHasAccessToDOSettings(itemIds, requestorId);
 
             int? dofId = null;
             List<DOSetting> items = new();
@@ -281,7 +281,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task RestoreDOSettings(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckDOSettingAvailableAccess(itemIds, requestorId);
+            await DataAccessSecurity.AssertUserHasAccessToDOSettings(itemIds, requestorId);
 
             int? dofId = null;
             List<DOSetting> items = new();
@@ -311,7 +311,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task DeleteDOSettings(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckDOSettingAvailableAccess(itemIds, requestorId);
+            await DataAccessSecurity.AssertUserHasAccessToDOSettings(itemIds, requestorId);
 
             int? dofId = null;
             List<DOSetting> items = new();

@@ -85,7 +85,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             // The access check runs before the lookup, so an unknown ID is handled by the check
             // rather than reaching the null result below.
-            await DataAccessSecurity.CheckEmergencyTeacherAvailableAccess(itemId, requestorId);
+            await DataAccessSecurity.CheckAccessToEmergencyTeacherAvailability(itemId, requestorId);
 
             EmergencyTeacherAvailability result;
             using (var db = new TDSContext())
@@ -211,7 +211,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 // Access is checked for every ID up front, so one denied ID blocks the whole
                 // batch.
-                await DataAccessSecurity.CheckEmergencyTeacherAvailableAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.CheckAccessToEmergencyTeacherAvailability(items.Select(p => p.ID).ToArray(), requestorId);
                 using (var db = new TDSContext())
                 {
                     var logs = new TypedLogChangeSetCollection<EmergencyTeacherAvailability>();
@@ -272,7 +272,7 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task DeleteEmergencyTeacherAvailabilities(IEnumerable<int> itemIds, int requestorId)
         {
             // Access is checked for all IDs before anything is read; IDs with no row are skipped.
-            await DataAccessSecurity.CheckEmergencyTeacherAvailableAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckAccessToEmergencyTeacherAvailability(itemIds, requestorId);
             int? dofId = null;
             var count = itemIds.Count();
             var items = new List<EmergencyTeacherAvailability>();
@@ -311,7 +311,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// </summary>
         public static async Task DeleteEmergencyTeacherAvailabilities_V3(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckEmergencyTeacherAvailableAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckAccessToEmergencyTeacherAvailability(itemIds, requestorId);
             int? dofId = null;
             var count = itemIds.Count();
             var items = new List<EmergencyTeacherAvailability>();

@@ -18,7 +18,7 @@ namespace SelteRia.Business.DailyOrganiser
             int result = 0;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                await DataAccessSecurity.CheckSchoolAccess(schoolId, db, requestorId);
+                await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
                 result = await db.GetLessonCancellationCount(schoolId); // System Validated
             }
             return result;
@@ -31,7 +31,7 @@ namespace SelteRia.Business.DailyOrganiser
             List<LessonCancellation> result = new List<LessonCancellation>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                await DataAccessSecurity.CheckSchoolAccess(schoolId, db, requestorId);
+                await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
                 DO_LessonCancellation[] temp = await db.GetLessonCancellations(schoolId).ToArrayAsync(); // System Validated
                 foreach (DO_LessonCancellation item in temp)
                 {
@@ -46,7 +46,7 @@ namespace SelteRia.Business.DailyOrganiser
             List<LessonCancellation> result = new List<LessonCancellation>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                await DataAccessSecurity.CheckSchoolAccess(schoolId, db, requestorId);
+                await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
                 DO_LessonCancellation[] temp = await (notRecycled ? db.GetLessonCancellationsNotRecycled_V2(schoolId) : db.GetLessonCancellations(schoolId)).ToArrayAsync(); // System Validated
                 foreach (DO_LessonCancellation item in temp)
                 {
@@ -61,7 +61,7 @@ namespace SelteRia.Business.DailyOrganiser
             List<LessonCancellation> result = new List<LessonCancellation>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                await DataAccessSecurity.CheckSchoolAccess(schoolId, db, requestorId);
+                await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
                 DO_LessonCancellation[] temp = await (notRecycled ? db.GetLessonCancellationsNotRecycled_V2(date, schoolId) : db.GetLessonCancellations(date, schoolId)).ToArrayAsync(); // System Validated
                 foreach (DO_LessonCancellation item in temp)
                 {

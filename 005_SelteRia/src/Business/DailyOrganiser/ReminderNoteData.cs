@@ -128,7 +128,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <returns>Instance of SelteRia.Model.Daily.ReminderMessage</returns>
         public static async Task<ReminderMessage?> GetReminderMessage(int itemId, int requestorId)
 		{
-            await DataAccessSecurity.CheckReminderMessageAccess(itemId, requestorId);
+            await DataAccessSecurity.CheckReminderMessage(itemId, requestorId);
 
             ReminderMessage? result = null;
 			using (TDSContext db = new TDSContext())
@@ -259,7 +259,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 // Access is checked for the whole set before any row is read.
-                await DataAccessSecurity.CheckReminderMessageAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.CheckReminderMessage(items.Select(p => p.ID).ToArray(), requestorId);
                 using (TDSContext db = new TDSContext())
                 {
                     var logs = new TypedLogChangeSetCollection<ReminderMessage>();
@@ -331,7 +331,7 @@ namespace SelteRia.Business.DailyOrganiser
 		/// <param name="requestorId">UserProfile.ID of reuqestor</param>
 		public static async Task RecycleReminderMessages(IEnumerable<int> itemIds, int requestorId)
 		{
-            await DataAccessSecurity.CheckReminderMessageAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckReminderMessage(itemIds, requestorId);
             int schoolId = 0;
             int? dofId = null;
             var items = new List<ReminderMessage>();
@@ -378,7 +378,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <param name="requestorId">UserProfile.ID of reuqestor</param>
         public static async Task RestoreReminderMessages(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckReminderMessageAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckReminderMessage(itemIds, requestorId);
             int? dofId = null;
             int schoolId = 0;
             var items = new List<ReminderMessage>();
@@ -419,7 +419,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <param name="requestorId">UserProfile.ID of reuqestor</param>
         public static async Task DeleteReminderMessages(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckReminderMessageAccess(itemIds, requestorId);            
+            await DataAccessSecurity.CheckReminderMessage(itemIds, requestorId);            
             int? dofId = null;
             int schoolId = 0;
             var items = new List<ReminderMessage>();

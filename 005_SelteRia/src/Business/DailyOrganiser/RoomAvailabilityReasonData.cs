@@ -42,7 +42,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <returns></returns>
         public static async Task<Int32> GetRoomAvailabilityReasonInUseCount(Int32 itemId, Int32 requestorId)
         {
-            await DataAccessSecurity.CheckRoomAvailabilityReasonAccess(itemId, requestorId);
+            await DataAccessSecurity.EnsureAccessToDoRoomAvailabilityReasons(itemId, requestorId);
 
             Int32 retVal = 0;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -140,7 +140,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <returns>The data of the requested item</returns>
         public static async Task<RoomAvailabilityReason?> GetRoomAvailabilityReason(Int32 itemId, Int32 requestorId)
         {
-            await DataAccessSecurity.CheckRoomAvailabilityReasonAccess(itemId, requestorId);
+            await DataAccessSecurity.EnsureAccessToDoRoomAvailabilityReasons(itemId, requestorId);
 
             RoomAvailabilityReason? retVal = null;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -281,7 +281,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 // All IDs are checked in one call before any item is validated or changed.
-                await DataAccessSecurity.CheckRoomAvailabilityReasonAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.EnsureAccessToDoRoomAvailabilityReasons(items.Select(p => p.ID).ToArray(), requestorId);
                 using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     TypedLogChangeSetCollection<RoomAvailabilityReason> logs = new TypedLogChangeSetCollection<RoomAvailabilityReason>();
@@ -360,7 +360,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <param name="requestorId">Person requesting the record to be recycled</param>
         public static async Task RecycleRoomAvailabilityReasons(IEnumerable<Int32> itemIds, Int32 requestorId)
         {
-            await DataAccessSecurity.CheckRoomAvailabilityReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.EnsureAccessToDoRoomAvailabilityReasons(itemIds, requestorId);
 
             Int32? dofId = null;
             Int32 schoolId = 0;
@@ -406,7 +406,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <param name="requestorId">Person requesting the record to be not recycled</param>
         public async static Task RestoreRoomAvailabilityReasons(IEnumerable<Int32> itemIds, Int32 requestorId)
         {
-            await DataAccessSecurity.CheckRoomAvailabilityReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.EnsureAccessToDoRoomAvailabilityReasons(itemIds, requestorId);
 
             Int32? dofId = null;
             Int32 schoolId = 0;
@@ -441,7 +441,7 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task ReallocateRoomAvailabilityReasons(IEnumerable<Int32> itemIds, Int32 relocateItemId, Int32 requestorId)
         {
             // Access is checked for the source reasons only.
-            await DataAccessSecurity.CheckRoomAvailabilityReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.EnsureAccessToDoRoomAvailabilityReasons(itemIds, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -482,7 +482,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <param name="relocateItemId">The ID to relocate the existing items reasons to</param>
         /// <param name="requestorId">Person requesting the record to be deleted</param>
         public async static Task DeleteRoomAvailabilityReasons(IEnumerable<Int32> itemIds, Int32 relocateItemId, Int32 requestorId) {
-            await DataAccessSecurity.CheckRoomAvailabilityReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.EnsureAccessToDoRoomAvailabilityReasons(itemIds, requestorId);
 
             Int32? dofId = null;
             Int32 schoolId = 0;
@@ -548,7 +548,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <param name="requestorId">Person requesting the record to be deleted</param>
         public async static Task DeleteRoomAvailabilityReasons_V3(IEnumerable<Int32> itemIds, Int32 relocateItemId, Int32 requestorId)
         {
-            await DataAccessSecurity.CheckRoomAvailabilityReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.EnsureAccessToDoRoomAvailabilityReasons(itemIds, requestorId);
 
             Int32? dofId = null;
             Int32 schoolId = 0;

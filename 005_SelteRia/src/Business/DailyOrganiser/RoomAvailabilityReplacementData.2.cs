@@ -150,7 +150,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task<Model.Daily.RoomReplacement> GetRoomReplacement( int itemId, int requestorId )
         {
-            await DataAccessSecurity.CheckRoomReplacementAccess( itemId, requestorId );
+            await DataAccessSecurity.ValidateAccessToRoomAvailabilityReplacementForUpdateAsync( itemId, requestorId );
             using ( TDSContext db = new TDSContext( TDSContext.ConnectionType.Primary, false, false ) )
             {
                 // This returns null when the ID does not exist.
@@ -293,7 +293,7 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task<IEnumerable<Model.Daily.RoomReplacement>> UpdateRoomReplacements_V3( IEnumerable<Model.Daily.RoomReplacement> items, ImportExport.FileType? fileType, int? fileId, int requestorId, bool updateStats = true )
         {
             // Access is checked for every ID before anything is read or changed.
-            await DataAccessSecurity.CheckRoomReplacementAccess( items.Select( p => p.ID ).ToArray(), requestorId );
+            await DataAccessSecurity.ValidateAccessToRoomAvailabilityReplacementForUpdateAsync( items.Select( p => p.ID ).ToArray(), requestorId );
             List<Model.Daily.RoomReplacement> result = new List<Model.Daily.RoomReplacement>();
             if ( items.Any() )
             {
@@ -407,7 +407,7 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task<string> AssignNote( int calendarId, DateTime date, int replacementId, string note,
             int requestorId )
         {
-            await DataAccessSecurity.CheckRoomReplacementAccess( new int[] { replacementId }, requestorId );
+            await DataAccessSecurity.ValidateAccessToRoomAvailabilityReplacementForUpdateAsync( new int[] { replacementId }, requestorId );
             using ( TDSContext db = new TDSContext( TDSContext.ConnectionType.Primary, false, false ) )
             {
                 // The join drops a replacement with no matching availability, which then counts as
@@ -434,7 +434,7 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task DeleteReplacementRoom( int calendarId, DateTime date, int repId, bool allInComp,
             int requestorId )
         {
-            await DataAccessSecurity.CheckRoomReplacementAccess( new int[] { repId }, requestorId );
+            await DataAccessSecurity.ValidateAccessToRoomAvailabilityReplacementForUpdateAsync( new int[] { repId }, requestorId );
             // Access to the replacement is checked here before delegating, and null is passed as
             // the room argument.
             await AssignReplacementRoom( calendarId, date, repId, null, allInComp, requestorId );
@@ -449,7 +449,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task DeleteRoomReplacements( IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckRoomReplacementAccess( itemIds, requestorId );
+            await DataAccessSecurity.ValidateAccessToRoomAvailabilityReplacementForUpdateAsync( itemIds, requestorId );
             int? dofId = null;
             DO_RoomReplacement[] items = new DO_RoomReplacement[ 0 ]; 
             List<Model.Daily.RoomReplacement> oldValues = new List<Model.Daily.RoomReplacement>();
@@ -482,7 +482,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task DeleteRoomReplacements_V3( IEnumerable<int> itemIds, int requestorId, TDSContext db = null )
         {
-            await DataAccessSecurity.CheckRoomReplacementAccess( itemIds, requestorId );
+            await DataAccessSecurity.ValidateAccessToRoomAvailabilityReplacementForUpdateAsync( itemIds, requestorId );
             int? dofId = null;
             DO_RoomReplacement[] items = new DO_RoomReplacement[ 0 ];
             List<Model.Daily.RoomReplacement> oldValues = new List<Model.Daily.RoomReplacement>();

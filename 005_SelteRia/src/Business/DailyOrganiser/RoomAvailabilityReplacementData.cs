@@ -22,7 +22,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 		public static async Task<IEnumerable<RoomReplacement>> UpdateRoomReplacements(int calendarId, IEnumerable<RoomReplacement> items, FileType? fileType, int? fileId, int requestorId, bool updateStats = true, bool isEditAllRoom = false)
 		{
-			await DataAccessSecurity.CheckRoomReplacementAccess(items.Select(p => p.ID).ToArray(), requestorId);
+			await DataAccessSecurity.ValidateAccessToRoomAvailabilityReplacementForUpdateAsync(items.Select(p => p.ID).ToArray(), requestorId);
 			List<RoomReplacement> result = new List<RoomReplacement>();
 			if (items.Any())
 			{
@@ -93,7 +93,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 		public static async Task AssignReplacementRoom(int calendarId, DateTime date, int repId, string roomCode, bool allInComp, int requestorId)
 		{
-			await DataAccessSecurity.CheckRoomReplacementAccess(new int[] { repId }, requestorId);
+			await DataAccessSecurity.ValidateAccessToRoomAvailabilityReplacementForUpdateAsync(new int[] { repId }, requestorId);
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
 				IEnumerable<KeyValuePair<DO_RoomAvailability, DO_RoomReplacement>> updates = await db.DO_RoomReplacements

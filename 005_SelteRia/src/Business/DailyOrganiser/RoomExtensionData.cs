@@ -57,7 +57,7 @@ namespace SelteRia.Business.DailyOrganiser
             // returned.
             if (items.Any())
             {
-                await DataAccessSecurity.CheckRoomExtensionAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.ValidateRoomExtensionAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
                 int? dofId = null;
 
@@ -131,7 +131,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// </summary>
         public static async Task RecycleRoomExtensions(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckRoomExtensionAccess(itemIds, requestorId);
+            await DataAccessSecurity.ValidateRoomExtensionAccess(itemIds, requestorId);
 
             int? dofId = null;
             List<RoomExtension> items = new List<RoomExtension>();
@@ -179,7 +179,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task RestoreRoomExtensions(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckRoomExtensionAccess(itemIds, requestorId);
+            await DataAccessSecurity.ValidateRoomExtensionAccess(itemIds, requestorId);
             int? dofId = null;
             List<RoomExtension> items = new List<RoomExtension>();
 
@@ -216,7 +216,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task DeleteRoomExtensions(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckRoomExtensionAccess(itemIds, requestorId);
+            await DataAccessSecurity.ValidateRoomExtensionAccess(itemIds, requestorId);
             int? dofId = null;
             List<RoomExtension> items = new List<RoomExtension>();
 

@@ -160,7 +160,7 @@ namespace SelteRia.Business.DailyOrganiser
 		/// </summary>
 		public static async Task<TeacherAbsence> GetTeacherAbsence(int itemId, int requestorId)
 		{
-			await DataAccessSecurity.CheckTeacherAbsenceAccess(itemId, requestorId);
+			await DataAccessSecurity.CheckUserHasAccessTeacherAbsencesAsync(itemId, requestorId);
 
 			TeacherAbsence teacherAbsence = null;
 			using (TDSContext db = new TDSContext())
@@ -230,7 +230,7 @@ namespace SelteRia.Business.DailyOrganiser
 			int? dofId = null;
 			if (items.Any())
 			{
-				await DataAccessSecurity.CheckTeacherAbsenceAccess(items.Select(p => p.ID).ToArray(), requestorId);
+				await DataAccessSecurity.CheckUserHasAccessTeacherAbsencesAsync(items.Select(p => p.ID).ToArray(), requestorId);
 				using (TDSContext db = new TDSContext())
 				{
 					db.Database.SetCommandTimeout(1200);
@@ -324,7 +324,7 @@ namespace SelteRia.Business.DailyOrganiser
 			List<TeacherAbsence> teacherAbsences = new List<TeacherAbsence>();
 			if (items.Any())
 			{
-				await DataAccessSecurity.CheckTeacherAbsenceAccess(items.Select(p => p.ID).ToArray(), requestorId);
+				await DataAccessSecurity.CheckUserHasAccessTeacherAbsencesAsync(items.Select(p => p.ID).ToArray(), requestorId);
 
 				// Update existing items
 				using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
@@ -377,7 +377,7 @@ namespace SelteRia.Business.DailyOrganiser
 		public static async Task DeleteTeacherAbsences(IEnumerable<int> itemIds, int calendarId, int requestorId, TDSContext db = null)
 		{
 			if (!itemIds.Any()) return;
-			await DataAccessSecurity.CheckTeacherAbsenceAccess(itemIds, requestorId);
+			await DataAccessSecurity.CheckUserHasAccessTeacherAbsencesAsync(itemIds, requestorId);
 			TDSContext useDb = db ?? new TDSContext();
 			try
 			{
@@ -423,7 +423,7 @@ namespace SelteRia.Business.DailyOrganiser
         
         public static async Task DeleteTeacherAbsences_V3(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherAbsenceAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckUserHasAccessTeacherAbsencesAsync(itemIds, requestorId);
 
             var absItems = new List<TeacherAbsence>();
             var absReplacements = new List<TeacherReplacement>();

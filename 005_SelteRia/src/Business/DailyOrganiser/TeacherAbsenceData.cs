@@ -26,7 +26,7 @@ namespace SelteRia.Business.DailyOrganiser
 			{
 				var items = await db.DO_TeacherAbsences.Where(a => db.DO_TeacherDetails.Any(t => t.CalendarID == a.CalendarID && t.Teacher.Code == a.TeacherCode && teacherIds.Contains(t.TeacherID))).ToArrayAsync();
 				if (items.Any())
-					await DataAccessSecurity.CheckTeacherAbsenceAccess(items.Select(a => a.Id).ToArray(), requestorId);
+					await DataAccessSecurity.CheckUserHasAccessTeacherAbsencesAsync(items.Select(a => a.Id).ToArray(), requestorId);
 				foreach (var item in items)
 					returnItems.Add(new TeacherAbsence(item));
 			}
@@ -134,7 +134,7 @@ namespace SelteRia.Business.DailyOrganiser
 				if (items.Count() > 0)
 				{
 					/// the first time will tell it all for this set
-					await DataAccessSecurity.CheckTeacherAbsenceAccess(items.Select(p => p.ID).ToArray(), requestorId);
+					await DataAccessSecurity.CheckUserHasAccessTeacherAbsencesAsync(items.Select(p => p.ID).ToArray(), requestorId);
 
 					int? dofId = null;
 					foreach (var item in items)

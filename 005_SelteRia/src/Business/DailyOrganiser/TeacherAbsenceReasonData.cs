@@ -35,7 +35,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task<int> GetTeacherAbsenceReasonInUseCount(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherAbsenceReasonAccess(itemId, requestorId);
+            await DataAccessSecurity.ValidateDOTeacherAbsenceReasonAccess(itemId, requestorId);
 
             int used = 0;
             using (var db = new TDSContext())
@@ -119,7 +119,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task<Model.Daily.TeacherAbsenceReason> GetTeacherAbsenceReason(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherAbsenceReasonAccess(itemId, requestorId);
+            await DataAccessSecurity.ValidateDOTeacherAbsenceReasonAccess(itemId, requestorId);
 
             TeacherAbsenceReason TeacherAbsenceReason = null;
             using (var db = new TDSContext())
@@ -256,7 +256,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 // Access is checked for all items before any is loaded, so one forbidden ID stops
                 // the whole batch.
-                await DataAccessSecurity.CheckTeacherAbsenceReasonAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.ValidateDOTeacherAbsenceReasonAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
                 using (var db = new TDSContext())
                 {
@@ -322,7 +322,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task RecycleTeacherAbsenceReasons(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherAbsenceReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.ValidateDOTeacherAbsenceReasonAccess(itemIds, requestorId);
 
             int? dofId = null;
             int schoolId = 0;
@@ -362,7 +362,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task RestoreTeacherAbsenceReasons(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherAbsenceReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.ValidateDOTeacherAbsenceReasonAccess(itemIds, requestorId);
 
             int? dofId = null;
             int schoolId = 0;
@@ -396,8 +396,8 @@ namespace SelteRia.Business.DailyOrganiser
         /// </summary>
         public static async Task ReallocateTeacherAbsenceReasons(IEnumerable<int> itemIds, int relocateItemId, int requestorId)
         {           
-            await DataAccessSecurity.CheckTeacherAbsenceReasonAccess(itemIds, requestorId);
-            await DataAccessSecurity.CheckTeacherAbsenceReasonAccess(relocateItemId, requestorId);
+            await DataAccessSecurity.ValidateDOTeacherAbsenceReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.ValidateDOTeacherAbsenceReasonAccess(relocateItemId, requestorId);
             using (var db = new TDSContext())
             {
                 foreach (DO_TeacherAbsence teacherAbsence in await db.DO_TeacherAbsences.Where(p => itemIds.ToArray().Contains(p.TeacherAbsenceReasonID)).ToArrayAsync())
@@ -428,7 +428,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task DeleteTeacherAbsenceReasons(IEnumerable<int> itemIds, int relocateItemId, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherAbsenceReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.ValidateDOTeacherAbsenceReasonAccess(itemIds, requestorId);
 
 
             int? dofId = null;
@@ -440,7 +440,7 @@ namespace SelteRia.Business.DailyOrganiser
                 // causes the delete below to fail.
                 if (relocateItemId != 0)
                 {
-                    await DataAccessSecurity.CheckTeacherAbsenceReasonAccess(relocateItemId, requestorId);
+                    await DataAccessSecurity.ValidateDOTeacherAbsenceReasonAccess(relocateItemId, requestorId);
                     foreach (int itemId in itemIds)
                     {
                         foreach (DO_TeacherAbsence teacherAbsence in await db.DO_TeacherAbsences.Where(p => p.TeacherAbsenceReasonID.Equals(itemId)).ToArrayAsync())
@@ -494,7 +494,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// </summary>
         public static async Task DeleteTeacherAbsenceReasons_V3(IEnumerable<int> itemIds, int relocateItemId, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherAbsenceReasonAccess(itemIds, requestorId);
+            await DataAccessSecurity.ValidateDOTeacherAbsenceReasonAccess(itemIds, requestorId);
 
 
             int? dofId = null;

@@ -26,7 +26,7 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task BulkDelete(IEnumerable<int> itemIds, int requestorId)
         {
             // Runs before any lookup or recycling.
-            await DataAccessSecurity.CheckTeacherDetailAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckTeacherBatch(itemIds, requestorId);
 
             List<int> emergencyIds = new List<int>();
 

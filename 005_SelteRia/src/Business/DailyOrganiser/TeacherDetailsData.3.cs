@@ -18,7 +18,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
 
-                await DataAccessSecurity.CheckTeacherDetailAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.CheckTeacherBatch(items.Select(p => p.ID).ToArray(), requestorId);
 
                 int? dofId = null;
                 var archiveId = await TDArchiveData.GetValidArchiveID(calendarId, date, false);

@@ -20,7 +20,7 @@ namespace SelteRia.Business.DailyOrganiser
                 var ids = items.Select(a => a.ID).ToArray();
                 // The access check runs before any person is loaded or updated, so a refused
                 // request changes nothing.
-                await DataAccessSecurity.CheckTeacherDetailAccess(ids, requestorId);
+                await DataAccessSecurity.CheckTeacherBatch(ids, requestorId);
 
                 List<DBData.Primary.Model.Person> persons = [];
                 foreach (TeacherDetail item in items)

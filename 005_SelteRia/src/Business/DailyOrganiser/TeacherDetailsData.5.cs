@@ -20,7 +20,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 // Check access to people ================================
-                await DataAccessSecurity.CheckTeacherDetailAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.CheckTeacherBatch(items.Select(p => p.ID).ToArray(), requestorId);
 
                 List<DBData.Primary.Model.Person> persons = new List<DBData.Primary.Model.Person>();
                 List<TeacherUncounted> updatedUncounteds = new List<TeacherUncounted>();

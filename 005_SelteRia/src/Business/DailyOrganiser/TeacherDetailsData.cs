@@ -92,7 +92,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task<TeacherDetail> GetTeacherDetails(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherDetailAccess(itemId, requestorId);
+            await DataAccessSecurity.CheckTeacherBatch(itemId, requestorId);
             TeacherDetail response;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -210,7 +210,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             if (items.Any())
             {
-                await DataAccessSecurity.CheckTeacherDetailAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.CheckTeacherBatch(items.Select(p => p.ID).ToArray(), requestorId);
                 int? dofId = null;
                 using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
@@ -319,7 +319,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 var ids = items.Select(a => a.ID).ToArray();
-                await DataAccessSecurity.CheckTeacherUncountedAccess(ids, requestorId);
+                await DataAccessSecurity.CheckHasAccessToTeacherUncounteds(ids, requestorId);
                 using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     var dbData = db.DO_TeacherUncounteds.Where(a => ids.Contains(a.Id)).ToArray();
@@ -342,7 +342,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task DeleteTeacherUncounted(int[] ids, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherUncountedAccess(ids, requestorId);
+            await DataAccessSecurity.CheckHasAccessToTeacherUncounteds(ids, requestorId);
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 var temp = await db.DO_TeacherUncounteds
@@ -416,7 +416,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task RecycleTeacherDetails(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherDetailAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckTeacherBatch(itemIds, requestorId);
             int? dofId = null;
             var items = new List<TeacherDetail>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -438,7 +438,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task RestoreTeacherDetails(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherDetailAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckTeacherBatch(itemIds, requestorId);
             int? dofId = null;
             var items = new List<TeacherDetail>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -460,7 +460,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task DeleteTeacherDetails(IEnumerable<int> itemIds, bool isOtherTeacher, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherDetailAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckTeacherBatch(itemIds, requestorId);
             int? dofId = null;
             var items = new List<TeacherDetail>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -483,7 +483,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task ConvertTeacherDetailsToEmergency(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherDetailAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckTeacherBatch(itemIds, requestorId);
             var schoolId = 0;
             var calendarId = 0;
             var addTeachers = new List<EmergencyTeacher>();

@@ -199,7 +199,7 @@ public partial class TeacherReplacementData
 
     public static async Task<TeacherReplacement> GetTeacherReplacement(int itemId, int requestorId)
     {
-        await DataAccessSecurity.CheckTeacherReplacementAccess(itemId, requestorId);
+        await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(itemId, requestorId);
 
         TeacherReplacement returnItem;
 
@@ -391,7 +391,7 @@ public partial class TeacherReplacementData
 
         if (items.Any())
         {
-            await DataAccessSecurity.CheckTeacherReplacementAccess(items.Select(p => p.ID).ToArray(), requestorId);
+            await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(items.Select(p => p.ID).ToArray(), requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
@@ -469,7 +469,7 @@ public partial class TeacherReplacementData
 
         if (items.Any())
         {
-            await DataAccessSecurity.CheckTeacherReplacementAccess(items.Select(p => p.ID).ToArray(), requestorId);
+            await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(items.Select(p => p.ID).ToArray(), requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
@@ -531,7 +531,7 @@ public partial class TeacherReplacementData
 
         if (items.Any())
         {
-            await DataAccessSecurity.CheckTeacherReplacementAccess(items.Select(p => p.ID).ToArray(), requestorId);
+            await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(items.Select(p => p.ID).ToArray(), requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
@@ -593,7 +593,7 @@ public partial class TeacherReplacementData
     /// </summary>
     public static async Task DeleteTeacherReplacements_V3(IEnumerable<int> itemIds, int requestorId)
     {
-        await DataAccessSecurity.CheckTeacherReplacementAccess(itemIds, requestorId);
+        await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(itemIds, requestorId);
 
         List<TeacherReplacement> items = new List<TeacherReplacement>();
 
@@ -659,7 +659,7 @@ public partial class TeacherReplacementData
         await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
         // ReplacementID is checked as a teacher absence ID, and the same value picks the absence
         // and, later, the replacement row.
-        await DataAccessSecurity.CheckTeacherAbsenceAccess(replacements.Select(a => a.ReplacementID).ToArray(), requestorId);
+        await DataAccessSecurity.CheckUserHasAccessTeacherAbsencesAsync(replacements.Select(a => a.ReplacementID).ToArray(), requestorId);
 
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
@@ -830,7 +830,7 @@ public partial class TeacherReplacementData
     {
         int result = 0;
 
-        await DataAccessSecurity.CheckTeacherReplacementAccess(new FlattenedList<int>(replacementId), requestorId);
+        await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(new FlattenedList<int>(replacementId), requestorId);
 
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
         {
@@ -880,7 +880,7 @@ public partial class TeacherReplacementData
     /// </summary>
     public static async Task<string> AssignNote(int calendarId, DateTime date, int replacementId, string note, int requestorId)
     {
-        await DataAccessSecurity.CheckTeacherReplacementAccess(new FlattenedList<int>(replacementId), requestorId);
+        await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(new FlattenedList<int>(replacementId), requestorId);
 
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
         {
@@ -1022,7 +1022,7 @@ public partial class TeacherReplacementData
     /// </summary>
     public static async Task DeleteReplacementTeacher(int calendarId, DateTime date, int repId, bool allInComp, int requestorId)
     {
-        await DataAccessSecurity.CheckTeacherReplacementAccess(repId, requestorId);
+        await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(repId, requestorId);
 
         await AssignReplacementTeacher( calendarId, date,new ReplacementTeacherAssignment()
         {

@@ -108,7 +108,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task<DO_TeacherReplacementOffer> AddTeacherReplacementOffer(DO_TeacherReplacementOffer offer, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherReplacementAccess(offer.TeacherReplacementID, requestorId);
+            await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(offer.TeacherReplacementID, requestorId);
             using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, true);
 
             var absence = await db.DO_TeacherAbsences.Include(a => a.DO_TeacherReplacements)
@@ -186,7 +186,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task<DO_TeacherReplacementOffer> WithdrawTeacherReplacementOffer(DO_TeacherReplacementOffer offer, int requestorId)
         {
-            await DataAccessSecurity.CheckTeacherReplacementAccess(offer.TeacherReplacementID, requestorId);
+            await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(offer.TeacherReplacementID, requestorId);
 
             using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, true);
 

@@ -106,7 +106,7 @@ namespace SelteRia.Business.DailyOrganiser
                                                                          int requestorId)
         {
             // Returns null when no class has this id.
-            await DataAccessSecurity.CheckUnsupervisedClassAccess(itemId, requestorId);
+            await DataAccessSecurity.CheckUnsupervisedClassAccessAsync(itemId, requestorId);
             using (var connection = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 return await
@@ -251,7 +251,7 @@ namespace SelteRia.Business.DailyOrganiser
             // An empty batch returns before any access check.
             if (!items.Any()) return result;
 
-            await DataAccessSecurity.CheckUnsupervisedClassAccess(items.Select(p => p.ID).ToArray(), requestorId);
+            await DataAccessSecurity.CheckUnsupervisedClassAccessAsync(items.Select(p => p.ID).ToArray(), requestorId);
             await DataAccessSecurity.CheckCalendarAccess(items.Select(p => p.CalendarID).Distinct().ToArray(), requestorId);
 
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
@@ -314,7 +314,7 @@ namespace SelteRia.Business.DailyOrganiser
                                                               int requestorId)
         {
             // Ids that match no row are ignored by the query below.
-            await DataAccessSecurity.CheckUnsupervisedClassAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckUnsupervisedClassAccessAsync(itemIds, requestorId);
 
             int? dofId = null;
 

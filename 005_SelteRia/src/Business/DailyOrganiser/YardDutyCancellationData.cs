@@ -153,7 +153,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task<YardDutyCancellation?> GetYardDutyCancellation(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckYardDutyCancellationAccess(itemId, requestorId);
+            await DataAccessSecurity.DataAccessSecurityYardDutyCancellation(itemId, requestorId);
 
             YardDutyCancellation? result = null;
 
@@ -300,7 +300,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 var ids = items.Select(p => p.ID).ToArray();
-                await DataAccessSecurity.CheckYardDutyCancellationAccess(ids, requestorId);
+                await DataAccessSecurity.DataAccessSecurityYardDutyCancellation(ids, requestorId);
 
 
                 using TDSContext db = new(TDSContext.ConnectionType.Primary, false, true);
@@ -384,7 +384,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task DeleteYardDutyCancellations(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckYardDutyCancellationAccess(itemIds, requestorId);
+            await DataAccessSecurity.DataAccessSecurityYardDutyCancellation(itemIds, requestorId);
 
             List<YardDutyCancellation> items = [];
             int? dofId = null;
@@ -409,7 +409,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public static async Task DeleteYardDutyCancellations_V3(IEnumerable<int> itemIds, int requestorId, bool updateStats = true)
         {
-            await DataAccessSecurity.CheckYardDutyCancellationAccess(itemIds, requestorId);
+            await DataAccessSecurity.DataAccessSecurityYardDutyCancellation(itemIds, requestorId);
 
             List<YardDutyCancellation> removed = [];
             int? dofId = null;
