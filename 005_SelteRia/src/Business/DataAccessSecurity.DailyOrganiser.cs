@@ -35,6 +35,7 @@ namespace SelteRia.Business
         public static async Task CheckUserHasAccess_TeacherReplacements(int id, int requestorId) => await CheckUserHasAccess_TeacherReplacements(new int[] { id }, requestorId);
         public static async Task CheckUnsupervisedClassAccessAsync(int id, int requestorId) => await CheckUnsupervisedClassAccessAsync(new int[] { id }, requestorId);
         public static async Task DataAccessSecurityYardDutyCancellation(int id, int requestorId) => await DataAccessSecurityYardDutyCancellation(new int[] { id }, requestorId);
+        public static async Task CheckLoadAdjustmentAccess(int id, int requestorId) => await CheckLoadAdjustmentAccess(new int[] { id }, requestorId);
 
         public static async Task CheckCalendarActivityPeriodAccess(int id, int requestorId) => await CheckRequestorHasAccess(requestorId, new int[] { id });
         public static async Task CheckCalendarActivityPeriodAccess(IEnumerable<int> ids, int requestorId) => await CheckRequestorHasAccess(requestorId, ids);

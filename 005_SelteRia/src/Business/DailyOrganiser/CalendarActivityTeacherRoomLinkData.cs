@@ -9,6 +9,7 @@ using SelteRia.DBData.Primary.Model;
 using SelteRia.Logging;
 using SelteRia.Model.Daily;
 using ZenvaFen;
+using ZenvaFen.Security.Errors;
 namespace SelteRia.Business.DailyOrganiser
 {
 	public class CalendarActivityTeacherRoomLinkData
@@ -57,8 +58,8 @@ namespace SelteRia.Business.DailyOrganiser
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
 			{
 				// actdays -> actlinks
-				var data = await db.DO_CalendarActivityTeacherRoomLinks.Where(a => calendarIds.Contains(a.CalendarActivityDay.CalendarActivity.Calendar.Id)).ToArrayAsync();
-				results.AddRange(data.Select(a => new CalendarActivityTeacherRoomLink(a)).OrderBy(a => a.CalendarActivityDayID));
+				var data = await db.DO_CalendarActivityTeacherRoomLinks.Include(a => a.CalendarActivityDay).Where(a => calendarIds.Contains(a.CalendarActivityDay.CalendarActivity.Calendar.Id)).ToArrayAsync();
+				results.AddRange(data.Select(a => new CalendarActivityTeacherRoomLink(a) { Date = a.CalendarActivityDay.Date }).OrderBy(a => a.CalendarActivityDayID));
 			}
 			return results;
 		}
@@ -184,19 +185,15 @@ namespace SelteRia.Business.DailyOrganiser
 
 					// update change log
 					TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
-					TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>
-					{
-						DataSetId = 0,
-						ChangeType = TypedLogChangeSet<CalendarActivityTeacherRoomLink>.ChangeTypes.Update
-					};
+					TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(0, null, null, null);
 					foreach (var logItem in results)
-						logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("Id", null, logItem.ID.ToString()));
+						logChangeTrail.DoCheck("Id", null, logItem.ID.ToString());
 
 					logChanges.Add(logChangeTrail);
 
 
 					int? dofId = fileId ?? edId;
-					await LoggingManager.LogChanges(SelteRia.Model.Enums.LogType.CalendarActivityTeacherRoomLink, schoolId, logChanges, requestorId, fileType, dofId);
+					await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, schoolId, db);
 				}
 			}
 
@@ -247,19 +244,15 @@ namespace SelteRia.Business.DailyOrganiser
 
 					// update change log
 					TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
-					TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>
-					{
-						DataSetId = 0,
-						ChangeType = TypedLogChangeSet<CalendarActivityTeacherRoomLink>.ChangeTypes.Update
-					};
+					TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(0, null, null, null);
 					foreach (var logItem in results)
-						logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("Id", null, logItem.ID.ToString()));
+						logChangeTrail.DoCheck("Id", null, logItem.ID.ToString());
 
 					logChanges.Add(logChangeTrail);
 
 
 					int? dofId = fileId ?? edId;
-					await LoggingManager.LogChanges(SelteRia.Model.Enums.LogType.CalendarActivityTeacherRoomLink, schoolId, logChanges, requestorId, fileType, dofId);
+					await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, schoolId, db);
 				}
 			}
 			return results;
@@ -290,30 +283,26 @@ namespace SelteRia.Business.DailyOrganiser
 					if (data != null)
 					{
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
-						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>
-						{
-							DataSetId = item.ID,
-							ChangeType = TypedLogChangeSet<CalendarActivityTeacherRoomLink>.ChangeTypes.Update
-						};
+						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(item.ID, null, null, null);
 
 						if (!data.CalendarActivityDayID.Equals(item.CalendarActivityDayID))
 						{
-							logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("CalendarActivityDay", data.CalendarActivityDayID.ToString(), item.CalendarActivityDayID.ToString()));
+							logChangeTrail.DoCheck("CalendarActivityDay", data.CalendarActivityDayID.ToString(), item.CalendarActivityDayID.ToString());
 							data.CalendarActivityDayID = item.CalendarActivityDayID;
 						}
 						if (!data.RoomCode.Equals(item.RoomCode))
 						{
-							logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("Room", data.RoomCode, item.RoomCode));
+							logChangeTrail.DoCheck("Room", data.RoomCode, item.RoomCode);
 							data.RoomCode = item.RoomCode ?? "";
 						}
 						if (!data.TeacherCode.Equals(item.TeacherCode))
 						{
-							logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("Teacher", data.TeacherCode, item.TeacherCode));
+							logChangeTrail.DoCheck("Teacher", data.TeacherCode, item.TeacherCode);
 							data.TeacherCode = item.TeacherCode ?? "";
 						}
 						if (!data.Order.Equals(item.Order))
 						{
-							logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("Teacher Order", data.Order.ToString(), item.Order.ToString()));
+							logChangeTrail.DoCheck("Teacher Order", data.Order.ToString(), item.Order.ToString());
 							data.Order = item.Order;
 						}
 
@@ -321,7 +310,7 @@ namespace SelteRia.Business.DailyOrganiser
 						data.EditedOn = dofCalendar == null ? DatesAndTimes.Now : DatesAndTimes.ToDate(dofCalendar.CreatedOn);
 						data.EditedBy = dofCalendar == null ? requestorId : dofCalendar.CreatedBy;
 
-						if (logChangeTrail.Changes.Count > 0)
+						if (logChangeTrail.Count > 0)
 						{
 
 							// clear all old assignments 
@@ -331,7 +320,7 @@ namespace SelteRia.Business.DailyOrganiser
 								if (!item.Students.Contains(oldStudent.Id))
 								{
 									oldStudent.CalendarActivityTeacherRoomLinkID = null;
-									logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("Student Removed", oldStudent.Id.ToString(), ""));
+									logChangeTrail.DoCheck("Student Removed", oldStudent.Id.ToString(), "");
 								}
 							}
 							// reset new assignments 
@@ -342,7 +331,7 @@ namespace SelteRia.Business.DailyOrganiser
 								{
 
 									if (newStudent.CalendarActivityTeacherRoomLinkID != data.Id)
-										logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("Student Added", "", newStudent.Id.ToString()));
+										logChangeTrail.DoCheck("Student Added", "", newStudent.Id.ToString());
 									newStudent.CalendarActivityTeacherRoomLinkID = data.Id;
 								}
 							}
@@ -354,7 +343,7 @@ namespace SelteRia.Business.DailyOrganiser
 							logChanges.Add(logChangeTrail);
 
 							dofId = fileId ?? edId;
-							await LoggingManager.LogChanges(SelteRia.Model.Enums.LogType.CalendarActivityTeacherRoomLink, item.SchoolID, logChanges, requestorId, fileType, dofId);
+							await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, item.SchoolID, db);
 						}
 					}
 				}
@@ -385,32 +374,28 @@ namespace SelteRia.Business.DailyOrganiser
 					if (data != null)
 					{
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
-						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>
-						{
-							DataSetId = item.ID,
-							ChangeType = TypedLogChangeSet<CalendarActivityTeacherRoomLink>.ChangeTypes.Update
-						};
+						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(item.ID, null, null, null);
 
 						if (!data.CalendarActivityDayID.Equals(item.CalendarActivityDayID))
 						{
-							logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("CalendarActivityDay", data.CalendarActivityDayID.ToString(), item.CalendarActivityDayID.ToString()));
+							logChangeTrail.DoCheck("CalendarActivityDay", data.CalendarActivityDayID.ToString(), item.CalendarActivityDayID.ToString());
 							data.CalendarActivityDayID = item.CalendarActivityDayID;
 						}
 						if (!data.RoomCode.Equals(item.RoomCode))
 						{
-							logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("Room", data.RoomCode, item.RoomCode));
+							logChangeTrail.DoCheck("Room", data.RoomCode, item.RoomCode);
 							data.RoomCode = item.RoomCode ?? "";
 						}
 						if (!data.TeacherCode.Equals(item.TeacherCode))
 						{
-							logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("Teacher", data.TeacherCode, item.TeacherCode));
+							logChangeTrail.DoCheck("Teacher", data.TeacherCode, item.TeacherCode);
 							data.TeacherCode = item.TeacherCode ?? "";
 						}
 						DO_Calendar dofCalendar = fileId == null ? null : await db.DO_Calendars.Where(a => a.Id == dofId).FirstOrDefaultAsync();
 						data.EditedOn = dofCalendar == null ? DatesAndTimes.Now : DatesAndTimes.ToDate(dofCalendar.CreatedOn);
 						data.EditedBy = dofCalendar == null ? requestorId : dofCalendar.CreatedBy;
 
-						if (logChangeTrail.Changes.Count > 0)
+						if (logChangeTrail.Count > 0)
 						{
 
 							// clear all old assignments 
@@ -420,7 +405,7 @@ namespace SelteRia.Business.DailyOrganiser
 								if (!item.Students.Contains(oldStudent.Id))
 								{
 									oldStudent.CalendarActivityTeacherRoomLinkID = null;
-									logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("Student Removed", oldStudent.Id.ToString(), ""));
+									logChangeTrail.DoCheck("Student Removed", oldStudent.Id.ToString(), "");
 								}
 							}
 							// reset new assignments 
@@ -431,7 +416,7 @@ namespace SelteRia.Business.DailyOrganiser
 								{
 
 									if (newStudent.CalendarActivityTeacherRoomLinkID != data.Id)
-										logChangeTrail.Changes.Add(new TypedLogValueChange<CalendarActivityTeacherRoomLink>("Student Added", "", newStudent.Id.ToString()));
+										logChangeTrail.DoCheck("Student Added", "", newStudent.Id.ToString());
 									newStudent.CalendarActivityTeacherRoomLinkID = data.Id;
 								}
 							}
@@ -442,7 +427,7 @@ namespace SelteRia.Business.DailyOrganiser
 							logChanges.Add(logChangeTrail);
 
 							dofId = fileId ?? edId;
-							await LoggingManager.LogChanges(SelteRia.Model.Enums.LogType.CalendarActivityTeacherRoomLink, item.SchoolID, logChanges, requestorId, fileType, dofId);
+							await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, item.SchoolID, db);
 						}
 					}
 				}
@@ -486,14 +471,10 @@ namespace SelteRia.Business.DailyOrganiser
 
 						// update change log
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
-						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>
-						{
-							DataSetId = 0,
-							ChangeType = TypedLogChangeSet<CalendarActivityTeacherRoomLink>.ChangeTypes.Update
-						};
+						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(0, null, null, null);
 
 						logChanges.Add(logChangeTrail);
-						await LoggingManager.LogChanges(SelteRia.Model.Enums.LogType.CalendarActivityTeacherRoomLink, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, logChanges, requestorId);
+						await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
 					}
 				}
 			}
@@ -529,14 +510,10 @@ namespace SelteRia.Business.DailyOrganiser
 
 						// update change log
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
-						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>
-						{
-							DataSetId = 0,
-							ChangeType = TypedLogChangeSet<CalendarActivityTeacherRoomLink>.ChangeTypes.Update
-						};
+						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(0, null, null, null);
 
 						logChanges.Add(logChangeTrail);
-						await LoggingManager.LogChanges(SelteRia.Model.Enums.LogType.CalendarActivityTeacherRoomLink, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, logChanges, requestorId);
+						await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
 					}
 				}
 			}
@@ -562,21 +539,17 @@ namespace SelteRia.Business.DailyOrganiser
 					if (data != null)
 					{
 						if (data.RecycledOn == null)
-							throw new DataAccessException(StatusCode.BadRequest, "Delete Failed - Item must be recycled before being deleted");
+							throw new InvalidInputException("Delete Failed - Item must be recycled before being deleted");
 
 						// update change log
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
-						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>
-						{
-							DataSetId = data.Id,
-							ChangeType = TypedLogChangeSet<CalendarActivityTeacherRoomLink>.ChangeTypes.Delete
-						};
+						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(data.Id, null, null, null);
 
 						db.DO_CalendarActivityTeacherRoomLinks.Remove(data);
 						await db.SaveChangesAsync();
 
 						logChanges.Add(logChangeTrail);
-						await LoggingManager.LogChanges(SelteRia.Model.Enums.LogType.CalendarActivityTeacherRoomLink, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, logChanges, requestorId);
+						await Log.LogTypedChangeSet(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
 					}
 				}
 			}
@@ -600,21 +573,17 @@ namespace SelteRia.Business.DailyOrganiser
 					if (data != null)
 					{
 						if (data.RecycledOn == null)
-							throw new DataAccessException(StatusCode.BadRequest, "Delete Failed - Item must be recycled before being deleted");
+							throw new InvalidInputException("Delete Failed - Item must be recycled before being deleted");
 
 						// update change log
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
-						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>
-						{
-							DataSetId = data.Id,
-							ChangeType = TypedLogChangeSet<CalendarActivityTeacherRoomLink>.ChangeTypes.Delete
-						};
+						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(data.Id, null, null, null);
 
 						db.DO_CalendarActivityTeacherRoomLinks.Remove(data);
 						await db.SaveChangesAsync();
 
 						logChanges.Add(logChangeTrail);
-						await LoggingManager.LogChanges(SelteRia.Model.Enums.LogType.CalendarActivityTeacherRoomLink, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, logChanges, requestorId);
+						await Log.LogTypedChangeSet(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
 					}
 				}
 			}

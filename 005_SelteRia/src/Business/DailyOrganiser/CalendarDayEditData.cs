@@ -31,12 +31,10 @@ namespace SelteRia.Business.DailyOrganiser
            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             int result = 0;
-            // Both counts are started before either is awaited, so the live and recycle-bin
-            // queries can run at the same time. The total is their sum.
-            Task<int>[] tasks = new Task<int>[] { GetCalendarDayEditCount(schoolId, null, Log.DataType.CalendarDayEdit, requestorId, null), GetCalendarDayEditCount(schoolId, null, Log.DataType.RecycleBin_CalendarDayEdit, requestorId, null) };
-            foreach (Task<int> task in tasks)
+            // Live and recycle-bin edits are both counted.
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                result += await task;
+                result = await db.DO_CalendarDayEdits.Where(p => p.Calendar.SchoolID == schoolId).CountAsync();
             }
 
             return result;
@@ -94,8 +92,8 @@ namespace SelteRia.Business.DailyOrganiser
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             // Live edits come first in the result, followed by recycled ones.
-            CalendarDayEdit[] dbData = await GetCalendarDayEdit_List(schoolId, null, Log.DataType.CalendarDayEdit, requestorId, null, false);
-            CalendarDayEdit[] recycledData = await GetCalendarDayEdit_List(schoolId, null, Log.DataType.RecycleBin_CalendarDayEdit, requestorId, null, false);
+            CalendarDayEdit[] dbData = await GetSchoolCalendarDayEdits(schoolId, false);
+            CalendarDayEdit[] recycledData = await GetSchoolCalendarDayEdits(schoolId, true);
             List<CalendarDayEdit> result = new List<CalendarDayEdit>();
             result.AddRange(dbData);
             result.AddRange(recycledData);
@@ -113,7 +111,13 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            return await GetCalendarDayEdit_List(schoolId, null, Log.DataType.CalendarDayEdit, requestorId, null, false);
+            return await GetSchoolCalendarDayEdits(schoolId, false);
+        }
+
+        private static async Task<CalendarDayEdit[]> GetSchoolCalendarDayEdits(int schoolId, bool recycled)
+        {
+            using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
+            return (await db.DO_CalendarDayEdits.Where(p => p.Calendar.SchoolID == schoolId && (p.RecycledOn != null) == recycled).ToArrayAsync()).Select(p => new CalendarDayEdit(p)).ToArray();
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace SelteRia.Business.DailyOrganiser
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-                result = await db.GetLessonCancellationCount(schoolId); // System Validated
+                result = await db.DO_LessonCancellations.CountAsync(p => p.Calendar.SchoolID == schoolId); // System Validated
             }
             return result;
         }
@@ -32,7 +32,7 @@ namespace SelteRia.Business.DailyOrganiser
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-                DO_LessonCancellation[] temp = await db.GetLessonCancellations(schoolId).ToArrayAsync(); // System Validated
+                DO_LessonCancellation[] temp = await db.DO_LessonCancellations.Where(p => p.Calendar.SchoolID == schoolId).ToArrayAsync(); // System Validated
                 foreach (DO_LessonCancellation item in temp)
                 {
                     result.Add(new LessonCancellation(item));
@@ -47,7 +47,7 @@ namespace SelteRia.Business.DailyOrganiser
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-                DO_LessonCancellation[] temp = await (notRecycled ? db.GetLessonCancellationsNotRecycled_V2(schoolId) : db.GetLessonCancellations(schoolId)).ToArrayAsync(); // System Validated
+                DO_LessonCancellation[] temp = await (notRecycled ? db.DO_LessonCancellations.Where(p => p.Calendar.SchoolID == schoolId && p.RecycledOn == null) : db.DO_LessonCancellations.Where(p => p.Calendar.SchoolID == schoolId)).ToArrayAsync(); // System Validated
                 foreach (DO_LessonCancellation item in temp)
                 {
                     result.Add(new LessonCancellation(item));
@@ -62,7 +62,7 @@ namespace SelteRia.Business.DailyOrganiser
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-                DO_LessonCancellation[] temp = await (notRecycled ? db.GetLessonCancellationsNotRecycled_V2(date, schoolId) : db.GetLessonCancellations(date, schoolId)).ToArrayAsync(); // System Validated
+                DO_LessonCancellation[] temp = await (notRecycled ? db.DO_LessonCancellations.Where(p => p.Calendar.SchoolID == schoolId && p.Date == date.Date && p.RecycledOn == null) : db.DO_LessonCancellations.Where(p => p.Calendar.SchoolID == schoolId && p.Date == date.Date)).ToArrayAsync(); // System Validated
                 foreach (DO_LessonCancellation item in temp)
                 {
                     result.Add(new LessonCancellation(item));

@@ -86,5 +86,12 @@ namespace SelteRia.Model.Daily
         {
             ID = calendarActivityTeacherRoomLink.Id;
         }
+        /// <summary>
+        /// The date of the activity day, the school of its calendar, and the ids of the activity's
+        /// students to link to this teacher and room.
+        /// </summary>
+        [DataMember] public DateTime Date { get; set; }
+        [DataMember] public int SchoolID { get; set; }
+        [DataMember] public int[] Students { get; set; } = [];
     }
 }
