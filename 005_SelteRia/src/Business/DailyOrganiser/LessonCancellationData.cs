@@ -18,8 +18,8 @@ namespace SelteRia.Business.DailyOrganiser
             int result = 0;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                await DataAccessSecurity.CheckSchoolAccess(schoolId, db, requestorId);
-                result = await db.GetLessonCancellationCount(schoolId); // System Validated
+                await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+                result = await db.DO_LessonCancellations.CountAsync(p => p.Calendar.SchoolID == schoolId); // System Validated
             }
             return result;
         }
@@ -31,8 +31,8 @@ namespace SelteRia.Business.DailyOrganiser
             List<LessonCancellation> result = new List<LessonCancellation>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                await DataAccessSecurity.CheckSchoolAccess(schoolId, db, requestorId);
-                DO_LessonCancellation[] temp = await db.GetLessonCancellations(schoolId).ToArrayAsync(); // System Validated
+                await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+                DO_LessonCancellation[] temp = await db.DO_LessonCancellations.Where(p => p.Calendar.SchoolID == schoolId).ToArrayAsync(); // System Validated
                 foreach (DO_LessonCancellation item in temp)
                 {
                     result.Add(new LessonCancellation(item));
@@ -46,8 +46,8 @@ namespace SelteRia.Business.DailyOrganiser
             List<LessonCancellation> result = new List<LessonCancellation>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                await DataAccessSecurity.CheckSchoolAccess(schoolId, db, requestorId);
-                DO_LessonCancellation[] temp = await (notRecycled ? db.GetLessonCancellationsNotRecycled_V2(schoolId) : db.GetLessonCancellations(schoolId)).ToArrayAsync(); // System Validated
+                await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+                DO_LessonCancellation[] temp = await (notRecycled ? db.DO_LessonCancellations.Where(p => p.Calendar.SchoolID == schoolId && p.RecycledOn == null) : db.DO_LessonCancellations.Where(p => p.Calendar.SchoolID == schoolId)).ToArrayAsync(); // System Validated
                 foreach (DO_LessonCancellation item in temp)
                 {
                     result.Add(new LessonCancellation(item));
@@ -61,8 +61,8 @@ namespace SelteRia.Business.DailyOrganiser
             List<LessonCancellation> result = new List<LessonCancellation>();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                await DataAccessSecurity.CheckSchoolAccess(schoolId, db, requestorId);
-                DO_LessonCancellation[] temp = await (notRecycled ? db.GetLessonCancellationsNotRecycled_V2(date, schoolId) : db.GetLessonCancellations(date, schoolId)).ToArrayAsync(); // System Validated
+                await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+                DO_LessonCancellation[] temp = await (notRecycled ? db.DO_LessonCancellations.Where(p => p.Calendar.SchoolID == schoolId && p.Date == date.Date && p.RecycledOn == null) : db.DO_LessonCancellations.Where(p => p.Calendar.SchoolID == schoolId && p.Date == date.Date)).ToArrayAsync(); // System Validated
                 foreach (DO_LessonCancellation item in temp)
                 {
                     result.Add(new LessonCancellation(item));
