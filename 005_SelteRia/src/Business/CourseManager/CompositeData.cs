@@ -49,7 +49,7 @@ namespace SelteRia.Business.CourseManager
                  result = await db.WP_Files.Where(a => a.SchoolID == schoolId && a.ID == fileId)
 
       .Join(db.CM_Composites,
-         wp_file => wp_file.FileName,
+         wp_file => wp_file.Name,
          cm_composite => cm_composite.WP_FileName,
          (wp_file, cm_composite) => new
          {
@@ -58,7 +58,7 @@ namespace SelteRia.Business.CourseManager
          })
       .Join(db.WP_Classes,
          prev => prev.cm_composite.ClassCode,
-         wp_class => wp_class.ClassCode,
+         wp_class => wp_class.Code,
          (prev, wp_class) => new
          {
              wp_file = prev.wp_file,
@@ -70,7 +70,7 @@ namespace SelteRia.Business.CourseManager
      {
          SchoolID = a.wp_file.SchoolID,
          FileId = a.wp_file.ID,
-         FileName = a.wp_file.FileName,
+         FileName = a.wp_file.Name,
          CompositeId = a.cm_composite.CompositeId,
          ClassId = a.wp_class.ID,
          Subgrid = a.cm_composite.Subgrid,
@@ -96,7 +96,7 @@ namespace SelteRia.Business.CourseManager
             {
                 var preResult = db.WP_Files.Where(a => a.SchoolID == schoolId && a.ID == fileId)
                             .Join(db.CM_Composites,
-                               wp_file => wp_file.FileName,
+                               wp_file => wp_file.Name,
                                cm_composite => cm_composite.WP_FileName,
                                (wp_file, cm_composite) => new
                                {
@@ -105,7 +105,7 @@ namespace SelteRia.Business.CourseManager
                                })
                             .Join(db.WP_Classes,
                                prev => prev.cm_composite.ClassCode,
-                               wp_class => wp_class.ClassCode,
+                               wp_class => wp_class.Code,
                                (prev, wp_class) => new
                                {
                                    wp_file = prev.wp_file,
@@ -174,14 +174,14 @@ namespace SelteRia.Business.CourseManager
                                         CompositeId = d.item.cm_composite.cm_composite.CompositeId,
                                         SchoolID = d.item.cm_composite.wp_file.SchoolID,
                                         FileId = d.item.cm_composite.wp_file.ID,
-                                        FileName = d.item.cm_composite.wp_file.FileName,
+                                        FileName = d.item.cm_composite.wp_file.Name,
                                         Capacity = d.item.cm_composite.cm_composite.Capacity,
-                                        ClassCode = d.item.cm_composite.cm_composite.ClassCode,
+                                        Code = d.item.cm_composite.cm_composite.ClassCode,
                                         ClassId = d.item.cm_composite.wp_class.ID,
                                         Subgrid = d.item.cm_composite.cm_composite.Subgrid,
-                                        TotalStudentCount = d.item.stats?.TotalStudentCount ?? 0,
-                                        FemaleStudentCount = d.item.stats?.FemaleStudentCount ?? 0,
-                                        MaleStudentCount = d.item.stats?.MaleStudentCount ?? 0
+                                        Actual = d.item.stats?.TotalStudentCount ?? 0,
+                                        Females = d.item.stats?.FemaleStudentCount ?? 0,
+                                        Males = d.item.stats?.MaleStudentCount ?? 0
                                     }).ToArray();
 
 

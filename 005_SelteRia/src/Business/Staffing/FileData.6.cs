@@ -15,9 +15,9 @@ namespace SelteRia.Business.Staffing
             // and the category is left out of the log.
             var upsertCounts = new Dictionary<ST_Constraint.ConstriantType, UpsertCount?>()
             {
-                { ST_Constraint.ConstriantType.MustSplit, options.AllClassConstraints || options.ImportCCGs ? new UpsertCount() { Name = "Composite Class Groups" } : null },
-                { ST_Constraint.ConstriantType.CannotSplit, options.AllClassConstraints || options.ImportBCGs ? new UpsertCount() { Name = "Blocked Class Groups" } : null },
-                { ST_Constraint.ConstriantType.SameTeacher, options.AllClassConstraints || options.ImportSTCGs ? new UpsertCount() { Name = "Same Teacher Class Groups" } : null },
+                { ST_Constraint.ConstriantType.ClassGroupComposite, options.AllClassConstraints || options.ImportCCGs ? new UpsertCount() { Name = "Composite Class Groups" } : null },
+                { ST_Constraint.ConstriantType.ClassGroupConcurrent, options.AllClassConstraints || options.ImportBCGs ? new UpsertCount() { Name = "Blocked Class Groups" } : null },
+                { ST_Constraint.ConstriantType.ClassGroupSameTeacher, options.AllClassConstraints || options.ImportSTCGs ? new UpsertCount() { Name = "Same Teacher Class Groups" } : null },
                 { ST_Constraint.ConstriantType.ClassGroupSplit, options.AllClassConstraints || options.ImportSCGs ? new UpsertCount() { Name = "Split Classes" } : null }
             };
 

@@ -45,7 +45,7 @@ public class FieldData
         List<Model.Timetabling.TT_FieldData> result = [];
         foreach (TT_FieldDatum item in temp)
         {
-            result.Add(new Model.Timetabling.TT_FieldData(item));
+            result.Add(new Model.Timetabling.TT_FieldData(new DBData.Primary.Model.TT_FieldData { FieldID = item.FieldID, ParentID = item.ParentID, Value = item.Value }));
         }
 
         return result;

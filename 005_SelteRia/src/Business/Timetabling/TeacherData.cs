@@ -80,19 +80,17 @@ namespace SelteRia.Business.Timetabling
                        Arr = p.ToArray()
                    });
 
-                // Ordering is applied before the joins so the result follows Teacher.Order; the
-                // Teachers side is limited to the same file.
+                // Ordering is applied before the joins so the result follows Teacher.Order.
                 var ttTeacherQuery = db.TT_Teachers
                     .Where(p => p.TT_FileID.Equals(fileId))
                     .OrderBy(p => p.Teacher.Order)
-                    .Join(db.Teachers
-                        .Where(p => p.TT_FileID.Equals(fileId)),
+                    .Join(db.Teachers,
                         p => p.TeacherID,
-                        q => q.ID,
+                        q => q.TeacherID,
                         (p, q) => new
                         {
                             TT_Teacher = p,
-                            q.Teacher,
+                            Teacher = q,
                             q.Person
                         })
                     .GroupJoin(teacherFacultiesQuery,
@@ -209,11 +207,11 @@ namespace SelteRia.Business.Timetabling
                     .OrderBy(p => p.Teacher.Order)
                     .Join(db.Teachers,
                         p => p.TeacherID,
-                        q => q.ID,
+                        q => q.TeacherID,
                         (p, q) => new
                         {
                             TT_Teacher = p,
-                            q.Teacher,
+                            Teacher = q,
                             q.Person
                         })
                     .GroupJoin(teacherFacultiesQuery,

@@ -37,9 +37,6 @@ namespace SelteRia.Business.WebPreferences
       var result = new List<WP_Constraint>();
       using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
       {
-        await db.LoadRelevantAdminOrgSchoolXrefs(requestorId);
-        await db.LoadRelevantStudents(requestorId);
-
         var temp = db.WP_Constraints
           .Where(a => a.WP_FileID.Equals(fileId));
 

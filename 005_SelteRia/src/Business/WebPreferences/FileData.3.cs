@@ -302,7 +302,7 @@ namespace SelteRia.Business.WebPreferences
                 if (updStudents.Any())
                     await SelteRia.Business.StudentData.UpdateStudents(updStudents, schoolId, requestorId, true);
 
-                await StudentData.ImportStudents(studentIds.Select(a => (int)a), fileId, requestorId);
+                await StudentData.BatchAddStudents(studentIds.Select(a => (int)a), fileId, requestorId);
 
                 // The file's student list is reloaded after linking. Each row in the import must
                 // have a matching code here, because First below throws otherwise.

@@ -148,42 +148,5 @@ namespace SelteRia.Business.WebPreferences
                 }
             }
         }
-
-        public static async Task<IEnumerable<Model.WebPreferences.WP_Student>> ImportStudents(IEnumerable<int> studentIds, int fileId, int requestorId)
-        {
-            var file = await FileData.GetWP_File(fileId, requestorId);
-
-            var newStudents = new List<Model.WebPreferences.WP_Student>();
-
-            foreach (var studentId in studentIds)
-            {
-                // if studentID exists, skip 
-                if (file.Students.Any(a => a.StudentID == studentId))
-                    continue;
-
-                var student = new Model.WebPreferences.WP_Student
-                {
-                    FileID = fileId,
-                    StudentID = studentId,
-                    // default code should always be unique (timestamp)
-                    Code = string.Format("{0:yyyyMMddHHmmssff}", DateTime.Now),
-                    Title = "",
-                    FirstName = "",
-                    LastName = "",
-                    UnitCutoff = 0,
-                    Status = true,
-                    ConfirmationRequired = true,
-                    AllowPrerequisiteBreaches = true
-                };
-
-                student.UpdateStudentDetails(updateModel: true, updatePersonAddress: true, updateSubjectWaiver: true, updateSubjectLimits: true);
-                await student.Save(requestorId);
-                newStudents.Add(student);
-
-            }
-
-            return newStudents;
-
-        }
     }
 }

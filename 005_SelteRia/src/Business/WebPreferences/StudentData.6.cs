@@ -23,7 +23,7 @@ namespace SelteRia.Business.WebPreferences
 		/// from the first student only, so every student in one call is treated as belonging to
 		/// that file.
 		/// </summary>
-		public static async Task<IEnumerable<WP_Student>> UpdateWPStudents(IEnumerable<WP_Student> students, Guid schoolId, long requestorId, bool newChangeBatch)
+		public static async Task<IEnumerable<WP_Student>> UpdateWP_Students(IEnumerable<WP_Student> students, int schoolId, int requestorId, bool newChangeBatch)
 		{
 			// On an empty input nothing is checked or saved, and the reload below runs with no
 			// IDs.
@@ -358,7 +358,7 @@ namespace SelteRia.Business.WebPreferences
 
 					// Logged through the same context before saving, so the log entries and the
 					// data changes are committed by a single SaveChanges call.
-					await Log.LogTypedChangeSet<WP_Student>(Log.Operation.Update, Log.DataType.WP_Student, null, null, changes, requestorId, context);
+					await Log.LogTypedChangeSet<WP_Student>(Log.Operation.Edit, Log.DataType.WPStudent, null, null, changes, requestorId, context);
 					await context.SaveChangesAsync();
 				}
 			}

@@ -192,6 +192,20 @@ namespace SelteRia.Model.CourseManager
                 };
             }
         }
+
+        /// <summary>
+        /// The preference file and class the composite is matched to, and that class's student counts.
+        /// </summary>
+        [System.Runtime.Serialization.DataMember]
+        public int FileId { get; set; }
+        [System.Runtime.Serialization.DataMember]
+        public long ClassId { get; set; }
+        [System.Runtime.Serialization.DataMember]
+        public int TotalStudentCount { get; set; }
+        [System.Runtime.Serialization.DataMember]
+        public int MaleStudentCount { get; set; }
+        [System.Runtime.Serialization.DataMember]
+        public int FemaleStudentCount { get; set; }
     }
 
     /// <summary>
@@ -283,6 +297,18 @@ namespace SelteRia.Model.CourseManager
         /// Initializes a new instance of the <see cref="CM_CompositeDigest" /> class.
         /// </summary>
         public CM_CompositeDigest() { }
+
+        /// <summary>
+        /// The school, preference file and class the composite is matched to, and its capacity.
+        /// </summary>
+        [System.Runtime.Serialization.DataMember]
+        public int SchoolID { get; set; }
+        [System.Runtime.Serialization.DataMember]
+        public int FileId { get; set; }
+        [System.Runtime.Serialization.DataMember]
+        public long ClassId { get; set; }
+        [System.Runtime.Serialization.DataMember]
+        public int Capacity { get; set; }
     }
 
     /// <summary>

@@ -158,6 +158,12 @@ public class ST_Subject : TDS_Subject
         ID = subject!.ID;
         SubjectID = subject.Subject.ID;
     }
+
+    /// <summary>
+    /// Query projection: the staffing row with its subject and faculty links.
+    /// </summary>
+    public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.ST_Subject, ST_Subject>> LoadModel =>
+        a => new ST_Subject(a, a.Subject, a.ST_SubjectFaculties);
 }
 
 /// <summary>

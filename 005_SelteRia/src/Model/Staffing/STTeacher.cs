@@ -104,6 +104,12 @@ public class ST_Teacher : TDS_Teacher
         PersonID = person.ID;
         TeacherID = stTeacher.TeacherID;
     }
+
+    /// <summary>
+    /// Query projection: the staffing row with its teacher, person, faculty links and classes.
+    /// </summary>
+    public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.ST_Teacher, ST_Teacher>> LoadModel =>
+        a => new ST_Teacher(a, a.Teacher, a.Teacher.Person, a.ST_TeacherFaculties, a.ST_TeacherClasses);
 }
 
 [DataContract]

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Staffing = SelteRia.DBData.Primary.Model;
+using DB = SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Model.Staffing;
 
@@ -13,7 +13,7 @@ public class ST_YearLevel
     /// <summary>
     /// Copies the ID as well, unlike the other models, so an existing level keeps its key on save.
     /// </summary>
-    internal Staffing.ST_YearLevel? Data
+    internal DB.ST_YearLevel? Data
     {
         get
         {
@@ -58,14 +58,14 @@ public class ST_YearLevel
     [DataMember]
     public int? RecycledBy { get; protected internal set; }
 
-    private Staffing.ST_YearLevel? item;
+    private DB.ST_YearLevel? item;
     public ST_YearLevel()
     {
     }
     /// <summary>
     /// Audit dates are copied as stored, without being marked UTC.
     /// </summary>
-    public ST_YearLevel(Staffing.ST_YearLevel item)
+    public ST_YearLevel(DB.ST_YearLevel item)
     {
         ID = item.ID;
         Code = item.Code;

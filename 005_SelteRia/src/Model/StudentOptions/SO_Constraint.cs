@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Model.StudentOptions
@@ -18,5 +19,16 @@ namespace SelteRia.Model.StudentOptions
         /// Option IDs only, not option objects.
         /// </summary>
         public virtual IEnumerable<long> Options { get; set; }
+
+        public static System.Linq.Expressions.Expression<System.Func<SelteRia.DBData.Primary.Model.SO_Constraint, SO_Constraint>> Projection =>
+            constraint => new SO_Constraint
+            {
+                ID = constraint.ID,
+                FileID = constraint.SO_FileID,
+                Note = constraint.Note,
+                Type = constraint.Type,
+                Limit = constraint.Limit,
+                Options = constraint.Options.Select(a => a.SO_OptionID)
+            };
     }
 }

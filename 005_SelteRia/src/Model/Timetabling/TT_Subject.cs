@@ -187,6 +187,12 @@ namespace SelteRia.Model.Timetabling
             ID = data.ID;
         }
 
+        /// <summary>
+        /// Query projection: the timetable row with its subject and faculty links.
+        /// </summary>
+        public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.TT_Subject, TT_Subject>> LoadModel =>
+            a => new TT_Subject(a, a.Subject, a.TT_SubjectFaculties);
+
         #endregion Methods
 
     }

@@ -211,4 +211,13 @@ public class WP_Class
     {
         ID = data.ID;
     }
+
+    /// <summary>
+    /// Adds the student of one more restriction row of this class; a null row adds nothing.
+    /// </summary>
+    public void AddRestrict(detailData.WP_RestrictedClass restriction)
+    {
+        if (restriction != null)
+            RestrictedStudents = (RestrictedStudents ?? Enumerable.Empty<long>()).Append(restriction.WP_StudentID).ToArray();
+    }
 }

@@ -217,5 +217,11 @@ namespace SelteRia.Model.WebPreferences
                 EditedOn = DateTime.UtcNow
             };
         }
+
+        /// <summary>
+        /// Query projection through the record constructor; the student, person and receipts come
+        /// from the query's includes.
+        /// </summary>
+        public static System.Linq.Expressions.Expression<Func<WP_Student_Data, WP_Student>> LoadModel => a => new WP_Student(a);
     }
 }

@@ -62,5 +62,10 @@ namespace SelteRia.Model.WebPreferences
         }
 
         public WP_Subject() { }
+
+        /// <summary>
+        /// True when a student's preference names this subject; set by the subject list.
+        /// </summary>
+        public bool HasPreferences { get; set; }
     }
 }

@@ -121,4 +121,14 @@ public class WP_Line
     /// </summary>
     [InverseProperty("WP_Line")]
     public virtual ICollection<WP_Class> WP_Classes { get; set; } = new HashSet<WP_Class>();
+
+    /// <summary>
+    /// The class a student line is allocated to, counted per class by the course manager composites.
+    /// </summary>
+    public long? WP_ClassID { get; set; }
+
+    /// <summary>
+    /// The student's gender on the line ("M" or "F"), counted per class by the course manager composites.
+    /// </summary>
+    public string Gender { get; set; }
 }
