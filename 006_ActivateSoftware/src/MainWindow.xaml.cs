@@ -19,7 +19,12 @@ using ActivateSoftware.Logger;
 using ActivateSoftware.Model;
 using ActivateSoftware.Tools;
 using System.Windows.Input;
-using Calendar = BrataZo.Services.Calendar;
+using Calendar = SelteRia.Model.Daily.Calendar;
+using Campus = SelteRia.DBData.Primary.Model.Campus;
+using FileVersion = SelteRia.Model.TDS_SystemFileDetails.FileVersion;
+using TDArchive = SelteRia.Model.TDArchive.TDArchive;
+using TDS_ArchiveGroup = SelteRia.Model.TDS_ArchiveGroup;
+using TDS_School = SelteRia.Model.TDS_School;
 using Client = BrataZo.Client;
 
 namespace ActivateSoftware
@@ -334,7 +339,7 @@ namespace ActivateSoftware
             // is looked up across all groups.
             ddlLegacyGroup.ItemsSource = _archiveGroups.Where((a) => a.CampusID == null);
 
-            ddlLegacyGroup.SelectedItem = _archiveGroups.FirstOrDefault((a) => a.Id == Registry.PublishGroup);
+            ddlLegacyGroup.SelectedItem = _archiveGroups.FirstOrDefault((a) => a.ID == Registry.PublishGroup);
             sectionLegacy.Visibility = Visibility.Visible;
 
             // Clearing _publishGroup here leaves the Publish button disabled in Legacy mode until
@@ -445,7 +450,7 @@ namespace ActivateSoftware
                 string dailyOrganiserFolder = await Client.Settings.GetSetting("dailyOrganiserFolder");
                 // At most 5000 published timetables are listed. An empty group stops the upload,
                 // since the organiser needs at least one timetable.
-                var existingTimetables = await Client.TimetablesPublished.TD_ListForGroup(group!.Id, 0, 5000);
+                var existingTimetables = await Client.TimetablesPublished.TD_ListForGroup(group!.ID, 0, 5000);
 
                 if(!existingTimetables.Any())
                 {
@@ -457,13 +462,13 @@ namespace ActivateSoftware
 
                     var range = GetDOStartAndFinishDate();
 
-                    // Only .DOX and .DOF9 are given a format; any other extension is sent as
-                    // FileVersion.None.
+                    // Only .DOX and .DOF9 are given a format; any other extension is sent with no
+                    // version, and the server takes the version from the file name's extension first.
                     FileVersion version = (Path.GetExtension(_selectedOrganiserFile)?.ToUpper()) switch
                     {
-                        ".DOX" =>  FileVersion.Xml,
-                        ".DOF9" =>  FileVersion.Binary,
-                        _ =>  FileVersion.None
+                        ".DOX" =>  FileVersion.V10,
+                        ".DOF9" =>  FileVersion.V9,
+                        _ =>  default
                     };
 
                     var uploadDoFile = await Client.SystemIO.AddDOF(int.Parse(dailyOrganiserFolder),
@@ -486,9 +491,9 @@ namespace ActivateSoftware
                             {
                                     CampusID = Registry.PublishCampus,
                                     TermDatesID = Registry.PublishTerm,
-                                    ArchiveGroupID = group.Id,
+                                    ArchiveGroupID = group.ID,
                                     Continuous = true,
-                                    Dofid = uploadDoFile.Id,
+                                    DOFID = uploadDoFile.Id,
                                     FirstTimetableDayOrderNo = 0,
                                     Initialised = true,
                                     IsPublished = true,
@@ -569,7 +574,7 @@ namespace ActivateSoftware
 
                 var group = await GetTimetableGroup();
                 string publishedTimetablesFolder = await Client.Settings.GetSetting("publishedTimetablesFolder");
-                var existingTimetables = await Client.TimetablesPublished.TD_ListForGroup(group.Id, 0, 5000);
+                var existingTimetables = await Client.TimetablesPublished.TD_ListForGroup(group.ID, 0, 5000);
                 var overwrites = new Dictionary<TimetableFile, TDArchive>();
 
                 // Every file is checked before any upload happens, so a decline or a blocked date
@@ -593,7 +598,7 @@ namespace ActivateSoftware
                             break;
                         }
                     }
-                    else if(await Client.TimetablesPublished.TD_Blocked(group.Id, file.StartDate))
+                    else if(await Client.TimetablesPublished.TD_Blocked(group.ID, file.StartDate))
                     {
                         Loading(this, false);
                         await ErrorShow(this, "Publishing Error", "There is currently a blocking operation running on this date, please wait for 5 minutes and retry your publish.");
@@ -608,13 +613,13 @@ namespace ActivateSoftware
                     foreach (var file in files)
                     {
                         // The format comes from the file name's extension. .PTF9 and .TDF9 are
-                        // both binary, and anything unknown is sent as None.
+                        // both V9, and anything unknown is sent with no version.
                         FileVersion version = (Path.GetExtension(file.FileName).ToUpper()) switch
                         {
-                            ".TFX" => FileVersion.Xml,
-                            ".PTF9" => FileVersion.Binary,
-                            ".TDF9" => FileVersion.Binary,
-                            _ => FileVersion.None
+                            ".TFX" => FileVersion.V10,
+                            ".PTF9" => FileVersion.V9,
+                            ".TDF9" => FileVersion.V9,
+                            _ => default
                         };
 
                         // Drops the time of day and marks the date as UTC so only the date reaches
@@ -626,11 +631,11 @@ namespace ActivateSoftware
                         byte[] data = ZenvaFen.UtilityMethods.CompressByteStream(name, File.ReadAllBytes(file.FullFileName));
                         if (overwrites.ContainsKey(file))
                         {
-                            await Client.TimetablesPublished.TD_PublishOverwrite(group.Id, overwrites[file].Name, data, name, version, startDate, "");
+                            await Client.TimetablesPublished.TD_PublishOverwrite(group.ID, overwrites[file].Name, data, name, version, startDate, "");
                         }
                         else
                         {
-                            await Client.TimetablesPublished.TD_Publish(group.Id, data, name, version, startDate, "");
+                            await Client.TimetablesPublished.TD_Publish(group.ID, data, name, version, startDate, "");
                         }
                     } 
                 }
@@ -766,14 +771,14 @@ namespace ActivateSoftware
             // and added to the cache so the next lookup finds it.
             if (group == null)
             {
-                var campus = _campuses!.FirstOrDefault((a) => a.Id == Registry.PublishCampus);
+                var campus = _campuses!.FirstOrDefault((a) => a.ID == Registry.PublishCampus);
                 if (campus == null)
                 {
                     await ErrorShow(this, "Publishing Error", "Please select a campus before publishing.");
                     return null;
                 }
 
-                var term = campus.Terms.FirstOrDefault((a) => a.Id == Registry.PublishTerm);
+                var term = campus.Terms.FirstOrDefault((a) => a.ID == Registry.PublishTerm);
                 if (term == null)
                 {
                     await ErrorShow(this, "Publishing Error", "Please select a term before publishing.");
@@ -792,8 +797,6 @@ namespace ActivateSoftware
                     CampusID = Registry.PublishCampus,
                     TermDatesID = Registry.PublishTerm,
                     Name = campus.Name + "_" + termName,
-                    CreatedOn = DateTime.Now,
-                    EditedOn = DateTime.Now,
                 };
 
                 group = await Client.TimetablesGroups.ArchiveGroup_Add(group);
@@ -923,7 +926,7 @@ namespace ActivateSoftware
                 var archiveGroup = (TDS_ArchiveGroup)e.AddedItems[0]!;
                 _publishGroup = archiveGroup;
 
-                Registry.PublishGroup = archiveGroup.Id;
+                Registry.PublishGroup = archiveGroup.ID;
             }
             else
             {
@@ -943,7 +946,7 @@ namespace ActivateSoftware
             {
                 var campus = (Campus)e.AddedItems[0]!;
 
-                Registry.PublishCampus = campus.Id;
+                Registry.PublishCampus = campus.ID;
 
                 if (campus.Terms.Any())
                 {
@@ -953,7 +956,7 @@ namespace ActivateSoftware
                         var endDate = a.Ranges.Max((b) => b.EndDate);
                         return new
                         {
-                            Id = a.Id,
+                            Id = a.ID,
                             Name = (startDate.Year == endDate.Year) ? $"{a.Year}" : $"{startDate.Year}/{endDate.Year}"
                         };
                     });
@@ -993,14 +996,14 @@ namespace ActivateSoftware
                 // that property breaks this at run time.
                 Registry.PublishTerm = (int)termRange.GetProperty("Id")!.GetValue(e.AddedItems[0], null);
 
-                var campus = _campuses!.FirstOrDefault((a) => a.Id == Registry.PublishCampus);
+                var campus = _campuses!.FirstOrDefault((a) => a.ID == Registry.PublishCampus);
                 if(campus == null)
                 {
                     await ErrorShow(this, "Publishing Error", "Please select a campus before publishing.");
                     return;
                 }
 
-                var term = campus.Terms.FirstOrDefault((a) => a.Id == Registry.PublishTerm);
+                var term = campus.Terms.FirstOrDefault((a) => a.ID == Registry.PublishTerm);
                 if(term == null)
                 {
                     await ErrorShow(this, "Publishing Error", "Please select a term before publishing.");
@@ -1012,12 +1015,12 @@ namespace ActivateSoftware
                 // Limits the picker to the term's span and pulls the current date inside it. An
                 // empty date becomes the term start, and a date outside the span is clamped to the
                 // nearer end.
-                dtpPublishStartDate.DisplayDateStart = startDate.DateTime;
-                dtpPublishStartDate.DisplayDateEnd = endDate.DateTime;
+                dtpPublishStartDate.DisplayDateStart = startDate;
+                dtpPublishStartDate.DisplayDateEnd = endDate;
 
-                if (dtpPublishStartDate.SelectedDate == null) dtpPublishStartDate.SelectedDate = startDate.DateTime;
-                else if (dtpPublishStartDate.SelectedDate < startDate) dtpPublishStartDate.SelectedDate = startDate.DateTime;
-                else if (dtpPublishStartDate.SelectedDate > endDate) dtpPublishStartDate.SelectedDate = endDate.DateTime;
+                if (dtpPublishStartDate.SelectedDate == null) dtpPublishStartDate.SelectedDate = startDate;
+                else if (dtpPublishStartDate.SelectedDate < startDate) dtpPublishStartDate.SelectedDate = startDate;
+                else if (dtpPublishStartDate.SelectedDate > endDate) dtpPublishStartDate.SelectedDate = endDate;
             }
 
             EnableDisablePublishButton();
@@ -1032,7 +1035,7 @@ namespace ActivateSoftware
             {
                 var campus = (Campus)e.AddedItems[0]!;
 
-                Registry.PublishCampus = campus.Id;
+                Registry.PublishCampus = campus.ID;
 
                 if (campus.Terms.Any())
                 {
@@ -1042,7 +1045,7 @@ namespace ActivateSoftware
                         var endDate = a.Ranges.Max((b) => b.EndDate);
                         return new
                         {
-                            Id = a.Id,
+                            Id = a.ID,
                             Name = (startDate.Year == endDate.Year) ? $"{a.Year}" : $"{startDate.Year}/{endDate.Year}"
                         };
                     });

@@ -105,7 +105,7 @@ namespace ActivateSoftware
 
                 // If the current school is not in the list, selected is null and the list is left
                 // with no selection.
-                var selected = _schools?.FirstOrDefault(a => a.Id == schoolCurrent.Id);
+                var selected = _schools?.FirstOrDefault(a => a.Id == schoolCurrent.ID);
                 lstBoxMain.SelectedItem = selected;
                 if (selected != null)
                     lstBoxMain.ScrollIntoView(selected);
@@ -217,7 +217,7 @@ namespace ActivateSoftware
 
             var schoolCurrent = await TDS_Client.Authentication.GetCurrentUserSchool();
             // The server is only called when the school actually changes.
-            if (schoolCurrent.Id != selectedSchool!.Id)
+            if (schoolCurrent.ID != selectedSchool!.Id)
                 await TDS_Client.Authentication.SetAuthenticatedSchool(selectedSchool.Id);
 
             Registry.CurrentSchool = selectedSchool!.Id;
