@@ -195,5 +195,15 @@ namespace SelteRia.DataManagers
         }
       }
     }
+
+    public async Task<IEnumerable<Teacher>> GetTeachers(int calendarId)
+    {
+      using (var context = new TDSContext(TDSContext.ConnectionType.Primary))
+      {
+        var teachers = await context.Teachers.ToArrayAsync();
+
+        return teachers;
+      }
+    }
   }
 }
