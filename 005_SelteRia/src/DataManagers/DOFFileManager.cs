@@ -20,6 +20,7 @@ using static SelteRia.Model.TDS_SystemFileDetails;
 using ZenvaFen;
 using ZenvaFen.Azure;
 using DOF = SelteRia.Model.DOF;
+using CalendarData = SelteRia.Business.DailyOrganiser.CalendarData;
 
 namespace SelteRia.DataManagers
 {
@@ -85,7 +86,7 @@ namespace SelteRia.DataManagers
             {
                 // A file counts as recycled or deleted when no row with this ID has a null
                 // RecycledOn, which includes the case where the row is gone.
-                result = !await db.DOFs.Where(p => p.ID.Equals(FileID) && p.RecycledOn is null).AnyAsync();
+                result = !await db.DOFs.Where(p => p.ID.Equals(FileID) && p.RecycledOn == null).AnyAsync();
             }
             return result;
         }
@@ -96,7 +97,7 @@ namespace SelteRia.DataManagers
             {
                 // Checks for a live file with the same name in the target folder, excluding this
                 // file itself.
-                return await db.DOFs.Where(p => p.Name.Equals(DataContainer.Name) && p.FolderID.Equals(folderId) && p.ID != DataContainer.ID && p.RecycledOn == null && p.IsDeleted == false).AnyAsync();
+                return await db.DOFs.Where(p => p.Name.Equals(DataContainer.Name) && p.FolderID.Equals(folderId) && p.ID != DataContainer.ID && p.RecycledOn == null && p.Deleted == false).AnyAsync();
             }
         }
 

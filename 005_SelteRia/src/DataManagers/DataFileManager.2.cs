@@ -301,11 +301,12 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
         {
             // The name check runs against the recycle folder before anything is moved, so a clash
             // fails without changing the file.
-            if (await DoesFolderHaveMatchingFile(SystemIO.GetRecycleFolder(SchoolID).ID)) throw new Exception("The destination folder already contains a file with the name " + DataContainer.DisplayName);
+            if (await DoesFolderHaveMatchingFile(await FolderData.GetRecycledFolderID(DataContainer.SchoolID))) throw new Exception("The destination folder already contains a file with the name " + DataContainer.DisplayName);
 
-            DataContainer.UnpublishedBy = UserContext;
+            DataContainer.RecycledBy = UserContext;
+            await AddRecycleSourceFolder();
 
-            await PerformMove(await GetRecycleBin(), false);
+            await PerformMove(await FolderData.GetRecycledFolder(DataContainer.SchoolID, UserContext), false);
 
             // The export and depublish run in the background after the move to the recycle bin has
             // been saved. Their failures are not observed by the caller.
@@ -320,25 +321,29 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
         }
         else
         {
-            DataContainer.UnpublishedBy = UserContext;
-            await MoveInternal(SystemIO.GetRecycleFolder(SchoolID).ID);
+            DataContainer.RecycledBy = UserContext;
+            await AddRecycleSourceFolder();
+            await MoveInternal(await FolderData.GetRecycledFolderID(DataContainer.SchoolID));
         }
     }
 
     protected override async Task RestoreInternal()
     {
+        // The folder the file was recycled from, as recorded when it was recycled.
+        var restoreFolderId = await GetRecycleSourceFolder();
         // If a file with the same name is in the restore folder, that file is recycled first so
         // this one can take its place.
-        if (!await DoesFolderHaveMatchingFile(DataContainer.RestoreFolderID!.Value))
+        if (!await DoesFolderHaveMatchingFile(restoreFolderId))
         {
-            await MoveInternal(DataContainer.RestoreFolderID!.Value);
+            await MoveInternal(restoreFolderId);
         }
         else
         {
-            var match = await GetMatching(DataContainer.RestoreFolderID!.Value);
-            await match.MoveInternal(SystemIO.GetRecycleFolder(SchoolID).ID);
-            await MoveInternal(DataContainer.RestoreFolderID!.Value);
+            var match = NewManager(DataContainer.Name, restoreFolderId, false, UserContext, AuthenticationSession, _logger);
+            await match.MoveInternal(await FolderData.GetRecycledFolderID(DataContainer.SchoolID));
+            await MoveInternal(restoreFolderId);
         }
+        await RemoveRecycleSourceFolder();
     }
 
     public override async Task<FileManager> Copy(int folderId, string? overwriteName = null)
@@ -351,11 +356,11 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
         var target = await FolderData.GetFolder(folderId, UserContext);
         if (target.Published || target.Archive)
         {
-            await SystemIO.EnsureWontExceedMaxAppFiles(Folder.SchoolID, UserContext);
+            await SystemIO.EnsureWontExceedMaxAppFiles(Folder.SchoolID, UserContext, 1);
         }
         else if (!target.Published && !target.Recycled && !target.Archive)
         {
-            await SystemIO.EnsureWontExceedMaxRawFiles(Folder.SchoolID, UserContext);
+            await SystemIO.EnsureWontExceedMaxRawFiles(Folder.SchoolID, UserContext, 1);
         }
 
         if (!string.IsNullOrEmpty(newFileName))
@@ -481,9 +486,9 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
         // it. The raw-file limit applies when a file returns to an ordinary folder from the
         // recycle, published or archive area.
         if ((target.Published || target.Archive) && !Folder.Published && !Folder.Archive)
-            await SystemIO.EnsureWontExceedMaxAppFiles(target.SchoolID, UserContext);
+            await SystemIO.EnsureWontExceedMaxAppFiles(target.SchoolID, UserContext, 1);
         else if (!target.Recycled && !target.Published && !target.Archive && (Folder.Recycled || Folder.Published || Folder.Archive))
-            await SystemIO.EnsureWontExceedMaxRawFiles(target.SchoolID, UserContext);
+            await SystemIO.EnsureWontExceedMaxRawFiles(target.SchoolID, UserContext, 1);
 
         DataContainer.FolderID = target.ID;
 
