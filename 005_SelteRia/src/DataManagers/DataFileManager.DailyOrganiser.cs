@@ -26,7 +26,7 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T> where 
         // Falls back to archive ID 0 when no archive is valid for publishing, and the days of that
         // ID are used.
         var archiveId = (await TDArchiveData.GetValidArchivesForDOPublish(calendarId, calendar.StartDate, db))?.FirstOrDefault()?.ID ?? 0;
-        var archiveDays = (await TDArchiveData.Days_List(archiveId)).ToArray();
+        var archiveDays = (await TDArchiveData.Days_List(archiveId, null, null, UserContext)).ToArray();
 
         // For V9 files DayNo indexes archiveDays directly, so any DayNo at or past the archive's
         // day count would fall outside the array; with 5 archive days, DayNo 5 is rejected here.

@@ -1154,7 +1154,7 @@ namespace SelteRia.DataManagers
 							CreatedBy = UserContext,
 							EditedOn = System.DateTime.UtcNow,
 							EditedBy = UserContext,
-							PersonEmailAddresses = new List<PersonEmailAddress>(1) { new PersonEmailAddress() { EmailAddress = new EmailAddress() { Address = item.Email ?? "", Primary = true, CreatedOn = DateTime.UtcNow, CreatedBy = UserContext, EditedOn = DateTime.UtcNow, EditedBy = UserContext } } },
+							PersonEmailAddresses = new List<PersonEmailAddress>(1) { new PersonEmailAddress() { EmailAddress = new SelteRia.DBData.Primary.Model.EmailAddress() { Address = item.Email ?? "", Primary = true, CreatedOn = DateTime.UtcNow, CreatedBy = UserContext, EditedOn = DateTime.UtcNow, EditedBy = UserContext } } },
 						},
 						Number = ++index,
 						SchoolStudents = new List<SchoolStudent>(1)
