@@ -305,6 +305,38 @@ namespace SelteRia.Logging
         }
 
         /// <summary>
+        /// Recycle, restore and delete entries for one record, only added to the caller's context
+        /// and saved with the caller's own changes. A school of null or 0 falls back to the user's
+        /// school, as AddLog does.
+        /// </summary>
+        public static Task RecycleLog(DataType type, string dataName, string dataCode, long dataId, int userId, int? currentSchoolId, TDSContext db)
+            => RecordLog(Operation.Recycle, type, dataName, dataCode, dataId, userId, currentSchoolId, db);
+
+        public static Task RecoverLog(DataType type, string dataName, string dataCode, long dataId, int userId, int? currentSchoolId, TDSContext db)
+            => RecordLog(Operation.Restore, type, dataName, dataCode, dataId, userId, currentSchoolId, db);
+
+        public static Task DeleteLog(DataType type, string dataName, string dataCode, long dataId, int userId, int? currentSchoolId, TDSContext db)
+            => RecordLog(Operation.Delete, type, dataName, dataCode, dataId, userId, currentSchoolId, db);
+
+        private static async Task RecordLog(Operation operation, DataType type, string dataName, string dataCode, long dataId, int userId, int? currentSchoolId, TDSContext db)
+        {
+            if (currentSchoolId == null || currentSchoolId == 0)
+                currentSchoolId = await Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions.SingleAsync(
+                    db.Users.Where(p => p.UserID.Equals(userId)).Select(p => p.Person.SchoolPeople.Take(1).Single().SchoolID));
+            db.SystemLogs.Add(new SystemLog
+            {
+                Operation = (int)operation,
+                DataType = (int)type,
+                SchoolID = currentSchoolId.Value,
+                DataID = dataId,
+                DataName = Utils.Left(dataName ?? "", 200),
+                DataCode = Utils.Left(dataCode ?? "", 100),
+                ActionUser = userId,
+                ActionDate = DatesAndTimes.Now
+            });
+        }
+
+        /// <summary>
         /// Only adds the row to the caller's context. Nothing is written until the caller saves, so
         /// no id is returned.
         /// </summary>

@@ -35,6 +35,14 @@ namespace SelteRia.Logging
         }
         
         /// <summary>
+        /// The forms callers name: a record with no code, its parent passed as data, and a record
+        /// whose school is named changeSetSchoolId.
+        /// </summary>
+        public TypedLogChangeSet(long id, string name, T data) : this(id, name, null, data) { }
+
+        public TypedLogChangeSet(long id, string name, string code, T parent, int? changeSetSchoolId) : this(id, name, code, parent, null, null, changeSetSchoolId) { }
+
+        /// <summary>
         /// Empty override: logging the parent adds nothing for this type.
         /// </summary>
         public override async Task LogParent(SystemLog log, TDSContext db){}
