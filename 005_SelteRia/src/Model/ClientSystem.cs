@@ -288,6 +288,8 @@ namespace SelteRia.Model
             
         }
 
+        public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.ClientSystemVersion, ClientSystemVersion>> Projection => data => new ClientSystemVersion(data);
+
         internal ClientSystemVersion(DBData.Primary.Model.ClientSystemVersion data)
         {
             if(data != null)

@@ -2,6 +2,7 @@ using static SelteRia.Model.NORLAVEX_Number;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SelteRia.Model;
 
@@ -63,4 +64,58 @@ public class Student
     public IEnumerable<EmailAddress> Emails { get; set; }
     public IEnumerable<StreetAddress> Addresses { get; set; }
     public IEnumerable<PhoneNumber> Numbers { get; set; }
+
+    /// <summary>
+    /// Maps a stored student with its person's names, e-mail addresses, street addresses, numbers
+    /// and users. PreferredName comes from OtherNames; IsUser and UserID count only users not
+    /// marked deleted.
+    /// </summary>
+    public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.Student, Student>> Projection =>
+        student => new Student
+        {
+            ID = student.StudentID,
+            PersonID = student.PersonID,
+            Code = student.Code,
+            BOSCode = student.BOSCode,
+            FirstName = student.Person.FirstName,
+            MiddleName = student.Person.MiddleName,
+            LastName = student.Person.LastName,
+            PreferredName = student.Person.OtherNames,
+            Gender = student.Person.Gender == null ? null : student.Person.Gender.Trim(),
+            YearLevel = student.YearLevel,
+            RollClass = student.RollClass,
+            HomeGroup = student.HomeGroup,
+            House = student.House,
+            UnitsToAssign = student.UnitsToAssign,
+            UnitCutoff = student.UnitCutoff,
+            Order = student.Number,
+            Key = student.Key,
+            IsUser = student.Person.Users.Any(b => !b.IsDeleted),
+            UserID = student.Person.Users.FirstOrDefault(b => !b.IsDeleted).UserID,
+            SpareField1 = student.SpareField1,
+            SpareField2 = student.SpareField2,
+            SpareField3 = student.SpareField3,
+            Emails = student.Person.PersonEmailAddresses.Select(a => new EmailAddress
+            {
+                ID = a.EmailAddressID,
+                Primary = a.EmailAddress.Primary,
+                Address = a.EmailAddress.Address
+            }),
+            Addresses = student.Person.PersonAddresses.Select(a => new StreetAddress
+            {
+                ID = a.AddressID,
+                Line1 = a.Address.Line1,
+                Line2 = a.Address.Line2,
+                City = a.Address.City,
+                State = a.Address.State,
+                Country = a.Address.Country,
+                Postcode = a.Address.Postcode
+            }),
+            Numbers = student.Person.PersonNumbers.Select(a => new PhoneNumber
+            {
+                ID = a.NumberID,
+                Type = (NORLAVEX_Number.NumberType)a.Number.Type,
+                Number = a.Number.PhoneNumber
+            })
+        };
 }

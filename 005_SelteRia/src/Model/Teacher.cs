@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace SelteRia.Model
 {
     /// <summary>
@@ -31,5 +33,51 @@ namespace SelteRia.Model
         public System.Collections.Generic.IEnumerable<EmailAddress> Emails { get; set; }
         public System.Collections.Generic.IEnumerable<StreetAddress> Addresses { get; set; }
         public System.Collections.Generic.IEnumerable<PhoneNumber> Numbers { get; set; }
+
+        /// <summary>
+        /// Maps a stored teacher with its person's names, e-mail addresses, street addresses,
+        /// numbers and users; IsUser and UserID count only users not marked deleted.
+        /// </summary>
+        public static System.Linq.Expressions.Expression<System.Func<DBData.Primary.Model.Teacher, Teacher>> Projection =>
+            teacher => new Teacher
+            {
+                ID = teacher.TeacherID,
+                PersonID = teacher.PersonID,
+                Code = teacher.Code,
+                Title = teacher.Person.Title,
+                FirstName = teacher.Person.FirstName,
+                MiddleName = teacher.Person.MiddleName,
+                LastName = teacher.Person.LastName,
+                Gender = teacher.Person.Gender == null ? null : teacher.Person.Gender.Trim(),
+                ProposedLoad = teacher.ProposedLoad,
+                ActualLoad = teacher.ActualLoad,
+                CycleLimit = teacher.CycleLimit,
+                OverallLimit = teacher.OverallLimit,
+                IsUser = teacher.Person.Users.Any(b => !b.IsDeleted),
+                UserID = teacher.Person.Users.FirstOrDefault(b => !b.IsDeleted).UserID,
+                Order = teacher.Order,
+                Emails = teacher.Person.PersonEmailAddresses.Select(a => new EmailAddress
+                {
+                    ID = a.EmailAddressID,
+                    Primary = a.EmailAddress.Primary,
+                    Address = a.EmailAddress.Address
+                }),
+                Addresses = teacher.Person.PersonAddresses.Select(a => new StreetAddress
+                {
+                    ID = a.AddressID,
+                    Line1 = a.Address.Line1,
+                    Line2 = a.Address.Line2,
+                    City = a.Address.City,
+                    State = a.Address.State,
+                    Country = a.Address.Country,
+                    Postcode = a.Address.Postcode
+                }),
+                Numbers = teacher.Person.PersonNumbers.Select(a => new PhoneNumber
+                {
+                    ID = a.NumberID,
+                    Type = (NORLAVEX_Number.NumberType)a.Number.Type,
+                    Number = a.Number.PhoneNumber
+                })
+            };
     }
 }
