@@ -739,7 +739,7 @@ namespace SelteRia.Business
       {
         // The join to Users limits results to members whose school is schoolId.
         result = await db.UserSystemAccesses.Join(db.Users, p => p.UserID, u => u.UserID, (p, u) => new { p, u })
-            .Where(a => a.p.SystemID.Equals(clientSystemId) && !a.p.RecycledOn.HasValue && a.u.SchoolID == schoolId)
+            .Where(a => a.p.SystemID.Equals(clientSystemId) && !a.p.RecycledOn.HasValue && a.u.Person.SchoolPeople.Any(s => s.SchoolID == schoolId))
             .Select(a => a.p.UserID).ToArrayAsync();
       }
 
@@ -763,7 +763,7 @@ namespace SelteRia.Business
         // Grouping runs in memory after the query. Systems with no active members for the school
         // have no key in the dictionary, and duplicate user ids are removed.
         result = db.UserSystemAccesses.Join(db.Users, p => p.UserID, u => u.UserID, (p, u) => new { p, u })
-            .Where(a => clientSystemIds.Contains(a.p.SystemID) && !a.p.RecycledOn.HasValue && a.u.SchoolID == schoolId)
+            .Where(a => clientSystemIds.Contains(a.p.SystemID) && !a.p.RecycledOn.HasValue && a.u.Person.SchoolPeople.Any(s => s.SchoolID == schoolId))
             .AsEnumerable().GroupBy(a => a.p.SystemID, a => a.p.UserID)
             .Select(a => new { SystemID = a.Key, Users = a.Distinct().ToArray() })
             .ToDictionary(a => a.SystemID, a => a.Users.AsEnumerable());
@@ -1078,8 +1078,8 @@ namespace SelteRia.Business
         // systems are filtered out.
         foreach (TDSPrimary.ClientSystem access in await ctx.UserSystemAccesses
                     .Where(a => a.UserID.Equals(userId) &&
-                        !a.ClientSystem.RecycledOn.HasValue && a.ClientSystem.ID != 1)
-                    .OrderBy(a => a.ClientSystem.Order).Select(a => a.ClientSystem).ToArrayAsync())
+                        !a.System.RecycledOn.HasValue && a.System.ID != 1)
+                    .OrderBy(a => a.System.Order).Select(a => a.System).ToArrayAsync())
         {
           filteredResult.Add(new Model.ClientSystem(access, isSystemAdmin));
         }

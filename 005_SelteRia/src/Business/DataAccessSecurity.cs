@@ -860,6 +860,25 @@ namespace SelteRia.Business
         }
     
 
+        public static async Task CheckDOFAccess(int id, int requestorId) => await RestrictDofAccessAsync(new int[] { id }, requestorId);
+
+        public static async Task CheckDOFAccess(IEnumerable<int> ids, int requestorId) => await RestrictDofAccessAsync(ids, requestorId);
+
+        /// <summary>
+        /// Whether the signed-in user may act on every row of the table, not only on the rows they
+        /// recycled themselves: central admin and support users may, others need write access at
+        /// admin scope to the permission the table belongs to.
+        /// </summary>
+        public static async Task<bool> CheckTable(Definitions.Enumerators.TablePermission permission, Definitions.TableName table)
+        {
+            int userId = ZenvaFen.Session.SessionAccess.UserID;
+            if (await AuthenticationData.CheckHasAdminOrSupport(userId))
+                return true;
+
+            var level = (await AuthenticationData.GetUserPermissions(userId)).GetAdminPermission(ZenvaFen.Security.Security.Permission.School);
+            return level == ZenvaFen.Security.Security.AccessLevel.WriteAccess || level == ZenvaFen.Security.Security.AccessLevel.ReadWriteAccess;
+        }
+
         public static async Task RestrictDofAccessAsync(int id, int requestorId) => await RestrictDofAccessAsync(new int[] { id }, requestorId);
 
         public static async Task RestrictDofAccessAsync(IEnumerable<int> ids, int requestorId = 0)

@@ -7,6 +7,7 @@ using SelteRia.SortingAndFiltering;
 using System.Diagnostics;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using SelteRia.Definitions;
 
 namespace SelteRia.Business
 {

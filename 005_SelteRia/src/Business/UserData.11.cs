@@ -84,7 +84,7 @@ namespace SelteRia.Business
                     {
                         var userIds = await dbContext.Users
                             .Join(dbContext.SchoolPeople, p => p.PersonID, r => r.PersonID, (p, r) => new { p, r })
-                            .Where(j => j.p.SchoolYear == TSBusinessConstants.CurrentSchoolYear && j.p.UserName != null && j.r.RecycledOn == null && j.p.IsDeleted == false && j.r.IsDeleted == false)
+                            .Where(j => j.p.Username != null && j.r.RecycledOn == null && j.p.IsDeleted == false)
                             .Select(j => j.p.UserID)
                             .ToArrayAsync();
 
@@ -119,7 +119,7 @@ namespace SelteRia.Business
 
                     var userIds = await tdsContext.Users
                         .Join(tdsContext.SchoolPeople, a => a.PersonID, b => b.PersonID, (a, b) => new { a, b })
-                        .Where(j => schoolIds.Contains(j.b.SchoolID) && j.a.SchoolYear == TSBusinessConstants.CurrentSchoolYear && j.a.UserName != null && j.b.RecycledOn == null && j.a.IsDeleted == false && j.b.IsDeleted == false)
+                        .Where(j => schoolIds.Contains(j.b.SchoolID) && j.a.Username != null && j.b.RecycledOn == null && j.a.IsDeleted == false)
                         .Select(j => j.a.UserID)
                         .ToArrayAsync();
                     var auth = await AuthContext.GetContext();
@@ -152,7 +152,7 @@ namespace SelteRia.Business
                     // once yields repeated ids, which Contains tolerates.
                     var userIds = await tdsContext.Users
                         .Join(tdsContext.SchoolPeople, a => a.PersonID, b => b.PersonID, (a, b) => new { a, b })
-                        .Where(j => j.b.SchoolID == schoolId && j.a.SchoolYear == TSBusinessConstants.CurrentSchoolYear && j.a.UserName != null && j.b.RecycledOn == null && j.a.IsDeleted == false && j.b.IsDeleted == false)
+                        .Where(j => j.b.SchoolID == schoolId && j.a.Username != null && j.b.RecycledOn == null && j.a.IsDeleted == false)
                         .Select(j => j.a.UserID)
                         .ToArrayAsync();
                     var auth = await AuthContext.GetContext();

@@ -68,10 +68,10 @@ namespace SelteRia.Business
             // once per match.
             IEnumerable<Model.User.UserProjectType> returnData = from a in authUsersFiltered
                                                                  join b in primaryUsers
-                                                                 on a.TDS_UserID equals b.UserID
+                                                                 on a.UserID equals (long)b.UserID
                                                                  select new Model.User.UserProjectType(a, b);
-            // AsQueryable lets Limited be applied as an expression to the in-memory results.
-            return returnData.AsQueryable().Select(Model.User.Limited).ToArray();
+            // AsQueryable lets Cutdown (the limited view) be applied as an expression to the in-memory results.
+            return returnData.AsQueryable().Select(Model.User.Cutdown).ToArray();
         }
 
         public static async Task UpdateUsers(IEnumerable<long> userIds, int requestorId)

@@ -136,8 +136,8 @@ namespace SelteRia.Business
                     a => (long)a.UserID, 
                     (a, b) => new Model.User.UserProjectType()
                     {
-                        AuthenticationUser = a,
-                        Oltp_User = b
+                        Auth = a,
+                        User = b
                     }).AsQueryable().Select(Model.User.Fullset).ToArray();
             }
         }

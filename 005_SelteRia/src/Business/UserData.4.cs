@@ -32,7 +32,7 @@ namespace SelteRia.Business
                     .Include(a => a.Person)
                     .ThenInclude(a => a.SchoolPeople)
                     .Where(a => usernames.Contains(a.Username) && a.Person.SchoolPeople.Any(b => b.SchoolID == schoolId))
-                    .Select(a => a.UserID)
+                    .Select(a => (long)a.UserID)
                     .ToArrayAsync();
                 return await GetUserList(userIds, requestorId);
             }
@@ -54,7 +54,7 @@ namespace SelteRia.Business
                     .ThenInclude(a => a.Teachers)
                     .ThenInclude(a => a.SchoolTeachers)
                     .Where(a => a.Person.Teachers.Any(b => teacherCodes.Contains(b.Code) && b.SchoolTeachers.Any(c => c.SchoolID == schoolId)))
-                    .Select(a => a.UserID)
+                    .Select(a => (long)a.UserID)
                     .ToArrayAsync();
                 return await GetUserList(userIds, requestorId);
             }
@@ -76,7 +76,7 @@ namespace SelteRia.Business
                     .ThenInclude(a => a.Students)
                     .ThenInclude(a => a.SchoolStudents)
                     .Where(a => a.Person.Students.Any(b => studentCodes.Contains(b.Code) && b.SchoolStudents.Any(c => c.SchoolID == schoolId)))
-                    .Select(a => a.UserID)
+                    .Select(a => (long)a.UserID)
                     .ToArrayAsync();
                 return await GetUserList(userIds, requestorId);
             }

@@ -397,7 +397,7 @@ namespace SelteRia.Business
             // update any overlapped users information
             if (udpUserCount > 0)
             {
-                await UpdateUsers(udpUsers, schoolId, requestorId);
+                await Update(udpUsers, schoolId, requestorId);
             }
 
             // Teacher and student imports report their own code counters instead of the user

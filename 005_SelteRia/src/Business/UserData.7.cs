@@ -42,10 +42,10 @@ namespace SelteRia.Business
 
                 // Approval saves the users with Active set to true and passes the approver as
                 // requestor.
-                await UpdateUsers(userSetDetails, userSetRecord.SchoolID, requestorId);
+                await Update(userSetDetails, userSetRecord.SchoolID, requestorId);
             }
             else
-                await DeleteUsers(userSetDetails.Select(a => a.ID), userSetRecord.SchoolID, 1);
+                await Delete(userSetDetails.Select(a => a.ID), userSetRecord.SchoolID, 1);
 
             using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {

@@ -33,21 +33,15 @@ public partial class UserData
     }
     public static async Task<bool> TeacherCodeInUse(string code, int personId, int schoolId)
     {
-        using var ctx = await Authcontext.GetContext(false);
-        return await ctx.Users.AnyAsync(
-            (a) => a.UserApiKevValues.Any(k => k.UserApiKey.KeyCode.Contains("Code") && ((a.Schools.Any(t => t.SchoolID == schoolId 
-                                                                && a.Schools.Any(t => t.SchoolID == schoolId
-                                                        && t.Role.RoleName.Contains("Teacher") && (t.UserSchoolDetails.Any(d => d.SchoolYearId == 2024
-                                                && d.DisplayName == code))))) && k.Value == code && k.UserID != personId)) 
-                                    );
+        using var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true);
+        return await ctx.Teachers.AnyAsync(a => a.Code == code && a.PersonID != personId && !a.RecycledOn.HasValue
+                                                && a.Person.SchoolPeople.Any(t => t.SchoolID == schoolId));
     }
     public static async Task<bool> StudentCodeInUse(string code, int personId, int schoolId) 
     {
-        using var ctx = await Authcontext.GetContext(false);
-        return await ctx.Users.AnyAsync(
-            a =>  ((a.UserApiKevValues.Any(k=> (k.UserApiKey.KeyCode.Contains("Code")) && k.Value == code && a.UserID != personId) && (a.Schools.Any(t => t.SchoolID == schoolId 
-                                && t.Role.RoleName.Contains("Student") && t.UserSchoolDetails.Any(t => t.SchoolYearId == 2024
-                                && t.DisplayName == code)))) && a.UserApiKevValues.Any(t => t.UserApiKey.KeyCode.Contains("Code"))));
+        using var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true);
+        return await ctx.Students.AnyAsync(a => a.Code == code && a.PersonID != personId && !a.RecycledOn.HasValue
+                                                && a.Person.SchoolPeople.Any(t => t.SchoolID == schoolId));
     }
 
     public static async Task ForcePasswordUpdates(int schoolId, int requestorId)

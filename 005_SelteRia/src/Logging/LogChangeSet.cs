@@ -65,6 +65,11 @@ namespace SelteRia.Logging
             }
             return hasChanged;
         }
+        /// <summary>
+        /// A new text value for the named property (the string form of the overload below, which
+        /// the overload comparing two objects would otherwise also match).
+        /// </summary>
+        public bool LoggedChange(Object objectA, String propertyA, String valueB) => LoggedChange(objectA, propertyA, (object)valueB);
         public bool LoggedChange(Object objectA, String propertyA, object valueB) 
         {
             PropertyInfo propInfoA = objectA.GetType().GetProperty(propertyA)!;
