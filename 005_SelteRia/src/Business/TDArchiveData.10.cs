@@ -55,12 +55,12 @@ namespace SelteRia.Business
             {
                 // The query streams rows while the loop body runs a second query on the same
                 // context for each duty.
-                foreach (Archive_YardDuty item in db.Archive_YardDuties.Where(p => p.Teacher.Equals(teacherId)).OrderBy(p => p.ID))
+                foreach (Archive_YardDuty item in db.Archive_YardDuties.Where(p => p.TeacherID == teacherId).OrderBy(p => p.ID))
                 {
                     TDS_YardDutiesArchive yardDuties = new TDS_YardDutiesArchive(item);
                     // A duty is kept only if its archive row still exists in Archive_TDs. Duties
                     // that point at a missing archive are left out of the result.
-                    Archive_TD? archiveTD = db.Archive_TDs.Where(p => p.ID.Equals(yardDuties.TDArchive.ID)).FirstOrDefault();
+                    Archive_TD? archiveTD = db.Archive_TDs.Where(p => p.ID.Equals(yardDuties.TDArchiveID)).FirstOrDefault();
                     if (archiveTD != null)
                     {
                         list.Add(yardDuties);
@@ -114,14 +114,14 @@ namespace SelteRia.Business
             {
                 foreach (Archive_YardDuty item in
                     db.Archive_YardDuties
-                    .Where(p => p.Teacher.Equals(teacherId))
+                    .Where(p => p.TeacherID == teacherId)
                     .OrderBy(p => p.ID)
                     .Skip(page * pageSize)
                     .Take(pageSize))
                 {
                     TDS_YardDutiesArchive yardDuties = new TDS_YardDutiesArchive(item);
                     Archive_TD? archiveTD = db.Archive_TDs.Where(p =>
-                        p.ID.Equals(yardDuties.TDArchive.ID)).FirstOrDefault();
+                        p.ID.Equals(yardDuties.TDArchiveID)).FirstOrDefault();
                     if (archiveTD != null)
                     {
                         list.Add(yardDuties);
@@ -426,8 +426,8 @@ namespace SelteRia.Business
                     foreach (Archive_YardDutySession item in
                         db.Archive_YardDutySessions
                         .Where(p => p.Archive_TDID.Equals(archiveTD.ID)
-                        && p.Day.Equals(dayId))
-                        .OrderBy(p => p.Start)
+                        && p.Period.DayID.Equals(dayId))
+                        .OrderBy(p => p.StartTime)
                         .ThenBy(p => p.ID))
                     {
                         list.Add(new TDS_YardDutySessionsArchive(item));

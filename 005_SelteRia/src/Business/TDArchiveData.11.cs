@@ -69,9 +69,9 @@ public partial class TDArchiveData
         int result = 0;
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
-            result = db.Archive_TimetableLinks
-                                 .Where(p => p.Archive_TDID.Equals(schoolId))
-                                 .OrderBy(p => p.Archive_TimetableID).Count();
+            result = db.Archive_Timetables
+                                 .Where(p => p.Archive_TD.SchoolID.Equals(schoolId))
+                                 .Count();
         }
         return result;
     }
@@ -129,10 +129,8 @@ public partial class TDArchiveData
 
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
-            var items = db.Archive_TimetableLinks
-                .Where(p => p.Archive_TDID.Equals(schoolId))
-                .OrderBy(p => p.Archive_TimetableID)
-                .Select(p => p.Archive_Timetable);
+            var items = db.Archive_Timetables
+                .Where(p => p.Archive_TD.SchoolID.Equals(schoolId));
 
             if (page.HasValue && pageSize.HasValue)
                 items = items.OrderBy(d => d.ID).Skip(page.Value * pageSize.Value).Take(pageSize.Value);
@@ -171,7 +169,7 @@ public partial class TDArchiveData
             {
                 var archiveQuery = db.Archive_Timetables
                                                 .Where(p => p.Archive_TDID.Equals(tdArchiveId)
-                                                            && p.Archive_DayID.Equals(dayArchiveId));
+                                                            && p.Period.DayID.Equals(dayArchiveId));
 
                 foreach (var item in archiveQuery.OrderBy(a => a.ID).Skip(page * pageSize).Take(pageSize).ToArray())
                 {
@@ -204,7 +202,7 @@ public partial class TDArchiveData
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
 
-                var query = db.Archive_Timetables.Where(a => a.Archive_TDID.Equals(archiveId))
+                var query = db.Archive_Timetables.Where(a => a.Archive_TDID.Equals(archiveId.Value))
                 .OrderBy(a => a.ID)
                 .Skip(page * pageSize)
                 .Take(pageSize);
@@ -258,8 +256,8 @@ public partial class TDArchiveData
 
     public async static Task<IEnumerable<TDS_TimetablesArchive>> Timetables_ListForTeacher(int teacherId, int page, int pageSize, int userId)
     {
-        var taLessons = await StudentLessons_ListForTeacher(teacherId, page, pageSize, userId);
-        var taTimetableIds = taLessons.Select(t => t.Archive_TimetableID).Distinct();
+        // teacherId is an archived teacher; its lessons are the timetable rows it teaches.
+        await DataAccessSecurity.CheckTeachersArchiveAccess(teacherId, userId);
 
         // initialise the results list
         List<TDS_TimetablesArchive> result = new List<TDS_TimetablesArchive>();
@@ -267,7 +265,7 @@ public partial class TDArchiveData
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
 
-            var query = db.Archive_Timetables.Where(a => taTimetableIds.Contains(a.ID))
+            var query = db.Archive_Timetables.Where(a => a.TeacherID == teacherId)
                 .OrderBy(a => a.ID)
                 .Skip(page * pageSize)
                 .Take(pageSize);
@@ -300,7 +298,7 @@ public partial class TDArchiveData
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                var query = db.Archive_Timetables.Where(a => a.Archive_TDID.Equals(archiveId))
+                var query = db.Archive_Timetables.Where(a => a.Archive_TDID.Equals(archiveId.Value))
                 .OrderBy(a => a.ID)
                 .Skip(page * pageSize)
                 .Take(pageSize);
@@ -319,7 +317,10 @@ public partial class TDArchiveData
     {
         var allForDate = await Timetables_ListForCalendar(calendarId, date, 0, int.MaxValue, userId);
 
-        return allForDate.Where(a => a.DayID == dayId);
+        // A lesson is on the day its period belongs to.
+        using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary);
+        HashSet<int> periodIds = (await db.Archive_Periods.Where(p => p.DayID == dayId).Select(p => p.ID).ToArrayAsync()).ToHashSet();
+        return allForDate.Where(a => periodIds.Contains(a.PeriodID));
     }
 
     public async static Task<IEnumerable<TDS_TimetablesArchive>> Timetables_ListForCalendarAndDay(int calendarId, DateTime date, string dayCode, int page, int pageSize, int userId)
@@ -350,7 +351,7 @@ public partial class TDArchiveData
 
                 using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
-                    var query = db.Archive_Timetables.Where(a => a.Archive_TDID.Equals(archiveId) && a.Archive_DayID.Equals(dayArchiveId))
+                    var query = db.Archive_Timetables.Where(a => a.Archive_TDID.Equals(archiveId.Value) && a.Period.DayID.Equals(dayArchiveId))
                                                      .OrderBy(a => a.ID)
                                                      .Skip(page * pageSize)
                                                      .Take(pageSize);
@@ -526,6 +527,57 @@ public partial class TDArchiveData
             result.FacultyGroups = data.GetResult<SelteRia.Model.TDArchive.TDS_FacultyGroupsArchive>();
         }
 
+        return result;
+    }
+
+    /// <summary>
+    /// The ID of the calendar's archive in effect on the date, or null when none is.
+    /// </summary>
+    private static async Task<int?> GetArchiveId(int calendarId, DateTime date)
+    {
+        using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary);
+        return (await GetValidArchive(calendarId, date, db))?.ID;
+    }
+
+    /// <summary>
+    /// The calendar's archives in effect on any day from start to end, earliest first; each runs
+    /// until the next archive's start.
+    /// </summary>
+    private static async Task<List<Archive_TD>> ArchivesForDateRange(int calendarId, DateTime start, DateTime end, TDSContext db)
+    {
+        List<Archive_TD> archives = await GetValidArchives(calendarId, db).OrderBy(a => a.StartDate).ThenBy(a => a.ID).ToListAsync();
+        return archives.Where((a, i) => a.StartDate.Date <= end.Date && (i + 1 == archives.Count || archives[i + 1].StartDate.Date > start.Date)).ToList();
+    }
+
+    /// <summary>
+    /// Year levels of every archive in effect between the dates; paging holds page and page size
+    /// at positions 1 and 2 when given.
+    /// </summary>
+    private static async Task<IEnumerable<TDS_YearLevelArchive>> YearLevels_ListForDateRange(int calendarId, DateTime start, DateTime end, int userId, int?[] paging)
+    {
+        await DataAccessSecurity.CheckCalendarAccess(calendarId, userId);
+        using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary);
+        List<int> archiveIds = (await ArchivesForDateRange(calendarId, start, end, db)).Select(a => a.ID).ToList();
+        IQueryable<Archive_YearLevel> items = db.Archive_YearLevels.Where(p => archiveIds.Contains(p.Archive_TDID)).OrderBy(p => p.ID);
+        if (paging.Length > 2 && paging[1].HasValue && paging[2].HasValue) items = items.Skip(paging[1].Value * paging[2].Value).Take(paging[2].Value);
+        return (await items.ToArrayAsync()).Select(a => new TDS_YearLevelArchive(a)).ToArray();
+    }
+
+    /// <summary>
+    /// Timetable rows of each archive in effect between the dates, keyed by archive start; paging
+    /// holds page and page size at positions 1 and 2 when given.
+    /// </summary>
+    private static async Task<Dictionary<DateTime, IEnumerable<TDS_TimetablesArchive>>> Timetables_ListForDateRange(int calendarId, DateTime start, DateTime end, int userId, int?[] paging)
+    {
+        await DataAccessSecurity.CheckCalendarAccess(calendarId, userId);
+        Dictionary<DateTime, IEnumerable<TDS_TimetablesArchive>> result = new Dictionary<DateTime, IEnumerable<TDS_TimetablesArchive>>();
+        using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary);
+        foreach (Archive_TD archive in await ArchivesForDateRange(calendarId, start, end, db))
+        {
+            IQueryable<Archive_Timetable> items = db.Archive_Timetables.Where(a => a.Archive_TDID == archive.ID).OrderBy(a => a.ID);
+            if (paging.Length > 2 && paging[1].HasValue && paging[2].HasValue) items = items.Skip(paging[1].Value * paging[2].Value).Take(paging[2].Value);
+            result.TryAdd(archive.StartDate, (await items.ToArrayAsync()).Select(a => new TDS_TimetablesArchive(a)).ToArray());
+        }
         return result;
     }
 }

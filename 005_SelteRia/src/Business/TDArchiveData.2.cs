@@ -341,7 +341,7 @@ namespace SelteRia.Business
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 foreach (var item in db.Archive_Days
-                                .Where(p => p.ArchiveGroupID.Equals(archiveGroupId))
+                                .Where(p => p.Archive_TD.ArchiveGroupID.Equals(archiveGroupId))
                                 .OrderBy(p => p.ID)
                                 .Skip(page * pageSize)
                                 .Take(pageSize))

@@ -81,32 +81,14 @@ namespace SelteRia.Business
             // noTracking as its read only access
             using (var context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                var tds = new LinkedList<Archive_TD>(await context.Archive_TDs
-                .AsNoTracking()
-                .Where(p => p.SourceCalendarID == calendarId).ToArrayAsync());
+                // Each archive of the calendar runs from its start to the day before the next
+                // archive's start; the last has no end.
+                var tds = await GetValidArchives(calendarId, context).AsNoTracking().OrderBy(p => p.StartDate).ThenBy(p => p.ID).ToArrayAsync();
 
                 var dic = new Dictionary<int, Tuple<DateTime, DateTime?>>();
-                // Every archive is compared with every loaded archive, so the work grows with the
-                // square of the archive count. The first match in load order wins.
-                foreach (var td in tds) {
-                    var curNode = tds.First;
-                    while (curNode != null)
-                    {
-                        var curTdDates = curNode.Value;
-                        // Maps each archive to the dates of the first archive in the list that
-                        // started strictly before it and had not ended by its start. Example: an
-                        // archive starting on day 10, with another running from day 1 to day 30,
-                        // maps to (day 1, day 30). The strict comparison means an archive never
-                        // matches itself, and archives with no such match are left out of the
-                        // result.
-                        if (td.StartDate > curTdDates.StartDate && (curTdDates.EndDate == null || curTdDates.EndDate > td.StartDate))
-                        {
-                            //there is a td that is current
-                            dic[td.ID] = new Tuple<DateTime,DateTime?>(curTdDates.StartDate, curTdDates.EndDate);
-                            break;
-                        }
-                        curNode = curNode.Next;
-                    }
+                for (int i = 0; i < tds.Length; i++)
+                {
+                    dic[tds[i].ID] = new Tuple<DateTime, DateTime?>(tds[i].StartDate, i + 1 < tds.Length ? tds[i + 1].StartDate.Date.AddDays(-1) : null);
                 }
 
                 return dic;

@@ -43,7 +43,7 @@ namespace SelteRia.Business
                 // The archive id comes from the first archive sharing the calendar's
                 // ArchiveGroupID. When there is none, FirstOrDefault yields 0 and the filter
                 // compares against 0.
-                foreach (var p in (ctx.Archive_GroupUnavailables.Join(ctx.Archive_ClassGroups, p => p.ClassGroupID, q => q.ID, (p, q) => new { p, q })).Where(q => q.q.Archive_TDID.Equals(ctx.DO_Calendars.Where(a => a.Id == calendarId).Join(ctx.Archive_TDs, a => a.ArchiveGroupID, b => b.ArchiveGroupID, (a, b) => b).Select(a => a.Id).FirstOrDefault())).Select(a => a.p).Skip(page * pageSize).Take(pageSize))
+                foreach (var p in (ctx.Archive_GroupUnavailables.Join(ctx.Archive_ClassGroups, p => p.ClassGroupID, q => q.ID, (p, q) => new { p, q })).Where(q => q.q.Archive_TDID.Equals(ctx.DO_Calendars.Where(a => a.Id == calendarId).Join(ctx.Archive_TDs, a => a.ArchiveGroupID, b => b.ArchiveGroupID, (a, b) => b).Select(a => a.ID).FirstOrDefault())).Select(a => a.p).Skip(page * pageSize).Take(pageSize))
                 {
                     items.Add(new TDS_GroupUnavailablesArchive(p));
                 }

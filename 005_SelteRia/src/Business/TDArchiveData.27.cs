@@ -66,11 +66,10 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarId, userId);
             var meetingUnavailables = new List<TDS_MeetingUnavailablesArchive>();
-            using var context = new TDSContext(true);
+            using var context = new TDSContext(TDSContext.ConnectionType.Primary, true);
             foreach (var meetingUnavailable in context.Archive_MeetingUnavailables
                 .Join(context.Archive_Meetings, p => p.MeetingID, q => q.ID, (p, q) => new { p, q })
-                .Where(q => q.q.Calendar_ID.Equals(calendarId))
-                .Where(q => q.q.StartTime.Date == date.Date)
+                .Where(q => GetValidArchives(calendarId, date, context, false).Any(a => a.ID == q.q.Archive_TDID))
                 .OrderBy(p => p.p.MeetingID)
                 .ThenBy(p => p.p.PeriodID)
                 .Select(p => p.p))
@@ -84,11 +83,10 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarId, userId);
             var meetingUnavailables = new List<TDS_MeetingUnavailablesArchive>();
-            using var context = new TDSContext(true);
+            using var context = new TDSContext(TDSContext.ConnectionType.Primary, true);
             foreach (var meetingUnavailable in context.Archive_MeetingUnavailables
                 .Join(context.Archive_Meetings, p => p.MeetingID, q => q.ID, (p, q) => new { p, q })
-                .Where(q => q.q.Calendar_ID.Equals(calendarId))
-                .Where(q => q.q.StartTime.Date == date.Date)
+                .Where(q => GetValidArchives(calendarId, date, context, false).Any(a => a.ID == q.q.Archive_TDID))
                 .OrderBy(p => p.p.MeetingID)
                 .ThenBy(p => p.p.PeriodID)
                 .Select(p => p.p)

@@ -144,7 +144,7 @@ namespace SelteRia.Business
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
 				// The filter matches FacultyTeachers_List so the count and the pages agree.
-				result = db.Archive_FacultyTeachers.Where(p => p.Archive_TDID.Equals(tdArchiveId)).OrderBy(p => p.ID).Count();
+				result = db.Archive_FacultyTeachers.Where(p => p.Faculty.Archive_TDID.Equals(tdArchiveId)).OrderBy(p => p.FacultyID).ThenBy(p => p.TeacherID).Count();
 			}
 			return result;
 		}
@@ -157,7 +157,7 @@ namespace SelteRia.Business
 			{
 				// Paging follows the same zero-based page * pageSize rule, ordered by ID so pages
 				// are stable.
-				foreach (var item in db.Archive_FacultyTeachers.Where(p => p.Archive_TDID.Equals(tdArchiveId)).OrderBy(p => p.ID).Skip(page * pageSize).Take(pageSize))
+				foreach (var item in db.Archive_FacultyTeachers.Where(p => p.Faculty.Archive_TDID.Equals(tdArchiveId)).OrderBy(p => p.FacultyID).ThenBy(p => p.TeacherID).Skip(page * pageSize).Take(pageSize))
 				{
 					result.Add(new TDS_FacultyTeachersArchive(item));
 				}
@@ -184,7 +184,7 @@ namespace SelteRia.Business
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
 				// The filter matches GroupUnavailables_List so the count and the pages agree.
-				result = db.Archive_GroupUnavailables.Where(p => p.Archive_TDID.Equals(tdArchiveId)).OrderBy(p => p.ID).Count();
+				result = db.Archive_GroupUnavailables.Where(p => p.ClassGroup.Archive_TDID.Equals(tdArchiveId)).OrderBy(p => p.ClassGroupID).ThenBy(p => p.PeriodID).Count();
 			}
 			return result;
 		}
@@ -197,7 +197,7 @@ namespace SelteRia.Business
 			{
 				// Paging follows the same zero-based page * pageSize rule, ordered by ID so pages
 				// are stable.
-				foreach (var item in db.Archive_GroupUnavailables.Where(p => p.Archive_TDID.Equals(tdArchiveId)).OrderBy(p => p.ID).Skip(page * pageSize).Take(pageSize))
+				foreach (var item in db.Archive_GroupUnavailables.Where(p => p.ClassGroup.Archive_TDID.Equals(tdArchiveId)).OrderBy(p => p.ClassGroupID).ThenBy(p => p.PeriodID).Skip(page * pageSize).Take(pageSize))
 				{
 					result.Add(new TDS_GroupUnavailablesArchive(item));
 				}

@@ -70,8 +70,8 @@ namespace SelteRia.Business
 
             using (var db = new TDSContext())
             {
-                var query = db.Archive_MeetingTeachers.Where(p => p.Archive_TDID.Equals(tdArchiveId))
-                                               .OrderBy(p => p.ID);
+                var query = db.Archive_MeetingTeachers.Where(p => p.Meeting.Archive_TDID.Equals(tdArchiveId))
+                                               .OrderBy(p => p.MeetingID).ThenBy(p => p.TeacherID);
 
                 result = query.Count();
             }
@@ -86,8 +86,8 @@ namespace SelteRia.Business
 
             using (var db = new TDSContext())
             {
-                var query = db.Archive_MeetingTeachers.Where(p => p.Archive_TDID.Equals(tdArchiveId))
-                                               .OrderBy(p => p.ID)
+                var query = db.Archive_MeetingTeachers.Where(p => p.Meeting.Archive_TDID.Equals(tdArchiveId))
+                                               .OrderBy(p => p.MeetingID).ThenBy(p => p.TeacherID)
                                                .Skip(page * pageSize)
                                                .Take(pageSize);
 
@@ -108,8 +108,8 @@ namespace SelteRia.Business
             using (var db = new TDSContext())
             {
                 var query = Business.TDArchiveData.GetValidArchives(calendarId, date, db)
-                                             .SelectMany(p => p.Archive_MeetingTeachers)
-                                             .OrderBy(p => p.ID)
+                                             .SelectMany(p => p.Archive_Meetings).SelectMany(p => p.Archive_MeetingTeachers)
+                                             .OrderBy(p => p.MeetingID).ThenBy(p => p.TeacherID)
                                              .Skip(page * pageSize)
                                              .Take(pageSize);
 
@@ -127,8 +127,8 @@ namespace SelteRia.Business
 
             using (var db = new TDSContext())
             {
-                var query = db.Archive_MeetingTeachers.Where(p => p.ArchiveTeacherId.Equals(teacherId))
-                                             .OrderBy(p => p.ID)
+                var query = db.Archive_MeetingTeachers.Where(p => p.TeacherID.Equals(teacherId))
+                                             .OrderBy(p => p.MeetingID).ThenBy(p => p.TeacherID)
                                              .Skip(page * pageSize)
                                              .Take(pageSize);
 
@@ -149,8 +149,8 @@ namespace SelteRia.Business
 
             using (var db = new TDSContext())
             {
-                var query = db.Archive_MeetingUnavailables.Where(p => p.Archive_TDID.Equals(tdArchiveId))
-                                               .OrderBy(p => p.ID);
+                var query = db.Archive_MeetingUnavailables.Where(p => p.Meeting.Archive_TDID.Equals(tdArchiveId))
+                                               .OrderBy(p => p.MeetingID).ThenBy(p => p.PeriodID);
 
                 result = query.Count();
             }
@@ -165,8 +165,8 @@ namespace SelteRia.Business
 
             using (var db = new TDSContext())
             {
-                var query = db.Archive_MeetingUnavailables.Where(p => p.Archive_TDID.Equals(tdArchiveId))
-                                               .OrderBy(p => p.ID)
+                var query = db.Archive_MeetingUnavailables.Where(p => p.Meeting.Archive_TDID.Equals(tdArchiveId))
+                                               .OrderBy(p => p.MeetingID).ThenBy(p => p.PeriodID)
                                                .Skip(page * pageSize)
                                                .Take(pageSize);
 
@@ -187,8 +187,8 @@ namespace SelteRia.Business
             using (var db = new TDSContext())
             {
                 var query = Business.TDArchiveData.GetValidArchives(calendarId, date, db)
-                                             .SelectMany(p => p.Archive_MeetingUnavailables)
-                                             .OrderBy(p => p.ID);
+                                             .SelectMany(p => p.Archive_Meetings).SelectMany(p => p.Archive_MeetingUnavailables)
+                                             .OrderBy(p => p.MeetingID).ThenBy(p => p.PeriodID);
 
                 foreach (var item in query)
                 {
@@ -207,8 +207,8 @@ namespace SelteRia.Business
             using (var db = new TDSContext())
             {
                 var query = Business.TDArchiveData.GetValidArchives(calendarId, date, db)
-                                             .SelectMany(p => p.Archive_MeetingUnavailables)
-                                             .OrderBy(p => p.ID)
+                                             .SelectMany(p => p.Archive_Meetings).SelectMany(p => p.Archive_MeetingUnavailables)
+                                             .OrderBy(p => p.MeetingID).ThenBy(p => p.PeriodID)
                                              .Skip(page * pageSize)
                                              .Take(pageSize);
 
@@ -229,8 +229,8 @@ namespace SelteRia.Business
 
             using (var db = new TDSContext())
             {
-                var query = db.Archive_MRCGClassGroups.Where(p => p.Archive_TDID.Equals(tdArchiveId))
-                                               .OrderBy(p => p.ID);
+                var query = db.Archive_MRCGClassGroups.Where(p => p.MRCG.Archive_TDID.Equals(tdArchiveId))
+                                               .OrderBy(p => p.MRCGID).ThenBy(p => p.ClassGroupID);
 
                 result = query.Count();
             }
@@ -245,8 +245,8 @@ namespace SelteRia.Business
 
             using (var db = new TDSContext())
             {
-                var query = db.Archive_MRCGClassGroups.Where(p => p.Archive_TDID.Equals(tdArchiveId))
-                                               .OrderBy(p => p.ID)
+                var query = db.Archive_MRCGClassGroups.Where(p => p.MRCG.Archive_TDID.Equals(tdArchiveId))
+                                               .OrderBy(p => p.MRCGID).ThenBy(p => p.ClassGroupID)
                                                .Skip(page * pageSize)
                                                .Take(pageSize);
 
@@ -267,8 +267,8 @@ namespace SelteRia.Business
             using (var db = new TDSContext())
             {
                 var query = Business.TDArchiveData.GetValidArchives(calendarId, date, db)
-                                             .SelectMany(p => p.Archive_MRCGClassGroups)
-                                             .OrderBy(p => p.ID)
+                                             .SelectMany(p => p.Archive_MRCGs).SelectMany(p => p.Archive_MRCGClassGroups)
+                                             .OrderBy(p => p.MRCGID).ThenBy(p => p.ClassGroupID)
                                              .Skip(page * pageSize)
                                              .Take(pageSize);
 

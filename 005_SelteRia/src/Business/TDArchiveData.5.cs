@@ -80,9 +80,9 @@ namespace SelteRia.Business
                 }
             }
 
-            // The ordering by From only applies within the page already fetched. Across pages,
-            // rows stay in ID order, so page 1 can hold From values earlier than those on page 0.
-            return theResult.OrderBy(g => g.From);
+            // The ordering by Order only applies within the page already fetched. Across pages,
+            // rows stay in ID order.
+            return theResult.OrderBy(g => g.Order);
         }
 
         public static async Task<Dictionary<DateTime, IEnumerable<MO.TDArchive.TDS_RollClassesArchive>>> RollClasses_ListForCalendar(int calendarId, int userId)
@@ -127,10 +127,10 @@ namespace SelteRia.Business
             int tdArchiveId = 0;
             using (var db = new DB.Primary.TDSContext(DB.Primary.TDSContext.ConnectionType.Primary, false, false))
             {
-                // The archive with the highest ID for this calendar wins. If the calendar has no
+                // The archive with the highest ID in the group wins. If the group has no
                 // archives, tdArchiveId stays 0 and that 0 is what gets passed on to
                 // RollClasses_List.
-                foreach (var item in db.Archive_TDs.Where(p => p.CalendarID.Equals(groupId)).OrderByDescending(p => p.ID).Take(1))
+                foreach (var item in db.Archive_TDs.Where(p => p.ArchiveGroupID.Equals(groupId)).OrderByDescending(p => p.ID).Take(1))
                 {
                     tdArchiveId = item.ID;
                 }
@@ -310,20 +310,15 @@ namespace SelteRia.Business
 
                 if (theArchive != null)
                 {
-                    // Every timetable row for the archive is loaded and filtered in memory, not in
-                    // the query.
-                    foreach (var item in db.Archive_Timetables.Where(p => p.Archive_TDID.Equals(theArchive.ID)).ToArray())
+                    // The timetable rows of the archive held in the room.
+                    foreach (var item in db.Archive_Timetables.Where(p => p.Archive_TDID.Equals(theArchive.ID) && p.RoomID == roomId).ToArray())
                     {
-                        var X = new MO.TDArchive.TDS_TimetablesArchive(item);
-                        if(X.YearGroupsAsString.Contains(theRoomX.Code) && X.StartTime < item.EndTime)
-                        {
-                            tempoX.Add(X);
-                        }
+                        tempoX.Add(new MO.TDArchive.TDS_TimetablesArchive(item));
                     }
                 }
             }
 
-            return tempoX.OrderBy(g => g.Code);
+            return tempoX.OrderBy(g => g.PeriodID).ThenBy(g => g.ID);
         }
 
         public static async Task<MO.IOMapping.RoomClass> RoomClass_ForPeriodForCalendar(int calendarId, DateTime date, int timeframeOrderNo, string roomCode, int userId)
@@ -340,15 +335,19 @@ namespace SelteRia.Business
                     // If several rows match archive, period and room code, the loop overwrites
                     // theResult each time, so the last row returned wins. With no match, the
                     // default RoomClass created above is returned, not null.
-                    foreach (var item in db.Archive_RoomClass.Where(p =>
+                    foreach (var item in db.Archive_Timetables.Where(p =>
                         p.Archive_TDID.Equals(theArchive.ID)
-                        && p.PeriodNo == timeframeOrderNo
-                        && p.RoomCode.Equals(roomCode)).ToArray())
+                        && p.Period.Order == timeframeOrderNo
+                        && p.Room.Code.Equals(roomCode)).Select(p => new { p.Period, RollClass = p.RollClass.Code, p.GroupRowID }).ToArray())
                     {
                         theResult = new MO.IOMapping.RoomClass()
                         {
-                            classId = item.ClassID,
-                            groupId = item.YearGroupID
+                            RoomCode = roomCode,
+                            PeriodCode = item.Period.Code,
+                            DayNo = item.Period.DayNo,
+                            RollClass = item.RollClass,
+                            Block = item.GroupRowID,
+                            Order = item.Period.Order
                         };
                     }
                 }
@@ -365,7 +364,7 @@ namespace SelteRia.Business
             using (var db = new DB.Primary.TDSContext(DB.Primary.TDSContext.ConnectionType.Primary, false, false))
             {
                 // As in the other counts, the OrderBy does not change the count.
-                temp = db.Archive_RoomUnavailables.Where(p => p.Archive_TDID.Equals(tdArchiveId)).OrderBy(p => p.ID).Count();
+                temp = db.Archive_RoomUnavailables.Where(p => p.Room.Archive_TDID.Equals(tdArchiveId)).OrderBy(p => p.RoomID).ThenBy(p => p.PeriodID).Count();
             }
 
             return temp;
@@ -378,7 +377,7 @@ namespace SelteRia.Business
             List<MO.TDArchive.TDS_RoomUnavailablesArchive> temp = new List<MO.TDArchive.TDS_RoomUnavailablesArchive>();
             using (var db = new DB.Primary.TDSContext(DB.Primary.TDSContext.ConnectionType.Primary, false, false))
             {
-                foreach (var item in db.Archive_RoomUnavailables.Where(p => p.Archive_TDID.Equals(tdArchiveId)).OrderBy(p => p.ID)
+                foreach (var item in db.Archive_RoomUnavailables.Where(p => p.Room.Archive_TDID.Equals(tdArchiveId)).OrderBy(p => p.RoomID).ThenBy(p => p.PeriodID)
                     .Skip(page * pageSize).Take(pageSize))
                 {
                     temp.Add(new MO.TDArchive.TDS_RoomUnavailablesArchive(item));
@@ -401,7 +400,7 @@ namespace SelteRia.Business
                     // There is no ToArray here, so the query is enumerated directly inside the
                     // using block. It must finish before the context is disposed, which it does
                     // because the foreach completes first.
-                    foreach (var item in db.Archive_RoomUnavailables.Where(p => p.Archive_TDID.Equals(theArchive.ID)).OrderBy(p => p.ID)
+                    foreach (var item in db.Archive_RoomUnavailables.Where(p => p.Room.Archive_TDID.Equals(theArchive.ID)).OrderBy(p => p.RoomID).ThenBy(p => p.PeriodID)
                         .Skip(page * pageSize).Take(pageSize))
                     {
                         theResult.Add(new MO.TDArchive.TDS_RoomUnavailablesArchive(item));
@@ -409,8 +408,7 @@ namespace SelteRia.Business
                 }
             }
 
-            // The ordering by DateFrom applies within the fetched page only.
-            return theResult.OrderBy(g => g.DateFrom);
+            return theResult;
         }
 
         public static async Task<int> StudentLessons_Count(int tdArchiveId, int userId)
@@ -493,8 +491,8 @@ namespace SelteRia.Business
                 }
             }
 
-            // Sorting by From is done in memory on the current page only.
-            return theResult.OrderBy(g => g.From);
+            // Sorting by Order is done in memory on the current page only.
+            return theResult.OrderBy(g => g.Order);
         }
     }
 }

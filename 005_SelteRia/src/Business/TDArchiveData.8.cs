@@ -324,7 +324,7 @@ namespace SelteRia.Business
 
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                var query = db.Archive_TeacherUnavailables.Where(p => p.Archive_TDID.Equals(tdArchiveId));
+                var query = db.Archive_TeacherUnavailables.Where(p => p.Teacher.Archive_TDID.Equals(tdArchiveId));
 
                 // The count runs in the database, so no rows are loaded.
                 return query.Count();
@@ -346,7 +346,7 @@ namespace SelteRia.Business
             var result = new List<TDS_TeacherUnavailablesArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                var query = db.Archive_TeacherUnavailables.Where(p => p.Archive_TDID.Equals(tdArchiveId));
+                var query = db.Archive_TeacherUnavailables.Where(p => p.Teacher.Archive_TDID.Equals(tdArchiveId));
 
                 // Pages are zero-based: page 1 with pageSize 50 skips 50 rows.
                 query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.ID);
@@ -389,7 +389,7 @@ namespace SelteRia.Business
             var result = new List<TDS_TeacherUnavailablesArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                var query = db.Archive_TeacherUnavailables.Where(p => p.Teacher_TDID.Equals(teacherId));
+                var query = db.Archive_TeacherUnavailables.Where(p => p.TeacherID.Equals(teacherId));
 
                 // Pages are zero-based, as in the archive-wide list.
                 query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.ID);
@@ -433,7 +433,7 @@ namespace SelteRia.Business
 
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                var query = db.Archive_TeacherYardDutyUnavailables.Where(p => p.Archive_TDID.Equals(tdArchiveId));
+                var query = db.Archive_TeacherYardDutyUnavailables.Where(p => p.Teacher.Archive_TDID.Equals(tdArchiveId));
 
                 // The count runs in the database without loading rows.
                 return query.Count();
@@ -455,7 +455,7 @@ namespace SelteRia.Business
             var result = new List<TDS_TeacherYardDutyUnavailablesArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                var query = db.Archive_TeacherYardDutyUnavailables.Where(p => p.Archive_TDID.Equals(tdArchiveId));
+                var query = db.Archive_TeacherYardDutyUnavailables.Where(p => p.Teacher.Archive_TDID.Equals(tdArchiveId));
 
                 // Pages are zero-based: page 0 returns the first pageSize rows.
                 query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.ID);
@@ -498,7 +498,7 @@ namespace SelteRia.Business
             var result = new List<TDS_TeacherYardDutyUnavailablesArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                var query = db.Archive_TeacherYardDutyUnavailables.Where(p => p.Teacher_TDID.Equals(teacherId));
+                var query = db.Archive_TeacherYardDutyUnavailables.Where(p => p.TeacherID.Equals(teacherId));
 
                 // Pages are zero-based, as in the archive-wide list.
                 query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.ID);

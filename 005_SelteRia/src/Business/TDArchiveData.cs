@@ -14,32 +14,47 @@ namespace SelteRia.Business
 {
     public partial class TDArchiveData
     {
+        /// <summary>
+        /// The archives published to the calendar's archive group whose timetable file is neither
+        /// recycled nor deleted.
+        /// </summary>
+        private static IQueryable<Archive_TD> CalendarArchives(int calendarId, TDSContext db)
+        {
+            return db.Archive_TDs.Where(a => db.DO_Calendars.Any(c => c.Id == calendarId && c.ArchiveGroupID == a.ArchiveGroupID)
+                && !a.TDF.RecycledOn.HasValue && !a.TDF.Deleted);
+        }
+
         public static async Task<IEnumerable<Archive_TD>> GetValidArchivesForDOPublish(int calendarId, DateTime date, TDSContext db)
         {
-            // Returns "Reflected" archives linked to the calendar whose EffectiveDate is on or
-            // before date. Distinct after the ordering may lose the order in SQL, so callers
-            // should not rely on newest-first.
-            var dbt = db.Archive_TDs.Join(db.Archive_Calendars, et => et.ID, p => p.Archive_TDID, (et, p) => new { et, p }).Where(ds => ds.p.CalendarID.Equals(calendarId) && ds.et.State.Equals("Reflected") && ds.et.EffectiveDate.CompareTo(date) <= 0).OrderByDescending(ds => ds.et.State).ThenByDescending(p => p.et.ID).Select(m => m.et);
-
-            return await dbt.Distinct().ToListAsync();
+            // The calendar's archives that start on or before date, newest start first.
+            return await CalendarArchives(calendarId, db).Where(a => a.StartDate <= date).OrderByDescending(a => a.StartDate).ThenByDescending(a => a.ID).ToListAsync();
         }
 
         public static async Task<IEnumerable<Archive_TD>> GetValidArchivesAll(int calendarId, TDSContext db)
         {
-            // Same as the dated query with no EffectiveDate limit: every "Reflected" archive
-            // linked to the calendar, future ones included.
-            var dbt = db.Archive_TDs.Join(db.Archive_Calendars, et => et.ID, p => p.Archive_TDID, (et, p) => new { et, p }).Where(ds => ds.p.CalendarID.Equals(calendarId) && ds.et.State.Equals("Reflected")).OrderByDescending(ds => ds.et.State).ThenByDescending(p => p.et.ID).Select(m => m.et);
-            return await dbt.Distinct().ToListAsync();
+            // Every archive of the calendar, future ones included, in descending ID order.
+            return await CalendarArchives(calendarId, db).OrderByDescending(a => a.ID).ToListAsync();
         }
 
         /// <summary>
-        /// The "Reflected" archives linked to the calendar that are in effect by the date, newest
-        /// first; with future set, those taking effect after the date, soonest first.
+        /// The archive of the calendar in effect on the date: the one with the latest start on or
+        /// before it (the highest ID among those sharing that start); with future set, those
+        /// starting after the date, soonest first.
         /// </summary>
         public static IQueryable<Archive_TD> GetValidArchives(int calendarId, DateTime date, TDSContext db, bool future = false)
         {
-            var dbt = db.Archive_TDs.Join(db.Archive_Calendars, et => et.ID, p => p.Archive_TDID, (et, p) => new { et, p }).Where(ds => ds.p.CalendarID.Equals(calendarId) && ds.et.State.Equals("Reflected") && (future ? ds.et.EffectiveDate.CompareTo(date) > 0 : ds.et.EffectiveDate.CompareTo(date) <= 0)).Select(m => m.et).Distinct();
-            return future ? dbt.OrderBy(p => p.EffectiveDate).ThenBy(p => p.ID) : dbt.OrderByDescending(p => p.ID);
+            IQueryable<Archive_TD> dbt = CalendarArchives(calendarId, db);
+            return future
+                ? dbt.Where(p => p.StartDate > date).OrderBy(p => p.StartDate).ThenBy(p => p.ID)
+                : dbt.Where(p => p.StartDate <= date).OrderByDescending(p => p.StartDate).ThenByDescending(p => p.ID).Take(1);
+        }
+
+        /// <summary>
+        /// Every archive of the calendar, for joins.
+        /// </summary>
+        public static IQueryable<Archive_TD> GetValidArchives(int calendarId, TDSContext db)
+        {
+            return CalendarArchives(calendarId, db);
         }
 
         /// <summary>
@@ -57,59 +72,39 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<CalendarTDArchive>> GetValidArchives_ForSchool(int schoolId, TDSContext db)
         {
-            // The inner query limits archive calendars to those with a school row for schoolId; a
-            // calendar with several matching school rows appears once per row.
-            var dbt = from ata in db.Archive_TDs
-                      join ac in db.Archive_Calendars on ata.ID equals ac.Archive_TDID
-                      join ase in (from asc in db.Archive_Schools
-                                   join aci in db.Archive_Calendars on asc.Archive_CalendarID equals aci.ID
-                                   where asc.SchoolID.Equals(schoolId)
-                                   select asc) on ac.ID equals ase.Archive_CalendarID
-                      orderby ata.State,ac.Archive_TDID
-                      select new { ac.ID,ac.Archive_TDID, ata.CurrentVersion, ata.CreatedOn, ac.CalendarID, ata.Name, ata.State };
+            // Each of the school's calendars with every archive of its group, by calendar then
+            // archive start.
+            var dbt = from cal in db.DO_Calendars
+                      join ata in db.Archive_TDs on cal.ArchiveGroupID equals ata.ArchiveGroupID
+                      where cal.SchoolID == schoolId && !ata.TDF.RecycledOn.HasValue && !ata.TDF.Deleted
+                      orderby cal.Id, ata.StartDate
+                      select new CalendarTDArchive { Calendar = cal, Archive = ata };
 
-            var result = await dbt.ToListAsync().ConfigureAwait(false); ;
-            List<CalendarTDArchive> finalResult = new List<CalendarTDArchive>();
-
-            foreach ( var item in result)
-            {
-                CalendarTDArchive p = new CalendarTDArchive
-                {
-                    ArchiveCalendarId = item.ID,
-                    ArchiveTDId = item.Archive_TDID,
-                    CurrentVersion = item.CurrentVersion,
-                    CreatedById = item.CreatedOn,
-                    CalendarId = item.CalendarID,
-                    Name = item.Name,
-                    VersionState = item.State,
-                };
-                finalResult.Add(p);
-            }
-
-            return finalResult;
+            return await dbt.ToListAsync().ConfigureAwait(false);
         }
 
         public static async Task<bool> LinkedArchivesPublished(int calendarId)
         {
+            // True when the timetable file of every archive linked to the calendar has been
+            // published (none still waits for a publish).
             using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false);
-            var archiveCalendars = await db.Archive_Calendars
-                .Where(p => p.CalendarID == calendarId)
-                .ToListAsync();
+            return !await CalendarArchives(calendarId, db).AnyAsync(a => a.TDF.NeedsPublish);
+        }
 
-            IEnumerable<Archive_TD> validArchives = await GetValidArchivesAll(calendarId, db);
-
-            foreach (Archive_Calendar archiveCalendar in archiveCalendars)
+        /// <summary>
+        /// Each archive's start and the day before the next archive's start (null for the last),
+        /// keyed 0..n-1 in the order given.
+        /// </summary>
+        private static Dictionary<int, Tuple<DateTime, DateTime?>> ArchiveRanges(IList<Archive_TD> archives, IEnumerable<Archive_TD> order)
+        {
+            List<Archive_TD> byStart = archives.OrderBy(a => a.StartDate).ThenBy(a => a.ID).ToList();
+            Dictionary<int, Tuple<DateTime, DateTime?>> result = new Dictionary<int, Tuple<DateTime, DateTime?>>();
+            foreach (Archive_TD archive in order)
             {
-                // validArchives holds only archives in state "Reflected", so this check against
-                // "publish" fails for any archive calendar row; an empty archiveCalendars list is
-                // the only path to true.
-                if (!validArchives.Any(p => p.ID == archiveCalendar.Archive_TDID && p.State == "publish"))
-                {
-                    return false;
-                }
+                int i = byStart.IndexOf(archive);
+                result.Add(result.Count, new Tuple<DateTime, DateTime?>(archive.StartDate, i + 1 < byStart.Count ? byStart[i + 1].StartDate.Date.AddDays(-1) : null));
             }
-
-            return true;
+            return result;
         }
 
         public static async Task<Dictionary<int, Tuple<DateTime, DateTime?>>> GetArchiveRanges(int calendarId, int requestorId)
@@ -117,44 +112,26 @@ namespace SelteRia.Business
             // The access check comes first, so a requester without calendar access reaches no
             // data.
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
-            Dictionary<int, Tuple<DateTime, DateTime?>> result = new Dictionary<int, Tuple<DateTime, DateTime?>>();
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
-                IEnumerable<SelteRia.DBData.Primary.Model.Archive_TD> allValidArchives = await GetValidArchivesAll(calendarId, db);
-                // Ranges are numbered 0..n-1 in Name order, so a key is a position, not an archive
-                // ID; renaming archives changes which key a range gets.
-                var archives = allValidArchives.OrderBy(et => et.Name).Select(p => new Tuple<DateTime, DateTime?>(p.StartDate, p.EndDate)).ToList();
-
-                for (int i = 0; i <= allValidArchives.Count() - 1; i++)
-                {
-                    result.Add(i, archives[i]);
-                }
+                List<Archive_TD> archives = (await GetValidArchivesAll(calendarId, db)).ToList();
+                // Ranges are numbered 0..n-1 in start order, so a key is a position, not an
+                // archive ID.
+                return ArchiveRanges(archives, archives.OrderBy(a => a.StartDate).ThenBy(a => a.ID));
             }
-
-            return result;
         }
 
         public static async Task<Dictionary<int, Tuple<DateTime, DateTime?>>> GetPublishingArchiveRanges(int calendarId, int requestorId)
         {
             await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
-            Dictionary<int, Tuple<DateTime, DateTime?>> result = new Dictionary<int, Tuple<DateTime, DateTime?>>();
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
-                var dbt = db.Publishings.Where(et => et.Processing == false && et.ProcessingComplete == false && et.CalendarID.Equals(calendarId));
-                var publishingArchives = await dbt.ToListAsync();
-
-                // Ordering by ID gives the pending publishings keys 0..n-1 in creation order; only
-                // rows neither processing nor complete are included.
-                var archives = publishingArchives.OrderBy(et => et.ID).Select(p => new Tuple<DateTime, DateTime?>(p.TODStartDate, p.TODEndDate)).ToList();
-
-                for (int i = 0; i <= publishingArchives.Count() - 1; i++)
-                {
-                    result.Add(i, archives[i]);
-                }
+                List<Archive_TD> archives = (await GetValidArchivesAll(calendarId, db)).ToList();
+                // Ordering by ID gives the archives keys 0..n-1 in creation order.
+                return ArchiveRanges(archives, archives.OrderBy(a => a.ID));
             }
-            return result;
         }
 
         public static async Task<int> GetValidArchiveID(int calendarId, DateTime date, bool isIntegration = false)
@@ -181,41 +158,25 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<Archive_TD>> GetValidArchives(int[] calendarIds, DateTime date, TDSContext db)
         {
-            // Like the single-calendar query, but a calendar id in the array matches any archive
-            // linked to it; an empty array yields no rows.
-            var dbt = db.Archive_TDs.Join(db.Archive_Calendars, et => et.ID, p => p.Archive_TDID, (et, p) => new { et, p }).Where(ds => calendarIds.Contains(ds.p.CalendarID) && ds.et.State.Equals("Reflected") && ds.et.EffectiveDate.CompareTo(date) <= 0).OrderByDescending(ds => ds.et.State).ThenByDescending(p => p.et.ID).Select(m => m.et);
-
-            return await dbt.Distinct().ToListAsync();
+            // The archive in effect by the date for each calendar in the array; an empty array
+            // yields no rows.
+            List<Archive_TD> result = new List<Archive_TD>();
+            foreach (int calendarId in calendarIds)
+            {
+                Archive_TD archive = await GetValidArchive(calendarId, date, db);
+                if (archive != null && !result.Any(a => a.ID == archive.ID)) result.Add(archive);
+            }
+            return result;
         }
 
         public static async Task<IEnumerable<ArchiveCalendar>> GetValidArchives(DateTime date, TDSContext db)
         {
-            var dbt = db.Archive_TDs.Join(db.Archive_Calendars, et => et.ID, p => p.Archive_TDID, (et, p) => new { et, p }).Where(ds => ds.et.State.Equals("Reflected") && ds.et.EffectiveDate.CompareTo(date) <= 0).OrderByDescending(ds => ds.et.State).ThenByDescending(p => p.et.ID).Select(m => m.p);
-
-            IEnumerable<int> archiveCalendars = await dbt.Select(p => p.CalendarID).Distinct().ToListAsync();
-            Calendar[] onlineCalendars = TDSContext.Current.Calendars.Where(p => archiveCalendars.Contains(p.ID)).ToArray();
-
-            // Every calendar id found in an archive must still be in Calendars; if one is missing
-            // the counts differ and the whole call fails instead of returning a partial list.
-            if (onlineCalendars.Count() != archiveCalendars.Count())
-            {
-                throw new ArgumentException("Some calendars have been removed.");
-            }
-
+            // Every calendar that has an archive in effect by the date, with that archive.
             List<ArchiveCalendar> result = new List<ArchiveCalendar>();
-
-            foreach (Calendar onlineCalendar in onlineCalendars)
+            foreach (int calendarId in await db.DO_Calendars.Where(c => !c.RecycledOn.HasValue).Select(c => c.Id).ToListAsync())
             {
-                int calendarId = onlineCalendar.ID;
-                // Min and Max below throw InvalidOperationException when verifiableTimeline is
-                // empty, so each calendar must have at least one verified item.
-                IEnumerable<CalendarItem> verifiableTimeline = await CalendarControl.VerifyCalendarItems(onlineCalendar.GetAllCalendarItems(), onlineCalendar.SchoolDBIDint);
-
-                // dbt is descending by archive ID, so this takes the highest archive ID for the
-                // calendar; 0 comes back only if no row matches.
-                int archiveId = await dbt.Where(p => p.CalendarID == calendarId).Select(p => p.Archive_TDID).FirstOrDefaultAsync();
-
-                result.Add(new ArchiveCalendar(calendarId, archiveId, onlineCalendar.Name, verifiableTimeline.Min(p => p.StartDate), verifiableTimeline.Max(p => p.EndDate)));
+                Archive_TD archive = await GetValidArchive(calendarId, date, db);
+                if (archive != null) result.Add(new ArchiveCalendar { CalendarId = calendarId, Archive = archive });
             }
 
             return result;
@@ -283,13 +244,8 @@ namespace SelteRia.Business
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
-                IEnumerable<SelteRia.DBData.Primary.Model.Archive_TD> allValidArchives = await GetValidArchivesAll(calendarId, db);
-
-                // allValidArchives is an in-memory list, so Any over it inside the query depends
-                // on EF Core translating it into SQL; if it cannot, the query throws when
-                // enumerated. Paging applies after the join, so one allocation with several
-                // matching date rows takes more than one slot on a page.
-                var dbt = db.Archive_Allocations.Where(et => allValidArchives.Any(m => m.ID == et.Archive_TDID)).Join(db.Archive_TDDates.Where(t => t.WorkingOn.CompareTo(date) == 0), et => et.Archive_TDID, p => p.Archive_TD.ID, (et, p) => new { et, p }).OrderBy(ds => ds.et.ID).Skip(page * pageSize).Take(pageSize).Select(m => m.et);
+                // The allocations of the archive in effect on the date, paged by ID.
+                var dbt = db.Archive_Allocations.Join(GetValidArchives(calendarId, date, db), et => et.Archive_TDID, p => p.ID, (et, p) => et).OrderBy(et => et.ID).Skip(page * pageSize).Take(pageSize);
 
 
                 foreach (Archive_Allocation item in dbt)
@@ -308,11 +264,8 @@ namespace SelteRia.Business
             List<SelteRia.Model.TDArchive.TDS_AllocationsArchive> result = new List<SelteRia.Model.TDArchive.TDS_AllocationsArchive>();
 
             using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false);
-            IEnumerable<SelteRia.DBData.Primary.Model.Archive_TD> allValidArchives = await GetValidArchivesAll(calendarId, db);
-
-            // The unpaged form of the listing above; all matching allocations are loaded, repeated
-            // once per matching date row.
-            var dbt = db.Archive_Allocations.Where(et => allValidArchives.Any(m => m.ID == et.Archive_TDID)).Join(db.Archive_TDDates.Where(t => t.WorkingOn.CompareTo(date) == 0), et => et.Archive_TDID, p => p.Archive_TD.ID, (et, p) => new { et, p }).OrderBy(ds => ds.et.ID).Select(m => m.et);
+            // The unpaged form of the listing above.
+            var dbt = db.Archive_Allocations.Join(GetValidArchives(calendarId, date, db), et => et.Archive_TDID, p => p.ID, (et, p) => et).OrderBy(et => et.ID);
 
             foreach (Archive_Allocation item in dbt)
             {
@@ -378,14 +331,9 @@ namespace SelteRia.Business
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
-                IEnumerable<SelteRia.DBData.Primary.Model.Archive_TD> allValidArchives = await GetValidArchivesAll(calendarId, db);
-
-                // Classes are joined to every allocation of the same archive, not only their own,
-                // so each class repeats once per allocation in that archive and again per matching
-                // date row. Skip and Take count those repeated rows, not distinct classes.
-                var dbt = db.Archive_Classes.Where(et => allValidArchives.Any(m => m.ID == et.Archive_TDID)).Join(db.Archive_Allocations, et => et.Archive_TDID, p => p.Archive_TDID, (et, p) => new { et, p })
-                          .Join(db.Archive_TDDates.Where(t => t.WorkingOn.CompareTo(date) == 0), o => o.et.Archive_TDID, e => e.Archive_TDID, (o, e) => new { o, e })
-                          .OrderBy(ds => ds.o.et.ID).Skip(page * pageSize).Take(pageSize).Select(m => m.o.et);
+                // The classes of the archive in effect on the date, paged by ID.
+                var dbt = db.Archive_Classes.Join(GetValidArchives(calendarId, date, db), et => et.Archive_TDID, p => p.ID, (et, p) => et)
+                          .OrderBy(et => et.ID).Skip(page * pageSize).Take(pageSize);
 
 
                 foreach (Archive_Class item in dbt)
@@ -441,32 +389,9 @@ namespace SelteRia.Business
             List<SelteRia.Model.TDArchive.TDS_ClassesArchive> result = new List<SelteRia.Model.TDArchive.TDS_ClassesArchive>();
 
             using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false);
-            IEnumerable<SelteRia.DBData.Primary.Model.Archive_TD> allValidArchives = await GetValidArchivesAll(calendarId, db);
 
-            var archiveIds = allValidArchives.Select(p => p.ID).ToList();
-
-            var allClasses = db.Archive_Classes.Where(p => archiveIds.Contains(p.Archive_TDID)).ToList();
-
-            // allClasses is already in memory, so this join runs in LINQ to Objects: each class is
-            // matched against Archive_Allocations and Archive_TDDates as enumerated sets. A class
-            // is kept only when its allocation exists in the same archive and that archive has a
-            // date row equal to the given date.
-            var dbt = from classItem in allClasses
-                      join allocationItem in db.Archive_Allocations
-                      on new { classItem.Archive_TDID, classItem.Archive_AllocationID } equals new { allocationItem.Archive_TDID, Archive_AllocationID = allocationItem.ID }
-                      join tdDateItem in db.Archive_TDDates
-                      on allocationItem.Archive_TDID equals tdDateItem.Archive_TDID
-                      where tdDateItem.WorkingOn.CompareTo(date) == 0
-                      select new Archive_Class
-                      {
-                          // Only ID, Archive_TDID and Archive_AllocationID are copied into the new
-                          // Archive_Class; every other property keeps its default before it
-                          // reaches TDS_ClassesArchive.
-                          ID = classItem.ID,
-                          Archive_TDID = classItem.Archive_TDID,
-                          Archive_AllocationID = classItem.Archive_AllocationID
-                      };
-
+            // The classes of the archive in effect on the date.
+            var dbt = db.Archive_Classes.Join(GetValidArchives(calendarId, date, db), et => et.Archive_TDID, p => p.ID, (et, p) => et).OrderBy(et => et.ID);
 
             foreach (Archive_Class item in dbt)
             {
