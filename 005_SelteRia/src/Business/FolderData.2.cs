@@ -550,7 +550,7 @@ namespace SelteRia.Business
                 }
                 await db.SaveChangesAsync();
                 foreach (ArchiveGroup item in items)
-                    await Log.AddLog(Log.Operation.Delete, Log.DataType.ArchiveGroup, item.ID, null, item.Name, null, "Name", item.Name, null, requestorId, db);
+                    await Log.AddLog(Log.Operation.Delete, Log.DataType.ArchiveGroup, null, null, item.ID, null, item.Name, null, "Name", item.Name, null, requestorId, db);
             }
         }
 

@@ -20,7 +20,7 @@ using ZenvaFen.Session;
 using ZenvaFen.Settings;
 using LISSConsumption = SelteRia.Model.LISSConsumption;
 using SIFConsumption = SelteRia.Model.SIFConsumption;
-using LISSResolutionRule = SelteRia.DBData.Primary.Model.LISSResolutionRule;
+using LISSResolutionRule = SelteRia.Model.LISSResolutionRule;
 
 namespace SelteRia.Business
 {

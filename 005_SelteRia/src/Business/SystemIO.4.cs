@@ -155,7 +155,7 @@ namespace SelteRia.Business
                         // calendar.DOFID is read with .Value, so a calendar without a DO file ID
                         // throws here. That is still inside the try, so the failure is logged and
                         // any managers opened so far are disposed.
-                        DOFFileManager doManager = FileManager.GetDOF(calendar.DOFID.Value, requestorId);
+                        DOFFileManager doManager = FileManager.GetDOF(calendar.DOFID.Value, requestorId, Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance);
                         LogInfo($"Exporting DO file: {doManager.DataContainer.Name} started at location {doManager.FilePath}");
                         openManagers.Add(doManager);
                         doManager.MaskVersion = options.MaskVersion;
@@ -178,7 +178,7 @@ namespace SelteRia.Business
 
                         foreach (Archive_TD archiveTable in archives)
                         {
-                            TDFFileManager tdManager = FileManager.GetTDF(archiveTable.TDFID, requestorId);
+                            TDFFileManager tdManager = FileManager.GetTDF(archiveTable.TDFID, requestorId, Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance);
                             LogInfo($"Exporting TD file: {tdManager.DataContainer.Name} started");
                             openManagers.Add(tdManager);
                             tdManager.MaskVersion = options.MaskVersion;

@@ -121,13 +121,13 @@ namespace SelteRia.Business
                     switch (fileType)
                     {
                         case TDS_SystemFileDetails.SystemFileType.TimetableFile:
-                            Business.ServiceBus.SendMessage(Settings.Settings.GetSetting("ServiceBusQueue_Publishing", ""), "Publish:" + dbName + ":TDF:" + fileId).Wait();
+                            Business.ServiceBus.SendMessage(ZenvaFen.Settings.Settings.GetSetting("ServiceBusQueue_Publishing", ""), "Publish:" + dbName + ":TDF:" + fileId).Wait();
                             break;
                         case TDS_SystemFileDetails.SystemFileType.StudentOptionsFile:
-                            Business.ServiceBus.SendMessage(Settings.Settings.GetSetting("ServiceBusQueue_Publishing", ""), "Publish:" + dbName + ":SOF:" + fileId).Wait();
+                            Business.ServiceBus.SendMessage(ZenvaFen.Settings.Settings.GetSetting("ServiceBusQueue_Publishing", ""), "Publish:" + dbName + ":SOF:" + fileId).Wait();
                             break;
                         case TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile:
-                            Business.ServiceBus.SendMessage(Settings.Settings.GetSetting("ServiceBusQueue_Publishing", ""), "Publish:" + dbName + ":DOF:" + fileId).Wait();
+                            Business.ServiceBus.SendMessage(ZenvaFen.Settings.Settings.GetSetting("ServiceBusQueue_Publishing", ""), "Publish:" + dbName + ":DOF:" + fileId).Wait();
                             break;
                     }
                 }

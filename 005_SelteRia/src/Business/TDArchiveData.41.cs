@@ -70,22 +70,18 @@ namespace SelteRia.Business
 
             using (var context = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                // Access is checked for every archive that the calendar's areas belong to, and all
-                // checks are awaited before any unavailability is read.
-                var tdArchiveIds = context.Archive_YardDutyAreas.Where(a => a.YardDutyCalendarID == calendarId).Select(a => (int)a.Archive_TDID).Distinct().ToList();
+                // Access is checked for the calendar's archive in effect on the date before any
+                // unavailability is read.
+                var tdArchiveIds = GetValidArchives(calendarId, date, context).Select(a => a.ID).ToList();
 
                 foreach (int tdArchiveId in tdArchiveIds)
                 {
                     await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
                 }
 
-                // Drops the time of day. The equality below then matches only duties stored with
-                // that date at midnight.
-                DateTime compareDate = date.Date;
-
-                // Keeps an unavailability only when the same teacher has a duty on that date in
-                // that same area.
-                foreach (Archive_YardDutyAreaUnavailable p in context.Archive_YardDutyAreaUnavailables.Join(context.Archive_YardDutyAreas, p => p.YardDutyAreaID, q => q.ID, (p, q) => new { p, q }).Join(context.Archive_YardDuties, p => p.p.TeacherID, q => q.TeacherID, (p, q) => new { p, q }).Where(r => r.p.q.YardDutyCalendarID == calendarId && r.q.Date == compareDate && r.q.YardDutyAreaID == r.p.p.YardDutyAreaID).Select(s => s.p.p))
+                // Keeps an unavailability only when the same teacher has a duty in that same area
+                // of that archive.
+                foreach (Archive_YardDutyAreaUnavailable p in context.Archive_YardDutyAreaUnavailables.Join(context.Archive_YardDutyAreas, p => p.YardDutyAreaID, q => q.ID, (p, q) => new { p, q }).Join(context.Archive_YardDuties, p => p.p.TeacherID, q => q.TeacherID, (p, q) => new { p, q }).Where(r => tdArchiveIds.Contains(r.p.q.Archive_TDID) && r.q.Archive_TDID == r.p.q.Archive_TDID && r.q.YardDutyAreaID == r.p.p.YardDutyAreaID).Select(s => s.p.p))
                 {
                     items.Add(new TDS_YardDutyAreaUnavailablesArchive(p));
                 }

@@ -31,12 +31,12 @@ namespace SelteRia.Business
             // as the foreach enumerates it, and that needs the context still open.
             using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                // Ordering by ID before Skip/Take keeps paging deterministic; without it the
+                // Ordering by teacher and area before Skip/Take keeps paging deterministic; without it the
                 // database may return rows in any order, so pages could overlap or miss rows. With
                 // page 2 and pageSize 25, rows 51 to 75 are returned.
                 foreach (var yardDutyUnavailable in context.Archive_YardDutyAreaUnavailables
-                    .Join(GetValidArchives(calendarId, date, context), u => u.Archive_TDID, a => a.ID, (u, a) => new { u, a })
-                    .OrderBy(a => a.u.ID)
+                    .Join(GetValidArchives(calendarId, date, context), u => u.YardDutyArea.Archive_TDID, a => a.ID, (u, a) => new { u, a })
+                    .OrderBy(a => a.u.TeacherID).ThenBy(a => a.u.YardDutyAreaID)
                     .Select(a => a.u)
                     .Skip(page * pageSize)
                     .Take(pageSize))
@@ -117,7 +117,7 @@ namespace SelteRia.Business
                 // session for that day in a matching archive is returned; a dayId with no sessions
                 // gives an empty list.
                 foreach (var yardDuty in context.Archive_YardDutySessions
-                    .Where(y => y.DayID == dayId)
+                    .Where(y => y.Period.DayID == dayId)
                     .Join(archiveQuery, y => y.Archive_TDID, a => a.ID, (y, a) => new { y, a })
                     .OrderBy(ya => ya.y.ID)
                     .Select(ya => ya.y))

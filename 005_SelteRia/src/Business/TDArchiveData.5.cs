@@ -287,7 +287,7 @@ namespace SelteRia.Business
             {
                 // Access is checked for the first returned room and the loop then stops. With no
                 // rooms, no room-level check runs and the result is null.
-                await DataAccessSecurity.AccessToArchiveRooms(item.ID.Value, userId);
+                await DataAccessSecurity.AccessToArchiveRooms(item.ID, userId);
                 break;
             }
 

@@ -292,21 +292,22 @@ namespace SelteRia.Business
         }
 
         /// <summary>
-        /// Returns the archive in effect on the date among the undeleted, unrecycled archives that
-        /// share the requested TDF's group and folder, or null when the access check yields no TDF.
+        /// Returns the archive in effect on the date among the undeleted, unrecycled archives of
+        /// the calendar's archive group, or null when the calendar does not exist.
         /// </summary>
         public static async Task<Model.TDArchive.TDArchive?> CurrentTDArchive(int calendarId, DateTime date, int userId)
         {
-            //Check user has permission to read archive
-            DBData.Primary.Model.TDFX? requestedTDF = await DataAccessSecurity.CheckListForTDFX(calendarId, userId);
-            if (requestedTDF == null) return null;
+            //Check user has permission to read the calendar
+            await DataAccessSecurity.CheckCalendarAccess(calendarId, userId);
 
             //Load the calendar 
             using (DBData.Primary.TDSContext db = new(DBData.Primary.TDSContext.ConnectionType.Primary , true))
             {
-                //Load archive list for the group
+                //Load archive list for the calendar's group
+                int? groupId = await db.DO_Calendars.Where(c => c.Id == calendarId).Select(c => (int?)c.ArchiveGroupID).FirstOrDefaultAsync();
+                if (groupId == null) return null;
                 List<DBData.Primary.Model.Archive_TD> query = await db.Archive_TDs.AsNoTracking().Where(p =>
-                                                                                                        (p.ArchiveGroupID == requestedTDF.GroupID && p.TDF.FolderID.Equals(requestedTDF.FolderID)) &&
+                                                                                                        p.ArchiveGroupID == groupId &&
                                                                                                         p.TDF.RecycledBy == null &&
                                                                                                         (!p.TDF.Deleted))
                                                                                                     .Include(p => p.ArchiveGroup)
@@ -344,7 +345,11 @@ namespace SelteRia.Business
                 }
 
                 //Return archive
-                return await db.Archive_TDs.AsNoTracking().Where(a => a.ID == archiveId).Select(Model.TDArchive.TDArchive.WithoutDataLoad).FirstOrDefaultAsync();
+                // The archive's TDF is loaded without its file body.
+                DBData.Primary.Model.Archive_TD? archive = await db.Archive_TDs.AsNoTracking().FirstOrDefaultAsync(a => a.ID == archiveId);
+                if (archive == null) return null;
+                archive.TDF = await db.TDFXes.AsNoTracking().Where(a => a.ID == archive.TDFID).Select(Model.TDF.WithoutDataLoad).FirstAsync();
+                return new Model.TDArchive.TDArchive(archive);
             }
         }
 

@@ -161,9 +161,9 @@ namespace SelteRia.Business
             var result = new Dictionary<DateTime, IEnumerable<TimeframeArchive>>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                // The dictionary is keyed by archive ID, so two calendar days that point at the
-                // same archive make ToDictionaryAsync throw. Each archive keeps exactly one date.
-                var archiveIds = await db.Archive_DOCalendarDays.Where(a => a.CalendarID == calendarId).Select(a => new { a.Archive_TDID, a.Date }).ToDictionaryAsync(a => a.Archive_TDID, a=> a.Date);
+                // Each archive the calendar's days use, keyed by archive ID with the first day it
+                // is used on.
+                var archiveIds = await db.DO_CalendarDays.Where(a => a.CalendarID == calendarId).GroupBy(a => a.Archive_TDID).Select(g => new { Archive_TDID = g.Key, Date = g.Min(a => a.Date) }).ToDictionaryAsync(a => a.Archive_TDID, a=> a.Date);
 
                 foreach (var archiveId in archiveIds.Keys)
                 {
@@ -326,8 +326,8 @@ namespace SelteRia.Business
                 orderNo = db.Archive_Timeframes.Where(p => p.Archive_TDID == archiveId)
                     .Select(p => new { p, p.YardDutySession })
                     .Where(p => p.YardDutySession != null
-                    && p.YardDutySession.DayCode.Equals(dayCode)
-                    && p.YardDutySession.PeriodCode.Equals(yardDutySessionCode)
+                    && p.YardDutySession.Period.Day.Code.Equals(dayCode)
+                    && p.YardDutySession.Period.Code.Equals(yardDutySessionCode)
                     && p.YardDutySession.SessionNo.Equals(sessionNo))
                     .OrderBy(p => p.p.Order).Select(p => precedes ? p.p.Order - 1 : p.p.Order).FirstOrDefault();
             }

@@ -278,5 +278,13 @@ namespace SelteRia.Model
         {
             ID = folder.ID;
         }
+
+        /// <summary>
+        /// This folder as a file-list entry.
+        /// </summary>
+        public TDS_SystemFileDetails GetTDSFile()
+        {
+            return new TDS_SystemFileDetails(FolderData);
+        }
     }
 }
