@@ -708,7 +708,7 @@ namespace SelteRia.Business.DailyOrganiser
                 calendarPublished.CalendarID = calendarId;
                 db.DO_CalendarPublisheds.Add(calendarPublished);
 
-                await Log.MultiLog(Log.Operation.Publish, Log.DataType.Calendar, fileType: FileType.DOF, fileId: dofId, mainKeyPropertyName: nameof(Calendar.ID), mainNamePropertyName: nameof(Calendar.Name), parentKeyPropertyName: nameof(Calendar.Name), parentNamePropertyName: nameof(Calendar.Name), items: new[] { dof.DataContainer }, requestorId: requestorId);
+                await Log.MultiLog(Log.Operation.Publish, Log.DataType.Calendar, FileType.DOF, dofId, nameof(Calendar.ID), nameof(Calendar.Name), nameof(Calendar.Name), nameof(Calendar.Name), new[] { dof.DataContainer }, requestorId);
                 await db.SaveChangesAsync();
 
                 result = true;

@@ -34,7 +34,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                DO_CalendarDayEdit[] objs = await context.DO_CalendarDayEdits.Where(p=>p.CalendarID.Equals(calendarId) && p.DayType.Equals(type) && p.Date.Equals(date)).ToArrayAsync();
+                DO_CalendarDayEdit[] objs = await context.DO_CalendarDayEdits.Where(p=>p.CalendarID.Equals(calendarId) && p.Type.Equals(type) && p.Date.Equals(date)).ToArrayAsync();
                 // The school is only known from the found row, so no match returns null before any
                 // access check.
                 if (objs.Length == 0)
@@ -44,7 +44,7 @@ namespace SelteRia.Business.DailyOrganiser
                 CalendarDayEdit res = new CalendarDayEdit(objs[0]);
             
                 // security
-                await DataAccessSecurity.CheckSchoolAccess(res.SchoolId, requestorId);
+                await DataAccessSecurity.CheckCalendarAccess(res.CalendarID, requestorId);
             
                 return res;
             }

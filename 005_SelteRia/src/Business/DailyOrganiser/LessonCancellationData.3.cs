@@ -37,7 +37,7 @@ namespace SelteRia.Business.DailyOrganiser
                 useDb.DO_LessonCancellations.Add(item);
                 // Matching uses only the date and group row, so every replacement of that group
                 // row on that day is removed, whatever its timeframe.
-                var teacherMatches = teacherReplacements.Where(a => a.Absence.Archive_TDID.HasValue && a.Absence.Date.Date == item.Date.Date && a.Absence.Archive_GroupRowID == item.GroupRowID);
+                var teacherMatches = teacherReplacements.Where(a => a.Absence.Date.Date == item.Date.Date && a.Replacement.GroupRowID == item.GroupRowID);
                 var replacementIds = teacherMatches.Select(a => (int?)a.Replacement.Id).ToArray();
                 // Replacements marked as duplicates of the ones being removed are deleted with
                 // them.
@@ -54,11 +54,11 @@ namespace SelteRia.Business.DailyOrganiser
                     }
                 }
 
-                var roomMatches = roomReplacements.Where(a => a.Availability.Archive_TDID.HasValue && a.Availability.Date.Date == item.Date.Date && a.Availability.Archive_GroupRowID == item.GroupRowID);
+                var roomMatches = roomReplacements.Where(a => a.Availability.Date.Date == item.Date.Date && a.Availability.GroupRowID == item.GroupRowID);
                 useDb.DO_RoomReplacements.RemoveRange(roomMatches.Select(a => a.Replacement));
 
                 //WE CAN'T DELETE THESE TOO SIMPLY, AS THE USER MIGHT HAVE CONFIRMED ANOTHER REPLACEMENT FOR THEM. INSTEAD WE SHOW A WARNING TO USERS, TELLING THEM SOME MIGHT HAVE TO BE DELETED
-                foreach (var onTime in lessonsOnDates.Where(a => a.Date == item.Date.Date && a.Lesson.GroupRowId == item.GroupRowID))
+                foreach (var onTime in lessonsOnDates.Where(a => a.Date == item.Date.Date && a.Lesson.GroupRowID == item.GroupRowID))
                 {
                     if (!TeacherDetailsBefore.ContainsKey(item.Date.Date)) TeacherDetailsBefore.Add(item.Date.Date, new List<string>());
                     if (!TeacherDetailsBefore[item.Date.Date].Contains(onTime.Lesson.TeacherCode)) TeacherDetailsBefore[item.Date.Date].Add(onTime.Lesson.TeacherCode);

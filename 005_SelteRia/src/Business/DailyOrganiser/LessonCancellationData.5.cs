@@ -72,7 +72,7 @@ namespace SelteRia.Business.DailyOrganiser
         public async Task<IEnumerable<LessonCancellation>> GetLessonCancellations(int[] teacherIds, int requestorId)
         {
             // The check covers every id in teacherIds before any row is read.
-            await DataAccessSecurity.CheckTeachersAccess(requestorId, teacherIds);
+            await DataAccessSecurity.CheckTeacherAccess(teacherIds, requestorId);
 
             List<LessonCancellation> lessonCancellations = new List<LessonCancellation>();
 
@@ -84,7 +84,7 @@ namespace SelteRia.Business.DailyOrganiser
                 // and gives an empty result.
                 do_lessonCancellations = await context.DO_LessonCancellations
                     .Join(context.DO_Calendars, p => p.CalendarID, q => q.Id, (p, q) => new { p, q })
-                    .Where(q => teacherIds.Contains(q.q.TeacherId) && q.p.RecycledOn == null)
+                    .Where(q => context.DO_TeacherDetails.Any(t => t.CalendarID == q.q.Id && teacherIds.Contains(t.TeacherID)) && q.p.RecycledOn == null)
                     .Select(p => p.p)
                     .ToArrayAsync();
 

@@ -103,7 +103,8 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 DO_LessonCancellation[] temp = await db.DO_LessonCancellations
                     .Join(db.DO_Calendars, l => l.CalendarID, c => c.Id, (l, c) => new { Cancellation = l, Calendar = c })
-                    .Join(db.DO_Teachers.Where(p => teacherIds.Contains(p.Id)), j => j.Calendar.TeacherID, t => t.Id, (j, t) => j.Cancellation)
+                    .Where(j => db.DO_TeacherDetails.Any(t => t.CalendarID == j.Calendar.Id && teacherIds.Contains(t.TeacherID)))
+                    .Select(j => j.Cancellation)
                     .ToArrayAsync(); // System Validated
                 if (temp.Any())
                     await DataAccessSecurity.CheckCalendarAccess(temp.Select(a => a.CalendarID).Distinct().ToArray(), requestorId);

@@ -102,13 +102,13 @@ namespace SelteRia.Business.DailyOrganiser
 				foreach (KeyValuePair<DO_RoomAvailability, DO_RoomReplacement> update in updates)
 				{
 					string useRoomCode = roomCode;
-					TypedLogChangeSet<RoomReplacement> logSet = new TypedLogChangeSet<RoomReplacement>(update.Value.Id, update.Key.Calendar.ImportDOFID, update.Key.Calendar.ImportDOFID, new RoomReplacement(update.Value), FileType.DOF, update.Key.Calendar.DOFID, update.Key.Calendar.SchoolID);
-					logSet.LoggedChange(update.Key, "ReplacementRoomCode", (object)useRoomCode);
+					TypedLogChangeSet<RoomReplacement> logSet = new TypedLogChangeSet<RoomReplacement>(update.Value.Id, update.Value.Id.ToString(), update.Value.Id.ToString(), new RoomReplacement(update.Value), FileType.DOF, update.Key.Calendar.DOFID, update.Key.Calendar.SchoolID);
+					logSet.LoggedChange(update.Value, "ReplacementRoomCode", (object)useRoomCode);
 
 					update.Value.ReplacementRoomCode = useRoomCode;
 					update.Value.EditedBy = requestorId;
 					update.Value.EditedOn = DatesAndTimes.Now;
-					await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.RoomReplacement, FileType.DOF, update.Key.Calendar.DOFID, logSet, requestorId, update.Key.Calendar.SchoolID, db);
+					await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.RoomReplacement, FileType.DOF, update.Key.Calendar.DOFID, new TypedLogChangeSetCollection<RoomReplacement> { logSet }, requestorId, update.Key.Calendar.SchoolID, db);
 
 					await db.SaveChangesAsync();
 					Archive_LessonDigest[] lessons = await db.Archive_LessonDigests.Where(x => x.DoFRoomReplacementID == update.Value.Id).ToArrayAsync();

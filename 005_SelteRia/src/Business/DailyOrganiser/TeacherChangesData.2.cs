@@ -61,21 +61,18 @@ namespace SelteRia.Business.DailyOrganiser
                 {
                     // Entries are keyed by the replacing teacher, while the absence reason and
                     // period come from the absence record.
-                    TeacherCode = q.TeacherCode,
+                    TeacherCode = q.ReplacementTeacherCode,
                     TimeframeOrderNo = c?.TimeframeOrderNo,
                     Code = new TeacherChangeCodeDetails
                     {
-                        To = q.TeacherCode,
-                        Absence = ar.Reason,
-                        Text = c?.Text,
-                        GroupRowID = q.GroupRowID,
+                        AbsenceReasonCode = ar.Code,
+                        AbsenceReasonName = ar.Name,
                         ClassId = t.ID,
                         ClassName = t.Name,
                         ClassCode = t.Code,
-                        TeacherAbsenceID = p.ID,
                         TimeframeOrderNo = p.TimeframeOrderNo,
-                        RollClassId = c?.RollClassID,
-                        IsCourseBased = true
+                        RollClassCode = rs.Code,
+                        RollClassName = rs.Name
                     }
                 }).ToArray();
             //Finally, add the teacher codes for all teachers involved to the codes collection

@@ -108,7 +108,7 @@ public partial class TeacherReplacementData
 
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
-            DO_TeacherReplacement[] items = await db.DO_TeacherReplacements.Where(a=> teacherIds.Contains(a.TeacherAbsence.TeacherID))
+            DO_TeacherReplacement[] items = await db.DO_TeacherReplacements.Where(a=> db.DO_TeacherDetails.Any(t => t.CalendarID == a.TeacherAbsence.CalendarID && t.Teacher.Code == a.TeacherAbsence.TeacherCode && teacherIds.Contains(t.TeacherID)))
                 .ToArrayAsync();
             int[] calendarIds = items.Select(a => a.TeacherAbsence.CalendarID).Distinct().ToArray();
 
@@ -138,7 +138,7 @@ public partial class TeacherReplacementData
 
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
-                DO_TeacherReplacement[] items = await db.DO_TeacherReplacements.Where(a => teacherIds.Contains(a.ReplacementTeacherID))
+                DO_TeacherReplacement[] items = await db.DO_TeacherReplacements.Where(a => db.DO_TeacherDetails.Any(t => t.CalendarID == a.TeacherAbsence.CalendarID && t.Teacher.Code == a.ReplacementTeacherCode && teacherIds.Contains(t.TeacherID)))
                 .ToArrayAsync();
 
                 int[] calendarIds = items.Select(a => a.TeacherAbsence.Calendar.Id).Distinct().ToArray();
@@ -377,7 +377,7 @@ public partial class TeacherReplacementData
 
     public static async Task<TeacherReplacement?> UpdateTeacherReplacement(TeacherReplacement item, int requestorId)
     {
-        var returnItems = await UpdateTeacherReplacements(new FlattenedList<TeacherReplacement>(item), null, null, requestorId);
+        var returnItems = await UpdateTeacherReplacements(new[] { item }, null, null, requestorId);
         return returnItems.FirstOrDefault();
     }
 
@@ -643,7 +643,7 @@ public partial class TeacherReplacementData
     public static async Task AssignReplacementTeacher(int calendarId, DateTime date, ReplacementTeacherAssignment replacment,
         int requestorId)
     {
-        await AssignReplacementTeacher(calendarId, date, new FlattenedList<ReplacementTeacherAssignment>(replacment),
+        await AssignReplacementTeacher(calendarId, date, new[] { replacment },
             requestorId);
     }
     /// <summary>
@@ -830,7 +830,7 @@ public partial class TeacherReplacementData
     {
         int result = 0;
 
-        await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(new FlattenedList<int>(replacementId), requestorId);
+        await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(new[] { replacementId }, requestorId);
 
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
         {
@@ -880,7 +880,7 @@ public partial class TeacherReplacementData
     /// </summary>
     public static async Task<string> AssignNote(int calendarId, DateTime date, int replacementId, string note, int requestorId)
     {
-        await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(new FlattenedList<int>(replacementId), requestorId);
+        await DataAccessSecurity.CheckUserHasAccess_TeacherReplacements(new[] { replacementId }, requestorId);
 
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
         {

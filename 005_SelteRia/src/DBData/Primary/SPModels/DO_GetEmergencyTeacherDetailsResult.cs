@@ -58,4 +58,6 @@ public partial class DO_GetEmergencyTeacherDetailsResult
     public string Email { get; set; }
     public string Address { get; set; }
     public string Suburb { get; set; }
+    /// <summary>Set when the row belongs to an archived calendar; such rows are left out of the lists.</summary>
+    public int? ArchiveId { get; set; }
 }

@@ -54,4 +54,6 @@ public partial class DO_GetTeacherDetailsResult
     public string OtherPhone { get; set; }
     public string Email { get; set; }
     public int User_PersonID { get; set; }
+    /// <summary>Set when the teacher has been deleted; such rows are left out of the lists.</summary>
+    public bool IsDeleted { get; set; }
 }
