@@ -104,6 +104,12 @@ public class ST_Teacher : TDS_Teacher
         PersonID = person.ID;
         TeacherID = stTeacher.TeacherID;
     }
+
+    /// <summary>
+    /// Query projection: the staffing row with its teacher, person, faculty links and classes.
+    /// </summary>
+    public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.ST_Teacher, ST_Teacher>> LoadModel =>
+        a => new ST_Teacher(a, a.Teacher, a.Teacher.Person, a.ST_TeacherFaculties, a.ST_TeacherClasses);
 }
 
 [DataContract]
@@ -173,6 +179,17 @@ public class TeacherClass
         // New allocations default to current and auto-allocated.
         Current = true;
         AutoAllocated = true;
+    }
+    public TeacherClass(DBData.Primary.Model.ST_TeacherClass item)
+    {
+        LinkID = item.ID;
+        ClassID = item.ST_ClassID;
+        SplitID = item.ST_ConstraintSplitID;
+        Subgrid = GetClassSubGrid(item.ST_ClassID);
+        Load = item.Load;
+        Current = item.Current ?? true;
+        AutoAllocated = item.AutoAllocated ?? true;
+        TeacherID = item.ST_TeacherID;
     }
     /// <summary>
     /// Opens its own context per call. FirstOrDefault with the null-forgiving operator throws when
