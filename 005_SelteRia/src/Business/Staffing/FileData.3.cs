@@ -13,12 +13,11 @@ public partial class FileData {
 	public static async Task<ST_ImportLog> File_ImportST(
 		int schoolId, int fileId,
 		ST_ImportOptions options, int requestorId, Guid authenticationSession) {
-		// A null options value returns a log rather than throwing, so callers must inspect the
-		// log.
+		// A null options value returns an empty log rather than throwing.
 		if (options is null)
-			return new ST_ImportLog($"options");
+			return new ST_ImportLog();
 
-		ST_ImportLog importLog = await ST_Legacy_ImportData.File_ImportST_Legacy(schoolId, fileId, options);
+		ST_ImportLog importLog = await UpsertImport(schoolId, fileId, options, requestorId);
 
 		return importLog;
 	}

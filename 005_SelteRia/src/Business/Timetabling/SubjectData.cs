@@ -39,7 +39,7 @@ namespace SelteRia.Business.Timetabling
 
             using TDSContext db = new TDSContext();
             output = await db.TT_TeacherUnscheduledDuties
-                .Where(p => p.TeacherUnscheduledClass.TT_FileID == fileId)
+                .Where(p => p.TT_Class.TT_FileID == fileId)
                 .CountAsync();
 
             return output;
@@ -359,7 +359,7 @@ namespace SelteRia.Business.Timetabling
                         throw new Exception("The given code is currently in use by another subject, please enter a unique code.");
                     }
 
-                    TypedLogChangeSet<Model.Timetabling.TT_Subject> changeSet = new TypedLogChangeSet<Model.Timetabling.TT_Subject>(item.ID, item.Name, item.Code, item, changeSetSchoolId: item.SchoolID);
+                    TypedLogChangeSet<Model.Timetabling.TT_Subject> changeSet = new TypedLogChangeSet<Model.Timetabling.TT_Subject>(item.ID, item.Name, item.Code, item, currentSchoolId: item.SchoolID);
 
                     TT_Subject data = dbData.FirstOrDefault(a => a.ID == item.ID);
                     data.Subject.Name = item.Name;
@@ -455,7 +455,7 @@ namespace SelteRia.Business.Timetabling
 
                     foreach (Model.Timetabling.TT_Subject item in items)
                     {
-                        TypedLogChangeSet<Model.Timetabling.TT_Subject> changeSet = new TypedLogChangeSet<Model.Timetabling.TT_Subject>(item.ID, item.Name, item.Code, item, changeSetSchoolId: schoolId);
+                        TypedLogChangeSet<Model.Timetabling.TT_Subject> changeSet = new TypedLogChangeSet<Model.Timetabling.TT_Subject>(item.ID, item.Name, item.Code, item, currentSchoolId: schoolId);
 
                         Subject data = dbData.FirstOrDefault(a => a.ID == item.SubjectID);
                         changeSet.LoggedChange(data, nameof(data.OrderNo), item.Order);

@@ -63,34 +63,33 @@ namespace SelteRia.Business.WebPreferences
             // Without bulk write rights on student records, the import may only touch students
             // that already exist. One unknown code rejects the whole file before any write.
             // Example: existing codes {A, B} and file codes {A, C} throw because C is missing.
-            if ((options == null || options.Students) && !permissions.CanMultiWrite(Security.Permission.Students_Records))
+            if ((options == null || options.Students) && !permissions.CanMultiWrite(Security.Permission.Student))
             {
                 string[] existingCodes = students.Select(a => a.Code).ToArray();
                 string[] allImportCodes = studentData.Select(a => a.Code).ToArray();
 
                 if (allImportCodes.Any(a => !existingCodes.Contains(a)))
-                    throw new ForbiddenException("The file being imported has students not found in the main dataset and you do not have permissions to create them, please contact your Global Administrator to import this file into the Student recordset of the Management Portal");
+                    throw new UnauthorizedAccessException("The file being imported has students not found in the main dataset and you do not have permissions to create them, please contact your Global Administrator to import this file into the Student recordset of the Management Portal");
             }
 
             List<WP_Subject> wpSubjects = null;
             // This is the same gate as for students but for subjects. wpSubjects stays null when
             // the subject section is skipped. Later steps that use it assume the subject section
             // ran.
-            if ((options == null || options.Subjects) && !permissions.CanMultiWrite(Security.Permission.Subjects_Records))
+            if ((options == null || options.Subjects) && !permissions.CanMultiWrite(Security.Permission.Subject))
             {
                 string[] existingCodes = subjects.Select(a => a.Code).ToArray();
                 string[] allImportCodes = subjectData.Select(a => a.Code).ToArray();
 
                 if (allImportCodes.Any(a => !existingCodes.Contains(a)))
-                    throw new ForbiddenException("The file being imported has subjects not found in the main dataset and you do not have permissions to create them, please contact your Global Administrator to import this file into the Subject recordset of the Management Portal");
+                    throw new UnauthorizedAccessException("The file being imported has subjects not found in the main dataset and you do not have permissions to create them, please contact your Global Administrator to import this file into the Subject recordset of the Management Portal");
             }
 
             var result = new List<ISpreadsheetImportResult>();
             var file = await GetWP_File(fileId, requestorId);
-            // A file with no stored mode is treated as a PreferencesManager file. That mode
-            // decides whether rows missing from the import are deleted and whether parent contacts
-            // are created.
-            var fileMode = file.Mode ?? WP_File.FileMode.PreferencesManager;
+            // The file's mode decides whether rows missing from the import are deleted and whether
+            // parent contacts are created.
+            var fileMode = file.Mode;
 
             // New subjects and students are numbered after the current highest order. Example: if
             // the highest subject OrderNo is 12, the first new subject gets 13 and the next gets
@@ -152,7 +151,7 @@ namespace SelteRia.Business.WebPreferences
                         // classes, constraints) resolve to this subject.
                         nSubject.Key = item.Key;
 
-                        if (permissions.CanMultiWrite(Security.Permission.Subjects_Records))
+                        if (permissions.CanMultiWrite(Security.Permission.Subject))
                         {
                             // For users with bulk rights the subgrid count only ever grows. If
                             // both values are set, the larger one wins. If only one is set, that
@@ -261,7 +260,7 @@ namespace SelteRia.Business.WebPreferences
                     {
                         nStudent.Key = item.Key;
 
-                        if (permissions.CanMultiWrite(Security.Permission.Students_Records))
+                        if (permissions.CanMultiWrite(Security.Permission.Student))
                         {
                             // Bulk-rights users can only raise unit figures. A zero or negative
                             // import value leaves the stored value unchanged. Example: stored 20
@@ -300,7 +299,7 @@ namespace SelteRia.Business.WebPreferences
                     studentIds.AddRange(addedStudents.Select(a => (long)a.ID));
                 }
                 if (updStudents.Any())
-                    await SelteRia.Business.StudentData.UpdateStudents(updStudents, schoolId, requestorId, true);
+                    await SelteRia.Business.StudentData.AddOrUpdateStudents(schoolId, requestorId, updStudents, true);
 
                 await StudentData.BatchAddStudents(studentIds.Select(a => (int)a), fileId, requestorId);
 
@@ -489,7 +488,7 @@ namespace SelteRia.Business.WebPreferences
                     // A line tag points to another imported line by Key and stores that line's
                     // number. A tag whose target is not found stores 0. A missing or empty tag
                     // stores null.
-                    var tagNo = item.Import.LineTagID == null || item.Import.LineTagID == Guid.Empty ? null : (int?)(lineData.FirstOrDefault(a => a.Key == item.Import.LineTagID)?.LineNo ?? 0);
+                    var tagNo = item.Import.LineTagID == null || item.Import.LineTagID == Guid.Empty ? null : (int?)(lineData.FirstOrDefault(a => a.LineID == item.Import.LineTagID)?.LineNo ?? 0);
 
                     nLine.Name = item.Import.LineName;
                     nLine.Number = item.Import.LineNo;
@@ -607,13 +606,13 @@ namespace SelteRia.Business.WebPreferences
 
                     // A restriction row is traced to a file student through four joins:
                     // restriction to spreadsheet student by Key, to the dataset student by Code,
-                    // to the file student by the dataset ID. Only restrictions for this class code
-                    // and option are kept.
+                    // to the file student by the dataset ID. Only restrictions for this class are
+                    // kept.
                     nClass.RestrictedStudents = restrictedClassData
                         .Join(studentData, a => a.StudentID, b => b.Key, (a, b) => new { a, b })
                         .Join(students, a => a.b.Code, c => c.Code, (a, c) => new { a, c })
                         .Join(wpStudents, a => a.c.ID, d => d.StudentID, (a, d) => new { a, d })
-                        .Where(a => a.a.a.a.ClassCode == item.Import.ClassCode && a.a.a.a.OptionID == item.Import.OptionID)
+                        .Where(a => a.a.a.a.ClassID == item.Import.MyGuid)
                         .Select(a => a.d.ID)
                         .Distinct()
                         .ToArray();

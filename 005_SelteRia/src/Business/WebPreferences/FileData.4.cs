@@ -27,6 +27,9 @@ using SelteRia.DBData.Primary.SPModels;
 using SelteRia.Model;
 using SelteRia.Model.WebPreferences;
 using WP_File = SelteRia.Model.WebPreferences.WP_File;
+using WP_Student = SelteRia.Model.WebPreferences.WP_Student;
+using User = SelteRia.Model.User;
+using EmailAddress = SelteRia.Model.EmailAddress;
 
 namespace SelteRia.Business.WebPreferences
 {
@@ -254,7 +257,7 @@ namespace SelteRia.Business.WebPreferences
             PermissionSet permissions = await AuthenticationData.GetUserPermissions(requestorId, authenticationSession, null);
             // The permission is read once before the loop, and it later decides whether approval
             // emails are sent.
-            bool isUserAdmin = permissions.CanAdminWrite(Security.Permission.UserAdmin);
+            bool isUserAdmin = permissions.CanAdminWrite(Security.Permission.Users);
 
             List<string> erroredStudents = new List<string>();
             foreach (WP_Student nStudent in students)
@@ -321,7 +324,7 @@ namespace SelteRia.Business.WebPreferences
 
             if (updateUsers.Any())
             {
-                updateUsers = (await UserData.UpdateUsers(updateUsers, schoolId, 1)).ToList();
+                updateUsers = (await UserData.Update(updateUsers, schoolId, 1)).ToList();
 
                 linkUsers.AddRange(updateUsers.Select(a => (int)a.ID));
             }

@@ -168,7 +168,7 @@ namespace SelteRia.Business.WebPreferences
                     var retainConstriants = constraintOptions.Select(m => m.ConstraintID).ToArray();
                     //if the constraints in this list are for options which would be removed by this? keep the constraint, but not for the option.
                     subjects.RemoveAll(m => wpSubjects.Any(x => x.Code == m.Code));
-                    constraints.RemoveAll(m => !retainConstriants.Contains(m.ID));
+                    constraints.RemoveAll(m => !retainConstriants.Contains(m.ConstraintID));
                 }
 
                 foreach (var subject in wpSubjects)
@@ -289,6 +289,8 @@ namespace SelteRia.Business.WebPreferences
                 subjects = rw.ReadSubjects().ToList();
                 options1 = rw.ReadOptions().ToList();
                 classes = rw.ReadClasses().ToList();
+                // Class codes of the preference file, by class ID, for the class a preference names.
+                var wpClassCodes = (await ClassData.GetWP_Class_List(fileId, true, requestorId)).ToDictionary(c => c.ID, c => c.Code);
                 rw.ReadLineJoins();
                 rw.ReadSubgridConstraints();
                 rw.ReadPrerequisites();
@@ -435,7 +437,7 @@ namespace SelteRia.Business.WebPreferences
                             // "MATH-wl" matches subject code "MATH".
                             var newSubject = subjects.FirstOrDefault(a => !(waitList ^ a.Code.EndsWith("-wl")) && a.Code.Substring(0, a.Code.Length - (a.Code.EndsWith("-wl") ? 3 : 0)) == subject.Code);
                             var newOption = options1.FirstOrDefault(a => a.SubjectID == newSubject?.Key && a.SubgridNo == pref.Subgrid);
-                            var prefClass = classes.FirstOrDefault(a => a.OptionID == newOption?.OptionID && a.ClassCode == pref.Class?.Code);
+                            var prefClass = classes.FirstOrDefault(a => a.OptionID == newOption?.OptionID && a.ClassCode == (pref.ClassID.HasValue ? wpClassCodes.GetValueOrDefault(pref.ClassID.Value) : null));
 
                             if (newSubject != null && newOption != null)
                             {
@@ -508,7 +510,7 @@ namespace SelteRia.Business.WebPreferences
                                                orderby pref.Order
                                                select new { Preference = pref, Subject = wpSubj, Option = opt, PrefClass = preferenceClass, SchoolClass = schoolClass }))
                         {
-                            preferences.Add(new SelteRia.Model.IOMapping.Preference { StudentID = editee.Key, OptionID = entry.Option.OptionID, PreferenceNo = entry.Preference.Order, ClassID = entry.PrefClass?.MyGuid });
+                            preferences.Add(new SelteRia.Model.IOMapping.Preference { StudentID = editee.Key, OptionID = entry.Option.OptionID, PreferenceNo = entry.Preference.Order, ClassID = entry.SchoolClass?.MyGuid });
                         }
                     }
 
@@ -516,7 +518,7 @@ namespace SelteRia.Business.WebPreferences
                     // option adds a restriction for each of those classes.
                     var restrictions = (from cs in classes
                                         join sc in classesRaw on cs.Code equals sc.ClassCode
-                                        where editee.StudentClasses.Any(a => a.ClassID == cs.ID)
+                                        where cs.RestrictedStudents != null && cs.RestrictedStudents.Contains(editee.ID)
                                         select sc);
                     foreach (var add in restrictions)
                     {
