@@ -1,0 +1,60 @@
+// The server's start: a web host that serves 001's service clients from 005's business layer on their route convention
+// (001 Services/ServiceClientBase.cs: POST /{Controller}/{Action}, a JSON object of the arguments by parameter name,
+// Authorization: Bearer <TDSAuthorization>). appsettings.json holds the connection string TDS (a template with [DBNAME])
+// and the section CALLANIX.
+// usage: dotnet run --project 005_SelteRia/Services   (listens on the Urls setting, http://127.0.0.1:5000)
+using Microsoft.AspNetCore.Mvc.Formatters;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Serialization;
+using SelteRia.DBData.Authentication;
+using SelteRia.DBData.Primary;
+using SelteRia.Services;
+using ZenvaFen.Caching;
+using ZenvaFen.Dependency;
+using ZenvaFen.RateLimiting;
+using ZenvaFen.Security.Errors;
+using ZenvaFen.Services;
+using ZenvaFen.Session;
+using ZenvaFen.Settings;
+using Settings = ZenvaFen.Settings.Settings;
+
+var builder = WebApplication.CreateBuilder(args);
+var configuration = builder.Configuration;
+
+builder.Services.AddCALLANIXDependency(configuration);
+builder.Services.AddCALLANIXSettings(configuration);
+// Each school's database fills [DBNAME] per call (TDSContext); the sign-in database is one of its own.
+TDSContext.ConfigureContext(Settings.GetConnString("TDS"));
+AuthContext.ConfigureContext(Settings.GetConnString("TDS").Replace("[DBNAME]", Settings.GetSetting("AuthenticationDatabaseName", "")));
+
+builder.Services.AddCALLANIXHttpContextAccessor();
+builder.Services.AddCALLANIXDistributedCaching();
+builder.Services.AddSession(options => options.IdleTimeout = TimeSpan.FromMinutes(Settings.GetSetting("SessionTimeOut", 30)));
+builder.Services.AddCALLANIXRatePolicies(configuration);
+builder.Services.AddControllers(options =>
+{
+    options.Filters.Add<ServiceFailureHandlerAttribute>();
+    // Strings go out as JSON too, as the clients read every reply.
+    options.OutputFormatters.RemoveType<StringOutputFormatter>();
+}).AddNewtonsoftJson(options =>
+{
+    options.SerializerSettings.ContractResolver = new DefaultContractResolver();
+    options.SerializerSettings.Converters.Add(new StringEnumConverter());
+    options.SerializerSettings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
+});
+
+var app = builder.Build();
+app.UseStaticHttpContext(app.Environment);
+app.UsePathProvider();
+app.ConfigureCALLANIXDistributedCaching(app.Environment.ApplicationName);
+// The policy's constructor starts the timer that loads the client tiers (IRateLimitRuleLoader).
+app.Services.GetRequiredService<ITTSRateLimitingPolicy>();
+app.UseCALLANIXClientRateLimiting();
+app.UseSession();
+app.UseMiddleware<SessionClaimsMiddleware>();
+app.MapControllerRoute("services", "{controller}/{action}");
+app.Run();
+
+/// <summary>Named for the tests' in-process host.</summary>
+public partial class Program { }
