@@ -2,7 +2,7 @@
 // (001 Services/ServiceClientBase.cs: POST /{Controller}/{Action}, a JSON object of the arguments by parameter name,
 // Authorization: Bearer <TDSAuthorization>). appsettings.json holds the connection string TDS (a template with [DBNAME])
 // and the section CALLANIX.
-// usage: dotnet run --project 005_SelteRia/Services   (listens on the Urls setting, http://127.0.0.1:5000)
+// usage: cd 005_SelteRia/Services && dotnet run   (reads appsettings.json there; listens on its Urls, http://127.0.0.1:5000)
 using Microsoft.AspNetCore.Mvc.Formatters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -14,7 +14,6 @@ using ZenvaFen.Caching;
 using ZenvaFen.Dependency;
 using ZenvaFen.RateLimiting;
 using ZenvaFen.Security.Errors;
-using ZenvaFen.Services;
 using ZenvaFen.Session;
 using ZenvaFen.Settings;
 using Settings = ZenvaFen.Settings.Settings;
@@ -46,7 +45,6 @@ builder.Services.AddControllers(options =>
 
 var app = builder.Build();
 app.UseStaticHttpContext(app.Environment);
-app.UsePathProvider();
 app.ConfigureCALLANIXDistributedCaching(app.Environment.ApplicationName);
 // The policy's constructor starts the timer that loads the client tiers (IRateLimitRuleLoader).
 app.Services.GetRequiredService<ITTSRateLimitingPolicy>();

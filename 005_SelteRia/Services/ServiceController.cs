@@ -7,7 +7,7 @@ using ZenvaFen.Session;
 namespace SelteRia.Services
 {
     /// <summary>
-    /// Base of the service controllers: the caller's user, school and session token from the claims that
+    /// Base of the service controllers: the caller's user, school and tokens from the claims that
     /// SessionClaimsMiddleware set, and a logger for the business calls that take one.
     /// </summary>
     public abstract class ServiceController : ControllerBase
