@@ -29,7 +29,7 @@ AuthContext.ConfigureContext(Settings.GetConnString("TDS").Replace("[DBNAME]", S
 
 builder.Services.AddCALLANIXHttpContextAccessor();
 builder.Services.AddCALLANIXDistributedCaching();
-builder.Services.AddSession(options => options.IdleTimeout = TimeSpan.FromMinutes(Settings.GetSetting("SessionTimeOut", 30)));
+builder.Services.AddSession();
 builder.Services.AddCALLANIXRatePolicies(configuration);
 builder.Services.AddControllers(options =>
 {
