@@ -23,7 +23,7 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
     /// class-name edits. The old rows are removed and the new ones added in a single
     /// SaveChangesAsync call.
     /// </summary>
-    private async Task PersistEditsAsync(
+    protected async Task PersistEditsAsync(
     List<TeacherTimetableEdit> importTeacherTimetableEdits,
     List<RoomTimetableEdit> importRoomTimetableEdits,
     List<ClassNameTimetableEdit> importClassNameTimetableEdits,
@@ -96,6 +96,31 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
             .Select(x => new { x.a, x.b }).ToDictionary(x => x.a.TeacherKey, y => y.b.Code);
 
             Dictionary<Guid, TDS_CoursesArchive> foundCourses = [];
+
+            // The row of the archived course a course key points at, each key looked up once.
+            int GetCourseRow(Guid courseId)
+            {
+                if (!foundCourses.TryGetValue(courseId, out var course))
+                {
+                    course = existingCourses.First(c => c.Key == courseId);
+                    foundCourses[courseId] = course;
+                }
+                return course.Row;
+            }
+
+            // One edit row per period, class group, course row and kind (T, R or C); a call with a
+            // code names the teacher, room or class on that row.
+            void ProcessAttachment(Guid periodKey, int classGroupId, int row, string type, string? code)
+            {
+                int periodId = periodIdLookup[periodKey];
+                var edit = timetableEdits.FirstOrDefault(e => e.PeriodID == periodId && e.ClassGroupID == classGroupId && e.Row == row && e.Type == type);
+                if (edit == null)
+                {
+                    edit = new Archive_TimetableEdit { Archive_TDID = tdArchiveId, PeriodID = periodId, ClassGroupID = classGroupId, Row = row, Type = type };
+                    timetableEdits.Add(edit);
+                }
+                if (code != null) edit.Code = code;
+            }
             // Blank-teacher edits are skipped here only. The course passes below filter by whether
             // the join finds a teacher, not by the blank GUID.
             foreach (var a in deduplicatedTeacherTimetableEdits.Where(p => p.TeacherID != blankTeacher))

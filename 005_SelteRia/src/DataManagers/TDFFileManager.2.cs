@@ -113,9 +113,9 @@ public partial class TDFFileManager : DataFileManager<Model.TDF, TDFFileReaderWr
                 // against the courses already archived, so PublishingCourses must have completed
                 // before this stage.
                 if (DataContainer.Version == Model.TDS_SystemFileDetails.FileVersion.V10)
-                    await ProcessImportTimetableEditArchive(readerWriter.ReadTeacherTimetableEdit(), 
-                        readerWriter.ReadRoomTimetableEdit(),
-                        readerWriter.ReadClassNameTimetableEdit(), await Business.TDArchiveData.Courses_List(tdArchiveId, 0, 100000, UserContext), tdArchiveId);
+                    await PersistEditsAsync(readerWriter.ReadTeacherTimetableEdit().ToList(), 
+                        readerWriter.ReadRoomTimetableEdit().ToList(),
+                        readerWriter.ReadClassNameTimetableEdit().ToList(), tdArchiveId, (await Business.TDArchiveData.Courses_List(tdArchiveId, 0, 100000, UserContext)).ToList());
                 else
                     await ProcessImportTimetableEditArchive(readerWriter.ReadTimetableEdits(), tdArchiveId);
                 await SetFileStatus(CurrentStatus.PublishingTimetable, "...");
