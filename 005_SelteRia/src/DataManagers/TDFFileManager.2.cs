@@ -121,7 +121,7 @@ public partial class TDFFileManager : DataFileManager<Model.TDF, TDFFileReaderWr
                 await SetFileStatus(CurrentStatus.PublishingTimetable, "...");
                 break;
             case CurrentStatus.PublishingTimetable:
-                await ProcessImportTimetableArchive(readerWriter.ReadTimetables(), tdArchiveId);
+                await SaveResult(tdArchiveId);
                 await ProccessImportSettingsArchives(readerWriter.ReadTDSettings(),tdArchiveId);
                 await SetFileStatus(CurrentStatus.PublishingCleanup, "...");
                 break;
