@@ -228,7 +228,8 @@ namespace SelteRia.DataManagers
             // A blank DOF gets a Monday-to-Friday calendar for one week from the current date,
             // named after the file. It is then published and archived, so it is usable straight
             // away.
-            var result = await base.AddBlank(schoolId, folderId, fileName, displayName);
+            var result = await Add(schoolId, folderId, SystemIO.GetBlankDOF9(), null, null, fileName, displayName,
+                TDS_SystemFileDetails.FileVersion.V9, null);
 
             var calendar = await CalendarData.AddCalendar(
                 new Calendar
@@ -247,7 +248,7 @@ namespace SelteRia.DataManagers
                     EndDate = (CurrentDate ?? DateTime.UtcNow).AddDays(7)
                 }, result.SchoolID, FileType, result.ID, UserContext, _logger, false);
 
-            await result.Publish();
+            await SetPublished();
             await DataFileArchive.Add(result, null, UserContext, _logger);
 
             return result;
