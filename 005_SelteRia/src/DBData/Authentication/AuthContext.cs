@@ -65,9 +65,10 @@ namespace SelteRia.DBData.Authentication
 
         /// <summary>
         /// A context of its own, outside the pool, on the static ConnectionString and with no retry
-        /// strategy, so it can join another context's transaction (SetTransaction).
+        /// strategy, so it can join another context's transaction (SetTransaction). Internal: the
+        /// pooled factory in GetContext needs the options constructor to be the only public one.
         /// </summary>
-        public AuthContext() : base(new DbContextOptionsBuilder<AuthContext>().UseSqlServer(ConnectionString).Options) { }
+        internal AuthContext() : base(new DbContextOptionsBuilder<AuthContext>().UseSqlServer(ConnectionString).Options) { }
 
         /// <summary>
         /// Runs this context on the connection and inside the transaction of another context, so
