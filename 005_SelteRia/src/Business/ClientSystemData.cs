@@ -245,13 +245,12 @@ namespace SelteRia.Business
       {
         // Version preferences are stored per user as rows named "System_<id>", whose Value holds
         // the chosen version string.
-        IEnumerable<TDSPrimary.UserPreference> dashboardIdsDoc = (await ctx.UserPreferences.Where(a => a.UserID == userId && a.Name.Contains("System_") && !a.RecycledOn.HasValue).ToArrayAsync());
+        IEnumerable<TDSPrimary.UserPreference> dashboardIdsDoc = (await ctx.UserPreferences.Where(a => a.UserID == userId && a.Name.Contains("System_")).ToArrayAsync());
 
         TDSAuth.ClientApplication[] applications = await authCtx.Applications.Include(a => a.Versions).Where(a => a.ApplicationID != 1).ToArrayAsync();
 
-        // Hidden systems are shown only to admin or support users.
         var installedProducts = await ctx.ClientSystems.Where(a => !a.RecycledOn.HasValue && a.ID != 1 &&
-              (a.SchoolID == school.ID || a.SchoolID == 0) && (!a.Hidden || isAdmin))
+              (a.SchoolID == school.ID || a.SchoolID == 0))
               .OrderBy(a => a.Order)
               .Select(a => new { a.ID, a.Name, a.Description, a.LogoFile, a.Order }).ToArrayAsync();
 

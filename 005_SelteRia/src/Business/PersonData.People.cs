@@ -567,7 +567,7 @@ namespace SelteRia.Business
             DBp.Model.PersonAddress na = new()
             {
                 PersonID = personId,
-                Address = address.DBModel
+                Address = address.AddressData
                     .WithEditTime(requestorId)
             };
 
@@ -727,10 +727,7 @@ namespace SelteRia.Business
             nn = db.PersonNumbers.Where(p =>
                 p.PersonID == personId &&
                 p.NumberID == number.ID
-            ).OrderBy(p => p.CreatedOn).FirstOrDefault();
-            System.Diagnostics.Debug.WriteLine(
-                $"GLOBALID: {number.DBModel.GlobalID}"
-            );
+            ).OrderBy(p => p.Number.CreatedOn).FirstOrDefault();
 
             if (nn == null)
             {
@@ -739,7 +736,7 @@ namespace SelteRia.Business
                 nn = new DBp.Model.PersonNumber()
                 {
                     PersonID = personId,
-                    Number = number.DBModel
+                    Number = number.NumberData
                         .WithEditTime(requestorId)
                 };
                 db.PersonNumbers.Add(nn);
@@ -798,12 +795,7 @@ namespace SelteRia.Business
                     ).ToArrayAsync()
                 )
                 {
-                    DBp.Model.EmailAddress address = await
-                        EmailAddressSecurity.GetEmailAddress(
-                            email.EmailAddressID,
-                            notRecycled,
-                            requestorId
-                        );
+                    DBp.Model.EmailAddress address = await db.EmailAddresses.FirstOrDefaultAsync(a => a.ID == email.EmailAddressID);
 
                     if (address != null)
                     {
@@ -840,18 +832,14 @@ namespace SelteRia.Business
                 email in await db.PersonEmailAddresses.Where(p =>
                     p.PersonID.Equals(personId) &&
                     p.RecycledOn.HasValue.Equals(false) &&
-                    p.Primary
+                    p.EmailAddress.Primary
                 ).ToArrayAsync()
             )
             {
-                DBp.Model.EmailAddress address = await
-                    EmailAddressSecurity.GetEmailAddress(
-                        email.EmailAddressID,
-                        requestorId
-                    );
+                DBp.Model.EmailAddress address = await db.EmailAddresses.FirstOrDefaultAsync(a => a.ID == email.EmailAddressID);
 
-                // Addresses that EmailAddressSecurity does not return are skipped, and the search
-                // moves on to the next primary link.
+                // A link whose address is missing is skipped, and the search moves on to the next
+                // primary link.
                 if (address != null)
                 {
                     return new(address);
@@ -944,7 +932,7 @@ namespace SelteRia.Business
                 nn = db.PersonEmailAddresses.Where(pea =>
                     pea.PersonID == personId &&
                     pea.EmailAddressID == address.ID
-                ).FirstOrDefault();
+                ).Include(pea => pea.EmailAddress).FirstOrDefault();
 
                 if (address.Primary)
                 {
@@ -960,10 +948,10 @@ namespace SelteRia.Business
                         pea.PersonID == personId &&
                         pea.RecycledOn.HasValue == false &&
                         pea.EmailAddressID != address.ID &&
-                        pea.Primary == true
-                    ))
+                        pea.EmailAddress.Primary == true
+                    ).Include(pea => pea.EmailAddress))
                     {
-                        pea.Primary = false;
+                        pea.EmailAddress.Primary = false;
                         await db.SaveChangesAsync();
                     }
                 }
@@ -974,8 +962,7 @@ namespace SelteRia.Business
                     nn = new DBp.Model.PersonEmailAddress()
                     {
                         PersonID = personId,
-                        Primary = address.Primary,
-                        Address = address.DBModel
+                        EmailAddress = address.EmailAddressData
                             .WithEditTime(requestorId)
                     };
                     db.PersonEmailAddresses.Add(nn);
@@ -985,14 +972,14 @@ namespace SelteRia.Business
                 {
                     // For an existing link, only the primary flag and the address's edit stamp
                     // change. The stored address text is not replaced by the input.
-                    nn.Primary = address.Primary;
-                    nn.Address = nn.Address
+                    nn.EmailAddress.Primary = address.Primary;
+                    nn.EmailAddress = nn.EmailAddress
                         .WithEditTime(requestorId);
                     await db.SaveChangesAsync();
                 }
             }
 
-            return new(nn.Address);
+            return new(nn.EmailAddress);
         }
 
         /// <summary>

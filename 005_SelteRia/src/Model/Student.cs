@@ -2,6 +2,7 @@ using static SelteRia.Model.NORLAVEX_Number;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SelteRia.Model;
 
@@ -63,4 +64,35 @@ public class Student
     public IEnumerable<EmailAddress> Emails { get; set; }
     public IEnumerable<StreetAddress> Addresses { get; set; }
     public IEnumerable<PhoneNumber> Numbers { get; set; }
+
+    /// <summary>
+    /// Query projection of a stored student with the person's names, contact lists and login.
+    /// </summary>
+    public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.Student, Student>> Projection => a => new Student()
+    {
+        ID = a.StudentID,
+        PersonID = a.PersonID,
+        Code = a.Code,
+        BOSCode = a.BOSCode,
+        FirstName = a.Person.FirstName,
+        MiddleName = a.Person.MiddleName,
+        LastName = a.Person.LastName,
+        Gender = a.Person.Gender,
+        YearLevel = a.YearLevel,
+        RollClass = a.RollClass,
+        HomeGroup = a.HomeGroup,
+        House = a.House,
+        IsUser = a.Person.Users.Any(b => !b.RecycledOn.HasValue),
+        UserID = a.Person.Users.Where(b => !b.RecycledOn.HasValue).Select(b => (int?)b.UserID).FirstOrDefault(),
+        UnitsToAssign = a.UnitsToAssign,
+        UnitCutoff = a.UnitCutoff,
+        Key = a.Key,
+        Email = a.Person.PersonEmailAddresses.OrderByDescending(b => b.EmailAddress.Primary).Select(b => b.EmailAddress.Address).FirstOrDefault(),
+        SpareField1 = a.SpareField1,
+        SpareField2 = a.SpareField2,
+        SpareField3 = a.SpareField3,
+        Emails = a.Person.PersonEmailAddresses.Select(b => new EmailAddress() { ID = b.EmailAddress.ID, Primary = b.EmailAddress.Primary, Address = b.EmailAddress.Address }).ToList(),
+        Addresses = a.Person.PersonAddresses.Select(b => new StreetAddress() { ID = b.Address.ID, Line1 = b.Address.Line1, Line2 = b.Address.Line2, City = b.Address.City, State = b.Address.State, Country = b.Address.Country, Postcode = b.Address.Postcode }).ToList(),
+        Numbers = a.Person.PersonNumbers.Select(b => new PhoneNumber() { ID = b.Number.ID, Type = (NORLAVEX_Number.NumberType)b.Number.Type, Number = b.Number.PhoneNumber }).ToList(),
+    };
 }
