@@ -248,8 +248,8 @@ namespace SelteRia.Business
                         changeSet.LoggedChange(match, item, nameof(item.Code));
                         changeSet.LoggedChange(match, nameof(item.Name), item.Name ?? match.Name);
                         changeSet.LoggedChange(match, nameof(item.Site), (campusId > 0 ? campusId : match.Site));
-                        changeSet.LoggedChange(match, nameof(item.Notes), match.Notes);
-                        changeSet.LoggedChange(match, nameof(item.Number), match.Number <= 0 ? ++index : match.Number);
+                        changeSet.LoggedChange(match, nameof(match.Notes), match.Notes);
+                        changeSet.LoggedChange(match, nameof(match.Number), match.Number <= 0 ? ++index : match.Number);
                         match.IsArchived = false;
                         match.EditedOn = DateTime.UtcNow;
                         match.EditedBy = requestorId;

@@ -849,8 +849,8 @@ namespace SelteRia.Business
                         // and the model uses an enum.
                         changeSet.LoggedChange(thisNumber, nameof(DBData.Primary.Model.Number.Type), (int)number.Type);
                         // The entity property PhoneNumber is compared against the model property
-                        // Number.
-                        changeSet.LoggedChange(thisNumber, number, nameof(NORLAVEX_Number.PhoneNumber), nameof(NORLAVEX_Number.Number));
+                        // of the same name.
+                        changeSet.LoggedChange(thisNumber, number, nameof(NORLAVEX_Number.PhoneNumber), nameof(NORLAVEX_Number.PhoneNumber));
 
                         thisNumber.EditedOn = DatesAndTimes.Now;
                         thisNumber.EditedBy = requestorId;

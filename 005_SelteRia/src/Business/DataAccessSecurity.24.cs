@@ -13,8 +13,8 @@ public partial class DataAccessSecurity
         if (!string.IsNullOrEmpty(dofName) && !await AuthenticationData.CheckHasAdmin(requestorId))
         {
             using var db = new TDSContext();
-            // Passes only when a VDOFUsers row links this user to that exact name.
-            if (await db.VDOFUsers.Where(p => p.UserID == requestorId && dofName == p.DOFName).AnyAsync()) return;
+            // Passes only when a DOF of that exact name belongs to one of the requestor's schools.
+            if (await db.DOFs.Where(p => p.Name == dofName && db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(h => h.v.UserID == requestorId).Select(h => h.u.SchoolID).Contains(p.SchoolID)).AnyAsync()) return;
             else throw new UnauthorizedAccessException($"You do not have access to the dof {dofName}");
         }
     }

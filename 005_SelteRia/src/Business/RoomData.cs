@@ -317,7 +317,7 @@ namespace SelteRia.Business
                         changeSet.LoggedChange(match, "Notes", (item.RoomNotes ?? match.Notes));
                         changeSet.LoggedChange(match, "Site", campusId > 0 ? campusId : match.Site);
                         changeSet.LoggedChange(match, "Number", (item.RoomNo <= 0) ? ++index : item.RoomNo);
-                        changeSet.LoggedChange(match, "Capacity", (item.RoomSeats ?? match.Capacity));
+                        changeSet.LoggedChange(match, "Capacity", (item.RoomSeats));
 
                         match.IsArchived = false;
                         match.EditedOn = DateTime.UtcNow;

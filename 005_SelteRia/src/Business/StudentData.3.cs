@@ -80,7 +80,7 @@ namespace SelteRia.Business
                             Active = true,
                             Locked = false,
                             ProfilePicture = "",
-                            Schools = new(1)
+                            Schools = new List<UserSchoolLink>(1)
                             {
                                 new UserSchoolLink()
                                 {
@@ -211,7 +211,7 @@ namespace SelteRia.Business
                         }).ToList() ?? new();
                         // Links the person to the school; the student gets its own school link
                         // below, and the uniqueness query relies on that student link.
-                        person.SchoolPeople = new(1)
+                        person.SchoolPeople = new List<PrimaryModel.SchoolPerson>(1)
                         {
                             new PrimaryModel.SchoolPerson()
                             {
@@ -245,7 +245,7 @@ namespace SelteRia.Business
                         person.EditedBy = requestorId;
                         studentRef.Person = person;
 
-                        student.SchoolStudents = new(1)
+                        student.SchoolStudents = new List<PrimaryModel.SchoolStudent>(1)
                         {
                             new PrimaryModel.SchoolStudent()
                             {
@@ -362,12 +362,12 @@ namespace SelteRia.Business
                             MiddleName = item.MiddleName,
                             LastName = item.LastName,
                             Gender = UtilityMethods.GenderToShort(item.Gender),
-                            SchoolPeople = new(1) { new PrimaryModel.SchoolPerson() { SchoolID = schoolId } },
+                            SchoolPeople = new List<PrimaryModel.SchoolPerson>(1) { new PrimaryModel.SchoolPerson() { SchoolID = schoolId } },
                             CreatedOn = DateTime.UtcNow,
                             CreatedBy = requestorId,
                             EditedOn = DateTime.UtcNow,
                             EditedBy = requestorId,
-                            PersonEmailAddresses = new(1)
+                            PersonEmailAddresses = new List<PrimaryModel.PersonEmailAddress>(1)
                             {
                                 new PrimaryModel.PersonEmailAddress()
                                 {

@@ -94,7 +94,7 @@ public partial class StudentData
                 changeLog.LoggedChange(dbItem, item, nameof(item.RollClass));
                 changeLog.LoggedChange(dbItem, item, nameof(item.HomeGroup));
                 changeLog.LoggedChange(dbItem, item, nameof(item.House));
-                changeLog.LoggedChange(dbItem, item, nameof(item.Number), "Order");
+                changeLog.LoggedChange(dbItem, item, nameof(dbItem.Number), "Order");
                 changeLog.LoggedChange(dbItem, item, nameof(item.Key));
 
                 dbItem.EditedBy = requestorId;

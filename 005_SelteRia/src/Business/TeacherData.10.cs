@@ -70,7 +70,7 @@ namespace SelteRia.Business
             await authContext.SaveChangesAsync();
 
             // Runs after both saves. It needs Person loaded to build names such as "Ann Lee".
-            await Log.MultiLog(Log.Operation.Delete, Log.DataType.Teacher, idColumnName: "TeacherID", nameColumnNameFormat: "{Person.FirstName} {Person.LastName}", data: dbTeachers, requestorId: requestorId, context: context);
+            await Log.MultiLog(Log.Operation.Delete, Log.DataType.Teacher, idField: "TeacherID", nameField: "{Person.FirstName} {Person.LastName}", codeField: null, fieldName: null, items: dbTeachers, userId: requestorId);
 
             // Reset the order number
             await UpdateOrders(schoolId, requestorId);

@@ -12,6 +12,7 @@ using SelteRia.Model;
 using ZenvaFen;
 using System.ComponentModel.Design;
 using Azure;
+using Operation = SelteRia.Logging.Log.Operation;
 using System.Runtime.CompilerServices;
 using System.Collections.Immutable;
 

@@ -75,7 +75,7 @@ namespace SelteRia.Business
 
                 foreach (Model.Teacher item in items)
                 {
-                    Teacher? teacherDB = teachers.FirstOrDefault(a => a.ID == item.ID);
+                    Teacher? teacherDB = teachers.FirstOrDefault(a => a.TeacherID == item.ID);
                     // Teachers that are recycled, deleted, in another school or not found are
                     // skipped silently, but they still appear in the returned list.
                     if (teacherDB == null) continue;

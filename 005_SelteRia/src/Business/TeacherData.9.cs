@@ -30,7 +30,7 @@ namespace SelteRia.Business
                     .Include(a => a.SchoolTeachers)
                     .Where(a => teacherIds.Contains(a.TeacherID)).ToArrayAsync();
                 var allUserIds = teachers.SelectMany(a => a.Person.Users).Select(a => a.UserID);
-                var allAuthUsers = await authContext.Users.Where(a => allUserIds.Contains(a.UserID)) .ToArrayAsync();
+                var allAuthUsers = await authContext.Users.Where(a => allUserIds.Contains((int)a.UserID)) .ToArrayAsync();
 
                 foreach (var item in teachers)
                 {

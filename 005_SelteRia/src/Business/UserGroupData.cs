@@ -227,7 +227,7 @@ namespace SelteRia.Business
                 // The recycle log is added before the membership count check. If that check
                 // throws, SaveChangesAsync is never reached, so neither the recycle flags nor the
                 // log row are stored.
-                await Log.RecycleLog(Log.DataType.UserGroup, dbGroup.GroupName, dbGroup.ID.ToString(), dbGroup.ID, requestorId, dbGroup.SchoolID == null ? 0 : dbGroup.SchoolID.Value, db);
+                await Log.AddLog(Log.Operation.Recycle, Log.DataType.UserGroup, dbGroup.ID, dbGroup.GroupName, dbGroup.ID.ToString(), null, null, null, requestorId);
 
                 // Only memberships that are not recycled count; a group whose members are all
                 // recycled can still be recycled.
@@ -269,7 +269,7 @@ namespace SelteRia.Business
 
                     // For restore, a SchoolID of 0 is passed to the log as null. For recycle and
                     // delete, a null SchoolID is passed as 0.
-                    await Log.RecoverLog(Log.DataType.UserGroup, dbGroup.GroupName, dbGroup.ID.ToString(), dbGroup.ID, requestorId, dbGroup.SchoolID == 0 ? null : dbGroup.SchoolID, db);
+                    await Log.AddLog(Log.Operation.Restore, Log.DataType.UserGroup, dbGroup.ID, dbGroup.GroupName, dbGroup.ID.ToString(), null, null, null, requestorId);
                 }
 
                 await db.SaveChangesAsync();
@@ -304,7 +304,7 @@ namespace SelteRia.Business
                     }
 
                     db.UserGroups.Remove(dbGroup);
-                    await Log.DeleteLog(Log.DataType.UserGroup, dbGroup.GroupName, dbGroup.ID.ToString(), dbGroup.ID, requestorId, dbGroup.SchoolID == null ? 0 : dbGroup.SchoolID.Value, db);
+                    await Log.AddLog(Log.Operation.Delete, Log.DataType.UserGroup, dbGroup.ID, dbGroup.GroupName, dbGroup.ID.ToString(), null, null, null, requestorId);
 
                     // Each group is saved on its own. A system group later in the list throws
                     // after the earlier groups are already deleted.
