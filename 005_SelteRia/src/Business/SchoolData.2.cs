@@ -49,7 +49,7 @@ namespace SelteRia.Business
                 await authContext.SaveChangesAsync();
 
                 // Let the Migrate process know that the new school is ready to be added in the primary database
-                await Migrate.NewSchoolCreateComplete(authSchool.SchoolID);
+                await Migrate.NewSchoolCreateComplete((int)authSchool.SchoolID);
             }
             else
                 authSchool.SchoolID = schoolId.Value;
@@ -61,7 +61,7 @@ namespace SelteRia.Business
                 // The TDS school reuses the sign-in record's ID so both databases share one key.
                 // For a new school that ID is only set once SaveChangesAsync has run on the
                 // sign-in context.
-                school.ID = authSchool.SchoolID;
+                school.ID = (int)authSchool.SchoolID;
                 // Falls back to Name only when DisplayName is null.
                 school.DisplayName = school.DisplayName ?? school.Name;
                 context.Schools.Add(school);

@@ -106,20 +106,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<NORLAVEX_Number>> SchoolGetNumberList(int schoolId, bool notRecycled, int requestorId)
         {
-            List<NORLAVEX_Number> numbers = new List<NORLAVEX_Number>();
-            using (var tds = new TDSContext())
-            {
-                var qry = tds.Numbers.Where(a => a.SchoolID.Equals(schoolId) && (!notRecycled || !a.RecycledOn.HasValue));
-                foreach (var number in qry)
-                {
-                    await TDSLogger.Application.Trace($"Building Number {number.ID}", 2, number.ID, requestorId);
-                    NORLAVEX_Number tn = new NORLAVEX_Number();
-                    TDSDataManager.MapNumberData(number, tn);
-                    numbers.Add(tn);
-                    await TDSLogger.Application.Trace($"Building Number {number.ID}", 2, number.ID, requestorId);
-                }
-            }
-            return numbers;
+            return await GetSchoolNumberList(schoolId, notRecycled, requestorId);
         }
 
     }

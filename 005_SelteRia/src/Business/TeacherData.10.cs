@@ -106,7 +106,8 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             using TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary);
-            Model.Teacher[] teachers = await Model.Teacher.TeacherQuery(a => a.SchoolID == schoolId && a.Person.RecycledOn == null, context)
+            Model.Teacher[] teachers = await context.Teachers.Where(a => a.Person.SchoolPeople.Any(b => b.SchoolID == schoolId) && a.Person.RecycledOn == null)
+                .Select(Model.Teacher.Projection)
                 .ToArrayAsync();
 
             return teachers;
