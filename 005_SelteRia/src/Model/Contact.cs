@@ -1,5 +1,5 @@
-using System.Linq;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SelteRia.Model
 {
@@ -35,19 +35,40 @@ namespace SelteRia.Model
         }
 
         /// <summary>
-        /// Query projection of a stored contact link: the contact person's names and contact lists.
+        /// Maps a stored contact link to the listed person's names, e-mail addresses, street
+        /// addresses and numbers, with the person holding the list as OwnerID.
         /// </summary>
-        public static System.Linq.Expressions.Expression<System.Func<DBData.Primary.Model.Contact, Contact>> Projection => a => new Contact()
-        {
-            ID = a.ContactID,
-            OwnerID = a.OwnerID,
-            FirstName = a.Person.FirstName,
-            MiddleName = a.Person.MiddleName,
-            LastName = a.Person.LastName,
-            Gender = a.Person.Gender,
-            Emails = a.Person.PersonEmailAddresses.Select(b => new EmailAddress() { ID = b.EmailAddress.ID, Primary = b.EmailAddress.Primary, Address = b.EmailAddress.Address }).ToList(),
-            Addresses = a.Person.PersonAddresses.Select(b => new StreetAddress() { ID = b.Address.ID, Line1 = b.Address.Line1, Line2 = b.Address.Line2, City = b.Address.City, State = b.Address.State, Country = b.Address.Country, Postcode = b.Address.Postcode }).ToList(),
-            Numbers = a.Person.PersonNumbers.Select(b => new PhoneNumber() { ID = b.Number.ID, Type = (NORLAVEX_Number.NumberType)b.Number.Type, Number = b.Number.PhoneNumber }).ToList(),
-        };
+        public static System.Linq.Expressions.Expression<System.Func<DBData.Primary.Model.Contact, Contact>> Projection =>
+            contact => new Contact
+            {
+                ID = contact.ContactID,
+                OwnerID = contact.OwnerID,
+                FirstName = contact.Person.FirstName,
+                MiddleName = contact.Person.MiddleName,
+                LastName = contact.Person.LastName,
+                Gender = contact.Person.Gender == null ? null : contact.Person.Gender.Trim(),
+                Emails = contact.Person.PersonEmailAddresses.Select(a => new EmailAddress
+                {
+                    ID = a.EmailAddressID,
+                    Primary = a.EmailAddress.Primary,
+                    Address = a.EmailAddress.Address
+                }),
+                Addresses = contact.Person.PersonAddresses.Select(a => new StreetAddress
+                {
+                    ID = a.AddressID,
+                    Line1 = a.Address.Line1,
+                    Line2 = a.Address.Line2,
+                    City = a.Address.City,
+                    State = a.Address.State,
+                    Country = a.Address.Country,
+                    Postcode = a.Address.Postcode
+                }),
+                Numbers = contact.Person.PersonNumbers.Select(a => new PhoneNumber
+                {
+                    ID = a.NumberID,
+                    Type = (NORLAVEX_Number.NumberType)a.Number.Type,
+                    Number = a.Number.PhoneNumber
+                })
+            };
     }
 }

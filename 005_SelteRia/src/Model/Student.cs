@@ -66,33 +66,56 @@ public class Student
     public IEnumerable<PhoneNumber> Numbers { get; set; }
 
     /// <summary>
-    /// Query projection of a stored student with the person's names, contact lists and login.
+    /// Maps a stored student with its person's names, e-mail addresses, street addresses, numbers
+    /// and users. PreferredName comes from OtherNames; IsUser and UserID count only users not
+    /// marked deleted.
     /// </summary>
-    public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.Student, Student>> Projection => a => new Student()
-    {
-        ID = a.StudentID,
-        PersonID = a.PersonID,
-        Code = a.Code,
-        BOSCode = a.BOSCode,
-        FirstName = a.Person.FirstName,
-        MiddleName = a.Person.MiddleName,
-        LastName = a.Person.LastName,
-        Gender = a.Person.Gender,
-        YearLevel = a.YearLevel,
-        RollClass = a.RollClass,
-        HomeGroup = a.HomeGroup,
-        House = a.House,
-        IsUser = a.Person.Users.Any(b => !b.RecycledOn.HasValue),
-        UserID = a.Person.Users.Where(b => !b.RecycledOn.HasValue).Select(b => (int?)b.UserID).FirstOrDefault(),
-        UnitsToAssign = a.UnitsToAssign,
-        UnitCutoff = a.UnitCutoff,
-        Key = a.Key,
-        Email = a.Person.PersonEmailAddresses.OrderByDescending(b => b.EmailAddress.Primary).Select(b => b.EmailAddress.Address).FirstOrDefault(),
-        SpareField1 = a.SpareField1,
-        SpareField2 = a.SpareField2,
-        SpareField3 = a.SpareField3,
-        Emails = a.Person.PersonEmailAddresses.Select(b => new EmailAddress() { ID = b.EmailAddress.ID, Primary = b.EmailAddress.Primary, Address = b.EmailAddress.Address }).ToList(),
-        Addresses = a.Person.PersonAddresses.Select(b => new StreetAddress() { ID = b.Address.ID, Line1 = b.Address.Line1, Line2 = b.Address.Line2, City = b.Address.City, State = b.Address.State, Country = b.Address.Country, Postcode = b.Address.Postcode }).ToList(),
-        Numbers = a.Person.PersonNumbers.Select(b => new PhoneNumber() { ID = b.Number.ID, Type = (NORLAVEX_Number.NumberType)b.Number.Type, Number = b.Number.PhoneNumber }).ToList(),
-    };
+    public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.Student, Student>> Projection =>
+        student => new Student
+        {
+            ID = student.StudentID,
+            PersonID = student.PersonID,
+            Code = student.Code,
+            BOSCode = student.BOSCode,
+            FirstName = student.Person.FirstName,
+            MiddleName = student.Person.MiddleName,
+            LastName = student.Person.LastName,
+            PreferredName = student.Person.OtherNames,
+            Gender = student.Person.Gender == null ? null : student.Person.Gender.Trim(),
+            YearLevel = student.YearLevel,
+            RollClass = student.RollClass,
+            HomeGroup = student.HomeGroup,
+            House = student.House,
+            UnitsToAssign = student.UnitsToAssign,
+            UnitCutoff = student.UnitCutoff,
+            Order = student.Number,
+            Key = student.Key,
+            IsUser = student.Person.Users.Any(b => !b.IsDeleted),
+            UserID = student.Person.Users.FirstOrDefault(b => !b.IsDeleted).UserID,
+            SpareField1 = student.SpareField1,
+            SpareField2 = student.SpareField2,
+            SpareField3 = student.SpareField3,
+            Emails = student.Person.PersonEmailAddresses.Select(a => new EmailAddress
+            {
+                ID = a.EmailAddressID,
+                Primary = a.EmailAddress.Primary,
+                Address = a.EmailAddress.Address
+            }),
+            Addresses = student.Person.PersonAddresses.Select(a => new StreetAddress
+            {
+                ID = a.AddressID,
+                Line1 = a.Address.Line1,
+                Line2 = a.Address.Line2,
+                City = a.Address.City,
+                State = a.Address.State,
+                Country = a.Address.Country,
+                Postcode = a.Address.Postcode
+            }),
+            Numbers = student.Person.PersonNumbers.Select(a => new PhoneNumber
+            {
+                ID = a.NumberID,
+                Type = (NORLAVEX_Number.NumberType)a.Number.Type,
+                Number = a.Number.PhoneNumber
+            })
+        };
 }

@@ -1,4 +1,5 @@
 using System.Linq;
+
 namespace SelteRia.Model
 {
     /// <summary>
@@ -34,28 +35,49 @@ namespace SelteRia.Model
         public System.Collections.Generic.IEnumerable<PhoneNumber> Numbers { get; set; }
 
         /// <summary>
-        /// Query projection of a stored teacher with the person's names, contact lists and login.
+        /// Maps a stored teacher with its person's names, e-mail addresses, street addresses,
+        /// numbers and users; IsUser and UserID count only users not marked deleted.
         /// </summary>
-        public static System.Linq.Expressions.Expression<System.Func<DBData.Primary.Model.Teacher, Teacher>> Projection => a => new Teacher()
-        {
-            ID = a.TeacherID,
-            PersonID = a.PersonID,
-            Code = a.Code,
-            Title = a.Person.Title,
-            FirstName = a.Person.FirstName,
-            MiddleName = a.Person.MiddleName,
-            LastName = a.Person.LastName,
-            Gender = a.Person.Gender,
-            ProposedLoad = a.ProposedLoad,
-            ActualLoad = a.ActualLoad,
-            CycleLimit = a.CycleLimit,
-            OverallLimit = a.OverallLimit,
-            IsUser = a.Person.Users.Any(b => !b.RecycledOn.HasValue),
-            UserID = a.Person.Users.Where(b => !b.RecycledOn.HasValue).Select(b => (int?)b.UserID).FirstOrDefault(),
-            Order = a.Order,
-            Emails = a.Person.PersonEmailAddresses.Select(b => new EmailAddress() { ID = b.EmailAddress.ID, Primary = b.EmailAddress.Primary, Address = b.EmailAddress.Address }).ToList(),
-            Addresses = a.Person.PersonAddresses.Select(b => new StreetAddress() { ID = b.Address.ID, Line1 = b.Address.Line1, Line2 = b.Address.Line2, City = b.Address.City, State = b.Address.State, Country = b.Address.Country, Postcode = b.Address.Postcode }).ToList(),
-            Numbers = a.Person.PersonNumbers.Select(b => new PhoneNumber() { ID = b.Number.ID, Type = (NORLAVEX_Number.NumberType)b.Number.Type, Number = b.Number.PhoneNumber }).ToList(),
-        };
+        public static System.Linq.Expressions.Expression<System.Func<DBData.Primary.Model.Teacher, Teacher>> Projection =>
+            teacher => new Teacher
+            {
+                ID = teacher.TeacherID,
+                PersonID = teacher.PersonID,
+                Code = teacher.Code,
+                Title = teacher.Person.Title,
+                FirstName = teacher.Person.FirstName,
+                MiddleName = teacher.Person.MiddleName,
+                LastName = teacher.Person.LastName,
+                Gender = teacher.Person.Gender == null ? null : teacher.Person.Gender.Trim(),
+                ProposedLoad = teacher.ProposedLoad,
+                ActualLoad = teacher.ActualLoad,
+                CycleLimit = teacher.CycleLimit,
+                OverallLimit = teacher.OverallLimit,
+                IsUser = teacher.Person.Users.Any(b => !b.IsDeleted),
+                UserID = teacher.Person.Users.FirstOrDefault(b => !b.IsDeleted).UserID,
+                Order = teacher.Order,
+                Emails = teacher.Person.PersonEmailAddresses.Select(a => new EmailAddress
+                {
+                    ID = a.EmailAddressID,
+                    Primary = a.EmailAddress.Primary,
+                    Address = a.EmailAddress.Address
+                }),
+                Addresses = teacher.Person.PersonAddresses.Select(a => new StreetAddress
+                {
+                    ID = a.AddressID,
+                    Line1 = a.Address.Line1,
+                    Line2 = a.Address.Line2,
+                    City = a.Address.City,
+                    State = a.Address.State,
+                    Country = a.Address.Country,
+                    Postcode = a.Address.Postcode
+                }),
+                Numbers = teacher.Person.PersonNumbers.Select(a => new PhoneNumber
+                {
+                    ID = a.NumberID,
+                    Type = (NORLAVEX_Number.NumberType)a.Number.Type,
+                    Number = a.Number.PhoneNumber
+                })
+            };
     }
 }
