@@ -70,7 +70,7 @@ namespace SelteRia.Business
             await authContext.SaveChangesAsync();
 
             // Runs after both saves. It needs Person loaded to build names such as "Ann Lee".
-            await Log.MultiLog(Log.Operation.Delete, Log.DataType.Teacher, idColumnName: "TeacherID", nameColumnNameFormat: "{Person.FirstName} {Person.LastName}", data: dbTeachers, requestorId: requestorId, context: context);
+            await Log.MultiLog(Log.Operation.Delete, Log.DataType.Teacher, idField: "TeacherID", nameField: "{Person.FirstName} {Person.LastName}", codeField: null, fieldName: null, items: dbTeachers, userId: requestorId);
 
             // Reset the order number
             await UpdateOrders(schoolId, requestorId);
@@ -106,7 +106,8 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             using TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary);
-            Model.Teacher[] teachers = await Model.Teacher.TeacherQuery(a => a.SchoolID == schoolId && a.Person.RecycledOn == null, context)
+            Model.Teacher[] teachers = await context.Teachers.Where(a => a.Person.SchoolPeople.Any(b => b.SchoolID == schoolId) && a.Person.RecycledOn == null)
+                .Select(Model.Teacher.Projection)
                 .ToArrayAsync();
 
             return teachers;
