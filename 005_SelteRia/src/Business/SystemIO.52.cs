@@ -29,7 +29,7 @@ namespace SelteRia.Business
                 Address = t.Address,
                 Suburb = t.City,
                 State = t.State,
-                Postcode = t.PostCode,
+                Postcode = t.Postcode,
                 Phone = t.Phone,
                 Mobile = t.Mobile,
                 Other_Phone = t.OtherPhone,

@@ -1,0 +1,58 @@
+using Microsoft.Extensions.Logging;
+using SelteRia.DataManagers;
+using SelteRia.Model;
+using static SelteRia.Model.TDS_SystemFileDetails;
+
+namespace SelteRia.Business;
+
+/// <summary>
+/// Publishing a timetable file into an archive group: the file is stored in the school's published
+/// timetables folder and archived in the group from its start date.
+/// </summary>
+public partial class TDArchiveData
+{
+    /// <summary>
+    /// True when the start date is blocked in the group: a timetable published there with that
+    /// start was recycled and its block not yet cleared.
+    /// </summary>
+    public static async Task<bool> TD_Blocked(int schoolId, int archiveGroupId, DateTime startDate, int requestorId)
+    {
+        await DataAccessSecurity.CheckArchiveGroupAccess(archiveGroupId, requestorId);
+
+        return await SettingsData.GetSetting(schoolId, $"TDFArchiveBlockingDate-{archiveGroupId}-{startDate:yyyyMMdd}", requestorId) == "true";
+    }
+
+    public static async Task<Model.TDArchive.TDArchive> TD_Publish(int schoolId, int archiveGroupId, Model.TDArchive.PublishedTimetableInfo info, int requestorId, Guid authenticationSession, ILogger logger)
+    {
+        return await TD_PublishOverwrite(schoolId, archiveGroupId, null, info, requestorId, authenticationSession, logger);
+    }
+
+    /// <summary>
+    /// With an overwrite name, the stored file of that name is replaced and a clashing start date
+    /// in the group is published anyway.
+    /// </summary>
+    public static async Task<Model.TDArchive.TDArchive> TD_PublishOverwrite(int schoolId, int archiveGroupId, string? overwriteName, Model.TDArchive.PublishedTimetableInfo info, int requestorId, Guid authenticationSession, ILogger logger)
+    {
+        await DataAccessSecurity.CheckArchiveGroupAccess(archiveGroupId, requestorId);
+
+        NORLAVEX_Folder folder = (await FolderData.GetBaseArchiveFolder(schoolId, requestorId)).FirstOrDefault()
+            ?? throw new ItemNotFoundException("The school has no published timetables folder");
+
+        // Without a version the file's extension decides, as for zip imports: .tdf9 and .ptf9 are
+        // version 9 files, the rest version 10.
+        string extension = System.IO.Path.GetExtension(info.Data.Name).ToLower();
+        FileVersion version = info.Version ?? (extension == ".tdf9" || extension == ".ptf9" ? FileVersion.V9 : FileVersion.V10);
+
+        Model.TDF tdf = await TDFFileManager.Add(schoolId, folder.ID, info.Data.Data, null, null, info.Data.Name, info.Data.Name, version, requestorId, authenticationSession, logger, overwriteName);
+
+        Model.TDArchive.TDArchive archive = new Model.TDArchive.TDArchive()
+        {
+            TDFID = tdf.ID,
+            ArchiveGroupID = archiveGroupId,
+            StartDate = info.StartDate,
+            Comments = info.Comment
+        };
+
+        return (await TD_Add(schoolId, new[] { archive }, requestorId, overwriteName != null)).First();
+    }
+}
