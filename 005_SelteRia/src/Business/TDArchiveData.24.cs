@@ -107,5 +107,15 @@ namespace SelteRia.Business
             return retVal;
         }
 
+    
+
+        /// <summary>
+        /// The class groups of the multi roll class groups of the given archives, by group then
+        /// class group.
+        /// </summary>
+        private static IQueryable<Archive_MRCGClassGroup> GetMRCGClassGroupDetailsByArchive(IQueryable<Archive_TD> archives, TDSContext db)
+        {
+            return db.Archive_MRCGClassGroups.Where(g => archives.Any(a => a.ID == g.MRCG.Archive_TDID)).OrderBy(g => g.MRCGID).ThenBy(g => g.ClassGroupID);
+        }
     }
 }

@@ -79,11 +79,11 @@ namespace SelteRia.Business
 
                 using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
-                // Finds the teachers who had a meeting in this archive on this day, ignoring the
-                // time of day. It then returns all of their attendance rows, not only that day's.
+                // Finds the teachers who have a meeting in the calendar's archive in effect on the
+                // day. It then returns all of their attendance rows, not only that archive's.
                 // A teacher with two meetings that day gets all their rows twice.
                 Archive_MeetingTeacher[] archiveMeetingTeachers = await context.Archive_MeetingTeachers.Join(context.Archive_Meetings, p => p.MeetingID, q => q.ID, (p, q) => new { p, q })
-                        .Where(h => h.q.Archive_TDID.Equals(calendarId) && h.q.StartOn.Date == date.Date)
+                        .Where(h => GetValidArchives(calendarId, date, context, false).Any(a => a.ID == h.q.Archive_TDID))
                         .Select(h => h.p.TeacherID)
                         .Join(context.Archive_MeetingTeachers, p => p, q => q.TeacherID, (p, q) => q)
                         .ToArrayAsync();
@@ -97,7 +97,7 @@ namespace SelteRia.Business
                     .GroupBy(h => new { h.q.TeacherID, h.q.MeetingID })
                     .Select(h => h.First().q).ToArray();
                 // Orders before paging so that repeated calls give the same pages.
-                foreach (Archive_MeetingTeacher item in QueryHelper.Paginate(archiveMeetingTeachersData.OrderBy(h => h.MeetingID).ThenBy(h => h.TeacherID), page, pageSize))
+                foreach (Archive_MeetingTeacher item in archiveMeetingTeachersData.OrderBy(h => h.MeetingID).ThenBy(h => h.TeacherID).Skip(page * pageSize).Take(pageSize))
                     meetingTeachersList.Add(new TDS_MeetingTeachersArchive(item));
                 return meetingTeachersList;
             }

@@ -44,8 +44,7 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<TDS_TimetablesArchive>> GetLessonTimetablesInArchive(int tdArchiveId, string dayCode, int page, int pageSize, int userId)
         {
-            // This is awaited only for its effect before any read; its result is not used.
-            await TDArchiveMethods.GetArchivedTD(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             var result = new List<TDS_TimetablesArchive>();
 

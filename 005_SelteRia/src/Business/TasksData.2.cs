@@ -64,17 +64,18 @@ namespace SelteRia.Business
 
             using (DBData.Primary.TDSContext context = new(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
+                // Completed runs of tasks that publish one of the DOFs.
                 var _publishes =
                 await context.Tasks_Executions
-                    .Join(context.Tasks_PublishActions, a => a.ID, a => a.TaskExecutionID, (a, b) => new {a, b})
-                    .OrderByDescending(o => o.a.EndOn)
-                    .Where(p => dofIds.Contains(p.b.DocumentObjectFieldID.HasValue ? p.b.DocumentObjectFieldID.Value : -1))
+                    .Join(context.Tasks_PublishActions, a => a.TaskID, a => a.TaskID, (a, b) => new {a, b})
+                    .OrderByDescending(o => o.a.Date)
+                    .Where(p => p.a.Complete && p.b.Type == (int)Model.ScheduledTasks.PublishAction.PublishFileType.DOF && dofIds.Contains(p.b.FileID))
                     .ToArrayAsync();
 
-                // In-memory GroupBy keeps the descending EndOn order, so First is each field's
+                // In-memory GroupBy keeps the descending Date order, so First is each file's
                 // latest run.
-                foreach (var _group in _publishes.GroupBy(p => p.b.DocumentObjectFieldID))
-                    result[_group.Key ?? -1] = _group.First().a.EndOn;
+                foreach (var _group in _publishes.GroupBy(p => p.b.FileID))
+                    result[_group.Key] = _group.First().a.Date;
             }
             return result;
         }

@@ -22,17 +22,16 @@ namespace SelteRia.Business
             Dictionary<int, DateTime> retDict = new Dictionary<int, DateTime>();
             using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false))
             {
-                // Executions link to publish actions through ParentID = TaskID. Sorting newest
-                // first, then taking the first of each SOF group, gives the latest start per SOF
-                // ID.
-                var entities = await (from p in ctx.Tasks_Executions join q in ctx.Tasks_PublishActions on p.ParentID equals q.TaskID
-                                where p.TypeID == (int)ScheduledTasks.ExecutionType.Publish && p.StartDateTime > startDate
-                                && sofIds.Contains(q.SummaryOfFindingsID) orderby p.StartDateTime descending select new { Execution = p, PublishAction = q })
-                                .GroupBy(p => p.PublishAction.SummaryOfFindingsID).Select(p => p.FirstOrDefault()).ToArrayAsync();
+                // Executions link to publish actions through their task. Sorting newest first,
+                // then taking the first of each SOF group, gives the latest run per SOF ID.
+                var entities = (await (from p in ctx.Tasks_Executions join q in ctx.Tasks_PublishActions on p.TaskID equals q.TaskID
+                                where q.Type == (int)Model.ScheduledTasks.PublishAction.PublishFileType.SOF && p.Date > startDate
+                                && sofIds.Contains(q.FileID) orderby p.Date descending select new { Execution = p, PublishAction = q })
+                                .ToArrayAsync()).GroupBy(p => p.PublishAction.FileID).Select(p => p.First());
                 // Grouping yields one entry per SOF ID, so Add never sees a duplicate key. SOF IDs
                 // with no run in the past day are absent.
                 foreach (var entity in entities)
-                    retDict.Add(entity.PublishAction.SummaryOfFindingsID, entity.Execution.StartDateTime);
+                    retDict.Add(entity.PublishAction.FileID, entity.Execution.Date);
             };
             return retDict;
         }
