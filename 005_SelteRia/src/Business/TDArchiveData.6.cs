@@ -23,15 +23,6 @@ namespace SelteRia.Business
                 Student_ListLessonsForCalendarAll(calendarId, date, page, pageSize) :
                 await Student_ListLessonsForCalendarAll(calendarId, date, page, pageSize, userId);
 
-            // DefaultIfEmpty yields a single null element for an empty result, which is why the
-            // call below uses ?. to skip it.
-            foreach (var attendance in attendances.DefaultIfEmpty())
-            {
-                // Each item's times are derived here, after the data is loaded, so callers receive
-                // calculated values.
-                attendance?.CalculateTime();
-            }
-
             return attendances;
         }
 
@@ -40,12 +31,6 @@ namespace SelteRia.Business
             IEnumerable<TDS_StudentLessonsArchive> attendances = await DataAccessSecurity.CheckCalendarAccess(calendarId, userId, false) ?
                 Student_ListLessonsForCalendar(calendarId, date) :
                 await Student_ListLessonsForCalendar(calendarId, date, userId);
-
-            // An empty sequence yields one null here; the ?. below skips it.
-            foreach (var attendance in attendances.DefaultIfEmpty())
-            {
-                attendance?.CalculateTime();
-            }
 
             return attendances;
         }
