@@ -17,7 +17,7 @@ namespace SelteRia.Business
 			int row = 1;
 			return calActData.CalendarActivities.Join(calActData.CalendarActivityDays, a => a.ID, b => b.CalendarActivityID, (a, b) => new { a, b })
 				.Join(calActData.CalendarActivityTeachers, a => a.b.ID, c => c.CalendarActivityDayID, (a, c) => new { a, c })
-				.Where(a => a.a.a.ActivityType == (int)ActivityType.CourseActivity && a.a.b.Date.Date == date.Date)
+				.Where(a => a.a.a.ActivityType == (int)Base.Utils.CalendarActvityType.TeacherActivity && a.a.b.Date.Date == date.Date)
 				.OrderBy(a => a.a.a.Order)
 				.Select(a => new
 				{

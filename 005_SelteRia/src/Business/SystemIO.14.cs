@@ -26,7 +26,7 @@ namespace SelteRia.Business
 
             // Keeps only days of timetable-day activities that fall on the date; comparing with
             // the midnight baseDate means activity dates must carry no time part.
-            var activityDays = CalActivities.CalendarActivityDays.Where(p => CalActivities.CalendarActivities.Where(q => q.ActivityType.Equals(ActivityTypeValue.TimetableDayCalendarActivity)).Select(q => q.ID).Contains(p.CalendarActivityID)).Where(x => (x.Date == baseDate)).ToList();
+            var activityDays = CalActivities.CalendarActivityDays.Where(p => CalActivities.CalendarActivities.Where(q => q.ActivityType.Equals((int)Base.Utils.CalendarActvityType.TeacherActivity)).Select(q => q.ID).Contains(p.CalendarActivityID)).Where(x => (x.Date == baseDate)).ToList();
             var activities = CalActivities.CalendarActivities.Where(p => activityDays.Select(q => q.CalendarActivityID).Contains(p.ID)).ToArray();
             IEnumerable<CalendarDay> dateData = await TimetableDayData.GetCalendarDays(calendarId, requestorId);
 

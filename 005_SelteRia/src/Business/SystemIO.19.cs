@@ -22,7 +22,7 @@ namespace SelteRia.Business
                         join d in calActData.CalendarActivityTimeframes on b.ID equals d.CalendarActivityDayID
                         join g in calActData.CalendarActivityStudents.Where(x => x.CalendarActivityTeacherRoomLinkID == null) on (int?)b.ID equals g.CalendarActivityDayID
                         join h in studentList on g.StudentCode equals h.Code
-                        where a.ActivityType == (int)ActivityType.StudentActivity && b.Date.Date == date.Date
+                        where a.ActivityType == (int)Base.Utils.CalendarActvityType.StudentActivity && b.Date.Date == date.Date
                         orderby a.Order
                         select new
                         {

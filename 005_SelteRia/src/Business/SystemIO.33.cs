@@ -63,7 +63,7 @@ namespace SelteRia.Business
                         .GroupJoin(teachrData.LessonCancellations, a => new { a.a.a.a.a.a.a.a.rep.GroupRowID, a.a.a.a.a.a.a.a.abs.TimeframeOrderNo, a.a.a.a.a.a.a.a.abs.Date }, f => new { f.GroupRowID, f.TimeframeOrderNo, f.Date }, (a, f2) => new { a, f2 })
                         .SelectMany(a => a.f2.DefaultIfEmpty(), (a, f) => new { a, f })
                         .Where(a => a.f == null)
-                        .OrderBy(a => a.a.a.a.a.a.a.a.a.a.a.abs.Date)
+                        .OrderBy(a => a.a.a.a.a.a.a.a.a.a.abs.Date)
                         .Select(a =>
                         {
                             // These paths unwrap the nested anonymous pairs in reverse join order.

@@ -104,7 +104,7 @@ namespace SelteRia.Business
                         let mw = a.rep.InLieu * (decimal)w
                         let yardDutyAreaCode = a.rep.YardDutyAreaCode ?? ""
                         let notes = a.rep.Notes 
-                        let activityCode = f != null && f.act.ActivityType == (int)CalendarActivityType.OtherActivity && f.tchr.Additional ? f.act.Code : ""
+                        let activityCode = f != null && f.act.ActivityType == (int)Base.Utils.CalendarActvityType.StudentActivity && f.tchr.Additional ? f.act.Code : ""
                         select new { date, dayNo, dayCode, sesNo, sesCode, YDCode, YDPrecedes, yardDutySessionNo, absentTeacherCode, replTeacherCode, emw, qw, mw, notes, activityCode, yardDutyAreaCode }).
                         Distinct().
                         AsQueryable();
