@@ -55,10 +55,10 @@ namespace SelteRia.Business.DailyOrganiser
                     foreach (var date in dates)
                     {
                         //get all avilabilities on this date for this school
-                        var ns = await db.DO_RoomAvailabilities.SelectNotDeleted()
-                            .Join(db.DO_Calendars.SelectNotDeleted()
+                        var ns = await db.DO_RoomAvailabilities.Where(a => a.RecycledOn == null)
+                            .Join(db.DO_Calendars.Where(a => a.RecycledOn == null)
                                       .Where(a => a.SchoolID == schoolId
-                                                  && a.Date == date),
+                                                  && a.StartDate <= date && a.EndDate >= date),
                                   a => a.CalendarID, c => c.Id,
                                   (a, c) => a)
                             .Where(a => a.Date == date)

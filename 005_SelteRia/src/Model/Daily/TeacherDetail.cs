@@ -715,26 +715,5 @@ namespace SelteRia.Model.Daily
 			this.ID = teacherDetail.Id;
 		}
 		#endregion
-
-		/// <summary>
-		/// From the stored row alone, without teacher, person or contact data: ids, order and the
-		/// audit fields. The row is kept, as the full constructor keeps it.
-		/// </summary>
-		public TeacherDetail(DO_TeacherDetail teacherDetail, Archive_Teacher archiveDetail) : this()
-		{
-			this.ID = teacherDetail.Id;
-			this.SchoolID = teacherDetail.SchoolID;
-			this.CalendarID = teacherDetail.CalendarID;
-			this.TeacherID = teacherDetail.TeacherID;
-			this.ArchiveTeacherID = archiveDetail != null ? archiveDetail.ID : 0;
-			this.Order = teacherDetail.Order;
-			this.CreatedOn = DateTime.SpecifyKind(teacherDetail.CreatedOn, DateTimeKind.Utc);
-			this.CreatedBy = teacherDetail.CreatedBy;
-			this.EditedOn = DateTime.SpecifyKind(teacherDetail.EditedOn, DateTimeKind.Utc);
-			this.EditedBy = teacherDetail.EditedBy;
-			this.RecycledOn = teacherDetail.RecycledOn.HasValue ? DateTime.SpecifyKind(teacherDetail.RecycledOn.Value, DateTimeKind.Utc) : null;
-			this.RecycledBy = teacherDetail.RecycledBy;
-			this.teacherDetail = teacherDetail;
-		}
 	}
 }
