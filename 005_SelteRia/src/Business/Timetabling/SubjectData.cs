@@ -112,7 +112,6 @@ namespace SelteRia.Business.Timetabling
                 tt_Subject.ClassID = item.Class.ID;
                 tt_Subject.Code = item.Class.Code;
                 tt_Subject.Name = item.Class.Name;
-                tt_Subject.Sessions = item.Class.Sessions;
                 tt_Subject.IsUnscheduled = true;
 
                 if (item.Duty != null)
@@ -362,68 +361,19 @@ namespace SelteRia.Business.Timetabling
                     TypedLogChangeSet<Model.Timetabling.TT_Subject> changeSet = new TypedLogChangeSet<Model.Timetabling.TT_Subject>(item.ID, item.Name, item.Code, item, currentSchoolId: item.SchoolID);
 
                     TT_Subject data = dbData.FirstOrDefault(a => a.ID == item.ID);
-                    data.Subject.Name = item.Name;
-                    data.Subject.Description = item.Description;
-                    data.Subject.DepartmentID = item.DepartmentID == -1 ? null : item.DepartmentID;
-                    data.Subject.CustomColour = item.CustomColour;
-                    data.Subject.LocationID = item.LocationID == -1 ? null : item.LocationID;
-                    data.Subject.OrderNo = item.Order;
-                    data.Subject.IsMatrixSubject = true; // Winterms cannot Import anything else
-                    data.Subject.Status = item.Status;
-                    data.Subject.Instances = item.Instances;
-                    data.Subject.Load = item.Load;
-                    data.Subject.CodeGenScheme = item.CodeGenScheme;
-                    data.Subject.SubjectKey = item.SubjectKey;
+
+                    // Each change is logged against the row that holds the column and written to it.
+                    changeSet.LoggedChange(data.Subject, nameof(data.Subject.Name), (object)item.Name);
+                    changeSet.LoggedChange(data.Subject, nameof(data.Subject.Description), (object)item.Description);
+                    changeSet.LoggedChange(data.Subject, nameof(data.Subject.OrderNo), item.Order);
+                    changeSet.LoggedChange(data, nameof(data.Instances), item.Instances);
+                    changeSet.LoggedChange(data.Subject, nameof(data.Subject.Load), item.Load);
+                    changeSet.LoggedChange(data.Subject, nameof(data.Subject.CodeGenScheme), (long)item.CodeGenScheme);
+                    changeSet.LoggedChange(data.Subject, nameof(data.Subject.Key), item.SubjectKey);
                     data.Subject.EditedOn = DatesAndTimes.Now;
                     data.Subject.EditedBy = requestorId;
-
-                    changeSet.LoggedChange(data, nameof(data.Subject.Name), item.Name);
-                    changeSet.LoggedChange(data, nameof(data.Subject.Description), item.Description);
-                    changeSet.LoggedChange(data, nameof(data.Subject.DepartmentID), item.DepartmentID == -1 ? null : item.DepartmentID);
-                    changeSet.LoggedChange(data, nameof(data.Subject.CustomColour), item.CustomColour);
-                    changeSet.LoggedChange(data, nameof(data.Subject.LocationID), item.LocationID == -1 ? null : item.LocationID);
-                    changeSet.LoggedChange(data, nameof(data.Subject.OrderNo), item.Order);
-                    changeSet.LoggedChange(data, nameof(data.Subject.IsMatrixSubject), item.IsMatrixSubject);
-                    changeSet.LoggedChange(data, nameof(data.Subject.Status), item.Status);
-                    changeSet.LoggedChange(data, nameof(data.Subject.Instances), item.Instances);
-                    changeSet.LoggedChange(data, nameof(data.Subject.Load), item.Load);
-                    changeSet.LoggedChange(data, nameof(data.Subject.CodeGenScheme), item.CodeGenScheme);
-                    changeSet.LoggedChange(data, nameof(data.Subject.SubjectKey), item.SubjectKey);
-
-                    if (data.GetModelData != null)
-                    {
-                        changeSet.LoggedChange(data, nameof(data.OrderNo), item.Order);
-                        changeSet.LoggedChange(data, nameof(data.Description), item.Description);
-                        changeSet.LoggedChange(data, nameof(data.Name), item.Name);
-                        changeSet.LoggedChange(data, nameof(data.ProgramLogicID), 1);
-
-                        changeSet.LoggedChange(data.GetModelData, nameof(data.CreatedOn), data.CreatedOn);
-                        changeSet.LoggedChange(data.GetModelData, nameof(data.CreatedBy), data.CreatedBy);
-                        changeSet.LoggedChange(data.GetModelData, nameof(data.EditedOn), DatesAndTimes.Now);
-                        changeSet.LoggedChange(data.GetModelData, nameof(data.EditedBy), requestorId);
-                    }
-                    else
-                    {
-                        data.SetModelData(new TT_ModelData()
-                        {
-                            TT_FileID = item.FileID,
-
-                            OrderNo = item.Order,
-                            Description = item.Description,
-                            Name = item.Name,
-                            Status = item.Status,
-                            ModelType = (int)TTModelType.Subject,
-                            RefNo = item.SubjectID,
-                            RefTable = Constant.TableName.SUBJECT,
-                            Shortname = Names.AbbreviateLongName(item.Name),
-                            ProgramLogicID = 1,
-
-                            CreatedOn = DatesAndTimes.Now,
-                            CreatedBy = requestorId,
-                            EditedOn = DatesAndTimes.Now,
-                            EditedBy = requestorId
-                        });
-                    }
+                    data.EditedOn = DatesAndTimes.Now;
+                    data.EditedBy = requestorId;
 
                     logs.Add(changeSet);
                 }
