@@ -38,7 +38,11 @@ namespace SelteRia.Business.WebPreferences
                 await SelteRia.Logging.Log.MultiLog(SelteRia.Logging.Log.Operation.Add, SelteRia.Logging.Log.DataType.WPStudent, ImportExport.FileType.PreferencesManager, fileId, "StudentID", "Name", "Code", "Code", ids, requestorId, context);
                 var intIds = ids.Select(a => a.StudentID).ToArray();
 
-                return (await context.WP_Students.Where(a => intIds.Contains(a.StudentID) && a.WP_FileID == fileId).Select(WP_Student.LoadModel).ToArrayAsync());
+                return (await context.WP_Students
+                    .Include(a => a.Student.Person).ThenInclude(a => a.PersonEmailAddresses).ThenInclude(a => a.EmailAddress)
+                    .Include(a => a.Student.Person).ThenInclude(a => a.PersonNumbers).ThenInclude(a => a.Number)
+                    .Include(a => a.Student.Person).ThenInclude(a => a.Users)
+                    .Where(a => intIds.Contains(a.StudentID) && a.WP_FileID == fileId).Select(WP_Student.LoadModel).ToArrayAsync());
             }
             finally
             {
