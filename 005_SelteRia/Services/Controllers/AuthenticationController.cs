@@ -22,11 +22,11 @@ namespace SelteRia.Services
 
         public Task<User> GetSessionUser() => UserData.GetUser(RequestorId, RequestorId, true);
 
-        public Task<ClientSystem> GetAuthenticatedSystem() => AuthenticationData.GetSystem(SessionToken);
+        public Task<ClientSystem> GetAuthenticatedSystem() => AuthenticationData.GetClientSystemBySession(AuthenticationId, RequestorId);
 
         public Task<TDS_School> GetCurrentUserSchool() => AuthenticationData.GetSchool(AuthenticationId);
 
-        public Task<PermissionSet> GetPermissionSet() => AuthenticationData.GetUserPermissions(RequestorId);
+        public Task<PermissionSet> GetPermissionSet() => AuthenticationData.GetUserPermissions(RequestorId, AuthenticationId);
 
         public Task SetCurrentUserSchool([FromBody] JObject body) => AuthenticationData.SetSchoolID(SessionToken, body.Arg<int>("schoolId"));
     }
