@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -20,6 +20,8 @@ using static SelteRia.Model.TDS_SystemFileDetails;
 using ZenvaFen;
 using ZenvaFen.Azure;
 using ZenvaFen.Security;
+using LoadAdjustment = SelteRia.Model.IOMapping.LoadAdjustment;
+using TeacherAbsence = SelteRia.Model.IOMapping.TeacherAbsence;
 
 namespace SelteRia.DataManagers
 {

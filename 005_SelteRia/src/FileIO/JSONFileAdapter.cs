@@ -15,6 +15,7 @@ using Microsoft.Extensions.Logging;
 using static SelteRia.Configuration.MappingDefinition;
 using System.Globalization;
 using System.Linq.Expressions;
+using MappingType = SelteRia.Configuration.MappingDefinition.MappingType;
 
 namespace SelteRia.FileIO
 {
@@ -435,6 +436,14 @@ namespace SelteRia.FileIO
         #endregion
 
         #region Write
+        /// <summary>
+        /// A single object is written as a source holding that one record
+        /// </summary>
+        protected override bool WriteSingleObject<U>(U writeData)
+        {
+            return WriteMultiObject(new[] { writeData });
+        }
+
         protected override bool WriteMultiObject<U>(IEnumerable<U> writeData)
         {
             Type type = typeof(U);

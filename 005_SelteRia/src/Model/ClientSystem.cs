@@ -207,6 +207,11 @@ namespace SelteRia.Model
             }
         }
 
+        /// <summary>
+        /// Query projection of a stored client system, as a caller that is not a system administrator sees it.
+        /// </summary>
+        public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.ClientSystem, ClientSystem>> Projection => data => new ClientSystem(data, false);
+
         public ClientSystem()
         {
             ID = 0;
@@ -282,6 +287,8 @@ namespace SelteRia.Model
         {
             
         }
+
+        public static System.Linq.Expressions.Expression<Func<DBData.Primary.Model.ClientSystemVersion, ClientSystemVersion>> Projection => data => new ClientSystemVersion(data);
 
         internal ClientSystemVersion(DBData.Primary.Model.ClientSystemVersion data)
         {

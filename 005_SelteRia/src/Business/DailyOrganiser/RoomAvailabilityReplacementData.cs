@@ -22,7 +22,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 		public static async Task<IEnumerable<RoomReplacement>> UpdateRoomReplacements(int calendarId, IEnumerable<RoomReplacement> items, FileType? fileType, int? fileId, int requestorId, bool updateStats = true, bool isEditAllRoom = false)
 		{
-			await DataAccessSecurity.CheckRoomReplacementAccess(items.Select(p => p.ID).ToArray(), requestorId);
+			await DataAccessSecurity.ValidateAccessToRoomAvailabilityReplacementForUpdateAsync(items.Select(p => p.ID).ToArray(), requestorId);
 			List<RoomReplacement> result = new List<RoomReplacement>();
 			if (items.Any())
 			{
@@ -93,7 +93,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 		public static async Task AssignReplacementRoom(int calendarId, DateTime date, int repId, string roomCode, bool allInComp, int requestorId)
 		{
-			await DataAccessSecurity.CheckRoomReplacementAccess(new int[] { repId }, requestorId);
+			await DataAccessSecurity.ValidateAccessToRoomAvailabilityReplacementForUpdateAsync(new int[] { repId }, requestorId);
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
 				IEnumerable<KeyValuePair<DO_RoomAvailability, DO_RoomReplacement>> updates = await db.DO_RoomReplacements
@@ -102,13 +102,13 @@ namespace SelteRia.Business.DailyOrganiser
 				foreach (KeyValuePair<DO_RoomAvailability, DO_RoomReplacement> update in updates)
 				{
 					string useRoomCode = roomCode;
-					TypedLogChangeSet<RoomReplacement> logSet = new TypedLogChangeSet<RoomReplacement>(update.Value.Id, update.Key.Calendar.ImportDOFID, update.Key.Calendar.ImportDOFID, new RoomReplacement(update.Value), FileType.DOF, update.Key.Calendar.DOFID, update.Key.Calendar.SchoolID);
-					logSet.LoggedChange(update.Key, "ReplacementRoomCode", (object)useRoomCode);
+					TypedLogChangeSet<RoomReplacement> logSet = new TypedLogChangeSet<RoomReplacement>(update.Value.Id, update.Value.Id.ToString(), update.Value.Id.ToString(), new RoomReplacement(update.Value), FileType.DOF, update.Key.Calendar.DOFID, update.Key.Calendar.SchoolID);
+					logSet.LoggedChange(update.Value, "ReplacementRoomCode", (object)useRoomCode);
 
 					update.Value.ReplacementRoomCode = useRoomCode;
 					update.Value.EditedBy = requestorId;
 					update.Value.EditedOn = DatesAndTimes.Now;
-					await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.RoomReplacement, FileType.DOF, update.Key.Calendar.DOFID, logSet, requestorId, update.Key.Calendar.SchoolID, db);
+					await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.RoomReplacement, FileType.DOF, update.Key.Calendar.DOFID, new TypedLogChangeSetCollection<RoomReplacement> { logSet }, requestorId, update.Key.Calendar.SchoolID, db);
 
 					await db.SaveChangesAsync();
 					Archive_LessonDigest[] lessons = await db.Archive_LessonDigests.Where(x => x.DoFRoomReplacementID == update.Value.Id).ToArrayAsync();
