@@ -60,26 +60,27 @@ namespace SelteRia.DBData.Authentication
                         // duplicates.
                         if (await authContextSchools.Schools.AnyAsync() == false)
                         {
-                            // Loads every school with its support access into memory before
-                            // joining, so the left join below runs on the client.
+                            // Loads every school into memory before joining, so the left join
+                            // below runs on the client. (No column of this schema holds support
+                            // access, so it is left at its default.)
                             var primarySchools = await (from school in primaryContext.Schools
                                                         select new
                                                         {
-                                                            School = school,
-                                                            SupportAccess = school.SupportAccess
+                                                            School = school
                                                         })
                                                         .ToArrayAsync();
 
                             // Inner join, so schools without an address are absent here and are
                             // filled in with empty strings below.
                             var primaryAddresses = await (from school in primaryContext.Schools
-                                                          join address in primaryContext.Addresses on school.AddressID equals address.ID
+                                                          join schoolAddress in primaryContext.SchoolAddresses on school.ID equals schoolAddress.SchoolID
+                                                          join address in primaryContext.Addresses on schoolAddress.AddressID equals address.ID
                                                           select new
                                                           {
                                                               SchoolID = school.ID,
                                                               City = address.City,
-                                                              State = address.State,
-                                                              Country = address.Country
+                                                              State = address.StateNavigation.Name,
+                                                              Country = address.CountryNavigation.Name
                                                           })
                                                           .ToArrayAsync();
 
@@ -91,7 +92,6 @@ namespace SelteRia.DBData.Authentication
                                            select new
                                            {
                                                School = school.School,
-                                               SupportAccess = school.SupportAccess,
                                                Address = address,
                                            })
                                            .ToArray();
@@ -111,7 +111,6 @@ namespace SelteRia.DBData.Authentication
                                                                                 Domain = school.School.AuthenticationDomain,
                                                                                 Database = primaryDatabase,
                                                                                 Timezone = school.School.Timezone,
-                                                                                SupportAccess = school.SupportAccess,
                                                                                 AuthenticationMode = (SelteRia.DBData.Authentication.Model.School.AuthenticationModes)school.School.AuthenticationMode
                                                                             });
 
@@ -135,12 +134,13 @@ namespace SelteRia.DBData.Authentication
                         // Runs only while the users table is empty.
                         if (await authContextUsers.Users.AnyAsync() == false)
                         {
-                            // Picks one mobile per person, the row with the lowest ID among type
-                            // "M" numbers; the join back to Numbers runs as a query per group in
+                            // Picks one mobile per person, the row with the lowest ID among
+                            // mobile numbers; the join back to Numbers runs as a query per group in
                             // memory.
                             var phoneNumbers = (from mobile in await (from number in primaryContext.Numbers
-                                                                      where number.Type == "M"
-                                                                      select new { PersonID = number.OwnerID, ID = number.ID })
+                                                                      join personNumber in primaryContext.PersonNumbers on number.ID equals personNumber.NumberID
+                                                                      where number.Type == (int)SelteRia.Model.NORLAVEX_Number.NumberType.Mobile
+                                                                      select new { PersonID = personNumber.PersonID, ID = number.ID })
                                                                       .ToArrayAsync()
                                                 group mobile.ID by mobile.PersonID into numberGroup
                                                 select new { PersonID = numberGroup.Key, NumberID = numberGroup.Min() } into numberId
@@ -151,7 +151,7 @@ namespace SelteRia.DBData.Authentication
                             // Left join on phone numbers, so a user with no mobile gets a null
                             // MobileNumber but is still copied.
                             var users = (from user in await (from primaryUser in primaryContext.Users
-                                                             join person in primaryContext.Persons on primaryUser.UserID equals person.ID
+                                                             join person in primaryContext.People on primaryUser.PersonID equals person.ID
                                                              select new { User = primaryUser, Person = person })
                                                              .ToArrayAsync()
                                          join phoneNumber in phoneNumbers on user.Person.ID equals phoneNumber.PersonID into userPhoneNumbers
@@ -208,11 +208,12 @@ namespace SelteRia.DBData.Authentication
                             await authContextUsers.SaveChangesAsync();
 
                             // -------------------------------------------------------------------------------
-                            var schoolLinks = await (from link in primaryContext.SchoolUserLinks
+                            var schoolLinks = await (from link in primaryContext.SchoolPeople
+                                                     join linkUser in primaryContext.Users on link.PersonID equals linkUser.PersonID
                                                      select new
                                                      {
                                                          SchoolID = link.SchoolID,
-                                                         UserID = link.UserID
+                                                         UserID = linkUser.UserID
                                                      })
                                                      .ToArrayAsync();
 
@@ -227,9 +228,9 @@ namespace SelteRia.DBData.Authentication
                             {
                                 // Avoids adding a second link for the same school when the source
                                 // has duplicate link rows.
-                                if (link.User.UserSchoolLinks.Any(a => a.SchoolID == link.SchoolID) == false)
+                                if (link.User.Schools.Any(a => a.SchoolID == link.SchoolID) == false)
                                 {
-                                    link.User.UserSchoolLinks.Add(new UserSchoolLink()
+                                    link.User.Schools.Add(new UserSchoolLink()
                                     {
                                         SchoolID = link.SchoolID,
                                     });
@@ -247,10 +248,10 @@ namespace SelteRia.DBData.Authentication
                             {
                                 // Keyed by UserID, so each user has at most one admin row;
                                 // duplicate source rows just replace the navigation.
-                                user.AdminUser = new AdminUser()
+                                user.AdminUser = new List<AdminUser> { new AdminUser()
                                 {
                                     UserID = user.UserID,
-                                };
+                                } };
                             }
 
                             // One save covers both the school links and the admin rows.
