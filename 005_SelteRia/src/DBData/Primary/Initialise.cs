@@ -181,7 +181,7 @@ namespace SelteRia.DBData.Primary
                 // This runs before the transaction is opened, so anything it writes is not undone
                 // by the rollback below.
                 if (!skipAuth)
-                    await DBInitialise.InitialiseDatabase(ctx);
+                    await Authentication.Initialise.InitialiseAuthenticationDatabase();
 
                 using (var transaction = await ctx.Database.BeginTransactionAsync())
                 {
@@ -200,36 +200,34 @@ namespace SelteRia.DBData.Primary
                         // Create the standard admin account
                         var psn = new Person()
                         {
-                            Firstname = "Orbit",
-                            Lastname = "Scheduling",
-                            E_Mail = "support@orbit-scheduling.example",
-                            LoginID = "admin",
-                            Password = BCrypt.Net.BCrypt.HashPassword("admin"),
+                            FirstName = "Orbit",
+                            LastName = "Scheduling",
                             CreatedOn = DateTime.UtcNow,
                             EditedOn = DateTime.UtcNow
                         };
                         // Person and User are saved together in the next SaveChanges. The User
-                        // takes its ID from psn.ID as it stands when the User object is created.
+                        // is linked to the person through its Person navigation, and holds the
+                        // login name and password. (No column holds the old e-mail field.)
                         await ctx.People.AddAsync(psn);
 
                         var usr = new Model.User()
                         {
-                            ID = psn.ID,
+                            Person = psn,
+                            Username = "admin",
+                            Password = BCrypt.Net.BCrypt.HashPassword("admin"),
                             CreatedOn = DateTime.UtcNow,
-                            EditedOn = DateTime.UtcNow,
-                            Live = true
+                            EditedOn = DateTime.UtcNow
                         };
                         await ctx.Users.AddAsync(usr);
 
-                        // The person must be saved before the admin role row below, because that
-                        // row needs a saved PersonID.
+                        // The user must be saved before the admin role row below, because that
+                        // row needs a saved UserID.
                         await ctx.SaveChangesAsync();
 
                         // Create the default system admin role
                         var asu = new AdminSystemUser()
                         {
-                            PersonID = psn.ID,
-                            Admin = true
+                            UserID = usr.UserID
                         };
                         // The entry returned by AddAsync is kept but not used after this point.
                         var asuEntry = await ctx.AdminSystemUsers.AddAsync(asu);
@@ -277,13 +275,11 @@ namespace SelteRia.DBData.Primary
                         var clients = ConfigurationManager.AppSettings["SamlClientKeySecret"];
                         // Constructed but not used further in this method.
                         var sstore = new SystemKeyStore(ctx);
-                        // PersonID is fixed at 1, which assumes the admin created above received
-                        // ID 1.
+                        // UserID is fixed at 1, which assumes the admin created above received
+                        // ID 1. (No column of this schema holds the key secret or a school here.)
                         var use = new UserSystemAccess()
                         {
-                            PersonID = 1,
-                            Value = clients,
-                            SchoolID = 0
+                            UserID = 1
                         };
 
                         await ctx.UserSystemAccesses.AddAsync(use);
@@ -298,11 +294,9 @@ namespace SelteRia.DBData.Primary
                         var clApp = new ClientApplication()
                         {
                             Name = "Authentication Portal",
-                            IdentificationToken = id,
-                            AuthenticationToken = secret,
-                            Mode = 3,
-                            Version = 1,
-                            Version1 = "1.0.0.0",
+                            ApplicationToken = id,
+                            SharedSecret = secret,
+                            Versions = new List<ClientApplicationVersion> { new ClientApplicationVersion() { Version = "1.0.0.0" } },
                             Description = "",
                             Live = true
                         };
@@ -310,9 +304,9 @@ namespace SelteRia.DBData.Primary
                         // This writes to a separate authentication context with its own
                         // SaveChanges, so it is not covered by this transaction's rollback. If a
                         // later step fails, this row remains.
-                        using (AuthContext actx = (await AuthContext.GetAuthenticationServerContext()))
+                        using (AuthContext actx = (await AuthContext.GetContext()))
                         {
-                            await actx.ClientApplications.AddAsync(clApp);
+                            await actx.Applications.AddAsync(clApp);
 
                             await actx.SaveChangesAsync();
                         }
@@ -354,37 +348,37 @@ namespace SelteRia.DBData.Primary
                         var staff = GetClientSystem(5, "Staffing", "Server", Guid.NewGuid(), Guid.NewGuid(), 5, File.ReadAllBytes("tts_icon.png"));
                         var staffV0 = GetClientSystemVersion(5, "0.0.0.0", false);
                         var staffV1 = GetClientSystemVersion(5, "1.0.0.0", true);
-                        staff.ReadAdminPermissions = staff.ReadSinglePermissions = staff.ReadMultiPermissions = staff.WriteAdminPermissions = staff.WriteSinglePermissions = staff.WriteMultiPermissions = mask | Permissions.Users.EDIT_ACCESS_LEVELS;
+                        staff.ReadAdminPermissions = staff.ReadSinglePermissions = staff.ReadMultiPermissions = staff.WriteAdminPermissions = staff.WriteSinglePermissions = staff.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
                         var dClientV9 = GetClientSystem(6, "Desktop Client V9", "TEST", Guid.NewGuid(), Guid.NewGuid(), 6, File.ReadAllBytes("tts_icon.png"));
                         var dClientV9V9 = GetClientSystemVersion(6, "9.0.0.0", false);
-                        dClientV9.ReadAdminPermissions = dClientV9.ReadSinglePermissions = dClientV9.ReadMultiPermissions = dClientV9.WriteAdminPermissions = dClientV9.WriteSinglePermissions = dClientV9.WriteMultiPermissions = mask | Permissions.Users.EDIT_ACCESS_LEVELS;
+                        dClientV9.ReadAdminPermissions = dClientV9.ReadSinglePermissions = dClientV9.ReadMultiPermissions = dClientV9.WriteAdminPermissions = dClientV9.WriteSinglePermissions = dClientV9.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
                         var dClientV10 = GetClientSystem(7, "Desktop Client V10", "TEST", Guid.NewGuid(), Guid.NewGuid(), 7, File.ReadAllBytes("tts_icon.png"));
                         var dClientV10V10 = GetClientSystemVersion(7, "10.0.0.0", true);
-                        dClientV10.ReadAdminPermissions = dClientV10.ReadSinglePermissions = dClientV10.ReadMultiPermissions = dClientV10.WriteAdminPermissions = dClientV10.WriteSinglePermissions = dClientV10.WriteMultiPermissions = mask | Permissions.Users.EDIT_ACCESS_LEVELS;
+                        dClientV10.ReadAdminPermissions = dClientV10.ReadSinglePermissions = dClientV10.ReadMultiPermissions = dClientV10.WriteAdminPermissions = dClientV10.WriteSinglePermissions = dClientV10.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
                         var dailyReports = GetClientSystem(8, "Daily Reports", "User reporting software", Guid.NewGuid(), Guid.NewGuid(), 8, File.ReadAllBytes("tts_icon.png"));
                         var dailyReportsV0 = GetClientSystemVersion(8, "0.0.0.0", false);
                         var dailyReportsV1 = GetClientSystemVersion(8, "1.0.0.0", true);
-                        dailyReports.ReadAdminPermissions = dailyReports.ReadSinglePermissions = dailyReports.ReadMultiPermissions = dailyReports.WriteAdminPermissions = dailyReports.WriteSinglePermissions = dailyReports.WriteMultiPermissions = mask | Permissions.Users.EDIT_ACCESS_LEVELS;
+                        dailyReports.ReadAdminPermissions = dailyReports.ReadSinglePermissions = dailyReports.ReadMultiPermissions = dailyReports.WriteAdminPermissions = dailyReports.WriteSinglePermissions = dailyReports.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
                         var studentsPortal = GetClientSystem(9, "Student Portal", "Timetabling areas for students", Guid.NewGuid(), Guid.NewGuid(), 9, File.ReadAllBytes("tts_icon.png"));
                         var studentsPortalV0 = GetClientSystemVersion(9, "0.0.0.0", false);
                         var studentsPortalV1 = GetClientSystemVersion(9, "1.0.0.0", true);
-                        studentsPortal.ReadAdminPermissions = studentsPortal.ReadSinglePermissions = studentsPortal.ReadMultiPermissions = studentsPortal.WriteAdminPermissions = studentsPortal.WriteSinglePermissions = studentsPortal.WriteMultiPermissions = mask | Permissions.Users.EDIT_ACCESS_LEVELS;
+                        studentsPortal.ReadAdminPermissions = studentsPortal.ReadSinglePermissions = studentsPortal.ReadMultiPermissions = studentsPortal.WriteAdminPermissions = studentsPortal.WriteSinglePermissions = studentsPortal.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
                         var teachersPortal = GetClientSystem(10, "Teacher Portal", "Timetabling areas for staff", Guid.NewGuid(), Guid.NewGuid(), 10, File.ReadAllBytes("tts_icon.png"));
                         var teachersPortalV0 = GetClientSystemVersion(10, "0.0.0.0", false);
                         var teachersPortalV1 = GetClientSystemVersion(10, "1.0.0.0", true);
-                        teachersPortal.ReadAdminPermissions = teachersPortal.ReadSinglePermissions = teachersPortal.ReadMultiPermissions = teachersPortal.WriteAdminPermissions = teachersPortal.WriteSinglePermissions = teachersPortal.WriteMultiPermissions = mask | Permissions.Users.EDIT_ACCESS_LEVELS;
+                        teachersPortal.ReadAdminPermissions = teachersPortal.ReadSinglePermissions = teachersPortal.ReadMultiPermissions = teachersPortal.WriteAdminPermissions = teachersPortal.WriteSinglePermissions = teachersPortal.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
                         
                         // The authentication system uses the id and secret from
                         // SamlClientKeySecret, not new GUIDs. Its keys therefore match the
                         // ClientApplication added to the authentication context above.
                         var tts_auth = GetClientSystem(99, "Timetabling Solutions Authentication", "The Orbit Scheduling Authentication Server", id, secret, 99, File.ReadAllBytes("tts_icon_auth.png"));
                         var tts_authV1 = GetClientSystemVersion(99, "1.0.0.0", false);
-                        tts_auth.ReadAdminPermissions = tts_auth.ReadSinglePermissions = tts_auth.ReadMultiPermissions = tts_auth.WriteAdminPermissions = tts_auth.WriteSinglePermissions = tts_auth.WriteMultiPermissions = mask | Permissions.Users.EDIT_ACCESS_LEVELS;
+                        tts_auth.ReadAdminPermissions = tts_auth.ReadSinglePermissions = tts_auth.ReadMultiPermissions = tts_auth.WriteAdminPermissions = tts_auth.WriteSinglePermissions = tts_auth.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
                         // 6) add all of the systems (merging with any worked on values if this is an upgrade)
                         if (dbClientSystems.Any(a => a.Name == "Administration Console"))
@@ -644,15 +638,14 @@ namespace SelteRia.DBData.Primary
                         // 10) Setup the initial sys user
                         var user = new Model.User()
                         {
-                            ID = 1,
+                            UserID = 1,
                             CreatedOn = DateTime.UtcNow,
-                            EditedOn = DateTime.UtcNow,
-                            Live = true
+                            EditedOn = DateTime.UtcNow
                         };
 
                         // User 1 is added only when it is missing. The admin user created earlier
                         // may already occupy that ID.
-                        if (await ctx.Users.Where(w => w.ID == 1).CountAsync() == 0)
+                        if (await ctx.Users.Where(w => w.UserID == 1).CountAsync() == 0)
                             await ctx.Users.AddAsync(user);
 
                         var bi = ConfigurationManager.AppSettings["SelteRiaInitialisesBuild"];
@@ -672,10 +665,9 @@ namespace SelteRia.DBData.Primary
                         // Anon user
                         await ctx.Users.AddAsync(new Model.User()
                         {
-                            ID = 2,
+                            UserID = 2,
                             CreatedOn = DateTime.UtcNow,
-                            EditedOn = DateTime.UtcNow,
-                            Live = true
+                            EditedOn = DateTime.UtcNow
                         });
 
                         // System user
@@ -685,60 +677,54 @@ namespace SelteRia.DBData.Primary
                         // A missing Icons resource falls back to the FingerPrintIcon resource of
                         // the same kind. The "as byte[]" casts give null for a resource that is
                         // absent or of another type.
-                        await ctx.Schools.AddAsync(new School()
+                        await ctx.Schools.AddAsync(new Model.School()
                         {
                             Name = "TDS Server",
-                            CommonName = "TDS Server",
-                            URLSlug = "admin",
+                            DisplayName = "TDS Server",
+                            Key = "admin",
                             LogoFile = scls == null ? Resources.FingerPrintIcon.ResourceManager.GetObject("cls_g") as byte[] : scls as byte[],
-                            LogoFileDarkMode = sd == null ? Resources.FingerPrintIcon.ResourceManager.GetObject("sd_g") as byte[] : sd as byte[],
-                            IconFile = Resources.FingerPrintIcon.ResourceManager.GetObject("icn_g") as byte[],
-                            FallbackIconFile = Resources.FingerPrintIcon.ResourceManager.GetObject("fico_g") as byte[],
-                            Live = true,
-                            Version = await ZenvaFen.TTSSettings.GetSystemVersion()
+                            Status = true
                         });
                         // This links person 2 to school 1. Person 2 must exist by the time this is
                         // saved, or the foreign key is not met.
                         await ctx.SchoolPeople.AddAsync(new SchoolPerson()
                         {
                             PersonID = 2, // System account
-                            SchoolID = 1, // Main database
-                            CurrentSchool = true
+                            SchoolID = 1 // Main database
                         });
                         await ctx.SchoolPeople.AddAsync(new SchoolPerson()
                         {
                             PersonID = 1, // Admin account
-                            SchoolID = 1, // Main database
-                            CurrentSchool = true
+                            SchoolID = 1 // Main database
                         });
 
                         // 11) Setup extra core Settings
-                        await ctx.RoomAvailabilityReasons.AddRangeAsync(new DO_RoomAvailabilityReason() { ID = 1, Name = "NONE", Description = "No reason given", Reason = 0 },
-                                                                        new DO_RoomAvailabilityReason() { ID = 2, Name = "OTHER", Description = "Other", Reason = 1 },
-                                                                        new DO_RoomAvailabilityReason() { ID = 3, Name = "FIXED", Description = "Room maintenance or repairs", Reason = 2 },
-                                                                        new DO_RoomAvailabilityReason() { ID = 4, Name = "RESERVED", Description = "Reserved for use by another school or organisation", Reason = 3 });
+                        await ctx.DO_RoomAvailabilityReasons.AddRangeAsync(new DO_RoomAvailabilityReason() { Id = 1, Code = "NONE", Name = "No reason given" },
+                                                                        new DO_RoomAvailabilityReason() { Id = 2, Code = "OTHER", Name = "Other" },
+                                                                        new DO_RoomAvailabilityReason() { Id = 3, Code = "FIXED", Name = "Room maintenance or repairs" },
+                                                                        new DO_RoomAvailabilityReason() { Id = 4, Code = "RESERVED", Name = "Reserved for use by another school or organisation" });
 
                         // The absence reasons are seeded only into an empty table. Name repeats
                         // across rows, so the IDs starting at 1001 are what tell the rows apart.
-                        if (await ctx.TeacherAbsenceReasons.CountAsync() == 0)
+                        if (await ctx.DO_TeacherAbsenceReasons.CountAsync() == 0)
                         {
-                            await ctx.TeacherAbsenceReasons.AddRangeAsync(new DO_TeacherAbsenceReason() { ID = 1001, TermTime = true, Name = "CPD", Description = "Continuous Professional Development", Reason = 0 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1002, TermTime = true, Name = "TRAINING", Description = "Training", Reason = 0 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1003, TermTime = true, Name = "OTHER", Description = "Other", Reason = 1 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1004, TermTime = true, Name = "OOTC", Description = "Out of school visit", Reason = 1 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1005, TermTime = true, Name = "SICK", Description = "Illness", Reason = 2 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1006, TermTime = true, Name = "SCHOOL", Description = "School business", Reason = 0 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1007, TermTime = true, Name = "FAMILY", Description = "Family business", Reason = 3 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1008, TermTime = true, Name = "APPOINTMENT", Description = "Appointment (education)", Reason = 0 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1009, TermTime = true, Name = "APPOINTMENT", Description = "Appointment (health)", Reason = 0 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1010, TermTime = true, Name = "APPOINTMENT", Description = "Appointment (legal)", Reason = 0 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1011, TermTime = true, Name = "APPOINTMENT", Description = "Appointment (personal)", Reason = 0 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1012, TermTime = false, Name = "HOLIDAY", Description = "Holiday", Reason = 0 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1013, TermTime = true, Name = "OTHER", Description = "Other COVID-19 related reason", Reason = 4 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1014, TermTime = true, Name = "SICK", Description = "Risk Assessment", Reason = 5 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1015, TermTime = true, Name = "SICK", Description = "Self-isolating", Reason = 6 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1016, TermTime = true, Name = "SICK", Description = "School Closed", Reason = 7 },
-                                                                          new DO_TeacherAbsenceReason() { ID = 1017, TermTime = true, Name = "REQUISITION", Description = "Sickness", Reason = 8 });
+                            await ctx.DO_TeacherAbsenceReasons.AddRangeAsync(new DO_TeacherAbsenceReason() { Id = 1001, Counted = true, Code = "CPD", Name = "Continuous Professional Development" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1002, Counted = true, Code = "TRAINING", Name = "Training" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1003, Counted = true, Code = "OTHER", Name = "Other" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1004, Counted = true, Code = "OOTC", Name = "Out of school visit" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1005, Counted = true, Code = "SICK", Name = "Illness" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1006, Counted = true, Code = "SCHOOL", Name = "School business" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1007, Counted = true, Code = "FAMILY", Name = "Family business" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1008, Counted = true, Code = "APPOINTMENT", Name = "Appointment (education)" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1009, Counted = true, Code = "APPOINTMENT", Name = "Appointment (health)" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1010, Counted = true, Code = "APPOINTMENT", Name = "Appointment (legal)" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1011, Counted = true, Code = "APPOINTMENT", Name = "Appointment (personal)" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1012, Counted = false, Code = "HOLIDAY", Name = "Holiday" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1013, Counted = true, Code = "OTHER", Name = "Other COVID-19 related reason" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1014, Counted = true, Code = "SICK", Name = "Risk Assessment" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1015, Counted = true, Code = "SICK", Name = "Self-isolating" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1016, Counted = true, Code = "SICK", Name = "School Closed" },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1017, Counted = true, Code = "REQUISITION", Name = "Sickness" });
                         }
 
                         // The merge fields are seeded only when the table is empty. Placeholders
@@ -746,26 +732,26 @@ namespace SelteRia.DBData.Primary
                         // expression text that the placeholder stands for.
                         if (await ctx.MergeFields.CountAsync() == 0)
                         {
-                            await ctx.MergeFields.AddRangeAsync(new MergeField() { Placeholder = "&lt;UNIT_NAME&gt;", Field = "Pro.Title" },
-                                                                new MergeField() { Placeholder = "&lt;LESSON_START_TIME&gt;", Field = "Pro.DO_DateTime.ToString(\"HH:mm\")" },
-                                                                new MergeField() { Placeholder = "&lt;LESSON_START_HOURMIN&gt;", Field = "Pro.DO_DateTime.ToString(\"HH:mm\")" },
-                                                                new MergeField() { Placeholder = "&lt;APPLICATION_NAME&gt;", Field = "\"Daily Organiser\"" },
-                                                                new MergeField() { Placeholder = "&lt;APPLICATION_SHORT_NAME&gt;", Field = "\"Daily Organiser\"" },
-                                                                new MergeField() { Placeholder = "&lt;APPLICATION_URL&gt;", Field = "\"https://staff.orbit-scheduling.example:7191\"", UrlField = true },
-                                                                new MergeField() { Placeholder = "&lt;STAFF_AWAY_START&gt;", Field = "Pro.AbsenceStart.Value.ToString(\"dd-MM-yyyy HH:mm\")" },
-                                                                new MergeField() { Placeholder = "&lt;STAFF_AWAY_END&gt;", Field = "Pro.AbsenceEnd.Value.ToString(\"dd-MM-yyyy HH:mm\")" },
-                                                                new MergeField() { Placeholder = "&lt;STAFF_REST_OF_DAY_STAFF_COVER_LIST&gt;", Field = "Pro.CoverByList" },
-                                                                new MergeField() { Placeholder = "&lt;EMAIL_REPORTS&gt;", Field = "Pro.Reports" },
-                                                                new MergeField() { Placeholder = "&lt;SYSTEM_MESSAGE&gt;", Field = "Pro.Message" },
-                                                                new MergeField() { Placeholder = "&lt;TIMETABLEY_WIMEY_DATE&gt;", Field = "Pro.Timestamp" },
-                                                                new MergeField() { Placeholder = "&lt;EMAIL_LOGO&gt;", Field = "pic_logo.png", PictureField = true },
-                                                                new MergeField() { Placeholder = "&lt;PUPIL_TEACHER_PERSONAL_COVER_LIST&gt;", Field = "Pro.ChangesList" },
-                                                                new MergeField() { Placeholder = "&lt;EMAIL_TITLE&gt;", Field = "Pro.Subject" },
-                                                                new MergeField() { Placeholder = "&lt;EMAIL_BASE_URL&gt;", Field = "\"https://staff.orbit-scheduling.example:7191\"", UrlField = true },
-                                                                new MergeField() { Placeholder = "&lt;EMAIL_DO_URL&gt;", Field = "&ctx=" + Uri.EscapeDataString("\"&open=Emails\"@\"&id=\"@Pro.Id@\"&uuid=\"@Pro.UUID"), UrlField = true },
-                                                                new MergeField() { Placeholder = "&lt;EMAIL_DO_ABSENCE_URL&gt;", Field = "&ctx=" + Uri.EscapeDataString("\"&open=PupilCovers&absenceID=\"@Pro.AbsenceId@\"&a=2&r=0&coverDate=\"@Pro.AbsenceStart.Value.ToString(\"yyyy-MM-dd\")"), UrlField = true },
-                                                                new MergeField() { Placeholder = "&lt;EMAIL_DO_NEXT_DAY_URL&gt;", Field = "&ctx=" + Uri.EscapeDataString("\"&open=PupilCovers&absenceID=\"@Pro.AbsenceId@\"&a=2&r=0&coverDate=\"@Pro.AbsenceStart.Value.AddDays(1).ToString(\"yyyy-MM-dd\")"), UrlField = true },
-                                                                new MergeField() { Placeholder = "&lt;EMAIL_WEEKLY_LESSONSET_URL&gt;", Field = "&ctx=" + Uri.EscapeDataString("\"&open=Digest&weekStartDate=\"@Pro.WeekStart.ToString(\"yyyy-MM-dd\")@\"&id=\"@Pro.StaffId@\"&uuid=\"@Pro.UUID"), UrlField = true });
+                            await ctx.MergeFields.AddRangeAsync(new MergeField() { Name = "&lt;UNIT_NAME&gt;", Label = "Pro.Title" },
+                                                                new MergeField() { Name = "&lt;LESSON_START_TIME&gt;", Label = "Pro.DO_DateTime.ToString(\"HH:mm\")" },
+                                                                new MergeField() { Name = "&lt;LESSON_START_HOURMIN&gt;", Label = "Pro.DO_DateTime.ToString(\"HH:mm\")" },
+                                                                new MergeField() { Name = "&lt;APPLICATION_NAME&gt;", Label = "\"Daily Organiser\"" },
+                                                                new MergeField() { Name = "&lt;APPLICATION_SHORT_NAME&gt;", Label = "\"Daily Organiser\"" },
+                                                                new MergeField() { Name = "&lt;APPLICATION_URL&gt;", Label = "\"https://staff.orbit-scheduling.example:7191\"" },
+                                                                new MergeField() { Name = "&lt;STAFF_AWAY_START&gt;", Label = "Pro.AbsenceStart.Value.ToString(\"dd-MM-yyyy HH:mm\")" },
+                                                                new MergeField() { Name = "&lt;STAFF_AWAY_END&gt;", Label = "Pro.AbsenceEnd.Value.ToString(\"dd-MM-yyyy HH:mm\")" },
+                                                                new MergeField() { Name = "&lt;STAFF_REST_OF_DAY_STAFF_COVER_LIST&gt;", Label = "Pro.CoverByList" },
+                                                                new MergeField() { Name = "&lt;EMAIL_REPORTS&gt;", Label = "Pro.Reports" },
+                                                                new MergeField() { Name = "&lt;SYSTEM_MESSAGE&gt;", Label = "Pro.Message" },
+                                                                new MergeField() { Name = "&lt;TIMETABLEY_WIMEY_DATE&gt;", Label = "Pro.Timestamp" },
+                                                                new MergeField() { Name = "&lt;EMAIL_LOGO&gt;", Label = "pic_logo.png" },
+                                                                new MergeField() { Name = "&lt;PUPIL_TEACHER_PERSONAL_COVER_LIST&gt;", Label = "Pro.ChangesList" },
+                                                                new MergeField() { Name = "&lt;EMAIL_TITLE&gt;", Label = "Pro.Subject" },
+                                                                new MergeField() { Name = "&lt;EMAIL_BASE_URL&gt;", Label = "\"https://staff.orbit-scheduling.example:7191\"" },
+                                                                new MergeField() { Name = "&lt;EMAIL_DO_URL&gt;", Label = "&ctx=" + Uri.EscapeDataString("\"&open=Emails\"@\"&id=\"@Pro.Id@\"&uuid=\"@Pro.UUID") },
+                                                                new MergeField() { Name = "&lt;EMAIL_DO_ABSENCE_URL&gt;", Label = "&ctx=" + Uri.EscapeDataString("\"&open=PupilCovers&absenceID=\"@Pro.AbsenceId@\"&a=2&r=0&coverDate=\"@Pro.AbsenceStart.Value.ToString(\"yyyy-MM-dd\")") },
+                                                                new MergeField() { Name = "&lt;EMAIL_DO_NEXT_DAY_URL&gt;", Label = "&ctx=" + Uri.EscapeDataString("\"&open=PupilCovers&absenceID=\"@Pro.AbsenceId@\"&a=2&r=0&coverDate=\"@Pro.AbsenceStart.Value.AddDays(1).ToString(\"yyyy-MM-dd\")") },
+                                                                new MergeField() { Name = "&lt;EMAIL_WEEKLY_LESSONSET_URL&gt;", Label = "&ctx=" + Uri.EscapeDataString("\"&open=Digest&weekStartDate=\"@Pro.WeekStart.ToString(\"yyyy-MM-dd\")@\"&id=\"@Pro.StaffId@\"&uuid=\"@Pro.UUID") });
                         }
 
                         // The email templates are seeded only when the table is empty. DOVariable
@@ -775,56 +761,38 @@ namespace SelteRia.DBData.Primary
                             await ctx.EmailTemplates.AddRangeAsync(new EmailTemplate()
                             {
                                 Name = "Daily Organiser - Supervision Information",
-                                Html = Properties.Resources.OrgTDK_SupervisionTemplate,
-                                Text = Properties.Resources.OrgTDK_SupervisionTemplate_TXT,
-                                Subject = "&lt;UNIT_NAME&gt; on &lt;TIMETABLEY_WIMEY_DATE&gt;",
-                                DOVariable = 1,
-                                ShowLogo = true
+                                Body = Properties.Resources.OrgTDK_SupervisionTemplate,
+                                Subject = "&lt;UNIT_NAME&gt; on &lt;TIMETABLEY_WIMEY_DATE&gt;"
                             },
                             new EmailTemplate()
                             {
                                 Name = "Daily Organiser - Absence Information",
-                                Html = Properties.Resources.OrgTDK_AbsenceTemplate,
-                                Text = Properties.Resources.OrgTDK_AbsenceTemplate_TXT,
-                                Subject = "&lt;STAFF_AWAY_START&gt; - &lt;STAFF_AWAY_END&gt; Absence - Cover Information",
-                                DOVariable = 2,
-                                ShowLogo = true
+                                Body = Properties.Resources.OrgTDK_AbsenceTemplate,
+                                Subject = "&lt;STAFF_AWAY_START&gt; - &lt;STAFF_AWAY_END&gt; Absence - Cover Information"
                             },
                             new EmailTemplate()
                             {
                                 Name = "Daily Organiser - Start Of Day Information (Forenoon)",
-                                Html = Properties.Resources.OrgTDK_StartOfDayForenoonTemplate,
-                                Text = Properties.Resources.OrgTDK_StartOfDayForenoonTemplate_TXT,
-                                Subject = "Cover Information - &lt;TIMETABLE_WIMEY_DATE&gt;",
-                                DOVariable = 3,
-                                ShowLogo = true
+                                Body = Properties.Resources.OrgTDK_StartOfDayForenoonTemplate,
+                                Subject = "Cover Information - &lt;TIMETABLE_WIMEY_DATE&gt;"
                             },
                             new EmailTemplate()
                             {
                                 Name = "Daily Organiser - Anyone There?",
-                                Html = Properties.Resources.OrgTDK_AnyoneThereTemplate,
-                                Text = Properties.Resources.OrgTDK_AnyoneThereTemplate_TXT,
-                                Subject = "Covers arranged",
-                                DOVariable = 4,
-                                ShowLogo = true
+                                Body = Properties.Resources.OrgTDK_AnyoneThereTemplate,
+                                Subject = "Covers arranged"
                             },
                             new EmailTemplate()
                             {
                                 Name = "Daily Organiser - Start Of Day Information (Afternoon",
-                                Html = Properties.Resources.OrgTDK_StartOfDayAfternoonTemplate,
-                                Text = Properties.Resources.OrgTDK_StartOfDayAfternoonTemplate_TXT,
-                                Subject = "Cover Information - &lt;TIMETABLE_WIMEY_DATE&gt;",
-                                DOVariable = 5,
-                                ShowLogo = true
+                                Body = Properties.Resources.OrgTDK_StartOfDayAfternoonTemplate,
+                                Subject = "Cover Information - &lt;TIMETABLE_WIMEY_DATE&gt;"
                             },
                             new EmailTemplate()
                             {
                                 Name = "Daily Organiser - Your lessons next week",
-                                Html = Properties.Resources.OrgTK_LessonDigestTemplate,
-                                Text = Properties.Resources.OrgTK_LessonDigestTemplate_Txt,
-                                Subject = "Your lessons for the week beginning &lt;DIGEST_WEEK_START&gt;",
-                                DOVariable = 6,
-                                ShowLogo = true
+                                Body = Properties.Resources.OrgTK_LessonDigestTemplate,
+                                Subject = "Your lessons for the week beginning &lt;DIGEST_WEEK_START&gt;"
                             });
                         }
 
@@ -837,39 +805,35 @@ namespace SelteRia.DBData.Primary
                         {
                             var srv = await ctx.EmailServers.AddAsync(new EmailServer()
                             {
-                                FromAddress = "reports@orbit-scheduling.example",
-                                Description = "Orbit Scheduling Email Server",
-                                AuthenticationPassword = "<smtp-password>",
-                                AuthenticationUser = "<smtp-user>",
-                                Host = "smtp.eu.mailgun.org",
-                                MaximumSendRate = 10,
+                                Password = "<smtp-password>",
+                                UserName = "<smtp-user>",
+                                Address = "smtp.eu.mailgun.org",
                                 Port = 587,
-                                UseSSL = true,
-                                FullDKIMSigning = false,
-                                Active = true
+                                UseSSL = true
                             });
 
                             // The send-from address refers to the server entity itself rather than
                             // to an ID, so the key can be filled in when both are saved together.
-                            await ctx.SendFromAddresses.AddRangeAsync(new SendFromAddress() { EmailServer = srv.Entity, FriendlyName = "Orbit Organiser", EMailAddress = "teachers@orbit-scheduling.example", Default = true });
+                            await ctx.SendFromAddresses.AddRangeAsync(new SendFromAddress() { EmailServer = srv.Entity, Name = "Orbit Organiser", Address = "teachers@orbit-scheduling.example", Default = true });
 
                             await ctx.SaveChangesAsync();
                         }
 
-                        // The two rows use the same pattern and differ only in Reason.
+                        // The two rows use the same pattern; their reasons (sender, recipient)
+                        // have no column in this schema.
                         if (await ctx.Blacklists.CountAsync() == 0)
                         {
-                            await ctx.Blacklists.AddRangeAsync(new Blacklist() { Reason = "Invalid Sender Address", Regex = @"(?>[a-zA-Z\d!#$%&'*+\-\/=?^_`{|}~]+(?:\.[a-zA-Z\d!#$%&'*+\-\/=?^_`{|}~]+)*|""(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21\x23-\x5b\x5d-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])*"")@(?>(?:[a-zA-Z\d](?:[a-zA-Z\d-]*[a-zA-Z\d])?\.)+[a-zA-Z\d](?:[a-zA-Z\d-]*[a-zA-Z\d])?|\[(?:(?:(2(5[0-5]|[0-4][0-9])|1[0-9][0-9]|[1-9]?[0-9]))\.){3}(?:(2(5[0-5]|[0-4][0-9])|1[0-9][0-9]|[1-9]?[0-9])|[a-zA-Z\d-]*[a-zA-Z\d]:(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21-\x5a\x53-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])+)\])" },
-                            new Blacklist() { Reason = "Invalid Recipient Address", Regex = @"(?>[a-zA-Z\d!#$%&'*+\-\/=?^_`{|}~]+(?:\.[a-zA-Z\d!#$%&'*+\-\/=?^_`{|}~]+)*|""(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21\x23-\x5b\x5d-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])*"")@(?>(?:[a-zA-Z\d](?:[a-zA-Z\d-]*[a-zA-Z\d])?\.)+[a-zA-Z\d](?:[a-zA-Z\d-]*[a-zA-Z\d])?|\[(?:(?:(2(5[0-5]|[0-4][0-9])|1[0-9][0-9]|[1-9]?[0-9]))\.){3}(?:(2(5[0-5]|[0-4][0-9])|1[0-9][0-9]|[1-9]?[0-9])|[a-zA-Z\d-]*[a-zA-Z\d]:(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21-\x5a\x53-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])+)\])" });
+                            await ctx.Blacklists.AddRangeAsync(new Blacklist() { Word = @"(?>[a-zA-Z\d!#$%&'*+\-\/=?^_`{|}~]+(?:\.[a-zA-Z\d!#$%&'*+\-\/=?^_`{|}~]+)*|""(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21\x23-\x5b\x5d-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])*"")@(?>(?:[a-zA-Z\d](?:[a-zA-Z\d-]*[a-zA-Z\d])?\.)+[a-zA-Z\d](?:[a-zA-Z\d-]*[a-zA-Z\d])?|\[(?:(?:(2(5[0-5]|[0-4][0-9])|1[0-9][0-9]|[1-9]?[0-9]))\.){3}(?:(2(5[0-5]|[0-4][0-9])|1[0-9][0-9]|[1-9]?[0-9])|[a-zA-Z\d-]*[a-zA-Z\d]:(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21-\x5a\x53-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])+)\])" },
+                            new Blacklist() { Word = @"(?>[a-zA-Z\d!#$%&'*+\-\/=?^_`{|}~]+(?:\.[a-zA-Z\d!#$%&'*+\-\/=?^_`{|}~]+)*|""(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21\x23-\x5b\x5d-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])*"")@(?>(?:[a-zA-Z\d](?:[a-zA-Z\d-]*[a-zA-Z\d])?\.)+[a-zA-Z\d](?:[a-zA-Z\d-]*[a-zA-Z\d])?|\[(?:(?:(2(5[0-5]|[0-4][0-9])|1[0-9][0-9]|[1-9]?[0-9]))\.){3}(?:(2(5[0-5]|[0-4][0-9])|1[0-9][0-9]|[1-9]?[0-9])|[a-zA-Z\d-]*[a-zA-Z\d]:(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21-\x5a\x53-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])+)\])" });
 
                             await ctx.SaveChangesAsync();
                         }
 
                         if (await ctx.LISSConfigs.CountAsync() == 0)
                         {
-                            // The values are set for Blocking = false. The directory URL is stored
-                            // as given.
-                            await ctx.LISSConfigs.AddAsync(new LISSConfig() { Blocking = false, Directory = @"http://www.doesnotmatterinoffmode.net:7190/", Connections = 1, MaxChangesToReturn = 1000, NumberQueries = 1, Period = 1 });
+                            // The old row's values (Blocking, Directory, Connections, limits) have no
+                            // column in this schema's LISSConfig (ID, CallName, Name, Order).
+                            await ctx.LISSConfigs.AddAsync(new Model.LISSConfig());
 
                             await ctx.SaveChangesAsync();
                         }
