@@ -276,6 +276,7 @@ namespace SelteRia.DBData.Primary
     public virtual DbSet<Model.RecycledSOFXSourceFolder> RecycledSOFXSourceFolders { get; set; }
     public virtual DbSet<Model.RecycledTDFXSourceFolder> RecycledTDFXSourceFolders { get; set; }
     public virtual DbSet<Model.RegisteredApplication> RegisteredApplications { get; set; }
+    public virtual DbSet<Model.LessonDigest> LessonDigests { get; set; }
     #endregion
 
   }

@@ -53,5 +53,22 @@ namespace SelteRia.DBData.Primary.Model
         public virtual ICollection<UserGroupMembership> UserGroupMemberships { get; set; }
         [InverseProperty("UserGroup")]
         public virtual ICollection<UserRole_Group> UserRole_Groups { get; set; }
+
+        /// <summary>
+        /// Copies the name, the six permission masks, the school and the assign-only-if-have flag of
+        /// the given group onto this one; the ID and the recycle fields stay.
+        /// </summary>
+        public void UpdateItem(UserGroup item)
+        {
+            GroupName = item.GroupName;
+            ReadSinglePermissions = item.ReadSinglePermissions;
+            ReadMultiPermissions = item.ReadMultiPermissions;
+            ReadAdminPermissions = item.ReadAdminPermissions;
+            WriteSinglePermissions = item.WriteSinglePermissions;
+            WriteMultiPermissions = item.WriteMultiPermissions;
+            WriteAdminPermissions = item.WriteAdminPermissions;
+            SchoolID = item.SchoolID;
+            AssignOnlyIfHave = item.AssignOnlyIfHave;
+        }
     }
 }
