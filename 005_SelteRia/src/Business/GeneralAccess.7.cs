@@ -118,24 +118,24 @@ namespace SelteRia.Business
         /// Sections are fixed in this order and separated by blank lines, with the marker line
         /// first; no trailing separator after room changes.
         /// </summary>
-        private static string GetNBulletn(int calendarId, DateTime date, int requestorId)
+        private static async Task<string> GetNBulletn(int calendarId, DateTime date, int requestorId)
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("$Bulletin Summary?");
             sb.Append("\n");
-            sb.Append(GetTeacherAbsentsForDate(calendarId, date, requestorId));
+            sb.Append(await GetTeacherAbsentsForDate(calendarId, date, requestorId));
             sb.Append("\n\n");
-            sb.Append(GetAllLessonCancellations(calendarId, date, requestorId));
+            sb.Append(await GetAllLessonCancellations(calendarId, date, requestorId));
             sb.Append("\n\n");
-            sb.Append(GetTeacherActivities(calendarId, date, requestorId));
+            sb.Append(await GetTeacherActivities(calendarId, date, requestorId));
             sb.Append("\n\n");
-            sb.Append(GetStudentActivities(calendarId, date, requestorId));
+            sb.Append(await GetStudentActivities(calendarId, date, requestorId));
             sb.Append("\n\n");
-            sb.Append(GetStudentAttendanceChanges(calendarId, date, requestorId));
+            sb.Append(await GetStudentAttendanceChanges(calendarId, date, requestorId));
             sb.Append("\n\n");
-            sb.Append(GetAllReplacementTeachers(calendarId, date, requestorId));
+            sb.Append(await GetAllReplacementTeachers(calendarId, date, requestorId));
             sb.Append("\n\n");
-            sb.Append(GetRoomChangesDetails(calendarId, date, requestorId));
+            sb.Append(await GetRoomChangesDetails(calendarId, date, requestorId));
             return sb.ToString();
         }
     }

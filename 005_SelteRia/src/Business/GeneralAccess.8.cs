@@ -12,7 +12,6 @@ using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SelteRia.Migrations;
 using System.Reflection.PortableExecutable;
 using System.Text;
 using System.Data.OleDb;

@@ -76,7 +76,7 @@ namespace SelteRia.Business
             filesData.Add("NYDActivity", await GetNYDActivity(calendarId, selectedDate, archiveId, requestorId));
 
             // The bulletin text is built last and needs no archive ID.
-            filesData.Add("NBulletn", GetNBulletn(calendarId, selectedDate, requestorId));
+            filesData.Add("NBulletn", await GetNBulletn(calendarId, selectedDate, requestorId));
             return filesData;
         }
         /// <summary>

@@ -262,7 +262,7 @@ namespace SelteRia.Business
                     await DBData.Primary.InitialiseSPs.InitialiseSingleSeparatedDB(dbName, logger);
                 }
                
-                var newSchool = await AddSchool(dbName, school.SchoolData, separation ? 1 : requestorId);
+                var newSchool = await AddSchool(school.SchoolData, dbName, separation ? 1 : requestorId);
 
                 //if this is not set the log will not know what school it belongs to
                 school.ID = newSchool.ID; 
