@@ -29,7 +29,7 @@ namespace SelteRia.Business
                        join q in timeframes.Where(x => x.PeriodId != null) on ra.TimeframeOrderNo equals q.Order
                        join ap in baseData.Periods on q.PeriodId equals (int?)ap.ID
                        join ad in baseData.Days on ap.DayID equals ad.ID
-                       join digest in digestData on new { ra.Date, GroupName = rr.GroupRowID ?? "Invalid", ra.RoomCode } equals new { digest.Date, digest.GroupName, RoomCode = digest.Room.StringToListOfRoomCodes().FirstOrDefault() } into digest2
+                       join digest in digestData on new { ra.Date, GroupName = rr.GroupRowID ?? "Invalid", ra.RoomCode } equals new { digest.Date, GroupName = digest.GroupRowID, digest.RoomCode } into digest2
                        from digest in digest2.DefaultIfEmpty()
                        join drr in roomDOData.RoomReplacements on rr.DuplicateRoomReplacementID equals (int?)drr.ID into drr2
                        from drr in drr2.DefaultIfEmpty()

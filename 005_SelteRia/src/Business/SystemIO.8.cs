@@ -79,40 +79,29 @@ namespace SelteRia.Business
                       join h in baseData.Classes on a.ClassID equals h.ID
                       join i in baseData.Periods on a.PeriodID equals i.ID
                       join j in baseData.Days on i.DayID equals j.ID
-                      join k in roomDOFData.RoomAvailabilities on new { b.Order, Code = e?.Code, Date = f?.Date ?? DateTime.MinValue.AddDays(1d) } equals new { Order = k.TimeframeOrderNo, Code = k.MasterRoomCode, k.Date } into k2
+                      join k in roomDOFData.RoomAvailabilities on new { b.Order, Code = e?.Code, Date = f?.Date ?? DateTime.MinValue.AddDays(1d) } equals new { Order = k.TimeframeOrderNo, Code = k.RoomCode, k.Date } into k2
                       from k in k2.DefaultIfEmpty()
                       join l in baseData.RollClasses on a.RollClassID equals l.ID
                       select new TimetableData
                       {
-                          // This is null when no replacement teacher matched the lesson's
-                          // timeframe order and group row.
-                          ReplacementTeacherCode = d?.Teacher.Code,
-                          AvailableRoomCode1 = k?.AvailableRoomCode,
-                          OrderNo = b.Order,
+                          // Teacher and RoomCode are the replacement when there is one, otherwise
+                          // the timetabled teacher and room, which are also kept apart.
+                          TimetableID = a.ID,
+                          Teacher = d?.Teacher ?? c,
+                          TimetabledTeacher = c,
+                          TimeframeOrderNo = b.Order,
+                          PeriodId = a.PeriodID,
+                          PeriodNo = i.Number,
+                          DayNo = j.Order,
+                          ClassCode = h.Code,
                           GroupRowID = a.GroupRowID,
-                          PeriodCode = i.Code,
-                          DayOfWeek = j.Code,
-                          ClassCode = l.Code,
-                          KLA = l.KLA,
-                          ClassRollClassification = l.RollClassificationCode,
-                          ClassRoomZone = h.RoomZone,
-                          ClassRollClassZone = l.RoomZone,
-                          IsDoubleClass = l.IsDouble,
-                          IsDoubleClassOrder = l.DoubleOrder,
-                          ClassRevisionDate = l.RevisionDate,
-                          CourseRevisionDate = h.RevisionDate,
-                          CourseName = h.Name,
-                          CourseCode = h.Code,
-                          CourseTeacher = c.Code,
-                          CourseTeacherFirstName = c.FirstName,
-                          CourseTeacherLastName = c.LastName,
-                          Room1 = e == null ? null : e.Code,
-                          Room1RoomZone = e?.RoomZone,
-                          Room2 = f?.Room == null ? null : f.Room.Code,
-                          Room2RoomZone = f?.Room == null ? null : f.Room.RoomZone,
-                          RevisionDate = a.RevisionDate,
-                          TimeframeRevisionDate = i.RevisionDate,
-                          TimeframeID = a.PeriodID,
+                          RollClass = l,
+                          RoomCode = f?.Room?.Code ?? e?.Code,
+                          ReplacementRoom = f?.Room?.Code,
+                          TimetabledRoomCode = e?.Code,
+                          CourseGroupRowId = g?.GroupRowID,
+                          AbsenceDate = abs?.Date,
+                          AvailabilityDate = k?.Date,
                       };
             // Distinct depends on how TimetableData defines equality. ToArray runs the whole join
             // once, so callers that enumerate the result again do not repeat the query.
