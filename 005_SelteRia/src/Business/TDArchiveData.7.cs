@@ -325,11 +325,10 @@ namespace SelteRia.Business
                 if (ZenvaFen.Settings.Settings.GetSetting("VersionControlling", "false").ToLower().Equals("true"))
                 {
                     //Get version control data
-                    int thisVersionControlId = await db.VersionControls.Where(x => x.Base == DBData.Primary.Model.VersionControl.eBase.TDArchive && x.Item.Equals(archiveId)).Select(x => x.ID).SingleAsync();
                     // Only the newest change log row for StartDate on this archive is read, and
-                    // its DataBefore is taken as the start date; First throws if no such row
-                    // exists.
-                    DateTime versionControlStartDate = await db.VersionControls.Where(x => x.Base == DBData.Primary.Model.VersionControl.eBase.TDArchive && x.ItemPath.ToLower().Equals("startdate") && x.ParentID == thisVersionControlId).OrderByDescending(x => x.ID).Select(x => x.DataBefore).FirstAsync();
+                    // its value before the change is taken as the start date; First throws if no
+                    // such row exists.
+                    DateTime versionControlStartDate = DateTime.Parse(await db.SystemLogs.Where(x => x.DataType == (int)Logging.Log.DataType.TimetableArchive && x.DataID == archiveId && x.FieldName.ToLower().Equals("startdate")).OrderByDescending(x => x.ID).Select(x => x.StartValue).FirstAsync());
 
                     //Update the archive list item and check for a new archive
                     query[archiveIndex].StartDate = versionControlStartDate;
