@@ -113,15 +113,15 @@ public partial class TDFFileManager : DataFileManager<Model.TDF, TDFFileReaderWr
                 // against the courses already archived, so PublishingCourses must have completed
                 // before this stage.
                 if (DataContainer.Version == Model.TDS_SystemFileDetails.FileVersion.V10)
-                    await ProcessImportTimetableEditArchive(readerWriter.ReadTeacherTimetableEdit(), 
-                        readerWriter.ReadRoomTimetableEdit(),
-                        readerWriter.ReadClassNameTimetableEdit(), await Business.TDArchiveData.Courses_List(tdArchiveId, 0, 100000, UserContext), tdArchiveId);
+                    await PersistEditsAsync(readerWriter.ReadTeacherTimetableEdit().ToList(), 
+                        readerWriter.ReadRoomTimetableEdit().ToList(),
+                        readerWriter.ReadClassNameTimetableEdit().ToList(), tdArchiveId, (await Business.TDArchiveData.Courses_List(tdArchiveId, 0, 100000, UserContext)).ToList());
                 else
                     await ProcessImportTimetableEditArchive(readerWriter.ReadTimetableEdits(), tdArchiveId);
                 await SetFileStatus(CurrentStatus.PublishingTimetable, "...");
                 break;
             case CurrentStatus.PublishingTimetable:
-                await ProcessImportTimetableArchive(readerWriter.ReadTimetables(), tdArchiveId);
+                await SaveResult(tdArchiveId);
                 await ProccessImportSettingsArchives(readerWriter.ReadTDSettings(),tdArchiveId);
                 await SetFileStatus(CurrentStatus.PublishingCleanup, "...");
                 break;
