@@ -40,7 +40,7 @@ public partial class TDArchiveData
 
         // Without a version the file's extension decides, as for zip imports: .tdf9 and .ptf9 are
         // version 9 files, the rest version 10.
-        string extension = System.IO.Path.GetExtension(info.Data.Name).ToLower();
+        string extension = (System.IO.Path.GetExtension(info.Data.Name) ?? "").ToLower();
         FileVersion version = info.Version ?? (extension == ".tdf9" || extension == ".ptf9" ? FileVersion.V9 : FileVersion.V10);
 
         Model.TDF tdf = await TDFFileManager.Add(schoolId, folder.ID, info.Data.Data, null, null, info.Data.Name, info.Data.Name, version, requestorId, authenticationSession, logger, overwriteName);
