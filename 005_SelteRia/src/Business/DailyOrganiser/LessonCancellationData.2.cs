@@ -162,4 +162,18 @@ public partial class LessonCancellationData
 
         return newItems;
     }
+
+    /// <summary>
+    /// The replacements still standing for the given absences take their load as their initial
+    /// load, through the replacements' own initial-load update (logged against the DOF).
+    /// </summary>
+    private static async Task UpdateInitialLoad(IEnumerable<int> absenceIds, int requestorId)
+    {
+        TeacherReplacement[] items;
+        using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+            items = (await db.DO_TeacherReplacements.Where(a => absenceIds.Contains(a.TeacherAbsenceID)).ToArrayAsync())
+                .Select(a => new TeacherReplacement(a)).ToArray();
+        foreach (var item in items) item.InitialLoad = item.Load;
+        await TeacherReplacementData.UpdateTeacherReplacementsInitialLoad(items, FileType.DOF, null, requestorId);
+    }
 }

@@ -110,13 +110,7 @@ namespace SelteRia.Business.DailyOrganiser
 					update.Value.EditedOn = DatesAndTimes.Now;
 					await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.RoomReplacement, FileType.DOF, update.Key.Calendar.DOFID, new TypedLogChangeSetCollection<RoomReplacement> { logSet }, requestorId, update.Key.Calendar.SchoolID, db);
 
-					await db.SaveChangesAsync();
-					Archive_LessonDigest[] lessons = await db.Archive_LessonDigests.Where(x => x.DoFRoomReplacementID == update.Value.Id).ToArrayAsync();
-					foreach (Archive_LessonDigest digest in lessons)
-					{
-						digest.RoomCodes = useRoomCode;
-						digest.EditedBy = requestorId;
-					}
+					// The day's room is the replacement's own code; the archived lessons keep the timetabled room.
 					await db.SaveChangesAsync();
 				}
 			}
