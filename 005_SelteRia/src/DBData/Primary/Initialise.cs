@@ -163,7 +163,8 @@ namespace SelteRia.DBData.Primary
         /// Builds the primary database. The schema scripts, the seeded rows and the first
         /// migrations run inside one transaction, so any exception rolls all of them back and is
         /// rethrown. The two archive table swaps at the end run after the commit and sit outside
-        /// it. skipAuth only skips DBInitialise.InitialiseDatabase and nothing else.
+        /// it. skipAuth only skips the authentication database initialise
+        /// (Authentication.Initialise) and nothing else.
         /// </summary>
         public static async Task InitialisePrimaryDatabase(string name, ILogger logger = null, bool skipAuth = false)
         {
@@ -704,7 +705,7 @@ namespace SelteRia.DBData.Primary
                                                                         new DO_RoomAvailabilityReason() { Id = 3, Code = "FIXED", Name = "Room maintenance or repairs" },
                                                                         new DO_RoomAvailabilityReason() { Id = 4, Code = "RESERVED", Name = "Reserved for use by another school or organisation" });
 
-                        // The absence reasons are seeded only into an empty table. Name repeats
+                        // The absence reasons are seeded only into an empty table. Code repeats
                         // across rows, so the IDs starting at 1001 are what tell the rows apart.
                         if (await ctx.DO_TeacherAbsenceReasons.CountAsync() == 0)
                         {
@@ -925,7 +926,7 @@ namespace SelteRia.DBData.Primary
                     catch (Exception)
                     {
                         // The rollback undoes the work of this context only. The authentication
-                        // context row and the work of DBInitialise.InitialiseDatabase are not part
+                        // context row and the work of Authentication.Initialise are not part
                         // of it.
                         await transaction.RollbackAsync();
                         throw;
