@@ -104,15 +104,13 @@ namespace SelteRia.Business
                            equals new { dd.GroupRowID, TimeframeOrderNo = (int?)dd.TimeframeOrderNo, Date = (DateTime?)dd.Date, dd.TeacherCode } into dd2
                            from dd in dd2.DefaultIfEmpty()
 
-                           where f == null || f.Editted || dr != null || dd == null || dd.Status == 1 || dd.SIMSDeleted == 1 || (f.DeleteReasonParam != 1 && f.DeleteReasonParam != 2 && f.DeleteReasonParam != 3 && f.DeleteReasonParam != 4 && f.DeleteReasonParam != 5)
+                           where f == null || dr != null || dd == null || (f.CancellationReasonID != 1 && f.CancellationReasonID != 2 && f.CancellationReasonID != 3 && f.CancellationReasonID != 4 && f.CancellationReasonID != 5)
                            orderby a.abs.Date
                            select new
                            {
                                // The where clause keeps a row when there is no cancellation, the
-                               // cancellation was edited, the replacement duplicates another, the
-                               // covering teacher has no digest row or that row has status 1 or is
-                               // flagged deleted, or the cancellation's delete reason is outside 1
-                               // to 5.
+                               // replacement duplicates another, the covering teacher has no digest
+                               // row, or the cancellation's reason is outside 1 to 5.
                                ID1 = a.abs.Date.ToString(dateFormat),
                                ID2 = ad.Order,
                                DayCode = ad.Code,

@@ -49,19 +49,17 @@ namespace SelteRia.Business
         {
             // Task.FromResult only wraps a query that is already built. The database is hit when
             // the result is enumerated, not when it is awaited.
-            var query = await Task.FromResult(from cl in db.CalendarDays.Where(cl => cl.CalendarID == calendarId)
-                                              join d in db.Days.Where(d => d.Archive_TDID == archiveId && d.Date <= date && d.Type == 1) on cl.ID equals d.CalendarDayID
-                                              join s in db.Sessions.Where(s => s.Day.Archive_TDID == archiveId && s.Keys.HasFlag(Keys.Sessions1)) on d.ID equals s.DayID
-                                              join rl in db.RollGroups.Where(rl => rl.TeacherID == userId && rl.Archive_TDID == archiveId && rl.Archive_RUG != null) on s.ArchiveRUGID equals rl.Archive_RUGID
-                                              join st in db.Archive_Students.Where(st => st.Archive_TDID == archiveId) on rl.TD.SchoolID equals st.SchoolID
+            var query = await Task.FromResult(from cl in db.DO_CalendarDays.Where(cl => cl.CalendarID == calendarId && cl.Archive_TDID == archiveId && cl.Date.Date == date.Date)
+                                              join l in db.Archive_StudentLessons on cl.Archive_TDID equals l.Archive_TDID
+                                              orderby l.Class.ID
                                               select new
                                               {
-                                                  No = rl.Order,
-                                                  Roll_Class_Code = rl.Name,
-                                                  Class_Code = rl.ID == 1 ? rl.Name : s.ClassCode,
-                                                  Student_Code = st.Code,
-                                                  Student_Guid = AddCurlyBraces(Convert.ToString(st.StudentKey)),
-                                                  Student_Key = st.StudentKey
+                                                  No = l.Class.Order,
+                                                  Roll_Class_Code = l.RollClassCode,
+                                                  Class_Code = l.ClassCode,
+                                                  Student_Code = l.Student.Code,
+                                                  Student_Guid = AddCurlyBraces(Convert.ToString(l.Student.StudentKey)),
+                                                  Student_Key = l.Student.StudentKey
                                               }
                               );
 

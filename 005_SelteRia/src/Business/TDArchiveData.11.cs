@@ -382,11 +382,13 @@ public partial class TDArchiveData
                 ((includeMRCGs) ? 8 : 0) +
                 ((includeComposite) ? 16 : 0);
             
-            var timetable = await db.StoredProcedures.SchoolAreas_TimetableCreator(archiveId, dayId, int.MaxValue, timetableID, 0, 0);
-
             if (linkedLessons == null)
             {
-                lessons = timetable.First.ResultSet.GetResult<Lesson>().Value;
+                // The day's lessons are the archived timetable rows in the periods of that day,
+                // placed at the timeframe that holds each period.
+                lessons = await db.Archive_Timetables.Where(t => t.Archive_TDID == archiveId && t.Period.DayID == dayId)
+                    .Join(db.Archive_Timeframes, t => (int?)t.PeriodID, f => f.PeriodId, (t, f) => new Lesson { ArchiveTDID = archiveId, TimetableID = timetableID, GroupRowID = t.GroupRowID, TimeframeOrderNo = f.Order })
+                    .ToListAsync();
             }
             else
             {

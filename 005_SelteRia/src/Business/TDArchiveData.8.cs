@@ -56,79 +56,6 @@ namespace SelteRia.Business
         }
 
         /// <summary>
-        /// Gets all teachers based on a calendar created from a TDArchive
-        /// </summary>
-        /// <param name="calendarId">The ID of the calendar</param>
-        /// <param name="date">The current date</param>
-        /// <param name="page">The current page number</param>
-        /// <param name="pageSize">The number of record for each page</param>
-        /// <param name="userId">The ID of the request user</param>
-        public static async Task<IEnumerable<TDS_TeachersArchive>> Teachers_ListForCalendar(int calendarId, DateTime date, int page, int pageSize, int userId)
-        {
-            // Paging and date filtering are handled by IOAccess, and the result is mapped to the
-            // archive model.
-            var mTeachers = await IOAccess.IO_Teachers(calendarId, date, page, pageSize, userId);
-
-            return Model.Mapping.DataConvert.Map<IEnumerable<TDS_TeachersArchive>>(mTeachers);
-        }
-
-        /// <summary>
-        /// Gets all teachers based on a calendar created from a TDArchive
-        /// </summary>
-        /// <param name="calendarId">The ID of the calendar</param>
-        /// <param name="date">The current date</param>
-        /// <param name="userId">The ID of the request user</param>
-        public static async Task<IEnumerable<TDS_TeachersArchive>> Teachers_ListForCalendar(int calendarId, DateTime date, int userId)
-        {
-            // This overload takes a date but no paging.
-            var mTeachers = await IOAccess.IO_Teachers(calendarId, date, userId);
-
-            return Model.Mapping.DataConvert.Map<IEnumerable<TDS_TeachersArchive>>(mTeachers);
-        }
-
-        /// <summary>
-        /// Gets all teachers based on a calendar created from a TDArchive
-        /// </summary>
-        /// <param name="calendarId">The ID of the calendar</param>
-        /// <param name="userId">The ID of the request user</param>
-        public static async Task<IEnumerable<TDS_TeachersArchive>> Teachers_ListForCalendar(int calendarId, int userId)
-        {
-            // This overload takes neither date nor paging.
-            var mTeachers = await IOAccess.IO_Teachers(calendarId, userId);
-
-            return Model.Mapping.DataConvert.Map<IEnumerable<TDS_TeachersArchive>>(mTeachers);
-        }
-
-        /// <summary>
-        /// Gets TeacherClass records for given period for the given calendar.
-        /// </summary>
-        /// <param name="calendarId">The ID of the calendar</param>
-        /// <param name="date">Current date</param>
-        /// <param name="dayId">The day ID</param>
-        /// <param name="timeframeOrderNo">The timeframe order number</param>
-        /// <param name="teacherCode">The teacher code</param>
-        /// <param name="userId">The ID of the calling user (for security validation)</param>
-        public static async Task<IEnumerable<TeacherClass>> TeacherClass_ForPeriodForCalendar(int calendarId, DateTime date, int dayId, int timeframeOrderNo, string teacherCode, int userId)
-        {
-            // Passed straight through to IOAccess, which receives the calling user for validation.
-            return await IOAccess.IO_TeacherClass_ForPeriod(calendarId, date, dayId, timeframeOrderNo, teacherCode, userId);
-        }
-
-        /// <summary>
-        /// Gets the TeacherYardDuty record for given period for the given calendar.
-        /// </summary>
-        /// <param name="calendarId">The ID of the calendar</param>
-        /// <param name="date">Current date</param>
-        /// <param name="dayId">The day ID</param>
-        /// <param name="timeframeOrderNo">The timeframe order number</param>
-        /// <param name="teacherCode">The teacher code</param>
-        /// <param name="userId">The ID of the calling user (for security validation)</param>
-        public static async Task<Model.IOMapping.TeacherYardDuty> TeacherYardDuty_ForPeriodForCalendar(int calendarId, DateTime date, int dayId, int timeframeOrderNo, string teacherCode, int userId)
-        {
-            return await IOAccess.IO_TeacherYardDuty_ForPeriod(calendarId, date, dayId, timeframeOrderNo, teacherCode, userId);
-        }
-
-        /// <summary>
         /// Adds the given TDS_Teachers to the database.
         /// </summary>
         /// <param name="mTeachers"></param>
@@ -307,6 +234,18 @@ namespace SelteRia.Business
             return result;
         }
 
+        /// <summary>
+        /// Returns the calendar whose days are drawn from the given archive, or null when no
+        /// calendar uses it.
+        /// </summary>
+        private static DO_Calendar FindArchiveLinkedCalendar(int tdArchiveId)
+        {
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                return db.DO_CalendarDays.Where(a => a.Archive_TDID == tdArchiveId).Select(a => a.Calendar).FirstOrDefault();
+            }
+        }
+
         #endregion
 
         #region Teachers Unavailables
@@ -349,7 +288,7 @@ namespace SelteRia.Business
                 var query = db.Archive_TeacherUnavailables.Where(p => p.Teacher.Archive_TDID.Equals(tdArchiveId));
 
                 // Pages are zero-based: page 1 with pageSize 50 skips 50 rows.
-                query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.ID);
+                query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.PeriodID);
 
                 // The query runs inside the using block, before the context is disposed.
                 foreach (var item in query)
@@ -358,19 +297,6 @@ namespace SelteRia.Business
                 }
             }
             return result;
-        }
-
-        /// <summary>
-        /// Gets all teacher unavailable records for a calendar created from a TDArchive
-        /// </summary>
-        /// <param name="calendarId">The ID of the calendar</param>
-        /// <param name="date">The current date</param>
-        /// <param name="userId">The ID of the request user</param>
-        public static async Task<IEnumerable<TDS_TeacherUnavailablesArchive>> TeacherUnavailables_ListForCalendar(int calendarId, DateTime date, int userId)
-        {
-            var mTeacherUnavaliables = await IOAccess.IO_TeacherUnavailables(calendarId, date, userId);
-
-            return Model.Mapping.DataConvert.Map<IEnumerable<TDS_TeacherUnavailablesArchive>>(mTeacherUnavaliables);
         }
 
         /// <summary>
@@ -392,7 +318,7 @@ namespace SelteRia.Business
                 var query = db.Archive_TeacherUnavailables.Where(p => p.TeacherID.Equals(teacherId));
 
                 // Pages are zero-based, as in the archive-wide list.
-                query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.ID);
+                query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.PeriodID);
 
                 foreach (var item in query)
                 {
@@ -400,21 +326,6 @@ namespace SelteRia.Business
                 }
             }
             return result;
-        }
-
-        /// <summary>
-        /// Gets all teacher unavailable records for a calendar created from a TDArchive
-        /// </summary>
-        /// <param name="calendarId">The ID of the calendar</param>
-        /// <param name="date">The current date</param>
-        /// <param name="page">The current page number</param>
-        /// <param name="pageSize">The number of record for each page</param>
-        /// <param name="userId">The ID of the request user</param>
-        public static async Task<IEnumerable<TDS_TeacherUnavailablesArchive>> TeacherUnavailables_ListForCalendar(int calendarId, DateTime date, int page, int pageSize, int userId)
-        {
-            var mTeacherUnavaliables = await IOAccess.IO_TeacherUnavailables(calendarId, date, page, pageSize, userId);
-
-            return Model.Mapping.DataConvert.Map<IEnumerable<TDS_TeacherUnavailablesArchive>>(mTeacherUnavaliables);
         }
 
         #endregion
@@ -458,7 +369,7 @@ namespace SelteRia.Business
                 var query = db.Archive_TeacherYardDutyUnavailables.Where(p => p.Teacher.Archive_TDID.Equals(tdArchiveId));
 
                 // Pages are zero-based: page 0 returns the first pageSize rows.
-                query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.ID);
+                query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.YardDutySessionID);
 
                 foreach (var item in query)
                 {
@@ -466,21 +377,6 @@ namespace SelteRia.Business
                 }
             }
             return result;
-        }
-
-        /// <summary>
-        /// Gets all teacher yard duty unavailable records for a calendar created from a TDArchive
-        /// </summary>
-        /// <param name="calendarId">The ID of the calendar</param>
-        /// <param name="date">The current date</param>
-        /// <param name="page">The current page number</param>
-        /// <param name="pageSize">The number of record for each page</param>
-        /// <param name="userId">The ID of the request user</param>
-        public static async Task<IEnumerable<TDS_TeacherYardDutyUnavailablesArchive>> TeacherYardDutyUnavailables_ListForCalendar(int calendarId, DateTime date, int page, int pageSize, int userId)
-        {
-            var mTeacherYardDutyUnavaliables = await IOAccess.IO_TeacherYardDutyUnavailables(calendarId, date, page, pageSize, userId);
-
-            return Model.Mapping.DataConvert.Map<IEnumerable<TDS_TeacherYardDutyUnavailablesArchive>>(mTeacherYardDutyUnavaliables);
         }
 
         /// <summary>
@@ -501,7 +397,7 @@ namespace SelteRia.Business
                 var query = db.Archive_TeacherYardDutyUnavailables.Where(p => p.TeacherID.Equals(teacherId));
 
                 // Pages are zero-based, as in the archive-wide list.
-                query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.ID);
+                query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.YardDutySessionID);
 
                 foreach (var item in query)
                 {
@@ -509,20 +405,6 @@ namespace SelteRia.Business
                 }
             }
             return result;
-        }
-
-        /// <summary>
-        /// Gets all teacher yard duty unavailable records for a calendar created from a TDArchive
-        /// </summary>
-        /// <param name="calendarId">The ID of the calendar</param>
-        /// <param name="date">The current date</param>
-        /// <param name="userId">The ID of the request user</param>
-        public static async Task<IEnumerable<TDS_TeacherYardDutyUnavailablesArchive>> TeacherYardDutyUnavailables_ListForCalendar(int calendarId, DateTime date, int userId)
-        {
-            // This overload returns all records for the date without paging.
-            var mTeacherYardDutyUnavaliables = await IOAccess.IO_TeacherYardDutyUnavailables(calendarId, date, userId);
-
-            return Model.Mapping.DataConvert.Map<IEnumerable<TDS_TeacherYardDutyUnavailablesArchive>>(mTeacherYardDutyUnavaliables);
         }
 
         #endregion

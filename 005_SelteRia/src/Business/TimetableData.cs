@@ -18,7 +18,7 @@ using Room = SelteRia.DBData.Primary.Model.Room;
 
 namespace SelteRia.Business
 {
-    public class TimetableData
+    public partial class TimetableData
     {
         #region Room functions
         /// <summary>
@@ -38,26 +38,6 @@ namespace SelteRia.Business
                 // class. A live room (no RecycledOn) passes when notRecycled is true, and a
                 // recycled room passes when it is false.
                 rooms = await db.Rooms.Where(p => p.SchoolID.Equals(schoolId) && p.RecycledOn.HasValue != notRecycled).Distinct().CountAsync();
-            }
-
-            return rooms;
-        }
-
-        public static async Task<int> GetUnallocatedRoomCount(int schoolId, bool notRecycled, int requestorId)
-        {
-            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-
-            int rooms = 0;
-
-            using (TDSContext db = new TDSContext())
-            {
-                var allRlQuery = from p in db.RoomLayouts
-                                 join p2 in db.TimetabledLessons on p.ID equals p2.RoomLayoutID
-                                 join p3 in db.LessonPeriods on p2.ID equals p3.TTLessonID
-                                 where p.SchoolID == p.SchoolID
-                                 select p;
-
-                rooms = await db.Rooms.Where(p => p.SchoolID.Equals(schoolId) && !allRlQuery.Any() && p.RecycledOn.HasValue != notRecycled).Distinct().CountAsync();
             }
 
             return rooms;
@@ -163,33 +143,6 @@ namespace SelteRia.Business
             }
 
             return roomList;
-        }
-
-        public static async Task<IEnumerable<TDS_Room>> GetUnallocatedRoomListPaged(int schoolId, bool notRecycled, int pageIndex, int pageSize, int requestorId)
-        {
-            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-
-            List<TDS_Room> rooms = new List<TDS_Room>();
-
-            using (TDSContext db = new TDSContext())
-            {
-                var allRlQuery = from p in db.RoomLayouts
-                                 join p2 in db.TimetabledLessons on p.ID equals p2.RoomLayoutID
-                                 join p3 in db.LessonPeriods on p2.ID equals p3.TTLessonID
-                                 where p.SchoolID == p.SchoolID
-                                 select p;
-
-                Room[] roomsData = await db.Rooms.Where(p => p.SchoolID.Equals(schoolId) && !allRlQuery.Any() && p.RecycledOn.HasValue != notRecycled)
-                                                 .Skip(pageIndex * pageSize).Take(pageSize).ToArrayAsync();
-                    
-                if (roomsData != null)
-                {
-                    rooms.AddRange(from p in roomsData
-                                   select new TDS_Room(p));
-                }
-            }
-
-            return rooms;
         }
 
         /// <summary>
