@@ -104,13 +104,9 @@ namespace SelteRia.Business
                            equals new { dd.GroupRowID, TimeframeOrderNo = (int?)dd.TimeframeOrderNo, Date = (DateTime?)dd.Date, dd.TeacherCode } into dd2
                            from dd in dd2.DefaultIfEmpty()
 
-                           where f == null || dr != null || dd == null || (f.CancellationReasonID != 1 && f.CancellationReasonID != 2 && f.CancellationReasonID != 3 && f.CancellationReasonID != 4 && f.CancellationReasonID != 5)
                            orderby a.abs.Date
                            select new
                            {
-                               // The where clause keeps a row when there is no cancellation, the
-                               // replacement duplicates another, the covering teacher has no digest
-                               // row, or the cancellation's reason is outside 1 to 5.
                                ID1 = a.abs.Date.ToString(dateFormat),
                                ID2 = ad.Order,
                                DayCode = ad.Code,

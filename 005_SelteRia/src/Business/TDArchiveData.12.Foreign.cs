@@ -12,6 +12,7 @@ namespace SelteRia.Business
 {
     public partial class TDArchiveData
     {
+        //note: this uses the most recently published replacement roster instance
         public static async Task<Model.TDArchive.BaseArchiveData> GetReplacementArchiveDataForTeacher(int calendarId,
             DateTime selectedDate, string teacherCode, int requestorId)
         {

@@ -264,7 +264,5 @@ namespace SelteRia.Business
 
             return result;
         }
-
-        //note: this uses the most recently published replacement roster instance
     }
 }
