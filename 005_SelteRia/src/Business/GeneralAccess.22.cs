@@ -44,7 +44,7 @@ namespace SelteRia.Business
                 var first = from q in activityDays
                             join r in db.DO_CalendarActivityTimeframes on q.Id equals r.CalendarActivityDayID
                             join r3 in db.Archive_Timeframes on r.TimeframeOrderNo equals r3.Order
-                            where r3.ArchiveId == archiveId && r3.Calendar_ID == calendarId
+                            where r3.Archive_TDID == archiveId
                             group r3 by q into r
                             select new
                             {
@@ -56,7 +56,7 @@ namespace SelteRia.Business
                 var second = from q in activityDays
                              join p in db.DO_CalendarActivityStudents on q.Id equals p.CalendarActivityDayID
                              join s in db.Archive_Students on p.StudentCode equals s.Code
-                             where s.ArchiveId == archiveId
+                             where s.Archive_TDID == archiveId
                              group s by q into s
                              select new
                              {
