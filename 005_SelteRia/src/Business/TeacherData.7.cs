@@ -233,7 +233,7 @@ namespace SelteRia.Business
 
                         foreach (Model.PhoneNumber number in item.Numbers)
                         {
-                            DBData.Primary.Model.Number? numberDB = teacherDB.Person.PersonNumbers.FirstOrDefault(a => a.Type == number.Type)?.Number;
+                            DBData.Primary.Model.Number? numberDB = teacherDB.Person.PersonNumbers.FirstOrDefault(a => a.Number.Type == (int)number.Type)?.Number;
                             if (numberDB == null)
                             {
                                 // Create a new number
@@ -267,7 +267,7 @@ namespace SelteRia.Business
                     // delete clean up
                     foreach (PersonNumber dbNumber in teacherDB.Person.PersonNumbers.ToArray())
                     {
-                        if (!item.Numbers.Any(number => number.Type == dbNumber.Type))
+                        if (!item.Numbers.Any(number => (int)number.Type == dbNumber.Number.Type))
                         {
                             tdsContext.Numbers.Remove(dbNumber.Number);
                             teacherDB.Person.PersonNumbers.Remove(dbNumber);
