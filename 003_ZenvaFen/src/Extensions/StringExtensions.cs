@@ -37,5 +37,15 @@ namespace ZenvaFen.Extensions
         {
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(value)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
         }
+
+        /// <summary>
+        /// A sentence made ready to follow "..., ": the first letter lower-cased and any closing
+        /// full stop dropped ("Root element is missing." gives "root element is missing").
+        /// </summary>
+        public static string ToSuffix(this string value)
+        {
+            if (string.IsNullOrEmpty(value)) return value;
+            return (char.ToLowerInvariant(value[0]) + value.Substring(1)).TrimEnd('.');
+        }
     }
 }

@@ -353,5 +353,25 @@ namespace SelteRia.Business
             }
             return res;
         }
+
+        /// <summary>
+        /// The requestor's timetable, SOF and DO files edited in the last hour under the same
+        /// filter as AllImportsCompleted, each with whether its import ended without error, its
+        /// status message and the published folder it went to.
+        /// </summary>
+        public static IEnumerable<PublishResult> AllImportNames(int requestorId)
+        {
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                var since = DatesAndTimes.Now.AddHours(-1);
+                return db.TDFXes.Where(a => a.PublishedBy == requestorId && a.Folder.Published && a.EditedOn >= since && !a.RecycledOn.HasValue && !a.Deleted)
+                        .Select(a => new PublishResult { Success = a.Status != (int)Stateful.CurrentStatus.Error, Name = a.DisplayName, Details = a.StatusMessage, PublishedGroup = a.Folder.Name })
+                    .Concat(db.SOFXes.Where(a => a.PublishedBy == requestorId && a.Folder.Published && a.EditedOn >= since && !a.RecycledOn.HasValue && !a.Deleted)
+                        .Select(a => new PublishResult { Success = a.Status != (int)Stateful.CurrentStatus.Error, Name = a.DisplayName, Details = a.StatusMessage, PublishedGroup = a.Folder.Name }))
+                    .Concat(db.DOFs.Where(a => a.PublishedBy == requestorId && a.Folder.Published && a.EditedOn >= since && !a.RecycledOn.HasValue && !a.Deleted)
+                        .Select(a => new PublishResult { Success = a.Status != (int)Stateful.CurrentStatus.Error, Name = a.DisplayName, Details = a.StatusMessage, PublishedGroup = a.Folder.Name }))
+                    .ToList();
+            }
+        }
     }
 }

@@ -235,7 +235,7 @@ namespace SelteRia.DataManagers
                 new Calendar
                 {
                     SchoolID = result.SchoolID,
-                    ArchiveGroupName = fileName,
+                    Name = fileName,
                     DOFID = result.ID,
                     UseFriday = true,
                     UseMonday = true,

@@ -43,7 +43,7 @@ namespace SelteRia.DataManagers
                 // Only imported rows whose room code exists in this archive's rooms and is not
                 // blank are kept. The query is deferred, so each later use re-runs it against the
                 // same lists. Order is the 1-based position of the row among imported rows whose
-                // code is in RoomColumnCodes; for example, the third such row gets 3, and a row
+                // code is one of the archive's room codes; for example, the third such row gets 3, and a row
                 // not in that list gets 0.
                 var diffQuery = imData
 
@@ -56,7 +56,7 @@ namespace SelteRia.DataManagers
                     {
                         Import = a.p,
                         Existing = q,
-                        Order = imData.Where(p => CalendarActivityDayOperations.RoomColumnCodes.Contains(p.RoomCode)).ToList().IndexOf(a.p) + 1,
+                        Order = imData.Where(p => archiveRooms.Any(r => r.Code == p.RoomCode)).ToList().IndexOf(a.p) + 1,
 
                     });
 

@@ -66,6 +66,26 @@ namespace SelteRia.Business.Timetabling
         }
 
         /// <summary>
+        /// The file's students with their student and person rows, filtered on RecycledOn the same
+        /// way as TeacherData.GetTT_Teacher_List.
+        /// </summary>
+        public static async Task<IEnumerable<TT_Student>> GetTT_Student_List(int fileId, bool notRecycled, int requestorId)
+        {
+            await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
+
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                var query = await db.TT_Students
+                    .Include(p => p.Student).ThenInclude(p => p.Person)
+                    .Where(p => notRecycled || !p.RecycledOn.HasValue)
+                    .Where(p => p.TT_FileID.Equals(fileId))
+                    .ToListAsync();
+
+                return query.Select(p => new TT_Student(p)).ToList();
+            }
+        }
+
+        /// <summary>
         /// Builds an unsaved student with placeholder names and all breach allowances switched on.
         /// ID stays unset, so AddTT_Students accepts it as new.
         /// </summary>
