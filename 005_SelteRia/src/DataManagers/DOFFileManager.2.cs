@@ -226,93 +226,6 @@ namespace SelteRia.DataManagers
         }
 
         /// <summary>
-        /// Imports only the chosen sections from another file into this file's calendar. The source
-        /// file supplies the data, and this file's ID picks the calendar.
-        /// </summary>
-        public async Task PartialImport(int sourceFileId, DO_ImportOptions options)
-        {
-            DOFFileManager sourceFile = new DOFFileManager(sourceFileId, true, UserContext, AuthenticationSession, _logger);
-            DOFFileReaderWriter readerWriter = await sourceFile.GetReaderWriter();
-            Calendar calendar = await CalendarData.GetCalendarForDOF(FileID, UserContext);
-
-            // Every chosen option is checked before anything is written. One disallowed option
-            // rejects the whole import, and no section is imported.
-            var possibleOptions = await CalendarData.CheckPartialImport(calendar.ID);
-
-            if (!possibleOptions.CalendarSettings && options.CalendarSettings)
-            {
-                throw new InvalidOperationException("Calendar Settings is an invalid import option as there is existing data");
-            }
-            if (!possibleOptions.TeacherAbsenceReasons && options.TeacherAbsenceReasons)
-            {
-                throw new InvalidOperationException("Teacher Absence Reasons are an invalid import option as there is existing data");
-            }
-            if (!possibleOptions.LessonCancellationReasons && options.LessonCancellationReasons)
-            {
-                throw new InvalidOperationException("Lesson Cancellation Reasons are an invalid import option as there is existing data");
-            }
-            if (!possibleOptions.RoomAvailabilityReasons && options.RoomAvailabilityReasons)
-            {
-                throw new InvalidOperationException("Room Availability Reasons are an invalid import option as there is existing data");
-            }
-            if (!possibleOptions.EmergencyTeacherDetails && options.EmergencyTeacherDetails)
-            {
-                throw new InvalidOperationException("Emergency Teacher Details are an invalid import option as there is existing data");
-            }
-            if (!possibleOptions.UnsupervisedClasses && options.UnsupervisedClasses)
-            {
-                throw new InvalidOperationException("Unsupervised Classes are an invalid import option as there is existing data");
-            }
-            if (!possibleOptions.TeacherDetails && options.TeacherDetails)
-            {
-                throw new InvalidOperationException("Techer details are an invalid import option as there is existing data");
-            }
-
-            // Settings are read when either option is chosen, because the emergency teacher part
-            // of the settings is controlled by the third argument. Cycle dates go with calendar
-            // settings only.
-            if (options.CalendarSettings || options.EmergencyTeacherDetails)
-            {
-                await ProcessImportSettings(calendar.ID, readerWriter.ReadSettings(), options.EmergencyTeacherDetails);
-
-                if (options.CalendarSettings)
-                {
-                    await ProcessImportCalendarDayEdit(readerWriter.ReadCycleDates(), calendar.ID);
-                }
-            }
-
-            if (options.TeacherAbsenceReasons)
-            {
-                await ProcessImportAbsenceReasons(readerWriter.ReadAbsenceReasons(), calendar.ID);
-            }
-            if (options.LessonCancellationReasons)
-            {
-                await ProcessImportCancelReasons(readerWriter.ReadCancelReasons(), calendar.ID);
-            }
-            if (options.RoomAvailabilityReasons)
-            {
-                await ProcessImportAvailabilityReasons(readerWriter.ReadRoomAvailabilityReasons(), calendar.ID);
-            }
-            if (options.EmergencyTeacherDetails)
-            {
-                await ProcessImportEmergencyTeachers(readerWriter.ReadEmergencyTeachers(), calendar.ID);
-            }
-            if (options.UnsupervisedClasses)
-            {
-                await ProcessImportUnsupervisedClasses(readerWriter.ReadUnsupervisedClasses(), calendar.ID);
-            }
-            if (options.TeacherDetails)
-            {
-                // Teachers are imported first, then copied onto the calendar, then the uncounted
-                // data is processed. This order follows the dependency of each step on the one
-                // before it.
-                await ProcessImportDailyTeachers(readerWriter.ReadTeachers(), readerWriter.ReadTeacherArchives(), calendar.ID);
-                await CalendarData.ImportTeachersForCalendar(calendar.ID, null, UserContext);
-                await ProcessImportTeacherUncounted(calendar.ID);
-            }
-        }
-
-        /// <summary>
         /// The publish is restarted from the first stage by setting WaitingForBackground and
         /// queueing the file for the background worker. If no row matches the file ID, nothing is
         /// queued.
@@ -325,12 +238,16 @@ namespace SelteRia.DataManagers
 
                 if (file is not null)
                 {
-                    file.PublishStatus = CurrentStatus.WaitingForBackground;
+                    file.PublishStatus = (int)CurrentStatus.WaitingForBackground;
                     file.StatusMessage = "Waiting to Start import...";
 
                     await db.SaveChangesAsync();
 
-                    await File_IOBackgroundWorkQueue.Enqueue(FileID, PublishType.DOF, SiteSettingsManager.RetryCount, 0);
+                    // Queued on the publishing queue in the same "Publish:{database}:{FileType}:{FileID}"
+                    // form as DataFileManager's requeue.
+                    string dbName;
+                    using (DBData.Authentication.AuthContext ctx = await DBData.Authentication.AuthContext.GetContext()) dbName = (await ctx.Schools.FirstAsync(a => a.SchoolID == file.SchoolID)).Database;
+                    await Business.ServiceBus.SendMessage(ZenvaFen.Settings.Settings.GetSetting("ServiceBusQueue_Publishing", ""), $"Publish:{dbName}:{FileType}:{FileID}", DateTime.UtcNow, _logger);
                 }
             }
         }
@@ -542,7 +459,7 @@ namespace SelteRia.DataManagers
             var roomReplacements = await SelteRia.Business.DailyOrganiser.RoomReplacementData.Get(UserContext, (DateTime min, DateTime max) => (p => p.CalendarID.Equals(DataContainer.CalendarID)));
             await readerWriter.WriteRoomReplacements(calendar, calendarDescriptors, roomReplacements.ToList(), roomReplacements.ToDictionary(p => p.ID, p => roomReplacements.IndexOf(p) + 1), teacherAbsences.ToList(), absenceIDMap);
 
-            return await base.Export(readerWriter);
+            return await GetFileData();
         }
 
         /// <summary>
@@ -588,7 +505,7 @@ namespace SelteRia.DataManagers
                         }
                     }
 
-                    await SetFileStatusInternal(CurrentStatus.Normal);
+                    await SetFileStatusInternal(CurrentStatus.Normal, "...");
                 }
                 catch (Exception ex)
                 {
@@ -708,8 +625,8 @@ namespace SelteRia.DataManagers
         }
 
         /// <summary>
-        /// Subscribers are notified before the row is changed. The final return reloads the file
-        /// from storage by token and ID, so it reflects what was saved.
+        /// Subscribers learn of the change from the change log written after the save. The final
+        /// return reloads the file by ID (and its data from storage), so it reflects what was saved.
         /// </summary>
         protected override async Task<SelteRia.Model.DOF?> UpdateInternal()
         {
@@ -723,21 +640,8 @@ namespace SelteRia.DataManagers
 
                 if (file is not null)
                 {
-                    Message_Center.Models.TDS_Team team = new Message_Center.Models.TDS_Team()
-                    {
-                        ChildTeam_ID = 0,
-                        GroupCode = "TDS",
-                        IdCode = (int)Message_Center.Models.TDS_Team.IDTypes.DailyOrganiser_Affected,
-                        ParentTeam_ID = DataContainer.SchoolID
-                    }; // Does not need to be within a using as it is controlled with-in
-
-                    await Messages.NofityChangesToSubscribers(
-                        new Message_Center.Models.TDS_SenderDetail(file),
-                        team,
-                        Subscriptions.DateAffectsType.Calendar_DailyOrganiser_File,
-                        DataContainer.ID, DataContainer.ID,                       
-                        UserContext);
-                    
+                    // Subscribers hear of the change through the change log written below, which
+                    // this product's subscriptions read (Message_Center form: DOFFileManager.2.Foreign.cs).
 
                     file.Name = DataContainer.Name;
                     file.DisplayName = DataContainer.DisplayName;
@@ -769,15 +673,15 @@ namespace SelteRia.DataManagers
                             }
                             else
                             {
-                                db.DetachAllEntities();
+                                db.ChangeTracker.Clear();
                             }
                         }
                     }
 
-                    await Log.MultiLog(Log.Operation.Update, Log.DataType.DOF, "ID", "{DisplayName}", "Name", "Name", [file], UserContext);
+                    await Log.MultiLog(Log.Operation.Edit, Log.DataType.DOF, "ID", "{DisplayName}", "Name", "Name", [file], UserContext);
                 }
 
-                return await DOFData.GetFileCore(fileToken: DataContainer.StorageToken, fileId: DataContainer.ID, UserContext: UserContext);
+                return await LoadDataContainer();
             }
         }
 

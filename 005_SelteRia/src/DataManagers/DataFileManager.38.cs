@@ -643,7 +643,7 @@ namespace SelteRia.DataManagers
 
                 // Replacement counts are reset once for each distinct cycle start in the calendar.
                 foreach (var day in days)
-                    await TeacherReplacementData.SetReplacementCounts(calendarId, day.Date.Date, db: db);
+                    await TeacherReplacementData.SetReplacementCounts(calendarId, day.Date.Date, null, db);
             }
         }
 

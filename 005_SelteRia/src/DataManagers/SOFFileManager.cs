@@ -37,7 +37,7 @@ namespace SelteRia.DataManagers
 	using Model = SelteRia.DBData.Primary.Model;
 	using Microsoft.EntityFrameworkCore;
 
-	public class SOFFileManager :
+	public partial class SOFFileManager :
 		DataFileManager<
 			SelteRia.Model.SOF,
 			SelteRia.FileIO.ReaderWriters.SOFFileReaderWriter
@@ -521,70 +521,20 @@ namespace SelteRia.DataManagers
 		}
 
 		/// <summary>
-		/// This queues a Remove publish action. It reuses the first matching active publishing task
-		/// that has no unfinished executions and deletes the others. If none match, newTask stays
-		/// null and the TaskID assignment throws.
+		/// Cancels the scheduled publish actions for this file: its SOF publish actions that are
+		/// not recycled are recycled through TasksData. The Tasks_Execution queue form is in
+		/// SOFFileManager.Foreign.cs.
 		/// </summary>
 		public override async Task RemovePublishAction()
 		{
-			var action = new Tuple<DateTime, Model.Tasks_PublishAction>(DateTime.Now, new Tasks_PublishAction
-			{
-				SOFXID = this.FileID,
-				Description = "Remove Publish for SOF " + this.FileID,
-				DestinationFolderID = this.Folder.ID,
-				Forced = false,
-				SchoolID = this.DataContainer.SchoolID,
-				FileID = this.FileID,
-				FileName = this.DataContainer.Name,
-				Action = PublishActionType.Remove,
-				ProcessType = Tasks_Execution.Process.SOSetup,
-				CreatedOn = DateTime.Now,
-				CreatedBy = UserContext,
-				EditedOn = DateTime.Now,
-				EditedBy = UserContext
-			});
+			int[] actionIds;
+			using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+				actionIds = await db.Tasks_PublishActions
+					.Where(p => p.FileID == this.FileID && p.Type == (int)SelteRia.Model.ScheduledTasks.PublishAction.PublishFileType.SOF && !p.RecycledOn.HasValue)
+					.Select(p => p.ID)
+					.ToArrayAsync();
 
-			using var db = new TDSContext(TDSContext.ConnectionType.Primary);
-			var existing = await db.Tasks_Tasks
-				.Include(a => a.Executions)
-				.ThenInclude(p => p.Actions)
-				.Where(p =>
-					p.FileID == this.FileID &&
-					p.Active == true &&
-					(
-						p.Executions == null ||
-						!p.Executions.Any() ||
-						!p.Executions.Any(q => q.Status != Tasks_Execution.ProcessState.Complete)
-					) &&
-					p.Type == TaskType.Publishing
-				)
-				.ToArrayAsync();
-
-			var last = existing
-				.SelectMany(a => a.Executions)
-				.SelectMany(a => a.Actions)
-				.ToArray();
-			Tasks_Task newTask = null;
-			foreach (var dataItem in existing)
-			{
-				if (newTask == null)
-				{
-					newTask = await FileManager.Tasks_NewTask(action.Item1, this.DataContainer.SourceFolderID, this.FileID, TaskType.Publishing, UserContext);
-					var newExecution = await FileManager.Tasks_NewExecution(action.Item1, this.DataContainer.SourceFolderID, newTask, action.Item2, UserContext);
-					await FileManager.Tasks_NewExecutionAction(action.Item1, action.Item2, UserContext);
-				}
-				else
-				{
-
-					db.Tasks_Tasks.Remove(dataItem);
-				}
-			}
-
-			action.Item2.TaskID = newTask.ID;
-			await db.SaveChangesAsync();
-
-			queuedTasks.Enqueue(action);
-			await Process_PublishTypes();
+			if (actionIds.Any()) await Business.TasksData.RecyclePublishActions(actionIds, UserContext);
 		}
 
 		/// <summary>
@@ -603,14 +553,14 @@ namespace SelteRia.DataManagers
 				var students = await StudentData.GetStudentList(options.ID, this.UserContext);
 				var updateStudents = students.Where(a => a.Key == Guid.Empty).ToArray();
 				foreach (var item in updateStudents) item.Key = Guid.NewGuid();
-				await StudentData.UpdateStudents(updateStudents.ToArray(), this.DataContainer.SchoolID, this.UserContext);
+				await StudentData.AddOrUpdateStudents(this.DataContainer.SchoolID, this.UserContext, updateStudents, false);
 				readerWriter.WriteStudents(students);
 
 				// update all subject keys that are blank
-				var subjects = await SubjectData.GetSubjectList(options.ID, this.UserContext);
+				var subjects = await Business.StudentOptions.SubjectData.GetSubjectList(options.ID, this.UserContext);
 				var updateSubjects = subjects.Where(a => a.Key == Guid.Empty).ToArray();
 				foreach (var item in updateSubjects) item.Key = Guid.NewGuid();
-				await SubjectData.UpdateSubjects(updateSubjects.ToArray(), this.DataContainer.SchoolID, this.UserContext);
+				await Business.StudentOptions.SubjectData.UpdateSubjects(updateSubjects.ToArray(), this.DataContainer.SchoolID, this.UserContext);
 				readerWriter.WriteSubjects(subjects);
 
 				// save changes
@@ -645,7 +595,7 @@ namespace SelteRia.DataManagers
 				try
 				{
 					// start intensive processing block
-					await this.FileManager.LockIntensiveProcessing();
+					await FileManager.LockIntensiveProcessing();
 
 					using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
 					{
@@ -672,7 +622,7 @@ namespace SelteRia.DataManagers
 						}
 					}
 
-					await SetFileStatusInternal(CurrentStatus.Normal);
+					await SetFileStatusInternal(CurrentStatus.Normal, "...");
 				}
 				catch (Exception e)
 				{
@@ -687,7 +637,7 @@ namespace SelteRia.DataManagers
 			}
 			finally
 			{
-				await this.FileManager.UnlockIntensiveProcessing();
+				await FileManager.UnlockIntensiveProcessing();
 			}
 		}
 
@@ -714,7 +664,7 @@ namespace SelteRia.DataManagers
 					DisplayName = GetTargetName(0, displayName, folderId),
 					FileData = new byte[0],
 					FolderID = folderId,
-					Status = (int)ProcessState.Processing,
+					Status = (int)CurrentStatus.Processing,
 					StatusMessage = "Publishing Student Options Data...",
 					Version = (int)(GetExtensionVersion(System.IO.Path.GetExtension(fileName)) ?? fileVersion), // Prioritise the filename version (if any)
 					CreatedBy = UserContext,
@@ -780,61 +730,47 @@ namespace SelteRia.DataManagers
 		}
 
 		/// <summary>
-		/// When a new payload is present, the old blob is deleted and the content is stored under a
-		/// new token. The row's payload column is always cleared, because contents live only in
-		/// blob storage.
+		/// The display name must be given and at most 255 characters. When a new payload is present
+		/// the old blob is deleted and the content is stored under a new token; the row's payload
+		/// column is always cleared, because contents live only in blob storage. The form written
+		/// on a Validation/DBCopy framework is in SOFFileManager.Foreign.cs.
 		/// </summary>
 		protected override async Task<SOF> UpdateInternal()
 		{
-			// check required fields are correctly specced
-			var validation = new Validation("SOF File", this.DataContainer);
-			validation.Test("Display Name", DataTypes.String, false, 255).Catch();
-			if (validation.HasExceptions) throw new Exception(validation.Exceptions.Join<string>(Environment.NewLine));
-
-			var container = this.DataContainer.DBCopy();
-			var unChanged = this.OriginalDataContainer.DBCopy();
+			if (string.IsNullOrEmpty(this.DataContainer.DisplayName) || this.DataContainer.DisplayName.Length > 255)
+				throw new Exception("SOF File: Display Name must be given and at most 255 characters");
 
 			using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
 			{
-				var sof = await db.SOFXes.Where(p => p.ID.Equals(container.ID)).FirstOrDefaultAsync();
+				var sof = await db.SOFXes.Where(p => p.ID.Equals(this.DataContainer.ID)).FirstOrDefaultAsync();
+				if (sof == null) return this.DataContainer;
 
-				if (container.FileData != null && StorageToken != null)
+				if (this.DataContainer.FileData != null && this.DataContainer.FileData.Length > 0)
 				{
-					foreach (var fileVersion in await db.SOFXes
-						         .Where(p => p.StorageToken == sof.StorageToken && sof.ID == container.ID)
-						         .Select(p => p.Version)
-						         .ToArrayAsync())
-					{
-						await ZenvaFen.Azure.StorageManagement.DeleteSchoolPermenantBlob(
-							container.SchoolID,
-							container.StorageToken.ToString(),
-							await Business.AzureStorage.GetConnString(container.SchoolID));
-					}
+					var connString = await Business.AzureStorage.GetConnString(sof.SchoolID);
+					if (sof.StorageToken != null)
+						await ZenvaFen.Azure.StorageManagement.DeleteSchoolPermenantBlob(sof.SchoolID, sof.StorageToken.ToString(), connString);
 
-					StorageToken = Guid.NewGuid();
-					container.StorageToken = null;
-					container.FileData = null;
-					DataContainer.StorageToken = null;
-					DataContainer.FileData = null;
-
-					await ZenvaFen.Azure.StorageManagement.SetSchoolPermenantBlob(
-						container.SchoolID,
-						StorageToken.ToString(),
-						unChanged.FileData,
-						await Business.AzureStorage.GetConnString(container.SchoolID));
+					var token = Guid.NewGuid();
+					await ZenvaFen.Azure.StorageManagement.SetSchoolPermenantBlob(sof.SchoolID, token.ToString(), this.DataContainer.FileData, connString);
+					sof.StorageToken = token;
+					this.DataContainer.StorageToken = token;
+					this.DataContainer.FileData = null;
 				}
 
-				sof = container.DBCopy(sof);
+				sof.Name = this.DataContainer.Name;
+				sof.DisplayName = this.DataContainer.DisplayName;
+				sof.FileHash = this.DataContainer.FileHash;
+				sof.FolderID = this.DataContainer.FolderID;
+				sof.NeedsPublish = this.DataContainer.NeedsPublish;
+				sof.Status = (int)this.DataContainer.Status;
+				sof.StatusMessage = this.DataContainer.StatusMessage;
+				sof.EditedBy = UserContext;
+				sof.EditedOn = DatesAndTimes.Now;
 				sof.FileData = null;
 
 				await db.SaveChangesAsync();
-				await Log.CheckAndLog(
-					Log.Operation.Edit,
-					Log.DataType.SOF,
-					sof.ID,
-					UserContext,
-					container.DBCopy(),
-					unChanged.DBCopy());
+				await Log.MultiLog(Log.Operation.Edit, Log.DataType.SOF, "ID", "{DisplayName}", "Name", "Name", new SOFX[] { sof }, UserContext);
 			}
 
 			return this.DataContainer;
@@ -1068,7 +1004,7 @@ namespace SelteRia.DataManagers
 		/// </summary>
 		private async Task Import_LinkFiles(Model.SO_File file, TDSContext db)
 		{
-			var publishedTDFiles = await this.FileManager.GetTDFList(this.DataContainer.SchoolID, this.DataContainer.FolderID, true, UserContext);
+			var publishedTDFiles = await FileManager.GetTDFList(this.DataContainer.SchoolID, this.DataContainer.FolderID, true, UserContext, _logger);
 			foreach (var tdFile in publishedTDFiles)
 			{
 				// Find TTRef

@@ -123,6 +123,24 @@ namespace SelteRia.Business.StudentOptions
         #region AddSubjects
 
         /// <summary>
+        /// Writes each item's Key to the school subject it stands for, which is where a plan's
+        /// subject reads its key from.
+        /// </summary>
+        public static async Task UpdateSubjects(IEnumerable<SO_Subject> items, int schoolId, int requestorId)
+        {
+            foreach (int fileId in items.Select(a => a.FileID).Distinct())
+                await DataAccessSecurity.CheckSOFileAccess(fileId, requestorId);
+
+            var keys = items.GroupBy(a => a.SubjectID).ToDictionary(a => a.Key, a => a.First().Key);
+            using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                foreach (var subject in await ctx.Subjects.Where(a => a.SchoolID == schoolId && keys.Keys.Contains(a.ID)).ToListAsync())
+                    subject.Key = keys[subject.ID];
+                await ctx.SaveChangesAsync();
+            }
+        }
+
+        /// <summary>
         /// Adds multiple Subjects to a given School.
         /// </summary>
         /// <param name="items">The subjects to be added to the school.</param>
