@@ -648,7 +648,7 @@ public partial class TeacherReplacementData
     }
     /// <summary>
     /// Sets the code on the still-assigned replacements of each absence whose timeframes match the
-    /// absence or a TF1 to TF6 flag of its calendar. The code is written only when the absence's
+    /// absence. The code is written only when the absence's
     /// calendar is calendarId. Each replacement is saved on its own.
     /// </summary>
     public static async Task AssignReplacementTeacher(int calendarId, DateTime date, IEnumerable<ReplacementTeacherAssignment> replacements,
@@ -669,19 +669,15 @@ public partial class TeacherReplacementData
 
             foreach (var replacement in replacements)
             {
-                var teacherAbsences = await db.DO_TeacherAbsences.Include(a => a.Calendar).Include(a => a.TeacherReplacements)
+                var teacherAbsences = await db.DO_TeacherAbsences.Include(a => a.Calendar).Include(a => a.DO_TeacherReplacements)
                     .Where(a => a.Id == replacement.ReplacementID).ToArrayAsync();
 
                 foreach (var teacherAbsence in teacherAbsences)
                 {
-                    var updates = teacherAbsence.TeacherReplacements.Where(a => a.UnassignedOn == null && (
-                        a.TimeframeIndexes == teacherAbsence.TimeframeIndexes ||
-                        a.TimeframeIndexes == teacherAbsence.Calendar.TF1TimeframeIndexFlag ||
-                        a.TimeframeIndexes == teacherAbsence.Calendar.TF2TimeframeIndexFlag ||
-                        a.TimeframeIndexes == teacherAbsence.Calendar.TF3TimeframeIndexFlag ||
-                        a.TimeframeIndexes == teacherAbsence.Calendar.TF4TimeframeIndexFlag ||
-                        a.TimeframeIndexes == teacherAbsence.Calendar.TF5TimeframeIndexFlag ||
-                        a.TimeframeIndexes == teacherAbsence.Calendar.TF6TimeframeIndexFlag)).Select(a => new
+                    // A calendar here holds no timeframe flags of its own, so the timeframes are
+                    // matched against the absence's; an unassigned row is a recycled one.
+                    var updates = teacherAbsence.DO_TeacherReplacements.Where(a => a.RecycledOn == null &&
+                        a.TimeframeIndexes == teacherAbsence.TimeframeIndexes).Select(a => new
                     {
                         Absence = teacherAbsence,
                         Replacement = a
@@ -690,44 +686,39 @@ public partial class TeacherReplacementData
                     var useTeacherCode = replacement.TeacherCode;
 
                     var emergencyTeacher =
-                        await db.DO_GetEmergencyTeacherDetails(calendar.SchoolID, date, teacherAbsence.TeacherID);
+                        await db.StoredProcedures.DO_GetEmergencyTeacherDetails(calendarId, date);
 
-                    // Picking an emergency teacher with no availability row for the absent
-                    // teacher's date creates one for the single absence date and sends a
-                    // notification; Single throws if the code matches more than one emergency
-                    // entry.
-                    if (emergencyTeacher.Any(a => a.Code.Equals(useTeacherCode) && a.IsEmergency))
+                    // Picking an emergency teacher of the calendar with no availability row on the
+                    // absence's date creates one for that date and timeframe; Single throws if the
+                    // code matches more than one emergency entry. The teacher hears of the
+                    // assignment through the teacher-change emails (TeacherChangesData).
+                    if (emergencyTeacher.Any(a => a.Code.Equals(useTeacherCode)))
                     {
                             var emp = await db.DO_EmergencyTeacherAvailabilities.Where(a =>
-                                a.DateFrom <= teacherAbsence.Date && a.DateTo >= teacherAbsence.Date &&
-                                a.Emergency_TeacherID == teacherAbsence.TeacherID &&
-                                a.ReplacementTeacher.MasterTeacher.Code.Equals(useTeacherCode)).FirstOrDefaultAsync();
+                                a.CalendarID == teacherAbsence.CalendarID && a.Date == teacherAbsence.Date &&
+                                a.EmergencyTeacher.Teacher.Code.Equals(useTeacherCode)).FirstOrDefaultAsync();
 
                             if (emp == null)
                             {
-                                var emergencyTeacher2 = emergencyTeacher.Where(a=>a.Code.Equals(useTeacherCode) && a.IsEmergency).Single();
+                                var emergencyTeacher2 = emergencyTeacher.Where(a=>a.Code.Equals(useTeacherCode)).Single();
 
                                 emp = new DO_EmergencyTeacherAvailability()
                                 {
-                                    ID = 0,
-                                    ReplacementTeacherCode = useTeacherCode,
-                                    Description = useTeacherCode,
-                                    Paid_TeacherID = teacherAbsence.TeacherID,
-                                    DateFrom = emergencyTeacher2.AbsenceDate,
-                                    DateTo = emergencyTeacher2.AbsenceDate,
-                                    Updated = true,
-                                    CreatedBy = requestorId
+                                    Id = 0,
+                                    CalendarID = teacherAbsence.CalendarID,
+                                    EmergencyTeacherID = emergencyTeacher2.Id,
+                                    Date = teacherAbsence.Date,
+                                    TimeframeOrderNo = teacherAbsence.TimeframeOrderNo,
+                                    TimeframeIndexes = teacherAbsence.TimeframeIndexes,
+                                    AllDay = teacherAbsence.AllDay,
+                                    IsAvailable = true,
+                                    CreatedOn = DatesAndTimes.Now,
+                                    CreatedBy = requestorId,
+                                    EditedOn = DatesAndTimes.Now,
+                                    EditedBy = requestorId
                                 };
 
                                 db.DO_EmergencyTeacherAvailabilities.Add(emp);
-
-                                var tr = await db.DO_TeacherReplacements.Where(a => a.Id == replacement.ReplacementID)
-                                    .FirstAsync();
-
-                                tr.Emergency_Teacher = emp; 
-                                var update2 =
-                                    new KeyValuePair<DO_TeacherAbsence, DO_TeacherReplacement>(teacherAbsence, tr);
-                                await ReplacementTeacherNotification(update2, requestorId);
                             }
                     }
 
@@ -737,13 +728,10 @@ public partial class TeacherReplacementData
                         if (update.Absence.Calendar.Id == calendarId)
                         {
                             update.Replacement.ReplacementTeacherCode = replacement.TeacherCode;
-                            update.Replacement.DateAssigned = DatesAndTimes.Now;
                         }
 
                         update.Replacement.EditedOn = DatesAndTimes.Now;
                         update.Replacement.EditedBy = requestorId;
-
-                        update.Replacement.AllInComposite = replacement.AllInComposite;
 
                         // Only a primary row (no DuplicateTeacherReplacementID) with
                         // AllInComposite clears its duplicates: a duplicate repeating a code
@@ -759,8 +747,8 @@ public partial class TeacherReplacementData
                                 kept.Add(replacement.TeacherCode);
                             }
 
-                            DO_TeacherReplacement[] duplicates = update.Absence.TeacherReplacements.Where(a =>
-                                    a.DuplicateTeacherReplacementID == update.Replacement.Id && a.UnassignedOn == null)
+                            DO_TeacherReplacement[] duplicates = update.Absence.DO_TeacherReplacements.Where(a =>
+                                    a.DuplicateTeacherReplacementID == update.Replacement.Id && a.RecycledOn == null)
                                 .ToArray();
 
                             foreach (DO_TeacherReplacement duplicate in duplicates)
@@ -776,8 +764,8 @@ public partial class TeacherReplacementData
                                     kept.Add(duplicate.ReplacementTeacherCode);
                                 }
 
-                                duplicate.UnassignedOn = DatesAndTimes.Now;
-                                duplicate.UnassignedBy = requestorId;
+                                duplicate.RecycledOn = DatesAndTimes.Now;
+                                duplicate.RecycledBy = requestorId;
                             }
                         }
                     }
@@ -920,100 +908,21 @@ public partial class TeacherReplacementData
     }
 
     /// <summary>
-    /// Sets the code on replacements for one timeframe on the date, in this calendar and its
-    /// partner for the same DOF; when there are no absences there and this is the original
-    /// calendar, the timeframe number is passed to the split calendars. Changes are not saved here.
+    /// Sets the code on the replacements of the absences in the timeframe on the date. A calendar
+    /// covers its whole date range, so no partner or split calendar is looked up. Changes are not
+    /// saved here.
     /// </summary>
     public static async Task UpdateReplacementCode(int calendarId, DateTime date, int timeframeOrderNo, string replacementCode, int requestorId, TDSContext? db)
     {
-        // this is because to split a yard duty, we get the calendar to create one new calendar with a modified settings
-        // then a second calendar exactly the same as the original but without the timeframe, so this assignment needs to work on both of them.
-        var calendar2 = await db.DO_Calendars.Where(a => a.Id == calendarId)
-            .FirstOrDefaultAsync();
+        var teacherReplacements = await db.DO_TeacherReplacements.Where(a => a.TeacherAbsence.CalendarID == calendarId &&
+            a.TeacherAbsence.Date == date && a.TeacherAbsence.TimeframeOrderNo == timeframeOrderNo).ToArrayAsync();
 
-        var related = await db.DO_Calendars.Where(a => a.DOFID == calendar2.DOFID && a.Id != calendarId && a.Date == date)
-            .FirstOrDefaultAsync();
-
-        // The same order number can map to different absolute indexes on the two calendars, so
-        // both are matched.
-        var tfi = TimeframeUtility.ToTimeframeIndexAbsolute(calendar2, timeframeOrderNo);
-        var tfii = TimeframeUtility.ToTimeframeIndexAbsolute(related, timeframeOrderNo);
-
-        // The query uses related.Id, so there must be a related calendar for the date.
-        var teacherAbsenceQry = db.DO_TeacherAbsences.Where(a => a.Date == date &&
-                                                                 (a.Calendar.Id == calendarId ||
-                                                                  a.Calendar.Id == related.Id)
-                                                                 && (a.TimeframeIndexes == tfi || a.TimeframeIndexes == tfii));
-
-        if (teacherAbsenceQry.Any())
+        foreach (var replacement in teacherReplacements)
         {
-            
-            var teacherReplacementQry = db.DO_TeacherReplacements.Where(a =>
-                teacherAbsenceQry.Any(t => t.Id == a.TeacherAbsenceID) &&
-                (a.TimeframeIndexes == tfi || a.TimeframeIndexes == tfii));
-
-            var teacherReplacements = await teacherReplacementQry.ToArrayAsync();
-
-            foreach (var replacement in teacherReplacements)
-            {
-                if (replacement != null)
-                {
-                    replacement.ReplacementTeacherCode = replacementCode;
-                    replacement.DateAssigned = DatesAndTimes.Now;
-                }
-            }
-
-            
-
-            return;
+            replacement.ReplacementTeacherCode = replacementCode;
+            replacement.EditedOn = DatesAndTimes.Now;
+            replacement.EditedBy = requestorId;
         }
-        else if (calendar2.IsOriginal)
-        {
-
-            var others = await db.DO_Calendars
-                .Where(a => a.DOFID == calendar2.DOFID && a.Date == date && a.Id != calendar2.Id).ToArrayAsync();
-
-            // The order number is walked through the other calendars, subtracting each one's
-            // timeframe count; e.g. order 5 with counts 3 and 4 becomes 2 on the second calendar.
-            // The first match recurses and stops.
-            foreach (var other in others)
-            {
-                if (timeframeOrderNo <= other.TimeframesCount)
-                {
-                    await UpdateReplacementCode(other.Id, date, timeframeOrderNo, replacementCode, requestorId, db);
-                    return;
-                }
-                else
-                {
-                    timeframeOrderNo -= other.TimeframesCount;
-                }
-            }
-
-            return;
-        }
-
-        // Fallback for a calendar that is not original: match only this calendar and its own
-        // index.
-        teacherAbsenceQry = db.DO_TeacherAbsences.Where(a => a.Date == date && (a.Calendar.Id == calendarId));
-        if (teacherAbsenceQry.Any())
-        {
-            var teacherReplacementQry = db.DO_TeacherReplacements.Where(a =>
-                teacherAbsenceQry.Any(t => t.Id == a.TeacherAbsenceID) &&
-                (a.TimeframeIndexes == tfi));
-
-            var teacherReplacements = await teacherReplacementQry.ToArrayAsync();
-
-            foreach (var replacement in teacherReplacements)
-            {
-                if (replacement != null)
-                {
-                    replacement.ReplacementTeacherCode = replacementCode;
-                    replacement.DateAssigned = DatesAndTimes.Now;
-                }
-            }
-        }
-
-        return;
     }
 
     /// <summary>
@@ -1034,495 +943,14 @@ public partial class TeacherReplacementData
 
 
     /// <summary>
-    /// Recomputes the cover figures for the date on the in-memory TeacherDetail list, doing the
-    /// full work only for the teacherCode given; nothing runs when teacherCode is null or empty.
-    /// Changes go into db but are not saved here, so the caller must save.
+    /// The cover figures of the teachers come from the teacher details procedure over the teacher
+    /// cache; releasing the calendar's cache has them recomputed with the date's changes. Nothing
+    /// runs when teacherCode is null or empty.
     /// </summary>
     public static async Task SetReplacementCounts(int calendarId, DateTime date, string? teacherCode, TDSContext db)
     {
-        var calendar = await db.DO_Calendars.Include(a => a.School).FirstOrDefaultAsync(a => a.Id == calendarId);
-        var cycleInfo = CalendarData.GetCycleInfo(calendar, date, calendar.School);
-
         if (teacherCode?.Length > 0)
-        {
-            var teachers = (await GetTeacherDetails(calendarId, date)).ToList();
-            // A teacher with nothing assigned on the date is added with all figures at zero so the
-            // later steps still produce a row for them.
-            if (teachers.FirstOrDefault(a => a.Code == teacherCode) == null)
-            {
-                // the teacher on this date does not have anything assigned, but needs to remain on the list
-
-                teachers.Add(new Model.Daily.TeacherDetail()
-                {
-                    Code = teacherCode,
-                    Absent = 0,
-                    Alternative_Count = 0,
-                    AM_Alternative_Count = 0,
-                    AM_Alternative_Load = 0,
-                    AM_Flexible_Count = 0,
-                    AM_Flexible_Load = 0,
-                    AM_Replacement_Count = 0,
-                    AM_Replacement_Load = 0,
-                    AM_Scheduled_Count = 0,
-                    AM_Scheduled_Load = 0,
-                    AM_Teacher_Count = 0,
-                    AM_Teacher_Load = 0,
-                    AM_Timetabled_Count = 0,
-                    AM_Timetabled_Load = 0,
-                    AM_Untimetabled_Count = 0,
-                    AM_Untimetabled_Load = 0,
-                    Code_Letters2 = 0,
-                    MR_Absent_Count = 0,
-                    MR_Alternative_Count = 0,
-                    MR_Flexible_Count = 0,
-                    MR_ReplaceBy_Count = 0,
-                    MR_ReplaceBy_CountNotRequired = 0,
-                    MR_Scheduled_Count = 0,
-                    MR_Timetabled_Count = 0,
-                    MR_Untimetabled_Count = 0,
-                    Non_Timetabled = 0,
-                    PM_Alternative_Count = 0,
-                    PM_Alternative_Load = 0,
-                    PM_Flexible_Count = 0,
-                    PM_Flexible_Load = 0,
-                    PM_Replacement_Count = 0,
-                    PM_Replacement_Load = 0,
-                    PM_Scheduled_Count = 0,
-                    PM_Scheduled_Load = 0,
-                    PM_Teacher_Count = 0,
-                    PM_Teacher_Load = 0,
-                    PM_Timetabled_Count = 0,
-                    PM_Timetabled_Load = 0,
-                    PM_Untimetabled_Count = 0,
-                    PM_Untimetabled_Load = 0,
-                    Replacement_Count = 0,
-                    Scheduled = 0,
-                    Spare = 0,
-                    Untimetabled = 0,
-                    Total = 0,
-                    Timetabled = 0,
-                    Uncounted = 0,
-                    YD_AM_Count = 0,
-                    YD_MR_Count = 0,
-                    YD_PM_Count = 0,
-                    YD_Total = 0
-
-                });
-            }
-
-            var uncounts = await db.DO_TeacherUncounteds.Where(a => a.Calendar_TeacherID == teacherCode && a.Uncounted > 0.00M)
-                .ToArrayAsync();
-
-            var calendars = await db.DO_Calendars.Where(c => c.Date == date)
-                .ToArrayAsync();
-
-            int[] calendarIds = calendars.Select(a => a.Id).ToArray();
-
-            var absences = await db.DO_TeacherAbsences.Where(t => t.Date == date && !t.MasterTeacher.AbsenceTeacher && calendarIds.Contains(t.Calendar.Id))
-                .ToArrayAsync();
-
-            // Replacements by this teacher on the date that are counted and still assigned:
-            // non-duplicates, duplicates on this date's calendars under another DOF, and any row
-            // whose calendar uses the All or All2FirstContacts strategy.
-            var replaceBys = await db.DO_TeacherReplacements.Where(t =>
-                    t.TeacherAbsence.Calendar.Date == date && t.ReplacementTeacherCode == teacherCode && t.Count != -1 &&
-                    (
-                    (t.DuplicateTeacherReplacementID == null
-                     ||
-                     (
-                        calendarIds.Contains(t.TeacherAbsence.CalendarID)
-                        &&
-                        t.TeacherAbsence.Calendar.DOFID != calendar.DOFID
-                        )
-                     )
-                        ||
-                    (
-                        t.TeacherAbsence.Calendar.TeacherAssignmentsStrategy == Model.Interface.TeacherAssignmentsStrategy.All 
-                        ||
-                        t.TeacherAbsence.Calendar.TeacherAssignmentsStrategy == Model.Interface.TeacherAssignmentsStrategy.All2FirstContacts
-                        )
-                     )    
-                    
-                    && t.UnassignedOn == null)
-                .ToArrayAsync();
-
-
-            // Only the named teacher's load and teacher count are rebuilt here; additional classes
-            // on any calendar of the date add to the AM or PM teacher count.
-            foreach (var teacher in teachers)
-            {
-                if (teacher.Code == teacherCode)
-                {
-
-                    var calAdd = await db.DO_CalendarAdditionalClasses
-                        .Where(p => calendarIds.Contains(p.CalendarID) && p.TeacherCode == teacher.Code)
-                        .ToArrayAsync();
-
-                    var detail = await db.DO_GetTeacherDetails(calendarId, date, false);
-                    SelteRia.DBData.Primary.SPModels.DO_GetTeacherDetailResult detail2 = null;
-                    if(detail != null)
-                        detail2 = detail.Where(a => a.Code == teacherCode).FirstOrDefault();
-                    
-                    if (detail2 != null)
-                    {
-                        // A negative Total1 is floored at zero so the clamps below never get a
-                        // negative upper bound.
-                        var loading = Math.Max(detail2.Total1.Value, 0);
-                        teacher.AM_Teacher_Load = teacher.PM_Teacher_Load = loading;
-
-                         // Replacement load is half the teacher load in each session; e.g. a
-                         // Total1 of 3 gives a teacher load of 3 for AM and PM and a replacement
-                         // load of 1.5 for each.
-                         teacher.AM_Replacement_Load = decimal.Divide(loading,2);
-                        teacher.PM_Replacement_Load = teacher.AM_Replacement_Load;
-
-
-                    }
-
-                    // The replacement and alternative counts are zeroed so they are rebuilt from
-                    // replaceBys below and not added to stale values.
-                    teacher.AM_Replacement_Count = 0;
-                    teacher.PM_Replacement_Count = 0;
-
-                    teacher.AM_Alternative_Count = 0;
-                    teacher.PM_Alternative_Count = 0;
-
-                    foreach (var c in calAdd)
-                    {
-                        if (c.AM)
-                        {
-                            teacher.AM_Teacher_Count += c.Count;
-                        }
-                        else
-                        {
-                            teacher.PM_Teacher_Count += c.Count;
-                        }
-                    }
-
-                }
-            }
-
-            var dofYds = (await GetCalendarYardDutyGroupsForDisplay(calendarId, date)).ToArray();
-            var dofUses = (await GetCalendarUsageGroupsForDisplay(calendarId, date)).ToArray();
-
-            foreach (var teacher in teachers)
-            {
-
-                var useYds = dofYds.Where(a => a.TeacherCode == teacher.Code).ToArray();
-                var useUses = dofUses.Where(a => a.TeacherCode == teacher.Code).ToArray();
-
-                if (teacher.Code == teacherCode)
-                {
-
-                    // Absences sharing a GroupAssigned on the same date are skipped after the
-                    // first; lastChecked is keyed by date so the groups of one date do not affect
-                    // another.
-                    Dictionary<DateTime, List<string?>> lastChecked = new Dictionary<DateTime, List<string?>>();
-                    foreach (var item in absences)
-                    {
-                        if (!lastChecked.ContainsKey(item.Date))
-                            lastChecked.Add(item.Date, new List<string?>());
-
-
-                        if (item.GroupAssigned?.Length > 0 && lastChecked[item.Date].Any(a => a == item.GroupAssigned))
-                            continue;
-
-                        var import = await db.DO_TeacherReplacements
-                            .Where(a => a.TeacherAbsenceID == item.Id && a.UnassignedOn == null)
-                            .ToArrayAsync();
-
-                        foreach (var code in import)
-                        {
-                            if (code.ReplacementTeacherCode?.Length > 0)
-                            {
-                                // Only assigned rows have InitialLoad reset from their timeframe
-                                // flags; unassigned rows keep whatever value they had.
-                                code.InitialLoad = TimeframeIndexesNum.FromTFIFlag(code.TimeframeIndexes);
-                            }
-                        }
-
-
-                        var itemsONAM = item.TimeframeIndexesNum.Any(a => (Timeframe.TF1_INDEX_ABSOLUTE | Timeframe.TF2_INDEX_ABSOLUTE) == 0);
-                        var itemsReplacements =
-                            import.Where(a => a.TimeframeIndexesNum.Any(b => (Timeframe.TF1_INDEX_ABSOLUTE | Timeframe.TF2_INDEX_ABSOLUTE) == 0) != itemsONAM);
-
-                        // With AllInComposite the slots run from TF1 to TF4; otherwise from the
-                        // absence's lowest slot to a top that depends on AM coverage and on
-                        // existing replacements, where TF0 is used when replacements already
-                        // exist.
-                        var scheduledMin = item.AllInComposite ? Timeframe.TF1_INDEX_ABSOLUTE : item.TimeframeIndexesNum.Min();
-                        var scheduledMax = item.AllInComposite ? Timeframe.TF4_INDEX_ABSOLUTE : itemsONAM ? (itemsReplacements.Any() ? Timeframe.TF0_INDEX_ABSOLUTE : item.TimeframeIndexesNum.Max()) : Timeframe.TF4_INDEX_ABSOLUTE;
-
-                        var isFrequent = (Timeframe.TF1_INDEX_ABSOLUTE | Timeframe.TF2_INDEX_ABSOLUTE | Timeframe.TF3_INDEX_ABSOLUTE | Timeframe.TF4_INDEX_ABSOLUTE) == itemsReplacements.Select(a => a.TimeframeIndexes).Aggregate(0L, (a, b) => a | b);
-
-                        // curSplit holds the top slot of each existing replacement that stays
-                        // split; with no replacements it holds only scheduledMax, so that slot is
-                        // not added again below.
-                        var curSplit = itemsReplacements.Any() ? itemsReplacements.Where(t=>UsingNonCombinedTimeframesOnly(calendar, t) || (calendar.IsRDOF) || ((isFrequent && calendar.IsOriginal) && t.TimeframeIndexesNum.Max() == Timeframe.TF4_INDEX_ABSOLUTE))
-                            .Select(t => t.TimeframeIndexesNum.Max()).ToArray() : new[] { scheduledMax };
-
-                        // The start drops to TF1 when the lowest split is TF2 and the range is
-                        // wider than one slot; the extra TF1 row is then added separately below.
-                        int scheduledMin1 = itemsReplacements.Any() ? (curSplit.Min() == Timeframe.TF2_INDEX_ABSOLUTE && scheduledMax > scheduledMin ? Timeframe.TF1_INDEX_ABSOLUTE : scheduledMin) : scheduledMin;
-                        int max = curSplit.Any() ? Math.Max(curSplit.Max(), scheduledMin) : scheduledMax;
-
-                        // With all four slots already covered on an original calendar, curSplit is
-                        // cleared so every slot from the start to max is added again.
-                        if ((!curSplit.Any() || curSplit.First() == Timeframe.TF4_INDEX_ABSOLUTE) && isFrequent && calendar.IsOriginal)
-                        {
-                            curSplit = Array.Empty<int>();
-                        }
-
-                        if (scheduledMin != scheduledMin1)
-                        {
-                            if (!curSplit.Contains(Timeframe.TF2_INDEX_ABSOLUTE))
-                            { 
-                                item.TeacherReplacements.Add(new DO_TeacherReplacement()
-                                {
-                                    Count = itemsONAM ? 1 : 0.50M,
-                                    EditedOn = DatesAndTimes.Now,
-                                    Editted = false,
-                                    Id = 0,
-                                    ReplacementTeacherCode = null,
-                                    TimeframeIndexes = item.AllInComposite ? TimeframeIndexesNum.FromSingle(Timeframe.TF1_INDEX_ABSOLUTE, Timeframe.TF2_INDEX_ABSOLUTE) : Timeframe.TF1_INDEX_ABSOLUTE.ToTFIArrayAbsolute(),
-                                    NotRequired = false,
-                                    UnassignedOn = null,
-                                    UnassignedBy = null
-                                });
-                            }
-                        }
-
-                        // One unassigned replacement row is added for each slot from the start to
-                        // max that curSplit does not hold; Count is 1 when itemsONAM holds and
-                        // 0.50 otherwise.
-                        while (scheduledMin1 <= max)
-                        {
-
-                            
-                            if (!curSplit.Contains(scheduledMin1))
-                            {
-                                item.TeacherReplacements.Add(new DO_TeacherReplacement()
-                                {
-                                    Count = itemsONAM ? 1 : 0.50M,
-                                    EditedOn = DatesAndTimes.Now,
-                                    Editted = false,
-                                    Id = 0,
-                                    ReplacementTeacherCode = null,
-                                    TimeframeIndexes = scheduledMin1.ToTFIArrayAbsolute(),
-                                    NotRequired = false,
-                                    UnassignedOn = null,
-                                    UnassignedBy = null
-                                });
-                            }
-
-                            scheduledMin1++;
-                        }
-                        }
-
-                    List<DO_TeacherReplacement> reps = new List<DO_TeacherReplacement>();
-                    foreach (DO_TeacherReplacement rep in replaceBys.Where(a => a.ReplacementTeacherCode == teacher.Code))
-                    {
-                        var tfis = PresenterTimeframeIndexes.OnAbsolutes(rep.TimeframeIndexes);
-                        // A replacement covering only TF3 adds its whole Count to AM and one
-                        // covering only TF4 adds it to PM; a mix adds 0.50 per TF3 or TF4 slot,
-                        // e.g. TF3 with TF4 adds 0.50 to each.
-                        if (tfis.Length == 1 && tfis[0] == Timeframe.TF3_INDEX_ABSOLUTE)
-                        {
-                            teacher.AM_Replacement_Count += rep.Count;
-                            reps.Add(rep);
-                        }
-                        else if (tfis.Length == 1 && tfis[0] == Timeframe.TF4_INDEX_ABSOLUTE)
-                        {
-                            reps.Add(rep);
-                            teacher.PM_Replacement_Count += rep.Count;
-                        }
-                        else if (tfis.Length > 0)
-                        {
-
-                            short match = 0;
-                            short others = 0;
-
-                            foreach (short tfiAbsolute in tfis)
-                            {
-
-                                if (tfiAbsolute == Timeframe.TF3_INDEX_ABSOLUTE)
-                                {
-                                    teacher.AM_Replacement_Count += 0.50M;
-                                    match++;
-                                }
-                                else if (tfiAbsolute == Timeframe.TF4_INDEX_ABSOLUTE)
-                                {
-                                    teacher.PM_Replacement_Count += 0.50M;
-                                    match++;
-                                }
-                                else
-                                {
-                                    others++;
-                                }
-                            }
-
-                            // A mixed replacement is kept in reps only when every slot is TF3 or
-                            // TF4; one with any other slot still adds its halves to the counts but
-                            // is not used when yard duties are checked.
-                            if (match > 0 && others == 0)
-                            {
-                                reps.Add(rep);
-                            }
-                        }
-                    }
-
-                    // The counts are clamped to the session replacement load before yard duties
-                    // are read, so a teacher's replacements never count above half the loading;
-                    // they are clamped again below for every teacher.
-                    teacher.AM_Replacement_Count = teacher.AM_Replacement_Count.Clamp(0, teacher.AM_Replacement_Load);
-                    teacher.PM_Replacement_Count = teacher.PM_Replacement_Count.Clamp(0, teacher.PM_Replacement_Load);
-
-                    foreach (CalendarYardDutyGroup yds in useYds)
-                    {
-                            if (TimeframeIndexesNum.Any(yds.TimeframeIndexesNum, Timeframe.TF3_INDEX_ABSOLUTE) && TimeframeIndexesNum.Any(yds.TimeframeIndexesNum, Timeframe.TF4_INDEX_ABSOLUTE) == false)
-                            {
-                                // An AM-only yard duty is counted only if no kept replacement has
-                                // Count 0.5 and touches TF4.
-                                if (reps.Any(rep => rep.Count == 0.5M && TimeframeIndexesNum.Any(rep.TimeframeIndexes, Timeframe.TF4_INDEX_ABSOLUTE))
-                                == false)
-                                {
-                                    // Scheduled duties add to the flexible count and load, while
-                                    // unscheduled ones add to the scheduled count; YD_AM_Count
-                                    // gets the duty count either way.
-                                    teacher.AM_Flexible_Count += yds.IsScheduled ? yds.Count : 0;
-                                    teacher.AM_Scheduled_Count += yds.IsScheduled ? 0 : yds.Count;
-                                    teacher.YD_AM_Count += yds.Count;
-
-                                    teacher.AM_Flexible_Load += yds.IsScheduled ? yds.Count : 0;
-                                }
-
-                            
-                        }
-                            else if(yds.TimeframeIndexesNum.Any(a=> a == Timeframe.TF3_INDEX_ABSOLUTE) == false)
-                        {
-                            teacher.PM_Flexible_Count += yds.IsScheduled ? yds.Count : 0;
-                            teacher.PM_Scheduled_Count += yds.IsScheduled ? 0 : yds.Count;
-                            teacher.YD_PM_Count += yds.Count;
-
-                            teacher.PM_Flexible_Load += yds.IsScheduled ? yds.Count : 0;
-                        }
-                        
-
-                    }
-
-                    foreach (CalendarUsageGroup uses in useUses)
-                    {
-                        teacher.YD_MR_Count += uses.Count;
-                    }
-                }
-
-
-
-                // These clamps run for every teacher in the list, not only the named one.
-                teacher.AM_Teacher_Count = teacher.AM_Teacher_Count.Clamp(0, teacher.AM_Teacher_Load);
-                teacher.PM_Teacher_Count = teacher.PM_Teacher_Count.Clamp(0, teacher.PM_Teacher_Load);
-
-                teacher.AM_Replacement_Count = teacher.AM_Replacement_Count.Clamp(0, teacher.AM_Replacement_Load);
-                teacher.PM_Replacement_Count = teacher.PM_Replacement_Count.Clamp(0, teacher.PM_Replacement_Load);
-
-                teacher.AM_Alternative_Count = teacher.AM_Alternative_Count.Clamp(0, teacher.AM_Teacher_Load);
-                teacher.PM_Alternative_Count = teacher.PM_Alternative_Count.Clamp(0, teacher.PM_Teacher_Load);
-
-                teacher.AM_Flexible_Count = teacher.AM_Flexible_Count.Clamp(0, teacher.AM_Flexible_Load);
-                teacher.PM_Flexible_Count = teacher.PM_Flexible_Count.Clamp(0, teacher.PM_Flexible_Load);
-
-                teacher.Replacement_Count = teacher.AM_Replacement_Count + teacher.PM_Replacement_Count;
-
-                teacher.AM_Timetabled_Count = teacher.AM_Timetabled_Count.Clamp(0, teacher.AM_Teacher_Load);
-                teacher.PM_Timetabled_Count = teacher.PM_Timetabled_Count.Clamp(0, teacher.PM_Teacher_Load);
-
-                // Untimetabled is what remains of the load after the larger of (teacher count plus
-                // absent minus replacement) and the timetabled count, less scheduled and flexible;
-                // e.g. load 4, teacher 1, absent 1, replacement 0.5, timetabled 2, scheduled 0.5,
-                // flexible 0 gives 4 - max(1.5, 2) - 0.5 = 1.5.
-                teacher.AM_Untimetabled_Count = teacher.AM_Teacher_Load - Math.Max(teacher.AM_Teacher_Count + (teacher.AM_Absent_Count - teacher.AM_Replacement_Count), teacher.AM_Timetabled_Count)
-                    - teacher.AM_Scheduled_Count - teacher.AM_Flexible_Count;
-                teacher.PM_Untimetabled_Count = teacher.PM_Teacher_Load - Math.Max(teacher.PM_Teacher_Count + (teacher.PM_Absent_Count - teacher.PM_Replacement_Count), teacher.PM_Timetabled_Count)
-                        - teacher.PM_Scheduled_Count - teacher.PM_Flexible_Count;
-
-                // Timetabled is recomputed from the untimetabled figure just derived, so the four
-                // AM parts always add back up to AM_Teacher_Load; this must run after the
-                // untimetabled step.
-                teacher.AM_Timetabled_Count = teacher.AM_Teacher_Load - teacher.AM_Untimetabled_Count - teacher.AM_Scheduled_Count - teacher.AM_Flexible_Count;
-                teacher.PM_Timetabled_Count = teacher.PM_Teacher_Load - teacher.PM_Untimetabled_Count - teacher.PM_Scheduled_Count - teacher.PM_Flexible_Count;
-
-                teacher.Untimetabled = teacher.AM_Untimetabled_Count + teacher.PM_Untimetabled_Count;
-                // Total is two per cycle day, e.g. a 10-day cycle gives 20.
-                teacher.Total = 2 * cycleInfo.LengthDays;
-
-
-
-                teacher.Absent = teacher.AM_Absent_Count + teacher.PM_Absent_Count;
-
-                if (teacher.Code == teacherCode)
-                {
-                    teacher.AM_Scheduled_Load = cycleInfo.AMScheduledLoad;
-                    teacher.PM_Scheduled_Load = cycleInfo.PMScheduledLoad;
-                    teacher.Scheduled = teacher.AM_Scheduled_Count + teacher.PM_Scheduled_Count;
-
-                    // Flexible time is the school's flexible end minus the type-4 arrive end,
-                    // floored at zero; e.g. end 15.50 and arrive end 15.00 give 0.50, while 14.75
-                    // against 15.00 gives 0.00 rather than a negative count.
-                    decimal flex = Math.Max(DecimalHours.Parse(calendar.School.FlexibleEnd)  - DecimalHours.Parse(cycleInfo.PortionPeriodTimeEndArriveType4), 0.00M);
-
-                    teacher.AMU_Count = 0;
-                    teacher.PMU_Count = 0;
-                    teacher.FlexCount = flex;
-                    
-                    teacher.AMU_Before = DecimalHours.Parse(calendar.School.CheckinEnd);
-                    teacher.PMUAfter = DecimalHours.Parse(calendar.School.AfternoonStart);
-                    teacher.FlexBefore = DecimalHours.Parse(calendar.School.FlexibleEnd);
-
-
-
-
-
-                    // un-counts
-                    foreach (var uncount in uncounts.Where(a => a.Calendar_TeacherID == teacherCode && a.Date == date))
-                    {
-                        
-
-                        var tfis = PresenterTimeframeIndexes.OnAbsolutes(uncount.TimeframeIndexes);
-                        // An uncount over TF1 or TF2 adds to the PM untimetabled and absent
-                        // counts, each capped at the PM teacher load; e.g. load 2, current 1.5,
-                        // uncounted 1 gives 2.
-                        if (tfis.Count(a => a >= Timeframe.TF1_INDEX_ABSOLUTE && a <= Timeframe.TF2_INDEX_ABSOLUTE) > 0)
-                        {
-                            teacher.PM_Untimetabled_Count = Math.Min(teacher.PM_Untimetabled_Count + uncount.Uncounted, teacher.PM_Teacher_Load);
-                            teacher.PM_Absent_Count = Math.Min(teacher.PM_Absent_Count + uncount.Uncounted, teacher.PM_Teacher_Load);
-                        }
-                        if (tfis.Count(a => a == Timeframe.TF3_INDEX_ABSOLUTE) > 0)
-                        {
-                            // The AM uncount loading comes from the day pattern's end time, type 4
-                            // when WasCollege holds for the timetable date and type 1 otherwise;
-                            // AMU_Before keeps the later of the school check-in end and this
-                            // value.
-                            var loading = teacher.WasCollege( uncount.TimetableDate) ? DecimalHours.Parse(uncount.DayPatternPeriods.PortionPeriodTimeEndArriveType4)
-                                    : DecimalHours.Parse(uncount.DayPatternPeriods.PortionPeriodTimeEndArriveType1);
-                            teacher.AMU_Count += loading;
-                            teacher.AMU_Before = Math.Max(teacher.AMU_Before.Value, loading);
-                        }
-
-                        if (tfis.Count(a => a == Timeframe.TF4_INDEX_ABSOLUTE) > 0)
-                        {
-                            // The PM uncount loading comes from the start time, type 4 or type 2
-                            // the same way; PMUAfter keeps the earlier of the afternoon start and
-                            // this value.
-                            var loading = teacher.WasCollege(uncount.TimetableDate) ? DecimalHours.Parse(uncount.DayPatternPeriods.PortionPeriodTimeStartArriveType4)
-                                    : DecimalHours.Parse(uncount.DayPatternPeriods.PortionPeriodTimeStartArriveType2);
-
-                            teacher.PMU_Count += loading;
-                            teacher.PMUAfter = Math.Min(teacher.PMUAfter.Value, loading);
-                        }
-                    }
-                }
-            }
-        }
+            await db.StoredProcedures.DO_ReleaseTeacherCache(calendarId);
     }
     #endregion
 }
