@@ -132,14 +132,38 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 List<RoomChanges> rChanges = new List<RoomChanges>();
 
-                int schoolId = await (from a in db.DO_Calendars
-                    where
-                        calendarId == a.Id
-                    select a.SchoolID).FirstAsync();
+                // The day's lessons, with their absences, come from the calendar's lesson digest
+                // for the date; a lesson moves when its room, timeframe and group row have a
+                // replacement room, and an absence is covered when a teacher is assigned.
+                var lessons = await db.StoredProcedures.DO_GetLessonDigest(calendarId, date.Date);
+                var moves = await (from a in db.DO_RoomAvailabilities
+                                   join b in db.DO_RoomReplacements on a.Id equals b.RoomAvailabilityID
+                                   where a.CalendarID == calendarId && a.Date.Date == date.Date
+                                       && b.ReplacementRoomCode != null && b.ReplacementRoomCode != ""
+                                   select new { a.RoomCode, a.TimeframeOrderNo, b.GroupRowID, b.ReplacementRoomCode }).ToArrayAsync();
+                var covered = await db.DO_TeacherReplacements
+                    .Where(a => a.TeacherAbsence.CalendarID == calendarId && a.TeacherAbsence.Date.Date == date.Date
+                        && a.ReplacementTeacherCode != null && a.ReplacementTeacherCode != "")
+                    .Select(a => new { a.TeacherAbsenceID, a.GroupRowID }).ToArrayAsync();
 
-                await LessonDigest.PopulateArchive(date, date, db, schoolId, calendarId);
-                
-                rChanges = await ArchiveLessonDigest.GetRoomChanges(calendarId, date, requestorId,  db);
+                // One entry per room that has lessons on the date.
+                foreach (var room in lessons.Where(l => l.RoomID.HasValue).GroupBy(l => new { RoomID = l.RoomID.Value, l.RoomCode, l.RoomName }))
+                {
+                    var movedOut = room.Where(l => moves.Any(m => m.RoomCode == l.RoomCode && m.TimeframeOrderNo == l.TimeframeOrderNo && m.GroupRowID == l.GroupRowID)).ToArray();
+                    var movedIn = lessons.Where(l => moves.Any(m => m.ReplacementRoomCode == room.Key.RoomCode && m.RoomCode == l.RoomCode && m.TimeframeOrderNo == l.TimeframeOrderNo && m.GroupRowID == l.GroupRowID));
+                    var absent = room.Where(l => l.AbsenceID.HasValue).ToArray();
+                    rChanges.Add(new RoomChanges
+                    {
+                        RoomID = room.Key.RoomID,
+                        Code = room.Key.RoomCode,
+                        Name = room.Key.RoomName,
+                        TotalReplacements = movedOut.Length,
+                        TotalStudentsMovedOut = movedOut.Sum(l => l.Students ?? 0),
+                        TotalStudentsMovedIn = movedIn.Sum(l => l.Students ?? 0),
+                        TotalTeacherAbsences = absent.Length,
+                        TotalTeacherReplacements = absent.Count(l => covered.Any(c => c.TeacherAbsenceID == l.AbsenceID && c.GroupRowID == l.GroupRowID))
+                    });
+                }
                 return rChanges;
             }
         }
