@@ -688,11 +688,11 @@ public partial class TeacherReplacementData
                     var emergencyTeacher =
                         await db.StoredProcedures.DO_GetEmergencyTeacherDetails(calendarId, date);
 
-                    // Picking an emergency teacher of the calendar with no availability row on the
+                    // Picking a standing emergency teacher of the calendar with no availability row on the
                     // absence's date creates one for that date and timeframe; Single throws if the
                     // code matches more than one emergency entry. The teacher hears of the
                     // assignment through the teacher-change emails (TeacherChangesData).
-                    if (emergencyTeacher.Any(a => a.Code.Equals(useTeacherCode)))
+                    if (emergencyTeacher.Any(a => a.Code.Equals(useTeacherCode) && !a.RecycledOn.HasValue))
                     {
                             var emp = await db.DO_EmergencyTeacherAvailabilities.Where(a =>
                                 a.CalendarID == teacherAbsence.CalendarID && a.Date == teacherAbsence.Date &&
@@ -700,7 +700,7 @@ public partial class TeacherReplacementData
 
                             if (emp == null)
                             {
-                                var emergencyTeacher2 = emergencyTeacher.Where(a=>a.Code.Equals(useTeacherCode)).Single();
+                                var emergencyTeacher2 = emergencyTeacher.Where(a=>a.Code.Equals(useTeacherCode) && !a.RecycledOn.HasValue).Single();
 
                                 emp = new DO_EmergencyTeacherAvailability()
                                 {
