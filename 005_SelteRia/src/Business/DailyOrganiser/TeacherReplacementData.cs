@@ -947,7 +947,7 @@ public partial class TeacherReplacementData
     /// cache; releasing the calendar's cache has them recomputed with the date's changes. Nothing
     /// runs when teacherCode is null or empty.
     /// </summary>
-    public static async Task SetReplacementCounts(int calendarId, DateTime date, string? teacherCode, TDSContext db)
+    public static async Task SetReplacementCounts(int calendarId, DateTime date, string? teacherCode = null, TDSContext db = null)
     {
         if (teacherCode?.Length > 0)
             await db.StoredProcedures.DO_ReleaseTeacherCache(calendarId);
