@@ -42,19 +42,6 @@ public partial class TeacherData
 				.ToArrayAsync();
 	}
 
-	/// <summary>
-	/// This is a utility function that can bring in teachers from any registered integrations
-	/// </summary>
-	public static async Task<IEnumerable<Teacher>> GetTeachersFromIntegration(int schoolId, int requestorId)
-	{
-		if((await IntegrationSchool.GetAllForSchoolAsync(schoolId)).TryGetValue(ESubscriptionIntegration.ENWISEN, out var info))
-			return await Integrations.ENWISEN.GetTeacherList(schoolId, requestorId);
-
-		else if ((await IntegrationSchool.GetAllForSchoolAsync(schoolId)).TryGetValue(ESubscriptionIntegration.IC, out var data))
-			new IC(data as IC.Info).StartAsyncProcess();
-
-		return [];
-	}
 
 	public static async Task<IEnumerable<Teacher>> AddTeachers(IEnumerable<Teacher> items, int schoolId, int requestorId)
 	{

@@ -44,31 +44,6 @@ public partial class UserData
                                                 && a.Person.SchoolPeople.Any(t => t.SchoolID == schoolId));
     }
 
-    public static async Task ForcePasswordUpdates(int schoolId, int requestorId)
-    {
-        using var ctx = await Authcontext .GetContext(false);
-        var users = await ctx.UserApiKevValues
-            .Include(m => m.User.Schools)
-            .Where(m => m.UserApiKey.KeyCode == "PasswordUpdateRequired" 
-                        && m.Value == "1"
-                        && !m.User.IsDeleted
-                        && m.User.Schools.Any(a => a.SchoolID == schoolId &&a.IsDeleted == false))
-            .Select(m => m.UserID)
-            .ToArrayAsync();
-        foreach (var user in users)
-        {
-            // Take away forced update if possible
-            var password = await ctx.UserApiKevValues
-                .Include(m => m.User)
-                .Where(m => m.UserApiKey.KeyCode == "Password" && m.User.UserID == user)
-                .Select(m => m.Value)
-                .FirstOrDefaultAsync();
-            if (password == null) continue;
-            if (!(await UserData.ValidatePassword(schoolId, password, null, null, null, requestorId) as IEnumerable<int>).Any())
-                await UserData.DelPassForceUpdate((int)user);
-        }
-    }
-
     public static async Task<bool> TestCurrentUserPassword(int userId, string password, int requestorId)
     {
         await DataAccessSecurity.CheckUserAccess(userId, requestorId);
