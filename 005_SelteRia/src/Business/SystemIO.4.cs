@@ -16,6 +16,7 @@ using ZenvaFen;
 using ZenvaFen.Extensions;
 using ZenvaFen.Globalization;
 using Calendar = SelteRia.Model.Daily.Calendar;
+using LessonDigest = SelteRia.Model.Daily.LessonDigest;
 
 namespace SelteRia.Business
 {

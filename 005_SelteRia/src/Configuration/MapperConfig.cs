@@ -4,6 +4,7 @@ using SelteRia.DBData.Primary.SPModels;
 using SelteRia.Model.Daily;
 using SelteRia.Model.TDArchive;
 using ZenvaFen.Dependency;
+using LessonDigest = SelteRia.Model.Daily.LessonDigest;
 
 namespace SelteRia.Configuration
 {
