@@ -344,5 +344,224 @@ namespace SelteRia.DataManagers
             // The final sync runs once after every record has been processed.
             await db.StoredProcedures.DailyOrganiser_SyncCBLinksWithDO_CalendarDays();
         }
+    
+        // Moved unchanged from DataFileManager.38.cs: the room availability import on room-class
+        // JSON rows (DO_RoomClasses, UploadTypes, DailyOrganiserDate, DailyOrganiserRoomData,
+        // Daily_Date.Rooms) and the yard duty cancellation import on named blocks (Block, Notes,
+        // Name, ImportOptions) this schema lacks. DataFileManager.38 builds their plain form.
+
+
+        protected async Task ProcessImportRoomAvailabilities(
+            IEnumerable<Daily_Date> importDates,
+            Dictionary<Guid, int> dataReasons,
+            int calendarId)
+        {
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
+            {
+                // The cutoff is the latest import date, cut to a whole day by the (int) cast on
+                // the OLE Automation value. For example, 45123.75 becomes day 45123. Max throws if
+                // importDates is empty.
+                var cutoffDate = importDates.Select(a => DateTime.FromOADate((int)a.Date).Date).Max();
+                // This procedure runs with the calendar and cutoff before any per-date reads, so
+                // those reads see its effect. The same call opens the absence and yard duty
+                // imports.
+                await db.Database.ExecuteSqlRawAsync("[StoredProcedures].[DailyOrganiser.GetDO_UpcomingBulkImport] @CalendarID, @Cutoff",
+                    new SqlParameter("@CalendarID", calendarId),
+                    new SqlParameter("@Cutoff", cutoffDate));
+
+                // Only roomReasons[0] is used for every write below. An empty result would throw
+                // at the first index.
+                var roomReasons = await dataReasons
+                    .Select(a => a.Key)
+                    .ToArrayAsync(UploadTypes.Rooms, db);
+
+                foreach (var importDate in importDates)
+                {
+                    var currentDate = DateTime.FromOADate(importDate.Date).Date;
+                    int[] currentRooms;
+
+                    if (await DailyOrganiserDate.ExistingRoomData(currentDate, calendarId, db))
+                        currentRooms = await DailyOrganiserRoomData
+                            .GetDORoomIds(calendarId, currentDate.Date, roomReasons, null, db);
+                    else currentRooms = new int[] { };
+
+                    // A date with no Rooms list gets an empty target, so its availability is set
+                    // to no rooms rather than left alone.
+                    var targetRooms = new int[] { };
+                    if (importDate.Rooms != null)
+                    {
+                        // Room ids of zero or less are dropped and repeats are collapsed, so each
+                        // room is processed once per date.
+                        targetRooms = importDate.Rooms.Select(a => a.Room)
+                            .Where(a => a > 0)
+                            .Distinct()
+                            .ToArray();
+                    }
+
+                    // A false result aborts the whole import. Nothing from earlier dates is kept,
+                    // because SaveChangesAsync only runs after the loop.
+                    if (!await DailyOrganiserDate.SetDailyRoomAvailability(currentDate.Date, calendarId, targetRooms,
+                            dataReasons[roomReasons[0]], UserContext, db))
+                        throw new Exception("There was an error processing the bulk import file");
+
+                    foreach (var roomId in targetRooms)
+                    {
+                        // Rooms that already have organiser data for this date and reason keep it
+                        // and skip the notice merge.
+                        if (await DailyOrganiserRoomData.DOExists(calendarId, currentDate.Date, roomId, null,
+                                roomReasons, db))
+                            continue;
+
+                        // First throws if the date has no room row for the first reason.
+                        var room = JsonConvert.DeserializeObject<Room>(
+                            db.DO_RoomClasses.Where(a => a.CalendarID == calendarId
+                                                         && a.Date == currentDate.Date
+                                                         && a.Type == UploadTypes.Rooms
+                                                         && a.Reason == roomReasons[0]).Select(a => a.Data).First())!;
+
+                        // targetRooms comes from Rooms, so a match always exists. If a room is
+                        // listed twice, the first entry's notice is used.
+                        var newNote = importDate.Rooms!.First(a => a.Room == roomId).Notice;
+
+                        // A null notice is replaced outright. A blank incoming notice changes
+                        // nothing. Otherwise the new text is appended on a new line when the
+                        // current notice is blank or does not already contain it, ignoring case.
+                        // For example, "Closed" plus "closed" stays "Closed".
+                        switch (room.Notice)
+                        {
+                            case null:
+                                room.Notice = newNote;
+                                break;
+                            default:
+                                switch (newNote!.Trim().Length == 0)
+                                {
+                                    case false when room.Notice!.Trim().Length == 0:
+                                    case false when !room.Notice.ToLower().Contains(newNote.ToLower()):
+                                        room.Notice += $"{Environment.NewLine}{newNote}";
+                                        break;
+                                }
+
+                                break;
+                        }
+
+
+                        var existing = db.DO_RoomClasses.Where(a => a.CalendarID == calendarId
+                                                                    && a.Date == currentDate.Date
+                                                                    && a.Type == UploadTypes.Rooms
+                                                                    && a.Reason == roomReasons[0])
+                            .ToArray();
+
+                        // The merged data goes into the first matching row. When there are
+                        // duplicates, the last one is removed, so two rows collapse to one.
+                        existing.First().Data = room.SerializeObject();
+
+                        if (existing.Length > 1)
+                            db.DO_RoomClasses.Remove(existing.Last());
+                    }
+                }
+
+                await db.SaveChangesAsync();
+            }
+        }
+
+        /// <summary>
+        /// Syncs yard duty cancellations per date under one cancellation reason. Everything is
+        /// committed by the single save at the end.
+        /// </summary>
+        protected async Task ProcessImportYardDutyCancellations(
+            IEnumerable<Daily_Date> importDates,
+            IDictionary<Guid, int> cancelReasonIdLookup,
+            int calendarId)
+        {
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary);
+            // The cutoff is the latest whole import day. Max throws on an empty sequence.
+            var cutoffDate = importDates.Select(a => DateTime.FromOADate((int)a.Date).Date).Max();
+            await db.Database.ExecuteSqlRawAsync("[StoredProcedures].[DailyOrganiser.GetDO_UpcomingBulkImport] @CalendarID, @Cutoff",
+                new SqlParameter("@CalendarID", calendarId),
+                new SqlParameter("@Cutoff", cutoffDate));
+
+            foreach (var importDate in importDates)
+            {
+                if (importDate.YardDutyCancellations == null)
+                    continue;
+
+                // The indexer throws KeyNotFoundException if the lookup has no yard duty entry.
+                var cancellationReason = cancelReasonIdLookup[ImportOptions.YardDutyCancellations];
+                var currentDate = DateTime.FromOADate(importDate.Date).Date;
+                var existing = db.DO_YardDutyCancellations
+                    .Where(a => a.CalendarID == calendarId && a.Date == currentDate &&
+                                a.CancellationReasonID == cancellationReason)
+                    .ToList();
+
+                // Block names are compared ignoring case. Blocks differing only in case count as
+                // one.
+                var blockNames = importDate.YardDutyCancellations
+                    .Select(a => a.Block)
+                    .Distinct(StringComparer.OrdinalIgnoreCase)
+                    .ToArray();
+
+                // Process cancellations
+                if (existing.Count != 0)
+                {
+                    var unProcessed = existing.ToList();
+                    foreach (var block in blockNames)
+                    {
+                        var cancellations = existing
+                            .Where(a => a.Name.Equals(block, StringComparison.OrdinalIgnoreCase))
+                            .ToArray();
+
+                        // When a block appears more than once, the last import line supplies its
+                        // name and notes.
+                        var importRecord = importDate.YardDutyCancellations
+                            .Last(a => a.Block.Equals(block, StringComparison.OrdinalIgnoreCase));
+
+                        foreach (var cancellation in cancellations)
+                        {
+                            cancellation.Name = importRecord.Block;
+                            cancellation.Notes = importRecord.Notes;
+                            unProcessed.Remove(cancellation);
+                        }
+                        // The matched line is removed by reference, so only blocks with no
+                        // existing row are added below. Earlier lines for the same block remain
+                        // and are added.
+                        importDate.YardDutyCancellations =
+                            importDate.YardDutyCancellations.Where(a => a != importRecord).ToArray();
+                    }
+
+                    if (unProcessed.Count != 0)
+                    {
+                        foreach (var cancellation in unProcessed)
+                        {
+                            cancellation.EditedOn = DatesAndTimes.Now;
+                            cancellation.EditedBy = UserContext;
+                        }
+                    }
+                }
+
+                // Add yard duty cancellations
+                if (importDate.YardDutyCancellations.Length == 0)
+                    continue;
+
+                foreach (var cancellation in importDate.YardDutyCancellations)
+                {
+                    var newCancellation = new DO_YardDutyCancellation()
+                    {
+                        CalendarID = calendarId,
+                        CreatedOn = DatesAndTimes.Now,
+                        CreatedBy = UserContext,
+                        EditedOn = DatesAndTimes.Now,
+                        EditedBy = UserContext,
+                        Date = currentDate.Date,
+                        Name = cancellation.Block,
+                        Notes = cancellation.Notes,
+                        CancellationReasonID = cancellationReason
+                    };
+
+                    db.DO_YardDutyCancellations.Add(newCancellation);
+                }
+            }
+
+            await db.SaveChangesAsync();
+        }
     }
 }
