@@ -132,207 +132,41 @@ namespace SelteRia.DataManagers
         }
 
         /// <summary>
-        /// Syncs absences per date for the first absence reason only. Matching rows are updated,
-        /// unmatched existing rows are removed and new codes are added. Each date is saved on its
-        /// own.
+        /// Replaces the calendar's teacher absences on the imported dates with the file's, each
+        /// reason resolved through absenceReasonIdLookup. The file holds loads and counts in
+        /// hundredths and IsYardDuty as -1 for a period, 0 or 1 for a yard duty session. The form
+        /// on delegate/non-delegate absence rows is in DataFileManager.38.Foreign.cs.
         /// </summary>
         protected async Task ProcessImportTeacherAbsences(
             IEnumerable<Daily_Date> importDates,
             Dictionary<Guid, int> absenceReasonIdLookup,
             int calendarId)
         {
+            var dates = importDates.Select(a => DateTime.FromOADate(a.Date).Date).ToArray();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                // The cutoff is the latest whole import day. Max throws on an empty sequence.
-                var cutoffDate = importDates.Select(a => DateTime.FromOADate((int)a.Date).Date).Max();
-                await db.Database.ExecuteSqlRawAsync("[StoredProcedures].[DailyOrganiser.GetDO_UpcomingBulkImport] @CalendarID, @Cutoff",
-                    new SqlParameter("@CalendarID", calendarId),
-                    new SqlParameter("@Cutoff", cutoffDate));
-
-
-
-                var dataReasons = absenceReasonIdLookup.Select(a => a.Key).ToArray();
-                var absenceReasons = await GetDatabaseReasonsAbsences(dataReasons);
-
-                var nonDelegateAbsenceDataReasons =
-                    await GetDatabaseReasonsNonDelegateAbsences(dataReasons);
-
-                foreach (var importDate in importDates)
+                db.DO_TeacherAbsences.RemoveRange(db.DO_TeacherAbsences.Where(a => a.CalendarID == calendarId && dates.Contains(a.Date.Date)));
+                foreach (var importDate in importDates.Where(a => a.TeacherAbsences != null))
                 {
-                    if (importDate.Absences == null)
-                        continue;
-
-                    var currentDate = DateTime.FromOADate(importDate.Date).Date;
-
-                    var currentDOAbsences = await Absence.GetDOAbsences(calendarId, currentDate, db);
-                    // Only existing rows carrying the first reason count as import-supplied.
-                    // Absences with other reasons are never touched here.
-                    var bulkImportSuppliedAbsences = new[] { absenceReasons[0] }.ToArray();
-
-                    var existing = db.DO_Absences
-                        .Where(a =>
-                            a.CalendarID == calendarId &&
-                            a.Date == currentDate.Date &&
-                            bulkImportSuppliedAbsences.Contains(a.AbsenceReasonID))
-                        .ToList();
-
-                    // "NSP" lines are dropped, ignoring case and surrounding spaces. For repeated
-                    // teacher codes only the last line is kept. This grouping is case-sensitive,
-                    // unlike the matching below.
-                    var dateAbsences = importDate.Absences
-                        .Where(b => !b.TeacherCode.Trim().Equals("NSP", StringComparison.OrdinalIgnoreCase))
-                        .GroupBy(g => g.TeacherCode)
-                        .Select(a => a.Last())
-                        .ToList();
-
-                    // Process absences
-                    if (existing.Count() != 0)
+                    db.DO_TeacherAbsences.AddRange(importDate.TeacherAbsences.Select(a => new DO_TeacherAbsence()
                     {
-                        var unProcessed = existing.ToList();
-                        foreach (var code in dateAbsences
-                                     .Select(a => a.TeacherCode)
-                                     .Distinct(StringComparer.OrdinalIgnoreCase)
-                                     .ToArray())
-                        {
-                            // Existing rows are matched to import codes ignoring case.
-                            var absenceRecords = existing.Where(a => a.Code.Equals(code, StringComparison.OrdinalIgnoreCase)).ToArray();
-                            var importRecord = dateAbsences.Last(a => a.TeacherCode.Equals(code, StringComparison.OrdinalIgnoreCase));
-
-                            // Remove existing absence records
-                            if (importRecord.TeacherCode.Equals("NSP", StringComparison.OrdinalIgnoreCase))
-                                foreach (var absence in absenceRecords)
-                                    db.DO_Absences.Remove(absence);
-                            else
-                            {
-                                foreach (var absence in absenceRecords)
-                                {
-                                    // Counts are in hundredths. For example, 50 becomes 0.50.
-                                    absence.Count = (decimal)importRecord.Count / 100;
-                                    absence.EditedBy = UserContext;
-                                    absence.EditedOn = DatesAndTimes.Now;
-                                    absence.Notes = importRecord.Notes;
-                                    absence.AbsenceReasonID =
-                                        absenceReasonIdLookup[
-                                            Absence.DetermineAbsenceReasonUID(importRecord.Reason)];
-
-                                    // For codes containing "dp", a raw count of 1 (0.01) is stored
-                                    // as 0.99 instead.
-                                    if (absence.Code.ToLower().Contains("dp") && importRecord.Count == 1)
-                                        absence.Count = (decimal)0.99;
-
-                                    // Matched rows leave unProcessed, so only rows absent from the
-                                    // import are deleted.
-                                    unProcessed.Remove(absence);
-                                }
-
-                                // The matched import line is taken out of dateAbsences, so it is
-                                // not added again as a new row.
-                                dateAbsences.Remove(importRecord);
-                            }
-                        }
-
-                        // Existing rows whose code is no longer in the import are deleted.
-                        if (unProcessed.Count != 0)
-                            db.DO_Absences.RemoveRange(unProcessed);
-                    }
-
-                    // Add absences
-                    if (dateAbsences.Count == 0)
-                    {
-                        // Deletions and updates for this date are still saved even when there is
-                        // nothing to add.
-                        await db.SaveChangesAsync();
-                        continue;
-                    }
-
-                    foreach (var absenceData in dateAbsences)
-                    {
-                        var newAbsence = new DO_Absence()
-                        {
-                            CalendarID = calendarId,
-                            CreatedOn = DatesAndTimes.Now,
-                            CreatedBy = UserContext,
-                            EditedOn = DatesAndTimes.Now,
-                            EditedBy = UserContext,
-                            Date = currentDate.Date
-                        };
-
-                        newAbsence.Code = absenceData.TeacherCode;
-                        newAbsence.Count = (decimal)absenceData.Count / 100;
-                        newAbsence.SourceType =
-                            (int)Absence.DetermineAbsenceSourceType(absenceData.Reason);
-                        newAbsence.Notes = absenceData.Notes;
-                        newAbsence.Email = absenceData.Email;
-                        newAbsence.Cover = absenceData.Cover;
-                        newAbsence.IsLWOP = absenceData.IsLWOP;
-
-                        newAbsence.AbsenceReasonID =
-                            absenceReasonIdLookup[
-                                Absence.DetermineAbsenceReasonUID(absenceData.Reason)];
-
-
-                        // Same rule as for updates: a raw count of 1 on a "dp" code becomes 0.99.
-                        if (absenceData.Count == 1 && newAbsence.Code.ToLower().Contains("dp"))
-                            newAbsence.Count = (decimal)0.99;
-
-                        db.DO_Absences.Add(newAbsence);
-
-                        // The non-delegate entries below are only written when the line names a
-                        // teacher. The teacher code is read as an integer id.
-                        if (absenceData.Teacher == null)
-                            continue;
-
-                        var teacherId = absenceData.Teacher.Code.ToInteger();
-
-                        if (nonDelegateAbsenceDataReasons.Count == 0) continue;
-
-                        // Only the first non-delegate reason is used. If there are none, the
-                        // absence is still added but no non-delegate data is written.
-                        var nonDelegateTeacherReason = nonDelegateAbsenceDataReasons[0];
-
-                        db.DO_NonDelegateAbsences.Add(
-                            new DO_NonDelegateAbsence()
-                            {
-                                CalendarID = calendarId,
-                                Date = currentDate.Date,
-                                TeacherID = teacherId,
-                                Count = absenceData.Count,
-                                CreatedBy = UserContext,
-                                CreatedOn = DatesAndTimes.Now,
-                                EditedBy = UserContext,
-                                EditedOn = DatesAndTimes.Now
-                            }
-                        );
-
-                        // One teacher-data row is kept per date and reason. With several absences
-                        // on a date, the last one serialised overwrites the earlier ones.
-                        var newAbsenceSrc = newAbsence.SerializeObject();
-                        var existingNonDelAbsence = db.DO_TeacherData
-                            .FirstOrDefault(a =>
-                                a.CalendarID == calendarId
-                                && a.Date == currentDate.Date
-                                && a.Type == UploadTypes.NonDelegateAbsences
-                                && a.Reason == nonDelegateTeacherReason);
-
-                        if (existingNonDelAbsence == null)
-                            db.DO_TeacherData.Add(new DO_TeacherData()
-                            {
-                                CalendarID = calendarId,
-                                Date = currentDate.Date,
-                                CreatedBy = UserContext, CreatedOn = DatesAndTimes.Now,
-                                EditedBy = UserContext, EditedOn = DatesAndTimes.Now,
-                                Type = UploadTypes.NonDelegateAbsences,
-                                Reason = nonDelegateTeacherReason,
-                                Data = newAbsenceSrc
-                            });
-                        else
-                            existingNonDelAbsence.Data = newAbsenceSrc;
-                    }
-
-                    await db.SaveChangesAsync();
+                        CalendarID = calendarId,
+                        Date = DateTime.FromOADate(importDate.Date).Date,
+                        TimeframeOrderNo = a.TimeframeOrderNo,
+                        TeacherCode = a.TeacherCode,
+                        TeacherAbsenceReasonID = absenceReasonIdLookup[a.TeacherAbsenceReasonID],
+                        Counted = (decimal)a.Counted / 100,
+                        Load = (decimal)a.Load / 100,
+                        IsYardDuty = a.IsYardDuty >= 0,
+                        CreatedOn = DatesAndTimes.Now,
+                        CreatedBy = UserContext,
+                        EditedOn = DatesAndTimes.Now,
+                        EditedBy = UserContext
+                    }));
                 }
-            }
 
+                await db.SaveChangesAsync();
+            }
         }
 
         /// <summary>
