@@ -770,5 +770,70 @@ namespace SelteRia.DataManagers
             }
 
         }
+    
+        // Moved unchanged from DataFileManager.38.cs: the teacher replacement pass on DO_Replacements
+        // rows, Daily_Date.Replacements, DailyOrganiserDate stubs and TeacherReplacement.AddDailyData
+        // this product lacks. DataFileManager.38 builds its plain form.
+        private async Task ProcessTeacherReplacements(
+            IEnumerable<Daily_Date> importDates,
+            int calendarId,
+            bool duplicates)
+        {
+            // The dates are materialised once, so the delete, stub and add steps all see the same
+            // sequence.
+            var dateList = importDates.ToList();
+
+            // Delete existing
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
+            {
+                var dates = dateList
+                    .Select(a => DateTime.FromOADate((int)a.Date).Date)
+                    .Distinct().ToArray();
+
+                // Ordinary rows are stored with a null Duplicates value, not false, so the null
+                // must be matched exactly.
+                bool? duplicateValue = duplicates ? true : null;
+
+                foreach (var date in dates)
+                {
+                    var existing = db.DO_Replacements
+                        .Where(a => a.CalendarID == calendarId && a.Date == date.Date 
+                                    && a.Duplicates == duplicateValue).ToList();
+
+                    db.DO_Replacements.RemoveRange(existing);
+                }
+
+                // Deletions are committed before stubs and data are written through other calls,
+                // so those calls never see the old rows.
+                await db.SaveChangesAsync();
+            }
+
+            // Get replacements supplied in the import file
+            var data = dateList.Where(a => a.Replacements != null
+                                           && a.Replacements.Any(b => b.Duplicate == duplicates))
+                .SelectMany(a => a.Replacements
+                    .Where(b => b.Duplicate == duplicates)
+                    .Select(p => new { p.Period, a.Date })).ToArray();
+
+
+
+            // Generate the future DO stubs for teacher replacements based on the import file
+            await DailyOrganiserDate.GenerateReplacementStubs(data.Select(a => DateTime.FromOADate(a.Date).Date),
+                calendarId,
+                UserContext);
+
+            // Process each day's data
+            foreach (var importDate in dateList)
+            {
+                // Dates with no Replacements list keep their deletion and get no new data.
+                if (importDate.Replacements == null)
+                    continue;
+
+                var currentDate = DateTime.FromOADate(importDate.Date).Date;
+                await TeacherReplacement.AddDailyData(importDate.TeacherReplacementAbsences(duplicates), 
+                    currentDate, calendarId, duplicates, null, true);
+            }
+
+        }
     }
 }

@@ -218,66 +218,64 @@ namespace SelteRia.DataManagers
         }
 
 
+        /// <summary>
+        /// Replaces the period replacements (ordinary or duplicate ones, by the flag) of the
+        /// calendar's absences on the imported dates. Each replacement hangs on the absence of its
+        /// reference teacher in its timeframe, and one with no such absence is skipped, as room
+        /// replacements without an availability are. A duplicate links to the stored replacement
+        /// its DuplicateReplacementID names in the file. Loads and counts are held in hundredths.
+        /// The form on stub rows is in DataFileManager.38.Foreign.cs.
+        /// </summary>
         private async Task ProcessTeacherReplacements(
             IEnumerable<Daily_Date> importDates,
             int calendarId,
             bool duplicates)
         {
-            // The dates are materialised once, so the delete, stub and add steps all see the same
-            // sequence.
             var dateList = importDates.ToList();
-
-            // Delete existing
+            var dates = dateList.Select(a => DateTime.FromOADate(a.Date).Date).Distinct().ToArray();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                var dates = dateList
-                    .Select(a => DateTime.FromOADate((int)a.Date).Date)
-                    .Distinct().ToArray();
+                var absences = await db.DO_TeacherAbsences.Where(a => a.CalendarID == calendarId && dates.Contains(a.Date.Date)).ToListAsync();
+                var absenceIds = absences.Select(a => a.Id).ToArray();
+                var existing = await db.DO_TeacherReplacements.Where(a => absenceIds.Contains(a.TeacherAbsenceID)).ToListAsync();
+                db.DO_TeacherReplacements.RemoveRange(existing.Where(a => a.DuplicateTeacherReplacementID.HasValue == duplicates));
 
-                // Ordinary rows are stored with a null Duplicates value, not false, so the null
-                // must be matched exactly.
-                bool? duplicateValue = duplicates ? true : null;
-
-                foreach (var date in dates)
+                foreach (var importDate in dateList.Where(a => a.PeriodReplacements != null))
                 {
-                    var existing = db.DO_Replacements
-                        .Where(a => a.CalendarID == calendarId && a.Date == date.Date 
-                                    && a.Duplicates == duplicateValue).ToList();
+                    var date = DateTime.FromOADate(importDate.Date).Date;
+                    DO_TeacherAbsence? AbsenceOf(PeriodReplacement item) => absences.FirstOrDefault(a => a.Date.Date == date
+                        && a.TeacherCode == item.ReferenceTeacherCode && a.TimeframeOrderNo == item.TimeframeOrderNo);
 
-                    db.DO_Replacements.RemoveRange(existing);
+                    foreach (var item in importDate.PeriodReplacements.Where(a => a.DuplicateReplacementID.HasValue == duplicates))
+                    {
+                        var absence = AbsenceOf(item);
+                        if (absence is null)
+                            continue;
+
+                        var original = importDate.PeriodReplacements.FirstOrDefault(a => a.MyGuid == item.DuplicateReplacementID);
+                        db.DO_TeacherReplacements.Add(new DO_TeacherReplacement()
+                        {
+                            TeacherAbsence = absence,
+                            DuplicateTeacherReplacement = original is null ? null : existing.FirstOrDefault(a => a.TeacherAbsenceID == AbsenceOf(original)?.Id
+                                && a.ReplacementTeacherCode == original.ReplacementTeacherCode && a.GroupRowID == original.ClassGroupRowID),
+                            GroupRowID = item.ClassGroupRowID,
+                            ReplacementTeacherCode = item.ReplacementTeacherCode,
+                            NotRequired = item.NotRequired,
+                            Load = (decimal)item.Load / 100,
+                            InitialLoad = (decimal)item.Load / 100,
+                            Count = (decimal)item.Count / 100,
+                            InLieu = (decimal)item.InLieu / 100,
+                            Notes = item.Notes,
+                            CreatedOn = DatesAndTimes.Now,
+                            CreatedBy = UserContext,
+                            EditedOn = DatesAndTimes.Now,
+                            EditedBy = UserContext
+                        });
+                    }
                 }
 
-                // Deletions are committed before stubs and data are written through other calls,
-                // so those calls never see the old rows.
                 await db.SaveChangesAsync();
             }
-
-            // Get replacements supplied in the import file
-            var data = dateList.Where(a => a.Replacements != null
-                                           && a.Replacements.Any(b => b.Duplicate == duplicates))
-                .SelectMany(a => a.Replacements
-                    .Where(b => b.Duplicate == duplicates)
-                    .Select(p => new { p.Period, a.Date })).ToArray();
-
-
-
-            // Generate the future DO stubs for teacher replacements based on the import file
-            await DailyOrganiserDate.GenerateReplacementStubs(data.Select(a => DateTime.FromOADate(a.Date).Date),
-                calendarId,
-                UserContext);
-
-            // Process each day's data
-            foreach (var importDate in dateList)
-            {
-                // Dates with no Replacements list keep their deletion and get no new data.
-                if (importDate.Replacements == null)
-                    continue;
-
-                var currentDate = DateTime.FromOADate(importDate.Date).Date;
-                await TeacherReplacement.AddDailyData(importDate.TeacherReplacementAbsences(duplicates), 
-                    currentDate, calendarId, duplicates, null, true);
-            }
-
         }
 
 
