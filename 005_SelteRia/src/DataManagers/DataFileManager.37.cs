@@ -209,7 +209,8 @@ namespace SelteRia.DataManagers
         }
         /// <summary>
         /// Replaces the calendar's lesson cancellations on the imported dates with the file's,
-        /// cancellation reasons resolved through cancelReasonIdLookup. The form on temp-table
+        /// cancellation reasons resolved through cancelReasonIdLookup; rows an activity made stay
+        /// (the activity stages own them). The form on temp-table
         /// procedures is in DataFileManager.37.Foreign.cs.
         /// </summary>
         protected async Task ProcessImportLessonCancellations(IEnumerable<IOModel.Daily_Date> importDates,
@@ -219,7 +220,7 @@ namespace SelteRia.DataManagers
             var imported = await IOModel.LessonCancellation.Map(importDates, new Dictionary<Guid, int>(cancelReasonIdLookup), calendarId, UserContext);
             using (var db = new TDSCtx(TDSCtx.ConnectionType.Primary, false, false))
             {
-                db.DO_LessonCancellations.RemoveRange(db.DO_LessonCancellations.Where(a => a.CalendarID == calendarId && dates.Contains(a.Date.Date)));
+                db.DO_LessonCancellations.RemoveRange(db.DO_LessonCancellations.Where(a => a.CalendarID == calendarId && dates.Contains(a.Date.Date) && a.CalendarActivityTimeframeID == null));
                 db.DO_LessonCancellations.AddRange(imported);
                 await db.SaveChangesAsync();
             }

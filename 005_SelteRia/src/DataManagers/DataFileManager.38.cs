@@ -105,7 +105,7 @@ namespace SelteRia.DataManagers
 
         /// <summary>
         /// Replaces the calendar's room availabilities on the imported dates with the file's, each
-        /// reason resolved through dataReasons. The bulk-import form on room-class JSON rows is in
+        /// reason resolved through dataReasons. Rows an activity made stay (the activity stages own them). The bulk-import form on room-class JSON rows is in
         /// DataFileManager.38.Foreign.cs.
         /// </summary>
         protected async Task ProcessImportRoomAvailabilities(
@@ -116,7 +116,7 @@ namespace SelteRia.DataManagers
             var dates = importDates.Select(a => DateTime.FromOADate(a.Date).Date).ToArray();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                db.DO_RoomAvailabilities.RemoveRange(db.DO_RoomAvailabilities.Where(a => a.CalendarID == calendarId && dates.Contains(a.Date.Date)));
+                db.DO_RoomAvailabilities.RemoveRange(db.DO_RoomAvailabilities.Where(a => a.CalendarID == calendarId && dates.Contains(a.Date.Date) && a.CalendarActivityRoomID == null));
                 foreach (var importDate in importDates.Where(a => a.RoomAvailables != null))
                 {
                     foreach (var item in importDate.RoomAvailables)
@@ -133,7 +133,7 @@ namespace SelteRia.DataManagers
 
         /// <summary>
         /// Replaces the calendar's teacher absences on the imported dates with the file's, each
-        /// reason resolved through absenceReasonIdLookup. The file holds loads and counts in
+        /// reason resolved through absenceReasonIdLookup. Rows an activity made stay (the activity stages own them). The file holds loads and counts in
         /// hundredths and IsYardDuty as -1 for a period, 0 or 1 for a yard duty session. The form
         /// on delegate/non-delegate absence rows is in DataFileManager.38.Foreign.cs.
         /// </summary>
@@ -145,7 +145,7 @@ namespace SelteRia.DataManagers
             var dates = importDates.Select(a => DateTime.FromOADate(a.Date).Date).ToArray();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                db.DO_TeacherAbsences.RemoveRange(db.DO_TeacherAbsences.Where(a => a.CalendarID == calendarId && dates.Contains(a.Date.Date)));
+                db.DO_TeacherAbsences.RemoveRange(db.DO_TeacherAbsences.Where(a => a.CalendarID == calendarId && dates.Contains(a.Date.Date) && a.CalendarActivityTeacherID == null));
                 foreach (var importDate in importDates.Where(a => a.TeacherAbsences != null))
                 {
                     db.DO_TeacherAbsences.AddRange(importDate.TeacherAbsences.Select(a => new DO_TeacherAbsence()
