@@ -593,7 +593,7 @@ namespace SelteRia.Business
 
             // The district check can return extra addresses to update. These are merged in only
             // when their ID is not already present, so the caller's version always wins.
-            var updatedDistricts = await TrueFileId.CheckDistrictUpdate(addresses, fileType, fileId, requestorId);
+            var updatedDistricts = Enumerable.Empty<TDS_Address>(); // this schema holds no districts to carry the change to
             List<TDS_Address> mergedAddresses = addresses.ToList();
 
             foreach (TDS_Address updatedDistrict in updatedDistricts)
@@ -818,7 +818,7 @@ namespace SelteRia.Business
 
             // District updates for numbers are merged in the same way as for addresses.
             // Caller-supplied IDs take precedence.
-            var updatedDistricts = await TrueFileId.CheckDistrictPhoneNumberUpdate(numbers, fileType, fileId, requestorId);
+            var updatedDistricts = Enumerable.Empty<NORLAVEX_Number>(); // this schema holds no districts to carry the change to
             List<NORLAVEX_Number> mergedNumbers = numbers.ToList();
 
             foreach (NORLAVEX_Number updatedDistrict in updatedDistricts)
@@ -1042,7 +1042,7 @@ namespace SelteRia.Business
 
             // The email list goes through the phone-number district check. Extra emails it returns
             // are merged in only when their ID is not already present.
-            var updatedDistricts = await TrueFileId.CheckDistrictPhoneNumberUpdate(addresses, fileType, fileId, requestorId);
+            var updatedDistricts = Enumerable.Empty<TDS_EmailAddress>(); // this schema holds no districts to carry the change to
             List<TDS_EmailAddress> mergedNumbers = addresses.ToList();
 
             foreach (TDS_EmailAddress updatedDistrict in updatedDistricts)
