@@ -114,30 +114,6 @@ namespace SelteRia.Business
             return result;
         }
 
-        /// <summary>
-        /// Sections are fixed in this order and separated by blank lines, with the marker line
-        /// first; no trailing separator after room changes.
-        /// </summary>
-        private static async Task<string> GetNBulletn(int calendarId, DateTime date, int requestorId)
-        {
-            StringBuilder sb = new StringBuilder();
-            sb.Append("$Bulletin Summary?");
-            sb.Append("\n");
-            sb.Append(await GetTeacherAbsentsForDate(calendarId, date, requestorId));
-            sb.Append("\n\n");
-            sb.Append(await GetAllLessonCancellations(calendarId, date, requestorId));
-            sb.Append("\n\n");
-            sb.Append(await GetTeacherActivities(calendarId, date, requestorId));
-            sb.Append("\n\n");
-            sb.Append(await GetStudentActivities(calendarId, date, requestorId));
-            sb.Append("\n\n");
-            sb.Append(await GetStudentAttendanceChanges(calendarId, date, requestorId));
-            sb.Append("\n\n");
-            sb.Append(await GetAllReplacementTeachers(calendarId, date, requestorId));
-            sb.Append("\n\n");
-            sb.Append(await GetRoomChangesDetails(calendarId, date, requestorId));
-            return sb.ToString();
-        }
     }
 
 

@@ -36,7 +36,7 @@ namespace SelteRia.Business {
                                   join t in ReasonData.CancelReasons on p.CancellationReasonID equals t.ID
                                   join x in BaseData.Courses on p.GroupRowID equals x.GroupRowID
                                   join w in BaseData.Classes on x.ClassID equals w.ID
-                                  join y in BaseData.ClassGroups on w.ClassGroupID equals y.ID
+                                  join y in BaseData.ClassGroups on x.ClassGroupID equals y.ID
                                   join s in BaseData.RollClasses on y.RollClassID equals s.ID
                                   join u in BaseData.Rooms on x.RoomID ?? 0 equals u.ID into gu
                                   from u in gu.DefaultIfEmpty()
