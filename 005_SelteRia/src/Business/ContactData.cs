@@ -591,8 +591,8 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckAddressAccess(addresses.Select(a=>a.ID), requestorId);
 
-            // The district check can return extra addresses to update. These are merged in only
-            // when their ID is not already present, so the caller's version always wins.
+            // Extra addresses from a district check would be merged in only when their ID is not
+            // already present, so the caller's version always wins.
             var updatedDistricts = Enumerable.Empty<TDS_Address>(); // this schema holds no districts to carry the change to
             List<TDS_Address> mergedAddresses = addresses.ToList();
 
@@ -816,7 +816,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckNumberAccess(numbers.Select(a=>a.ID), requestorId);
 
-            // District updates for numbers are merged in the same way as for addresses.
+            // District updates for numbers would be merged in the same way as for addresses.
             // Caller-supplied IDs take precedence.
             var updatedDistricts = Enumerable.Empty<NORLAVEX_Number>(); // this schema holds no districts to carry the change to
             List<NORLAVEX_Number> mergedNumbers = numbers.ToList();
@@ -1040,8 +1040,8 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckPrimaryEmailAccess(addresses.Select(a=>a.ID), requestorId);
 
-            // The email list goes through the phone-number district check. Extra emails it returns
-            // are merged in only when their ID is not already present.
+            // Extra emails from a district check would be merged in only when their ID is not
+            // already present.
             var updatedDistricts = Enumerable.Empty<TDS_EmailAddress>(); // this schema holds no districts to carry the change to
             List<TDS_EmailAddress> mergedNumbers = addresses.ToList();
 
