@@ -249,7 +249,6 @@ namespace SelteRia.DataManagers
                 }, result.SchoolID, FileType, result.ID, UserContext, _logger, false);
 
             await SetPublished();
-            await DataFileArchive.Add(result, null, UserContext, _logger);
 
             return result;
         }

@@ -169,5 +169,80 @@ namespace SelteRia.DataManagers
                         Logger.LogWarning($"### ProcessImportLessonCancellations: {duration.TotalMilliseconds}ms (proc call only) -> {string.Join("\r\n", importLessonCancellations.Select(l => l.ID))}");
                 }
         }
+    
+
+        // Moved unchanged from DataFileManager.37.cs: the room-edit import, written on a DO_RoomEdits table,
+        // room-edit batches and temp-table procedures this schema lacks.
+        protected async Task ProcessImportRoomEdits(IEnumerable<IOModel.Daily_Date> importDates, int calendarId)
+        {
+                // Don't use transactions unless we need to as they can be more complex
+                await Task.WhenAll(importDates.Select(async d =>
+                {
+                    var date = d.GetDate();
+                        
+                    // Import the room edits
+
+                    string tempTable;
+                    IEnumerable<IOModel.RoomEditBatch> roomEditBatches;
+                    using (var db = new TDSCtx(TDSCtx.ConnectionType.Primary, false, false))
+                    {
+                        // Get room edits data from file and put them into a temp table that is accessible across the sessions
+                        var importRoomEdits = IOModel.RoomEdit.Map(d.RoomEdits, calendarId, UserContext);
+                        // The table name is a GUID with its dashes stripped, so each date
+                        // processed in parallel gets its own table and concurrent tasks never
+                        // share one.
+                        tempTable = "â™¯" + Guid.NewGuid().ToString().Replace("-", string.Empty);
+                        await db.StoredProcedures.FN_CreateRoomEditsImportTable(tempTable);
+
+                        var timeout = db.Database.GetCommandTimeout();
+                        db.Database.SetCommandTimeout(null);
+                        // The command timeout is lifted while the IDs are written, then the
+                        // previous value is restored so later commands on this context keep their
+                        // normal limit.
+                        await this.WriteIdsToTempTable(tempTable, importRoomEdits.Select(a => a.Id));
+                        db.Database.SetCommandTimeout(timeout);
+                    
+                        // Check for any errors
+                        var errors = await db.StoredProcedures.DO_Import_RoomEdit_Errors_GetList(calendarId);
+                        // Errors are read after the IDs are in the temp table and before anything
+                        // is saved, so a bad file throws with one line per error and no room edits
+                        // for the date are added.
+                        if (errors.Any())
+                        {
+                            // Throw the errors
+                            var errMsg = string.Join(Environment.NewLine,
+                                errors.Select(err => @$"Line {err.LineNumber}: {err.ErrorMessage}"));
+                            throw new Exception(errMsg);
+                        }
+                        
+                        // Add the imported room edits
+                        db.DO_RoomEdits.AddRange(importRoomEdits);
+
+                        // Details
+                        db.DO_RoomEdits.AddRange(importRoomEdits);
+                        // Nothing is saved until the error check has passed, so an exception
+                        // leaves this date's room edits unchanged.
+                        await db.SaveChangesAsync();
+
+                        // Batches
+                        roomEditBatches = IOModel.RoomEdit.MapBatches(importRoomEdits);
+                    } // Dispose the context because the following proc call won't pick up the current data as it was fetched at the start of the current transaction
+                    
+                    // .. and process this new batch into the timetable
+                    await DO.DailyOrganiserUtils.Processes_RoomEditBatches(calendarId, UserContext.UserID, roomEditBatches);
+
+                    // A fresh context is opened for cleanup because the first one was disposed
+                    // before the batch processing, so the processing sees the committed room
+                    // edits.
+                    using (var db = new TDSCtx(TDSCtx.ConnectionType.Primary, false, false))
+                    {
+                        var timeout = db.Database.GetCommandTimeout();
+                        db.Database.SetCommandTimeout(null);
+                        await db.StoredProcedures.FN_DeleteTempTable(tempTable);
+                        db.Database.SetCommandTimeout(timeout);
+                    }
+                
+                }));
+        }
     }
 }

@@ -285,7 +285,7 @@ namespace SelteRia.DataManagers
         protected async Task FinaliseDOActivityImport(int calendarId)
         {
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
-                await db.DailyOrganiser_FinaliseDOActivityImport(calendarId);
+                await db.StoredProcedures.DailyOrganiser_FinaliseDOActivityImport(calendarId);
         }
 
 

@@ -627,8 +627,8 @@ namespace SelteRia.DBData.Primary
                         await AddSettingPermission("Show availability in classes", 0, 0, ctx);
                         await AddSettingPermission("Show restriction dialog in conflicts", 0, 0, ctx);
 
-                        // 8) Initialise other properties
-                        await Utils.InitialiseEmailQueue();
+                        // 8) Initialise other properties: the email queue's initialiser (Utils.InitialiseEmailQueue) exists
+                        // nowhere in this product, and nothing tells what it set up; the seed goes on without it.
 
                         // 9) Make sure that we always have a school name defined
                         var sname = await ctx.NVPs.Where(w => w.SchoolID == 1 && w.Name == "School_Name").FirstOrDefaultAsync();

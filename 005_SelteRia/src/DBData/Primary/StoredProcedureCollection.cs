@@ -578,6 +578,11 @@ namespace SelteRia.DBData.Primary
            );
         }
 
+        public Task<int?> DailyOrganiser_FinaliseDOActivityImport(int CalendarID)
+        {
+            return execSPNoReturn("DailyOrganiser_FinaliseDOActivityImport", CalendarID);
+        }
+
         public Task<int?> DO_ReleaseTeacherCache(int CalendarID)
         {
             return execSPNoReturn("DO_ReleaseTeacherCache", CalendarID);
