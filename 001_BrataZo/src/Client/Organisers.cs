@@ -1,4 +1,5 @@
 using BrataZo.Services;
+using LessonCancellation = SelteRia.Model.Daily.LessonCancellation;
 
 namespace BrataZo.Client
 {

@@ -156,11 +156,11 @@ namespace BrataZo.Services
         public Task<ICollection<TeacherStatusDetails>> Organisers_GetTeachersState_ForPeriodAsync(int calendarId, DateTime date, int timeframeOrderNo) => Call<ICollection<TeacherStatusDetails>>(new { calendarId, date, timeframeOrderNo });
         public Task<ICollection<LessonDigest>> Organisers_GetTimetableBundleDataAsync(int calendarId, DateTime date) => Call<ICollection<LessonDigest>>(new { calendarId, date });
         public Task<Calendar> Organisers_ImportCalendarDataAsync(int sourceCalendarId, int newCalendarId, DO_ImportOptions options) => Call<Calendar>(new { sourceCalendarId, newCalendarId, options });
-        public Task<ICollection<LessonCancellation>> Organisers_LessonCancellation_AddAsync(int calendarId, CancellationConfig cancellationConfig) => Call<ICollection<LessonCancellation>>(new { calendarId, cancellationConfig });
+        public Task<ICollection<SelteRia.Model.Daily.LessonCancellation>> Organisers_LessonCancellation_AddAsync(int calendarId, CancellationConfig cancellationConfig) => Call<ICollection<SelteRia.Model.Daily.LessonCancellation>>(new { calendarId, cancellationConfig });
         public Task Organisers_LessonCancellation_DeleteAsync(int id) => Call(new { id });
-        public Task<LessonCancellation> Organisers_LessonCancellation_GetAsync(int itemId) => Call<LessonCancellation>(new { itemId });
-        public Task<ICollection<LessonCancellation>> Organisers_LessonCancellation_ListAsync(int calendarId) => Call<ICollection<LessonCancellation>>(new { calendarId });
-        public Task<ICollection<LessonCancellation>> Organisers_LessonCancellation_RemoveAsync(int calendarId, CancellationConfig cancellationConfig) => Call<ICollection<LessonCancellation>>(new { calendarId, cancellationConfig });
+        public Task<SelteRia.Model.Daily.LessonCancellation> Organisers_LessonCancellation_GetAsync(int itemId) => Call<SelteRia.Model.Daily.LessonCancellation>(new { itemId });
+        public Task<ICollection<SelteRia.Model.Daily.LessonCancellation>> Organisers_LessonCancellation_ListAsync(int calendarId) => Call<ICollection<SelteRia.Model.Daily.LessonCancellation>>(new { calendarId });
+        public Task<ICollection<SelteRia.Model.Daily.LessonCancellation>> Organisers_LessonCancellation_RemoveAsync(int calendarId, CancellationConfig cancellationConfig) => Call<ICollection<SelteRia.Model.Daily.LessonCancellation>>(new { calendarId, cancellationConfig });
         public Task<ICollection<LoadAdjustment>> Organisers_LoadAdjustment_AddAsync(IEnumerable<LoadAdjustment> items) => Call<ICollection<LoadAdjustment>>(new { items });
         public Task Organisers_LoadAdjustment_DeleteAsync(int id) => Call(new { id });
         public Task<LoadAdjustment> Organisers_LoadAdjustment_GetAsync(int itemId) => Call<LoadAdjustment>(new { itemId });
