@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
-using SelteRia.DataManagers;
+using SelteRia.Business;
 using SelteRia.Model;
 using static SelteRia.Model.TDS_SystemFileDetails;
 
@@ -8,11 +8,7 @@ namespace SelteRia.Services
 {
     public class SystemIOController : ServiceController
     {
-        public async Task<DOF> AddDOF([FromBody] JObject body)
-        {
-            var package = body.Arg<DataPackage>("dataPackage");
-            return await DOFFileManager.Add(SchoolId, body.Arg<int>("folderId"), package.Data, null, null, package.Name, package.Name,
-                body.Arg<FileVersion>("fileVersion"), RequestorId, AuthenticationId, Logger);
-        }
+        public Task<DOF> AddDOF([FromBody] JObject body) =>
+            SystemIO.AddDOF(SchoolId, body.Arg<int>("folderId"), body.Arg<FileVersion>("fileVersion"), body.Arg<DataPackage>("dataPackage"), RequestorId, AuthenticationId, Logger);
     }
 }

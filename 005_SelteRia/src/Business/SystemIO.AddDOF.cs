@@ -13,12 +13,4 @@ public partial class SystemIO
     {
         return await DOFFileManager.Add(schoolId, folderId, dataPackage.Data, null, null, dataPackage.Name, dataPackage.Name, fileVersion, requestorId, authenticationSession, logger);
     }
-
-    /// <summary>
-    /// The same for bytes the client compressed before sending.
-    /// </summary>
-    public static async Task<Model.DOF> AddDOFCompressed(int schoolId, int folderId, TDS_SystemFileDetails.FileVersion fileVersion, DataPackage dataPackage, int requestorId, Guid authenticationSession, ILogger logger)
-    {
-        return await DOFFileManager.AddCompressed(schoolId, folderId, dataPackage.Data, dataPackage.Name, dataPackage.Name, fileVersion, requestorId, authenticationSession, logger);
-    }
 }

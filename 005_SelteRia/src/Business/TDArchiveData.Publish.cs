@@ -43,7 +43,8 @@ public partial class TDArchiveData
         string extension = (System.IO.Path.GetExtension(info.Data.Name) ?? "").ToLower();
         FileVersion version = info.Version ?? (extension == ".tdf9" || extension == ".ptf9" ? FileVersion.V9 : FileVersion.V10);
 
-        Model.TDF tdf = await TDFFileManager.Add(schoolId, folder.ID, info.Data.Data, null, null, info.Data.Name, info.Data.Name, version, requestorId, authenticationSession, logger, overwriteName);
+        // The desktop app compresses the file it publishes (UtilityMethods.CompressByteStream).
+        Model.TDF tdf = await TDFFileManager.AddCompressed(schoolId, folder.ID, info.Data.Data, info.Data.Name, info.Data.Name, version, requestorId, authenticationSession, logger, overwriteName);
 
         Model.TDArchive.TDArchive archive = new Model.TDArchive.TDArchive()
         {

@@ -432,27 +432,6 @@ namespace SelteRia.Business.DailyOrganiser
         }
 
         /// <summary>
-        /// The sections a partial import may bring into the calendar: each is open only while the
-        /// calendar holds no data of its own for it.
-        /// </summary>
-        public static async Task<DO_ImportOptions> CheckPartialImport(int calendarId)
-        {
-            using (var db = new TDSContext())
-            {
-                return new DO_ImportOptions
-                {
-                    CalendarSettings = !await db.DO_DOSettings.AnyAsync(a => a.CalendarID == calendarId),
-                    UnsupervisedClasses = !await db.DO_UnsupervisedClasses.AnyAsync(a => a.CalendarID == calendarId),
-                    TeacherAbsenceReasons = !await db.DO_TeacherAbsenceReasons.AnyAsync(a => a.CalendarID == calendarId),
-                    LessonCancellationReasons = !await db.DO_CancellationReasons.AnyAsync(a => a.CalendarID == calendarId),
-                    RoomAvailabilityReasons = !await db.DO_RoomAvailabilityReasons.AnyAsync(a => a.CalendarID == calendarId),
-                    TeacherDetails = !await db.DO_TeacherDetails.AnyAsync(a => a.CalendarID == calendarId),
-                    EmergencyTeacherDetails = !await db.DO_EmergencyTeachers.AnyAsync(a => a.CalendarID == calendarId)
-                };
-            }
-        }
-
-        /// <summary>
         /// Add a new calendar to the database
         /// </summary>
         /// <param name="item"></param>
