@@ -7,6 +7,7 @@ using SelteRia.DBData.Authentication.Model;
 using System.Threading.Tasks;
 using ZenvaFen.Extensions;
 using System.Data.Common;
+using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.SPModels;
 using Microsoft.Data.SqlClient;
 
@@ -58,6 +59,8 @@ namespace SelteRia.DBData.Authentication
             modelBuilder.Entity<UserSchoolLink>().HasKey(new string[] { "UserID", "SchoolID" });
             modelBuilder.Entity<UserFido2>().HasKey(new string[] { "UserID", "CredentialId" });
             modelBuilder.Entity<ClientApplicationVersion>().HasKey(new string[] { "ApplicationID", "Version" });
+            if (Database.IsNpgsql())
+                TDSContext.AdjustForPostgreSQL(modelBuilder);
             base.OnModelCreating(modelBuilder);
         }
 
@@ -68,7 +71,16 @@ namespace SelteRia.DBData.Authentication
         /// strategy, so it can join another context's transaction (SetTransaction). Internal: the
         /// pooled factory in GetContext needs the options constructor to be the only public one.
         /// </summary>
-        internal AuthContext() : base(new DbContextOptionsBuilder<AuthContext>().UseSqlServer(ConnectionString).Options) { }
+        internal AuthContext() : base(UseProvider(new DbContextOptionsBuilder<AuthContext>(), true).Options) { }
+
+        /// <summary>SQL Server, or its PostgreSQL stand-in when TDSContext.IsPostgreSQL (no retry strategy there).</summary>
+        static DbContextOptionsBuilder<AuthContext> UseProvider(DbContextOptionsBuilder<AuthContext> builder, bool noRetry) => TDSContext.IsPostgreSQL
+            ? builder.UseNpgsql(ConnectionString)
+            : builder.UseSqlServer(ConnectionString, options =>
+            {
+                if (!noRetry)
+                    options.EnableRetryOnFailure(5, TimeSpan.FromSeconds(10), null);
+            });
 
         /// <summary>
         /// Runs this context on the connection and inside the transaction of another context, so
@@ -97,15 +109,9 @@ namespace SelteRia.DBData.Authentication
             {
                 __factory = new PooledDbContextFactory<AuthContext>
                 (
-                 new DbContextOptionsBuilder<AuthContext>()
-                   .UseSqlServer(ConnectionString, options =>
-                   {
-                       // The noRetry flag only matters on the call that creates the factory; later
-                       // calls get the retry setting chosen then.
-                       if (!noRetry)
-                           options.EnableRetryOnFailure(5, TimeSpan.FromSeconds(10), null);
-                   })
-                   .Options
+                 // The noRetry flag only matters on the call that creates the factory; later
+                 // calls get the retry setting chosen then.
+                 UseProvider(new DbContextOptionsBuilder<AuthContext>(), noRetry).Options
                 );
             }
             return await __factory.CreateDbContextAsync();

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.Extensions.Logging;
 using ZenvaFen;
 using ZenvaFen.Security;
@@ -147,6 +148,28 @@ namespace SelteRia.DBData.Primary
         {
             ConnectionString = connectionString;
         }
+
+        /// <summary>
+        /// True when the setting DatabaseProvider is "PostgreSQL", SQL Server's stand-in; SQL Server otherwise.
+        /// </summary>
+        public static bool IsPostgreSQL => Settings.GetSetting("DatabaseProvider", "") == "PostgreSQL";
+
+        // The code writes local and UTC times alike, as SQL Server's datetime columns take them.
+        static TDSContext() => AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+
+        /// <summary>
+        /// On the PostgreSQL stand-in only: SQL Server's datetime columns and default functions in PostgreSQL's forms.
+        /// </summary>
+        public static void AdjustForPostgreSQL(ModelBuilder modelBuilder)
+        {
+            foreach (var property in modelBuilder.Model.GetEntityTypes().SelectMany(e => e.GetProperties()))
+            {
+                if (property.FindAnnotation(RelationalAnnotationNames.ColumnType)?.Value is string type && type.StartsWith("datetime", StringComparison.OrdinalIgnoreCase))
+                    property.SetColumnType("timestamp");
+                if (property.GetDefaultValueSql() is string sql)
+                    property.SetDefaultValueSql(sql.Replace("getdate()", "now()", StringComparison.OrdinalIgnoreCase).Replace("newid()", "gen_random_uuid()", StringComparison.OrdinalIgnoreCase));
+            }
+        }
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
             if (!optionsBuilder.IsConfigured)
@@ -154,12 +177,15 @@ namespace SelteRia.DBData.Primary
                 // This path applies no lazy-loading proxies, whatever noLazy says, and no retry
                 // strategy, and it turns on sensitive data logging.
                 if (_noRetry)
-                    optionsBuilder.UseSqlServer(_connectionString ?? "Name=TDS")
+                    (IsPostgreSQL ? optionsBuilder.UseNpgsql(_connectionString ?? "Name=TDS") : optionsBuilder.UseSqlServer(_connectionString ?? "Name=TDS"))
                     .EnableSensitiveDataLogging();
                 else
                 {
                     if (!this._noLazy)
                         optionsBuilder.UseLazyLoadingProxies();
+                    if (IsPostgreSQL)
+                        optionsBuilder.UseNpgsql(_connectionString ?? "Name=TDS");
+                    else
                     optionsBuilder.UseSqlServer(_connectionString ?? "Name=TDS", options =>
                     {
                         if (ResiliencyEnabled)

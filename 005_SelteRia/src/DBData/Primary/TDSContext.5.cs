@@ -201,6 +201,15 @@ namespace SelteRia.DBData.Primary
             modelBuilder.Entity<UserRole_Group>(cfg.ConfigureUserRoleGroups);
             modelBuilder.Entity<UserRole_Membership>(cfg.ConfigureUserRoleMemberships);
             modelBuilder.Entity<UserSystemAccess>(cfg.ConfigureUserSystemAccess);
+            // Several [Key] attributes make a composite key that EF Core takes only from here: its columns in written order.
+            foreach (var entityType in modelBuilder.Model.GetEntityTypes().Where(e => ((IConventionEntityType)e).GetPrimaryKeyConfigurationSource() == ConfigurationSource.DataAnnotation).ToList())
+            {
+                var keys = entityType.ClrType.GetProperties().Where(p => Attribute.IsDefined(p, typeof(System.ComponentModel.DataAnnotations.KeyAttribute))).Select(p => p.Name).ToArray();
+                if (keys.Length > 1)
+                    modelBuilder.Entity(entityType.ClrType).HasKey(keys);
+            }
+            if (Database.IsNpgsql())
+                AdjustForPostgreSQL(modelBuilder);
             OnModelCreatingPartial(modelBuilder);
         }
     }

@@ -68,6 +68,7 @@ namespace SelteRia.DBData.Primary.Model
 		public virtual SO_Line? TaggedParent { get; set; }
 
 		[JsonIgnore]
+		[ForeignKey(nameof(LineTagID))]
 		[InverseProperty(nameof(SO_Line.TaggedParent))]
 		public virtual SO_Line? TaggedChild { get; set; }
 

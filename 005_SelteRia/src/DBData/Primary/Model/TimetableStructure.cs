@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
@@ -5,10 +6,10 @@ using System.ComponentModel.DataAnnotations.Schema;
 namespace SelteRia.DBData.Primary.Model
 {
     /// <summary>
-    /// No key is declared, so EF Core needs one configured elsewhere or this type cannot be
-    /// tracked. It sits in the default schema, not SIF.
+    /// Keyed by code and consumption. It sits in the default schema, not SIF.
     /// </summary>
     [Table("TimetableStructure")]
+    [PrimaryKey(nameof(Code), nameof(ConsumptionID))]
     public class TimetableStructure
     {
         [Required]

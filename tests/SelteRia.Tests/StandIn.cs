@@ -1,0 +1,79 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
+using SelteRia.DBData.Authentication;
+using SelteRia.DBData.Primary;
+using ZenvaFen.Dependency;
+using ZenvaFen.Session;
+using ZenvaFen.Settings;
+
+// Settings, the contexts' connection strings and the transient session are process-wide: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SelteRia.Tests;
+
+/// <summary>
+/// The PostgreSQL stand-in for SQL Server (.ci/start-postgres, 127.0.0.1:5432): settings and contexts configured as the
+/// server's start configures them, and databases created from the model.
+/// </summary>
+public static class StandIn
+{
+    public const string Server = "Host=127.0.0.1;Port=5432;Username=postgres;Include Error Detail=true";
+    public const string AuthDatabase = "tds_test_users";
+
+    private static readonly Lazy<bool> Started = new(() =>
+    {
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["ConnectionStrings:TDS"] = Server + ";Database=[DBNAME]",
+            ["CALLANIX:DatabaseProvider"] = "PostgreSQL",
+            ["CALLANIX:PrimaryDatabaseName"] = "tds_test_primary",
+            ["CALLANIX:MessagingDatabaseName"] = "tds_test_messaging",
+            ["CALLANIX:AuthenticationDatabaseName"] = AuthDatabase,
+            ["CALLANIX:StorageMode"] = "FileSystem",
+            ["UnityCore:Entries:0:Name"] = "Settings",
+            ["UnityCore:Entries:0:Source"] = typeof(ISettingsProvider).AssemblyQualifiedName,
+            ["UnityCore:Entries:0:Target"] = typeof(ZenvaFen.Settings.Settings).FullName,
+            ["UnityCore:Entries:0:Assembly"] = "ZenvaFen",
+        }).Build();
+        var services = new ServiceCollection();
+        services.AddCALLANIXDependency(configuration);
+        services.AddCALLANIXSettings(configuration);
+        TDSContext.ConfigureContext(configuration.GetConnectionString("TDS")!);
+        AuthContext.ConfigureContext(Server + ";Database=" + AuthDatabase);
+        SessionAccess.Transient = true;
+        return true;
+    });
+
+    public static void Start() => _ = Started.Value;
+
+    /// <summary>A fresh school database from the model, made the session's database.</summary>
+    public static TDSContext CreateSchoolDatabase(string name)
+    {
+        Start();
+        Drop(name);
+        var db = new TDSContext(name, noRetry: true);
+        db.Database.EnsureCreated();
+        SessionAccess.Set("Database", name);
+        return db;
+    }
+
+    /// <summary>A fresh authentication database from the model.</summary>
+    public static AuthContext CreateAuthDatabase()
+    {
+        Start();
+        Drop(AuthDatabase);
+        var db = AuthContext.GetContext(noRetry: true).Result;
+        db.Database.EnsureCreated();
+        return db;
+    }
+
+    public static void Drop(string name)
+    {
+        using var connection = new NpgsqlConnection(Server + ";Database=postgres");
+        connection.Open();
+        using var command = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{name}\" WITH (FORCE)", connection);
+        command.ExecuteNonQuery();
+    }
+}
