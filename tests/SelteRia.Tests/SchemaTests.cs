@@ -5,7 +5,7 @@ public class SchemaTests
     [Fact]
     public void BothModelsCreateOnTheStandIn()
     {
-        using var school = StandIn.CreateSchoolDatabase("tds_test_schema");
+        using var school = StandIn.CreateSchoolDatabase("schema");
         using var auth = StandIn.CreateAuthDatabase();
         Assert.True(school.Model.GetEntityTypes().Count() > 300);
     }

@@ -20,7 +20,9 @@ namespace SelteRia.Tests;
 public static class StandIn
 {
     public const string Server = "Host=127.0.0.1;Port=5432;Username=postgres;Include Error Detail=true";
-    public const string AuthDatabase = "tds_test_users";
+    /// <summary>Every database a test makes is named with this prefix (TDS_TEST_DB_PREFIX), so test runs side by side keep apart.</summary>
+    public static readonly string Prefix = Environment.GetEnvironmentVariable("TDS_TEST_DB_PREFIX") ?? "tds_test";
+    public static readonly string AuthDatabase = Prefix + "_users";
 
     private static readonly Lazy<bool> Started = new(() =>
     {
@@ -28,8 +30,8 @@ public static class StandIn
         {
             ["ConnectionStrings:TDS"] = Server + ";Database=[DBNAME]",
             ["CALLANIX:DatabaseProvider"] = "PostgreSQL",
-            ["CALLANIX:PrimaryDatabaseName"] = "tds_test_primary",
-            ["CALLANIX:MessagingDatabaseName"] = "tds_test_messaging",
+            ["CALLANIX:PrimaryDatabaseName"] = Prefix + "_primary",
+            ["CALLANIX:MessagingDatabaseName"] = Prefix + "_messaging",
             ["CALLANIX:AuthenticationDatabaseName"] = AuthDatabase,
             ["CALLANIX:StorageMode"] = "FileSystem",
             ["UnityCore:Entries:0:Name"] = "Settings",
@@ -48,10 +50,11 @@ public static class StandIn
 
     public static void Start() => _ = Started.Value;
 
-    /// <summary>A fresh school database from the model, made the session's database.</summary>
+    /// <summary>A fresh school database from the model (named Prefix_name), made the session's database.</summary>
     public static TDSContext CreateSchoolDatabase(string name)
     {
         Start();
+        name = Prefix + "_" + name;
         Drop(name);
         var db = new TDSContext(name, noRetry: true);
         db.Database.EnsureCreated();
