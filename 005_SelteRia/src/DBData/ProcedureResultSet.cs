@@ -29,47 +29,86 @@ namespace SelteRia.DBData
 
     /// <summary>
     /// Runs stored procedures on a context's connection (and its current transaction).
+    /// On the PostgreSQL stand-in (Npgsql) each procedure is a function of the same name (stubs/PostgreSQL/Procedures):
+    /// it is called with named notation, SELECT * FROM Name(Param => @Param, …), its rows being the result set;
+    /// OUTPUT parameters are not passed, they come back as the columns (named as they are) of its one row;
+    /// a procedure of several result sets returns SETOF refcursor, one cursor a set in the order of the type list,
+    /// each fetched (FETCH ALL) inside a transaction. StoredProcedureCollection's EXEC forms call SELECT Name(@p0, …)
+    /// positionally, the one value standing for the RETURN status or the OUTPUT value.
     /// </summary>
     public static class StoredProcedureExtensions
     {
         public static async Task<ProcedureResultSet> MultipleResultStoredProcedure(this DbContext context, string procName, DbParameter[] parameters, Type[] resultTypes)
         {
             var result = new ProcedureResultSet();
+            // Stand-in: several result sets come as cursors (see the class summary), fetched in a transaction.
+            var cursors = context.Database.IsNpgsql() && resultTypes.Length > 1;
+            await using var transaction = cursors && context.Database.CurrentTransaction == null ? await context.Database.BeginTransactionAsync() : null;
             await using var command = await CreateCommand(context, procName, parameters);
             await using var reader = await command.ExecuteReaderAsync();
+            if (cursors)
+            {
+                var names = new List<string>();
+                while (await reader.ReadAsync())
+                    names.Add(reader.GetString(0));
+                await reader.CloseAsync();
+                foreach (var (name, type) in names.Zip(resultTypes))
+                {
+                    await using var fetch = context.Database.GetDbConnection().CreateCommand();
+                    fetch.CommandText = "FETCH ALL IN \"" + name.Replace("\"", "\"\"") + "\"";
+                    fetch.Transaction = context.Database.CurrentTransaction.GetDbTransaction();
+                    await using var cursor = await fetch.ExecuteReaderAsync();
+                    result.Add(type, await ReadRows(cursor, type));
+                }
+                if (transaction != null)
+                    await transaction.CommitAsync();
+                return result;
+            }
             var i = 0;
             do
             {
                 if (i >= resultTypes.Length)
                     break;
                 var type = resultTypes[i++];
-                var rows = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
-                var columns = Enumerable.Range(0, reader.FieldCount)
-                    .Select(c => (Index: c, Property: type.GetProperty(reader.GetName(c), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)))
-                    .Where(c => c.Property != null && c.Property.CanWrite).ToArray();
-                while (await reader.ReadAsync())
-                {
-                    var row = Activator.CreateInstance(type);
-                    foreach (var (index, property) in columns)
-                    {
-                        var value = reader.GetValue(index);
-                        if (value == DBNull.Value)
-                            continue;
-                        var target = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                        property.SetValue(row, target.IsEnum ? Enum.ToObject(target, value)
-                            : target.IsInstanceOfType(value) ? value : Convert.ChangeType(value, target));
-                    }
-                    rows.Add(row);
-                }
-                result.Add(type, rows);
+                result.Add(type, await ReadRows(reader, type));
             } while (await reader.NextResultAsync());
             return result;
+        }
+
+        private static async Task<IList> ReadRows(DbDataReader reader, Type type)
+        {
+            var rows = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+            var columns = Enumerable.Range(0, reader.FieldCount)
+                .Select(c => (Index: c, Property: type.GetProperty(reader.GetName(c), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)))
+                .Where(c => c.Property != null && c.Property.CanWrite).ToArray();
+            while (await reader.ReadAsync())
+            {
+                var row = Activator.CreateInstance(type);
+                foreach (var (index, property) in columns)
+                {
+                    var value = reader.GetValue(index);
+                    if (value == DBNull.Value)
+                        continue;
+                    var target = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                    property.SetValue(row, target.IsEnum ? Enum.ToObject(target, value)
+                        : target.IsInstanceOfType(value) ? value : Convert.ChangeType(value, target));
+                }
+                rows.Add(row);
+            }
+            return rows;
         }
 
         public static async Task<int?> NoResultStoredProcedure(this DbContext context, string procName, DbParameter[] parameters)
         {
             await using var command = await CreateCommand(context, procName, parameters);
-            return await command.ExecuteNonQueryAsync();
+            if (!context.Database.IsNpgsql())
+                return await command.ExecuteNonQueryAsync();
+            // On the stand-in the OUTPUT parameters come back as the columns of the function's one row, named as they are.
+            await using var reader = await command.ExecuteReaderAsync();
+            if (await reader.ReadAsync())
+                foreach (var p in parameters.Where(p => p.Direction != ParameterDirection.Input))
+                    p.Value = reader[p.ParameterName.TrimStart('@')];
+            return reader.RecordsAffected;
         }
 
         private static async Task<DbCommand> CreateCommand(DbContext context, string procName, DbParameter[] parameters)
@@ -80,6 +119,15 @@ namespace SelteRia.DBData
             var command = connection.CreateCommand();
             command.CommandText = procName;
             command.CommandType = CommandType.StoredProcedure;
+            // On the PostgreSQL stand-in a procedure is a function of the same name (stubs/PostgreSQL/Procedures), called with
+            // named notation on the command's own parameters; OUTPUT parameters are not passed but come back as columns.
+            var npgsql = context.Database.IsNpgsql();
+            if (npgsql)
+            {
+                var inputs = (parameters ?? Array.Empty<DbParameter>()).Where(p => p.Direction != ParameterDirection.Output).Select(p => p.ParameterName.TrimStart('@')).ToArray();
+                command.CommandText = "SELECT * FROM " + procName + "(" + string.Join(", ", inputs.Select(n => n + " => @" + n)) + ")";
+                command.CommandType = CommandType.Text;
+            }
             command.Transaction = context.Database.CurrentTransaction?.GetDbTransaction();
             if (context.Database.GetCommandTimeout() is int timeout)
                 command.CommandTimeout = timeout;
@@ -87,7 +135,15 @@ namespace SelteRia.DBData
             {
                 // A parameter left null would count as not supplied; the procedure gets NULL.
                 p.Value ??= DBNull.Value;
-                command.Parameters.Add(p);
+                if (!npgsql)
+                    command.Parameters.Add(p);
+                else if (p.Direction != ParameterDirection.Output)
+                {
+                    var copy = command.CreateParameter();
+                    copy.ParameterName = p.ParameterName.TrimStart('@');
+                    copy.Value = p.Value;
+                    command.Parameters.Add(copy);
+                }
             }
             return command;
         }

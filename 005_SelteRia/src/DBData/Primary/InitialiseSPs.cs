@@ -21,6 +21,12 @@ namespace SelteRia.DBData.Primary;
 
 public class InitialiseSPs
 {
+    /// <summary>
+    /// Where the procedures' and functions' resource names start: on the PostgreSQL stand-in its forms (stubs/PostgreSQL,
+    /// each script dropping its function first) are installed instead of the T-SQL ones.
+    /// </summary>
+    static string Resources => TDSContext.IsPostgreSQL ? "SelteRia.StandIn.PostgreSQL." : "SelteRia.DBData.Primary.";
+
     protected static void LogInfo(string message)
     {
         System.Diagnostics.Trace.TraceInformation(message);
@@ -39,8 +45,8 @@ public class InitialiseSPs
         Dictionary<string, Dictionary<string, Dictionary<string, string>>> result = [];
         string? primary = Settings.GetSetting("PrimaryDatabaseName", "");
         Assembly assembly = typeof(Initialise).Assembly;
-        var procedures = assembly.GetManifestResourceNames().Where(a => a.StartsWith(@"SelteRia.DBData.Primary.Procedures"));
-        var functions = assembly.GetManifestResourceNames().Where(a => a.StartsWith(@"SelteRia.DBData.Primary.Functions"));
+        var procedures = assembly.GetManifestResourceNames().Where(a => a.StartsWith(Resources + "Procedures"));
+        var functions = assembly.GetManifestResourceNames().Where(a => a.StartsWith(Resources + "Functions"));
 
         var databases = new List<string>();
         using (AuthContext ctx = await AuthContext.GetContext(false))
@@ -89,8 +95,8 @@ public class InitialiseSPs
     {
         Dictionary<string, Dictionary<string, Dictionary<string, string>>> result = [];
         Assembly assembly = typeof(Initialise).Assembly;
-        var procedures = assembly.GetManifestResourceNames().Where(a => a.StartsWith(@"SelteRia.DBData.Primary.Procedures"));
-        var functions = assembly.GetManifestResourceNames().Where(a => a.StartsWith(@"SelteRia.DBData.Primary.Functions"));
+        var procedures = assembly.GetManifestResourceNames().Where(a => a.StartsWith(Resources + "Procedures"));
+        var functions = assembly.GetManifestResourceNames().Where(a => a.StartsWith(Resources + "Functions"));
 
         Dictionary<string, Dictionary<string, string>> processLog = [];
         await ProcessDBProcedures(database, procedures, functions, assembly, processLog, logger);
@@ -111,8 +117,8 @@ public class InitialiseSPs
     public static async Task InitialiseSingleSeparatedDB(string database, ILogger? logger = null)
     {
         Assembly assembly = typeof(Initialise).Assembly;
-        var procedures = assembly.GetManifestResourceNames().Where(a => a.StartsWith(@"SelteRia.DBData.Primary.Procedures"));
-        var functions = assembly.GetManifestResourceNames().Where(a => a.StartsWith(@"SelteRia.DBData.Primary.Functions"));
+        var procedures = assembly.GetManifestResourceNames().Where(a => a.StartsWith(Resources + "Procedures"));
+        var functions = assembly.GetManifestResourceNames().Where(a => a.StartsWith(Resources + "Functions"));
 
         await ProcessDBProcedures(database, procedures, functions, assembly, null, logger);
     }
@@ -167,13 +173,13 @@ public class InitialiseSPs
             {
                 // Existing procedures and functions are dropped and recreated, so each script only
                 // needs to contain a CREATE statement.
-                if (await CheckSPExists(database, GetProcedureName(procedure)))
+                if (!TDSContext.IsPostgreSQL && await CheckSPExists(database, GetProcedureName(procedure)))
                     await DropSP(database, GetProcedureName(procedure));
                 await AddProcedure(database, assembly, procedure);
             }
             foreach (var function in functions)
             {
-                if (await CheckFunctionExists(database, GetProcedureName(function)))
+                if (!TDSContext.IsPostgreSQL && await CheckFunctionExists(database, GetProcedureName(function)))
                     await DropFunction(database, GetProcedureName(function));
                 await AddProcedure(database, assembly, function);
             }

@@ -46,6 +46,8 @@ namespace SelteRia.DBData.Primary
             // "Proc @p0, @p1, @p2". ExecuteSqlRawAsync binds plain values to @p0, @p1, … by
             // position, so argument order must match the procedure's parameter order exactly.
             var nameWithParams = procName + " " + string.Join(", ", Enumerable.Range(0, parameters.Length).Select(x => "@p" + x));
+            if (context.Database.IsNpgsql())
+                return await execFunction<int?>(procName, parameters);
 
             // The output parameter is appended after the positional values so that their @pN
             // indexes stay unchanged; Last() below relies on it staying at the end.
@@ -78,6 +80,8 @@ namespace SelteRia.DBData.Primary
             }
 
             var nameWithParams = procName + " " + string.Join(", ", Enumerable.Range(0, parameters.Length).Select(x => "@p" + x));
+            if (context.Database.IsNpgsql())
+                return await execFunction<T>(procName, parameters);
 
             // Strings need an explicit size on an output parameter or SqlClient rejects it;
             // int.MaxValue lets nvarchar(max) text come back whole.
@@ -100,6 +104,13 @@ namespace SelteRia.DBData.Primary
             // suits procedures whose return status is the wanted integer.
             return (T)((parameters.Last() as SqlParameter).Value);
         }
+
+        /// <summary>
+        /// The EXEC forms on the PostgreSQL stand-in: "SELECT Proc(@p0, @p1, …)" on the same positional values, the
+        /// function's one value standing for the RETURN status or the OUTPUT value (see StoredProcedureExtensions).
+        /// </summary>
+        private Task<T> execFunction<T>(string procName, object[] parameters) =>
+            context.Database.SqlQueryRaw<T>("SELECT " + procName + "(" + string.Join(", ", Enumerable.Range(0, parameters.Length).Select(x => "@p" + x)) + ") AS \"Value\"", parameters).SingleAsync();
 
         private async Task<int?> execSPNoReturnNamedParameters(string procName, params SqlParameter[] parameters)
         {
@@ -131,6 +142,8 @@ namespace SelteRia.DBData.Primary
             }
 
             var nameWithParams = procName + " " + string.Join(", ", Enumerable.Range(0, parameters.Length).Select(x => "@p" + x));
+            if (context.Database.IsNpgsql())
+                return await execFunction<T>(procName, parameters);
 
             parameters = parameters.Concat(new object[]
             {
