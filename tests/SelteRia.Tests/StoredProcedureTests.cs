@@ -1,0 +1,83 @@
+using Microsoft.EntityFrameworkCore;
+using Npgsql;
+using SelteRia.Business;
+using SelteRia.DBData.Authentication;
+using SelteRia.DBData.Primary;
+
+namespace SelteRia.Tests;
+
+/// <summary>
+/// The stored procedures on the stand-in: installed by InitialiseSPs (and the authentication database's Initialise),
+/// called through the jobs that use them.
+/// </summary>
+public class StoredProcedureTests : IClassFixture<StoredProcedureTests.Databases>
+{
+    /// <summary>A school database and the authentication database, each with its procedures installed.</summary>
+    public class Databases
+    {
+        public readonly string School;
+
+        public Databases()
+        {
+            using (var db = StandIn.CreateSchoolDatabase("sp"))
+                School = db.Database.GetDbConnection().Database;
+            InitialiseSPs.InitialiseSingleSeparatedDB(School).Wait();
+            using var auth = StandIn.CreateAuthDatabase();
+            SelteRia.DBData.Authentication.Initialise.InitialiseProcedures(auth).Wait();
+            // School 1 with its user 1 (person 1, active) and client system 1, in both databases; the rows refer to
+            // each other (a person's creator is a user), so they go in without the foreign-key checks.
+            Execute(School, """
+                SET session_replication_role = replica;
+                INSERT INTO "School" ("ID", "Name", "DisplayName", "ExpiryMonth", "Status", "Timezone", "AuthenticationMode", "AutoAccountCreation") VALUES (1, 'School', 'School', 12, true, 'UTC', 0, false);
+                INSERT INTO "Person" ("ID", "Title", "FirstName", "LastName", "Gender", "CreatedOn", "CreatedBy", "EditedOn", "EditedBy", "Status", "IsDeleted", "IsArchived") VALUES (1, '', 'Ada', 'Lovelace', 'F', now(), 1, now(), 1, true, false, false);
+                INSERT INTO "User" ("UserID", "PersonID", "Username", "PasswordSalt", "Password", "WorkTitle", "FailAttempts", "Locked", "CreatedOn", "CreatedBy", "EditedOn", "EditedBy", "IsDeleted") VALUES (1, 1, 'ada', '', '', '', 0, false, now(), 1, now(), 1, false);
+                INSERT INTO "SchoolPeople" ("SchoolID", "PersonID") VALUES (1, 1);
+                INSERT INTO "ClientSystem" ("ID", "Name", "Description", "IdentificationToken", "AuthenticationToken", "ReadSinglePermissions", "ReadMultiPermissions", "ReadAdminPermissions", "WriteSinglePermissions", "WriteMultiPermissions", "WriteAdminPermissions", "SchoolID", "EnforceStrictPaths", "Order", "Live", "CreatedOn", "CreatedBy", "EditedOn", "EditedBy") VALUES (1, 'Console', '', gen_random_uuid(), gen_random_uuid(), 0, 0, 0, 0, 0, 0, 1, false, 1, true, now(), 1, now(), 1);
+                """);
+            Execute(StandIn.AuthDatabase, $"""
+                INSERT INTO "Schools" ("SchoolID", "Name", "Database", "RequireTwoFactor", "RequireTwoFactorFido2", "SupportAccess", "AuthenticationMode") VALUES (1, 'School', '{School}', false, false, false, 0);
+                INSERT INTO "Users" ("UserID", "Username", "FirstName", "LastName", "FailAttempts", "Active", "Locked", "PasswordUpdate") VALUES (1, 'ada', 'Ada', 'Lovelace', 0, true, false, false);
+                INSERT INTO "UserSchoolLink" ("UserID", "SchoolID") VALUES (1, 1);
+                """);
+        }
+
+        public static void Execute(string database, string sql)
+        {
+            using var connection = new NpgsqlConnection(StandIn.Server + ";Database=" + database);
+            connection.Open();
+            using var command = new NpgsqlCommand(sql, connection);
+            command.ExecuteNonQuery();
+        }
+    }
+
+    private readonly Databases databases;
+
+    public StoredProcedureTests(Databases databases) => this.databases = databases;
+
+    [Fact]
+    public async Task EveryStandInProcedureInstalls()
+    {
+        var log = await InitialiseSPs.InitialisePrimaryDatabase(databases.School);
+        Assert.Equal("False", log["processedDatabases"][databases.School]["Error"]);
+        var names = typeof(TDSContext).Assembly.GetManifestResourceNames()
+            .Where(a => a.StartsWith("SelteRia.StandIn.PostgreSQL.Procedures.") || a.StartsWith("SelteRia.StandIn.PostgreSQL.Functions."))
+            .Select(a => a.Split('.')[^2].ToLower()).ToArray();
+        using var db = new TDSContext(databases.School, true, true);
+        var installed = await db.Database.SqlQueryRaw<string>("SELECT proname AS \"Value\" FROM pg_proc").ToArrayAsync();
+        Assert.NotEmpty(names);
+        Assert.Empty(names.Except(installed));
+    }
+
+    [Fact]
+    public async Task SignInOpensASessionTheAuthenticationDatabaseReports()
+    {
+        var response = await AuthenticationData.AuthenticateUser(1);
+
+        using var db = new TDSContext(databases.School, true, true);
+        var session = await db.UserSessions.SingleAsync(a => a.AuthenticationToken == response.AuthenticationIdentifier);
+        Assert.Equal(response.SessionIdentifier, session.SessionID);
+        using var auth = await AuthContext.GetContext();
+        var details = Assert.Single(await auth.CORE_GetSessionDetails(response.AuthenticationIdentifier, true));
+        Assert.Equal((1, "ada", databases.School), (details.UserID, details.Username, details.Database));
+    }
+}
