@@ -30,7 +30,8 @@ namespace SelteRia.DBData
     /// <summary>
     /// Runs stored procedures on a context's connection (and its current transaction).
     /// On the PostgreSQL stand-in (Npgsql) each procedure is a function of the same name (stubs/PostgreSQL/Procedures):
-    /// it is called with named notation, SELECT * FROM Name(Param => @Param, …), its rows being the result set;
+    /// it is called with named notation, SELECT * FROM Name("param" => @Param, …) (names in lower case, as PostgreSQL folds
+    /// the function's unquoted parameter names), its rows being the result set;
     /// OUTPUT parameters are not passed, they come back as the columns (named as they are) of its one row;
     /// a procedure of several result sets returns SETOF refcursor, one cursor a set in the order of the type list,
     /// each fetched (FETCH ALL) inside a transaction. StoredProcedureCollection's EXEC forms call SELECT Name(@p0, …)
@@ -125,7 +126,7 @@ namespace SelteRia.DBData
             if (npgsql)
             {
                 var inputs = (parameters ?? Array.Empty<DbParameter>()).Where(p => p.Direction != ParameterDirection.Output).Select(p => p.ParameterName.TrimStart('@')).ToArray();
-                command.CommandText = "SELECT * FROM " + procName + "(" + string.Join(", ", inputs.Select(n => n + " => @" + n)) + ")";
+                command.CommandText = "SELECT * FROM " + procName + "(" + string.Join(", ", inputs.Select(n => "\"" + n.ToLowerInvariant() + "\" => @" + n)) + ")";
                 command.CommandType = CommandType.Text;
             }
             command.Transaction = context.Database.CurrentTransaction?.GetDbTransaction();
