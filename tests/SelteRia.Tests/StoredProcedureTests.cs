@@ -3,6 +3,7 @@ using Npgsql;
 using SelteRia.Business;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
+using ZenvaFen.Session;
 
 namespace SelteRia.Tests;
 
@@ -52,7 +53,11 @@ public class StoredProcedureTests : IClassFixture<StoredProcedureTests.Databases
 
     private readonly Databases databases;
 
-    public StoredProcedureTests(Databases databases) => this.databases = databases;
+    public StoredProcedureTests(Databases databases)
+    {
+        this.databases = databases;
+        SessionAccess.Set("Database", databases.School);
+    }
 
     [Fact]
     public async Task EveryStandInProcedureInstalls()
@@ -79,5 +84,53 @@ public class StoredProcedureTests : IClassFixture<StoredProcedureTests.Databases
         using var auth = await AuthContext.GetContext();
         var details = Assert.Single(await auth.CORE_GetSessionDetails(response.AuthenticationIdentifier, true));
         Assert.Equal((1, "ada", databases.School), (details.UserID, details.Username, details.Database));
+    }
+
+    [Fact]
+    public async Task MessagingContactsAreTheSchoolsOtherUsers()
+    {
+        Databases.Execute(databases.School, """
+            SET session_replication_role = replica;
+            INSERT INTO "Person" ("ID", "Title", "FirstName", "LastName", "Gender", "CreatedOn", "CreatedBy", "EditedOn", "EditedBy", "Status", "IsDeleted", "IsArchived") VALUES (2, '', 'Charles', 'Babbage', 'M', now(), 1, now(), 1, true, false, false);
+            INSERT INTO "User" ("UserID", "PersonID", "Username", "PasswordSalt", "Password", "WorkTitle", "FailAttempts", "Locked", "CreatedOn", "CreatedBy", "EditedOn", "EditedBy", "IsDeleted") VALUES (2, 2, 'charles', '', '', '', 0, false, now(), 1, now(), 1, false);
+            INSERT INTO "SchoolPeople" ("SchoolID", "PersonID") VALUES (1, 2);
+            """);
+
+        var contacts = await SelteRia.Messaging.Messaging.GetContacts(1, 1);
+
+        Assert.Equal(("charles", "Babbage"), contacts.Select(a => (a.Username, a.LastName)).Single());
+        Assert.Equal([99], await SelteRia.Messaging.Messaging.VerifyContacts(1, 1, [2, 99]));
+    }
+
+    [Fact]
+    public async Task FolderDigestChangesWithTheFolder()
+    {
+        Databases.Execute(databases.School, """
+            SET session_replication_role = replica;
+            INSERT INTO "Folder" ("ID", "SchoolID", "Recycled", "Published", "Archive", "Name", "CreatedOn", "CreatedBy", "EditedOn", "EditedBy") VALUES (100, 1, false, false, false, 'Digest', now(), 1, now(), 1);
+            """);
+        var empty = await SystemIO.FolderDigest(1, 100);
+        Databases.Execute(databases.School, """
+            SET session_replication_role = replica;
+            INSERT INTO "TDFX" ("ID", "Name", "DisplayName", "SchoolID", "FolderID", "Status", "Version", "CreatedOn", "CreatedBy", "FileData", "EditedOn", "EditedBy", "NeedsPublish", "PublishedBy", "Deleted") VALUES (100, 'A', 'A', 1, 100, 0, 9, now(), 1, '', now(), 1, false, 1, false);
+            """);
+
+        Assert.Equal(await SystemIO.FolderDigest(1, 100), await SystemIO.FolderDigest(1, 100));
+        Assert.NotEqual(empty, await SystemIO.FolderDigest(1, 100));
+    }
+
+    [Fact]
+    public async Task RecyclingLinkedItemsRecyclesWhatARecycledFolderHolds()
+    {
+        Databases.Execute(databases.School, """
+            SET session_replication_role = replica;
+            INSERT INTO "Folder" ("ID", "SchoolID", "Recycled", "Published", "Archive", "Name", "CreatedOn", "CreatedBy", "EditedOn", "EditedBy", "RecycledOn", "RecycledBy") VALUES (200, 1, false, false, false, 'Recycled', now(), 1, now(), 1, now(), 1);
+            INSERT INTO "TDFX" ("ID", "Name", "DisplayName", "SchoolID", "FolderID", "Status", "Version", "CreatedOn", "CreatedBy", "FileData", "EditedOn", "EditedBy", "NeedsPublish", "PublishedBy", "Deleted") VALUES (200, 'B', 'B', 1, 200, 0, 9, now(), 1, '', now(), 1, false, 1, false);
+            """);
+
+        await SystemIO.UnifiedLinkedItemRecycle(1, 1);
+
+        using var db = new TDSContext(databases.School, true, true);
+        Assert.NotNull((await db.TDFXes.SingleAsync(a => a.ID == 200)).RecycledOn);
     }
 }
