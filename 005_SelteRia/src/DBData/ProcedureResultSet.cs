@@ -33,9 +33,10 @@ namespace SelteRia.DBData
     /// it is called with named notation, SELECT * FROM Name("param" => @Param, …) (names in lower case, as PostgreSQL folds
     /// the function's unquoted parameter names), its rows being the result set;
     /// OUTPUT parameters are not passed, they come back as the columns (named as they are) of its one row;
-    /// a procedure of several result sets returns SETOF refcursor, one cursor a set in the order of the type list,
-    /// each fetched (FETCH ALL) inside a transaction. StoredProcedureCollection's EXEC forms call SELECT Name(@p0, …)
-    /// positionally, the one value standing for the RETURN status or the OUTPUT value.
+    /// a procedure of several result sets returns SETOF refcursor, one (unnamed) cursor a set in the order of the type
+    /// list, each fetched (FETCH ALL) inside a transaction. StoredProcedureCollection's EXEC forms call SELECT Name(@p0, …)
+    /// positionally, the one value standing for the RETURN status or the OUTPUT value (an integer, 0, where the
+    /// procedure returns nothing else).
     /// </summary>
     public static class StoredProcedureExtensions
     {
@@ -58,6 +59,7 @@ namespace SelteRia.DBData
                     await using var fetch = context.Database.GetDbConnection().CreateCommand();
                     fetch.CommandText = "FETCH ALL IN \"" + name.Replace("\"", "\"\"") + "\"";
                     fetch.Transaction = context.Database.CurrentTransaction.GetDbTransaction();
+                    fetch.CommandTimeout = command.CommandTimeout;
                     await using var cursor = await fetch.ExecuteReaderAsync();
                     result.Add(type, await ReadRows(cursor, type));
                 }
