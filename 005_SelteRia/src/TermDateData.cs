@@ -62,7 +62,8 @@ namespace SelteRia
 
             // Any stored definition for the same campus and year blocks the whole batch, and
             // nothing is saved.
-            if (await ctx.TermDates.AnyAsync(a => years.Any(b => b.CampusID == a.CampusID && b.Year == a.Year )))
+            int[] campusIds = items.Select(a => a.CampusID).ToArray();
+            if ((await ctx.TermDates.Where(a => campusIds.Contains(a.CampusID)).ToArrayAsync()).Any(a => years.Any(b => b.CampusID == a.CampusID && b.Year == a.Year )))
                 throw new InvalidInputException("There can be only one term date definition per year");
 
             foreach (var item in items)
@@ -109,7 +110,8 @@ namespace SelteRia
 
             // Rows with the item's own ID are excluded, so keeping a record's existing year is not
             // reported as a clash with itself.
-            if (await ctx.TermDates.AnyAsync(a => years.Any(b => b.CampusID == a.CampusID && b.Year == a.Year && b.ID != a.ID )))
+            int[] campusIds = items.Select(a => a.CampusID).ToArray();
+            if ((await ctx.TermDates.Where(a => campusIds.Contains(a.CampusID)).ToArrayAsync()).Any(a => years.Any(b => b.CampusID == a.CampusID && b.Year == a.Year && b.ID != a.ID )))
                 throw new InvalidInputException("There can be only one term date definition per year");
 
             int[] ids = items.Select(a => a.ID).ToArray();
