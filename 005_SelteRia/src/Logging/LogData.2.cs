@@ -147,7 +147,7 @@ namespace SelteRia.Logging
             {
                 var query = from p in db.SystemLog_Students
                     join q in db.SystemLog_StudentLinks on p.ID equals q.StudentLogID
-                    where q.SystemLog.DataID.Equals(studentId) && q.SystemLog.DataType.Equals(DataType.Student)
+                    where q.SystemLog.DataID.Equals(studentId) && q.SystemLog.DataType.Equals((int)DataType.Student)
                     select new StudentLogDataSet
                     {
                         Student = p,
@@ -169,7 +169,7 @@ namespace SelteRia.Logging
             {
                 var query = from p in db.SystemLog_Students
                     join q in db.SystemLog_StudentLinks on p.ID equals q.StudentLogID
-                    where q.SystemLog.DataID.Equals(studentId) && q.SystemLog.DataType.Equals(DataType.Student)
+                    where q.SystemLog.DataID.Equals(studentId) && q.SystemLog.DataType.Equals((int)DataType.Student)
                     select new StudentLogDataSet
                     {
                         Student = p,
@@ -198,7 +198,7 @@ namespace SelteRia.Logging
             {
                 var query = from p in db.SystemLog_Teachers
                     join q in db.SystemLog_TeacherLinks on p.ID equals q.TeacherLogID
-                    where q.SystemLog.DataID.Equals(teacherId) && q.SystemLog.DataType.Equals(DataType.Teacher)
+                    where q.SystemLog.DataID.Equals(teacherId) && q.SystemLog.DataType.Equals((int)DataType.Teacher)
                     select new TeacherLogDataSet
                     {
                         Teacher = p,
@@ -220,7 +220,7 @@ namespace SelteRia.Logging
             {
                 var query = from p in db.SystemLog_Teachers
                     join q in db.SystemLog_TeacherLinks on p.ID equals q.TeacherLogID
-                    where q.SystemLog.DataID.Equals(teacherId) && q.SystemLog.DataType.Equals(DataType.Teacher)
+                    where q.SystemLog.DataID.Equals(teacherId) && q.SystemLog.DataType.Equals((int)DataType.Teacher)
                     select new TeacherLogDataSet
                     {
                         Teacher = p,
@@ -249,7 +249,7 @@ namespace SelteRia.Logging
             {
                 var query = from p in db.SystemLog_Subjects
                     join q in db.SystemLog_SubjectLinks on p.ID equals q.SubjectLogID
-                    where q.SystemLog.DataID.Equals(subjectId) && q.SystemLog.DataType.Equals(DataType.Subject)
+                    where q.SystemLog.DataID.Equals(subjectId) && q.SystemLog.DataType.Equals((int)DataType.Subject)
                     select new SubjectLogDataSet
                     {
                         Subject = p,
@@ -271,7 +271,7 @@ namespace SelteRia.Logging
             {
                 var query = from p in db.SystemLog_Subjects
                     join q in db.SystemLog_SubjectLinks on p.ID equals q.SubjectLogID
-                    where q.SystemLog.DataID.Equals(subjectId) && q.SystemLog.DataType.Equals(DataType.Subject)
+                    where q.SystemLog.DataID.Equals(subjectId) && q.SystemLog.DataType.Equals((int)DataType.Subject)
                     select new SubjectLogDataSet
                     {
                         Subject = p,
@@ -300,7 +300,7 @@ namespace SelteRia.Logging
             {
                 var query = from p in db.SystemLog_Rooms
                     join q in db.SystemLog_RoomLinks on p.ID equals q.RoomLogID
-                    where q.SystemLog.DataID.Equals(roomId) && q.SystemLog.DataType.Equals(DataType.Room)
+                    where q.SystemLog.DataID.Equals(roomId) && q.SystemLog.DataType.Equals((int)DataType.Room)
                     select new RoomLogDataSet
                     {
                         Room = p,
@@ -321,7 +321,7 @@ namespace SelteRia.Logging
             {
                 var query = from p in db.SystemLog_Rooms
                     join q in db.SystemLog_RoomLinks on p.ID equals q.RoomLogID
-                    where q.SystemLog.DataID.Equals(roomId) && q.SystemLog.DataType.Equals(DataType.Room)
+                    where q.SystemLog.DataID.Equals(roomId) && q.SystemLog.DataType.Equals((int)DataType.Room)
                     select new RoomLogDataSet
                     {
                         Room = p,
@@ -349,7 +349,7 @@ namespace SelteRia.Logging
             {
                 var query = from p in db.SystemLog_Users
                     join q in db.SystemLog_UserLinks on p.ID equals q.UserLogID
-                    where q.SystemLog.DataID.Equals(userId) && q.SystemLog.DataType.Equals(DataType.User)
+                    where q.SystemLog.DataID.Equals(userId) && q.SystemLog.DataType.Equals((int)DataType.User)
                     select new UserLogDataSet
                     {
                         User = p,
@@ -369,7 +369,7 @@ namespace SelteRia.Logging
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 result = await filterExpression.GenerateFilteredQuery(
-                    db.SystemLogs.Where(p => p.FileType.Equals(fileType) && p.FileID.Equals(fileId))).CountAsync();
+                    db.SystemLogs.Where(p => p.FileType.Equals((int)fileType) && p.FileID.Equals(fileId))).CountAsync();
             }
 
             return result;
