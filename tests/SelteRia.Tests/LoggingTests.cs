@@ -76,4 +76,16 @@ public class LoggingTests : IClassFixture<LoggingSchool>
         Assert.Equal(1, await LogData.GetRoomLogEntryCount(4, User));
         Assert.Equal("L1", Assert.Single(await LogData.GetRoomLogEntries(4, 0, 10, User)).Code);
     }
+
+    [Fact]
+    public async Task TheSummaryHoldsTheLatestTeacherAndOrganiserChanges()
+    {
+        await Log.AddLog(Log.Operation.Edit, Log.DataType.Teacher, 9, "Smith", "SMI", "LastName", "Smith", "Smyth", User);
+        await Log.AddLog(Log.Operation.Add, Log.DataType.Calendar, 2, "Term 1", "T1", "Name", null, "Term 1", User);
+
+        var summary = LogSummary.GetLogSummary(School, User);
+
+        Assert.Equal("Changed LastName Smith to Smyth", Assert.Single(summary.TeacherMessages).Message);
+        Assert.Equal("Calendar T1 was added", Assert.Single(summary.DOMessages).Message);
+    }
 }

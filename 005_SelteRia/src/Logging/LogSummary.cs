@@ -81,7 +81,7 @@ namespace SelteRia.Logging
         {
             // Take(5) runs after the descending sort, so these are the five most recent rows, not
             // an arbitrary five.
-            foreach (var logEntry in db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && p.DataType.Equals(Log.DataType.Student)).OrderByDescending(p => p.ActionDate).Take(5))
+            foreach (var logEntry in db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && p.DataType.Equals((int)Log.DataType.Student)).OrderByDescending(p => p.ActionDate).Take(5).ToArray())
             {
                 // Deferred query; each Single() below runs it again, and it throws when the acting
                 // user has no Users row.
@@ -125,7 +125,7 @@ namespace SelteRia.Logging
         /// </summary>
         void ProcessTeacherMessages(int schoolId, TDSContext db)
         {
-            foreach (var logEntry in db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && p.DataType.Equals(Log.DataType.Teacher)).OrderByDescending(p => p.ActionDate).Take(5))
+            foreach (var logEntry in db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && p.DataType.Equals((int)Log.DataType.Teacher)).OrderByDescending(p => p.ActionDate).Take(5).ToArray())
             {
                 var userName = db.Users.Where(q => q.UserID.Equals(logEntry.ActionUser)).Select(q => q.Username).Take(1);
                 switch ((Log.Operation)logEntry.Operation)
@@ -156,7 +156,7 @@ namespace SelteRia.Logging
         /// </summary>
         void ProcessSubjectMessages(int schoolId, TDSContext db)
         {
-            foreach (var logEntry in db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && p.DataType.Equals(Log.DataType.Subject)).OrderByDescending(p => p.ActionDate).Take(5))
+            foreach (var logEntry in db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && p.DataType.Equals((int)Log.DataType.Subject)).OrderByDescending(p => p.ActionDate).Take(5).ToArray())
             {
                 var userName = db.Users.Where(q => q.UserID.Equals(logEntry.ActionUser)).Select(q => q.Username).Take(1);
                 switch ((Log.Operation)logEntry.Operation)
@@ -187,7 +187,7 @@ namespace SelteRia.Logging
         /// </summary>
         void ProcessRoomMessages(int schoolId, TDSContext db)
         {
-            foreach (var logEntry in db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && p.DataType.Equals(Log.DataType.Room)).OrderByDescending(p => p.ActionDate).Take(5))
+            foreach (var logEntry in db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && p.DataType.Equals((int)Log.DataType.Room)).OrderByDescending(p => p.ActionDate).Take(5).ToArray())
             {
                 var userName = db.Users.Where(q => q.UserID.Equals(logEntry.ActionUser)).Select(q => q.Username).Take(1);
                 switch ((Log.Operation)logEntry.Operation)
@@ -228,7 +228,7 @@ namespace SelteRia.Logging
             };
             // doTypes.Contains is translated into a SQL IN list, and the limit of 50 applies to
             // all types together, not to each type.
-            foreach (var logEntry in db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && doTypes.Contains(p.DataType)).OrderByDescending(p => p.ActionDate).Take(50))
+            foreach (var logEntry in db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && doTypes.Contains(p.DataType)).OrderByDescending(p => p.ActionDate).Take(50).ToArray())
             {
                 var userName = db.Users.Where(q => q.UserID.Equals(logEntry.ActionUser)).Select(q => q.Username).Take(1);
                 switch ((Log.Operation)logEntry.Operation)
