@@ -1,0 +1,46 @@
+-- Stand-in form of SA_ReplacementTimetableForTeacher for PostgreSQL.
+-- The lessons and yard duties a teacher takes as a replacement from @StartDate to @EndDate (each defaulting to @Date), read from the published timetable in force on @Date.
+CREATE OR REPLACE FUNCTION SA_ReplacementTimetableForTeacher("calendarid" integer, "date" timestamp, "teachercode" text, "startdate" timestamp DEFAULT NULL, "enddate" timestamp DEFAULT NULL)
+RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
+DECLARE
+    "archiveid" integer;
+    c1 refcursor;
+    c2 refcursor;
+    c3 refcursor;
+    c4 refcursor;
+    c5 refcursor;
+    c6 refcursor;
+    c7 refcursor;
+    c8 refcursor;
+    c9 refcursor;
+BEGIN
+    "archiveid" := (COALESCE((SELECT  cd."Archive_TDID" FROM "DO_CalendarDays" cd WHERE cd."CalendarID" = "calendarid" AND cd."Date" = CAST("date" AS date) LIMIT 1), (SELECT  x."ID" FROM "Archive_TD" x JOIN "DO_Calendars" c ON c."ArchiveGroupID" = x."ArchiveGroupID" WHERE c."Id" = "calendarid" AND x."StartDate" <= CAST(COALESCE("date", LOCALTIMESTAMP) AS date) ORDER BY x."StartDate" DESC LIMIT 1)));
+
+    OPEN c1 FOR SELECT x.*, x."Archive_TDID" AS "TDArchiveID" FROM "Archive_Timetables" x WHERE x."Archive_TDID" = "archiveid" AND x."GroupRowID" IN (SELECT r."GroupRowID" FROM "DO_TeacherReplacements" r JOIN "DO_TeacherAbsences" a ON a."Id" = r."TeacherAbsenceID" WHERE a."CalendarID" = "calendarid" AND r."ReplacementTeacherCode" = "teachercode" AND a."Date" >= CAST(COALESCE("startdate", "date") AS date) AND a."Date" <= CAST(COALESCE("enddate", "date") AS date) AND r."RecycledOn" IS NULL AND a."RecycledOn" IS NULL) ORDER BY x."ID";
+    RETURN NEXT c1;
+
+    OPEN c2 FOR SELECT x.*, x."Archive_TDID" AS "TDArchiveID" FROM "Archive_Classes" x WHERE x."Archive_TDID" = "archiveid" AND x."ID" IN (SELECT tt."ClassID" FROM "Archive_Timetables" tt WHERE tt."Archive_TDID" = "archiveid" AND tt."GroupRowID" IN (SELECT r."GroupRowID" FROM "DO_TeacherReplacements" r JOIN "DO_TeacherAbsences" a ON a."Id" = r."TeacherAbsenceID" WHERE a."CalendarID" = "calendarid" AND r."ReplacementTeacherCode" = "teachercode" AND a."Date" >= CAST(COALESCE("startdate", "date") AS date) AND a."Date" <= CAST(COALESCE("enddate", "date") AS date) AND r."RecycledOn" IS NULL AND a."RecycledOn" IS NULL)) ORDER BY x."Order";
+    RETURN NEXT c2;
+
+    OPEN c3 FOR SELECT x.*, x."Archive_TDID" AS "TDArchiveID" FROM "Archive_Courses" x WHERE x."Archive_TDID" = "archiveid" AND x."GroupRowID" IN (SELECT r."GroupRowID" FROM "DO_TeacherReplacements" r JOIN "DO_TeacherAbsences" a ON a."Id" = r."TeacherAbsenceID" WHERE a."CalendarID" = "calendarid" AND r."ReplacementTeacherCode" = "teachercode" AND a."Date" >= CAST(COALESCE("startdate", "date") AS date) AND a."Date" <= CAST(COALESCE("enddate", "date") AS date) AND r."RecycledOn" IS NULL AND a."RecycledOn" IS NULL) ORDER BY x."Order";
+    RETURN NEXT c3;
+
+    OPEN c4 FOR SELECT x.*, x."Archive_TDID" AS "TDArchiveID" FROM "Archive_ClassGroups" x WHERE x."Archive_TDID" = "archiveid" AND x."ID" IN (SELECT c."ClassGroupID" FROM "Archive_Courses" c WHERE c."Archive_TDID" = "archiveid" AND c."GroupRowID" IN (SELECT r."GroupRowID" FROM "DO_TeacherReplacements" r JOIN "DO_TeacherAbsences" a ON a."Id" = r."TeacherAbsenceID" WHERE a."CalendarID" = "calendarid" AND r."ReplacementTeacherCode" = "teachercode" AND a."Date" >= CAST(COALESCE("startdate", "date") AS date) AND a."Date" <= CAST(COALESCE("enddate", "date") AS date) AND r."RecycledOn" IS NULL AND a."RecycledOn" IS NULL)) ORDER BY x."Order";
+    RETURN NEXT c4;
+
+    OPEN c5 FOR SELECT x.*, x."Archive_TDID" AS "TDArchiveID" FROM "Archive_RollClasses" x WHERE x."Archive_TDID" = "archiveid" AND x."ID" IN (SELECT tt."RollClassID" FROM "Archive_Timetables" tt WHERE tt."Archive_TDID" = "archiveid" AND tt."GroupRowID" IN (SELECT r."GroupRowID" FROM "DO_TeacherReplacements" r JOIN "DO_TeacherAbsences" a ON a."Id" = r."TeacherAbsenceID" WHERE a."CalendarID" = "calendarid" AND r."ReplacementTeacherCode" = "teachercode" AND a."Date" >= CAST(COALESCE("startdate", "date") AS date) AND a."Date" <= CAST(COALESCE("enddate", "date") AS date) AND r."RecycledOn" IS NULL AND a."RecycledOn" IS NULL)) ORDER BY x."Order";
+    RETURN NEXT c5;
+
+    OPEN c6 FOR SELECT x.*, x."Archive_TDID" AS "TDArchiveID" FROM "Archive_YardDutyAreas" x WHERE x."Archive_TDID" = "archiveid" AND x."Code" IN (SELECT r."YardDutyAreaCode" FROM "DO_TeacherReplacements" r JOIN "DO_TeacherAbsences" a ON a."Id" = r."TeacherAbsenceID" WHERE a."CalendarID" = "calendarid" AND r."ReplacementTeacherCode" = "teachercode" AND a."Date" >= CAST(COALESCE("startdate", "date") AS date) AND a."Date" <= CAST(COALESCE("enddate", "date") AS date) AND r."RecycledOn" IS NULL AND a."RecycledOn" IS NULL) ORDER BY x."Order";
+    RETURN NEXT c6;
+
+    OPEN c7 FOR SELECT x.*, x."Archive_TDID" AS "TDArchiveID" FROM "Archive_MRCGs" x WHERE x."Archive_TDID" = "archiveid" ORDER BY x."Order";
+    RETURN NEXT c7;
+
+    OPEN c8 FOR SELECT x.* FROM "Archive_MRCGClassGroups" x JOIN "Archive_MRCGs" f ON f."ID" = x."MRCGID" WHERE f."Archive_TDID" = "archiveid";
+    RETURN NEXT c8;
+
+    OPEN c9 FOR SELECT x.*, x."Archive_TDID" AS "TDArchiveID" FROM "Archive_StudentLessons" x WHERE x."Archive_TDID" = "archiveid" AND x."ClassID" IN (SELECT tt."ClassID" FROM "Archive_Timetables" tt WHERE tt."Archive_TDID" = "archiveid" AND tt."GroupRowID" IN (SELECT r."GroupRowID" FROM "DO_TeacherReplacements" r JOIN "DO_TeacherAbsences" a ON a."Id" = r."TeacherAbsenceID" WHERE a."CalendarID" = "calendarid" AND r."ReplacementTeacherCode" = "teachercode" AND a."Date" >= CAST(COALESCE("startdate", "date") AS date) AND a."Date" <= CAST(COALESCE("enddate", "date") AS date) AND r."RecycledOn" IS NULL AND a."RecycledOn" IS NULL)) ORDER BY x."Order";
+    RETURN NEXT c9;
+END
+$$;
