@@ -1,0 +1,14 @@
+SET QUOTED_IDENTIFIER ON
+GO
+-- A school's preferences files of one mode with their counts of receipts, students, subjects, groups, streams, classes, students without preferences and reserves (tasks and incomplete counts 0).
+CREATE PROCEDURE [dbo].[WP_FileList]
+    @SchoolID int,
+    @Mode int,
+    @UserID int,
+    @SessionToken uniqueidentifier
+AS
+BEGIN
+    SET NOCOUNT ON;
+
+    SELECT f."ID", f."SchoolID", f."Mode", f."Code", f."Name", f."SubgridName", f."MinUnitCutoff", f."MaxUnitCutoff", f."MaxSubmissions", f."SubjectDisplayMode", f."SignatureRequiredMode", f."AllowPrereqBreach", f."AllowGenderBreach", f."AllowUnitCtBreach", f."AllowMinPrfBreach", f."EnableGrouping", f."MaintainOrder", f."DisplayGroupTitle", f."CalculateUnitTotal", f."DisplayDescription", f."DisplayCompleted", f."UseSubjectValues", f."ViewInstructions", f."ManagerOverride", f."Status", f."ReloadPreferences", f."SelectionInstructions", f."AdditionalInstructions", f."ReceiptInstructions", f."OfflineInstructions", f."CreatedOn", f."CreatedBy", f."EditedOn", f."EditedBy", f."RecycledOn", f."RecycledBy", (SELECT COUNT(*) FROM "WP_Receipt" x WHERE x."WP_FileID" = f."ID" AND x."RecycledOn" IS NULL) AS "ReceiptCount", (SELECT COUNT(*) FROM "WP_Student" x WHERE x."WP_FileID" = f."ID" AND x."RecycledOn" IS NULL AND x."Status" = 1) AS "ActiveStudentCount", (SELECT COUNT(*) FROM "WP_Student" x WHERE x."WP_FileID" = f."ID" AND x."RecycledOn" IS NULL AND x."Status" = 0) AS "InactiveStudentCount", (SELECT COUNT(*) FROM "WP_Subject" x WHERE x."WP_FileID" = f."ID" AND x."RecycledOn" IS NULL AND x."Status" = 1) AS "ActiveSubjectCount", (SELECT COUNT(*) FROM "WP_Subject" x WHERE x."WP_FileID" = f."ID" AND x."RecycledOn" IS NULL AND x."Status" = 0) AS "InactiveSubjectCount", (SELECT COUNT(*) FROM "WP_Group" x WHERE x."WP_FileID" = f."ID" AND x."RecycledOn" IS NULL) AS "GroupCount", (SELECT COUNT(*) FROM "WP_Stream" x WHERE x."WP_FileID" = f."ID" AND x."RecycledOn" IS NULL) AS "StreamCount", 0 AS "TaskCount", (SELECT COUNT(*) FROM "WP_Class" x WHERE x."WP_FileID" = f."ID" AND x."RecycledOn" IS NULL) AS "ClassCount", (SELECT COUNT(*) FROM "WP_Student" x WHERE x."WP_FileID" = f."ID" AND x."RecycledOn" IS NULL AND NOT EXISTS (SELECT 1 FROM "WP_Receipt" r WHERE r."WP_StudentID" = x."ID" AND r."RecycledOn" IS NULL)) AS "WithoutPreferenceCount", 0 AS "IncompletePreferenceCount", (SELECT COUNT(*) FROM "WP_Preference" x WHERE x."WP_FileID" = f."ID" AND x."RecycledOn" IS NULL AND x."Reserve" = 1) AS "ReserveCount", 0 AS "IncompleteCourseCount", (SELECT COUNT(*) FROM "WP_Preference" x WHERE x."WP_FileID" = f."ID" AND x."RecycledOn" IS NULL AND x."Reserve" = 1 AND x."WP_ClassID" IS NOT NULL) AS "AssignedReserveCount" FROM "WP_File" f WHERE f."SchoolID" = @SchoolID AND f."Mode" = @Mode AND f."RecycledOn" IS NULL ORDER BY f."Name";
+END
