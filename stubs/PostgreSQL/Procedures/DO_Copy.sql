@@ -1,6 +1,7 @@
--- Stand-in form of DO_Copy for PostgreSQL.
+-- Stand-in form of DO_Copy for PostgreSQL (SQL Server's stand-in).
 -- Copies a calendar under a new name: its days and day edits, settings, reasons, teachers, emergency teachers and unsupervised classes. Returns the new calendar's id, -1 when there is no such calendar.
-CREATE OR REPLACE FUNCTION DO_Copy("calendarid" integer, "userid" integer, "newname" text)
+DROP FUNCTION IF EXISTS DO_Copy;
+CREATE FUNCTION DO_Copy("calendarid" integer, "userid" integer, "newname" text)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

@@ -1,6 +1,7 @@
--- Stand-in form of DO_GetActivityBundle for PostgreSQL.
+-- Stand-in form of DO_GetActivityBundle for PostgreSQL (SQL Server's stand-in).
 -- Calendar activities of a calendar with their days, timeframes, roll classes, rooms, teachers, students and teacher-room links (days of one date when @Date is given).
-CREATE OR REPLACE FUNCTION DO_GetActivityBundle("calendarid" integer, "date" timestamp DEFAULT NULL)
+DROP FUNCTION IF EXISTS DO_GetActivityBundle;
+CREATE FUNCTION DO_GetActivityBundle("calendarid" integer, "date" timestamp DEFAULT NULL)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     c1 refcursor;

@@ -1,6 +1,7 @@
--- Stand-in form of DO_GetFileBundle for PostgreSQL.
+-- Stand-in form of DO_GetFileBundle for PostgreSQL (SQL Server's stand-in).
 -- Everything a daily organiser file holds, one result set a kind, in the order StoredProcedureCollection.DO_GetFileBundle reads them.
-CREATE OR REPLACE FUNCTION DO_GetFileBundle("calendarid" integer)
+DROP FUNCTION IF EXISTS DO_GetFileBundle;
+CREATE FUNCTION DO_GetFileBundle("calendarid" integer)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     c1 refcursor;

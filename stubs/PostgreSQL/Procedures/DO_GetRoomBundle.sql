@@ -1,6 +1,7 @@
--- Stand-in form of DO_GetRoomBundle for PostgreSQL.
+-- Stand-in form of DO_GetRoomBundle for PostgreSQL (SQL Server's stand-in).
 -- Room availabilities and replacements of a calendar (of one date when @Date is given), and the rooms' calendar extensions.
-CREATE OR REPLACE FUNCTION DO_GetRoomBundle("calendarid" integer, "date" timestamp DEFAULT NULL)
+DROP FUNCTION IF EXISTS DO_GetRoomBundle;
+CREATE FUNCTION DO_GetRoomBundle("calendarid" integer, "date" timestamp DEFAULT NULL)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     c1 refcursor;

@@ -1,6 +1,7 @@
--- Stand-in form of DO_GetTeacherBundle for PostgreSQL.
+-- Stand-in form of DO_GetTeacherBundle for PostgreSQL (SQL Server's stand-in).
 -- Teacher absences, their replacements, lesson and yard duty cancellations and uncounted loads of a calendar (of one date when @Date is given).
-CREATE OR REPLACE FUNCTION DO_GetTeacherBundle("calendarid" integer, "date" timestamp DEFAULT NULL)
+DROP FUNCTION IF EXISTS DO_GetTeacherBundle;
+CREATE FUNCTION DO_GetTeacherBundle("calendarid" integer, "date" timestamp DEFAULT NULL)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     c1 refcursor;

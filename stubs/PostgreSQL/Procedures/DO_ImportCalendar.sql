@@ -1,6 +1,7 @@
--- Stand-in form of DO_ImportCalendar for PostgreSQL.
+-- Stand-in form of DO_ImportCalendar for PostgreSQL (SQL Server's stand-in).
 -- Brings the chosen set-up parts of one calendar into another: each row the target lacks (by teacher, code or class) is copied. Returns 0, -1 when either calendar is missing.
-CREATE OR REPLACE FUNCTION DO_ImportCalendar("sourcecalendarid" integer, "targetcalendarid" integer, "userid" integer, "isimportingemergencyteacher" boolean, "isimportingcalendarsettings" boolean, "isimportinglessoncanreason" boolean, "isimportingroomavailbilityreason" boolean, "isimportingteacherabsencereson" boolean, "isimportingteacherdetails" boolean, "isimportingunsupervisedclass" boolean)
+DROP FUNCTION IF EXISTS DO_ImportCalendar;
+CREATE FUNCTION DO_ImportCalendar("sourcecalendarid" integer, "targetcalendarid" integer, "userid" integer, "isimportingemergencyteacher" boolean, "isimportingcalendarsettings" boolean, "isimportinglessoncanreason" boolean, "isimportingroomavailbilityreason" boolean, "isimportingteacherabsencereson" boolean, "isimportingteacherdetails" boolean, "isimportingunsupervisedclass" boolean)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

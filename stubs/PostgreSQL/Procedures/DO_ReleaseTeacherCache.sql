@@ -1,6 +1,7 @@
--- Stand-in form of DO_ReleaseTeacherCache for PostgreSQL.
+-- Stand-in form of DO_ReleaseTeacherCache for PostgreSQL (SQL Server's stand-in).
 -- Drops the calendar's cached teacher rows (DO_TeacherCache), so they are worked out afresh.
-CREATE OR REPLACE FUNCTION DO_ReleaseTeacherCache("calendarid" integer)
+DROP FUNCTION IF EXISTS DO_ReleaseTeacherCache;
+CREATE FUNCTION DO_ReleaseTeacherCache("calendarid" integer)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

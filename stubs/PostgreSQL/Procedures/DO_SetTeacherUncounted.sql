@@ -1,6 +1,7 @@
--- Stand-in form of DO_SetTeacherUncounted for PostgreSQL.
+-- Stand-in form of DO_SetTeacherUncounted for PostgreSQL (SQL Server's stand-in).
 -- Sets a teacher's uncounted load (and cycle limit) in a calendar from @Date on, and drops the calendar's teacher cache.
-CREATE OR REPLACE FUNCTION DO_SetTeacherUncounted("calendarid" integer, "date" timestamp, "teacherid" integer, "uncounted" numeric, "cyclelimit" numeric, "requestorid" integer)
+DROP FUNCTION IF EXISTS DO_SetTeacherUncounted;
+CREATE FUNCTION DO_SetTeacherUncounted("calendarid" integer, "date" timestamp, "teacherid" integer, "uncounted" numeric, "cyclelimit" numeric, "requestorid" integer)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

@@ -1,6 +1,7 @@
--- Stand-in form of DO_UpdateEmergencyTeacherCode for PostgreSQL.
+-- Stand-in form of DO_UpdateEmergencyTeacherCode for PostgreSQL (SQL Server's stand-in).
 -- Moves a calendar's daily organiser records from an emergency teacher's old code to the new one.
-CREATE OR REPLACE FUNCTION DO_UpdateEmergencyTeacherCode("calendarid" integer, "oldcode" text, "newcode" text)
+DROP FUNCTION IF EXISTS DO_UpdateEmergencyTeacherCode;
+CREATE FUNCTION DO_UpdateEmergencyTeacherCode("calendarid" integer, "oldcode" text, "newcode" text)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

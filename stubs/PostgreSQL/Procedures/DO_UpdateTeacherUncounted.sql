@@ -1,6 +1,7 @@
--- Stand-in form of DO_UpdateTeacherUncounted for PostgreSQL.
+-- Stand-in form of DO_UpdateTeacherUncounted for PostgreSQL (SQL Server's stand-in).
 -- Gives every teacher of the calendar without an uncounted load row one from the calendar's start, taken from the teacher (Teacher.Uncounted, CycleLimit). Returns the rows added, -1 when there is no such calendar.
-CREATE OR REPLACE FUNCTION DO_UpdateTeacherUncounted("calendarid" integer)
+DROP FUNCTION IF EXISTS DO_UpdateTeacherUncounted;
+CREATE FUNCTION DO_UpdateTeacherUncounted("calendarid" integer)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

@@ -1,6 +1,7 @@
--- Stand-in form of DailyOrganiser_FinaliseDOActivityImport for PostgreSQL.
+-- Stand-in form of DailyOrganiser_FinaliseDOActivityImport for PostgreSQL (SQL Server's stand-in).
 -- After an activity import: activity days without a timetable day code take the code of their calendar day, and the calendar's teacher cache is dropped.
-CREATE OR REPLACE FUNCTION DailyOrganiser_FinaliseDOActivityImport("calendarid" integer)
+DROP FUNCTION IF EXISTS DailyOrganiser_FinaliseDOActivityImport;
+CREATE FUNCTION DailyOrganiser_FinaliseDOActivityImport("calendarid" integer)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

@@ -1,6 +1,7 @@
--- Stand-in form of PTD_BuildArchiveCache for PostgreSQL.
+-- Stand-in form of PTD_BuildArchiveCache for PostgreSQL (SQL Server's stand-in).
 -- Builds the lesson digest (Archive_LessonDigest) of a published timetable: one row a timetabled lesson (TimeframeType 0) and a yard duty (1) on its day and timeframe. Kept as it is when built already unless @Force. Returns the rows built, -1 when there is no such archive.
-CREATE OR REPLACE FUNCTION PTD_BuildArchiveCache("archivetdid" integer, "force" boolean DEFAULT false)
+DROP FUNCTION IF EXISTS PTD_BuildArchiveCache;
+CREATE FUNCTION PTD_BuildArchiveCache("archivetdid" integer, "force" boolean DEFAULT false)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

@@ -1,6 +1,7 @@
--- Stand-in form of PTD_DataBundle for PostgreSQL.
+-- Stand-in form of PTD_DataBundle for PostgreSQL (SQL Server's stand-in).
 -- The parts of the published timetable in force for a calendar on @Date (the calendar day's archive, else the latest archive of the calendar's archive group started by then).
-CREATE OR REPLACE FUNCTION PTD_DataBundle("calendarid" integer, "date" timestamp)
+DROP FUNCTION IF EXISTS PTD_DataBundle;
+CREATE FUNCTION PTD_DataBundle("calendarid" integer, "date" timestamp)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     "archiveid" integer;

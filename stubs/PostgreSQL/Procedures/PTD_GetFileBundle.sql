@@ -1,6 +1,7 @@
--- Stand-in form of PTD_GetFileBundle for PostgreSQL.
+-- Stand-in form of PTD_GetFileBundle for PostgreSQL (SQL Server's stand-in).
 -- A published timetable (archive) whole: its header, then its parts in the order StoredProcedureCollection.PTD_GetFileBundle reads them; the lesson digest as PTD_BuildArchiveCache built it.
-CREATE OR REPLACE FUNCTION PTD_GetFileBundle("archiveid" integer)
+DROP FUNCTION IF EXISTS PTD_GetFileBundle;
+CREATE FUNCTION PTD_GetFileBundle("archiveid" integer)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     c1 refcursor;

@@ -1,6 +1,7 @@
--- Stand-in form of PTD_TeacherDataBundle for PostgreSQL.
+-- Stand-in form of PTD_TeacherDataBundle for PostgreSQL (SQL Server's stand-in).
 -- The teacher parts of the published timetable in force for a calendar on @Date.
-CREATE OR REPLACE FUNCTION PTD_TeacherDataBundle("calendarid" integer, "date" timestamp)
+DROP FUNCTION IF EXISTS PTD_TeacherDataBundle;
+CREATE FUNCTION PTD_TeacherDataBundle("calendarid" integer, "date" timestamp)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     "archiveid" integer;

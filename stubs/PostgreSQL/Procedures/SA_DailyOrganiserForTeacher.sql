@@ -1,6 +1,7 @@
--- Stand-in form of SA_DailyOrganiserForTeacher for PostgreSQL.
+-- Stand-in form of SA_DailyOrganiserForTeacher for PostgreSQL (SQL Server's stand-in).
 -- A teacher's daily organiser: the teacher's absences, the replacements the teacher gives or gets, yard duty cancellations and calendar activities; the calendar's lesson cancellations, room changes, attendance changes and casual relief teachers.
-CREATE OR REPLACE FUNCTION SA_DailyOrganiserForTeacher("calendarid" integer, "teachercode" text)
+DROP FUNCTION IF EXISTS SA_DailyOrganiserForTeacher;
+CREATE FUNCTION SA_DailyOrganiserForTeacher("calendarid" integer, "teachercode" text)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     c1 refcursor;

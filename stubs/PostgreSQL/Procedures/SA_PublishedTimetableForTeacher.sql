@@ -1,6 +1,7 @@
--- Stand-in form of SA_PublishedTimetableForTeacher for PostgreSQL.
+-- Stand-in form of SA_PublishedTimetableForTeacher for PostgreSQL (SQL Server's stand-in).
 -- A teacher's own part of the published timetable in force for a calendar on @Date: the teacher's lessons, classes, courses, meetings and yard duties, with the days, periods, sessions, areas and groups they sit in.
-CREATE OR REPLACE FUNCTION SA_PublishedTimetableForTeacher("calendarid" integer, "date" timestamp, "teachercode" text)
+DROP FUNCTION IF EXISTS SA_PublishedTimetableForTeacher;
+CREATE FUNCTION SA_PublishedTimetableForTeacher("calendarid" integer, "date" timestamp, "teachercode" text)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     "archiveid" integer;

@@ -1,6 +1,7 @@
--- Stand-in form of SA_ReplacementTimetableForTeacher for PostgreSQL.
+-- Stand-in form of SA_ReplacementTimetableForTeacher for PostgreSQL (SQL Server's stand-in).
 -- The lessons and yard duties a teacher takes as a replacement from @StartDate to @EndDate (each defaulting to @Date), read from the published timetable in force on @Date.
-CREATE OR REPLACE FUNCTION SA_ReplacementTimetableForTeacher("calendarid" integer, "date" timestamp, "teachercode" text, "startdate" timestamp DEFAULT NULL, "enddate" timestamp DEFAULT NULL)
+DROP FUNCTION IF EXISTS SA_ReplacementTimetableForTeacher;
+CREATE FUNCTION SA_ReplacementTimetableForTeacher("calendarid" integer, "date" timestamp, "teachercode" text, "startdate" timestamp DEFAULT NULL, "enddate" timestamp DEFAULT NULL)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     "archiveid" integer;

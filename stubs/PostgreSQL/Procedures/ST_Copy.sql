@@ -1,6 +1,7 @@
--- Stand-in form of ST_Copy for PostgreSQL.
+-- Stand-in form of ST_Copy for PostgreSQL (SQL Server's stand-in).
 -- Copies a staffing file under a new name with all its year levels, faculties, subjects, teachers, classes, constraints and allocations. Returns the new file's id, -1 when there is no such file.
-CREATE OR REPLACE FUNCTION ST_Copy("fileid" integer, "name" text, "userid" integer)
+DROP FUNCTION IF EXISTS ST_Copy;
+CREATE FUNCTION ST_Copy("fileid" integer, "name" text, "userid" integer)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

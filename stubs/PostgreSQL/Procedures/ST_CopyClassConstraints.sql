@@ -1,6 +1,7 @@
--- Stand-in form of ST_CopyClassConstraints for PostgreSQL.
+-- Stand-in form of ST_CopyClassConstraints for PostgreSQL (SQL Server's stand-in).
 -- Copies the constraints of one type from another staffing file into the current one, matching teachers by teacher, subjects by subject and classes by code; class links to classes the current file lacks are left out. Returns the constraints copied.
-CREATE OR REPLACE FUNCTION ST_CopyClassConstraints("fileid" integer, "currentfileid" integer, "type" integer)
+DROP FUNCTION IF EXISTS ST_CopyClassConstraints;
+CREATE FUNCTION ST_CopyClassConstraints("fileid" integer, "currentfileid" integer, "type" integer)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

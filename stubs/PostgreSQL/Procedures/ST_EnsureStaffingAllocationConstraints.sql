@@ -1,6 +1,7 @@
--- Stand-in form of ST_EnsureStaffingAllocationConstraints for PostgreSQL.
+-- Stand-in form of ST_EnsureStaffingAllocationConstraints for PostgreSQL (SQL Server's stand-in).
 -- Turns a staffing file's teacher allocations into constraints: each allocated teacher and class without one gets a "must take class" constraint (type 2, MustClass).
-CREATE OR REPLACE FUNCTION ST_EnsureStaffingAllocationConstraints("fileid" integer, "userid" integer)
+DROP FUNCTION IF EXISTS ST_EnsureStaffingAllocationConstraints;
+CREATE FUNCTION ST_EnsureStaffingAllocationConstraints("fileid" integer, "userid" integer)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

@@ -1,6 +1,7 @@
--- Stand-in form of ST_EnsureStaffingConstraintClasses for PostgreSQL.
+-- Stand-in form of ST_EnsureStaffingConstraintClasses for PostgreSQL (SQL Server's stand-in).
 -- Keeps a staffing file's constraint classes sound: a split that is not the constraint's own (or is recycled) is cleared, and repeated class links of a constraint are dropped.
-CREATE OR REPLACE FUNCTION ST_EnsureStaffingConstraintClasses("fileid" integer)
+DROP FUNCTION IF EXISTS ST_EnsureStaffingConstraintClasses;
+CREATE FUNCTION ST_EnsureStaffingConstraintClasses("fileid" integer)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

@@ -1,6 +1,7 @@
--- Stand-in form of ST_EnsureStaffingConstraints for PostgreSQL.
+-- Stand-in form of ST_EnsureStaffingConstraints for PostgreSQL (SQL Server's stand-in).
 -- Clears what recycled constraints, classes and subjects leave behind in a staffing file's constraints: constraint-constraint and constraint-class links, and subject/class targets.
-CREATE OR REPLACE FUNCTION ST_EnsureStaffingConstraints("fileid" integer)
+DROP FUNCTION IF EXISTS ST_EnsureStaffingConstraints;
+CREATE FUNCTION ST_EnsureStaffingConstraints("fileid" integer)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

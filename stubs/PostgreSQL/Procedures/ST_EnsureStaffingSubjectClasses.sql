@@ -1,6 +1,7 @@
--- Stand-in form of ST_EnsureStaffingSubjectClasses for PostgreSQL.
+-- Stand-in form of ST_EnsureStaffingSubjectClasses for PostgreSQL (SQL Server's stand-in).
 -- Gives each subject of a staffing file one class an instance (code = subject code and instance number). Unless @UpdateNewClassesOnly, generated classes past a subject's instances and classes of recycled subjects are recycled first.
-CREATE OR REPLACE FUNCTION ST_EnsureStaffingSubjectClasses("fileid" integer, "updatenewclassesonly" boolean DEFAULT false)
+DROP FUNCTION IF EXISTS ST_EnsureStaffingSubjectClasses;
+CREATE FUNCTION ST_EnsureStaffingSubjectClasses("fileid" integer, "updatenewclassesonly" boolean DEFAULT false)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

@@ -1,6 +1,7 @@
--- Stand-in form of SU_DailyOrganiserForStudent for PostgreSQL.
+-- Stand-in form of SU_DailyOrganiserForStudent for PostgreSQL (SQL Server's stand-in).
 -- A student's daily organiser: the calendar's absences, replacements, lesson cancellations and room changes, the student's calendar activities and attendance changes, and the casual relief teachers.
-CREATE OR REPLACE FUNCTION SU_DailyOrganiserForStudent("calendarid" integer, "studentcode" text)
+DROP FUNCTION IF EXISTS SU_DailyOrganiserForStudent;
+CREATE FUNCTION SU_DailyOrganiserForStudent("calendarid" integer, "studentcode" text)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     c1 refcursor;

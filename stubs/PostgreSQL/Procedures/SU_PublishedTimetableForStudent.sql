@@ -1,6 +1,7 @@
--- Stand-in form of SU_PublishedTimetableForStudent for PostgreSQL.
+-- Stand-in form of SU_PublishedTimetableForStudent for PostgreSQL (SQL Server's stand-in).
 -- A student's own part of the published timetable in force for a calendar on @Date: the lessons of the student's classes with the days, periods, classes, courses and groups they sit in.
-CREATE OR REPLACE FUNCTION SU_PublishedTimetableForStudent("calendarid" integer, "date" timestamp, "studentcode" text)
+DROP FUNCTION IF EXISTS SU_PublishedTimetableForStudent;
+CREATE FUNCTION SU_PublishedTimetableForStudent("calendarid" integer, "date" timestamp, "studentcode" text)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     "archiveid" integer;

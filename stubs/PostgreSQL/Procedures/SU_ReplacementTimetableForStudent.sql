@@ -1,6 +1,7 @@
--- Stand-in form of SU_ReplacementTimetableForStudent for PostgreSQL.
+-- Stand-in form of SU_ReplacementTimetableForStudent for PostgreSQL (SQL Server's stand-in).
 -- The lessons a student attends on @Date in place of the timetabled ones (DO_StudentAttendanceChange), read from the published timetable in force on @Date.
-CREATE OR REPLACE FUNCTION SU_ReplacementTimetableForStudent("calendarid" integer, "date" timestamp, "studentcode" text)
+DROP FUNCTION IF EXISTS SU_ReplacementTimetableForStudent;
+CREATE FUNCTION SU_ReplacementTimetableForStudent("calendarid" integer, "date" timestamp, "studentcode" text)
 RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
 DECLARE
     "archiveid" integer;

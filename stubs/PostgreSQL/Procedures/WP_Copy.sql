@@ -1,6 +1,7 @@
--- Stand-in form of WP_Copy for PostgreSQL.
+-- Stand-in form of WP_Copy for PostgreSQL (SQL Server's stand-in).
 -- Copies a preferences file under a new name with its subjects, lines, classes, groups, streams, constraints, rules and users; its students when @CopyStudents, and then their receipts and preferences when @CopyPreferences. Returns the new file's id, -1 when there is no such file.
-CREATE OR REPLACE FUNCTION WP_Copy("fileid" integer, "name" text, "userid" integer, "copystudents" boolean DEFAULT true, "copypreferences" boolean DEFAULT true)
+DROP FUNCTION IF EXISTS WP_Copy;
+CREATE FUNCTION WP_Copy("fileid" integer, "name" text, "userid" integer, "copystudents" boolean DEFAULT true, "copypreferences" boolean DEFAULT true)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

@@ -1,6 +1,7 @@
--- Stand-in form of WP_CopyGroup for PostgreSQL.
+-- Stand-in form of WP_CopyGroup for PostgreSQL (SQL Server's stand-in).
 -- Copies a preferences group under a new name in the same file and streams: its subject choices when @CopySubjects, its yes/no questions when @CopyQuestions. Returns the new group's id, -1 when there is no such group.
-CREATE OR REPLACE FUNCTION WP_CopyGroup("groupid" integer, "name" text, "userid" integer, "copysubjects" boolean DEFAULT true, "copyquestions" boolean DEFAULT true)
+DROP FUNCTION IF EXISTS WP_CopyGroup;
+CREATE FUNCTION WP_CopyGroup("groupid" integer, "name" text, "userid" integer, "copysubjects" boolean DEFAULT true, "copyquestions" boolean DEFAULT true)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
     "_n" integer;

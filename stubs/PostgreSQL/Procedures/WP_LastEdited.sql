@@ -1,6 +1,7 @@
--- Stand-in form of WP_LastEdited for PostgreSQL.
+-- Stand-in form of WP_LastEdited for PostgreSQL (SQL Server's stand-in).
 -- When a preferences file was last edited, and how many of its records there are.
-CREATE OR REPLACE FUNCTION WP_LastEdited("fileid" integer DEFAULT 0)
+DROP FUNCTION IF EXISTS WP_LastEdited;
+CREATE FUNCTION WP_LastEdited("fileid" integer DEFAULT 0)
 RETURNS TABLE ("EditedOn" timestamp, "NumberOfRecords" integer)
 LANGUAGE sql AS $$
 SELECT MAX(e."EditedOn"), COUNT(*) FROM (SELECT x."EditedOn" FROM "WP_File" x WHERE x."ID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_Subject" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_Line" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_Class" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_Group" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_GroupSubject" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_Stream" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_StreamGroup" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_Constraint" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_Rule" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_RuleChild" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_RuleParent" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_RuleGroup" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_Student" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_Receipt" x WHERE x."WP_FileID" = "fileid" UNION ALL SELECT x."EditedOn" FROM "WP_Preference" x WHERE x."WP_FileID" = "fileid") e HAVING COUNT(*) > 0
