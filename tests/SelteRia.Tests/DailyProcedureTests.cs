@@ -1,0 +1,136 @@
+using Microsoft.EntityFrameworkCore;
+using Npgsql;
+using SelteRia.Business.DailyOrganiser;
+using SelteRia.DBData.Primary;
+using SelteRia.DBData.Primary.Model;
+
+namespace SelteRia.Tests;
+
+/// <summary>
+/// A school database with the stored procedures installed as InitialiseSPs installs them, school 1, and its member
+/// user 1 (not an administrator); the rows reference what they need with the foreign keys unchecked.
+/// </summary>
+public class DailyProcedureDatabase
+{
+    public const int SchoolID = 1, UserID = 1;
+    public string Database { get; } = StandIn.Prefix + "_daily";
+
+    public DailyProcedureDatabase()
+    {
+        using (var db = StandIn.CreateSchoolDatabase("daily"))
+        {
+            StandIn.CreateAuthDatabase().Dispose();
+            InitialiseSPs.InitialiseSingleSeparatedDB(Database).GetAwaiter().GetResult();
+            Seed(db, d =>
+            {
+                var now = DateTime.UtcNow;
+                d.Schools.Add(new School { ID = SchoolID, Name = "School", DisplayName = "School", Timezone = "UTC", Status = true });
+                d.People.Add(new Person { ID = 1, FirstName = "Sam", LastName = "User", Title = "", Gender = "F", Status = true, CreatedBy = UserID, EditedBy = UserID, CreatedOn = now, EditedOn = now });
+                d.SaveChanges(); // Person.CreatedBy and User.PersonID reference each other
+                d.Users.Add(new User { UserID = UserID, PersonID = 1, Username = "user", PasswordSalt = "", Password = "", WorkTitle = "", CreatedBy = UserID, EditedBy = UserID, CreatedOn = now, EditedOn = now });
+                d.SchoolPeople.Add(new SchoolPerson { SchoolID = SchoolID, PersonID = 1 });
+            });
+        }
+    }
+
+    /// <summary>Adds rows with the foreign keys unchecked (session_replication_role replica), so a test makes only the rows its job reads.</summary>
+    public static void Seed(TDSContext db, Action<TDSContext> add)
+    {
+        db.Database.OpenConnection();
+        db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
+        add(db);
+        db.SaveChanges();
+        db.Database.ExecuteSqlRaw("SET session_replication_role = DEFAULT");
+        db.Database.CloseConnection();
+    }
+}
+
+public class DailyProcedureTests : IClassFixture<DailyProcedureDatabase>
+{
+    private readonly DailyProcedureDatabase database;
+
+    public DailyProcedureTests(DailyProcedureDatabase database)
+    {
+        this.database = database;
+        ZenvaFen.Session.SessionAccess.Set("Database", database.Database);
+    }
+
+    [Fact]
+    public void EveryStandInProcedureInstallsAndItsResultSetsOpen()
+    {
+        var names = typeof(InitialiseSPs).Assembly.GetManifestResourceNames()
+            .Where(n => n.StartsWith("SelteRia.StandIn.PostgreSQL.Procedures."))
+            .Select(n => n.Split('.')[^2].ToLowerInvariant()).ToArray();
+        using var connection = new NpgsqlConnection(StandIn.Server + ";Database=" + database.Database);
+        connection.Open();
+        using var transaction = connection.BeginTransaction();
+        var installed = new List<(string Name, int Arguments, bool Cursors)>();
+        using (var command = new NpgsqlCommand("SELECT p.proname, p.pronargs, p.prorettype = 'refcursor'::regtype FROM pg_proc p JOIN pg_namespace s ON s.oid = p.pronamespace WHERE s.nspname = 'public'", connection, transaction))
+        using (var reader = command.ExecuteReader())
+            while (reader.Read())
+                installed.Add((reader.GetString(0), reader.GetInt16(1), reader.GetBoolean(2)));
+        Assert.Empty(names.Except(installed.Select(p => p.Name)));
+
+        // A function of several result sets is checked against the schema only when its cursors open: open each with NULLs.
+        foreach (var (name, arguments, _) in installed.Where(p => p.Cursors && names.Contains(p.Name)))
+        {
+            using var command = new NpgsqlCommand("SELECT * FROM " + name + "(" + string.Join(", ", Enumerable.Repeat("NULL", arguments)) + ")", connection, transaction);
+            using var reader = command.ExecuteReader();
+            while (reader.Read()) { }
+        }
+    }
+
+    [Fact]
+    public async Task TeacherBundleOfADayHoldsThatDaysAbsencesReplacementsAndUncountedLoads()
+    {
+        var day = new DateTime(2026, 3, 2);
+        using (var db = new TDSContext(database.Database))
+            DailyProcedureDatabase.Seed(db, d =>
+            {
+                var now = DateTime.UtcNow;
+                d.DO_Calendars.Add(new DO_Calendar { Id = 10, SchoolID = DailyProcedureDatabase.SchoolID, Name = "Term 1", StartDate = day.AddDays(-7), EndDate = day.AddDays(60), CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                d.DO_TeacherAbsenceReasons.Add(new DO_TeacherAbsenceReason { Id = 10, SchoolID = DailyProcedureDatabase.SchoolID, CalendarID = 10, Code = "SICK", Name = "Sick", CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                d.DO_TeacherAbsences.Add(new DO_TeacherAbsence { Id = 10, CalendarID = 10, Date = day, TimeframeOrderNo = 2, TeacherCode = "ABC", TeacherAbsenceReasonID = 10, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                d.DO_TeacherAbsences.Add(new DO_TeacherAbsence { Id = 11, CalendarID = 10, Date = day.AddDays(1), TimeframeOrderNo = 2, TeacherCode = "ABC", TeacherAbsenceReasonID = 10, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                d.DO_TeacherAbsences.Add(new DO_TeacherAbsence { Id = 12, CalendarID = 10, Date = day, TimeframeOrderNo = 3, TeacherCode = "DEF", TeacherAbsenceReasonID = 10, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now, RecycledOn = now, RecycledBy = 1 });
+                d.DO_TeacherReplacements.Add(new DO_TeacherReplacement { Id = 10, TeacherAbsenceID = 10, ReplacementTeacherCode = "XYZ", GroupRowID = "7A-2", Notes = "", Load = 1, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                d.DO_TeacherReplacements.Add(new DO_TeacherReplacement { Id = 11, TeacherAbsenceID = 11, ReplacementTeacherCode = "QRS", Notes = "", CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                d.DO_TeacherUncounteds.Add(new DO_TeacherUncounted { Id = 10, CalendarID = 10, Date = day, TeacherID = 5, Uncounted = 1.5m, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+            });
+
+        var data = await BundleData.GetBaseTeacherDOData_ForDate(10, day, DailyProcedureDatabase.UserID);
+
+        var absence = Assert.Single(data.TeacherAbsences);
+        Assert.Equal(("ABC", 2), (absence.TeacherCode, absence.TimeframeOrderNo));
+        var replacement = Assert.Single(data.TeacherReplacements);
+        Assert.Equal(("XYZ", "7A-2"), (replacement.ReplacementTeacherCode, replacement.GroupRowID));
+        Assert.Equal(1.5m, Assert.Single(data.TeacherUncounteds).Uncounted);
+    }
+
+    [Fact]
+    public async Task TimetableBundleBuildsTheLessonDigestOfThePublishedTimetable()
+    {
+        using (var db = new TDSContext(database.Database))
+            DailyProcedureDatabase.Seed(db, d =>
+            {
+                var now = DateTime.UtcNow;
+                d.People.Add(new Person { ID = 20, Title = "Mr", FirstName = "Alan", LastName = "Teacher", Gender = "M", Status = true, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                d.Teachers.Add(new Teacher { TeacherID = 20, PersonID = 20, Code = "ALT", CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                d.Archive_TDs.Add(new Archive_TD { ID = 20, SchoolID = DailyProcedureDatabase.SchoolID, StartDate = new DateTime(2026, 1, 27), Comments = "Semester 1", StudentSparefield1 = "", StudentSparefield2 = "", StudentSparefield3 = "", TeacherSparefield1 = "", TeacherSparefield2 = "", TeacherSparefield3 = "" });
+                d.Archive_Days.Add(new Archive_Day { ID = 20, Archive_TDID = 20, Code = "MonA", Name = "Monday A", Order = 1 });
+                d.Archive_Periods.Add(new Archive_Period { ID = 20, Archive_TDID = 20, DayID = 20, Code = "1", Name = "Period 1", Order = 3 });
+                d.Archive_Classes.Add(new Archive_Class { ID = 20, Archive_TDID = 20, Code = "7MAT1", Name = "Year 7 Maths", SubjectCode = "7MAT", SubjectName = "Maths", Order = 1 });
+                d.Archive_Teachers.Add(new Archive_Teacher { ID = 20, Archive_TDID = 20, TeacherID = 20 });
+                d.Archive_Rooms.Add(new Archive_Room { ID = 20, Archive_TDID = 20, Code = "R1", Name = "Room 1", Notes = "" });
+                d.Archive_Timetables.Add(new Archive_Timetable { ID = 20, Archive_TDID = 20, ClassID = 20, PeriodID = 20, TeacherID = 20, RoomID = 20, GroupRowID = "7MAT1-1" });
+            });
+
+        var bundle = await BundleData.GetTimetableBundle(20, DailyProcedureDatabase.UserID);
+
+        Assert.Equal("Semester 1", Assert.Single(bundle.Settings).Comments);
+        Assert.Equal("MonA", Assert.Single(bundle.Days).Code);
+        Assert.Equal("ALT", Assert.Single(bundle.Teachers).Code);
+        var lesson = Assert.Single(bundle.Timetable);
+        Assert.Equal(("MonA", 3, "7MAT1", "ALT", "R1"), (lesson.DayCode, lesson.TimeframeOrderNo, lesson.ClassCode, lesson.TeacherCode, lesson.RoomCode));
+    }
+}
