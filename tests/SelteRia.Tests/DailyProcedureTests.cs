@@ -109,6 +109,29 @@ public class DailyProcedureTests : IClassFixture<DailyProcedureDatabase>
     }
 
     [Fact]
+    public async Task FileBundleKeepsTheCalendarsTeachersApartFromItsCasualReliefTeachers()
+    {
+        using (var db = new TDSContext(database.Database))
+            DailyProcedureDatabase.Seed(db, d =>
+            {
+                var now = DateTime.UtcNow;
+                d.DO_Calendars.Add(new DO_Calendar { Id = 40, SchoolID = DailyProcedureDatabase.SchoolID, Name = "Term 2", StartDate = new DateTime(2026, 4, 20), EndDate = new DateTime(2026, 6, 26), CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                foreach (var (id, code) in new[] { (40, "TT1"), (41, "CR1") })
+                {
+                    d.People.Add(new Person { ID = id, Title = "", FirstName = code, LastName = "Teacher", Gender = "F", Status = true, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                    d.Teachers.Add(new Teacher { TeacherID = id, PersonID = id, Code = code, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                }
+                d.DO_TeacherDetails.Add(new DO_TeacherDetail { Id = 40, SchoolID = DailyProcedureDatabase.SchoolID, CalendarID = 40, TeacherID = 40, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                d.DO_EmergencyTeachers.Add(new DO_EmergencyTeacher { Id = 40, SchoolID = DailyProcedureDatabase.SchoolID, CalendarID = 40, TeacherID = 41, Notes = "", CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+            });
+
+        var bundle = await BundleData.GetFileBundle(40, DailyProcedureDatabase.UserID);
+
+        Assert.Equal("TT1", Assert.Single(bundle.Teachers).Code);
+        Assert.Equal("CR1", Assert.Single(bundle.CRTeachers).Code);
+    }
+
+    [Fact]
     public async Task TimetableBundleBuildsTheLessonDigestOfThePublishedTimetable()
     {
         using (var db = new TDSContext(database.Database))

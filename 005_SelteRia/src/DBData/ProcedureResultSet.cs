@@ -18,12 +18,17 @@ namespace SelteRia.DBData
         internal void Add(Type type, IList rows) => sets.Add((type, rows));
 
         /// <summary>
-        /// The rows of the first result set mapped to T; empty when the procedure returned none.
+        /// The rows of the next result set mapped to T not read yet (two sets of one type are read in their order);
+        /// empty when the procedure returned none.
         /// </summary>
         public IEnumerable<T> GetResult<T>()
         {
-            var set = sets.FirstOrDefault(s => s.Type == typeof(T));
-            return set.Rows == null ? Enumerable.Empty<T>() : set.Rows.Cast<T>();
+            var index = sets.FindIndex(s => s.Type == typeof(T));
+            if (index < 0)
+                return Enumerable.Empty<T>();
+            var rows = sets[index].Rows;
+            sets.RemoveAt(index);
+            return rows.Cast<T>();
         }
     }
 
