@@ -35,11 +35,13 @@ namespace SelteRia.DBData
     /// <summary>
     /// Runs stored procedures on a context's connection (and its current transaction).
     /// On the PostgreSQL stand-in (Npgsql) each procedure is a function of the same name (stubs/PostgreSQL/Procedures):
-    /// it is called with named notation, SELECT * FROM Name(Param => @Param, …), its rows being the result set;
+    /// it is called with named notation, SELECT * FROM Name("param" => @Param, …) (names in lower case, as PostgreSQL folds
+    /// the function's unquoted parameter names), its rows being the result set;
     /// OUTPUT parameters are not passed, they come back as the columns (named as they are) of its one row;
-    /// a procedure of several result sets returns SETOF refcursor, one cursor a set in the order of the type list,
-    /// each fetched (FETCH ALL) inside a transaction. StoredProcedureCollection's EXEC forms call SELECT Name(@p0, …)
-    /// positionally, the one value standing for the RETURN status or the OUTPUT value.
+    /// a procedure of several result sets returns SETOF refcursor, one (unnamed) cursor a set in the order of the type
+    /// list, each fetched (FETCH ALL) inside a transaction. StoredProcedureCollection's EXEC forms call SELECT Name(@p0, …)
+    /// positionally, the one value standing for the RETURN status or the OUTPUT value (an integer, 0, where the
+    /// procedure returns nothing else).
     /// </summary>
     public static class StoredProcedureExtensions
     {
@@ -62,6 +64,7 @@ namespace SelteRia.DBData
                     await using var fetch = context.Database.GetDbConnection().CreateCommand();
                     fetch.CommandText = "FETCH ALL IN \"" + name.Replace("\"", "\"\"") + "\"";
                     fetch.Transaction = context.Database.CurrentTransaction.GetDbTransaction();
+                    fetch.CommandTimeout = command.CommandTimeout;
                     await using var cursor = await fetch.ExecuteReaderAsync();
                     result.Add(type, await ReadRows(cursor, type));
                 }
@@ -130,7 +133,7 @@ namespace SelteRia.DBData
             if (npgsql)
             {
                 var inputs = (parameters ?? Array.Empty<DbParameter>()).Where(p => p.Direction != ParameterDirection.Output).Select(p => p.ParameterName.TrimStart('@')).ToArray();
-                command.CommandText = "SELECT * FROM " + procName + "(" + string.Join(", ", inputs.Select(n => n + " => @" + n)) + ")";
+                command.CommandText = "SELECT * FROM " + procName + "(" + string.Join(", ", inputs.Select(n => "\"" + n.ToLowerInvariant() + "\" => @" + n)) + ")";
                 command.CommandType = CommandType.Text;
             }
             command.Transaction = context.Database.CurrentTransaction?.GetDbTransaction();
