@@ -7,5 +7,5 @@ AS
 BEGIN
     SET NOCOUNT ON;
 
-    SELECT r."ReplacementTeacherCode", CAST(cd."CycleStart" AS datetime), CAST(cd."CycleEnd" AS datetime), SUM(r."Uncount") FROM "DO_TeacherReplacements" r JOIN "DO_TeacherAbsences" a ON a."Id" = r."TeacherAbsenceID" JOIN "DO_CalendarDays" cd ON cd."CalendarID" = a."CalendarID" AND cd."Date" = a."Date" WHERE a."CalendarID" = @CalendarID AND r."RecycledOn" IS NULL AND a."RecycledOn" IS NULL GROUP BY r."ReplacementTeacherCode", cd."CycleStart", cd."CycleEnd" ORDER BY r."ReplacementTeacherCode", cd."CycleStart";
+    SELECT r."ReplacementTeacherCode" AS "ReplacementTeacherCode", CAST(cd."CycleStart" AS datetime) AS "CycleStart", CAST(cd."CycleEnd" AS datetime) AS "CycleEnd", SUM(r."Uncount") AS "Uncount" FROM "DO_TeacherReplacements" r JOIN "DO_TeacherAbsences" a ON a."Id" = r."TeacherAbsenceID" JOIN "DO_CalendarDays" cd ON cd."CalendarID" = a."CalendarID" AND cd."Date" = a."Date" WHERE a."CalendarID" = @CalendarID AND r."RecycledOn" IS NULL AND a."RecycledOn" IS NULL GROUP BY r."ReplacementTeacherCode", cd."CycleStart", cd."CycleEnd" ORDER BY r."ReplacementTeacherCode", cd."CycleStart";
 END
