@@ -157,4 +157,22 @@ public class DailyProcedureTests : IClassFixture<DailyProcedureDatabase>
         var lesson = Assert.Single(bundle.Timetable);
         Assert.Equal(("MonA", 3, "7MAT1", "ALT", "R1"), (lesson.DayCode, lesson.TimeframeOrderNo, lesson.ClassCode, lesson.TeacherCode, lesson.RoomCode));
     }
+
+    [Fact]
+    public async Task RoomBundleHoldsTheCalendarsRoomExtensions()
+    {
+        using (var db = new TDSContext(database.Database))
+            DailyProcedureDatabase.Seed(db, d =>
+            {
+                var now = DateTime.UtcNow;
+                d.DO_Calendars.Add(new DO_Calendar { Id = 50, SchoolID = DailyProcedureDatabase.SchoolID, Name = "Term 3", StartDate = new DateTime(2026, 7, 13), EndDate = new DateTime(2026, 9, 18), CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+                d.Archive_Rooms.Add(new Archive_Room { ID = 50, Archive_TDID = 20, Code = "HALL", Name = "Hall", Notes = "" });
+                d.DO_RoomExtensions.Add(new DO_RoomExtension { Id = 50, CalendarID = 50, RoomID = 50, ExamCapacity = 120, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
+            });
+
+        var data = await BundleData.GetBaseRoomDOData(50, DailyProcedureDatabase.UserID);
+
+        var extension = Assert.Single(data.RoomExtensions);
+        Assert.Equal((50, 120), (extension.RoomID, extension.ExamCapacity));
+    }
 }

@@ -15,7 +15,7 @@ BEGIN
     OPEN c2 FOR SELECT r.* FROM "DO_RoomReplacements" r JOIN "DO_RoomAvailability" a ON a."Id" = r."RoomAvailabilityID" WHERE a."CalendarID" = "calendarid" AND r."RecycledOn" IS NULL AND a."RecycledOn" IS NULL AND ("date" IS NULL OR CAST(a."Date" AS date) = CAST("date" AS date));
     RETURN NEXT c2;
 
-    OPEN c3 FOR SELECT e."Id" AS "ID", e."CalendarID", e."RoomID", e."ExamCapacity", m."Code", m."Name", m."Notes", m."Site", m."Capacity", m."Number" AS "Order", e."CreatedBy", e."CreatedOn", e."EditedBy", e."EditedOn", e."RecycledBy", e."RecycledOn" FROM "DO_RoomExtension" e JOIN "Room" m ON m."ID" = e."RoomID" WHERE e."CalendarID" = "calendarid" AND e."RecycledOn" IS NULL;
+    OPEN c3 FOR SELECT e."Id" AS "ID", e."CalendarID", e."RoomID", e."ExamCapacity", m."Code", m."Name", m."Notes", m."SiteNo" AS "Site", m."Seats" AS "Capacity", m."Order", e."CreatedBy", e."CreatedOn", e."EditedBy", e."EditedOn", e."RecycledBy", e."RecycledOn" FROM "DO_RoomExtension" e JOIN "Archive_Rooms" m ON m."ID" = e."RoomID" WHERE e."CalendarID" = "calendarid" AND e."RecycledOn" IS NULL;
     RETURN NEXT c3;
 END
 $$;

@@ -507,7 +507,7 @@ namespace SelteRia.DBData.Primary
             {
                 typeof(DO_RoomAvailability),
                 typeof(DO_RoomReplacement),
-                typeof(DO_GetRoomBundleResult)
+                typeof(DO_RoomExtension)
             });
         }
 
