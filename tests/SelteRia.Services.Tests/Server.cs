@@ -1,0 +1,146 @@
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
+using SelteRia.Business;
+using SelteRia.DBData.Authentication;
+using SelteRia.DBData.Primary;
+using ZenvaFen.Communication;
+using ZenvaFen.Dependency;
+using Auth = SelteRia.DBData.Authentication.Model;
+using Primary = SelteRia.DBData.Primary.Model;
+
+// Settings, the contexts' connection strings and the clients' base path are process-wide: one host, one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SelteRia.Services.Tests;
+
+[CollectionDefinition("Server")]
+public class ServerCollection : ICollectionFixture<Server> { }
+
+/// <summary>
+/// The server's start (Program) on Kestrel in this process, its settings pointed at the PostgreSQL stand-in for SQL
+/// Server (.ci/start-postgres) with databases named by TDS_TEST_DB_PREFIX, and 001's service clients pointed at it
+/// (AddTDSAdapter with CALLANIX:TDS_ServicesPath). The sign-in database and one school database are made from the
+/// models and hold the least that sign-in needs: one school, one user with its password hashed as sign-in checks it,
+/// the user's school link, its person, and the client systems. No product subscription.
+/// </summary>
+public sealed class Server : IDisposable
+{
+    public const string Username = "teacher";
+    public const string Password = "Timetable-1";
+    public const int SchoolId = 1;
+    public const int UserId = 1;
+    /// <summary>The desktop app's client system (its SystemToken setting): a client system with no product subscription.</summary>
+    public const int DesktopSystemId = 2;
+    public static readonly Guid SystemToken = Guid.Parse("6f1f8c1e-7f0e-4b4a-9d3c-2a1b0c9d8e7f");
+
+    private const string PostgreSQL = "Host=127.0.0.1;Port=5432;Username=postgres;Include Error Detail=true";
+    private static readonly string Prefix = Environment.GetEnvironmentVariable("TDS_TEST_DB_PREFIX") ?? "tds_test";
+    public static readonly string AuthDatabase = Prefix + "_services_users";
+    public static readonly string SchoolDatabase = Prefix + "_services_school";
+
+    private readonly WebApplicationFactory<Program> _factory;
+
+    private class Host(Dictionary<string, string?> settings) : WebApplicationFactory<Program>
+    {
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            foreach (var setting in settings)
+                builder.UseSetting(setting.Key, setting.Value);
+        }
+    }
+
+    public Server()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        string address = $"http://127.0.0.1:{port}";
+
+        var settings = new Dictionary<string, string?>
+        {
+            ["ConnectionStrings:TDS"] = PostgreSQL + ";Database=[DBNAME]",
+            ["CALLANIX:DatabaseProvider"] = "PostgreSQL",
+            ["CALLANIX:PrimaryDatabaseName"] = SchoolDatabase,
+            ["CALLANIX:MessagingDatabaseName"] = Prefix + "_services_messaging",
+            ["CALLANIX:AuthenticationDatabaseName"] = AuthDatabase,
+            ["CALLANIX:TDS_ServicesPath"] = address,
+            ["CALLANIX:SystemToken"] = SystemToken.ToString(),
+            // The desktop app's side, in the same process: its token before sign-in and a client for AddTDSAdapter.
+            ["UnityCore:Entries:2:Name"] = "services",
+            ["UnityCore:Entries:2:Source"] = typeof(IClientBase).AssemblyQualifiedName,
+            ["UnityCore:Entries:2:Target"] = typeof(BrataZo.Services.SettingsClient).FullName,
+            ["UnityCore:Entries:2:Assembly"] = "BrataZo",
+        };
+        CreateDatabases(settings);
+
+        _factory = new Host(settings);
+        _factory.UseKestrel(port);
+        _factory.StartServer();
+
+        // 001's clients take their base path as the desktop app gives it: AddTDSAdapter over the configured clients.
+        new ServiceCollection().AddTDSAdapter(_factory.Services.GetRequiredService<IConfiguration>());
+    }
+
+    /// <summary>
+    /// The databases are made before the host starts: its rate-limit timer reads the primary database at once. The
+    /// contexts are set up here as the host sets them up from the same settings.
+    /// </summary>
+    private static void CreateDatabases(Dictionary<string, string?> settings)
+    {
+        new ZenvaFen.Settings.Settings().ConfigureProvider(new ConfigurationBuilder().AddInMemoryCollection(settings).Build());
+        TDSContext.ConfigureContext(PostgreSQL + ";Database=[DBNAME]");
+        AuthContext.ConfigureContext(PostgreSQL + ";Database=" + AuthDatabase);
+        Drop(AuthDatabase);
+        Drop(SchoolDatabase);
+        using (var auth = AuthContext.GetContext(noRetry: true).Result)
+            auth.Database.EnsureCreated();
+        using (var school = new TDSContext(SchoolDatabase, noRetry: true))
+            school.Database.EnsureCreated();
+        Seed();
+    }
+
+    private static void Seed()
+    {
+        string salt = ZenvaFen.Security.Security.GetNewUserSalt();
+        using (var auth = AuthContext.GetContext(noRetry: true).Result)
+        {
+            var school = new Auth.School { SchoolID = SchoolId, SchoolKey = "test", Name = "Test School", Database = SchoolDatabase };
+            var user = new Auth.User { UserID = UserId, Username = Username, FirstName = "Tess", LastName = "Teacher", PasswordSalt = salt, Password = AuthenticationData.GetEncryptedPassword(Password, salt), Active = true };
+            auth.Schools.Add(school);
+            auth.Users.Add(user);
+            user.Schools.Add(new Auth.UserSchoolLink { User = user, School = school });
+            auth.SaveChanges();
+        }
+
+        using var db = new TDSContext(SchoolDatabase, noRetry: true);
+        // The audit columns make a cycle (the user's person was created by the user): the keys are checked off while seeding.
+        db.Database.OpenConnection();
+        db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
+        var now = DateTime.UtcNow;
+        db.Schools.Add(new Primary.School { ID = SchoolId, Name = "Test School", DisplayName = "Test School", Key = "test", Timezone = "AUS Eastern Standard Time", Status = true });
+        db.Users.Add(new Primary.User { UserID = UserId, PersonID = 1, Username = Username, PasswordSalt = salt, Password = AuthenticationData.GetEncryptedPassword(Password, salt), WorkTitle = "Teacher", CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
+        db.SaveChanges();
+        db.People.Add(new Primary.Person { ID = 1, Title = "Ms", FirstName = "Tess", LastName = "Teacher", Gender = "F", Status = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
+        db.SchoolPeople.Add(new Primary.SchoolPerson { SchoolID = SchoolId, PersonID = 1 });
+        db.ClientSystems.Add(new Primary.ClientSystem { ID = 1, Name = "Administration Console", Description = "Administration Console", IdentificationToken = Guid.NewGuid(), AuthenticationToken = Guid.NewGuid(), Live = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
+        db.ClientSystems.Add(new Primary.ClientSystem { ID = DesktopSystemId, Name = "Desktop Client V10", Description = "Desktop Client V10", IdentificationToken = SystemToken, AuthenticationToken = Guid.NewGuid(), Live = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
+        db.SaveChanges();
+    }
+
+    public static void Drop(string name)
+    {
+        using var connection = new NpgsqlConnection(PostgreSQL + ";Database=postgres");
+        connection.Open();
+        using var command = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{name}\" WITH (FORCE)", connection);
+        command.ExecuteNonQuery();
+    }
+
+    public void Dispose() => _factory.Dispose();
+}
