@@ -37,6 +37,8 @@ public sealed class Server : IDisposable
     public const int UserId = 1;
     /// <summary>The desktop app's client system (its SystemToken setting): a client system with no product subscription.</summary>
     public const int DesktopSystemId = 2;
+    public const int PublishedTimetablesFolderId = 1;
+    public const int DailyOrganiserFolderId = 2;
     public static readonly Guid SystemToken = Guid.Parse("6f1f8c1e-7f0e-4b4a-9d3c-2a1b0c9d8e7f");
 
     private const string PostgreSQL = "Host=127.0.0.1;Port=5432;Username=postgres;Include Error Detail=true";
@@ -100,10 +102,22 @@ public sealed class Server : IDisposable
         Drop(AuthDatabase);
         Drop(SchoolDatabase);
         using (var auth = AuthContext.GetContext(noRetry: true).Result)
+        {
             auth.Database.EnsureCreated();
+            SelteRia.DBData.Authentication.Initialise.InitialiseProcedures(auth).Wait();
+        }
         using (var school = new TDSContext(SchoolDatabase, noRetry: true))
             school.Database.EnsureCreated();
+        InitialiseSPs.InitialiseSingleSeparatedDB(SchoolDatabase).Wait();
         Seed();
+    }
+
+    /// <summary>Signs in through 001's client as the desktop app's system; the session token its later calls carry.</summary>
+    public static async Task<Guid> SignIn()
+    {
+        var response = await BrataZo.Client.Authentication.AuthenticateUser(Username, Password);
+        Assert.Equal(BrataZo.Services.ResponseType.Success, response.Response);
+        return response.SessionIdentifier;
     }
 
     private static void Seed()
@@ -131,6 +145,18 @@ public sealed class Server : IDisposable
         db.SchoolPeople.Add(new Primary.SchoolPerson { SchoolID = SchoolId, PersonID = 1 });
         db.ClientSystems.Add(new Primary.ClientSystem { ID = 1, Name = "Administration Console", Description = "Administration Console", IdentificationToken = Guid.NewGuid(), AuthenticationToken = Guid.NewGuid(), Live = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
         db.ClientSystems.Add(new Primary.ClientSystem { ID = DesktopSystemId, Name = "Desktop Client V10", Description = "Desktop Client V10", IdentificationToken = SystemToken, AuthenticationToken = Guid.NewGuid(), Live = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
+        db.SaveChanges();
+
+        // What the publishing jobs read: the school's published timetables and daily organiser folders (its settings
+        // name them) and a campus with this year's term.
+        db.Folders.Add(new Primary.Folder { ID = PublishedTimetablesFolderId, SchoolID = SchoolId, Name = "Published Timetables", Published = true, Archive = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
+        db.Folders.Add(new Primary.Folder { ID = DailyOrganiserFolderId, SchoolID = SchoolId, Name = "Daily Organiser", Published = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
+        db.NVPs.Add(new Primary.NVP { SchoolID = SchoolId, Name = "publishedTimetablesFolder", Value = PublishedTimetablesFolderId.ToString(), CreatedOn = now, EditedOn = now });
+        db.NVPs.Add(new Primary.NVP { SchoolID = SchoolId, Name = "dailyOrganiserFolder", Value = DailyOrganiserFolderId.ToString(), CreatedOn = now, EditedOn = now });
+        db.Addresses.Add(new Primary.Address { ID = 1, Line1 = "1 School Road", City = "Sydney", Postcode = "2000", CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
+        var term = new Primary.TermDates { ID = 1, Year = now.Year, CampusID = 1, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId };
+        term.Ranges.Add(new Primary.TermDateRange { Name = "Term 1", StartDate = new DateTime(now.Year, 2, 1), EndDate = new DateTime(now.Year, 4, 10) });
+        db.Campuses.Add(new Primary.Campus { ID = 1, Name = "Main", AddressID = 1, SchoolID = SchoolId, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId, Terms = { term } });
         db.SaveChanges();
     }
 

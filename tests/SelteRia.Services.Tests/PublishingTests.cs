@@ -1,0 +1,100 @@
+using System.Text;
+using BrataZo.Services;
+using SelteRia.Business;
+using SelteRia.Model;
+using SelteRia.Model.Daily;
+using ZenvaFen;
+using static SelteRia.Model.TDS_SystemFileDetails;
+
+namespace SelteRia.Services.Tests;
+
+/// <summary>
+/// The desktop app's publishing jobs (006 MainWindow: LoadSchool, GetTimetableGroup, PublishedTimetables,
+/// PublishDailyOrganiser), each through 001's client methods as it calls them.
+/// </summary>
+[Collection("Server")]
+public class PublishingTests(Server server)
+{
+    private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
+
+    [Fact]
+    public async Task ReadSetting()
+    {
+        var session = await Server.SignIn();
+
+        var folder = await As(session, () => BrataZo.Client.Settings.GetSetting("dailyOrganiserFolder"));
+
+        Assert.Equal(Server.DailyOrganiserFolderId, int.Parse(folder));
+    }
+
+    [Fact]
+    public async Task ListCampuses()
+    {
+        var session = await Server.SignIn();
+
+        var campuses = await As(session, () => BrataZo.Client.Campuses.List());
+
+        var campus = Assert.Single(campuses);
+        Assert.Equal("Main", campus.Name);
+        Assert.Equal(DateTime.UtcNow.Year, Assert.Single(campus.Terms).Year);
+    }
+
+    [Fact]
+    public async Task AddArchiveGroup_ThenListIt()
+    {
+        var session = await Server.SignIn();
+
+        var added = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = 1, TermDatesID = 1, Name = "Main_add" }));
+        var groups = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_List());
+
+        Assert.Contains(groups, g => g.ID == added.ID && g.ID != 0 && g.Name == "Main_add");
+    }
+
+    [Fact]
+    public async Task PublishTimetable_ThenListIt()
+    {
+        var session = await Server.SignIn();
+        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = 1, TermDatesID = 1, Name = "Main_publish" }));
+        var startDate = DateTime.SpecifyKind(new DateTime(DateTime.UtcNow.Year, 2, 3), DateTimeKind.Utc);
+        byte[] data = UtilityMethods.CompressByteStream("timetable.tdf9", SystemIO.GetBlankTDF9());
+
+        Assert.False(await As(session, () => BrataZo.Client.TimetablesPublished.TD_Blocked(group.ID, startDate)));
+        int id = await As(session, () => BrataZo.Client.TimetablesPublished.TD_Publish(group.ID, data, "timetable.tdf9", FileVersion.V9, startDate, ""));
+        var published = await As(session, () => BrataZo.Client.TimetablesPublished.TD_ListForGroup(group.ID, 0, 5000));
+
+        var archive = Assert.Single(published);
+        Assert.Equal(id, archive.ID);
+        Assert.Equal(startDate.Date, archive.StartDate.Date);
+    }
+
+    [Fact]
+    public async Task AddDailyOrganiserFile()
+    {
+        var session = await Server.SignIn();
+        string folder = await As(session, () => BrataZo.Client.Settings.GetSetting("dailyOrganiserFolder"));
+
+        var dof = await As(session, () => BrataZo.Client.SystemIO.AddDOF(int.Parse(folder), SystemIO.GetBlankDOF9(), "organiser.dof9", FileVersion.V9));
+
+        Assert.True(dof!.Id > 0);
+        Assert.Equal(Server.DailyOrganiserFolderId, dof.FolderID);
+    }
+
+    [Fact]
+    public async Task AddCalendar_ThenListIt()
+    {
+        var session = await Server.SignIn();
+        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = 1, TermDatesID = 1, Name = "Main_calendar" }));
+        var dof = await As(session, () => BrataZo.Client.SystemIO.AddDOF(Server.DailyOrganiserFolderId, SystemIO.GetBlankDOF9(), "calendar.dof9", FileVersion.V9));
+
+        await As(session, () => BrataZo.Client.Organisers.Calendar_Add(new[] { new Calendar
+        {
+            CampusID = 1, TermDatesID = 1, ArchiveGroupID = group.ID, Continuous = true, DOFID = dof!.Id, FirstTimetableDayOrderNo = 0,
+            Initialised = true, IsPublished = true, Name = "calendar.dof9",
+            StartDate = new DateTime(DateTime.UtcNow.Year, 2, 1), EndDate = new DateTime(DateTime.UtcNow.Year, 4, 10),
+            UseMonday = true, UseTuesday = true, UseWednesday = true, UseThursday = true, UseFriday = true, UseSaturday = true, UseSunday = true
+        } }));
+        var calendars = await As(session, () => BrataZo.Client.Organisers.Calendar_List());
+
+        Assert.Contains(calendars, c => c.Name == "calendar.dof9" && c.ArchiveGroupID == group.ID);
+    }
+}
