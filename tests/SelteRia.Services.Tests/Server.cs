@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
@@ -47,6 +48,8 @@ public sealed class Server : IDisposable
     public static readonly string SchoolDatabase = Prefix + "_services_school";
 
     private readonly WebApplicationFactory<Program> _factory;
+    private static readonly string BlobFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Prefix + "_services_blobs");
+    private readonly AzureBlob.BlobService _blobs;
 
     private class Host(Dictionary<string, string?> settings) : WebApplicationFactory<Program>
     {
@@ -80,7 +83,9 @@ public sealed class Server : IDisposable
             ["UnityCore:Entries:2:Target"] = typeof(BrataZo.Services.SettingsClient).FullName,
             ["UnityCore:Entries:2:Assembly"] = "BrataZo",
         };
-        CreateDatabases(settings);
+        if (Directory.Exists(BlobFolder)) Directory.Delete(BlobFolder, true);
+        _blobs = new AzureBlob.BlobService(BlobFolder);
+        CreateDatabases(settings, _blobs.ConnectionString);
 
         _factory = new Host(settings);
         _factory.UseKestrel(port);
@@ -94,7 +99,7 @@ public sealed class Server : IDisposable
     /// The databases are made before the host starts: its rate-limit timer reads the primary database at once. The
     /// contexts are set up here as the host sets them up from the same settings.
     /// </summary>
-    private static void CreateDatabases(Dictionary<string, string?> settings)
+    private static void CreateDatabases(Dictionary<string, string?> settings, string blobConnection)
     {
         new ZenvaFen.Settings.Settings().ConfigureProvider(new ConfigurationBuilder().AddInMemoryCollection(settings).Build());
         TDSContext.ConfigureContext(PostgreSQL + ";Database=[DBNAME]");
@@ -109,7 +114,7 @@ public sealed class Server : IDisposable
         using (var school = new TDSContext(SchoolDatabase, noRetry: true))
             school.Database.EnsureCreated();
         InitialiseSPs.InitialiseSingleSeparatedDB(SchoolDatabase).Wait();
-        Seed();
+        Seed(blobConnection);
     }
 
     /// <summary>Signs in through 001's client as the desktop app's system; the session token its later calls carry.</summary>
@@ -120,7 +125,7 @@ public sealed class Server : IDisposable
         return response.SessionIdentifier;
     }
 
-    private static void Seed()
+    private static void Seed(string blobConnection)
     {
         string salt = ZenvaFen.Security.Security.GetNewUserSalt();
         using (var auth = AuthContext.GetContext(noRetry: true).Result)
@@ -153,6 +158,9 @@ public sealed class Server : IDisposable
         db.Folders.Add(new Primary.Folder { ID = DailyOrganiserFolderId, SchoolID = SchoolId, Name = "Daily Organiser", Published = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
         db.NVPs.Add(new Primary.NVP { SchoolID = SchoolId, Name = "publishedTimetablesFolder", Value = PublishedTimetablesFolderId.ToString(), CreatedOn = now, EditedOn = now });
         db.NVPs.Add(new Primary.NVP { SchoolID = SchoolId, Name = "dailyOrganiserFolder", Value = DailyOrganiserFolderId.ToString(), CreatedOn = now, EditedOn = now });
+        // The school's own blob storage (the Azure Blob stand-in), as its settings name it.
+        db.NVPs.Add(new Primary.NVP { SchoolID = SchoolId, Name = "EnableCustomAzureStorage", Value = "true", CreatedOn = now, EditedOn = now });
+        db.NVPs.Add(new Primary.NVP { SchoolID = SchoolId, Name = "CustomAzureStorageConStr", Value = ZenvaFen.Security.Security.EncryptData(blobConnection, Encoding.ASCII.GetBytes(SelteRia.Base.Utils.VECTORSTRINGCONST), false).Result, CreatedOn = now, EditedOn = now });
         db.Addresses.Add(new Primary.Address { ID = 1, Line1 = "1 School Road", City = "Sydney", Postcode = "2000", CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
         var term = new Primary.TermDates { ID = 1, Year = now.Year, CampusID = 1, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId };
         term.Ranges.Add(new Primary.TermDateRange { Name = "Term 1", StartDate = new DateTime(now.Year, 2, 1), EndDate = new DateTime(now.Year, 4, 10) });
@@ -168,5 +176,9 @@ public sealed class Server : IDisposable
         command.ExecuteNonQuery();
     }
 
-    public void Dispose() => _factory.Dispose();
+    public void Dispose()
+    {
+        _factory.Dispose();
+        _blobs.Dispose();
+    }
 }

@@ -104,19 +104,19 @@ namespace ZenvaFen.Azure
 
         public static async Task<byte[]> GetSchoolPermenantBlob(int schoolId, string token, string connection = null)
         {
-            BlobStorageConnection storageConnection = new BlobStorageConnection(schoolId);
+            BlobStorageConnection storageConnection = new BlobStorageConnection(schoolId, connection);
             return await storageConnection.GetBlob(token);
         }
 
         public static async Task SetSchoolPermenantBlob(int schoolId, string token, byte[] data, string connection = null)
         {
-            BlobStorageConnection storageConnection = new BlobStorageConnection(schoolId);
+            BlobStorageConnection storageConnection = new BlobStorageConnection(schoolId, connection);
             await storageConnection.SetBlob(token, data);
         }
 
         public static async Task DeleteSchoolPermenantBlob(int schoolId, string token, string connection = null)
         {
-            BlobStorageConnection storageConnection = new BlobStorageConnection(schoolId);
+            BlobStorageConnection storageConnection = new BlobStorageConnection(schoolId, connection);
             await storageConnection.DeleteBlob(token);
         }
 
