@@ -51,7 +51,9 @@ public partial class TDArchiveData
             TDFID = tdf.ID,
             ArchiveGroupID = archiveGroupId,
             StartDate = info.StartDate,
-            Comments = info.Comment
+            Comments = info.Comment,
+            // The spare field labels come with the file's import settings; empty until then, as the import stores none.
+            StudentSparefield1 = "", StudentSparefield2 = "", StudentSparefield3 = "", TeacherSparefield1 = "", TeacherSparefield2 = "", TeacherSparefield3 = ""
         };
 
         return (await TD_Add(schoolId, new[] { archive }, requestorId, overwriteName != null)).First();

@@ -458,6 +458,7 @@ namespace SelteRia.DataManagers
                     // Subscribers hear of the change through the change log written below, which
                     // this product's subscriptions read (Message_Center form: DOFFileManager.2.Foreign.cs).
 
+                    string name = file.Name;
                     file.Name = DataContainer.Name;
                     file.DisplayName = DataContainer.DisplayName;
                     file.FileData = DataContainer.FileData;
@@ -493,7 +494,7 @@ namespace SelteRia.DataManagers
                         }
                     }
 
-                    await Log.MultiLog(Log.Operation.Edit, Log.DataType.DOF, "ID", "{DisplayName}", "Name", "Name", [file], UserContext);
+                    await Log.AddLog(Log.Operation.Edit, Log.DataType.DOF, file.ID, file.DisplayName, file.Name, "Name", name, file.Name, UserContext);
                 }
 
                 return await LoadDataContainer();
