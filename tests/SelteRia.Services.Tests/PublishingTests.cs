@@ -84,11 +84,10 @@ public class PublishingTests(Server server)
     {
         var session = await Server.SignIn();
         var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = 1, TermDatesID = 1, Name = "Main_calendar" }));
-        var dof = await As(session, () => BrataZo.Client.SystemIO.AddDOF(Server.DailyOrganiserFolderId, SystemIO.GetBlankDOF9(), "calendar.dof9", FileVersion.V9));
 
         await As(session, () => BrataZo.Client.Organisers.Calendar_Add(new[] { new Calendar
         {
-            CampusID = 1, TermDatesID = 1, ArchiveGroupID = group.ID, Continuous = true, DOFID = dof!.Id, FirstTimetableDayOrderNo = 0,
+            CampusID = 1, TermDatesID = 1, ArchiveGroupID = group.ID, Continuous = true, DOFID = Server.ProcessedOrganiserFileId, FirstTimetableDayOrderNo = 0,
             Initialised = true, IsPublished = true, Name = "calendar.dof9",
             StartDate = new DateTime(DateTime.UtcNow.Year, 2, 1), EndDate = new DateTime(DateTime.UtcNow.Year, 4, 10),
             UseMonday = true, UseTuesday = true, UseWednesday = true, UseThursday = true, UseFriday = true, UseSaturday = true, UseSunday = true

@@ -40,6 +40,7 @@ public sealed class Server : IDisposable
     public const int DesktopSystemId = 2;
     public const int PublishedTimetablesFolderId = 1;
     public const int DailyOrganiserFolderId = 2;
+    public static int ProcessedOrganiserFileId { get; private set; }
     public static readonly Guid SystemToken = Guid.Parse("6f1f8c1e-7f0e-4b4a-9d3c-2a1b0c9d8e7f");
 
     private const string PostgreSQL = "Host=127.0.0.1;Port=5432;Username=postgres;Include Error Detail=true";
@@ -165,7 +166,11 @@ public sealed class Server : IDisposable
         var term = new Primary.TermDates { ID = 1, Year = now.Year, CampusID = 1, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId };
         term.Ranges.Add(new Primary.TermDateRange { Name = "Term 1", StartDate = new DateTime(now.Year, 2, 1), EndDate = new DateTime(now.Year, 4, 10) });
         db.Campuses.Add(new Primary.Campus { ID = 1, Name = "Main", AddressID = 1, SchoolID = SchoolId, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId, Terms = { term } });
+        // A daily organiser file the background worker has already processed (a calendar lists only over such files).
+        var processed = new Primary.DOF { Name = "processed.dof9", DisplayName = "processed.dof9", SchoolID = SchoolId, FolderID = DailyOrganiserFolderId, Status = (int)SelteRia.Model.Stateful.CurrentStatus.Normal, Version = (int)SelteRia.Model.TDS_SystemFileDetails.FileVersion.V9, FileData = SystemIO.GetBlankDOF9(), CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId, PublishedBy = UserId };
+        db.DOFs.Add(processed);
         db.SaveChanges();
+        ProcessedOrganiserFileId = processed.ID;
     }
 
     public static void Drop(string name)
