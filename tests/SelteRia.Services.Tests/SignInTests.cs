@@ -1,22 +1,25 @@
 using BrataZo.Services;
 using ZenvaFen;
+using ZenvaFen.Security.Errors;
 
 namespace SelteRia.Services.Tests;
 
 /// <summary>
-/// Signing in and choosing a school, as the desktop app's sign-in and school list (006 AuthenticationWindow, SchoolList)
-/// call them.
+/// Signing in and choosing a school, as the desktop app's start, sign-in and school list (006 App.CheckSession,
+/// AuthenticationWindow, SchoolList) call them.
 /// </summary>
 [Collection("Server")]
 public class SignInTests(Server server)
 {
+    private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
+
     [Fact]
     public async Task SignIn_ThenReadSessionUserAndSchool()
     {
         var session = await Server.SignIn();
 
-        var user = await CallContext.CallInAuthContext(session, () => BrataZo.Client.Authentication.GetSessionUser());
-        var school = await CallContext.CallInAuthContext(session, () => BrataZo.Client.Authentication.GetCurrentUserSchool());
+        var user = await As(session, () => BrataZo.Client.Authentication.GetSessionUser());
+        var school = await As(session, () => BrataZo.Client.Authentication.GetCurrentUserSchool());
 
         Assert.Equal(Server.Username, user.Username);
         Assert.Equal(Server.SchoolId, school.ID);
@@ -27,10 +30,42 @@ public class SignInTests(Server server)
     {
         var session = await Server.SignIn();
 
-        var schools = await CallContext.CallInAuthContext(session, () => BrataZo.Client.Schools.ListForUser());
+        var schools = await As(session, () => BrataZo.Client.Schools.ListForUser());
         await CallContext.CallInAuthContext(session, () => BrataZo.Client.Authentication.SetAuthenticatedSchool(schools.Single().Id));
-        var school = await CallContext.CallInAuthContext(session, () => BrataZo.Client.Authentication.GetCurrentUserSchool());
+        var school = await As(session, () => BrataZo.Client.Authentication.GetCurrentUserSchool());
 
         Assert.Equal(Server.SchoolId, school.ID);
+    }
+
+    [Fact]
+    public async Task WrongPassword_OpensNoSession()
+    {
+        var response = await BrataZo.Client.Authentication.AuthenticateUser(Server.Username, "not the password");
+
+        Assert.Equal(ResponseType.IncorrectUsernamePassword, response.Response);
+        Assert.Equal(Guid.Empty, response.SessionIdentifier);
+    }
+
+    [Fact]
+    public async Task UnknownToken_HasNoSchool_AndIsRefusedUserAndSchoolData()
+    {
+        var token = Guid.NewGuid();
+
+        Assert.Null(await As(token, () => BrataZo.Client.Authentication.GetCurrentUserSchool()));
+        var user = await Assert.ThrowsAsync<ApiException>(() => As(token, () => BrataZo.Client.Authentication.GetSessionUser()));
+        var groups = await Assert.ThrowsAsync<ApiException>(() => As(token, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_List()));
+        Assert.Contains("You do not have access to the user", user.Response);
+        Assert.Contains("You do not have access to the school", groups.Response);
+    }
+
+    [Fact]
+    public async Task ChosenSchool_WithoutDesktopSubscription_HasNoDesktopLicence()
+    {
+        var session = await Server.SignIn();
+
+        var subscriptions = await As(session, () => BrataZo.Client.ProductSubscriptions.List());
+
+        // The desktop app's check (SchoolList.SelectSchool): no "Desktop Client V10" subscription, no licence.
+        Assert.DoesNotContain(subscriptions, s => s.ClientSystemName == "Desktop Client V10");
     }
 }
