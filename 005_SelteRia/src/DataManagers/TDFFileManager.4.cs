@@ -361,7 +361,7 @@ namespace SelteRia.DataManagers
 
                         _logger.LogInformation("File {0} updated by user {1}", this.ToString(), this.UserContext);
 
-                        await Logging.Log.MultiLog(Log.Operation.Edit, Log.DataType.TDF, "ID", "{DisplayName}", "Name", "Name", new TDFX[] { tdf }, this.UserContext);
+                        await Logging.Log.AddLog(Log.Operation.Edit, Log.DataType.TDF, tdf.ID, tdf.DisplayName, tdf.Name, "Name", tdf.Name, tdf.Name, this.UserContext);
 
                         return new TDF(tdf);
                     }
