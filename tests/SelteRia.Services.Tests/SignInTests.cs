@@ -20,7 +20,9 @@ public class SignInTests(Server server)
 
         var user = await As(session, () => BrataZo.Client.Authentication.GetSessionUser());
         var school = await As(session, () => BrataZo.Client.Authentication.GetCurrentUserSchool());
+        var permissions = await As(session, () => BrataZo.Client.Authentication.GetPermissionSet());
 
+        Assert.NotNull(permissions);
         Assert.Equal(Server.Username, user.Username);
         Assert.Equal(Server.SchoolId, school.ID);
     }
