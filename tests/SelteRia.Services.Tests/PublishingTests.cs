@@ -99,6 +99,17 @@ public class PublishingTests(Server server)
     }
 
     [Fact]
+    public async Task AddDailyOrganiserFile_UnderATakenName_IsRefused()
+    {
+        var session = await Server.SignIn();
+        await As(session, () => BrataZo.Client.SystemIO.AddDOF(Server.DailyOrganiserFolderId, SystemIO.GetBlankDOF9(), "twice.dof9", FileVersion.V9));
+
+        var refused = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.SystemIO.AddDOF(Server.DailyOrganiserFolderId, SystemIO.GetBlankDOF9(), "twice.dof9", FileVersion.V9)));
+
+        Assert.Contains("A file with the same name (twice.dof9) already exists", refused.Response);
+    }
+
+    [Fact]
     public async Task AddCalendar_ThenListIt()
     {
         var session = await Server.SignIn();
