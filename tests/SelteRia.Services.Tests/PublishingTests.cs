@@ -13,7 +13,7 @@ namespace SelteRia.Services.Tests;
 /// PublishDailyOrganiser), each through 001's client methods as it calls them.
 /// </summary>
 [Collection("Server")]
-public class PublishingTests(Server server)
+public class PublishingTests
 {
     private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
 

@@ -27,8 +27,10 @@ public class ServerCollection : ICollectionFixture<Server> { }
 /// The server's start (Program) on Kestrel in this process, its settings pointed at the PostgreSQL stand-in for SQL
 /// Server (.ci/start-postgres) with databases named by TDS_TEST_DB_PREFIX, and 001's service clients pointed at it
 /// (AddTDSAdapter with CALLANIX:TDS_ServicesPath). The sign-in database and one school database are made from the
-/// models and hold the least that sign-in needs: one school, one user with its password hashed as sign-in checks it,
-/// the user's school link, its person, and the client systems. No product subscription.
+/// models with their stand-in procedures. They hold the least that sign-in needs (one school, one user with its password
+/// hashed as sign-in checks it, the user's school link, its person, the client systems) and what the publishing jobs
+/// read (the school's folders and the settings naming them, its blob storage on the Azure Blob stand-in, a campus with
+/// this year's term, one processed daily organiser file). No product subscription.
 /// </summary>
 public sealed class Server : IDisposable
 {

@@ -9,7 +9,7 @@ namespace SelteRia.Services.Tests;
 /// AuthenticationWindow, SchoolList) call them.
 /// </summary>
 [Collection("Server")]
-public class SignInTests(Server server)
+public class SignInTests
 {
     private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
 
