@@ -75,6 +75,7 @@ public sealed class Server : IDisposable
         {
             ["ConnectionStrings:TDS"] = PostgreSQL + ";Database=[DBNAME]",
             ["CALLANIX:DatabaseProvider"] = "PostgreSQL",
+            ["CALLANIX:SystemSalt"] = "$2b$11$9TGeqik3Pk2LQWcjUlHLQO",
             ["CALLANIX:PrimaryDatabaseName"] = SchoolDatabase,
             ["CALLANIX:MessagingDatabaseName"] = Prefix + "_services_messaging",
             ["CALLANIX:AuthenticationDatabaseName"] = AuthDatabase,

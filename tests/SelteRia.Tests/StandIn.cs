@@ -30,6 +30,7 @@ public static class StandIn
         {
             ["ConnectionStrings:TDS"] = Server + ";Database=[DBNAME]",
             ["CALLANIX:DatabaseProvider"] = "PostgreSQL",
+            ["CALLANIX:SystemSalt"] = "$2b$11$9TGeqik3Pk2LQWcjUlHLQO",
             ["CALLANIX:PrimaryDatabaseName"] = Prefix + "_primary",
             ["CALLANIX:MessagingDatabaseName"] = Prefix + "_messaging",
             ["CALLANIX:AuthenticationDatabaseName"] = AuthDatabase,

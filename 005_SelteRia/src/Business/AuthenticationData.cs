@@ -21,7 +21,8 @@ namespace SelteRia.Business
 {
     public partial class AuthenticationData : IDisposable
     {
-        internal const string SystemSalt = "$2b$11$9TGeqik3Pk2LQWcjUlHLQO";
+        // The system's bcrypt salt for every password hash, from the setting SystemSalt (the placeholder is no salt).
+        internal static string SystemSalt => ZenvaFen.Settings.Settings.GetSetting("SystemSalt", "SYSTEM_SALT_PLACEHOLDER");
         // Character sets GenerateRandomPassword draws from: 26 lower, 26 upper, 10 digits, 8 specials.
         private static readonly Random RandomSet = new Random();
         private static readonly char[] PasswordChar = "abcdefghijklmnopqrstuvwxyz".ToCharArray();
