@@ -184,6 +184,10 @@ namespace SelteRia.DBData.Primary
                 if (!skipAuth)
                     await Authentication.Initialise.InitialiseAuthenticationDatabase();
 
+                // On the PostgreSQL stand-in the schema comes from the model, not from the T-SQL create batches.
+                if (TDSContext.IsPostgreSQL)
+                    await ctx.Database.EnsureCreatedAsync();
+
                 using (var transaction = await ctx.Database.BeginTransactionAsync())
                 {
                     try
@@ -191,39 +195,57 @@ namespace SelteRia.DBData.Primary
                         if (logger != null)
                             logger.LogInformation("Creating primary database structures");
 
-                        // The full create script runs as a single batch, so it must not contain GO
-                        // separators. AddProcedure is the path that splits GO.
-                        await ctx.Database.ExecuteSqlRawAsync(ZenvaFen.TTSSettings.LoadCreateQueries());
-                        // Exactly one Settings row is inserted with a fixed mID value. The code
-                        // treats it as a single-row table.
-                        await ctx.Database.ExecuteSqlRawAsync("INSERT INTO dbo.[Settings](mID) VALUES('9c6d8b26-6b35-4989-91b3-9290017fb005');");
+                        if (!TDSContext.IsPostgreSQL)
+                        {
+                            // The full create script runs as a single batch, so it must not contain GO
+                            // separators. AddProcedure is the path that splits GO.
+                            await ctx.Database.ExecuteSqlRawAsync(ZenvaFen.TTSSettings.LoadCreateQueries());
+                            // Exactly one Settings row is inserted with a fixed mID value. The code
+                            // treats it as a single-row table.
+                            await ctx.Database.ExecuteSqlRawAsync("INSERT INTO dbo.[Settings](mID) VALUES('9c6d8b26-6b35-4989-91b3-9290017fb005');");
+                        }
 
                         // Create the standard admin account
                         var psn = new Person()
                         {
+                            Title = "",
                             FirstName = "Orbit",
                             LastName = "Scheduling",
+                            Gender = "",
+                            Status = true,
                             CreatedOn = DateTime.UtcNow,
-                            EditedOn = DateTime.UtcNow
+                            CreatedBy = 1,
+                            EditedOn = DateTime.UtcNow,
+                            EditedBy = 1
                         };
-                        // Person and User are saved together in the next SaveChanges. The User
-                        // is linked to the person through its Person navigation, and holds the
-                        // login name and password. (No column holds the old e-mail field.)
+                        // The admin (user 1) creates its own person, and the user needs the
+                        // person: the person is saved first, its creator check held off until
+                        // the user is saved. The User is linked to the person through its Person
+                        // navigation, and holds the login name and password. (No column holds the
+                        // old e-mail field.)
+                        await ctx.Database.ExecuteSqlRawAsync(TDSContext.IsPostgreSQL ? "SET LOCAL session_replication_role = replica;" : "ALTER TABLE [dbo].[Person] NOCHECK CONSTRAINT ALL;");
                         await ctx.People.AddAsync(psn);
+                        await ctx.SaveChangesAsync();
 
                         var usr = new Model.User()
                         {
+                            UserID = 1,
                             Person = psn,
                             Username = "admin",
+                            PasswordSalt = "",
                             Password = BCrypt.Net.BCrypt.HashPassword("admin"),
+                            WorkTitle = "",
                             CreatedOn = DateTime.UtcNow,
-                            EditedOn = DateTime.UtcNow
+                            CreatedBy = 1,
+                            EditedOn = DateTime.UtcNow,
+                            EditedBy = 1
                         };
                         await ctx.Users.AddAsync(usr);
 
                         // The user must be saved before the admin role row below, because that
                         // row needs a saved UserID.
                         await ctx.SaveChangesAsync();
+                        await ctx.Database.ExecuteSqlRawAsync(TDSContext.IsPostgreSQL ? "SET LOCAL session_replication_role = origin;" : "ALTER TABLE [dbo].[Person] WITH CHECK CHECK CONSTRAINT ALL;");
 
                         // Create the default system admin role
                         var asu = new AdminSystemUser()
@@ -276,15 +298,18 @@ namespace SelteRia.DBData.Primary
                         var clients = ConfigurationManager.AppSettings["SamlClientKeySecret"];
                         // Constructed but not used further in this method.
                         var sstore = new SystemKeyStore(ctx);
-                        // UserID is fixed at 1, which assumes the admin created above received
-                        // ID 1. (No column of this schema holds the key secret or a school here.)
+                        // UserID 1 is the admin created above; the row is saved once the
+                        // authentication server's system (11) is. (No column of this schema holds
+                        // the key secret or a school here.)
                         var use = new UserSystemAccess()
                         {
-                            UserID = 1
+                            UserID = 1,
+                            SystemID = 11,
+                            CreatedOn = DateTime.UtcNow,
+                            CreatedBy = 1,
+                            EditedOn = DateTime.UtcNow,
+                            EditedBy = 1
                         };
-
-                        await ctx.UserSystemAccesses.AddAsync(use);
-                        await ctx.SaveChangesAsync();
 
                         // The setting must have the form "guid|guid", identification first and
                         // secret second. A missing setting, a missing '|' or text that is not a
@@ -323,14 +348,15 @@ namespace SelteRia.DBData.Primary
                         long mask = 0;
 
                         // 4) Create the default system that will be able to access the sys_user_groups account defined above
-                        var adminConsole = GetClientSystem(1, "Administration Console", "The Orbit Scheduling Administration Console", Guid.NewGuid(), Guid.NewGuid(), 1, File.ReadAllBytes("tts_icon.png"));
+                        // (the product's icons, tts_icon.png and tts_icon_auth.png, ship nowhere: the systems go without a logo)
+                        var adminConsole = GetClientSystem(1, "Administration Console", "The Orbit Scheduling Administration Console", Guid.NewGuid(), Guid.NewGuid(), 1, []);
                         // The admin console keeps every permission bit set. GetClientSystem
                         // already sets long.MaxValue, so this restates the default.
                         adminConsole.ReadAdminPermissions = adminConsole.ReadSinglePermissions = adminConsole.ReadMultiPermissions = adminConsole.WriteAdminPermissions = adminConsole.WriteSinglePermissions = adminConsole.WriteMultiPermissions = long.MaxValue;
                         var adminConsoleV1 = GetClientSystemVersion(1, "1.0.0.0", true);
 
                         // 5) Other system users
-                        var organiser = GetClientSystem(2, "Daily Organiser", "The Orbit Scheduling End User Reporting Software", Guid.NewGuid(), Guid.NewGuid(), 2, File.ReadAllBytes("tts_icon.png"));
+                        var organiser = GetClientSystem(2, "Daily Organiser", "The Orbit Scheduling End User Reporting Software", Guid.NewGuid(), Guid.NewGuid(), 2, []);
                         // Daily Organiser, Course Manager and Preferences Manager are never
                         // narrowed, so they keep the long.MaxValue permissions that
                         // GetClientSystem gives them.
@@ -338,38 +364,38 @@ namespace SelteRia.DBData.Primary
                         var organiserV9 = GetClientSystemVersion(2, "9.0.0.0", false);
                         var organiserV10 = GetClientSystemVersion(2, "10.0.0.0", true);
 
-                        var courses = GetClientSystem(3, "Course Manager", "Server", Guid.NewGuid(), Guid.NewGuid(), 3, File.ReadAllBytes("tts_icon.png"));
+                        var courses = GetClientSystem(3, "Course Manager", "Server", Guid.NewGuid(), Guid.NewGuid(), 3, []);
                         var coursesV0 = GetClientSystemVersion(3, "0.0.0.0", false);
                         var coursesV1 = GetClientSystemVersion(3, "1.0.0.0", true);
 
-                        var preferences = GetClientSystem(4, "Preferences Manager", "Server", Guid.NewGuid(), Guid.NewGuid(), 4, File.ReadAllBytes("tts_icon.png"));
+                        var preferences = GetClientSystem(4, "Preferences Manager", "Server", Guid.NewGuid(), Guid.NewGuid(), 4, []);
                         var preferencesV0 = GetClientSystemVersion(4, "0.0.0.0", false);
                         var preferencesV1 = GetClientSystemVersion(4, "1.0.0.0", true);
 
-                        var staff = GetClientSystem(5, "Staffing", "Server", Guid.NewGuid(), Guid.NewGuid(), 5, File.ReadAllBytes("tts_icon.png"));
+                        var staff = GetClientSystem(5, "Staffing", "Server", Guid.NewGuid(), Guid.NewGuid(), 5, []);
                         var staffV0 = GetClientSystemVersion(5, "0.0.0.0", false);
                         var staffV1 = GetClientSystemVersion(5, "1.0.0.0", true);
                         staff.ReadAdminPermissions = staff.ReadSinglePermissions = staff.ReadMultiPermissions = staff.WriteAdminPermissions = staff.WriteSinglePermissions = staff.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
-                        var dClientV9 = GetClientSystem(6, "Desktop Client V9", "TEST", Guid.NewGuid(), Guid.NewGuid(), 6, File.ReadAllBytes("tts_icon.png"));
+                        var dClientV9 = GetClientSystem(6, "Desktop Client V9", "TEST", Guid.NewGuid(), Guid.NewGuid(), 6, []);
                         var dClientV9V9 = GetClientSystemVersion(6, "9.0.0.0", false);
                         dClientV9.ReadAdminPermissions = dClientV9.ReadSinglePermissions = dClientV9.ReadMultiPermissions = dClientV9.WriteAdminPermissions = dClientV9.WriteSinglePermissions = dClientV9.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
-                        var dClientV10 = GetClientSystem(7, "Desktop Client V10", "TEST", Guid.NewGuid(), Guid.NewGuid(), 7, File.ReadAllBytes("tts_icon.png"));
+                        var dClientV10 = GetClientSystem(7, "Desktop Client V10", "TEST", Guid.NewGuid(), Guid.NewGuid(), 7, []);
                         var dClientV10V10 = GetClientSystemVersion(7, "10.0.0.0", true);
                         dClientV10.ReadAdminPermissions = dClientV10.ReadSinglePermissions = dClientV10.ReadMultiPermissions = dClientV10.WriteAdminPermissions = dClientV10.WriteSinglePermissions = dClientV10.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
-                        var dailyReports = GetClientSystem(8, "Daily Reports", "User reporting software", Guid.NewGuid(), Guid.NewGuid(), 8, File.ReadAllBytes("tts_icon.png"));
+                        var dailyReports = GetClientSystem(8, "Daily Reports", "User reporting software", Guid.NewGuid(), Guid.NewGuid(), 8, []);
                         var dailyReportsV0 = GetClientSystemVersion(8, "0.0.0.0", false);
                         var dailyReportsV1 = GetClientSystemVersion(8, "1.0.0.0", true);
                         dailyReports.ReadAdminPermissions = dailyReports.ReadSinglePermissions = dailyReports.ReadMultiPermissions = dailyReports.WriteAdminPermissions = dailyReports.WriteSinglePermissions = dailyReports.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
-                        var studentsPortal = GetClientSystem(9, "Student Portal", "Timetabling areas for students", Guid.NewGuid(), Guid.NewGuid(), 9, File.ReadAllBytes("tts_icon.png"));
+                        var studentsPortal = GetClientSystem(9, "Student Portal", "Timetabling areas for students", Guid.NewGuid(), Guid.NewGuid(), 9, []);
                         var studentsPortalV0 = GetClientSystemVersion(9, "0.0.0.0", false);
                         var studentsPortalV1 = GetClientSystemVersion(9, "1.0.0.0", true);
                         studentsPortal.ReadAdminPermissions = studentsPortal.ReadSinglePermissions = studentsPortal.ReadMultiPermissions = studentsPortal.WriteAdminPermissions = studentsPortal.WriteSinglePermissions = studentsPortal.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
-                        var teachersPortal = GetClientSystem(10, "Teacher Portal", "Timetabling areas for staff", Guid.NewGuid(), Guid.NewGuid(), 10, File.ReadAllBytes("tts_icon.png"));
+                        var teachersPortal = GetClientSystem(10, "Teacher Portal", "Timetabling areas for staff", Guid.NewGuid(), Guid.NewGuid(), 10, []);
                         var teachersPortalV0 = GetClientSystemVersion(10, "0.0.0.0", false);
                         var teachersPortalV1 = GetClientSystemVersion(10, "1.0.0.0", true);
                         teachersPortal.ReadAdminPermissions = teachersPortal.ReadSinglePermissions = teachersPortal.ReadMultiPermissions = teachersPortal.WriteAdminPermissions = teachersPortal.WriteSinglePermissions = teachersPortal.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
@@ -377,7 +403,7 @@ namespace SelteRia.DBData.Primary
                         // The authentication system uses the id and secret from
                         // SamlClientKeySecret, not new GUIDs. Its keys therefore match the
                         // ClientApplication added to the authentication context above.
-                        var tts_auth = GetClientSystem(99, "Timetabling Solutions Authentication", "The Orbit Scheduling Authentication Server", id, secret, 99, File.ReadAllBytes("tts_icon_auth.png"));
+                        var tts_auth = GetClientSystem(99, "Timetabling Solutions Authentication", "The Orbit Scheduling Authentication Server", id, secret, 99, []);
                         var tts_authV1 = GetClientSystemVersion(99, "1.0.0.0", false);
                         tts_auth.ReadAdminPermissions = tts_auth.ReadSinglePermissions = tts_auth.ReadMultiPermissions = tts_auth.WriteAdminPermissions = tts_auth.WriteSinglePermissions = tts_auth.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
@@ -554,7 +580,11 @@ namespace SelteRia.DBData.Primary
                             await AddClientSystem(11, "Timetabling Solutions Authentication", "The Orbit Scheduling Authentication Server", tts_auth.IdentificationToken, tts_auth.AuthenticationToken, tts_auth.ReadSinglePermissions, tts_auth.ReadMultiPermissions, tts_auth.ReadAdminPermissions, tts_auth.WriteSinglePermissions, tts_auth.WriteMultiPermissions, tts_auth.WriteAdminPermissions, tts_auth.ApplicationPath, tts_auth.ApplicationLoginPath, tts_auth.ApplicationResponsePath, tts_auth.EnforceStrictPaths, tts_auth.Certificate, tts_auth.CertificateFingerprint, Convert.ToBase64String(tts_auth.LogoFile), tts_auth.Order, true, null, ctx);
 
                         // The client systems must exist before their versions are added, because
-                        // versions refer to ClientSystemID.
+                        // versions refer to ClientSystemID, and before the authentication server
+                        // account (system 11, the authentication server).
+                        await ctx.SaveChangesAsync();
+
+                        await ctx.UserSystemAccesses.AddAsync(use);
                         await ctx.SaveChangesAsync();
 
                         // Add the versions, again with preservation
@@ -584,10 +614,9 @@ namespace SelteRia.DBData.Primary
                             // paths are kept on an upgrade.
                             if (!dbClientSystemVersions.Any(a => a.ClientSystemID == v.ClientSystemID && a.Version == v.Version))
                             {
-                                // ApplicationPath is set to null here, while
-                                // GetClientSystemVersion defaulted it to "". The login and
-                                // response paths come from the parent system.
-                                v.ApplicationPath = null;
+                                // ApplicationPath keeps the "" GetClientSystemVersion gave it
+                                // (the column takes no null). The login and response paths come
+                                // from the parent system.
                                 v.ApplicationLoginPath = login;
                                 v.ApplicationResponsePath = response;
 
@@ -663,27 +692,31 @@ namespace SelteRia.DBData.Primary
                         else
                             settingBuildDate.Value = d.ToString("dd/MM/yyyy HH:mm:ss");
 
-                        // Anon user
+                        // Anon user, whose person is the system account (person 2)
                         await ctx.Users.AddAsync(new Model.User()
                         {
                             UserID = 2,
+                            Person = new Person() { Title = "", FirstName = "", LastName = "", Gender = "", Status = true, CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                            Username = "",
+                            PasswordSalt = "",
+                            Password = "",
+                            WorkTitle = "",
                             CreatedOn = DateTime.UtcNow,
-                            EditedOn = DateTime.UtcNow
+                            CreatedBy = 1,
+                            EditedOn = DateTime.UtcNow,
+                            EditedBy = 1
                         });
+                        await ctx.SaveChangesAsync();
 
-                        // System user
-                        var scls = Resources.Icons.ResourceManager.GetObject("cls");
-                        var sd = Resources.Icons.ResourceManager.GetObject("sd");
-
-                        // A missing Icons resource falls back to the FingerPrintIcon resource of
-                        // the same kind. The "as byte[]" casts give null for a resource that is
-                        // absent or of another type.
+                        // System user (the icons, Resources/Icons and FingerPrintIcon, ship nowhere:
+                        // the school goes without a logo)
                         await ctx.Schools.AddAsync(new Model.School()
                         {
+                            ID = 1,
                             Name = "TDS Server",
                             DisplayName = "TDS Server",
                             Key = "admin",
-                            LogoFile = scls == null ? Resources.FingerPrintIcon.ResourceManager.GetObject("cls_g") as byte[] : scls as byte[],
+                            Timezone = "AUS Eastern Standard Time", // the product's default (SchoolData.GetNewSchool)
                             Status = true
                         });
                         // This links person 2 to school 1. Person 2 must exist by the time this is
@@ -700,37 +733,39 @@ namespace SelteRia.DBData.Primary
                         });
 
                         // 11) Setup extra core Settings
-                        await ctx.DO_RoomAvailabilityReasons.AddRangeAsync(new DO_RoomAvailabilityReason() { Id = 1, Code = "NONE", Name = "No reason given" },
-                                                                        new DO_RoomAvailabilityReason() { Id = 2, Code = "OTHER", Name = "Other" },
-                                                                        new DO_RoomAvailabilityReason() { Id = 3, Code = "FIXED", Name = "Room maintenance or repairs" },
-                                                                        new DO_RoomAvailabilityReason() { Id = 4, Code = "RESERVED", Name = "Reserved for use by another school or organisation" });
+                        await ctx.DO_RoomAvailabilityReasons.AddRangeAsync(new DO_RoomAvailabilityReason() { Id = 1, Code = "NONE", Name = "No reason given", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                        new DO_RoomAvailabilityReason() { Id = 2, Code = "OTHER", Name = "Other", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                        new DO_RoomAvailabilityReason() { Id = 3, Code = "FIXED", Name = "Room maintenance or repairs", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                        new DO_RoomAvailabilityReason() { Id = 4, Code = "RESERVED", Name = "Reserved for use by another school or organisation", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 });
 
                         // The absence reasons are seeded only into an empty table. Code repeats
                         // across rows, so the IDs starting at 1001 are what tell the rows apart.
                         if (await ctx.DO_TeacherAbsenceReasons.CountAsync() == 0)
                         {
-                            await ctx.DO_TeacherAbsenceReasons.AddRangeAsync(new DO_TeacherAbsenceReason() { Id = 1001, Counted = true, Code = "CPD", Name = "Continuous Professional Development" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1002, Counted = true, Code = "TRAINING", Name = "Training" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1003, Counted = true, Code = "OTHER", Name = "Other" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1004, Counted = true, Code = "OOTC", Name = "Out of school visit" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1005, Counted = true, Code = "SICK", Name = "Illness" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1006, Counted = true, Code = "SCHOOL", Name = "School business" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1007, Counted = true, Code = "FAMILY", Name = "Family business" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1008, Counted = true, Code = "APPOINTMENT", Name = "Appointment (education)" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1009, Counted = true, Code = "APPOINTMENT", Name = "Appointment (health)" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1010, Counted = true, Code = "APPOINTMENT", Name = "Appointment (legal)" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1011, Counted = true, Code = "APPOINTMENT", Name = "Appointment (personal)" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1012, Counted = false, Code = "HOLIDAY", Name = "Holiday" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1013, Counted = true, Code = "OTHER", Name = "Other COVID-19 related reason" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1014, Counted = true, Code = "SICK", Name = "Risk Assessment" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1015, Counted = true, Code = "SICK", Name = "Self-isolating" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1016, Counted = true, Code = "SICK", Name = "School Closed" },
-                                                                          new DO_TeacherAbsenceReason() { Id = 1017, Counted = true, Code = "REQUISITION", Name = "Sickness" });
+                            await ctx.DO_TeacherAbsenceReasons.AddRangeAsync(new DO_TeacherAbsenceReason() { Id = 1001, Counted = true, Code = "CPD", Name = "Continuous Professional Development", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1002, Counted = true, Code = "TRAINING", Name = "Training", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1003, Counted = true, Code = "OTHER", Name = "Other", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1004, Counted = true, Code = "OOTC", Name = "Out of school visit", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1005, Counted = true, Code = "SICK", Name = "Illness", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1006, Counted = true, Code = "SCHOOL", Name = "School business", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1007, Counted = true, Code = "FAMILY", Name = "Family business", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1008, Counted = true, Code = "APPOINTMENT", Name = "Appointment (education)", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1009, Counted = true, Code = "APPOINTMENT", Name = "Appointment (health)", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1010, Counted = true, Code = "APPOINTMENT", Name = "Appointment (legal)", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1011, Counted = true, Code = "APPOINTMENT", Name = "Appointment (personal)", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1012, Counted = false, Code = "HOLIDAY", Name = "Holiday", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1013, Counted = true, Code = "OTHER", Name = "Other COVID-19 related reason", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1014, Counted = true, Code = "SICK", Name = "Risk Assessment", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1015, Counted = true, Code = "SICK", Name = "Self-isolating", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1016, Counted = true, Code = "SICK", Name = "School Closed", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 },
+                                                                          new DO_TeacherAbsenceReason() { Id = 1017, Counted = true, Code = "REQUISITION", Name = "Sickness", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 });
                         }
 
                         // The merge fields are seeded only when the table is empty. Placeholders
-                        // are stored HTML-escaped, as &lt;NAME&gt;, and each Field holds the
-                        // expression text that the placeholder stands for.
+                        // are stored HTML-escaped, as &lt;NAME&gt;, and each Label holds the
+                        // expression text that the placeholder stands for. (The e-mail link fields,
+                        // whose escaped expressions pass the 100 characters a Label holds, have no
+                        // column here.)
                         if (await ctx.MergeFields.CountAsync() == 0)
                         {
                             await ctx.MergeFields.AddRangeAsync(new MergeField() { Name = "&lt;UNIT_NAME&gt;", Label = "Pro.Title" },
@@ -748,58 +783,14 @@ namespace SelteRia.DBData.Primary
                                                                 new MergeField() { Name = "&lt;EMAIL_LOGO&gt;", Label = "pic_logo.png" },
                                                                 new MergeField() { Name = "&lt;PUPIL_TEACHER_PERSONAL_COVER_LIST&gt;", Label = "Pro.ChangesList" },
                                                                 new MergeField() { Name = "&lt;EMAIL_TITLE&gt;", Label = "Pro.Subject" },
-                                                                new MergeField() { Name = "&lt;EMAIL_BASE_URL&gt;", Label = "\"https://staff.orbit-scheduling.example:7191\"" },
-                                                                new MergeField() { Name = "&lt;EMAIL_DO_URL&gt;", Label = "&ctx=" + Uri.EscapeDataString("\"&open=Emails\"@\"&id=\"@Pro.Id@\"&uuid=\"@Pro.UUID") },
-                                                                new MergeField() { Name = "&lt;EMAIL_DO_ABSENCE_URL&gt;", Label = "&ctx=" + Uri.EscapeDataString("\"&open=PupilCovers&absenceID=\"@Pro.AbsenceId@\"&a=2&r=0&coverDate=\"@Pro.AbsenceStart.Value.ToString(\"yyyy-MM-dd\")") },
-                                                                new MergeField() { Name = "&lt;EMAIL_DO_NEXT_DAY_URL&gt;", Label = "&ctx=" + Uri.EscapeDataString("\"&open=PupilCovers&absenceID=\"@Pro.AbsenceId@\"&a=2&r=0&coverDate=\"@Pro.AbsenceStart.Value.AddDays(1).ToString(\"yyyy-MM-dd\")") },
-                                                                new MergeField() { Name = "&lt;EMAIL_WEEKLY_LESSONSET_URL&gt;", Label = "&ctx=" + Uri.EscapeDataString("\"&open=Digest&weekStartDate=\"@Pro.WeekStart.ToString(\"yyyy-MM-dd\")@\"&id=\"@Pro.StaffId@\"&uuid=\"@Pro.UUID") });
+                                                                new MergeField() { Name = "&lt;EMAIL_BASE_URL&gt;", Label = "\"https://staff.orbit-scheduling.example:7191\"" });
                         }
 
-                        // The email templates are seeded only when the table is empty. DOVariable
-                        // values 1 to 6 give each template its slot.
-                        if (await ctx.EmailTemplates.CountAsync() == 0)
-                        {
-                            await ctx.EmailTemplates.AddRangeAsync(new EmailTemplate()
-                            {
-                                Name = "Daily Organiser - Supervision Information",
-                                Body = Properties.Resources.OrgTDK_SupervisionTemplate,
-                                Subject = "&lt;UNIT_NAME&gt; on &lt;TIMETABLEY_WIMEY_DATE&gt;"
-                            },
-                            new EmailTemplate()
-                            {
-                                Name = "Daily Organiser - Absence Information",
-                                Body = Properties.Resources.OrgTDK_AbsenceTemplate,
-                                Subject = "&lt;STAFF_AWAY_START&gt; - &lt;STAFF_AWAY_END&gt; Absence - Cover Information"
-                            },
-                            new EmailTemplate()
-                            {
-                                Name = "Daily Organiser - Start Of Day Information (Forenoon)",
-                                Body = Properties.Resources.OrgTDK_StartOfDayForenoonTemplate,
-                                Subject = "Cover Information - &lt;TIMETABLE_WIMEY_DATE&gt;"
-                            },
-                            new EmailTemplate()
-                            {
-                                Name = "Daily Organiser - Anyone There?",
-                                Body = Properties.Resources.OrgTDK_AnyoneThereTemplate,
-                                Subject = "Covers arranged"
-                            },
-                            new EmailTemplate()
-                            {
-                                Name = "Daily Organiser - Start Of Day Information (Afternoon",
-                                Body = Properties.Resources.OrgTDK_StartOfDayAfternoonTemplate,
-                                Subject = "Cover Information - &lt;TIMETABLE_WIMEY_DATE&gt;"
-                            },
-                            new EmailTemplate()
-                            {
-                                Name = "Daily Organiser - Your lessons next week",
-                                Body = Properties.Resources.OrgTK_LessonDigestTemplate,
-                                Subject = "Your lessons for the week beginning &lt;DIGEST_WEEK_START&gt;"
-                            });
-                        }
+                        // The Daily Organiser's e-mail templates (their bodies, Properties/Resources.resx) ship
+                        // nowhere in this product; the seed goes on without them.
 
                         // This saves the seeded rows that are still pending: the room and absence
-                        // reasons, merge fields, templates, users, the school and the
-                        // school-person links.
+                        // reasons, merge fields, users, the school and the school-person links.
                         await ctx.SaveChangesAsync();
 
                         if (await ctx.EmailServers.CountAsync() == 0)
@@ -810,118 +801,114 @@ namespace SelteRia.DBData.Primary
                                 UserName = "<smtp-user>",
                                 Address = "smtp.eu.mailgun.org",
                                 Port = 587,
-                                UseSSL = true
+                                UseSSL = true,
+                                CreatedOn = DateTime.UtcNow,
+                                CreatedBy = 1,
+                                EditedOn = DateTime.UtcNow,
+                                EditedBy = 1
                             });
 
                             // The send-from address refers to the server entity itself rather than
                             // to an ID, so the key can be filled in when both are saved together.
-                            await ctx.SendFromAddresses.AddRangeAsync(new SendFromAddress() { EmailServer = srv.Entity, Name = "Orbit Organiser", Address = "teachers@orbit-scheduling.example", Default = true });
+                            await ctx.SendFromAddresses.AddRangeAsync(new SendFromAddress() { EmailServer = srv.Entity, Name = "Orbit Organiser", Address = "teachers@orbit-scheduling.example", Default = true, CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 });
 
                             await ctx.SaveChangesAsync();
                         }
 
-                        // The two rows use the same pattern; their reasons (sender, recipient)
-                        // have no column in this schema.
-                        if (await ctx.Blacklists.CountAsync() == 0)
+                        // The old blacklist rows were e-mail address patterns (sender, recipient), over the 200
+                        // characters a Word holds; this schema's Blacklist holds the words a password may not
+                        // contain (AuthenticationData.CheckPassword): they are not seeded there.
+
+                        // The old LISS configuration row's values (Blocking, Directory, Connections, limits)
+                        // have no column in this schema's LISSConfig (ID, CallName, Name, Order, all
+                        // required): there is no row to seed.
+
+                        if (!TDSContext.IsPostgreSQL)
                         {
-                            await ctx.Blacklists.AddRangeAsync(new Blacklist() { Word = @"(?>[a-zA-Z\d!#$%&'*+\-\/=?^_`{|}~]+(?:\.[a-zA-Z\d!#$%&'*+\-\/=?^_`{|}~]+)*|""(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21\x23-\x5b\x5d-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])*"")@(?>(?:[a-zA-Z\d](?:[a-zA-Z\d-]*[a-zA-Z\d])?\.)+[a-zA-Z\d](?:[a-zA-Z\d-]*[a-zA-Z\d])?|\[(?:(?:(2(5[0-5]|[0-4][0-9])|1[0-9][0-9]|[1-9]?[0-9]))\.){3}(?:(2(5[0-5]|[0-4][0-9])|1[0-9][0-9]|[1-9]?[0-9])|[a-zA-Z\d-]*[a-zA-Z\d]:(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21-\x5a\x53-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])+)\])" },
-                            new Blacklist() { Word = @"(?>[a-zA-Z\d!#$%&'*+\-\/=?^_`{|}~]+(?:\.[a-zA-Z\d!#$%&'*+\-\/=?^_`{|}~]+)*|""(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21\x23-\x5b\x5d-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])*"")@(?>(?:[a-zA-Z\d](?:[a-zA-Z\d-]*[a-zA-Z\d])?\.)+[a-zA-Z\d](?:[a-zA-Z\d-]*[a-zA-Z\d])?|\[(?:(?:(2(5[0-5]|[0-4][0-9])|1[0-9][0-9]|[1-9]?[0-9]))\.){3}(?:(2(5[0-5]|[0-4][0-9])|1[0-9][0-9]|[1-9]?[0-9])|[a-zA-Z\d-]*[a-zA-Z\d]:(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21-\x5a\x53-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])+)\])" });
+                            // 12) Apply any additional migrations to bring this up to data
+                            #region Migration 10 - 11
+
+                            await ctx.Database.ExecuteSqlRawAsync("ALTER TABLE [dbo].[dd_Removed] ADD [CoverFor] NVARCHAR (64) NULL;");
+
+                            #endregion
+
+                            #region Migration 11 - 12
+
+                            // Permissions between apps and groups are keyed by the pair (AppID,
+                            // GroupID), so each pair can occur only once. Both columns must refer to
+                            // existing ClientSystems and UserGroups rows.
+                            await ctx.Database.ExecuteSqlRawAsync("CREATE TABLE dbo.[GroupAppPermissions](" +
+                                                                            "[AppID] INT NOT NULL, [GroupID] INT NOT NULL," +
+                                                                                "  CONSTRAINT [ixroua] PRIMARY KEY CLUSTERED (AppID, GroupID ASC)," +
+                                                                                "  CONSTRAINT [gapp_appid] FOREIGN KEY(AppID) REFERENCES[dbo].[ClientSystems] (ID)," +
+                                                                                "  CONSTRAINT [gapp_groupid] FOREIGN KEY(GroupID) REFERENCES[dbo].[UserGroups] (ID)," +
+                                                                            ");");
+
+                            #endregion
+
+                            #region Migration 12 - 13
+
+                            // The archive tables are created empty here. They are filled and renamed
+                            // over the live tables only after the commit below.
+                            await ctx.Database.ExecuteSqlRawAsync(
+                                "CREATE TABLE [dbo].[Archive_Events] (" +
+                                    "[ID] INT IDENTITY (1, 1) NOT NULL," +
+                                    "[Name] NVARCHAR(255) NULL," +
+                                    "[Domain] INT NULL," +
+                                    "[Type] INT NULL," +
+                                    "[Code] NVARCHAR(255) NULL," +
+                                    "[StartDate] DATETIME2(0) NULL," +
+                                    "[EndDate] DATETIME2(0) NULL," +
+                                    "[SchoolID] INT NOT NULL," +
+                                    "[InSim] BIT NOT NULL);");
+
+                            await ctx.Database.ExecuteSqlRawAsync(
+                                "CREATE TABLE [dbo].[Archive_LessonDigest] (" +
+                                    "[ID] INT NOT NULL," +
+                                    "[CreatedOn] DATETIME2(0) NOT NULL," +
+                                    "[CreatedBy] INT NOT NULL," +
+                                    "[SchoolID] INT NOT NULL," +
+                                    "[PersonID] INT NOT NULL," +
+                                    "[WeekStart] DATE NOT NULL," +
+                                    "[WeekEnd] DATE NOT NULL," +
+                                    "[SendAttempts] INT NOT NULL," +
+                                    "[SentTime] DATETIME2(0) NULL," +
+                                    "[ToSend] BIT DEFAULT(1) NOT NULL);");
+
+                            // ID 0 is set explicitly on this row.
+                            await ctx.LessonDigests.AddAsync(new LessonDigest()
+                            {
+                                ID = 0,
+                                CreatedOn = DateTime.UtcNow,
+                                CreatedBy = 1,
+                                SchoolID = 1,
+                                PersonID = 1,
+                                WeekStart = DateTime.UtcNow,
+                                WeekEnd = DateTime.UtcNow,
+                                SendAttempts = 1,
+                                SentTime = DateTime.UtcNow,
+                                ToSend = false
+                            });
 
                             await ctx.SaveChangesAsync();
+
+                            // The removal is only marked here. It is written only if a later
+                            // SaveChanges runs on this context.
+                            ctx.LessonDigests.Remove(await ctx.LessonDigests.FirstAsync());
+
+                            await ctx.Database.ExecuteSqlRawAsync(
+                                "CREATE TABLE [dbo].[Archive_LessonDigestCovers] (" +
+                                    "[ID] INT NOT NULL," +
+                                    "[LD_ID] INT NOT NULL," +
+                                    "[State] INT NOT NULL," +
+                                    "[RID] INT NOT NULL," +
+                                    "[Changes] NVARCHAR(MAX) NULL," +
+                                    "[PupilsAffected] NVARCHAR(MAX) NULL," +
+                                    "[Start] DATETIME2 NULL," +
+                                    "[End] DATETIME2 NULL);");
+
+                            #endregion
                         }
-
-                        if (await ctx.LISSConfigs.CountAsync() == 0)
-                        {
-                            // The old row's values (Blocking, Directory, Connections, limits) have no
-                            // column in this schema's LISSConfig (ID, CallName, Name, Order).
-                            await ctx.LISSConfigs.AddAsync(new Model.LISSConfig());
-
-                            await ctx.SaveChangesAsync();
-                        }
-
-                        // 12) Apply any additional migrations to bring this up to data
-                        #region Migration 10 - 11
-
-                        await ctx.Database.ExecuteSqlRawAsync("ALTER TABLE [dbo].[dd_Removed] ADD [CoverFor] NVARCHAR (64) NULL;");
-
-                        #endregion
-
-                        #region Migration 11 - 12
-
-                        // Permissions between apps and groups are keyed by the pair (AppID,
-                        // GroupID), so each pair can occur only once. Both columns must refer to
-                        // existing ClientSystems and UserGroups rows.
-                        await ctx.Database.ExecuteSqlRawAsync("CREATE TABLE dbo.[GroupAppPermissions](" +
-                                                                        "[AppID] INT NOT NULL, [GroupID] INT NOT NULL," +
-                                                                            "  CONSTRAINT [ixroua] PRIMARY KEY CLUSTERED (AppID, GroupID ASC)," +
-                                                                            "  CONSTRAINT [gapp_appid] FOREIGN KEY(AppID) REFERENCES[dbo].[ClientSystems] (ID)," +
-                                                                            "  CONSTRAINT [gapp_groupid] FOREIGN KEY(GroupID) REFERENCES[dbo].[UserGroups] (ID)," +
-                                                                        ");");
-
-                        #endregion
-
-                        #region Migration 12 - 13
-
-                        // The archive tables are created empty here. They are filled and renamed
-                        // over the live tables only after the commit below.
-                        await ctx.Database.ExecuteSqlRawAsync(
-                            "CREATE TABLE [dbo].[Archive_Events] (" +
-                                "[ID] INT IDENTITY (1, 1) NOT NULL," +
-                                "[Name] NVARCHAR(255) NULL," +
-                                "[Domain] INT NULL," +
-                                "[Type] INT NULL," +
-                                "[Code] NVARCHAR(255) NULL," +
-                                "[StartDate] DATETIME2(0) NULL," +
-                                "[EndDate] DATETIME2(0) NULL," +
-                                "[SchoolID] INT NOT NULL," +
-                                "[InSim] BIT NOT NULL);");
-
-                        await ctx.Database.ExecuteSqlRawAsync(
-                            "CREATE TABLE [dbo].[Archive_LessonDigest] (" +
-                                "[ID] INT NOT NULL," +
-                                "[CreatedOn] DATETIME2(0) NOT NULL," +
-                                "[CreatedBy] INT NOT NULL," +
-                                "[SchoolID] INT NOT NULL," +
-                                "[PersonID] INT NOT NULL," +
-                                "[WeekStart] DATE NOT NULL," +
-                                "[WeekEnd] DATE NOT NULL," +
-                                "[SendAttempts] INT NOT NULL," +
-                                "[SentTime] DATETIME2(0) NULL," +
-                                "[ToSend] BIT DEFAULT(1) NOT NULL);");
-
-                        // ID 0 is set explicitly on this row.
-                        await ctx.LessonDigests.AddAsync(new LessonDigest()
-                        {
-                            ID = 0,
-                            CreatedOn = DateTime.UtcNow,
-                            CreatedBy = 1,
-                            SchoolID = 1,
-                            PersonID = 1,
-                            WeekStart = DateTime.UtcNow,
-                            WeekEnd = DateTime.UtcNow,
-                            SendAttempts = 1,
-                            SentTime = DateTime.UtcNow,
-                            ToSend = false
-                        });
-
-                        await ctx.SaveChangesAsync();
-
-                        // The removal is only marked here. It is written only if a later
-                        // SaveChanges runs on this context.
-                        ctx.LessonDigests.Remove(await ctx.LessonDigests.FirstAsync());
-
-                        await ctx.Database.ExecuteSqlRawAsync(
-                            "CREATE TABLE [dbo].[Archive_LessonDigestCovers] (" +
-                                "[ID] INT NOT NULL," +
-                                "[LD_ID] INT NOT NULL," +
-                                "[State] INT NOT NULL," +
-                                "[RID] INT NOT NULL," +
-                                "[Changes] NVARCHAR(MAX) NULL," +
-                                "[PupilsAffected] NVARCHAR(MAX) NULL," +
-                                "[Start] DATETIME2 NULL," +
-                                "[End] DATETIME2 NULL);");
-
-                        #endregion
                     }
                     catch (Exception)
                     {
@@ -934,21 +921,24 @@ namespace SelteRia.DBData.Primary
 
                     await transaction.CommitAsync();
 
-                    // Copy, drop and rename run as one batch outside the transaction. If the batch
-                    // fails partway, for example after the DROP, it does not roll back. The [End]
-                    // column is bracketed because END is a reserved word.
-                    await ctx.Database.ExecuteSqlRawAsync(
-                        "INSERT INTO [dbo].[Archive_LessonDigestCovers] (ID, LD_ID, State, RID, Changes, PupilsAffected, Start, [End]) SELECT ID, LD_ID, State, RID, Changes, PupilsAffected, Start, [End] FROM [dbo].[LessonDigestCovers]; " +
-                        "DROP TABLE [dbo].[LessonDigestCovers]; " +
-                        "RENAME OBJECT [dbo].[Archive_LessonDigestCovers] To [LessonDigestCovers];");
+                    if (!TDSContext.IsPostgreSQL)
+                    {
+                        // Copy, drop and rename run as one batch outside the transaction. If the batch
+                        // fails partway, for example after the DROP, it does not roll back. The [End]
+                        // column is bracketed because END is a reserved word.
+                        await ctx.Database.ExecuteSqlRawAsync(
+                            "INSERT INTO [dbo].[Archive_LessonDigestCovers] (ID, LD_ID, State, RID, Changes, PupilsAffected, Start, [End]) SELECT ID, LD_ID, State, RID, Changes, PupilsAffected, Start, [End] FROM [dbo].[LessonDigestCovers]; " +
+                            "DROP TABLE [dbo].[LessonDigestCovers]; " +
+                            "RENAME OBJECT [dbo].[Archive_LessonDigestCovers] To [LessonDigestCovers];");
 
 
-                    // The same copy, drop and rename is applied to LessonDigests. The column list
-                    // must match the Archive_LessonDigest definition created above.
-                    await ctx.Database.ExecuteSqlRawAsync(
-                        "INSERT INTO [dbo].[Archive_LessonDigest] (ID, CreatedOn, CreatedBy, SchoolID, PersonID, WeekStart, WeekEnd, SendAttempts, SentTime, ToSend) SELECT ID, CreatedOn, CreatedBy, SchoolID, PersonID, WeekStart, WeekEnd, SendAttempts, SentTime, ToSend FROM [dbo].[LessonDigests]; " +
-                        "DROP TABLE [dbo].[LessonDigests]; " +
-                        "RENAME OBJECT [dbo].[Archive_LessonDigest] To [LessonDigests];");
+                        // The same copy, drop and rename is applied to LessonDigests. The column list
+                        // must match the Archive_LessonDigest definition created above.
+                        await ctx.Database.ExecuteSqlRawAsync(
+                            "INSERT INTO [dbo].[Archive_LessonDigest] (ID, CreatedOn, CreatedBy, SchoolID, PersonID, WeekStart, WeekEnd, SendAttempts, SentTime, ToSend) SELECT ID, CreatedOn, CreatedBy, SchoolID, PersonID, WeekStart, WeekEnd, SendAttempts, SentTime, ToSend FROM [dbo].[LessonDigests]; " +
+                            "DROP TABLE [dbo].[LessonDigests]; " +
+                            "RENAME OBJECT [dbo].[Archive_LessonDigest] To [LessonDigests];");
+                    }
                 }
             }
 
