@@ -14,6 +14,7 @@ public class InitialiseTests
         StandIn.Drop(name);
 
         await Initialise.InitialisePrimaryDatabase(name);
+        await InitialiseSPs.InitialiseSingleSeparatedDB(name);
 
         using var db = new TDSContext(name, noRetry: true);
         Assert.Equal("admin", (await db.Users.SingleAsync(u => u.AdminSystemUser != null)).Username);
