@@ -22,7 +22,7 @@ public class InitialiseTests
     }
 
     /// <summary>The appSettings the seed reads through ConfigurationManager (the server's .config file).</summary>
-    static void UseAppSettings()
+    internal static void UseAppSettings()
     {
         var path = System.IO.Path.Combine(AppContext.BaseDirectory, "initialise.config");
         File.WriteAllText(path, $"""

@@ -339,6 +339,22 @@ namespace SelteRia.DataManagers
 
         protected override async Task<TDF> UpdateInternal()
         {
+            // The publish state is kept on the row, as the DOF's update keeps it, so each queued
+            // publish step goes on from the stage the last one reached.
+            using (TDSContext db = new TDSContext())
+            {
+                TDFX tdf = db.TDFXes.Where(p => p.ID.Equals(FileID)).FirstOrDefault();
+                if (tdf != null)
+                {
+                    tdf.Status = (int)DataContainer.Status;
+                    tdf.StatusMessage = DataContainer.StatusMessage;
+                    tdf.NeedsPublish = DataContainer.NeedsPublish;
+                    tdf.PublishedBy = DataContainer.PublishedBy;
+                    tdf.PublishStatus = (int?)DataContainer.PublishStatus;
+                    await db.SaveChangesAsync();
+                }
+            }
+
             if (DataContainer.NeedsPublish)
             {
                 using (TDSContext db = new TDSContext())

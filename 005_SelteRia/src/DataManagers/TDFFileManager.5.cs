@@ -191,6 +191,7 @@ namespace SelteRia.DataManagers
                             Person = new Person
                             {
                                 Gender = "N",
+                                Status = true,
                                 CreatedOn = DatesAndTimes.Now,
                                 CreatedBy = UserContext,
                                 EditedOn = DatesAndTimes.Now,
