@@ -3,22 +3,40 @@ using SelteRia.DBData.Primary;
 
 namespace SelteRia.Tests;
 
-public class InitialiseTests
+/// <summary>A school's database created on the stand-in and seeded as SchoolData.AddSchools has Initialise seed it.</summary>
+public sealed class InitialisedSchool
+{
+    public readonly string Name = StandIn.Prefix + "_initialise";
+
+    public InitialisedSchool()
+    {
+        InitialiseTests.UseAppSettings();
+        using var auth = StandIn.CreateAuthDatabase();
+        StandIn.Drop(Name);
+        Initialise.InitialisePrimaryDatabase(Name).GetAwaiter().GetResult();
+        InitialiseSPs.InitialiseSingleSeparatedDB(Name).GetAwaiter().GetResult();
+    }
+}
+
+public class InitialiseTests(InitialisedSchool school) : IClassFixture<InitialisedSchool>
 {
     [Fact]
     public async Task SchoolDatabaseIsCreatedAndSeeded()
     {
-        UseAppSettings();
-        using var auth = StandIn.CreateAuthDatabase();
-        var name = StandIn.Prefix + "_initialise";
-        StandIn.Drop(name);
-
-        await Initialise.InitialisePrimaryDatabase(name);
-        await InitialiseSPs.InitialiseSingleSeparatedDB(name);
-
-        using var db = new TDSContext(name, noRetry: true);
+        using var db = new TDSContext(school.Name, noRetry: true);
         Assert.Equal("admin", (await db.Users.SingleAsync(u => u.AdminSystemUser != null)).Username);
         Assert.Contains(await db.ClientSystems.Select(c => c.Name).ToListAsync(), n => n == "Timetabling Solutions Authentication");
+    }
+
+    [Fact]
+    public async Task RowsAddedAfterTheSeedTakeNewKeys()
+    {
+        // The seed gives user groups 1 to 4 their keys; a school's own group comes after them.
+        using var db = new TDSContext(school.Name, noRetry: true);
+        var group = new DBData.Primary.Model.UserGroup { GroupName = "Timetablers", SchoolID = 1 };
+        db.UserGroups.Add(group);
+        await db.SaveChangesAsync();
+        Assert.Equal(5, group.ID);
     }
 
     /// <summary>The appSettings the seed reads through ConfigurationManager (the server's .config file).</summary>

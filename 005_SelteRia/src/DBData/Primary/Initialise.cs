@@ -939,6 +939,16 @@ namespace SelteRia.DBData.Primary
                             "DROP TABLE [dbo].[LessonDigests]; " +
                             "RENAME OBJECT [dbo].[Archive_LessonDigest] To [LessonDigests];");
                     }
+                    else
+                    {
+                        // SQL Server's identity goes on past the keys the seed gives (user groups, room and
+                        // absence reasons); the stand-in's sequences are moved past them.
+                        foreach (var key in ctx.Model.GetEntityTypes().Select(e => e.FindPrimaryKey()).Where(k => k?.Properties.Count == 1 && k.Properties[0].ValueGenerated == Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.OnAdd && k.Properties[0].ClrType == typeof(int) && k.DeclaringEntityType.GetTableName() != null))
+                        {
+                            string table = (key.DeclaringEntityType.GetSchema() is string schema ? $"\"{schema}\"." : "") + $"\"{key.DeclaringEntityType.GetTableName()}\"", column = key.Properties[0].GetColumnName();
+                            await ctx.Database.ExecuteSqlRawAsync($"SELECT setval(pg_get_serial_sequence('{table}', '{column}'), coalesce(max(\"{column}\"), 0) + 1, false) FROM {table}");
+                        }
+                    }
                 }
             }
 
