@@ -107,13 +107,14 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
         }
 
         int? stage;
+        var steps = 0;
         do
         {
             await new TDFFileManager(fileId, true, 1, null, logger).Publish();
             using var db = new TDSContext(school.Name, noRetry: true);
             stage = (await db.TDFXes.SingleAsync(a => a.ID == fileId)).PublishStatus;
         }
-        while (stage != null);
+        while (stage != null && ++steps < 50);
         return fileId;
     }
 }
