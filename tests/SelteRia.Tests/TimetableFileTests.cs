@@ -43,11 +43,13 @@ public sealed class TimetableSchool
 
 public class TimetableFileTests(TimetableSchool school) : IClassFixture<TimetableSchool>
 {
-    [Fact]
-    public async Task TimetableFileIsImported()
+    [Theory]
+    [InlineData(TDS_SystemFileDetails.FileVersion.V9)]
+    [InlineData(TDS_SystemFileDetails.FileVersion.V10)]
+    public async Task TimetableFileIsImported(TDS_SystemFileDetails.FileVersion version)
     {
         var day = Guid.NewGuid();
-        var fileId = await Publish(writer =>
+        var fileId = await Publish(version, writer =>
         {
             writer.WriteTeachers([new TDS_Teacher { TeacherKey = Guid.NewGuid(), Code = "ABC", FullName = "Alex Brown" }]);
             writer.WriteRooms([new Room { RoomCode = "R1", RoomName = "Room one", MyGuid = Guid.NewGuid() }]);
@@ -67,7 +69,7 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
     public async Task RefusedStepLeavesTheFileInError()
     {
         // A room code longer than the 40 characters a room's code holds: the room step's rows are refused.
-        var fileId = await Publish(writer => writer.WriteRooms([new Room { RoomCode = new string('R', 41), RoomName = "Room one", MyGuid = Guid.NewGuid() }]));
+        var fileId = await Publish(TDS_SystemFileDetails.FileVersion.V10, writer => writer.WriteRooms([new Room { RoomCode = new string('R', 41), RoomName = "Room one", MyGuid = Guid.NewGuid() }]));
 
         using var db = new TDSContext(school.Name, noRetry: true);
         var row = await db.TDFXes.SingleAsync(a => a.ID == fileId);
@@ -77,19 +79,20 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
     }
 
     /// <summary>
-    /// Writes a V10 timetable file through the JSON adapter over the blank template, stores it as a file of the
-    /// published folder (its data in the row: no storage token, Azure Blob has no stand-in here) and publishes it step
-    /// by step as the worker does on each queued message.
+    /// Writes a timetable file through its version's adapter (V9: XML, V10: JSON) over the version's blank template,
+    /// stores it as a file of the published folder (its data in the row: no storage token, Azure Blob has no stand-in
+    /// here) and publishes it step by step as the worker does on each queued message.
     /// </summary>
-    async Task<int> Publish(Action<TDFFileReaderWriter> write)
+    async Task<int> Publish(TDS_SystemFileDetails.FileVersion version, Action<TDFFileReaderWriter> write)
     {
         var logger = NullLogger.Instance;
         var token = Guid.NewGuid().ToString();
-        await FileAdapter.WriteDataStream(1, "test.tfx", token, SystemIO.GetBlankTFX());
-        using (var writer = new TDFFileReaderWriter(new JSONFileAdapter(1, "test.tfx", token, logger), logger))
+        var name = version == TDS_SystemFileDetails.FileVersion.V9 ? "test.tdf9" : "test.tfx";
+        await FileAdapter.WriteDataStream(1, name, token, version == TDS_SystemFileDetails.FileVersion.V9 ? SystemIO.GetBlankTDF9() : SystemIO.GetBlankTFX());
+        using (var writer = new TDFFileReaderWriter(version == TDS_SystemFileDetails.FileVersion.V9 ? new XMLFileAdapter(1, name, token, logger) : new JSONFileAdapter(1, name, token, logger), logger))
             write(writer);
         byte[] data;
-        using (var stream = await FileAdapter.ReadDataStream(1, "test.tfx", token))
+        using (var stream = await FileAdapter.ReadDataStream(1, name, token))
         using (var copy = new MemoryStream())
         {
             await stream.CopyToAsync(copy);
@@ -100,7 +103,7 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
         int fileId;
         using (var db = new TDSContext(school.Name, noRetry: true))
         {
-            var row = new DBData.Primary.Model.TDFX { SchoolID = 1, FolderID = school.FolderID, Name = "test.tfx", DisplayName = "test", FileData = data, Version = (int)TDS_SystemFileDetails.FileVersion.V10, NeedsPublish = true, PublishedBy = 1, CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 };
+            var row = new DBData.Primary.Model.TDFX { SchoolID = 1, FolderID = school.FolderID, Name = name, DisplayName = "test", FileData = data, Version = (int)version, NeedsPublish = true, PublishedBy = 1, CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 };
             db.TDFXes.Add(row);
             await db.SaveChangesAsync();
             fileId = row.ID;
