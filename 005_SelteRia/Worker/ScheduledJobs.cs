@@ -1,0 +1,86 @@
+using Microsoft.EntityFrameworkCore;
+using SelteRia.Business;
+using SelteRia.Business.WebPreferences;
+using SelteRia.DBData.Authentication;
+using SelteRia.DBData.Primary;
+using SelteRia.Messaging;
+using Settings = ZenvaFen.Settings.Settings;
+
+namespace SelteRia.Worker;
+
+/// <summary>
+/// Runs the scheduled jobs, each through the 005 method that does it: every minute the scheduled tasks due in each
+/// school's database and the distribution of messages not yet sent; every day log archiving (which keeps its own last
+/// run date per school), the Salesforce sync and the removal of expired push targets.
+/// </summary>
+public class ScheduledJobs(ILogger<ScheduledJobs> logger) : BackgroundService
+{
+    /// <summary>The admin user the jobs run as (setting WorkerUserID).</summary>
+    public static int UserID => Settings.GetSetting("WorkerUserID", 0);
+
+    protected override async Task ExecuteAsync(CancellationToken stoppingToken)
+    {
+        DateTime nextDaily = DateTime.UtcNow;
+        using var timer = new PeriodicTimer(TimeSpan.FromMinutes(1));
+        do
+        {
+            await Run("scheduled tasks", RunDueTasks);
+            await Run("message distribution", () => DistributionFactory.DistributeMessages(logger));
+            if (DateTime.UtcNow >= nextDaily)
+            {
+                nextDaily = DateTime.UtcNow.AddDays(1);
+                await Run("log archiving", () => LogArchiving.ProcessLogArchivingTask(UserID));
+                await Run("log archive cleanup", () => LogArchiving.ProcessLogArchiveCleanupTask(UserID));
+                await Run("log archive notification", () => LogArchiving.ProcessLogArchiveNotificationTask(UserID));
+                await Run("Salesforce sync", () => Salesforce.SyncWithSalesforce(UserID));
+                await Run("push target cleanup", Messaging.WebPush.CleanupExpiredPushTargets);
+            }
+        }
+        while (await timer.WaitForNextTickAsync(stoppingToken));
+    }
+
+    private async Task Run(string job, Func<Task> operation)
+    {
+        try
+        {
+            await operation();
+        }
+        catch (Exception e)
+        {
+            logger.LogError(e, "The {Job} job failed", job);
+        }
+    }
+
+    /// <summary>Runs, in each school's database, every task execution whose time has come, then schedules the next.</summary>
+    public async Task RunDueTasks()
+    {
+        string[] databases;
+        using (AuthContext ctx = await AuthContext.GetContext())
+            databases = await ctx.Schools.Where(a => a.Database != null).Select(a => a.Database).Distinct().ToArrayAsync();
+
+        foreach (string database in databases)
+        {
+            await TDSContext.SingleDatabaseContext(database, async () =>
+            {
+                var execution = await TasksData.GetNextExecution();
+                while (execution != null && execution.Date <= DateTime.UtcNow)
+                {
+                    var task = await TasksData.Get(execution.TaskID, UserID);
+                    try
+                    {
+                        await new TaskProcessing(logger).ProcessScheduleTask(task, UserID);
+                    }
+                    catch (Exception e)
+                    {
+                        logger.LogError(e, "Scheduled task {Task} failed", task.ID);
+                        execution.Error = true;
+                    }
+                    execution.Complete = true;
+                    await TasksData.UpdateExecution(execution, UserID);
+                    await TasksData.CalculateNextExecution(task.ID, UserID);
+                    execution = await TasksData.GetNextExecution();
+                }
+            }, logger);
+        }
+    }
+}
