@@ -49,14 +49,17 @@ public sealed class ServiceBus : IDisposable
             // Senders and receivers name the queue as "/{queue}", its management node as "{queue}/$management".
             string name = address.TrimStart('/');
             if (name.EndsWith("/$management")) name = name[..^"/$management".Length];
-            _queues.GetOrAdd(name, n =>
+            lock (_queues)
             {
-                var queue = new Queue();
-                host.RegisterMessageProcessor("/" + n, queue);
-                host.RegisterMessageSource("/" + n, queue);
-                host.RegisterRequestProcessor(n + "/$management", new Management(queue));
-                return queue;
-            });
+                if (!_queues.ContainsKey(name))
+                {
+                    var queue = new Queue();
+                    host.RegisterMessageProcessor("/" + name, queue);
+                    host.RegisterMessageSource("/" + name, queue);
+                    host.RegisterRequestProcessor(name + "/$management", new Management(queue));
+                    _queues[name] = queue;
+                }
+            }
             return null;
         };
         _host.Open();
@@ -160,6 +163,12 @@ public sealed class ServiceBus : IDisposable
                         _messages.RemoveAt(index);
                         return new ReceiveContext(link, Message.Decode(new ByteBuffer(message, 0, message.Length, message.Length)));
                     }
+                }
+                // A receiver that closes first asks for its credit back (drain) and waits for the answer.
+                if (link.IsDraining)
+                {
+                    link.CompleteDrain();
+                    return null;
                 }
                 await _changed.WaitAsync(TimeSpan.FromMilliseconds(200));
             }

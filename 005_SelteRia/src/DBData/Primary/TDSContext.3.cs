@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 using ZenvaFen;
 using ZenvaFen.Security;
@@ -154,6 +155,22 @@ namespace SelteRia.DBData.Primary
         /// </summary>
         public static bool IsPostgreSQL => Settings.GetSetting("DatabaseProvider", "") == "PostgreSQL";
 
+        /// <summary>
+        /// On the PostgreSQL stand-in: SQL Server runs with MultipleActiveResultSets, so a lazy load in a query's
+        /// projection queries while the results are still being read; Npgsql has no such mode. EF Core reads each
+        /// result whole before shaping it when the strategy says it retries; this one runs each operation once.
+        /// </summary>
+        private sealed class ReadWholeResults(ExecutionStrategyDependencies dependencies) : IExecutionStrategy
+        {
+            public bool RetriesOnFailure => true;
+
+            public TResult Execute<TState, TResult>(TState state, Func<DbContext, TState, TResult> operation, Func<DbContext, TState, ExecutionResult<TResult>> verifySucceeded)
+                => operation(dependencies.CurrentContext.Context, state);
+
+            public Task<TResult> ExecuteAsync<TState, TResult>(TState state, Func<DbContext, TState, CancellationToken, Task<TResult>> operation, Func<DbContext, TState, CancellationToken, Task<ExecutionResult<TResult>>> verifySucceeded, CancellationToken cancellationToken = default)
+                => operation(dependencies.CurrentContext.Context, state, cancellationToken);
+        }
+
         // The code writes local and UTC times alike, as SQL Server's datetime columns take them.
         static TDSContext() => AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
 
@@ -184,7 +201,7 @@ namespace SelteRia.DBData.Primary
                     if (!this._noLazy)
                         optionsBuilder.UseLazyLoadingProxies();
                     if (IsPostgreSQL)
-                        optionsBuilder.UseNpgsql(_connectionString ?? "Name=TDS");
+                        optionsBuilder.UseNpgsql(_connectionString ?? "Name=TDS", options => options.ExecutionStrategy(d => new ReadWholeResults(d)));
                     else
                     optionsBuilder.UseSqlServer(_connectionString ?? "Name=TDS", options =>
                     {

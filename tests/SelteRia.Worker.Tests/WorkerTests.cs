@@ -1,0 +1,140 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging.Abstractions;
+using SelteRia.Business;
+using SelteRia.Business.WebPreferences;
+using SelteRia.DBData.Authentication.Model;
+using SelteRia.DBData.Primary;
+using SelteRia.Messaging;
+using SelteRia.Tests;
+using SelteRia.Worker;
+using SmtpStandIn;
+using ZenvaFen.Settings;
+
+namespace SelteRia.Worker.Tests;
+
+/// <summary>
+/// A school on the PostgreSQL stand-in (its database, the sign-in database with the school and an admin user, the
+/// messaging database), an email server row pointing at the SMTP stand-in, and the Service Bus stand-in named by
+/// CALLANIX:ServiceBusConnection.
+/// </summary>
+public sealed class WorkerStandIns : IDisposable
+{
+    public const int SchoolID = 1, AdminID = 1;
+    public readonly ServiceBusStandIn.ServiceBus Bus = new();
+    public readonly SmtpServer Smtp = new();
+    public readonly string SchoolDatabase = StandIn.Prefix + "_worker";
+
+    public WorkerStandIns()
+    {
+        using (var school = StandIn.CreateSchoolDatabase("worker"))
+        {
+            // The admin as the school database's user 1: person and user stamp each other, so the pair goes in with
+            // foreign keys unchecked on this connection.
+            school.Database.OpenConnection();
+            school.Database.ExecuteSqlRaw("SET session_replication_role = replica");
+            school.People.Add(new DBData.Primary.Model.Person { ID = AdminID, Title = "Ms", FirstName = "Ada", LastName = "Admin", Gender = "F", Status = true, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
+            school.SaveChanges();
+            school.ChangeTracker.Clear();
+            school.Users.Add(new DBData.Primary.Model.User { UserID = AdminID, PersonID = AdminID, Username = "admin", PasswordSalt = "", Password = "", WorkTitle = "Administrator", CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
+            school.SaveChanges();
+            school.Database.ExecuteSqlRaw("SET session_replication_role = DEFAULT");
+            school.Schools.Add(new DBData.Primary.Model.School { ID = SchoolID, Name = "Worker School", DisplayName = "Worker School", Timezone = "UTC" });
+            school.SchoolPeople.Add(new DBData.Primary.Model.SchoolPerson { SchoolID = SchoolID, PersonID = AdminID });
+            var server = new DBData.Primary.Model.EmailServer { Address = "127.0.0.1", Port = Smtp.Port, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow };
+            school.EmailServers.Add(server);
+            school.SaveChanges();
+            school.SendFromAddresses.Add(new DBData.Primary.Model.SendFromAddress { EmailServerID = server.Id, Name = "Worker School", Address = "office@school.example", Default = true, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
+            school.SaveChanges();
+        }
+        StandIn.Drop(StandIn.Prefix + "_messaging");
+        using (var messaging = new TDSContext(StandIn.Prefix + "_messaging", noRetry: true))
+            messaging.Database.EnsureCreated();
+        using (var auth = StandIn.CreateAuthDatabase())
+        {
+            auth.Users.Add(new User { UserID = AdminID, Username = "admin", EmailAddress = "admin@school.example", FirstName = "Ada", LastName = "Admin", Active = true });
+            auth.AdminUsers.Add(new AdminUser { UserID = AdminID });
+            auth.Schools.Add(new School { SchoolID = SchoolID, SchoolKey = "WORKER", Name = "Worker School", Database = SchoolDatabase, Timezone = "UTC" });
+            auth.SaveChanges();
+        }
+        var settings = Settings.GetSection("CALLANIX")!;
+        settings["ServiceBusConnection"] = Bus.ConnectionString;
+        settings["ServiceBusQueue_Messaging"] = "messaging";
+        settings["ServiceBusQueue_Publishing"] = "publishing";
+        settings["WorkerUserID"] = AdminID.ToString();
+    }
+
+    public void Dispose()
+    {
+        Bus.Dispose();
+        Smtp.Dispose();
+    }
+}
+
+public class WorkerTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns>
+{
+    private static async Task<T> WaitFor<T>(Func<T> found) where T : class
+    {
+        for (var until = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < until; await Task.Delay(200))
+            if (found() is T result)
+                return result;
+        return null;
+    }
+
+    [Fact]
+    public async Task AMessageSentByAUserIsDeliveredAsEmail()
+    {
+        var consumer = new QueueConsumer(NullLogger<QueueConsumer>.Instance);
+        await consumer.StartAsync(CancellationToken.None);
+        try
+        {
+            await new Message
+            {
+                SchoolID = WorkerStandIns.SchoolID,
+                ClientSystemID = 1,
+                Sender = WorkerStandIns.AdminID,
+                Title = "Timetable changes",
+                Content = "<p>Room 12 is closed tomorrow.</p>",
+                Distribution = [Types.DistributionType.Email],
+                Recipients = [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = 2, CustomTarget = "parent@school.example" }],
+                Attachments = []
+            }.Store();
+
+            Mail mail = await WaitFor(() => standIns.Smtp.Mails.FirstOrDefault(a => a.To.Contains("parent@school.example")));
+            Assert.NotNull(mail);
+            Assert.Equal("office@school.example", mail.From);
+            Assert.Contains("Timetable changes", mail.Data);
+        }
+        finally
+        {
+            await consumer.StopAsync(CancellationToken.None);
+        }
+    }
+
+    [Fact]
+    public async Task AScheduledTaskRunsAtItsTime()
+    {
+        SessionAccessDatabase(standIns.SchoolDatabase);
+        var file = FileData.GetNewWP_File("Year 11 preferences", WorkerStandIns.AdminID);
+        file.Code = "Y11";
+        file = await FileData.AddWP_File(file, WorkerStandIns.SchoolID, null, null, WorkerStandIns.AdminID);
+        var task = await TasksData.AddTask("Open preferences", WorkerStandIns.SchoolID, WorkerStandIns.AdminID);
+        task.LinkID = file.ID;
+        task = await TasksData.UpdateTask(task, WorkerStandIns.AdminID);
+        await TasksData.ApplyActions(task.ID, [new Model.ScheduledTasks.Action { TaskID = task.ID, Type = "Status", Status = !file.Status, Filter = "" }], WorkerStandIns.AdminID);
+        var occurrence = TasksData.GetNewOccurrence(task.ID, WorkerStandIns.AdminID);
+        occurrence.Date = DateTime.UtcNow.AddSeconds(3);
+        await TasksData.AddOccurrence(occurrence, WorkerStandIns.AdminID);
+        await TasksData.CalculateNextExecution(task.ID, WorkerStandIns.AdminID);
+
+        var jobs = new ScheduledJobs(NullLogger<ScheduledJobs>.Instance);
+        await jobs.RunDueTasks();
+        Assert.Equal(file.Status, (await FileData.GetWP_File(file.ID, WorkerStandIns.AdminID))!.Status);
+
+        await Task.Delay(TimeSpan.FromSeconds(4));
+        await jobs.RunDueTasks();
+        Assert.Equal(!file.Status, (await FileData.GetWP_File(file.ID, WorkerStandIns.AdminID))!.Status);
+        Assert.True((await TasksData.GetLastExecutions(task.ID, 1)).Single().Complete);
+    }
+
+    private static void SessionAccessDatabase(string database) => ZenvaFen.Session.SessionAccess.Set("Database", database);
+}
