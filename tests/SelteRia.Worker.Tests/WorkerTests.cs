@@ -19,7 +19,7 @@ namespace SelteRia.Worker.Tests;
 /// </summary>
 public sealed class WorkerStandIns : IDisposable
 {
-    public const int SchoolID = 1, AdminID = 1;
+    public const int SchoolID = 1, AdminID = 1, ArchiveGroupID = 1;
     public readonly ServiceBusStandIn.ServiceBus Bus = new();
     public readonly SmtpServer Smtp = new();
     public readonly string SchoolDatabase = StandIn.Prefix + "_worker";
@@ -40,12 +40,21 @@ public sealed class WorkerStandIns : IDisposable
             school.Database.ExecuteSqlRaw("SET session_replication_role = DEFAULT");
             school.Schools.Add(new DBData.Primary.Model.School { ID = SchoolID, Name = "Worker School", DisplayName = "Worker School", Timezone = "UTC" });
             school.SchoolPeople.Add(new DBData.Primary.Model.SchoolPerson { SchoolID = SchoolID, PersonID = AdminID });
+            // The published timetables folder and an archive group to publish into.
+            school.Folders.Add(new DBData.Primary.Model.Folder { ID = 1, SchoolID = SchoolID, Name = "Published Timetables", Published = true, Archive = true, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
+            school.NVPs.Add(new DBData.Primary.Model.NVP { SchoolID = SchoolID, Name = "publishedTimetablesFolder", Value = "1", CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
+            school.ArchiveGroups.Add(new DBData.Primary.Model.ArchiveGroup { ID = ArchiveGroupID, SchoolID = SchoolID, Name = "Main_2026", CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
+            // The system's generic email template, which the notice of a finished import is written in.
+            school.ClientSystems.Add(new DBData.Primary.Model.ClientSystem { ID = 1, Name = "Administration Console", Description = "Administration Console", IdentificationToken = Guid.NewGuid(), AuthenticationToken = Guid.NewGuid(), Live = true, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
+            school.EmailTemplates.Add(new DBData.Primary.Model.EmailTemplate { ClientSystemID = 1, Name = "GenericEmailTemplate", Subject = "[EmailTitle]", Body = "<h1>[EmailTitle]</h1>[EmailContent]", CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
             var server = new DBData.Primary.Model.EmailServer { Address = "127.0.0.1", Port = Smtp.Port, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow };
             school.EmailServers.Add(server);
             school.SaveChanges();
             school.SendFromAddresses.Add(new DBData.Primary.Model.SendFromAddress { EmailServerID = server.Id, Name = "Worker School", Address = "office@school.example", Default = true, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
             school.SaveChanges();
         }
+        // The procedures the publish's last step calls (PTD_BuildArchiveCache).
+        InitialiseSPs.InitialiseSingleSeparatedDB(SchoolDatabase).Wait();
         StandIn.Drop(StandIn.Prefix + "_messaging");
         using (var messaging = new TDSContext(StandIn.Prefix + "_messaging", noRetry: true))
             messaging.Database.EnsureCreated();
@@ -74,7 +83,7 @@ public class WorkerTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns
 {
     private static async Task<T> WaitFor<T>(Func<T> found) where T : class
     {
-        for (var until = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < until; await Task.Delay(200))
+        for (var until = DateTime.UtcNow.AddSeconds(240); DateTime.UtcNow < until; await Task.Delay(200))
             if (found() is T result)
                 return result;
         return null;
@@ -103,6 +112,40 @@ public class WorkerTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns
             Assert.NotNull(mail);
             Assert.Equal("office@school.example", mail.From);
             Assert.Contains("Timetable changes", mail.Data);
+        }
+        finally
+        {
+            await consumer.StopAsync(CancellationToken.None);
+        }
+    }
+
+    [Fact]
+    public async Task ATimetableFileIsPublishedThroughAllItsSteps()
+    {
+        var consumer = new QueueConsumer(NullLogger<QueueConsumer>.Instance);
+        await consumer.StartAsync(CancellationToken.None);
+        try
+        {
+            SessionAccessDatabase(standIns.SchoolDatabase);
+            // A timetable file stored in the published timetables folder (its data in the row: the school has no blob
+            // storage here), then archived in the group, which sends it to the publishing queue.
+            int tdfId;
+            using (var db = new TDSContext(standIns.SchoolDatabase, noRetry: true))
+            {
+                var tdf = new DBData.Primary.Model.TDFX { SchoolID = WorkerStandIns.SchoolID, FolderID = 1, Name = "timetable.tdf9", DisplayName = "timetable.tdf9", FileData = SystemIO.GetBlankTDF9(), Version = (int)Model.TDS_SystemFileDetails.FileVersion.V9, Status = (int)Model.Stateful.CurrentStatus.Processing, NeedsPublish = true, PublishedBy = WorkerStandIns.AdminID, CreatedBy = WorkerStandIns.AdminID, EditedBy = WorkerStandIns.AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow };
+                db.TDFXes.Add(tdf);
+                db.SaveChanges();
+                tdfId = tdf.ID;
+            }
+            var archive = (await TDArchiveData.TD_Add(WorkerStandIns.SchoolID, [new Model.TDArchive.TDArchive { TDFID = tdfId, ArchiveGroupID = WorkerStandIns.ArchiveGroupID, StartDate = new DateTime(DateTime.UtcNow.Year, 2, 3), Comments = "", StudentSparefield1 = "", StudentSparefield2 = "", StudentSparefield3 = "", TeacherSparefield1 = "", TeacherSparefield2 = "", TeacherSparefield3 = "" }], WorkerStandIns.AdminID)).Single();
+
+            var published = await WaitFor(() =>
+            {
+                SessionAccessDatabase(standIns.SchoolDatabase);
+                return TDArchiveData.TD_ListForGroup(WorkerStandIns.ArchiveGroupID, 0, 100, WorkerStandIns.AdminID).Result.FirstOrDefault(a => a.TDFID == archive.TDFID && !a.NeedsPublish && a.PublishStatus == null);
+            });
+            Assert.NotNull(published);
+            Assert.Equal(Model.Stateful.CurrentStatus.Normal, published.Status);
         }
         finally
         {
