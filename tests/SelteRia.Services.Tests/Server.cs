@@ -76,6 +76,8 @@ public sealed class Server : IDisposable
             ["ConnectionStrings:TDS"] = PostgreSQL + ";Database=[DBNAME]",
             ["CALLANIX:DatabaseProvider"] = "PostgreSQL",
             ["CALLANIX:SystemSalt"] = "$2b$11$9TGeqik3Pk2LQWcjUlHLQO",
+            // No queue here: the worker's steps are tested beside it (SelteRia.Worker.Tests).
+            ["CALLANIX:ServiceBusConnection"] = "",
             ["CALLANIX:PrimaryDatabaseName"] = SchoolDatabase,
             ["CALLANIX:MessagingDatabaseName"] = Prefix + "_services_messaging",
             ["CALLANIX:AuthenticationDatabaseName"] = AuthDatabase,

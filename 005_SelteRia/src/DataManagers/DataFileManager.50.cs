@@ -10,57 +10,7 @@ namespace SelteRia.DataManagers
 {
     public abstract partial class DataFileManager<T, U> : TypedFileManager<T> where T : Model.DataFile where U : DataFileReaderWriter
     {
-        protected async Task PublishInternal()
-        {
-            try
-            {
-                bool lockedForPublish = await DatabaseLock(DataContainer.SchoolID, (int)FileType, FileID);
-                if (!lockedForPublish)
-                {
-                    return;
-                }
-
-                LogInfo("Publishing file: " + FileID + " (" + DataContainer.Name + ")");
-
-                UserContext = DataContainer.PublishedBy;
-
-                await CheckReloadNeeded();
-
-                U rw1 = await GetReaderWriter();
-                rw1.CacheData();
-
-                // This is saved before the publish runs, so a failed publish leaves the flag
-                // cleared and the status set to Error.
-                DataContainer.NeedsPublish = false;
-
-                await this.Update();
-
-                LogInfo("Commencing publish of file: " + FileID + " (" + DataContainer.Name + ")");
-                await RunInternalPublish(rw1);
-            }
-            catch (Exception ex)
-            {
-                Exception blame = ex;
-                // Logs each exception down the inner chain, starting with the outer one.
-                do
-                {
-                    LogException(string.Format("An error occurred while publishing: {0}\n{1}", blame.Message, blame.StackTrace));
-                    blame = blame.InnerException;
-                } while (blame != null);
-                // The 482 characters plus the 18 of "Error publishing, " keep the status text
-                // within 500.
-                string message = ex.Message.Truncate(482);
-                // Lowercases the first letter so the message reads on after the comma.
-                message = message.Substring(0, 1).ToLower() + message.Substring(1);
-                await SetFileStatusInternal(Model.Stateful.CurrentStatus.Error, "Error publishing, " + message);
-                throw;
-            }
-            finally
-            {
-                // Runs on every exit, including the early return when the lock was not taken.
-                await DatabaseUnlock(DataContainer.SchoolID, (int)FileType, FileID);
-            }
-        }
+        // PublishInternal: built in DataFileManager.cs, as the override the publish steps call.
 
         #region Recycle process - private
 
