@@ -20,8 +20,12 @@ namespace SelteRia.Tests;
 public static class StandIn
 {
     public const string Server = "Host=127.0.0.1;Port=5432;Username=postgres;Include Error Detail=true";
-    /// <summary>Every database a test makes is named with this prefix (TDS_TEST_DB_PREFIX), so test runs side by side keep apart.</summary>
-    public static readonly string Prefix = Environment.GetEnvironmentVariable("TDS_TEST_DB_PREFIX") ?? "tds_test";
+    /// <summary>
+    /// Every database a test makes is named with this prefix (TDS_TEST_DB_PREFIX) and its test assembly, so test runs and
+    /// test projects side by side keep apart.
+    /// </summary>
+    public static readonly string Prefix = (Environment.GetEnvironmentVariable("TDS_TEST_DB_PREFIX") ?? "tds_test") + "_"
+        + typeof(StandIn).Assembly.GetName().Name!.Replace("SelteRia.", "").Replace(".Tests", "").ToLowerInvariant();
     public static readonly string AuthDatabase = Prefix + "_users";
 
     private static readonly Lazy<bool> Started = new(() =>
