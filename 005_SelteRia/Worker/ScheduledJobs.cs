@@ -32,7 +32,7 @@ public class ScheduledJobs(ILogger<ScheduledJobs> logger) : BackgroundService
                 await Run("log archiving", () => LogArchiving.ProcessLogArchivingTask(UserID));
                 await Run("log archive cleanup", () => LogArchiving.ProcessLogArchiveCleanupTask(UserID));
                 await Run("log archive notification", () => LogArchiving.ProcessLogArchiveNotificationTask(UserID));
-                await Run("Salesforce sync", () => Salesforce.SyncWithSalesforce(UserID));
+                await Run("Salesforce sync", SyncWithSalesforce);
                 await Run("push target cleanup", Messaging.WebPush.CleanupExpiredPushTargets);
             }
         }
@@ -49,6 +49,18 @@ public class ScheduledJobs(ILogger<ScheduledJobs> logger) : BackgroundService
         {
             logger.LogError(e, "The {Job} job failed", job);
         }
+    }
+
+    /// <summary>Syncs each school from its Salesforce account (the account Id is the school key), in the school's database.</summary>
+    public async Task SyncWithSalesforce()
+    {
+        var schools = new List<(string Key, string Database)>();
+        using (AuthContext ctx = await AuthContext.GetContext())
+            foreach (var school in await ctx.Schools.Where(a => a.Database != null && a.SchoolKey != null && a.SchoolKey != "").ToArrayAsync())
+                schools.Add((school.SchoolKey, school.Database));
+
+        foreach (var (key, database) in schools)
+            await Run($"Salesforce sync of {key}", () => TDSContext.SingleDatabaseContext(database, () => Salesforce.SyncWithSalesforce(UserID, key), logger));
     }
 
     /// <summary>Runs, in each school's database, every task execution whose time has come, then schedules the next.</summary>
