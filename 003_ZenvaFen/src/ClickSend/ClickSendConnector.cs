@@ -18,7 +18,7 @@ namespace ZenvaFen.ClickSend
         {
             var request = new HttpRequest();
             request.SetUser(Username, Password);
-            return await request.Insert<MessageCollection, ClickSendResponse>("https://rest.clicksend.com/v3/sms/send", messages);
+            return await request.Insert<MessageCollection, ClickSendResponse>(Settings.Settings.GetSetting("ClickSendUrl", "https://rest.clicksend.com") + "/v3/sms/send", messages);
         }
     }
 
