@@ -14,7 +14,7 @@ namespace SelteRia.Worker.Tests;
 /// Web push to the push service stand-in: the school's VAPID keys (CALLANIX:VAPIDKeys) and a push target whose endpoint
 /// is a subscription the stand-in handed out.
 /// </summary>
-public class PushDeliveryTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns>, IDisposable
+public class PushDeliveryTests : IClassFixture<WorkerStandIns>, IDisposable
 {
     private readonly PushService pushService = new();
 
