@@ -15,7 +15,7 @@ namespace AzureBlob;
 public sealed class BlobService : IDisposable
 {
     public const string Account = "devstoreaccount1";
-    private readonly HttpListener _listener = new();
+    private readonly LoopbackHttp _http;
     private readonly string _folder;
 
     public string BlobEndpoint { get; }
@@ -26,28 +26,8 @@ public sealed class BlobService : IDisposable
     public BlobService(string folder, int port = 0)
     {
         _folder = folder;
-        if (port == 0)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-        }
-        BlobEndpoint = $"http://127.0.0.1:{port}/{Account}";
-        _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        _listener.Start();
-        _ = Task.Run(Serve);
-    }
-
-    private async Task Serve()
-    {
-        while (_listener.IsListening)
-        {
-            HttpListenerContext context;
-            try { context = await _listener.GetContextAsync(); }
-            catch (Exception) { return; }
-            _ = Task.Run(() => Handle(context));
-        }
+        _http = new LoopbackHttp(port, context => _ = Handle(context));
+        BlobEndpoint = $"{_http.Url}/{Account}";
     }
 
     private async Task Handle(HttpListenerContext context)
@@ -140,5 +120,5 @@ public sealed class BlobService : IDisposable
         return Write(response, status, "application/xml", Encoding.UTF8.GetBytes($"<?xml version=\"1.0\" encoding=\"utf-8\"?><Error><Code>{code}</Code><Message>{code}</Message></Error>"));
     }
 
-    public void Dispose() => _listener.Close();
+    public void Dispose() => _http.Dispose();
 }

@@ -18,7 +18,7 @@ public sealed record Sms(string Username, string From, string To, string Body);
 public sealed class SmsGateway : IDisposable
 {
     private const double PricePerPart = 0.077;
-    private readonly HttpListener _listener = new();
+    private readonly LoopbackHttp _http;
     private int _nextId;
 
     public string Url { get; }
@@ -28,28 +28,8 @@ public sealed class SmsGateway : IDisposable
     /// <summary>Starts listening on 127.0.0.1:port (port 0 takes a free one).</summary>
     public SmsGateway(int port = 0)
     {
-        if (port == 0)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-        }
-        Url = $"http://127.0.0.1:{port}";
-        _listener.Prefixes.Add(Url + "/");
-        _listener.Start();
-        _ = Task.Run(Serve);
-    }
-
-    private async Task Serve()
-    {
-        while (_listener.IsListening)
-        {
-            HttpListenerContext context;
-            try { context = await _listener.GetContextAsync(); }
-            catch (Exception) { return; }
-            _ = Task.Run(() => Answer(context));
-        }
+        _http = new LoopbackHttp(port, Answer);
+        Url = _http.Url;
     }
 
     private void Answer(HttpListenerContext context)
@@ -143,5 +123,5 @@ public sealed class SmsGateway : IDisposable
         return colon > 0 && colon < pair.Length - 1 ? pair[..colon] : null;
     }
 
-    public void Dispose() => _listener.Close();
+    public void Dispose() => _http.Dispose();
 }

@@ -19,7 +19,7 @@ namespace PdfRenderer;
 public sealed class RendererService : IDisposable
 {
     private const double FontSize = 9, Leading = 11, MmToPoints = 72 / 25.4;
-    private readonly HttpListener _listener = new();
+    private readonly LoopbackHttp _http;
     private readonly string _key;
 
     public string Url { get; }
@@ -28,28 +28,8 @@ public sealed class RendererService : IDisposable
     public RendererService(string key, int port = 0)
     {
         _key = key ?? "";
-        if (port == 0)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-        }
-        Url = $"http://127.0.0.1:{port}";
-        _listener.Prefixes.Add(Url + "/");
-        _listener.Start();
-        _ = Task.Run(Serve);
-    }
-
-    private async Task Serve()
-    {
-        while (_listener.IsListening)
-        {
-            HttpListenerContext context;
-            try { context = await _listener.GetContextAsync(); }
-            catch (Exception) { return; }
-            _ = Task.Run(() => Answer(context));
-        }
+        _http = new LoopbackHttp(port, Answer);
+        Url = _http.Url;
     }
 
     private void Answer(HttpListenerContext context)
@@ -141,5 +121,5 @@ public sealed class RendererService : IDisposable
         yield return line;
     }
 
-    public void Dispose() => _listener.Close();
+    public void Dispose() => _http.Dispose();
 }

@@ -20,7 +20,7 @@ public sealed record Push(string Endpoint, int Ttl, string Urgency, string Topic
 
 public sealed class PushService : IDisposable
 {
-    private readonly HttpListener _listener = new();
+    private readonly LoopbackHttp _http;
     private readonly ConcurrentDictionary<string, (ECDiffieHellman Key, byte[] Auth)> _subscriptions = new();
 
     public string Url { get; }
@@ -30,17 +30,8 @@ public sealed class PushService : IDisposable
     /// <summary>Starts listening on 127.0.0.1:port (port 0 takes a free one).</summary>
     public PushService(int port = 0)
     {
-        if (port == 0)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-        }
-        Url = $"http://127.0.0.1:{port}";
-        _listener.Prefixes.Add(Url + "/");
-        _listener.Start();
-        _ = Task.Run(Serve);
+        _http = new LoopbackHttp(port, Answer);
+        Url = _http.Url;
     }
 
     /// <summary>A new subscription, as a browser's PushManager.subscribe gives it.</summary>
@@ -51,17 +42,6 @@ public sealed class PushService : IDisposable
         var auth = RandomNumberGenerator.GetBytes(16);
         _subscriptions[id] = (key, auth);
         return new Subscription($"{Url}/push/{id}", Base64Url(PublicKey(key)), Base64Url(auth));
-    }
-
-    private async Task Serve()
-    {
-        while (_listener.IsListening)
-        {
-            HttpListenerContext context;
-            try { context = await _listener.GetContextAsync(); }
-            catch (Exception) { return; }
-            _ = Task.Run(() => Answer(context));
-        }
     }
 
     private void Answer(HttpListenerContext context)
@@ -183,7 +163,7 @@ public sealed class PushService : IDisposable
 
     public void Dispose()
     {
-        _listener.Close();
+        _http.Dispose();
         foreach (var subscription in _subscriptions.Values)
             subscription.Key.Dispose();
     }

@@ -26,7 +26,7 @@ public sealed class SalesforceServer : IDisposable
     private static readonly Regex Select = new(@"^\s*SELECT\s+(?<fields>.+?)\s+FROM\s+(?<object>\w+)(\s+WHERE\s+(?<where>.+?))?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
     private static readonly Regex Condition = new(@"\G\s*(?<field>\w+)\s*(?<op>=|!=|<=|>=|<|>)\s*(?<value>'(?:[^'\\]|\\.)*'|TODAY)\s*(AND\b|$)", RegexOptions.IgnoreCase);
 
-    private readonly HttpListener _listener = new();
+    private readonly LoopbackHttp _http;
     private readonly string _clientId, _clientSecret, _username, _password;
     private readonly ConcurrentDictionary<string, bool> _tokens = new();
     private readonly ConcurrentDictionary<string, List<JsonObject>> _cursors = new();
@@ -44,17 +44,8 @@ public sealed class SalesforceServer : IDisposable
     public SalesforceServer(string clientId, string clientSecret, string username, string password, int port = 0)
     {
         (_clientId, _clientSecret, _username, _password) = (clientId, clientSecret, username, password);
-        if (port == 0)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-        }
-        Url = $"http://127.0.0.1:{port}";
-        _listener.Prefixes.Add(Url + "/");
-        _listener.Start();
-        _ = Task.Run(Serve);
+        _http = new LoopbackHttp(port, Answer);
+        Url = _http.Url;
     }
 
     /// <summary>Puts a record of an Account or Contact in; one without an Id is given one. Licences are refused.</summary>
@@ -73,17 +64,6 @@ public sealed class SalesforceServer : IDisposable
             records.Add(record);
         }
         return Field(record, "Id")!;
-    }
-
-    private async Task Serve()
-    {
-        while (_listener.IsListening)
-        {
-            HttpListenerContext context;
-            try { context = await _listener.GetContextAsync(); }
-            catch (Exception) { return; }
-            _ = Task.Run(() => Answer(context));
-        }
     }
 
     private void Answer(HttpListenerContext context)
@@ -214,5 +194,5 @@ public sealed class SalesforceServer : IDisposable
 
     private static JsonArray Errors(string code, string message) => [new JsonObject { ["errorCode"] = code, ["message"] = message }];
 
-    public void Dispose() => _listener.Close();
+    public void Dispose() => _http.Dispose();
 }
