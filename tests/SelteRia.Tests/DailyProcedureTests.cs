@@ -6,43 +6,11 @@ using SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Tests;
 
-/// <summary>
-/// A school database with the stored procedures installed as InitialiseSPs installs them, school 1, and its member
-/// user 1 (not an administrator); the rows reference what they need with the foreign keys unchecked.
-/// </summary>
-public class DailyProcedureDatabase
+/// <summary>A seeded school (SeededSchool) with the stored procedures installed as InitialiseSPs installs them.</summary>
+public class DailyProcedureDatabase : SeededSchool
 {
-    public const int SchoolID = 1, UserID = 1;
-    public string Database { get; } = StandIn.Prefix + "_daily";
-
-    public DailyProcedureDatabase()
-    {
-        using (var db = StandIn.CreateSchoolDatabase("daily"))
-        {
-            StandIn.CreateAuthDatabase().Dispose();
-            InitialiseSPs.InitialiseSingleSeparatedDB(Database).GetAwaiter().GetResult();
-            Seed(db, d =>
-            {
-                var now = DateTime.UtcNow;
-                d.Schools.Add(new School { ID = SchoolID, Name = "School", DisplayName = "School", Timezone = "UTC", Status = true });
-                d.People.Add(new Person { ID = 1, FirstName = "Sam", LastName = "User", Title = "", Gender = "F", Status = true, CreatedBy = UserID, EditedBy = UserID, CreatedOn = now, EditedOn = now });
-                d.SaveChanges(); // Person.CreatedBy and User.PersonID reference each other
-                d.Users.Add(new User { UserID = UserID, PersonID = 1, Username = "user", PasswordSalt = "", Password = "", WorkTitle = "", CreatedBy = UserID, EditedBy = UserID, CreatedOn = now, EditedOn = now });
-                d.SchoolPeople.Add(new SchoolPerson { SchoolID = SchoolID, PersonID = 1 });
-            });
-        }
-    }
-
-    /// <summary>Adds rows with the foreign keys unchecked (session_replication_role replica), so a test makes only the rows its job reads.</summary>
-    public static void Seed(TDSContext db, Action<TDSContext> add)
-    {
-        db.Database.OpenConnection();
-        db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
-        add(db);
-        db.SaveChanges();
-        db.Database.ExecuteSqlRaw("SET session_replication_role = DEFAULT");
-        db.Database.CloseConnection();
-    }
+    public DailyProcedureDatabase() : base("daily") =>
+        InitialiseSPs.InitialiseSingleSeparatedDB(Database).GetAwaiter().GetResult();
 }
 
 public class DailyProcedureTests : IClassFixture<DailyProcedureDatabase>

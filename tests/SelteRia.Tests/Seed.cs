@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using ZenvaFen.Session;
 using Auth = SelteRia.DBData.Authentication.Model;
@@ -24,15 +25,13 @@ public abstract class SeededSchool
         db.States.Add(new State { ID = 1, CountryID = 1, Name = "Victoria" });
         db.SaveChanges();
         // Person.CreatedBy and User.PersonID reference each other: the first pair goes in with the foreign keys unchecked.
-        db.Database.OpenConnection();
-        db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
         var person = new Person { Title = "Ms", FirstName = "Seed", LastName = "User", Gender = "F", Status = true, CreatedBy = UserID, EditedBy = UserID, CreatedOn = now, EditedOn = now };
-        db.People.Add(person);
-        db.SaveChanges();
-        db.Users.Add(new User { UserID = UserID, PersonID = person.ID, Username = "seed.user", PasswordSalt = "", Password = "", WorkTitle = "", CreatedBy = UserID, EditedBy = UserID, CreatedOn = now, EditedOn = now });
-        db.SaveChanges();
-        db.Database.ExecuteSqlRaw("SET session_replication_role = DEFAULT");
-        db.Database.CloseConnection();
+        Seed(db, d =>
+        {
+            d.People.Add(person);
+            d.SaveChanges();
+            d.Users.Add(new User { UserID = UserID, PersonID = person.ID, Username = "seed.user", PasswordSalt = "", Password = "", WorkTitle = "", CreatedBy = UserID, EditedBy = UserID, CreatedOn = now, EditedOn = now });
+        });
         db.SchoolPeople.Add(new SchoolPerson { SchoolID = SchoolID, PersonID = person.ID });
         db.SaveChanges();
 
@@ -43,6 +42,17 @@ public abstract class SeededSchool
         auth.Add(new Auth.UserSchoolLink { UserID = UserID, SchoolID = SchoolID });
         auth.SaveChanges();
         SignIn();
+    }
+
+    /// <summary>Adds rows with the foreign keys unchecked (session_replication_role replica), so a test makes only the rows its job reads.</summary>
+    public static void Seed(TDSContext db, Action<TDSContext> add)
+    {
+        db.Database.OpenConnection();
+        db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
+        add(db);
+        db.SaveChanges();
+        db.Database.ExecuteSqlRaw("SET session_replication_role = DEFAULT");
+        db.Database.CloseConnection();
     }
 
     public void SignIn()

@@ -422,18 +422,14 @@ namespace SelteRia.DBData.Authentication
         /// <summary>
         /// Installs the authentication database's procedures (CORE_GetSessionDetails) from the embedded
         /// SelteRia.DBData.Authentication.Procedures.* scripts, or on the PostgreSQL stand-in its forms
-        /// (stubs/PostgreSQL/Authentication); each script replaces its procedure, split on GO as InitialiseSPs does.
+        /// (stubs/PostgreSQL/Authentication); each script replaces its procedure, split on GO by Primary.Initialise.AddProcedure.
         /// </summary>
         public static async Task InitialiseProcedures(AuthContext context)
         {
             var assembly = typeof(Initialise).Assembly;
             var prefix = (SelteRia.DBData.Primary.TDSContext.IsPostgreSQL ? "SelteRia.StandIn.PostgreSQL." : "SelteRia.DBData.") + "Authentication.Procedures.";
             foreach (var procedure in assembly.GetManifestResourceNames().Where(a => a.StartsWith(prefix)))
-            {
-                using var reader = new StreamReader(assembly.GetManifestResourceStream(procedure));
-                foreach (var script in (await reader.ReadToEndAsync()).Replace("GO\r\n", "GO\n").Split("GO\n", StringSplitOptions.RemoveEmptyEntries))
-                    await context.Database.ExecuteSqlRawAsync(script.Replace("{", "{{").Replace("}", "}}"));
-            }
+                await SelteRia.DBData.Primary.Initialise.AddProcedure(assembly, procedure, context);
         }
     }
 }

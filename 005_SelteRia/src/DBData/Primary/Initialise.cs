@@ -1141,7 +1141,7 @@ namespace SelteRia.DBData.Primary
             return split[^2];
         }
 
-        static async Task AddProcedure(Assembly assembly, string procedure, TDSContext ctx)
+        internal static async Task AddProcedure(Assembly assembly, string procedure, DbContext ctx)
         {
             using (StreamReader reader = new StreamReader(assembly.GetManifestResourceStream(procedure)!))
             {
