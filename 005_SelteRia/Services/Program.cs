@@ -1,7 +1,7 @@
 // The server's start: a web host that serves 001's service clients from 005's business layer on their route convention
 // (001 Services/ServiceClientBase.cs: POST /{Controller}/{Action}, a JSON object of the arguments by parameter name,
 // Authorization: Bearer <TDSAuthorization>). appsettings.json holds the connection string TDS (a template with [DBNAME])
-// and the section CALLANIX.
+// and the section CALLANIX; App.config the settings 005 reads through ConfigurationManager.
 // usage: cd 005_SelteRia/Services && dotnet run   (reads appsettings.json there; listens on its Urls, http://127.0.0.1:5000)
 using Microsoft.AspNetCore.Mvc.Formatters;
 using Newtonsoft.Json;
@@ -16,6 +16,7 @@ using ZenvaFen.RateLimiting;
 using ZenvaFen.Security.Errors;
 using ZenvaFen.Session;
 using ZenvaFen.Settings;
+using Initialise = SelteRia.DBData.Primary.Initialise;
 using Settings = ZenvaFen.Settings.Settings;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -44,6 +45,14 @@ builder.Services.AddControllers(options =>
 });
 
 var app = builder.Build();
+// On a new machine the primary database is made here, as 005 makes it (its schema, seed and procedures, and the
+// sign-in database with it), before anything reads it.
+string primaryDatabase = Settings.GetSetting("PrimaryDatabaseName", "");
+if (!await Initialise.DatabaseExists(primaryDatabase))
+{
+    await Initialise.InitialisePrimaryDatabase(primaryDatabase, app.Logger);
+    await InitialiseSPs.InitialiseSingleSeparatedDB(primaryDatabase, app.Logger);
+}
 app.UseStaticHttpContext(app.Environment);
 app.ConfigureCALLANIXDistributedCaching(app.Environment.ApplicationName);
 // The policy's constructor starts the timer that loads the client tiers (IRateLimitRuleLoader).

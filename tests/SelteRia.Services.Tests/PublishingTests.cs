@@ -44,7 +44,7 @@ public class PublishingTests
     {
         var session = await Server.SignIn();
 
-        var added = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = 1, TermDatesID = 1, Name = "Main_add" }));
+        var added = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, Name = "Main_add" }));
         var groups = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_List());
 
         Assert.Contains(groups, g => g.ID == added.ID && g.ID != 0 && g.Name == "Main_add");
@@ -54,7 +54,7 @@ public class PublishingTests
     public async Task PublishTimetable_ThenListIt()
     {
         var session = await Server.SignIn();
-        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = 1, TermDatesID = 1, Name = "Main_publish" }));
+        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, Name = "Main_publish" }));
         var startDate = DateTime.SpecifyKind(new DateTime(DateTime.UtcNow.Year, 2, 3), DateTimeKind.Utc);
         byte[] data = UtilityMethods.CompressByteStream("timetable.tdf9", SystemIO.GetBlankTDF9());
 
@@ -71,7 +71,7 @@ public class PublishingTests
     public async Task PublishOnAPublishedDate_IsRefused_AndOverwriteReplacesIt()
     {
         var session = await Server.SignIn();
-        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = 1, TermDatesID = 1, Name = "Main_overwrite" }));
+        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, Name = "Main_overwrite" }));
         var startDate = DateTime.SpecifyKind(new DateTime(DateTime.UtcNow.Year, 3, 2), DateTimeKind.Utc);
         byte[] first = UtilityMethods.CompressByteStream("first.tdf9", SystemIO.GetBlankTDF9());
         byte[] second = UtilityMethods.CompressByteStream("second.tdf9", SystemIO.GetBlankTDF9().Concat(Encoding.UTF8.GetBytes("<!-- second -->")).ToArray());
@@ -113,11 +113,11 @@ public class PublishingTests
     public async Task AddCalendar_ThenListIt()
     {
         var session = await Server.SignIn();
-        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = 1, TermDatesID = 1, Name = "Main_calendar" }));
+        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, Name = "Main_calendar" }));
 
         await As(session, () => BrataZo.Client.Organisers.Calendar_Add(new[] { new Calendar
         {
-            CampusID = 1, TermDatesID = 1, ArchiveGroupID = group.ID, Continuous = true, DOFID = Server.ProcessedOrganiserFileId, FirstTimetableDayOrderNo = 0,
+            CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, ArchiveGroupID = group.ID, Continuous = true, DOFID = Server.ProcessedOrganiserFileId, FirstTimetableDayOrderNo = 0,
             Initialised = true, IsPublished = true, Name = "calendar.dof9",
             StartDate = new DateTime(DateTime.UtcNow.Year, 2, 1), EndDate = new DateTime(DateTime.UtcNow.Year, 4, 10),
             UseMonday = true, UseTuesday = true, UseWednesday = true, UseThursday = true, UseFriday = true, UseSaturday = true, UseSunday = true

@@ -25,23 +25,29 @@ public class ServerCollection : ICollectionFixture<Server> { }
 
 /// <summary>
 /// The server's start (Program) on Kestrel in this process, its settings pointed at the PostgreSQL stand-in for SQL
-/// Server (.ci/start-postgres) with databases named by TDS_TEST_DB_PREFIX, and 001's service clients pointed at it
-/// (AddTDSAdapter with CALLANIX:TDS_ServicesPath). The sign-in database and one school database are made from the
-/// models with their stand-in procedures. They hold the least that sign-in needs (one school, one user with its password
-/// hashed as sign-in checks it, the user's school link, its person, the client systems) and what the publishing jobs
-/// read (the school's folders and the settings naming them, its blob storage on the Azure Blob stand-in, a campus with
-/// this year's term, one processed daily organiser file). No product subscription.
+/// Server (.ci/start-postgres) with fresh databases named by TDS_TEST_DB_PREFIX, and 001's service clients pointed at it
+/// (AddTDSAdapter with CALLANIX:TDS_ServicesPath). The start makes the primary database and the sign-in database as 005's
+/// Initialise makes them (the admin account, the system groups and client systems). On top of them the fixture seeds
+/// the least that a teacher's sign-in needs (a school, the teacher with its password hashed as sign-in checks it, its
+/// person and school link, the desktop app's token on the "Desktop Client V10" client system) and what the publishing
+/// jobs read (the school's folders and the settings naming them, its blob storage on the Azure Blob stand-in, a campus
+/// with this year's term, one processed daily organiser file). No product subscription.
 /// </summary>
 public sealed class Server : IDisposable
 {
     public const string Username = "teacher";
     public const string Password = "Timetable-1";
-    public const int SchoolId = 1;
-    public const int UserId = 1;
+    /// <summary>The account 005's Initialise seeds, a system administrator.</summary>
+    public const string AdminUsername = "admin";
+    public const string AdminPassword = "admin";
+    public static int SchoolId { get; private set; }
+    public static int UserId { get; private set; }
     /// <summary>The desktop app's client system (its SystemToken setting): a client system with no product subscription.</summary>
-    public const int DesktopSystemId = 2;
-    public const int PublishedTimetablesFolderId = 1;
-    public const int DailyOrganiserFolderId = 2;
+    public static int DesktopSystemId { get; private set; }
+    public static int PublishedTimetablesFolderId { get; private set; }
+    public static int DailyOrganiserFolderId { get; private set; }
+    public static int CampusId { get; private set; }
+    public static int TermDatesId { get; private set; }
     public static int ProcessedOrganiserFileId { get; private set; }
     public static readonly Guid SystemToken = Guid.Parse("6f1f8c1e-7f0e-4b4a-9d3c-2a1b0c9d8e7f");
 
@@ -89,93 +95,86 @@ public sealed class Server : IDisposable
             ["UnityCore:Entries:2:Target"] = typeof(BrataZo.Services.SettingsClient).FullName,
             ["UnityCore:Entries:2:Assembly"] = "BrataZo",
         };
+        // The server's App.config, which ConfigurationManager reads in its own process (here the test host's).
+        AppContext.SetData("APP_CONFIG_FILE", System.IO.Path.Combine(AppContext.BaseDirectory, "SelteRia.Services.dll.config"));
         if (Directory.Exists(BlobFolder)) Directory.Delete(BlobFolder, true);
         _blobs = new AzureBlob.BlobService(BlobFolder);
-        CreateDatabases(settings, _blobs.ConnectionString);
+        // TDSContext's static constructor sets the timestamp mode Npgsql reads once, at its first use (Drop).
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TDSContext).TypeHandle);
+        Drop(AuthDatabase);
+        Drop(SchoolDatabase);
 
         _factory = new Host(settings);
         _factory.UseKestrel(port);
         _factory.StartServer();
+        Seed(_blobs.ConnectionString);
 
         // 001's clients take their base path as the desktop app gives it: AddTDSAdapter over the configured clients.
         new ServiceCollection().AddTDSAdapter(_factory.Services.GetRequiredService<IConfiguration>());
     }
 
-    /// <summary>
-    /// The databases are made before the host starts: its rate-limit timer reads the primary database at once. The
-    /// contexts are set up here as the host sets them up from the same settings.
-    /// </summary>
-    private static void CreateDatabases(Dictionary<string, string?> settings, string blobConnection)
-    {
-        new ZenvaFen.Settings.Settings().ConfigureProvider(new ConfigurationBuilder().AddInMemoryCollection(settings).Build());
-        TDSContext.ConfigureContext(PostgreSQL + ";Database=[DBNAME]");
-        AuthContext.ConfigureContext(PostgreSQL + ";Database=" + AuthDatabase);
-        Drop(AuthDatabase);
-        Drop(SchoolDatabase);
-        using (var auth = AuthContext.GetContext(noRetry: true).Result)
-        {
-            auth.Database.EnsureCreated();
-            SelteRia.DBData.Authentication.Initialise.InitialiseProcedures(auth).Wait();
-        }
-        using (var school = new TDSContext(SchoolDatabase, noRetry: true))
-            school.Database.EnsureCreated();
-        InitialiseSPs.InitialiseSingleSeparatedDB(SchoolDatabase).Wait();
-        Seed(blobConnection);
-    }
-
     /// <summary>Signs in through 001's client as the desktop app's system; the session token its later calls carry.</summary>
-    public static async Task<Guid> SignIn()
+    public static Task<Guid> SignIn() => SignIn(Username, Password);
+
+    public static async Task<Guid> SignIn(string username, string password)
     {
-        var response = await BrataZo.Client.Authentication.AuthenticateUser(Username, Password);
+        var response = await BrataZo.Client.Authentication.AuthenticateUser(username, password);
         Assert.Equal(BrataZo.Services.ResponseType.Success, response.Response);
         return response.SessionIdentifier;
     }
 
+    /// <summary>The fixture's rows on top of what the start made; keys come from the databases (a school's and a user's
+    /// from the sign-in database, which the school database's rows take, as 005 keeps them).</summary>
     private static void Seed(string blobConnection)
     {
-        string salt = ZenvaFen.Security.Security.GetNewUserSalt();
+        string salt = ZenvaFen.Security.Security.GetNewUserSalt(), password = AuthenticationData.GetEncryptedPassword(Password, salt);
+        var now = DateTime.UtcNow;
+        const int admin = 1;
         using (var auth = AuthContext.GetContext(noRetry: true).Result)
         {
-            var school = new Auth.School { SchoolID = SchoolId, SchoolKey = "test", Name = "Test School", Database = SchoolDatabase };
-            var user = new Auth.User { UserID = UserId, Username = Username, FirstName = "Tess", LastName = "Teacher", PasswordSalt = salt, Password = AuthenticationData.GetEncryptedPassword(Password, salt), Active = true };
-            auth.Schools.Add(school);
-            auth.Users.Add(user);
-            user.Schools.Add(new Auth.UserSchoolLink { User = user, School = school });
+            var authSchool = new Auth.School { SchoolKey = "test", Name = "Test School", Database = SchoolDatabase };
+            var authUser = new Auth.User { Username = Username, FirstName = "Tess", LastName = "Teacher", PasswordSalt = salt, Password = password, Active = true };
+            authUser.Schools.Add(new Auth.UserSchoolLink { User = authUser, School = authSchool });
+            auth.Users.Add(authUser);
+            // The desktop app's system is the seeded "Desktop Client V10"; its token is the one the app is configured with.
+            var desktopApplication = auth.Applications.Single(a => a.Name == "Desktop Client V10");
+            desktopApplication.ApplicationToken = SystemToken;
             auth.SaveChanges();
+            (SchoolId, UserId, DesktopSystemId) = ((int)authSchool.SchoolID, (int)authUser.UserID, (int)desktopApplication.ApplicationID);
         }
 
         using var db = new TDSContext(SchoolDatabase, noRetry: true);
-        // The audit columns make a cycle (the user's person was created by the user): the keys are checked off while seeding.
-        db.Database.OpenConnection();
-        db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
-        var now = DateTime.UtcNow;
+        var person = new Primary.Person { Title = "Ms", FirstName = "Tess", LastName = "Teacher", Gender = "F", Status = true, CreatedOn = now, CreatedBy = admin, EditedOn = now, EditedBy = admin };
         db.Schools.Add(new Primary.School { ID = SchoolId, Name = "Test School", DisplayName = "Test School", Key = "test", Timezone = "AUS Eastern Standard Time", Status = true });
-        db.Users.Add(new Primary.User { UserID = UserId, PersonID = 1, Username = Username, PasswordSalt = salt, Password = AuthenticationData.GetEncryptedPassword(Password, salt), WorkTitle = "Teacher", CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
+        db.People.Add(person);
         db.SaveChanges();
-        db.People.Add(new Primary.Person { ID = 1, Title = "Ms", FirstName = "Tess", LastName = "Teacher", Gender = "F", Status = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
-        db.SchoolPeople.Add(new Primary.SchoolPerson { SchoolID = SchoolId, PersonID = 1 });
-        db.ClientSystems.Add(new Primary.ClientSystem { ID = 1, Name = "Administration Console", Description = "Administration Console", IdentificationToken = Guid.NewGuid(), AuthenticationToken = Guid.NewGuid(), Live = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
-        db.ClientSystems.Add(new Primary.ClientSystem { ID = DesktopSystemId, Name = "Desktop Client V10", Description = "Desktop Client V10", IdentificationToken = SystemToken, AuthenticationToken = Guid.NewGuid(), Live = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
+        db.Users.Add(new Primary.User { UserID = UserId, PersonID = person.ID, Username = Username, PasswordSalt = salt, Password = password, WorkTitle = "Teacher", CreatedOn = now, CreatedBy = admin, EditedOn = now, EditedBy = admin });
+        db.SchoolPeople.Add(new Primary.SchoolPerson { SchoolID = SchoolId, PersonID = person.ID });
+        db.ClientSystems.Single(c => c.ID == DesktopSystemId).IdentificationToken = SystemToken;
         db.SaveChanges();
 
         // What the publishing jobs read: the school's published timetables and daily organiser folders (its settings
         // name them) and a campus with this year's term.
-        db.Folders.Add(new Primary.Folder { ID = PublishedTimetablesFolderId, SchoolID = SchoolId, Name = "Published Timetables", Published = true, Archive = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
-        db.Folders.Add(new Primary.Folder { ID = DailyOrganiserFolderId, SchoolID = SchoolId, Name = "Daily Organiser", Published = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
+        var published = new Primary.Folder { SchoolID = SchoolId, Name = "Published Timetables", Published = true, Archive = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId };
+        var daily = new Primary.Folder { SchoolID = SchoolId, Name = "Daily Organiser", Published = true, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId };
+        db.Folders.AddRange(published, daily);
+        db.SaveChanges();
+        (PublishedTimetablesFolderId, DailyOrganiserFolderId) = (published.ID, daily.ID);
         db.NVPs.Add(new Primary.NVP { SchoolID = SchoolId, Name = "publishedTimetablesFolder", Value = PublishedTimetablesFolderId.ToString(), CreatedOn = now, EditedOn = now });
         db.NVPs.Add(new Primary.NVP { SchoolID = SchoolId, Name = "dailyOrganiserFolder", Value = DailyOrganiserFolderId.ToString(), CreatedOn = now, EditedOn = now });
         // The school's own blob storage (the Azure Blob stand-in), as its settings name it.
         db.NVPs.Add(new Primary.NVP { SchoolID = SchoolId, Name = "EnableCustomAzureStorage", Value = "true", CreatedOn = now, EditedOn = now });
         db.NVPs.Add(new Primary.NVP { SchoolID = SchoolId, Name = "CustomAzureStorageConStr", Value = ZenvaFen.Security.Security.EncryptData(blobConnection, Encoding.ASCII.GetBytes(SelteRia.Base.Utils.VECTORSTRINGCONST), false).Result, CreatedOn = now, EditedOn = now });
-        db.Addresses.Add(new Primary.Address { ID = 1, Line1 = "1 School Road", City = "Sydney", Postcode = "2000", CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId });
-        var term = new Primary.TermDates { ID = 1, Year = now.Year, CampusID = 1, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId };
+        var address = new Primary.Address { Line1 = "1 School Road", City = "Sydney", Postcode = "2000", CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId };
+        var term = new Primary.TermDates { Year = now.Year, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId };
         term.Ranges.Add(new Primary.TermDateRange { Name = "Term 1", StartDate = new DateTime(now.Year, 2, 1), EndDate = new DateTime(now.Year, 4, 10) });
-        db.Campuses.Add(new Primary.Campus { ID = 1, Name = "Main", AddressID = 1, SchoolID = SchoolId, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId, Terms = { term } });
+        var campus = new Primary.Campus { Name = "Main", Address = address, SchoolID = SchoolId, CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId, Terms = { term } };
+        db.Campuses.Add(campus);
         // A daily organiser file the background worker has already processed (a calendar lists only over such files).
         var processed = new Primary.DOF { Name = "processed.dof9", DisplayName = "processed.dof9", SchoolID = SchoolId, FolderID = DailyOrganiserFolderId, Status = (int)SelteRia.Model.Stateful.CurrentStatus.Normal, Version = (int)SelteRia.Model.TDS_SystemFileDetails.FileVersion.V9, FileData = SystemIO.GetBlankDOF9(), CreatedOn = now, CreatedBy = UserId, EditedOn = now, EditedBy = UserId, PublishedBy = UserId };
         db.DOFs.Add(processed);
         db.SaveChanges();
-        ProcessedOrganiserFileId = processed.ID;
+        (CampusId, TermDatesId, ProcessedOrganiserFileId) = (campus.ID, term.ID, processed.ID);
     }
 
     public static void Drop(string name)

@@ -28,6 +28,17 @@ public class SignInTests
     }
 
     [Fact]
+    public async Task SeededAdmin_SignsIn_AsSystemAdmin()
+    {
+        // The server's start made both databases on fresh names (the fixture drops them first), seeded by 005's Initialise.
+        var session = await Server.SignIn(Server.AdminUsername, Server.AdminPassword);
+
+        var permissions = await As(session, () => BrataZo.Client.Authentication.GetPermissionSet());
+
+        Assert.True(permissions.IsSystemAdmin);
+    }
+
+    [Fact]
     public async Task ListSchools_ThenChooseOne()
     {
         var session = await Server.SignIn();

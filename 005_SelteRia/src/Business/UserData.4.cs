@@ -124,7 +124,7 @@ namespace SelteRia.Business
                     {
                         var password = string.IsNullOrEmpty(item.Password) ? ZenvaFen.Security.Security.GenerateRandomPassword(passwordConfig) : item.Password;
                         var passwordSalt = ZenvaFen.Security.Security.GetNewUserSalt();
-                        password = ZenvaFen.Security.Security.HashPassword(password, passwordSalt, "$2a$10$PLACEHOLDERSALT0000000");
+                        password = ZenvaFen.Security.Security.HashPassword(password, passwordSalt, AuthenticationData.SystemSalt);
                         var authUser = new DBData.Authentication.Model.User
                         {
                             Username = item.Username,

@@ -53,7 +53,7 @@ public partial class UserData
         using var ctx = await Authcontext.GetContext(false);
 
         var authUser = await ctx.Users.FirstOrDefaultAsync(a => a.UserID == requestorId);
-        var hash = Security.HashPassword(password, authUser!.PasswordSalt, "$2a$10$PLACEHOLDERSALTVALUE00");
+        var hash = Security.HashPassword(password, authUser!.PasswordSalt, AuthenticationData.SystemSalt);
         return authUser.Password == hash;
     }
     
@@ -102,14 +102,14 @@ public partial class UserData
             var previous = authUser.PasswordHistory.OrderByDescending(a => a.CreatedOn).ToArray();
             for (int i = 0; i < passwordPrevious && i < previous.Count(); i++)
             {
-                if (previous[i].Password == Security.HashPassword(password, previous[i].PasswordSalt, "$2a$10$PLACEHOLDERSALTVALUE00") )
+                if (previous[i].Password == Security.HashPassword(password, previous[i].PasswordSalt, AuthenticationData.SystemSalt) )
                     throw new PolicyException($"Your school mandates that you must not reuse a password from the past {passwordPrevious}");
             }
         }
 
         // Add history to track prior passwords used in the past
         authUser.PasswordHistory.Add(new UserPasswordHistory() { Password = authUser.Password, PasswordSalt = authUser.PasswordSalt, CreatedOn = DateTime.UtcNow});
-        authUser.Password = Security.HashPassword(password, authUser.PasswordSalt, "$2a$10$PLACEHOLDERSALTVALUE00");
+        authUser.Password = Security.HashPassword(password, authUser.PasswordSalt, AuthenticationData.SystemSalt);
 
         // keep history only at 5 records
         while (authUser.PasswordHistory.Count > 5)

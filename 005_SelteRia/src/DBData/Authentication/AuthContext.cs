@@ -68,7 +68,7 @@ namespace SelteRia.DBData.Authentication
 
         /// <summary>
         /// A context of its own, outside the pool, on the static ConnectionString and with no retry
-        /// strategy, so it can join another context's transaction (SetTransaction). Internal: the
+        /// strategy. Internal: the
         /// pooled factory in GetContext needs the options constructor to be the only public one.
         /// </summary>
         internal AuthContext() : base(UseProvider(new DbContextOptionsBuilder<AuthContext>(), true).Options) { }
@@ -81,18 +81,6 @@ namespace SelteRia.DBData.Authentication
                 if (!noRetry)
                     options.EnableRetryOnFailure(5, TimeSpan.FromSeconds(10), null);
             });
-
-        /// <summary>
-        /// Runs this context on the connection and inside the transaction of another context, so
-        /// the work of both commits or rolls back together. Call it before this context opens its
-        /// own connection.
-        /// </summary>
-        public void SetTransaction(IDbContextTransaction transaction)
-        {
-            var dbTransaction = transaction.GetDbTransaction();
-            Database.SetDbConnection(dbTransaction.Connection);
-            Database.UseTransaction(dbTransaction);
-        }
 
         /// <summary>
         /// Must run before the first GetContext call; later changes do not reach the factory

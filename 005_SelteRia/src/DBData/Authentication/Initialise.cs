@@ -15,31 +15,11 @@ namespace SelteRia.DBData.Authentication
         //
         public static async Task InitialiseAuthenticationDatabase()
         {
-            // Connection string stored on every seeded school, pointing at the sibling database
-            // whose name ends in "Users".
+            // The database every seeded school is stored in: the primary database the schools are copied from.
             string primaryDatabase = "";
 
             using (SelteRia.DBData.Primary.TDSContext primaryContext = new SelteRia.DBData.Primary.TDSContext())
-            {
-                // Splits the main connection string into its semicolon-separated settings so only
-                // the database name is rewritten.
-                string[] splitSplitDatabase = primaryContext.Database.GetConnectionString()!.Split(';');
-                for (var i = 0; i < splitSplitDatabase.Count(); i++)
-                {
-                    // The null-conditional and the lowercase match let a setting of any case be
-                    // found; empty segments from a trailing semicolon are kept.
-                    if (splitSplitDatabase[i]?.ToLower().StartsWith("database=") == true)
-                    {
-                        // Takes the text after the last '=' and appends "Users", so
-                        // "Database=School" becomes "Database=SchoolUsers".
-                        splitSplitDatabase[i] = "Database=" + splitSplitDatabase[i].Split('=')[^1] + "Users";
-                    }
-                }
-
-                // Rejoins the settings with the database name changed and every other setting kept
-                // in its original order.
-                primaryDatabase = string.Join(";", splitSplitDatabase);
-            }
+                primaryDatabase = primaryContext.Database.GetDbConnection().Database;
 
             using (var authContext = new AuthContext())
             {
@@ -52,10 +32,6 @@ namespace SelteRia.DBData.Authentication
                     using (var primaryContext = new SelteRia.DBData.Primary.TDSContext())
                     using (var primaryTransaction = primaryContext.Database.BeginTransaction())
                     {
-                        // Shares the main context's transaction so both contexts work within one
-                        // transaction while reading and writing.
-                        authContextSchools.SetTransaction(primaryTransaction);
-
                         // Skips the stage if schools already exist, so a repeated run adds no
                         // duplicates.
                         if (await authContextSchools.Schools.AnyAsync() == false)
@@ -127,10 +103,6 @@ namespace SelteRia.DBData.Authentication
                     using (var primaryContext = new SelteRia.DBData.Primary.TDSContext())
                     using (var primaryTransaction = primaryContext.Database.BeginTransaction())
                     {
-                        // Same shared transaction as the schools stage, applied to the users
-                        // stage.
-                        authContextUsers.SetTransaction(primaryTransaction);
-
                         // Runs only while the users table is empty.
                         if (await authContextUsers.Users.AnyAsync() == false)
                         {
@@ -264,9 +236,6 @@ namespace SelteRia.DBData.Authentication
                     using (var primaryContext = new SelteRia.DBData.Primary.TDSContext())
                     using (var primaryTransaction = primaryContext.Database.BeginTransaction())
                     {
-                        // The client applications stage uses the shared transaction as well.
-                        authContextClients.SetTransaction(primaryTransaction);
-
                         // Runs only while no client applications exist.
                         if (await authContextClients.Applications.AnyAsync() == false)
                         {
@@ -329,9 +298,6 @@ namespace SelteRia.DBData.Authentication
                     using (var primaryContext = new SelteRia.DBData.Primary.TDSContext())
                     using (var primaryTransaction = primaryContext.Database.BeginTransaction())
                     {
-                        // Same shared transaction pattern as the previous stages.
-                        authContextSubscriptions.SetTransaction(primaryTransaction);
-
                         if (await authContextSubscriptions.Subscriptions.AnyAsync() == false)
                         {
                             var productSubscriptions = await primaryContext.ProductSubscriptions.ToArrayAsync();
@@ -360,8 +326,6 @@ namespace SelteRia.DBData.Authentication
                     using (var primaryContext = new SelteRia.DBData.Primary.TDSContext())
                     using (var primaryTransaction = primaryContext.Database.BeginTransaction())
                     {
-                        authContextLogs.SetTransaction(primaryTransaction);
-
                         if (await authContextLogs.AccessLogs.AnyAsync() == false)
                         {
                             // Only logs whose user was copied are kept, so the log foreign key to
@@ -414,6 +378,8 @@ namespace SelteRia.DBData.Authentication
                         }
                         await primaryContext.Database.CloseConnectionAsync();
                     }
+                    if (SelteRia.DBData.Primary.TDSContext.IsPostgreSQL)
+                        await SelteRia.DBData.Primary.Initialise.MoveIdentitiesPastKeys(authContext);
                 }
                 await InitialiseProcedures(authContext);
             }

@@ -163,7 +163,7 @@ namespace SelteRia.DBData.Primary
         /// Builds the primary database. The schema scripts, the seeded rows and the first
         /// migrations run inside one transaction, so any exception rolls all of them back and is
         /// rethrown. The two archive table swaps at the end run after the commit and sit outside
-        /// it. skipAuth only skips the authentication database initialise
+        /// it, as do the sign-in database's seeding and the authentication portal's application. skipAuth only skips the authentication database initialise
         /// (Authentication.Initialise) and nothing else.
         /// </summary>
         public static async Task InitialisePrimaryDatabase(string name, ILogger logger = null, bool skipAuth = false)
@@ -179,15 +179,11 @@ namespace SelteRia.DBData.Primary
             // 1) Create the main database schema
             using (TDSContext ctx = new TDSContext(name, true, true))
             {
-                // This runs before the transaction is opened, so anything it writes is not undone
-                // by the rollback below.
-                if (!skipAuth)
-                    await Authentication.Initialise.InitialiseAuthenticationDatabase();
-
                 // On the PostgreSQL stand-in the schema comes from the model, not from the T-SQL create batches.
                 if (TDSContext.IsPostgreSQL)
                     await ctx.Database.EnsureCreatedAsync();
 
+                ClientApplication clApp = null;
                 using (var transaction = await ctx.Database.BeginTransactionAsync())
                 {
                     try
@@ -227,13 +223,15 @@ namespace SelteRia.DBData.Primary
                         await ctx.People.AddAsync(psn);
                         await ctx.SaveChangesAsync();
 
+                        // The password is hashed as sign-in checks it (the user's salt, then the system's).
+                        var adminSalt = ZenvaFen.Security.Security.GetNewUserSalt();
                         var usr = new Model.User()
                         {
                             UserID = 1,
                             Person = psn,
                             Username = "admin",
-                            PasswordSalt = "",
-                            Password = BCrypt.Net.BCrypt.HashPassword("admin"),
+                            PasswordSalt = adminSalt,
+                            Password = Business.AuthenticationData.GetEncryptedPassword("admin", adminSalt),
                             WorkTitle = "",
                             CreatedOn = DateTime.UtcNow,
                             CreatedBy = 1,
@@ -317,7 +315,7 @@ namespace SelteRia.DBData.Primary
                         string[] keySecret = ConfigurationManager.AppSettings["SamlClientKeySecret"].Split('|');
                         var id = Guid.Parse(keySecret[0]);
                         var secret = Guid.Parse(keySecret[1]);
-                        var clApp = new ClientApplication()
+                        clApp = new ClientApplication()
                         {
                             Name = "Authentication Portal",
                             ApplicationToken = id,
@@ -326,16 +324,6 @@ namespace SelteRia.DBData.Primary
                             Description = "",
                             Live = true
                         };
-
-                        // This writes to a separate authentication context with its own
-                        // SaveChanges, so it is not covered by this transaction's rollback. If a
-                        // later step fails, this row remains.
-                        using (AuthContext actx = (await AuthContext.GetContext()))
-                        {
-                            await actx.Applications.AddAsync(clApp);
-
-                            await actx.SaveChangesAsync();
-                        }
 
                         // These are snapshots taken before any systems or versions are added
                         // below. The existence checks further down test against these snapshots,
@@ -402,9 +390,9 @@ namespace SelteRia.DBData.Primary
                         
                         // The authentication system uses the id and secret from
                         // SamlClientKeySecret, not new GUIDs. Its keys therefore match the
-                        // ClientApplication added to the authentication context above.
+                        // ClientApplication added to the authentication context after the commit.
                         var tts_auth = GetClientSystem(99, "Timetabling Solutions Authentication", "The Orbit Scheduling Authentication Server", id, secret, 99, []);
-                        var tts_authV1 = GetClientSystemVersion(99, "1.0.0.0", false);
+                        var tts_authV1 = GetClientSystemVersion(11, "1.0.0.0", false);
                         tts_auth.ReadAdminPermissions = tts_auth.ReadSinglePermissions = tts_auth.ReadMultiPermissions = tts_auth.WriteAdminPermissions = tts_auth.WriteSinglePermissions = tts_auth.WriteMultiPermissions = mask | (long)Math.Pow(2, (int)ZenvaFen.Security.Security.Permission.Users);
 
                         // 6) add all of the systems (merging with any worked on values if this is an upgrade)
@@ -912,9 +900,8 @@ namespace SelteRia.DBData.Primary
                     }
                     catch (Exception)
                     {
-                        // The rollback undoes the work of this context only. The authentication
-                        // context row and the work of Authentication.Initialise are not part
-                        // of it.
+                        // The rollback undoes the work of this context; the sign-in database is
+                        // made after the commit.
                         await transaction.RollbackAsync();
                         throw;
                     }
@@ -940,20 +927,38 @@ namespace SelteRia.DBData.Primary
                             "RENAME OBJECT [dbo].[Archive_LessonDigest] To [LessonDigests];");
                     }
                     else
+                        await MoveIdentitiesPastKeys(ctx);
+
+                    // The sign-in database is made and seeded from this one once its rows are committed (the
+                    // schools and users it copies are those seeded above).
+                    if (!skipAuth)
+                        await TDSContext.SingleDatabaseContext(name, Authentication.Initialise.InitialiseAuthenticationDatabase);
+
+                    // This writes to a separate authentication context with its own SaveChanges.
+                    using (AuthContext actx = (await AuthContext.GetContext()))
                     {
-                        // SQL Server's identity goes on past the keys the seed gives (user groups, room and
-                        // absence reasons); the stand-in's sequences are moved past them.
-                        foreach (var key in ctx.Model.GetEntityTypes().Select(e => e.FindPrimaryKey()).Where(k => k?.Properties.Count == 1 && k.Properties[0].ValueGenerated == Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.OnAdd && k.Properties[0].ClrType == typeof(int) && k.DeclaringEntityType.GetTableName() != null))
-                        {
-                            string table = (key.DeclaringEntityType.GetSchema() is string schema ? $"\"{schema}\"." : "") + $"\"{key.DeclaringEntityType.GetTableName()}\"", column = key.Properties[0].GetColumnName();
-                            await ctx.Database.ExecuteSqlRawAsync($"SELECT setval(pg_get_serial_sequence('{table}', '{column}'), coalesce(max(\"{column}\"), 0) + 1, false) FROM {table}");
-                        }
+                        await actx.Applications.AddAsync(clApp);
+
+                        await actx.SaveChangesAsync();
                     }
                 }
             }
 
             if (logger != null)
                 logger.LogInformation("Primary database " + name + " creation completed");
+        }
+
+        /// <summary>
+        /// On the PostgreSQL stand-in: SQL Server's identity goes on past the keys a seed gives (user groups, room and
+        /// absence reasons, the rows the sign-in database copies); the stand-in's sequences are moved past them.
+        /// </summary>
+        internal static async Task MoveIdentitiesPastKeys(DbContext ctx)
+        {
+            foreach (var key in ctx.Model.GetEntityTypes().Select(e => e.FindPrimaryKey()).Where(k => k?.Properties.Count == 1 && k.Properties[0].ValueGenerated == Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.OnAdd && (k.Properties[0].ClrType == typeof(int) || k.Properties[0].ClrType == typeof(long)) && k.DeclaringEntityType.GetTableName() != null))
+            {
+                string table = (key.DeclaringEntityType.GetSchema() is string schema ? $"\"{schema}\"." : "") + $"\"{key.DeclaringEntityType.GetTableName()}\"", column = key.Properties[0].GetColumnName();
+                await ctx.Database.ExecuteSqlRawAsync($"SELECT setval(pg_get_serial_sequence('{table}', '{column}'), coalesce(max(\"{column}\"), 0) + 1, false) FROM {table}");
+            }
         }
 
         /// <summary>
