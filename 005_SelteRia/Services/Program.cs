@@ -32,7 +32,7 @@ builder.Services.AddCALLANIXHttpContextAccessor();
 builder.Services.AddCALLANIXDistributedCaching();
 builder.Services.AddSession();
 builder.Services.AddCALLANIXRatePolicies(configuration);
-builder.Services.AddControllers(options =>
+builder.Services.AddControllersWithViews(options =>
 {
     options.Filters.Add<ServiceFailureHandlerAttribute>();
     // Strings go out as JSON too, as the clients read every reply.

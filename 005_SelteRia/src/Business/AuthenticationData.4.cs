@@ -15,6 +15,8 @@ using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
 using SelteRia.Model;
 using ZenvaFen.Security.Errors;
+using ZenvaFen.Security.SAML;
+using Microsoft.Extensions.Logging;
 
 namespace SelteRia.Business
 {
@@ -376,6 +378,19 @@ namespace SelteRia.Business
 
                 await db.SaveChangesAsync();
             }
+        }
+
+        /// <summary>
+        /// The sign-in service's logout: ends the session it signed in (in both stores) and answers the client system's
+        /// logout request with the logout response signed with the system's certificate, partial when it had no session.
+        /// </summary>
+        public static async Task<(RequestDigest Request, string Response)> EndSAMLSession(Guid systemToken, string issuer, string samlRequest, bool compressed, Guid? authenticationToken, ILogger logger = null)
+        {
+            var system = await GetSAMLClientSystem(systemToken, logger);
+            var request = SamlHelper.ProcessLogoutRequest(samlRequest, compressed);
+            if (authenticationToken != null)
+                await ClearUserSessions(new[] { authenticationToken.Value });
+            return (request, SamlHelper.GetLogoutResponse(issuer, request, authenticationToken != null, system.Certificate));
         }
 
         public static async Task<AuthenticationSet> ValidateAuthentication(string mode, string information, string requestUri, string method, bool sessionRequired)

@@ -14,6 +14,7 @@ using SelteRia.DBData.Primary;
 using SelteRia.DBData.Authentication;
 using Microsoft.IdentityModel.Tokens;
 using ZenvaFen.Security;
+using ZenvaFen.Security.SAML;
 using Microsoft.Extensions.Logging;
 using User = SelteRia.DBData.Authentication.Model.User;
 
@@ -458,6 +459,34 @@ namespace SelteRia.Business
                 result.User = null;
             }
             return result;
+        }
+        /// <summary>
+        /// The client system a sign-in service request names by its token, from the primary database (as a token
+        /// before sign-in is looked up).
+        /// </summary>
+        private static async Task<ClientSystem> GetSAMLClientSystem(Guid systemToken, ILogger logger) =>
+            await SchoolData.RunDB(ZenvaFen.Settings.Settings.GetSetting("PrimaryDatabaseName", ""), () => ClientSystemData.GetClientSystem(systemToken), logger)
+                ?? throw new ZenvaFen.Security.Errors.InvalidInputException("The client system is not known");
+        /// <summary>
+        /// Read a client system's SAML sign-in request, checked against the system's login and response paths.
+        /// </summary>
+        public static async Task<(ClientSystem System, RequestDigest Request)> ProcessSAMLRequest(Guid systemToken, string samlRequest, bool compressed, string referer, ILogger logger = null)
+        {
+            var system = await GetSAMLClientSystem(systemToken, logger);
+            return (system, SamlHelper.ProcessAuthRequest(samlRequest, system.ApplicationResponsePath, system.ApplicationLoginPath, system.EnforceStrictPaths, referer, compressed));
+        }
+        /// <summary>
+        /// Authenticate a client system's SAML sign-in request with username and password (and second factor): on
+        /// success the SAML response, signed with the system's certificate, carries the user's attributes and the
+        /// session (TDS_SessionID); otherwise there is none.
+        /// </summary>
+        public static async Task<(AuthenticationResponse SignIn, RequestDigest Request, string Response)> AuthenticateSAMLRequest(Guid systemToken, string issuer, string samlRequest, bool compressed, string referer, string username, string password, string secondFactor, ILogger logger = null)
+        {
+            var (system, request) = await ProcessSAMLRequest(systemToken, samlRequest, compressed, referer, logger);
+            var result = await AuthenticateUserCredentials(username, password, systemToken, false, secondFactor, null, null, logger);
+            if (result.Response != AuthenticationResponse.ResponseType.Success)
+                return (result, request, null);
+            return (result, request, SamlHelper.GetAuthReponse(issuer, request, result.User.GetSAMLDigest(), result.SessionIdentifier.ToString(), system.Certificate));
         }
 
     }
