@@ -562,6 +562,22 @@ public abstract class FileManager : IDisposable
 		}
 	}
 
+	/// <summary>
+	/// One job on a manager just opened (a GetTDF/GetSOF/GetDOF factory), closing the manager after it as the
+	/// SystemIO jobs' using blocks do.
+	/// </summary>
+	public static async Task<TResult> Run<TManager, TResult>(TManager manager, Func<TManager, Task<TResult>> job) where TManager : FileManager
+	{
+		using (manager)
+			return await job(manager);
+	}
+
+	public static async Task Run<TManager>(TManager manager, Func<TManager, Task> job) where TManager : FileManager
+	{
+		using (manager)
+			await job(manager);
+	}
+
 	#region Static Factories
 
 	#region Student Options File
