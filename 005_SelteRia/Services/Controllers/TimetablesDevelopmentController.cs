@@ -208,7 +208,7 @@ namespace SelteRia.Services
             FileData.UpdateTT_Files(body.Arg<TT_File[]>("items"), null, null, RequestorId);
 
         public Task<IEnumerable<TT_Room>> Room_Add([FromBody] JObject body) =>
-            RoomData.AddTT_Rooms(body.Arg<TT_Room[]>("items"), body.Arg<int>("fileId"), RequestorId, null, Logger);
+            RoomData.AddTT_Rooms(body.Arg<TT_Room[]>("items"), body.Arg<int>("fileId"), RequestorId);
 
         public Task Room_Delete([FromBody] JObject body) => RoomData.DeleteTT_Room(body.Arg<long>("id"), RequestorId);
 
@@ -219,7 +219,7 @@ namespace SelteRia.Services
         public TT_Room Room_New([FromBody] JObject body) => RoomData.GetNewTT_Room(body.Arg<string>("code"), RequestorId);
 
         public Task<IEnumerable<TT_Room>> Room_Update([FromBody] JObject body) =>
-            RoomData.UpdateTT_Rooms(body.Arg<TT_Room[]>("items"), RequestorId, null, Logger);
+            RoomData.UpdateTT_Rooms(body.Arg<TT_Room[]>("items"), RequestorId);
 
         public Task<IEnumerable<TT_Subject>> SubjectOrder_Update([FromBody] JObject body) =>
             SubjectData.UpdateST_SubjectOrders(SchoolId, body.Arg<TT_Subject[]>("items"), RequestorId);
@@ -254,7 +254,7 @@ namespace SelteRia.Services
             SubjectData.UpdateTT_TeacherUnscheduledDuties(body.Arg<TT_Subject[]>("items"), RequestorId);
 
         public Task<IEnumerable<TT_Teacher>> Teacher_Add([FromBody] JObject body) =>
-            TeacherData.AddTT_Teachers(body.Arg<TT_Teacher[]>("items"), body.Arg<int>("fileId"), RequestorId, null, Logger);
+            TeacherData.AddTT_Teachers(body.Arg<TT_Teacher[]>("items"), body.Arg<int>("fileId"), RequestorId);
 
         public Task Teacher_Delete([FromBody] JObject body) => TeacherData.DeleteTT_Teacher(body.Arg<long>("id"), RequestorId);
 
@@ -267,7 +267,7 @@ namespace SelteRia.Services
         public TT_TeacherFaculty? Teacher_NewFaculty([FromBody] JObject body) => TeacherData.GetNewTT_TeacherFaculty(body.Arg<string>("code"), RequestorId);
 
         public Task<IEnumerable<TT_Teacher>> Teacher_Update([FromBody] JObject body) =>
-            TeacherData.UpdateTT_Teachers(body.Arg<TT_Teacher[]>("items"), SchoolId, RequestorId, null, Logger);
+            TeacherData.UpdateTT_Teachers(body.Arg<TT_Teacher[]>("items"), SchoolId, RequestorId);
 
         public Task<IEnumerable<TT_YardDutySession>> YardDutySession_Add([FromBody] JObject body) =>
             YardDutySessionData.AddTT_YardDutySessions(body.Arg<TT_YardDutySession[]>("items"), body.Arg<int>("fileId"), SchoolId, RequestorId);

@@ -427,7 +427,7 @@ namespace SelteRia.Business
                 {
                     if (file is not null)
                     {
-                        if (file.CopyToSource() != null)
+                        if (await file.CopyToSource() != null)
                         { 
                             result.Add(item);
                         }

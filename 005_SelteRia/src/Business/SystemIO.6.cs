@@ -136,7 +136,7 @@ namespace SelteRia.Business
                 {
                     if (file != null)
                     {
-                        var newFile = await file.Copy(folderId, item.FileName);
+                        var newFile = await file.Copy(folderId, item.FileName, null);
 
                         if (folder.Published) await ServiceBus.SendMessage(Settings.GetSetting("ServiceBusQueue_Publishing", ""), "Publish:" + dbName + ":" + newFile.FileIdentToken);
                     }
@@ -163,8 +163,7 @@ namespace SelteRia.Business
                 {
                     if (file != null)
                     {
-                        // MoveToSource is not awaited; only the non-null result is checked.
-                        if (file.MoveToSource() != null)
+                        if (await file.MoveToSource() != null)
                         {
                             result.Add(item);
                         }

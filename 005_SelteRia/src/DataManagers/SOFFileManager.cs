@@ -758,6 +758,7 @@ namespace SelteRia.DataManagers
 					this.DataContainer.FileData = null;
 				}
 
+				string name = sof.Name;
 				sof.Name = this.DataContainer.Name;
 				sof.DisplayName = this.DataContainer.DisplayName;
 				sof.FileHash = this.DataContainer.FileHash;
@@ -767,10 +768,10 @@ namespace SelteRia.DataManagers
 				sof.StatusMessage = this.DataContainer.StatusMessage;
 				sof.EditedBy = UserContext;
 				sof.EditedOn = DatesAndTimes.Now;
-				sof.FileData = null;
+				sof.FileData = new byte[0];
 
 				await db.SaveChangesAsync();
-				await Log.MultiLog(Log.Operation.Edit, Log.DataType.SOF, "ID", "{DisplayName}", "Name", "Name", new SOFX[] { sof }, UserContext);
+				await Log.AddLog(Log.Operation.Edit, Log.DataType.SOF, sof.ID, sof.DisplayName, sof.Name, "Name", name, sof.Name, UserContext);
 			}
 
 			return this.DataContainer;

@@ -339,13 +339,17 @@ namespace SelteRia.DataManagers
 
         protected override async Task<TDF> UpdateInternal()
         {
-            // The publish state is kept on the row, as the DOF's update keeps it, so each queued
-            // publish step goes on from the stage the last one reached.
+            // The name, folder and publish state are kept on the row, as the DOF's update keeps
+            // them, so a rename or move stays and each queued publish step goes on from the stage
+            // the last one reached.
             using (TDSContext db = new TDSContext())
             {
                 TDFX tdf = db.TDFXes.Where(p => p.ID.Equals(FileID)).FirstOrDefault();
                 if (tdf != null)
                 {
+                    tdf.Name = DataContainer.Name;
+                    tdf.DisplayName = DataContainer.DisplayName;
+                    tdf.FolderID = DataContainer.FolderID;
                     tdf.Status = (int)DataContainer.Status;
                     tdf.StatusMessage = DataContainer.StatusMessage;
                     tdf.NeedsPublish = DataContainer.NeedsPublish;

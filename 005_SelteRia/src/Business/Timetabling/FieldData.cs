@@ -59,7 +59,6 @@ public class FieldData
     public static async Task<IEnumerable<Model.Timetabling.TT_Field>> GetTT_Field_List(int fileId, int requestorId)
     {
         await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
-        await DataAccessSecurity.CheckTTFieldAccess(fileId, requestorId);
 
         List<Model.Timetabling.TT_Field> result = [];
 
@@ -136,7 +135,6 @@ public class FieldData
         if (items.Any())
         {
             await DataAccessSecurity.CheckTTFileAccess(fileId, requestorId);
-            await DataAccessSecurity.CheckTTFieldAccess(fileId, requestorId);
             using TDSContext db = new(TDSContext.ConnectionType.Primary);
             // The long timeout allows for large batches, because each item makes its own
             // duplicate-name query.

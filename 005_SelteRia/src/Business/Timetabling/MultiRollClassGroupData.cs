@@ -177,7 +177,9 @@ namespace SelteRia.Business.Timetabling
 
                         db.TT_MultiRollClassGroups.Add(data);
 
-                        result.Add(new Model.Timetabling.TT_MultiRollClassGroup(data, data.TT_RollClassGroupMultiRollClassGroups));
+                        // The new group has no links yet: it keeps the submitted roll class
+                        // groups, which are linked below once it has its key.
+                        result.Add(new Model.Timetabling.TT_MultiRollClassGroup(data, data.TT_RollClassGroupMultiRollClassGroups) { RollClassGroupIDs = item.RollClassGroupIDs });
                     }
 
                     // log multiple insert

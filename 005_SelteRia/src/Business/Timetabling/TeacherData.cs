@@ -455,7 +455,7 @@ namespace SelteRia.Business.Timetabling
 
                         // The school-level teacher record is created first so its TeacherID can
                         // link this timetabling row to it.
-                        data.TeacherID = (await SelteRia.Business.TeacherData.AddTDSTeachers(new SelteRia.Model.TDS_Teacher[] { item }, schoolId, requestorId)).First().TeacherData.TeacherID;
+                        data.TeacherID = (await SelteRia.Business.TeacherData.AddTDSTeachers(new SelteRia.Model.TDS_Teacher[] { item }, schoolId, requestorId)).First().TeacherID;
 
                         db.TT_Teachers.Add(data);
 

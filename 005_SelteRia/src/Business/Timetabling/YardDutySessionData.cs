@@ -88,13 +88,14 @@ namespace SelteRia.Business.Timetabling
                 using var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary);
                 foreach (var item in items)
                 {
-                    // The file comes from the fileId parameter, not from the item. Only Code and
-                    // Name are copied across.
+                    // The file comes from the fileId parameter, not from the item. Code, Name
+                    // and the session's period are copied across.
                     var yardDuty = new DBData.Primary.Model.TT_YardDutySession()
                     {
                         TT_FileID = fileId,
                         Code = item.Code,
                         Name = item.Name,
+                        TT_PeriodID = item.PeriodID,
                     };
                     db.TT_YardDutySessions.Add(yardDuty);
                     result.Add(new Model.Timetabling.TT_YardDutySession(yardDuty));

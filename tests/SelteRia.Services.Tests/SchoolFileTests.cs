@@ -1,0 +1,398 @@
+using System.IO.Compression;
+using BrataZo.Services;
+using SelteRia.Business;
+using Microsoft.EntityFrameworkCore;
+using SelteRia.DBData.Primary;
+using SelteRia.Model.Timetabling;
+using ZenvaFen;
+using static SelteRia.Model.TDS_SystemFileDetails;
+using IO = BrataZo.Client.SystemIO;
+using Locks = BrataZo.Client.FileLocking;
+using Primary = SelteRia.DBData.Primary.Model;
+using TD = BrataZo.Client.TimetablesDevelopment;
+using TT_Meeting = BrataZo.Services.TT_Meeting;
+using TT_MultiRollClassGroup = BrataZo.Services.TT_MultiRollClassGroup;
+using TT_Period = BrataZo.Services.TT_Period;
+using TT_RollClass = BrataZo.Services.TT_RollClass;
+using TT_RollClassGroup = BrataZo.Services.TT_RollClassGroup;
+using TT_Setting = BrataZo.Services.TT_Setting;
+
+namespace SelteRia.Services.Tests;
+
+/// <summary>
+/// The timetable development file and its parts, the school's files (timetable, daily organiser, student options,
+/// ZIP) and their locks, each through 001's client methods against the in-process server.
+/// </summary>
+[Collection("Server")]
+public class SchoolFileTests
+{
+    private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
+    private static Task As(Guid session, Func<Task> call) => CallContext.CallInAuthContext(session, async () => { await call(); return 0; });
+
+    /// <summary>
+    /// The fixture seeds folders and people with keys of their own, which the tables' key sequences have not
+    /// passed: they are moved past them before a test adds rows of those tables.
+    /// </summary>
+    public SchoolFileTests()
+    {
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        db.Database.ExecuteSqlRaw("SELECT setval(pg_get_serial_sequence('\"Folder\"', 'ID'), (SELECT MAX(\"ID\") FROM \"Folder\"))");
+        db.Database.ExecuteSqlRaw("SELECT setval(pg_get_serial_sequence('\"Person\"', 'ID'), (SELECT MAX(\"ID\") FROM \"Person\"))");
+    }
+
+    private static T Seed<T>(T row) where T : class
+    {
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        db.Add(row);
+        db.SaveChanges();
+        return row;
+    }
+
+    /// <summary>A folder of the school, or of another school.</summary>
+    private static int Folder(string name, int schoolId = Server.SchoolId, bool published = false, bool recycled = false) =>
+        Seed(new Primary.Folder { SchoolID = schoolId, Name = name, Published = published, Recycled = recycled, CreatedOn = DateTime.UtcNow, CreatedBy = Server.UserId, EditedOn = DateTime.UtcNow, EditedBy = Server.UserId }).ID;
+
+    /// <summary>Another school, with nothing of its own but what a test adds.</summary>
+    private static int OtherSchool()
+    {
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var school = db.Schools.FirstOrDefault(s => s.Key == "other");
+        if (school == null)
+        {
+            db.Schools.Add(school = new Primary.School { ID = db.Schools.Max(s => s.ID) + 1, Name = "Other School", DisplayName = "Other School", Key = "other", Timezone = "AUS Eastern Standard Time", Status = true });
+            db.SaveChanges();
+        }
+        return school.ID;
+    }
+
+    private static async Task<int> TimetableFile(Guid session, string name)
+    {
+        var file = await As(session, () => TD.File_New(name));
+        return (await As(session, () => TD.File_Add(new[] { file }))).Single().ID;
+    }
+
+    // Timetable development
+
+    [Fact]
+    public async Task TimetableFile_AddRecycleRestore()
+    {
+        var session = await Server.SignIn();
+        int id = await TimetableFile(session, "dev_recycle");
+
+        Assert.Equal("dev_recycle", (await As(session, () => TD.File_Get(id))).Name);
+        await As(session, () => TD.File_Recycle(id));
+        Assert.DoesNotContain(await As(session, () => TD.File_List()), f => f.ID == id);
+        await As(session, () => TD.File_Restore(id));
+        Assert.Contains(await As(session, () => TD.File_List()), f => f.ID == id);
+    }
+
+    [Fact]
+    public async Task DaysAndPeriods_AddThenList()
+    {
+        var session = await Server.SignIn();
+        int file = await TimetableFile(session, "dev_days");
+        var day = await As(session, () => TD.Day_New("Monday"));
+        day.Code = "MON";
+        long dayId = (await As(session, () => TD.Day_Add(new[] { day }, file))).Single().ID;
+
+        await As(session, () => TD.Period_Add(new[] { new TT_Period { DayID = dayId, Code = "P1", Name = "Period 1", Number = 1 } }, file));
+
+        Assert.Equal("MON", Assert.Single(await As(session, () => TD.Day_List(file))).Code);
+        Assert.Equal(dayId, Assert.Single(await As(session, () => TD.Period_List(file))).DayID);
+    }
+
+    [Fact]
+    public async Task FacultiesAndSubjects_AddThenOrder()
+    {
+        var session = await Server.SignIn();
+        int file = await TimetableFile(session, "dev_subjects");
+        var faculty = await As(session, () => TD.Faculty_New("SCI"));
+        faculty.Name = "Science";
+        await As(session, () => TD.Faculty_Add(new[] { faculty }, file));
+        var first = await As(session, () => TD.Subject_New(file, "MAT"));
+        var second = await As(session, () => TD.Subject_New(file, "ENG"));
+        first.Name = "Maths";
+        second.Name = "English";
+        var subjects = (await As(session, () => TD.Subject_Add(new[] { first, second }, file))).ToArray();
+
+        subjects[0].Order = 2;
+        subjects[1].Order = 1;
+        await As(session, () => TD.SubjectOrder_Update(subjects));
+
+        Assert.Equal("Science", Assert.Single(await As(session, () => TD.Faculty_List(file))).Name);
+        Assert.Equal(new[] { "ENG", "MAT" }, (await As(session, () => TD.Subject_List(file))).OrderBy(s => s.OrderNo).Select(s => s.Code));
+    }
+
+    [Fact]
+    public async Task TeachersAndRooms_AddThenOrder()
+    {
+        var session = await Server.SignIn();
+        int file = await TimetableFile(session, "dev_teachers");
+        var first = await As(session, () => TD.Teacher_New(file, "ABC"));
+        var second = await As(session, () => TD.Teacher_New(file, "CDE"));
+        var teachers = (await As(session, () => TD.Teacher_Add(new[] { first, second }, file))).ToArray();
+        var room = await As(session, () => TD.Room_New("R1"));
+        room.Name = "Room 1";
+
+        teachers[0].Order = 2;
+        teachers[1].Order = 1;
+        await As(session, () => TD.TeacherOrder_Update(teachers));
+        await As(session, () => TD.Room_Add(new[] { room }, file));
+
+        Assert.Equal(new[] { "CDE", "ABC" }, (await As(session, () => TD.Teacher_List(file))).OrderBy(t => t.Order).Select(t => t.Code));
+        Assert.Equal("R1", Assert.Single(await As(session, () => TD.Room_List(file))).Code);
+    }
+
+    [Fact]
+    public async Task RollClassesAndTheirGroups_AddThenList()
+    {
+        var session = await Server.SignIn();
+        int file = await TimetableFile(session, "dev_rollclasses");
+        var year = await As(session, () => TD.YearLevel_New("Y7"));
+        year.Code = "Y7";
+        long yearId = (await As(session, () => TD.YearLevel_Add(new[] { year }, file))).Single().ID;
+        long rollClassId = (await As(session, () => TD.RollClass_Add(new[] { new TT_RollClass { YearLevelID = yearId, Code = "7A", Name = "7 A" } }, file))).Single().Id;
+        long groupId = (await As(session, () => TD.RollClassGroup_Add(new[] { new TT_RollClassGroup { RollClassID = rollClassId, Block = "A" } }, file))).Single().Id;
+
+        await As(session, () => TD.MultiRollClassGroup_Add(new[] { new TT_MultiRollClassGroup { Code = "AB", Name = "Block AB", RollClassGroupIDs = new[] { groupId } } }, file));
+
+        Assert.Equal(yearId, Assert.Single(await As(session, () => TD.RollClass_List(file))).YearLevelID);
+        Assert.Equal(rollClassId, Assert.Single(await As(session, () => TD.RollClassGroup_List(file))).RollClassID);
+        Assert.Equal(new[] { groupId }, Assert.Single(await As(session, () => TD.MultiRollClassGroup_List(file))).RollClassGroupIDs);
+    }
+
+    [Fact]
+    public async Task ClassesAndCourses_AddThenList()
+    {
+        var session = await Server.SignIn();
+        int file = await TimetableFile(session, "dev_courses");
+        var subject = await As(session, () => TD.Subject_New(file, "SCI"));
+        subject.Name = "Science";
+        long subjectId = (await As(session, () => TD.Subject_Add(new[] { subject }, file))).Single().ID;
+        var rollClass = new TT_RollClass { YearLevelID = 0, Code = "8B", Name = "8 B" };
+        var year = await As(session, () => TD.YearLevel_New("Y8"));
+        year.Code = "Y8";
+        rollClass.YearLevelID = (await As(session, () => TD.YearLevel_Add(new[] { year }, file))).Single().ID;
+        long rollClassId = (await As(session, () => TD.RollClass_Add(new[] { rollClass }, file))).Single().Id;
+        long groupId = (await As(session, () => TD.RollClassGroup_Add(new[] { new TT_RollClassGroup { RollClassID = rollClassId, Block = "B" } }, file))).Single().Id;
+        var cls = await As(session, () => TD.Class_New("8SCI"));
+        cls.Name = "Science 8";
+        cls.SubjectID = subjectId;
+        long classId = (await As(session, () => TD.Class_Add(new[] { cls }, file))).Single().ID;
+
+        var course = await As(session, () => TD.Course_New("8SCI"));
+        course.ClassID = classId;
+        course.RollClassGroupID = groupId;
+        await As(session, () => TD.Course_Add(new[] { course }, file));
+
+        Assert.Equal(subjectId, Assert.Single(await As(session, () => TD.Class_List(file))).SubjectID);
+        Assert.Equal(classId, Assert.Single(await As(session, () => TD.Course_List(file))).ClassID);
+        Assert.NotNull(await As(session, () => TD.Course_ClashBaseData(file)));
+    }
+
+    [Fact]
+    public async Task MeetingsAndYardDuties_AddThenList()
+    {
+        var session = await Server.SignIn();
+        int file = await TimetableFile(session, "dev_meetings");
+        var day = await As(session, () => TD.Day_New("Tuesday"));
+        day.Code = "TUE";
+        long dayId = (await As(session, () => TD.Day_Add(new[] { day }, file))).Single().ID;
+        long periodId = (await As(session, () => TD.Period_Add(new[] { new TT_Period { DayID = dayId, Code = "L", Name = "Lunch", Number = 1 } }, file))).Single().Id;
+        var area = await As(session, () => TD.YardDutyArea_New("OVAL"));
+        area.Code = "OVAL";
+        area.Name = "Oval";
+        var session1 = await As(session, () => TD.YardDutySession_New("LUN"));
+        session1.Code = "LUN";
+        session1.Name = "Lunch";
+        session1.PeriodID = periodId;
+        session1.DayIDs = new[] { dayId };
+
+        await As(session, () => TD.Meeting_Add(new[] { new TT_Meeting { Code = "STAFF", Name = "Staff meeting" } }, file));
+        await As(session, () => TD.YardDutyArea_Add(new[] { area }, file));
+        await As(session, () => TD.YardDutySession_Add(new[] { session1 }, file));
+
+        Assert.Equal("STAFF", Assert.Single(await As(session, () => TD.Meeting_List(file))).Code);
+        Assert.Equal("OVAL", Assert.Single(await As(session, () => TD.YardDutyArea_List(file))).Code);
+        Assert.Equal(periodId, Assert.Single(await As(session, () => TD.YardDutySession_List(file))).PeriodID);
+    }
+
+    [Fact]
+    public async Task SettingsAndAdditionalFields_AddThenList()
+    {
+        var session = await Server.SignIn();
+        int file = await TimetableFile(session, "dev_settings");
+        var field = await As(session, () => TD.AdditionalField_New("", file));
+        field.Name = "Notes";
+
+        await As(session, () => TD.Setting_Add(new[] { new TT_Setting { Type = BrataZo.Services.TT_SettingType.NoOfSites, Value = 2 } }, file));
+        await As(session, () => TD.AdditionalField_Add(new[] { field }, file));
+
+        Assert.Equal(2, Assert.Single(await As(session, () => TD.Setting_List(file))).Value);
+        Assert.Equal("Notes", Assert.Single(await As(session, () => TD.AdditionalField_List(file))).Name);
+        Assert.Equal(1, await As(session, () => TD.Field_Count(file)));
+    }
+
+    // School files
+
+    [Fact]
+    public async Task TimetableFile_AddGetAndDetails()
+    {
+        var session = await Server.SignIn();
+        int folder = Folder("files_add");
+        byte[] data = SystemIO.GetBlankTDF9();
+
+        var tdf = await As(session, () => IO.AddTDF(folder, data, "plain.tdf9", FileVersion.V9));
+        var compressed = await As(session, () => IO.AddTDFCompressed(folder, UtilityMethods.CompressByteStream("packed.tdf9", data), "packed.tdf9", FileVersion.V9));
+
+        Assert.Equal(Convert.ToBase64String(data), await As(session, () => IO.GetTDF(tdf!.ID)));
+        Assert.Equal(Convert.ToBase64String(data), await As(session, () => IO.GetTDFByName("packed.tdf9", folder)));
+        Assert.Equal(compressed!.ID, (await As(session, () => IO.GetTDFDetailsByName("packed.tdf9", folder)))!.ID);
+    }
+
+    [Fact]
+    public async Task TimetableFile_CopyMoveRename()
+    {
+        var session = await Server.SignIn();
+        int from = Folder("files_from"), to = Folder("files_to");
+        var tdf = await As(session, () => IO.AddTDF(from, SystemIO.GetBlankTDF9(), "week.tdf9", FileVersion.V9));
+
+        var copy = await As(session, () => IO.CopyTDFNewName(tdf!.ID, to, "copy.tdf9"));
+        await As(session, () => IO.MoveTDF(tdf!.ID, to));
+        var renamed = await As(session, () => IO.RenameTDF(tdf!.ID, "renamed.tdf9"));
+
+        Assert.Equal("copy.tdf9", copy!.Name);
+        Assert.Equal(to, renamed!.FolderID);
+        Assert.Equal(new[] { "copy.tdf9", "renamed.tdf9" }, (await As(session, () => IO.GetFileList(to)))!.Select(f => f.Name).Order());
+    }
+
+    [Fact]
+    public async Task TimetableFile_RecycleRestore()
+    {
+        var session = await Server.SignIn();
+        int folder = Folder("files_recycle");
+        int bin = RecycleBin();
+        var tdf = await As(session, () => IO.AddTDF(folder, SystemIO.GetBlankTDF9(), "bin.tdf9", FileVersion.V9));
+
+        await As(session, () => IO.RecycleTDF(tdf!.ID));
+        var recycled = await As(session, () => IO.GetTDFDetails(tdf!.ID));
+        await As(session, () => IO.RestoreTDF(tdf!.ID));
+
+        Assert.Equal(bin, recycled!.FolderID);
+        Assert.Equal(folder, (await As(session, () => IO.GetTDFDetails(tdf!.ID)))!.FolderID);
+    }
+
+    /// <summary>The school's recycle bin: its one top recycled folder.</summary>
+    private static int RecycleBin()
+    {
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+            if (db.Folders.FirstOrDefault(f => f.SchoolID == Server.SchoolId && f.ParentID == null && f.Recycled) is { } bin)
+                return bin.ID;
+        return Folder("Recycle Bin", recycled: true);
+    }
+
+    [Fact]
+    public async Task OrganiserAndOptionsFiles_AddThenGet()
+    {
+        var session = await Server.SignIn();
+        int folder = Folder("files_dof_sof");
+
+        var dof = await As(session, () => IO.AddDOFCompressed(folder, UtilityMethods.CompressByteStream("day.dof9", SystemIO.GetBlankDOF9()), "day.dof9", FileVersion.V9));
+        var sof = await As(session, () => IO.AddSOF(folder, SystemIO.GetBlankSOF9(), "options.sof9", FileVersion.V9));
+
+        Assert.Equal(dof!.Id, (await As(session, () => IO.GetDOFDetailsByName("day.dof9", folder)))!.Id);
+        Assert.Equal(Convert.ToBase64String(SystemIO.GetBlankSOF9()), await As(session, () => IO.GetSOF(sof!.ID)));
+    }
+
+    [Fact]
+    public async Task ZipOfFiles_AddsEachFile()
+    {
+        var session = await Server.SignIn();
+        int folder = Folder("files_zip");
+        using var zip = new MemoryStream();
+        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            foreach (var (name, data) in new[] { ("zipped.tdf9", SystemIO.GetBlankTDF9()), ("zipped.dof9", SystemIO.GetBlankDOF9()) })
+                using (var entry = archive.CreateEntry(name).Open())
+                    entry.Write(data);
+
+        var names = await As(session, () => IO.AddZIPCompressed(folder, zip.ToArray(), "files.zip"));
+
+        Assert.Equal(new[] { "zipped.dof9", "zipped.tdf9" }, names!.Order());
+        Assert.Equal(new[] { "zipped.dof9", "zipped.tdf9" }, (await As(session, () => IO.GetFileList(folder)))!.Select(f => f.Name).Order());
+    }
+
+    [Fact]
+    public async Task PublishedCopy_FindsItsSource()
+    {
+        var session = await Server.SignIn();
+        int source = Folder("files_source"), published = Folder("files_published", published: true);
+        var tdf = await As(session, () => IO.AddTDF(source, SystemIO.GetBlankTDF9(), "live.tdf9", FileVersion.V9));
+
+        var copy = await As(session, () => IO.CopyTDF(tdf!.ID, published));
+
+        Assert.Equal(tdf!.ID, (await As(session, () => IO.FindTDFPublishedSource(copy!.ID)))!.ID);
+    }
+
+    [Fact]
+    public async Task ExportBundle_QueueListDelete()
+    {
+        var session = await Server.SignIn();
+        int folder = Folder("files_export");
+        var tdf = await As(session, () => IO.AddTDF(folder, SystemIO.GetBlankTDF9(), "export.tdf9", FileVersion.V9));
+
+        await As(session, () => IO.ExportEnqueue(new[] { new SelteRia.Model.ExportQueue.QueuedExportFile { FileId = tdf!.ID, Type = ImportExport.FileType.TDF } }));
+        var bundle = (await As(session, () => IO.GetBundles()))!.Single(b => b.EXPORT_Files.Any(f => f.FileId == tdf!.ID));
+        var incomplete = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => IO.CompileExportBundle(bundle.Id)));
+        await As(session, () => IO.DeleteBundle(bundle.Id));
+
+        Assert.Contains("Bundle is incomplete", incomplete.Response);
+        Assert.DoesNotContain((await As(session, () => IO.GetBundles()))!, b => b.Id == bundle.Id);
+    }
+
+    [Fact]
+    public async Task AnotherSchoolsFiles_AreRefused()
+    {
+        var session = await Server.SignIn();
+        int other = OtherSchool();
+        var development = Seed(new Primary.TT_File { SchoolID = other, Name = "other", Key = Guid.NewGuid(), StartDate = DateTime.UtcNow, EndDate = DateTime.UtcNow, CreatedOn = DateTime.UtcNow, CreatedBy = Server.UserId, EditedOn = DateTime.UtcNow, EditedBy = Server.UserId });
+        var tdf = Seed(new Primary.TDFX { SchoolID = other, FolderID = Folder("other_files", other), Name = "other.tdf9", DisplayName = "other.tdf9", Version = (int)FileVersion.V9, FileData = SystemIO.GetBlankTDF9(), CreatedOn = DateTime.UtcNow, CreatedBy = Server.UserId, EditedOn = DateTime.UtcNow, EditedBy = Server.UserId, PublishedBy = Server.UserId });
+
+        var days = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => TD.Day_List(development.ID)));
+        var file = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => IO.GetTDF(tdf.ID)));
+
+        Assert.Contains($"You do not have access to the TT file {development.ID}", days.Response);
+        Assert.Contains($"You do not have access to the tdfx {tdf.ID}", file.Response);
+    }
+
+    // File locks
+
+    [Fact]
+    public async Task LockTimetableFile_ListThenUnlock()
+    {
+        var session = await Server.SignIn();
+        var tdf = await As(session, () => IO.AddTDF(Folder("locks_tdf"), SystemIO.GetBlankTDF9(), "locked.tdf9", FileVersion.V9));
+
+        var fileLock = await As(session, () => Locks.LockTDF(tdf!.ID));
+        var locks = await As(session, () => Locks.TDFList(tdf!.ID));
+        var users = await As(session, () => Locks.TDFUserList(tdf!.ID));
+        var mine = await As(session, () => Locks.UserList());
+        await As(session, () => Locks.UnlockTDF(tdf!.ID));
+
+        Assert.Equal(fileLock.ID, Assert.Single(locks).ID);
+        Assert.Equal(Server.UserId, Assert.Single(users).ID);
+        Assert.Contains(mine, l => l.ID == fileLock.ID);
+        Assert.Empty(await As(session, () => Locks.TDFList(tdf!.ID)));
+    }
+
+    [Fact]
+    public async Task AdminUnlock_RemovesTheLock()
+    {
+        var session = await Server.SignIn();
+        var dof = await As(session, () => IO.AddDOF(Folder("locks_dof"), SystemIO.GetBlankDOF9(), "locked.dof9", FileVersion.V9));
+        var fileLock = await As(session, () => Locks.LockDOF(dof!.Id));
+
+        await As(session, () => Locks.AdminUnlock(fileLock.ID));
+
+        Assert.Empty(await As(session, () => Locks.DOFList(dof!.Id)));
+    }
+}
