@@ -1,7 +1,6 @@
 using System.IO.Compression;
 using BrataZo.Services;
 using SelteRia.Business;
-using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.Model.Timetabling;
 using ZenvaFen;
@@ -29,17 +28,6 @@ public class SchoolFileTests
     private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
     private static Task As(Guid session, Func<Task> call) => CallContext.CallInAuthContext(session, async () => { await call(); return 0; });
 
-    /// <summary>
-    /// The fixture seeds folders and people with keys of their own, which the tables' key sequences have not
-    /// passed: they are moved past them before a test adds rows of those tables.
-    /// </summary>
-    public SchoolFileTests()
-    {
-        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
-        db.Database.ExecuteSqlRaw("SELECT setval(pg_get_serial_sequence('\"Folder\"', 'ID'), (SELECT MAX(\"ID\") FROM \"Folder\"))");
-        db.Database.ExecuteSqlRaw("SELECT setval(pg_get_serial_sequence('\"Person\"', 'ID'), (SELECT MAX(\"ID\") FROM \"Person\"))");
-    }
-
     private static T Seed<T>(T row) where T : class
     {
         using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
@@ -49,8 +37,8 @@ public class SchoolFileTests
     }
 
     /// <summary>A folder of the school, or of another school.</summary>
-    private static int Folder(string name, int schoolId = Server.SchoolId, bool published = false, bool recycled = false) =>
-        Seed(new Primary.Folder { SchoolID = schoolId, Name = name, Published = published, Recycled = recycled, CreatedOn = DateTime.UtcNow, CreatedBy = Server.UserId, EditedOn = DateTime.UtcNow, EditedBy = Server.UserId }).ID;
+    private static int Folder(string name, int? schoolId = null, bool published = false, bool recycled = false) =>
+        Seed(new Primary.Folder { SchoolID = schoolId ?? Server.SchoolId, Name = name, Published = published, Recycled = recycled, CreatedOn = DateTime.UtcNow, CreatedBy = Server.UserId, EditedOn = DateTime.UtcNow, EditedBy = Server.UserId }).ID;
 
     /// <summary>Another school, with nothing of its own but what a test adds.</summary>
     private static int OtherSchool()
