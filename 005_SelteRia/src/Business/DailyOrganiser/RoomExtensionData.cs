@@ -42,6 +42,35 @@ namespace SelteRia.Business.DailyOrganiser
             return count;
         }
 
+        /// <summary>
+        /// The calendar's room extensions, recycled ones included, with their archived rooms'
+        /// codes and names.
+        /// </summary>
+        public static async Task<IEnumerable<RoomExtension>> GetRoomExtension_List(int calendarId, int requestorId)
+        {
+            await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
+
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                var data = await db.DO_RoomExtensions.Include(p => p.Room).Where(p => p.CalendarID.Equals(calendarId)).ToArrayAsync();
+                return data.Select(p => new RoomExtension(p)).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Null when no room extension has that id.
+        /// </summary>
+        public static async Task<RoomExtension> GetRoomExtension(int itemId, int requestorId)
+        {
+            await DataAccessSecurity.ValidateRoomExtensionAccess(new int[] { itemId }, requestorId);
+
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                DO_RoomExtension item = await db.DO_RoomExtensions.Include(p => p.Room).Where(p => p.Id.Equals(itemId)).FirstOrDefaultAsync();
+                return item == null ? null : new RoomExtension(item);
+            }
+        }
+
         public static async Task<RoomExtension> UpdateRoomExtension(RoomExtension item, int calendarId, int requestorId)
         {
             // A single item is passed through the batch path with no file type or id, and the
