@@ -256,5 +256,6 @@ namespace SelteRia.Services
 
         public Task<IEnumerable<YardDutyCancellation>> YardDutyCancellation_List([FromBody] JObject body) => YardDutyCancellationData.GetYardDutyCancellation_ListForCalendar(body.Arg<int>("calendarId"), RequestorId);
 
+        public Task<IEnumerable<YardDutyCancellation>> YardDutyCancellation_Update([FromBody] JObject body) => YardDutyCancellationData.UpdateYardDutyCancellations_V3(body.Arg<IEnumerable<YardDutyCancellation>>("items"), RequestorId);
     }
 }

@@ -492,5 +492,6 @@ namespace SelteRia.Services
 
         public Task<YardDutyCancellation> YardDutyCancellation_Get([FromBody] JObject body) => YardDutyCancellationData.GetYardDutyCancellation(body.Arg<int>("itemId"), RequestorId);
 
+        public Task<IEnumerable<YardDutyCancellation>> YardDutyCancellation_ListByDate([FromBody] JObject body) => YardDutyCancellationData.GetYardDutyCancellation_ListForCalendar(body.Arg<int>("calendarId"), body.Arg<DateTime>("date"), RequestorId);
     }
 }

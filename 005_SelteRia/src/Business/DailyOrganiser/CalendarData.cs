@@ -487,8 +487,10 @@ namespace SelteRia.Business.DailyOrganiser
                         item.SchoolID = schoolId;
                         item.StartDate = item.StartDate.ToUniversalTime();
                         item.EndDate = item.EndDate.ToUniversalTime();
-                        db.DO_Calendars.Add(item.CalendarData);
-                        result.Add(item);
+                        var data = item.CalendarData;
+                        db.DO_Calendars.Add(data);
+                        // The calendar as stored: IsPublished is read from its publish records, never from the item.
+                        result.Add(new Calendar(data));
                     }
                     await db.SaveChangesAsync();
 

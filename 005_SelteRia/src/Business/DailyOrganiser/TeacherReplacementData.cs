@@ -246,7 +246,7 @@ public partial class TeacherReplacementData
     }
 
     /// <summary>
-    /// Adds each item and links its duplicates; the result list is always returned empty.
+    /// Adds each item and links its duplicates; returns the added replacements with their new ids.
     /// </summary>
     public static async Task<IEnumerable<TeacherReplacement>> AddTeacherReplacements(IEnumerable<TeacherReplacement> items, int schoolId, int requestorId)
     {
@@ -263,6 +263,7 @@ public partial class TeacherReplacementData
                 {
                     DO_TeacherReplacement temp = item.TeacherReplacementData;
                     db.DO_TeacherReplacements.Add(temp);
+                    result.Add(new TeacherReplacement(temp));
 
                     foreach(TeacherReplacement dupe in item.Duplicates)
                     {
@@ -281,6 +282,9 @@ public partial class TeacherReplacementData
                 {
 
                 }
+
+                foreach (TeacherReplacement item in result)
+                    item.RefreshIDs();
 
             }
         }

@@ -1,0 +1,289 @@
+using BrataZo.Services;
+using Microsoft.EntityFrameworkCore;
+using SelteRia.DBData.Primary;
+using SelteRia.Model;
+using SelteRia.Model.Daily;
+using ZenvaFen;
+using Primary = SelteRia.DBData.Primary.Model;
+
+namespace SelteRia.Services.Tests;
+
+/// <summary>
+/// The daily organiser's jobs through 001's Organisers and OrganiserExt client methods, each on a calendar of its own
+/// over the fixture's processed organiser file.
+/// </summary>
+[Collection("Server")]
+public class OrganiserTests
+{
+    private static readonly DateTime Day = new(DateTime.UtcNow.Year, 2, 3);
+
+    private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
+    private static Task As(Guid session, Func<Task> call) => CallContext.CallInAuthContext(session, async () => { await call(); return 0; });
+
+    private static async Task<(Guid session, Calendar calendar)> NewCalendar(string name, int timetableDays = 0)
+    {
+        var session = await Server.SignIn();
+        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = 1, TermDatesID = 1, Name = name }));
+        if (timetableDays > 0) await LinkTimetable(session, group.ID, timetableDays);
+        var added = await As(session, () => BrataZo.Client.Organisers.Calendar_Add(new[] { new Calendar
+        {
+            CampusID = 1, TermDatesID = 1, ArchiveGroupID = group.ID, Continuous = true, DOFID = Server.ProcessedOrganiserFileId, Initialised = true,
+            IsPublished = true, Name = name, StartDate = new DateTime(Day.Year, 2, 1), EndDate = new DateTime(Day.Year, 4, 10),
+            UseMonday = true, UseTuesday = true, UseWednesday = true, UseThursday = true, UseFriday = true
+        } }));
+        return (session, added.Single());
+    }
+
+    [Fact]
+    public async Task Calendar_AddUpdateCopyPublishDelete()
+    {
+        var (session, calendar) = await NewCalendar("calendars");
+
+        var listed = (await As(session, () => BrataZo.Client.Organisers.Calendar_List())).Single(c => c.ID == calendar.ID);
+        calendar.Name = "calendars renamed";
+        await As(session, () => BrataZo.Client.Organisers.Calendar_Update(new[] { calendar }));
+        var copy = await As(session, () => BrataZo.Client.Organisers.Calendar_Copy(calendar.ID, "calendars copy"));
+        Assert.True(await As(session, () => BrataZo.Client.Organisers.Calendar_Publish(calendar.ID)));
+        int published = await As(session, () => BrataZo.Client.Organisers.Calendar_Published());
+        await As(session, () => BrataZo.Client.Organisers.Calendar_Delete(copy.ID));
+
+        Assert.Equal(listed.IsPublished, calendar.IsPublished);
+        Assert.Equal("calendars renamed", (await As(session, () => BrataZo.Client.Organisers.Calendar_Get(calendar.ID))).Name);
+        Assert.NotEqual(calendar.ID, copy.ID);
+        Assert.Equal(calendar.ID, published);
+        Assert.Null(await As(session, () => BrataZo.Client.Organisers.Calendar_Get(copy.ID)));
+    }
+
+    /// <summary>
+    /// A timetable published into the archive group, as the background worker leaves it once processed (its file's
+    /// status normal, nothing left to publish), with days of order 1 to dayCount.
+    /// </summary>
+    private static async Task LinkTimetable(Guid session, int archiveGroupId, int dayCount)
+    {
+        string name = $"timetable{archiveGroupId}.tdf9";
+        byte[] data = UtilityMethods.CompressByteStream(name, SelteRia.Business.SystemIO.GetBlankTDF9());
+        int archiveId = await As(session, () => BrataZo.Client.TimetablesPublished.TD_Publish(archiveGroupId, data, name, TDS_SystemFileDetails.FileVersion.V9, new DateTime(Day.Year, 2, 1), ""));
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var file = db.TDFXes.Single(f => f.ID == db.Archive_TDs.Single(a => a.ID == archiveId).TDFID);
+        (file.Status, file.NeedsPublish) = ((int)Stateful.CurrentStatus.Normal, false);
+        for (int order = 1; order <= dayCount; order++)
+            db.Archive_Days.Add(new Primary.Archive_Day { Archive_TDID = archiveId, Code = "D" + order, Name = "Day " + order, Order = order });
+        db.SaveChanges();
+    }
+
+    [Fact]
+    public async Task DayEdits_AndTheCalendarsDays()
+    {
+        var (session, calendar) = await NewCalendar("day edits", timetableDays: 2);
+
+        await As(session, () => BrataZo.Client.Organisers.CalendarDayEdit_Add(calendar.ID, new[] { new CalendarDayEdit { CalendarID = calendar.ID, Date = Day, DayOrderNo = 2, Type = 4 } }));
+        var edits = await As(session, () => BrataZo.Client.Organisers.CalendarDayEdit_ListForCalendar(calendar.ID));
+        var days = await As(session, () => BrataZo.Client.Organisers.GetCalendarDays(calendar.ID));
+
+        var edit = Assert.Single(edits);
+        Assert.Equal((Day, 2), (edit.Date.Date, edit.DayOrderNo));
+        Assert.Equal(2, days.Single(d => d.Date.Date == Day).DayOrderNo);
+    }
+
+    [Fact]
+    public async Task Activity_WithItsDayTeacherRoomRollClassAndTimeframe()
+    {
+        var (session, calendar) = await NewCalendar("activities");
+
+        var activity = (await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivity_Add(new[] { new CalendarActivity { CalendarID = calendar.ID, Code = "EXC", Name = "Excursion" } }))).Single();
+        var day = (await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityDay_Add(new[] { new CalendarActivityDay { CalendarActivityID = activity.ID, Date = Day } }))).Single();
+        await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityTeacher_Add(new[] { new CalendarActivityTeacher { CalendarActivityDayID = day.ID, TeacherCode = "TT" } }));
+        await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityRoom_Add(new[] { new CalendarActivityRoom { CalendarActivityDayID = day.ID, RoomCode = "R1" } }));
+        await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityRollClass_Add(new[] { new CalendarActivityRollClass { CalendarActivityID = activity.ID, RollClassCode = "7A" } }));
+        await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityTimeframe_Add(new[] { new CalendarActivityTimeframe { CalendarActivityDayID = day.ID, TimeframeOrderNo = 3 } }));
+        var bundle = await As(session, () => BrataZo.Client.Organisers.GetCalendarActivityData(calendar.ID));
+
+        Assert.Equal("EXC", Assert.Single(bundle.CalendarActivities).Code);
+        Assert.Equal(day.ID, Assert.Single(bundle.CalendarActivityDays).ID);
+        Assert.Equal("TT", Assert.Single(bundle.CalendarActivityTeachers).TeacherCode);
+        Assert.Equal("R1", Assert.Single(bundle.CalendarActivityRooms).RoomCode);
+        Assert.Equal("7A", Assert.Single(bundle.CalendarActivityRollClasses).RollClassCode);
+        Assert.Equal(3, Assert.Single(bundle.CalendarActivityTimeframes).TimeframeOrderNo);
+    }
+
+    private static async Task<TeacherAbsence> Absence(Guid session, Calendar calendar)
+    {
+        var reason = (await As(session, () => BrataZo.Client.Organisers.TeacherAbsenceReason_Add(new[] { new TeacherAbsenceReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "SICK", Name = "Sick" } }))).Single();
+        return (await As(session, () => BrataZo.Client.Organisers.TeacherAbsence_Add(new[] { new TeacherAbsence { CalendarID = calendar.ID, Date = Day, TimeframeOrderNo = 1, TeacherCode = "AB", TeacherAbsenceReasonID = reason.ID } }))).Single();
+    }
+
+    [Fact]
+    public async Task TeacherAbsence_AddThenList()
+    {
+        var (session, calendar) = await NewCalendar("absences");
+
+        var absence = await Absence(session, calendar);
+        var listed = await As(session, () => BrataZo.Client.Organisers.TeacherAbsence_List(calendar.ID, Day));
+
+        Assert.Equal(absence.ID, Assert.Single(listed, a => a.TeacherCode == "AB").ID);
+    }
+
+    [Fact]
+    public async Task Replacement_AssignedAndCounted()
+    {
+        var (session, calendar) = await NewCalendar("replacements");
+        var absence = await Absence(session, calendar);
+        var replacement = (await As(session, () => BrataZo.Client.Organisers.TeacherReplacement_Add(new[] { new TeacherReplacement { CalendarID = calendar.ID, Date = Day, TimeframeOrderNo = 1, TeacherAbsenceID = absence.ID, GroupRowID = "1", ReplacementTeacherCode = "", Notes = "", CreatedBy = Server.UserId, EditedBy = Server.UserId, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow } }))).Single();
+
+        await As(session, () => BrataZo.Client.Organisers.AssignReplacementTeachers(calendar.ID, Day, new[] { new ReplacementTeacherAssignment { ReplacementID = replacement.ID, TeacherCode = "RT" } }));
+        await As(session, () => BrataZo.Client.Organisers.AssignCount(replacement.ID, calendar.ID, Day, 0.5));
+        string note = await As(session, () => BrataZo.Client.Organisers.AssignNote(replacement.ID, calendar.ID, Day, "cover"));
+        var stored = await As(session, () => BrataZo.Client.Organisers.TeacherReplacement_Get(replacement.ID));
+
+        Assert.Equal(("RT", 0.5m, "cover"), (stored.ReplacementTeacherCode, stored.Count, stored.Notes));
+        Assert.Equal("cover", note);
+    }
+
+    [Fact]
+    public async Task RoomAvailability_WithARoomReplacement_ShowsInTheDaysRoomChanges()
+    {
+        var (session, calendar) = await NewCalendar("rooms", timetableDays: 2);
+        int roomId;
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            // The published timetable's room R1 and its lesson of period 1 on either day.
+            int archiveId = db.Archive_TDs.Single(a => a.ArchiveGroupID == calendar.ArchiveGroupID).ID;
+            var room = new Primary.Archive_Room { Archive_TDID = archiveId, Code = "R1", Name = "Room 1", Notes = "" };
+            db.Archive_Rooms.Add(room);
+            foreach (string dayCode in new[] { "D1", "D2" })
+                db.Archive_LessonDigests.Add(new Primary.Archive_LessonDigest { ID = Guid.NewGuid(), Archive_TDID = archiveId, DayCode = dayCode, TimeframeOrderNo = 1, GroupRowID = "1", ClassCode = "7MA", TeacherCode = "T1", RoomCode = "R1", RoomName = "Room 1" });
+            db.SaveChanges();
+            roomId = room.ID;
+        }
+        var reason = (await As(session, () => BrataZo.Client.Organisers.RoomAvailabilityReason_Add(new[] { new RoomAvailabilityReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "PAINT", Name = "Painting" } }))).Single();
+
+        var availability = (await As(session, () => BrataZo.Client.Organisers.RoomAvailability_Add(new[] { new RoomAvailability { CalendarID = calendar.ID, Date = Day, RoomCode = "R1", TimeframeOrderNo = 1, RoomAvailabilityReasonID = reason.ID } }))).Single();
+        var replacement = (await As(session, () => BrataZo.Client.Organisers.RoomReplacement_Add(new[] { new RoomReplacement { CalendarID = calendar.ID, Date = Day, TimeframeOrderNo = 1, RoomAvailabilityID = availability.ID, GroupRowID = "1", ReplacementRoomCode = "", Notes = "", Duplicates = [], CreatedBy = Server.UserId, EditedBy = Server.UserId, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow } }))).Single();
+        await As(session, () => BrataZo.Client.Organisers.AssignReplacementRoom(replacement.ID, "R2", false, calendar.ID, Day));
+        var unavailable = await As(session, () => BrataZo.Client.Organisers.RoomAvailability_ListForCalendar(calendar.ID, Day));
+        var replacements = await As(session, () => BrataZo.Client.Organisers.RoomReplacement_ListForCalendar(calendar.ID, Day));
+        var changes = await As(session, () => BrataZo.Client.Organisers.GetRoomChangesForDate(calendar.ID, Day));
+
+        Assert.Contains(unavailable, a => a.ID == availability.ID && a.RoomCode == "R1");
+        Assert.Equal("R2", Assert.Single(replacements).ReplacementRoomCode);
+        var change = Assert.Single(changes);
+        Assert.Equal((roomId, "R1", 1), (change.RoomID, change.Code, change.TotalReplacements));
+    }
+
+    [Fact]
+    public async Task LessonCancellation_AddThenList()
+    {
+        var (session, calendar) = await NewCalendar("cancellations");
+        var reason = (await As(session, () => BrataZo.Client.Organisers.CancellationReason_Add(new[] { new CancellationReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "EXAM", Name = "Exams" } }))).Single();
+
+        await As(session, () => BrataZo.Client.OrganiserExt.LessonCancellation_Add(new[] { new BrataZo.Services.LessonCancellation { CalendarID = calendar.ID, Date = Day, TimeframeOrderNo = 2, GroupRowID = "1", CancellationReasonID = reason.ID } }));
+        var listed = await As(session, () => BrataZo.Client.Organisers.LessonCancellation_List(calendar.ID));
+
+        var c = Assert.Single(listed);
+        Assert.Equal((2, reason.ID), (c.TimeframeOrderNo, c.CancellationReasonID));
+    }
+
+    [Fact]
+    public async Task YardDutyCancellation_AddThenListForTheDay()
+    {
+        var (session, calendar) = await NewCalendar("yard duties");
+        var reason = (await As(session, () => BrataZo.Client.Organisers.CancellationReason_Add(new[] { new CancellationReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "RAIN", Name = "Rain" } }))).Single();
+
+        await As(session, () => BrataZo.Client.Organisers.YardDutyCancellation_Add(calendar.ID, new[] { new YardDutyCancellation { CalendarID = calendar.ID, Date = Day, TimeframeOrderNo = 2, TeacherCode = "YD", AreaName = "Oval", CancellationReasonID = reason.ID } }));
+        var listed = await As(session, () => BrataZo.Client.Organisers.YardDutyCancellation_ListByDate(calendar.ID, Day));
+
+        var c = Assert.Single(listed);
+        Assert.Equal(("YD", "Oval"), (c.TeacherCode, c.AreaName));
+    }
+
+    [Fact]
+    public async Task BulletinMessage_AddUpdateList()
+    {
+        var (session, calendar) = await NewCalendar("bulletins");
+
+        var message = (await As(session, () => BrataZo.Client.Organisers.BulletinMessage_Add(calendar.ID, new[] { new BulletinMessage { Heading = "Assembly", Content = "Hall", Active = true } }))).Single();
+        message.Content = "Gym";
+        await As(session, () => BrataZo.Client.Organisers.BulletinMessage_Update(new[] { message }));
+        var listed = await As(session, () => BrataZo.Client.Organisers.BulletinMessage_List(calendar.ID));
+
+        var m = Assert.Single(listed);
+        Assert.Equal(("Assembly", "Gym"), (m.Heading, m.Content));
+    }
+
+    [Fact]
+    public async Task Casual_AddedThenListedForTheDay()
+    {
+        var (session, calendar) = await NewCalendar("casuals");
+        // A casual brings its own person and address: their keys move past the rows the fixture seeded with fixed keys.
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+            foreach (string table in new[] { "Person", "Address" })
+                db.Database.ExecuteSqlRaw($"SELECT setval(pg_get_serial_sequence('\"{table}\"', 'ID'), (SELECT max(\"ID\") FROM \"{table}\"))");
+
+        await As(session, () => BrataZo.Client.OrganiserExt.Casuals_Add(calendar.ID, new[] { new EmergencyTeacher { Code = "CAS", Title = "Mr", FirstName = "Cas", LastName = "Ual", Address = "1 Road", Suburb = "Town", PostCode = "2000", Phone = "", Mobile = "", OtherPhone = "", Email = "" } }));
+        var listed = await As(session, () => BrataZo.Client.Organisers.EmergencyTeacher_ListForCalendar(calendar.ID, Day));
+
+        Assert.Equal("CAS", Assert.Single(listed).Code);
+    }
+
+    [Fact]
+    public async Task LoadAdjustment_AddThenListForTheTeacher()
+    {
+        var (session, calendar) = await NewCalendar("loads");
+
+        await As(session, () => BrataZo.Client.Organisers.LoadAdjustment_Add(new[] { new LoadAdjustment { CalendarID = calendar.ID, Date = Day, TeacherCode = "LA", Count = 1.5m, Notes = "" } }));
+        var listed = await As(session, () => BrataZo.Client.Organisers.LoadAdjustment_ListForTeacher(calendar.ID, "LA"));
+
+        Assert.Equal(1.5m, Assert.Single(listed).Count);
+    }
+
+    [Fact]
+    public async Task UnsupervisedClass_AddListAndDeleteAll()
+    {
+        var (session, calendar) = await NewCalendar("unsupervised");
+
+        await As(session, () => BrataZo.Client.Organisers.UnsupervisedClass_Add(calendar.ID, new[] { new UnsupervisedClass { CalendarID = calendar.ID, ClassCode = "10MA", ClassName = "Maths", RollClassCode = "10A", RollClassName = "10A" } }));
+        var listed = await As(session, () => BrataZo.Client.Organisers.UnsupervisedClass_List(calendar.ID));
+        await As(session, () => BrataZo.Client.Organisers.UnsupervisedClass_DeleteAll(calendar.ID));
+
+        Assert.Equal("10MA", Assert.Single(listed).ClassCode);
+        Assert.Empty(await As(session, () => BrataZo.Client.Organisers.UnsupervisedClass_List(calendar.ID)));
+    }
+
+    [Fact]
+    public async Task FileData_AndTheTeacherBundle_HoldTheCalendarsRows()
+    {
+        var (session, calendar) = await NewCalendar("bundles");
+        await As(session, () => BrataZo.Client.Organisers.BulletinMessage_Add(calendar.ID, new[] { new BulletinMessage { Heading = "Sport", Content = "", Active = true } }));
+        var absence = await Absence(session, calendar);
+
+        var file = await As(session, () => BrataZo.Client.OrganiserExt.GetFileData(calendar.ID));
+        var teachers = await As(session, () => BrataZo.Client.Organisers.GetBaseTeacherDOData_ForDate(calendar.ID, Day));
+
+        Assert.Equal("Sport", Assert.Single(file.Messages).Heading);
+        Assert.Equal(absence.ID, Assert.Single(teachers.TeacherAbsences).ID);
+    }
+
+    [Fact]
+    public async Task AnotherSchoolsCalendar_IsRefused()
+    {
+        var session = await Server.SignIn();
+        int calendarId;
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            // Another school's calendar, its archive group left out: the keys are checked off while seeding, as the fixture seeds.
+            db.Database.OpenConnection();
+            db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
+            var now = DateTime.UtcNow;
+            if (!db.Schools.Any(s => s.ID == 2))
+                db.Schools.Add(new Primary.School { ID = 2, Name = "Other School", DisplayName = "Other School", Key = "other", Timezone = "AUS Eastern Standard Time", Status = true });
+            var other = new Primary.DO_Calendar { SchoolID = 2, Name = "theirs", StartDate = Day, EndDate = Day.AddDays(7), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+            db.DO_Calendars.Add(other);
+            db.SaveChanges();
+            calendarId = other.Id;
+        }
+
+        var refused = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.Organisers.Calendar_Get(calendarId)));
+
+        Assert.Contains("You do not have access to the calendars", refused.Response);
+    }
+}
