@@ -276,7 +276,7 @@ namespace SelteRia.Services
 
         public Task<IEnumerable<CalendarDay>> GetCalendarDays([FromBody] JObject body) => TimetableDayData.GetCalendarDays(body.Arg<int>("calendarId"), RequestorId);
 
-        public Task<Dictionary<DateTime, ArchiveDay>> GetDatesAndTimetableArchiveDays_FromCalendar([FromBody] JObject body) => TimetableDayData.GetDatesAndTimetableArchiveDays_FromCalendar(body.Arg<int>("calendarId"), RequestorId, body.Arg<bool>("updateCalendarDays"));
+        public Task<Dictionary<DateTime, ArchiveDay>> GetDatesAndTimetableArchiveDays_FromCalendar([FromBody] JObject body) => TimetableDayData.GetDatesAndTimetableArchiveDays_FromCalendar(body.Arg<int>("calendarId"), RequestorId, body.Arg<bool?>("updateCalendarDays") ?? true);
 
         public Task<IEnumerable<LessonDigest>> GetDigest([FromBody] JObject body) => BundleData.GetDigest(body.Arg<int>("calendarId"), body.Arg<DateTime>("date"), RequestorId);
 
