@@ -214,10 +214,6 @@ public class OrganiserTests
     public async Task Casual_AddedThenListedForTheDay()
     {
         var (session, calendar) = await NewCalendar("casuals");
-        // A casual brings its own person and address: their keys move past the rows the fixture seeded with fixed keys.
-        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
-            foreach (string table in new[] { "Person", "Address" })
-                db.Database.ExecuteSqlRaw($"SELECT setval(pg_get_serial_sequence('\"{table}\"', 'ID'), (SELECT max(\"ID\") FROM \"{table}\"))");
 
         await As(session, () => BrataZo.Client.OrganiserExt.Casuals_Add(calendar.ID, new[] { new EmergencyTeacher { Code = "CAS", Title = "Mr", FirstName = "Cas", LastName = "Ual", Address = "1 Road", Suburb = "Town", PostCode = "2000", Phone = "", Mobile = "", OtherPhone = "", Email = "" } }));
         var listed = await As(session, () => BrataZo.Client.Organisers.EmergencyTeacher_ListForCalendar(calendar.ID, Day));
@@ -274,9 +270,7 @@ public class OrganiserTests
             db.Database.OpenConnection();
             db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
             var now = DateTime.UtcNow;
-            if (!db.Schools.Any(s => s.ID == 2))
-                db.Schools.Add(new Primary.School { ID = 2, Name = "Other School", DisplayName = "Other School", Key = "other", Timezone = "AUS Eastern Standard Time", Status = true });
-            var other = new Primary.DO_Calendar { SchoolID = 2, Name = "theirs", StartDate = Day, EndDate = Day.AddDays(7), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+            var other = new Primary.DO_Calendar { SchoolID = Server.OtherSchoolId, Name = "theirs", StartDate = Day, EndDate = Day.AddDays(7), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
             db.DO_Calendars.Add(other);
             db.SaveChanges();
             calendarId = other.Id;

@@ -40,19 +40,6 @@ public class SchoolFileTests
     private static int Folder(string name, int? schoolId = null, bool published = false, bool recycled = false) =>
         Seed(new Primary.Folder { SchoolID = schoolId ?? Server.SchoolId, Name = name, Published = published, Recycled = recycled, CreatedOn = DateTime.UtcNow, CreatedBy = Server.UserId, EditedOn = DateTime.UtcNow, EditedBy = Server.UserId }).ID;
 
-    /// <summary>Another school, with nothing of its own but what a test adds.</summary>
-    private static int OtherSchool()
-    {
-        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
-        var school = db.Schools.FirstOrDefault(s => s.Key == "other");
-        if (school == null)
-        {
-            db.Schools.Add(school = new Primary.School { ID = db.Schools.Max(s => s.ID) + 1, Name = "Other School", DisplayName = "Other School", Key = "other", Timezone = "AUS Eastern Standard Time", Status = true });
-            db.SaveChanges();
-        }
-        return school.ID;
-    }
-
     private static async Task<int> TimetableFile(Guid session, string name)
     {
         var file = await As(session, () => TD.File_New(name));
@@ -341,7 +328,7 @@ public class SchoolFileTests
     public async Task AnotherSchoolsFiles_AreRefused()
     {
         var session = await Server.SignIn();
-        int other = OtherSchool();
+        int other = Server.OtherSchoolId;
         var development = Seed(new Primary.TT_File { SchoolID = other, Name = "other", Key = Guid.NewGuid(), StartDate = DateTime.UtcNow, EndDate = DateTime.UtcNow, CreatedOn = DateTime.UtcNow, CreatedBy = Server.UserId, EditedOn = DateTime.UtcNow, EditedBy = Server.UserId });
         var tdf = Seed(new Primary.TDFX { SchoolID = other, FolderID = Folder("other_files", other), Name = "other.tdf9", DisplayName = "other.tdf9", Version = (int)FileVersion.V9, FileData = SystemIO.GetBlankTDF9(), CreatedOn = DateTime.UtcNow, CreatedBy = Server.UserId, EditedOn = DateTime.UtcNow, EditedBy = Server.UserId, PublishedBy = Server.UserId });
 

@@ -41,6 +41,8 @@ public sealed class Server : IDisposable
     public const string AdminUsername = "admin";
     public const string AdminPassword = "admin";
     public static int SchoolId { get; private set; }
+    /// <summary>Another school than the teacher's: the system school 005's Initialise seeds ("TDS Server", key 1).</summary>
+    public const int OtherSchoolId = 1;
     public static int UserId { get; private set; }
     /// <summary>The desktop app's client system (its SystemToken setting): a client system with no product subscription.</summary>
     public static int DesktopSystemId { get; private set; }
