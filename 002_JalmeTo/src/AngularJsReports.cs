@@ -211,8 +211,8 @@ public class AngularJsReports
         foreach (KeyValuePair<string, object> dictRule in rule)
         {
             string operation = "";
-            foreach (char chr in _jSONOperators)
-                operation += dictRule.Value.ToString().Contains(chr) ? chr.ToString() : "";
+            foreach (char chr in dictRule.Value.ToString())
+                operation += _jSONOperators.Contains(chr) ? chr.ToString() : "";
             var ruleValueRHS = dictRule.Value.ToString().Split(new string[] { operation },
                 StringSplitOptions.RemoveEmptyEntries);
             if (EvaluateOperation(ParseOperationValue(ruleValueRHS[0], scope),
@@ -652,8 +652,8 @@ public class AngularJsReports
                 object finalObject;
                 if (keyPair.Value is ICollection)
                     finalObject = SetESEngineScopeArray((IEnumerable)keyPair.Value);
-                else if (keyPair.Value is string || keyPair.Value is DateTime)
-                    finalObject = keyPair.Value;
+                else if (keyPair.Value is null || keyPair.Value is string || keyPair.Value is DateTime)
+                    finalObject = keyPair.Value ?? "";
                 else if (keyPair.Value.GetType().GetProperties().Length != 0 ||
                          keyPair.Value is ExpandoObject)
                     finalObject = SetESEngineScopeObject(keyPair.Value);
@@ -671,8 +671,8 @@ public class AngularJsReports
                 object finalObject;
                 if (value is ICollection)
                     finalObject = SetESEngineScopeArray((IEnumerable)value);
-                else if (value is string || value is DateTime)
-                    finalObject = value;
+                else if (value is null || value is string || value is DateTime)
+                    finalObject = value ?? "";
                 else if (value.GetType().GetProperties().Length != 0 || value is ExpandoObject)
                     finalObject = SetESEngineScopeObject(value);
                 else

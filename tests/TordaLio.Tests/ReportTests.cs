@@ -152,9 +152,12 @@ public class ReportTests : IClassFixture<RendererFixture>
             {
                 cols = L(new { label = "P1", fieldName = "prefIndexes0" }),
                 data = L(Row(("Name", "Physics"), ("Code", "PHY3"), ("UnitValue", 2), ("SubjectValue", "$90"), ("Gender", "Any"),
-                    ("Status", false), ("preferences", 14), ("reserves", 3), ("prefIndexes0", 9)))
+                    ("Status", false), ("preferences", 14), ("reserves", 3), ("prefIndexes0", 9)),
+                    // A subject with no unit value: ReportData passes the null as it is.
+                    Row(("Name", "Drama"), ("Code", "DRA3"), ("UnitValue", null), ("SubjectValue", ""), ("Gender", ""),
+                    ("Status", true), ("preferences", 4), ("reserves", 1), ("prefIndexes0", 4)))
             } },
-            new[] { "P1", "Physics PHY3 2 $90 Any No 14 3 9" }),
+            new[] { "P1", "Physics PHY3 2 $90 Any No 14 3 9", "Drama DRA3 Yes 4 1 4" }),
         ["WaitListedSubjects"] = (() => new WaitListedSubjectsReport(), new { model = new
             {
                 date = "2026-05-20T16:45:00",
