@@ -10,8 +10,8 @@ namespace SelteRia.Worker;
 
 /// <summary>
 /// Runs the scheduled jobs, each through the 005 method that does it: every minute the scheduled tasks due in each
-/// school's database and the distribution of messages not yet sent; every day log archiving (which keeps its own last
-/// run date per school), the Salesforce sync and the removal of expired push targets.
+/// school's database and the distribution of messages not yet sent; every day log archiving in each school's database
+/// (which keeps its own last run date per school), the Salesforce sync and the removal of expired push targets.
 /// </summary>
 public class ScheduledJobs(ILogger<ScheduledJobs> logger) : BackgroundService
 {
@@ -29,9 +29,9 @@ public class ScheduledJobs(ILogger<ScheduledJobs> logger) : BackgroundService
             if (DateTime.UtcNow >= nextDaily)
             {
                 nextDaily = DateTime.UtcNow.AddDays(1);
-                await Run("log archiving", () => LogArchiving.ProcessLogArchivingTask(UserID));
-                await Run("log archive cleanup", () => LogArchiving.ProcessLogArchiveCleanupTask(UserID));
-                await Run("log archive notification", () => LogArchiving.ProcessLogArchiveNotificationTask(UserID));
+                await Run("log archiving", () => InEachSchoolDatabase(() => LogArchiving.ProcessLogArchivingTask(UserID)));
+                await Run("log archive cleanup", () => InEachSchoolDatabase(() => LogArchiving.ProcessLogArchiveCleanupTask(UserID)));
+                await Run("log archive notification", () => InEachSchoolDatabase(() => LogArchiving.ProcessLogArchiveNotificationTask(UserID)));
                 await Run("Salesforce sync", SyncWithSalesforce);
                 await Run("push target cleanup", Messaging.WebPush.CleanupExpiredPushTargets);
             }
@@ -63,36 +63,40 @@ public class ScheduledJobs(ILogger<ScheduledJobs> logger) : BackgroundService
             await Run($"Salesforce sync of {key}", () => TDSContext.SingleDatabaseContext(database, () => Salesforce.SyncWithSalesforce(UserID, key), logger));
     }
 
-    /// <summary>Runs, in each school's database, every task execution whose time has come, then schedules the next.</summary>
-    public async Task RunDueTasks()
+    /// <summary>
+    /// Runs the operation in each school's database in turn, as a request of that school runs: its contexts read the
+    /// school's rows (the log archiving jobs its logs, users and settings there).
+    /// </summary>
+    public async Task InEachSchoolDatabase(Func<Task> operation)
     {
         string[] databases;
         using (AuthContext ctx = await AuthContext.GetContext())
             databases = await ctx.Schools.Where(a => a.Database != null).Select(a => a.Database).Distinct().ToArrayAsync();
 
         foreach (string database in databases)
-        {
-            await TDSContext.SingleDatabaseContext(database, async () =>
-            {
-                var execution = await TasksData.GetNextExecution();
-                while (execution != null && execution.Date <= DateTime.UtcNow)
-                {
-                    var task = await TasksData.Get(execution.TaskID, UserID);
-                    try
-                    {
-                        await new TaskProcessing(logger).ProcessScheduleTask(task, UserID);
-                    }
-                    catch (Exception e)
-                    {
-                        logger.LogError(e, "Scheduled task {Task} failed", task.ID);
-                        execution.Error = true;
-                    }
-                    execution.Complete = true;
-                    await TasksData.UpdateExecution(execution, UserID);
-                    await TasksData.CalculateNextExecution(task.ID, UserID);
-                    execution = await TasksData.GetNextExecution();
-                }
-            }, logger);
-        }
+            await TDSContext.SingleDatabaseContext(database, operation, logger);
     }
+
+    /// <summary>Runs, in each school's database, every task execution whose time has come, then schedules the next.</summary>
+    public Task RunDueTasks() => InEachSchoolDatabase(async () =>
+    {
+        var execution = await TasksData.GetNextExecution();
+        while (execution != null && execution.Date <= DateTime.UtcNow)
+        {
+            var task = await TasksData.Get(execution.TaskID, UserID);
+            try
+            {
+                await new TaskProcessing(logger).ProcessScheduleTask(task, UserID);
+            }
+            catch (Exception e)
+            {
+                logger.LogError(e, "Scheduled task {Task} failed", task.ID);
+                execution.Error = true;
+            }
+            execution.Complete = true;
+            await TasksData.UpdateExecution(execution, UserID);
+            await TasksData.CalculateNextExecution(task.ID, UserID);
+            execution = await TasksData.GetNextExecution();
+        }
+    });
 }

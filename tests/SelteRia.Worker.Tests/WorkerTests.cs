@@ -29,10 +29,11 @@ public sealed class WorkerStandIns : IDisposable
         using (var school = StandIn.CreateSchoolDatabase("worker"))
         {
             // The admin as the school database's user 1: person and user stamp each other, so the pair goes in with
-            // foreign keys unchecked on this connection.
+            // foreign keys unchecked on this connection. The person takes the database's first key (1), so people
+            // added later get keys of their own.
             school.Database.OpenConnection();
             school.Database.ExecuteSqlRaw("SET session_replication_role = replica");
-            school.People.Add(new DBData.Primary.Model.Person { ID = AdminID, Title = "Ms", FirstName = "Ada", LastName = "Admin", Gender = "F", Status = true, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
+            school.People.Add(new DBData.Primary.Model.Person { Title = "Ms", FirstName = "Ada", LastName = "Admin", Gender = "F", Status = true, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
             school.SaveChanges();
             school.ChangeTracker.Clear();
             school.Users.Add(new DBData.Primary.Model.User { UserID = AdminID, PersonID = AdminID, Username = "admin", PasswordSalt = "", Password = "", WorkTitle = "Administrator", CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });

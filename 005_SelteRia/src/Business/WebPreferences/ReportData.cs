@@ -972,9 +972,9 @@ namespace SelteRia.Business.WebPreferences
                         .OrderByDescending(r => r.CreatedOn)
                         .First();
 
-                    // List.Find returns the first match on both ID and subgrid, so each student
-                    // counts at most once per subject.
-                    var pref = receipt.Preferences.Find(p => p.SubjectID == subject.ID && p.Subgrid == subject.Subgrid);
+                    // List.Find returns the first match on the subject, whatever its subgrid, so
+                    // each student counts at most once per subject.
+                    var pref = receipt.Preferences.Find(p => p.SubjectID == subject.ID);
 
                     if (pref != null)
                     {
@@ -1032,12 +1032,6 @@ namespace SelteRia.Business.WebPreferences
                     }
                 }
 
-                // Pads each index list to the largest slot seen so far, so rows get a zero for
-                // every slot up to that point. Example: maxPref 3 turns [0,2] into [0,2,0,0].
-                TalliesIndexPad(prefIndexs, maxPref);
-                TalliesIndexPad(prefWaitIndexs, maxPref);
-                TalliesIndexPad(resIndexs, maxRes);
-
                 // A subject appears when it is active or has any non-waiting preference or
                 // reserve; the wait-list row appears only when someone is waiting.
                 if ((subject.Status == true || resCount > 0) || prefCount > 0)
@@ -1051,6 +1045,13 @@ namespace SelteRia.Business.WebPreferences
                     var subjectData = TalliesReportPrefEntry(subject, true, waitingPrefCount, resCount, prefWaitIndexs, resIndexs);
                     subjectsData.Add(subjectData);
                 }
+            }
+
+            // Pads every row to the largest slots of all subjects, the columns the table gets.
+            foreach (IDictionary<string, object> subjectData in subjectsData)
+            {
+                TalliesIndexPad(subjectData, "prefIndexes", maxPref);
+                TalliesIndexPad(subjectData, "rsvrIndexes", maxRes);
             }
 
             var colData = new List<object>();
@@ -1115,14 +1116,15 @@ namespace SelteRia.Business.WebPreferences
         }
 
         /// <summary>
-        /// Adds zeros until the list has maxSize + 1 entries, so the last index is maxSize; a list
-        /// already that long is left as is.
+        /// Adds a zero for each slot up to maxSize that the row lacks, so the row has a value in
+        /// every column of that kind. Example: maxSize 3 turns a row with slots 0 and 1 into one
+        /// with slots 0 to 3.
         /// </summary>
-        private static void TalliesIndexPad(List<int> indexs, int maxSize)
+        private static void TalliesIndexPad(IDictionary<string, object> row, string fieldName, int maxSize)
         {
-            while ((indexs.Count - 1) < maxSize)
+            for (var i = 0; i <= maxSize; i++)
             {
-                indexs.Add(0);
+                row.TryAdd(fieldName + i, 0);
             }
         }
 
