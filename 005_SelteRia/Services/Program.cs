@@ -16,6 +16,7 @@ using ZenvaFen.RateLimiting;
 using ZenvaFen.Security.Errors;
 using ZenvaFen.Session;
 using ZenvaFen.Settings;
+using ZenvaFen.TraceTools;
 using Initialise = SelteRia.DBData.Primary.Initialise;
 using Settings = ZenvaFen.Settings.Settings;
 
@@ -24,6 +25,7 @@ var configuration = builder.Configuration;
 
 builder.Services.AddCALLANIXDependency(configuration);
 builder.Services.AddCALLANIXSettings(configuration);
+builder.Services.AddCALLANIXTraceLogging(configuration);
 // Each school's database fills [DBNAME] per call (TDSContext); the sign-in database is one of its own.
 TDSContext.ConfigureContext(Settings.GetConnString("TDS"));
 AuthContext.ConfigureContext(Settings.GetConnString("TDS").Replace("[DBNAME]", Settings.GetSetting("AuthenticationDatabaseName", "")));
