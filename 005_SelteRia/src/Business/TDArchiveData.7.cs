@@ -306,50 +306,70 @@ namespace SelteRia.Business
                 //Load archive list for the calendar's group
                 int? groupId = await db.DO_Calendars.Where(c => c.Id == calendarId).Select(c => (int?)c.ArchiveGroupID).FirstOrDefaultAsync();
                 if (groupId == null) return null;
-                List<DBData.Primary.Model.Archive_TD> query = await db.Archive_TDs.AsNoTracking().Where(p =>
-                                                                                                        p.ArchiveGroupID == groupId &&
-                                                                                                        p.TDF.RecycledBy == null &&
-                                                                                                        (!p.TDF.Deleted))
-                                                                                                    .Include(p => p.ArchiveGroup)
-                                                                                                    .Include(p => p.ArchiveGroup.TermDates)
-                                                                                                    .Include(p => p.ArchiveGroup.TermDates.Ranges)
-                                                                                                    .OrderBy(p => p.StartDate).ThenBy(p => p.ID).ToListAsync();
-
-                //Get current archive
-                int archiveIndex = 0;
-                // Only the first archive in start date order is tested, so archiveId is 0 unless
-                // the date falls before the second archive's start.
-                int archiveId = GetArchiveIdByDate(query, date, archiveIndex);
-
-                //If version controlling, then we need to use this timetable's current start date for comparison
-                if (ZenvaFen.Settings.Settings.GetSetting("VersionControlling", "false").ToLower().Equals("true"))
-                {
-                    //Get version control data
-                    // Only the newest change log row for StartDate on this archive is read, and
-                    // its value before the change is taken as the start date; First throws if no
-                    // such row exists.
-                    DateTime versionControlStartDate = DateTime.Parse(await db.SystemLogs.Where(x => x.DataType == (int)Logging.Log.DataType.TimetableArchive && x.DataID == archiveId && x.FieldName.ToLower().Equals("startdate")).OrderByDescending(x => x.ID).Select(x => x.StartValue).FirstAsync());
-
-                    //Update the archive list item and check for a new archive
-                    query[archiveIndex].StartDate = versionControlStartDate;
-                    query = query.OrderBy(p => p.StartDate.Date).ThenBy(p => p.ID).ToList();
-                    int testArchiveIndex = query.FindIndex(x => x.ID == archiveId) + 1;
-                    // The check moves to the archive after the chosen one, or wraps to index 0
-                    // when that one is last. Example: with 3 archives and the chosen one now at
-                    // index 2, 2 + 1 = 3 >= 3 gives index 0.
-                    archiveIndex = testArchiveIndex >= query.Count ? 0 : testArchiveIndex;
-
-                    //Get archive
-                    archiveId = GetArchiveIdByDate(query, date, archiveIndex);
-                }
-
-                //Return archive
-                // The archive's TDF is loaded without its file body.
-                DBData.Primary.Model.Archive_TD? archive = await db.Archive_TDs.AsNoTracking().FirstOrDefaultAsync(a => a.ID == archiveId);
-                if (archive == null) return null;
-                archive.TDF = await db.TDFXes.AsNoTracking().Where(a => a.ID == archive.TDFID).Select(Model.TDF.WithoutDataLoad).FirstAsync();
-                return new Model.TDArchive.TDArchive(archive);
+                return await CurrentInGroup(groupId.Value, date, db);
             }
+        }
+
+        /// <summary>
+        /// Returns the archive in effect on the date among the undeleted, unrecycled archives of
+        /// the archive group, as CurrentTDArchive finds it for a calendar's group.
+        /// </summary>
+        public static async Task<Model.TDArchive.TDArchive?> TD_Current(int archiveGroupId, DateTime date, int userId)
+        {
+            //Check user has permission to read the archive group
+            await DataAccessSecurity.CheckArchiveGroupAccess(archiveGroupId, userId);
+
+            using (DBData.Primary.TDSContext db = new(DBData.Primary.TDSContext.ConnectionType.Primary, true))
+            {
+                return await CurrentInGroup(archiveGroupId, date, db);
+            }
+        }
+
+        private static async Task<Model.TDArchive.TDArchive?> CurrentInGroup(int groupId, DateTime date, DBData.Primary.TDSContext db)
+        {
+            List<DBData.Primary.Model.Archive_TD> query = await db.Archive_TDs.AsNoTracking().Where(p =>
+                                                                                                    p.ArchiveGroupID == groupId &&
+                                                                                                    p.TDF.RecycledBy == null &&
+                                                                                                    (!p.TDF.Deleted))
+                                                                                                .Include(p => p.ArchiveGroup)
+                                                                                                .Include(p => p.ArchiveGroup.TermDates)
+                                                                                                .Include(p => p.ArchiveGroup.TermDates.Ranges)
+                                                                                                .OrderBy(p => p.StartDate).ThenBy(p => p.ID).ToListAsync();
+
+            //Get current archive
+            int archiveIndex = 0;
+            // Only the first archive in start date order is tested, so archiveId is 0 unless
+            // the date falls before the second archive's start.
+            int archiveId = GetArchiveIdByDate(query, date, archiveIndex);
+
+            //If version controlling, then we need to use this timetable's current start date for comparison
+            if (ZenvaFen.Settings.Settings.GetSetting("VersionControlling", "false").ToLower().Equals("true"))
+            {
+                //Get version control data
+                // Only the newest change log row for StartDate on this archive is read, and
+                // its value before the change is taken as the start date; First throws if no
+                // such row exists.
+                DateTime versionControlStartDate = DateTime.Parse(await db.SystemLogs.Where(x => x.DataType == (int)Logging.Log.DataType.TimetableArchive && x.DataID == archiveId && x.FieldName.ToLower().Equals("startdate")).OrderByDescending(x => x.ID).Select(x => x.StartValue).FirstAsync());
+
+                //Update the archive list item and check for a new archive
+                query[archiveIndex].StartDate = versionControlStartDate;
+                query = query.OrderBy(p => p.StartDate.Date).ThenBy(p => p.ID).ToList();
+                int testArchiveIndex = query.FindIndex(x => x.ID == archiveId) + 1;
+                // The check moves to the archive after the chosen one, or wraps to index 0
+                // when that one is last. Example: with 3 archives and the chosen one now at
+                // index 2, 2 + 1 = 3 >= 3 gives index 0.
+                archiveIndex = testArchiveIndex >= query.Count ? 0 : testArchiveIndex;
+
+                //Get archive
+                archiveId = GetArchiveIdByDate(query, date, archiveIndex);
+            }
+
+            //Return archive
+            // The archive's TDF is loaded without its file body.
+            DBData.Primary.Model.Archive_TD? archive = await db.Archive_TDs.AsNoTracking().FirstOrDefaultAsync(a => a.ID == archiveId);
+            if (archive == null) return null;
+            archive.TDF = await db.TDFXes.AsNoTracking().Where(a => a.ID == archive.TDFID).Select(Model.TDF.WithoutDataLoad).FirstAsync();
+            return new Model.TDArchive.TDArchive(archive);
         }
 
         /// <summary>

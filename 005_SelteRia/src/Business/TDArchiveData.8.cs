@@ -380,6 +380,33 @@ namespace SelteRia.Business
         }
 
         /// <summary>
+        /// Gets the TeacherYardDutyUnavailables of the archive in effect for the calendar on the date.
+        /// </summary>
+        /// <param name="calendarId">The ID of the calendar</param>
+        /// <param name="date">The date whose archive is read</param>
+        /// <param name="page">The page number</param>
+        /// <param name="pageSize">The number of records per page</param>
+        /// <param name="userId">The ID of the requesting user</param>
+        public static async Task<IEnumerable<TDS_TeacherYardDutyUnavailablesArchive>> TeacherYardDutyUnavailables_ListForCalendar(int calendarId, DateTime date, int page, int pageSize, int userId)
+        {
+            await DataAccessSecurity.CheckCalendarAccess(calendarId, userId);
+
+            var result = new List<TDS_TeacherYardDutyUnavailablesArchive>();
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+            {
+                // Unavailabilities reach their archive through their teacher, as for the archive-wide list.
+                var query = db.Archive_TeacherYardDutyUnavailables.Join(GetValidArchives(calendarId, date, db), p => p.Teacher.Archive_TDID, a => a.ID, (p, a) => p)
+                    .OrderBy(d => d.YardDutySessionID).ThenBy(d => d.TeacherID).Skip(page * pageSize).Take(pageSize);
+
+                foreach (var item in query)
+                {
+                    result.Add(new TDS_TeacherYardDutyUnavailablesArchive(item));
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Gets all TeacherYardDutyUnavailables for a given Teacher.
         /// </summary>
         /// <param name="teacherId">The ID of the Teacher (Not the Teacher_TDID)</param>

@@ -35,8 +35,7 @@ public partial class TDArchiveData
     {
         await DataAccessSecurity.CheckArchiveGroupAccess(archiveGroupId, requestorId);
 
-        NORLAVEX_Folder folder = (await FolderData.GetBaseArchiveFolder(schoolId, requestorId)).FirstOrDefault()
-            ?? throw new ItemNotFoundException("The school has no published timetables folder");
+        NORLAVEX_Folder folder = await PublishedTimetablesFolder(schoolId, requestorId);
 
         // Without a version the file's extension decides, as for zip imports: .tdf9 and .ptf9 are
         // version 9 files, the rest version 10.
@@ -46,9 +45,41 @@ public partial class TDArchiveData
         // The desktop app compresses the file it publishes (UtilityMethods.CompressByteStream).
         Model.TDF tdf = await TDFFileManager.AddCompressed(schoolId, folder.ID, info.Data.Data, info.Data.Name, info.Data.Name, version, requestorId, authenticationSession, logger, overwriteName);
 
+        return await ArchivePublished(schoolId, archiveGroupId, tdf.ID, info, requestorId, overwriteName != null);
+    }
+
+    /// <summary>
+    /// Publishes a timetable file the school already holds: a copy of it goes into the published
+    /// timetables folder (over the stored file of the overwrite name, if one is given) and is
+    /// archived in the group as TD_PublishOverwrite archives new bytes.
+    /// </summary>
+    public static async Task<Model.TDArchive.TDArchive> TD_PublishExisting(int schoolId, int archiveGroupId, int fileId, string? overwriteName, Model.TDArchive.PublishedTimetableInfo info, int requestorId, Guid authenticationSession, ILogger logger)
+    {
+        await DataAccessSecurity.CheckArchiveGroupAccess(archiveGroupId, requestorId);
+        await DataAccessSecurity.CheckListForTDFX(fileId, requestorId);
+
+        NORLAVEX_Folder folder = await PublishedTimetablesFolder(schoolId, requestorId);
+
+        using TDFFileManager file = FileManager.GetTDF(fileId, requestorId, logger, authenticationSession);
+        TDFFileManager copy = (TDFFileManager)await file.Copy(folder.ID, overwriteName);
+
+        return await ArchivePublished(schoolId, archiveGroupId, copy.FileID, info, requestorId, overwriteName != null);
+    }
+
+    private static async Task<NORLAVEX_Folder> PublishedTimetablesFolder(int schoolId, int requestorId)
+    {
+        return (await FolderData.GetBaseArchiveFolder(schoolId, requestorId)).FirstOrDefault()
+            ?? throw new ItemNotFoundException("The school has no published timetables folder");
+    }
+
+    /// <summary>
+    /// Archives the stored timetable file in the group from the publish info's start date.
+    /// </summary>
+    private static async Task<Model.TDArchive.TDArchive> ArchivePublished(int schoolId, int archiveGroupId, int tdfId, Model.TDArchive.PublishedTimetableInfo info, int requestorId, bool overwrite)
+    {
         Model.TDArchive.TDArchive archive = new Model.TDArchive.TDArchive()
         {
-            TDFID = tdf.ID,
+            TDFID = tdfId,
             ArchiveGroupID = archiveGroupId,
             StartDate = info.StartDate,
             Comments = info.Comment,
@@ -56,6 +87,6 @@ public partial class TDArchiveData
             StudentSparefield1 = "", StudentSparefield2 = "", StudentSparefield3 = "", TeacherSparefield1 = "", TeacherSparefield2 = "", TeacherSparefield3 = ""
         };
 
-        return (await TD_Add(schoolId, new[] { archive }, requestorId, overwriteName != null)).First();
+        return (await TD_Add(schoolId, new[] { archive }, requestorId, overwrite)).First();
     }
 }
