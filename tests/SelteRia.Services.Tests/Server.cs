@@ -176,6 +176,9 @@ public sealed class Server : IDisposable
         db.DOFs.Add(processed);
         db.SaveChanges();
         ProcessedOrganiserFileId = processed.ID;
+        // The seed gives its own keys, which leave PostgreSQL's identity sequences behind (SQL Server moves on): move them past.
+        db.Database.ExecuteSqlRaw("DO $$ DECLARE c record; BEGIN FOR c IN SELECT table_name t, column_name k FROM information_schema.columns WHERE is_identity = 'YES' AND table_schema = 'public' LOOP " +
+            "EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), COALESCE(MAX(%I), 0) + 1, false) FROM %I', quote_ident(c.t), c.k, c.k, c.t); END LOOP; END $$");
     }
 
     public static void Drop(string name)

@@ -17,6 +17,8 @@ namespace SelteRia.Model
 
         [DataMember] public string Comments { get; set; }
 
+        public TDS_SystemPublishedFileDetails() { }
+
         /// <summary>
         /// The base values come from the archived TDF itself, so ID and FileId are the timetable's,
         /// not the archive's.

@@ -1,0 +1,339 @@
+using Client = BrataZo.Client;
+using Microsoft.EntityFrameworkCore;
+using SelteRia.Business;
+using SelteRia.DBData.Primary;
+using SelteRia.Model;
+using SelteRia.Model.Daily;
+using ZenvaFen;
+using ZenvaFen.Security.Errors;
+using Primary = SelteRia.DBData.Primary.Model;
+using static SelteRia.Model.TDS_SystemFileDetails;
+
+namespace SelteRia.Services.Tests;
+
+/// <summary>
+/// Archive groups, publishing, a published timetable's data by archive and by calendar, and folders, through 001's
+/// TimetablesGroups, TimetablesPublished and Folders clients as BrataZo.Client calls them.
+/// </summary>
+[Collection("Server")]
+public class PublishedTimetableTests
+{
+    private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
+    private static Task As(Guid session, Func<Task> call) => CallContext.CallInAuthContext(session, call);
+
+    private static readonly DateTime Start = DateTime.SpecifyKind(new DateTime(DateTime.UtcNow.Year, 2, 3), DateTimeKind.Utc);
+    private static readonly DateTime During = Start.AddDays(7);
+
+    /// <summary>A timetable published in its own group, the group's calendar, and one row of each kind in its archive.</summary>
+    private sealed record Archive(int GroupId, int ArchiveId, int CalendarId, Primary.Archive_Teacher Teacher, Primary.Archive_Student Student,
+        Primary.Archive_Class Class, Primary.Archive_ClassGroup ClassGroup, Primary.Archive_Course Course, Primary.Archive_Room Room,
+        Primary.Archive_Period Period, Primary.Archive_Day Day, Primary.Archive_Timetable Lesson, Primary.Archive_StudentLesson StudentLesson,
+        Primary.Archive_Allocation Allocation, Primary.Archive_YardDuty YardDuty, Primary.Archive_RollClass RollClass);
+
+    private static readonly Lazy<Task<Archive>> Published = new(PublishWithData);
+
+    private static async Task<TDS_ArchiveGroup> AddGroup(Guid session, string name)
+    {
+        var campus = (await As(session, () => Client.Campuses.List())).Single();
+        return await As(session, () => Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = campus.ID, TermDatesID = campus.Terms.Single().ID, Name = name }));
+    }
+
+    private static async Task<int> AddCalendar(Guid session, int groupId, string name)
+    {
+        var group = await As(session, () => Client.TimetablesGroups.ArchiveGroup_Get(groupId));
+        await As(session, () => Client.Organisers.Calendar_Add(new[] { new Calendar
+        {
+            CampusID = group.CampusID!.Value, TermDatesID = group.TermDatesID!.Value, ArchiveGroupID = groupId, Continuous = true, DOFID = Server.ProcessedOrganiserFileId,
+            Initialised = true, IsPublished = true, Name = name, StartDate = Start.AddDays(-2), EndDate = Start.AddDays(60),
+            UseMonday = true, UseTuesday = true, UseWednesday = true, UseThursday = true, UseFriday = true, UseSaturday = true, UseSunday = true
+        } }));
+        return (await As(session, () => Client.Organisers.Calendar_List())).Single(c => c.ArchiveGroupID == groupId).ID;
+    }
+
+    /// <summary>The school's project folder (its projectFolder setting), made when the school has none.</summary>
+    private static async Task<int> RootFolderId()
+    {
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var setting = await db.NVPs.FirstOrDefaultAsync(n => n.SchoolID == Server.SchoolId && n.Name == "projectFolder");
+        if (setting != null) return int.Parse(setting.Value);
+        var now = DateTime.UtcNow;
+        var root = new Primary.Folder { SchoolID = Server.SchoolId, Name = "Root", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        db.Folders.Add(root);
+        await db.SaveChangesAsync();
+        db.NVPs.Add(new Primary.NVP { SchoolID = Server.SchoolId, Name = "projectFolder", Value = root.ID.ToString(), CreatedOn = now, EditedOn = now });
+        await db.SaveChangesAsync();
+        return root.ID;
+    }
+
+    private static byte[] Timetable(string name) => UtilityMethods.CompressByteStream(name, SystemIO.GetBlankTDF9());
+
+    private static async Task<Archive> PublishWithData()
+    {
+        var session = await Server.SignIn();
+        var group = await AddGroup(session, "Data_group");
+        int archiveId = await As(session, () => Client.TimetablesPublished.TD_Publish(group.ID, Timetable("data.tdf9"), "data.tdf9", FileVersion.V9, Start, ""));
+        int calendarId = await AddCalendar(session, group.ID, "data.dof9");
+
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var now = DateTime.UtcNow;
+        var person = new Primary.Person { Title = "Mr", FirstName = "Tom", LastName = "Teacher", Gender = "M", Status = true, CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        var teacher = new Primary.Archive_Teacher { Archive_TDID = archiveId, Teacher = new Primary.Teacher { Person = person, Code = "TT", Key = Guid.NewGuid(), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId } };
+        var day = new Primary.Archive_Day { Archive_TDID = archiveId, Code = "Mon", Name = "Monday" };
+        var period = new Primary.Archive_Period { Archive_TDID = archiveId, Day = day, Code = "1", Name = "Period 1", StartTime = new TimeSpan(9, 0, 0), EndTime = new TimeSpan(10, 0, 0), Number = 1 };
+        var rollClass = new Primary.Archive_RollClass { Archive_TDID = archiveId, Code = "7A", Name = "Year 7 A" };
+        var classGroup = new Primary.Archive_ClassGroup { Archive_TDID = archiveId, RollClass = rollClass, RollClassBlock = "A", Periods = 4 };
+        var @class = new Primary.Archive_Class { Archive_TDID = archiveId, Code = "7ENG", Name = "English" };
+        var room = new Primary.Archive_Room { Archive_TDID = archiveId, Code = "R1", Name = "Room 1", Notes = "" };
+        var course = new Primary.Archive_Course { Archive_TDID = archiveId, Teacher = teacher, Room = room, Class = @class, ClassGroup = classGroup, GroupRowID = "" };
+        var student = new Primary.Archive_Student
+        {
+            Archive_TDID = archiveId, FamilyName = "Student", FirstName = "Sam", PreferredName = "Sam", MiddleName = "", Code = "S1", BOSCode = "", Gender = "F", RollClass = "7A",
+            YearLevel = "7", House = "", HomeGroup = "", WCSet = "", Email = "", StudentID = "S1", Sparefield1 = "", Sparefield2 = "", Sparefield3 = ""
+        };
+        var studentLesson = new Primary.Archive_StudentLesson { Archive_TDID = archiveId, Student = student, Class = @class, ClassCode = "7ENG", RollClassCode = "7A", LessonType = "" };
+        var lesson = new Primary.Archive_Timetable { Archive_TDID = archiveId, RollClass = rollClass, Period = period, Class = @class, Room = room, Teacher = teacher };
+        var allocation = new Primary.Archive_Allocation { Archive_TDID = archiveId, Period = period, ClassGroup = classGroup };
+        var yardDuty = new Primary.Archive_YardDuty
+        {
+            Archive_TDID = archiveId, Teacher = teacher, YardDutyArea = new Primary.Archive_YardDutyArea { Archive_TDID = archiveId, Code = "Y1", Name = "Yard" },
+            YardDutySession = new Primary.Archive_YardDutySession { Archive_TDID = archiveId, Period = period, Code = "R", Name = "Recess" }
+        };
+        db.AddRange(course, studentLesson, lesson, allocation, yardDuty);
+        db.Add(new Primary.Archive_TeacherUnavailable { Teacher = teacher, Period = period, Reason = "Leave", Unavailable = true });
+        await db.SaveChangesAsync();
+        return new Archive(group.ID, archiveId, calendarId, teacher, student, @class, classGroup, course, room, period, day, lesson, studentLesson, allocation, yardDuty, rollClass);
+    }
+
+    // Archive groups
+
+    [Fact]
+    public async Task NewArchiveGroup_AddGetAndUpdate()
+    {
+        var session = await Server.SignIn();
+        var campus = (await As(session, () => Client.Campuses.List())).Single();
+
+        var group = await As(session, () => Client.TimetablesGroups.ArchiveGroup_New());
+        group.Name = "Groups_new";
+        group.CampusID = campus.ID;
+        var added = await As(session, () => Client.TimetablesGroups.ArchiveGroup_Add(group));
+        added.Name = "Groups_renamed";
+        await As(session, () => Client.TimetablesGroups.ArchiveGroup_Update(added));
+        var read = await As(session, () => Client.TimetablesGroups.ArchiveGroup_Get(added.ID));
+
+        Assert.Equal("Groups_renamed", read.Name);
+        Assert.Equal(campus.ID, read.CampusID);
+    }
+
+    [Fact]
+    public async Task RecycleArchiveGroup_TakesItOffTheList_ButNotWhileItHoldsATimetable()
+    {
+        var session = await Server.SignIn();
+        var empty = await AddGroup(session, "Groups_recycle");
+        var holding = await AddGroup(session, "Groups_holding");
+        await As(session, () => Client.TimetablesPublished.TD_Publish(holding.ID, Timetable("held.tdf9"), "held.tdf9", FileVersion.V9, Start, ""));
+
+        await As(session, () => Client.TimetablesGroups.ArchiveGroup_Recycle(empty.ID));
+        var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => Client.TimetablesGroups.ArchiveGroup_Recycle(holding.ID)));
+        var groups = await As(session, () => Client.TimetablesGroups.ArchiveGroup_List());
+
+        Assert.Equal(1, await As(session, () => Client.TimetablesGroups.ArchiveGroup_LinkedTdfFileCounts(holding.ID)));
+        Assert.Contains("associated with at least one published timetable", refused.Response);
+        Assert.DoesNotContain(groups, g => g.ID == empty.ID);
+        Assert.Contains(groups, g => g.ID == holding.ID);
+    }
+
+    // Publishing
+
+    [Fact]
+    public async Task PublishExistingFile_ArchivesACopyInThePublishedFolder()
+    {
+        var session = await Server.SignIn();
+        var group = await AddGroup(session, "Publish_existing");
+        int rootId = await RootFolderId();
+        var folder = (await As(session, () => Client.Folders.Add(new[] { new NORLAVEX_Folder { Name = "Existing", ParentID = rootId } }))).Single();
+        int fileId;
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            var file = new Primary.TDFX { Name = "existing.tdf9", DisplayName = "existing.tdf9", SchoolID = Server.SchoolId, FolderID = folder.ID, Version = (int)FileVersion.V9, FileData = SystemIO.GetBlankTDF9(), CreatedOn = DateTime.UtcNow, CreatedBy = Server.UserId, EditedOn = DateTime.UtcNow, EditedBy = Server.UserId, PublishedBy = Server.UserId };
+            db.TDFXes.Add(file);
+            await db.SaveChangesAsync();
+            fileId = file.ID;
+        }
+
+        int id = await As(session, () => Client.TimetablesPublished.TD_PublishExisting(group.ID, new TDS_SystemFileDetails { ID = fileId }, Start, "existing"));
+        var archive = await As(session, () => Client.TimetablesPublished.TD_Get(id));
+
+        Assert.NotEqual(fileId, archive.TDFID);
+        Assert.Equal("existing", archive.Comments);
+        Assert.Contains(await As(session, () => Client.TimetablesPublished.TD_ListAll()), f => f.ID == archive.TDFID && f.Comments == "existing");
+    }
+
+    [Fact]
+    public async Task CurrentArchive_ByGroupAndByCalendar()
+    {
+        var data = await Published.Value;
+        var session = await Server.SignIn();
+
+        var byGroup = await As(session, () => Client.TimetablesPublished.TD_Current(data.GroupId, During));
+        var byCalendar = await As(session, () => Client.TimetablesPublished.CurrentArchiveTD(data.CalendarId, During));
+
+        Assert.Equal(data.ArchiveId, byGroup.ID);
+        Assert.Equal(data.ArchiveId, byCalendar.ID);
+    }
+
+    // A published timetable's data, by archive and by calendar
+
+    /// <summary>The archive's one row of a kind: listed by the archive, by the calendar on a date the archive covers, and read by its key.</summary>
+    private static async Task Listed<T>(Func<Archive, Task<ICollection<T>>> byArchive, Func<Archive, Task<ICollection<T>>> byCalendar, Func<Archive, Task<T>>? get, Func<T, int> key, Func<Archive, int> expected)
+    {
+        var data = await Published.Value;
+        var session = await Server.SignIn();
+
+        Assert.Equal(expected(data), key(Assert.Single(await As(session, () => byArchive(data)))));
+        Assert.Equal(expected(data), key(Assert.Single(await As(session, () => byCalendar(data)))));
+        if (get != null) Assert.Equal(expected(data), key(await As(session, () => get(data))));
+    }
+
+    [Fact]
+    public Task Teachers() => Listed(d => Client.TimetablesPublished.Teachers_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Teachers_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.Teachers_Get(d.Teacher.ID), t => t.TeacherID, d => d.Teacher.TeacherID);
+
+    [Fact]
+    public Task Students() => Listed(d => Client.TimetablesPublished.Students_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Students_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.Students_Get(d.Student.ID), s => s.ID, d => d.Student.ID);
+
+    [Fact]
+    public Task Classes() => Listed(d => Client.TimetablesPublished.Classes_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Classes_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.Classes_Get(d.Class.ID), c => c.ID, d => d.Class.ID);
+
+    [Fact]
+    public Task ClassGroups() => Listed(d => Client.TimetablesPublished.ClassGroups_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.ClassGroups_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.ClassGroups_Get(d.ClassGroup.ID), c => c.ID, d => d.ClassGroup.ID);
+
+    [Fact]
+    public Task Courses() => Listed(d => Client.TimetablesPublished.Courses_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Courses_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.Courses_Get(d.Course.ID), c => c.ID, d => d.Course.ID);
+
+    [Fact]
+    public Task Rooms() => Listed(d => Client.TimetablesPublished.Rooms_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Rooms_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.Rooms_FromCode_FromCalendar(d.CalendarId, During, "R1"), r => r.ID, d => d.Room.ID);
+
+    [Fact]
+    public Task Periods() => Listed(d => Client.TimetablesPublished.Periods_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Periods_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.Periods_Get(d.Period.ID), p => p.Id, d => d.Period.ID);
+
+    [Fact]
+    public Task Days() => Listed(d => Client.TimetablesPublished.Days_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Days_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.Days_Get(d.Day.ID), p => p.ID, d => d.Day.ID);
+
+    [Fact]
+    public Task Lessons() => Listed(d => Client.TimetablesPublished.Timetables_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Timetables_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.Timetables_Get(d.Lesson.ID), l => l.Id, d => d.Lesson.ID);
+
+    [Fact]
+    public Task StudentLessons() => Listed(d => Client.TimetablesPublished.StudentLessons_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.StudentLessons_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.StudentLessons_Get(d.StudentLesson.ID), l => l.ID, d => d.StudentLesson.ID);
+
+    [Fact]
+    public Task Allocations() => Listed(d => Client.TimetablesPublished.Allocations_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Allocations_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.Allocations_Get(d.Allocation.ID), a => a.ID, d => d.Allocation.ID);
+
+    [Fact]
+    public Task YardDuties() => Listed(d => Client.TimetablesPublished.YardDuties_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.YardDuties_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.YardDuties_Get(d.YardDuty.ID), y => y.Id, d => d.YardDuty.ID);
+
+    [Fact]
+    public Task TeacherUnavailables() => Listed(d => Client.TimetablesPublished.TeacherUnavailables_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.TeacherUnavailables_ListForCalendar(d.CalendarId, During, 0, 10),
+        null, u => u.PeriodID, d => d.Period.ID);
+
+    [Fact]
+    public Task RollClasses() => Listed(d => Client.TimetablesPublished.RollClasses_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.RollClasses_ListForCalendar(d.CalendarId, During, 0, 10),
+        d => Client.TimetablesPublished.RollClasses_Get(d.RollClass.ID), r => r.Id, d => d.RollClass.ID);
+
+    // Folders
+
+    [Fact]
+    public async Task SchoolFolders_RootArchiveRootAndPublished()
+    {
+        int rootId = await RootFolderId();
+        var session = await Server.SignIn();
+
+        Assert.Equal(rootId, (await As(session, () => Client.Folders.GetRoot())).ID);
+        Assert.Equal(Server.PublishedTimetablesFolderId, Assert.Single(await As(session, () => Client.Folders.GetArchiveRoot())).ID);
+        Assert.Equal(Server.DailyOrganiserFolderId, Assert.Single(await As(session, () => Client.Folders.GetPublished())).ID);
+    }
+
+    [Fact]
+    public async Task AddFolder_ThenFindListAndPath()
+    {
+        int rootId = await RootFolderId();
+        var session = await Server.SignIn();
+        var folder = await As(session, () => Client.Folders.New());
+        folder.Name = "Folders_add";
+        folder.ParentID = rootId;
+
+        var added = (await As(session, () => Client.Folders.Add(new[] { folder }))).Single();
+        var found = await As(session, () => Client.Folders.Find(rootId, "Folders_add"));
+        var listed = await As(session, () => Client.Folders.List(rootId));
+        var path = await As(session, () => Client.Folders.Path(added.ID));
+
+        Assert.Equal(added.ID, found.ID);
+        Assert.Contains(listed, f => f.ID == added.ID);
+        Assert.Equal(new[] { rootId, added.ID }, path.Select(f => f.ID));
+    }
+
+    [Fact]
+    public async Task UpdateFolder_RenamesIt()
+    {
+        int rootId = await RootFolderId();
+        var session = await Server.SignIn();
+        var folder = (await As(session, () => Client.Folders.Add(new[] { new NORLAVEX_Folder { Name = "Folders_update", ParentID = rootId } }))).Single();
+
+        folder.Name = "Folders_updated";
+        await As(session, () => Client.Folders.Update(new[] { folder }));
+
+        Assert.Equal("Folders_updated", (await As(session, () => Client.Folders.Get(folder.ID))).Name);
+    }
+
+    [Fact]
+    public async Task RecycleFolder_MovesItIntoTheRecycledFolder()
+    {
+        int rootId = await RootFolderId();
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            // The school's recycled folder, which recycling moves folders into.
+            if (!await db.Folders.AnyAsync(f => f.SchoolID == Server.SchoolId && f.ParentID == null && f.Recycled))
+                db.Folders.Add(new Primary.Folder { SchoolID = Server.SchoolId, Name = "Recycled", Recycled = true, CreatedOn = DateTime.UtcNow, CreatedBy = Server.UserId, EditedOn = DateTime.UtcNow, EditedBy = Server.UserId });
+            await db.SaveChangesAsync();
+        }
+        var session = await Server.SignIn();
+        var folder = (await As(session, () => Client.Folders.Add(new[] { new NORLAVEX_Folder { Name = "Folders_recycle", ParentID = rootId } }))).Single();
+
+        await As(session, () => Client.Folders.Recycle(folder.ID));
+        var recycled = await As(session, () => Client.Folders.Get(folder.ID));
+
+        Assert.NotNull(recycled.RecycledOn);
+        Assert.NotEqual(rootId, recycled.ParentID);
+        Assert.DoesNotContain(await As(session, () => Client.Folders.List(rootId)), f => f.ID == folder.ID);
+    }
+
+    [Fact]
+    public async Task AnotherSchoolsFolder_IsRefused()
+    {
+        int folderId;
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            var now = DateTime.UtcNow;
+            var school = new Primary.School { Name = "Other School", DisplayName = "Other School", Key = "other", Timezone = "AUS Eastern Standard Time", Status = true };
+            var folder = new Primary.Folder { School = school, Name = "Theirs", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+            db.Folders.Add(folder);
+            await db.SaveChangesAsync();
+            folderId = folder.ID;
+        }
+        var session = await Server.SignIn();
+
+        var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => Client.Folders.Get(folderId)));
+
+        Assert.Contains("You do not have access to the folder", refused.Response);
+    }
+}
