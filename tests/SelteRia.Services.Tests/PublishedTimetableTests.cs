@@ -140,6 +140,8 @@ public class PublishedTimetableTests
         Assert.Contains("associated with at least one published timetable", refused.Response);
         Assert.DoesNotContain(groups, g => g.ID == empty.ID);
         Assert.Contains(groups, g => g.ID == holding.ID);
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        Assert.True(await db.SystemLogs.AnyAsync(l => l.DataType == (int)SelteRia.Logging.Log.DataType.ArchiveGroup && l.Operation == (int)SelteRia.Logging.Log.Operation.Delete && l.DataID == empty.ID));
     }
 
     // Publishing

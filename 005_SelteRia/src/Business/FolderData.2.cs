@@ -548,9 +548,9 @@ namespace SelteRia.Business
                     item.RecycledBy = requestorId;
                     item.RecycledOn = DatesAndTimes.Now;
                 }
-                await db.SaveChangesAsync();
                 foreach (ArchiveGroup item in items)
                     await Log.AddLog(Log.Operation.Delete, Log.DataType.ArchiveGroup, null, null, item.ID, null, item.Name, null, "Name", item.Name, null, requestorId, db);
+                await db.SaveChangesAsync();
             }
         }
 
