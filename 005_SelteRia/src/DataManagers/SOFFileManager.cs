@@ -550,10 +550,10 @@ namespace SelteRia.DataManagers
 
 				// update all student keys that are blank
 				var options = await Business.StudentOptions.FileData.GetSO_FileBySOF(this.DataContainer.ID, this.UserContext);
-				var students = await StudentData.GetStudentList(options.ID, this.UserContext);
+				var students = await Business.StudentData.GetStudentList(options.ID, this.UserContext);
 				var updateStudents = students.Where(a => a.Key == Guid.Empty).ToArray();
 				foreach (var item in updateStudents) item.Key = Guid.NewGuid();
-				await StudentData.AddOrUpdateStudents(this.DataContainer.SchoolID, this.UserContext, updateStudents, false);
+				await Business.StudentData.AddOrUpdateStudents(this.DataContainer.SchoolID, this.UserContext, updateStudents, false);
 				readerWriter.WriteStudents(students);
 
 				// update all subject keys that are blank

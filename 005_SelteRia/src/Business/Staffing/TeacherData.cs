@@ -590,6 +590,26 @@ namespace SelteRia.Business.Staffing
             }
             return await GetST_Teacher_List(items.Select(a => a.ID).ToArray(), true, requestorId);
         }
+        /// <summary>
+        /// Takes every current class allocation of the teachers in the file away, as UpdateST_Teachers does for a class
+        /// left out of a teacher's list; the teachers, their faculties and earlier allocations stay.
+        /// </summary>
+        public static async Task RemoveAllStaffing(int fileId, IEnumerable<int> teacherIds, int schoolId, int requestorId)
+        {
+            await DataAccessSecurity.CheckSTFileAccess(fileId, requestorId);
+            await DataAccessSecurity.CheckSTTeacherAccess(teacherIds, requestorId);
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
+            {
+                var removed = await db.ST_TeacherClasses
+                    .Where(a => a.ST_FileID == fileId && teacherIds.Contains(a.ST_TeacherID) && a.Current == true)
+                    .Select(a => new { Link = a, a.ST_Teacher.Teacher.Person.FirstName, a.ST_Teacher.Teacher.Person.LastName, a.ST_Class.Code })
+                    .ToArrayAsync();
+                db.ST_TeacherClasses.RemoveRange(removed.Select(a => a.Link));
+                var teacherClassesDeleted = removed.Select(a => new TeacherClass() { TeacherID = a.Link.ST_TeacherID, TeacherName = a.FirstName + " " + a.LastName, ClassCode = a.Code }).ToArray();
+                await Log.MultiLog(Log.Operation.Delete, Log.DataType.STTeacherClassAssociation, null, null, "TeacherID", null, "{TeacherName}", "ClassCode", "ClassCode", teacherClassesDeleted, requestorId, schoolId, db);
+                await db.SaveChangesAsync();
+            }
+        }
         public static async Task RecycleST_Teacher(int itemId, int requestorId)
         {
             await RecycleST_Teachers(new[] { itemId }, requestorId);

@@ -22,6 +22,18 @@ namespace SelteRia.Business.WebPreferences
     public partial class FileData
     {
         /// <summary>
+        /// The course manager's export to a student options file: builds the scheduling file of the course file imported
+        /// from it, the one whose import-source setting names it.
+        /// </summary>
+        public static async Task<byte[]> BuildTIFForSOF(int sofId, int schoolId, int requestorId, WP_ExportOptions options, ILogger logger, Guid authenticationSession)
+        {
+            foreach (var file in await GetWP_File_List(schoolId, WP_File.FileMode.CourseManager, requestorId, authenticationSession))
+                if (await SettingsData.GetSetting(schoolId, "WP_ImportSource_" + file.ID, requestorId, 0) == sofId)
+                    return await BuildTIF(file.ID, schoolId, requestorId, options, logger, authenticationSession);
+            throw new Exception("The correct file to export details to could not be identified");
+        }
+
+        /// <summary>
         /// Builds the scheduling file for one round and returns its bytes. Preferences-manager
         /// files are merged into a chosen or new file; other files export preferences, class
         /// restrictions and composite class sizes into the file named by the school's import-source

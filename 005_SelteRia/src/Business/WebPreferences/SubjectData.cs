@@ -104,6 +104,23 @@ namespace SelteRia.Business.WebPreferences {
 			}
 		}
 
+		/// <summary>
+		/// Gets a new subject for the file with default values, as GetNewWP_Class does for a class; AddSubjects saves it.
+		/// </summary>
+		public static WP_Subject GetNewWP_Subject(int fileId, string code, int requestorId) {
+			return new WP_Subject() {
+				FileID = fileId,
+				Code = code,
+				Name = "",
+				Description = "",
+				Status = true,
+				CreatedBy = requestorId,
+				EditedBy = requestorId,
+				CreatedOn = DatesAndTimes.Now,
+				EditedOn = DatesAndTimes.Now
+			};
+		}
+
 		public static async Task<IEnumerable<WP_Subject>> AddSubjects(IEnumerable<WP_Subject> items, int schoolId, int requestorId) {
 
 			//functions
