@@ -314,5 +314,18 @@ namespace BrataZo.Services
         public int FacultyID { get; set; }
     }
 
+    /// <summary>
+    /// A recommendation as the service sends it: 005's BaseRecommendation is abstract (each kind computes its texts), so
+    /// a reply is read into the values it carries.
+    /// </summary>
+    public class BaseRecommendation
+    {
+        public string Title { get; set; }
+        public string Summary { get; set; }
+        public string Description { get; set; }
+        public SelteRia.Recommendations.BaseRecommendation.SeverityType Severity { get; set; }
+        public bool IsRecommended { get; set; }
+    }
+
     #endregion
 }

@@ -12,7 +12,6 @@ global using ArchiveLog = SelteRia.Model.ArchiveLog;
 global using Area = SelteRia.DBData.Primary.Model.Area;
 global using AuthenticationModes = SelteRia.Model.TDS_School.AuthenticationModes;
 global using BaseReasonData = SelteRia.Model.Daily.BaseReasonData;
-global using BaseRecommendation = SelteRia.Recommendations.BaseRecommendation;
 global using BaseRoomDOData = SelteRia.Model.Daily.BaseRoomDOData;
 global using BaseStudentDOData = SelteRia.Model.Daily.BaseStudentDOData;
 global using BaseTeacherArchiveData = SelteRia.Model.TDArchive.BaseTeacherArchiveData;

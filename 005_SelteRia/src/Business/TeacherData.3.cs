@@ -59,10 +59,12 @@ public partial class TeacherData
                     
                     Person = new Person
                     {
+                        Title = item.Title,
                         FirstName = item.FirstName,
                         MiddleName = item.MiddleName,
                         LastName = item.LastName,
                         Gender = item.Gender,
+                        Status = true,
                         SchoolPeople = new List<SchoolPerson>(1){ new (){SchoolID = schoolId}},
                         PersonEmailAddresses = string.IsNullOrEmpty(item.Email) ? new List<PersonEmailAddress>() :
                             new (1){ new (){EmailAddress = new EmailAddress{Address = item.Email, Primary = true, CreatedOn = DateTime.UtcNow, CreatedBy = requestorId, EditedOn = DateTime.UtcNow, EditedBy = requestorId }}},

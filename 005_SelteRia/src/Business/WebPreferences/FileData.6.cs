@@ -327,9 +327,9 @@ namespace SelteRia.Business.WebPreferences
                 PropertyInfo studyStreamSpare = null;
                 var freqTable = new Dictionary<long, Dictionary<long, int>>();
                 if (primarySubmitOrderField.HasValue)
-                    studentMaxUnitsSpare = typeof(NORLAVEX_Student).GetProperty("SpareField" + primarySubmitOrderField);
+                    studentMaxUnitsSpare = typeof(Student).GetProperty("SpareField" + primarySubmitOrderField);
                 if (studyStreamField.HasValue)
-                    studyStreamSpare = typeof(NORLAVEX_Student).GetProperty("SpareField" + studyStreamField);
+                    studyStreamSpare = typeof(Student).GetProperty("SpareField" + studyStreamField);
                 var receipts = wpStudents.SelectMany(a => a.Receipts, (a, b) => new { a, b }).Where(a => a.b.Type == WP_Receipt.ReceiptTypes.Preference).OrderByDescending(a => a.b.CreatedOn);
                 var latestReceipts = receipts.GroupBy(a => a.a, a => a.b.CreatedOn).Select(c => new { StudentID = c.Key.StudentID, CreatedOn = c.First() });
                 // Students with a preference receipt come first, oldest latest-submission first,

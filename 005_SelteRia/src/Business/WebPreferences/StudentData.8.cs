@@ -32,7 +32,7 @@ namespace SelteRia.Business.WebPreferences
 
                 studentIds = studentIds.Except(existing);
                 var ids = (await context.Students.Where(a => studentIds.Contains(a.StudentID)).ToArrayAsync());
-                var wpStudents = ids.Select(s => new SelteRia.DBData.Primary.Model.WP_Student() { StudentID = s.StudentID, WP_FileID = fileId, CreatedOn = ZenvaFen.DatesAndTimes.Now, CreatedBy = requestorId, EditedOn = ZenvaFen.DatesAndTimes.Now, EditedBy = requestorId });
+                var wpStudents = ids.Select(s => new SelteRia.DBData.Primary.Model.WP_Student() { StudentID = s.StudentID, WP_FileID = fileId, YearLevel = s.YearLevel, HomeGroup = s.HomeGroup, House = s.House, RollClass = s.RollClass, ConfirmationRequired = true, CreatedOn = ZenvaFen.DatesAndTimes.Now, CreatedBy = requestorId, EditedOn = ZenvaFen.DatesAndTimes.Now, EditedBy = requestorId });
                 await context.WP_Students.AddRangeAsync(wpStudents);
                 await context.SaveChangesAsync();
                 await SelteRia.Logging.Log.MultiLog(SelteRia.Logging.Log.Operation.Add, SelteRia.Logging.Log.DataType.WPStudent, ImportExport.FileType.PreferencesManager, fileId, "StudentID", "Name", "Code", "Code", ids, requestorId, context);

@@ -1,0 +1,325 @@
+using BrataZo.Services;
+using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json.Linq;
+using SelteRia.Business;
+using SelteRia.DBData.Primary;
+using SelteRia.Model;
+using SelteRia.Model.StudentOptions;
+using SelteRia.Model.WebPreferences;
+using ZenvaFen;
+using ZenvaFen.Security.Errors;
+using CourseManager = BrataZo.Client.CourseManager;
+using FileVersion = SelteRia.Model.TDS_SystemFileDetails.FileVersion;
+using PreferencesManager = BrataZo.Client.PreferencesManager;
+using Primary = SelteRia.DBData.Primary.Model;
+using ReportShare = SelteRia.DBData.Primary.Model.ReportShare;
+using Sharing = BrataZo.Client.Sharing;
+using ST_Constraint = SelteRia.Model.Staffing.ST_Constraint;
+using ST_File = BrataZo.Services.ST_File;
+using ST_ImportOptions = BrataZo.Services.ST_ImportOptions;
+using ST_Subject = BrataZo.Services.ST_Subject;
+using ST_Teacher = SelteRia.Model.Staffing.ST_Teacher;
+using Staffing = BrataZo.Client.Staffing;
+using StudentOptions = BrataZo.Client.StudentOptions;
+using UIDigests = BrataZo.Client.UIDigests;
+using WP_File = BrataZo.Services.WP_File;
+using WP_Group = BrataZo.Services.WP_Group;
+using WP_Preference = BrataZo.Services.WP_Preference;
+using WP_Receipt = BrataZo.Services.WP_Receipt;
+
+namespace SelteRia.Services.Tests;
+
+/// <summary>
+/// The module jobs through 001's wrappers as they call the server: staffing, course manager, preferences manager and
+/// student options files, report sharing, the dashboard, the digests and the recommendations.
+/// </summary>
+[Collection("Server")]
+public class ModuleTests
+{
+    private static bool _keysPastSeed;
+
+    /// <summary>
+    /// The fixture seeds rows with given keys (the school, its user's person, address, campus, folders), which leave
+    /// PostgreSQL's identity sequences at their start: each sequence is moved past its table's rows once, so the jobs'
+    /// own inserts (a staffing teacher's person) get new keys.
+    /// </summary>
+    public ModuleTests(Server server)
+    {
+        if (_keysPastSeed) return;
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        db.Database.ExecuteSqlRaw("""
+            DO $$ DECLARE r record; BEGIN
+            FOR r IN SELECT c.relname t, a.attname col, pg_get_serial_sequence(quote_ident(c.relname), a.attname) s
+                FROM pg_class c JOIN pg_attribute a ON a.attrelid = c.oid
+                WHERE c.relkind = 'r' AND c.relnamespace = 'public'::regnamespace AND a.attnum > 0
+                AND pg_get_serial_sequence(quote_ident(c.relname), a.attname) IS NOT NULL LOOP
+                EXECUTE format('SELECT setval(%L, COALESCE((SELECT max(%I) FROM %I), 0) + 1, false)', r.s, r.col, r.t);
+            END LOOP; END $$;
+            """);
+        _keysPastSeed = true;
+    }
+
+    private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
+    private static Task As(Guid session, Func<Task> call) => CallContext.CallInAuthContext(session, call);
+
+    [Fact]
+    public async Task StaffingFile_TeacherAllocatedToClass_ThenRemoveAllStaffing()
+    {
+        var session = await Server.SignIn();
+        var file = await StaffingFileWithSubject(session, "MAT");
+        // The subject's one instance is its generated class.
+        var cls = Assert.Single(await As(session, () => Staffing.Class_List(file.Id)));
+
+        var teacher = await TeacherAllocatedTo(session, file.Id, "TTE", cls.ID);
+        await As(session, () => Staffing.Teacher_RemoveAllStaffing([teacher], file.Id));
+        var after = await As(session, () => Staffing.Teacher_Get(teacher.ID));
+
+        Assert.Equal(cls.ID, Assert.Single(teacher.Classes).ClassID);
+        Assert.Empty(after.Classes);
+    }
+
+    [Fact]
+    public async Task StaffingConstraint_ImportedIntoAnotherFile()
+    {
+        var session = await Server.SignIn();
+        var source = await StaffingFileWithSubject(session, "MAT");
+        var target = await StaffingFileWithSubject(session, "MAT");
+        var sourceClass = Assert.Single(await As(session, () => Staffing.Class_List(source.Id)));
+        var group = JObject.FromObject(await As(session, () => Staffing.Constraint_New("Maths group")));
+        group["Type"] = "ClassGroupComposite";
+        group["Classes"] = JArray.FromObject(new[] { new { ClassID = sourceClass.ID } });
+        await As(session, () => Staffing.Constraint_Add([group.ToObject<ST_Constraint>()], source.Id));
+
+        var log = await As(session, () => Staffing.File_ImportST(target.Id, new ST_ImportOptions { FileId = source.Id, ImportCCGs = true }));
+        var imported = Assert.Single(await As(session, () => Staffing.Constraint_ListForType(target.Id, ConstriantType.ClassGroupComposite)));
+
+        Assert.Equal(1, log.UpsertCounts.Single(c => c.Name == "Composite Class Groups").InsertCount);
+        Assert.Equal("Maths group", imported.Name);
+        Assert.Equal(Assert.Single(await As(session, () => Staffing.Class_List(target.Id))).ID, Assert.Single(imported.Classes).ClassID);
+    }
+
+    [Fact]
+    public async Task StaffingFile_ExportedToStudentOptionsFile_GivesItsClassTheTeacher()
+    {
+        var session = await Server.SignIn();
+        var file = await StaffingFileWithSubject(session, "ENG");
+        var cls = Assert.Single(await As(session, () => Staffing.Class_List(file.Id)));
+        await TeacherAllocatedTo(session, file.Id, "EEE", cls.ID);
+        int sofId = SeedStudentOptionsFile("staffing" + cls.ID, Sof9WithClass(cls.Code));
+
+        byte[] exported = await As(session, () => Staffing.File_ExportSO(file.Id, sofId));
+
+        Assert.Contains("<TeacherCode>EEE</TeacherCode>", System.Text.Encoding.UTF8.GetString(exported));
+    }
+
+    [Fact]
+    public async Task StaffingFile_OfAnotherSchool_IsRefused()
+    {
+        var session = await Server.SignIn();
+        int otherFile;
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            var now = DateTime.UtcNow;
+            var school = new Primary.School { Name = "Other School", DisplayName = "Other School", Key = "other", Timezone = "AUS Eastern Standard Time", Status = true };
+            var file = new Primary.ST_File { School = school, Name = "Theirs", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+            db.ST_Files.Add(file);
+            db.SaveChanges();
+            otherFile = file.ID;
+        }
+
+        var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => Staffing.File_Get(otherFile)));
+
+        Assert.Contains("You do not have access to the ST File", refused.Response);
+    }
+
+    [Fact]
+    public async Task CourseManager_ImportTimetableAndStudentFiles_ThenExportAndShareTheStudentFile()
+    {
+        var session = await Server.SignIn();
+        int tdfId = SeedTimetableFile();
+        string sofName = "options" + Guid.NewGuid().ToString("N")[..8];
+        int sofId = SeedStudentOptionsFile(sofName, SystemIO.GetBlankSOF9());
+
+        await As(session, () => CourseManager.File_ImportTD(tdfId));
+        await As(session, () => CourseManager.File_Import(sofId));
+        var studentFile = (await As(session, () => CourseManager.File_List())).Single(f => f.Name == sofName);
+        await As(session, () => CourseManager.SetFileUsers(studentFile.Id, [Server.UserId]));
+        byte[] exported = await As(session, () => CourseManager.File_Export(sofId));
+
+        Assert.Contains(await As(session, () => CourseManager.File_ListTD()), f => f.Name == "timetable");
+        Assert.Equal([Server.UserId], await As(session, () => CourseManager.GetFileUsers(studentFile.Id)));
+        Assert.Contains("StudentOptionsData", System.Text.Encoding.UTF8.GetString(exported));
+    }
+
+    [Fact]
+    public async Task PreferencesFile_StudentsChooseSubjects_ThenExport()
+    {
+        var session = await Server.SignIn();
+        int studentId = SeedStudent("S" + Guid.NewGuid().ToString("N")[..8]);
+        var newFile = await NewPreferencesFile(session);
+        var file = (await As(session, () => PreferencesManager.File_Add([newFile]))).Single();
+        var subject = await As(session, () => PreferencesManager.Subject_New(file.Id, "HIS" + file.Id));
+        subject.Name = "History";
+        subject = Assert.Single(await As(session, () => PreferencesManager.Subject_Add(file.Id, [subject])));
+        var student = Assert.Single(await As(session, () => PreferencesManager.Student_Import(file.Id, [studentId])));
+        var group = Assert.Single(await As(session, () => PreferencesManager.Group_Add([new WP_Group { Code = "G1", Name = "Group 1", PreferenceTotal = 1 }], file.Id)));
+        var receipt = new WP_Receipt { FileID = file.Id, Type = SelteRia.Model.WebPreferences.WP_Receipt.ReceiptTypes.Preference, Preferences = [new WP_Preference { FileID = file.Id, GroupID = group.Id, SubjectID = subject.ID, Order = 1 }] };
+        await As(session, () => PreferencesManager.AddReceipt(student.ID, receipt));
+
+        byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, new WP_ExportOptions { Version = FileVersion.V9 }));
+
+        Assert.Contains($"<Code>{subject.Code}</Code>", System.Text.Encoding.UTF8.GetString(exported));
+        Assert.Equal(1, await As(session, () => PreferencesManager.Student_Count(file.Id)));
+    }
+
+    [Fact]
+    public async Task StudentOptionsFile_ImportSubjectsAndStudents_ThenUpdateAndDeleteAStudent()
+    {
+        var session = await Server.SignIn();
+        int subjectId = SeedSubject("GEO" + Guid.NewGuid().ToString("N")[..4]);
+        int studentId = SeedStudent("S" + Guid.NewGuid().ToString("N")[..8]);
+        var file = Assert.Single(await As(session, () => StudentOptions.File_Add([new SO_File { Name = "Options " + Guid.NewGuid() }])));
+
+        var subjects = await As(session, () => StudentOptions.Subject_Import(file.ID, [subjectId]));
+        var students = await As(session, () => StudentOptions.Student_Import(file.ID, [studentId]));
+        var student = Assert.Single(students.Students);
+        student.House = "Blue";
+        await As(session, () => StudentOptions.Student_Update(file.ID, [student]));
+        var listed = Assert.Single(await As(session, () => StudentOptions.Student_List(file.ID)));
+        await As(session, () => StudentOptions.Student_Delete(file.ID, [student.ID]));
+
+        Assert.Equal(subjectId, Assert.Single(subjects.Subjects).SubjectID);
+        Assert.Single(await As(session, () => StudentOptions.Option_List(file.ID)));
+        Assert.Equal("Blue", listed.House);
+        Assert.Equal(0, await As(session, () => StudentOptions.Student_Count(file.ID)));
+    }
+
+    /// <summary>
+    /// A share's record (its report file goes to the product's storage account, which Azure's management service
+    /// names: not here).
+    /// </summary>
+    [Fact]
+    public async Task SharedReport_ListUpdateAndDelete()
+    {
+        var session = await Server.SignIn();
+        Guid id = Guid.NewGuid();
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            db.ReportShares.Add(new ReportShare { ID = id, SchoolID = Server.SchoolId, CreatedByID = Server.UserId, CreatedOnDate = DateTime.UtcNow, Name = "Tallies", Title = "Tallies", Mime = "application/pdf", ExpireAfter = 7 });
+            db.SaveChanges();
+        }
+
+        var share = Assert.Single(await As(session, () => Sharing.List()), s => s.ID == id);
+        (share.Title, share.UserIDs) = ("Subject tallies", [Server.UserId]);
+        await As(session, () => Sharing.Update(share));
+        var read = await As(session, () => Sharing.Get(id));
+        await As(session, () => Sharing.Delete(id));
+
+        Assert.Equal("Subject tallies", read.Title);
+        Assert.DoesNotContain(await As(session, () => Sharing.List()), s => s.ID == id);
+    }
+
+    [Fact]
+    public async Task Dashboard_AddAndUpdate_RemovingIsForSupport()
+    {
+        var session = await Server.SignIn();
+        var dashboard = new Primary.Dashboard { Banner = new Primary.DashboardBanner { Token = "Welcome", Style = "plain", Colour = "blue", Enabled = true } };
+        dashboard.Widgets.Add(new Primary.Widget { Name = "Contacts", Enabled = true });
+
+        var added = await As(session, () => BrataZo.Client.Dashboard.Add(dashboard));
+        added.Banner.Token = "Hello";
+        await As(session, () => BrataZo.Client.Dashboard.Update(added));
+        var read = await As(session, () => BrataZo.Client.Dashboard.Get());
+
+        Assert.Equal("Hello", read.Banner.Token);
+        Assert.Equal("Contacts", Assert.Single(read.Widgets).Name);
+        // Removing the school's dashboard is for support users.
+        await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.Dashboard.Delete()));
+    }
+
+    [Fact]
+    public async Task PreferencesFileDigest_ChangesWithTheFiles_AndRecommendationsAreListed()
+    {
+        var session = await Server.SignIn();
+
+        var newFile = await NewPreferencesFile(session);
+        string before = await As(session, () => UIDigests.PMFileDigest());
+        await As(session, () => PreferencesManager.File_Add([newFile]));
+        string after = await As(session, () => UIDigests.PMFileDigest());
+
+        Assert.NotEqual(before, after);
+        Assert.NotNull(await As(session, () => BrataZo.Client.Recommendations.GetSchoolRecommendations()));
+    }
+
+    private static async Task<WP_File> NewPreferencesFile(Guid session)
+    {
+        var file = await As(session, () => PreferencesManager.File_New("Choices " + Guid.NewGuid()));
+        file.Code = Guid.NewGuid().ToString();
+        return file;
+    }
+
+    /// <summary>A new teacher of the file, given the class as the client sends a teacher's classes.</summary>
+    private static async Task<ST_Teacher> TeacherAllocatedTo(Guid session, int fileId, string code, int classId)
+    {
+        var teacher = await As(session, () => Staffing.Teacher_New(code));
+        (teacher.Title, teacher.FirstName, teacher.LastName, teacher.Gender) = ("Ms", "Tess", "Teacher", "F");
+        var allocated = JObject.FromObject(Assert.Single(await As(session, () => Staffing.Teacher_Add([teacher], fileId))));
+        allocated["Classes"] = JArray.FromObject(new[] { new { ClassID = classId, Load = 1, Current = true } });
+        return Assert.Single(await As(session, () => Staffing.Teacher_Update([allocated.ToObject<ST_Teacher>()])));
+    }
+
+    private static async Task<ST_File> StaffingFileWithSubject(Guid session, string subjectCode)
+    {
+        var file = (await As(session, () => Staffing.File_Add([new ST_File { Name = "Staffing " + Guid.NewGuid() }]))).Single();
+        await As(session, () => Staffing.Subject_Add([new ST_Subject { Code = subjectCode, Name = subjectCode + " subject", Instances = 1 }], file.Id));
+        return file;
+    }
+
+    /// <summary>A version 9 student options file holding one class of that code.</summary>
+    private static byte[] Sof9WithClass(string classCode) => System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSOF9())
+        .Replace("<Classes>", $"<Classes><SchoolClass><ClassCode>{classCode}</ClassCode><TeacherCode></TeacherCode></SchoolClass>"));
+
+    private static int SeedStudentOptionsFile(string name, byte[] data)
+    {
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var now = DateTime.UtcNow;
+        var sof = new Primary.SOFX { Name = name + ".sof9", DisplayName = name + ".sof9", SchoolID = Server.SchoolId, FolderID = Server.DailyOrganiserFolderId, Status = (int)Stateful.CurrentStatus.Normal, Version = (int)FileVersion.V9, FileData = data, CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId, PublishedBy = Server.UserId };
+        db.SOFXes.Add(sof);
+        db.SaveChanges();
+        return sof.ID;
+    }
+
+    private static int SeedTimetableFile()
+    {
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var now = DateTime.UtcNow;
+        var tdf = new Primary.TDFX { Name = "timetable.tdf9", DisplayName = "timetable.tdf9", SchoolID = Server.SchoolId, FolderID = Server.PublishedTimetablesFolderId, Status = (int)Stateful.CurrentStatus.Normal, Version = (int)FileVersion.V9, FileData = SystemIO.GetBlankTDF9(), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId, PublishedBy = Server.UserId };
+        db.TDFXes.Add(tdf);
+        db.SaveChanges();
+        return tdf.ID;
+    }
+
+    private static int SeedStudent(string code)
+    {
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var now = DateTime.UtcNow;
+        var person = new Primary.Person { Title = "", FirstName = "Sam", LastName = "Student", Gender = "M", Status = true, CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        person.SchoolPeople.Add(new Primary.SchoolPerson { SchoolID = Server.SchoolId });
+        var student = new Primary.Student { Code = code, BOSCode = "", YearLevel = "10", RollClass = "10A", HomeGroup = "", House = "Red", Key = Guid.NewGuid(), Person = person, CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        student.SchoolStudents.Add(new Primary.SchoolStudent { SchoolID = Server.SchoolId });
+        db.Students.Add(student);
+        db.SaveChanges();
+        return student.StudentID;
+    }
+
+    private static int SeedSubject(string code)
+    {
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var now = DateTime.UtcNow;
+        var subject = new Primary.Subject { SchoolID = Server.SchoolId, Code = code, Name = "Geography", NoOfSubgrids = 1, Key = Guid.NewGuid(), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        subject.SchoolSubjects = [new Primary.SchoolSubject { SchoolID = Server.SchoolId }];
+        db.Subjects.Add(subject);
+        db.SaveChanges();
+        return subject.ID;
+    }
+}
