@@ -253,6 +253,26 @@ namespace SelteRia.Business
             }
         }
 
+        /// <summary>
+        /// The consumer sessions of the application with that key, each with the last time one of its queues was
+        /// accessed.
+        /// </summary>
+        public static async Task<IEnumerable<SIFApplicationSession>> GetSIFApplicationSessions(string applicationKey, int requestorId)
+        {
+            using (var db = new TDSContext())
+            {
+                var sessions = await db.ConsumerSessions
+                    .Where(p => p.ApplicationKey == applicationKey)
+                    .Select(p => new { Session = p, LastAccess = p.SystemQueues.Max(q => (DateTime?)q.AccessedOn) })
+                    .ToArrayAsync();
+
+                // Security check
+                await DataAccessSecurity.CheckSIFApplicationSessionAccess(sessions.Select(a => a.Session.ID), requestorId);
+
+                return sessions.Select(a => new SIFApplicationSession(a.Session, a.LastAccess)).ToArray();
+            }
+        }
+
         public static async Task DeleteSIFApplicationSessions(long[] ids, int requestorId)
         {
             // Security check

@@ -9,7 +9,12 @@ using SelteRia.DBData.Primary.Model;
 namespace SelteRia.Messaging;
 
 public partial class Messaging {
-    public async Task<IEnumerable<MessagingDigest>> Inbox(int requestorId, int schoolId, int page, int pageSize) {
+    public Task<IEnumerable<MessagingDigest>> Inbox(int requestorId, int schoolId, int page, int pageSize) => Inbox(requestorId, schoolId, page, pageSize, Types.DistributionType.Email);
+
+    /// <summary>
+    /// A page of the school's messages with a distribution of the given type, newest first.
+    /// </summary>
+    public async Task<IEnumerable<MessagingDigest>> Inbox(int requestorId, int schoolId, int page, int pageSize, Types.DistributionType type) {
         // The access check runs before any message data is read.
         await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
@@ -35,7 +40,7 @@ public partial class Messaging {
             // Page is zero-based: page 2 with pageSize 20 skips 40 rows.
             var rows = await (from a in context.Messaging_Messages
                     join b in context.Messaging_Message_Distributions on a.Id equals b.MessageId
-                    where a.SchoolID == schoolId && b.Type == 1
+                    where a.SchoolID == schoolId && b.Type == (int)type
                     orderby a.CreateOn descending
                     select new {
                         // Content is cut to 2048 characters in the query, so long texts are not

@@ -116,5 +116,19 @@ namespace SelteRia.Messaging
 
             return result;
         }
+
+        /// <summary>
+        /// Deletes the message from the log, with its recipients, distributions and attachment links.
+        /// </summary>
+        public static async Task DeleteMessage(Guid id, int requestorId)
+        {
+            await DataAccessSecurity.CheckMessageAccess(id, requestorId);
+
+            using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Messaging))
+            {
+                context.Messaging_Messages.RemoveRange(await context.Messaging_Messages.Where(a => a.Id == id).ToArrayAsync());
+                await context.SaveChangesAsync();
+            }
+        }
     }
 }

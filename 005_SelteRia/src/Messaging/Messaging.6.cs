@@ -17,7 +17,12 @@ namespace SelteRia.Messaging
 {
     public partial class Messaging
     {
-        public static async Task<int> GetNewMessageCount(int schoolId, int requestorId)
+        public static Task<int> GetNewMessageCount(int schoolId, int requestorId) => GetMessageCount(schoolId, Types.DistributionType.TDS, requestorId);
+
+        /// <summary>
+        /// The school's messages with a distribution of the given type.
+        /// </summary>
+        public static async Task<int> GetMessageCount(int schoolId, Types.DistributionType type, int requestorId)
         {
 
             // Awaited before the context opens, so the access check completes before any message
@@ -29,7 +34,7 @@ namespace SelteRia.Messaging
             using (var norlavex = new TDSContext(TDSContext.ConnectionType.Messaging, false, true))
             {
                 // Inner join: messages without a distribution row are skipped, and a message with
-                // several Type 0 distributions counts once per row, since Select does not remove
+                // several distributions of the type counts once per row, since Select does not remove
                 // duplicates.
                 count = await norlavex.Messaging_Messages
                     .Join(
@@ -38,7 +43,7 @@ namespace SelteRia.Messaging
                         b => b.MessageId,
                         (a, b) => new { a, b }
                     )
-                    .Where(a => a.a.SchoolID == schoolId && a.b.Type == 0)
+                    .Where(a => a.a.SchoolID == schoolId && a.b.Type == (int)type)
                     .Select(a => a.a)
                     .CountAsync();
             }

@@ -489,5 +489,26 @@ namespace SelteRia.Messaging
 
             return ObjectHashing.HashObject(recents);
         }
+
+        /// <summary>
+        /// Hides the given messages for the current user: the user's own recipient rows go, and a message the user
+        /// sent goes whole while none of its distributions has been sent.
+        /// </summary>
+        /// <param name="messageIds">The messages being hidden</param>
+        /// <param name="requestorId">The user performing the action</param>
+        public static async Task Delete(IEnumerable<Guid> messageIds, int requestorId)
+        {
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging))
+            {
+                db.Messaging_Recipients.RemoveRange(await db.Messaging_Recipients
+                    .Where(a => messageIds.Contains(a.MessageId) && a.Type == (int)Types.RecipientType.User && a.RecipientID == requestorId)
+                    .ToArrayAsync());
+                db.Messaging_Messages.RemoveRange(await db.Messaging_Messages
+                    .Where(a => messageIds.Contains(a.Id) && a.Sender == requestorId && !a.Messaging_Message_Distributions.Any(b => b.Sent.HasValue))
+                    .ToArrayAsync());
+
+                await db.SaveChangesAsync();
+            }
+        }
     }
 }
