@@ -790,7 +790,7 @@ namespace SelteRia.Business
                     email in await db.PersonEmailAddresses.Where(p =>
                         p.PersonID.Equals(personId) &&
                         p.RecycledOn.HasValue.Equals(
-                            notRecycled
+                            !notRecycled
                         )
                     ).ToArrayAsync()
                 )

@@ -47,7 +47,7 @@ namespace SelteRia.Business
         {
             using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                return await ctx.SchoolRooms.Include(a => a.Room).AnyAsync(a => a.SchoolID == schoolId && a.RoomID != id && !a.Room.IsArchived && a.Room.Code.Equals(code, StringComparison.CurrentCultureIgnoreCase));
+                return await ctx.SchoolRooms.Include(a => a.Room).AnyAsync(a => a.SchoolID == schoolId && a.RoomID != id && !a.Room.IsArchived && a.Room.Code.ToLower() == code.ToLower());
             }
         }
 

@@ -8,6 +8,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Storage;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.Extensions.Logging;
 using ZenvaFen;
 using ZenvaFen.Security;
@@ -198,8 +199,10 @@ namespace SelteRia.DBData.Primary
                     .EnableSensitiveDataLogging();
                 else
                 {
+                    // The entities the business layer returns are read (serialised) after their context is closed: a
+                    // navigation not loaded by then stays unloaded rather than throwing.
                     if (!this._noLazy)
-                        optionsBuilder.UseLazyLoadingProxies();
+                        optionsBuilder.UseLazyLoadingProxies().ConfigureWarnings(w => w.Ignore(CoreEventId.LazyLoadOnDisposedContextWarning));
                     if (IsPostgreSQL)
                         optionsBuilder.UseNpgsql(_connectionString ?? "Name=TDS", options => options.ExecutionStrategy(d => new ReadWholeResults(d)));
                     else

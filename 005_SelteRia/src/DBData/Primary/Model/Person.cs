@@ -41,7 +41,7 @@ namespace SelteRia.DBData.Primary.Model
         /// </summary>
         [Required]
         [StringLength(15)]
-        public string Title { get; set; }
+        public string Title { get; set; } = "";
         [Required]
         [StringLength(255)]
         public string FirstName { get; set; }
@@ -70,10 +70,11 @@ namespace SelteRia.DBData.Primary.Model
         public int EditedBy { get; set; }
         /// <summary>
         /// Status is declared nullable in C#, but Required makes the column non-null, so saving a
-        /// null value fails validation.
+        /// null value fails validation. A new person starts live (true) and untitled (""), as the
+        /// adders that name neither expect.
         /// </summary>
         [Required]
-        public bool? Status { get; set; }
+        public bool? Status { get; set; } = true;
         /// <summary>
         /// A null RecycledOn and RecycledBy mean the person is live. RecycledBy is indexed for
         /// lookups.

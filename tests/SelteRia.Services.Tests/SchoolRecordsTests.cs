@@ -1,0 +1,379 @@
+using System.Text;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging.Abstractions;
+using SelteRia.Business;
+using SelteRia.DataManagers;
+using SelteRia.DBData.Authentication;
+using SelteRia.DBData.Primary;
+using SelteRia.DBData.Primary.Model;
+using SelteRia.Messaging;
+using SelteRia.Model;
+using SelteRia.Model.Email;
+using ZenvaFen;
+using ZenvaFen.Security.Errors;
+using Contact = SelteRia.Model.Contact;
+using EmailAddress = SelteRia.Model.EmailAddress;
+using Student = SelteRia.Model.Student;
+using Teacher = SelteRia.Model.Teacher;
+
+namespace SelteRia.Services.Tests;
+
+/// <summary>
+/// What the school-record jobs read beyond the fixture: the messaging database the server names (made from the model
+/// with its stand-in procedures, as the sign-in and school databases are), the user's right to send messages (a group
+/// with the messaging permission at admin scope), the system's generic e-mail template, a country and a query field
+/// (reference data), and another school's room.
+/// The fixture seeds its rows with fixed keys: the key sequences are moved past them so the jobs' own rows get new ones.
+/// </summary>
+public sealed class SchoolRecordsSeed
+{
+    public const int OtherSchoolId = 2;
+    public int OtherSchoolRoomId { get; }
+    public int QueryFieldId { get; }
+
+    public SchoolRecordsSeed()
+    {
+        string messaging = ZenvaFen.Settings.Settings.GetSetting("MessagingDatabaseName", "");
+        Server.Drop(messaging);
+        using (var db = new TDSContext(messaging, noRetry: true))
+            db.Database.EnsureCreated();
+        InitialiseSPs.InitialiseSingleSeparatedDB(messaging).Wait();
+
+        using var school = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        foreach (var table in new[] { "Person", "Address", "Campus", "TermDates" })
+            school.Database.ExecuteSqlRaw($"SELECT setval(pg_get_serial_sequence('\"{table}\"', 'ID'), (SELECT MAX(\"ID\") FROM \"{table}\"))");
+        // A new client system takes the key of its sign-in application.
+        using (var auth = AuthContext.GetContext(noRetry: true).Result)
+            auth.Database.ExecuteSqlRaw("SELECT setval(pg_get_serial_sequence('\"Applications\"', 'ApplicationID'), {0})", (long)school.ClientSystems.Max(c => c.ID));
+        var now = DateTime.UtcNow;
+        var group = new UserGroup { GroupName = "Messaging", SchoolID = Server.SchoolId, ReadAdminPermissions = 1L << (int)ZenvaFen.Security.Security.Permission.Messaging, WriteAdminPermissions = 1L << (int)ZenvaFen.Security.Security.Permission.Messaging };
+        school.UserGroups.Add(group);
+        school.SaveChanges();
+        school.UserGroupMemberships.Add(new UserGroupMembership { UserID = Server.UserId, GroupID = group.ID });
+        school.EmailTemplates.Add(new EmailTemplate { ClientSystemID = 1, Name = "GenericEmailTemplate", Subject = "[EmailTitle]", Body = "<h1>[EmailTitle]</h1>[EmailContent]", CreatedBy = Server.UserId, EditedBy = Server.UserId, CreatedOn = now, EditedOn = now });
+        // The lookups a new address points at, and a field a query filter is on (reference data the fixture lacks).
+        if (!school.Countries.Any())
+            school.Countries.Add(new Country { Name = "Australia", Code = 61, States = { new State { Name = "NSW" } } });
+        var field = new QueryField { Name = "Teacher code", Table = "Teacher", Field = "Code", DataType = 0 };
+        school.QueryFields.Add(field);
+        school.Schools.Add(new School { ID = OtherSchoolId, Name = "Other School", DisplayName = "Other School", Key = "other", Timezone = "UTC", Status = true });
+        var room = new Room { SchoolID = OtherSchoolId, Code = "O1", Name = "Other room", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        school.Rooms.Add(room);
+        school.SaveChanges();
+        OtherSchoolRoomId = room.ID;
+        QueryFieldId = field.ID;
+    }
+}
+
+/// <summary>
+/// The school-record jobs through 001's wrappers as a client calls them: school data, people and their contact
+/// details, messages and their logs, templates and mail servers, scheduled tasks, change logs, LISS and SIF, queries.
+/// </summary>
+[Collection("Server")]
+public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRecordsSeed>
+{
+    private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
+    private static Task As(Guid session, Func<Task> call) => CallContext.CallInAuthContext(session, call);
+
+    [Fact]
+    public async Task Rooms_AddCheckCodeUpdateArchiveDelete()
+    {
+        var session = await Server.SignIn();
+
+        var room = (await As(session, () => BrataZo.Client.Rooms.Add([new Room { Code = "LAB1", Name = "Lab" }]))).Single();
+        Assert.True(await As(session, () => BrataZo.Client.Rooms.RoomCodeInUse("lab1", 0)));
+        Assert.False(await As(session, () => BrataZo.Client.Rooms.RoomCodeInUse("LAB1", room.ID)));
+        room.Name = "Science lab";
+        await As(session, () => BrataZo.Client.Rooms.Update([room]));
+        Assert.Contains(await As(session, () => BrataZo.Client.Rooms.List()), r => r.ID == room.ID && r.Name == "Science lab");
+
+        await As(session, () => BrataZo.Client.Rooms.Archive([room.ID]));
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.Rooms.List()), r => r.ID == room.ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.Rooms.Archives()), r => r.ID == room.ID);
+        await As(session, () => BrataZo.Client.Rooms.Delete([room.ID]));
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.Rooms.Archives()), r => r.ID == room.ID);
+    }
+
+    [Fact]
+    public async Task Subjects_AddCheckCodeUpdateArchive()
+    {
+        var session = await Server.SignIn();
+
+        var subject = (await As(session, () => BrataZo.Client.Subjects.Add([new Subject { Code = "MAT", Name = "Maths" }]))).Single();
+        Assert.True(await As(session, () => BrataZo.Client.Subjects.SubjectCodeInUse("MAT", 0)));
+        subject.Name = "Mathematics";
+        await As(session, () => BrataZo.Client.Subjects.Update([subject]));
+        await As(session, () => BrataZo.Client.Subjects.Archive([subject.ID]));
+
+        Assert.Contains(await As(session, () => BrataZo.Client.Subjects.Archives()), s => s.ID == subject.ID && s.Name == "Mathematics");
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.Subjects.List()), s => s.ID == subject.ID);
+    }
+
+    [Fact]
+    public async Task Teachers_AddCheckCodeRecycleRestoreArchive()
+    {
+        var session = await Server.SignIn();
+
+        var teacher = (await As(session, () => BrataZo.Client.Teachers.Add([new Teacher { Code = "ABR", Title = "Ms", FirstName = "Ann", LastName = "Brown", Gender = "F", Emails = [], Addresses = [], Numbers = [] }]))).Single();
+        Assert.True(await As(session, () => BrataZo.Client.Teachers.TeacherCodeInUse("ABR", 0)));
+        await As(session, () => BrataZo.Client.Teachers.Recycle([teacher.ID]));
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.Teachers.List()), t => t.ID == teacher.ID);
+        await As(session, () => BrataZo.Client.Teachers.Restore([teacher.ID]));
+        Assert.Contains(await As(session, () => BrataZo.Client.Teachers.List()), t => t.ID == teacher.ID && t.LastName == "Brown");
+
+        await As(session, () => BrataZo.Client.Teachers.Archive([teacher.ID]));
+        Assert.Contains(await As(session, () => BrataZo.Client.Teachers.Archives()), t => t.ID == teacher.ID);
+    }
+
+    [Fact]
+    public async Task Students_AddUpdateCount()
+    {
+        var session = await Server.SignIn();
+        int before = await As(session, () => BrataZo.Client.Students.Count());
+
+        var student = (await As(session, () => BrataZo.Client.Students.Add([new Student { Code = "S100", FirstName = "Sam", LastName = "Stone", Gender = "M", YearLevel = "7", Emails = [], Addresses = [], Numbers = [] }]))).Single();
+        student.LastName = "Stoner";
+        await As(session, () => BrataZo.Client.Students.Update([student]));
+
+        Assert.True(await As(session, () => BrataZo.Client.Students.StudentCodeInUse("S100", 0)));
+        Assert.Equal(before + 1, await As(session, () => BrataZo.Client.Students.Count()));
+        Assert.Contains(await As(session, () => BrataZo.Client.Students.List()), s => s.ID == student.ID && s.LastName == "Stoner");
+    }
+
+    [Fact]
+    public async Task AreasFacultiesYearLevels_AddUpdateList()
+    {
+        var session = await Server.SignIn();
+
+        var area = (await As(session, () => BrataZo.Client.Areas.Add([new Area { Code = "OVAL", Name = "Oval" }]))).Single();
+        area.Name = "Top oval";
+        await As(session, () => BrataZo.Client.Areas.Update([area]));
+        var faculty = (await As(session, () => BrataZo.Client.Faculties.Add([new Faculty { Code = "SCI", Name = "Science" }]))).Single();
+        faculty.Name = "Sciences";
+        await As(session, () => BrataZo.Client.Faculties.Update([faculty]));
+        var year = (await As(session, () => BrataZo.Client.YearLevels.Add([new YearLevel { Code = "Y7", Name = "Year 7" }]))).Single();
+        year.Name = "Year Seven";
+        await As(session, () => BrataZo.Client.YearLevels.Update([year]));
+
+        Assert.True(await As(session, () => BrataZo.Client.Areas.AreaCodeInUse("OVAL", 0)));
+        Assert.Contains(await As(session, () => BrataZo.Client.Areas.List()), a => a.ID == area.ID && a.Name == "Top oval");
+        Assert.Contains(await As(session, () => BrataZo.Client.Faculties.List()), f => f.ID == faculty.ID && f.Name == "Sciences");
+        Assert.Contains(await As(session, () => BrataZo.Client.YearLevels.List()), y => y.ID == year.ID && y.Name == "Year Seven");
+    }
+
+    [Fact]
+    public async Task TermDatesList_AndACampusPastTheLimitIsRefused()
+    {
+        var session = await Server.SignIn();
+
+        Assert.Contains(await As(session, () => BrataZo.Client.TermDates.List()), t => t.Year == DateTime.UtcNow.Year && t.Ranges.Any());
+
+        // The school's campus limit (one, unless its settings say otherwise) stays in force.
+        var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.Campuses.Add([new Campus { Name = "North" }])));
+        Assert.Contains("exceed your configured limit", refused.Response);
+    }
+
+    [Fact]
+    public async Task OrganisationUnits_AddList_AndEditingIsForAdministrators()
+    {
+        var session = await Server.SignIn();
+        string type = (await As(session, () => BrataZo.Client.OrganisationUnits.Types())).First();
+
+        var unit = (await As(session, () => BrataZo.Client.OrganisationUnits.Add([new OrganisationUnit { Name = "Junior school", Type = Enum.Parse<OrganisationUnitType>(type) }]))).Single();
+        Assert.Contains(await As(session, () => BrataZo.Client.OrganisationUnits.List()), u => u.ID == unit.ID && u.Name == "Junior school");
+
+        unit.Name = "Junior campus";
+        var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.OrganisationUnits.Update([unit])));
+        Assert.Contains("You do not have access to OrganisationUnit", refused.Response);
+    }
+
+    [Fact]
+    public async Task PersonContactDetails_AddUpdateList()
+    {
+        var session = await Server.SignIn();
+        const int person = Server.UserId;
+
+        var address = await As(session, () => BrataZo.Client.Addresses.AddPersonNew(person));
+        address.Line1 = "2 Home Street";
+        await As(session, () => BrataZo.Client.Addresses.Update([address]));
+        var email = await As(session, () => BrataZo.Client.EmailAddresses.AddPersonNew(person, "tess@school.example"));
+        var number = await As(session, () => BrataZo.Client.PhoneNumbers.AddNew(person));
+        var contact = (await As(session, () => BrataZo.Client.Contacts.Add([new Contact { OwnerID = person, FirstName = "Pat", LastName = "Parent", Gender = "F", Emails = [new EmailAddress { Address = "pat@home.example", Primary = true }], Addresses = [], Numbers = [] }]))).Single();
+
+        Assert.Contains(await As(session, () => BrataZo.Client.Addresses.List(person)), a => a.ID == address.ID && a.Line1 == "2 Home Street");
+        Assert.Contains(await As(session, () => BrataZo.Client.EmailAddresses.ListPerson(person)), e => e.ID == email.ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.PhoneNumbers.List(person)), n => n.ID == number.ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.Contacts.List(person)), c => c.ID == contact.ID && c.LastName == "Parent");
+    }
+
+    [Fact]
+    public async Task SchoolResources_AddFindRecycleRestore()
+    {
+        var session = await Server.SignIn();
+
+        var resource = (await As(session, () => BrataZo.Client.SchoolResources.Add([new TDS_SchoolResource { SchoolID = Server.SchoolId, Name = "logo", Filename = "logo.png", ResourceData = "iVBORw0KGgo=" }]))).Single();
+        Assert.Equal(resource.ID, (await As(session, () => BrataZo.Client.SchoolResources.Find("logo"))).ID);
+        await As(session, () => BrataZo.Client.SchoolResources.Recycle(resource.ID));
+        Assert.Contains(await As(session, () => BrataZo.Client.SchoolResources.ListRecycled()), r => r.ID == resource.ID);
+        await As(session, () => BrataZo.Client.SchoolResources.Restore(resource.ID));
+
+        Assert.Contains(await As(session, () => BrataZo.Client.SchoolResources.List()), r => r.ID == resource.ID);
+    }
+
+    [Fact]
+    public async Task Message_SentInApp_IsStoredInTheThread_AndDeletedForTheUser()
+    {
+        var session = await Server.SignIn();
+        var message = new Message { Title = "Timetable", Content = "The new timetable is out", Distribution = [Types.DistributionType.TDS], Recipients = [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = Server.UserId }] };
+
+        await As(session, () => BrataZo.Client.Messaging.Send(message));
+        var thread = await As(session, () => BrataZo.Client.Messaging.GetThread([Server.UserId], 0));
+        var sent = Assert.Single(thread, m => m.Message == "The new timetable is out");
+        Assert.Contains(await As(session, () => BrataZo.Client.MessagingLogs.GetInternalLogList(0, 20)), m => m.Id == sent.Id);
+
+        await As(session, () => BrataZo.Client.Messaging.Delete([sent.Id!.Value]));
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.Messaging.GetThread([Server.UserId], 0)), m => m.Id == sent.Id);
+    }
+
+    [Fact]
+    public async Task GenericEmail_IsStoredInTheEmailLog()
+    {
+        var session = await Server.SignIn();
+        int before = await As(session, () => BrataZo.Client.MessagingLogs.GetEmailLogCount());
+
+        await As(session, () => BrataZo.Client.EmailTemplates.SendGenericEmail("Results", "Results", "Your results are ready", [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = Server.UserId }], []));
+
+        Assert.Equal(before + 1, await As(session, () => BrataZo.Client.MessagingLogs.GetEmailLogCount()));
+        var logged = (await As(session, () => BrataZo.Client.MessagingLogs.GetEmailLogList(0, 20))).First(m => m.Subject == "Results");
+        Assert.Contains("Your results are ready", (await As(session, () => BrataZo.Client.MessagingLogs.GetEmailLog(logged.Id))).Body);
+    }
+
+    [Fact]
+    public async Task EmailTemplatesAndServer_AddUpdate()
+    {
+        var session = await Server.SignIn();
+
+        var template = (await As(session, () => BrataZo.Client.EmailTemplates.TemplateAdd([new MessageTemplate { Name = "Welcome", Subject = "Welcome", Body = "<p>Hello</p>", Attachments = [] }]))).Single();
+        template.Subject = "Welcome aboard";
+        await As(session, () => BrataZo.Client.EmailTemplates.TemplateUpdate([template]));
+        var server = await As(session, () => BrataZo.Client.EmailServers.Add(new TDS_EmailServer { Address = "127.0.0.1", Port = 2525, SendFromAddresses = [] }));
+        server.Port = 2526;
+        await As(session, () => BrataZo.Client.EmailServers.Update(server));
+
+        Assert.Contains(await As(session, () => BrataZo.Client.EmailTemplates.TemplateList()), t => t.ID == template.ID && t.Subject == "Welcome aboard");
+        Assert.Equal(2526, (await As(session, () => BrataZo.Client.EmailServers.Get())).Port);
+    }
+
+    [Fact]
+    public async Task ScheduledTask_WithOccurrenceAndPublishAction_RecycleRestore()
+    {
+        var session = await Server.SignIn();
+
+        var task = await As(session, () => BrataZo.Client.Tasks.New("Nightly publish"));
+        task = (await As(session, () => BrataZo.Client.Tasks.Add([task]))).Single();
+        var occurrence = await As(session, () => BrataZo.Client.TaskOccurrences.New(task.ID));
+        occurrence = (await As(session, () => BrataZo.Client.TaskOccurrences.Add([occurrence]))).Single();
+        var action = await As(session, () => BrataZo.Client.TaskActions.NewPublishAction(task.ID));
+        action = (await As(session, () => BrataZo.Client.TaskActions.AddPublishAction([action]))).Single();
+        await As(session, () => BrataZo.Client.Tasks.Recycle(task.ID));
+        Assert.Contains(await As(session, () => BrataZo.Client.Tasks.ListRecycled()), t => t.ID == task.ID);
+        await As(session, () => BrataZo.Client.Tasks.Restore(task.ID));
+
+        Assert.Equal(task.ID, (await As(session, () => BrataZo.Client.Tasks.Find("Nightly publish"))).ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.TaskOccurrences.ListForTask(task.ID)), o => o.ID == occurrence.ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.TaskActions.ListPublishActionForTask(task.ID)), a => a.ID == action.ID);
+    }
+
+    [Fact]
+    public async Task ChangeLog_RecordsAnAddedRoom()
+    {
+        var session = await Server.SignIn();
+
+        await As(session, () => BrataZo.Client.Rooms.Add([new Room { Code = "LOG1", Name = "Logged room" }]));
+
+        Assert.True(await As(session, () => BrataZo.Client.Logs.CountLogData(BrataZo.Services.DataType.Room)) > 0);
+        Assert.Contains(await As(session, () => BrataZo.Client.Logs.GetMutliLogData([BrataZo.Services.DataType.Room, BrataZo.Services.DataType.Subject], 0, 50)), e => e.Message.Contains("LOG1"));
+    }
+
+    [Fact]
+    public async Task LissConsumption_AddUpdateResolutionRulesDelete()
+    {
+        var session = await Server.SignIn();
+        var consumption = await As(session, () => BrataZo.Client.LISS.LISSConsumptionNew());
+        consumption.SchoolName = "Test School";
+        consumption.ProviderUrl = "http://127.0.0.1:1/liss";
+
+        consumption = (await As(session, () => BrataZo.Client.LISS.LISSConsumptionAdd([consumption]))).Single();
+        consumption.SchoolName = "Test School North";
+        await As(session, () => BrataZo.Client.LISS.LISSConsumptionUpdate([consumption]));
+        Assert.Equal("Test School North", (await As(session, () => BrataZo.Client.LISS.LISSConsumptionGet(consumption.Id))).SchoolName);
+        Assert.Empty(await As(session, () => BrataZo.Client.LISSResolutions.LISSResolutionRuleList(consumption.Id)));
+
+        await As(session, () => BrataZo.Client.LISS.LISSConsumptionDelete(consumption.Id));
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.LISS.LISSConsumptionList()), c => c.Id == consumption.Id);
+    }
+
+    [Fact]
+    public async Task SifApplicationAndConsumption_AddListDelete()
+    {
+        var session = await Server.SignIn();
+        var application = await As(session, () => BrataZo.Client.SIF.SIFNew());
+        var consumption = await As(session, () => BrataZo.Client.SIF.SIFConsumptionNew());
+        consumption.Name = "Student records";
+        consumption.CampusID = (await As(session, () => BrataZo.Client.Campuses.List())).First().ID;
+        consumption.ProviderURL = "http://127.0.0.1:1/sif";
+
+        application = (await As(session, () => BrataZo.Client.SIF.SIFAdd([application]))).Single();
+        consumption = (await As(session, () => BrataZo.Client.SIF.SIFConsumptionAdd([consumption]))).Single();
+        Assert.Contains(await As(session, () => BrataZo.Client.SIF.SIFList()), a => a.ID == application.ID);
+        Assert.Empty(await As(session, () => BrataZo.Client.SIF.SIFSessionList(application.ApplicationKey)));
+        Assert.Equal("Student records", (await As(session, () => BrataZo.Client.SIF.SIFConsumptionGet(consumption.ID))).Name);
+
+        await As(session, () => BrataZo.Client.SIF.SIFDelete([application.ID]));
+        await As(session, () => BrataZo.Client.SIF.SIFConsumptionDelete([consumption.ID]));
+        Assert.Equal(0, await As(session, () => BrataZo.Client.SIF.SIFCount()));
+    }
+
+    [Fact]
+    public async Task SavedQueryAndFilter_AddGetList()
+    {
+        var session = await Server.SignIn();
+        var query = await As(session, () => Task.Run(() => BrataZo.Client.Queries.GetNew()));
+        query.Name = "Teachers without e-mail";
+        var filter = await As(session, () => Task.Run(() => BrataZo.Client.QueryFilters.GetNew()));
+        filter.Name = "Absent today";
+        filter.QueryFieldID = seed.QueryFieldId;
+
+        query = await As(session, () => Task.Run(() => BrataZo.Client.Queries.Add(query)));
+        filter = await As(session, () => Task.Run(() => BrataZo.Client.QueryFilters.Add(filter)));
+
+        Assert.Equal("Teachers without e-mail", (await As(session, () => Task.Run(() => BrataZo.Client.Queries.Get(query.Id)))).Name);
+        Assert.Contains(await As(session, () => Task.Run(() => BrataZo.Client.QueryFilters.List())), f => f.Id == filter.Id);
+        Assert.Equal("Teacher code", (await As(session, () => Task.Run(() => BrataZo.Client.QueryFields.Get(seed.QueryFieldId)))).Name);
+    }
+
+    [Fact]
+    public async Task Rooms_ImportFromTDF()
+    {
+        var session = await Server.SignIn();
+        string xml = Encoding.UTF8.GetString(SystemIO.GetBlankTDF9()).Replace("<Rooms>",
+            $"<Rooms><Room><RoomCode>IMP</RoomCode><RoomName>Imported</RoomName><RoomSeats>30</RoomSeats><SiteNo>0</SiteNo><RoomNotes></RoomNotes><RoomNo>0</RoomNo><MyGuid>{Guid.NewGuid()}</MyGuid></Room>");
+        TDF tdf = null!;
+        await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, async () => tdf = await TDFFileManager.Add(Server.SchoolId, Server.PublishedTimetablesFolderId,
+            Encoding.UTF8.GetBytes(xml), null, null, "rooms.tdf9", "rooms.tdf9", TDS_SystemFileDetails.FileVersion.V9, Server.UserId, session, NullLogger.Instance));
+
+        await As(session, () => BrataZo.Client.Rooms.ImportFromTDF(tdf.ID));
+
+        Assert.Contains(await As(session, () => BrataZo.Client.Rooms.List()), r => r.Code == "IMP" && r.Name == "Imported" && r.Capacity == 30);
+    }
+
+    [Fact]
+    public async Task AnotherSchoolsRoom_IsRefused()
+    {
+        var session = await Server.SignIn();
+
+        var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.Rooms.Update([new Room { ID = seed.OtherSchoolRoomId, Code = "O1", Name = "Mine now" }])));
+
+        Assert.Contains("You do not have access to the rooms", refused.Response);
+    }
+}
