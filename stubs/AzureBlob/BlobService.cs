@@ -60,7 +60,7 @@ public sealed class BlobService : IDisposable
                 if (!Directory.Exists(container)) { await Error(response, 404, "ContainerNotFound"); return; }
                 var list = new StringBuilder($"<?xml version=\"1.0\" encoding=\"utf-8\"?><EnumerationResults ServiceEndpoint=\"{BlobEndpoint}/\" ContainerName=\"{parts[1]}\"><Blobs>");
                 foreach (var file in new DirectoryInfo(container).GetFiles().OrderBy(f => f.Name, StringComparer.Ordinal))
-                    list.Append($"<Blob><Name>{SecurityElement.Escape(file.Name)}</Name><Properties><Last-Modified>{file.LastWriteTimeUtc:R}</Last-Modified><Etag>{ETag(file)}</Etag><Content-Length>{file.Length}</Content-Length><Content-Type>application/octet-stream</Content-Type><BlobType>BlockBlob</BlobType><LeaseStatus>unlocked</LeaseStatus><LeaseState>available</LeaseState></Properties></Blob>");
+                    list.Append($"<Blob><Name>{SecurityElement.Escape(file.Name)}</Name><Properties><Creation-Time>{file.CreationTimeUtc:R}</Creation-Time><Last-Modified>{file.LastWriteTimeUtc:R}</Last-Modified><Etag>{ETag(file)}</Etag><Content-Length>{file.Length}</Content-Length><Content-Type>application/octet-stream</Content-Type><BlobType>BlockBlob</BlobType><LeaseStatus>unlocked</LeaseStatus><LeaseState>available</LeaseState></Properties></Blob>");
                 list.Append("</Blobs><NextMarker /></EnumerationResults>");
                 await Write(response, 200, "application/xml", Encoding.UTF8.GetBytes(list.ToString()));
             }

@@ -285,14 +285,20 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
-    public async Task ChangeLog_RecordsAnAddedRoom()
+    public async Task ChangeLog_RecordsAnAddedRoom_AndAnArchivedLogIsListedAndRead()
     {
         var session = await Server.SignIn();
+        // An archive as the log archiving job leaves it in the school's archive storage.
+        string archive = $"School{Server.SchoolId}-LogArchive-01012030";
+        await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, async () =>
+            await ZenvaFen.Azure.StorageManagement.SetSchoolArchiveBlob(Server.SchoolId, archive, Encoding.UTF8.GetBytes("archived log"), await AzureStorage.GetConnString(Server.SchoolId)));
 
         await As(session, () => BrataZo.Client.Rooms.Add([new Room { Code = "LOG1", Name = "Logged room" }]));
 
         Assert.True(await As(session, () => BrataZo.Client.Logs.CountLogData(BrataZo.Services.DataType.Room)) > 0);
         Assert.Contains(await As(session, () => BrataZo.Client.Logs.GetMutliLogData([BrataZo.Services.DataType.Room, BrataZo.Services.DataType.Subject], 0, 50)), e => e.Message.Contains("LOG1"));
+        Assert.Contains(await As(session, () => BrataZo.Client.LogArchives.GetArchiveLogList()), a => a.Name == archive);
+        Assert.Equal("archived log", Encoding.UTF8.GetString(Convert.FromBase64String(await As(session, () => BrataZo.Client.LogArchives.GetArchiveFile(archive, fromLink: true)))));
     }
 
     [Fact]
