@@ -19,32 +19,18 @@ using Teacher = SelteRia.Model.Teacher;
 namespace SelteRia.Services.Tests;
 
 /// <summary>
-/// What the school-record jobs read beyond the fixture: the messaging database the server names (made from the model
-/// with its stand-in procedures, as the sign-in and school databases are), the user's right to send messages (a group
-/// with the messaging permission at admin scope), the system's generic e-mail template, a country and a query field
-/// (reference data), and another school's room.
-/// The fixture seeds its rows with fixed keys: the key sequences are moved past them so the jobs' own rows get new ones.
+/// What the school-record jobs read beyond the fixture: the user's right to send messages (a group with the messaging
+/// permission at admin scope), the system's generic e-mail template, a country and a query field (reference data),
+/// and another school's room.
 /// </summary>
 public sealed class SchoolRecordsSeed
 {
-    public const int OtherSchoolId = 2;
     public int OtherSchoolRoomId { get; }
     public int QueryFieldId { get; }
 
     public SchoolRecordsSeed()
     {
-        string messaging = ZenvaFen.Settings.Settings.GetSetting("MessagingDatabaseName", "");
-        Server.Drop(messaging);
-        using (var db = new TDSContext(messaging, noRetry: true))
-            db.Database.EnsureCreated();
-        InitialiseSPs.InitialiseSingleSeparatedDB(messaging).Wait();
-
         using var school = new TDSContext(Server.SchoolDatabase, noRetry: true);
-        foreach (var table in new[] { "Person", "Address", "Campus", "TermDates" })
-            school.Database.ExecuteSqlRaw($"SELECT setval(pg_get_serial_sequence('\"{table}\"', 'ID'), (SELECT MAX(\"ID\") FROM \"{table}\"))");
-        // A new client system takes the key of its sign-in application.
-        using (var auth = AuthContext.GetContext(noRetry: true).Result)
-            auth.Database.ExecuteSqlRaw("SELECT setval(pg_get_serial_sequence('\"Applications\"', 'ApplicationID'), {0})", (long)school.ClientSystems.Max(c => c.ID));
         var now = DateTime.UtcNow;
         var group = new UserGroup { GroupName = "Messaging", SchoolID = Server.SchoolId, ReadAdminPermissions = 1L << (int)ZenvaFen.Security.Security.Permission.Messaging, WriteAdminPermissions = 1L << (int)ZenvaFen.Security.Security.Permission.Messaging };
         school.UserGroups.Add(group);
@@ -56,8 +42,7 @@ public sealed class SchoolRecordsSeed
             school.Countries.Add(new Country { Name = "Australia", Code = 61, States = { new State { Name = "NSW" } } });
         var field = new QueryField { Name = "Teacher code", Table = "Teacher", Field = "Code", DataType = 0 };
         school.QueryFields.Add(field);
-        school.Schools.Add(new School { ID = OtherSchoolId, Name = "Other School", DisplayName = "Other School", Key = "other", Timezone = "UTC", Status = true });
-        var room = new Room { SchoolID = OtherSchoolId, Code = "O1", Name = "Other room", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        var room = new Room { SchoolID = Server.OtherSchoolId, Code = "O1", Name = "Other room", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
         school.Rooms.Add(room);
         school.SaveChanges();
         OtherSchoolRoomId = room.ID;

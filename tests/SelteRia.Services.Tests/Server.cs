@@ -87,7 +87,8 @@ public sealed class Server : IDisposable
             // No queue here: the worker's steps are tested beside it (SelteRia.Worker.Tests).
             ["CALLANIX:ServiceBusConnection"] = "",
             ["CALLANIX:PrimaryDatabaseName"] = SchoolDatabase,
-            ["CALLANIX:MessagingDatabaseName"] = Prefix + "_services_messaging",
+            // Messages are kept in the primary database, as the server's appsettings.json keeps them.
+            ["CALLANIX:MessagingDatabaseName"] = SchoolDatabase,
             ["CALLANIX:AuthenticationDatabaseName"] = AuthDatabase,
             ["CALLANIX:TDS_ServicesPath"] = address,
             ["CALLANIX:SystemToken"] = SystemToken.ToString(),
