@@ -176,7 +176,7 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     public async Task PersonContactDetails_AddUpdateList()
     {
         var session = await Server.SignIn();
-        const int person = Server.UserId;
+        int person = Server.PersonId;
 
         var address = await As(session, () => BrataZo.Client.Addresses.AddPersonNew(person));
         address.Line1 = "2 Home Street";

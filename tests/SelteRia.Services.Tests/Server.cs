@@ -44,6 +44,8 @@ public sealed class Server : IDisposable
     /// <summary>Another school than the teacher's: the system school 005's Initialise seeds ("TDS Server", key 1).</summary>
     public const int OtherSchoolId = 1;
     public static int UserId { get; private set; }
+    /// <summary>The teacher's person.</summary>
+    public static int PersonId { get; private set; }
     /// <summary>The desktop app's client system (its SystemToken setting): a client system with no product subscription.</summary>
     public static int DesktopSystemId { get; private set; }
     public static int PublishedTimetablesFolderId { get; private set; }
@@ -153,6 +155,7 @@ public sealed class Server : IDisposable
         db.SaveChanges();
         db.Users.Add(new Primary.User { UserID = UserId, PersonID = person.ID, Username = Username, PasswordSalt = salt, Password = password, WorkTitle = "Teacher", CreatedOn = now, CreatedBy = admin, EditedOn = now, EditedBy = admin });
         db.SchoolPeople.Add(new Primary.SchoolPerson { SchoolID = SchoolId, PersonID = person.ID });
+        PersonId = person.ID;
         db.ClientSystems.Single(c => c.ID == DesktopSystemId).IdentificationToken = SystemToken;
         db.SaveChanges();
 
