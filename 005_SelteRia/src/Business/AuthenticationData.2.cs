@@ -126,6 +126,118 @@ namespace SelteRia.Business
         }
 
         /// <summary>
+        /// The user's second factor in use (the one sign-in asks for), its secret left out.
+        /// </summary>
+        public static async Task<UserTwoFactor> GetUserTwoFactor(int userId, int requestorId)
+        {
+            await DataAccessSecurity.CheckUserAccess(userId, requestorId);
+            using (var ctx = await AuthContext.GetContext())
+            {
+                var twoFactor = await ctx.UserTwoFactors.AsNoTracking().FirstOrDefaultAsync(a => a.UserID == userId && !a.Initial);
+                if (twoFactor != null) twoFactor.Secret = null;
+                return twoFactor;
+            }
+        }
+
+        /// <summary>
+        /// Removes the user's second factors: sign-in asks for none after.
+        /// </summary>
+        public static async Task DisableTwoFactor(int userId, int requestorId)
+        {
+            await DataAccessSecurity.CheckUserAccess(userId, requestorId);
+            using (var ctx = await AuthContext.GetContext())
+            {
+                ctx.UserTwoFactors.RemoveRange(await ctx.UserTwoFactors.Where(a => a.UserID == userId).ToArrayAsync());
+                await ctx.SaveChangesAsync();
+            }
+        }
+
+        /// <summary>
+        /// Where a factor of the type would be sent (the user's e-mail address or mobile number; none for an
+        /// authenticator); throws when the user has none.
+        /// </summary>
+        public static async Task<string> CheckTwoFactorOptionValid(UserTwoFactor.TwoFactorTypes type, int userId)
+        {
+            using (var ctx = await AuthContext.GetContext())
+            {
+                var user = await ctx.Users.FirstAsync(a => a.UserID == userId);
+                if (type == UserTwoFactor.TwoFactorTypes.Email && string.IsNullOrEmpty(user.EmailAddress))
+                    throw new Exception("You must have an email address on your account prior to enabling email based two factor authentication.");
+                if (type == UserTwoFactor.TwoFactorTypes.SMS && string.IsNullOrEmpty(user.MobileNumber))
+                    throw new Exception("You must have a mobile phone number on your account prior to enabling email based two factor authentication.");
+                return type == UserTwoFactor.TwoFactorTypes.Email ? user.EmailAddress : type == UserTwoFactor.TwoFactorTypes.SMS ? user.MobileNumber : "";
+            }
+        }
+
+        /// <summary>
+        /// Starts setting up an e-mail or SMS factor: a code is sent and kept on the user's factor of that type, marked
+        /// initial (sign-in does not ask for it) until SetTwoFactor confirms it. An authenticator's secret is the
+        /// caller's: nothing is sent.
+        /// </summary>
+        public static async Task SendInitialSecurityCode(UserTwoFactor.TwoFactorTypes type, int userId)
+        {
+            if (type != UserTwoFactor.TwoFactorTypes.Email && type != UserTwoFactor.TwoFactorTypes.SMS)
+                return;
+
+            using (var ctx = await AuthContext.GetContext())
+            {
+                var user = await ctx.Users.FirstAsync(a => a.UserID == userId);
+                var twoFactor = await ctx.UserTwoFactors.FirstOrDefaultAsync(a => a.UserID == userId && a.Type == type);
+                if (twoFactor == null)
+                    twoFactor = ctx.UserTwoFactors.Add(new UserTwoFactor { UserID = userId, Type = type }).Entity;
+
+                await SendSecurityCode(user, twoFactor, ctx, true);
+            }
+        }
+
+        /// <summary>
+        /// Makes the type the user's second factor: an e-mail or SMS factor when the response is the code
+        /// SendInitialSecurityCode sent, an authenticator with the response as its secret. The user's other factors go.
+        /// </summary>
+        public static async Task SetTwoFactor(UserTwoFactor.TwoFactorTypes type, string response, int userId)
+        {
+            using (var ctx = await AuthContext.GetContext())
+            {
+                var twoFactor = await ctx.UserTwoFactors.FirstOrDefaultAsync(a => a.UserID == userId && a.Type == type);
+                if (type == UserTwoFactor.TwoFactorTypes.Authenticator)
+                {
+                    if (twoFactor == null)
+                        twoFactor = ctx.UserTwoFactors.Add(new UserTwoFactor { UserID = userId, Type = type }).Entity;
+                    twoFactor.Secret = response;
+                    twoFactor.Initial = false;
+                }
+                else if (twoFactor == null || !await ValidateSecondFactor(twoFactor, response, ctx))
+                {
+                    throw new Exception("The security code given is not correct");
+                }
+
+                ctx.UserTwoFactors.RemoveRange(await ctx.UserTwoFactors.Where(a => a.UserID == userId && a.Type != type).ToArrayAsync());
+                await ctx.SaveChangesAsync();
+            }
+        }
+
+        /// <summary>
+        /// Throws unless the code is the one an authenticator holding the secret shows now.
+        /// </summary>
+        public static void CheckAuthenticatorResult(string secret, string code)
+        {
+            if (Security.GenerateAuthenticatorPin(secret) != code)
+                throw new Exception("The code given does not match the authenticator");
+        }
+
+        /// <summary>
+        /// The otpauth address an authenticator app reads (as a QR code) to take the secret for the user.
+        /// </summary>
+        public static async Task<string> GetAuthenticatorURL(string secret, int userId)
+        {
+            using (var ctx = await AuthContext.GetContext())
+            {
+                var user = await ctx.Users.FirstAsync(a => a.UserID == userId);
+                return $"otpauth://totp/{Uri.EscapeDataString(user.Username)}?secret={secret}&issuer={Uri.EscapeDataString("Contoso Scheduling")}";
+            }
+        }
+
+        /// <summary>
         /// Sending is done by queuing a message row in the messaging database rather than
         /// delivering it directly here.
         /// </summary>

@@ -372,10 +372,24 @@ namespace SelteRia.Business
         public static async Task<ActivitySummaryEntry_Aggregate> GetActivitySummary_Logins(int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+            return await GetActivitySummary_Logins(a => a.User.Schools.Any(b => b.SchoolID == schoolId));
+        }
+
+        /// <summary>
+        /// The same counts over the access logs of every school, for admin and support users.
+        /// </summary>
+        public static async Task<ActivitySummaryEntry_Aggregate> GetActivitySummary_Logins_Admin(int requestorId)
+        {
+            await DataAccessSecurity.CheckSupportAccess(requestorId);
+            return await GetActivitySummary_Logins(a => true);
+        }
+
+        private static async Task<ActivitySummaryEntry_Aggregate> GetActivitySummary_Logins(System.Linq.Expressions.Expression<Func<AccessLog, bool>> filter)
+        {
             AccessLog[] logs;
             using (var ctx = await AuthContext.GetContext())
             {
-                logs = await ctx.AccessLogs.AsNoTracking().Where(a => a.User.Schools.Any(b => b.SchoolID == schoolId)).ToArrayAsync();
+                logs = await ctx.AccessLogs.AsNoTracking().Where(filter).ToArrayAsync();
             }
             Dictionary<int, string> systems;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))

@@ -468,6 +468,39 @@ namespace SelteRia.Business
             await Logging.Log.MultiLog(Logging.Log.Operation.Delete, Logging.Log.DataType.School, "ID", "{Name}", "Key", "Name", schools, requestorId);
         }
 
+        public static async Task RecycleSchool(int schoolId, int requestorId)
+        {
+            await SetSchoolRecycled(schoolId, requestorId, Logging.Log.Operation.Recycle);
+        }
+
+        public static async Task RestoreSchool(int schoolId, int requestorId)
+        {
+            await SetSchoolRecycled(schoolId, requestorId, Logging.Log.Operation.Restore);
+        }
+
+        /// <summary>Marks the school recycled (or restores it) in its database and logs the change</summary>
+        private static async Task SetSchoolRecycled(int schoolId, int requestorId, Logging.Log.Operation operation)
+        {
+            await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
+            DBData.Primary.Model.School[] schools;
+
+            using (var db = new TDSContext())
+            {
+                schools = await db.Schools.Where(p => p.ID.Equals(schoolId)).ToArrayAsync();
+                if (!schools.Any())
+                    throw new Exception("Error: School not found.");
+
+                foreach (var school in schools)
+                {
+                    school.RecycledOn = operation == Logging.Log.Operation.Recycle ? ZenvaFen.DatesAndTimes.Now : null;
+                    school.RecycledBy = operation == Logging.Log.Operation.Recycle ? requestorId : null;
+                }
+                await db.SaveChangesAsync();
+            }
+
+            await Logging.Log.MultiLog(operation, Logging.Log.DataType.School, "ID", "{Name}", "Key", "Name", schools, requestorId);
+        }
+
         public static async Task<DatabaseMigration> GetNextMigration(int requestorId)
         {
             using (var ctx = await AuthContext.GetContext())

@@ -24,8 +24,8 @@ namespace SelteRia.Business
             {
 
                 // A null SchoolID is compared as 0, so passing schoolId 0 lists the groups that
-                // have no school. When notRecycled is false, recycled groups are included as well.
-                foreach (UserGroup dbData in await db.UserGroups.Where(p => ((p.SchoolID == null ? 0 : p.SchoolID).Equals(schoolId) && (notRecycled ? !p.RecycledBy.HasValue : true))).ToArrayAsync())
+                // have no school. When notRecycled is false, only recycled groups are listed.
+                foreach (UserGroup dbData in await db.UserGroups.Where(p => ((p.SchoolID == null ? 0 : p.SchoolID).Equals(schoolId) && p.RecycledBy.HasValue != notRecycled)).ToArrayAsync())
                 {
                     result.Add(new TDS_UserGroup(dbData));
                 }
@@ -240,6 +240,35 @@ namespace SelteRia.Business
 
                 await db.SaveChangesAsync();
 
+            }
+        }
+
+        public static async Task DeleteUserGroup(int userGroupId, int requestorId)
+        {
+            await DeleteUserGroups(new int[] { userGroupId }, requestorId);
+        }
+
+        /// <summary>
+        /// Deletes the groups; their memberships go with them (the key cascades). Sessions take their permissions
+        /// from the memberships at sign-in, so nothing else holds the groups' permissions.
+        /// </summary>
+        public static async Task DeleteUserGroups(int[] userGroupIds, int requestorId)
+        {
+            await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds, requestorId);
+
+            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
+            {
+                foreach (UserGroup dbGroup in await db.UserGroups.Where(p => userGroupIds.Contains(p.ID)).ToArrayAsync())
+                {
+                    if (dbGroup.SchoolID.Equals(0))
+                    {
+                        throw new Exception("You cannot delete this user group as it is a system group");
+                    }
+
+                    db.UserGroups.Remove(dbGroup);
+                    await Log.AddLog(Log.Operation.Delete, Log.DataType.UserGroup, dbGroup.ID, dbGroup.GroupName, dbGroup.ID.ToString(), null, null, null, requestorId);
+                    await db.SaveChangesAsync();
+                }
             }
         }
 
