@@ -30,7 +30,7 @@ namespace SelteRia.Services
     /// </summary>
     public static class ServiceArguments
     {
-        private static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new StringEnumConverter() } });
+        private static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new StringEnumConverter(), new Authentication.CredentialDescriptorConverter() } });
 
         /// <summary>
         /// The argument of that name (in any case), or its type's default when the body has none.

@@ -26,7 +26,7 @@ namespace BrataZo.Services
 
         private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
         {
-            Converters = { new StringEnumConverter() }
+            Converters = { new StringEnumConverter(), new SelteRia.Authentication.CredentialDescriptorConverter() }
         };
 
         protected ServiceClientBase(string controller)

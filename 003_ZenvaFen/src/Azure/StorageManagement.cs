@@ -161,7 +161,7 @@ namespace ZenvaFen.Azure
         /// </summary>
         public static async Task<IEnumerable<CloudBlockBlob>> GetSchoolArchiveBlobList(int schoolId, string connection = null)
         {
-            BlobStorageConnection storageConnection = new BlobStorageConnection(schoolId, BlobStorageConnection.StorageMode.SchoolArchiveStorage);
+            BlobStorageConnection storageConnection = new BlobStorageConnection(schoolId, BlobStorageConnection.StorageMode.SchoolArchiveStorage, connection);
             return await storageConnection.GetBlobList();
         }
 

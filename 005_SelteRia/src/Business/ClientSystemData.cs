@@ -789,19 +789,9 @@ namespace SelteRia.Business
         await db.SaveChangesAsync();
 
         // Kept users are logged with true and removed users with false, with the true entries
-        // first.
-        await Log.MultiLog(Log.Operation.Edit, Log.DataType.Student, "ID", "Username", system.Name,
-                    "Membership", userIds.Select(a => new
-                    {
-                      UserID = (long)a,
-                      system.Name,
-                      Membership = true
-                    }).Union(removedUsers.Select(a => new
-                    {
-                      UserID = (long)a,
-                      system.Name,
-                      Membership = false
-                    })).OrderByDescending(a => a.Membership).ToArray(), requestorId);
+        // first; an edit is logged an entry at a time (MultiLog takes no edits).
+        foreach (var change in userIds.Select(a => new { UserID = (long)a, Membership = true }).Union(removedUsers.Select(a => new { UserID = (long)a, Membership = false })))
+          await Log.AddLog(Log.Operation.Edit, Log.DataType.Student, change.UserID, system.Name, system.Name, "Membership", !change.Membership, change.Membership, requestorId);
       }
     }
 

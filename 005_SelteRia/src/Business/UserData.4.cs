@@ -156,10 +156,12 @@ namespace SelteRia.Business
                         var primaryUser = new DBData.Primary.Model.User
                         {
                             Username = authUser.Username,
+                            WorkTitle = item.WorkTitle ?? string.Empty,
                             Password = authUser.Password,
                             PasswordSalt = authUser.PasswordSalt,
                             Person = new DBData.Primary.Model.Person
                             {
+                                Status = item.Active,
                                 Title = item.Title,
                                 FirstName = item.FirstName,
                                 MiddleName = item.MiddleName,

@@ -41,6 +41,8 @@ namespace SelteRia.Model
         [DataMember]
         public DateTime Logged { set; get; }
 
+        public AccessLog() { }
+
         /// <summary>
         /// The user must not be null, since its username is read directly; a null app is allowed
         /// and becomes "Unknown".

@@ -127,7 +127,7 @@ namespace SelteRia.Model
 
         public NORLAVEX_ProductSubscription() { }
         /// <summary>
-        /// Needs ClientSystem loaded and, when OwnerID is set, Owner with SchoolContacts loaded.
+        /// Needs Owner with SchoolContacts loaded when OwnerID is set.
         /// </summary>
         internal NORLAVEX_ProductSubscription(ProductSubscription clientSystemSubscription)
         {
@@ -156,8 +156,9 @@ namespace SelteRia.Model
             this.RecycledBy = clientSystemSubscription.RecycledBy;
             this.RecycledOn = clientSystemSubscription.RecycledOn.HasValue ? DateTime.SpecifyKind(clientSystemSubscription.RecycledOn.Value, DateTimeKind.Utc) : null;
 
-            // The system name is copied for display and is never written back.
-            this.ClientSystemName = clientSystemSubscription.ClientSystem.Name;
+            // The system name is copied for display and is never written back; a new record not yet
+            // saved has no system loaded.
+            this.ClientSystemName = clientSystemSubscription.ClientSystem?.Name;
             this.clientSystemSubscription = clientSystemSubscription;
         }
         /// <summary>

@@ -50,6 +50,7 @@ public class Subscription
     {
         if (data != null)
         {
+            ID = data.Id;
             SchoolID = data.SchoolID;
             UserID = data.UserID;
             DataType = data.DataType;

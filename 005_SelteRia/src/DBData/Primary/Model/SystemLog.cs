@@ -42,12 +42,11 @@ public class SystemLog
     public string? DataCode { get; set; }
 
     /// <summary>
-    /// FieldName is the only required text column. StartValue and EndValue are capped at 500
-    /// characters, so longer values will not fit.
+    /// FieldName is empty for entries about a whole item (add, recycle, restore, delete). StartValue
+    /// and EndValue are capped at 500 characters, so longer values will not fit.
     /// </summary>
-    [Required]
     [StringLength(100)]
-    public string FieldName { get; set; } = null!;
+    public string? FieldName { get; set; }
 
     [StringLength(500)]
     public string? StartValue { get; set; }

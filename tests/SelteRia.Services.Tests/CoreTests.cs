@@ -1,0 +1,443 @@
+using System.Buffers.Text;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using BrataZo.Services;
+using Fido2NetLib.Objects;
+using Microsoft.EntityFrameworkCore;
+using SelteRia.Business;
+using SelteRia.DBData.Authentication;
+using SelteRia.DBData.Primary;
+using SelteRia.Model;
+using ZenvaFen;
+using ZenvaFen.Security.Errors;
+using Auth = SelteRia.DBData.Authentication.Model;
+using Primary = SelteRia.DBData.Primary.Model;
+using AuthenticationModes = SelteRia.Model.TDS_School.AuthenticationModes;
+using TwoFactorTypes = SelteRia.DBData.Authentication.Model.UserTwoFactor.TwoFactorTypes;
+
+namespace SelteRia.Services.Tests;
+
+/// <summary>
+/// The core jobs of 001's clients (sign-in, users, groups, client systems, schools, subscriptions, settings, logs,
+/// geography, maintenance messages) through BrataZo.Client against the server.
+/// </summary>
+[Collection("Server")]
+public class CoreTests
+{
+    private const string Password = "Timetable-1";
+
+    private static bool _keysMoved;
+
+    /// <summary>
+    /// The fixture seeds rows with their keys given, which leaves the databases' identity sequences behind them:
+    /// they are moved past the seeded keys once, so that the rows the jobs add get keys of their own.
+    /// </summary>
+    public CoreTests(Server server)
+    {
+        if (_keysMoved) return;
+        const string movePastSeeds = "DO $$ DECLARE c record; BEGIN FOR c IN SELECT table_name, column_name FROM information_schema.columns WHERE is_identity = 'YES' AND table_schema = 'public' LOOP EXECUTE format('SELECT setval(pg_get_serial_sequence(%L, %L), COALESCE((SELECT max(%I) FROM %I), 0) + 1, false)', quote_ident(c.table_name), c.column_name, c.column_name, c.table_name); END LOOP; END $$";
+        using (var auth = AuthContext.GetContext(noRetry: true).Result)
+            auth.Database.ExecuteSqlRaw(movePastSeeds);
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+            db.Database.ExecuteSqlRaw(movePastSeeds);
+        _keysMoved = true;
+    }
+
+    private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
+    private static Task As(Guid session, Func<Task> call) => CallContext.CallInAuthContext(session, call);
+
+    /// <summary>
+    /// A user of the fixture's school who signs in with Password (a system admin when asked), the keys given by the
+    /// databases; the user's id.
+    /// </summary>
+    private static async Task<int> SeedUser(string username, bool admin = false)
+    {
+        string salt = ZenvaFen.Security.Security.GetNewUserSalt();
+        var user = new Auth.User { Username = username, EmailAddress = username, FirstName = "Sam", LastName = "Seeded", PasswordSalt = salt, Password = AuthenticationData.GetEncryptedPassword(Password, salt), Active = true };
+        using (var auth = await AuthContext.GetContext(noRetry: true))
+        {
+            user.Schools.Add(new Auth.UserSchoolLink { User = user, SchoolID = Server.SchoolId });
+            auth.Users.Add(user);
+            if (admin) auth.AdminUsers.Add(new Auth.AdminUser { User = user });
+            await auth.SaveChangesAsync();
+        }
+        var now = DateTime.UtcNow;
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var person = new Primary.Person { Title = "Mx", FirstName = "Sam", LastName = "Seeded", Gender = "X", Status = true, CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        person.SchoolPeople.Add(new Primary.SchoolPerson { SchoolID = Server.SchoolId });
+        db.Users.Add(new Primary.User { UserID = (int)user.UserID, Person = person, Username = username, PasswordSalt = salt, Password = user.Password, WorkTitle = "Teacher", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId });
+        await db.SaveChangesAsync();
+        return (int)user.UserID;
+    }
+
+    private static async Task<Guid> SignIn(string username)
+    {
+        var response = await BrataZo.Client.Authentication.AuthenticateUser(username, Password);
+        Assert.Equal(ResponseType.Success, response.Response);
+        return response.SessionIdentifier;
+    }
+
+    [Fact]
+    public async Task AuthenticatorSecondFactor_SetUp_ThenAskedForAtSignIn_ThenDisabled()
+    {
+        await SeedUser("factor@school.test");
+        var session = await SignIn("factor@school.test");
+        string secret = ZenvaFen.Security.Security.GenerateRandomAuthenticatorCode();
+
+        await As(session, () => BrataZo.Client.Authentication.CheckAuthenticatorResult(secret, ZenvaFen.Security.Security.GenerateAuthenticatorPin(secret)));
+        await As(session, () => BrataZo.Client.Authentication.SetTwoFactorConfig((int)TwoFactorTypes.Authenticator, secret));
+        var factor = await As(session, () => BrataZo.Client.Authentication.GetSessionTwoFactorConfig());
+        var asked = await BrataZo.Client.Authentication.AuthenticateUser("factor@school.test", Password);
+        var wrong = await BrataZo.Client.Authentication.VerifyUser("factor@school.test", Password, "000000x");
+        var verified = await BrataZo.Client.Authentication.VerifyUser("factor@school.test", Password, ZenvaFen.Security.Security.GenerateAuthenticatorPin(secret));
+        Assert.Equal(ResponseType.Success, verified.Response);
+        await As(verified.SessionIdentifier, () => BrataZo.Client.Authentication.DisableSessionTwoFactorConfig());
+
+        Assert.Equal(TwoFactorTypes.Authenticator, factor.Type);
+        Assert.Null(factor.Secret);
+        Assert.Equal(ResponseType.TwoFactorRequired, asked.Response);
+        Assert.Equal(Guid.Empty, asked.SessionIdentifier);
+        Assert.Equal(ResponseType.TwoFactorIncorrect, wrong.Response);
+        await SignIn("factor@school.test");
+    }
+
+    [Fact]
+    public async Task Passkey_SignsIn_AgainstItsChallenge()
+    {
+        int userId = await SeedUser("passkey@school.test");
+        using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+        var point = key.ExportParameters(false).Q;
+        byte[] credentialId = RandomNumberGenerator.GetBytes(16), userHandle = BitConverter.GetBytes(userId);
+        // The public key in COSE form: EC2 key type, ES256, curve P-256, then x and y.
+        byte[] publicKey = [0xA5, 0x01, 0x02, 0x03, 0x26, 0x20, 0x01, 0x21, 0x58, 0x20, .. point.X!, 0x22, 0x58, 0x20, .. point.Y!];
+        var stored = new Fido2NetLib.Development.StoredCredential { Descriptor = new PublicKeyCredentialDescriptor(credentialId), PublicKey = publicKey, UserHandle = userHandle };
+        using (var auth = await AuthContext.GetContext(noRetry: true))
+        {
+            auth.UserFido2s.Add(new Auth.UserFido2 { UserID = userId, DeviceName = "laptop", CredentialId = Base64Url.EncodeToString(credentialId), PasswordlessPublicKey = JsonSerializer.Serialize(stored) });
+            await auth.SaveChangesAsync();
+        }
+
+        var options = await BrataZo.Client.Authentication.AuthenticateFido2Options("passkey@school.test");
+        byte[] authenticatorData = [.. SHA256.HashData(Encoding.UTF8.GetBytes(options.RpId!)), 0x05, 0, 0, 0, 1];
+        byte[] clientData = JsonSerializer.SerializeToUtf8Bytes(new { type = "webauthn.get", challenge = Base64Url.EncodeToString(options.Challenge), origin = ZenvaFen.Settings.Settings.GetSetting("TDS_AuthenticationPath", "") });
+        byte[] signature = key.SignData([.. authenticatorData, .. SHA256.HashData(clientData)], HashAlgorithmName.SHA256, DSASignatureFormat.Rfc3279DerSequence);
+        string assertion = JsonSerializer.Serialize(new
+        {
+            id = Base64Url.EncodeToString(credentialId), rawId = Base64Url.EncodeToString(credentialId), type = "public-key", clientExtensionResults = new { },
+            response = new { authenticatorData = Base64Url.EncodeToString(authenticatorData), clientDataJSON = Base64Url.EncodeToString(clientData), signature = Base64Url.EncodeToString(signature), userHandle = Base64Url.EncodeToString(userHandle) },
+        });
+        var signedIn = await BrataZo.Client.Authentication.AuthenticateUserFido2(assertion, options);
+        var replayed = await Assert.ThrowsAsync<ApiException>(() => BrataZo.Client.Authentication.AuthenticateUserFido2(assertion, options));
+
+        Assert.Equal(ResponseType.Success, signedIn.Response);
+        Assert.Equal("passkey@school.test", (await As(signedIn.SessionIdentifier, () => BrataZo.Client.Authentication.GetSessionUser())).Username);
+        Assert.Equal(AuthenticationModes.Passwordless, await As(signedIn.SessionIdentifier, () => BrataZo.Client.Authentication.AuthenticationMode()));
+        Assert.Contains("counter", replayed.Response, StringComparison.OrdinalIgnoreCase);
+    }
+
+    [Fact]
+    public async Task Session_IsLive_UntilSignedOut()
+    {
+        var signedIn = await BrataZo.Client.Authentication.AuthenticateUser(Server.Username, Server.Password);
+        var session = signedIn.SessionIdentifier;
+
+        var live = await BrataZo.Client.Authentication.CheckUserSession(signedIn.AuthenticationIdentifier);
+        var timeout = await As(session, () => BrataZo.Client.Authentication.GetSessionTimeout());
+        var system = await As(session, () => BrataZo.Client.Authentication.GetAuthenticatedSystem());
+        await As(session, () => BrataZo.Client.Authentication.EndUserSession());
+
+        Assert.True(live);
+        Assert.True(DateTime.Parse(timeout) > DateTime.UtcNow);
+        Assert.Equal(Server.DesktopSystemId, system.ID);
+        Assert.False(await BrataZo.Client.Authentication.CheckUserSession(signedIn.AuthenticationIdentifier));
+        Assert.Null(await As(session, () => BrataZo.Client.Authentication.GetAuthenticatedSystem()));
+    }
+
+    [Fact]
+    public async Task SamlIdentityProvider_Add_Get_Update_Delete()
+    {
+        var session = await Server.SignIn();
+
+        var added = (await As(session, () => BrataZo.Client.SSO.SAMLIPDAdd([new TDS_SAMLIdentityProvider { Login = "http://127.0.0.1/login", Logout = "http://127.0.0.1/logout", Fingerprint = "AB" }]))).Single();
+        var listed = (await As(session, () => BrataZo.Client.SSO.SAMLIPDList())).Single();
+        listed.Fingerprint = "CD";
+        await As(session, () => BrataZo.Client.SSO.SAMLIPDUpdate([listed]));
+        var read = await As(session, () => BrataZo.Client.SSO.SAMLIPDGet(listed.ID));
+        await As(session, () => BrataZo.Client.SSO.SAMLIPDDelete(listed.ID));
+
+        Assert.Equal("http://127.0.0.1/login", added.Login);
+        Assert.Equal("CD", read.Fingerprint);
+        Assert.Equal(0, await As(session, () => BrataZo.Client.SSO.SAMLIPDCount()));
+    }
+
+    [Fact]
+    public async Task Users_AddedWithPassword_Updated_Digested_RecycledAndRestored()
+    {
+        var session = await Server.SignIn();
+
+        var added = (await As(session, () => BrataZo.Client.Users.Add([new User { Username = "added@school.test", Title = "Ms", FirstName = "Ada", LastName = "Added", Gender = "F", Password = "Added-Password-2026!", Active = true, Emails = [], Addresses = [], Numbers = [] }]))).Single();
+        var user = await As(session, () => BrataZo.Client.Users.Get(added.ID));
+        user.FirstName = "Adele";
+        user.Emails = [];
+        user.Addresses = [];
+        user.Numbers = [];
+        await As(session, () => BrataZo.Client.Users.Update([user]));
+        var digest = (await As(session, () => BrataZo.Client.Users.Digest([added.ID]))).Single();
+        await As(session, () => BrataZo.Client.Users.Recycle([added.ID]));
+        var whileRecycled = await As(session, () => BrataZo.Client.Users.List());
+        await As(session, () => BrataZo.Client.Users.Restore([added.ID]));
+
+        Assert.Equal(ResponseType.Success, (await BrataZo.Client.Authentication.AuthenticateUser("added@school.test", "Added-Password-2026!")).Response);
+        Assert.Equal("Adele", (await As(session, () => BrataZo.Client.Users.Get(added.ID))).FirstName);
+        Assert.Equal("added@school.test", digest.Username);
+        Assert.True(await As(session, () => BrataZo.Client.Users.UsernameInUse("added@school.test", Server.UserId)));
+        Assert.DoesNotContain(whileRecycled, u => u.ID == added.ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.Users.List()), u => u.ID == added.ID);
+    }
+
+    [Fact]
+    public async Task Password_CheckedAgainstTheSchoolsRules_ThenChanged()
+    {
+        await SeedUser("password@school.test");
+        var session = await SignIn("password@school.test");
+
+        var weak = await As(session, () => BrataZo.Client.Authentication.ValidatePassword(Package("abc")));
+        var strong = await As(session, () => BrataZo.Client.Authentication.ValidatePassword(Package("Much-Stronger-Pass-2026")));
+        var named = await As(session, () => BrataZo.Client.Security.ValidatePassword("Sam-Seeded-22", "password@school.test", "Sam", "Seeded"));
+        await As(session, () => BrataZo.Client.Authentication.UpdatePassword(Package("Much-Stronger-Pass-2026")));
+
+        Assert.NotEmpty(weak);
+        Assert.Empty(strong);
+        Assert.NotEmpty(named);
+        var signedIn = await BrataZo.Client.Authentication.AuthenticateUser("password@school.test", "Much-Stronger-Pass-2026");
+        Assert.Equal(ResponseType.Success, signedIn.Response);
+    }
+
+    private static PasswordValidationPackage Package(string password) => new() { Fields = { ["password"] = password } };
+
+    [Fact]
+    public async Task UserGroup_Added_Assigned_Recycled_Restored_Deleted()
+    {
+        int userId = await SeedUser("grouped@school.test");
+        var session = await Server.SignIn();
+
+        var group = (await As(session, () => BrataZo.Client.UserGroups.Add([new BrataZo.Services.TDS_UserGroup { GroupName = "Timetablers" }]))).Single();
+        await As(session, () => BrataZo.Client.UserGroups.AssignUserTo(userId, [group.Id]));
+        var memberOf = await As(session, () => BrataZo.Client.UserGroups.ListIdsForUser(userId));
+        await As(session, () => BrataZo.Client.UserGroups.AssignUserTo(userId, []));
+        await As(session, () => BrataZo.Client.UserGroups.Recycle(group.Id));
+        var recycled = await As(session, () => BrataZo.Client.UserGroups.ListRecycled());
+        var live = await As(session, () => BrataZo.Client.UserGroups.List());
+        await As(session, () => BrataZo.Client.UserGroups.Restore(group.Id));
+        await As(session, () => BrataZo.Client.UserGroups.Delete(group.Id));
+
+        Assert.Equal([group.Id], memberOf);
+        Assert.Contains(recycled, g => g.Id == group.Id);
+        Assert.DoesNotContain(live, g => g.Id == group.Id);
+        Assert.Null(await As(session, () => BrataZo.Client.UserGroups.Get(group.Id)));
+    }
+
+    [Fact]
+    public async Task UserSet_ReadWithItsRequestor()
+    {
+        int userId = await SeedUser("inset@school.test");
+        var setId = Guid.NewGuid();
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            db.UserSets.Add(new Primary.UserSet { SetID = setId, SchoolID = Server.SchoolId, CreatedBy = Server.UserId, CreatedOn = DateTime.UtcNow });
+            db.UserSetMemberships.Add(new Primary.UserSetMembership { SetID = setId, UserID = userId });
+            await db.SaveChangesAsync();
+        }
+        var session = await Server.SignIn();
+
+        var members = await As(session, () => BrataZo.Client.UserSets.GetUserSet(setId));
+        var requestor = await As(session, () => BrataZo.Client.UserSets.GetUserSetRequestor(setId));
+
+        Assert.Equal(userId, Assert.Single(members).ID);
+        Assert.Equal(Server.UserId, requestor.ID);
+    }
+
+    [Fact]
+    public async Task ClientSystemMembership_GivesNoAccess_WithoutAProductSubscription()
+    {
+        int userId = await SeedUser("member@school.test");
+        var session = await Server.SignIn();
+
+        await As(session, () => BrataZo.Client.ClientSystems.SetClientSystemMemberships(Server.DesktopSystemId, [userId]));
+        var members = await As(session, () => BrataZo.Client.ClientSystems.GetClientSystemMemberships(Server.DesktopSystemId));
+        var selected = await As(session, () => BrataZo.Client.ClientSystems.GetSelectClientSystemMemberships([Server.DesktopSystemId]));
+        var system = await As(session, () => BrataZo.Client.ClientSystems.Get(Server.DesktopSystemId));
+        var memberSession = await SignIn("member@school.test");
+        var access = await As(memberSession, () => BrataZo.Client.Schools.GetSchoolSubscriptionAccess(Server.SchoolId));
+
+        Assert.Equal([userId], members);
+        Assert.Equal([userId], selected[Server.DesktopSystemId.ToString()]);
+        Assert.Equal("Desktop Client V10", system.Name);
+        Assert.Equal(ClientSystemData.SchoolAppAccessResponse.NoSubscription, access);
+    }
+
+    [Fact]
+    public async Task ExpiredProductSubscription_AddedByAnAdmin_KeepsTheDesktopLicenceShut()
+    {
+        int userId = await SeedUser("expired@school.test");
+        await SeedUser("licences@school.test", admin: true);
+        var session = await SignIn("licences@school.test");
+        await As(session, () => BrataZo.Client.ClientSystems.SetClientSystemMemberships(Server.DesktopSystemId, [userId]));
+
+        var subscription = await As(session, () => BrataZo.Client.ProductSubscriptions.New(Server.DesktopSystemId));
+        subscription.ExpiryDate = DateTimeOffset.UtcNow.AddDays(-1);
+        var bySchoolUser = await Assert.ThrowsAsync<ApiException>(() => As(Server.SignIn().Result, () => BrataZo.Client.ProductSubscriptions.Add([subscription])));
+        var added = (await As(session, () => BrataZo.Client.ProductSubscriptions.Add([subscription]))).Single();
+        var read = await As(session, () => BrataZo.Client.ProductSubscriptions.Get(added.Id));
+        var access = await As(await SignIn("expired@school.test"), () => BrataZo.Client.Schools.GetSchoolSubscriptionAccess(Server.SchoolId));
+        await As(session, () => BrataZo.Client.ProductSubscriptions.Recycle(added.Id));
+        var afterRecycle = await As(session, () => BrataZo.Client.ProductSubscriptions.List());
+        await As(session, () => BrataZo.Client.ProductSubscriptions.Delete(added.Id));
+
+        Assert.Contains("You do not have access to ProductSubscription 0", bySchoolUser.Response);
+        Assert.Equal(Server.DesktopSystemId, read.ClientSystemID);
+        Assert.True(read.ExpiryDate < DateTimeOffset.UtcNow);
+        Assert.Equal(ClientSystemData.SchoolAppAccessResponse.NoSubscription, access);
+        Assert.DoesNotContain(afterRecycle, s => s.Id == added.Id);
+    }
+
+    [Fact]
+    public async Task ChangeLogSubscription_Added_Read_Deleted()
+    {
+        var session = await Server.SignIn();
+        using var client = new ServicesClient<SubscriptionsClient>();
+        var subscriptions = client.GetClient();
+
+        var added = (await As(session, () => subscriptions.Subscriptions_AddAsync([new Subscription { DataType = 1 }]))).Single();
+        var listed = await As(session, () => subscriptions.Subscriptions_ListAsync());
+        var entries = await As(session, () => subscriptions.Subscriptions_ReadAsync(added.ID));
+        await As(session, () => subscriptions.Subscriptions_DeleteAsync(added.ID));
+
+        Assert.Contains(listed, s => s.ID == added.ID && s.DataType == 1);
+        Assert.Empty(entries);
+        Assert.Equal(0, await As(session, () => subscriptions.Subscriptions_CountAsync()));
+    }
+
+    [Fact]
+    public async Task SettingsAndPreferences_Written_Read_Removed_AndAttributesRead()
+    {
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            db.SchoolAttributes.Add(new Primary.SchoolAttribute { SchoolID = Server.SchoolId, Name = "RoomLimit", Type = "int16", Value = "12", CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
+            await db.SaveChangesAsync();
+        }
+        var session = await Server.SignIn();
+
+        await As(session, () => BrataZo.Client.Settings.AddAllSettings(new Dictionary<string, string> { ["WeekStart"] = "Monday", ["Theme"] = "Dark" }));
+        await As(session, () => BrataZo.Client.Settings.AddSettingWithEncrypt("ApiSecret", "s3cret"));
+        await As(session, () => BrataZo.Client.Settings.AddAllPreferences(new Dictionary<string, string> { ["Zoom"] = "2" }));
+        var all = await As(session, () => BrataZo.Client.Settings.GetAllSettings());
+        var secret = await As(session, () => BrataZo.Client.Settings.GetSettingWithDecrypt("ApiSecret"));
+        var zoom = await As(session, () => BrataZo.Client.Settings.GetPreference("Zoom"));
+        await As(session, () => BrataZo.Client.Settings.RemoveSetting("Theme"));
+        await As(session, () => BrataZo.Client.Settings.RemovePreference("Zoom"));
+
+        Assert.Equal("Monday", all["WeekStart"]);
+        Assert.NotEqual("s3cret", all["ApiSecret"]);
+        Assert.Equal("s3cret", secret);
+        Assert.Equal("2", zoom);
+        Assert.DoesNotContain("Theme", await As(session, () => BrataZo.Client.Settings.GetAllSettings()));
+        Assert.Empty(await As(session, () => BrataZo.Client.Settings.GetAllPreferences()));
+        Assert.Equal(12, await As(session, () => BrataZo.Client.Attributes.GetAttributeInteger("RoomLimit")));
+        Assert.Equal(0, await As(session, () => BrataZo.Client.Attributes.GetAttributeInteger("NoSuchAttribute")));
+    }
+
+    [Fact]
+    public async Task SchoolsOwnAzureStorage_Validated()
+    {
+        var session = await Server.SignIn();
+
+        var connection = await As(session, () => BrataZo.Client.Settings.GetSettingWithDecrypt("CustomAzureStorageConStr"));
+
+        Assert.True(await As(session, () => BrataZo.Client.Azure.ValidateCustomAzureStorage(connection)));
+        Assert.False(await As(session, () => BrataZo.Client.Azure.ValidateCustomAzureStorage("DefaultEndpointsProtocol=http;AccountName=none;AccountKey=bm9uZQ==;BlobEndpoint=http://127.0.0.1:9/none")));
+    }
+
+    [Fact]
+    public async Task SignIn_ShowsInTheAccessLogAndLoginActivity()
+    {
+        var session = await Server.SignIn();
+
+        var count = await As(session, () => BrataZo.Client.AcessLogs.GetAccessLogCount());
+        var logs = await As(session, () => BrataZo.Client.AcessLogs.GetAccessLogList(1, 500));
+        var logins = await As(session, () => BrataZo.Client.Activity.GetActivityLogins());
+        var summary = await As(session, () => BrataZo.Client.Activity.GetActivitySummary());
+
+        Assert.Equal(count, logs.Count);
+        Assert.Contains(logs, l => l.User == Server.Username && l.Status == "Success");
+        Assert.True(logins.ClientSystems["Desktop Client V10"] > 0);
+        Assert.Contains(summary, s => s.UserID == Server.UserId);
+    }
+
+    [Fact]
+    public async Task Geography_CountriesAndStatesRead()
+    {
+        int countryId;
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            var country = new Primary.Country { Name = "Testland", Code = 99 };
+            db.Countries.Add(country);
+            await db.SaveChangesAsync();
+            db.States.Add(new Primary.State { CountryID = country.ID, Name = "North Test" });
+            await db.SaveChangesAsync();
+            countryId = country.ID;
+        }
+        var session = await Server.SignIn();
+
+        var states = await As(session, () => BrataZo.Client.Geography.GetStateList(countryId));
+
+        Assert.Equal("Testland", await As(session, () => BrataZo.Client.Geography.GetCountryName(countryId)));
+        Assert.Equal(99, await As(session, () => BrataZo.Client.Geography.GetCountryCode(countryId)));
+        Assert.Equal("North Test", Assert.Single(states).Name);
+        Assert.Equal("North Test", await As(session, () => BrataZo.Client.Geography.GetStateName(states.Single().ID)));
+        Assert.Contains(await As(session, () => BrataZo.Client.Geography.GetCountryList()), c => c.ID == countryId);
+    }
+
+    [Fact]
+    public async Task MaintenanceMessage_AddedBySupport_Updated_Recycled_Deleted()
+    {
+        await SeedUser("admin@school.test", admin: true);
+        var session = await SignIn("admin@school.test");
+
+        var message = await As(session, () => BrataZo.Client.MaintenanceMessage.New());
+        message.Message = "Upgrade tonight";
+        var added = (await As(session, () => BrataZo.Client.MaintenanceMessage.Add([message]))).Single();
+        added.DisableAccess = true;
+        await As(session, () => BrataZo.Client.MaintenanceMessage.Update([added]));
+        var read = await As(session, () => BrataZo.Client.MaintenanceMessage.Get(added.ID));
+        await As(session, () => BrataZo.Client.MaintenanceMessage.Recycle(added.ID));
+        var whileRecycled = await As(session, () => BrataZo.Client.MaintenanceMessage.List());
+        await As(session, () => BrataZo.Client.MaintenanceMessage.Delete(added.ID));
+
+        Assert.Equal("Upgrade tonight", read.Message);
+        Assert.True(read.DisableAccess);
+        Assert.DoesNotContain(whileRecycled, m => m.ID == added.ID);
+        Assert.Null(await As(session, () => BrataZo.Client.MaintenanceMessage.Get(added.ID)));
+    }
+
+    [Fact]
+    public async Task AnotherSchoolsUserGroup_IsRefused_AndMaintenanceMessagesToNonSupportUsers()
+    {
+        int groupId;
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            var group = new Primary.UserGroup { SchoolID = Server.SchoolId + 1, GroupName = "Theirs" };
+            db.UserGroups.Add(group);
+            await db.SaveChangesAsync();
+            groupId = group.ID;
+        }
+        var session = await Server.SignIn();
+
+        var theirs = await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.UserGroups.Get(groupId)));
+        var message = await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.MaintenanceMessage.Add([new Primary.MaintenanceMessage { Message = "Not mine to say" }])));
+
+        Assert.Contains($"You do not have access to the user group {groupId}", theirs.Response);
+        Assert.Contains("You do not have access to the requested content", message.Response);
+    }
+}
