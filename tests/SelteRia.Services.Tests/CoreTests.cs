@@ -239,6 +239,91 @@ public class CoreTests
     }
 
     [Fact]
+    public async Task UserRole_Members_CappedByTheLicenceCount()
+    {
+        int first = await SeedUser("role1@school.test"), second = await SeedUser("role2@school.test");
+        var now = DateTime.UtcNow;
+        var role = new Primary.UserRole { SchoolID = Server.SchoolId, Name = "Organisers", Description = "Daily organisers", Order = 1 };
+        // An expired subscription licensing one user: it lets no one in, and caps the role at one member.
+        var licence = new Primary.ProductSubscription { SchoolID = Server.SchoolId, ClientSystemID = Server.DesktopSystemId, ExpiryDate = now.AddDays(-1), LicenceCount = 1, CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        db.UserRoles.Add(role);
+        db.ProductSubscriptions.Add(licence);
+        await db.SaveChangesAsync();
+        db.UserRole_Apps.Add(new Primary.UserRole_App { UserRoleID = role.ID, ClientSystemID = Server.DesktopSystemId });
+        await db.SaveChangesAsync();
+        var session = await Server.SignIn();
+        try
+        {
+            var organisers = (await As(session, () => BrataZo.Client.UserRoles.List())).Single(r => r.ID == role.ID);
+            organisers.Users = [first];
+            await As(session, () => BrataZo.Client.UserRoles.Update(organisers));
+            organisers.Users = [first, second];
+            var overLicence = await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.UserRoles.Update(organisers)));
+
+            Assert.Contains("exceed your licensed number of users", overLicence.Response);
+            Assert.Equal([first], (await As(session, () => BrataZo.Client.UserRoles.List())).Single(r => r.ID == role.ID).Users);
+        }
+        finally
+        {
+            db.ProductSubscriptions.Remove(licence);
+            await db.SaveChangesAsync();
+        }
+    }
+
+    [Fact]
+    public async Task Schools_ListedAndRead_AndAMigrationScheduledThenCancelled()
+    {
+        var session = await Server.SignIn();
+
+        var schools = await As(session, () => BrataZo.Client.Schools.List());
+        var school = await As(session, () => BrataZo.Client.Schools.GetByID(Server.SchoolId));
+        await As(session, () => BrataZo.Client.Schools.Migrate(new MigrationOptions { NotBefore = DateTime.UtcNow.AddDays(1) }));
+        var migration = await As(session, () => BrataZo.Client.Schools.GetMigration());
+        await As(session, () => BrataZo.Client.Schools.CancelMigration());
+
+        Assert.Equal(Server.SchoolId, Assert.Single(schools).ID);
+        Assert.Equal(1, await As(session, () => BrataZo.Client.Schools.Count()));
+        Assert.Equal("Test School", school.Name);
+        Assert.Equal(Server.SchoolId, migration.SchoolID);
+        Assert.Null(migration.Completed);
+        Assert.Null(await As(session, () => BrataZo.Client.Schools.GetMigration()));
+    }
+
+    [Fact]
+    public async Task School_AddedByAnAdmin_WithADatabaseOfItsOwn()
+    {
+        await SeedUser("schools@school.test", admin: true);
+        var session = await SignIn("schools@school.test");
+        // The school's database is named from the setting DatabasePrefix: under this run's prefix, to be dropped after.
+        string prefix = Server.SchoolDatabase + "_added_";
+        var settings = ZenvaFen.Settings.Settings.GetSection("CALLANIX")!;
+        settings["DatabasePrefix"] = prefix;
+        using var school = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        try
+        {
+            var added = (await As(session, () => BrataZo.Client.Schools.Add([new TDS_School { Name = "Added School", Key = "added" }]))).Single();
+            var listed = await As(session, () => BrataZo.Client.Schools.List());
+            string database;
+            using (var auth = await AuthContext.GetContext(noRetry: true))
+                database = (await auth.Schools.SingleAsync(s => s.SchoolID == added.ID)).Database;
+            using var db = new TDSContext(database, noRetry: true);
+
+            Assert.StartsWith(prefix, database);
+            Assert.Contains(listed, s => s.ID == added.ID && s.Name == "Added School");
+            Assert.Equal(listed.Count, await As(session, () => BrataZo.Client.Schools.Count()));
+            Assert.Equal("Added School", (await db.Schools.SingleAsync(s => s.ID == added.ID)).Name);
+            Assert.Contains("Published Timetables", await db.Folders.Where(f => f.SchoolID == added.ID).Select(f => f.Name).ToArrayAsync());
+        }
+        finally
+        {
+            settings["DatabasePrefix"] = null;
+            foreach (var name in await school.Database.SqlQueryRaw<string>("SELECT datname AS \"Value\" FROM pg_database WHERE datname LIKE {0}", prefix + "%").ToArrayAsync())
+                Server.Drop(name);
+        }
+    }
+
+    [Fact]
     public async Task UserSet_ReadWithItsRequestor()
     {
         int userId = await SeedUser("inset@school.test");

@@ -25,7 +25,7 @@ namespace SelteRia.Business
 
                 var schoolIDs = new int[] { };
                 if (isSuprt && !isAdmin) schoolIDs = await ctx.Schools.Where(a => a.SupportAccess).Select(a => (int)a.SchoolID).ToArrayAsync();
-                else if (!isAdmin) schoolIDs = await ctx.Schools.Select(a => (int)a.SchoolID).ToArrayAsync();
+                else schoolIDs = await ctx.Schools.Where(a => isAdmin || a.Users.Any(b => b.UserID == requestorId)).Select(a => (int)a.SchoolID).ToArrayAsync();
 
                 result = schoolIDs.Count();
             }
