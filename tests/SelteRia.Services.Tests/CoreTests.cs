@@ -103,6 +103,24 @@ public class CoreTests
     }
 
     [Fact]
+    public async Task SchoolsSecondFactorSettings_StoredThenRead()
+    {
+        var session = await Server.SignIn();
+
+        var factors = await As(session, () => BrataZo.Client.Authentication.GetSchoolTwoFactorSettings());
+        factors.SupportedTypes[TwoFactorTypes.Authenticator] = factors.RequiredTypes[TwoFactorTypes.Authenticator] = true;
+        await As(session, () => BrataZo.Client.Schools.SetSchoolTwoFactorSettings(factors));
+        var stored = await As(session, () => BrataZo.Client.Authentication.GetSchoolTwoFactorSettings());
+        stored.SupportedTypes[TwoFactorTypes.Authenticator] = false;
+        await As(session, () => BrataZo.Client.Schools.SetSchoolTwoFactorSettings(stored));
+
+        Assert.Equal(Server.SchoolId, stored.SchoolID);
+        Assert.True(stored.RequiredTypes[TwoFactorTypes.Authenticator]);
+        Assert.False(stored.SupportedTypes[TwoFactorTypes.Email]);
+        Assert.False((await As(session, () => BrataZo.Client.Authentication.GetSchoolTwoFactorSettings())).SupportedTypes[TwoFactorTypes.Authenticator]);
+    }
+
+    [Fact]
     public async Task Passkey_SignsIn_AgainstItsChallenge()
     {
         int userId = await SeedUser("passkey@school.test");
@@ -458,6 +476,10 @@ public class CoreTests
         Assert.Contains(logs, l => l.User == Server.Username && l.Status == "Success");
         Assert.True(logins.ClientSystems["Desktop Client V10"] > 0);
         Assert.Contains(summary, s => s.UserID == Server.UserId);
+        await SeedUser("activity@school.test", admin: true);
+        var allSchools = await As(await SignIn("activity@school.test"), () => BrataZo.Client.Activity.GetActivityLogins_Admin());
+        Assert.True(allSchools.States["Success"] > logins.States["Success"]);
+        await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.Activity.GetActivityLogins_Admin()));
     }
 
     [Fact]

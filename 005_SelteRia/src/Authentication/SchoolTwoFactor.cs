@@ -35,6 +35,11 @@ namespace SelteRia.Authentication
         public Dictionary<TwoFactorTypes, bool> RequiredTypes { get; set; }
 
         /// <summary>
+        /// For deserialisers (the settings as sent): nothing is read.
+        /// </summary>
+        public SchoolTwoFactor() { }
+
+        /// <summary>
         /// Constructor
         /// </summary>
         public SchoolTwoFactor(int schoolId)
