@@ -30,30 +30,6 @@ public class CoreTests
     private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
     private static Task As(Guid session, Func<Task> call) => CallContext.CallInAuthContext(session, call);
 
-    /// <summary>
-    /// A user of the fixture's school who signs in with Password (a system admin when asked), the keys given by the
-    /// databases; the user's id.
-    /// </summary>
-    private static async Task<int> SeedUser(string username, bool admin = false)
-    {
-        string salt = ZenvaFen.Security.Security.GetNewUserSalt();
-        var user = new Auth.User { Username = username, EmailAddress = username, FirstName = "Sam", LastName = "Seeded", PasswordSalt = salt, Password = AuthenticationData.GetEncryptedPassword(Password, salt), Active = true };
-        using (var auth = await AuthContext.GetContext(noRetry: true))
-        {
-            user.Schools.Add(new Auth.UserSchoolLink { User = user, SchoolID = Server.SchoolId });
-            auth.Users.Add(user);
-            if (admin) auth.AdminUsers.Add(new Auth.AdminUser { User = user });
-            await auth.SaveChangesAsync();
-        }
-        var now = DateTime.UtcNow;
-        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
-        var person = new Primary.Person { Title = "Mx", FirstName = "Sam", LastName = "Seeded", Gender = "X", Status = true, CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
-        person.SchoolPeople.Add(new Primary.SchoolPerson { SchoolID = Server.SchoolId });
-        db.Users.Add(new Primary.User { UserID = (int)user.UserID, Person = person, Username = username, PasswordSalt = salt, Password = user.Password, WorkTitle = "Teacher", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId });
-        await db.SaveChangesAsync();
-        return (int)user.UserID;
-    }
-
     private static async Task<Guid> SignIn(string username)
     {
         var response = await BrataZo.Client.Authentication.AuthenticateUser(username, Password);
@@ -64,7 +40,7 @@ public class CoreTests
     [Fact]
     public async Task AuthenticatorSecondFactor_SetUp_ThenAskedForAtSignIn_ThenDisabled()
     {
-        await SeedUser("factor@school.test");
+        await Server.SeedUser("factor@school.test");
         var session = await SignIn("factor@school.test");
         string secret = ZenvaFen.Security.Security.GenerateRandomAuthenticatorCode();
 
@@ -106,7 +82,7 @@ public class CoreTests
     [Fact]
     public async Task Passkey_SignsIn_AgainstItsChallenge()
     {
-        int userId = await SeedUser("passkey@school.test");
+        int userId = await Server.SeedUser("passkey@school.test");
         using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
         var point = key.ExportParameters(false).Q;
         byte[] credentialId = RandomNumberGenerator.GetBytes(16), userHandle = BitConverter.GetBytes(userId);
@@ -200,7 +176,7 @@ public class CoreTests
     [Fact]
     public async Task Password_CheckedAgainstTheSchoolsRules_ThenChanged()
     {
-        await SeedUser("password@school.test");
+        await Server.SeedUser("password@school.test");
         var session = await SignIn("password@school.test");
 
         var weak = await As(session, () => BrataZo.Client.Authentication.ValidatePassword(Package("abc")));
@@ -220,7 +196,7 @@ public class CoreTests
     [Fact]
     public async Task UserGroup_Added_Assigned_Recycled_Restored_Deleted()
     {
-        int userId = await SeedUser("grouped@school.test");
+        int userId = await Server.SeedUser("grouped@school.test");
         var session = await Server.SignIn();
 
         var group = (await As(session, () => BrataZo.Client.UserGroups.Add([new BrataZo.Services.TDS_UserGroup { GroupName = "Timetablers" }]))).Single();
@@ -242,7 +218,7 @@ public class CoreTests
     [Fact]
     public async Task UserRole_Members_CappedByTheLicenceCount()
     {
-        int first = await SeedUser("role1@school.test"), second = await SeedUser("role2@school.test");
+        int first = await Server.SeedUser("role1@school.test"), second = await Server.SeedUser("role2@school.test");
         var now = DateTime.UtcNow;
         var role = new Primary.UserRole { SchoolID = Server.SchoolId, Name = "Organisers", Description = "Daily organisers", Order = 1 };
         // An expired subscription licensing one user: it lets no one in, and caps the role at one member.
@@ -294,7 +270,7 @@ public class CoreTests
     [Fact]
     public async Task School_AddedByAnAdmin_WithADatabaseOfItsOwn()
     {
-        await SeedUser("schools@school.test", admin: true);
+        await Server.SeedUser("schools@school.test", admin: true);
         var session = await SignIn("schools@school.test");
         // The school's database is named from the setting DatabasePrefix: under this run's prefix, to be dropped after.
         string prefix = Server.SchoolDatabase + "_added_";
@@ -327,7 +303,7 @@ public class CoreTests
     [Fact]
     public async Task UserSet_ReadWithItsRequestor()
     {
-        int userId = await SeedUser("inset@school.test");
+        int userId = await Server.SeedUser("inset@school.test");
         var setId = Guid.NewGuid();
         using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
         {
@@ -347,7 +323,7 @@ public class CoreTests
     [Fact]
     public async Task ClientSystemMembership_GivesNoAccess_WithoutAProductSubscription()
     {
-        int userId = await SeedUser("member@school.test");
+        int userId = await Server.SeedUser("member@school.test");
         var session = await Server.SignIn();
 
         await As(session, () => BrataZo.Client.ClientSystems.SetClientSystemMemberships(Server.DesktopSystemId, [userId]));
@@ -366,8 +342,8 @@ public class CoreTests
     [Fact]
     public async Task ExpiredProductSubscription_AddedByAnAdmin_KeepsTheDesktopLicenceShut()
     {
-        int userId = await SeedUser("expired@school.test");
-        await SeedUser("licences@school.test", admin: true);
+        int userId = await Server.SeedUser("expired@school.test");
+        await Server.SeedUser("licences@school.test", admin: true);
         var session = await SignIn("licences@school.test");
         await As(session, () => BrataZo.Client.ClientSystems.SetClientSystemMemberships(Server.DesktopSystemId, [userId]));
 
@@ -459,7 +435,7 @@ public class CoreTests
         Assert.Contains(logs, l => l.User == Server.Username && l.Status == "Success");
         Assert.True(logins.ClientSystems["Desktop Client V10"] > 0);
         Assert.Contains(summary, s => s.UserID == Server.UserId);
-        await SeedUser("activity@school.test", admin: true);
+        await Server.SeedUser("activity@school.test", admin: true);
         var allSchools = await As(await SignIn("activity@school.test"), () => BrataZo.Client.Activity.GetActivityLogins_Admin());
         Assert.True(allSchools.States["Success"] > logins.States["Success"]);
         await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.Activity.GetActivityLogins_Admin()));
@@ -492,7 +468,7 @@ public class CoreTests
     [Fact]
     public async Task MaintenanceMessage_AddedBySupport_Updated_Recycled_Deleted()
     {
-        await SeedUser("admin@school.test", admin: true);
+        await Server.SeedUser("admin@school.test", admin: true);
         var session = await SignIn("admin@school.test");
 
         var message = await As(session, () => BrataZo.Client.MaintenanceMessage.New());

@@ -20,13 +20,15 @@ namespace SelteRia.Services.Tests;
 
 /// <summary>
 /// What the school-record jobs read beyond the fixture: the user's right to send messages (a group with the messaging
-/// permission at admin scope), the system's generic e-mail template, a country and a query field (reference data),
+/// permission at admin scope) and a colleague to send them to, the system's generic e-mail template, a country and a query field (reference data),
 /// and another school's room.
 /// </summary>
 public sealed class SchoolRecordsSeed
 {
     public int OtherSchoolRoomId { get; }
     public int QueryFieldId { get; }
+    /// <summary>A colleague of the teacher's school, whom the teacher may message (not the teacher: no one is their own contact).</summary>
+    public int ColleagueId { get; } = Server.SeedUser("colleague@school.test").Result;
 
     public SchoolRecordsSeed()
     {
@@ -209,15 +211,15 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     public async Task Message_SentInApp_IsStoredInTheThread_AndDeletedForTheUser()
     {
         var session = await Server.SignIn();
-        var message = new Message { Title = "Timetable", Content = "The new timetable is out", Distribution = [Types.DistributionType.TDS], Recipients = [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = Server.UserId }] };
+        var message = new Message { Title = "Timetable", Content = "The new timetable is out", Distribution = [Types.DistributionType.TDS], Recipients = [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = seed.ColleagueId }] };
 
         await As(session, () => BrataZo.Client.Messaging.Send(message));
-        var thread = await As(session, () => BrataZo.Client.Messaging.GetThread([Server.UserId], 0));
+        var thread = await As(session, () => BrataZo.Client.Messaging.GetThread([seed.ColleagueId], 0));
         var sent = Assert.Single(thread, m => m.Message == "The new timetable is out");
         Assert.Contains(await As(session, () => BrataZo.Client.MessagingLogs.GetInternalLogList(0, 20)), m => m.Id == sent.Id);
 
         await As(session, () => BrataZo.Client.Messaging.Delete([sent.Id!.Value]));
-        Assert.DoesNotContain(await As(session, () => BrataZo.Client.Messaging.GetThread([Server.UserId], 0)), m => m.Id == sent.Id);
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.Messaging.GetThread([seed.ColleagueId], 0)), m => m.Id == sent.Id);
     }
 
     [Fact]
@@ -226,7 +228,7 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         var session = await Server.SignIn();
         int before = await As(session, () => BrataZo.Client.MessagingLogs.GetEmailLogCount());
 
-        await As(session, () => BrataZo.Client.EmailTemplates.SendGenericEmail("Results", "Results", "Your results are ready", [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = Server.UserId }], []));
+        await As(session, () => BrataZo.Client.EmailTemplates.SendGenericEmail("Results", "Results", "Your results are ready", [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = seed.ColleagueId }], []));
 
         Assert.Equal(before + 1, await As(session, () => BrataZo.Client.MessagingLogs.GetEmailLogCount()));
         var logged = (await As(session, () => BrataZo.Client.MessagingLogs.GetEmailLogList(0, 20))).First(m => m.Subject == "Results");

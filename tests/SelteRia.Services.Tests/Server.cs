@@ -128,6 +128,30 @@ public sealed class Server : IDisposable
         return response.SessionIdentifier;
     }
 
+    /// <summary>
+    /// A user of the fixture's school who signs in with the fixture's Password (a system admin when asked), the keys given by the
+    /// databases; the user's id.
+    /// </summary>
+    public static async Task<int> SeedUser(string username, bool admin = false)
+    {
+        string salt = ZenvaFen.Security.Security.GetNewUserSalt();
+        var user = new Auth.User { Username = username, EmailAddress = username, FirstName = "Sam", LastName = "Seeded", PasswordSalt = salt, Password = AuthenticationData.GetEncryptedPassword(Password, salt), Active = true };
+        using (var auth = await AuthContext.GetContext(noRetry: true))
+        {
+            user.Schools.Add(new Auth.UserSchoolLink { User = user, SchoolID = Server.SchoolId });
+            auth.Users.Add(user);
+            if (admin) auth.AdminUsers.Add(new Auth.AdminUser { User = user });
+            await auth.SaveChangesAsync();
+        }
+        var now = DateTime.UtcNow;
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var person = new Primary.Person { Title = "Mx", FirstName = "Sam", LastName = "Seeded", Gender = "X", Status = true, CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        person.SchoolPeople.Add(new Primary.SchoolPerson { SchoolID = Server.SchoolId });
+        db.Users.Add(new Primary.User { UserID = (int)user.UserID, Person = person, Username = username, PasswordSalt = salt, Password = user.Password, WorkTitle = "Teacher", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId });
+        await db.SaveChangesAsync();
+        return (int)user.UserID;
+    }
+
     /// <summary>The fixture's rows on top of what the start made; keys come from the databases (a school's and a user's
     /// from the sign-in database, which the school database's rows take, as 005 keeps them).</summary>
     private static void Seed(string blobConnection)
