@@ -1,5 +1,8 @@
 using JalmeTo;
 
+// AngularJsReports fills one static script engine: its tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace JalmeTo.Tests;
 
 public class NgClassTests

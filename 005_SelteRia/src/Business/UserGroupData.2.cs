@@ -343,44 +343,6 @@ namespace SelteRia.Business
     }
 
     /// <summary>
-    /// Deletes a given user group in database
-    /// </summary>
-    /// <param name="userGroupId">User Group Id</param>
-    /// <param name="requestorId">Id of member requesting data</param>
-    /// <returns></returns>
-    public static async Task DeleteUserGroup(int userGroupId, int requestorId)
-    {
-      await DeleteUserGroups(new int[] { userGroupId }, requestorId);
-    }
-
-    /// <summary>
-    /// Deletes a given set of user groups in database
-    /// </summary>
-    /// <param name="userGroupIds">User Group Ids</param>
-    /// <param name="requestorId">Id of member requesting data</param>
-    /// <returns></returns>
-    public static async Task DeleteUserGroups(int[] userGroupIds, int requestorId)
-    {
-      await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds, requestorId);
-
-      using (var db = new DBData.Primary.TDSContext())
-      {
-        foreach (var group in db.UserGroups.Where(p => userGroupIds.Contains(p.ID)))
-        {
-          foreach (var membership in db.UserGroupMemberships.Where(p => p.GroupID.Equals(group.ID)))
-          {
-            membership.RecycledBy = null;
-            membership.RecycledOn = null;
-          }
-          // Deletion marks the group recycled instead of removing the row.
-          group.RecycledBy = requestorId;
-          group.RecycledOn = DateTime.UtcNow;
-        }
-        await db.SaveChangesAsync();
-      }
-    }
-
-    /// <summary>
     /// Returns the set of user group ids that belongs to a given user
     /// </summary>
     /// <param name="userId">User Id</param>

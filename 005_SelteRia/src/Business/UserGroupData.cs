@@ -243,33 +243,42 @@ namespace SelteRia.Business
             }
         }
 
+        /// <summary>
+        /// Deletes a given user group in database
+        /// </summary>
+        /// <param name="userGroupId">User Group Id</param>
+        /// <param name="requestorId">Id of member requesting data</param>
+        /// <returns></returns>
         public static async Task DeleteUserGroup(int userGroupId, int requestorId)
         {
-            await DeleteUserGroups(new int[] { userGroupId }, requestorId);
+          await DeleteUserGroups(new int[] { userGroupId }, requestorId);
         }
 
         /// <summary>
-        /// Deletes the groups; their memberships go with them (the key cascades). Sessions take their permissions
-        /// from the memberships at sign-in, so nothing else holds the groups' permissions.
+        /// Deletes a given set of user groups in database
         /// </summary>
+        /// <param name="userGroupIds">User Group Ids</param>
+        /// <param name="requestorId">Id of member requesting data</param>
+        /// <returns></returns>
         public static async Task DeleteUserGroups(int[] userGroupIds, int requestorId)
         {
-            await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds, requestorId);
+          await DataAccessSecurity.RequireAccessToUserGroups(userGroupIds, requestorId);
 
-            using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
+          using (var db = new DBData.Primary.TDSContext())
+          {
+            foreach (var group in db.UserGroups.Where(p => userGroupIds.Contains(p.ID)))
             {
-                foreach (UserGroup dbGroup in await db.UserGroups.Where(p => userGroupIds.Contains(p.ID)).ToArrayAsync())
-                {
-                    if (dbGroup.SchoolID.Equals(0))
-                    {
-                        throw new Exception("You cannot delete this user group as it is a system group");
-                    }
-
-                    db.UserGroups.Remove(dbGroup);
-                    await Log.AddLog(Log.Operation.Delete, Log.DataType.UserGroup, dbGroup.ID, dbGroup.GroupName, dbGroup.ID.ToString(), null, null, null, requestorId);
-                    await db.SaveChangesAsync();
-                }
+              foreach (var membership in db.UserGroupMemberships.Where(p => p.GroupID.Equals(group.ID)))
+              {
+                membership.RecycledBy = null;
+                membership.RecycledOn = null;
+              }
+              // Deletion marks the group recycled instead of removing the row.
+              group.RecycledBy = requestorId;
+              group.RecycledOn = DateTime.UtcNow;
             }
+            await db.SaveChangesAsync();
+          }
         }
 
         public static async Task RestoreUserGroup(int userGroupId, int requestorId)
