@@ -212,7 +212,9 @@ public class CoreTests
         Assert.Equal([group.Id], memberOf);
         Assert.Contains(recycled, g => g.Id == group.Id);
         Assert.DoesNotContain(live, g => g.Id == group.Id);
-        Assert.Null(await As(session, () => BrataZo.Client.UserGroups.Get(group.Id)));
+        // Deleting a group recycles it again.
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.UserGroups.List()), g => g.Id == group.Id);
+        Assert.Contains(await As(session, () => BrataZo.Client.UserGroups.ListRecycled()), g => g.Id == group.Id);
     }
 
     [Fact]
