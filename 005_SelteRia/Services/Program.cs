@@ -35,7 +35,8 @@ builder.Services.AddCALLANIXDistributedCaching();
 builder.Services.AddSession();
 builder.Services.AddCALLANIXRatePolicies(configuration);
 // Passkeys are asserted for the sign-in site (TDS_AuthenticationPath, else this server's TDS_ServicesPath).
-builder.Services.AddSingleton<Fido2NetLib.IFido2>(_ => new Fido2NetLib.Fido2(new Fido2NetLib.Fido2Configuration { RPID = new Uri(Settings.GetSetting("TDS_AuthenticationPath", Settings.GetSetting("TDS_ServicesPath", ""))).Host, RPName = "Timetabling", Origins = new HashSet<string> { Settings.GetSetting("TDS_AuthenticationPath", Settings.GetSetting("TDS_ServicesPath", "")).TrimEnd('/') } }));
+string signInSite = Settings.GetSetting("TDS_AuthenticationPath", Settings.GetSetting("TDS_ServicesPath", "")).TrimEnd('/');
+builder.Services.AddSingleton<Fido2NetLib.IFido2>(_ => new Fido2NetLib.Fido2(new Fido2NetLib.Fido2Configuration { RPID = new Uri(signInSite).Host, RPName = "Timetabling", Origins = new HashSet<string> { signInSite } }));
 builder.Services.AddControllersWithViews(options =>
 {
     options.Filters.Add<ServiceFailureHandlerAttribute>();

@@ -14,6 +14,7 @@ namespace SelteRia.Services
     {
         protected static int RequestorId => SessionAccess.UserID;
         protected static int SchoolId => SessionAccess.GetClaim<int>("SchoolID");
+        protected static int ClientSystemId => SessionAccess.GetClaim<int>("ClientSystemID");
         /// <summary>
         /// The session token the caller holds (AuthenticationResponse.SessionIdentifier).
         /// </summary>

@@ -40,6 +40,7 @@ public sealed class Server : IDisposable
     /// <summary>The account 005's Initialise seeds, a system administrator.</summary>
     public const string AdminUsername = "admin";
     public const string AdminPassword = "admin";
+    private const int Admin = 1;
     public static int SchoolId { get; private set; }
     /// <summary>Another school than the teacher's: the system school 005's Initialise seeds ("TDS Server", key 1).</summary>
     public const int OtherSchoolId = 1;
@@ -129,8 +130,8 @@ public sealed class Server : IDisposable
     }
 
     /// <summary>
-    /// A user of the fixture's school who signs in with the fixture's Password (a system admin when asked), the keys given by the
-    /// databases; the user's id.
+    /// A user of the fixture's school who signs in with the fixture's Password (a system admin when asked), added by the
+    /// seeded admin, the keys given by the databases; the user's id.
     /// </summary>
     public static async Task<int> SeedUser(string username, bool admin = false)
     {
@@ -145,9 +146,9 @@ public sealed class Server : IDisposable
         }
         var now = DateTime.UtcNow;
         using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
-        var person = new Primary.Person { Title = "Mx", FirstName = "Sam", LastName = "Seeded", Gender = "X", Status = true, CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        var person = new Primary.Person { Title = "Mx", FirstName = "Sam", LastName = "Seeded", Gender = "X", Status = true, CreatedOn = now, CreatedBy = Admin, EditedOn = now, EditedBy = Admin };
         person.SchoolPeople.Add(new Primary.SchoolPerson { SchoolID = Server.SchoolId });
-        db.Users.Add(new Primary.User { UserID = (int)user.UserID, Person = person, Username = username, PasswordSalt = salt, Password = user.Password, WorkTitle = "Teacher", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId });
+        db.Users.Add(new Primary.User { UserID = (int)user.UserID, Person = person, Username = username, PasswordSalt = salt, Password = user.Password, WorkTitle = "Teacher", CreatedOn = now, CreatedBy = Admin, EditedOn = now, EditedBy = Admin });
         await db.SaveChangesAsync();
         return (int)user.UserID;
     }
@@ -156,32 +157,24 @@ public sealed class Server : IDisposable
     /// from the sign-in database, which the school database's rows take, as 005 keeps them).</summary>
     private static void Seed(string blobConnection)
     {
-        string salt = ZenvaFen.Security.Security.GetNewUserSalt(), password = AuthenticationData.GetEncryptedPassword(Password, salt);
         var now = DateTime.UtcNow;
-        const int admin = 1;
         using (var auth = AuthContext.GetContext(noRetry: true).Result)
         {
             var authSchool = new Auth.School { SchoolKey = "test", Name = "Test School", Database = SchoolDatabase };
-            var authUser = new Auth.User { Username = Username, FirstName = "Tess", LastName = "Teacher", PasswordSalt = salt, Password = password, Active = true };
-            authUser.Schools.Add(new Auth.UserSchoolLink { User = authUser, School = authSchool });
-            auth.Users.Add(authUser);
+            auth.Schools.Add(authSchool);
             // The desktop app's system is the seeded "Desktop Client V10"; its token is the one the app is configured with.
             var desktopApplication = auth.Applications.Single(a => a.Name == "Desktop Client V10");
             desktopApplication.ApplicationToken = SystemToken;
             auth.SaveChanges();
-            (SchoolId, UserId, DesktopSystemId) = ((int)authSchool.SchoolID, (int)authUser.UserID, (int)desktopApplication.ApplicationID);
+            (SchoolId, DesktopSystemId) = ((int)authSchool.SchoolID, (int)desktopApplication.ApplicationID);
         }
 
         using var db = new TDSContext(SchoolDatabase, noRetry: true);
-        var person = new Primary.Person { Title = "Ms", FirstName = "Tess", LastName = "Teacher", Gender = "F", Status = true, CreatedOn = now, CreatedBy = admin, EditedOn = now, EditedBy = admin };
         db.Schools.Add(new Primary.School { ID = SchoolId, Name = "Test School", DisplayName = "Test School", Key = "test", Timezone = "AUS Eastern Standard Time", Status = true });
-        db.People.Add(person);
-        db.SaveChanges();
-        db.Users.Add(new Primary.User { UserID = UserId, PersonID = person.ID, Username = Username, PasswordSalt = salt, Password = password, WorkTitle = "Teacher", CreatedOn = now, CreatedBy = admin, EditedOn = now, EditedBy = admin });
-        db.SchoolPeople.Add(new Primary.SchoolPerson { SchoolID = SchoolId, PersonID = person.ID });
-        PersonId = person.ID;
         db.ClientSystems.Single(c => c.ID == DesktopSystemId).IdentificationToken = SystemToken;
         db.SaveChanges();
+        UserId = SeedUser(Username).Result;
+        PersonId = db.Users.Single(u => u.UserID == UserId).PersonID;
 
         // What the publishing jobs read: the school's published timetables and daily organiser folders (its settings
         // name them) and a campus with this year's term.

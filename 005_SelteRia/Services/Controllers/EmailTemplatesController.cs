@@ -1,15 +1,12 @@
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
 using SelteRia.Messaging;
-using ZenvaFen.Session;
 using MessagingData = SelteRia.Messaging.Messaging;
 
 namespace SelteRia.Services
 {
     public class EmailTemplatesController : ServiceController
     {
-        private static int ClientSystemId => SessionAccess.GetClaim<int>("ClientSystemID");
-
         /// <summary>The details in the generic template, sent as e-mail by the session's user.</summary>
         public Task Generic([FromBody] JObject body) => SendGeneric(body.Arg<JObject>("genericMessageDetails"));
 

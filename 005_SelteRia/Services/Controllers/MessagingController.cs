@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
 using SelteRia.Messaging;
 using SelteRia.Model;
-using ZenvaFen.Session;
 using MessagingData = SelteRia.Messaging.Messaging;
 
 namespace SelteRia.Services
@@ -39,7 +38,7 @@ namespace SelteRia.Services
         {
             message.Sender = RequestorId;
             message.SchoolID = SchoolId;
-            message.ClientSystemID = SessionAccess.GetClaim<int>("ClientSystemID");
+            message.ClientSystemID = ClientSystemId;
             return message;
         }
     }

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
 using SelteRia.Business;
 using SelteRia.Model;
-using ZenvaFen.Session;
 
 namespace SelteRia.Services
 {
@@ -19,6 +18,6 @@ namespace SelteRia.Services
         public Task<IEnumerable<NORLAVEX_QueryFilter>> List() => QueryData.GetQueryFilterList();
 
         public Task ProcessAlertAction([FromBody] JObject body) =>
-            QueryData.ProcessAlertAction(body.Arg<int>("actionId"), SchoolId, SessionAccess.GetClaim<int>("ClientSystemID"), RequestorId);
+            QueryData.ProcessAlertAction(body.Arg<int>("actionId"), SchoolId, ClientSystemId, RequestorId);
     }
 }

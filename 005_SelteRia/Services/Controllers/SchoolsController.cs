@@ -4,7 +4,6 @@ using SelteRia.Authentication;
 using SelteRia.Business;
 using SelteRia.DBData.Authentication.Model;
 using SelteRia.Model;
-using ZenvaFen.Session;
 
 namespace SelteRia.Services
 {
@@ -39,7 +38,7 @@ namespace SelteRia.Services
         /// The caller's access to the client system it signed in through, at its school (by product subscription).
         /// </summary>
         public Task<ClientSystemData.SchoolAppAccessResponse> GetSchoolSubscriptionAccess() =>
-            ClientSystemData.GetSchoolAppAccess(RequestorId, SessionAccess.GetClaim<int>("ClientSystemID"), SchoolId);
+            ClientSystemData.GetSchoolAppAccess(RequestorId, ClientSystemId, SchoolId);
 
         public Task SetSchoolTwoFactorSettings([FromBody] JObject body) => body.Arg<SchoolTwoFactor>("factors").Store(SchoolId);
 
