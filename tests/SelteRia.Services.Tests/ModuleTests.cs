@@ -224,7 +224,11 @@ public class ModuleTests
         string after = await As(session, () => UIDigests.PMFileDigest());
 
         Assert.NotEqual(before, after);
-        Assert.NotNull(await As(session, () => BrataZo.Client.Recommendations.GetSchoolRecommendations()));
+        // A session timeout above 30 minutes is advised against; the school keeps its own blob storage (the fixture's).
+        await As(session, () => BrataZo.Client.Settings.AddSetting("SessionTimeOut", "45"));
+        var recommended = (await As(session, () => BrataZo.Client.Recommendations.GetSchoolRecommendations())).ToDictionary(r => r.Title, r => r.IsRecommended);
+        Assert.True(recommended["Session Timeout Recommendation"]);
+        Assert.False(recommended["Archiving Recommendation"]);
     }
 
     private static async Task<WP_File> NewPreferencesFile(Guid session)

@@ -186,71 +186,48 @@ public class PublishedTimetableTests
     // A published timetable's data, by archive and by calendar
 
     /// <summary>The archive's one row of a kind: listed by the archive, by the calendar on a date the archive covers, and read by its key.</summary>
-    private static async Task Listed<T>(Func<Archive, Task<ICollection<T>>> byArchive, Func<Archive, Task<ICollection<T>>> byCalendar, Func<Archive, Task<T>>? get, Func<T, int> key, Func<Archive, int> expected)
+    private static async Task Listed<T>(Guid session, Archive data, Func<Archive, Task<ICollection<T>>> byArchive, Func<Archive, Task<ICollection<T>>> byCalendar, Func<Archive, Task<T>>? get, Func<T, int> key, Func<Archive, int> expected)
     {
-        var data = await Published.Value;
-        var session = await Server.SignIn();
-
         Assert.Equal(expected(data), key(Assert.Single(await As(session, () => byArchive(data)))));
         Assert.Equal(expected(data), key(Assert.Single(await As(session, () => byCalendar(data)))));
         if (get != null) Assert.Equal(expected(data), key(await As(session, () => get(data))));
     }
 
     [Fact]
-    public Task Teachers() => Listed(d => Client.TimetablesPublished.Teachers_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Teachers_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.Teachers_Get(d.Teacher.ID), t => t.TeacherID, d => d.Teacher.TeacherID);
+    public async Task PublishedData_EachKindByArchiveByCalendarAndByKey()
+    {
+        var data = await Published.Value;
+        var session = await Server.SignIn();
 
-    [Fact]
-    public Task Students() => Listed(d => Client.TimetablesPublished.Students_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Students_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.Students_Get(d.Student.ID), s => s.ID, d => d.Student.ID);
-
-    [Fact]
-    public Task Classes() => Listed(d => Client.TimetablesPublished.Classes_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Classes_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.Classes_Get(d.Class.ID), c => c.ID, d => d.Class.ID);
-
-    [Fact]
-    public Task ClassGroups() => Listed(d => Client.TimetablesPublished.ClassGroups_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.ClassGroups_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.ClassGroups_Get(d.ClassGroup.ID), c => c.ID, d => d.ClassGroup.ID);
-
-    [Fact]
-    public Task Courses() => Listed(d => Client.TimetablesPublished.Courses_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Courses_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.Courses_Get(d.Course.ID), c => c.ID, d => d.Course.ID);
-
-    [Fact]
-    public Task Rooms() => Listed(d => Client.TimetablesPublished.Rooms_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Rooms_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.Rooms_FromCode_FromCalendar(d.CalendarId, During, "R1"), r => r.ID, d => d.Room.ID);
-
-    [Fact]
-    public Task Periods() => Listed(d => Client.TimetablesPublished.Periods_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Periods_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.Periods_Get(d.Period.ID), p => p.Id, d => d.Period.ID);
-
-    [Fact]
-    public Task Days() => Listed(d => Client.TimetablesPublished.Days_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Days_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.Days_Get(d.Day.ID), p => p.ID, d => d.Day.ID);
-
-    [Fact]
-    public Task Lessons() => Listed(d => Client.TimetablesPublished.Timetables_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Timetables_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.Timetables_Get(d.Lesson.ID), l => l.Id, d => d.Lesson.ID);
-
-    [Fact]
-    public Task StudentLessons() => Listed(d => Client.TimetablesPublished.StudentLessons_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.StudentLessons_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.StudentLessons_Get(d.StudentLesson.ID), l => l.ID, d => d.StudentLesson.ID);
-
-    [Fact]
-    public Task Allocations() => Listed(d => Client.TimetablesPublished.Allocations_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Allocations_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.Allocations_Get(d.Allocation.ID), a => a.ID, d => d.Allocation.ID);
-
-    [Fact]
-    public Task YardDuties() => Listed(d => Client.TimetablesPublished.YardDuties_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.YardDuties_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.YardDuties_Get(d.YardDuty.ID), y => y.Id, d => d.YardDuty.ID);
-
-    [Fact]
-    public Task TeacherUnavailables() => Listed(d => Client.TimetablesPublished.TeacherUnavailables_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.TeacherUnavailables_ListForCalendar(d.CalendarId, During, 0, 10),
-        null, u => u.PeriodID, d => d.Period.ID);
-
-    [Fact]
-    public Task RollClasses() => Listed(d => Client.TimetablesPublished.RollClasses_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.RollClasses_ListForCalendar(d.CalendarId, During, 0, 10),
-        d => Client.TimetablesPublished.RollClasses_Get(d.RollClass.ID), r => r.Id, d => d.RollClass.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.Teachers_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Teachers_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.Teachers_Get(d.Teacher.ID), t => t.TeacherID, d => d.Teacher.TeacherID);
+        await Listed(session, data, d => Client.TimetablesPublished.Students_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Students_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.Students_Get(d.Student.ID), s => s.ID, d => d.Student.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.Classes_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Classes_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.Classes_Get(d.Class.ID), c => c.ID, d => d.Class.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.ClassGroups_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.ClassGroups_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.ClassGroups_Get(d.ClassGroup.ID), c => c.ID, d => d.ClassGroup.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.Courses_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Courses_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.Courses_Get(d.Course.ID), c => c.ID, d => d.Course.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.Rooms_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Rooms_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.Rooms_FromCode_FromCalendar(d.CalendarId, During, "R1"), r => r.ID, d => d.Room.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.Periods_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Periods_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.Periods_Get(d.Period.ID), p => p.Id, d => d.Period.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.Days_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Days_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.Days_Get(d.Day.ID), p => p.ID, d => d.Day.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.Timetables_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Timetables_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.Timetables_Get(d.Lesson.ID), l => l.Id, d => d.Lesson.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.StudentLessons_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.StudentLessons_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.StudentLessons_Get(d.StudentLesson.ID), l => l.ID, d => d.StudentLesson.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.Allocations_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.Allocations_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.Allocations_Get(d.Allocation.ID), a => a.ID, d => d.Allocation.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.YardDuties_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.YardDuties_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.YardDuties_Get(d.YardDuty.ID), y => y.Id, d => d.YardDuty.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.TeacherUnavailables_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.TeacherUnavailables_ListForCalendar(d.CalendarId, During, 0, 10),
+            null, u => u.PeriodID, d => d.Period.ID);
+        await Listed(session, data, d => Client.TimetablesPublished.RollClasses_List(d.ArchiveId, 0, 10), d => Client.TimetablesPublished.RollClasses_ListForCalendar(d.CalendarId, During, 0, 10),
+            d => Client.TimetablesPublished.RollClasses_Get(d.RollClass.ID), r => r.Id, d => d.RollClass.ID);
+    }
 
     // Folders
 

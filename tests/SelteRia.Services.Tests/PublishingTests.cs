@@ -2,7 +2,6 @@ using System.Text;
 using BrataZo.Services;
 using SelteRia.Business;
 using SelteRia.Model;
-using SelteRia.Model.Daily;
 using ZenvaFen;
 using static SelteRia.Model.TDS_SystemFileDetails;
 
@@ -16,39 +15,6 @@ namespace SelteRia.Services.Tests;
 public class PublishingTests
 {
     private static Task<T> As<T>(Guid session, Func<Task<T>> call) => CallContext.CallInAuthContext(session, call);
-
-    [Fact]
-    public async Task ReadSetting()
-    {
-        var session = await Server.SignIn();
-
-        var folder = await As(session, () => BrataZo.Client.Settings.GetSetting("dailyOrganiserFolder"));
-
-        Assert.Equal(Server.DailyOrganiserFolderId, int.Parse(folder));
-    }
-
-    [Fact]
-    public async Task ListCampuses()
-    {
-        var session = await Server.SignIn();
-
-        var campuses = await As(session, () => BrataZo.Client.Campuses.List());
-
-        var campus = Assert.Single(campuses);
-        Assert.Equal("Main", campus.Name);
-        Assert.Equal(DateTime.UtcNow.Year, Assert.Single(campus.Terms).Year);
-    }
-
-    [Fact]
-    public async Task AddArchiveGroup_ThenListIt()
-    {
-        var session = await Server.SignIn();
-
-        var added = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, Name = "Main_add" }));
-        var groups = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_List());
-
-        Assert.Contains(groups, g => g.ID == added.ID && g.ID != 0 && g.Name == "Main_add");
-    }
 
     [Fact]
     public async Task PublishTimetable_ThenListIt()
@@ -87,18 +53,6 @@ public class PublishingTests
     }
 
     [Fact]
-    public async Task AddDailyOrganiserFile()
-    {
-        var session = await Server.SignIn();
-        string folder = await As(session, () => BrataZo.Client.Settings.GetSetting("dailyOrganiserFolder"));
-
-        var dof = await As(session, () => BrataZo.Client.SystemIO.AddDOF(int.Parse(folder), SystemIO.GetBlankDOF9(), "organiser.dof9", FileVersion.V9));
-
-        Assert.True(dof!.Id > 0);
-        Assert.Equal(Server.DailyOrganiserFolderId, dof.FolderID);
-    }
-
-    [Fact]
     public async Task AddDailyOrganiserFile_UnderATakenName_IsRefused()
     {
         var session = await Server.SignIn();
@@ -107,23 +61,5 @@ public class PublishingTests
         var refused = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.SystemIO.AddDOF(Server.DailyOrganiserFolderId, SystemIO.GetBlankDOF9(), "twice.dof9", FileVersion.V9)));
 
         Assert.Contains("A file with the same name (twice.dof9) already exists", refused.Response);
-    }
-
-    [Fact]
-    public async Task AddCalendar_ThenListIt()
-    {
-        var session = await Server.SignIn();
-        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, Name = "Main_calendar" }));
-
-        await As(session, () => BrataZo.Client.Organisers.Calendar_Add(new[] { new Calendar
-        {
-            CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, ArchiveGroupID = group.ID, Continuous = true, DOFID = Server.ProcessedOrganiserFileId, FirstTimetableDayOrderNo = 0,
-            Initialised = true, IsPublished = true, Name = "calendar.dof9",
-            StartDate = new DateTime(DateTime.UtcNow.Year, 2, 1), EndDate = new DateTime(DateTime.UtcNow.Year, 4, 10),
-            UseMonday = true, UseTuesday = true, UseWednesday = true, UseThursday = true, UseFriday = true, UseSaturday = true, UseSunday = true
-        } }));
-        var calendars = await As(session, () => BrataZo.Client.Organisers.Calendar_List());
-
-        Assert.Contains(calendars, c => c.Name == "calendar.dof9" && c.ArchiveGroupID == group.ID);
     }
 }

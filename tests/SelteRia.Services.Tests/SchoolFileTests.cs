@@ -162,7 +162,10 @@ public class SchoolFileTests
 
         Assert.Equal(subjectId, Assert.Single(await As(session, () => TD.Class_List(file))).SubjectID);
         Assert.Equal(classId, Assert.Single(await As(session, () => TD.Course_List(file))).ClassID);
-        Assert.NotNull(await As(session, () => TD.Course_ClashBaseData(file)));
+        var clash = await As(session, () => TD.Course_ClashBaseData(file));
+        Assert.Equal(classId, Assert.Single(clash.Courses).ClassID);
+        Assert.Equal(groupId, Assert.Single(clash.RollClassGroups).ID);
+        Assert.Equal(subjectId, Assert.Single(clash.Subjects).ID);
     }
 
     [Fact]

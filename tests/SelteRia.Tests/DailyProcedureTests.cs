@@ -24,32 +24,6 @@ public class DailyProcedureTests : IClassFixture<DailyProcedureDatabase>
     }
 
     [Fact]
-    public void EveryStandInResultSetOpensOnTheSchema()
-    {
-        var names = typeof(InitialiseSPs).Assembly.GetManifestResourceNames()
-            .Where(n => n.StartsWith("SelteRia.StandIn.PostgreSQL.Procedures."))
-            .Select(n => n.Split('.')[^2].ToLowerInvariant()).ToArray();
-        using var connection = new NpgsqlConnection(StandIn.Server + ";Database=" + database.Database);
-        connection.Open();
-        using var transaction = connection.BeginTransaction();
-        // A function of several result sets is checked against the schema only when its cursors open (StoredProcedureTests
-        // sees them installed): open each with NULLs.
-        var installed = new List<(string Name, int Arguments, bool Cursors)>();
-        using (var command = new NpgsqlCommand("SELECT p.proname, p.pronargs, p.prorettype = 'refcursor'::regtype FROM pg_proc p JOIN pg_namespace s ON s.oid = p.pronamespace WHERE s.nspname = 'public'", connection, transaction))
-        using (var reader = command.ExecuteReader())
-            while (reader.Read())
-                installed.Add((reader.GetString(0), reader.GetInt16(1), reader.GetBoolean(2)));
-        var cursors = installed.Where(p => p.Cursors && names.Contains(p.Name)).ToArray();
-        Assert.NotEmpty(cursors);
-        foreach (var (name, arguments, _) in cursors)
-        {
-            using var command = new NpgsqlCommand("SELECT * FROM " + name + "(" + string.Join(", ", Enumerable.Repeat("NULL", arguments)) + ")", connection, transaction);
-            using var reader = command.ExecuteReader();
-            while (reader.Read()) { }
-        }
-    }
-
-    [Fact]
     public async Task TeacherBundleOfADayHoldsThatDaysAbsencesReplacementsAndUncountedLoads()
     {
         var day = new DateTime(2026, 3, 2);

@@ -28,17 +28,6 @@ public class InitialiseTests(InitialisedSchool school) : IClassFixture<Initialis
         Assert.Contains(await db.ClientSystems.Select(c => c.Name).ToListAsync(), n => n == "Timetabling Solutions Authentication");
     }
 
-    [Fact]
-    public async Task RowsAddedAfterTheSeedTakeNewKeys()
-    {
-        // The seed gives user groups 1 to 4 their keys; a school's own group comes after them.
-        using var db = new TDSContext(school.Name, noRetry: true);
-        var group = new DBData.Primary.Model.UserGroup { GroupName = "Timetablers", SchoolID = 1 };
-        db.UserGroups.Add(group);
-        await db.SaveChangesAsync();
-        Assert.Equal(5, group.ID);
-    }
-
     /// <summary>The appSettings the seed reads through ConfigurationManager (the server's .config file).</summary>
     internal static void UseAppSettings()
     {

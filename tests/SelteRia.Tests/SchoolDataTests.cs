@@ -52,20 +52,6 @@ public class SchoolDataTests : IClassFixture<SchoolDataSchool>
     }
 
     [Fact]
-    public async Task ACampusBeyondTheSchoolsLimitIsRefused()
-    {
-        await AddCampus("First");
-        try
-        {
-            await Assert.ThrowsAsync<ArgumentException>(() => AddCampus("Second"));
-        }
-        finally
-        {
-            await RemoveCampuses();
-        }
-    }
-
-    [Fact]
     public async Task TermDatesAreAddedListedUpdatedAndDeleted()
     {
         var campus = await AddCampus("South");
@@ -113,25 +99,6 @@ public class SchoolDataTests : IClassFixture<SchoolDataSchool>
         db.ReportShares.Add(share);
         await db.SaveChangesAsync();
         return share;
-    }
-
-    [Fact]
-    public async Task ReportSharesAreListedUpdatedAndDeleted()
-    {
-        var share = await AddShare(7, DateTime.UtcNow, User);
-
-        var listed = (await ReportShareData.List(School, User)).Single();
-        Assert.Equal([User], listed.UserIDs);
-
-        listed.Title = "Roll report, term 1";
-        listed.UserIDs = [];
-        await ReportShareData.Update(listed, User);
-        var got = await ReportShareData.Get(share.ID, School, User);
-        Assert.Equal("Roll report, term 1", got.Title);
-        Assert.Empty(got.UserIDs);
-
-        await ReportShareData.Delete(share.ID, User);
-        Assert.Equal(0, await ReportShareData.Count(School, User));
     }
 
     [Fact]

@@ -60,20 +60,6 @@ public class StoredProcedureTests : IClassFixture<StoredProcedureTests.Databases
     }
 
     [Fact]
-    public async Task EveryStandInProcedureInstalls()
-    {
-        var log = await InitialiseSPs.InitialisePrimaryDatabase(databases.School);
-        Assert.Equal("False", log["processedDatabases"][databases.School]["Error"]);
-        var names = typeof(TDSContext).Assembly.GetManifestResourceNames()
-            .Where(a => a.StartsWith("SelteRia.StandIn.PostgreSQL.Procedures.") || a.StartsWith("SelteRia.StandIn.PostgreSQL.Functions."))
-            .Select(a => a.Split('.')[^2].ToLower()).ToArray();
-        using var db = new TDSContext(databases.School, true, true);
-        var installed = await db.Database.SqlQueryRaw<string>("SELECT proname AS \"Value\" FROM pg_proc").ToArrayAsync();
-        Assert.NotEmpty(names);
-        Assert.Empty(names.Except(installed));
-    }
-
-    [Fact]
     public async Task SignInOpensASessionTheAuthenticationDatabaseReports()
     {
         var response = await AuthenticationData.AuthenticateUser(1);

@@ -147,9 +147,9 @@ namespace SelteRia.Business
                             return Array.Empty<UserDigest>();
                     }
 
-                    // Only users with a user name, in the current school year, with non-deleted
-                    // records and a live link to this school are returned. A user linked more than
-                    // once yields repeated ids, which Contains tolerates.
+                    // Only users with a user name, not marked deleted, whose link to this school is
+                    // not recycled are returned. A user linked more than once yields repeated ids,
+                    // which Contains tolerates.
                     var userIds = await tdsContext.Users
                         .Join(tdsContext.SchoolPeople, a => a.PersonID, b => b.PersonID, (a, b) => new { a, b })
                         .Where(j => j.b.SchoolID == schoolId && j.a.Username != null && j.b.RecycledOn == null && j.a.IsDeleted == false)
