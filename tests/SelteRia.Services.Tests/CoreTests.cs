@@ -144,6 +144,7 @@ public class CoreTests
         await As(session, () => BrataZo.Client.SSO.SAMLIPDDelete(listed.ID));
 
         Assert.Equal("http://127.0.0.1/login", added.Login);
+        Assert.Equal(listed.ID, added.ID);
         Assert.Equal("CD", read.Fingerprint);
         Assert.Equal(0, await As(session, () => BrataZo.Client.SSO.SAMLIPDCount()));
     }
@@ -274,12 +275,8 @@ public class CoreTests
     {
         await Server.SeedUser("schools@school.test", admin: true);
         var session = await SignIn("schools@school.test");
-        // The school's database is named from the setting DatabasePrefix: under this run's prefix, to be dropped after.
         string prefix = Server.SchoolDatabase + "_added_";
-        var settings = ZenvaFen.Settings.Settings.GetSection("CALLANIX")!;
-        settings["DatabasePrefix"] = prefix;
-        using var school = new TDSContext(Server.SchoolDatabase, noRetry: true);
-        try
+        await WithAddedSchoolDatabases(prefix, async () =>
         {
             var added = (await As(session, () => BrataZo.Client.Schools.Add([new TDS_School { Name = "Added School", Key = "added" }]))).Single();
             var listed = await As(session, () => BrataZo.Client.Schools.List());
@@ -293,6 +290,21 @@ public class CoreTests
             Assert.Equal(listed.Count, await As(session, () => BrataZo.Client.Schools.Count()));
             Assert.Equal("Added School", (await db.Schools.SingleAsync(s => s.ID == added.ID)).Name);
             Assert.Contains("Published Timetables", await db.Folders.Where(f => f.SchoolID == added.ID).Select(f => f.Name).ToArrayAsync());
+        });
+    }
+
+    /// <summary>
+    /// Runs the body with the setting DatabasePrefix naming the databases of the schools it adds: under this run's
+    /// prefix, dropped after.
+    /// </summary>
+    private static async Task WithAddedSchoolDatabases(string prefix, Func<Task> body)
+    {
+        var settings = ZenvaFen.Settings.Settings.GetSection("CALLANIX")!;
+        settings["DatabasePrefix"] = prefix;
+        using var school = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        try
+        {
+            await body();
         }
         finally
         {
@@ -507,5 +519,25 @@ public class CoreTests
 
         Assert.Contains($"You do not have access to the user group {groupId}", theirs.Response);
         Assert.Contains("You do not have access to the requested content", message.Response);
+    }
+
+    [Fact]
+    public async Task AddedSchoolsUser_SignsInWithTheDesktopToken_AndItsSessionWorks()
+    {
+        // The seeded admin, whom every new school database holds, adds the school and, having chosen it, its user.
+        var admin = await Server.SignIn(Server.AdminUsername, Server.AdminPassword);
+        await WithAddedSchoolDatabases(Server.SchoolDatabase + "_signin_", async () =>
+        {
+            var added = (await As(admin, () => BrataZo.Client.Schools.Add([new TDS_School { Name = "Own School", Key = "own" }]))).Single();
+            await As(admin, () => BrataZo.Client.Authentication.SetAuthenticatedSchool(added.ID));
+            await As(admin, () => BrataZo.Client.Users.Add([new User { Username = "own@school.test", Title = "Mr", FirstName = "Otto", LastName = "Own", Gender = "M", Password = "Own-Password-2026!", Active = true, Emails = [], Addresses = [], Numbers = [] }]));
+
+            // The clients sign in with the desktop app's token, which the new school's database does not hold.
+            var session = await Server.SignIn("own@school.test", "Own-Password-2026!");
+
+            Assert.Equal("own@school.test", (await As(session, () => BrataZo.Client.Authentication.GetSessionUser())).Username);
+            Assert.Equal(added.ID, (await As(session, () => BrataZo.Client.Authentication.GetCurrentUserSchool())).ID);
+            Assert.Equal(Server.DesktopSystemId, (await As(session, () => BrataZo.Client.Authentication.GetAuthenticatedSystem())).ID);
+        });
     }
 }

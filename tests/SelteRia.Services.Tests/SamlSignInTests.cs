@@ -166,4 +166,23 @@ public class SamlSignInTests
         Assert.Equal(HttpStatusCode.InternalServerError, elsewhere.StatusCode);
         Assert.Equal(HttpStatusCode.InternalServerError, unknown.StatusCode);
     }
+
+    [Fact]
+    public async Task SchoolsOwnSystem_Added_SignsInThroughItsToken()
+    {
+        var session = await Server.SignIn();
+        var fresh = await CallContext.CallInAuthContext(session, () => BrataZo.Client.ClientSystems.New());
+        (fresh.Name, fresh.Description) = ("School Portal", "The school's own");
+        var added = (await CallContext.CallInAuthContext(session, () => BrataZo.Client.ClientSystems.Add([fresh]))).Single();
+        // Each side reads the certificate's fingerprint from the system.
+        string fingerprint = (await CallContext.CallInAuthContext(session, () => BrataZo.Client.ClientSystems.Get(added.ID))).CertificateFingerprint;
+        using var browser = Browser();
+
+        var posted = await browser.PostAsync(DesktopRequest($"{Base}/Authenticate/{added.IdentificationToken}"), Form(Server.Username, Server.Password));
+
+        var digest = SamlHelper.GetAuthenticationResponseDigest(SamlHelper.Base64Encode(await posted.Content.ReadAsStringAsync()), fingerprint);
+        Assert.Equal(ResponseDigest.ResponseStatus.Success, digest.Status);
+        var system = await CallContext.CallInAuthContext(Guid.Parse(digest.GetAttribute("TDS_SessionID")), () => BrataZo.Client.Authentication.GetAuthenticatedSystem());
+        Assert.Equal(added.ID, system.ID);
+    }
 }

@@ -81,4 +81,29 @@ public class SignInTests
         // The desktop app's check (SchoolList.SelectSchool): no "Desktop Client V10" subscription, no licence.
         Assert.DoesNotContain(subscriptions, s => s.ClientSystemName == "Desktop Client V10");
     }
+
+    [Fact]
+    public async Task SignIn_WithASessionSet_IsForThatSessionsSystem()
+    {
+        var session = await Server.SignIn();
+
+        var again = await As(session, () => BrataZo.Client.Authentication.AuthenticateUser(Server.Username, Server.Password));
+
+        Assert.Equal(ResponseType.Success, again.Response);
+        Assert.Equal(Server.DesktopSystemId, (await As(again.SessionIdentifier, () => BrataZo.Client.Authentication.GetAuthenticatedSystem())).ID);
+    }
+
+    [Fact]
+    public async Task SignIn_ClearsTheFailedAttempts()
+    {
+        await Server.SeedUser("attempts@school.test");
+
+        // Four wrong passwords between good sign-ins, twice: never five in a row.
+        for (int round = 0; round < 2; round++)
+        {
+            for (int attempt = 0; attempt < 4; attempt++)
+                await BrataZo.Client.Authentication.AuthenticateUser("attempts@school.test", "not the password");
+            Assert.Equal(ResponseType.Success, (await BrataZo.Client.Authentication.AuthenticateUser("attempts@school.test", Server.Password)).Response);
+        }
+    }
 }

@@ -12,15 +12,20 @@ namespace SelteRia.Services
     public class AuthenticationController : ServiceController
     {
         /// <summary>
-        /// Signs in with the credentials of the package; the caller's token (the client system's own before sign-in)
-        /// names the system signed into.
+        /// The system signed into: the caller's session's where the token names a session (001 sends it once one is
+        /// set), else the token as the client system's own (before sign-in); none is client system 1.
+        /// </summary>
+        private static async Task<Guid?> SignInSystemToken() =>
+            SessionToken == Guid.Empty ? null : RequestorId > 0 ? await ClientSystemData.GetIdentificationToken(ClientSystemId) : SessionToken;
+
+        /// <summary>
+        /// Signs in with the credentials of the package, into the system of SignInSystemToken.
         /// </summary>
         public async Task<AuthenticationResponse> AuthenticateUser([FromBody] JObject body)
         {
             var package = body.Arg<JObject>("authenticationPackage");
-            Guid? systemToken = SessionToken == Guid.Empty ? null : SessionToken;
             return await AuthenticationData.AuthenticateUserCredentials(package.Arg<string>("username"), package.Arg<string>("password"),
-                systemToken, false, package.Arg<string>("secondFactor"), null, null, Logger);
+                await SignInSystemToken(), false, package.Arg<string>("secondFactor"), null, null, Logger);
         }
 
         /// <summary>
@@ -31,9 +36,9 @@ namespace SelteRia.Services
         /// <summary>
         /// Signs in with a passkey: the package carries the assertion (JSON), the options it answers and any second factor.
         /// </summary>
-        public Task<AuthenticationResponse> AuthenticateFido2([FromBody] JObject body, [FromServices] IFido2 fido2) =>
-            AuthenticationData.AuthenticateUserFido2(fido2, body.Arg<JObject>("authenticationFido2Package").Arg<string>("credential"),
-                body.Arg<JObject>("authenticationFido2Package").Arg<AssertionOptions>("options"), SessionToken == Guid.Empty ? null : SessionToken,
+        public async Task<AuthenticationResponse> AuthenticateFido2([FromBody] JObject body, [FromServices] IFido2 fido2) =>
+            await AuthenticationData.AuthenticateUserFido2(fido2, body.Arg<JObject>("authenticationFido2Package").Arg<string>("credential"),
+                body.Arg<JObject>("authenticationFido2Package").Arg<AssertionOptions>("options"), await SignInSystemToken(),
                 false, body.Arg<JObject>("authenticationFido2Package").Arg<string>("secondFactor"), null, null, Logger);
 
         public Task<AuthenticationResponse> VerifyFido2([FromBody] JObject body, [FromServices] IFido2 fido2) => AuthenticateFido2(body, fido2);

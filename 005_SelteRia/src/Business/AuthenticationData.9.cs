@@ -45,10 +45,16 @@ namespace SelteRia.Business
             // User data for the session
             Tuple<DBData.Primary.Model.User, DBData.Primary.Model.ClientSystem, DBData.Primary.Model.School> userData = null;
 
+            // The token names the system as the primary database knows it (a school's own database gives the shared
+            // systems other tokens); its ID is the same in every database
+            int systemId = 1;
+            if (systemToken != null)
+                using (DBData.Primary.TDSContext primaryCtx = new DBData.Primary.TDSContext(ZenvaFen.Settings.Settings.GetSetting("PrimaryDatabaseName", ""), false, false))
+                    systemId = await primaryCtx.ClientSystems.Where(r => r.IdentificationToken == systemToken).Select(r => r.ID).FirstOrDefaultAsync();
+
             // Open the user's context
             using (DBData.Primary.TDSContext tdsCtx = new DBData.Primary.TDSContext(dbSchool.Database, false, false))
             {
-                int systemId = systemToken == null ? 1 : await tdsCtx.ClientSystems.Where(r => r.IdentificationToken == systemToken).Select(r => r.ID).FirstOrDefaultAsync();
                 // Validate the user
                 var data = await tdsCtx.Users.Join(tdsCtx.ClientSystems, p => systemId, r => r.ID, (p, r) => new { p, r })
                                        .Where(p => p.p.Person.Status == true

@@ -259,6 +259,8 @@ namespace SelteRia.Business
             #endregion
 
             var result = systemToken != null ? await CreateUserSession((Guid)systemToken, user.UserID) : await CreateUserSession(user.UserID);
+            // Signed in: the failed attempts, timeout and lock start again
+            await InitialiseUserTimeoutData(user, ctx);
             result.School = school;
             result.User = user;
             // No token, or a token that GetClientSystem does not list, is the hosting site (client system 1)

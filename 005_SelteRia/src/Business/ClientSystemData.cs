@@ -143,6 +143,18 @@ namespace SelteRia.Business
     }
 
     /// <summary>
+    /// The identification token of the client system with this id as the primary database knows it (the token
+    /// sign-in takes); null when there is none.
+    /// </summary>
+    public static async Task<Guid?> GetIdentificationToken(int id)
+    {
+      using (var ctx = new TDSContext(ZenvaFen.Settings.Settings.GetSetting("PrimaryDatabaseName", ""), false, false))
+      {
+        return await ctx.ClientSystems.Where(a => a.ID == id).Select(a => (Guid?)a.IdentificationToken).FirstOrDefaultAsync();
+      }
+    }
+
+    /// <summary>
     /// gets a list of all the client systems
     /// </summary>
     /// <param name="schoolId">The school who owns the client system</param>
@@ -401,10 +413,11 @@ namespace SelteRia.Business
         system.CertificateExpiry = cert.NotAfter;
       }
 
+      // One token pair, made here, goes to both stores and back to the caller.
+      system.IdentificationToken = Guid.NewGuid();
+      system.AuthenticationToken = Guid.NewGuid();
       var data = system.ClientSystemData;
       data.SchoolID = schoolId;
-      data.IdentificationToken = Guid.NewGuid();
-      data.AuthenticationToken = Guid.NewGuid();
 
       using (var ctx = await AuthContext.GetContext())
       {
@@ -449,11 +462,7 @@ namespace SelteRia.Business
 
       using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
       {
-        // Fresh tokens are generated here as well, so the tokens stored on the client system row
-        // differ from those written to the authentication application above.
         data.SchoolID = schoolId;
-        data.IdentificationToken = Guid.NewGuid();
-        data.AuthenticationToken = Guid.NewGuid();
         db.ClientSystems.Add(data);
         await db.SaveChangesAsync();
 

@@ -69,6 +69,7 @@ namespace SelteRia.Business
         public static async Task<IEnumerable<TDS_SAMLIdentityProvider>> AddSAMLIdentityProviders(IEnumerable<TDS_SAMLIdentityProvider> samlIdentityProviders, int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+            var stored = new List<DBData.Authentication.Model.SAMLIdentityProvider>();
             using (var db = await AuthContext.GetContext())
             {
                 foreach (var provider in samlIdentityProviders)
@@ -91,19 +92,17 @@ namespace SelteRia.Business
                     else
                     {
                         provider.SchoolID = schoolId;
-                        db.SAMLIdentityProviders.Add(new DBData.Authentication.Model.SAMLIdentityProvider() { SchoolID = schoolId, Login = provider.Login, Logout = provider.Logout, Fingerprint = provider.Fingerprint, MatchOn = provider.MatchOn });
+                        db.SAMLIdentityProviders.Add(currProvder = new DBData.Authentication.Model.SAMLIdentityProvider() { SchoolID = schoolId, Login = provider.Login, Logout = provider.Logout, Fingerprint = provider.Fingerprint, MatchOn = provider.MatchOn });
                     }
+                    stored.Add(currProvder);
                 }
                 // One save covers the whole batch, so the inserts and overwrites are stored
                 // together or not at all.
                 await db.SaveChangesAsync();
             }
 
-            // UpdateID is called only after the rows are saved.
-            foreach (var provider in samlIdentityProviders)
-                provider.UpdateID();
-
-            return samlIdentityProviders;
+            // The stored rows, read after the save gave them their ids.
+            return stored.Select(a => new TDS_SAMLIdentityProvider(a)).ToArray();
         }
 
         public static async Task<TDS_SAMLIdentityProvider> UpdateSAMLIdentityProvider(TDS_SAMLIdentityProvider samlIdentityProvider, int requestorId)
