@@ -723,6 +723,7 @@ namespace SelteRia.Business
 
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
+                result.AddRange(await db.Database.SqlQueryRaw<TDS_QueryResult>(sqlQueryToRun).ToListAsync());
             }
 
             return result;
