@@ -6,7 +6,7 @@ RETURNS TABLE ("Id" uuid, "Content" text, "Recipients" text, "CreateOn" timestam
     FROM "Messaging_Message" m
     CROSS JOIN LATERAL (SELECT string_agg(t.id::text, ',' ORDER BY t.id) AS recipients
         FROM (SELECT m."Sender" AS id UNION SELECT r."RecipientID" FROM "Messaging_Recipient" r WHERE r."MessageId" = m."Id" AND r."Type" = 0) t) k
-    WHERE k.recipients = Recipients AND ',' || Recipients || ',' LIKE '%,' || UserID || ',%'
+    WHERE k.recipients = Messaging_Thread.Recipients AND ',' || Messaging_Thread.Recipients || ',' LIKE '%,' || UserID || ',%'
     ORDER BY m."CreateOn" DESC
     OFFSET Page * PageSize LIMIT PageSize;
 $$;
