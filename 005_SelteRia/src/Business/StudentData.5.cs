@@ -176,7 +176,7 @@ namespace SelteRia.Business
                 await ctx.SaveChangesAsync();
                 // This logging runs after the save, unlike in UpdateOrders, so a failure here
                 // leaves the recycle in place without a log entry.
-                await Log.MultiLog(Log.Operation.Recycle, Log.DataType.Student, null, null, "StudentID", "{FirstName} {LastName}", "Code", "Code", items, requestorId, ctx);
+                await Log.MultiLog(Log.Operation.Recycle, Log.DataType.Student, null, null, "StudentID", "{Person.FirstName} {Person.LastName}", "Code", "Code", items, requestorId, ctx);
             }
         }
 
@@ -212,7 +212,7 @@ namespace SelteRia.Business
                     }
                 }
                 await ctx.SaveChangesAsync();
-                await Log.MultiLog(Log.Operation.Restore, Log.DataType.Student, null, null, "StudentID", "{FirstName} {LastName}", "Code", "Code", items, requestorId, ctx);
+                await Log.MultiLog(Log.Operation.Restore, Log.DataType.Student, null, null, "StudentID", "{Person.FirstName} {Person.LastName}", "Code", "Code", items, requestorId, ctx);
             }
         }
 
