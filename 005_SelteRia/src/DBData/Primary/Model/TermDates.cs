@@ -27,10 +27,9 @@ namespace SelteRia.DBData.Primary.Model
         [Required]
         public int Year { get; set; }
         /// <summary>
-        /// CampusID and every navigation are hidden from JSON. Serialised output carries only the
-        /// year, audit fields and Ranges.
+        /// Every navigation is hidden from JSON. Serialised output carries the year, the campus,
+        /// audit fields and Ranges.
         /// </summary>
-        [JsonIgnore]
         public int CampusID { get; set; }
         [Column(TypeName = "datetime")]
         public DateTime CreatedOn { get; set; }
