@@ -292,7 +292,7 @@ namespace SelteRia
                         // Submitted terms with no matching database ID are attached as new; a
                         // matched term has its submitted ranges updated and ranges missing from
                         // the submission removed.
-                        var matchTerm = dbItem.Terms.FirstOrDefault(a => a.ID == term.ID);
+                        var matchTerm = dbItem.Terms.FirstOrDefault(a => a.ID == term.ID && term.ID > 0);
                         if (matchTerm == null)
                         {
                             term.CreatedOn = DateTime.UtcNow;
