@@ -142,6 +142,13 @@ namespace SelteRia.Business
         /// </summary>
         static void RecurseUnits(OrganisationUnit parent, OrganisationUnit match, TypedLogChangeSetCollection<OrganisationUnit> logs)
         {
+            // One change set per matched unit (the top-level one too), comparing the stored values
+            // with the incoming ones.
+            var log = new TypedLogChangeSet<OrganisationUnit>(parent.ID, parent.Name, parent.ID.ToString(), parent);
+            log.LoggedChange(match, parent, "Name");
+            log.LoggedChange(match, parent, "Type");
+            logs.Add(log);
+
             // Iterates over a copy because stored children are removed from the collection inside
             // the loop; any stored child not present in the incoming tree is dropped.
             foreach (var unit in match.Children.ToArray())
@@ -165,13 +172,6 @@ namespace SelteRia.Business
                 }
                 else
                 {
-                    // One change set per matched child, comparing the stored values with the
-                    // incoming ones.
-                    var log = new TypedLogChangeSet<OrganisationUnit>(unit.ID, unit.Name, unit.ID.ToString(), unit);
-                    log.LoggedChange(found, unit, "Name");
-                    log.LoggedChange(found, unit, "Type");
-                    logs.Add(log);
-
                     foreach (var person in unit.Members)
                     {
                         var pFound = found.Members.FirstOrDefault(a => a.PersonID == person.PersonID);
