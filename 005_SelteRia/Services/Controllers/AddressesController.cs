@@ -30,9 +30,9 @@ namespace SelteRia.Services
 
         public TDS_Address New() => ContactData.GetNewAddress(RequestorId);
 
-        public Task Recycle([FromBody] JObject body) => ContactData.RecycleAddress(body.Arg<int>("addressId"), RequestorId);
+        public Task Recycle([FromBody] JObject body) => PersonData.RecyclePersonAddress(body.Arg<int>("addressId"), RequestorId);
 
-        public Task Restore([FromBody] JObject body) => ContactData.RestoreAddress(body.Arg<int>("addressId"), RequestorId);
+        public Task Restore([FromBody] JObject body) => PersonData.RestorePersonAddress(body.Arg<int>("addressId"), RequestorId);
 
         public Task<Dictionary<int, TDS_Address>> SchoolListAll() => SchoolData.GetSchoolAddressList(true, RequestorId);
 

@@ -24,9 +24,9 @@ namespace SelteRia.Services
 
         public Task<TDS_EmailAddress> Primary([FromBody] JObject body) => PersonData.GetPersonPrimaryEmailAddress(body.Arg<int>("personId"), RequestorId);
 
-        public Task Recycle([FromBody] JObject body) => ContactData.RecycleEmailAddress(body.Arg<int>("emailAddressId"), RequestorId);
+        public Task Recycle([FromBody] JObject body) => PersonData.RecyclePersonEmailAddress(body.Arg<int>("emailAddressId"), RequestorId);
 
-        public Task Restore([FromBody] JObject body) => ContactData.RestoreEmailAddress(body.Arg<int>("emailAddressId"), RequestorId);
+        public Task Restore([FromBody] JObject body) => PersonData.RestorePersonEmailAddress(body.Arg<int>("emailAddressId"), RequestorId);
 
         /// <summary>005 answers whether the address is unsubscribed.</summary>
         public async Task<bool> Subscribed([FromBody] JObject body) => !await ContactData.GetEmailAddressUnsubscribed(body.Arg<string>("emailAddress"));

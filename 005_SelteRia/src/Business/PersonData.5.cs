@@ -42,7 +42,7 @@ namespace SelteRia.Business
 
         }
 
-        public async Task RestorePersonAddress(int personId, int addressId, int requestorId){
+        public static async Task RestorePersonAddress(int personId, int addressId, int requestorId){
             await DataAccessSecurity.CheckPersonAccess(personId, requestorId);
 
             await ContactData.RestoreAddress(addressId, requestorId);

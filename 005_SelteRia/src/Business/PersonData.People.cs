@@ -609,6 +609,19 @@ namespace SelteRia.Business
             await db.SaveChangesAsync();
         }
 
+        /// <summary>
+        /// Recycles or restores an address given alone (as the service's Addresses/Recycle and
+        /// Restore take it) on the link to its person, which the person's lists read.
+        /// </summary>
+        public static async Task RecyclePersonAddress(int addressId, int requestorId) => await RecyclePersonAddress(await GetAddressPersonId(addressId), addressId, requestorId);
+        public static async Task RestorePersonAddress(int addressId, int requestorId) => await RestorePersonAddress(await GetAddressPersonId(addressId), addressId, requestorId);
+
+        private static async Task<int> GetAddressPersonId(int addressId)
+        {
+            using DBp.TDSContext db = new();
+            return await db.PersonAddresses.Where(p => p.AddressID == addressId).Select(p => p.PersonID).FirstOrDefaultAsync();
+        }
+
         #endregion
 
         #region Phone Numbers

@@ -182,6 +182,19 @@ namespace SelteRia.Business
             await db.SaveChangesAsync();
         }
 
+        /// <summary>
+        /// Recycles or restores an email address given alone (as the service's EmailAddresses/Recycle
+        /// and Restore take it) against its person, whose link the person's lists read.
+        /// </summary>
+        public static async Task RecyclePersonEmailAddress(int emailAddressId, int requestorId) => await RecyclePersonEmailAddress(await GetEmailAddressPersonId(emailAddressId), emailAddressId, requestorId);
+        public static async Task RestorePersonEmailAddress(int emailAddressId, int requestorId) => await RestorePersonEmailAddress(await GetEmailAddressPersonId(emailAddressId), emailAddressId, requestorId);
+
+        private static async Task<int> GetEmailAddressPersonId(int emailAddressId)
+        {
+            using TDSContext db = new();
+            return await db.PersonEmailAddresses.Where(a => a.EmailAddressID == emailAddressId).Select(a => a.PersonID).FirstOrDefaultAsync();
+        }
+
         #endregion
 
         #endregion
