@@ -113,6 +113,7 @@ namespace SelteRia.Business.WebPreferences {
 				Code = code,
 				Name = "",
 				Description = "",
+				NoOfSubgrids = 1,
 				Status = true,
 				CreatedBy = requestorId,
 				EditedBy = requestorId,
