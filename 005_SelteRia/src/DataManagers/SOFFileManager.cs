@@ -550,6 +550,8 @@ namespace SelteRia.DataManagers
 
 				// update all student keys that are blank
 				var options = await Business.StudentOptions.FileData.GetSO_FileBySOF(this.DataContainer.ID, this.UserContext);
+				// A new file, not yet published into its student options, reads back as it is stored.
+				if (options == null) return await this.GetFileData();
 				var students = await Business.StudentData.GetStudentList(options.ID, this.UserContext);
 				var updateStudents = students.Where(a => a.Key == Guid.Empty).ToArray();
 				foreach (var item in updateStudents) item.Key = Guid.NewGuid();
