@@ -13,7 +13,7 @@ namespace SelteRia.Services
 
         public Task Delete([FromBody] JObject body) => SchoolData.DeleteSchoolResource(body.Arg<int>("resourceId"), RequestorId);
 
-        public Task<TDS_SchoolResource> Find([FromBody] JObject body) => SchoolData.FindSchoolResource(body.Arg<string>("resourceName"), RequestorId);
+        public Task<TDS_SchoolResource> Find([FromBody] JObject body) => SchoolData.FindSchoolResource(body.Arg<string>("resourceName"), SchoolId, RequestorId);
 
         public Task<TDS_SchoolResource> FindDetails([FromBody] JObject body) => SchoolData.FindSchoolResourceDetails(body.Arg<string>("resourceName"), RequestorId);
 
