@@ -508,4 +508,18 @@ public class CoreTests
         Assert.Contains($"You do not have access to the user group {groupId}", theirs.Response);
         Assert.Contains("You do not have access to the requested content", message.Response);
     }
+
+    [Fact]
+    public async Task OrganisationUnit_RenamedByAnAdministrator()
+    {
+        await Server.SeedUser("units@school.test", admin: true);
+        var session = await SignIn("units@school.test");
+        string type = (await As(session, () => BrataZo.Client.OrganisationUnits.Types())).First();
+        var unit = Assert.Single(await As(session, () => BrataZo.Client.OrganisationUnits.Add([new Primary.OrganisationUnit { Name = "Senior school", Type = Enum.Parse<Primary.OrganisationUnitType>(type) }])));
+
+        unit.Name = "Senior campus";
+        await As(session, () => BrataZo.Client.OrganisationUnits.Update([unit]));
+
+        Assert.Contains(await As(session, () => BrataZo.Client.OrganisationUnits.List()), u => u.ID == unit.ID && u.Name == "Senior campus");
+    }
 }

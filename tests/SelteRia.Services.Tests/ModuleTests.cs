@@ -298,4 +298,29 @@ public class ModuleTests
         db.SaveChanges();
         return subject.ID;
     }
+
+    [Fact]
+    public async Task PreferencesFile_ANewSubjectIsExportedWithItsOption()
+    {
+        var session = await Server.SignIn();
+        var newFile = await NewPreferencesFile(session);
+        var file = (await As(session, () => PreferencesManager.File_Add([newFile]))).Single();
+        var subject = await As(session, () => PreferencesManager.Subject_New(file.Id, "ART" + file.Id));
+        subject.Name = "Art";
+        await As(session, () => PreferencesManager.Subject_Add(file.Id, [subject]));
+
+        byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, new WP_ExportOptions { Version = FileVersion.V9 }));
+
+        Assert.Contains("<Option>", System.Text.Encoding.UTF8.GetString(exported));
+    }
+
+    [Fact]
+    public async Task StudentOptionsFile_NewInAPublishedFolder_ReadsBack()
+    {
+        var session = await Server.SignIn();
+
+        var sof = await As(session, () => BrataZo.Client.SystemIO.AddSOF(Server.DailyOrganiserFolderId, SystemIO.GetBlankSOF9(), "new-options.sof9", FileVersion.V9));
+
+        Assert.Equal(Convert.ToBase64String(SystemIO.GetBlankSOF9()), await As(session, () => BrataZo.Client.SystemIO.GetSOF(sof!.ID)));
+    }
 }

@@ -369,4 +369,121 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
 
         Assert.Contains("You do not have access to the rooms", refused.Response);
     }
+
+    [Fact]
+    public async Task QueryFilterAlert_RunsItsQuery_AndSendsItsMessage()
+    {
+        // An administrator of the school: the alert's address is no user, so only an administrator's message skips the contact check.
+        await Server.SeedUser("alerts@school.test", admin: true);
+        var session = await Server.SignIn("alerts@school.test", Server.Password);
+        int fieldId;
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            // The school's rooms counted as an alert reads its rows (Value, Owner, SchoolID), in the stand-in's SQL.
+            var field = new QueryField { Name = "Rooms", Table = "Room", Field = "ID", DataType = 0, SQLFragment = $"SELECT CAST(COUNT(*) AS int) AS \"Value\", 'rooms' AS \"Owner\", \"SchoolID\" FROM \"Room\" WHERE \"SchoolID\" = {Server.SchoolId} GROUP BY \"SchoolID\"" };
+            db.QueryFields.Add(field);
+            db.SaveChanges();
+            fieldId = field.ID;
+        }
+        await As(session, () => BrataZo.Client.Rooms.Add([new Room { Code = "ALR", Name = "Alert room" }]));
+        var filter = await As(session, () => Task.Run(() => BrataZo.Client.QueryFilters.GetNew()));
+        (filter.Name, filter.QueryFieldID, filter.LastXDays) = ("Rooms in use", fieldId, 7);
+        filter.Items = [new BrataZo.Services.TDS_QueryFilterItem { Operation = BrataZo.Services.OperationType.GreaterThanEqual, Value = "1" }];
+        filter = await As(session, () => Task.Run(() => BrataZo.Client.QueryFilters.Add(filter)));
+        var task = await As(session, () => BrataZo.Client.Tasks.New("Room alert"));
+        task = (await As(session, () => BrataZo.Client.Tasks.Add([task]))).Single();
+        var action = await As(session, () => BrataZo.Client.TaskActions.NewAlertAction(task.ID, filter.Id));
+        (action.Email, action.Message) = ("office@school.example", "[Value] rooms at [School]");
+        action = (await As(session, () => BrataZo.Client.TaskActions.AddAlertAction([action]))).Single();
+
+        await As(session, () => Task.Run(() => BrataZo.Client.QueryFilters.ProcessAlertAction(action.ID)));
+
+        var sent = (await As(session, () => BrataZo.Client.MessagingLogs.GetEmailLogList(0, 50))).First(m => m.Subject == "Rooms in use");
+        Assert.Matches("[1-9][0-9]* rooms at Test School", (await As(session, () => BrataZo.Client.MessagingLogs.GetEmailLog(sent.Id))).Body);
+    }
+
+    [Fact]
+    public async Task MessageThread_HoldsOnlyItsParticipantsMessages()
+    {
+        var session = await Server.SignIn();
+        int other = await Server.SeedUser("thread" + Guid.NewGuid().ToString("N")[..8] + "@school.test");
+        Message To(int user, string content) => new() { Title = "Thread", Content = content, Distribution = [Types.DistributionType.TDS], Recipients = [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = user }] };
+
+        await As(session, () => BrataZo.Client.Messaging.Send(To(seed.ColleagueId, "For the colleague")));
+        await As(session, () => BrataZo.Client.Messaging.Send(To(other, "For another user")));
+        var thread = await As(session, () => BrataZo.Client.Messaging.GetThread([seed.ColleagueId], 0));
+
+        Assert.Contains(thread, m => m.Message == "For the colleague");
+        Assert.DoesNotContain(thread, m => m.Message == "For another user");
+    }
+
+    [Fact]
+    public async Task Student_RecycledThenRestored()
+    {
+        var session = await Server.SignIn();
+        var student = (await As(session, () => BrataZo.Client.Students.Add([new Student { Code = "S200", FirstName = "Rae", LastName = "Recycled", Gender = "F", YearLevel = "8", Emails = [], Addresses = [], Numbers = [] }]))).Single();
+
+        await As(session, () => BrataZo.Client.Students.Recycle([(int)student.ID]));
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.Students.List()), s => s.ID == student.ID);
+        await As(session, () => BrataZo.Client.Students.Restore([(int)student.ID]));
+
+        Assert.Contains(await As(session, () => BrataZo.Client.Students.List()), s => s.ID == student.ID);
+    }
+
+    [Fact]
+    public async Task TermDates_AddedForTheCampus_AndTwoNewYearsOfACampusKeepTheirOwnRanges()
+    {
+        var session = await Server.SignIn();
+        int year = DateTime.UtcNow.Year;
+        TermDates Term(int y) => new() { CampusID = Server.CampusId, Year = y, Ranges = { new TermDateRange { Name = "Term 1 of " + y, StartDate = new DateTime(y, 2, 1), EndDate = new DateTime(y, 4, 10) } } };
+
+        var added = Assert.Single(await As(session, () => BrataZo.Client.TermDates.Add([Term(year + 1)])));
+        var campus = (await As(session, () => BrataZo.Client.Campuses.List())).Single(c => c.ID == Server.CampusId);
+        campus.Terms.Add(Term(year + 2));
+        campus.Terms.Add(Term(year + 3));
+        await As(session, () => BrataZo.Client.Campuses.Update([campus]));
+        var terms = (await As(session, () => BrataZo.Client.Campuses.List())).Single(c => c.ID == Server.CampusId).Terms;
+
+        Assert.Contains(await As(session, () => BrataZo.Client.TermDates.List()), t => t.ID == added.ID && t.Year == year + 1);
+        foreach (int y in new[] { year + 2, year + 3 })
+            Assert.Equal("Term 1 of " + y, Assert.Single(Assert.Single(terms, t => t.Year == y).Ranges).Name);
+    }
+
+    [Fact]
+    public async Task PersonAddressAndEmail_RecycledThenRestored()
+    {
+        var session = await Server.SignIn();
+        int person = Server.PersonId;
+        var address = await As(session, () => BrataZo.Client.Addresses.AddPersonNew(person));
+        var email = await As(session, () => BrataZo.Client.EmailAddresses.AddPersonNew(person, "old@school.example"));
+
+        await As(session, () => BrataZo.Client.Addresses.Recycle(address.ID));
+        await As(session, () => BrataZo.Client.EmailAddresses.Recycle((int)email.ID));
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.Addresses.List(person)), a => a.ID == address.ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.Addresses.ListRecycled(person)), a => a.ID == address.ID);
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.EmailAddresses.ListPerson(person)), e => e.ID == email.ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.EmailAddresses.ListPersonRecycled(person)), e => e.ID == email.ID);
+        await As(session, () => BrataZo.Client.Addresses.Restore(address.ID));
+        await As(session, () => BrataZo.Client.EmailAddresses.Restore((int)email.ID));
+
+        Assert.Contains(await As(session, () => BrataZo.Client.Addresses.List(person)), a => a.ID == address.ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.EmailAddresses.ListPerson(person)), e => e.ID == email.ID);
+    }
+
+    [Fact]
+    public async Task SchoolResourceFind_ReadsTheSchoolsOwnLiveResource()
+    {
+        var session = await Server.SignIn();
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            var now = DateTime.UtcNow;
+            db.SchoolResources.Add(new SchoolResource { SchoolId = Server.OtherSchoolId, Name = "crest", Filename = "theirs.png", ResourceData = [1], CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId });
+            db.SaveChanges();
+        }
+        var recycled = (await As(session, () => BrataZo.Client.SchoolResources.Add([new TDS_SchoolResource { SchoolID = Server.SchoolId, Name = "crest", Filename = "old.png", ResourceData = "iVBORw0KGgo=" }]))).Single();
+        await As(session, () => BrataZo.Client.SchoolResources.Recycle(recycled.ID));
+        var live = (await As(session, () => BrataZo.Client.SchoolResources.Add([new TDS_SchoolResource { SchoolID = Server.SchoolId, Name = "crest", Filename = "crest.png", ResourceData = "iVBORw0KGgo=" }]))).Single();
+
+        Assert.Equal(live.ID, (await As(session, () => BrataZo.Client.SchoolResources.Find("crest"))).ID);
+    }
 }
