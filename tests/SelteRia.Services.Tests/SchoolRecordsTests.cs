@@ -447,6 +447,9 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         Assert.Contains(await As(session, () => BrataZo.Client.TermDates.List()), t => t.ID == added.ID && t.Year == year + 1);
         foreach (int y in new[] { year + 2, year + 3 })
             Assert.Equal("Term 1 of " + y, Assert.Single(Assert.Single(terms, t => t.Year == y).Ranges).Name);
+        // The fixture's campus keeps its one term, which the publishing tests read.
+        foreach (var term in terms.Where(t => t.Year > year))
+            await As(session, () => BrataZo.Client.TermDates.Delete(term.ID));
     }
 
     [Fact]
