@@ -65,7 +65,8 @@ public class ScheduledJobs(ILogger<ScheduledJobs> logger) : BackgroundService
 
     /// <summary>
     /// Runs the operation in each school's database in turn, as a request of that school runs: its contexts read the
-    /// school's rows (the log archiving jobs its logs, users and settings there).
+    /// school's rows (the log archiving jobs its logs, users and settings there). A school's failure is logged, and the
+    /// next school goes on.
     /// </summary>
     public async Task InEachSchoolDatabase(Func<Task> operation)
     {
@@ -74,7 +75,7 @@ public class ScheduledJobs(ILogger<ScheduledJobs> logger) : BackgroundService
             databases = await ctx.Schools.Where(a => a.Database != null).Select(a => a.Database).Distinct().ToArrayAsync();
 
         foreach (string database in databases)
-            await TDSContext.SingleDatabaseContext(database, operation, logger);
+            await Run($"school database {database}", () => TDSContext.SingleDatabaseContext(database, operation, logger));
     }
 
     /// <summary>Runs, in each school's database, every task execution whose time has come, then schedules the next.</summary>

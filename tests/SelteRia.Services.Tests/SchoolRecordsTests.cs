@@ -38,7 +38,6 @@ public sealed class SchoolRecordsSeed
         school.UserGroups.Add(group);
         school.SaveChanges();
         school.UserGroupMemberships.Add(new UserGroupMembership { UserID = Server.UserId, GroupID = group.ID });
-        school.EmailTemplates.Add(new EmailTemplate { ClientSystemID = 1, Name = "GenericEmailTemplate", Subject = "[EmailTitle]", Body = "<h1>[EmailTitle]</h1>[EmailContent]", CreatedBy = Server.UserId, EditedBy = Server.UserId, CreatedOn = now, EditedOn = now });
         // The lookups a new address points at, and a field a query filter is on (reference data the fixture lacks).
         if (!school.Countries.Any())
             school.Countries.Add(new Country { Name = "Australia", Code = 61, States = { new State { Name = "NSW" } } });

@@ -32,8 +32,6 @@ public sealed class TimetableSchool
         auth.SaveChanges();
 
         using var db = new TDSContext(Name, noRetry: true);
-        // The system template the import's completion message is sent in (no seed ships it).
-        db.EmailTemplates.Add(new DBData.Primary.Model.EmailTemplate { ClientSystemID = 1, Name = "GenericEmailTemplate", Subject = "", Body = "[EmailTitle] [EmailContent]", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 });
         var folder = new DBData.Primary.Model.Folder { SchoolID = 1, Name = "Published Timetables", Published = true, CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 };
         db.Folders.Add(folder);
         db.SaveChanges();

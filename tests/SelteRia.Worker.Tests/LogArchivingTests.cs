@@ -2,7 +2,9 @@ using AzureBlob;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging.Abstractions;
 using SelteRia.Business;
+using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
+using SelteRia.Tests;
 
 namespace SelteRia.Worker.Tests;
 
@@ -37,5 +39,26 @@ public class LogArchivingTests(WorkerStandIns standIns) : IClassFixture<WorkerSt
             Assert.Equal(1, Assert.Single(await db.SystemLogs.ToListAsync()).DataID);
             Assert.Equal(["logArchiveCleanupLastRunDate", "logArchiveLastRunDate"], await db.NVPs.Where(a => a.Name.StartsWith("logArchive")).Select(a => a.Name).OrderBy(a => a).ToListAsync());
         }
+    }
+
+    [Fact]
+    public async Task OneSchoolsFailureLeavesTheJobToTheOtherSchools()
+    {
+        // A school whose database is gone, beside the worker's school.
+        using (var auth = await AuthContext.GetContext())
+        {
+            auth.Schools.Add(new DBData.Authentication.Model.School { SchoolID = 2, SchoolKey = "GONE", Name = "Gone School", Database = StandIn.Prefix + "_gone", Timezone = "UTC" });
+            await auth.SaveChangesAsync();
+        }
+        ZenvaFen.Session.SessionAccess.Clear();
+        var reached = new List<string>();
+
+        await new ScheduledJobs(NullLogger<ScheduledJobs>.Instance).InEachSchoolDatabase(async () =>
+        {
+            using var db = new TDSContext(TDSContext.ConnectionType.Primary);
+            reached.Add((await db.Schools.SingleAsync()).Name);
+        });
+
+        Assert.Equal(["Worker School"], reached);
     }
 }

@@ -20,12 +20,13 @@ public class SalesforceSyncTests(WorkerStandIns standIns) : IClassFixture<Worker
         settings["SFClientSecret"] = "secret";
         settings["SFUserName"] = "sync@school.example";
         settings["SFPassword"] = "password";
-        // The products the sync matches subscriptions to, by name, and the places an address is given.
+        // The products the sync matches subscriptions to, by name, as the seed makes them beside the fixture's
+        // Administration Console (1), and the places an address is given.
         using (var db = new TDSContext(standIns.SchoolDatabase, noRetry: true))
         {
             db.Countries.Add(new DBData.Primary.Model.Country { ID = 1, Name = "Australia", Code = 36 });
             db.States.AddRange(new DBData.Primary.Model.State { ID = 1, CountryID = 1, Name = "ACT" }, new DBData.Primary.Model.State { ID = 2, CountryID = 1, Name = "NSW" });
-            foreach (var (id, name) in new[] { (2, "Management Portal"), (3, "Daily Organiser"), (4, "Staffing"), (5, "Course Manager"), (6, "Preferences Manager"), (7, "Desktop Client V9"), (8, "Desktop Client V10") })
+            foreach (var (id, name) in new[] { (2, "Daily Organiser"), (3, "Course Manager"), (4, "Preferences Manager"), (5, "Staffing"), (6, "Desktop Client V9"), (7, "Desktop Client V10") })
                 db.ClientSystems.Add(new DBData.Primary.Model.ClientSystem { ID = id, SchoolID = 0, Name = name, Description = name, IdentificationToken = Guid.NewGuid(), AuthenticationToken = Guid.NewGuid(), Live = true, CreatedBy = WorkerStandIns.AdminID, EditedBy = WorkerStandIns.AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
             db.SaveChanges();
         }

@@ -5,16 +5,22 @@ using SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Worker.Tests;
 
-/// <summary>The data of the Tallies report (report 13) that a scheduled Report task prints, on the school's database.</summary>
+/// <summary>The data of the reports a scheduled Report task prints (Tallies, 13; Student Preferences by Subject, 15; Completed Subjects, 3), on the school's database.</summary>
 public class TalliesReportDataTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns>
 {
+    /// <summary>A preferences file of the school's, its database the session's.</summary>
+    private async Task<Model.WebPreferences.WP_File> AddFile(string code)
+    {
+        ZenvaFen.Session.SessionAccess.Set("Database", standIns.SchoolDatabase);
+        var file = FileData.GetNewWP_File($"{code} preferences", WorkerStandIns.AdminID);
+        file.Code = code;
+        return await FileData.AddWP_File(file, WorkerStandIns.SchoolID, null, null, WorkerStandIns.AdminID);
+    }
+
     [Fact]
     public async Task EachSubjectsCountsReachEveryColumn()
     {
-        ZenvaFen.Session.SessionAccess.Set("Database", standIns.SchoolDatabase);
-        var file = FileData.GetNewWP_File("Year 11 preferences", WorkerStandIns.AdminID);
-        file.Code = "Y11";
-        file = await FileData.AddWP_File(file, WorkerStandIns.SchoolID, null, null, WorkerStandIns.AdminID);
+        var file = await AddFile("Y11");
         var (by, on) = (WorkerStandIns.AdminID, DateTime.UtcNow);
         using (var db = new TDSContext(standIns.SchoolDatabase, noRetry: true))
         {
@@ -41,5 +47,30 @@ public class TalliesReportDataTests(WorkerStandIns standIns) : IClassFixture<Wor
             (int)a["preferences"]!, (int)a["reserves"]!, string.Join(",", model["cols"]!.Select(c => (string)a[(string)c["fieldName"]!] ?? "undefined"))));
         Assert.Equal((2, 0, "2,0,0,0,0"), rows["ART"]);
         Assert.Equal((1, 1, "0,0,1,0,1"), rows["BIO"]);
+    }
+
+    [Fact]
+    public async Task StudentsWithoutACompletedReceiptAreListedByTheirPreferences()
+    {
+        var file = await AddFile("Y12");
+        var (by, on) = (WorkerStandIns.AdminID, DateTime.UtcNow);
+        using (var db = new TDSContext(standIns.SchoolDatabase, noRetry: true))
+        {
+            // Chemistry is chosen with no subgrid by one student and in subgrid 1 by the other; neither has a Completed receipt.
+            var chemistry = new WP_Subject { WP_FileID = file.ID, Status = true, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                Subject = new Subject { SchoolID = WorkerStandIns.SchoolID, Code = "CHE", Name = "Chemistry", Key = Guid.NewGuid(), CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on } };
+            foreach (var (code, subgrid) in new[] { ("ST3", (int?)null), ("ST4", 1) })
+                db.WP_Preferences.Add(new WP_Preference { WP_FileID = file.ID, WP_Subject = chemistry, Subgrid = subgrid, Order = 0, Reserve = false, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                    WP_Receipt = new WP_Receipt { WP_FileID = file.ID, Type = (int)Model.WebPreferences.WP_Receipt.ReceiptTypes.Preference, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                        WP_Student = new WP_Student { WP_FileID = file.ID, YearLevel = "12", Status = true, ConfirmationRequired = false, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                            Student = new Student { Code = code, YearLevel = "12", CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                                Person = new Person { Title = "", FirstName = code, LastName = code, Gender = "M", Status = true, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on } } } } });
+            db.SaveChanges();
+        }
+
+        var bySubject = JObject.FromObject(await ReportData.StudentPreferencesbySubjectReportData(file.ID, WorkerStandIns.AdminID))["model"]!["data"]!;
+        Assert.Equal(["ST3", "ST4"], bySubject.Single()["preferences"]!.Select(a => (string)a["Student"]!["Code"]!));
+        var completed = JObject.FromObject(await ReportData.CompletedSubjectsReportData(file.ID, WorkerStandIns.AdminID))["model"]!["data"]!;
+        Assert.Equal([("ST3", 0), ("ST4", 0)], completed.Select(a => ((string)a["Code"]!, a["CompletedSubjects"]!.Count())));
     }
 }

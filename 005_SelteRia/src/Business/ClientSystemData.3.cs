@@ -155,5 +155,15 @@ namespace SelteRia.Business
 
             return clientSystemList.ToArray();
         }
+
+        /// <summary>
+        /// Every client system that is not recycled, the Administration Console (1) among them, as the Salesforce sync
+        /// matches subscriptions to them by name
+        /// </summary>
+        public static async Task<IEnumerable<Model.ClientSystem>> GetClientSystemList()
+        {
+            using var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, editTracking: false);
+            return await ctx.ClientSystems.Where(a => !a.RecycledOn.HasValue).OrderBy(a => a.Order).Select(Model.ClientSystem.Projection).ToArrayAsync();
+        }
     }
 }

@@ -39,7 +39,7 @@ namespace SelteRia.Business
             var accounts = await client.GetSalesforceAccounts(singleSchool);
 
             // Product subscriptions are matched to client systems by these names.
-            var clientSystems = await ClientSystemData.GetClientSystemList(0, requestorId);
+            var clientSystems = await ClientSystemData.GetClientSystemList();
 
             // First throws if a client system name is missing. This happens before the per-account
             // try, so it aborts the whole sync rather than one account.

@@ -177,9 +177,8 @@ namespace SelteRia.Business.WebPreferences
             var studentsData = new List<object>();
             foreach (var student in students)
             {
-                // First throws when a student has no Completed receipt, so every student in the
-                // file must have one for this report to build.
-                var prefs = student.Receipts.First(r => r.Type == WP_Receipt.ReceiptTypes.Completed).Preferences;
+                // A student with no Completed receipt is listed without completed subjects.
+                var prefs = student.Receipts.FirstOrDefault(r => r.Type == WP_Receipt.ReceiptTypes.Completed)?.Preferences ?? [];
                 var subjectData = new List<object>();
 
                 foreach (var pref in prefs)
@@ -1316,9 +1315,9 @@ namespace SelteRia.Business.WebPreferences
                         .OrderByDescending(r => r.CreatedOn)
                         .First();
 
-                    // Matches reserves as well as preferences, so a reserve can use up a capped
-                    // place here.
-                    var pref = receipt.Preferences.Find(p => p.SubjectID == subject.ID && p.Subgrid == subject.Subgrid);
+                    // Matches reserves as well as preferences, whatever their subgrid, so a reserve
+                    // can use up a capped place here.
+                    var pref = receipt.Preferences.Find(p => p.SubjectID == subject.ID);
 
                     if (pref != null)
                     {

@@ -777,8 +777,12 @@ namespace SelteRia.DBData.Primary
                         // The Daily Organiser's e-mail templates (their bodies, Properties/Resources.resx) ship
                         // nowhere in this product; the seed goes on without them.
 
+                        // The system's generic e-mail template (no school), which Emailing.SendGenericEmailTemplate
+                        // writes every generic message in: the title and the content.
+                        await ctx.EmailTemplates.AddAsync(new EmailTemplate() { ClientSystemID = 1, Name = "GenericEmailTemplate", Subject = "[EmailTitle]", Body = "<h1>[EmailTitle]</h1>[EmailContent]", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 });
+
                         // This saves the seeded rows that are still pending: the room and absence
-                        // reasons, merge fields, users, the school and the school-person links.
+                        // reasons, merge fields, the generic e-mail template, users, the school and the school-person links.
                         await ctx.SaveChangesAsync();
 
                         if (await ctx.EmailServers.CountAsync() == 0)
