@@ -13,9 +13,10 @@ using ZenvaFen.Settings;
 namespace SelteRia.Worker.Tests;
 
 /// <summary>
-/// A school on the PostgreSQL stand-in (its database, the sign-in database with the school and an admin user, the
-/// messaging database), an email server row pointing at the SMTP stand-in, and the Service Bus stand-in named by
-/// CALLANIX:ServiceBusConnection.
+/// A school on the PostgreSQL stand-in: its database as Initialise makes it (the seed's admin as user 1, its system
+/// school as the school, its client systems, generic email template and email server, that one pointing at the SMTP
+/// stand-in), the sign-in database with the school and the admin, the messaging database, and the Service Bus
+/// stand-in named by CALLANIX:ServiceBusConnection.
 /// </summary>
 public sealed class WorkerStandIns : IDisposable
 {
@@ -26,39 +27,7 @@ public sealed class WorkerStandIns : IDisposable
 
     public WorkerStandIns()
     {
-        using (var school = StandIn.CreateSchoolDatabase("worker"))
-        {
-            // The admin as the school database's user 1: person and user stamp each other, so the pair goes in with
-            // foreign keys unchecked on this connection. The person takes the database's first key (1), so people
-            // added later get keys of their own.
-            school.Database.OpenConnection();
-            school.Database.ExecuteSqlRaw("SET session_replication_role = replica");
-            school.People.Add(new DBData.Primary.Model.Person { Title = "Ms", FirstName = "Ada", LastName = "Admin", Gender = "F", Status = true, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
-            school.SaveChanges();
-            school.ChangeTracker.Clear();
-            school.Users.Add(new DBData.Primary.Model.User { UserID = AdminID, PersonID = AdminID, Username = "admin", PasswordSalt = "", Password = "", WorkTitle = "Administrator", CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
-            school.SaveChanges();
-            school.Database.ExecuteSqlRaw("SET session_replication_role = DEFAULT");
-            school.Schools.Add(new DBData.Primary.Model.School { ID = SchoolID, Name = "Worker School", DisplayName = "Worker School", Timezone = "UTC" });
-            school.SchoolPeople.Add(new DBData.Primary.Model.SchoolPerson { SchoolID = SchoolID, PersonID = AdminID });
-            // The published timetables folder and an archive group to publish into.
-            school.Folders.Add(new DBData.Primary.Model.Folder { ID = 1, SchoolID = SchoolID, Name = "Published Timetables", Published = true, Archive = true, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
-            school.NVPs.Add(new DBData.Primary.Model.NVP { SchoolID = SchoolID, Name = "publishedTimetablesFolder", Value = "1", CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
-            school.ArchiveGroups.Add(new DBData.Primary.Model.ArchiveGroup { ID = ArchiveGroupID, SchoolID = SchoolID, Name = "Main_2026", CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
-            // The system's generic email template, which the notice of a finished import is written in.
-            school.ClientSystems.Add(new DBData.Primary.Model.ClientSystem { ID = 1, Name = "Administration Console", Description = "Administration Console", IdentificationToken = Guid.NewGuid(), AuthenticationToken = Guid.NewGuid(), Live = true, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
-            school.EmailTemplates.Add(new DBData.Primary.Model.EmailTemplate { ClientSystemID = 1, Name = "GenericEmailTemplate", Subject = "[EmailTitle]", Body = "<h1>[EmailTitle]</h1>[EmailContent]", CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
-            var server = new DBData.Primary.Model.EmailServer { Address = "127.0.0.1", Port = Smtp.Port, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow };
-            school.EmailServers.Add(server);
-            school.SaveChanges();
-            school.SendFromAddresses.Add(new DBData.Primary.Model.SendFromAddress { EmailServerID = server.Id, Name = "Worker School", Address = "office@school.example", Default = true, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
-            school.SaveChanges();
-        }
-        // The procedures the publish's last step calls (PTD_BuildArchiveCache).
-        InitialiseSPs.InitialiseSingleSeparatedDB(SchoolDatabase).Wait();
-        StandIn.Drop(StandIn.Prefix + "_messaging");
-        using (var messaging = new TDSContext(StandIn.Prefix + "_messaging", noRetry: true))
-            messaging.Database.EnsureCreated();
+        // The sign-in database first: Initialise's last step writes the authentication server's application there.
         using (var auth = StandIn.CreateAuthDatabase())
         {
             auth.Users.Add(new User { UserID = AdminID, Username = "admin", EmailAddress = "admin@school.example", FirstName = "Ada", LastName = "Admin", Active = true });
@@ -66,6 +35,30 @@ public sealed class WorkerStandIns : IDisposable
             auth.Schools.Add(new School { SchoolID = SchoolID, SchoolKey = "WORKER", Name = "Worker School", Database = SchoolDatabase, Timezone = "UTC" });
             auth.SaveChanges();
         }
+        // The server's App.config, which Initialise reads through ConfigurationManager.
+        AppContext.SetData("APP_CONFIG_FILE", System.IO.Path.Combine(AppContext.BaseDirectory, "initialise.config"));
+        StandIn.Drop(SchoolDatabase);
+        Initialise.InitialisePrimaryDatabase(SchoolDatabase).Wait();
+        // The procedures the publish's last step calls (PTD_BuildArchiveCache).
+        InitialiseSPs.InitialiseSingleSeparatedDB(SchoolDatabase).Wait();
+        ZenvaFen.Session.SessionAccess.Set("Database", SchoolDatabase);
+        using (var school = new TDSContext(SchoolDatabase, noRetry: true))
+        {
+            var row = school.Schools.Single(a => a.ID == SchoolID);
+            (row.Name, row.DisplayName, row.Timezone) = ("Worker School", "Worker School", "UTC");
+            // The published timetables folder and an archive group to publish into.
+            school.Folders.Add(new DBData.Primary.Model.Folder { ID = 1, SchoolID = SchoolID, Name = "Published Timetables", Published = true, Archive = true, CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
+            school.NVPs.Add(new DBData.Primary.Model.NVP { SchoolID = SchoolID, Name = "publishedTimetablesFolder", Value = "1", CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
+            school.ArchiveGroups.Add(new DBData.Primary.Model.ArchiveGroup { ID = ArchiveGroupID, SchoolID = SchoolID, Name = "Main_2026", CreatedBy = AdminID, EditedBy = AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow });
+            var server = school.EmailServers.Single();
+            (server.Address, server.Port, server.UseSSL) = ("127.0.0.1", Smtp.Port, false);
+            var from = school.SendFromAddresses.Single();
+            (from.Name, from.Address) = ("Worker School", "office@school.example");
+            school.SaveChanges();
+        }
+        StandIn.Drop(StandIn.Prefix + "_messaging");
+        using (var messaging = new TDSContext(StandIn.Prefix + "_messaging", noRetry: true))
+            messaging.Database.EnsureCreated();
         var settings = Settings.GetSection("CALLANIX")!;
         settings["ServiceBusConnection"] = Bus.ConnectionString;
         settings["ServiceBusQueue_Messaging"] = "messaging";
