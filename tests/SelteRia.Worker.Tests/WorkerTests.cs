@@ -180,5 +180,48 @@ public class WorkerTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns
         Assert.True((await TasksData.GetLastExecutions(task.ID, 1)).Single().Complete);
     }
 
+    [Fact]
+    public async Task AnOrganiserFileFromTheBlankTemplateIsPublishedAndItsCalendarListed()
+    {
+        SessionAccessDatabase(standIns.SchoolDatabase);
+        // A campus with this year's term, a group over them holding a processed timetable of one day, and the published daily
+        // organiser folder the file is added to (the fixture's folder and group are seeded as key 1), in the school's own
+        // storage (the Azure Blob stand-in).
+        int folderId, groupId, campusId, termId;
+        var now = DateTime.UtcNow;
+        using (var db = new TDSContext(standIns.SchoolDatabase, noRetry: true))
+        {
+            var term = new DBData.Primary.Model.TermDates { Year = now.Year, CreatedOn = now, CreatedBy = WorkerStandIns.AdminID, EditedOn = now, EditedBy = WorkerStandIns.AdminID };
+            term.Ranges.Add(new DBData.Primary.Model.TermDateRange { Name = "Term 1", StartDate = new DateTime(now.Year, 2, 1), EndDate = new DateTime(now.Year, 4, 10) });
+            var campus = new DBData.Primary.Model.Campus { Name = "Main", Address = new DBData.Primary.Model.Address { Line1 = "1 Road", City = "Town", Postcode = "2000", CreatedOn = now, CreatedBy = WorkerStandIns.AdminID, EditedOn = now, EditedBy = WorkerStandIns.AdminID }, SchoolID = WorkerStandIns.SchoolID, CreatedOn = now, CreatedBy = WorkerStandIns.AdminID, EditedOn = now, EditedBy = WorkerStandIns.AdminID, Terms = { term } };
+            var group = new DBData.Primary.Model.ArchiveGroup { ID = 2, SchoolID = WorkerStandIns.SchoolID, Name = "Organiser_2026", Campus = campus, TermDates = term, CreatedBy = WorkerStandIns.AdminID, EditedBy = WorkerStandIns.AdminID, CreatedOn = now, EditedOn = now };
+            var tdf = new DBData.Primary.Model.TDFX { SchoolID = WorkerStandIns.SchoolID, FolderID = 1, Name = "organiser.tdf9", DisplayName = "organiser.tdf9", FileData = SystemIO.GetBlankTDF9(), Version = (int)Model.TDS_SystemFileDetails.FileVersion.V9, Status = (int)Model.Stateful.CurrentStatus.Normal, PublishedBy = WorkerStandIns.AdminID, CreatedBy = WorkerStandIns.AdminID, EditedBy = WorkerStandIns.AdminID, CreatedOn = now, EditedOn = now };
+            var folder = new DBData.Primary.Model.Folder { ID = 2, SchoolID = WorkerStandIns.SchoolID, Name = "Daily Organiser", Published = true, CreatedBy = WorkerStandIns.AdminID, EditedBy = WorkerStandIns.AdminID, CreatedOn = now, EditedOn = now };
+            var archive = new DBData.Primary.Model.Archive_TD { SchoolID = WorkerStandIns.SchoolID, TDF = tdf, ArchiveGroup = group, StartDate = new DateTime(now.Year, 2, 1), Comments = "", StudentSparefield1 = "", StudentSparefield2 = "", StudentSparefield3 = "", TeacherSparefield1 = "", TeacherSparefield2 = "", TeacherSparefield3 = "" };
+            db.AddRange(folder, new DBData.Primary.Model.Archive_Day { Archive_TD = archive, Code = "D1", Name = "Day 1", Order = 1 });
+            db.SaveChanges();
+            (folderId, groupId, campusId, termId) = (folder.ID, group.ID, campus.ID, term.ID);
+        }
+        using var blobs = new AzureBlob.BlobService(Directory.CreateTempSubdirectory("blobs").FullName);
+        await SettingsData.AddSetting(WorkerStandIns.SchoolID, "EnableCustomAzureStorage", "true", WorkerStandIns.AdminID);
+        await SettingsData.AddSettingWithEncrypt(WorkerStandIns.SchoolID, "CustomAzureStorageConStr", blobs.ConnectionString, WorkerStandIns.AdminID);
+        var dof = await SystemIO.AddDOF(WorkerStandIns.SchoolID, folderId, Model.TDS_SystemFileDetails.FileVersion.V9, new Model.DataPackage { Name = "day.dof9", Data = SystemIO.GetBlankDOF9() }, WorkerStandIns.AdminID, Guid.NewGuid(), NullLogger.Instance);
+        var calendar = (await Business.DailyOrganiser.CalendarData.AddCalendars([new Model.Daily.Calendar { CampusID = campusId, TermDatesID = termId, ArchiveGroupID = groupId, DOFID = dof.ID, Name = "day", StartDate = new DateTime(now.Year, 2, 1), EndDate = new DateTime(now.Year, 4, 10), UseMonday = true }], WorkerStandIns.SchoolID, null, null, WorkerStandIns.AdminID, NullLogger.Instance, noPublish: true)).Single();
+
+        // The publish runs through all its steps in the one call (the desktop service's setting), not a step every 10 s.
+        Settings.GetSection("CALLANIX")!["DesktopServicePublishing"] = "true";
+        try
+        {
+            await new QueueConsumer(NullLogger<QueueConsumer>.Instance).Handle($"Publish:{standIns.SchoolDatabase}:DOF:{dof.ID}");
+        }
+        finally
+        {
+            Settings.GetSection("CALLANIX")!["DesktopServicePublishing"] = null;
+        }
+
+        SessionAccessDatabase(standIns.SchoolDatabase);
+        Assert.Contains(await Business.DailyOrganiser.CalendarData.GetCalendar_List(WorkerStandIns.SchoolID, true, WorkerStandIns.AdminID), c => c.ID == calendar.ID);
+    }
+
     private static void SessionAccessDatabase(string database) => ZenvaFen.Session.SessionAccess.Set("Database", database);
 }

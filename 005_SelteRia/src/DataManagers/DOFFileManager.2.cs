@@ -468,6 +468,7 @@ namespace SelteRia.DataManagers
                     file.NeedsPublish = DataContainer.NeedsPublish;
                     file.Status = (int)DataContainer.Status;
                     file.StatusMessage = DataContainer.StatusMessage;
+                    file.PublishStatus = (int?)DataContainer.PublishStatus;
                     file.EditedBy = UserContext;
                     file.EditedOn = ZenvaFen.DatesAndTimes.Now;
 

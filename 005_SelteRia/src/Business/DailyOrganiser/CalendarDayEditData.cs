@@ -378,16 +378,15 @@ namespace SelteRia.Business.DailyOrganiser
             if (calendar != null)
             {
                 // The default cycle starts on the calendar's start date at day order 1, so the
-                // first school day of the calendar begins the timetable cycle.
-                item = new CalendarDayEdit(new DO_CalendarDayEdit()
+                // first school day of the calendar begins the timetable cycle. The edit holds no
+                // record yet, so the add stamps it with its creator.
+                item = new CalendarDayEdit()
                 {
                     CalendarID = calendarId,
                     Date = calendar.StartDate,
                     Type = 2, // Type 2 is for Timetable Cycle Start Dates.
-                    DayOrderNo = 1,
-                    RecycledOn = null,
-                    RecycledBy = null
-                });
+                    DayOrderNo = 1
+                };
             }
             // The calendar's school ID decides which school access is checked when the edit is
             // added.
