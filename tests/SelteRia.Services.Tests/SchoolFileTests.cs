@@ -370,4 +370,25 @@ public class SchoolFileTests
 
         Assert.Empty(await As(session, () => Locks.DOFList(dof!.Id)));
     }
+
+    [Fact]
+    public async Task OrganiserFile_RenameRecycleRestore_KeepItsData_AndRecycledFilesAreListed()
+    {
+        var session = await Server.SignIn();
+        int folder = Folder("files_dof_recycle");
+        RecycleBin();
+        var dof = await As(session, () => IO.AddDOF(folder, SystemIO.GetBlankDOF9(), "recycle.dof9", FileVersion.V9));
+        var tdf = await As(session, () => IO.AddTDF(folder, SystemIO.GetBlankTDF9(), "recycle.tdf9", FileVersion.V9));
+
+        var renamed = await As(session, () => IO.RenameDOF(dof!.Id, "renamed.dof9"));
+        await As(session, () => IO.RecycleDOF(dof!.Id));
+        await As(session, () => IO.RecycleTDF(tdf!.ID));
+        var recycled = await As(session, () => IO.GetSchoolFileListRecycled());
+        await As(session, () => IO.RestoreDOF(dof!.Id));
+
+        Assert.Equal("renamed.dof9", renamed!.Name);
+        Assert.Contains(recycled!, f => f.FileType == SelteRia.Model.TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile && f.ID == dof!.Id);
+        Assert.Contains(recycled!, f => f.FileType == SelteRia.Model.TDS_SystemFileDetails.SystemFileType.TimetableFile && f.ID == tdf!.ID);
+        Assert.Equal(Convert.ToBase64String(SystemIO.GetBlankDOF9()), await As(session, () => IO.GetDOF(dof!.Id)));
+    }
 }

@@ -84,10 +84,12 @@ namespace SelteRia.Business
 
         public static async Task<IEnumerable<TDS_SystemFileDetails>> GetSchoolFileList(int schoolId, bool notRecycled, int requestorId)
         {
-            // The flag is compared against Recycled, so true keeps only items not in the recycle
+            // Recycling moves an item into the school's recycled folder (0 while the school has
+            // none), so an item there is a recycled one: true keeps only items not in the recycle
             // bin and false keeps only recycled items. No value returns both; use
             // GetSchoolFileListAll for that.
-            return (await GetSchoolFileListAll(schoolId, requestorId)).Where(p => p.Recycled != notRecycled);
+            int recycledFolderId = await FolderData.GetRecycledFolderID(schoolId);
+            return (await GetSchoolFileListAll(schoolId, requestorId)).Where(p => (recycledFolderId != 0 && p.FolderId == recycledFolderId) != notRecycled);
 
 
         }

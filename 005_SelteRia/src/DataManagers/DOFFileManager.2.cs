@@ -461,7 +461,8 @@ namespace SelteRia.DataManagers
                     string name = file.Name;
                     file.Name = DataContainer.Name;
                     file.DisplayName = DataContainer.DisplayName;
-                    file.FileData = DataContainer.FileData;
+                    // A file opened without its data keeps the stored data.
+                    file.FileData = DataContainer.FileData ?? file.FileData;
                     file.StorageToken = DataContainer.StorageToken;
                     file.FileHash = DataContainer.FileHash;
                     file.FolderID = DataContainer.FolderID;

@@ -726,7 +726,7 @@ public abstract class FileManager : IDisposable
 
 	public static DOFFileManager GetDOF(int fileId, bool withData, int userContext, ILogger logger, Guid? authenticationSession = null, string connectionName = null)
 	{
-		return new DOFFileManager(fileId, false, userContext, authenticationSession, logger, connectionName);
+		return new DOFFileManager(fileId, withData, userContext, authenticationSession, logger, connectionName);
 	}
 
 	public static DOFFileManager GetDOF(string fileName, int folderId, int userContext, ILogger logger, Guid? authenticationSession = null, string connectionName = null)
