@@ -280,4 +280,30 @@ public class OrganiserTests
 
         Assert.Contains("You do not have access to the calendars", refused.Response);
     }
+
+    [Fact]
+    public async Task Casual_OnADayOfThePublishedTimetable_IsAddedAndListed()
+    {
+        var (session, calendar) = await NewCalendar("casuals on a timetable day", timetableDays: 1);
+
+        var added = await As(session, () => BrataZo.Client.OrganiserExt.Casuals_Add(calendar.ID, new[] { new EmergencyTeacher { Code = "CRT", Title = "Ms", FirstName = "Cas", LastName = "Relief", Address = "1 Road", Suburb = "Town", PostCode = "2000", Phone = "", Mobile = "", OtherPhone = "", Email = "" } }));
+        var listed = await As(session, () => BrataZo.Client.Organisers.EmergencyTeacher_ListForCalendar(calendar.ID, Day));
+
+        Assert.Equal("CRT", Assert.Single(added).Code);
+        Assert.Equal("CRT", Assert.Single(listed).Code);
+    }
+
+    [Fact]
+    public async Task RoomAvailabilities_AddedTogether_AreStoredOnce()
+    {
+        var (session, calendar) = await NewCalendar("rooms added together", timetableDays: 1);
+        var reason = (await As(session, () => BrataZo.Client.Organisers.RoomAvailabilityReason_Add(new[] { new RoomAvailabilityReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "CLEAN", Name = "Cleaning" } }))).Single();
+
+        // Timeframes no other test's room availability takes: an all-rooms add copies a new row over the school's
+        // other calendars' rows at its timeframe.
+        await As(session, () => BrataZo.Client.Organisers.RoomAvailability_Add(new[] { 5, 6 }.Select(tf => new RoomAvailability { CalendarID = calendar.ID, Date = Day, RoomCode = "R" + tf, TimeframeOrderNo = tf, RoomAvailabilityReasonID = reason.ID }).ToArray()));
+        var listed = await As(session, () => BrataZo.Client.Organisers.RoomAvailability_ListForCalendar(calendar.ID, Day));
+
+        Assert.Equal(new[] { "R5", "R6" }, listed.Select(a => a.RoomCode).Order());
+    }
 }

@@ -48,6 +48,9 @@ namespace SelteRia.Business.DailyOrganiser
                 }
 
                 await db.SaveChangesAsync();
+                // The saved IDs are read before the all-rooms edit, which tells the rows just added by them.
+                foreach (RoomAvailability e in result)
+                    e.RefreshIDs();
                 if (isEditAllRoom)
                 {
                     var availabilityIds = result.Where(a => a.ID > 0).Select(a => a.ID).ToArray();
@@ -73,7 +76,8 @@ namespace SelteRia.Business.DailyOrganiser
                             {
                                 foreach (var classroom in ns.ToArray())
                                 {
-                                    if (classroom.TimeframeOrderNo == room.TimeframeOrderNo)
+                                    // The rows just added are not existing activities: copying a row onto itself stored it twice.
+                                    if (classroom.TimeframeOrderNo == room.TimeframeOrderNo && !availabilityIds.Contains(classroom.Id))
                                     {
                                         //do not duplicate entries
                                         var oldRoom = ns.FirstOrDefault(a => !availabilityIds.Contains(a.Id) &&
@@ -115,9 +119,6 @@ namespace SelteRia.Business.DailyOrganiser
                         }
                     }
                 }
-
-                foreach (RoomAvailability e in result)
-                    e.RefreshIDs();
             }
 
             return result;
