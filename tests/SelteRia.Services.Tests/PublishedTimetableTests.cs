@@ -337,4 +337,22 @@ public class PublishedTimetableTests
 
         Assert.Contains("You do not have access to the folder", refused.Response);
     }
+
+    [Fact]
+    public async Task Publishing_ARefusedDateLeavesNoFile_AnOverwriteReplacesTheArchive_TheCoveringTimetableIsCurrent()
+    {
+        var session = await Server.SignIn();
+        var group = await AddGroup(session, "Publish_current");
+        await As(session, () => Client.TimetablesPublished.TD_Publish(group.ID, Timetable("term.tdf9"), "term.tdf9", FileVersion.V9, Start, ""));
+        int second = await As(session, () => Client.TimetablesPublished.TD_Publish(group.ID, Timetable("later.tdf9"), "later.tdf9", FileVersion.V9, Start.AddDays(30), ""));
+
+        var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => Client.TimetablesPublished.TD_Publish(group.ID, Timetable("refused.tdf9"), "refused.tdf9", FileVersion.V9, Start, "")));
+        int overwritten = await As(session, () => Client.TimetablesPublished.TD_PublishOverwrite(group.ID, "term.tdf9", Timetable("term.tdf9"), "term.tdf9", FileVersion.V9, Start, "again"));
+
+        Assert.Contains("There is already a published timetable", refused.Response);
+        Assert.DoesNotContain(await As(session, () => Client.TimetablesPublished.TD_ListAll()), f => f.Name == "refused.tdf9");
+        Assert.Equal(2, (await As(session, () => Client.TimetablesPublished.TD_ListForGroup(group.ID, 0, 10))).Count);
+        Assert.Equal(overwritten, (await As(session, () => Client.TimetablesPublished.TD_Current(group.ID, During))).ID);
+        Assert.Equal(second, (await As(session, () => Client.TimetablesPublished.TD_Current(group.ID, Start.AddDays(35)))).ID);
+    }
 }

@@ -337,9 +337,10 @@ namespace SelteRia.Business
                                                                                                 .OrderBy(p => p.StartDate).ThenBy(p => p.ID).ToListAsync();
 
             //Get current archive
-            int archiveIndex = 0;
-            // Only the first archive in start date order is tested, so archiveId is 0 unless
-            // the date falls before the second archive's start.
+            // The archive tested is the last to start on or before the date: its dates (up to the
+            // next archive's start) cover the date. Before the first start the first one is
+            // tested, which gives 0.
+            int archiveIndex = Math.Max(0, query.FindLastIndex(p => p.StartDate.Date <= date.Date));
             int archiveId = GetArchiveIdByDate(query, date, archiveIndex);
 
             //If version controlling, then we need to use this timetable's current start date for comparison

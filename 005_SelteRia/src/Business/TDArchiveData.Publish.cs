@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using Microsoft.EntityFrameworkCore;
 using SelteRia.DataManagers;
 using SelteRia.Model;
 using static SelteRia.Model.TDS_SystemFileDetails;
@@ -34,6 +35,7 @@ public partial class TDArchiveData
     public static async Task<Model.TDArchive.TDArchive> TD_PublishOverwrite(int schoolId, int archiveGroupId, string? overwriteName, Model.TDArchive.PublishedTimetableInfo info, int requestorId, Guid authenticationSession, ILogger logger)
     {
         await DataAccessSecurity.CheckArchiveGroupAccess(archiveGroupId, requestorId);
+        await CheckStartDateFree(archiveGroupId, info.StartDate, overwriteName != null);
 
         NORLAVEX_Folder folder = await PublishedTimetablesFolder(schoolId, requestorId);
 
@@ -57,6 +59,7 @@ public partial class TDArchiveData
     {
         await DataAccessSecurity.CheckArchiveGroupAccess(archiveGroupId, requestorId);
         await DataAccessSecurity.CheckListForTDFX(fileId, requestorId);
+        await CheckStartDateFree(archiveGroupId, info.StartDate, overwriteName != null);
 
         NORLAVEX_Folder folder = await PublishedTimetablesFolder(schoolId, requestorId);
 
@@ -73,10 +76,30 @@ public partial class TDArchiveData
     }
 
     /// <summary>
-    /// Archives the stored timetable file in the group from the publish info's start date.
+    /// A start date already published in the group is refused, as TD_Add refuses it, before the
+    /// file is stored, so a refused publish leaves no file in the published timetables folder.
+    /// </summary>
+    private static async Task CheckStartDateFree(int archiveGroupId, DateTime startDate, bool overwrite)
+    {
+        using DBData.Primary.TDSContext db = new();
+        if (!overwrite && await db.Archive_TDs.AnyAsync(a => a.ArchiveGroupID == archiveGroupId && a.StartDate.Date == startDate.Date && !a.TDF.RecycledBy.HasValue && !a.TDF.Deleted))
+            throw new Exception("There is already a published timetable in the " + (await db.ArchiveGroups.Where(a => a.ID == archiveGroupId).Select(a => a.Name).FirstOrDefaultAsync())?.Replace("_", " for ") + " with a start date of " + startDate);
+    }
+
+    /// <summary>
+    /// Archives the stored timetable file in the group from the publish info's start date. An
+    /// overwrite replaces the archive the overwritten file already has in the group from that date
+    /// (republished with the file's new data) rather than adding a second one beside it.
     /// </summary>
     private static async Task<Model.TDArchive.TDArchive> ArchivePublished(int schoolId, int archiveGroupId, int tdfId, Model.TDArchive.PublishedTimetableInfo info, int requestorId, bool overwrite)
     {
+        using (DBData.Primary.TDSContext db = new())
+        {
+            DBData.Primary.Model.Archive_TD? replaced = overwrite ? await db.Archive_TDs.FirstOrDefaultAsync(a => a.TDFID == tdfId && a.ArchiveGroupID == archiveGroupId && a.StartDate.Date == info.StartDate.Date) : null;
+            if (replaced != null)
+                return (await TD_Update(schoolId, new[] { new Model.TDArchive.TDArchive(replaced) { Comments = info.Comment } }, requestorId)).First();
+        }
+
         Model.TDArchive.TDArchive archive = new Model.TDArchive.TDArchive()
         {
             TDFID = tdfId,
