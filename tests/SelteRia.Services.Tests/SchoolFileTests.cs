@@ -391,4 +391,21 @@ public class SchoolFileTests
         Assert.Contains(recycled!, f => f.FileType == SelteRia.Model.TDS_SystemFileDetails.SystemFileType.TimetableFile && f.ID == tdf!.ID);
         Assert.Equal(Convert.ToBase64String(SystemIO.GetBlankDOF9()), await As(session, () => IO.GetDOF(dof!.Id)));
     }
+
+    [Fact]
+    public async Task ExportBundle_CompiledOnceTheWorkersExportJobHasMadeItsFiles()
+    {
+        var session = await Server.SignIn();
+        var tdf = await As(session, () => IO.AddTDF(Folder("files_exported"), SystemIO.GetBlankTDF9(), "exported.tdf9", FileVersion.V9));
+        await As(session, () => IO.ExportEnqueue(new[] { new SelteRia.Model.ExportQueue.QueuedExportFile { FileId = tdf!.ID, Type = ImportExport.FileType.TDF, SubType = SelteRia.Model.ExportQueue.QueuedExportSubType.Undefined } }));
+
+        // The worker's export job (ScheduledJobs), run in the school's database.
+        await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => ExportQueue.ExportQueuedFiles(Server.UserId), Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance);
+        var bundle = (await As(session, () => IO.GetBundles()))!.Single(b => b.EXPORT_Files.Any(f => f.FileId == tdf!.ID));
+        using var zip = new ZipArchive(new MemoryStream(await As(session, () => IO.CompileExportBundle(bundle.Id))));
+
+        using var exported = new MemoryStream();
+        zip.GetEntry("exported.tdf9")!.Open().CopyTo(exported);
+        Assert.Equal(SystemIO.GetBlankTDF9(), exported.ToArray());
+    }
 }

@@ -3,7 +3,9 @@ using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.ExportQueue;
+using Microsoft.Extensions.Logging.Abstractions;
 using ZenvaFen;
+using ZenvaFen.Azure;
 using EXPORT_BundleFile = SelteRia.DBData.Primary.Model.EXPORT_BundleFile;
 
 namespace SelteRia.Business
@@ -89,6 +91,63 @@ namespace SelteRia.Business
             }
         }
         
+        /// <summary>
+        /// Makes the queued files' exports, oldest first (the worker runs it in each school's database): each by 005's
+        /// code for its sub type, kept in the school's export storage under a GUID before its name (as CompileFileData
+        /// reads it back) and completed. Undefined, V8 and V9 are the file itself, the last two in that version;
+        /// TD_CSV, TD_Simon and EWorkspace are, for a daily organiser file, its calendar's export for the file's date
+        /// (today where none is given). CSV and XLSX have no exporter in 005 (the organiser's CSV/XLS export is the
+        /// left-out SystemIO.3), nor have the calendar's exports of other files: such a file is completed without an
+        /// export. Any other failure leaves the file queued for the next run.
+        /// </summary>
+        public static async Task ExportQueuedFiles(int requestorId)
+        {
+            for (QueuedExportFile file = await NextFile(); file != null; file = await NextFile())
+            {
+                string? azureURL = null;
+                try
+                {
+                    (string name, byte[] data) = await Export(file, requestorId);
+                    string token = Guid.NewGuid() + name;
+                    await StorageManagement.SetSchoolExportBlob(file.SchoolID!.Value, token, data, await AzureStorage.GetConnString(file.SchoolID.Value));
+                    azureURL = $"exportdata-{file.SchoolID}/{token}";
+                }
+                catch (NotSupportedException)
+                {
+                    // No export is made of it: the file is completed without one, which CompileFileData leaves out.
+                }
+                await CompleteFile(file.Id, azureURL);
+            }
+        }
+
+        private static async Task<(string Name, byte[] Data)> Export(QueuedExportFile file, int requestorId)
+        {
+            using DataManagers.FileManager manager = file.Type switch
+            {
+                ImportExport.FileType.TDF => DataManagers.FileManager.GetTDF((int)file.FileId, requestorId, NullLogger.Instance),
+                ImportExport.FileType.SOF => DataManagers.FileManager.GetSOF((int)file.FileId, requestorId, NullLogger.Instance),
+                _ => DataManagers.FileManager.GetDOF((int)file.FileId, requestorId, NullLogger.Instance)
+            };
+            if (file.SubType is QueuedExportSubType.Undefined or QueuedExportSubType.V8 or QueuedExportSubType.V9)
+            {
+                manager.MaskVersion = file.SubType == QueuedExportSubType.Undefined ? null : Enum.Parse<Model.TDS_SystemFileDetails.FileVersion>(file.SubType.ToString());
+                return (manager.FileName, await manager.Get());
+            }
+
+            Model.Daily.Calendar calendar = (file.Type == ImportExport.FileType.DOF ? await DailyOrganiser.CalendarData.GetCalendarForDOF((int)file.FileId, requestorId) : null)
+                ?? throw new NotSupportedException($"No {file.SubType} export is made of {file.Type} file {file.FileId}");
+            DateTime date = file.Date ?? DatesAndTimes.Now;
+            Model.ExportOptions options = new() { ExportType = Model.ExportOptions.Type.CSV };
+            string data = file.SubType switch
+            {
+                QueuedExportSubType.TD_CSV => await SystemIO.GetTDCSVXLSExport(calendar.SchoolID, calendar.ID, date, options, requestorId),
+                QueuedExportSubType.TD_Simon => await SystemIO.GetSimonExport(calendar.ID, date, options, requestorId),
+                QueuedExportSubType.EWorkspace => await SystemIO.GetEWorkSpaceExportData(calendar.SchoolID, calendar.ID, date, options, requestorId),
+                _ => throw new NotSupportedException($"005 has no {file.SubType} export")
+            };
+            return ($"{calendar.Name} {file.SubType}.zip", Convert.FromBase64String(data));
+        }
+
         public static async Task Enqueue(int fileId, ImportExport.FileType type, int schoolId, int requestorId, QueuedExportSubType subType = QueuedExportSubType.Undefined, DateTime? date = null)
         {
             await Enqueue(new QueuedExportFile[] { new QueuedExportFile() { FileId = fileId, Type = type, SubType = subType, Date = date } }, schoolId, requestorId);
