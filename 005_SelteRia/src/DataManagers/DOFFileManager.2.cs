@@ -461,13 +461,15 @@ namespace SelteRia.DataManagers
                     string name = file.Name;
                     file.Name = DataContainer.Name;
                     file.DisplayName = DataContainer.DisplayName;
-                    file.FileData = DataContainer.FileData;
+                    // A file opened without its data keeps the stored data.
+                    file.FileData = DataContainer.FileData ?? file.FileData;
                     file.StorageToken = DataContainer.StorageToken;
                     file.FileHash = DataContainer.FileHash;
                     file.FolderID = DataContainer.FolderID;
                     file.NeedsPublish = DataContainer.NeedsPublish;
                     file.Status = (int)DataContainer.Status;
                     file.StatusMessage = DataContainer.StatusMessage;
+                    file.PublishStatus = (int?)DataContainer.PublishStatus;
                     file.EditedBy = UserContext;
                     file.EditedOn = ZenvaFen.DatesAndTimes.Now;
 
