@@ -133,10 +133,11 @@ public class WorkerTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns
             }
             var archive = (await TDArchiveData.TD_Add(WorkerStandIns.SchoolID, [new Model.TDArchive.TDArchive { TDFID = tdfId, ArchiveGroupID = WorkerStandIns.ArchiveGroupID, StartDate = new DateTime(DateTime.UtcNow.Year, 2, 3), Comments = "", StudentSparefield1 = "", StudentSparefield2 = "", StudentSparefield3 = "", TeacherSparefield1 = "", TeacherSparefield2 = "", TeacherSparefield3 = "" }], WorkerStandIns.AdminID)).Single();
 
+            // The flag is cleared as the publish starts, while the file is still processing: wait until it ends.
             var published = await WaitFor(() =>
             {
                 SessionAccessDatabase(standIns.SchoolDatabase);
-                return TDArchiveData.TD_ListForGroup(WorkerStandIns.ArchiveGroupID, 0, 100, WorkerStandIns.AdminID).Result.FirstOrDefault(a => a.TDFID == archive.TDFID && !a.NeedsPublish && a.PublishStatus == null);
+                return TDArchiveData.TD_ListForGroup(WorkerStandIns.ArchiveGroupID, 0, 100, WorkerStandIns.AdminID).Result.FirstOrDefault(a => a.TDFID == archive.TDFID && !a.NeedsPublish && a.PublishStatus == null && a.Status != Model.Stateful.CurrentStatus.Processing);
             });
             Assert.NotNull(published);
             Assert.Equal(Model.Stateful.CurrentStatus.Normal, published.Status);
