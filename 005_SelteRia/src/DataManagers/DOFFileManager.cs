@@ -363,9 +363,9 @@ namespace SelteRia.DataManagers
             var termStartDate = term.Ranges.Select(a => a.StartDate).Min();
             var termEndDate = term.Ranges.Select(a => a.EndDate).Max();
 
-            // Only the first settings row is used. A file with none (005's blank template) is read
-            // as a row with every field unset.
-            var settings = readerWriter.ReadSettings().FirstOrDefault() ?? new SelteRia.Model.IOMapping.Settings();
+            // Only the first settings row is used. If the file has none, the property reads below
+            // will throw.
+            var settings = readerWriter.ReadSettings().FirstOrDefault();
 
             var startDate = DatesAndTimes.Now;
             var modifiedStart = false;
