@@ -145,6 +145,7 @@ public class ModuleTests
         byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, new WP_ExportOptions { Version = FileVersion.V9 }));
 
         Assert.Contains($"<Code>{subject.Code}</Code>", System.Text.Encoding.UTF8.GetString(exported));
+        Assert.Contains("<Option>", System.Text.Encoding.UTF8.GetString(exported));
         Assert.Equal(1, await As(session, () => PreferencesManager.Student_Count(file.Id)));
     }
 
@@ -301,21 +302,6 @@ public class ModuleTests
         db.Subjects.Add(subject);
         db.SaveChanges();
         return subject.ID;
-    }
-
-    [Fact]
-    public async Task PreferencesFile_ANewSubjectIsExportedWithItsOption()
-    {
-        var session = await Server.SignIn();
-        var newFile = await NewPreferencesFile(session);
-        var file = (await As(session, () => PreferencesManager.File_Add([newFile]))).Single();
-        var subject = await As(session, () => PreferencesManager.Subject_New(file.Id, "ART" + file.Id));
-        subject.Name = "Art";
-        await As(session, () => PreferencesManager.Subject_Add(file.Id, [subject]));
-
-        byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, new WP_ExportOptions { Version = FileVersion.V9 }));
-
-        Assert.Contains("<Option>", System.Text.Encoding.UTF8.GetString(exported));
     }
 
     [Fact]

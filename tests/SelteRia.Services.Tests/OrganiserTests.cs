@@ -215,9 +215,10 @@ public class OrganiserTests
     {
         var (session, calendar) = await NewCalendar("casuals");
 
-        await As(session, () => BrataZo.Client.OrganiserExt.Casuals_Add(calendar.ID, new[] { new EmergencyTeacher { Code = "CAS", Title = "Mr", FirstName = "Cas", LastName = "Ual", Address = "1 Road", Suburb = "Town", PostCode = "2000", Phone = "", Mobile = "", OtherPhone = "", Email = "" } }));
+        var added = await As(session, () => BrataZo.Client.OrganiserExt.Casuals_Add(calendar.ID, new[] { new EmergencyTeacher { Code = "CAS", Title = "Mr", FirstName = "Cas", LastName = "Ual", Address = "1 Road", Suburb = "Town", PostCode = "2000", Phone = "", Mobile = "", OtherPhone = "", Email = "" } }));
         var listed = await As(session, () => BrataZo.Client.Organisers.EmergencyTeacher_ListForCalendar(calendar.ID, Day));
 
+        Assert.Equal("CAS", Assert.Single(added).Code);
         Assert.Equal("CAS", Assert.Single(listed).Code);
     }
 
@@ -279,18 +280,6 @@ public class OrganiserTests
         var refused = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.Organisers.Calendar_Get(calendarId)));
 
         Assert.Contains("You do not have access to the calendars", refused.Response);
-    }
-
-    [Fact]
-    public async Task Casual_OnADayOfThePublishedTimetable_IsAddedAndListed()
-    {
-        var (session, calendar) = await NewCalendar("casuals on a timetable day", timetableDays: 1);
-
-        var added = await As(session, () => BrataZo.Client.OrganiserExt.Casuals_Add(calendar.ID, new[] { new EmergencyTeacher { Code = "CRT", Title = "Ms", FirstName = "Cas", LastName = "Relief", Address = "1 Road", Suburb = "Town", PostCode = "2000", Phone = "", Mobile = "", OtherPhone = "", Email = "" } }));
-        var listed = await As(session, () => BrataZo.Client.Organisers.EmergencyTeacher_ListForCalendar(calendar.ID, Day));
-
-        Assert.Equal("CRT", Assert.Single(added).Code);
-        Assert.Equal("CRT", Assert.Single(listed).Code);
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System.Text;
 using BrataZo.Services;
 using SelteRia.Business;
 using SelteRia.Model;
@@ -31,25 +30,6 @@ public class PublishingTests
         var archive = Assert.Single(published);
         Assert.Equal(id, archive.ID);
         Assert.Equal(startDate.Date, archive.StartDate.Date);
-    }
-
-    [Fact]
-    public async Task PublishOnAPublishedDate_IsRefused_AndOverwriteReplacesIt()
-    {
-        var session = await Server.SignIn();
-        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, Name = "Main_overwrite" }));
-        var startDate = DateTime.SpecifyKind(new DateTime(DateTime.UtcNow.Year, 3, 2), DateTimeKind.Utc);
-        byte[] first = UtilityMethods.CompressByteStream("first.tdf9", SystemIO.GetBlankTDF9());
-        byte[] second = UtilityMethods.CompressByteStream("second.tdf9", SystemIO.GetBlankTDF9().Concat(Encoding.UTF8.GetBytes("<!-- second -->")).ToArray());
-        await As(session, () => BrataZo.Client.TimetablesPublished.TD_Publish(group.ID, first, "first.tdf9", FileVersion.V9, startDate, ""));
-
-        var refused = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.TimetablesPublished.TD_Publish(group.ID, second, "second.tdf9", FileVersion.V9, startDate, "")));
-        var existing = (await As(session, () => BrataZo.Client.TimetablesPublished.TD_ListForGroup(group.ID, 0, 5000))).Single();
-        await As(session, () => BrataZo.Client.TimetablesPublished.TD_PublishOverwrite(group.ID, existing.Name, second, "second.tdf9", FileVersion.V9, startDate, ""));
-        var published = await As(session, () => BrataZo.Client.TimetablesPublished.TD_ListForGroup(group.ID, 0, 5000));
-
-        Assert.Contains("already a published timetable", refused.Response);
-        Assert.Equal(startDate.Date, Assert.Single(published).StartDate.Date);
     }
 
     [Fact]

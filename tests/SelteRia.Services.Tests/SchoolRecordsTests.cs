@@ -210,11 +210,14 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     public async Task Message_SentInApp_IsStoredInTheThread_AndDeletedForTheUser()
     {
         var session = await Server.SignIn();
-        var message = new Message { Title = "Timetable", Content = "The new timetable is out", Distribution = [Types.DistributionType.TDS], Recipients = [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = seed.ColleagueId }] };
+        int other = await Server.SeedUser("thread" + Guid.NewGuid().ToString("N")[..8] + "@school.test");
+        Message To(int user, string content) => new() { Title = "Timetable", Content = content, Distribution = [Types.DistributionType.TDS], Recipients = [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = user }] };
 
-        await As(session, () => BrataZo.Client.Messaging.Send(message));
+        await As(session, () => BrataZo.Client.Messaging.Send(To(seed.ColleagueId, "The new timetable is out")));
+        await As(session, () => BrataZo.Client.Messaging.Send(To(other, "For another user")));
         var thread = await As(session, () => BrataZo.Client.Messaging.GetThread([seed.ColleagueId], 0));
         var sent = Assert.Single(thread, m => m.Message == "The new timetable is out");
+        Assert.DoesNotContain(thread, m => m.Message == "For another user");
         Assert.Contains(await As(session, () => BrataZo.Client.MessagingLogs.GetInternalLogList(0, 20)), m => m.Id == sent.Id);
 
         await As(session, () => BrataZo.Client.Messaging.Delete([sent.Id!.Value]));
@@ -402,21 +405,6 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
-    public async Task MessageThread_HoldsOnlyItsParticipantsMessages()
-    {
-        var session = await Server.SignIn();
-        int other = await Server.SeedUser("thread" + Guid.NewGuid().ToString("N")[..8] + "@school.test");
-        Message To(int user, string content) => new() { Title = "Thread", Content = content, Distribution = [Types.DistributionType.TDS], Recipients = [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = user }] };
-
-        await As(session, () => BrataZo.Client.Messaging.Send(To(seed.ColleagueId, "For the colleague")));
-        await As(session, () => BrataZo.Client.Messaging.Send(To(other, "For another user")));
-        var thread = await As(session, () => BrataZo.Client.Messaging.GetThread([seed.ColleagueId], 0));
-
-        Assert.Contains(thread, m => m.Message == "For the colleague");
-        Assert.DoesNotContain(thread, m => m.Message == "For another user");
-    }
-
-    [Fact]
     public async Task Student_RecycledThenRestored()
     {
         var session = await Server.SignIn();
@@ -437,13 +425,15 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         TermDates Term(int y) => new() { CampusID = Server.CampusId, Year = y, Ranges = { new TermDateRange { Name = "Term 1 of " + y, StartDate = new DateTime(y, 2, 1), EndDate = new DateTime(y, 4, 10) } } };
 
         var added = Assert.Single(await As(session, () => BrataZo.Client.TermDates.Add([Term(year + 1)])));
+        added.Ranges.Single().EndDate = new DateTime(year + 1, 4, 12);
+        await As(session, () => BrataZo.Client.TermDates.Update([added]));
         var campus = (await As(session, () => BrataZo.Client.Campuses.List())).Single(c => c.ID == Server.CampusId);
         campus.Terms.Add(Term(year + 2));
         campus.Terms.Add(Term(year + 3));
         await As(session, () => BrataZo.Client.Campuses.Update([campus]));
         var terms = (await As(session, () => BrataZo.Client.Campuses.List())).Single(c => c.ID == Server.CampusId).Terms;
 
-        Assert.Contains(await As(session, () => BrataZo.Client.TermDates.List()), t => t.ID == added.ID && t.Year == year + 1);
+        Assert.Equal(new DateTime(year + 1, 4, 12), (await As(session, () => BrataZo.Client.TermDates.List())).Single(t => t.ID == added.ID && t.Year == year + 1).Ranges.Single().EndDate.Date);
         foreach (int y in new[] { year + 2, year + 3 })
             Assert.Equal("Term 1 of " + y, Assert.Single(Assert.Single(terms, t => t.Year == y).Ranges).Name);
         // The fixture's campus keeps its one term, which the publishing tests read.

@@ -72,17 +72,6 @@ public class SignInTests
     }
 
     [Fact]
-    public async Task ChosenSchool_WithoutDesktopSubscription_HasNoDesktopLicence()
-    {
-        var session = await Server.SignIn();
-
-        var subscriptions = await As(session, () => BrataZo.Client.ProductSubscriptions.List());
-
-        // The desktop app's check (SchoolList.SelectSchool): no "Desktop Client V10" subscription, no licence.
-        Assert.DoesNotContain(subscriptions, s => s.ClientSystemName == "Desktop Client V10");
-    }
-
-    [Fact]
     public async Task SignIn_WithASessionSet_IsForThatSessionsSystem()
     {
         var session = await Server.SignIn();

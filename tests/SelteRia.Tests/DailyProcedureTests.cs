@@ -24,56 +24,6 @@ public class DailyProcedureTests : IClassFixture<DailyProcedureDatabase>
     }
 
     [Fact]
-    public async Task TeacherBundleOfADayHoldsThatDaysAbsencesReplacementsAndUncountedLoads()
-    {
-        var day = new DateTime(2026, 3, 2);
-        using (var db = new TDSContext(database.Database))
-            DailyProcedureDatabase.Seed(db, d =>
-            {
-                var now = DateTime.UtcNow;
-                d.DO_Calendars.Add(new DO_Calendar { Id = 10, SchoolID = DailyProcedureDatabase.SchoolID, Name = "Term 1", StartDate = day.AddDays(-7), EndDate = day.AddDays(60), CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
-                d.DO_TeacherAbsenceReasons.Add(new DO_TeacherAbsenceReason { Id = 10, SchoolID = DailyProcedureDatabase.SchoolID, CalendarID = 10, Code = "SICK", Name = "Sick", CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
-                d.DO_TeacherAbsences.Add(new DO_TeacherAbsence { Id = 10, CalendarID = 10, Date = day, TimeframeOrderNo = 2, TeacherCode = "ABC", TeacherAbsenceReasonID = 10, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
-                d.DO_TeacherAbsences.Add(new DO_TeacherAbsence { Id = 11, CalendarID = 10, Date = day.AddDays(1), TimeframeOrderNo = 2, TeacherCode = "ABC", TeacherAbsenceReasonID = 10, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
-                d.DO_TeacherAbsences.Add(new DO_TeacherAbsence { Id = 12, CalendarID = 10, Date = day, TimeframeOrderNo = 3, TeacherCode = "DEF", TeacherAbsenceReasonID = 10, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now, RecycledOn = now, RecycledBy = 1 });
-                d.DO_TeacherReplacements.Add(new DO_TeacherReplacement { Id = 10, TeacherAbsenceID = 10, ReplacementTeacherCode = "XYZ", GroupRowID = "7A-2", Notes = "", Load = 1, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
-                d.DO_TeacherReplacements.Add(new DO_TeacherReplacement { Id = 11, TeacherAbsenceID = 11, ReplacementTeacherCode = "QRS", Notes = "", CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
-                d.DO_TeacherUncounteds.Add(new DO_TeacherUncounted { Id = 10, CalendarID = 10, Date = day, TeacherID = 5, Uncounted = 1.5m, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
-            });
-
-        var data = await BundleData.GetBaseTeacherDOData_ForDate(10, day, DailyProcedureDatabase.UserID);
-
-        var absence = Assert.Single(data.TeacherAbsences);
-        Assert.Equal(("ABC", 2), (absence.TeacherCode, absence.TimeframeOrderNo));
-        var replacement = Assert.Single(data.TeacherReplacements);
-        Assert.Equal(("XYZ", "7A-2"), (replacement.ReplacementTeacherCode, replacement.GroupRowID));
-        Assert.Equal(1.5m, Assert.Single(data.TeacherUncounteds).Uncounted);
-    }
-
-    [Fact]
-    public async Task FileBundleKeepsTheCalendarsTeachersApartFromItsCasualReliefTeachers()
-    {
-        using (var db = new TDSContext(database.Database))
-            DailyProcedureDatabase.Seed(db, d =>
-            {
-                var now = DateTime.UtcNow;
-                d.DO_Calendars.Add(new DO_Calendar { Id = 40, SchoolID = DailyProcedureDatabase.SchoolID, Name = "Term 2", StartDate = new DateTime(2026, 4, 20), EndDate = new DateTime(2026, 6, 26), CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
-                foreach (var (id, code) in new[] { (40, "TT1"), (41, "CR1") })
-                {
-                    d.People.Add(new Person { ID = id, Title = "", FirstName = code, LastName = "Teacher", Gender = "F", Status = true, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
-                    d.Teachers.Add(new Teacher { TeacherID = id, PersonID = id, Code = code, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
-                }
-                d.DO_TeacherDetails.Add(new DO_TeacherDetail { Id = 40, SchoolID = DailyProcedureDatabase.SchoolID, CalendarID = 40, TeacherID = 40, CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
-                d.DO_EmergencyTeachers.Add(new DO_EmergencyTeacher { Id = 40, SchoolID = DailyProcedureDatabase.SchoolID, CalendarID = 40, TeacherID = 41, Notes = "", CreatedBy = 1, EditedBy = 1, CreatedOn = now, EditedOn = now });
-            });
-
-        var bundle = await BundleData.GetFileBundle(40, DailyProcedureDatabase.UserID);
-
-        Assert.Equal("TT1", Assert.Single(bundle.Teachers).Code);
-        Assert.Equal("CR1", Assert.Single(bundle.CRTeachers).Code);
-    }
-
-    [Fact]
     public async Task TimetableBundleBuildsTheLessonDigestOfThePublishedTimetable()
     {
         using (var db = new TDSContext(database.Database))

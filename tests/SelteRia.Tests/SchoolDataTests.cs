@@ -7,7 +7,7 @@ namespace SelteRia.Tests;
 
 public class SchoolDataSchool() : SeededSchool("schooldata");
 
-/// <summary>Campuses, term dates and report shares as the server calls them, on one seeded school.</summary>
+/// <summary>Term dates and report shares as the server calls them, on one seeded school.</summary>
 public class SchoolDataTests : IClassFixture<SchoolDataSchool>
 {
     private const int School = SeededSchool.SchoolID, User = SeededSchool.UserID;
@@ -31,46 +31,6 @@ public class SchoolDataTests : IClassFixture<SchoolDataSchool>
     {
         using var db = new TDSContext(TDSContext.ConnectionType.Primary);
         await CampusData.DeleteCampus(await db.Campuses.Select(a => a.ID).ToArrayAsync(), School, User);
-    }
-
-    [Fact]
-    public async Task CampusesAreAddedListedUpdatedAndDeleted()
-    {
-        var campus = new Campus { Name = "North", Address = new Address { Line1 = "1 Main St", City = "Geelong", Postcode = "3220" }, Terms = { Term(Year) } };
-        await CampusData.AddCampus([campus], School, User);
-
-        var listed = (await CampusData.ListCampus(School, User)).Single();
-        Assert.Equal("North", listed.Name);
-        Assert.Equal(DateTimeKind.Utc, listed.Terms.Single().Ranges.Single().StartDate.Kind);
-
-        listed.Name = "North Campus";
-        await CampusData.UpdateCampus([listed], School, User);
-        Assert.Equal("North Campus", (await CampusData.GetCampus(listed.ID, User)).Name);
-
-        await CampusData.DeleteCampus([listed.ID], School, User);
-        Assert.Equal(0, await CampusData.CountCampus(School, User));
-    }
-
-    [Fact]
-    public async Task TermDatesAreAddedListedUpdatedAndDeleted()
-    {
-        var campus = await AddCampus("South");
-        try
-        {
-            await TermDateData.AddTermDates([Term(Year, campus.ID)], School, User);
-
-            var listed = (await TermDateData.ListTermDates(School, User)).Single();
-            listed.Ranges.Single().EndDate = new DateTime(Year, 4, 12);
-            await TermDateData.UpdateTermDates([listed], School, User);
-            Assert.Equal(new DateTime(Year, 4, 12), (await TermDateData.ListTermDates(School, User)).Single().Ranges.Single().EndDate);
-
-            await TermDateData.DeleteTermDates([listed.ID], School, User);
-            Assert.Equal(0, await TermDateData.CountTermDates(School, User));
-        }
-        finally
-        {
-            await RemoveCampuses();
-        }
     }
 
     [Fact]

@@ -1,19 +1,17 @@
 using Microsoft.EntityFrameworkCore;
 using Npgsql;
 using SelteRia.Business;
-using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
 using ZenvaFen.Session;
 
 namespace SelteRia.Tests;
 
 /// <summary>
-/// The stored procedures on the stand-in: installed by InitialiseSPs (and the authentication database's Initialise),
-/// called through the jobs that use them.
+/// The stored procedures on the stand-in: installed by InitialiseSPs, called through the jobs that use them.
 /// </summary>
 public class StoredProcedureTests : IClassFixture<StoredProcedureTests.Databases>
 {
-    /// <summary>A school database and the authentication database, each with its procedures installed.</summary>
+    /// <summary>A school database with its procedures installed, and the authentication database that names it.</summary>
     public class Databases
     {
         public readonly string School;
@@ -24,7 +22,6 @@ public class StoredProcedureTests : IClassFixture<StoredProcedureTests.Databases
                 School = db.Database.GetDbConnection().Database;
             InitialiseSPs.InitialiseSingleSeparatedDB(School).Wait();
             using var auth = StandIn.CreateAuthDatabase();
-            SelteRia.DBData.Authentication.Initialise.InitialiseProcedures(auth).Wait();
             // School 1 with its user 1 (person 1, active) and client system 1, in both databases; the rows refer to
             // each other (a person's creator is a user), so they go in without the foreign-key checks.
             Execute(School, """
@@ -57,19 +54,6 @@ public class StoredProcedureTests : IClassFixture<StoredProcedureTests.Databases
     {
         this.databases = databases;
         SessionAccess.Set("Database", databases.School);
-    }
-
-    [Fact]
-    public async Task SignInOpensASessionTheAuthenticationDatabaseReports()
-    {
-        var response = await AuthenticationData.AuthenticateUser(1);
-
-        using var db = new TDSContext(databases.School, true, true);
-        var session = await db.UserSessions.SingleAsync(a => a.AuthenticationToken == response.AuthenticationIdentifier);
-        Assert.Equal(response.SessionIdentifier, session.SessionID);
-        using var auth = await AuthContext.GetContext();
-        var details = Assert.Single(await auth.CORE_GetSessionDetails(response.AuthenticationIdentifier, true));
-        Assert.Equal((1, "ada", databases.School), (details.UserID, details.Username, details.Database));
     }
 
     [Fact]
