@@ -138,6 +138,8 @@ public class ModuleTests
         subject.Name = "History";
         subject = Assert.Single(await As(session, () => PreferencesManager.Subject_Add(file.Id, [subject])));
         var student = Assert.Single(await As(session, () => PreferencesManager.Student_Import(file.Id, [studentId])));
+        // The student's parent, whose e-mail the export carries.
+        await As(session, () => BrataZo.Client.Contacts.Add([new SelteRia.Model.Contact { OwnerID = student.PersonID, FirstName = "Pat", LastName = "Parent", Gender = "F", Emails = [new SelteRia.Model.EmailAddress { Address = "pat@home.example", Primary = true }], Addresses = [], Numbers = [] }]));
         var group = Assert.Single(await As(session, () => PreferencesManager.Group_Add([new WP_Group { Code = "G1", Name = "Group 1", PreferenceTotal = 1 }], file.Id)));
         var receipt = new WP_Receipt { FileID = file.Id, Type = SelteRia.Model.WebPreferences.WP_Receipt.ReceiptTypes.Preference, Preferences = [new WP_Preference { FileID = file.Id, GroupID = group.Id, SubjectID = subject.ID, Order = 1 }] };
         await As(session, () => PreferencesManager.AddReceipt(student.ID, receipt));
@@ -145,6 +147,7 @@ public class ModuleTests
         byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, new WP_ExportOptions { Version = FileVersion.V9 }));
 
         Assert.Contains($"<Code>{subject.Code}</Code>", System.Text.Encoding.UTF8.GetString(exported));
+        Assert.Contains("<ParentEmail1>pat@home.example</ParentEmail1>", System.Text.Encoding.UTF8.GetString(exported));
         Assert.Equal(1, await As(session, () => PreferencesManager.Student_Count(file.Id)));
     }
 
