@@ -5,7 +5,7 @@ using SelteRia.DBData.Primary.Model;
 
 namespace SelteRia.Worker.Tests;
 
-/// <summary>The data of the reports a scheduled Report task prints (Tallies, 13; Student Preferences by Subject, 15; Completed Subjects, 3), on the school's database.</summary>
+/// <summary>The data of the reports a scheduled Report task prints (Tallies, 13; Student Preferences by Subject, 15; Completed Subjects, 3; Text Entry And Preferences, 10), on the school's database.</summary>
 public class TalliesReportDataTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns>
 {
     /// <summary>A preferences file of the school's, its database the session's.</summary>
@@ -48,6 +48,42 @@ public class TalliesReportDataTests(WorkerStandIns standIns) : IClassFixture<Wor
         Assert.Equal((2, 0, "2,0,0,0,0"), rows["ART"]);
         Assert.Equal((1, 1, "0,0,1,0,1"), rows["BIO"]);
     }
+
+    [Fact]
+    public async Task EachGroupListsItsOwnAnswersUnderTheirQuestions()
+    {
+        var file = await AddFile("Y10");
+        var (by, on) = (WorkerStandIns.AdminID, DateTime.UtcNow);
+        using (var db = new TDSContext(standIns.SchoolDatabase, noRetry: true))
+        {
+            // Sciences holds a subject and no question; About you a free-text question and a yes/no question after it.
+            var physics = new WP_Subject { WP_FileID = file.ID, Status = true, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                Subject = new Subject { SchoolID = WorkerStandIns.SchoolID, Code = "PHY", Name = "Physics", Key = Guid.NewGuid(), CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on } };
+            var (sciences, about) = (NewGroup(file.ID, "SCI", "Sciences"), NewGroup(file.ID, "ABT", "About you"));
+            var choice = NewEntry(sciences, null, false, physics);
+            var (career, licence) = (NewEntry(about, "Career goal", false), NewEntry(about, "Driving licence?", true));
+            db.WP_GroupSubjects.AddRange(choice, career, licence);
+            var receipt = new WP_Receipt { WP_FileID = file.ID, Type = (int)Model.WebPreferences.WP_Receipt.ReceiptTypes.Preference, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                WP_Student = new WP_Student { WP_FileID = file.ID, YearLevel = "10", Status = true, ConfirmationRequired = false, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                    Student = new Student { Code = "ST5", YearLevel = "10", CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                        Person = new Person { Title = "", FirstName = "Ned", LastName = "Quinn", Gender = "M", Status = true, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on } } } };
+            foreach (var (entry, order, response, yesNo) in new[] { (choice, 0, (string)null, false), (career, 1, "Engineer", false), (licence, 2, null, true) })
+                db.WP_Preferences.Add(new WP_Preference { WP_FileID = file.ID, WP_Receipt = receipt, WP_Group = entry.WP_Group, WP_GroupSubject = entry, WP_Subject = entry.WP_Subject, Order = order, Response = response, YesNo = yesNo, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on });
+            db.SaveChanges();
+        }
+
+        var groups = JObject.FromObject(await ReportData.TextEntryAndPreferencesReportData(file.ID, WorkerStandIns.AdminID))["model"]!["data"]!.Single()["DisplayGroups"]!
+            .ToDictionary(a => (string)a["Group"]!["Name"]!, a => (a["DisplayPreferences"]!.Count(), a["DisplayQuestions"]!.Select(q => $"{q["Question"]}: {q["Response"]}")));
+        Assert.Equal(1, groups["Sciences"].Item1);
+        Assert.Empty(groups["Sciences"].Item2);
+        Assert.Equal(["Career goal: Engineer", "Driving licence?: Yes"], groups["About you"].Item2);
+    }
+
+    private static WP_Group NewGroup(int fileId, string code, string name) => new() { WP_FileID = fileId, Code = code, Name = name, PreferenceTotal = 1, Status = true,
+        CreatedBy = WorkerStandIns.AdminID, EditedBy = WorkerStandIns.AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow };
+
+    private static WP_GroupSubject NewEntry(WP_Group group, string prompt, bool yesNo, WP_Subject subject = null) => new() { WP_FileID = group.WP_FileID, WP_Group = group, WP_Subject = subject, Prompt = prompt, YesNo = yesNo,
+        CreatedBy = WorkerStandIns.AdminID, EditedBy = WorkerStandIns.AdminID, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow };
 
     [Fact]
     public async Task StudentsWithoutACompletedReceiptAreListedByTheirPreferences()

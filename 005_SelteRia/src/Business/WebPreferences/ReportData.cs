@@ -630,15 +630,11 @@ namespace SelteRia.Business.WebPreferences
                         );
                     }
                     var questionsData = new List<dynamic>();
-                    // Free-text answers are preferences with no SubjectID. This loop takes all of
-                    // them from the receipt, not only this group's, so each group section repeats
-                    // the student's full answer set.
-                    foreach (var answer in receipts[0].Preferences.Where(p => !p.SubjectID.HasValue))
+                    // Answers are this group's preferences with no SubjectID.
+                    foreach (var answer in receipts[0].Preferences.Where(p => !p.SubjectID.HasValue && p.GroupID == groupId))
                     {
-                        // The question is looked up by SubjectID, which is null here, so it finds
-                        // the group's first entry with no subject. If the group has none, question
-                        // is null and the next line throws.
-                        var question = group.Subjects.FirstOrDefault(gs => gs.SubjectID == answer.SubjectID);
+                        // The question is the group entry the answer's stored link names.
+                        var question = group.Subjects.FirstOrDefault(gs => gs.ID == answer.GroupSubjectID);
                         var answerData = answer.Response ?? "";
                         // For a yes/no question the boolean overrides any typed Response.
                         if (question.YesNo) answerData = answer.YesNo ? "Yes" : "No";
