@@ -297,7 +297,7 @@ public class CoreTests
     /// Runs the body with the setting DatabasePrefix naming the databases of the schools it adds: under this run's
     /// prefix, dropped after.
     /// </summary>
-    private static async Task WithAddedSchoolDatabases(string prefix, Func<Task> body)
+    internal static async Task WithAddedSchoolDatabases(string prefix, Func<Task> body)
     {
         var settings = ZenvaFen.Settings.Settings.GetSection("CALLANIX")!;
         settings["DatabasePrefix"] = prefix;

@@ -4,6 +4,7 @@ using System.Security.Cryptography.X509Certificates;
 using Microsoft.AspNetCore.WebUtilities;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
+using SelteRia.Model;
 using ZenvaFen;
 using ZenvaFen.Security;
 using ZenvaFen.Security.Errors;
@@ -170,7 +171,24 @@ public class SamlSignInTests
     [Fact]
     public async Task SchoolsOwnSystem_Added_SignsInThroughItsToken()
     {
-        var session = await Server.SignIn();
+        // The fixture's school, kept in the primary database, and a school added with a database of its own, whose
+        // user adds the system: each signs in through its own system.
+        await SignsInThroughAnOwnSystem(Server.Username, Server.Password);
+        var admin = await Server.SignIn(Server.AdminUsername, Server.AdminPassword);
+        await CoreTests.WithAddedSchoolDatabases(Server.SchoolDatabase + "_saml_", async () =>
+        {
+            var school = (await CallContext.CallInAuthContext(admin, () => BrataZo.Client.Schools.Add([new TDS_School { Name = "Own Portal School", Key = "portal" }]))).Single();
+            await CallContext.CallInAuthContext(admin, () => BrataZo.Client.Authentication.SetAuthenticatedSchool(school.ID));
+            await CallContext.CallInAuthContext(admin, () => BrataZo.Client.Users.Add([new User { Username = "portal@school.test", Title = "Ms", FirstName = "Pia", LastName = "Portal", Gender = "F", Password = "Portal-Password-2026!", Active = true, Emails = [], Addresses = [], Numbers = [] }]));
+            await SignsInThroughAnOwnSystem("portal@school.test", "Portal-Password-2026!");
+        });
+    }
+
+    /// <summary>The user adds the school's own client system and signs in through Authenticate/{its token}: the response
+    /// is signed with the system's certificate, and its session is for that system.</summary>
+    private static async Task SignsInThroughAnOwnSystem(string username, string password)
+    {
+        var session = await Server.SignIn(username, password);
         var fresh = await CallContext.CallInAuthContext(session, () => BrataZo.Client.ClientSystems.New());
         (fresh.Name, fresh.Description) = ("School Portal", "The school's own");
         var added = (await CallContext.CallInAuthContext(session, () => BrataZo.Client.ClientSystems.Add([fresh]))).Single();
@@ -178,7 +196,7 @@ public class SamlSignInTests
         string fingerprint = (await CallContext.CallInAuthContext(session, () => BrataZo.Client.ClientSystems.Get(added.ID))).CertificateFingerprint;
         using var browser = Browser();
 
-        var posted = await browser.PostAsync(DesktopRequest($"{Base}/Authenticate/{added.IdentificationToken}"), Form(Server.Username, Server.Password));
+        var posted = await browser.PostAsync(DesktopRequest($"{Base}/Authenticate/{added.IdentificationToken}"), Form(username, password));
 
         var digest = SamlHelper.GetAuthenticationResponseDigest(SamlHelper.Base64Encode(await posted.Content.ReadAsStringAsync()), fingerprint);
         Assert.Equal(ResponseDigest.ResponseStatus.Success, digest.Status);

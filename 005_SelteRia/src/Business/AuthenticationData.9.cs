@@ -45,12 +45,11 @@ namespace SelteRia.Business
             // User data for the session
             Tuple<DBData.Primary.Model.User, DBData.Primary.Model.ClientSystem, DBData.Primary.Model.School> userData = null;
 
-            // The token names the system as the primary database knows it (a school's own database gives the shared
-            // systems other tokens); its ID is the same in every database
+            // The token names the system as the sign-in database's Applications know it, shared or the user's school's
+            // own (a school's own database gives the shared systems other tokens); its ID is the same in every database
             int systemId = 1;
             if (systemToken != null)
-                using (DBData.Primary.TDSContext primaryCtx = new DBData.Primary.TDSContext(ZenvaFen.Settings.Settings.GetSetting("PrimaryDatabaseName", ""), false, false))
-                    systemId = await primaryCtx.ClientSystems.Where(r => r.IdentificationToken == systemToken).Select(r => r.ID).FirstOrDefaultAsync();
+                systemId = (int)((await ClientSystemData.GetApplication((Guid)systemToken, (int)userId))?.ApplicationID ?? 0);
 
             // Open the user's context
             using (DBData.Primary.TDSContext tdsCtx = new DBData.Primary.TDSContext(dbSchool.Database, false, false))

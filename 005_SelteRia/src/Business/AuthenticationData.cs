@@ -463,12 +463,18 @@ namespace SelteRia.Business
             return result;
         }
         /// <summary>
-        /// The client system a sign-in service request names by its token, from the primary database (as a token
-        /// before sign-in is looked up).
+        /// The client system a sign-in service request names by its token, from the database that keeps it: its school's
+        /// for a school's own system (the school its copy in the sign-in database's Applications names), else the
+        /// primary database (as a token before sign-in is looked up).
         /// </summary>
-        private static async Task<ClientSystem> GetSAMLClientSystem(Guid systemToken, ILogger logger) =>
-            await SchoolData.RunDB(ZenvaFen.Settings.Settings.GetSetting("PrimaryDatabaseName", ""), () => ClientSystemData.GetClientSystem(systemToken), logger)
+        private static async Task<ClientSystem> GetSAMLClientSystem(Guid systemToken, ILogger logger)
+        {
+            string database;
+            using (var ctx = await AuthContext.GetContext())
+                database = await ctx.Applications.Where(a => a.ApplicationToken == systemToken).Select(a => a.School.Database).FirstOrDefaultAsync();
+            return await SchoolData.RunDB(database ?? ZenvaFen.Settings.Settings.GetSetting("PrimaryDatabaseName", ""), () => ClientSystemData.GetClientSystem(systemToken), logger)
                 ?? throw new ZenvaFen.Security.Errors.InvalidInputException("The client system is not known");
+        }
         /// <summary>
         /// Read a client system's SAML sign-in request, checked against the system's login and response paths.
         /// </summary>
