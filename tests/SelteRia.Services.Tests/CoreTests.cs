@@ -129,6 +129,8 @@ public class CoreTests
         Assert.Equal(Server.DesktopSystemId, system.ID);
         Assert.False(await BrataZo.Client.Authentication.CheckUserSession(signedIn.AuthenticationIdentifier));
         Assert.Null(await As(session, () => BrataZo.Client.Authentication.GetAuthenticatedSystem()));
+        // Ended where the calls read it too: the session is refused.
+        await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.Authentication.GetSessionUser()));
     }
 
     [Fact]

@@ -350,15 +350,13 @@ namespace SelteRia.Business
         /// <returns></returns>
         public static async Task EndUserSession(int userId, Guid authenticationToken)
         {
-            // Only a row matching both the user and the token is removed, so a token given with
-            // the wrong user ID ends nothing.
+            // Only a row matching both the user and the token is ended, so a token given with
+            // the wrong user ID ends nothing. It is ended in both stores, as the sign-in service's logout ends it.
             using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
-                db.UserSessions.RemoveRange(await db.UserSessions
+                await ClearUserSessions(await db.UserSessions
                     .Where(p => p.UserID == userId && p.AuthenticationToken == authenticationToken)
-                    .ToArrayAsync());
-
-                await db.SaveChangesAsync();
+                    .Select(p => p.AuthenticationToken).ToArrayAsync());
             }
         }
 
