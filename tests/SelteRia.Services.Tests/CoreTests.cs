@@ -177,6 +177,24 @@ public class CoreTests
     }
 
     [Fact]
+    public async Task Users_SentTheirActivations_EachByEmail_WithTheirOwnLink()
+    {
+        var session = await Server.SignIn();
+        var ids = new List<long>();
+        foreach (string name in new[] { "activate1@school.test", "activate2@school.test" })
+            ids.Add((await As(session, () => BrataZo.Client.Users.Add([new User { Username = name, Title = "Ms", FirstName = "Ada", LastName = "Activated", Gender = "F", Password = "Activate-Password-2026!", Active = true, Emails = [new EmailAddress { Address = name, Primary = true }], Addresses = [], Numbers = [] }]))).Single().ID);
+
+        await As(session, () => BrataZo.Client.Users.SendActivations(ids));
+
+        // The e-mails as stored for the worker to send, in the messaging database (here the primary one).
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var mails = await db.Messaging_Recipients.Where(r => r.CustomTarget.StartsWith("activate")).OrderBy(r => r.CustomTarget).Select(r => new { r.CustomTarget, r.Message.Content }).ToArrayAsync();
+        Assert.Equal(["activate1@school.test", "activate2@school.test"], mails.Select(m => m.CustomTarget));
+        Assert.All(mails, m => Assert.Matches("/Activate/[0-9A-F-]{36}", m.Content));
+        Assert.NotEqual(mails[0].Content, mails[1].Content);
+    }
+
+    [Fact]
     public async Task Password_CheckedAgainstTheSchoolsRules_ThenChanged()
     {
         await Server.SeedUser("password@school.test");

@@ -1,4 +1,7 @@
 using BrataZo.Services;
+using Microsoft.EntityFrameworkCore;
+using SelteRia.DBData.Authentication;
+using SelteRia.DBData.Primary;
 using ZenvaFen;
 using ZenvaFen.Security.Errors;
 
@@ -105,5 +108,26 @@ public class SignInTests
                 await BrataZo.Client.Authentication.AuthenticateUser("attempts@school.test", "not the password");
             Assert.Equal(ResponseType.Success, (await BrataZo.Client.Authentication.AuthenticateUser("attempts@school.test", Server.Password)).Response);
         }
+    }
+
+    [Fact]
+    public async Task FifthWrongPassword_AtTheLockThreshold_Locks_AndMakesTheRecoveryEmail()
+    {
+        int userId = await Server.SeedUser("locked@school.test");
+        // The timeouts have reached the lock threshold (the defaults': 2^5 × 0.5 minutes), the last one over.
+        using (var auth = await AuthContext.GetContext(noRetry: true))
+        {
+            (await auth.Users.SingleAsync(u => u.UserID == userId)).TimeoutApplied = 16;
+            await auth.SaveChangesAsync();
+        }
+
+        for (int attempt = 0; attempt < 4; attempt++)
+            await BrataZo.Client.Authentication.AuthenticateUser("locked@school.test", "not the password");
+        var fifth = await BrataZo.Client.Authentication.AuthenticateUser("locked@school.test", "not the password");
+
+        Assert.Equal(ResponseType.Locked, fifth.Response);
+        // The recovery e-mail as stored for the worker to send, in the messaging database (here the primary one).
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        Assert.Matches("/Recover/[0-9A-F-]{36}", await db.Messaging_Recipients.Where(r => r.CustomTarget == "locked@school.test").Select(r => r.Message.Content).SingleAsync());
     }
 }

@@ -780,9 +780,13 @@ namespace SelteRia.DBData.Primary
                         // The system's generic e-mail template (no school), which Emailing.SendGenericEmailTemplate
                         // writes every generic message in: the title and the content.
                         await ctx.EmailTemplates.AddAsync(new EmailTemplate() { ClientSystemID = 1, Name = "GenericEmailTemplate", Subject = "[EmailTitle]", Body = "<h1>[EmailTitle]</h1>[EmailContent]", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 });
+                        // The system's recovery e-mail (sent when an account locks) and account activation e-mail
+                        // (Users.SendActivations), with the links their senders put in.
+                        await ctx.EmailTemplates.AddAsync(new EmailTemplate() { ClientSystemID = 1, Name = "RecoveryEmail", Subject = "Account recovery", Body = "<p>Your account is locked. Recover it here: [RecoveryLink]</p>", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 });
+                        await ctx.EmailTemplates.AddAsync(new EmailTemplate() { ClientSystemID = 1, Name = "AccountActivateEmail", Subject = "Account activation", Body = "<p>Activate your account here: [ActivationLink]</p>", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 });
 
                         // This saves the seeded rows that are still pending: the room and absence
-                        // reasons, merge fields, the generic e-mail template, users, the school and the school-person links.
+                        // reasons, merge fields, the system's e-mail templates, users, the school and the school-person links.
                         await ctx.SaveChangesAsync();
 
                         if (await ctx.EmailServers.CountAsync() == 0)
