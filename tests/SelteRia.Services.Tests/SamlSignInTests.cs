@@ -23,6 +23,10 @@ public class SamlSignInTests
 {
     private static readonly string Base = ZenvaFen.Settings.Settings.GetSetting("TDS_ServicesPath", "");
     private static readonly string LoginUrl = $"{Base}/Authenticate/{Server.SystemToken}";
+    /// <summary>The address the desktop app signs in at (WebViewComponents.SetAuthenticationUrl): its TDS_AuthenticationPath
+    /// as 006 ships it, on this server, then its SystemToken.</summary>
+    private static readonly string DesktopLoginUrl = Base + new Uri(System.Text.Json.JsonDocument.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "ActivateSoftware.appsettings.json")))
+        .RootElement.GetProperty("CALLANIX").GetProperty("TDS_AuthenticationPath").GetString()!).AbsolutePath + Server.SystemToken;
     private const string WebPage = "https://school.example/Login?returnUrl=Reports/";
     private readonly string _fingerprint = Certify(strictPaths: false);
 
@@ -70,7 +74,7 @@ public class SamlSignInTests
     public async Task DesktopRequest_ThroughTheForm_GivesASignedResponse_ForALiveSession()
     {
         using var browser = Browser();
-        string address = DesktopRequest(LoginUrl);
+        string address = DesktopRequest(DesktopLoginUrl);
 
         string form = await browser.GetStringAsync(address);
         var posted = await browser.PostAsync(address, Form(Server.Username, Server.Password));
