@@ -114,6 +114,42 @@ public class WorkerTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns
     }
 
     [Fact]
+    public async Task ASchoolsOwnMailServer_TestedAsARequestEnds_CarriesTheSchoolsMail()
+    {
+        using var own = new SmtpServer();
+        SessionAccessDatabase(standIns.SchoolDatabase);
+        await EmailServerData.AddEmailServer(new Model.Email.TDS_EmailServer { Address = "127.0.0.1", Port = own.Port, UseSSL = false, UserName = "", Password = "", SendFromAddresses = [new Model.Email.TDS_SendFromAddress { Name = "Worker School", Address = "mail@school.example", Default = true }] }, WorkerStandIns.SchoolID, WorkerStandIns.AdminID);
+        var consumer = new QueueConsumer(NullLogger<QueueConsumer>.Instance);
+        try
+        {
+            // As the server runs the test: the request's claims are gone once it has answered, while the tests it started
+            // run on; here they go as the server's own test mail comes in, before the address's test starts.
+            bool ended = false;
+            own.Received += _ => { if (!ended) { ended = true; SessionAccessDatabase(null); } };
+            await EmailServerData.TestConnection(WorkerStandIns.SchoolID, WorkerStandIns.AdminID);
+            var tested = await WaitFor(() =>
+            {
+                using var db = new TDSContext(standIns.SchoolDatabase, noRetry: true);
+                return db.SendFromAddresses.AsNoTracking().FirstOrDefault(a => a.Address == "mail@school.example" && a.Tested != null);
+            });
+            SessionAccessDatabase(standIns.SchoolDatabase);
+            Assert.True(tested?.Tested);
+
+            await consumer.StartAsync(CancellationToken.None);
+            await new Message { SchoolID = WorkerStandIns.SchoolID, ClientSystemID = 1, Sender = WorkerStandIns.AdminID, Title = "From the school", Content = "<p>Sent through its own server.</p>", Distribution = [Types.DistributionType.Email], Recipients = [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = 2, CustomTarget = "family@school.example" }], Attachments = [] }.Store();
+
+            Mail mail = await WaitFor(() => own.Mails.FirstOrDefault(a => a.To.Contains("family@school.example")));
+            Assert.Equal("mail@school.example", mail?.From);
+        }
+        finally
+        {
+            await consumer.StopAsync(CancellationToken.None);
+            SessionAccessDatabase(standIns.SchoolDatabase);
+            await EmailServerData.RecycleEmailServerBySchool(WorkerStandIns.SchoolID, WorkerStandIns.AdminID);
+        }
+    }
+
+    [Fact]
     public async Task ATimetableFileIsPublishedThroughAllItsSteps()
     {
         var consumer = new QueueConsumer(NullLogger<QueueConsumer>.Instance);

@@ -420,12 +420,14 @@ namespace SelteRia.Business
         public static async Task TestConnection(int schoolId, int requestorId)
         {
             TDS_EmailServer serverToTest = await GetEmailServerBySchool(schoolId, requestorId);
+            // Read here, while the request whose claims hold it lasts: the tests run on after it ends
+            string database = SessionAccess.GetClaim("Database");
 
 
             // Not awaited, so TestConnection returns before any test finishes. Each test runs on
             // the thread pool inside its own SingleDatabaseContext, selected by the session's
             // "Database" claim, and records its own result through UpdateTestStatus.
-            Task.Run(() => TDSContext.SingleDatabaseContext(SessionAccess.GetClaim("Database"), async () => { await RunTest(serverToTest, requestorId); }, null));
+            Task.Run(() => TDSContext.SingleDatabaseContext(database, async () => { await RunTest(serverToTest, requestorId); }, null));
             foreach (var address in serverToTest.SendFromAddresses)
             {
                 // Staggers the start of each address test by about a third of a second, so three
@@ -435,7 +437,7 @@ namespace SelteRia.Business
                 // The foreach variable is fresh on each iteration, so each queued test captures
                 // its own address. Each address test uses the same server settings as the server
                 // test.
-                Task.Run(() => TDSContext.SingleDatabaseContext(SessionAccess.GetClaim("Database"), async () => { await RunTest(serverToTest, requestorId, address); }, null));
+                Task.Run(() => TDSContext.SingleDatabaseContext(database, async () => { await RunTest(serverToTest, requestorId, address); }, null));
             }
         }
 
