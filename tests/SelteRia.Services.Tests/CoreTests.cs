@@ -129,6 +129,8 @@ public class CoreTests
         Assert.Equal(Server.DesktopSystemId, system.ID);
         Assert.False(await BrataZo.Client.Authentication.CheckUserSession(signedIn.AuthenticationIdentifier));
         Assert.Null(await As(session, () => BrataZo.Client.Authentication.GetAuthenticatedSystem()));
+        // Ended where the calls read it too: the session is refused.
+        await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.Authentication.GetSessionUser()));
     }
 
     [Fact]
@@ -172,6 +174,24 @@ public class CoreTests
         Assert.True(await As(session, () => BrataZo.Client.Users.UsernameInUse("added@school.test", Server.UserId)));
         Assert.DoesNotContain(whileRecycled, u => u.ID == added.ID);
         Assert.Contains(await As(session, () => BrataZo.Client.Users.List()), u => u.ID == added.ID);
+    }
+
+    [Fact]
+    public async Task Users_SentTheirActivations_EachByEmail_WithTheirOwnLink()
+    {
+        var session = await Server.SignIn();
+        var ids = new List<long>();
+        foreach (string name in new[] { "activate1@school.test", "activate2@school.test" })
+            ids.Add((await As(session, () => BrataZo.Client.Users.Add([new User { Username = name, Title = "Ms", FirstName = "Ada", LastName = "Activated", Gender = "F", Password = "Activate-Password-2026!", Active = true, Emails = [new EmailAddress { Address = name, Primary = true }], Addresses = [], Numbers = [] }]))).Single().ID);
+
+        await As(session, () => BrataZo.Client.Users.SendActivations(ids));
+
+        // The e-mails as stored for the worker to send, in the messaging database (here the primary one).
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var mails = await db.Messaging_Recipients.Where(r => r.CustomTarget.StartsWith("activate")).OrderBy(r => r.CustomTarget).Select(r => new { r.CustomTarget, r.Message.Content }).ToArrayAsync();
+        Assert.Equal(["activate1@school.test", "activate2@school.test"], mails.Select(m => m.CustomTarget));
+        Assert.All(mails, m => Assert.Matches("/Activate/[0-9A-F-]{36}", m.Content));
+        Assert.NotEqual(mails[0].Content, mails[1].Content);
     }
 
     [Fact]
@@ -297,7 +317,7 @@ public class CoreTests
     /// Runs the body with the setting DatabasePrefix naming the databases of the schools it adds: under this run's
     /// prefix, dropped after.
     /// </summary>
-    private static async Task WithAddedSchoolDatabases(string prefix, Func<Task> body)
+    internal static async Task WithAddedSchoolDatabases(string prefix, Func<Task> body)
     {
         var settings = ZenvaFen.Settings.Settings.GetSection("CALLANIX")!;
         settings["DatabasePrefix"] = prefix;
