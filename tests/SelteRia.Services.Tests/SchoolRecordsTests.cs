@@ -452,24 +452,37 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
-    public async Task PersonAddressAndEmail_RecycledThenRestored()
+    public async Task PersonAndSchoolContactDetails_RecycledThenRestored()
     {
         var session = await Server.SignIn();
+        var admin = await Server.SignIn(Server.AdminUsername, Server.AdminPassword);
         int person = Server.PersonId;
         var address = await As(session, () => BrataZo.Client.Addresses.AddPersonNew(person));
         var email = await As(session, () => BrataZo.Client.EmailAddresses.AddPersonNew(person, "old@school.example"));
+        var number = await As(session, () => BrataZo.Client.PhoneNumbers.AddNew(person));
+        var schoolAddress = await As(admin, () => BrataZo.Client.Addresses.AddSchoolNew(Server.SchoolId));
 
         await As(session, () => BrataZo.Client.Addresses.Recycle(address.ID));
         await As(session, () => BrataZo.Client.EmailAddresses.Recycle((int)email.ID));
+        await As(session, () => BrataZo.Client.PhoneNumbers.Recycle(number.ID));
+        await As(admin, () => BrataZo.Client.Addresses.Recycle(schoolAddress.ID));
         Assert.DoesNotContain(await As(session, () => BrataZo.Client.Addresses.List(person)), a => a.ID == address.ID);
         Assert.Contains(await As(session, () => BrataZo.Client.Addresses.ListRecycled(person)), a => a.ID == address.ID);
         Assert.DoesNotContain(await As(session, () => BrataZo.Client.EmailAddresses.ListPerson(person)), e => e.ID == email.ID);
         Assert.Contains(await As(session, () => BrataZo.Client.EmailAddresses.ListPersonRecycled(person)), e => e.ID == email.ID);
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.PhoneNumbers.List(person)), n => n.ID == number.ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.PhoneNumbers.ListRecycled(person)), n => n.ID == number.ID);
+        Assert.DoesNotContain(await As(admin, () => BrataZo.Client.Addresses.SchoolList(Server.SchoolId)), a => a.ID == schoolAddress.ID);
+        Assert.Contains(await As(admin, () => BrataZo.Client.Addresses.ListSchoolRecycled(Server.SchoolId)), a => a.ID == schoolAddress.ID);
         await As(session, () => BrataZo.Client.Addresses.Restore(address.ID));
         await As(session, () => BrataZo.Client.EmailAddresses.Restore((int)email.ID));
+        await As(session, () => BrataZo.Client.PhoneNumbers.Restore(number.ID));
+        await As(admin, () => BrataZo.Client.Addresses.Restore(schoolAddress.ID));
 
         Assert.Contains(await As(session, () => BrataZo.Client.Addresses.List(person)), a => a.ID == address.ID);
         Assert.Contains(await As(session, () => BrataZo.Client.EmailAddresses.ListPerson(person)), e => e.ID == email.ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.PhoneNumbers.List(person)), n => n.ID == number.ID);
+        Assert.Contains(await As(admin, () => BrataZo.Client.Addresses.SchoolList(Server.SchoolId)), a => a.ID == schoolAddress.ID);
     }
 
     [Fact]

@@ -21,9 +21,9 @@ namespace SelteRia.Services
 
         public NORLAVEX_Number New() => ContactData.GetNewNumber(RequestorId);
 
-        public Task Recycle([FromBody] JObject body) => ContactData.RecycleNumber(body.Arg<int>("numberId"), RequestorId);
+        public Task Recycle([FromBody] JObject body) => PersonData.RecyclePersonNumber(body.Arg<int>("numberId"), RequestorId);
 
-        public Task Restore([FromBody] JObject body) => ContactData.RestoreNumber(body.Arg<int>("numberId"), RequestorId);
+        public Task Restore([FromBody] JObject body) => PersonData.RestorePersonNumber(body.Arg<int>("numberId"), RequestorId);
 
         public Task<IEnumerable<NORLAVEX_Number>> Update([FromBody] JObject body) => ContactData.UpdateNumbers(body.Arg<NORLAVEX_Number[]>("numbers"), null, null, RequestorId);
     }

@@ -14,7 +14,7 @@ namespace SelteRia.Business
         /// Soft-deletes one number for one person: access check first, then the shared number
         /// entry, then every link row between the two.
         /// </summary>
-        public async Task RecyclePersonNumber(int personId, int numberId, int requestorId){
+        public static async Task RecyclePersonNumber(int personId, int numberId, int requestorId){
             await DataAccessSecurity.CheckPersonAccess(personId, requestorId);
 
             // Runs before the context below opens, so the link rows are saved separately from this
@@ -66,7 +66,7 @@ namespace SelteRia.Business
 
         }
 
-          public async Task RestorePersonNumber(int personId, int numberId, int requestorId){
+          public static async Task RestorePersonNumber(int personId, int numberId, int requestorId){
             await DataAccessSecurity.CheckPersonAccess(personId, requestorId);
 
             await ContactData.RestoreNumber(numberId, requestorId);
@@ -87,6 +87,19 @@ namespace SelteRia.Business
                 await ctx.SaveChangesAsync();
             }
 
+        }
+
+        /// <summary>
+        /// Recycles or restores a number given alone (as the service's PhoneNumbers/Recycle and
+        /// Restore take it) on its row and the link to its person, which the person's lists read.
+        /// </summary>
+        public static async Task RecyclePersonNumber(int numberId, int requestorId) => await RecyclePersonNumber(await GetNumberPersonId(numberId), numberId, requestorId);
+        public static async Task RestorePersonNumber(int numberId, int requestorId) => await RestorePersonNumber(await GetNumberPersonId(numberId), numberId, requestorId);
+
+        private static async Task<int> GetNumberPersonId(int numberId)
+        {
+            using TDSContext db = new();
+            return await db.PersonNumbers.Where(p => p.NumberID == numberId).Select(p => p.PersonID).FirstOrDefaultAsync();
         }
 
     }

@@ -591,10 +591,13 @@ namespace SelteRia.Business
                 requestorId
             );
 
+            // The address row is recycled too, which a school's address list reads.
+            await ContactData.RecycleAddress(addressId, requestorId);
+
             using DBp.TDSContext db = new();
 
-            // Only an active link for this exact person and address is recycled. Repeating the
-            // call is a no-op, and the address row itself is left untouched.
+            // Only an active link for this exact person and address is recycled; a school's
+            // address has none.
             foreach (DBp.Model.PersonAddress address in
                 db.PersonAddresses.Where(p =>
                     p.PersonID.Equals(personId) &&
@@ -611,7 +614,8 @@ namespace SelteRia.Business
 
         /// <summary>
         /// Recycles or restores an address given alone (as the service's Addresses/Recycle and
-        /// Restore take it) on the link to its person, which the person's lists read.
+        /// Restore take it) on its row and the link to its person, which the lists read (a school's
+        /// address has no person).
         /// </summary>
         public static async Task RecyclePersonAddress(int addressId, int requestorId) => await RecyclePersonAddress(await GetAddressPersonId(addressId), addressId, requestorId);
         public static async Task RestorePersonAddress(int addressId, int requestorId) => await RestorePersonAddress(await GetAddressPersonId(addressId), addressId, requestorId);
