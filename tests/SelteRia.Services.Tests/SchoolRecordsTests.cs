@@ -427,6 +427,9 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         await As(session, () => BrataZo.Client.Students.Restore([(int)student.ID]));
 
         Assert.Contains(await As(session, () => BrataZo.Client.Students.List()), s => s.ID == student.ID);
+        var log = await As(session, () => BrataZo.Client.Logs.GetLogData(BrataZo.Services.DataType.Student, 0, 50));
+        Assert.Contains(log, e => e.Message.StartsWith("Student Rae ") && e.Message.EndsWith(" Recycled (S200) was recycled"));
+        Assert.Contains(log, e => e.Message.StartsWith("Student Rae ") && e.Message.EndsWith(" Recycled (S200) was restored"));
     }
 
     [Fact]

@@ -173,10 +173,9 @@ namespace SelteRia.Business
                         user.RecycledBy = requestorId;
                     }
                 }
-                await ctx.SaveChangesAsync();
-                // This logging runs after the save, unlike in UpdateOrders, so a failure here
-                // leaves the recycle in place without a log entry.
+                // The log entries are added to this context and saved with the recycle.
                 await Log.MultiLog(Log.Operation.Recycle, Log.DataType.Student, null, null, "StudentID", "{Person.FirstName} {Person.LastName}", "Code", "Code", items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }
         }
 
@@ -211,8 +210,8 @@ namespace SelteRia.Business
                         user.RecycledBy = null;
                     }
                 }
-                await ctx.SaveChangesAsync();
                 await Log.MultiLog(Log.Operation.Restore, Log.DataType.Student, null, null, "StudentID", "{Person.FirstName} {Person.LastName}", "Code", "Code", items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }
         }
 
