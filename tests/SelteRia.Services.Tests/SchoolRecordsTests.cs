@@ -503,5 +503,6 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         var live = (await As(session, () => BrataZo.Client.SchoolResources.Add([new TDS_SchoolResource { SchoolID = Server.SchoolId, Name = "crest", Filename = "crest.png", ResourceData = "iVBORw0KGgo=" }]))).Single();
 
         Assert.Equal(live.ID, (await As(session, () => BrataZo.Client.SchoolResources.Find("crest"))).ID);
+        Assert.Equal(live.ID, (await As(session, () => BrataZo.Client.SchoolResources.FindDetails("crest"))).ID);
     }
 }

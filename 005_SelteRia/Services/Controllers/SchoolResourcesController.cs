@@ -15,7 +15,7 @@ namespace SelteRia.Services
 
         public Task<TDS_SchoolResource> Find([FromBody] JObject body) => SchoolData.FindSchoolResource(body.Arg<string>("resourceName"), SchoolId, RequestorId);
 
-        public Task<TDS_SchoolResource> FindDetails([FromBody] JObject body) => SchoolData.FindSchoolResourceDetails(body.Arg<string>("resourceName"), RequestorId);
+        public Task<TDS_SchoolResource> FindDetails([FromBody] JObject body) => SchoolData.FindSchoolResourceDetails(body.Arg<string>("resourceName"), SchoolId, RequestorId);
 
         public Task<TDS_SchoolResource> Get([FromBody] JObject body) => SchoolData.GetSchoolResource(body.Arg<int>("resourceId"), RequestorId);
 

@@ -864,13 +864,13 @@ namespace SelteRia.Business
         }
 
         /// <summary>Find a school resource by its name</summary>
-        public static async Task<TDS_SchoolResource> FindSchoolResourceDetails(string resourceName, int requestorId)
+        public static async Task<TDS_SchoolResource> FindSchoolResourceDetails(string resourceName, int schoolId, int requestorId)
         {
             Model.TDS_SchoolResource resource = null;
 
             using (var db = new TDSContext())
             {
-                var query = db.SchoolResources.Where(p => p.Name.Equals(resourceName));
+                var query = db.SchoolResources.Where(p => p.Name.Equals(resourceName) && p.SchoolId.Equals(schoolId) && !p.RecycledOn.HasValue);
 
                 if (query.Any())
                 {
