@@ -153,10 +153,12 @@ public class ModuleTests
     {
         var session = await Server.SignIn();
         int subjectId = SeedSubject("GEO" + Guid.NewGuid().ToString("N")[..4]);
+        // A subject as Subjects.Add makes it, without a number of subgrids.
+        int addedId = Assert.Single(await As(session, () => BrataZo.Client.Subjects.Add([new Primary.Subject { Code = "HIS" + Guid.NewGuid().ToString("N")[..4], Name = "History" }]))).ID;
         int studentId = SeedStudent("S" + Guid.NewGuid().ToString("N")[..8]);
         var file = Assert.Single(await As(session, () => StudentOptions.File_Add([new SO_File { Name = "Options " + Guid.NewGuid() }])));
 
-        var subjects = await As(session, () => StudentOptions.Subject_Import(file.ID, [subjectId]));
+        var subjects = await As(session, () => StudentOptions.Subject_Import(file.ID, [subjectId, addedId]));
         var students = await As(session, () => StudentOptions.Student_Import(file.ID, [studentId]));
         var student = Assert.Single(students.Students);
         student.House = "Blue";
@@ -164,8 +166,8 @@ public class ModuleTests
         var listed = Assert.Single(await As(session, () => StudentOptions.Student_List(file.ID)));
         await As(session, () => StudentOptions.Student_Delete(file.ID, [student.ID]));
 
-        Assert.Equal(subjectId, Assert.Single(subjects.Subjects).SubjectID);
-        Assert.Single(await As(session, () => StudentOptions.Option_List(file.ID)));
+        Assert.Equal([subjectId, addedId], subjects.Subjects.Select(a => a.SubjectID).Order());
+        Assert.Equal(2, (await As(session, () => StudentOptions.Option_List(file.ID))).Count());
         Assert.Equal("Blue", listed.House);
         Assert.Equal(0, await As(session, () => StudentOptions.Student_Count(file.ID)));
     }

@@ -536,10 +536,10 @@ namespace SelteRia.Business.StudentOptions
                 // gets an empty suffix, so its code and name are the subject's own followed by a
                 // space.
                 foreach (KeyValuePair<Subject, DBData.Primary.Model.SO_Subject> subject in newSubjects)
-                    for (int subgrid = 1; subgrid <= subject.Key.NoOfSubgrids; subgrid++)
+                    for (int subgrid = 1; subgrid <= subject.Value.NoOfSubgrids; subgrid++)
                     {
-                        // The loop runs on the Subject's own NoOfSubgrids, not on the defaulted
-                        // value stored on the new SO_Subject.
+                        // The loop runs on the subgrids stored on the new SO_Subject (the
+                        // Subject's own NoOfSubgrids, 1 where it has none).
                         bool hasSubgrids = (subject.Key.NoOfSubgrids > 1);
                         string suffix = hasSubgrids ? "S" + subgrid : "";
                         // Options point at the unsaved SO_Subject through the navigation property,
