@@ -2,10 +2,11 @@ using Newtonsoft.Json.Linq;
 using SelteRia.Business.WebPreferences;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
+using ReceiptTypes = SelteRia.Model.WebPreferences.WP_Receipt.ReceiptTypes;
 
 namespace SelteRia.Worker.Tests;
 
-/// <summary>The data of the reports a scheduled Report task prints (Tallies, 13; Student Preferences by Subject, 15; Completed Subjects, 3), on the school's database.</summary>
+/// <summary>The data of the reports a scheduled Report task prints (Tallies, 13; Wait Listed Subjects, 14; Student Preferences by Subject, 15; Completed Subjects, 3; Completed Subjects and Preferences, 16), on the school's database.</summary>
 public class TalliesReportDataTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns>
 {
     /// <summary>A preferences file of the school's, its database the session's.</summary>
@@ -50,27 +51,60 @@ public class TalliesReportDataTests(WorkerStandIns standIns) : IClassFixture<Wor
     }
 
     [Fact]
-    public async Task StudentsWithoutACompletedReceiptAreListedByTheirPreferences()
+    public async Task ACappedSubjectsWaitListHoldsTheStudentsPastItsCap()
+    {
+        var file = await AddFile("Y10");
+        var (by, on) = (WorkerStandIns.AdminID, DateTime.UtcNow);
+        using (var db = new TDSContext(standIns.SchoolDatabase, noRetry: true))
+        {
+            // Drama takes one student; three choose it in subgrid 1, one after another.
+            var drama = new WP_Subject { WP_FileID = file.ID, Status = true, CapType = 1, CapCount = 1, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                Subject = new Subject { SchoolID = WorkerStandIns.SchoolID, Code = "DRA", Name = "Drama", Key = Guid.NewGuid(), CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on } };
+            foreach (var (code, second) in new[] { ("ST6", 0), ("ST7", 1), ("ST8", 2) })
+                db.WP_Preferences.Add(new WP_Preference { WP_FileID = file.ID, WP_Subject = drama, Subgrid = 1, Order = 0, Reserve = false, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                    WP_Receipt = new WP_Receipt { WP_FileID = file.ID, Type = (int)Model.WebPreferences.WP_Receipt.ReceiptTypes.Preference, CreatedBy = by, EditedBy = by, CreatedOn = on.AddSeconds(second), EditedOn = on,
+                        WP_Student = new WP_Student { WP_FileID = file.ID, YearLevel = "10", Status = true, ConfirmationRequired = false, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                            Student = new Student { Code = code, YearLevel = "10", CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                                Person = new Person { Title = "", FirstName = code, LastName = code, Gender = "F", Status = true, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on } } } } });
+            db.SaveChanges();
+        }
+
+        var waiting = JObject.FromObject(await ReportData.WaitListedSubjectsReportData(file.ID, WorkerStandIns.AdminID))["model"]!["data"]!.Single()["preferences"]!;
+
+        Assert.Equal([(1, "ST7", "P1"), (2, "ST8", "P1")], waiting.Select(a => ((int)a["Order"]!, (string)a["Student"]!, (string)a["PrefNo"]!)));
+    }
+
+    [Fact]
+    public async Task StudentsAreListedByTheirPreferencesAndCompletedSubjects()
     {
         var file = await AddFile("Y12");
         var (by, on) = (WorkerStandIns.AdminID, DateTime.UtcNow);
         using (var db = new TDSContext(standIns.SchoolDatabase, noRetry: true))
         {
-            // Chemistry is chosen with no subgrid by one student and in subgrid 1 by the other; neither has a Completed receipt.
-            var chemistry = new WP_Subject { WP_FileID = file.ID, Status = true, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
-                Subject = new Subject { SchoolID = WorkerStandIns.SchoolID, Code = "CHE", Name = "Chemistry", Key = Guid.NewGuid(), CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on } };
-            foreach (var (code, subgrid) in new[] { ("ST3", (int?)null), ("ST4", 1) })
-                db.WP_Preferences.Add(new WP_Preference { WP_FileID = file.ID, WP_Subject = chemistry, Subgrid = subgrid, Order = 0, Reserve = false, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
-                    WP_Receipt = new WP_Receipt { WP_FileID = file.ID, Type = (int)Model.WebPreferences.WP_Receipt.ReceiptTypes.Preference, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
-                        WP_Student = new WP_Student { WP_FileID = file.ID, YearLevel = "12", Status = true, ConfirmationRequired = false, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
-                            Student = new Student { Code = code, YearLevel = "12", CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
-                                Person = new Person { Title = "", FirstName = code, LastName = code, Gender = "M", Status = true, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on } } } } });
+            // Chemistry is chosen with no subgrid by one student and in subgrid 1 by the others; only ST5 has a Completed
+            // receipt, Biology in subgrid 1.
+            WP_Subject Subject(string code, string name) => new() { WP_FileID = file.ID, Status = true, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                Subject = new Subject { SchoolID = WorkerStandIns.SchoolID, Code = code, Name = name, Key = Guid.NewGuid(), CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on } };
+            var (chemistry, biology) = (Subject("CHE", "Chemistry"), Subject("BIO", "Biology"));
+            foreach (var (code, subgrid) in new[] { ("ST3", (int?)null), ("ST4", 1), ("ST5", 1) })
+            {
+                var student = new WP_Student { WP_FileID = file.ID, YearLevel = "12", Status = true, ConfirmationRequired = false, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                    Student = new Student { Code = code, YearLevel = "12", CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                        Person = new Person { Title = "", FirstName = code, LastName = code, Gender = "M", Status = true, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on } } };
+                var receipts = code == "ST5" ? new[] { (chemistry, ReceiptTypes.Preference), (biology, ReceiptTypes.Completed) } : [(chemistry, ReceiptTypes.Preference)];
+                foreach (var (subject, type) in receipts)
+                    db.WP_Preferences.Add(new WP_Preference { WP_FileID = file.ID, WP_Subject = subject, Subgrid = subgrid, Order = 0, Reserve = false, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on,
+                        WP_Receipt = new WP_Receipt { WP_FileID = file.ID, WP_Student = student, Type = (int)type, CreatedBy = by, EditedBy = by, CreatedOn = on, EditedOn = on } });
+            }
             db.SaveChanges();
         }
 
         var bySubject = JObject.FromObject(await ReportData.StudentPreferencesbySubjectReportData(file.ID, WorkerStandIns.AdminID))["model"]!["data"]!;
-        Assert.Equal(["ST3", "ST4"], bySubject.Single()["preferences"]!.Select(a => (string)a["Student"]!["Code"]!));
+        Assert.Equal(["ST3", "ST4", "ST5"], bySubject.Single(a => (string)a["Display"]! == "CHE / Chemistry")["preferences"]!.Select(a => (string)a["Student"]!["Code"]!));
         var completed = JObject.FromObject(await ReportData.CompletedSubjectsReportData(file.ID, WorkerStandIns.AdminID))["model"]!["data"]!;
-        Assert.Equal([("ST3", 0), ("ST4", 0)], completed.Select(a => ((string)a["Code"]!, a["CompletedSubjects"]!.Count())));
+        Assert.Equal([("ST3", ""), ("ST4", ""), ("ST5", "BIO / Biology")], completed.Select(a => ((string)a["Code"]!, string.Join(",", a["CompletedSubjects"]!.Select(c => (string)c["Display"]!)))));
+        var both = JObject.FromObject(await ReportData.CompletedSubjectandPreferencesReportData(file.ID, WorkerStandIns.AdminID, null))["model"]!["data"]!;
+        Assert.Equal([("ST3 ST3 (ST3)", "", "CHE / Chemistry"), ("ST4 ST4 (ST4)", "", "CHE / Chemistry"), ("ST5 ST5 (ST5)", "BIO / Biology", "CHE / Chemistry")],
+            both.Select(a => ((string)a["ReportDisplay"]!, string.Join(",", a["Completed"]!.Select(c => (string)c["Display"]!)), string.Join(",", a["Preferences"]!.Select(c => (string)c["Display"]!)))));
     }
 }

@@ -183,9 +183,9 @@ namespace SelteRia.Business.WebPreferences
 
                 foreach (var pref in prefs)
                 {
-                    // Matches on both subject ID and subgrid; First throws if no subject matches
-                    // that pair.
-                    var prefSub = subjects.First(s => s.ID == pref.SubjectID && s.Subgrid == pref.Subgrid);
+                    // Matches on the subject, whatever the subgrid; First throws if no subject
+                    // matches.
+                    var prefSub = subjects.First(s => s.ID == pref.SubjectID);
 
                     var completdSubData = new { Display = $"{prefSub.Code} / {prefSub.Name}" };
                     subjectData.Add(completdSubData);
@@ -1212,7 +1212,7 @@ namespace SelteRia.Business.WebPreferences
                     // tallies report.
                     var pref = receipt.Preferences.Find(p =>
                     {
-                        return !p.Reserve && p.SubjectID == subject.ID && p.Subgrid == subject.Subgrid;
+                        return !p.Reserve && p.SubjectID == subject.ID;
                     });
 
                     if (pref != null)
@@ -1427,14 +1427,14 @@ namespace SelteRia.Business.WebPreferences
 
                 var prefs = receipts[0].Preferences.ToArray();
 
-                // First throws when the student has no Completed receipt.
-                var completedSubs = student.Receipts.First(r => r.Type == WP_Receipt.ReceiptTypes.Completed).Preferences;
+                // A student with no Completed receipt is listed without completed subjects.
+                var completedSubs = student.Receipts.FirstOrDefault(r => r.Type == WP_Receipt.ReceiptTypes.Completed)?.Preferences ?? [];
 
                 foreach(WP_Preference completedPref in completedSubs)
                 {
-                    // Completed entries are matched on ID and subgrid; First throws when nothing
-                    // matches.
-                    var sub = subjects.First(s => s.ID == completedPref.SubjectID && s.Subgrid == completedPref.Subgrid);
+                    // Completed entries are matched on the subject, whatever the subgrid; First
+                    // throws when nothing matches.
+                    var sub = subjects.First(s => s.ID == completedPref.SubjectID);
                     completedData.Add(entry(sub, "Completed"));
                 }
 
@@ -1442,7 +1442,7 @@ namespace SelteRia.Business.WebPreferences
                 foreach (var pref in prefs.Where(p => p.SubjectID.HasValue))
                 {
                     // First throws when no subject matches.
-                    var sub = subjects.First(s => s.ID == pref.SubjectID && s.Subgrid == pref.Subgrid);
+                    var sub = subjects.First(s => s.ID == pref.SubjectID);
 
                     // Preferences already listed as completed are skipped, so each subject appears
                     // once.
