@@ -431,8 +431,9 @@ public class AngularJsReports
         {
             string fundata = ParseESScript(scopeSeek.Value);
             SetESEngineScope(scope);
+            var value = _engine.Evaluate(fundata);
             text = text.Replace("{{" + scopeSeek.Value + "}}",
-                WebUtility.HtmlEncode(_engine.Evaluate(fundata).ToString()));
+                WebUtility.HtmlEncode(value is Null ? "" : value.ToString()));
         }
 
         return text;
@@ -475,7 +476,7 @@ public class AngularJsReports
                     if (value != null)
                     {
                         object cleansedData = CleanseJurassicData(value);
-                        if (cleansedData != null)
+                        if (cleansedData != null || value is Null)
                         {
                             entries[keyPair.Key.ToString()] = cleansedData;
                         }
@@ -653,7 +654,7 @@ public class AngularJsReports
                 if (keyPair.Value is ICollection)
                     finalObject = SetESEngineScopeArray((IEnumerable)keyPair.Value);
                 else if (keyPair.Value is null || keyPair.Value is string || keyPair.Value is DateTime)
-                    finalObject = keyPair.Value ?? "";
+                    finalObject = keyPair.Value ?? Null.Value;
                 else if (keyPair.Value.GetType().GetProperties().Length != 0 ||
                          keyPair.Value is ExpandoObject)
                     finalObject = SetESEngineScopeObject(keyPair.Value);
@@ -672,7 +673,7 @@ public class AngularJsReports
                 if (value is ICollection)
                     finalObject = SetESEngineScopeArray((IEnumerable)value);
                 else if (value is null || value is string || value is DateTime)
-                    finalObject = value ?? "";
+                    finalObject = value ?? Null.Value;
                 else if (value.GetType().GetProperties().Length != 0 || value is ExpandoObject)
                     finalObject = SetESEngineScopeObject(value);
                 else

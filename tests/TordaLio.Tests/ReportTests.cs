@@ -136,6 +136,9 @@ public class ReportTests : IClassFixture<RendererFixture>
                             Preferences = L(
                                 new { SubjectID = 11, Reserve = false, GroupSubjectID = 0, IsManagerOverride = false, EditedOn = "",
                                     Subject = new { Name = "Drama", CapType = 1, CapCount = 20, AppendCap = true, UnitValue = 2, SubjectValue = "$120" } },
+                                // A subject with no unit value, which ReportData passes as it is: it adds nothing to the total.
+                                new { SubjectID = 13, Reserve = false, GroupSubjectID = 0, IsManagerOverride = false, EditedOn = "",
+                                    Subject = new { Name = "Study", CapType = 0, CapCount = 0, AppendCap = false, UnitValue = (int?)null, SubjectValue = "$0" } },
                                 new { SubjectID = 12, Reserve = true, GroupSubjectID = 0, IsManagerOverride = false, EditedOn = "",
                                     Subject = new { Name = "Dance", CapType = 0, CapCount = 0, AppendCap = false, UnitValue = 1, SubjectValue = "$80" } },
                                 new { GroupSubjectID = 7, Response = "Architect", YesNo = false })
