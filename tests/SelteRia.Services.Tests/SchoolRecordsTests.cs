@@ -415,6 +415,9 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         await As(session, () => BrataZo.Client.Students.Restore([(int)student.ID]));
 
         Assert.Contains(await As(session, () => BrataZo.Client.Students.List()), s => s.ID == student.ID);
+        var log = await As(session, () => BrataZo.Client.Logs.GetLogData(BrataZo.Services.DataType.Student, 0, 50));
+        Assert.Contains(log, e => e.Message.StartsWith("Student Rae ") && e.Message.EndsWith(" Recycled (S200) was recycled"));
+        Assert.Contains(log, e => e.Message.StartsWith("Student Rae ") && e.Message.EndsWith(" Recycled (S200) was restored"));
     }
 
     [Fact]
@@ -442,24 +445,37 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
-    public async Task PersonAddressAndEmail_RecycledThenRestored()
+    public async Task PersonAndSchoolContactDetails_RecycledThenRestored()
     {
         var session = await Server.SignIn();
+        var admin = await Server.SignIn(Server.AdminUsername, Server.AdminPassword);
         int person = Server.PersonId;
         var address = await As(session, () => BrataZo.Client.Addresses.AddPersonNew(person));
         var email = await As(session, () => BrataZo.Client.EmailAddresses.AddPersonNew(person, "old@school.example"));
+        var number = await As(session, () => BrataZo.Client.PhoneNumbers.AddNew(person));
+        var schoolAddress = await As(admin, () => BrataZo.Client.Addresses.AddSchoolNew(Server.SchoolId));
 
         await As(session, () => BrataZo.Client.Addresses.Recycle(address.ID));
         await As(session, () => BrataZo.Client.EmailAddresses.Recycle((int)email.ID));
+        await As(session, () => BrataZo.Client.PhoneNumbers.Recycle(number.ID));
+        await As(admin, () => BrataZo.Client.Addresses.Recycle(schoolAddress.ID));
         Assert.DoesNotContain(await As(session, () => BrataZo.Client.Addresses.List(person)), a => a.ID == address.ID);
         Assert.Contains(await As(session, () => BrataZo.Client.Addresses.ListRecycled(person)), a => a.ID == address.ID);
         Assert.DoesNotContain(await As(session, () => BrataZo.Client.EmailAddresses.ListPerson(person)), e => e.ID == email.ID);
         Assert.Contains(await As(session, () => BrataZo.Client.EmailAddresses.ListPersonRecycled(person)), e => e.ID == email.ID);
+        Assert.DoesNotContain(await As(session, () => BrataZo.Client.PhoneNumbers.List(person)), n => n.ID == number.ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.PhoneNumbers.ListRecycled(person)), n => n.ID == number.ID);
+        Assert.DoesNotContain(await As(admin, () => BrataZo.Client.Addresses.SchoolList(Server.SchoolId)), a => a.ID == schoolAddress.ID);
+        Assert.Contains(await As(admin, () => BrataZo.Client.Addresses.ListSchoolRecycled(Server.SchoolId)), a => a.ID == schoolAddress.ID);
         await As(session, () => BrataZo.Client.Addresses.Restore(address.ID));
         await As(session, () => BrataZo.Client.EmailAddresses.Restore((int)email.ID));
+        await As(session, () => BrataZo.Client.PhoneNumbers.Restore(number.ID));
+        await As(admin, () => BrataZo.Client.Addresses.Restore(schoolAddress.ID));
 
         Assert.Contains(await As(session, () => BrataZo.Client.Addresses.List(person)), a => a.ID == address.ID);
         Assert.Contains(await As(session, () => BrataZo.Client.EmailAddresses.ListPerson(person)), e => e.ID == email.ID);
+        Assert.Contains(await As(session, () => BrataZo.Client.PhoneNumbers.List(person)), n => n.ID == number.ID);
+        Assert.Contains(await As(admin, () => BrataZo.Client.Addresses.SchoolList(Server.SchoolId)), a => a.ID == schoolAddress.ID);
     }
 
     [Fact]
@@ -477,5 +493,6 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         var live = (await As(session, () => BrataZo.Client.SchoolResources.Add([new TDS_SchoolResource { SchoolID = Server.SchoolId, Name = "crest", Filename = "crest.png", ResourceData = "iVBORw0KGgo=" }]))).Single();
 
         Assert.Equal(live.ID, (await As(session, () => BrataZo.Client.SchoolResources.Find("crest"))).ID);
+        Assert.Equal(live.ID, (await As(session, () => BrataZo.Client.SchoolResources.FindDetails("crest"))).ID);
     }
 }
