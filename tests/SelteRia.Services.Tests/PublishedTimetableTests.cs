@@ -183,6 +183,33 @@ public class PublishedTimetableTests
         Assert.Equal(data.ArchiveId, byCalendar.ID);
     }
 
+    [Fact]
+    public async Task PublishOverwrite_WithANewBuild_IsReadBackAndPublished()
+    {
+        var session = await Server.SignIn();
+        var group = await AddGroup(session, "Publish_new_build");
+        byte[] build = System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankTDF9()).Replace("<Rooms>",
+            $"<Rooms><Room><RoomCode>NEW</RoomCode><RoomName>New room</RoomName><RoomSeats>30</RoomSeats><SiteNo>0</SiteNo><RoomNotes></RoomNotes><RoomNo>0</RoomNo><MyGuid>{Guid.NewGuid()}</MyGuid></Room>"));
+        await As(session, () => Client.TimetablesPublished.TD_Publish(group.ID, Timetable("build.tdf9"), "build.tdf9", FileVersion.V9, Start, ""));
+
+        int archiveId = await As(session, () => Client.TimetablesPublished.TD_PublishOverwrite(group.ID, "build.tdf9", UtilityMethods.CompressByteStream("build.tdf9", build), "build.tdf9", FileVersion.V9, Start, ""));
+        int tdfId = (await As(session, () => Client.TimetablesPublished.TD_Get(archiveId))).TDFID;
+        string stored = (await As(session, () => Client.SystemIO.GetTDF(tdfId)))!;
+        // The worker's publish of the file (QueueConsumer), all its steps in the one call, in the school's database.
+        ZenvaFen.Settings.Settings.GetSection("CALLANIX")!["DesktopServicePublishing"] = "true";
+        try
+        {
+            await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => new SelteRia.DataManagers.TDFFileManager(tdfId, true, Server.UserId, null, Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance).Publish());
+        }
+        finally
+        {
+            ZenvaFen.Settings.Settings.GetSection("CALLANIX")!["DesktopServicePublishing"] = null;
+        }
+
+        Assert.Equal(Convert.ToBase64String(build), stored);
+        Assert.Equal("NEW", Assert.Single(await As(session, () => Client.TimetablesPublished.Rooms_List(archiveId, 0, 10))).Code);
+    }
+
     // A published timetable's data, by archive and by calendar
 
     /// <summary>The archive's one row of a kind: listed by the archive, by the calendar on a date the archive covers, and read by its key.</summary>

@@ -355,6 +355,19 @@ namespace SelteRia.DataManagers
                     tdf.NeedsPublish = DataContainer.NeedsPublish;
                     tdf.PublishedBy = DataContainer.PublishedBy;
                     tdf.PublishStatus = (int?)DataContainer.PublishStatus;
+                    // New data is stored as the SOF's update stores it: under a new token, with its
+                    // hash, the old blob going when no other file shares it. A copy's data comes as
+                    // the source's token alone.
+                    if (DataContainer.FileData?.Length > 0 && tdf.FileHash != DataContainer.FileHash)
+                    {
+                        string connString = await AzureStorage.GetConnString(tdf.SchoolID);
+                        if (tdf.StorageToken != null && !db.TDFXes.Any(a => a.StorageToken == tdf.StorageToken && a.ID != tdf.ID && a.Deleted == false))
+                            await StorageManagement.DeleteSchoolPermenantBlob(tdf.SchoolID, tdf.StorageToken.ToString(), connString);
+                        DataContainer.StorageToken = Guid.NewGuid();
+                        await StorageManagement.SetSchoolPermenantBlob(tdf.SchoolID, DataContainer.StorageToken.ToString(), DataContainer.FileData, connString);
+                        tdf.FileHash = DataContainer.FileHash;
+                    }
+                    tdf.StorageToken = DataContainer.StorageToken;
                     await db.SaveChangesAsync();
                 }
             }
