@@ -152,7 +152,7 @@ namespace SelteRia.DataManagers
 			var result = false;
 			using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
-				result = await db.SOFXes.Where(p => p.FolderID.Equals(folderId) && !p.ID.Equals(this.FileID)).AnyAsync();
+				result = await db.SOFXes.Where(p => p.Name == this.DataContainer.Name && p.FolderID.Equals(folderId) && !p.ID.Equals(this.FileID)).AnyAsync();
 			}
 			return result;
 		}
