@@ -254,10 +254,40 @@ public class SchoolFileTests
 
         await As(session, () => IO.RecycleTDF(tdf!.ID));
         var recycled = await As(session, () => IO.GetTDFDetails(tdf!.ID));
+        await As(session, () => IO.RenameTDF(tdf!.ID, "binned.tdf9"));
+        var live = await As(session, () => IO.GetTDFList());
+        var listedRecycled = await As(session, () => IO.GetTDFListRecycled());
         await As(session, () => IO.RestoreTDF(tdf!.ID));
 
         Assert.Equal(bin, recycled!.FolderID);
+        Assert.DoesNotContain(live!, f => f.ID == tdf!.ID);
+        Assert.Contains(listedRecycled!, f => f.ID == tdf!.ID && f.Name == "binned.tdf9");
         Assert.Equal(folder, (await As(session, () => IO.GetTDFDetails(tdf!.ID)))!.FolderID);
+        Assert.Contains((await As(session, () => IO.GetTDFList()))!, f => f.ID == tdf!.ID);
+        Assert.DoesNotContain((await As(session, () => IO.GetTDFListRecycled()))!, f => f.ID == tdf!.ID);
+    }
+
+    [Fact]
+    public async Task OptionsFiles_MovedBesideAnother_RecycledTogether_AreListedAsRecycledUntilRestored()
+    {
+        var session = await Server.SignIn();
+        int from = Folder("files_sof_from"), to = Folder("files_sof_to");
+        RecycleBin();
+        var first = await As(session, () => IO.AddSOF(to, SystemIO.GetBlankSOF9(), "first.sof9", FileVersion.V9));
+        var second = await As(session, () => IO.AddSOF(from, SystemIO.GetBlankSOF9(), "second.sof9", FileVersion.V9));
+
+        await As(session, () => IO.MoveSOF(second!.ID, to));
+        await As(session, () => IO.RecycleSOF(first!.ID));
+        await As(session, () => IO.RecycleSOF(second!.ID));
+        var live = await As(session, () => IO.GetSOFList());
+        var recycled = await As(session, () => IO.GetSOFListRecycled());
+        await As(session, () => IO.RestoreSOF(second!.ID));
+
+        Assert.DoesNotContain(live!, f => f.ID == first!.ID || f.ID == second!.ID);
+        Assert.Equal(new[] { first!.ID, second!.ID }, recycled!.Where(f => f.ID == first!.ID || f.ID == second!.ID).Select(f => f.ID).Order());
+        Assert.Equal(to, (await As(session, () => IO.GetSOFDetails(second!.ID)))!.FolderID);
+        Assert.Contains((await As(session, () => IO.GetSOFList()))!, f => f.ID == second!.ID);
+        Assert.DoesNotContain((await As(session, () => IO.GetSOFListRecycled()))!, f => f.ID == second!.ID);
     }
 
     /// <summary>The school's recycle bin: its one top recycled folder.</summary>
@@ -387,11 +417,17 @@ public class SchoolFileTests
         await As(session, () => IO.RecycleDOF(dof!.Id));
         await As(session, () => IO.RecycleTDF(tdf!.ID));
         var recycled = await As(session, () => IO.GetSchoolFileListRecycled());
+        var recycledOrganisers = await As(session, () => IO.GetDOFListRecycled());
+        var liveOrganisers = await As(session, () => IO.GetDOFList());
         await As(session, () => IO.RestoreDOF(dof!.Id));
 
         Assert.Equal("renamed.dof9", renamed!.Name);
         Assert.Contains(recycled!, f => f.FileType == SelteRia.Model.TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile && f.ID == dof!.Id);
         Assert.Contains(recycled!, f => f.FileType == SelteRia.Model.TDS_SystemFileDetails.SystemFileType.TimetableFile && f.ID == tdf!.ID);
+        Assert.Contains(recycledOrganisers!, f => f.Id == dof!.Id);
+        Assert.DoesNotContain(liveOrganisers!, f => f.Id == dof!.Id);
+        Assert.Contains((await As(session, () => IO.GetDOFList()))!, f => f.Id == dof!.Id);
+        Assert.DoesNotContain((await As(session, () => IO.GetSchoolFileListRecycled()))!, f => f.FileType == SelteRia.Model.TDS_SystemFileDetails.SystemFileType.DailyOrganiserFile && f.ID == dof!.Id);
         Assert.Equal(Convert.ToBase64String(SystemIO.GetBlankDOF9()), await As(session, () => IO.GetDOF(dof!.Id)));
     }
 

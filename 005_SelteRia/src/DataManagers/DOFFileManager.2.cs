@@ -470,6 +470,8 @@ namespace SelteRia.DataManagers
                     file.Status = (int)DataContainer.Status;
                     file.StatusMessage = DataContainer.StatusMessage;
                     file.PublishStatus = (int?)DataContainer.PublishStatus;
+                    file.RecycledBy = DataContainer.RecycledBy;
+                    file.RecycledOn = DataContainer.RecycledOn;
                     file.EditedBy = UserContext;
                     file.EditedOn = ZenvaFen.DatesAndTimes.Now;
 

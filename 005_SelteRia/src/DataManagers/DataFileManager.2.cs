@@ -304,6 +304,7 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
             if (await DoesFolderHaveMatchingFile(await FolderData.GetRecycledFolderID(DataContainer.SchoolID))) throw new Exception("The destination folder already contains a file with the name " + DataContainer.DisplayName);
 
             DataContainer.RecycledBy = UserContext;
+            DataContainer.RecycledOn = DatesAndTimes.Now;
             await AddRecycleSourceFolder();
 
             await PerformMove(await FolderData.GetRecycledFolder(DataContainer.SchoolID, UserContext), false);
@@ -322,6 +323,7 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
         else
         {
             DataContainer.RecycledBy = UserContext;
+            DataContainer.RecycledOn = DatesAndTimes.Now;
             await AddRecycleSourceFolder();
             await MoveInternal(await FolderData.GetRecycledFolderID(DataContainer.SchoolID));
         }
@@ -331,6 +333,8 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
     {
         // The folder the file was recycled from, as recorded when it was recycled.
         var restoreFolderId = await GetRecycleSourceFolder();
+        DataContainer.RecycledBy = null;
+        DataContainer.RecycledOn = null;
         // If a file with the same name is in the restore folder, that file is recycled first so
         // this one can take its place.
         if (!await DoesFolderHaveMatchingFile(restoreFolderId))
@@ -340,6 +344,8 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
         else
         {
             var match = NewManager(DataContainer.Name, restoreFolderId, false, UserContext, AuthenticationSession, _logger);
+            match.DataContainer.RecycledBy = UserContext;
+            match.DataContainer.RecycledOn = DatesAndTimes.Now;
             await match.MoveInternal(await FolderData.GetRecycledFolderID(DataContainer.SchoolID));
             await MoveInternal(restoreFolderId);
         }

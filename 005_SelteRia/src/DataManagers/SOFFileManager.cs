@@ -768,6 +768,8 @@ namespace SelteRia.DataManagers
 				sof.NeedsPublish = this.DataContainer.NeedsPublish;
 				sof.Status = (int)this.DataContainer.Status;
 				sof.StatusMessage = this.DataContainer.StatusMessage;
+				sof.RecycledBy = this.DataContainer.RecycledBy;
+				sof.RecycledOn = this.DataContainer.RecycledOn;
 				sof.EditedBy = UserContext;
 				sof.EditedOn = DatesAndTimes.Now;
 				sof.FileData = new byte[0];

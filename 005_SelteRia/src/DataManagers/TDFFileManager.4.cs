@@ -355,6 +355,8 @@ namespace SelteRia.DataManagers
                     tdf.NeedsPublish = DataContainer.NeedsPublish;
                     tdf.PublishedBy = DataContainer.PublishedBy;
                     tdf.PublishStatus = (int?)DataContainer.PublishStatus;
+                    tdf.RecycledBy = DataContainer.RecycledBy;
+                    tdf.RecycledOn = DataContainer.RecycledOn;
                     // New data is stored as the SOF's update stores it: under a new token, with its
                     // hash, the old blob going when no other file shares it. A copy's data comes as
                     // the source's token alone.
