@@ -86,6 +86,22 @@ public class OrganiserTests
     }
 
     [Fact]
+    public async Task DefaultCycleStart_OfAPublishedOrganiser_StartsTheCalendarOnItsFirstDay()
+    {
+        var (session, calendar) = await NewCalendar("first day", timetableDays: 2);
+        // Every day of the week in use, so that the calendar's start date is one of its days.
+        (calendar.UseSaturday, calendar.UseSunday) = (true, true);
+        await As(session, () => BrataZo.Client.Organisers.Calendar_Update(new[] { calendar }));
+
+        // The organiser file's publish adds the default cycle start (its cycle dates step), run in the school's database.
+        await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => SelteRia.Business.DailyOrganiser.CalendarDayEditData.AddDefaultCycleStartDate(calendar.ID, Server.UserId), Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance);
+        var first = (await As(session, () => BrataZo.Client.Organisers.GetCalendarDays(calendar.ID))).OrderBy(d => d.Date).First();
+
+        Assert.Equal(calendar.StartDate.Date, first.Date.Date);
+        Assert.Equal(calendar.StartDate.Date, first.CycleStart.Date);
+    }
+
+    [Fact]
     public async Task Activity_WithItsDayTeacherRoomRollClassAndTimeframe()
     {
         var (session, calendar) = await NewCalendar("activities");

@@ -384,7 +384,7 @@ namespace SelteRia.Business.DailyOrganiser
                 {
                     CalendarID = calendarId,
                     Date = calendar.StartDate,
-                    Type = 2, // Type 2 is for Timetable Cycle Start Dates.
+                    Type = 1, // Type 1 is for Timetable Cycle Start Dates.
                     DayOrderNo = 1
                 };
             }
@@ -476,8 +476,8 @@ namespace SelteRia.Business.DailyOrganiser
                                 throw new ArgumentOutOfRangeException($"The Timetable Day Order No {edit.DayOrderNo} is invalid as it is not contained in a linked Timetable Archive");
                             }
 
-                            // Types 1 to 4 are the only accepted values. Type 2 marks a timetable
-                            // cycle start.
+                            // Types 1 to 4 are the only accepted values. Type 1 marks a timetable
+                            // cycle start, Type 2 a closure.
                             if (edit.Type < 1 || edit.Type > 4)
                                 throw new ArgumentOutOfRangeException(
                                     "The valid value range for a Calendar Day Edit Type is between 1 and 4");
@@ -493,7 +493,7 @@ namespace SelteRia.Business.DailyOrganiser
                             }
                             DO_CalendarDayEdit data = edit.CalendarDayEditData;
                             db.DO_CalendarDayEdits.Add(data);
-                            // Cycle starts (Type 2) trigger closure changes on the same context
+                            // Closures (Type 2) trigger closure changes on the same context
                             // before saving, so both are saved together in one call.
                             if (data.Type == 2)
                                 await ApplyClosureChanges(calendarId, data.Date, requestorId, db);
