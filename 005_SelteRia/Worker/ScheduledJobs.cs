@@ -26,7 +26,7 @@ public class ScheduledJobs(ILogger<ScheduledJobs> logger) : BackgroundService
         {
             await Run("scheduled tasks", RunDueTasks);
             await Run("message distribution", () => DistributionFactory.DistributeMessages(logger));
-            await Run("export queue", () => InEachSchoolDatabase(() => ExportQueue.ExportQueuedFiles(UserID)));
+            await Run("export queue", () => InEachSchoolDatabase(() => ExportQueue.ExportQueuedFiles(UserID, logger)));
             if (DateTime.UtcNow >= nextDaily)
             {
                 nextDaily = DateTime.UtcNow.AddDays(1);

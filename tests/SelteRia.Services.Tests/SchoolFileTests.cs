@@ -435,14 +435,24 @@ public class SchoolFileTests
     public async Task ExportBundle_CompiledOnceTheWorkersExportJobHasMadeItsFiles()
     {
         var session = await Server.SignIn();
-        var tdf = await As(session, () => IO.AddTDF(Folder("files_exported"), SystemIO.GetBlankTDF9(), "exported.tdf9", FileVersion.V9));
-        await As(session, () => IO.ExportEnqueue(new[] { new SelteRia.Model.ExportQueue.QueuedExportFile { FileId = tdf!.ID, Type = ImportExport.FileType.TDF, SubType = SelteRia.Model.ExportQueue.QueuedExportSubType.Undefined } }));
+        int folder = Folder("files_exported");
+        var tdf = await As(session, () => IO.AddTDF(folder, SystemIO.GetBlankTDF9(), "exported.tdf9", FileVersion.V9));
+        // Queued before it, an export that fails: an organiser file's day outside its calendar.
+        var organiser = await As(session, () => IO.AddDOF(folder, SystemIO.GetBlankDOF9(), "exported.dof9", FileVersion.V9));
+        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new SelteRia.Model.TDS_ArchiveGroup { CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, Name = "files_exported" }));
+        await As(session, () => BrataZo.Client.Organisers.Calendar_Add(new[] { new SelteRia.Model.Daily.Calendar { CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, ArchiveGroupID = group.ID, DOFID = organiser!.Id, Name = "files_exported", StartDate = new DateTime(DateTime.UtcNow.Year, 2, 1), EndDate = new DateTime(DateTime.UtcNow.Year, 4, 10), UseMonday = true } }));
+        await As(session, () => IO.ExportEnqueue(new[]
+        {
+            new SelteRia.Model.ExportQueue.QueuedExportFile { FileId = organiser!.Id, Type = ImportExport.FileType.DOF, SubType = SelteRia.Model.ExportQueue.QueuedExportSubType.TD_CSV, Date = new DateTime(DateTime.UtcNow.Year - 1, 2, 1) },
+            new SelteRia.Model.ExportQueue.QueuedExportFile { FileId = tdf!.ID, Type = ImportExport.FileType.TDF, SubType = SelteRia.Model.ExportQueue.QueuedExportSubType.Undefined }
+        }));
 
         // The worker's export job (ScheduledJobs), run in the school's database.
         await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => ExportQueue.ExportQueuedFiles(Server.UserId), Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance);
         var bundle = (await As(session, () => IO.GetBundles()))!.Single(b => b.EXPORT_Files.Any(f => f.FileId == tdf!.ID));
         using var zip = new ZipArchive(new MemoryStream(await As(session, () => IO.CompileExportBundle(bundle.Id))));
 
+        Assert.Equal(new[] { "exported.tdf9" }, zip.Entries.Select(e => e.FullName));
         using var exported = new MemoryStream();
         zip.GetEntry("exported.tdf9")!.Open().CopyTo(exported);
         Assert.Equal(SystemIO.GetBlankTDF9(), exported.ToArray());

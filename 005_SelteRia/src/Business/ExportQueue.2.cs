@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
 using SelteRia.Model.ExportQueue;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using ZenvaFen;
 using ZenvaFen.Azure;
@@ -98,9 +99,9 @@ namespace SelteRia.Business
         /// TD_CSV, TD_Simon and EWorkspace are, for a daily organiser file, its calendar's export for the file's date
         /// (today where none is given). CSV and XLSX have no exporter in 005 (the organiser's CSV/XLS export is the
         /// left-out SystemIO.3), nor have the calendar's exports of other files: such a file is completed without an
-        /// export. Any other failure leaves the file queued for the next run.
+        /// export, as is a file whose export fails (its error logged through the logger given, else traced).
         /// </summary>
-        public static async Task ExportQueuedFiles(int requestorId)
+        public static async Task ExportQueuedFiles(int requestorId, ILogger? logger = null)
         {
             for (QueuedExportFile file = await NextFile(); file != null; file = await NextFile())
             {
@@ -115,6 +116,13 @@ namespace SelteRia.Business
                 catch (NotSupportedException)
                 {
                     // No export is made of it: the file is completed without one, which CompileFileData leaves out.
+                }
+                catch (Exception e)
+                {
+                    // Nor is one made of a file whose export fails: it is completed too, its error logged, so the
+                    // files queued after it go on.
+                    if (logger != null) logger.LogError(e, "The export of queued file {Id} failed", file.Id);
+                    else System.Diagnostics.Trace.TraceError($"The export of queued file {file.Id} failed: {e}");
                 }
                 await CompleteFile(file.Id, azureURL);
             }
