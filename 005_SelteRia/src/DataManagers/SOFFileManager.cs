@@ -152,7 +152,7 @@ namespace SelteRia.DataManagers
 			var result = false;
 			using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
-				result = await db.SOFXes.Where(p => p.FolderID.Equals(folderId) && !p.ID.Equals(this.FileID)).AnyAsync();
+				result = await db.SOFXes.Where(p => p.Name == this.DataContainer.Name && p.FolderID.Equals(folderId) && !p.ID.Equals(this.FileID)).AnyAsync();
 			}
 			return result;
 		}
@@ -768,6 +768,8 @@ namespace SelteRia.DataManagers
 				sof.NeedsPublish = this.DataContainer.NeedsPublish;
 				sof.Status = (int)this.DataContainer.Status;
 				sof.StatusMessage = this.DataContainer.StatusMessage;
+				sof.RecycledBy = this.DataContainer.RecycledBy;
+				sof.RecycledOn = this.DataContainer.RecycledOn;
 				sof.EditedBy = UserContext;
 				sof.EditedOn = DatesAndTimes.Now;
 				sof.FileData = new byte[0];
