@@ -110,9 +110,20 @@ public class SignInTests
             await auth.SaveChangesAsync();
         }
 
-        for (int attempt = 0; attempt < 4; attempt++)
-            await BrataZo.Client.Authentication.AuthenticateUser("locked@school.test", "not the password");
-        var fifth = await BrataZo.Client.Authentication.AuthenticateUser("locked@school.test", "not the password");
+        // Without a system token, as 006 ships: the sign-in call has no session database.
+        var settings = ZenvaFen.Settings.Settings.GetSection("CALLANIX")!;
+        settings["SystemToken"] = "";
+        AuthenticationResponse fifth;
+        try
+        {
+            for (int attempt = 0; attempt < 4; attempt++)
+                await BrataZo.Client.Authentication.AuthenticateUser("locked@school.test", "not the password");
+            fifth = await BrataZo.Client.Authentication.AuthenticateUser("locked@school.test", "not the password");
+        }
+        finally
+        {
+            settings["SystemToken"] = Server.SystemToken.ToString();
+        }
 
         Assert.Equal(ResponseType.Locked, fifth.Response);
         // The recovery e-mail as stored for the worker to send, in the messaging database (here the primary one).

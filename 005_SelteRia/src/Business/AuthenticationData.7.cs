@@ -280,7 +280,8 @@ namespace SelteRia.Business
             await db.SaveChangesAsync();
 
             var retrievalToken = await UserData.CreateUserRecoveryToken((int)dbUser.UserID);
-            await SendEmailToUnlockUser(dbUser, retrievalToken);
+            // The system's e-mail, from the primary database: a sign-in without a system token has no session database
+            await SchoolData.RunDB(Settings.GetSetting("PrimaryDatabaseName", ""), () => SendEmailToUnlockUser(dbUser, retrievalToken), null);
         }
 
         /// <summary>
