@@ -102,6 +102,7 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
 
         var teacher = (await As(session, () => BrataZo.Client.Teachers.Add([new Teacher { Code = "ABR", Title = "Ms", FirstName = "Ann", LastName = "Brown", Gender = "F", Emails = [], Addresses = [], Numbers = [] }]))).Single();
         Assert.True(await As(session, () => BrataZo.Client.Teachers.TeacherCodeInUse("ABR", 0)));
+        Assert.False(await As(session, () => BrataZo.Client.Teachers.TeacherCodeInUse("ABR", teacher.PersonID)));
         await As(session, () => BrataZo.Client.Teachers.Recycle([teacher.ID]));
         Assert.DoesNotContain(await As(session, () => BrataZo.Client.Teachers.List()), t => t.ID == teacher.ID);
         await As(session, () => BrataZo.Client.Teachers.Restore([teacher.ID]));
@@ -122,6 +123,7 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         await As(session, () => BrataZo.Client.Students.Update([student]));
 
         Assert.True(await As(session, () => BrataZo.Client.Students.StudentCodeInUse("S100", 0)));
+        Assert.False(await As(session, () => BrataZo.Client.Students.StudentCodeInUse("S100", student.PersonID)));
         Assert.Equal(before + 1, await As(session, () => BrataZo.Client.Students.Count()));
         Assert.Contains(await As(session, () => BrataZo.Client.Students.List()), s => s.ID == student.ID && s.LastName == "Stoner");
     }

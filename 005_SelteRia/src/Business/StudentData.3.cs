@@ -276,6 +276,7 @@ namespace SelteRia.Business
                         // StudentID is only populated after SaveChangesAsync above, so this loop
                         // must stay after the save.
                         result.Key.ID = result.Value.StudentID;
+                        result.Key.PersonID = result.Value.PersonID;
 
                         //Address
                         foreach (SelteRia.Model.StreetAddress address in result.Key.Addresses ?? Array.Empty<StreetAddress>())

@@ -248,6 +248,7 @@ public partial class TeacherData
 			foreach (var result in results)
 			{
 				result.Key.ID = result.Value.TeacherID;
+				result.Key.PersonID = result.Value.PersonID;
 				foreach (var address in result.Key.Addresses)
 					address.ID = result.Value.Person.PersonAddresses
 						.First(a => a.Address.Line1 == address.Line1)
