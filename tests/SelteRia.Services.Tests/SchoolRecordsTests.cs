@@ -107,6 +107,9 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         Assert.DoesNotContain(await As(session, () => BrataZo.Client.Teachers.List()), t => t.ID == teacher.ID);
         await As(session, () => BrataZo.Client.Teachers.Restore([teacher.ID]));
         Assert.Contains(await As(session, () => BrataZo.Client.Teachers.List()), t => t.ID == teacher.ID && t.LastName == "Brown");
+        var log = await As(session, () => BrataZo.Client.Logs.GetLogData(BrataZo.Services.DataType.Teacher, 0, 50));
+        Assert.Contains(log, e => e.Message.StartsWith("Teacher Ann ") && e.Message.EndsWith(" Brown (ABR) was recycled"));
+        Assert.Contains(log, e => e.Message.StartsWith("Teacher Ann ") && e.Message.EndsWith(" Brown (ABR) was restored"));
 
         await As(session, () => BrataZo.Client.Teachers.Archive([teacher.ID]));
         Assert.Contains(await As(session, () => BrataZo.Client.Teachers.Archives()), t => t.ID == teacher.ID);

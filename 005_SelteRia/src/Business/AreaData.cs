@@ -271,6 +271,7 @@ namespace SelteRia.Business
                 await ctx.SaveChangesAsync();
                 if(addItems.Any())await Log.MultiLog(Log.Operation.Add, Log.DataType.SOLine, null, null, "ID", "Name", "Code", "Code", addItems, requestorId, ctx);
                 if (updItems.Any()) await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.SOLine, logs, requestorId, ctx);
+                await ctx.SaveChangesAsync();
 
                 result.UpsertCounts.Add(new NORLAVEX_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });
             }

@@ -440,11 +440,11 @@ namespace SelteRia.Business
                     item.Person.RecycledBy = requestorId;
                 }
 
-                await ctx.SaveChangesAsync();
-
-                // The log runs after the save on the same context and takes its name from the
-                // ContactNavigation path.
+                // The log is added to the same context and saved with the recycle; it takes its
+                // name from the ContactNavigation path.
                 await Log.MultiLog(Log.Operation.Recycle, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{ContactNavigation.FirstName} {ContactNavigation.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
+
+                await ctx.SaveChangesAsync();
             }
         }
         public static async Task RestoreContacts(IEnumerable<int> contactIds, int requestorId)
@@ -467,9 +467,9 @@ namespace SelteRia.Business
                     item.Person.RecycledBy = null;
                 }
 
-                await ctx.SaveChangesAsync();
-
                 await Log.MultiLog(Log.Operation.Restore, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{ContactNavigation.FirstName} {ContactNavigation.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
+
+                await ctx.SaveChangesAsync();
             }
         }
         public static async Task DeleteContacts(IEnumerable<int> contactIds, int requestorId)
@@ -490,9 +490,9 @@ namespace SelteRia.Business
                     ctx.People.Remove(item.Person);
                 }
 
-                await ctx.SaveChangesAsync();
-
                 await Log.MultiLog(Log.Operation.Delete, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{ContactNavigation.FirstName} {ContactNavigation.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
+
+                await ctx.SaveChangesAsync();
             }
         }
         #endregion
@@ -644,10 +644,8 @@ namespace SelteRia.Business
                     logs.Add(changeSet);
                 }
 
-                // Here the save happens before the log, which is the reverse of the order in
-                // UpdateContacts.
-                await db.SaveChangesAsync();
                 await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Address, logs, requestorId, db);
+                await db.SaveChangesAsync();
 
                 return updatedAddresses;
             }
@@ -867,8 +865,8 @@ namespace SelteRia.Business
                     logs.Add(changeSet);
                 }
 
-                await db.SaveChangesAsync();
                 await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Number, logs, requestorId, db);
+                await db.SaveChangesAsync();
 
                 return updatedNumbers;
             }
@@ -1113,8 +1111,8 @@ namespace SelteRia.Business
                     logs.Add(changeSet);
                 }
 
-                await db.SaveChangesAsync();
                 await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.EmailAddress, logs, requestorId, db);
+                await db.SaveChangesAsync();
 
                 return updatedEmails;
             }

@@ -307,9 +307,8 @@ public class FacultyData
             // Deletion is a soft flag; rows are matched by ID alone, not restricted to the school.
             var items = await ctx.Faculties.Where(a => ids.Contains(a.ID)).ToArrayAsync();
             foreach (var item in items) item.IsDeleted = true;
-            await ctx.SaveChangesAsync();
-            // Logged after saving so the log records the final state.
             await Log.MultiLog(Log.Operation.Delete, Log.DataType.Faculty, null, null, nameof(Faculty.ID), nameof(Faculty.Name), nameof(Faculty.Code), nameof(Faculty.Code), items, requestorId, ctx);
+            await ctx.SaveChangesAsync();
         }
         //Update Orders
         await UpdateOrders(schoolId, requestorId);
@@ -328,8 +327,8 @@ public class FacultyData
                 item.EditedOn = DateTime.UtcNow;
                 item.IsArchived = true;
             }
-            await ctx.SaveChangesAsync();
             await Log.MultiLog(Log.Operation.Archive, Log.DataType.Faculty, null, null, nameof(Faculty.ID), nameof(Faculty.Name), nameof(Faculty.Code), nameof(Faculty.Code), items, requestorId, ctx);
+            await ctx.SaveChangesAsync();
         }
         //Update Orders
         await UpdateOrders(schoolId, requestorId);
@@ -504,6 +503,7 @@ public class FacultyData
             await ctx.SaveChangesAsync();
             if (addItems.Any()) await Log.MultiLog(Log.Operation.Add, Log.DataType.Faculty, null, null, nameof(Faculty.ID), nameof(Faculty.Name), nameof(Faculty.Code), nameof(Faculty.Code), addItems, requestorId, ctx);
             if (updItems.Any()) await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Faculty, logs, requestorId, ctx);
+            await ctx.SaveChangesAsync();
             importLog.UpsertCounts.Add(new()
             {
                 Name = typeName,

@@ -176,6 +176,7 @@ namespace SelteRia.Business
                     using (var ctx2 = new TDSContext())
                     {
                         await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.MaintenanceMessage, logs, requestorId, ctx2);
+                        await ctx2.SaveChangesAsync();
                     }
 
                     await ctx.SaveChangesAsync();

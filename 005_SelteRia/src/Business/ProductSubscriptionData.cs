@@ -241,6 +241,7 @@ namespace SelteRia.Business
                     // The edit log is written once for the whole batch, after all items have been
                     // handled.
                     await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.ProductSubscription, null, null, logs, requestorId, db);
+                    await db.SaveChangesAsync();
 
                     foreach (NORLAVEX_ProductSubscription productSubscription in returnTDSProductSubscriptions)
                     {

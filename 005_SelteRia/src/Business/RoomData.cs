@@ -345,6 +345,7 @@ namespace SelteRia.Business
                     await Log.MultiLog(Log.Operation.Add, Log.DataType.Room, null, null, "ID", "Name", "Code", "Code", addItems, requestorId, ctx);
                 if (updItems.Any())
                     await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Room, logs, requestorId, ctx);
+                await ctx.SaveChangesAsync();
 
                 result.UpsertCounts.Add(new NORLAVEX_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });
 

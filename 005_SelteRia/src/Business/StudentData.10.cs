@@ -75,13 +75,13 @@ namespace SelteRia.Business
                     }
                 }
 
+                // The log entries are added to the primary context and saved with the archive.
+                await Logging.Log.MultiLog(Logging.Log.Operation.Archive, Logging.Log.DataType.Student,null,null,"StudentID", "{Person.FirstName} {Person.LastName}", "Code", "Code", allStudents, requestorId, db);
+
                 // remove students
                 await db.SaveChangesAsync();
                 // The primary changes are committed first, and the two saves share no transaction.
                 await authDb.SaveChangesAsync();
-
-                // The log runs after both saves and needs the primary context still open.
-                await Logging.Log.MultiLog(Logging.Log.Operation.Archive, Logging.Log.DataType.Student,null,null,"StudentID", "{Person.FirstName} {Person.LastName}", "Code", "Code", allStudents, requestorId, db);
             }
 
             // update orders

@@ -276,6 +276,7 @@ public partial class StudentData
                 requestorId,
                 _DB
             );
+            await _DB.SaveChangesAsync();
 
             // Skipped records appear only in SkippedItems and are not part of these counts.
             result.UpsertCounts.Add(new() { Name = ItemType, InsertCount = newItems.Count(), UpdateCount = updatedItems.Count() });

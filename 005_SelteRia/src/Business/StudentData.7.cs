@@ -301,6 +301,7 @@ namespace SelteRia.Business
                 if (addItems.Any()) await Log.MultiLog(Log.Operation.Add, Log.DataType.Student, idField: nameof(DBData.Primary.Model.Student.StudentID), nameField: $"{{{nameof(DBData.Primary.Model.Student.Person)}.{nameof(DBData.Primary.Model.Student.Person.FirstName)}}} {{{nameof(DBData.Primary.Model.Student.Person)}.{nameof(DBData.Primary.Model.Student.Person.LastName)}}}", codeField: nameof(DBData.Primary.Model.Student.Code), fieldName: nameof(DBData.Primary.Model.Student.Code), items: addItems, userId: requestorId);
                 // Edits are logged through the change sets gathered before the save.
                 if (updItems.Any()) await Log.LogTypedChangeSet<DbModel.Student>(Log.Operation.Edit, Log.DataType.Student, logs, requestorId, ctx);
+                await ctx.SaveChangesAsync();
 
                 // Compile Import Log result
                 result.UpsertCounts.Add(new NORLAVEX_UpsertCount()

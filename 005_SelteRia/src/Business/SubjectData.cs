@@ -577,14 +577,14 @@ namespace SelteRia.Business
                 // Insert new items
                 if (addItems.Any())
                 {
-                    await ctx.SaveChangesAsync();
                     await Log.MultiLog(Log.Operation.Add, Log.DataType.Subject, null, null, "ID", "Name", "Code", "Code", addItems, requestorId, ctx);
+                    await ctx.SaveChangesAsync();
                 }
                 // Update old items
                 if (updItems.Any())
                 {
-                    await ctx.SaveChangesAsync();
                     await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Subject, logs, requestorId, ctx);
+                    await ctx.SaveChangesAsync();
                 }
                 // Prepare result set
                 result.UpsertCounts.Add(new NORLAVEX_UpsertCount()
@@ -766,14 +766,14 @@ namespace SelteRia.Business
                 // Insert new items
                 if (addItems.Any())
                 {
-                    await ctx.SaveChangesAsync();
                     await Log.MultiLog(Log.Operation.Add, Log.DataType.Subject, null, null, "ID", "Name", "Code", "Code", addItems, requestorId, ctx);
+                    await ctx.SaveChangesAsync();
                 }
                 // Update old items
                 if (updItems.Any())
                 {
-                    await ctx.SaveChangesAsync();
                     await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Subject, logs, requestorId, ctx);
+                    await ctx.SaveChangesAsync();
                 }
                 // Prepare result set
                 result.UpsertCounts.Add(new NORLAVEX_UpsertCount()

@@ -153,10 +153,9 @@ namespace SelteRia.Business
                     }
                 }
 
-                await ctx.SaveChangesAsync();
-                // Logging runs after the save, so the entries are written only if the recycle
-                // succeeded.
+                // The log entries are added to this context and saved with the recycle.
                 await SelteRia.Logging.Log.MultiLog(Operation.Recycle, DataType.Teacher, null, null, "TeacherID", "{Person.FirstName} {Person.LastName}", "Code", "Code", items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }
         }
 
@@ -188,8 +187,8 @@ namespace SelteRia.Business
                     }
                 }
 
-                await ctx.SaveChangesAsync();
                 await SelteRia.Logging.Log.MultiLog(Operation.Restore, DataType.Teacher, null, null, "TeacherID", "{Person.FirstName} {Person.LastName}", "Code", "Code", items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }        
         }
     }

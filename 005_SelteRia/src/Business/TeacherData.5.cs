@@ -216,6 +216,7 @@ namespace SelteRia.Business
                 // have the same count.
                 if (updItems.Any())
                     await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Teacher, logs, requestorId, ctx);
+                await ctx.SaveChangesAsync();
                 result.UpsertCounts.Add(new NORLAVEX_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });
             }
             //re-ordering

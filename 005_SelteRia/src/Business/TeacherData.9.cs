@@ -52,12 +52,12 @@ namespace SelteRia.Business
                 }
 
 
+                await Log.MultiLog(Operation.Archive, DataType.Teacher, null, null, nameof(SelteRia.DBData.Primary.Model.Teacher.TeacherID), "{Person.FirstName} {Person.LastName}", "Code", nameof(SelteRia.DBData.Primary.Model.Teacher.Code), teachers, requestorId, context);
+
                 // The primary changes are saved first and the auth removals separately after them,
                 // so the two saves do not commit together.
                 await context.SaveChangesAsync();
                 await authContext.SaveChangesAsync();
-                
-                await Log.MultiLog(Operation.Archive, DataType.Teacher, null, null, nameof(SelteRia.DBData.Primary.Model.Teacher.TeacherID), "{Person.FirstName} {Person.LastName}", "Code", nameof(SelteRia.DBData.Primary.Model.Teacher.Code), teachers, requestorId, context);
             }
 
             // The school ordering is refreshed only after both contexts have saved and been

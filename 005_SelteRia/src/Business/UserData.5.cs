@@ -114,9 +114,9 @@ namespace SelteRia.Business
                     item.Person.RecycledOn = ZenvaFen.DatesAndTimes.Now;
                     item.Person.RecycledBy = requestorId;
                 }
-                await ctx.SaveChangesAsync();
-                // Logging runs after SaveChanges, so the recycle is stored even if logging fails.
+                // The log entries are added to this context and saved with the recycle.
                 await Log.MultiLog(Log.Operation.Recycle, Log.DataType.User, null, null, "UserID", "{Person.FirstName} {Person.LastName}", "Username", "Username", items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }
         }
 
@@ -138,8 +138,8 @@ namespace SelteRia.Business
                     item.Person.RecycledOn = null;
                     item.Person.RecycledBy = null;
                 }
-                await ctx.SaveChangesAsync();
                 await Log.MultiLog(Log.Operation.Restore, Log.DataType.User, null, null, "UserID", "{Person.FirstName} {Person.LastName}", "Username", "Username", items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }
         }
 

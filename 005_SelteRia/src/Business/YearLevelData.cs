@@ -299,10 +299,9 @@ public class YearLevelData
             var items = await ctx.YearLevels.Where(a => ids.Contains(a.ID)).ToArrayAsync();
             foreach (var item in items) item.IsDeleted = true;
 
-            await ctx.SaveChangesAsync();
-
-            // Logged after the save, so each entry reflects the row as stored.
             await Logging.Log.MultiLog(Logging.Log.Operation.Delete, Logging.Log.DataType.YearLevel, null, null, "ID", "Name", "Code", "Code", items, requestorId, ctx);
+
+            await ctx.SaveChangesAsync();
         }
 
         // Called with no items, because the deleted rows have left the active set and only the
@@ -335,9 +334,9 @@ public class YearLevelData
                 item.IsArchived = true;
             }
 
-            await ctx.SaveChangesAsync();
-
             await Logging.Log.MultiLog(Logging.Log.Operation.Archive, Logging.Log.DataType.YearLevel, null, null, "ID", "Name", "Code", "Code", items, requestorId, ctx);
+
+            await ctx.SaveChangesAsync();
         }
 
         // Archived rows are left out of UpdateOrders, so the active rows are renumbered without
@@ -466,6 +465,8 @@ public class YearLevelData
             if (addItems.Any()) await Logging.Log.MultiLog(Logging.Log.Operation.Add, Logging.Log.DataType.YearLevel, null, null, "ID", "Name", "Code", "Code", addItems, requestorId, ctx);
 
             if (updItems.Any()) await Logging.Log.LogTypedChangeSet(Logging.Log.Operation.Edit, Logging.Log.DataType.YearLevel, logs, requestorId, ctx);
+
+            await ctx.SaveChangesAsync();
 
             // Build the result
             result.UpsertCounts.Add(new Model.NORLAVEX_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });
