@@ -102,10 +102,14 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
 
         var teacher = (await As(session, () => BrataZo.Client.Teachers.Add([new Teacher { Code = "ABR", Title = "Ms", FirstName = "Ann", LastName = "Brown", Gender = "F", Emails = [], Addresses = [], Numbers = [] }]))).Single();
         Assert.True(await As(session, () => BrataZo.Client.Teachers.TeacherCodeInUse("ABR", 0)));
+        Assert.False(await As(session, () => BrataZo.Client.Teachers.TeacherCodeInUse("ABR", teacher.PersonID)));
         await As(session, () => BrataZo.Client.Teachers.Recycle([teacher.ID]));
         Assert.DoesNotContain(await As(session, () => BrataZo.Client.Teachers.List()), t => t.ID == teacher.ID);
         await As(session, () => BrataZo.Client.Teachers.Restore([teacher.ID]));
         Assert.Contains(await As(session, () => BrataZo.Client.Teachers.List()), t => t.ID == teacher.ID && t.LastName == "Brown");
+        var log = await As(session, () => BrataZo.Client.Logs.GetLogData(BrataZo.Services.DataType.Teacher, 0, 50));
+        Assert.Contains(log, e => e.Message.StartsWith("Teacher Ann ") && e.Message.EndsWith(" Brown (ABR) was recycled"));
+        Assert.Contains(log, e => e.Message.StartsWith("Teacher Ann ") && e.Message.EndsWith(" Brown (ABR) was restored"));
 
         await As(session, () => BrataZo.Client.Teachers.Archive([teacher.ID]));
         Assert.Contains(await As(session, () => BrataZo.Client.Teachers.Archives()), t => t.ID == teacher.ID);
@@ -122,6 +126,7 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         await As(session, () => BrataZo.Client.Students.Update([student]));
 
         Assert.True(await As(session, () => BrataZo.Client.Students.StudentCodeInUse("S100", 0)));
+        Assert.False(await As(session, () => BrataZo.Client.Students.StudentCodeInUse("S100", student.PersonID)));
         Assert.Equal(before + 1, await As(session, () => BrataZo.Client.Students.Count()));
         Assert.Contains(await As(session, () => BrataZo.Client.Students.List()), s => s.ID == student.ID && s.LastName == "Stoner");
     }
