@@ -194,6 +194,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 					int? dofId = fileId ?? edId;
 					await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, schoolId, db);
+					await db.SaveChangesAsync();
 				}
 			}
 
@@ -253,6 +254,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 					int? dofId = fileId ?? edId;
 					await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, schoolId, db);
+					await db.SaveChangesAsync();
 				}
 			}
 			return results;
@@ -344,6 +346,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 							dofId = fileId ?? edId;
 							await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, item.SchoolID, db);
+							await db.SaveChangesAsync();
 						}
 					}
 				}
@@ -428,6 +431,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 							dofId = fileId ?? edId;
 							await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, item.SchoolID, db);
+							await db.SaveChangesAsync();
 						}
 					}
 				}
@@ -467,14 +471,13 @@ namespace SelteRia.Business.DailyOrganiser
 						data.EditedOn = DatesAndTimes.Now;
 						data.EditedBy = requestorId;
 
-						await db.SaveChangesAsync();
-
 						// update change log
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
 						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(0, null, null, null);
 
 						logChanges.Add(logChangeTrail);
 						await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
+						await db.SaveChangesAsync();
 					}
 				}
 			}
@@ -506,14 +509,13 @@ namespace SelteRia.Business.DailyOrganiser
 						data.EditedOn = DatesAndTimes.Now;
 						data.EditedBy = requestorId;
 
-						await db.SaveChangesAsync();
-
 						// update change log
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
 						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(0, null, null, null);
 
 						logChanges.Add(logChangeTrail);
 						await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
+						await db.SaveChangesAsync();
 					}
 				}
 			}
@@ -546,10 +548,10 @@ namespace SelteRia.Business.DailyOrganiser
 						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(data.Id, null, null, null);
 
 						db.DO_CalendarActivityTeacherRoomLinks.Remove(data);
-						await db.SaveChangesAsync();
 
 						logChanges.Add(logChangeTrail);
 						await Log.LogTypedChangeSet(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
+						await db.SaveChangesAsync();
 					}
 				}
 			}
@@ -580,10 +582,10 @@ namespace SelteRia.Business.DailyOrganiser
 						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(data.Id, null, null, null);
 
 						db.DO_CalendarActivityTeacherRoomLinks.Remove(data);
-						await db.SaveChangesAsync();
 
 						logChanges.Add(logChangeTrail);
 						await Log.LogTypedChangeSet(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
+						await db.SaveChangesAsync();
 					}
 				}
 			}

@@ -190,12 +190,12 @@ public class ConstraintData
             item.RecycledOn = ZenvaFen.DatesAndTimes.Now;
             item.RecycledBy = requestorId;
         }
-        await ctx.SaveChangesAsync();
 
         await Log.MultiLog(Log.Operation.Recycle, Log.DataType.SOConstraint,
             ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID,
             "ID", "Note", "Type", "Type",
             items, requestorId, db: ctx);
+        await ctx.SaveChangesAsync();
     }
 
     public static async Task RestoreConstraints(IEnumerable<long> constraintIds, int requestorId)
@@ -210,12 +210,12 @@ public class ConstraintData
             item.RecycledOn = null;
             item.RecycledBy = null;
         }
-        await ctx.SaveChangesAsync();
 
         await Log.MultiLog(Log.Operation.Restore, Log.DataType.SOConstraint,
             ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID,
             "ID", "Note", "Type", "Type",
             items, requestorId, db: ctx);
+        await ctx.SaveChangesAsync();
     }
 
     public static async Task DeleteConstraints(IEnumerable<long> constraintIds, int requestorId)
@@ -230,13 +230,12 @@ public class ConstraintData
         // never recycled.
         ctx.SO_Constraints.RemoveRange(items);
 
-        await ctx.SaveChangesAsync();
-
-        // The log runs after the rows are removed; it relies on the loaded entities still holding
-        // their values in memory.
+        // The log entries are added to this context and saved with the removal; the loaded
+        // entities still hold their values in memory.
         await Log.MultiLog(Log.Operation.Delete, Log.DataType.SOConstraint,
             ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID,
             "ID", "Note", "Type", "Type",
             items, requestorId, db: ctx);
+        await ctx.SaveChangesAsync();
     }
 }

@@ -158,10 +158,10 @@ namespace SelteRia.Business.StudentOptions
                     item.RecycledBy = requestorId;
                 }
 
-                await ctx.SaveChangesAsync();
-                // The log follows the save, so a failed save leaves no recycle entry.
+                // The log entries are added to this context and saved with the recycle.
                 await Log.MultiLog(Log.Operation.Recycle, Log.DataType.SOLine, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Name",
                     "Code", "Code", items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }
         }
 
@@ -180,9 +180,9 @@ namespace SelteRia.Business.StudentOptions
                     item.RecycledBy = null;
                 }
 
-                await ctx.SaveChangesAsync();
                 await Log.MultiLog(Log.Operation.Restore, Log.DataType.SOLine, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Name",
                     "Code", "Code", items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }
         }
 
@@ -195,11 +195,11 @@ namespace SelteRia.Business.StudentOptions
                     .ToArrayAsync();
                 // A hard delete, unlike RecycleLines; the rows cannot be restored afterwards.
                 ctx.SO_Lines.RemoveRange(items);
-                await ctx.SaveChangesAsync();
-                // The removed entities are still in memory, so their ID, Name and Code can be
-                // logged after the save.
+                // The removed entities still hold their ID, Name and Code; the log entries are
+                // saved with the removal.
                 await Log.MultiLog(Log.Operation.Delete, Log.DataType.SOLine, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Name",
                     "Code", "Code", items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }
         }
 

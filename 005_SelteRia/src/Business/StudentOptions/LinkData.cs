@@ -142,11 +142,11 @@ namespace SelteRia.Business.StudentOptions
                 // error.
                 var items = await ctx.SO_SOLinks.Where(a => linkIds.Contains(a.ID)).ToArrayAsync();
                 ctx.SO_SOLinks.RemoveRange(items);
-                await ctx.SaveChangesAsync();
 
-                // Logging runs after the save but still uses the rows loaded before removal, so
-                // their values are still available for the entry.
+                // The log uses the rows loaded before removal, so their values are still
+                // available for the entry, and is saved with the removal.
                 await Log.MultiLog(Log.Operation.Delete, Log.DataType.SOLink, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "SO_LinkID", "SO_LinkID", "SO_LinkID", items, requestorId,ctx);
+                await ctx.SaveChangesAsync();
             }
         }
     }

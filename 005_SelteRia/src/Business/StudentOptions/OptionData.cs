@@ -351,8 +351,8 @@ public class OptionData
             item.RecycledOn = ZenvaFen.DatesAndTimes.Now;
             item.RecycledBy = requestorId;
         }
-        await ctx.SaveChangesAsync();
         await Log.MultiLog(Log.Operation.Recycle, Log.DataType.SOOption, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Name", "Code", "Code", items, userId: requestorId, db: ctx);
+        await ctx.SaveChangesAsync();
     }
 
     public static async Task RestoreOptions(IEnumerable<long> optionIds, int requestorId)
@@ -366,8 +366,8 @@ public class OptionData
             item.RecycledOn = null;
             item.RecycledBy = null;
         }
-        await ctx.SaveChangesAsync();
         await Log.MultiLog(Log.Operation.Restore, Log.DataType.SOOption, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Name", "Code", "Code", items, userId: requestorId, db: ctx);
+        await ctx.SaveChangesAsync();
     }
 
     public static async Task DeleteOptions(IEnumerable<long> optionIds, int requestorId)
@@ -377,7 +377,7 @@ public class OptionData
         using var ctx = new TDSContext(TDSContext.ConnectionType.Primary);
         var items = await ctx.SO_Options.Where(a => optionIds.Contains(a.ID)).ToArrayAsync();
         ctx.SO_Options.RemoveRange(items);
-        await ctx.SaveChangesAsync();
         await Log.MultiLog(Log.Operation.Delete, Log.DataType.SOOption, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Name", "Code", "Code", items, userId: requestorId, db: ctx);
+        await ctx.SaveChangesAsync();
     }
 }

@@ -296,9 +296,8 @@ namespace SelteRia.Business.StudentOptions
                     item.RecycledOn = DatesAndTimes.Now;
                     item.RecycledBy = requestorId;
                 }
-                // Saving before the log means recycled rows are stored even if logging fails.
-                await ctx.SaveChangesAsync();
-                // When no IDs matched, FirstOrDefault yields a null file ID.
+                // The log entries are added to this context and saved with the recycle. When no
+                // IDs matched, FirstOrDefault yields a null file ID.
                 await Log.MultiLog(
                     Log.Operation.Recycle,
                     Log.DataType.SOSubject,
@@ -310,6 +309,7 @@ namespace SelteRia.Business.StudentOptions
                     "Code", items,
                     requestorId,
                     ctx);
+                await ctx.SaveChangesAsync();
             }
         }
 
@@ -350,7 +350,6 @@ namespace SelteRia.Business.StudentOptions
                     item.RecycledOn = null;
                     item.RecycledBy = null;
                 }
-                await ctx.SaveChangesAsync();
                 await Log.MultiLog(
                     Log.Operation.Restore,
                     Log.DataType.SOSubject,
@@ -362,6 +361,7 @@ namespace SelteRia.Business.StudentOptions
                     "Code", items,
                     requestorId,
                     ctx);
+                await ctx.SaveChangesAsync();
             }
         }
 
@@ -415,8 +415,9 @@ namespace SelteRia.Business.StudentOptions
                         ctx.SO_Subjects.RemoveRange(items);
 
                         await ctx.SaveChangesAsync();
-                        // The log runs after the save. When no IDs matched, FirstOrDefault yields
-                        // a null file ID.
+                        // The log runs after the save, so a pass that hits a conflict adds no
+                        // entries, and a second save stores them. When no IDs matched,
+                        // FirstOrDefault yields a null file ID.
                         await Log.MultiLog(
                             Log.Operation.Delete,
                             Log.DataType.SOSubject,
@@ -429,6 +430,7 @@ namespace SelteRia.Business.StudentOptions
                             items,
                             requestorId,
                             ctx);
+                        await ctx.SaveChangesAsync();
                         // This is set only after both the save and the log have succeeded. Any
                         // exception other than a concurrency conflict leaves the loop and
                         // propagates.
@@ -568,8 +570,6 @@ namespace SelteRia.Business.StudentOptions
                 // Options are tracked together with their subjects and saved in the same call.
                 await ctx.SO_Options.AddRangeAsync(options);
 
-                // Complete
-                await ctx.SaveChangesAsync();
                 // The Subject entities, not the plan rows, are what get logged for the import.
                 await Log.MultiLog(
                     Log.Operation.Add,
@@ -582,6 +582,8 @@ namespace SelteRia.Business.StudentOptions
                     "Code", items,
                     requestorId,
                     ctx);
+                // Complete
+                await ctx.SaveChangesAsync();
                 // These queries run after the save, so the returned rows carry database IDs. They
                 // select by SubjectID within the plan, which ties them to the subjects just
                 // imported.

@@ -158,11 +158,11 @@ namespace SelteRia.Business.StudentOptions
                 var items = await ctx.SO_Views.Where(a => viewIds.Contains(a.ID)).ToArrayAsync();
 
                 ctx.SO_Views.RemoveRange(items);
-                await ctx.SaveChangesAsync();
 
-                // Logs after the delete, using the rows loaded beforehand; an empty selection logs
+                // Logs the rows loaded beforehand, saved with the delete; an empty selection logs
                 // no file id.
                 await Log.MultiLog(Log.Operation.Delete, Log.DataType.SOView, ImportExport.FileType.StudentOptions, items.FirstOrDefault()?.SO_FileID, "ID", "Field", "View", "View", items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }
         }
     }

@@ -34,8 +34,8 @@ namespace SelteRia.Business.WebPreferences
                 var ids = (await context.Students.Where(a => studentIds.Contains(a.StudentID)).ToArrayAsync());
                 var wpStudents = ids.Select(s => new SelteRia.DBData.Primary.Model.WP_Student() { StudentID = s.StudentID, WP_FileID = fileId, YearLevel = s.YearLevel, HomeGroup = s.HomeGroup, House = s.House, RollClass = s.RollClass, ConfirmationRequired = true, CreatedOn = ZenvaFen.DatesAndTimes.Now, CreatedBy = requestorId, EditedOn = ZenvaFen.DatesAndTimes.Now, EditedBy = requestorId });
                 await context.WP_Students.AddRangeAsync(wpStudents);
-                await context.SaveChangesAsync();
                 await SelteRia.Logging.Log.MultiLog(SelteRia.Logging.Log.Operation.Add, SelteRia.Logging.Log.DataType.WPStudent, ImportExport.FileType.PreferencesManager, fileId, "StudentID", "Name", "Code", "Code", ids, requestorId, context);
+                await context.SaveChangesAsync();
                 var intIds = ids.Select(a => a.StudentID).ToArray();
 
                 return (await context.WP_Students

@@ -256,11 +256,10 @@ namespace SelteRia.Business.WebPreferences {
 					item.RecycledBy = requestorId;
 				}
 
-				await ctx.SaveChangesAsync();
-
-				// The log is written after the save and this context is never saved again, so
-				// whether the entry persists depends on MultiLog itself.
+				// The log entries are added to this context and saved with the recycle.
 				await Log.MultiLog(Log.Operation.Recycle, Log.DataType.WPSubject, FileType.PreferencesManager, items.FirstOrDefault()?.WP_FileID, $"ID", $"{{Subject.Name}}", "ID", $"ID", items, requestorId, ctx);
+
+				await ctx.SaveChangesAsync();
 			}
 		}
 
@@ -279,9 +278,9 @@ namespace SelteRia.Business.WebPreferences {
 					item.RecycledBy = null;
 				}
 
-				await ctx.SaveChangesAsync();
-
 				await Log.MultiLog(Log.Operation.Restore, Log.DataType.WPSubject, FileType.PreferencesManager, items.FirstOrDefault()?.WP_FileID, $"ID", $"{{Subject.Name}}", "ID", $"ID", items, requestorId, ctx);
+
+				await ctx.SaveChangesAsync();
 			}
 		}
 
@@ -297,9 +296,9 @@ namespace SelteRia.Business.WebPreferences {
 				// remain.
 				ctx.WP_Subjects.RemoveRange(items);
 
-				await ctx.SaveChangesAsync();
-
 				await Log.MultiLog(Log.Operation.Delete, Log.DataType.WPSubject, FileType.PreferencesManager, items.FirstOrDefault()?.WP_FileID, $"ID", $"{{Subject.Name}}", "ID", $"ID", items, requestorId, ctx);
+
+				await ctx.SaveChangesAsync();
 			}
 		}
 
