@@ -443,8 +443,8 @@ namespace SelteRia.Business
                 await ctx.SaveChangesAsync();
 
                 // The log runs after the save on the same context and takes its name from the
-                // ContactNavigation path.
-                await Log.MultiLog(Log.Operation.Recycle, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{ContactNavigation.FirstName} {ContactNavigation.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
+                // Person path.
+                await Log.MultiLog(Log.Operation.Recycle, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{Person.FirstName} {Person.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
             }
         }
         public static async Task RestoreContacts(IEnumerable<int> contactIds, int requestorId)
@@ -469,7 +469,7 @@ namespace SelteRia.Business
 
                 await ctx.SaveChangesAsync();
 
-                await Log.MultiLog(Log.Operation.Restore, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{ContactNavigation.FirstName} {ContactNavigation.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
+                await Log.MultiLog(Log.Operation.Restore, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{Person.FirstName} {Person.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
             }
         }
         public static async Task DeleteContacts(IEnumerable<int> contactIds, int requestorId)
@@ -492,7 +492,7 @@ namespace SelteRia.Business
 
                 await ctx.SaveChangesAsync();
 
-                await Log.MultiLog(Log.Operation.Delete, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{ContactNavigation.FirstName} {ContactNavigation.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
+                await Log.MultiLog(Log.Operation.Delete, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{Person.FirstName} {Person.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
             }
         }
         #endregion
