@@ -479,6 +479,22 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
+    public async Task Contact_RecycledRestoredDeleted_IsInTheChangeLogByItsPersonsName()
+    {
+        // An administrator: a contact's person has no school link of its own, which the teacher's access check asks for.
+        var session = await Server.SignIn(Server.AdminUsername, Server.AdminPassword);
+        var contact = (await As(session, () => BrataZo.Client.Contacts.Add([new Contact { OwnerID = Server.PersonId, FirstName = "Cal", LastName = "Carer", Gender = "M", Emails = [new EmailAddress { Address = "cal@home.example", Primary = true }], Addresses = [], Numbers = [] }]))).Single();
+
+        await As(session, () => BrataZo.Client.Contacts.Recycle([contact.ID]));
+        await As(session, () => BrataZo.Client.Contacts.Restore([contact.ID]));
+        await As(session, () => BrataZo.Client.Contacts.Delete([contact.ID]));
+
+        var log = await As(session, () => BrataZo.Client.Logs.GetLogData(BrataZo.Services.DataType.Contact, 0, 50));
+        foreach (var done in new[] { "recycled", "restored", "deleted" })
+            Assert.Contains(log, e => e.Message.StartsWith("Contact Cal ") && e.Message.EndsWith($" Carer ({contact.ID}) was {done}"));
+    }
+
+    [Fact]
     public async Task SchoolResourceFind_ReadsTheSchoolsOwnLiveResource()
     {
         var session = await Server.SignIn();

@@ -440,11 +440,10 @@ namespace SelteRia.Business
                     item.Person.RecycledBy = requestorId;
                 }
 
-                await ctx.SaveChangesAsync();
-
-                // The log runs after the save on the same context and takes its name from the
-                // Person path.
+                // The log is added to this context, takes its name from the Person path and is
+                // saved with the recycle.
                 await Log.MultiLog(Log.Operation.Recycle, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{Person.FirstName} {Person.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }
         }
         public static async Task RestoreContacts(IEnumerable<int> contactIds, int requestorId)
@@ -467,9 +466,8 @@ namespace SelteRia.Business
                     item.Person.RecycledBy = null;
                 }
 
-                await ctx.SaveChangesAsync();
-
                 await Log.MultiLog(Log.Operation.Restore, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{Person.FirstName} {Person.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }
         }
         public static async Task DeleteContacts(IEnumerable<int> contactIds, int requestorId)
@@ -490,9 +488,8 @@ namespace SelteRia.Business
                     ctx.People.Remove(item.Person);
                 }
 
-                await ctx.SaveChangesAsync();
-
                 await Log.MultiLog(Log.Operation.Delete, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{Person.FirstName} {Person.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
+                await ctx.SaveChangesAsync();
             }
         }
         #endregion
