@@ -174,6 +174,11 @@ public class ModuleTests
         Assert.Equal(2, (await As(session, () => StudentOptions.Option_List(file.ID))).Count());
         Assert.Equal("Blue", listed.House);
         Assert.Equal(0, await As(session, () => StudentOptions.Student_Count(file.ID)));
+        // A subject deleted from the file goes with its option, and the change log names it.
+        await As(session, () => StudentOptions.Subject_Delete(file.ID, [subjects.Subjects.Single(a => a.SubjectID == addedId).ID]));
+        Assert.Equal([subjectId], (await As(session, () => StudentOptions.Subject_List(file.ID))).Select(a => a.SubjectID));
+        Assert.Single(await As(session, () => StudentOptions.Option_List(file.ID)));
+        Assert.Contains(await As(session, () => BrataZo.Client.Logs.GetLogData(DataType.SOSubject, 0, 50)), e => e.Message == "SOSubject History was deleted");
     }
 
     /// <summary>

@@ -410,6 +410,7 @@ namespace SelteRia.Business.StudentOptions
 
                         // Delete the subjects
                         DBData.Primary.Model.SO_Subject[] items = await ctx.SO_Subjects
+                            .Include(a => a.Subject)
                             .Where(a => subjectIds.Contains(a.ID))
                             .ToArrayAsync();
                         ctx.SO_Subjects.RemoveRange(items);
