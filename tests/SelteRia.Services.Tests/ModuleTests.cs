@@ -138,8 +138,11 @@ public class ModuleTests
         subject.Name = "History";
         subject = Assert.Single(await As(session, () => PreferencesManager.Subject_Add(file.Id, [subject])));
         var student = Assert.Single(await As(session, () => PreferencesManager.Student_Import(file.Id, [studentId])));
-        // The student's parent, whose e-mail the export carries.
-        await As(session, () => BrataZo.Client.Contacts.Add([new SelteRia.Model.Contact { OwnerID = student.PersonID, FirstName = "Pat", LastName = "Parent", Gender = "F", Emails = [new SelteRia.Model.EmailAddress { Address = "pat@home.example", Primary = true }], Addresses = [], Numbers = [] }]));
+        // The student's parent, whose e-mail the export carries, and a contact recycled (by an administrator: a contact's
+        // person has no school link of its own), whose e-mail it leaves out.
+        var contacts = await As(session, () => BrataZo.Client.Contacts.Add([new SelteRia.Model.Contact { OwnerID = student.PersonID, FirstName = "Pat", LastName = "Parent", Gender = "F", Emails = [new SelteRia.Model.EmailAddress { Address = "pat@home.example", Primary = true }], Addresses = [], Numbers = [] },
+            new SelteRia.Model.Contact { OwnerID = student.PersonID, FirstName = "Ray", LastName = "Former", Gender = "M", Emails = [new SelteRia.Model.EmailAddress { Address = "ray@home.example", Primary = true }], Addresses = [], Numbers = [] }]));
+        await As(await Server.SignIn(Server.AdminUsername, Server.AdminPassword), () => BrataZo.Client.Contacts.Recycle([contacts.Single(c => c.FirstName == "Ray").ID]));
         var group = Assert.Single(await As(session, () => PreferencesManager.Group_Add([new WP_Group { Code = "G1", Name = "Group 1", PreferenceTotal = 1 }], file.Id)));
         var receipt = new WP_Receipt { FileID = file.Id, Type = SelteRia.Model.WebPreferences.WP_Receipt.ReceiptTypes.Preference, Preferences = [new WP_Preference { FileID = file.Id, GroupID = group.Id, SubjectID = subject.ID, Order = 1 }] };
         await As(session, () => PreferencesManager.AddReceipt(student.ID, receipt));
@@ -149,6 +152,7 @@ public class ModuleTests
         Assert.Contains($"<Code>{subject.Code}</Code>", System.Text.Encoding.UTF8.GetString(exported));
         Assert.Contains("<Option>", System.Text.Encoding.UTF8.GetString(exported));
         Assert.Contains("<ParentEmail1>pat@home.example</ParentEmail1>", System.Text.Encoding.UTF8.GetString(exported));
+        Assert.DoesNotContain("ray@home.example", System.Text.Encoding.UTF8.GetString(exported));
         Assert.Equal(1, await As(session, () => PreferencesManager.Student_Count(file.Id)));
     }
 

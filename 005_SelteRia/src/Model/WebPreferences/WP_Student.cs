@@ -150,11 +150,13 @@ namespace SelteRia.Model.WebPreferences
 
         /// <summary>
         /// Relies on Student, Person and the receipts with their preferences being loaded. Contacts
-        /// come from the person's contacts as loaded, each with its default email as the student's.
+        /// come from the person's contacts as loaded, but for a recycled, deleted or archived
+        /// contact person (as the contact lists read them), each with its default email as the
+        /// student's.
         /// </summary>
         public WP_Student(WP_Student_Data data)
             : this(data, data.Student, data.Student.Person, data.WP_Receipts, data.WP_Receipts.SelectMany(a => a.WP_Preferences),
-                  data.Student.Person.Contacts.Select(c => new WP_StudentContact { ContactID = c.ContactID, Name = $"{c.Person.FirstName} {c.Person.LastName}",
+                  data.Student.Person.Contacts.Where(c => !c.Person.RecycledOn.HasValue && !c.Person.IsDeleted && !c.Person.IsArchived).Select(c => new WP_StudentContact { ContactID = c.ContactID, Name = $"{c.Person.FirstName} {c.Person.LastName}",
                       EmailAddress = c.Person.PersonEmailAddresses.Where(p => p.RecycledOn == null).OrderByDescending(p => p.EmailAddress.Primary).Select(p => p.EmailAddress.Address).FirstOrDefault() ?? "" }))
         {
         }
