@@ -345,7 +345,7 @@ namespace SelteRia.Business.DailyOrganiser
 							logChanges.Add(logChangeTrail);
 
 							dofId = fileId ?? edId;
-							await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, item.SchoolID, db);
+							await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
 							await db.SaveChangesAsync();
 						}
 					}
@@ -430,7 +430,7 @@ namespace SelteRia.Business.DailyOrganiser
 							logChanges.Add(logChangeTrail);
 
 							dofId = fileId ?? edId;
-							await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, item.SchoolID, db);
+							await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
 							await db.SaveChangesAsync();
 						}
 					}
@@ -548,10 +548,10 @@ namespace SelteRia.Business.DailyOrganiser
 						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(data.Id, null, null, null);
 
 						db.DO_CalendarActivityTeacherRoomLinks.Remove(data);
+						await db.SaveChangesAsync();
 
 						logChanges.Add(logChangeTrail);
 						await Log.LogTypedChangeSet(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
-						await db.SaveChangesAsync();
 					}
 				}
 			}
@@ -582,10 +582,10 @@ namespace SelteRia.Business.DailyOrganiser
 						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(data.Id, null, null, null);
 
 						db.DO_CalendarActivityTeacherRoomLinks.Remove(data);
+						await db.SaveChangesAsync();
 
 						logChanges.Add(logChangeTrail);
 						await Log.LogTypedChangeSet(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
-						await db.SaveChangesAsync();
 					}
 				}
 			}
