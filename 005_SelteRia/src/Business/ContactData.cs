@@ -440,10 +440,9 @@ namespace SelteRia.Business
                     item.Person.RecycledBy = requestorId;
                 }
 
-                // The log is added to the same context and saved with the recycle; it takes its
-                // name from the ContactNavigation path.
-                await Log.MultiLog(Log.Operation.Recycle, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{ContactNavigation.FirstName} {ContactNavigation.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
-
+                // The log is added to this context, takes its name from the Person path and is
+                // saved with the recycle.
+                await Log.MultiLog(Log.Operation.Recycle, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{Person.FirstName} {Person.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
                 await ctx.SaveChangesAsync();
             }
         }
@@ -467,8 +466,7 @@ namespace SelteRia.Business
                     item.Person.RecycledBy = null;
                 }
 
-                await Log.MultiLog(Log.Operation.Restore, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{ContactNavigation.FirstName} {ContactNavigation.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
-
+                await Log.MultiLog(Log.Operation.Restore, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{Person.FirstName} {Person.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
                 await ctx.SaveChangesAsync();
             }
         }
@@ -490,8 +488,7 @@ namespace SelteRia.Business
                     ctx.People.Remove(item.Person);
                 }
 
-                await Log.MultiLog(Log.Operation.Delete, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{ContactNavigation.FirstName} {ContactNavigation.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
-
+                await Log.MultiLog(Log.Operation.Delete, Log.DataType.Contact, null, null, nameof(DBData.Primary.Model.Contact.ContactID), "{Person.FirstName} {Person.LastName}", nameof(DBData.Primary.Model.Contact.ContactID), nameof(DBData.Primary.Model.Contact.ContactID), items, requestorId, ctx);
                 await ctx.SaveChangesAsync();
             }
         }

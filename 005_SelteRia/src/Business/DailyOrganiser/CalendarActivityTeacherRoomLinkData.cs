@@ -194,6 +194,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 					int? dofId = fileId ?? edId;
 					await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, schoolId, db);
+					await db.SaveChangesAsync();
 				}
 			}
 
@@ -253,6 +254,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 					int? dofId = fileId ?? edId;
 					await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, schoolId, db);
+					await db.SaveChangesAsync();
 				}
 			}
 			return results;
@@ -343,7 +345,8 @@ namespace SelteRia.Business.DailyOrganiser
 							logChanges.Add(logChangeTrail);
 
 							dofId = fileId ?? edId;
-							await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, item.SchoolID, db);
+							await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
+							await db.SaveChangesAsync();
 						}
 					}
 				}
@@ -427,7 +430,8 @@ namespace SelteRia.Business.DailyOrganiser
 							logChanges.Add(logChangeTrail);
 
 							dofId = fileId ?? edId;
-							await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, item.SchoolID, db);
+							await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, fileType, dofId, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
+							await db.SaveChangesAsync();
 						}
 					}
 				}
@@ -467,14 +471,13 @@ namespace SelteRia.Business.DailyOrganiser
 						data.EditedOn = DatesAndTimes.Now;
 						data.EditedBy = requestorId;
 
-						await db.SaveChangesAsync();
-
 						// update change log
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
 						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(0, null, null, null);
 
 						logChanges.Add(logChangeTrail);
 						await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
+						await db.SaveChangesAsync();
 					}
 				}
 			}
@@ -506,14 +509,13 @@ namespace SelteRia.Business.DailyOrganiser
 						data.EditedOn = DatesAndTimes.Now;
 						data.EditedBy = requestorId;
 
-						await db.SaveChangesAsync();
-
 						// update change log
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
 						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(0, null, null, null);
 
 						logChanges.Add(logChangeTrail);
 						await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
+						await db.SaveChangesAsync();
 					}
 				}
 			}
