@@ -39,6 +39,7 @@ public static class StandIn
             ["CALLANIX:MessagingDatabaseName"] = Prefix + "_messaging",
             ["CALLANIX:AuthenticationDatabaseName"] = AuthDatabase,
             ["CALLANIX:StorageMode"] = "FileSystem",
+            ["CALLANIX:MDBConnstring"] = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source={0}",
             ["UnityCore:Entries:0:Name"] = "Settings",
             ["UnityCore:Entries:0:Source"] = typeof(ISettingsProvider).AssemblyQualifiedName,
             ["UnityCore:Entries:0:Target"] = typeof(ZenvaFen.Settings.Settings).FullName,

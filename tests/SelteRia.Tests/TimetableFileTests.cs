@@ -76,12 +76,47 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
         Assert.False(await db.TT_Rooms.AnyAsync(a => a.TT_File.TDFID == fileId));
     }
 
+    [Fact]
+    public async Task TimetableFileIsMadeV8AndReadBackAsV9()
+    {
+        // An archive folder's files are converted from their own data (TDFFileManager.ExportArchive).
+        int folderId;
+        using (var db = new TDSContext(school.Name, noRetry: true))
+        {
+            var folder = new DBData.Primary.Model.Folder { SchoolID = 1, Name = "Archived Timetables", Published = true, Archive = true, CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 };
+            db.Folders.Add(folder);
+            await db.SaveChangesAsync();
+            folderId = folder.ID;
+        }
+        var teacher = new TDS_Teacher { TeacherKey = Guid.NewGuid(), Code = "ABC", FullName = new string('A', 300), PeriodsOff = true, ProposedLoad = 12.5m };
+        var start = new DateTime(2025, 2, 3);
+        var v9 = await Store(await Write(TDS_SystemFileDetails.FileVersion.V9, writer =>
+        {
+            writer.WriteTeachers([teacher, new TDS_Teacher { TeacherKey = Guid.NewGuid(), Code = "DEF", FullName = "Dee Eff" }]);
+            writer.WriteRooms([new Room { RoomCode = "R1", RoomName = "Room one", MyGuid = Guid.NewGuid() }, new Room { RoomCode = "R2", RoomName = "Room two", MyGuid = Guid.NewGuid() }]);
+            writer.WriteClasses([new SchoolClass { ClassCode = "7A", MyGuid = Guid.NewGuid(), LockUnlock = true, StartDate = start }, new SchoolClass { ClassCode = "7B", MyGuid = Guid.NewGuid() }]);
+        }), TDS_SystemFileDetails.FileVersion.V9, folderId);
+
+        var v8 = await Store(await Export(v9, TDS_SystemFileDetails.FileVersion.V8), TDS_SystemFileDetails.FileVersion.V8, folderId);
+        var name = "back.tdf9";
+        var token = Guid.NewGuid().ToString();
+        await FileAdapter.WriteDataStream(1, name, token, await Export(v8, TDS_SystemFileDetails.FileVersion.V9));
+        var back = new TDFFileReaderWriter(new XMLFileAdapter(1, name, token, NullLogger.Instance), NullLogger.Instance);
+
+        var teachers = back.ReadTeachers().OrderBy(a => a.Code).ToArray();
+        Assert.Equal(["ABC", "DEF"], teachers.Select(a => a.Code));
+        Assert.Equal((teacher.TeacherKey, teacher.FullName, true, 12.5m), (teachers[0].TeacherKey, teachers[0].FullName, teachers[0].PeriodsOff, teachers[0].ProposedLoad));
+        Assert.Equal(["R1", "R2"], back.ReadRooms().Select(a => a.RoomCode).Order());
+        var classes = back.ReadClasses().OrderBy(a => a.ClassCode).ToArray();
+        Assert.Equal(["7A", "7B"], classes.Select(a => a.ClassCode));
+        Assert.Equal((true, start), (classes[0].LockUnlock, classes[0].StartDate));
+    }
+
     /// <summary>
-    /// Writes a timetable file through its version's adapter (V9: XML, V10: JSON) over the version's blank template,
-    /// stores it as a file of the published folder (its data in the row: no storage token, Azure Blob has no stand-in
-    /// here) and publishes it step by step as the worker does on each queued message.
+    /// The bytes of a timetable file written through its version's adapter (V9: XML, V10: JSON) over the version's
+    /// blank template.
     /// </summary>
-    async Task<int> Publish(TDS_SystemFileDetails.FileVersion version, Action<TDFFileReaderWriter> write)
+    static async Task<byte[]> Write(TDS_SystemFileDetails.FileVersion version, Action<TDFFileReaderWriter> write)
     {
         var logger = NullLogger.Instance;
         var token = Guid.NewGuid().ToString();
@@ -89,29 +124,44 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
         await FileAdapter.WriteDataStream(1, name, token, version == TDS_SystemFileDetails.FileVersion.V9 ? SystemIO.GetBlankTDF9() : SystemIO.GetBlankTFX());
         using (var writer = new TDFFileReaderWriter(version == TDS_SystemFileDetails.FileVersion.V9 ? new XMLFileAdapter(1, name, token, logger) : new JSONFileAdapter(1, name, token, logger), logger))
             write(writer);
-        byte[] data;
-        using (var stream = await FileAdapter.ReadDataStream(1, name, token))
-        using (var copy = new MemoryStream())
-        {
-            await stream.CopyToAsync(copy);
-            data = copy.ToArray();
-        }
+        using var stream = await FileAdapter.ReadDataStream(1, name, token);
+        using var copy = new MemoryStream();
+        await stream.CopyToAsync(copy);
+        return copy.ToArray();
+    }
 
+    /// <summary>
+    /// Stores a timetable file in a folder, its data in the row (no storage token, Azure Blob has no stand-in here).
+    /// </summary>
+    async Task<int> Store(byte[] data, TDS_SystemFileDetails.FileVersion version, int folderId)
+    {
         ZenvaFen.Session.SessionAccess.Set("Database", school.Name);
-        int fileId;
-        using (var db = new TDSContext(school.Name, noRetry: true))
-        {
-            var row = new DBData.Primary.Model.TDFX { SchoolID = 1, FolderID = school.FolderID, Name = name, DisplayName = "test", FileData = data, Version = (int)version, NeedsPublish = true, PublishedBy = 1, CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 };
-            db.TDFXes.Add(row);
-            await db.SaveChangesAsync();
-            fileId = row.ID;
-        }
+        using var db = new TDSContext(school.Name, noRetry: true);
+        var row = new DBData.Primary.Model.TDFX { SchoolID = 1, FolderID = folderId, Name = version switch { TDS_SystemFileDetails.FileVersion.V8 => "test.tdfx", TDS_SystemFileDetails.FileVersion.V9 => "test.tdf9", _ => "test.tfx" }, DisplayName = "test", FileData = data, Version = (int)version, NeedsPublish = true, PublishedBy = 1, CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 };
+        db.TDFXes.Add(row);
+        await db.SaveChangesAsync();
+        return row.ID;
+    }
 
+    /// <summary>The file made in another version by its file manager.</summary>
+    static async Task<byte[]> Export(int fileId, TDS_SystemFileDetails.FileVersion version)
+    {
+        using var manager = new TDFFileManager(fileId, true, 1, null, NullLogger.Instance) { MaskVersion = version };
+        return await manager.Get();
+    }
+
+    /// <summary>
+    /// Stores a written timetable file in the published folder and publishes it step by step as the worker does on
+    /// each queued message.
+    /// </summary>
+    async Task<int> Publish(TDS_SystemFileDetails.FileVersion version, Action<TDFFileReaderWriter> write)
+    {
+        var fileId = await Store(await Write(version, write), version, school.FolderID);
         int? stage;
         var steps = 0;
         do
         {
-            await new TDFFileManager(fileId, true, 1, null, logger).Publish();
+            await new TDFFileManager(fileId, true, 1, null, NullLogger.Instance).Publish();
             using var db = new TDSContext(school.Name, noRetry: true);
             stage = (await db.TDFXes.SingleAsync(a => a.ID == fileId)).PublishStatus;
         }
