@@ -79,11 +79,11 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
     [Fact]
     public async Task TimetableFileIsMadeV8AndReadBackAsV9()
     {
-        // An archive folder's files are converted from their own data (TDFFileManager.ExportArchive).
+        // A project folder's files are converted from their own data (TDFFileManager.ExportArchive).
         int folderId;
         using (var db = new TDSContext(school.Name, noRetry: true))
         {
-            var folder = new DBData.Primary.Model.Folder { SchoolID = 1, Name = "Archived Timetables", Published = true, Archive = true, CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 };
+            var folder = new DBData.Primary.Model.Folder { SchoolID = 1, Name = "Timetables", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 };
             db.Folders.Add(folder);
             await db.SaveChangesAsync();
             folderId = folder.ID;

@@ -192,9 +192,9 @@ public partial class TDFFileManager : DataFileManager<Model.TDF, TDFFileReaderWr
                 throw new Exception("File data cannot be exported prior to publish completion");
             }
 
-            // Archive folders export from the stored archive; other folders use the standard
-            // export.
-            if (Folder.Archive)
+            // Archive folders, and folders whose files are not published (no published data to
+            // export), export from the file's own data; published folders use the standard export.
+            if (Folder.Archive || !Folder.Published)
             {
                 await ExportArchive(readerWriter);
             }
