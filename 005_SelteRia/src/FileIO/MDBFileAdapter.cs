@@ -46,7 +46,7 @@ namespace SelteRia.FileIO
 
                         // DISTINCT drops duplicate rows across the mapped columns, so identical
                         // source records produce one object.
-                        using (OleDbDataAdapter da = new OleDbDataAdapter(String.Format("SELECT DISTINCT {0} FROM {1}", (object)BuildFieldString(mappings), mappings.Source), conn))
+                        using (OleDbDataAdapter da = new OleDbDataAdapter(String.Format("SELECT DISTINCT {0} FROM [{1}]", (object)BuildFieldString(mappings), mappings.Source), conn))
                         {
                             da.Fill(data);
                         }
@@ -94,7 +94,7 @@ namespace SelteRia.FileIO
 
                         // Deletes every row of the mapped table; ignored mappings leave the table
                         // untouched.
-                        using (OleDbCommand cmd = new OleDbCommand(String.Format("DELETE FROM {0}", mappings.Source), conn))
+                        using (OleDbCommand cmd = new OleDbCommand(String.Format("DELETE FROM [{0}]", mappings.Source), conn))
                         {
                             cmd.ExecuteNonQuery();
                         }
@@ -276,7 +276,7 @@ namespace SelteRia.FileIO
 
         protected override bool WriteMultiObject<U>(IEnumerable<U> writeData)
         {
-            bool retVal = false;
+            bool retVal = true;
             Type objectType = typeof(U);
             ObjectFieldMappings mappings = GetObjectMapping(objectType);
             if (!mappings.Ignore)
@@ -291,7 +291,7 @@ namespace SelteRia.FileIO
                         {
                             // Every record is inserted over the one open connection; the result
                             // only reflects the last record, and an empty sequence leaves it
-                            // false.
+                            // true (nothing to write, as the XML and JSON adapters answer).
                             retVal = WriteSingleObjectInternal(objectType, mappings, tableSchema, conn, singleRecord);
                         }
                     }
