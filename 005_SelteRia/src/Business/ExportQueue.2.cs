@@ -139,7 +139,8 @@ namespace SelteRia.Business
             if (file.SubType is QueuedExportSubType.Undefined or QueuedExportSubType.V8 or QueuedExportSubType.V9)
             {
                 manager.MaskVersion = file.SubType == QueuedExportSubType.Undefined ? null : Enum.Parse<Model.TDS_SystemFileDetails.FileVersion>(file.SubType.ToString());
-                return (manager.FileName, await manager.Get());
+                // A file made in another version is named with that version's extension (the manager's FilePath's).
+                return (manager.MaskVersion == null ? manager.FileName : System.IO.Path.ChangeExtension(manager.FileName, System.IO.Path.GetExtension(manager.FilePath)), await manager.Get());
             }
 
             Model.Daily.Calendar calendar = (file.Type == ImportExport.FileType.DOF ? await DailyOrganiser.CalendarData.GetCalendarForDOF((int)file.FileId, requestorId) : null)
