@@ -54,12 +54,12 @@ namespace System.Data.OleDb
             return schema;
         }
 
-        /// <summary>The OleDbType a declared column type names ("VarChar(50)": VarChar, length 50), null for another.</summary>
+        /// <summary>The OleDbType a declared column type names ("VarChar(50)": VarChar, length 50), null for another type.</summary>
         internal static (OleDbType? Type, long? Length) DeclaredType(string declared)
         {
             int open = declared.IndexOf('(');
             string name = (open < 0 ? declared : declared[..open]).Trim();
-            long? length = open < 0 ? null : long.Parse(declared[(open + 1)..declared.IndexOf(')')], CultureInfo.InvariantCulture);
+            long? length = open < 0 ? null : long.Parse(declared[(open + 1)..].Split(',', ')')[0], CultureInfo.InvariantCulture);
             return (Enum.TryParse(name, true, out OleDbType type) ? type : null, length);
         }
     }
@@ -69,7 +69,7 @@ namespace System.Data.OleDb
         public OleDbParameter(string name, object value) { ParameterName = name; Value = value; }
         internal OleDbParameter(string name, OleDbType type) { ParameterName = name; OleDbType = type; }
 
-        public string ParameterName { get; }
+        internal string ParameterName { get; }
         internal OleDbType? OleDbType { get; }
         public object Value { get; set; }
 
