@@ -4,6 +4,7 @@
 // path-style addresses /{account}/{container}[/{blob}] and keeps each blob as a file under {folder}/{container}/.
 // Calls served: create container (PUT ?restype=container; 409 ContainerAlreadyExists when it is there), put block blob
 // (PUT), get blob (GET; 404 BlobNotFound), delete blob (DELETE), list blobs (GET ?restype=container&comp=list, one page).
+// An error carries Azure's code and message, the message also as the reason phrase ("The specified blob does not exist.").
 // Requests are not authenticated: the shared key the client signs with is not checked.
 using System.Net;
 using System.Net.Sockets;
@@ -41,7 +42,7 @@ public sealed class BlobService : IDisposable
             string[] parts = request.Url!.AbsolutePath.Trim('/').Split('/', 3);
             if (parts.Length < 2 || parts[0] != Account || !IsName(parts[1]))
             {
-                await Error(response, 400, "InvalidUri");
+                await Error(response, 400, "InvalidUri", "The requested URI does not represent any resource on the server.");
                 return;
             }
             string container = Path.Combine(_folder, parts[1]);
@@ -50,14 +51,14 @@ public sealed class BlobService : IDisposable
 
             if (blob == null && restype == "container" && request.HttpMethod == "PUT")
             {
-                if (Directory.Exists(container)) { await Error(response, 409, "ContainerAlreadyExists"); return; }
+                if (Directory.Exists(container)) { await Error(response, 409, "ContainerAlreadyExists", "The specified container already exists."); return; }
                 Directory.CreateDirectory(container);
                 Stamp(response, DateTime.UtcNow);
                 response.StatusCode = 201;
             }
             else if (blob == null && restype == "container" && comp == "list" && request.HttpMethod == "GET")
             {
-                if (!Directory.Exists(container)) { await Error(response, 404, "ContainerNotFound"); return; }
+                if (!Directory.Exists(container)) { await Error(response, 404, "ContainerNotFound", "The specified container does not exist."); return; }
                 var list = new StringBuilder($"<?xml version=\"1.0\" encoding=\"utf-8\"?><EnumerationResults ServiceEndpoint=\"{BlobEndpoint}/\" ContainerName=\"{parts[1]}\"><Blobs>");
                 foreach (var file in new DirectoryInfo(container).GetFiles().OrderBy(f => f.Name, StringComparer.Ordinal))
                     list.Append($"<Blob><Name>{SecurityElement.Escape(file.Name)}</Name><Properties><Creation-Time>{file.CreationTimeUtc:R}</Creation-Time><Last-Modified>{file.LastWriteTimeUtc:R}</Last-Modified><Etag>{ETag(file)}</Etag><Content-Length>{file.Length}</Content-Length><Content-Type>application/octet-stream</Content-Type><BlobType>BlockBlob</BlobType><LeaseStatus>unlocked</LeaseStatus><LeaseState>available</LeaseState></Properties></Blob>");
@@ -66,7 +67,7 @@ public sealed class BlobService : IDisposable
             }
             else if (blob != null && request.HttpMethod == "PUT" && restype == null && comp == null)
             {
-                if (!Directory.Exists(container)) { await Error(response, 404, "ContainerNotFound"); return; }
+                if (!Directory.Exists(container)) { await Error(response, 404, "ContainerNotFound", "The specified container does not exist."); return; }
                 using (var file = File.Create(blob))
                     await request.InputStream.CopyToAsync(file);
                 var info = new FileInfo(blob);
@@ -75,7 +76,7 @@ public sealed class BlobService : IDisposable
             }
             else if (blob != null && (request.HttpMethod == "GET" || request.HttpMethod == "HEAD") && comp == null)
             {
-                if (!File.Exists(blob)) { await Error(response, 404, "BlobNotFound"); return; }
+                if (!File.Exists(blob)) { await Error(response, 404, "BlobNotFound", "The specified blob does not exist."); return; }
                 var info = new FileInfo(blob);
                 Stamp(response, info.LastWriteTimeUtc, ETag(info));
                 response.Headers["x-ms-creation-time"] = info.CreationTimeUtc.ToString("R");
@@ -84,12 +85,12 @@ public sealed class BlobService : IDisposable
             }
             else if (blob != null && request.HttpMethod == "DELETE")
             {
-                if (!File.Exists(blob)) { await Error(response, 404, "BlobNotFound"); return; }
+                if (!File.Exists(blob)) { await Error(response, 404, "BlobNotFound", "The specified blob does not exist."); return; }
                 File.Delete(blob);
                 response.StatusCode = 202;
             }
             else
-                await Error(response, 400, "UnsupportedHttpVerb");
+                await Error(response, 400, "UnsupportedHttpVerb", "The resource doesn't support specified Http Verb.");
         }
         finally
         {
@@ -115,10 +116,12 @@ public sealed class BlobService : IDisposable
         if (body != null) await response.OutputStream.WriteAsync(body);
     }
 
-    private static Task Error(HttpListenerResponse response, int status, string code)
+    /// <summary>An error as Azure answers it: the message is the reason phrase and the body's Message.</summary>
+    private static Task Error(HttpListenerResponse response, int status, string code, string message)
     {
         response.Headers["x-ms-error-code"] = code;
-        return Write(response, status, "application/xml", Encoding.UTF8.GetBytes($"<?xml version=\"1.0\" encoding=\"utf-8\"?><Error><Code>{code}</Code><Message>{code}</Message></Error>"));
+        response.StatusDescription = message;
+        return Write(response, status, "application/xml", Encoding.UTF8.GetBytes($"<?xml version=\"1.0\" encoding=\"utf-8\"?><Error><Code>{code}</Code><Message>{SecurityElement.Escape(message)}</Message></Error>"));
     }
 
     public void Dispose() => _http.Dispose();
