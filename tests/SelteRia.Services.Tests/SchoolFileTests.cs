@@ -313,6 +313,27 @@ public class SchoolFileTests
     }
 
     [Fact]
+    public async Task OrganiserFile_Overwritten_AnswersItsNewData_AndWithItsBlobGoneTheBlankFile()
+    {
+        var session = await Server.SignIn();
+        int folder = Folder("files_dof_overwrite");
+        byte[] changed = System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankDOF9()).Replace("<Continuous>false", "<Continuous>true"));
+        var dof = await As(session, () => IO.AddDOF(folder, SystemIO.GetBlankDOF9(), "overwrite.dof9", FileVersion.V9));
+
+        await As(session, () => IO.OverwriteDOF(folder, changed, "overwrite.dof9", FileVersion.V9));
+        string overwritten = await As(session, () => IO.GetDOF(dof!.Id));
+        // The file's blob deleted from the school's storage.
+        Guid? token;
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+            token = db.DOFs.Single(f => f.ID == dof!.Id).StorageToken;
+        await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, async () =>
+            await ZenvaFen.Azure.StorageManagement.DeleteSchoolPermenantBlob(Server.SchoolId, token.ToString(), await AzureStorage.GetConnString(Server.SchoolId)));
+
+        Assert.Equal(Convert.ToBase64String(changed), overwritten);
+        Assert.Equal(Convert.ToBase64String(SystemIO.GetBlankDOF9()), await As(session, () => IO.GetDOF(dof!.Id)));
+    }
+
+    [Fact]
     public async Task ZipOfFiles_AddsEachFile()
     {
         var session = await Server.SignIn();
@@ -349,7 +370,7 @@ public class SchoolFileTests
         var tdf = await As(session, () => IO.AddTDF(folder, SystemIO.GetBlankTDF9(), "export.tdf9", FileVersion.V9));
 
         await As(session, () => IO.ExportEnqueue(new[] { new SelteRia.Model.ExportQueue.QueuedExportFile { FileId = tdf!.ID, Type = ImportExport.FileType.TDF } }));
-        var bundle = (await As(session, () => IO.GetBundles()))!.Single(b => b.EXPORT_Files.Any(f => f.FileId == tdf!.ID));
+        var bundle = (await As(session, () => IO.GetBundles()))!.Single(b => b.EXPORT_Files.Any(f => f.FileId == tdf!.ID && f.Type == ImportExport.FileType.TDF));
         var incomplete = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => IO.CompileExportBundle(bundle.Id)));
         await As(session, () => IO.DeleteBundle(bundle.Id));
 
@@ -449,7 +470,7 @@ public class SchoolFileTests
 
         // The worker's export job (ScheduledJobs), run in the school's database.
         await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => ExportQueue.ExportQueuedFiles(Server.UserId), Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance);
-        var bundle = (await As(session, () => IO.GetBundles()))!.Single(b => b.EXPORT_Files.Any(f => f.FileId == tdf!.ID));
+        var bundle = (await As(session, () => IO.GetBundles()))!.Single(b => b.EXPORT_Files.Any(f => f.FileId == tdf!.ID && f.Type == ImportExport.FileType.TDF));
         using var zip = new ZipArchive(new MemoryStream(await As(session, () => IO.CompileExportBundle(bundle.Id))));
 
         Assert.Equal(new[] { "exported.tdf9" }, zip.Entries.Select(e => e.FullName));

@@ -463,6 +463,16 @@ namespace SelteRia.DataManagers
                     file.DisplayName = DataContainer.DisplayName;
                     // A file opened without its data keeps the stored data.
                     file.FileData = DataContainer.FileData ?? file.FileData;
+                    // New data is stored as the TDF's update stores it: under a new token, with its
+                    // hash, the old blob going when no other file shares it; every load reads the blob.
+                    if (DataContainer.FileData?.Length > 0 && file.FileHash != DataContainer.FileHash)
+                    {
+                        string connString = await Business.AzureStorage.GetConnString(file.SchoolID);
+                        if (file.StorageToken != null && !db.DOFs.Any(a => a.StorageToken == file.StorageToken && a.ID != file.ID && a.Deleted == false))
+                            await StorageManagement.DeleteSchoolPermenantBlob(file.SchoolID, file.StorageToken.ToString(), connString);
+                        DataContainer.StorageToken = Guid.NewGuid();
+                        await StorageManagement.SetSchoolPermenantBlob(file.SchoolID, DataContainer.StorageToken.ToString(), DataContainer.FileData, connString);
+                    }
                     file.StorageToken = DataContainer.StorageToken;
                     file.FileHash = DataContainer.FileHash;
                     file.FolderID = DataContainer.FolderID;
