@@ -208,6 +208,8 @@ public class PublishedTimetableTests
 
         Assert.Equal(Convert.ToBase64String(build), stored);
         Assert.Equal("NEW", Assert.Single(await As(session, () => Client.TimetablesPublished.Rooms_List(archiveId, 0, 10))).Code);
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        Assert.True(await db.SystemLogs.AnyAsync(l => l.DataType == (int)SelteRia.Logging.Log.DataType.TDF && l.Operation == (int)SelteRia.Logging.Log.Operation.Edit && l.DataID == tdfId));
     }
 
     // A published timetable's data, by archive and by calendar

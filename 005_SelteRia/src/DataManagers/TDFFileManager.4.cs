@@ -342,11 +342,13 @@ namespace SelteRia.DataManagers
             // The name, folder and publish state are kept on the row, as the DOF's update keeps
             // them, so a rename or move stays and each queued publish step goes on from the stage
             // the last one reached.
+            string heldHash = null;
             using (TDSContext db = new TDSContext())
             {
                 TDFX tdf = db.TDFXes.Where(p => p.ID.Equals(FileID)).FirstOrDefault();
                 if (tdf != null)
                 {
+                    heldHash = tdf.FileHash;
                     tdf.Name = DataContainer.Name;
                     tdf.DisplayName = DataContainer.DisplayName;
                     tdf.FolderID = DataContainer.FolderID;
@@ -357,9 +359,9 @@ namespace SelteRia.DataManagers
                     tdf.PublishStatus = (int?)DataContainer.PublishStatus;
                     tdf.RecycledBy = DataContainer.RecycledBy;
                     tdf.RecycledOn = DataContainer.RecycledOn;
-                    // New data is stored as the SOF's update stores it: under a new token, with its
-                    // hash, the old blob going when no other file shares it. A copy's data comes as
-                    // the source's token alone.
+                    // New data is stored under a new token, with its hash, the old blob going when no
+                    // other file shares it (as the TDF's delete keeps a shared blob). A copy's data
+                    // comes as the source's token alone.
                     if (DataContainer.FileData?.Length > 0 && tdf.FileHash != DataContainer.FileHash)
                     {
                         string connString = await AzureStorage.GetConnString(tdf.SchoolID);
@@ -380,13 +382,13 @@ namespace SelteRia.DataManagers
                 {
                     TDFX tdf = db.TDFXes.Where(p => p.ID.Equals(FileID)).FirstOrDefault();
 
-                    // The row is written only when the version, the hash or the display name
-                    // differs from the stored row. The attachment, cycle-length, V10 school and
-                    // priority columns and the comms notification of the full form
-                    // (TDFFileManager.4.Foreign.cs) have no place in this schema.
+                    // The row is written only when the version, the hash the row held before this
+                    // update or the display name differs from the stored row. The attachment,
+                    // cycle-length, V10 school and priority columns and the comms notification of
+                    // the full form (TDFFileManager.4.Foreign.cs) have no place in this schema.
                     if (tdf != null &&
                         (tdf.Version != (int)DataContainer.Version ||
-                         tdf.FileHash != DataContainer.FileHash ||
+                         heldHash != DataContainer.FileHash ||
                          tdf.DisplayName != DataContainer.DisplayName))
                     {
                         tdf.Version = (int)(GetExtensionVersion(System.IO.Path.GetExtension(DataContainer.DisplayName)) ?? DataContainer.Version);
