@@ -353,9 +353,12 @@ public class PublishedTimetableTests
         int second = await As(session, () => Client.TimetablesPublished.TD_Publish(group.ID, Timetable("later.tdf9"), "later.tdf9", FileVersion.V9, Start.AddDays(30), ""));
 
         var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => Client.TimetablesPublished.TD_Publish(group.ID, Timetable("refused.tdf9"), "refused.tdf9", FileVersion.V9, Start, "")));
+        // An empty overwrite name is no overwrite.
+        var emptyName = await Assert.ThrowsAsync<ApiException>(() => As(session, () => Client.TimetablesPublished.TD_PublishOverwrite(group.ID, "", Timetable("refused.tdf9"), "refused.tdf9", FileVersion.V9, Start, "")));
         int overwritten = await As(session, () => Client.TimetablesPublished.TD_PublishOverwrite(group.ID, "term.tdf9", Timetable("term.tdf9"), "term.tdf9", FileVersion.V9, Start, "again"));
 
         Assert.Contains("There is already a published timetable", refused.Response);
+        Assert.Contains("There is already a published timetable", emptyName.Response);
         Assert.DoesNotContain(await As(session, () => Client.TimetablesPublished.TD_ListAll()), f => f.Name == "refused.tdf9");
         Assert.Equal(2, (await As(session, () => Client.TimetablesPublished.TD_ListForGroup(group.ID, 0, 10))).Count);
         Assert.Equal(overwritten, (await As(session, () => Client.TimetablesPublished.TD_Current(group.ID, During))).ID);

@@ -30,12 +30,12 @@ public partial class TDArchiveData
 
     /// <summary>
     /// With an overwrite name, the stored file of that name is replaced and a clashing start date
-    /// in the group is published anyway.
+    /// in the group is published anyway; an empty name is none, as the file's add reads it.
     /// </summary>
     public static async Task<Model.TDArchive.TDArchive> TD_PublishOverwrite(int schoolId, int archiveGroupId, string? overwriteName, Model.TDArchive.PublishedTimetableInfo info, int requestorId, Guid authenticationSession, ILogger logger)
     {
         await DataAccessSecurity.CheckArchiveGroupAccess(archiveGroupId, requestorId);
-        await CheckStartDateFree(archiveGroupId, info.StartDate, overwriteName != null);
+        await CheckStartDateFree(archiveGroupId, info.StartDate, !string.IsNullOrEmpty(overwriteName));
 
         NORLAVEX_Folder folder = await PublishedTimetablesFolder(schoolId, requestorId);
 
@@ -47,7 +47,7 @@ public partial class TDArchiveData
         // The desktop app compresses the file it publishes (UtilityMethods.CompressByteStream).
         Model.TDF tdf = await TDFFileManager.AddCompressed(schoolId, folder.ID, info.Data.Data, info.Data.Name, info.Data.Name, version, requestorId, authenticationSession, logger, overwriteName);
 
-        return await ArchivePublished(schoolId, archiveGroupId, tdf.ID, info, requestorId, overwriteName != null);
+        return await ArchivePublished(schoolId, archiveGroupId, tdf.ID, info, requestorId, !string.IsNullOrEmpty(overwriteName));
     }
 
     /// <summary>
@@ -59,14 +59,14 @@ public partial class TDArchiveData
     {
         await DataAccessSecurity.CheckArchiveGroupAccess(archiveGroupId, requestorId);
         await DataAccessSecurity.CheckListForTDFX(fileId, requestorId);
-        await CheckStartDateFree(archiveGroupId, info.StartDate, overwriteName != null);
+        await CheckStartDateFree(archiveGroupId, info.StartDate, !string.IsNullOrEmpty(overwriteName));
 
         NORLAVEX_Folder folder = await PublishedTimetablesFolder(schoolId, requestorId);
 
         using TDFFileManager file = FileManager.GetTDF(fileId, requestorId, logger, authenticationSession);
         TDFFileManager copy = (TDFFileManager)await file.Copy(folder.ID, overwriteName);
 
-        return await ArchivePublished(schoolId, archiveGroupId, copy.FileID, info, requestorId, overwriteName != null);
+        return await ArchivePublished(schoolId, archiveGroupId, copy.FileID, info, requestorId, !string.IsNullOrEmpty(overwriteName));
     }
 
     private static async Task<NORLAVEX_Folder> PublishedTimetablesFolder(int schoolId, int requestorId)
