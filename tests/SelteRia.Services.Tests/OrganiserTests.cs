@@ -89,16 +89,30 @@ public class OrganiserTests
     public async Task DefaultCycleStart_OfAPublishedOrganiser_StartsTheCalendarOnItsFirstDay()
     {
         var (session, calendar) = await NewCalendar("first day", timetableDays: 2);
-        // Every day of the week in use, so that the calendar's start date is one of its days.
-        (calendar.UseSaturday, calendar.UseSunday) = (true, true);
+        // The calendar's organiser file, uploaded to the daily organiser folder as the desktop app publishes it; every day
+        // of the week in use in its settings, so that the calendar's start date is one of its days.
+        byte[] data = System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SelteRia.Business.SystemIO.GetBlankDOF9())
+            .Replace("<UseSunday>false", "<UseSunday>true").Replace("<UseSaturday>false", "<UseSaturday>true"));
+        var file = await As(session, () => BrataZo.Client.SystemIO.AddDOF(Server.DailyOrganiserFolderId, data, "first day.dof9", TDS_SystemFileDetails.FileVersion.V9));
+        calendar.DOFID = file!.Id;
         await As(session, () => BrataZo.Client.Organisers.Calendar_Update(new[] { calendar }));
 
-        // The organiser file's publish adds the default cycle start (its cycle dates step), run in the school's database.
-        await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => SelteRia.Business.DailyOrganiser.CalendarDayEditData.AddDefaultCycleStartDate(calendar.ID, Server.UserId), Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance);
+        // The worker's publish of the file (QueueConsumer), all its steps in the one call, in the school's database.
+        ZenvaFen.Settings.Settings.GetSection("CALLANIX")!["DesktopServicePublishing"] = "true";
+        try
+        {
+            await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => new SelteRia.DataManagers.DOFFileManager(file.Id, true, Server.UserId, null, Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance).Publish());
+        }
+        finally
+        {
+            ZenvaFen.Settings.Settings.GetSection("CALLANIX")!["DesktopServicePublishing"] = null;
+        }
         var first = (await As(session, () => BrataZo.Client.Organisers.GetCalendarDays(calendar.ID))).OrderBy(d => d.Date).First();
 
         Assert.Equal(calendar.StartDate.Date, first.Date.Date);
         Assert.Equal(calendar.StartDate.Date, first.CycleStart.Date);
+        var cycleStart = Assert.Single(await As(session, () => BrataZo.Client.Organisers.CalendarDayEdit_ListForCalendar(calendar.ID)));
+        Assert.Equal((calendar.StartDate.Date, 1, 1), (cycleStart.Date.Date, cycleStart.Type, cycleStart.DayOrderNo));
     }
 
     [Fact]

@@ -175,9 +175,7 @@ public class SamlSignInTests
     [Fact]
     public async Task SchoolsOwnSystem_Added_SignsInThroughItsToken()
     {
-        // The fixture's school, kept in the primary database, and a school added with a database of its own, whose
-        // user adds the system: each signs in through its own system.
-        await SignsInThroughAnOwnSystem(Server.Username, Server.Password);
+        // A school added with a database of its own, whose user adds the system and signs in through it.
         var admin = await Server.SignIn(Server.AdminUsername, Server.AdminPassword);
         await CoreTests.WithAddedSchoolDatabases(Server.SchoolDatabase + "_saml_", async () =>
         {

@@ -15,7 +15,7 @@ public class SchoolDataTests : IClassFixture<SchoolDataSchool>
 
     public SchoolDataTests(SchoolDataSchool school) => school.SignIn();
 
-    private static TermDates Term(int year, int campusId = 0) => new()
+    private static TermDates Term(int year, int campusId) => new()
     {
         Year = year, CampusID = campusId,
         Ranges = { new TermDateRange { Name = "Term 1", StartDate = new DateTime(year, 2, 1), EndDate = new DateTime(year, 4, 5) } }
