@@ -337,18 +337,20 @@ namespace SelteRia.DataManagers
             return DataContainer;
         }
 
+        // The hash the row held before new data was stored, kept until the publish block of an
+        // update writes the data's Edit entry (an add stores the data before it flags the publish).
+        private string heldHash;
+
         protected override async Task<TDF> UpdateInternal()
         {
             // The name, folder and publish state are kept on the row, as the DOF's update keeps
             // them, so a rename or move stays and each queued publish step goes on from the stage
             // the last one reached.
-            string heldHash = null;
             using (TDSContext db = new TDSContext())
             {
                 TDFX tdf = db.TDFXes.Where(p => p.ID.Equals(FileID)).FirstOrDefault();
                 if (tdf != null)
                 {
-                    heldHash = tdf.FileHash;
                     tdf.Name = DataContainer.Name;
                     tdf.DisplayName = DataContainer.DisplayName;
                     tdf.FolderID = DataContainer.FolderID;
@@ -369,6 +371,7 @@ namespace SelteRia.DataManagers
                             await StorageManagement.DeleteSchoolPermenantBlob(tdf.SchoolID, tdf.StorageToken.ToString(), connString);
                         DataContainer.StorageToken = Guid.NewGuid();
                         await StorageManagement.SetSchoolPermenantBlob(tdf.SchoolID, DataContainer.StorageToken.ToString(), DataContainer.FileData, connString);
+                        heldHash = tdf.FileHash;
                         tdf.FileHash = DataContainer.FileHash;
                     }
                     tdf.StorageToken = DataContainer.StorageToken;
@@ -382,17 +385,18 @@ namespace SelteRia.DataManagers
                 {
                     TDFX tdf = db.TDFXes.Where(p => p.ID.Equals(FileID)).FirstOrDefault();
 
-                    // The row is written only when the version, the hash the row held before this
-                    // update or the display name differs from the stored row. The attachment,
+                    // The row is written only when the version, the hash the row held before the new
+                    // data or the display name differs from the stored row. The attachment,
                     // cycle-length, V10 school and priority columns and the comms notification of
                     // the full form (TDFFileManager.4.Foreign.cs) have no place in this schema.
                     if (tdf != null &&
                         (tdf.Version != (int)DataContainer.Version ||
-                         heldHash != DataContainer.FileHash ||
+                         (heldHash ?? tdf.FileHash) != DataContainer.FileHash ||
                          tdf.DisplayName != DataContainer.DisplayName))
                     {
                         tdf.Version = (int)(GetExtensionVersion(System.IO.Path.GetExtension(DataContainer.DisplayName)) ?? DataContainer.Version);
                         tdf.FileHash = DataContainer.FileHash;
+                        heldHash = null;
 
                         await db.SaveChangesAsync();
 
