@@ -337,6 +337,10 @@ namespace SelteRia.DataManagers
             return DataContainer;
         }
 
+        // The hash the row held before new data was stored, kept until the publish block of an
+        // update writes the data's Edit entry (an add stores the data before it flags the publish).
+        private string heldHash;
+
         protected override async Task<TDF> UpdateInternal()
         {
             // The name, folder and publish state are kept on the row, as the DOF's update keeps
@@ -357,9 +361,9 @@ namespace SelteRia.DataManagers
                     tdf.PublishStatus = (int?)DataContainer.PublishStatus;
                     tdf.RecycledBy = DataContainer.RecycledBy;
                     tdf.RecycledOn = DataContainer.RecycledOn;
-                    // New data is stored as the SOF's update stores it: under a new token, with its
-                    // hash, the old blob going when no other file shares it. A copy's data comes as
-                    // the source's token alone.
+                    // New data is stored under a new token, with its hash, the old blob going when no
+                    // other file shares it (as the TDF's delete keeps a shared blob). A copy's data
+                    // comes as the source's token alone.
                     if (DataContainer.FileData?.Length > 0 && tdf.FileHash != DataContainer.FileHash)
                     {
                         string connString = await AzureStorage.GetConnString(tdf.SchoolID);
@@ -367,6 +371,7 @@ namespace SelteRia.DataManagers
                             await StorageManagement.DeleteSchoolPermenantBlob(tdf.SchoolID, tdf.StorageToken.ToString(), connString);
                         DataContainer.StorageToken = Guid.NewGuid();
                         await StorageManagement.SetSchoolPermenantBlob(tdf.SchoolID, DataContainer.StorageToken.ToString(), DataContainer.FileData, connString);
+                        heldHash = tdf.FileHash;
                         tdf.FileHash = DataContainer.FileHash;
                     }
                     tdf.StorageToken = DataContainer.StorageToken;
@@ -380,17 +385,18 @@ namespace SelteRia.DataManagers
                 {
                     TDFX tdf = db.TDFXes.Where(p => p.ID.Equals(FileID)).FirstOrDefault();
 
-                    // The row is written only when the version, the hash or the display name
-                    // differs from the stored row. The attachment, cycle-length, V10 school and
-                    // priority columns and the comms notification of the full form
-                    // (TDFFileManager.4.Foreign.cs) have no place in this schema.
+                    // The row is written only when the version, the hash the row held before the new
+                    // data or the display name differs from the stored row. The attachment,
+                    // cycle-length, V10 school and priority columns and the comms notification of
+                    // the full form (TDFFileManager.4.Foreign.cs) have no place in this schema.
                     if (tdf != null &&
                         (tdf.Version != (int)DataContainer.Version ||
-                         tdf.FileHash != DataContainer.FileHash ||
+                         (heldHash ?? tdf.FileHash) != DataContainer.FileHash ||
                          tdf.DisplayName != DataContainer.DisplayName))
                     {
                         tdf.Version = (int)(GetExtensionVersion(System.IO.Path.GetExtension(DataContainer.DisplayName)) ?? DataContainer.Version);
                         tdf.FileHash = DataContainer.FileHash;
+                        heldHash = null;
 
                         await db.SaveChangesAsync();
 
