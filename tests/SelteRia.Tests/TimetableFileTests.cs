@@ -88,7 +88,7 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
             await db.SaveChangesAsync();
             folderId = folder.ID;
         }
-        var teacher = new TDS_Teacher { TeacherKey = Guid.NewGuid(), Code = "ABC", FullName = new string('A', 300), PeriodsOff = true, ProposedLoad = 12.5m };
+        var teacher = new TDS_Teacher { TeacherKey = Guid.NewGuid(), Code = "ABC", FullName = "Ay Bee", PeriodsOff = true, ProposedLoad = 12.5m };
         var start = new DateTime(2025, 2, 3);
         var v9 = await Store(await Write(TDS_SystemFileDetails.FileVersion.V9, writer =>
         {
