@@ -127,7 +127,14 @@ public class OrganiserTests
         await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityRollClass_Add(new[] { new CalendarActivityRollClass { CalendarActivityID = activity.ID, RollClassCode = "7A" } }));
         await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityTimeframe_Add(new[] { new CalendarActivityTimeframe { CalendarActivityDayID = day.ID, TimeframeOrderNo = 3 } }));
         var bundle = await As(session, () => BrataZo.Client.Organisers.GetCalendarActivityData(calendar.ID));
+        // Teacher-room links of the day, recycled, then deleted: one through Organisers, two together through OrganiserExt.
+        int[] links = (await As(session, () => BrataZo.Client.Organisers.CalendarActivityTeacherRoomLink_Add(new[] { "R1", "R2", "R3" }.Select(r => new CalendarActivityTeacherRoomLink { CalendarActivityDayID = day.ID, TeacherCode = "TT", RoomCode = r }).ToArray()))).Select(l => l.ID).ToArray();
+        foreach (int link in links)
+            await As(session, () => BrataZo.Client.Organisers.CalendarActivityTeacherRoomLink_Recycle(link));
+        await As(session, () => BrataZo.Client.Organisers.CalendarActivityTeacherRoomLink_Delete(links[0]));
+        await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityTeacherRoomLink_Delete(links[1..]));
 
+        Assert.Empty(await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityTeacherRoomLink_List(calendar.ID)));
         Assert.Equal("EXC", Assert.Single(bundle.CalendarActivities).Code);
         Assert.Equal(day.ID, Assert.Single(bundle.CalendarActivityDays).ID);
         Assert.Equal("TT", Assert.Single(bundle.CalendarActivityTeachers).TeacherCode);

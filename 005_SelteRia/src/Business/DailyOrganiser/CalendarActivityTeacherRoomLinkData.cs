@@ -547,11 +547,12 @@ namespace SelteRia.Business.DailyOrganiser
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
 						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(data.Id, null, null, null);
 
+						int schoolId = data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID;
 						db.DO_CalendarActivityTeacherRoomLinks.Remove(data);
 						await db.SaveChangesAsync();
 
 						logChanges.Add(logChangeTrail);
-						await Log.LogTypedChangeSet(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
+						await Log.LogTypedChangeSet(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, schoolId, db);
 					}
 				}
 			}
@@ -581,11 +582,12 @@ namespace SelteRia.Business.DailyOrganiser
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
 						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(data.Id, null, null, null);
 
+						int schoolId = data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID;
 						db.DO_CalendarActivityTeacherRoomLinks.Remove(data);
 						await db.SaveChangesAsync();
 
 						logChanges.Add(logChangeTrail);
-						await Log.LogTypedChangeSet(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
+						await Log.LogTypedChangeSet(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, schoolId, db);
 					}
 				}
 			}
