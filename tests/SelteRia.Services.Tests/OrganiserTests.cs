@@ -135,6 +135,8 @@ public class OrganiserTests
         await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityTeacherRoomLink_Delete(links[1..]));
 
         Assert.Empty(await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityTeacherRoomLink_List(calendar.ID)));
+        var log = await As(session, () => BrataZo.Client.Logs.GetLogData(BrataZo.Services.DataType.CalendarActivityTeacherRoomLink, 0, 50));
+        Assert.All(links, link => Assert.Single(log, e => e.IsDeleted && e.DataID == link));
         Assert.Equal("EXC", Assert.Single(bundle.CalendarActivities).Code);
         Assert.Equal(day.ID, Assert.Single(bundle.CalendarActivityDays).ID);
         Assert.Equal("TT", Assert.Single(bundle.CalendarActivityTeachers).TeacherCode);

@@ -471,13 +471,14 @@ namespace SelteRia.Business.DailyOrganiser
 						data.EditedOn = DatesAndTimes.Now;
 						data.EditedBy = requestorId;
 
+						await db.SaveChangesAsync();
+
 						// update change log
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
 						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(0, null, null, null);
 
 						logChanges.Add(logChangeTrail);
 						await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
-						await db.SaveChangesAsync();
 					}
 				}
 			}
@@ -509,13 +510,14 @@ namespace SelteRia.Business.DailyOrganiser
 						data.EditedOn = DatesAndTimes.Now;
 						data.EditedBy = requestorId;
 
+						await db.SaveChangesAsync();
+
 						// update change log
 						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
 						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(0, null, null, null);
 
 						logChanges.Add(logChangeTrail);
 						await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID, db);
-						await db.SaveChangesAsync();
 					}
 				}
 			}
@@ -543,16 +545,12 @@ namespace SelteRia.Business.DailyOrganiser
 						if (data.RecycledOn == null)
 							throw new InvalidInputException("Delete Failed - Item must be recycled before being deleted");
 
-						// update change log
-						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
-						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(data.Id, null, null, null);
-
 						int schoolId = data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID;
 						db.DO_CalendarActivityTeacherRoomLinks.Remove(data);
-						await db.SaveChangesAsync();
 
-						logChanges.Add(logChangeTrail);
-						await Log.LogTypedChangeSet(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, schoolId, db);
+						// update change log
+						await Log.MultiLog(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, "Id", null, null, null, "Id", new[] { data }, requestorId, schoolId, db);
+						await db.SaveChangesAsync();
 					}
 				}
 			}
@@ -578,16 +576,12 @@ namespace SelteRia.Business.DailyOrganiser
 						if (data.RecycledOn == null)
 							throw new InvalidInputException("Delete Failed - Item must be recycled before being deleted");
 
-						// update change log
-						TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink> logChanges = new TypedLogChangeSetCollection<CalendarActivityTeacherRoomLink>();
-						TypedLogChangeSet<CalendarActivityTeacherRoomLink> logChangeTrail = new TypedLogChangeSet<CalendarActivityTeacherRoomLink>(data.Id, null, null, null);
-
 						int schoolId = data.CalendarActivityDay.CalendarActivity.Calendar.SchoolID;
 						db.DO_CalendarActivityTeacherRoomLinks.Remove(data);
-						await db.SaveChangesAsync();
 
-						logChanges.Add(logChangeTrail);
-						await Log.LogTypedChangeSet(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, logChanges, requestorId, schoolId, db);
+						// update change log
+						await Log.MultiLog(Log.Operation.Delete, Log.DataType.CalendarActivityTeacherRoomLink, null, null, "Id", null, null, null, "Id", new[] { data }, requestorId, schoolId, db);
+						await db.SaveChangesAsync();
 					}
 				}
 			}
