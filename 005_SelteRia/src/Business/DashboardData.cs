@@ -362,6 +362,7 @@ namespace SelteRia.Business
                     Logging.Log.DataType.Dashboard,
                     logs,
                     requestorId, ctx2);
+                    await ctx2.SaveChangesAsync();
                 }
 
 
