@@ -219,11 +219,14 @@ public class ModuleTests
 
         var added = await As(session, () => BrataZo.Client.Dashboard.Add(dashboard));
         added.Banner.Token = "Hello";
+        added.Widgets.Single().Name = "People";
         await As(session, () => BrataZo.Client.Dashboard.Update(added));
         var read = await As(session, () => BrataZo.Client.Dashboard.Get());
 
         Assert.Equal("Hello", read.Banner.Token);
-        Assert.Equal("Contacts", Assert.Single(read.Widgets).Name);
+        var widget = Assert.Single(read.Widgets);
+        Assert.Equal("People", widget.Name);
+        Assert.Contains(await As(session, () => BrataZo.Client.Logs.GetLogData(DataType.Dashboard, 0, 50)), e => e.DataID == widget.ID && !e.IsNew && !e.IsDeleted);
         // Removing the school's dashboard is for support users.
         await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.Dashboard.Delete()));
     }

@@ -221,10 +221,12 @@ namespace SelteRia.Business
                     else
                     {
                         //Update the existing widget with new properties
-                        dbWidget.Type = widget.Type;
-                        dbWidget.Name = widget.Name;
-                        dbWidget.Description = widget.Description;
-                        dbWidget.Enabled = widget.Enabled;
+                        var changeSet = new Logging.TypedLogChangeSet<DBData.Primary.Model.Widget>(dbWidget.ID, dbWidget.Name, null, dbWidget);
+                        changeSet.LoggedChange(dbWidget, widget, nameof(dbWidget.Type));
+                        changeSet.LoggedChange(dbWidget, widget, nameof(dbWidget.Name));
+                        changeSet.LoggedChange(dbWidget, widget, nameof(dbWidget.Description));
+                        changeSet.LoggedChange(dbWidget, widget, nameof(dbWidget.Enabled));
+                        logs.Add(changeSet);
 
                         dbWidget.EditedBy = requestorId;
                         dbWidget.EditedOn = DateTime.UtcNow;
