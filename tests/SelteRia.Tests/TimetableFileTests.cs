@@ -112,6 +112,39 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
         Assert.Equal((true, start), (classes[0].LockUnlock, classes[0].StartDate));
     }
 
+    [Fact]
+    public async Task FileMadeFromTheBlankReadsItsLists()
+    {
+        // Files made as the desktop programs make them: the blank with its lists filled under the names it gives them.
+        var tdf9 = new TDFFileReaderWriter(await Made("made.tdf9", SystemIO.GetBlankTDF9(), ("<Faculties>", "<Faculty><FacultyCode>MA</FacultyCode></Faculty>"),
+            ("<RollClasses>", "<RollClass><Code>7A</Code></RollClass>"), ("<YardDuties>", "<YardDuty><TeacherCode>ABC</TeacherCode></YardDuty>"),
+            ("<UnscheduledDuties>", "<UnscheduledDuty><Code>LIB</Code></UnscheduledDuty>"), ("<ClassGroups>", "<RollClassGroup></RollClassGroup>")), NullLogger.Instance);
+        Assert.Equal(["MA"], tdf9.ReadFaculties().Select(a => a.FacultyCode));
+        Assert.Equal(["7A"], tdf9.ReadRollClasses().Select(a => a.Code));
+        Assert.Equal(["ABC"], tdf9.ReadYardDuties().Select(a => a.TeacherCode));
+        Assert.Equal(["LIB"], tdf9.ReadUnscheduledDuties().Select(a => a.Code));
+        Assert.Single(tdf9.ReadClassGroups());
+        var dof9 = new DOFFileReaderWriter(await Made("made.dof9", SystemIO.GetBlankDOF9(), ("<CalendarActivities>", "<CalendarActivity><Code>EXC</Code></CalendarActivity>")), NullLogger.Instance);
+        Assert.Equal(["EXC"], dof9.ReadActivities().Select(a => a.Code));
+        var tfx = new TDFFileReaderWriter(await Made("made.tfx", SystemIO.GetBlankTFX(), ("\"Rooms\": [", "{\"RoomCode\": \"R1\"}"), ("\"Days\": [", "{\"DayCode\": \"MON\"}")), NullLogger.Instance);
+        Assert.Equal(["R1"], tfx.ReadRooms().Select(a => a.RoomCode));
+        Assert.Equal(["MON"], tfx.ReadDays().Select(a => a.DayCode));
+    }
+
+    /// <summary>
+    /// The adapter its file manager reads a file with (V9: XML, V10: JSON), over a blank file whose lists are
+    /// filled: each item is put at the start of the list the blank opens with its text.
+    /// </summary>
+    static async Task<IFileAdapter> Made(string name, byte[] blank, params (string list, string items)[] fill)
+    {
+        var text = System.Text.Encoding.UTF8.GetString(blank);
+        foreach (var (list, items) in fill)
+            text = text.Replace(list, list + items);
+        var token = Guid.NewGuid().ToString();
+        await FileAdapter.WriteDataStream(1, name, token, System.Text.Encoding.UTF8.GetBytes(text));
+        return name.EndsWith(".tfx") ? new JSONFileAdapter(1, name, token, NullLogger.Instance) : new XMLFileAdapter(1, name, token, NullLogger.Instance);
+    }
+
     /// <summary>
     /// The bytes of a timetable file written through its version's adapter (V9: XML, V10: JSON) over the version's
     /// blank template.
