@@ -460,12 +460,28 @@ public class SchoolFileTests
         var tdf = await As(session, () => IO.AddTDF(folder, SystemIO.GetBlankTDF9(), "exported.tdf9", FileVersion.V9));
         // Queued before it, an export that fails: an organiser file's day outside its calendar.
         var organiser = await As(session, () => IO.AddDOF(folder, SystemIO.GetBlankDOF9(), "exported.dof9", FileVersion.V9));
+        // Options files (V9) with students and subjects in their own data, queued as V8: one not yet given to student
+        // options, one given to them (the options file's students and subjects are the ones it holds then).
+        byte[] ownData = System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSOF9())
+            .Replace("<Students>", $"<Students><Student><Code>EXOWN</Code><FirstName>Olive</FirstName><LastName>Own</LastName><Key>{Guid.NewGuid()}</Key></Student>")
+            .Replace("<Subjects>", $"<Subjects><SO_Subject><Code>EXSOWN</Code><Name>Own subject</Name><Key>{Guid.NewGuid()}</Key></SO_Subject>"));
+        var ownOptions = await As(session, () => IO.AddSOF(folder, ownData, "exported-own.sof9", FileVersion.V9));
+        var givenOptions = await As(session, () => IO.AddSOF(folder, ownData, "exported-given.sof9", FileVersion.V9));
+        var students = (await As(session, () => BrataZo.Client.Students.Add(new[] { "EXGIVEN1", "EXGIVEN2" }.Select(code => new SelteRia.Model.Student { Code = code, FirstName = "Gil", LastName = "Given", Gender = "M", YearLevel = "7", Emails = [], Addresses = [], Numbers = [] })))).ToArray();
+        var subject = (await As(session, () => BrataZo.Client.Subjects.Add([new Primary.Subject { Code = "EXSGIVEN", Name = "Given subject" }]))).Single();
+        var studentOptions = (await As(session, () => BrataZo.Client.StudentOptions.File_Add([new SelteRia.Model.StudentOptions.SO_File { Name = "exported-given", SOFID = givenOptions!.ID }]))).Single();
+        // The later student taken first, so that the options file's own numbering of its students is not the school's.
+        foreach (var given in students.Reverse())
+            await As(session, () => BrataZo.Client.StudentOptions.Student_Import(studentOptions.ID, [(int)given.ID]));
+        await As(session, () => BrataZo.Client.StudentOptions.Subject_Import(studentOptions.ID, [subject.ID]));
         var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new SelteRia.Model.TDS_ArchiveGroup { CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, Name = "files_exported" }));
         await As(session, () => BrataZo.Client.Organisers.Calendar_Add(new[] { new SelteRia.Model.Daily.Calendar { CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, ArchiveGroupID = group.ID, DOFID = organiser!.Id, Name = "files_exported", StartDate = new DateTime(DateTime.UtcNow.Year, 2, 1), EndDate = new DateTime(DateTime.UtcNow.Year, 4, 10), UseMonday = true } }));
         await As(session, () => IO.ExportEnqueue(new[]
         {
             new SelteRia.Model.ExportQueue.QueuedExportFile { FileId = organiser!.Id, Type = ImportExport.FileType.DOF, SubType = SelteRia.Model.ExportQueue.QueuedExportSubType.TD_CSV, Date = new DateTime(DateTime.UtcNow.Year - 1, 2, 1) },
-            new SelteRia.Model.ExportQueue.QueuedExportFile { FileId = tdf!.ID, Type = ImportExport.FileType.TDF, SubType = SelteRia.Model.ExportQueue.QueuedExportSubType.Undefined }
+            new SelteRia.Model.ExportQueue.QueuedExportFile { FileId = tdf!.ID, Type = ImportExport.FileType.TDF, SubType = SelteRia.Model.ExportQueue.QueuedExportSubType.Undefined },
+            new SelteRia.Model.ExportQueue.QueuedExportFile { FileId = ownOptions!.ID, Type = ImportExport.FileType.SOF, SubType = SelteRia.Model.ExportQueue.QueuedExportSubType.V8 },
+            new SelteRia.Model.ExportQueue.QueuedExportFile { FileId = givenOptions!.ID, Type = ImportExport.FileType.SOF, SubType = SelteRia.Model.ExportQueue.QueuedExportSubType.V8 }
         }));
 
         // The worker's export job (ScheduledJobs), run in the school's database.
@@ -473,9 +489,24 @@ public class SchoolFileTests
         var bundle = (await As(session, () => IO.GetBundles()))!.Single(b => b.EXPORT_Files.Any(f => f.FileId == tdf!.ID && f.Type == ImportExport.FileType.TDF));
         using var zip = new ZipArchive(new MemoryStream(await As(session, () => IO.CompileExportBundle(bundle.Id))));
 
-        Assert.Equal(new[] { "exported.tdf9" }, zip.Entries.Select(e => e.FullName));
+        Assert.Equal(new[] { "exported-given.sofx", "exported-own.sofx", "exported.tdf9" }, zip.Entries.Select(e => e.FullName).Order());
         using var exported = new MemoryStream();
         zip.GetEntry("exported.tdf9")!.Open().CopyTo(exported);
         Assert.Equal(SystemIO.GetBlankTDF9(), exported.ToArray());
+        var (ownStudents, ownSubjects) = ReadOptionsFile(zip, "exported-own.sofx");
+        var (givenStudents, givenSubjects) = ReadOptionsFile(zip, "exported-given.sofx");
+        Assert.Equal(new[] { "EXOWN" }, ownStudents);
+        Assert.Equal(new[] { "EXSOWN" }, ownSubjects);
+        Assert.Equal(new[] { "EXGIVEN1", "EXGIVEN2" }, givenStudents.Order());
+        Assert.Equal(new[] { "EXSGIVEN" }, givenSubjects);
+    }
+
+    /// <summary>The students' and subjects' codes of a V8 options file of the bundle, read with the SOF reader.</summary>
+    private static (string[] Students, string[] Subjects) ReadOptionsFile(ZipArchive zip, string name)
+    {
+        string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".sofx");
+        using (var file = System.IO.File.Create(path)) zip.GetEntry(name)!.Open().CopyTo(file);
+        var reader = new SelteRia.FileIO.ReaderWriters.SOFFileReaderWriter(new SelteRia.FileIO.MDBFileAdapter(Server.SchoolId, path, "", Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance), Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance);
+        return (reader.ReadStudents().Select(s => s.Code).ToArray(), reader.ReadSubjects().Select(s => s.Code).ToArray());
     }
 }

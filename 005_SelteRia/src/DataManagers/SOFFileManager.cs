@@ -548,14 +548,30 @@ namespace SelteRia.DataManagers
 			{
 				if (DataContainer.PublishStatus != null) throw new Exception("File data cannot be exported prior to publish completion");
 
+				// A file asked for in another version starts from its own data: a reader/writer on the
+				// file's own version is copied into this one, which is on the asked version's blank.
+				if (MaskVersion != null && MaskVersion != DataContainer.Version)
+				{
+					var maskVersion = MaskVersion;
+					MaskVersion = null;
+					var ownReaderWriter = await GetReaderWriterInternal();
+					MaskVersion = maskVersion;
+					ownReaderWriter.CopyTo(readerWriter);
+					readerWriter.FlushAll();
+				}
+
 				// update all student keys that are blank
 				var options = await Business.StudentOptions.FileData.GetSO_FileBySOF(this.DataContainer.ID, this.UserContext);
-				// A new file, not yet published into its student options, reads back as it is stored.
+				// A new file, not yet published into its student options, reads back as it is stored (in the
+				// asked version, converted above).
 				if (options == null) return await this.GetFileData();
-				var students = await Business.StudentData.GetStudentList(options.ID, this.UserContext);
-				var updateStudents = students.Where(a => a.Key == Guid.Empty).ToArray();
+				// The options file's students are written with the keys of the school's students they stand for.
+				var students = await Business.StudentOptions.StudentData.GetStudentList(options.ID, this.UserContext);
+				var schoolStudents = (await Business.StudentData.GetStudentList(this.DataContainer.SchoolID, this.UserContext)).Where(a => students.Any(b => b.StudentID == a.ID)).ToArray();
+				var updateStudents = schoolStudents.Where(a => a.Key == Guid.Empty).ToArray();
 				foreach (var item in updateStudents) item.Key = Guid.NewGuid();
 				await Business.StudentData.AddOrUpdateStudents(this.DataContainer.SchoolID, this.UserContext, updateStudents, false);
+				foreach (var item in students) item.Key = schoolStudents.FirstOrDefault(a => a.ID == item.StudentID)?.Key ?? Guid.Empty;
 				readerWriter.WriteStudents(students);
 
 				// update all subject keys that are blank
