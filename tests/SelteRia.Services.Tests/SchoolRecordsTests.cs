@@ -3,6 +3,8 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging.Abstractions;
 using SelteRia.Business;
 using SelteRia.DataManagers;
+using SelteRia.FileIO;
+using SelteRia.FileIO.ReaderWriters;
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
 using SelteRia.DBData.Primary.Model;
@@ -353,18 +355,29 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
-    public async Task Rooms_ImportFromTDF()
+    public async Task RoomsAndSubjects_ImportFromTDF()
     {
         var session = await Server.SignIn();
         string xml = Encoding.UTF8.GetString(SystemIO.GetBlankTDF9()).Replace("<Rooms>",
             $"<Rooms><Room><RoomCode>IMP</RoomCode><RoomName>Imported</RoomName><RoomSeats>30</RoomSeats><SiteNo>0</SiteNo><RoomNotes></RoomNotes><RoomNo>0</RoomNo><MyGuid>{Guid.NewGuid()}</MyGuid></Room>");
+        // The subjects written through the V9 adapter, as the product writes a timetable file's subjects.
+        var (name, token) = (System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".tdf9"), Guid.NewGuid().ToString());
+        await FileAdapter.WriteDataStream(Server.SchoolId, name, token, Encoding.UTF8.GetBytes(xml));
+        using (var writer = new TDFFileReaderWriter(new XMLFileAdapter(Server.SchoolId, name, token, NullLogger.Instance), NullLogger.Instance))
+            writer.WriteSubjects([new TDS_Subject { SubjectKey = Guid.NewGuid(), Code = "IMA", Name = "Imported maths" }, new TDS_Subject { SubjectKey = Guid.NewGuid(), Code = "IEN", Name = "Imported English" }]);
+        using var data = new MemoryStream();
+        using (var stream = await FileAdapter.ReadDataStream(Server.SchoolId, name, token)) await stream.CopyToAsync(data);
         TDF tdf = null!;
         await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, async () => tdf = await TDFFileManager.Add(Server.SchoolId, Server.PublishedTimetablesFolderId,
-            Encoding.UTF8.GetBytes(xml), null, null, "rooms.tdf9", "rooms.tdf9", TDS_SystemFileDetails.FileVersion.V9, Server.UserId, session, NullLogger.Instance));
+            data.ToArray(), null, null, "rooms.tdf9", "rooms.tdf9", TDS_SystemFileDetails.FileVersion.V9, Server.UserId, session, NullLogger.Instance));
 
         await As(session, () => BrataZo.Client.Rooms.ImportFromTDF(tdf.ID));
+        await As(session, () => BrataZo.Client.Subjects.ImportFromTDF(tdf.ID));
 
         Assert.Contains(await As(session, () => BrataZo.Client.Rooms.List()), r => r.Code == "IMP" && r.Name == "Imported" && r.Capacity == 30);
+        var subjects = await As(session, () => BrataZo.Client.Subjects.List());
+        Assert.Contains(subjects, s => s.Code == "IMA" && s.Name == "Imported maths");
+        Assert.Contains(subjects, s => s.Code == "IEN" && s.Name == "Imported English");
     }
 
     [Fact]
