@@ -170,13 +170,21 @@ public class WorkerTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns
             var archive = (await TDArchiveData.TD_Add(WorkerStandIns.SchoolID, [new Model.TDArchive.TDArchive { TDFID = tdfId, ArchiveGroupID = WorkerStandIns.ArchiveGroupID, StartDate = new DateTime(DateTime.UtcNow.Year, 2, 3), Comments = "", StudentSparefield1 = "", StudentSparefield2 = "", StudentSparefield3 = "", TeacherSparefield1 = "", TeacherSparefield2 = "", TeacherSparefield3 = "" }], WorkerStandIns.AdminID)).Single();
 
             // The flag is cleared as the publish starts, while the file is still processing: wait until it ends.
-            var published = await WaitFor(() =>
+            Func<Model.TDArchive.TDArchive> publishedFile = () =>
             {
                 SessionAccessDatabase(standIns.SchoolDatabase);
                 return TDArchiveData.TD_ListForGroup(WorkerStandIns.ArchiveGroupID, 0, 100, WorkerStandIns.AdminID).Result.FirstOrDefault(a => a.TDFID == archive.TDFID && !a.NeedsPublish && a.PublishStatus == null && a.Status != Model.Stateful.CurrentStatus.Processing);
-            });
+            };
+            var published = await WaitFor(publishedFile);
             Assert.NotNull(published);
             Assert.Equal(Model.Stateful.CurrentStatus.Normal, published.Status);
+
+            // Republished once the publish's block is gone (it goes just after the status), it is flagged for publishing
+            // (its own block does not refuse it).
+            await WaitFor(() => SettingsData.GetSetting(WorkerStandIns.SchoolID, $"TDFBlocking-{tdfId}", WorkerStandIns.AdminID).Result == "true" ? null : "");
+            using (var manager = DataManagers.FileManager.GetTDF(tdfId, WorkerStandIns.AdminID, NullLogger.Instance))
+                await manager.Republish();
+            Assert.Null(publishedFile());
         }
         finally
         {

@@ -567,8 +567,8 @@ namespace SelteRia.DataManagers
 
 		protected override async Task RepublishInternal()
 		{
-			// republishing should still be allowed if file is raw
-			await TestLocking(false);
+			// republishing should still be allowed if file is raw; the block Republish has added is this call's own
+			await TestLocking(true);
 
 			// In a folder that is not published nothing changes, apart from the locking check.
 			if (Folder.Published)
