@@ -10,8 +10,9 @@ namespace SelteRia.Worker;
 
 /// <summary>
 /// Runs the scheduled jobs, each through the 005 method that does it: every minute the scheduled tasks due in each
-/// school's database and the distribution of messages not yet sent; every day log archiving in each school's database
-/// (which keeps its own last run date per school), the Salesforce sync and the removal of expired push targets.
+/// school's database, the distribution of messages not yet sent and the publishing of the files flagged for it; every
+/// day log archiving in each school's database (which keeps its own last run date per school), the Salesforce sync and
+/// the removal of expired push targets.
 /// </summary>
 public class ScheduledJobs(ILogger<ScheduledJobs> logger) : BackgroundService
 {
@@ -27,6 +28,7 @@ public class ScheduledJobs(ILogger<ScheduledJobs> logger) : BackgroundService
             await Run("scheduled tasks", RunDueTasks);
             await Run("message distribution", () => DistributionFactory.DistributeMessages(logger));
             await Run("export queue", () => InEachSchoolDatabase(() => ExportQueue.ExportQueuedFiles(UserID, logger)));
+            await Run("publishing", PublishFlaggedFiles);
             if (DateTime.UtcNow >= nextDaily)
             {
                 nextDaily = DateTime.UtcNow.AddDays(1);
@@ -78,6 +80,9 @@ public class ScheduledJobs(ILogger<ScheduledJobs> logger) : BackgroundService
         foreach (string database in databases)
             await Run($"school database {database}", () => TDSContext.SingleDatabaseContext(database, operation, logger));
     }
+
+    /// <summary>Publishes, in each school's database, every file flagged for publishing (SystemIO.UnifiedPublishing).</summary>
+    public Task PublishFlaggedFiles() => InEachSchoolDatabase(() => { SystemIO.UnifiedPublishing(0, UserID, Guid.Empty, logger); return Task.CompletedTask; });
 
     /// <summary>Runs, in each school's database, every task execution whose time has come, then schedules the next.</summary>
     public Task RunDueTasks() => InEachSchoolDatabase(async () =>

@@ -180,11 +180,13 @@ public class WorkerTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns
             Assert.Equal(Model.Stateful.CurrentStatus.Normal, published.Status);
 
             // Republished once the publish's block is gone (it goes just after the status), it is flagged for publishing
-            // (its own block does not refuse it).
+            // (its own block does not refuse it), and the worker's minute run publishes it again.
             await WaitFor(() => SettingsData.GetSetting(WorkerStandIns.SchoolID, $"TDFBlocking-{tdfId}", WorkerStandIns.AdminID).Result == "true" ? null : "");
             using (var manager = DataManagers.FileManager.GetTDF(tdfId, WorkerStandIns.AdminID, NullLogger.Instance))
                 await manager.Republish();
             Assert.Null(publishedFile());
+            await new ScheduledJobs(NullLogger<ScheduledJobs>.Instance).PublishFlaggedFiles();
+            Assert.Equal(Model.Stateful.CurrentStatus.Normal, (await WaitFor(publishedFile))?.Status);
         }
         finally
         {

@@ -28,8 +28,8 @@ namespace SelteRia.Business
     public partial class SystemIO
     {
         /// <summary>
-        /// Publishes items that need Publishing for all schools (default) or a requested school ID and requestors ID - executed on a
-        ///  trigger
+        /// Publishes items that need Publishing for all schools (default) or a requested school ID and requestors ID - run by the
+        ///  worker every minute in each school's database (ScheduledJobs)
         /// </summary>
         /// <param name="schoolId">the school ID</param>
         /// <param name="requestorId">the ID of the user making the request</param>
