@@ -191,20 +191,19 @@ public class PublishedTimetableTests
         byte[] build = System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankTDF9()).Replace("<Rooms>",
             $"<Rooms><Room><RoomCode>NEW</RoomCode><RoomName>New room</RoomName><RoomSeats>30</RoomSeats><SiteNo>0</SiteNo><RoomNotes></RoomNotes><RoomNo>0</RoomNo><MyGuid>{Guid.NewGuid()}</MyGuid></Room>"));
         int first = await As(session, () => Client.TimetablesPublished.TD_Publish(group.ID, Timetable("build.tdf9"), "build.tdf9", FileVersion.V9, Start, ""));
-        // The file as the worker leaves it once published: nothing left to publish.
-        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
-        var file = db.TDFXes.Single(f => f.ID == db.Archive_TDs.Single(a => a.ID == first).TDFID);
-        (file.Status, file.NeedsPublish) = ((int)Stateful.CurrentStatus.Normal, false);
-        db.SaveChanges();
-
-        int archiveId = await As(session, () => Client.TimetablesPublished.TD_PublishOverwrite(group.ID, "build.tdf9", UtilityMethods.CompressByteStream("build.tdf9", build), "build.tdf9", FileVersion.V9, Start, ""));
-        int tdfId = (await As(session, () => Client.TimetablesPublished.TD_Get(archiveId))).TDFID;
-        string stored = (await As(session, () => Client.SystemIO.GetTDF(tdfId)))!;
+        int tdfId = (await As(session, () => Client.TimetablesPublished.TD_Get(first))).TDFID;
         // The worker's publish of the file (QueueConsumer), all its steps in the one call, in the school's database.
+        Task Publish() => TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => new SelteRia.DataManagers.TDFFileManager(tdfId, true, Server.UserId, null, Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance).Publish());
+        int archiveId;
+        string stored;
         ZenvaFen.Settings.Settings.GetSection("CALLANIX")!["DesktopServicePublishing"] = "true";
         try
         {
-            await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => new SelteRia.DataManagers.TDFFileManager(tdfId, true, Server.UserId, null, Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance).Publish());
+            // The file overwritten as the worker leaves it once published.
+            await Publish();
+            archiveId = await As(session, () => Client.TimetablesPublished.TD_PublishOverwrite(group.ID, "build.tdf9", UtilityMethods.CompressByteStream("build.tdf9", build), "build.tdf9", FileVersion.V9, Start, ""));
+            stored = (await As(session, () => Client.SystemIO.GetTDF(tdfId)))!;
+            await Publish();
         }
         finally
         {
@@ -213,6 +212,7 @@ public class PublishedTimetableTests
 
         Assert.Equal(Convert.ToBase64String(build), stored);
         Assert.Equal("NEW", Assert.Single(await As(session, () => Client.TimetablesPublished.Rooms_List(archiveId, 0, 10))).Code);
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
         Assert.True(await db.SystemLogs.AnyAsync(l => l.DataType == (int)SelteRia.Logging.Log.DataType.TDF && l.Operation == (int)SelteRia.Logging.Log.Operation.Edit && l.DataID == tdfId));
     }
 
