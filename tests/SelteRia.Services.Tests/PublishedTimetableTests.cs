@@ -201,7 +201,10 @@ public class PublishedTimetableTests
         {
             // The file overwritten as the worker leaves it once published.
             await Publish();
+            // A worker's manager loaded before the overwrite publishes (and saves itself) after it.
+            var loadedBefore = await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => Task.FromResult(new SelteRia.DataManagers.TDFFileManager(tdfId, true, Server.UserId, null, Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance)));
             archiveId = await As(session, () => Client.TimetablesPublished.TD_PublishOverwrite(group.ID, "build.tdf9", UtilityMethods.CompressByteStream("build.tdf9", build), "build.tdf9", FileVersion.V9, Start, ""));
+            await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, loadedBefore.Publish);
             stored = (await As(session, () => Client.SystemIO.GetTDF(tdfId)))!;
             await Publish();
         }

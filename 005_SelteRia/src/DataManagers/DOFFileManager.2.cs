@@ -465,7 +465,10 @@ namespace SelteRia.DataManagers
                     file.FileData = DataContainer.FileData ?? file.FileData;
                     // New data is stored as the TDF's update stores it: under a new token, with its
                     // hash, the old blob going when no other file shares it; every load reads the blob.
-                    if (DataContainer.FileData?.Length > 0 && file.FileHash != DataContainer.FileHash)
+                    // Only data and a token set on this manager since it was loaded are written, so a
+                    // manager loaded before another's overwrite (the worker's, saving its status as it
+                    // publishes) leaves the overwrite's data.
+                    if (DataContainer.FileData?.Length > 0 && file.FileHash != DataContainer.FileHash && DataContainer.FileHash != loadedRow?.FileHash)
                     {
                         string connString = await Business.AzureStorage.GetConnString(file.SchoolID);
                         if (file.StorageToken != null && !db.DOFs.Any(a => a.StorageToken == file.StorageToken && a.ID != file.ID && a.Deleted == false))
@@ -473,8 +476,10 @@ namespace SelteRia.DataManagers
                         DataContainer.StorageToken = Guid.NewGuid();
                         await StorageManagement.SetSchoolPermenantBlob(file.SchoolID, DataContainer.StorageToken.ToString(), DataContainer.FileData, connString);
                     }
-                    file.StorageToken = DataContainer.StorageToken;
-                    file.FileHash = DataContainer.FileHash;
+                    if (DataContainer.StorageToken != loadedRow?.StorageToken)
+                        file.StorageToken = DataContainer.StorageToken;
+                    if (DataContainer.FileHash != loadedRow?.FileHash)
+                        file.FileHash = DataContainer.FileHash;
                     file.FolderID = DataContainer.FolderID;
                     file.NeedsPublish = DataContainer.NeedsPublish;
                     file.Status = (int)DataContainer.Status;

@@ -106,6 +106,9 @@ namespace SelteRia.DataManagers
             return new DOF { IsNew = true };
         }
 
+        // The row as this manager loaded it: its update writes only the data and token set since.
+        private SelteRia.DBData.Primary.Model.DOF loadedRow;
+
         protected override async Task<DOF> LoadDataContainer()
         {
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
@@ -136,6 +139,7 @@ namespace SelteRia.DataManagers
                             }
                         }
                     }
+                    loadedRow = data;
                     await SetFile(new DOF(data));
                 }
             }
@@ -167,6 +171,7 @@ namespace SelteRia.DataManagers
                             }
                         }
                     }
+                    loadedRow = data;
                     await SetFile(new DOF(data));
                 }
             }

@@ -363,8 +363,11 @@ namespace SelteRia.DataManagers
                     tdf.RecycledOn = DataContainer.RecycledOn;
                     // New data is stored under a new token, with its hash, the old blob going when no
                     // other file shares it (as the TDF's delete keeps a shared blob). A copy's data
-                    // comes as the source's token alone.
-                    if (DataContainer.FileData?.Length > 0 && tdf.FileHash != DataContainer.FileHash)
+                    // comes as the source's token alone. Only data and a token set on this manager
+                    // since it was loaded (DataContainer.Data, the row as loaded) are written, so a
+                    // manager loaded before another's overwrite (the worker's, saving its status as
+                    // it publishes) leaves the overwrite's data.
+                    if (DataContainer.FileData?.Length > 0 && tdf.FileHash != DataContainer.FileHash && DataContainer.FileHash != DataContainer.Data?.FileHash)
                     {
                         string connString = await AzureStorage.GetConnString(tdf.SchoolID);
                         if (tdf.StorageToken != null && !db.TDFXes.Any(a => a.StorageToken == tdf.StorageToken && a.ID != tdf.ID && a.Deleted == false))
@@ -374,7 +377,8 @@ namespace SelteRia.DataManagers
                         heldHash = tdf.FileHash;
                         tdf.FileHash = DataContainer.FileHash;
                     }
-                    tdf.StorageToken = DataContainer.StorageToken;
+                    if (DataContainer.StorageToken != DataContainer.Data?.StorageToken)
+                        tdf.StorageToken = DataContainer.StorageToken;
                     await db.SaveChangesAsync();
                 }
             }
