@@ -180,16 +180,19 @@ public class WorkerTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns
             Assert.Equal(Model.Stateful.CurrentStatus.Normal, published.Status);
 
             // Republished once the publish's block is gone (it goes just after the status), it is flagged for publishing
-            // (its own block does not refuse it), and the worker's minute run publishes it again.
+            // (its own block does not refuse it), and the worker's minute run publishes it again (all its steps in the one
+            // run, as the desktop service publishes, where the queue takes a step every ten seconds).
             await WaitFor(() => SettingsData.GetSetting(WorkerStandIns.SchoolID, $"TDFBlocking-{tdfId}", WorkerStandIns.AdminID).Result == "true" ? null : "");
             using (var manager = DataManagers.FileManager.GetTDF(tdfId, WorkerStandIns.AdminID, NullLogger.Instance))
                 await manager.Republish();
             Assert.Null(publishedFile());
+            Settings.GetSection("CALLANIX")!["DesktopServicePublishing"] = "true";
             await new ScheduledJobs(NullLogger<ScheduledJobs>.Instance).PublishFlaggedFiles();
             Assert.Equal(Model.Stateful.CurrentStatus.Normal, (await WaitFor(publishedFile))?.Status);
         }
         finally
         {
+            Settings.GetSection("CALLANIX")!["DesktopServicePublishing"] = null;
             await consumer.StopAsync(CancellationToken.None);
         }
     }
