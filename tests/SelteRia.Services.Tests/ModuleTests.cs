@@ -1,8 +1,11 @@
 using BrataZo.Services;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json.Linq;
 using SelteRia.Business;
 using SelteRia.DBData.Primary;
+using SelteRia.FileIO;
+using SelteRia.FileIO.ReaderWriters;
 using SelteRia.Model;
 using SelteRia.Model.StudentOptions;
 using SelteRia.Model.WebPreferences;
@@ -127,8 +130,10 @@ public class ModuleTests
         Assert.Contains("StudentOptionsData", System.Text.Encoding.UTF8.GetString(exported));
     }
 
-    [Fact]
-    public async Task PreferencesFile_StudentsChooseSubjects_ThenExport()
+    [Theory]
+    [InlineData(FileVersion.V9)]
+    [InlineData(FileVersion.V10)]
+    public async Task PreferencesFile_StudentsChooseSubjects_ThenExport(FileVersion version)
     {
         var session = await Server.SignIn();
         int studentId = SeedStudent("S" + Guid.NewGuid().ToString("N")[..8]);
@@ -147,11 +152,16 @@ public class ModuleTests
         var receipt = new WP_Receipt { FileID = file.Id, Type = SelteRia.Model.WebPreferences.WP_Receipt.ReceiptTypes.Preference, Preferences = [new WP_Preference { FileID = file.Id, GroupID = group.Id, SubjectID = subject.ID, Order = 1 }] };
         await As(session, () => PreferencesManager.AddReceipt(student.ID, receipt));
 
-        byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, new WP_ExportOptions { Version = FileVersion.V9 }));
+        byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, new WP_ExportOptions { Version = version }));
 
-        Assert.Contains($"<Code>{subject.Code}</Code>", System.Text.Encoding.UTF8.GetString(exported));
-        Assert.Contains("<Option>", System.Text.Encoding.UTF8.GetString(exported));
-        Assert.Contains("<ParentEmail1>pat@home.example</ParentEmail1>", System.Text.Encoding.UTF8.GetString(exported));
+        // The written file as its file manager reads it (V9: XML, V10: JSON).
+        string name = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + (version == FileVersion.V9 ? ".sof9" : ".sfx"));
+        await FileAdapter.WriteDataStream(Server.SchoolId, name, name, exported);
+        var written = new SOFFileReaderWriter(version == FileVersion.V9 ? new XMLFileAdapter(Server.SchoolId, name, name, NullLogger.Instance) : new JSONFileAdapter(Server.SchoolId, name, name, NullLogger.Instance), NullLogger.Instance);
+        Assert.Equal(file.MaxUnitCutoff, Assert.Single(written.ReadSettings()).DefaultStudentUnits);
+        var subjectKey = Assert.Single(written.ReadSubjects()).Key;
+        Assert.Contains(written.ReadOptions(), o => o.SubjectID == subjectKey);
+        Assert.Equal("pat@home.example", Assert.Single(written.ReadStudents()).ParentEmail1);
         Assert.DoesNotContain("ray@home.example", System.Text.Encoding.UTF8.GetString(exported));
         Assert.Equal(1, await As(session, () => PreferencesManager.Student_Count(file.Id)));
     }
