@@ -126,7 +126,8 @@ namespace SelteRia.FileIO
                 // get mapping for provided type
                 var singleMapping = _config.Mappings.Where(p => p.Type.Equals(_sourceType) && string.Equals(p.Extension, this._extension));
                 // A mapping for this extension wins over the default mapping, which has a null
-                // Extension. If several match, the first one is used.
+                // Extension, for the object types it holds; a type it lacks is taken from the
+                // default mapping. If several match, the first one is used.
                 var defaultMapping = _config.Mappings.Where(p => p.Type.Equals(_sourceType) && p.Extension == null);
 
                 IEnumerable<MappingDefinition> mappingData;
@@ -147,7 +148,7 @@ namespace SelteRia.FileIO
                 // with the same Name share one mapping.
                 var typeName = objectType.Name;
 
-                var mapping = mappingData.Take(1).Single().Objects.Where(p => p.Type.Equals(typeName));
+                var mapping = mappingData.Take(1).Single().Objects.Concat(defaultMapping.Take(1).SelectMany(p => p.Objects)).Where(p => p.Type.Equals(typeName));
                 if (mapping.Any())
                 {
                     return mapping.Take(1).Single();
