@@ -118,12 +118,14 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
         // Files made as the desktop programs make them: the blank with its lists filled under the names it gives them.
         var tdf9 = new TDFFileReaderWriter(await Made("made.tdf9", SystemIO.GetBlankTDF9(), ("<Faculties>", "<Faculty><FacultyCode>MA</FacultyCode></Faculty>"),
             ("<RollClasses>", "<RollClass><Code>7A</Code></RollClass>"), ("<YardDuties>", "<YardDuty><TeacherCode>ABC</TeacherCode></YardDuty>"),
-            ("<UnscheduledDuties>", "<UnscheduledDuty><Code>LIB</Code></UnscheduledDuty>"), ("<ClassGroups>", "<RollClassGroup></RollClassGroup>")), NullLogger.Instance);
+            ("<UnscheduledDuties>", "<UnscheduledDuty><Code>LIB</Code></UnscheduledDuty>"), ("<ClassGroups>", "<RollClassGroup></RollClassGroup>"),
+            ("<StudentFiles>", "<TDFLinkedFile><FileName>options.sof9</FileName></TDFLinkedFile>")), NullLogger.Instance);
         Assert.Equal(["MA"], tdf9.ReadFaculties().Select(a => a.FacultyCode));
         Assert.Equal(["7A"], tdf9.ReadRollClasses().Select(a => a.Code));
         Assert.Equal(["ABC"], tdf9.ReadYardDuties().Select(a => a.TeacherCode));
         Assert.Equal(["LIB"], tdf9.ReadUnscheduledDuties().Select(a => a.Code));
         Assert.Single(tdf9.ReadClassGroups());
+        Assert.Equal(["options.sof9"], tdf9.ReadLinkedFiles().Select(a => a.FileName));
         var dof9 = new DOFFileReaderWriter(await Made("made.dof9", SystemIO.GetBlankDOF9(), ("<CalendarActivities>", "<CalendarActivity><Code>EXC</Code></CalendarActivity>")), NullLogger.Instance);
         Assert.Equal(["EXC"], dof9.ReadActivities().Select(a => a.Code));
         var tfx = new TDFFileReaderWriter(await Made("made.tfx", SystemIO.GetBlankTFX(), ("\"Rooms\": [", "{\"RoomCode\": \"R1\"}"), ("\"Days\": [", "{\"DayCode\": \"MON\"}")), NullLogger.Instance);
