@@ -129,10 +129,11 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
         var dof9 = new DOFFileReaderWriter(await Made("made.dof9", SystemIO.GetBlankDOF9(), ("<CalendarActivities>", "<CalendarActivity><Code>EXC</Code></CalendarActivity>")), NullLogger.Instance);
         Assert.Equal(["EXC"], dof9.ReadActivities().Select(a => a.Code));
         var tfx = new TDFFileReaderWriter(await Made("made.tfx", SystemIO.GetBlankTFX(), ("\"Rooms\": [", "{\"RoomCode\": \"R1\"}"), ("\"Days\": [", "{\"DayCode\": \"MON\"}"),
-            ("\"ClassNames\": [", "{\"ClassCode\": \"7MA\"}")), NullLogger.Instance);
+            ("\"ClassNames\": [", "{\"ClassCode\": \"7MA\"}"), ("\"StudentFiles\": [", "{\"FileName\": \"options.sfx\"}")), NullLogger.Instance);
         Assert.Equal(["R1"], tfx.ReadRooms().Select(a => a.RoomCode));
         Assert.Equal(["MON"], tfx.ReadDays().Select(a => a.DayCode));
         Assert.Equal(["7MA"], tfx.ReadClasses().Select(a => a.ClassCode));
+        Assert.Equal(["options.sfx"], tfx.ReadLinkedFiles().Select(a => a.FileName));
     }
 
     /// <summary>
