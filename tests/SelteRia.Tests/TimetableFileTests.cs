@@ -140,14 +140,14 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
     /// The adapter its file manager reads a file with (V9: XML, V10: JSON), over a blank file whose lists are
     /// filled: each item is put at the start of the list the blank opens with its text.
     /// </summary>
-    static async Task<IFileAdapter> Made(string name, byte[] blank, params (string list, string items)[] fill)
+    internal static async Task<IFileAdapter> Made(string name, byte[] blank, params (string list, string items)[] fill)
     {
         var text = System.Text.Encoding.UTF8.GetString(blank);
         foreach (var (list, items) in fill)
             text = text.Replace(list, list + items);
         var token = Guid.NewGuid().ToString();
         await FileAdapter.WriteDataStream(1, name, token, System.Text.Encoding.UTF8.GetBytes(text));
-        return name.EndsWith(".tfx") ? new JSONFileAdapter(1, name, token, NullLogger.Instance) : new XMLFileAdapter(1, name, token, NullLogger.Instance);
+        return name.EndsWith(".tfx") || name.EndsWith(".sfx") ? new JSONFileAdapter(1, name, token, NullLogger.Instance) : new XMLFileAdapter(1, name, token, NullLogger.Instance);
     }
 
     /// <summary>
