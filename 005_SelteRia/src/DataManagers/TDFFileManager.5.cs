@@ -31,14 +31,14 @@ namespace SelteRia.DataManagers
         void Import_CreateFaculties(TT_File file, IEnumerable<FacultyGroup> importData, IEnumerable<SelteRia.Model.IOMapping.Faculty> importData2, TDSContext db)
         {
 
-            // Groups are the TT_Faculty rows with no parent (TT_FacultyID null); plain faculties
-            // are the rows with a parent, so the two import passes never match each other's
-            // records.
+            // Groups are looked up among the TT_Faculty rows with no parent (TT_FacultyID null);
+            // plain faculties among all the file's rows, as a faculty with no group has no parent
+            // either. Keys are per faculty, so the two passes never match each other's records.
             var existingData = db.TT_Faculties
                 .Where(a => a.TT_FileID == file.ID && a.TT_FacultyID == null);
 
             var existingData2 = db.TT_Faculties
-            .Where(a => a.TT_FileID == file.ID && a.TT_FacultyID != null);
+            .Where(a => a.TT_FileID == file.ID);
 
 
             var newRecords = new List<TT_Faculty>();
@@ -125,7 +125,7 @@ namespace SelteRia.DataManagers
                     };
 
                 // When no group matches, an existing faculty keeps its current parent, and a new
-                // faculty is left with none, so a later import reads it as a group.
+                // faculty is left with none.
                 if (i.Group != null)
                 {
                     imr.TT_FacultyNavigation = i.Group;
