@@ -1432,7 +1432,7 @@ namespace SelteRia.DataManagers
 			foreach (var item in importData)
 			{
 				var importSubject = importSubjects.First(a => a.Key == item.SubjectID);
-				var working = existingOptions.FirstOrDefault(a => a.Code == item.OptionCode);
+				var working = existingOptions.FirstOrDefault(a => a.Code == (string.IsNullOrEmpty(item.OptionCode) ? importSubject.Code : item.OptionCode));
 				var workingSubject = existingSubjects.First(a => a.Subject.Code == importSubject.Code);
 
 				if (working == null) working = new Model.SO_Option
