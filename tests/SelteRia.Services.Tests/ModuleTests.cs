@@ -131,9 +131,10 @@ public class ModuleTests
     }
 
     [Theory]
-    [InlineData(FileVersion.V9)]
-    [InlineData(FileVersion.V10)]
-    public async Task PreferencesFile_StudentsChooseSubjects_ThenExport(FileVersion version)
+    [InlineData(FileVersion.V9, false)]
+    [InlineData(FileVersion.V10, false)]
+    [InlineData(FileVersion.V9, true)]
+    public async Task PreferencesFile_StudentsChooseSubjects_ThenExport(FileVersion version, bool intoExisting)
     {
         var session = await Server.SignIn();
         int studentId = SeedStudent("S" + Guid.NewGuid().ToString("N")[..8]);
@@ -152,13 +153,17 @@ public class ModuleTests
         var receipt = new WP_Receipt { FileID = file.Id, Type = SelteRia.Model.WebPreferences.WP_Receipt.ReceiptTypes.Preference, Preferences = [new WP_Preference { FileID = file.Id, GroupID = group.Id, SubjectID = subject.ID, Order = 1 }] };
         await As(session, () => PreferencesManager.AddReceipt(student.ID, receipt));
 
-        byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, new WP_ExportOptions { Version = version }));
+        // Into a new file of the version, or over a V9 options file whose option spare field is named.
+        int? sofId = intoExisting ? SeedStudentOptionsFile("into" + file.Id, System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSOF9()).Replace("<OptionSpareFieldName>", "<OptionSpareFieldName>Rooms"))) : null;
+        byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, new WP_ExportOptions { Version = version, Overwrite = intoExisting, SOFID = sofId }));
 
         // The written file as its file manager reads it (V9: XML, V10: JSON).
         string name = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + (version == FileVersion.V9 ? ".sof9" : ".sfx"));
         await FileAdapter.WriteDataStream(Server.SchoolId, name, name, exported);
         var written = new SOFFileReaderWriter(version == FileVersion.V9 ? new XMLFileAdapter(Server.SchoolId, name, name, NullLogger.Instance) : new JSONFileAdapter(Server.SchoolId, name, name, NullLogger.Instance), NullLogger.Instance);
-        Assert.Equal(file.MaxUnitCutoff, Assert.Single(written.ReadSettings()).DefaultStudentUnits);
+        var settings = Assert.Single(written.ReadSettings());
+        Assert.Equal(file.MaxUnitCutoff, settings.DefaultStudentUnits);
+        Assert.Equal(intoExisting ? "Rooms" : "", settings.OptionSpareField1);
         var subjectKey = Assert.Single(written.ReadSubjects()).Key;
         Assert.Contains(written.ReadOptions(), o => o.SubjectID == subjectKey);
         Assert.Equal("pat@home.example", Assert.Single(written.ReadStudents()).ParentEmail1);
