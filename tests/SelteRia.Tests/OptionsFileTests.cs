@@ -1,10 +1,13 @@
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging.Abstractions;
 using SelteRia.Business;
+using SelteRia.DataManagers;
+using SelteRia.DBData.Primary;
 using SelteRia.FileIO.ReaderWriters;
 
 namespace SelteRia.Tests;
 
-public class OptionsFileTests
+public class OptionsFileTests(TimetableSchool school) : IClassFixture<TimetableSchool>
 {
     [Fact]
     public async Task FileMadeFromTheBlankReadsItsSettingsStudentsAndSubjects()
@@ -26,5 +29,32 @@ public class OptionsFileTests
         }
         Assert.Equal(["S1", "S2"], sfx.ReadStudents().Select(a => a.Code));
         Assert.Equal(["MA Maths", "EN English"], sfx.ReadSubjects().Select(a => a.Code + " " + a.Name));
+    }
+
+    [Fact]
+    public async Task RepublishedFileWhoseOptionHasNoCodeKeepsOneOption()
+    {
+        // An option with no code, as a preferences export writes it, in a V10 file stored in the published folder (its
+        // data kept in the school's own storage, the Azure Blob stand-in): published as the worker publishes it (all its
+        // steps in the one call), republished as SystemIO.RepublishSOF does, and published again.
+        var subject = Guid.NewGuid();
+        var data = System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSFX())
+            .Replace("\"Subjects\": [", $"\"Subjects\": [{{\"Code\": \"MA\", \"Name\": \"Maths\", \"Key\": \"{subject}\"}}")
+            .Replace("\"Options\": [", $"\"Options\": [{{\"OptionID\": \"{Guid.NewGuid()}\", \"SubjectID\": \"{subject}\", \"OptionCode\": \"\", \"SubgridNo\": 1}}"));
+        ZenvaFen.Session.SessionAccess.Set("Database", school.Name);
+        using var blobs = new AzureBlob.BlobService(Directory.CreateTempSubdirectory("blobs").FullName);
+        await SettingsData.AddSetting(1, "EnableCustomAzureStorage", "true", 1);
+        await SettingsData.AddSettingWithEncrypt(1, "CustomAzureStorageConStr", blobs.ConnectionString, 1);
+        using var db = new TDSContext(school.Name, noRetry: true);
+        var row = new DBData.Primary.Model.SOFX { SchoolID = 1, FolderID = school.FolderID, Name = "nocode.sfx", DisplayName = "nocode", FileData = data, Version = (int)Model.TDS_SystemFileDetails.FileVersion.V10, NeedsPublish = true, PublishedBy = 1, CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 };
+        db.SOFXes.Add(row);
+        await db.SaveChangesAsync();
+
+        await new SOFFileManager(row.ID, true, 1, null, NullLogger.Instance).Publish();
+        await FileManager.GetSOF(row.ID, 1, NullLogger.Instance).Republish();
+        await new SOFFileManager(row.ID, true, 1, null, NullLogger.Instance).Publish();
+
+        Assert.Equal((int)Model.Stateful.CurrentStatus.Normal, (await db.SOFXes.AsNoTracking().SingleAsync(a => a.ID == row.ID)).Status);
+        Assert.Equal(["MA"], await db.SO_Options.Where(a => a.SO_File.SOFID == row.ID).Select(a => a.Code).ToListAsync());
     }
 }
