@@ -38,9 +38,8 @@ public class OptionsFileTests(TimetableSchool school) : IClassFixture<TimetableS
         // data kept in the school's own storage, the Azure Blob stand-in): published as the worker publishes it (all its
         // steps in the one call), republished as SystemIO.RepublishSOF does, and published again.
         var subject = Guid.NewGuid();
-        var data = System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSFX())
-            .Replace("\"Subjects\": [", $"\"Subjects\": [{{\"Code\": \"MA\", \"Name\": \"Maths\", \"Key\": \"{subject}\"}}")
-            .Replace("\"Options\": [", $"\"Options\": [{{\"OptionID\": \"{Guid.NewGuid()}\", \"SubjectID\": \"{subject}\", \"OptionCode\": \"\", \"SubgridNo\": 1}}"));
+        var data = TimetableFileTests.Filled(SystemIO.GetBlankSFX(), ("\"Subjects\": [", $"{{\"Code\": \"MA\", \"Name\": \"Maths\", \"Key\": \"{subject}\"}}"),
+            ("\"Options\": [", $"{{\"OptionID\": \"{Guid.NewGuid()}\", \"SubjectID\": \"{subject}\", \"OptionCode\": \"\", \"SubgridNo\": 1}}"));
         ZenvaFen.Session.SessionAccess.Set("Database", school.Name);
         using var blobs = new AzureBlob.BlobService(Directory.CreateTempSubdirectory("blobs").FullName);
         await SettingsData.AddSetting(1, "EnableCustomAzureStorage", "true", 1);

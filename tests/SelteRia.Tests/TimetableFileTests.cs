@@ -158,17 +158,23 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
         Assert.Equal(["options.sfx"], tfx.ReadLinkedFiles().Select(a => a.FileName));
     }
 
-    /// <summary>
-    /// The adapter its file manager reads a file with (V9: XML, V10: JSON), over a blank file whose lists are
-    /// filled: each item is put at the start of the list the blank opens with its text.
-    /// </summary>
-    internal static async Task<IFileAdapter> Made(string name, byte[] blank, params (string list, string items)[] fill)
+    /// <summary>A blank file whose lists are filled: each item is put at the start of the list the blank opens with its text.</summary>
+    internal static byte[] Filled(byte[] blank, params (string list, string items)[] fill)
     {
         var text = System.Text.Encoding.UTF8.GetString(blank);
         foreach (var (list, items) in fill)
             text = text.Replace(list, list + items);
+        return System.Text.Encoding.UTF8.GetBytes(text);
+    }
+
+    /// <summary>
+    /// The adapter its file manager reads a file with (V9: XML, V10: JSON), over a blank file filled as
+    /// <see cref="Filled"/> fills it.
+    /// </summary>
+    internal static async Task<IFileAdapter> Made(string name, byte[] blank, params (string list, string items)[] fill)
+    {
         var token = Guid.NewGuid().ToString();
-        await FileAdapter.WriteDataStream(1, name, token, System.Text.Encoding.UTF8.GetBytes(text));
+        await FileAdapter.WriteDataStream(1, name, token, Filled(blank, fill));
         return name.EndsWith(".tfx") || name.EndsWith(".sfx") ? new JSONFileAdapter(1, name, token, NullLogger.Instance) : new XMLFileAdapter(1, name, token, NullLogger.Instance);
     }
 
