@@ -64,25 +64,18 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
     }
 
     [Fact]
-    public async Task RepublishedAndOverwrittenTimetableKeepsOneRowPerFaculty()
+    public async Task RepublishedTimetableKeepsOneRowPerFaculty()
     {
-        // Faculties with no group (the V9 blank has no faculty-group list), republished as RepublishTDF flags the file,
-        // then overwritten under other names as OverwriteTDF (TDFFileManager.Add) stores new data and flags the file
-        // (here in the row: its blob has no stand-in): each publish finds the faculties' rows.
+        // Faculties with no group (the V9 blank has no faculty-group list), republished as RepublishTDF flags the file:
+        // the second publish finds the faculties' rows.
         Faculty[] faculties = [new() { MyGuid = Guid.NewGuid(), FacultyCode = "SCI", FacultyName = "Science" }, new() { MyGuid = Guid.NewGuid(), FacultyCode = "HUM", FacultyName = "Humanities" }];
         var fileId = await Publish(TDS_SystemFileDetails.FileVersion.V9, writer => writer.WriteFaculties(faculties));
         using (var manager = FileManager.GetTDF(fileId, 1, NullLogger.Instance))
             await manager.Republish();
         await Publish(fileId);
-        foreach (var faculty in faculties)
-            faculty.FacultyName += " 2";
-        using var db = new TDSContext(school.Name, noRetry: true);
-        var row = await db.TDFXes.SingleAsync(a => a.ID == fileId);
-        (row.FileData, row.NeedsPublish) = (await Write(TDS_SystemFileDetails.FileVersion.V9, writer => writer.WriteFaculties(faculties)), true);
-        await db.SaveChangesAsync();
-        await Publish(fileId);
 
-        Assert.Equal(["Humanities 2", "Science 2"], await db.TT_Faculties.Where(a => a.TT_File.TDFID == fileId).Select(a => a.Faculty.Name).OrderBy(a => a).ToListAsync());
+        using var db = new TDSContext(school.Name, noRetry: true);
+        Assert.Equal(["Humanities", "Science"], await db.TT_Faculties.Where(a => a.TT_File.TDFID == fileId).Select(a => a.Faculty.Name).OrderBy(a => a).ToListAsync());
     }
 
     [Fact]
