@@ -117,7 +117,10 @@ public class ModuleTests
         var session = await Server.SignIn();
         int tdfId = SeedTimetableFile();
         string sofName = "options" + Guid.NewGuid().ToString("N")[..8];
-        int sofId = SeedStudentOptionsFile(sofName, SystemIO.GetBlankSOF9());
+        // The options file holds one of the school's subjects.
+        await As(session, () => BrataZo.Client.Subjects.Add([new Primary.Subject { Code = sofName, Name = "Options" }]));
+        int sofId = SeedStudentOptionsFile(sofName, System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSOF9())
+            .Replace("<Subjects>", $"<Subjects><SO_Subject><Code>{sofName}</Code></SO_Subject>")));
 
         await As(session, () => CourseManager.File_ImportTD(tdfId));
         await As(session, () => CourseManager.File_Import(sofId));
@@ -128,6 +131,7 @@ public class ModuleTests
         Assert.Contains(await As(session, () => CourseManager.File_ListTD()), f => f.Name == "timetable");
         Assert.Equal([Server.UserId], await As(session, () => CourseManager.GetFileUsers(studentFile.Id)));
         Assert.Contains("StudentOptionsData", System.Text.Encoding.UTF8.GetString(exported));
+        Assert.Equal(sofName, Assert.Single(await As(session, () => CourseManager.Subject_List(studentFile.Id))).Code);
     }
 
     [Theory]

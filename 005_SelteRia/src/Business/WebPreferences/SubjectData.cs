@@ -309,9 +309,9 @@ namespace SelteRia.Business.WebPreferences {
 			using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true)) {
 
 				var ids = subjectIds.Select(a => (long)a).ToArray();
-				// Only subjects with SchoolID 0 are imported; requested IDs belonging to a school
-				// are dropped without error, and importing the same ID twice adds a second row.
-				var subjects = await ctx.Subjects.Where(a => a.SchoolID == 0 && ids.Contains(a.ID))
+				// Only the file's school's subjects that the file doesn't hold yet are imported;
+				// other requested IDs are dropped without error, so a second import adds no row.
+				var subjects = await ctx.Subjects.Where(a => ctx.WP_Files.Any(f => f.ID == fileId && f.SchoolID == a.SchoolID) && ids.Contains(a.ID) && !ctx.WP_Subjects.Any(w => w.WP_FileID == fileId && w.SubjectID == a.ID))
 					.Select(a => new SelteRia.DBData.Primary.Model.WP_Subject() {
 						WP_FileID = fileId,
 						SubjectID = a.ID,
