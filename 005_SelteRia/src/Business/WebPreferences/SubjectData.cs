@@ -60,9 +60,9 @@ namespace SelteRia.Business.WebPreferences {
 
 			using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true)) {
 
-				//Load the preferences of each student's latest receipt, counted per group and subject
+				//Load the preferences of each student's latest receipt, counted per group and subject, reserves not counted
 				var Preferences = (await ctx.WP_Preferences
-										.Select(a => new { a.WP_Receipt.CreatedOn, a.WP_ReceiptID, a.WP_Receipt.WP_StudentID, a.WP_SubjectID, a.WP_GroupID })
+										.Select(a => new { a.WP_Receipt.CreatedOn, a.WP_ReceiptID, a.WP_Receipt.WP_StudentID, a.WP_SubjectID, a.WP_GroupID, a.Reserve })
 										.ToArrayAsync())
 										.GroupBy(a => a.WP_StudentID)
 										.SelectMany(a => a.GroupBy(b => new { b.WP_ReceiptID, b.CreatedOn })
@@ -71,7 +71,7 @@ namespace SelteRia.Business.WebPreferences {
 											.SelectMany(b => b))
 										.GroupBy(a => a.WP_GroupID)
 										.SelectMany(a => a.GroupBy(b => b.WP_SubjectID)
-											.Select(b => new WP_SubjectPreferences { WP_SubjectID = b.Key, WP_GroupID = b.First().WP_GroupID, Count = b.Count() }))
+											.Select(b => new WP_SubjectPreferences { WP_SubjectID = b.Key, WP_GroupID = b.First().WP_GroupID, Count = b.Count(c => !c.Reserve) }))
 										.ToArray();
 
 				var items = await ctx.WP_Subjects.Include(a => a.Subject).Where(a =>
@@ -84,8 +84,10 @@ namespace SelteRia.Business.WebPreferences {
 				foreach(var subject in items) {
 
 					// HasPreferences is true when any student's latest receipt names this subject
-					// in any group; the per-group Count is not used here.
+					// in any group, reserve or not; a capped subject gets the per-group counts.
 					subject.HasPreferences = Preferences.Any(a => a.WP_SubjectID == subject.ID);
+					if (subject.CapType > 0)
+						subject.CapPreferences = Preferences.Where(a => a.WP_SubjectID == subject.ID);
 				}
 
 
