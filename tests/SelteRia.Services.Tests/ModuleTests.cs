@@ -201,6 +201,41 @@ public class ModuleTests
     }
 
     /// <summary>
+    /// A subject capped at 1 and chosen by three students, exported into an options file, which is overwritten with
+    /// that export as a client does, and exported into again.
+    /// </summary>
+    [Fact]
+    public async Task PreferencesFile_CappedSubjectOverItsCap_ExportedTwiceIntoOneOptionsFile()
+    {
+        var session = await Server.SignIn();
+        var newFile = await NewPreferencesFile(session);
+        var file = (await As(session, () => PreferencesManager.File_Add([newFile]))).Single();
+        var subject = await As(session, () => PreferencesManager.Subject_New(file.Id, "CAP" + file.Id));
+        subject.Name = "Capped";
+        subject = Assert.Single(await As(session, () => PreferencesManager.Subject_Add(file.Id, [subject])));
+        (subject.CapType, subject.CapCount) = (1, 1);
+        await As(session, () => PreferencesManager.Subject_Update([subject]));
+        var group = Assert.Single(await As(session, () => PreferencesManager.Group_Add([new WP_Group { Code = "G1", Name = "Group 1", PreferenceTotal = 1 }], file.Id)));
+        var studentIds = Enumerable.Range(0, 3).Select(_ => SeedStudent("S" + Guid.NewGuid().ToString("N")[..8])).ToArray();
+        foreach (var student in await As(session, () => PreferencesManager.Student_Import(file.Id, studentIds)))
+            await As(session, () => PreferencesManager.AddReceipt(student.ID, new WP_Receipt { FileID = file.Id, Type = SelteRia.Model.WebPreferences.WP_Receipt.ReceiptTypes.Preference, Preferences = [new WP_Preference { FileID = file.Id, GroupID = group.Id, SubjectID = subject.ID, Subgrid = 1, Order = 1 }] }));
+
+        int sofId = SeedStudentOptionsFile("capped" + file.Id, SystemIO.GetBlankSOF9());
+        var export = new WP_ExportOptions { Version = FileVersion.V9, SOFID = sofId };
+        byte[] first = await As(session, () => PreferencesManager.File_Export(file.Id, export));
+        await As(session, () => BrataZo.Client.SystemIO.OverwriteSOF(Server.DailyOrganiserFolderId, first, "capped" + file.Id + ".sof9", FileVersion.V9));
+        byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, export));
+
+        string name = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".sof9");
+        await FileAdapter.WriteDataStream(Server.SchoolId, name, name, exported);
+        var written = new SOFFileReaderWriter(new XMLFileAdapter(Server.SchoolId, name, name, NullLogger.Instance), NullLogger.Instance);
+        var subjects = written.ReadSubjects().ToList();
+        Assert.Single(subjects, s => s.Code == subject.Code + "-wl");
+        var options = written.ReadOptions().ToList();
+        Assert.Equal([subject.Code, subject.Code + "-wl", subject.Code + "-wl"], written.ReadPreferences().Select(p => subjects.First(s => s.Key == options.Single(o => o.OptionID == p.OptionID).SubjectID).Code).Order());
+    }
+
+    /// <summary>
     /// A share's record (its report file goes to the product's storage account, which Azure's management service
     /// names: not here).
     /// </summary>

@@ -249,13 +249,6 @@ namespace SelteRia.Business.WebPreferences
                             };
                             subjects.Add(matchWL);
                         }
-                        else
-                        {
-                            // An existing wait-list subject is added to the list again. The
-                            // Overwrite pass leaves it in place, so it can appear twice in what is
-                            // written.
-                            subjects.Add(matchWL);
-                        }
                         for (int index = 1; index <= subject.NoOfSubgrids; index++)
                         {
                             if (!options1.Any(m => m.SubjectID == matchWL.Key && m.SubgridNo == index))
