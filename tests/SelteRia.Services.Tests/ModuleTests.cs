@@ -153,8 +153,12 @@ public class ModuleTests
         var receipt = new WP_Receipt { FileID = file.Id, Type = SelteRia.Model.WebPreferences.WP_Receipt.ReceiptTypes.Preference, Preferences = [new WP_Preference { FileID = file.Id, GroupID = group.Id, SubjectID = subject.ID, Order = 1 }] };
         await As(session, () => PreferencesManager.AddReceipt(student.ID, receipt));
 
-        // Into a new file of the version, or over a V9 options file whose option spare field is named.
-        int? sofId = intoExisting ? SeedStudentOptionsFile("into" + file.Id, System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSOF9()).Replace("<OptionSpareFieldName>", "<OptionSpareFieldName>Rooms"))) : null;
+        // Into a new file of the version, or over a V9 options file whose option spare field is named and which holds the
+        // round's subject with an option of its own.
+        var oldKey = Guid.NewGuid();
+        int? sofId = intoExisting ? SeedStudentOptionsFile("into" + file.Id, System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSOF9()).Replace("<OptionSpareFieldName>", "<OptionSpareFieldName>Rooms")
+            .Replace("<Subjects>", $"<Subjects><SO_Subject><Code>HIS{file.Id}</Code><Name>History</Name><NoOfSubgrids>1</NoOfSubgrids><Key>{oldKey}</Key></SO_Subject>")
+            .Replace("<Options>", $"<Options><Option><OptionID>{Guid.NewGuid()}</OptionID><SubjectID>{oldKey}</SubjectID><OptionCode>HIS</OptionCode><SubgridNo>1</SubgridNo></Option>"))) : null;
         byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, new WP_ExportOptions { Version = version, Overwrite = intoExisting, SOFID = sofId }));
 
         // The written file as its file manager reads it (V9: XML, V10: JSON).
@@ -166,6 +170,7 @@ public class ModuleTests
         Assert.Equal(intoExisting ? "Rooms" : "", settings.OptionSpareField1);
         var subjectKey = Assert.Single(written.ReadSubjects()).Key;
         Assert.Contains(written.ReadOptions(), o => o.SubjectID == subjectKey);
+        Assert.All(written.ReadOptions(), o => Assert.Equal(subjectKey, o.SubjectID));
         Assert.Equal("pat@home.example", Assert.Single(written.ReadStudents()).ParentEmail1);
         Assert.DoesNotContain("ray@home.example", System.Text.Encoding.UTF8.GetString(exported));
         Assert.Equal(1, await As(session, () => PreferencesManager.Student_Count(file.Id)));

@@ -146,7 +146,7 @@ namespace SelteRia.Business.WebPreferences
                 var prerequisites = rw.ReadPrerequisites().ToList();
                 var classRestrictions = rw.ReadClassRestrictions().ToList();
 
-                //remove all existing records for subjects in file
+                //remove all existing records for subjects not in the preferences file
                 if (options.Overwrite) //Overwriting file entirely rather than combining as much as possible with existing file
                 {
                     foreach (var subject in subjects)
@@ -179,7 +179,7 @@ namespace SelteRia.Business.WebPreferences
                     // others are dropped, even those that belong to kept subjects.
                     var retainConstriants = constraintOptions.Select(m => m.ConstraintID).ToArray();
                     //if the constraints in this list are for options which would be removed by this? keep the constraint, but not for the option.
-                    subjects.RemoveAll(m => wpSubjects.Any(x => x.Code == m.Code));
+                    subjects.RemoveAll(m => !wpSubjects.Any(x => x.Code == m.Code));
                     constraints.RemoveAll(m => !retainConstriants.Contains(m.ConstraintID));
                 }
 
