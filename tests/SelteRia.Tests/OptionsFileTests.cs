@@ -32,14 +32,17 @@ public class OptionsFileTests(TimetableSchool school) : IClassFixture<TimetableS
     }
 
     [Fact]
-    public async Task RepublishedFileWhoseOptionHasNoCodeKeepsOneOption()
+    public async Task RepublishedFileWhoseOptionsHaveNoCodeKeepsOneOptionPerSubgrid()
     {
-        // An option with no code, as a preferences export writes it, in a V10 file stored in the published folder (its
-        // data kept in the school's own storage, the Azure Blob stand-in): published as the worker publishes it (all its
-        // steps in the one call), republished as SystemIO.RepublishSOF does, and published again.
-        var subject = Guid.NewGuid();
-        var data = TimetableFileTests.Filled(SystemIO.GetBlankSFX(), ("\"Subjects\": [", $"{{\"Code\": \"MA\", \"Name\": \"Maths\", \"Key\": \"{subject}\"}}"),
-            ("\"Options\": [", $"{{\"OptionID\": \"{Guid.NewGuid()}\", \"SubjectID\": \"{subject}\", \"OptionCode\": \"\", \"SubgridNo\": 1}}"));
+        // A subject with two subgrids and an option with no code in each, as a preferences export writes them, and a
+        // student's choice of subgrid 2 (under Preference, the list's own name: the blank has none, so it is put after
+        // Students), in a V10 file stored in the published folder (its data kept in the school's own storage, the Azure
+        // Blob stand-in): published as the worker publishes it (all its steps in the one call), republished as
+        // SystemIO.RepublishSOF does, and published again.
+        var (subject, option2, student) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+        var data = TimetableFileTests.Filled(SystemIO.GetBlankSFX(), ("\"Subjects\": [", $"{{\"Code\": \"MA\", \"Name\": \"Maths\", \"NoOfSubgrids\": 2, \"Key\": \"{subject}\"}}"),
+            ("\"Options\": [", $"{{\"OptionID\": \"{Guid.NewGuid()}\", \"SubjectID\": \"{subject}\", \"OptionCode\": \"\", \"SubgridNo\": 1}}, {{\"OptionID\": \"{option2}\", \"SubjectID\": \"{subject}\", \"OptionCode\": \"\", \"SubgridNo\": 2}}"),
+            ("\"Students\": [", $"{{\"Code\": \"S1\", \"Key\": \"{student}\"}}], \"Preference\": [{{\"MyGuid\": \"{Guid.NewGuid()}\", \"StudentID\": \"{student}\", \"OptionID\": \"{option2}\", \"PreferenceNo\": 1}}"));
         ZenvaFen.Session.SessionAccess.Set("Database", school.Name);
         using var blobs = new AzureBlob.BlobService(Directory.CreateTempSubdirectory("blobs").FullName);
         await SettingsData.AddSetting(1, "EnableCustomAzureStorage", "true", 1);
@@ -50,10 +53,12 @@ public class OptionsFileTests(TimetableSchool school) : IClassFixture<TimetableS
         await db.SaveChangesAsync();
 
         await new SOFFileManager(row.ID, true, 1, null, NullLogger.Instance).Publish();
-        await FileManager.GetSOF(row.ID, 1, NullLogger.Instance).Republish();
+        using (var manager = FileManager.GetSOF(row.ID, 1, NullLogger.Instance))
+            await manager.Republish();
         await new SOFFileManager(row.ID, true, 1, null, NullLogger.Instance).Publish();
 
         Assert.Equal((int)Model.Stateful.CurrentStatus.Normal, (await db.SOFXes.AsNoTracking().SingleAsync(a => a.ID == row.ID)).Status);
-        Assert.Equal(["MA"], await db.SO_Options.Where(a => a.SO_File.SOFID == row.ID).Select(a => a.Code).ToListAsync());
+        Assert.Equal([("MA", 1, 0), ("MA", 2, 1)], (await db.SO_Options.Where(a => a.SO_File.SOFID == row.ID).OrderBy(a => a.Subgrid)
+            .Select(a => new { a.Code, a.Subgrid, a.Preferences.Count }).ToListAsync()).Select(a => (a.Code, a.Subgrid, a.Count)));
     }
 }

@@ -1397,8 +1397,8 @@ namespace SelteRia.DataManagers
 
 		/// <summary>
 		/// Options are matched to existing rows by option code. When the option code is empty, the
-		/// subject code is used instead, and the constraint and preference stages repeat that same
-		/// fallback so they find the same row. Line joins, restrictions, classes and subgrid
+		/// subject code and the subgrid are used instead (one codeless option per subgrid), and the
+		/// constraint and preference stages repeat that same fallback so they find the same row. Line joins, restrictions, classes and subgrid
 		/// constraints are reconciled against the import: missing ones are added and extra ones are
 		/// removed. First() throws if a referenced subject, line or published subject row is
 		/// missing, which aborts the stage before it saves.
@@ -1432,7 +1432,7 @@ namespace SelteRia.DataManagers
 			foreach (var item in importData)
 			{
 				var importSubject = importSubjects.First(a => a.Key == item.SubjectID);
-				var working = existingOptions.FirstOrDefault(a => a.Code == (string.IsNullOrEmpty(item.OptionCode) ? importSubject.Code : item.OptionCode));
+				var working = existingOptions.FirstOrDefault(a => a.Code == (string.IsNullOrEmpty(item.OptionCode) ? importSubject.Code : item.OptionCode) && (!string.IsNullOrEmpty(item.OptionCode) || a.Subgrid == item.SubgridNo));
 				var workingSubject = existingSubjects.First(a => a.Subject.Code == importSubject.Code);
 
 				if (working == null) working = new Model.SO_Option
@@ -1627,7 +1627,7 @@ namespace SelteRia.DataManagers
 					var importOption = importOptions.First(a => a.OptionID == subItem.OptionID);
 					var importSubject = importSubjects.First(a => a.Key == importOption.SubjectID);
 
-					var existingOption = existingOptions.First(a => a.Code == (string.IsNullOrEmpty(importOption.OptionCode) ? importSubject.Code : importOption.OptionCode));
+					var existingOption = existingOptions.First(a => a.Code == (string.IsNullOrEmpty(importOption.OptionCode) ? importSubject.Code : importOption.OptionCode) && (!string.IsNullOrEmpty(importOption.OptionCode) || a.Subgrid == importOption.SubgridNo));
 
 					options.Add(existingOption.ID);
 				}
@@ -1685,7 +1685,7 @@ namespace SelteRia.DataManagers
 					var importClass = importClasses.FirstOrDefault(a => a.MyGuid == item.ClassID);
 
 					var workingStudent = existingStudents.FirstOrDefault(a => a.Student.Code == importStudent.Code);
-					var workingOption = existingOptions.FirstOrDefault(a => a.Code == (string.IsNullOrEmpty(importOption.OptionCode) ? importSubject.Code : importOption.OptionCode));
+					var workingOption = existingOptions.FirstOrDefault(a => a.Code == (string.IsNullOrEmpty(importOption.OptionCode) ? importSubject.Code : importOption.OptionCode) && (!string.IsNullOrEmpty(importOption.OptionCode) || a.Subgrid == importOption.SubgridNo));
 					if (workingStudent == null || workingOption == null) continue;
 
 					var workingClass = importClass == null ? null : workingOption.Classes.FirstOrDefault(a => a.Code == importClass.ClassCode);
@@ -1714,7 +1714,7 @@ namespace SelteRia.DataManagers
 				foreach (var subItem in item.Preferences.ToArray())
 				{
 					var workingOption = existingOptions.FirstOrDefault(a => a.ID == subItem.SO_OptionID);
-					var importOption = importOptions.Join(importSubjects, a => a.SubjectID, a => a.Key, (a, b) => new { Option = a, Subject = b }).First(a => (string.IsNullOrEmpty(a.Option.OptionCode) ? a.Subject.Code : a.Option.OptionCode) == workingOption.Code).Option;
+					var importOption = importOptions.Join(importSubjects, a => a.SubjectID, a => a.Key, (a, b) => new { Option = a, Subject = b }).First(a => (string.IsNullOrEmpty(a.Option.OptionCode) ? a.Subject.Code : a.Option.OptionCode) == workingOption.Code && (!string.IsNullOrEmpty(a.Option.OptionCode) || a.Option.SubgridNo == workingOption.Subgrid)).Option;
 					if (!importData.Any(a => a.StudentID == importStudent.Key && a.OptionID == importOption.OptionID))
 					{
 						item.Preferences.Remove(subItem);
