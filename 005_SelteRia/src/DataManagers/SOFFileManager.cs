@@ -1398,10 +1398,11 @@ namespace SelteRia.DataManagers
 		/// <summary>
 		/// Options are matched to existing rows by option code. When the option code is empty, the
 		/// subject code and the subgrid are used instead (one codeless option per subgrid), and the
-		/// constraint and preference stages repeat that same fallback so they find the same row. Line joins, restrictions, classes and subgrid
-		/// constraints are reconciled against the import: missing ones are added and extra ones are
-		/// removed. First() throws if a referenced subject, line or published subject row is
-		/// missing, which aborts the stage before it saves.
+		/// constraint and preference stages repeat that same fallback so they find the same row.
+		/// Line joins, restrictions, classes and subgrid constraints are reconciled against the
+		/// import: missing ones are added and extra ones are removed. First() throws if a
+		/// referenced subject, line or published subject row is missing, which aborts the stage
+		/// before it saves.
 		/// </summary>
 		private async Task Import_CreateOptions(Model.SO_File file, IEnumerable<SelteRia.Model.StudentOptions.SO_Subject> importSubjects, IEnumerable<SelteRia.Model.IOMapping.Line> importLines, IEnumerable<SelteRia.Model.IOMapping.Option> importData, IEnumerable<SelteRia.Model.IOMapping.LineJoin> importJoins, IEnumerable<SelteRia.Model.IOMapping.LineRestriction> importRestrictions, IEnumerable<SelteRia.Model.IOMapping.SubgridConstraint> importSubgridConstraints, IEnumerable<SelteRia.Model.IOMapping.SchoolClass> importClasses, TDSContext ctx)
 		{
