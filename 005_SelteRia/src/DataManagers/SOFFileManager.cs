@@ -1398,7 +1398,7 @@ namespace SelteRia.DataManagers
 		/// <summary>
 		/// Options are matched to existing rows by option code. When the option code is empty, the
 		/// subject code and the subgrid are used instead (one codeless option per subgrid), and the
-		/// constraint and preference stages repeat that same fallback so they find the same row.
+		/// constraint and preference stages use the same lookup (IsOption) so they find the same row.
 		/// Line joins, restrictions, classes and subgrid constraints are reconciled against the
 		/// import: missing ones are added and extra ones are removed. First() throws if a
 		/// referenced subject, line or published subject row is missing, which aborts the stage
@@ -1433,7 +1433,7 @@ namespace SelteRia.DataManagers
 			foreach (var item in importData)
 			{
 				var importSubject = importSubjects.First(a => a.Key == item.SubjectID);
-				var working = existingOptions.FirstOrDefault(a => a.Code == (string.IsNullOrEmpty(item.OptionCode) ? importSubject.Code : item.OptionCode) && (!string.IsNullOrEmpty(item.OptionCode) || a.Subgrid == item.SubgridNo));
+				var working = existingOptions.FirstOrDefault(a => IsOption(a, item, importSubject.Code));
 				var workingSubject = existingSubjects.First(a => a.Subject.Code == importSubject.Code);
 
 				if (working == null) working = new Model.SO_Option
@@ -1628,7 +1628,7 @@ namespace SelteRia.DataManagers
 					var importOption = importOptions.First(a => a.OptionID == subItem.OptionID);
 					var importSubject = importSubjects.First(a => a.Key == importOption.SubjectID);
 
-					var existingOption = existingOptions.First(a => a.Code == (string.IsNullOrEmpty(importOption.OptionCode) ? importSubject.Code : importOption.OptionCode) && (!string.IsNullOrEmpty(importOption.OptionCode) || a.Subgrid == importOption.SubgridNo));
+					var existingOption = existingOptions.First(a => IsOption(a, importOption, importSubject.Code));
 
 					options.Add(existingOption.ID);
 				}
@@ -1686,7 +1686,7 @@ namespace SelteRia.DataManagers
 					var importClass = importClasses.FirstOrDefault(a => a.MyGuid == item.ClassID);
 
 					var workingStudent = existingStudents.FirstOrDefault(a => a.Student.Code == importStudent.Code);
-					var workingOption = existingOptions.FirstOrDefault(a => a.Code == (string.IsNullOrEmpty(importOption.OptionCode) ? importSubject.Code : importOption.OptionCode) && (!string.IsNullOrEmpty(importOption.OptionCode) || a.Subgrid == importOption.SubgridNo));
+					var workingOption = existingOptions.FirstOrDefault(a => IsOption(a, importOption, importSubject.Code));
 					if (workingStudent == null || workingOption == null) continue;
 
 					var workingClass = importClass == null ? null : workingOption.Classes.FirstOrDefault(a => a.Code == importClass.ClassCode);
@@ -1715,7 +1715,7 @@ namespace SelteRia.DataManagers
 				foreach (var subItem in item.Preferences.ToArray())
 				{
 					var workingOption = existingOptions.FirstOrDefault(a => a.ID == subItem.SO_OptionID);
-					var importOption = importOptions.Join(importSubjects, a => a.SubjectID, a => a.Key, (a, b) => new { Option = a, Subject = b }).First(a => (string.IsNullOrEmpty(a.Option.OptionCode) ? a.Subject.Code : a.Option.OptionCode) == workingOption.Code && (!string.IsNullOrEmpty(a.Option.OptionCode) || a.Option.SubgridNo == workingOption.Subgrid)).Option;
+					var importOption = importOptions.Join(importSubjects, a => a.SubjectID, a => a.Key, (a, b) => new { Option = a, Subject = b }).First(a => IsOption(workingOption, a.Option, a.Subject.Code)).Option;
 					if (!importData.Any(a => a.StudentID == importStudent.Key && a.OptionID == importOption.OptionID))
 					{
 						item.Preferences.Remove(subItem);
@@ -1781,6 +1781,13 @@ namespace SelteRia.DataManagers
 				}
 			}
 		}
+
+		/// <summary>
+		/// The one lookup the option, constraint and preference stages repeat: an imported option is the
+		/// stored one of its option code, or, where it has none, of its subject's code and its subgrid.
+		/// </summary>
+		private static bool IsOption(Model.SO_Option option, SelteRia.Model.IOMapping.Option import, string subjectCode) =>
+			option.Code == (string.IsNullOrEmpty(import.OptionCode) ? subjectCode : import.OptionCode) && (!string.IsNullOrEmpty(import.OptionCode) || option.Subgrid == import.SubgridNo);
 
 		/// <summary>
 		/// Unknown text types become Resource. Only a null value returns null, which lets the
