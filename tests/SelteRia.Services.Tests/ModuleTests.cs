@@ -119,8 +119,7 @@ public class ModuleTests
         string sofName = "options" + Guid.NewGuid().ToString("N")[..8];
         // The options file holds one of the school's subjects.
         await As(session, () => BrataZo.Client.Subjects.Add([new Primary.Subject { Code = sofName, Name = "Options" }]));
-        int sofId = SeedStudentOptionsFile(sofName, System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSOF9())
-            .Replace("<Subjects>", $"<Subjects><SO_Subject><Code>{sofName}</Code></SO_Subject>")));
+        int sofId = SeedStudentOptionsFile(sofName, Sof9Filled(("<Subjects>", $"<SO_Subject><Code>{sofName}</Code></SO_Subject>")));
 
         await As(session, () => CourseManager.File_ImportTD(tdfId));
         await As(session, () => CourseManager.File_Import(sofId));
@@ -160,15 +159,12 @@ public class ModuleTests
         // Into a new file of the version, or over a V9 options file whose option spare field is named and which holds the
         // round's subject with an option of its own.
         var oldKey = Guid.NewGuid();
-        int? sofId = intoExisting ? SeedStudentOptionsFile("into" + file.Id, System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSOF9()).Replace("<OptionSpareFieldName>", "<OptionSpareFieldName>Rooms")
-            .Replace("<Subjects>", $"<Subjects><SO_Subject><Code>HIS{file.Id}</Code><Name>History</Name><NoOfSubgrids>1</NoOfSubgrids><Key>{oldKey}</Key></SO_Subject>")
-            .Replace("<Options>", $"<Options><Option><OptionID>{Guid.NewGuid()}</OptionID><SubjectID>{oldKey}</SubjectID><OptionCode>HIS</OptionCode><SubgridNo>1</SubgridNo></Option>"))) : null;
+        int? sofId = intoExisting ? SeedStudentOptionsFile("into" + file.Id, Sof9Filled(("<OptionSpareFieldName>", "Rooms"),
+            ("<Subjects>", $"<SO_Subject><Code>HIS{file.Id}</Code><Name>History</Name><NoOfSubgrids>1</NoOfSubgrids><Key>{oldKey}</Key></SO_Subject>"),
+            ("<Options>", $"<Option><OptionID>{Guid.NewGuid()}</OptionID><SubjectID>{oldKey}</SubjectID><OptionCode>HIS</OptionCode><SubgridNo>1</SubgridNo></Option>"))) : null;
         byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, new WP_ExportOptions { Version = version, Overwrite = intoExisting, SOFID = sofId }));
 
-        // The written file as its file manager reads it (V9: XML, V10: JSON).
-        string name = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + (version == FileVersion.V9 ? ".sof9" : ".sfx"));
-        await FileAdapter.WriteDataStream(Server.SchoolId, name, name, exported);
-        var written = new SOFFileReaderWriter(version == FileVersion.V9 ? new XMLFileAdapter(Server.SchoolId, name, name, NullLogger.Instance) : new JSONFileAdapter(Server.SchoolId, name, name, NullLogger.Instance), NullLogger.Instance);
+        var written = await Written(exported, version);
         var settings = Assert.Single(written.ReadSettings());
         Assert.Equal(file.MaxUnitCutoff, settings.DefaultStudentUnits);
         Assert.Equal(intoExisting ? "Rooms" : "", settings.OptionSpareField1);
@@ -235,9 +231,7 @@ public class ModuleTests
         await As(session, () => BrataZo.Client.SystemIO.OverwriteSOF(Server.DailyOrganiserFolderId, first, "capped" + file.Id + ".sof9", FileVersion.V9));
         byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, export));
 
-        string name = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".sof9");
-        await FileAdapter.WriteDataStream(Server.SchoolId, name, name, exported);
-        var written = new SOFFileReaderWriter(new XMLFileAdapter(Server.SchoolId, name, name, NullLogger.Instance), NullLogger.Instance);
+        var written = await Written(exported, FileVersion.V9);
         var subjects = written.ReadSubjects().ToList();
         Assert.Single(subjects, s => s.Code == subject.Code + "-wl");
         var options = written.ReadOptions().ToList();
@@ -333,8 +327,25 @@ public class ModuleTests
     }
 
     /// <summary>A version 9 student options file holding one class of that code.</summary>
-    private static byte[] Sof9WithClass(string classCode) => System.Text.Encoding.UTF8.GetBytes(System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSOF9())
-        .Replace("<Classes>", $"<Classes><SchoolClass><ClassCode>{classCode}</ClassCode><TeacherCode></TeacherCode></SchoolClass>"));
+    private static byte[] Sof9WithClass(string classCode) => Sof9Filled(("<Classes>", $"<SchoolClass><ClassCode>{classCode}</ClassCode><TeacherCode></TeacherCode></SchoolClass>"));
+
+    /// <summary>The version 9 blank options file with its lists filled: each item put at the start of the list (or
+    /// value) the blank opens with its text.</summary>
+    private static byte[] Sof9Filled(params (string list, string items)[] fill)
+    {
+        var text = System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSOF9());
+        foreach (var (list, items) in fill)
+            text = text.Replace(list, list + items);
+        return System.Text.Encoding.UTF8.GetBytes(text);
+    }
+
+    /// <summary>An exported options file as its file manager reads it (V9: XML, V10: JSON).</summary>
+    private static async Task<SOFFileReaderWriter> Written(byte[] exported, FileVersion version)
+    {
+        string name = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + (version == FileVersion.V9 ? ".sof9" : ".sfx"));
+        await FileAdapter.WriteDataStream(Server.SchoolId, name, name, exported);
+        return new SOFFileReaderWriter(version == FileVersion.V9 ? new XMLFileAdapter(Server.SchoolId, name, name, NullLogger.Instance) : new JSONFileAdapter(Server.SchoolId, name, name, NullLogger.Instance), NullLogger.Instance);
+    }
 
     private static int SeedStudentOptionsFile(string name, byte[] data)
     {
