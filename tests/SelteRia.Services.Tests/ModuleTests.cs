@@ -157,11 +157,15 @@ public class ModuleTests
         await As(session, () => PreferencesManager.AddReceipt(student.ID, receipt));
 
         // Into a new file of the version, or over a V9 options file whose option spare field is named and which holds the
-        // round's subject with an option of its own.
-        var oldKey = Guid.NewGuid();
+        // round's subject with an option of its own and a class of it, and the round's student and a student not in the
+        // round, each restricted to that class (the blank has no restrictions list: it follows the preferences).
+        Guid oldKey = Guid.NewGuid(), optionId = Guid.NewGuid(), classId = Guid.NewGuid(), studentKey = Guid.NewGuid(), otherKey = Guid.NewGuid();
         int? sofId = intoExisting ? SeedStudentOptionsFile("into" + file.Id, Sof9Filled(("<OptionSpareFieldName>", "Rooms"),
             ("<Subjects>", $"<SO_Subject><Code>HIS{file.Id}</Code><Name>History</Name><NoOfSubgrids>1</NoOfSubgrids><Key>{oldKey}</Key></SO_Subject>"),
-            ("<Options>", $"<Option><OptionID>{Guid.NewGuid()}</OptionID><SubjectID>{oldKey}</SubjectID><OptionCode>HIS</OptionCode><SubgridNo>1</SubgridNo></Option>"))) : null;
+            ("<Options>", $"<Option><OptionID>{optionId}</OptionID><SubjectID>{oldKey}</SubjectID><OptionCode>HIS</OptionCode><SubgridNo>1</SubgridNo></Option>"),
+            ("<Classes>", $"<SchoolClass><ClassCode>HIS1</ClassCode><OptionID>{optionId}</OptionID><MyGuid>{classId}</MyGuid></SchoolClass>"),
+            ("<Students>", $"<Student><Code>{student.Code}</Code><Key>{studentKey}</Key></Student><Student><Code>OTHER</Code><Key>{otherKey}</Key></Student>"),
+            ("</Preferences>", $"<ClassRestrictions><ClassRestriction><StudentID>{studentKey}</StudentID><ClassID>{classId}</ClassID></ClassRestriction><ClassRestriction><StudentID>{otherKey}</StudentID><ClassID>{classId}</ClassID></ClassRestriction></ClassRestrictions>"))) : null;
         byte[] exported = await As(session, () => PreferencesManager.File_Export(file.Id, new WP_ExportOptions { Version = version, Overwrite = intoExisting, SOFID = sofId }));
 
         var written = await Written(exported, version);
@@ -171,7 +175,10 @@ public class ModuleTests
         var subjectKey = Assert.Single(written.ReadSubjects()).Key;
         Assert.Contains(written.ReadOptions(), o => o.SubjectID == subjectKey);
         Assert.All(written.ReadOptions(), o => Assert.Equal(subjectKey, o.SubjectID));
-        Assert.Equal("pat@home.example", Assert.Single(written.ReadStudents()).ParentEmail1);
+        Assert.Equal("pat@home.example", Assert.Single(written.ReadStudents(), s => s.Code == student.Code).ParentEmail1);
+        // The round's student is rebuilt without its restriction; the student not in the round stays, with its own.
+        Assert.Equal(intoExisting, written.ReadStudents().Any(s => s.Key == otherKey));
+        Assert.Equal(intoExisting ? [otherKey] : [], written.ReadClassRestrictions().Select(r => r.StudentID));
         Assert.DoesNotContain("ray@home.example", System.Text.Encoding.UTF8.GetString(exported));
         Assert.Equal(1, await As(session, () => PreferencesManager.Student_Count(file.Id)));
     }

@@ -305,13 +305,13 @@ namespace SelteRia.Business.WebPreferences
                 {
                     foreach (var student in students)
                     {
-                        if (!wpStudents.Any(m => m.Code == student.Code))
+                        if (wpStudents.Any(m => m.Code == student.Code))
                         {
                             classRestrictions.RemoveAll(m => m.StudentID == student.Key);
                         }
                     }
-                    // Students also in the round are removed and rebuilt below from round data.
-                    // Class restrictions are dropped only for students not in the round.
+                    // Students also in the round are removed, with their class restrictions, and rebuilt
+                    // below from round data; students not in the round stay, with theirs.
                     students.RemoveAll(m => wpStudents.Any(x => x.Code == m.Code));
                 }
 
