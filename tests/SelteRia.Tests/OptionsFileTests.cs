@@ -34,15 +34,18 @@ public class OptionsFileTests(TimetableSchool school) : IClassFixture<TimetableS
     [Fact]
     public async Task RepublishedFileWhoseOptionsHaveNoCodeKeepsOneOptionPerSubgrid()
     {
-        // A subject with two subgrids and an option with no code in each, as a preferences export writes them, and a
-        // student's choice of subgrid 2 (under Preference, the list's own name: the blank has none, so it is put after
-        // Students), in a V10 file stored in the published folder (its data kept in the school's own storage, the Azure
-        // Blob stand-in): published as the worker publishes it (all its steps in the one call), republished as
+        // A subject with two subgrids and an option with no code in each, as a preferences export writes them, a class
+        // of the subgrid 2 option on a line, and a student's choice of subgrid 2 and restriction from that class (under
+        // Preference and ClassRestriction, the lists' own names: the blank has neither, so they are put after Students),
+        // in a V10 file stored in the published folder (its data kept in the school's own storage, the Azure Blob
+        // stand-in): published as the worker publishes it (all its steps in the one call), republished as
         // SystemIO.RepublishSOF does, and published again.
-        var (subject, option2, student) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+        var (subject, option2, student, line, schoolClass) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
         var data = TimetableFileTests.Filled(SystemIO.GetBlankSFX(), ("\"Subjects\": [", $"{{\"Code\": \"MA\", \"Name\": \"Maths\", \"NoOfSubgrids\": 2, \"Key\": \"{subject}\"}}"),
             ("\"Options\": [", $"{{\"OptionID\": \"{Guid.NewGuid()}\", \"SubjectID\": \"{subject}\", \"OptionCode\": \"\", \"SubgridNo\": 1}}, {{\"OptionID\": \"{option2}\", \"SubjectID\": \"{subject}\", \"OptionCode\": \"\", \"SubgridNo\": 2}}"),
-            ("\"Students\": [", $"{{\"Code\": \"S1\", \"Key\": \"{student}\"}}], \"Preference\": [{{\"MyGuid\": \"{Guid.NewGuid()}\", \"StudentID\": \"{student}\", \"OptionID\": \"{option2}\", \"PreferenceNo\": 1}}"));
+            ("\"Lines\": [", $"{{\"LineID\": \"{line}\", \"LineNo\": 1, \"LineCode\": \"L1\", \"LineName\": \"Line 1\", \"SubgridNo\": 2}}"),
+            ("\"Classes\": [", $"{{\"MyGuid\": \"{schoolClass}\", \"OptionID\": \"{option2}\", \"LineID\": \"{line}\", \"ClassCode\": \"MA2a\", \"ClassName\": \"Maths 2a\"}}"),
+            ("\"Students\": [", $"{{\"Code\": \"S1\", \"Key\": \"{student}\"}}], \"Preference\": [{{\"MyGuid\": \"{Guid.NewGuid()}\", \"StudentID\": \"{student}\", \"OptionID\": \"{option2}\", \"PreferenceNo\": 1}}], \"ClassRestriction\": [{{\"StudentID\": \"{student}\", \"ClassID\": \"{schoolClass}\"}}"));
         ZenvaFen.Session.SessionAccess.Set("Database", school.Name);
         using var blobs = new AzureBlob.BlobService(Directory.CreateTempSubdirectory("blobs").FullName);
         await SettingsData.AddSetting(1, "EnableCustomAzureStorage", "true", 1);
@@ -60,5 +63,6 @@ public class OptionsFileTests(TimetableSchool school) : IClassFixture<TimetableS
         Assert.Equal((int)Model.Stateful.CurrentStatus.Normal, (await db.SOFXes.AsNoTracking().SingleAsync(a => a.ID == row.ID)).Status);
         Assert.Equal([("MA", 1, 0), ("MA", 2, 1)], (await db.SO_Options.Where(a => a.SO_File.SOFID == row.ID).OrderBy(a => a.Subgrid)
             .Select(a => new { a.Code, a.Subgrid, a.Preferences.Count }).ToListAsync()).Select(a => (a.Code, a.Subgrid, a.Count)));
+        Assert.Equal(1, await db.Set<DBData.Primary.Model.SO_DoNotAssign>().CountAsync(a => a.SO_File.SOFID == row.ID));
     }
 }

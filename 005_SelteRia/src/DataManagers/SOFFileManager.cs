@@ -1737,7 +1737,7 @@ namespace SelteRia.DataManagers
 		{
 			var existingStudents = await ctx.SO_Students
 				.Include(a => a.Student)
-				.Include(a => a.Preferences)
+				.Include(a => a.DoNotAssigns)
 				.Where(a => a.SO_FileID == file.ID)
 				.ToArrayAsync();
 
