@@ -336,8 +336,8 @@ public class ModuleTests
     /// <summary>A version 9 student options file holding one class of that code.</summary>
     private static byte[] Sof9WithClass(string classCode) => Sof9Filled(("<Classes>", $"<SchoolClass><ClassCode>{classCode}</ClassCode><TeacherCode></TeacherCode></SchoolClass>"));
 
-    /// <summary>The version 9 blank options file with its lists filled: each item put at the start of the list (or
-    /// value) the blank opens with its text.</summary>
+    /// <summary>The version 9 blank options file with its lists filled: each item put right after the text given, a
+    /// list's (or value's) opening tag, or the closing tag of the list that a list the blank lacks follows.</summary>
     private static byte[] Sof9Filled(params (string list, string items)[] fill)
     {
         var text = System.Text.Encoding.UTF8.GetString(SystemIO.GetBlankSOF9());
