@@ -221,9 +221,9 @@ public static class Extensions
 
         do
         {
-            // Requests ten items per page in a flat listing with all details, and follows the
+            // Requests ten items per page in a flat listing with blob metadata, and follows the
             // continuation token until the service returns none.
-            resultSegment = await container.ListBlobsSegmentedAsync("", true, BlobListingDetails.All, 10, continuationToken, null, null);
+            resultSegment = await container.ListBlobsSegmentedAsync("", true, BlobListingDetails.Metadata, 10, continuationToken, null, null);
             if (resultSegment.Results.Count() > 0)
             {
                 result.AddRange(resultSegment.Results);
