@@ -90,8 +90,11 @@ namespace ZenvaFen.Caching
             var state = await GetHashedState(contextId, date);
             // The first hash recorded for a key is kept, so later Initialize calls do not reset
             // the baseline.
-            if (!_context.ContainsKey(key))
-                _context.Add(key, state);
+            lock (_context)
+            {
+                if (!_context.ContainsKey(key))
+                    _context.Add(key, state);
+            }
 
         }
         public async Task<bool> StateChanged(long contextId, DateTime? date)
@@ -101,8 +104,12 @@ namespace ZenvaFen.Caching
             // Initialize must have run for this key first, or the indexer throws
             // KeyNotFoundException. A null entry, as left by StateChangeData, reports no change
             // once and then stores the fresh hash.
-            var result = _context[key] != null && _context[key] != data;
-            _context[key] = data;
+            bool result;
+            lock (_context)
+            {
+                result = _context[key] != null && _context[key] != data;
+                _context[key] = data;
+            }
             if (result)
                 this.Release("", contextId, date);
             return result;
@@ -111,7 +118,8 @@ namespace ZenvaFen.Caching
         {
             // Clearing the stored hash means the next StateChanged call only records the current
             // hash and returns false, since this caller has just fetched the data.
-            _context[this.GetKey()] = null;
+            lock (_context)
+                _context[this.GetKey()] = null;
             return await this.List();
         }
         public async Task Finalize(long contextId, DateTime? date)
@@ -146,7 +154,11 @@ namespace ZenvaFen.Caching
         public async Task<T> Get(long id)
         {
             var key = BuildKey("single");
-            var result = await Cache.Default.Get<T>(key);
+            // Items are cached per id in the one entry Release removes, so a hit matches the id.
+            var cached = await Cache.Default.Get<Dictionary<long, T>>(key);
+            T result = default(T);
+            if (cached != null)
+                cached.TryGetValue(id, out result);
             try
             {
                 if (result == null)
@@ -155,7 +167,9 @@ namespace ZenvaFen.Caching
                         // Only a non-null result from the cache skips this fetch, so a null value
                         // from PerformGet is fetched again on the next call.
                         result = await PerformGet(id);
-                        await Cache.Default.Set(key, result);
+                        cached = cached == null ? new Dictionary<long, T>() : new Dictionary<long, T>(cached);
+                        cached[id] = result;
+                        await Cache.Default.Set(key, cached);
                     }
                     else
                         result = SelectSingle(id, await List());
