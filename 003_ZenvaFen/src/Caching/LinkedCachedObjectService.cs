@@ -109,7 +109,7 @@ namespace ZenvaFen.Caching
             // Releasing also raises CacheReleased, which calls StateChangeData and resets this
             // entry to null.
             if (result)
-                Release("", contextId, date);
+                await Release("", contextId, date);
 
             return result;
 		}
@@ -135,7 +135,7 @@ namespace ZenvaFen.Caching
 		{
 			if (await IsCacheStale(linkId))
 			{
-				Release(clientId, linkId);
+				await Release(clientId, linkId);
 			}
 		}
 
@@ -181,8 +181,11 @@ namespace ZenvaFen.Caching
 
             string key = BuildKey("single", linkId);
 
-            // A cache hit returns before the fetch and is not checked against id.
-            T result = await Cache.Default.Get<T>(key);
+            // Items are cached per id within one entry for the link, so a hit matches id.
+            Dictionary<long, T> cached = await Cache.Default.Get<Dictionary<long, T>>(key);
+            T result = default(T);
+            if (cached != null)
+                cached.TryGetValue(id, out result);
 			try
 			{
 				// On a cache miss, PerformGet is used only if SupportsGet() allows it; otherwise
@@ -191,7 +194,9 @@ namespace ZenvaFen.Caching
                     if (SupportsGet())
                     {
                         result = await PerformGet(id);
-					    await Cache.Default.Set(key, result);
+                        cached = cached == null ? new Dictionary<long, T>() : new Dictionary<long, T>(cached);
+                        cached[id] = result;
+					    await Cache.Default.Set(key, cached);
                     }
                     else
 						result = SelectSingle(id, await List(linkId));
@@ -259,7 +264,7 @@ namespace ZenvaFen.Caching
 			// entries stay as they are.
 			IEnumerable<T> result = await PerformAdd(data, linkId);
 
-			Release(clientId, linkId);
+			await Release(clientId, linkId);
 
 			return result;
 		}
@@ -272,7 +277,7 @@ namespace ZenvaFen.Caching
 
 			// Release clears the list and single entries and notifies listeners with the reloaded
 			// list.
-			Release(clientId, linkId);
+			await Release(clientId, linkId);
             
             return result;
         }
@@ -284,7 +289,7 @@ namespace ZenvaFen.Caching
             // A failed delete leaves the cache untouched.
             await PerformDelete(data, linkId);
 
-			Release(clientId, linkId);
+			await Release(clientId, linkId);
 		}
 
 		// Linked Caching Services can override this to indicate if they periodically poll data
