@@ -60,7 +60,7 @@ public abstract class LinkedCachedService<T> : LinkedCachedService, ILinkedDataS
         bool changed = (_context[key] != null) && _context[key] != data;
         _context[key] = data;
         // The release uses an empty client id, not one tied to the caller.
-        if (changed) Release("", contextId, date);
+        if (changed) await Release("", contextId, date);
         return changed;
     }
     public override async Task<object> StateChangeData(long contextId, DateTime? date)
@@ -92,7 +92,7 @@ public abstract class LinkedCachedService<T> : LinkedCachedService, ILinkedDataS
     {
         if (await IsCacheStale(linkId))
         {
-            Release(clientId, linkId, DateTime.Now);
+            await Release(clientId, linkId, DateTime.Now);
         }
     }
 
@@ -182,19 +182,19 @@ public abstract class LinkedCachedService<T> : LinkedCachedService, ILinkedDataS
         IEnumerable<T> result = await PerformAdd(data, linkId);
         // The cache is released only after the write succeeds. If PerformAdd throws, the cached
         // data stays as it was.
-        Release(clientId, linkId, DateTime.Now);
+        await Release(clientId, linkId, DateTime.Now);
         return result;
     }
     public async Task<IEnumerable<T>> Update(string clientId, IEnumerable<T> data, long linkId)
     {
         IEnumerable<T> result = await PerformUpdate(data, linkId);
-        Release(clientId, linkId, DateTime.Now);
+        await Release(clientId, linkId, DateTime.Now);
         return result;
     }
     public async Task Delete(string clientId, IEnumerable<long> ids, long linkId)
     {
         await PerformDelete(ids, linkId);
-        Release(clientId, linkId, DateTime.Now);
+        await Release(clientId, linkId, DateTime.Now);
     }
     public virtual bool IsPeriodicCheck()
     {
