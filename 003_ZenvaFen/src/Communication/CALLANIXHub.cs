@@ -47,7 +47,7 @@ namespace ZenvaFen.Communication
             _parameters["CurrentDate"] = CurrentContext.Request.Query["CurrentDate"];
 
             bool fileBased = Resolve<IAppInfo>()?.IsFileBased ?? false;
-            long fileId = GetParameter<long>("FileID");
+            long fileId = GetParameter<long?>("FileID") ?? 0;
             DateTime? currentDate = GetParameter<DateTime?>("CurrentDate")?.Date;
             int schoolId = await GetSchoolId() ?? 0;
             // The file ID is the context only in file-based apps with a non-zero file; otherwise
