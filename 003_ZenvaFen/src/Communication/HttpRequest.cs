@@ -493,9 +493,8 @@ namespace ZenvaFen.Communication
         public static string CreateSIFHmacAuth(string username, string password, string timeStamp = null)
         {
             string hashString = "";
-            // The "hh" in the format is a 12-hour clock, so 13:05 UTC gives "01:05", with no AM/PM
-            // marker.
-            timeStamp = timeStamp ?? $"{DateTime.UtcNow:yyyy-MM-ddThh:mm:ss.FFFZ}";
+            // The "HH" in the format is a 24-hour clock, so 13:05 UTC gives "13:05".
+            timeStamp = timeStamp ?? $"{DateTime.UtcNow:yyyy-MM-ddTHH:mm:ss.FFFZ}";
 
             // The password is the HMAC key and "username:timestamp" is the signed text; the server
             // has to use the same timestamp.
@@ -754,9 +753,9 @@ namespace ZenvaFen.Communication
             StringBuilder requestMessage = new StringBuilder();
             foreach (string key in formValues.AllKeys)
             {
-                // Keys and values are not URL-encoded, so '&' or '=' in a value changes the form.
+                // Keys and values are URL-encoded, so '&' or '=' in a value keeps the form intact.
                 requestMessage.AppendFormat("{0}{1}={2}",
-                    Array.IndexOf(formValues.AllKeys, key) > 0 ? "&" : "", key, formValues[key]);
+                    Array.IndexOf(formValues.AllKeys, key) > 0 ? "&" : "", WebUtility.UrlEncode(key), WebUtility.UrlEncode(formValues[key]));
             }
             return await Send(path, operation,
                 requestMessage.ToString(),
