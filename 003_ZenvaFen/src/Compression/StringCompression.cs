@@ -84,11 +84,8 @@ namespace ZenvaFen.Compression
             }
 
             StringBuilder sb = new StringBuilder(decompressedByte.Length);
-            for (int i = 0; i < decompressedByte.Length; i++)
-            {
-                // Bytes map to chars one to one, so multibyte UTF-8 text is not decoded.
-                sb.Append((char)decompressedByte[i]);
-            }
+            // Bytes are decoded as UTF-8, so multibyte text is read back whole.
+            sb.Append(Encoding.UTF8.GetString(decompressedByte));
 
             return sb.ToString();
         }
