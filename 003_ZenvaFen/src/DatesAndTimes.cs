@@ -14,7 +14,7 @@ namespace ZenvaFen
 
         public static DateTime Now { get { return DateTime.Now.ToUniversalTime(); } }
 
-        public static DateTime Today { get { return DateTime.Today.ToUniversalTime(); } }
+        public static DateTime Today { get { return DateTime.UtcNow.Date; } }
 
         public static string DatetoBasicISOFormat(DateTime date) => date.ToString(_dateformat);
 
