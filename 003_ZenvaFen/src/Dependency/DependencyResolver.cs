@@ -11,17 +11,24 @@ namespace ZenvaFen.Dependency
     /// </summary>
     public class DependencyResolver
     {
-        private static UnityContainer _container;
+        private static volatile UnityContainer _container;
+        private static readonly object _containerLock = new object();
         public static UnityContainer Container
         {
             get
             {
-                // No locking here, so two threads reading this at the same time could each build a
-                // container.
+                // Built under a lock, so threads reading this at the same time share one container.
                 if (_container == null)
                 {
-                    _container = new UnityContainer();
-                    RegisterDependencies(_container);
+                    lock (_containerLock)
+                    {
+                        if (_container == null)
+                        {
+                            UnityContainer container = new UnityContainer();
+                            RegisterDependencies(container);
+                            _container = container;
+                        }
+                    }
                 }
                 return _container;
             }
