@@ -14,6 +14,10 @@ public class GuidGeneration
     {
         // The 16 byte MD5 digest becomes the Guid, so the same text always yields the same Guid;
         // the bytes depend on Encoding.Default.
-        return new Guid(Hasher.Value.ComputeHash(Encoding.Default.GetBytes(entropy)));
+        byte[] input = Encoding.Default.GetBytes(entropy);
+        lock (Hasher)
+        {
+            return new Guid(Hasher.Value.ComputeHash(input));
+        }
     }
 }
