@@ -55,10 +55,11 @@ public class ImportTools
                             colIndex++;
                         }
                     }
+                    // A later row with more fields than the first gets extra "Column n" columns.
+                    while (csv.TryGetField<string>(result.Columns.Count, out var _))
+                        result.Columns.Add($"Column {result.Columns.Count + 1}", typeof(string));
                     var newRow = result.NewRow();
                     int fieldIndex = 0;
-                    // A later row with more fields than the first throws, because it has no
-                    // matching "Column n".
                     while (csv.TryGetField<string>(fieldIndex, out var field))
                     {
                         newRow[$"Column {fieldIndex + 1}"] = field;
@@ -112,15 +113,13 @@ public class ImportTools
         result.TableName = workSheet.Name;
         if (workSheet.Dimension?.End?.Column > 0)
         {
-            // A column is created only when row 1 has a cell in that column, so data under an
-            // empty header cell has no column.
+            // A column is created for every column in the sheet; an empty header cell gets a
+            // default name.
             for (int col = 1; col <= workSheet.Dimension.End.Column; ++col)
             {
-                if (workSheet.Cells[1, col].FirstOrDefault() != null)
-                {
-                    string colName = options.FirstRowContainsColumns ? workSheet.Cells[1, col].First().Text : $"Column {col}";
-                    result.Columns.Add(colName);
-                }
+                var headerCell = workSheet.Cells[1, col].FirstOrDefault();
+                string colName = options.FirstRowContainsColumns ? (headerCell?.Text ?? "") : $"Column {col}";
+                result.Columns.Add(colName);
             }
             // With headers, data starts at row 2, because row 1 was used for the column names.
             for (int row = options.FirstRowContainsColumns ? 2 : 1; row <= workSheet.Dimension.End.Row; ++row)
