@@ -178,26 +178,38 @@ namespace ZenvaFen.JSON
                     switch (column.DataType.Name)
                     {
                         case "String":
-                            writer.WriteString(column.ColumnName, (string)row[column]);
+                            writer.WriteString(column.ColumnName, row[column] as string);
                             break;
                         case "Int16":
                         case "Int32":
                         case "Int64":
                             // Int16 and Int32 are widened to long, which does not change the
                             // written number.
-                            writer.WriteNumber(column.ColumnName, Convert.ToInt64(row[column]));
+                            if (row.IsNull(column))
+                                writer.WriteNull(column.ColumnName);
+                            else
+                                writer.WriteNumber(column.ColumnName, Convert.ToInt64(row[column]));
                             break;
                         case "Decimal":
-                            writer.WriteNumber(column.ColumnName, (decimal)row[column]);
+                            if (row.IsNull(column))
+                                writer.WriteNull(column.ColumnName);
+                            else
+                                writer.WriteNumber(column.ColumnName, (decimal)row[column]);
                             break;
                         case "Single":
                         case "Double":
                         case "Float":
-                            writer.WriteNumber(column.ColumnName, Convert.ToDouble(row[column]));
+                            if (row.IsNull(column))
+                                writer.WriteNull(column.ColumnName);
+                            else
+                                writer.WriteNumber(column.ColumnName, Convert.ToDouble(row[column]));
                             break;
                         case "DateTime":
                             // Utf8JsonWriter writes DateTime in ISO 8601 round-trip form.
-                            writer.WriteString(column.ColumnName, (DateTime)row[column]);
+                            if (row.IsNull(column))
+                                writer.WriteNull(column.ColumnName);
+                            else
+                                writer.WriteString(column.ColumnName, (DateTime)row[column]);
                             break;
                         default:
                             break;
