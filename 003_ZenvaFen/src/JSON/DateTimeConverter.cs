@@ -30,18 +30,24 @@ namespace ZenvaFen.JSON
                 match = _legacyDates.Match(reader.Value?.ToString());
                 if (match != null && match.Success)
                 {
-                    value = new DateTime(1970, 1, 1);
+                    value = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                     value = value.Value.AddMilliseconds(long.Parse(match.Groups[1].Value));
                 }
                 else
                 {
-                    value = (DateTime?)base.ReadJson(reader, objectType, existingValue, serializer);
+                    object result = base.ReadJson(reader, objectType, existingValue, serializer);
+                    if (result is DateTimeOffset)
+                        return ((DateTimeOffset)result).ToUniversalTime();
+                    value = (DateTime?)result;
                 }
             }
             else
             {
                 //just try to read as parseable
-                value = (DateTime?)base.ReadJson(reader, objectType, existingValue, serializer);
+                object result = base.ReadJson(reader, objectType, existingValue, serializer);
+                if (result is DateTimeOffset)
+                    return ((DateTimeOffset)result).ToUniversalTime();
+                value = (DateTime?)result;
             }
 
             //make sure all dates are UTC so they are consistent to send across presentation layer
@@ -53,9 +59,9 @@ namespace ZenvaFen.JSON
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             if (value is DateTime)
-                base.WriteJson(writer, DateTime.SpecifyKind((DateTime)value, DateTimeKind.Utc), serializer);
+                base.WriteJson(writer, DateTime.SpecifyKind(((DateTime)value).Kind == DateTimeKind.Local ? ((DateTime)value).ToUniversalTime() : (DateTime)value, DateTimeKind.Utc), serializer);
             else if (value is DateTimeOffset)
-                base.WriteJson(writer, DateTime.SpecifyKind(((DateTimeOffset)value).DateTime, DateTimeKind.Utc), serializer);
+                base.WriteJson(writer, ((DateTimeOffset)value).UtcDateTime, serializer);
 
 
         }
