@@ -44,8 +44,8 @@ namespace ZenvaFen.JSON
                 case JsonValueKind.Number:
                     double doubleValue = element.GetDouble();
                     // Whole numbers come back as int, so 3.0 gives 3 and 2.5 stays a double. Whole
-                    // values outside int range make Convert.ToInt32 throw.
-                    if (doubleValue % 1  == 0)
+                    // values outside int range stay a double.
+                    if (doubleValue % 1  == 0 && doubleValue >= int.MinValue && doubleValue <= int.MaxValue)
                         return Convert.ToInt32(doubleValue);
 
                     return doubleValue;
