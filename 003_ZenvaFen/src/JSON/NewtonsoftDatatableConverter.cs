@@ -159,6 +159,11 @@ public class NewtonsoftDatatableConverter : Newtonsoft.Json.Converters.DataTable
             foreach (DataColumn column in dt.Columns)
             {
                 writer.WritePropertyName(column.ColumnName);
+                if (row.IsNull(column))
+                {
+                    writer.WriteNull();
+                    continue;
+                }
                 // Dispatches on the CLR type name; every integer width is written as Int64, and
                 // other types fall through to the serializer's default handling.
                 switch (column.DataType.Name)
