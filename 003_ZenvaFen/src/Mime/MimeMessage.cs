@@ -18,7 +18,7 @@ namespace ZenvaFen.Mime
         /// \A anchors at the start of the whole text even in Multiline mode. The data is multipart
         /// only if its very first line is a "--" boundary line.
         /// </summary>
-        internal static string __boundary = @"\A(?<boundary>--[\d\w\(\)\'\+\.\/\?=:_,-]+)$";
+        internal static string __boundary = @"\A(?<boundary>--[\d\w\(\)\'\+\.\/\?=:_,-]+)(?=\r?$)";
         internal static string __mimeMultiPart = @"(?<part>[\n\r]{1,2}(?:(?:[\s\S]*?[\n\r]{1,2}))(?:<boundary>))+";
 
 
