@@ -18,7 +18,7 @@ namespace ZenvaFen.Mime
         /// The name comes from the name="..." parameter of a Content-Disposition header. Parts
         /// without one get an empty name.
         /// </summary>
-        private static string __nameSearch = "Content-Disposition:\\s{0,1}.*;\\s{0,1}name=\"(?<name>.*)\"";
+        private static string __nameSearch = "Content-Disposition:\\s{0,1}.*;\\s{0,1}name=\"(?<name>[^\"]*)\"";
         /// <summary>
         /// A header runs from "Name:" at a line start up to the next line that starts like a
         /// header, or up to the blank line. This lets a value span folded lines.
@@ -65,9 +65,9 @@ namespace ZenvaFen.Mime
                 if (!__headers.ContainsKey(m2.Groups[nameGroupIndex].Value))
                 {
                     string value = m2.Groups[valueGroupIndex].Value;
-                    // The last captured character, the line break, is cut off before trimming. For
-                    // example, " x\r\n" becomes " x\r", then "x".
-                    __headers.Add(m2.Groups[nameGroupIndex].Value.Trim(), value.Substring(0, value.Length - 1).Trim());
+                    // Trimming removes any captured line break along with surrounding whitespace. For
+                    // example, " x\r\n" becomes "x".
+                    __headers.Add(m2.Groups[nameGroupIndex].Value.Trim(), value.Trim());
                 }
 
             //get the body content
