@@ -69,9 +69,8 @@ public abstract class LinkedPersistanceServiceGuid<T> : LinkedPersistanceService
     {
         var key = $"{GetKey()}_{contextId}";
         var data = await GetHashedState(contextId, date);
-        // A key never seeded by Initialize makes this indexer throw; a null entry, set by
-        // StateChangeData, makes the first check after it report no change and only reseed the
-        // hash.
+        // A key never seeded by Initialize makes this indexer throw; a null entry makes the
+        // first check after it report no change and only reseed the hash.
         var result = _context[key] == null ? false : _context[key] == data ? false : true;
         _context[key] = data;
         if (result) Release("", contextId, date);
@@ -80,9 +79,9 @@ public abstract class LinkedPersistanceServiceGuid<T> : LinkedPersistanceService
 
     public override async Task<object> StateChangeData(long contextId, DateTime? date)
     {
-        // Clearing the stored hash here means the next StateChanged call records a fresh baseline
-        // instead of reporting a change.
-        _context[$"{GetKey()}_{contextId}"] = null;
+        // Storing the current hash here makes the data handed out the baseline for the next
+        // StateChanged call, so a later change is still reported.
+        _context[$"{GetKey()}_{contextId}"] = await GetHashedState(contextId, date);
         if (MustSpecifyParent()) return null;
         return await PerformList(contextId);
     }
