@@ -55,9 +55,9 @@ public class PersistanceServiceGuid<T> : PersistanceService, IDataService<T, Gui
 
     protected virtual async Task<object?> GetState(long contextId, DateTime? date)
     {
-        // A subclass that declares its own PerformPagedList is fingerprinted by its first page of
-        // three items only, so changes beyond that page go unseen.
-        if (SupportsPagedList()) return await PerformPagedList(0, 3);
+        // A subclass that declares its own PerformPagedList is fingerprinted by a single page
+        // large enough to hold every item, so changes anywhere in the data are seen.
+        if (SupportsPagedList()) return await PerformPagedList(0, int.MaxValue);
         return await PerformList();
     }
 
