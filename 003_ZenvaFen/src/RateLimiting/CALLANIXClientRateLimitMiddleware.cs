@@ -98,7 +98,14 @@ namespace ZenvaFen.RateLimiting
         {
             // Overshoot is count minus limit, e.g. count 33 against 30 per 1s logs "exceeded by
             // 3".
-            _logger.LogInformation($"Request {identity.HttpVerb}:{identity.Path} from ClientId {identity.ClientId} has been blocked, quota {rule.Limit}/{rule.Period} exceeded by {counter.Count - rule.Limit}. Blocked by rule {rule.Endpoint}, TraceIdentifier {httpContext.TraceIdentifier}. MonitorMode: {rule.MonitorMode}");
+            _logger.LogInformation($"Request {identity.HttpVerb}:{identity.Path} from ClientId {LoggableClientId(httpContext, identity)} has been blocked, quota {rule.Limit}/{rule.Period} exceeded by {counter.Count - rule.Limit}. Blocked by rule {rule.Endpoint}, TraceIdentifier {httpContext.TraceIdentifier}. MonitorMode: {rule.MonitorMode}");
+        }
+        private static string LoggableClientId(HttpContext httpContext, ClientRequestIdentity identity)
+        {
+            string authorization = httpContext.Request.Headers["Authorization"];
+            if (authorization != null && authorization.StartsWith("basic ", StringComparison.OrdinalIgnoreCase))
+                return "(basic credential)";
+            return identity.ClientId;
         }
     }
 }
