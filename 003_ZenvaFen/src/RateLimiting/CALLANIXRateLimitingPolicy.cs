@@ -103,9 +103,10 @@ namespace ZenvaFen.RateLimiting
         private async void AddRule(string client, string tier)
         {
             var exists = tier == "-1" && await _clientPolicyStore.ExistsAsync(_optionsAccessor.Value.ClientPolicyPrefix + "_" + client);
-            if (exists && tier == "-1")
+            if (tier == "-1")
             {
-                await _clientPolicyStore.RemoveAsync(_optionsAccessor.Value.ClientPolicyPrefix + "_" + client);
+                if (exists)
+                    await _clientPolicyStore.RemoveAsync(_optionsAccessor.Value.ClientPolicyPrefix + "_" + client);
                 return;
             }
             else
@@ -114,10 +115,16 @@ namespace ZenvaFen.RateLimiting
                     new ClientRateLimitPolicy() { ClientId = client, Rules = new System.Collections.Generic.List<RateLimitRule>() } : await _clientPolicyStore.GetAsync(_optionsAccessor.Value.ClientPolicyPrefix + "_" + client);
                 if (policy.Rules.Any())
                 {
-                    // Expects one rule per tiered period in a stored policy; First throws if one
-                    // is missing.
+                    // Expects one rule per tiered period in a stored policy; a missing one is
+                    // added.
                     foreach (var period in tieredPeriods)
-                        policy.Rules.First(item => item.Period == period).Limit = GetTierLimit(period, tier);
+                    {
+                        var rule = policy.Rules.FirstOrDefault(item => item.Period == period);
+                        if (rule == null)
+                            policy.Rules.Add(new RateLimitRule() { Endpoint = "*/api/", Period = period, Limit = GetTierLimit(period, tier) });
+                        else
+                            rule.Limit = GetTierLimit(period, tier);
+                    }
                 }
                 else
                 {
