@@ -56,7 +56,7 @@ namespace ZenvaFen.Security.JWT
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             if (long.Parse(Payload["exp"].ToString()) < now)
                 throw new Exception("Token is expired");
-            if (long.Parse(Payload["nbf"].ToString()) > now)
+            if (Payload["nbf"] != null && long.Parse(Payload["nbf"].ToString()) > now)
                 throw new Exception("Token is not yet active");
         }
 
