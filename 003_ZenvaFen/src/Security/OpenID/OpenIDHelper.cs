@@ -19,6 +19,7 @@ namespace ZenvaFen.Security.OpenID
 
         private static readonly Dictionary<string, JObject> CachedJwks = new Dictionary<string, JObject>();
         private static readonly Dictionary<string, DateTime> JwksCacheExpiry = new Dictionary<string, DateTime>();
+        private static readonly object JwksLock = new object();
 
         public static async Task<JObject> GetOpenIDConfig(string tenantId)
         {
@@ -42,20 +43,30 @@ namespace ZenvaFen.Security.OpenID
 
             using (HttpClient httpClient = new HttpClient())
             {
-                if (!JwksCacheExpiry.ContainsKey(tenantId) || JwksCacheExpiry[tenantId] < DateTime.Now)
+                bool refresh;
+                lock (JwksLock)
+                    refresh = !JwksCacheExpiry.ContainsKey(tenantId) || JwksCacheExpiry[tenantId] < DateTime.Now;
+                if (refresh)
                 {
-                    if (CachedJwks.ContainsKey(tenantId))
-                        CachedJwks.Remove(tenantId);
-                    if (JwksCacheExpiry.ContainsKey(tenantId))
-                        JwksCacheExpiry.Remove(tenantId);
-
                     JObject oidConfig = await GetOpenIDConfig(tenantId);
-                    CachedJwks.Add(tenantId, JObject.Parse(httpClient.GetStringAsync(new Uri(oidConfig["jwks_uri"].ToString())).Result));
-                    JwksCacheExpiry.Add(tenantId, DateTime.Now.AddDays(1));
+                    JObject jwks = JObject.Parse(httpClient.GetStringAsync(new Uri(oidConfig["jwks_uri"].ToString())).Result);
+                    lock (JwksLock)
+                    {
+                        if (CachedJwks.ContainsKey(tenantId))
+                            CachedJwks.Remove(tenantId);
+                        if (JwksCacheExpiry.ContainsKey(tenantId))
+                            JwksCacheExpiry.Remove(tenantId);
+
+                        CachedJwks.Add(tenantId, jwks);
+                        JwksCacheExpiry.Add(tenantId, DateTime.Now.AddDays(1));
+                    }
                 }
 
                 string targetKeyId = jwt.Header["kid"].ToString();
-                JToken keyObject = CachedJwks[tenantId]["keys"].First(x => x["kid"].ToString() == targetKeyId);
+                JObject tenantJwks;
+                lock (JwksLock)
+                    tenantJwks = CachedJwks[tenantId];
+                JToken keyObject = tenantJwks["keys"].First(x => x["kid"].ToString() == targetKeyId);
                 publicKeyModulus = keyObject["n"].ToString();
                 publicKeyExponent = keyObject["e"].ToString();
                 validIssuer = keyObject["issuer"].ToString();
