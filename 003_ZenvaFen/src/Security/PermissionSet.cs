@@ -490,18 +490,17 @@ public class PermissionSet
     {
         if (mode == PermissionsMode.Any)
         {
-            // In Any mode the call passes if every mask is exactly 0. Otherwise it passes if any
+            // In Any mode the call passes if every mask is 0 or null. Otherwise it passes if any
             // one check passes. Those checks run without a mode, so each mask must be granted in
-            // full. A null mask becomes 0, which passes that check, so any null mask makes the
-            // result true.
-            return (singleReadMask == 0 && multiReadMask == 0 && adminReadMask == 0 && singleWriteMask == 0 &&
-                    multiWriteMask == 0 && adminWriteMask == 0) ||
-                   CanSingleMaskRead(singleReadMask ?? 0) ||
-                   CanMultiMaskRead(multiReadMask ?? 0) ||
-                   CanAdminMaskRead(adminReadMask ?? 0) ||
-                   CanSingleMaskWrite(singleWriteMask ?? 0) ||
-                   CanMultiMaskWrite(multiWriteMask ?? 0) ||
-                   CanAdminMaskWrite(adminWriteMask ?? 0);
+            // full. A null mask is not checked, so it never makes the result true on its own.
+            return ((singleReadMask ?? 0) == 0 && (multiReadMask ?? 0) == 0 && (adminReadMask ?? 0) == 0 &&
+                    (singleWriteMask ?? 0) == 0 && (multiWriteMask ?? 0) == 0 && (adminWriteMask ?? 0) == 0) ||
+                   (singleReadMask.HasValue && CanSingleMaskRead(singleReadMask.Value)) ||
+                   (multiReadMask.HasValue && CanMultiMaskRead(multiReadMask.Value)) ||
+                   (adminReadMask.HasValue && CanAdminMaskRead(adminReadMask.Value)) ||
+                   (singleWriteMask.HasValue && CanSingleMaskWrite(singleWriteMask.Value)) ||
+                   (multiWriteMask.HasValue && CanMultiMaskWrite(multiWriteMask.Value)) ||
+                   (adminWriteMask.HasValue && CanAdminMaskWrite(adminWriteMask.Value));
         }
 
         // In "all" mode (also used when mode is null) every mask must pass. A mask of 0 is
