@@ -56,7 +56,7 @@ namespace ZenvaFen.Security.SAML
 
         /// <summary>
         /// Compares the full status URN exactly and case-sensitively. An unknown, null or
-        /// differently cased code leaves Status unchanged, which on a new instance is Success.
+        /// differently cased code sets Status to Responder, a failure status.
         /// </summary>
         public void SetStatus(string statusCode) {
             switch (statusCode) {
@@ -128,6 +128,9 @@ namespace ZenvaFen.Security.SAML
                     break;
                 case "urn:oasis:names:tc:SAML:2.0:status:UnsupportedBinding":
                     Status = ResponseStatus.UnsupportedBinding;
+                    break;
+                default:
+                    Status = ResponseStatus.Responder;
                     break;
             }
         }
