@@ -719,6 +719,10 @@ namespace ZenvaFen.Security.SAML {
             SignedXml signedXml = new SignedXml(doc.DocumentElement);
             signedXml.LoadXml(signatures as XmlElement);
 
+            var references = signedXml.SignedInfo.References.OfType<Reference>().ToList();
+            if (references.Count != 1 || (references[0].Uri != "" && references[0].Uri != "#" + assertion.ID))
+                throw new Exception("The signature for the assertion " + assertion.ID + " in the SAML package does not reference the assertion");
+
             X509Certificate2 cert = GetSAMLCertificate(assertion);
             CryptoConfig.AddAlgorithm(typeof(ITfoxtec.Identity.Saml2.Cryptography.RSAPKCS1SHA256SignatureDescription), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256");
             if (!signedXml.CheckSignature(cert, true))
