@@ -372,12 +372,12 @@ namespace ZenvaFen.Security
                 result.Add(4);
             }
             else if ((int)Math.Pow(2, 4) == ((int)Math.Pow(2, 4) & configInt) &&
-                     password.ToLower().Contains(firstname.ToLower()))
+                     firstname.Length > 0 && password.ToLower().Contains(firstname.ToLower()))
             {
                 result.Add(4);
             }
             else if ((int)Math.Pow(2, 4) == ((int)Math.Pow(2, 4) & configInt) &&
-                     password.ToLower().Contains(lastname.ToLower()))
+                     lastname.Length > 0 && password.ToLower().Contains(lastname.ToLower()))
             {
                 result.Add(4);
             }
@@ -441,14 +441,14 @@ namespace ZenvaFen.Security
             }
 
             if ((int)Math.Pow(2, 4) == ((int)Math.Pow(2, 4) & configInt) &&
-                password.ToLower().Contains(firstname.ToLower()))
+                firstname.Length > 0 && password.ToLower().Contains(firstname.ToLower()))
             {
                 throw new InvalidDataException(
                     "The given password does not meet the minimum requirement as it contains the user's first name");
             }
 
             if ((int)Math.Pow(2, 4) == ((int)Math.Pow(2, 4) & configInt) &&
-                password.ToLower().Contains(lastname.ToLower()))
+                lastname.Length > 0 && password.ToLower().Contains(lastname.ToLower()))
             {
                 throw new InvalidDataException(
                     "The given password does not meet the minimum requirement as it contains the user's last name");
@@ -492,14 +492,20 @@ namespace ZenvaFen.Security
 
         public static void AddDigest(string nonce)
         {
-            DigestSessions.Add(new AuthenticationDigestSet { Nonce = nonce, Generated = DateTime.Now, LastNC = 1, PreAuthenticated = false });
+            lock (DigestSessions)
+            {
+                DigestSessions.Add(new AuthenticationDigestSet { Nonce = nonce, Generated = DateTime.Now, LastNC = 1, PreAuthenticated = false });
+            }
         }
 
         public static AuthenticationDigestSet GetDigestForNonce(string nonce)
         {
-            var result = DigestSessions.Where(p => p.Nonce.Equals(nonce)).FirstOrDefault();
-            if (result != null) result.LastNC++;
-            return result;
+            lock (DigestSessions)
+            {
+                var result = DigestSessions.Where(p => p.Nonce.Equals(nonce)).FirstOrDefault();
+                if (result != null) result.LastNC++;
+                return result;
+            }
         }
 
         protected static byte[] GetClientSpecificIV(bool clientSpecific = false)
@@ -807,7 +813,7 @@ namespace ZenvaFen.Security
 
         public static string GetResourcesPath(string resourcePartialPath, HttpContext context, bool addVersion = false)
         {
-            var result = "/" + context.Request.Path + resourcePartialPath;
+            var result = "/" + context.Request.PathBase + resourcePartialPath;
             if (addVersion)
             {
                 result += "?" + GetUniqueId(true);
