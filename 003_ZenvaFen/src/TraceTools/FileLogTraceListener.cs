@@ -35,7 +35,7 @@ namespace ZenvaFen.TraceTools
         {
             var file = GetFilePath();
             string? dir = Path.GetDirectoryName(file);
-            if (!Directory.Exists(dir))
+            if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                 Directory.CreateDirectory(dir);
             return File.AppendText(file);
         }
