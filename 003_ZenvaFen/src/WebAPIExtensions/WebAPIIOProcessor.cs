@@ -96,11 +96,11 @@ namespace ZenvaFen.WebAPIExtensions
 
             if (System.Reflection.CustomAttributeExtensions.GetCustomAttribute(methodDescriptor, typeof(AsyncStateMachineAttribute)) != null)
             {
-                 await (dynamic)methodDescriptor.Invoke(instance, await BuildParameters(null, methodDescriptor.GetParameters(), queryParams));
+                 await (dynamic)methodDescriptor.Invoke(instance, await BuildParametersWithBody(methodDescriptor.GetParameters(), queryParams, bodyParam));
             }
             else
             {
-                var p = await BuildParameters(null, methodDescriptor.GetParameters(), queryParams);
+                var p = await BuildParametersWithBody(methodDescriptor.GetParameters(), queryParams, bodyParam);
                 methodDescriptor.Invoke(instance, p);
             }
         }
@@ -187,7 +187,7 @@ namespace ZenvaFen.WebAPIExtensions
                 Type[] types = BuildParameterTypes(parameters);
                 foreach ( MethodInfo method in 
                         methodSet
-                            .Where(a=>a.Name == name)
+                            .Where(a => string.Compare(a.Name, name, true) == 0)
                             .OrderBy(a => a.GetParameters().Length))
                 {
 
@@ -416,6 +416,16 @@ namespace ZenvaFen.WebAPIExtensions
             // Every element must cast to U, otherwise the cast throws while the array is built;
             // the result is a fresh array.
             return Enumerable.Cast<U>(data).ToArray(); 
+        }
+        private static async Task<object[]> BuildParametersWithBody(ParameterInfo[] requiredParams, IEnumerable<KeyValuePair<string, object>> queryParams, JToken bodyParam)
+        {
+            if (bodyParam == null)
+            {
+                return await BuildParameters(null, requiredParams, queryParams);
+            }
+            Func<ParameterInfo, bool> isBody = x => x.CustomAttributes.Any(a => a.AttributeType == typeof(FromBodyAttribute));
+            var others = new Queue<object>(await BuildParameters(null, requiredParams.Where(x => !isBody(x)).ToArray(), queryParams));
+            return requiredParams.Select(x => isBody(x) ? bodyParam.ToObject(x.ParameterType) : others.Dequeue()).ToArray();
         }
         private static bool TryConvert(Type t, string val, out object output)
         {
