@@ -169,9 +169,19 @@ public partial class UserTwoFactor
         UserTwoFactor twoFactor = new UserTwoFactor(usr.ID);
         string code = ZenvaFen.Security.Security.GenerateRandomSecurityCode();
 
-        // This list holds only the new factor, so Store deletes the user's rows of every other
-        // type. The code expires 30 minutes from now, e.g. sent 10:00, valid until 10:30.
-        twoFactor.EnabledTypes = new List<UserTwoFactor_Factor>() { new UserTwoFactor_Factor() { Type = type, Enabled = true, Secret = code, Initial = initial, ValidTo = DatesAndTimes.Now.AddMinutes(30) } };
+        // The factor of this type is updated or added, and the user's other factors are kept.
+        // The code expires 30 minutes from now, e.g. sent 10:00, valid until 10:30.
+        twoFactor.EnabledTypes ??= new List<UserTwoFactor_Factor>();
+        var factor = twoFactor.EnabledTypes.FirstOrDefault(a => a.Type == type);
+        if (factor == null)
+        {
+            factor = new UserTwoFactor_Factor() { Type = type };
+            twoFactor.EnabledTypes.Add(factor);
+        }
+        factor.Enabled = true;
+        factor.Secret = code;
+        factor.Initial = initial;
+        factor.ValidTo = DatesAndTimes.Now.AddMinutes(30);
         await twoFactor.Store(usr.ID, initial);
 
         // The code is already stored at this point, so it stays stored even if a contact check
