@@ -221,7 +221,7 @@ namespace SelteRia.Business
                 foreach (YardDutyArea item in importAreas)
                 {
                     Area? match = items.FirstOrDefault(a => a.Code == item.Code);
-                    int campusId = item.Site > 0 && campuses.Length > item.Site ? campuses[item.Site].ID : 0;
+                    int campusId = item.Site > 0 && campuses.Length >= item.Site ? campuses[item.Site - 1].ID : 0;
                     if (match == null)
                     {
                         Area newItem = new Area()
