@@ -52,7 +52,7 @@ namespace SelteRia.Business
 
             // Check currently authenticated DB allows support user access and or has an enabled admin users account.
             // Otherwise check the user has a login to the school to handover to, if not skip and retain the last school
-            if (!await CheckHasAdmin(session.UserID) && (!isSupport || !await CheckSchoolAllowsSupport(schoolSchool.ID))
+            if (!await CheckHasAdmin(session.UserID) && (!isSupport || !await CheckSchoolAllowsSupport(school.SchoolID))
                 && !await CheckSchoolAccess(schoolSchool.ID, (int)session.UserID, school.Database))
                 return;
 
