@@ -93,7 +93,7 @@ namespace SelteRia.Business
             {
                 //check for expired header based on timestamp
                 DateTime headerDateTime = DateTime.Parse(headerValues["time"]);
-                if ((headerDateTime - DateTime.UtcNow).TotalSeconds > 5)
+                if (Math.Abs((headerDateTime - DateTime.UtcNow).TotalSeconds) > 5)
                 {
                     throw new FaultException<UnauthorisedUserFault>(
                     new UnauthorisedUserFault("The authorization header has exired"),
@@ -143,7 +143,7 @@ namespace SelteRia.Business
             {
                 //check for expired header based on timestamp
                 DateTime headerDateTime = DateTime.Parse(headerValues["time"]);
-                if ((headerDateTime - DateTime.UtcNow).TotalHours > 1)
+                if (Math.Abs((headerDateTime - DateTime.UtcNow).TotalHours) > 1)
                 {
                     throw new FaultException<UnauthorisedUserFault>(
                     new UnauthorisedUserFault("The authorization header has exired"),
