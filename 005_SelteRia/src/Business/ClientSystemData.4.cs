@@ -35,15 +35,14 @@ namespace SelteRia.Business {
                 #endregion
 
                 #region add data
-                // The database still shows these rows as recycled until the save, so re-running
-                // this query below returns them again.
                 var activeClientUserIds = db.UserSystemAccesses.Where(p => p.UserID.Equals(entry.Key) && entry.Value.Contains(p.SystemID) && p.RecycledOn.HasValue);
                 foreach (var usr in activeClientUserIds) {
                     usr.RecycledOn = null;
                     usr.RecycledBy = null;
                 }
-                //add all clientsystemuserIds, except for the ones with recycled
-                var meetingClientSystemsId = entry.Value.Where(x => CanAddClientSystemUser(x, activeClientUserIds.Select(x => x.SystemID).ToArray()));
+                //add all clientsystemuserIds, except for the ones already stored, recycled or not
+                var storedClientSystemIds = db.UserSystemAccesses.Where(p => p.UserID.Equals(entry.Key) && entry.Value.Contains(p.SystemID)).Select(p => p.SystemID).ToArray();
+                var meetingClientSystemsId = entry.Value.Where(x => CanAddClientSystemUser(x, storedClientSystemIds));
                 foreach (var clientSystemId in meetingClientSystemsId) {
                     db.UserSystemAccesses.Add(new UserSystemAccess { UserID = entry.Key, SystemID = clientSystemId, CreatedBy = requestorId, EditedBy = requestorId, CreatedOn = DatesAndTimes.Now, EditedOn = DatesAndTimes.Now });
 
@@ -56,11 +55,11 @@ namespace SelteRia.Business {
         }
 
         /// <summary>
-        /// A system is added for the user unless its access row was restored from the recycle bin above.
+        /// A system is added for the user unless the user already has an access row for it, recycled or not.
         /// </summary>
-        private static bool CanAddClientSystemUser(int clientSystemId, int[] restoredSystemIds)
+        private static bool CanAddClientSystemUser(int clientSystemId, int[] storedSystemIds)
         {
-            return !restoredSystemIds.Contains(clientSystemId);
+            return !storedSystemIds.Contains(clientSystemId);
         }
     }
 }
