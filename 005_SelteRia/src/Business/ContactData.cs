@@ -34,9 +34,9 @@ namespace SelteRia.Business
 
             using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
-                // This counts the principal's own person record, so the result is only ever 0 or
-                // 1.
-                return await ctx.People.CountAsync(a => a.ID == principal && !a.RecycledOn.HasValue && !a.IsDeleted && !a.IsArchived);
+                // This counts the contacts owned by the principal, using the same filters as
+                // GetContactList.
+                return await ctx.Contacts.CountAsync(a => a.OwnerID == principal && !a.Person.RecycledOn.HasValue && !a.Person.IsDeleted && !a.Person.IsArchived);
             }
         }
 
