@@ -123,10 +123,9 @@ namespace SelteRia.Business.CourseManager
 
 
 
-                // Lines are filtered by class ID only, not by file. A class's counts therefore
-                // include its lines from every file. Only class ID and gender are fetched, and the
-                // counting happens in memory.
-                var wp_lines = await db.WP_Lines.Where(a => classIds.Contains(a.WP_ClassID)).Select(a => new { a.WP_ClassID, a.Gender }).ToArrayAsync();
+                // Lines are filtered by class ID and by file. Only class ID and gender are fetched,
+                // and the counting happens in memory.
+                var wp_lines = await db.WP_Lines.Where(a => classIds.Contains(a.WP_ClassID) && a.WP_FileID == fileId).Select(a => new { a.WP_ClassID, a.Gender }).ToArrayAsync();
 
                 var wp_lines_grouping = wp_lines.GroupBy(k => k.WP_ClassID).Select(b => new
 
