@@ -315,6 +315,7 @@ public partial class FileData
                 };
 
                 nDay.Name = item.Import.DayName;
+                nDay.Number = item.Import.DayNo;
                 nDay.EditedBy = requestorId;
                 nDay.EditedOn = DatesAndTimes.Now;
 
@@ -331,10 +332,8 @@ public partial class FileData
                 dayLookup.Add(item.Import.MyGuid, nDay);
             }
 
-            // Removal compares stored Number against the imported DayNo, not Code. New days are
-            // created with Number 0 and Number is never updated here, so stored days are kept only
-            // if some imported DayNo matches their Number.
-            IEnumerable<CM_Day> removalDays = days.Where(a => !dayData.Select(b => b.DayNo).Contains(a.Number));
+            // Stored days that were not matched to an imported day are removed.
+            IEnumerable<CM_Day> removalDays = days.Where(a => !dayLookup.Values.Contains(a));
 
             if (removalDays.Any())
             {
@@ -382,6 +381,7 @@ public partial class FileData
                 // matters for new rows, where it repeats the initializer.
                 nPeriod.Code = item.Import.PeriodCode;
                 nPeriod.Name = item.Import.PeriodName;
+                nPeriod.Number = item.Import.PeriodNo;
                 nPeriod.CM_DayID = dayLookup[item.Import.DayID].ID;
                 nPeriod.EditedBy = requestorId;
                 nPeriod.EditedOn = DatesAndTimes.Now;
@@ -399,10 +399,8 @@ public partial class FileData
                 periodLookup.Add(item.Import.MyGuid, nPeriod);
             }
 
-            // Stale periods are found by Number against PeriodNo, not by the day and code key used
-            // to match them. A period whose number is still in the file survives even if its day
-            // or code changed.
-            IEnumerable<CM_Period> removalPeriods = periods.Where(a => !periodData.Select(b => b.PeriodNo).Contains(a.Number));
+            // Stored periods that were not matched to an imported period are removed.
+            IEnumerable<CM_Period> removalPeriods = periods.Where(a => !periodLookup.Values.Contains(a));
 
             if (removalPeriods.Any())
             {
@@ -636,10 +634,9 @@ public partial class FileData
             //Students/Classes
             IEnumerable<StudentLesson> studentClassData = readerWriter.ReadStudentLessons();
 
-            // Enrolments join on the classes array read before the class import. Classes added in
-            // this run are therefore not included, and a removed class can still match until the
-            // save. Rows with LessonType "O" are not enrolled.
-            var classStudentData = studentClassData.Join(classes, a => a.ClassCode, b => b.Code, (a, b) => new { a, b })
+            // Enrolments join on the classes kept or added by the class import. Rows with
+            // LessonType "O" are not enrolled.
+            var classStudentData = studentClassData.Join(classLookup.Values, a => a.ClassCode, b => b.Code, (a, b) => new { a, b })
                                                                  .Where(a => a.a.LessonType != "O").Select(a => new
                                                                  {
                                                                      StudentKey = a.a.StudentID,
