@@ -459,7 +459,7 @@ namespace SelteRia.Business.DailyOrganiser
                 // Every child still holding ID 0 gets its generated ID, and its parent ID is then
                 // set from the refreshed parent. The parent must be refreshed first, or the
                 // children would carry 0.
-                foreach (var day in activity.Days)
+                foreach (var day in activity.Days ?? Enumerable.Empty<CalendarActivityDay>())
                 {
                     if (day.ID == 0) day.RefreshIDs();
                     day.CalendarActivityID = activity.ID;
@@ -494,7 +494,7 @@ namespace SelteRia.Business.DailyOrganiser
                     }
                 }
 
-                foreach (var rollClass in activity.RollClasses)
+                foreach (var rollClass in activity.RollClasses ?? Enumerable.Empty<CalendarActivityRollClass>())
                 {
                     if (rollClass.ID == 0) rollClass.RefreshIDs();
                     // Uses the Id read right after the save, which matches activity.ID once that
