@@ -202,6 +202,8 @@ public class CalendarActivityDayData
     if (items.Any())
     {
       await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+      await DataAccessSecurity.ValidateUserAccessToCalendarActivities(
+        items.Select(p => p.CalendarActivityID).ToArray(), requestorId);
       int? dofId = null;
       var calendarId = 0;
       using var db = new TDSContext();
