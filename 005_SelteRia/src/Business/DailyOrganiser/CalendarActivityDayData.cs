@@ -32,8 +32,12 @@ namespace SelteRia.Business.DailyOrganiser
             int result;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                // This counts calendars for the school, not activity days.
-                result = await db.DO_Calendars.Where(p => p.SchoolID == schoolId).CountAsync();
+                // This counts the activity days of every calendar for the school.
+                result = await (from d in db.DO_CalendarActivityDays
+                                join a in db.DO_CalendarActivities on d.CalendarActivityID equals a.Id
+                                join c in db.DO_Calendars on a.CalendarID equals c.Id
+                                where c.SchoolID == schoolId
+                                select d).CountAsync();
             }
             return result;
         }
@@ -161,7 +165,7 @@ namespace SelteRia.Business.DailyOrganiser
                 {
                     var data = await (from p in db.DO_CalendarActivityDays
                                       join a in db.DO_CalendarActivities on p.CalendarActivityID equals a.Id
-                                      where (date == default(DateTime) || p.Date == date) && (calendarIds.Contains(a.CalendarID)) && (!p.RecycledOn.HasValue || !a.RecycledOn.HasValue)
+                                      where (date == default(DateTime) || p.Date == date) && (calendarIds.Contains(a.CalendarID)) && (!p.RecycledOn.HasValue && !a.RecycledOn.HasValue)
                                       orderby p.Date, a.Order, p.Order
                                       select p).ToArrayAsync();
                     if (data != null && data.Length != 0)
@@ -189,7 +193,7 @@ namespace SelteRia.Business.DailyOrganiser
                 {
                     result = await (from p in db.DO_CalendarActivityDays
                                     join a in db.DO_CalendarActivities on p.CalendarActivityID equals a.Id
-                                    where (calendarIds.Contains(a.CalendarID)) && (p.Date >= startDate && p.Date <= endDate) && (!p.RecycledOn.HasValue || !a.RecycledOn.HasValue)
+                                    where (calendarIds.Contains(a.CalendarID)) && (p.Date >= startDate && p.Date <= endDate) && (!p.RecycledOn.HasValue && !a.RecycledOn.HasValue)
                                     select new CalendarActivityDay(p)).ToArrayAsync();
                 }
             }
