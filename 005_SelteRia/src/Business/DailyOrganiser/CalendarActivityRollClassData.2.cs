@@ -62,7 +62,9 @@ public class CalendarActivityRollClassData
         using TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary);
 
         var items = await db.DO_CalendarActivityRollClasses
-                .Where(p => p.CalendarActivityID == calendarId)
+                .Join(db.DO_CalendarActivities, p => p.CalendarActivityID, q => q.Id, (p, q) => new { p, q })
+                .Where(p => p.q.CalendarID == calendarId)
+                .Select(p => p.p)
                 .ToArrayAsync();
 
         var result = new List<CalendarActivityRollClass>();
@@ -236,6 +238,7 @@ public class CalendarActivityRollClassData
         if (items.Any())
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+            await DataAccessSecurity.ValidateUserAccessToCalendarActivities(items.Select(p => p.CalendarActivityID).ToArray(), requestorId);
             int? dofId = null;
 
             // just a calendarid cache
@@ -365,7 +368,8 @@ public class CalendarActivityRollClassData
                             loggedItems.Add(new CalendarActivityRollClass(item));
                             var activity = await (from a in db.DO_CalendarActivities
                                                   join b in db.DO_CalendarActivityDays
-                                                      on a.Id equals b.CalendarActivityID
+                                                      on a.Id equals b.CalendarActivityID into days
+                                                  from b in days.DefaultIfEmpty()
                                                   where a.Id == item.CalendarActivityID
                                                   select new { Activity = a, ActivityDay = b }).FirstOrDefaultAsync();
                             dofId = dofId is not null ? dofId : db.DO_Calendars.First(a => a.Id == activity.Activity.CalendarID).DOFID;
