@@ -134,10 +134,9 @@ namespace SelteRia.Business.DailyOrganiser
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
                 // Single-day match: a null StartDate or EndDate matches any date. Otherwise the
-                // activity must start and end on that calendar day, and StartDate <= date only
-                // holds when date carries a time at or after the start time.
+                // activity must start and end on that calendar day, whatever its start time.
                 foreach (DO_CalendarActivityRollClass data in await db.DO_CalendarActivityRollClasses.Where(a => calendarIds.Contains(a.DO_CalendarActivity.CalendarID)
-                && (a.DO_CalendarActivity.StartDate == null || (a.DO_CalendarActivity.StartDate <= date && a.DO_CalendarActivity.StartDate.Value.Date == date)) &&
+                && (a.DO_CalendarActivity.StartDate == null || (a.DO_CalendarActivity.StartDate.Value.Date <= date && a.DO_CalendarActivity.StartDate.Value.Date == date)) &&
                     (a.DO_CalendarActivity.EndDate == null || (a.DO_CalendarActivity.EndDate >= date && a.DO_CalendarActivity.EndDate.Value.Date == date)))
                    .ToArrayAsync())
                 {
