@@ -20,16 +20,18 @@ namespace SelteRia.Business.DailyOrganiser
         {
 
             
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             int result = 0;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                result = await db.DO_CalendarActivityRooms.Where(p => p.CalendarActivityDay.Date >= DateTime.Now).CountAsync();
+                result = await db.DO_CalendarActivityRooms.Where(p => p.CalendarActivityDay.Date >= DateTime.Now && db.DO_Calendars.Any(c => c.Id == p.CalendarActivityDay.CalendarActivity.CalendarID && c.SchoolID == schoolId)).CountAsync();
 
             }
             return result;
         }
         public static async Task<IEnumerable<CalendarActivityRoom>> GetCalendarActivityRoom_List(int schoolId, bool notRecycled , int requestorId)
         {
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             var result = new List<CalendarActivityRoom>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
@@ -37,7 +39,7 @@ namespace SelteRia.Business.DailyOrganiser
                 DO_CalendarActivityRoom[] dbData;
                
                     {
-                      dbData = await db.DO_CalendarActivityRooms.Where(p => p.CalendarActivityDay.Date >= DateTime.Now).ToArrayAsync();
+                      dbData = await db.DO_CalendarActivityRooms.Where(p => p.CalendarActivityDay.Date >= DateTime.Now && db.DO_Calendars.Any(c => c.Id == p.CalendarActivityDay.CalendarActivity.CalendarID && c.SchoolID == schoolId)).ToArrayAsync();
                   }
                
                 foreach (DO_CalendarActivityRoom item in dbData)
