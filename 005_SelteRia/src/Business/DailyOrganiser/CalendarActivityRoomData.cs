@@ -254,7 +254,8 @@ namespace SelteRia.Business.DailyOrganiser
 
             if (items.Any())
             {
-                await DataAccessSecurity.CheckCalendarActivityPeriodAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                foreach (int roomId in items.Select(p => p.ID).ToArray())
+                    await DataAccessSecurity.CheckCalendarActivityRoomAccess(roomId, requestorId);
 
                 int calendarId = 0;
                 using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
