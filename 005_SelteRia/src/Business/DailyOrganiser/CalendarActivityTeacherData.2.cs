@@ -250,6 +250,8 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+                await DataAccessSecurity.CheckAccessCalendarActivityDays(
+                    items.Select(p => p.CalendarActivityDayID).ToArray(), requestorId);
 
                 int? dofId = null;
                 int calendarId = 0;
