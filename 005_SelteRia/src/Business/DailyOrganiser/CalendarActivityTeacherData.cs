@@ -130,6 +130,7 @@ namespace SelteRia.Business.DailyOrganiser
                 using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
                 {
                     var changeSet = new TypedLogChangeSetCollection<CalendarActivityTeacher>();
+                    var addedItems = new List<DO_CalendarActivityTeacher>();
                     foreach (var item in items)
                     {
                         // The incoming item must carry its CalendarActivityDay, CalendarActivity
@@ -165,13 +166,14 @@ namespace SelteRia.Business.DailyOrganiser
                         // code ABC gives "42:Teacher Code:ABC".
                         var changeLogs = new TypedLogChangeSet<CalendarActivityTeacher>(0, item.ID.ToString(), $"{item.CalendarActivityDayID}:Teacher Code:{item.TeacherCode}", item, FileType.DOF, dofId, schoolId);
                         changeSet.Add(changeLogs);
-                        result.Add(new CalendarActivityTeacher(dItem));
+                        addedItems.Add(dItem);
                     }
                     // The change set is logged with this same context before SaveChangesAsync. A
                     // validation or access failure earlier in the loop throws before this point,
                     // so nothing from the batch is saved.
                     await Log.LogTypedChangeSet(Log.Operation.Add, Log.DataType.CalendarActivityTeacher, fileType, fileId, changeSet, requestorId, db);
                     await db.SaveChangesAsync();
+                    result.AddRange(addedItems.Select(d => new CalendarActivityTeacher(d)));
                 }
             }
             return result;
