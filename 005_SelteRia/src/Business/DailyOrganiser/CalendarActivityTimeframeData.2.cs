@@ -20,7 +20,7 @@ namespace SelteRia.Business.DailyOrganiser
 			await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 			using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
-				return db.DO_CalendarActivityTimeframes.Count();
+				return db.DO_CalendarActivityTimeframes.Count(p => db.DO_Calendars.Where(c => c.SchoolID == schoolId).Select(c => c.Id).Contains(p.CalendarActivityDay.CalendarActivity.CalendarID));
 			}
 		}
 
@@ -33,11 +33,11 @@ namespace SelteRia.Business.DailyOrganiser
 				DO_CalendarActivityTimeframe[] items;
 				if (notRecycled)
 				{
-					items = await db.DO_CalendarActivityTimeframes.Where(p => (p.RecycledOn == null)).ToArrayAsync();
+					items = await db.DO_CalendarActivityTimeframes.Where(p => (p.RecycledOn == null) && db.DO_Calendars.Where(c => c.SchoolID == schoolId).Select(c => c.Id).Contains(p.CalendarActivityDay.CalendarActivity.CalendarID)).ToArrayAsync();
 				}
 				else
 				{
-					items = await db.DO_CalendarActivityTimeframes.ToArrayAsync();
+					items = await db.DO_CalendarActivityTimeframes.Where(p => db.DO_Calendars.Where(c => c.SchoolID == schoolId).Select(c => c.Id).Contains(p.CalendarActivityDay.CalendarActivity.CalendarID)).ToArrayAsync();
 				}
 				foreach (var item in items)
 				{
