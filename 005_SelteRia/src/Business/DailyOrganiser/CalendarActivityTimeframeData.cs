@@ -234,6 +234,7 @@ namespace SelteRia.Business.DailyOrganiser
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 int calendarId = 0;
+                List<DO_CalendarActivityTimeframe> addedItems = new List<DO_CalendarActivityTimeframe>();
                 foreach (CalendarActivityTimeframe item in items)
                 {
                     calendarId = db.DO_CalendarActivityDays
@@ -247,11 +248,15 @@ namespace SelteRia.Business.DailyOrganiser
                     await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
 
                     if (item.TimeframeOrderNo == 0)
-                        item.TimeframeOrderNo = await db.DO_CalendarActivityTimeframes
+                        item.TimeframeOrderNo = (await db.DO_CalendarActivityTimeframes
                             .Where(a => a.CalendarActivityDayID.Equals(item.CalendarActivityDayID))
                             .Select(a => a.TimeframeOrderNo)
+                            .ToListAsync())
+                            .Concat(db.DO_CalendarActivityTimeframes.Local
+                                .Where(a => a.CalendarActivityDayID.Equals(item.CalendarActivityDayID))
+                                .Select(a => a.TimeframeOrderNo))
                             .Distinct()
-                            .CountAsync() + 1;
+                            .Count() + 1;
 
 
                     DO_CalendarActivityTimeframe result = new DO_CalendarActivityTimeframe
@@ -269,7 +274,7 @@ namespace SelteRia.Business.DailyOrganiser
                         RecycledBy = null
                     };
 
-                    results.Add(new CalendarActivityTimeframe(result));
+                    addedItems.Add(result);
 
                     db.DO_CalendarActivityTimeframes.Add(result);
 
@@ -280,6 +285,8 @@ namespace SelteRia.Business.DailyOrganiser
                 }
 
                 await db.SaveChangesAsync();
+
+                results.AddRange(addedItems.Select(p => new CalendarActivityTimeframe(p)));
 
                 return await DataAccessSecurity.IncludeCalendarPropertiesInData(results, requestorId);
             }
@@ -364,10 +371,13 @@ namespace SelteRia.Business.DailyOrganiser
                     .ToArrayAsync();
 
 
+                    int[] deleteDayIds = deleteItems.Select(p => p.CalendarActivityDayID).Distinct().ToArray();
+
                     DO_CalendarActivityTimeframe[] updateItems = await db.DO_CalendarActivityTimeframes
                         .Include(p => p.CalendarActivityDay)
                         .ThenInclude(p => p.CalendarActivity)
                         .Where(p => !itemIds.Contains(p.Id))
+                        .Where(p => deleteDayIds.Contains(p.CalendarActivityDayID))
                         .Where(p => deleteItems.Select(p => p.TimeframeOrderNo).ToArray().Contains(p.TimeframeOrderNo))
                     .ToArrayAsync();
 
