@@ -46,7 +46,7 @@ namespace SelteRia.Business.DailyOrganiser
 							.Where(a => a.RequestedFutureCalendarActivityID == null
 								&& a.CalendarID == calendarId
 								&& a.IsCurrent == true
-								&& a.DO_CalendarActivityDay.Any(d => d.Order >= day.Order &&
+								&& a.DO_CalendarActivityDay.Any(d => d.Order == day.Order &&
 									d.YardDutyMinistryArchiveID.HasValue && d.YardDutyMinistryArchive.YardDutyTypeArchiveID == 1 &&
 									d.DO_CalendarActivityStaff.Any(s => s.ArchiveTD_StaffArchiveID == tdArchiveId)))
 							.ToArrayAsync();
@@ -66,6 +66,7 @@ namespace SelteRia.Business.DailyOrganiser
 							// from the activity query can lead to a clash.
 							int[] existTimeframes = existTchrs.Length > 0 ? existTchrs
 								.SelectMany(a => a.DO_CalendarActivityDay)
+								.Where(d => d.Order == day.Order)
 								.Select(a => a.Order).ToArray() : [];
 
 							var clashes = dayTimeframes.Where(a => existTimeframes.Contains(a));
@@ -121,7 +122,7 @@ namespace SelteRia.Business.DailyOrganiser
 
 						if (existTchrs.Length > 0 || existTchrTimeframes.Length > 0)
 						{
-							// Unlike the regular check, only existing days with the same Order as
+							// As in the regular check, only existing days with the same Order as
 							// the requested day contribute values here.
 							int[] existTimeframes = existTchrs.Length > 0 ? existTchrs
 								.SelectMany(a => a.DO_CalendarActivityDay)
