@@ -75,7 +75,7 @@ namespace SelteRia.Business.DailyOrganiser {
                             SchoolCode = schoolId,
                             AddWeekend = true,
                             AddHoliday = true,
-                            SortOrder = calendarDaysEdit.Max(c => c.SortOrder)
+                            SortOrder = default
                         };
                         await AdjustCalendarDayEditAsync(procedureContext, schoolAccess, adjust, int.MaxValue, requestorId);
                     }
