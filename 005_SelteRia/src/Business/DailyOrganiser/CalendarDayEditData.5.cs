@@ -31,11 +31,13 @@ namespace SelteRia.Business.DailyOrganiser
 
             foreach (var date in mirror)
             {
-                // Ordering before grouping keeps each teacher's tallies oldest first, so First()
-                // below is the earliest in the window.
+                uncounteds = await db.DO_TeacherUncounteds.Where(a => a.CalendarID == calendarId).ToArrayAsync();
+
+                // Ordering before grouping keeps each teacher's tallies newest first, so First()
+                // below is the latest in the window.
                 var groupedUncounteds = uncounteds
                     .Where(a => a.Date >= startDate && a.Date <= date.CycleStart)
-                    .OrderBy(a => a.Date)
+                    .OrderByDescending(a => a.Date)
                     .GroupBy(a => a.TeacherID, b => b).ToArray();
 
                 foreach (var uncounted in groupedUncounteds)
