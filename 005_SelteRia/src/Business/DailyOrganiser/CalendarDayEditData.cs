@@ -390,6 +390,8 @@ namespace SelteRia.Business.DailyOrganiser
             }
             // The calendar's school ID decides which school access is checked when the edit is
             // added.
+            if (calendar == null)
+                return null;
             return await AddCalendarDayEdit(calendarId, item, calendar.SchoolID, requestorId);
         }
 
