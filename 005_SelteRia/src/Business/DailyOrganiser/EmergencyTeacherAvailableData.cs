@@ -238,6 +238,9 @@ namespace SelteRia.Business.DailyOrganiser
                         changeSet.LoggedChange(dItem, item, "IsAvailable");
                         changeSet.LoggedChange(dItem, item, "CalendarActivityTeacherID");
                         changeSet.LoggedChange(dItem, item, "CalendarActivityTimeframeID");
+                        changeSet.LoggedChange(dItem, item, "EmergencyTeacherID");
+                        changeSet.LoggedChange(dItem, item, "AllDay");
+                        changeSet.LoggedChange(dItem, item, "TimeframeIndexes");
 
                         // Only the edit stamp is set on the entity here; any other property change
                         // comes through the change-set calls.

@@ -127,6 +127,8 @@ namespace SelteRia.Model.Daily
             CalendarActivityTimeframeID = emergencyTeacherAvailability.CalendarActivityTimeframeID;
             TimeframeOrderNo = emergencyTeacherAvailability.TimeframeOrderNo;
             IsAvailable = emergencyTeacherAvailability.IsAvailable;
+            AllDay = emergencyTeacherAvailability.AllDay;
+            TimeframeIndexes = emergencyTeacherAvailability.TimeframeIndexes;
             // The stored values carry no kind, so they are marked as UTC without shifting the
             // clock value. Serializers then emit them as UTC instead of local time.
             CreatedOn = DateTime.SpecifyKind(emergencyTeacherAvailability.CreatedOn, DateTimeKind.Utc);
