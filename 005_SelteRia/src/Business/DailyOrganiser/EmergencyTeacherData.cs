@@ -161,15 +161,14 @@ namespace SelteRia.Business.DailyOrganiser
 
                 using (TDSContext db = new TDSContext())
                 {
-                    // Duplicates are checked against the first item's current CalendarID, before
-                    // calendarId is set on the items below. New items made by
-                    // GetNewEmergencyTeacher start with CalendarID 0.
+                    // Duplicates are checked against the active rows of the target calendar.
+                    // New items made by GetNewEmergencyTeacher start with CalendarID 0.
                     var existing = await db.DO_EmergencyTeachers
-                        .Where(p => p.CalendarID.Equals(items.First().CalendarID) && !p.RecycledOn.HasValue).ToArrayAsync();
+                        .Where(p => p.CalendarID.Equals(calendarId) && !p.RecycledOn.HasValue).ToArrayAsync();
 
                     // check duplicates
-                    var duplicateCodeQuery = items.Join(items, p => p.Code.ToUpper(), q => q.Code.ToUpper(), (p, q) => new { p, q })
-                        .Where(a => a.p.ID != a.q.ID).Select(a => a.p.Code);
+                    var duplicateCodeQuery = items.GroupBy(p => p.Code.ToUpper())
+                        .Where(g => g.Count() > 1).Select(g => g.First().Code);
                     var dbDuplicateCodeQuery = existing.Join(items, p => p.Teacher.Code.ToUpper(), q => q.Code.ToUpper(), (p, q) => new { p, q })
                         .Where(a => a.p.Id != a.q.ID).Select(a => a.p.Teacher.Code);
                     UtilityMethods.CheckDuplicates("code", duplicateCodeQuery, dbDuplicateCodeQuery);
@@ -572,8 +571,8 @@ namespace SelteRia.Business.DailyOrganiser
                     var existing = await db.DO_EmergencyTeachers.Where(a => a.CalendarID == calendarId && !a.RecycledOn.HasValue).ToArrayAsync();
 
                     // check duplicates
-                    var duplicateCodeQuery = items.Join(items, p => p.Code, q => q.Code, (p, q) => new { p, q })
-                        .Where(a => a.p.ID != a.q.ID).Select(a => a.p.Code);
+                    var duplicateCodeQuery = items.GroupBy(p => p.Code)
+                        .Where(g => g.Count() > 1).Select(g => g.Key);
                     var dbDuplicateCodeQuery = existing.Join(items, p => p.Teacher.Code, q => q.Code, (p, q) => new { p, q })
                         .Where(a => a.p.Id != a.q.ID).Select(a => a.p.Teacher.Code);
                     UtilityMethods.CheckDuplicates("code", duplicateCodeQuery, dbDuplicateCodeQuery);
