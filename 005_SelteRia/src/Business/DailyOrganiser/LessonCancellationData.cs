@@ -240,7 +240,7 @@ namespace SelteRia.Business.DailyOrganiser
             List<LessonCancellation> result = new List<LessonCancellation>();
             if (items.Any())
             {
-                await DataAccessSecurity.CheckLessonCancellationAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.CheckCalendarAccess(items.Select(a => a.CalendarID).Distinct().ToArray(), requestorId);
                 int? dofId = null;
                 if (items.Any())
                 {
