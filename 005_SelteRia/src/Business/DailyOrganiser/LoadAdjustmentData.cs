@@ -409,6 +409,11 @@ public class LoadAdjustmentData
         db.DO_LoadAdjustments.RemoveRange(temp);
         await db.SaveChangesAsync();
 
+        foreach (int calendarId in calendarIds.Keys)
+        {
+            await db.StoredProcedures.DO_ReleaseTeacherCache(calendarId);
+        }
+
         await Log.MultiLog(Log.Operation.Delete, Log.DataType.LoadAdjustment, FileType.DOF, dofId, "ID", "{Date} {TeacherCode}", "TeacherCode", "Count", items.ToArray(), requestorId);
         
         await db.SaveChangesAsync();
