@@ -279,7 +279,8 @@ namespace SelteRia.Business.DailyOrganiser
                         logs.Add(changeSet);
 
 						// Set Order
-						item.Order = (db.DO_ReminderMessages.Where(a => a.CalendarID.Equals(item.CalendarID) && a.Date.Date.Equals(item.Date.Date)).Select(a => (int?)a.Order).Max() ?? 0) + 1;
+						if (!dItem.Date.Date.Equals(item.Date.Date) || !dItem.CalendarID.Equals(item.CalendarID))
+							item.Order = (db.DO_ReminderMessages.Where(a => a.CalendarID.Equals(item.CalendarID) && a.Date.Date.Equals(item.Date.Date)).Select(a => (int?)a.Order).Max() ?? 0) + 1;
 						// Only the last item's school is kept, so a batch is renumbered for that
 						// one school only.
 						schoolId = dItem.SchoolID;
