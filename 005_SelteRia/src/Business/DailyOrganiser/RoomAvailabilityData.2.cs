@@ -99,7 +99,7 @@ namespace SelteRia.Business.DailyOrganiser
             // The stored Date is compared without truncation, so only rows whose Date has no time
             // part can match.
             return await db.DO_RoomAvailabilities
-            .Where(x => x.CalendarID == calendarId && x.Date == date.Date && x.RoomCode == roomCode && !x.Obsolete)
+            .Where(x => x.CalendarID == calendarId && x.Calendar.DOF.SchoolID == schoolId && x.Date == date.Date && x.RoomCode == roomCode && !x.Obsolete)
             .Select(y => new SelteRia.Model.Daily.RoomAvailability(y))
             .ToArrayAsync();
         }
@@ -204,6 +204,7 @@ namespace SelteRia.Business.DailyOrganiser
                                 where p.Id == itemId
                                 select new SelteRia.Model.Daily.RoomAvailability(p)).FirstOrDefaultAsync();
 
+                if (result == null) return null;
                 result.Replacements = await db.DO_RoomReplacements.Where(a => a.RoomAvailabilityID == result.ID).Select(a => new Model.Daily.RoomReplacement(a)).ToListAsync();
             }
 
@@ -612,8 +613,7 @@ namespace SelteRia.Business.DailyOrganiser
                 bool done = false;
                 int count = 5;
                 // Up to five attempts are made, and a DbUpdateConcurrencyException triggers the
-                // next one. If all five attempts conflict, the loop ends and the method returns
-                // without throwing.
+                // next one. If all five attempts conflict, the last exception is thrown.
                 while (!done && count-- > 0)
                 {
                     try
@@ -639,6 +639,9 @@ namespace SelteRia.Business.DailyOrganiser
                     }
                     catch (DbUpdateConcurrencyException)
                     {
+                        db.ChangeTracker.Clear();
+                        availabilityReplacements.Clear();
+                        if (count <= 0) throw;
                     }
                 }
             }
