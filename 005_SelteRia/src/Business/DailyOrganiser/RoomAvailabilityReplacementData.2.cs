@@ -211,8 +211,8 @@ namespace SelteRia.Business.DailyOrganiser
                         foreach ( Model.Daily.RoomReplacement dupe in item.Duplicates )
                         {
                             DO_RoomReplacement demp = dupe.RoomReplacementData;
-                            demp.InverseDuplicateRoomReplacement.Add( temp );
-                            db.DO_RoomReplacements.Add( temp );
+                            temp.InverseDuplicateRoomReplacement.Add( demp );
+                            db.DO_RoomReplacements.Add( demp );
                         }
                     }
                     // A concurrency exception on save is swallowed, and IDs are still refreshed
@@ -261,8 +261,8 @@ namespace SelteRia.Business.DailyOrganiser
                             foreach ( Model.Daily.RoomReplacement dupe in item.Duplicates )
                             {
                                 DO_RoomReplacement demp = dupe.RoomReplacementData;
-                                demp.InverseDuplicateRoomReplacement.Add( temp );
-                                db.DO_RoomReplacements.Add( temp );
+                                temp.InverseDuplicateRoomReplacement.Add( demp );
+                                db.DO_RoomReplacements.Add( demp );
                             }
                         }
                     }
