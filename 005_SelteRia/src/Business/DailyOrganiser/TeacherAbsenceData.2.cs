@@ -455,6 +455,7 @@ namespace SelteRia.Business.DailyOrganiser
                     }
                     catch (DbUpdateConcurrencyException)
                     {
+                        if (count <= 1) throw;
                     }
                     finally
                     {
