@@ -275,8 +275,9 @@ namespace SelteRia.Business.DailyOrganiser
                         if (item.Name.Length > 255) throw new InvalidInputException("Teacher absence reason name has too many characters");
                         // First throws if the reason was removed after the access check.
                         DO_TeacherAbsenceReason dItem = await db.DO_TeacherAbsenceReasons.Where(p => p.Id.Equals(item.ID)).FirstAsync();
+                        var itemDofId = await db.DO_Calendars.Where(a => a.Id.Equals(dItem.CalendarID)).Select(a => a.DOFID).FirstOrDefaultAsync();
 
-                        TypedLogChangeSet<SelteRia.Model.Daily.TeacherAbsenceReason> changeSet = new(item.ID, item.ID.ToString(), item.ID.ToString(), item, FileType.DOF, dItem.Calendar.DOFID,dItem.Calendar.SchoolID);
+                        TypedLogChangeSet<SelteRia.Model.Daily.TeacherAbsenceReason> changeSet = new(item.ID, item.ID.ToString(), item.ID.ToString(), item, FileType.DOF, itemDofId, dItem.SchoolID ?? 0);
                         logs.Add(changeSet);
 
                         // Every item's school overwrites the last, so the reorder after saving
@@ -448,6 +449,12 @@ namespace SelteRia.Business.DailyOrganiser
                             teacherAbsence.TeacherAbsenceReasonID = relocateItemId;
                             teacherAbsence.EditedOn = DatesAndTimes.Now;
                             teacherAbsence.EditedBy = requestorId;
+                        }
+                        foreach (DO_CalendarActivity activity in await db.DO_CalendarActivities.Where(p => p.TeacherAbsenceReasonID.Equals(itemId)).ToArrayAsync())
+                        {
+                            activity.TeacherAbsenceReasonID = relocateItemId;
+                            activity.EditedOn = DatesAndTimes.Now;
+                            activity.EditedBy = requestorId;
                         }
                         // Saves after each source reason, so reassignments already saved stay even
                         // if a later step throws.
