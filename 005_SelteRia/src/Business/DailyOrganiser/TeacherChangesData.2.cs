@@ -78,11 +78,11 @@ namespace SelteRia.Business.DailyOrganiser
             //Finally, add the teacher codes for all teachers involved to the codes collection
             foreach (var item in taeacherChangeCodes)
             {
-                // Entries are grouped only by period order number, so every replacement in the
-                // same period is treated as a clash, whatever teacher or room it has. The whole
-                // array is re-scanned for each item, so cost grows with the square of the entry
-                // count.
-                var potentialClasses = taeacherChangeCodes.Where(z => z.Code.TimeframeOrderNo == item.Code.TimeframeOrderNo);
+                // Entries are grouped by period order number and replacing teacher, so every
+                // replacement of one teacher in the same period is treated as a clash, whatever
+                // room it has. The whole array is re-scanned for each item, so cost grows with
+                // the square of the entry count.
+                var potentialClasses = taeacherChangeCodes.Where(z => z.Code.TimeframeOrderNo == item.Code.TimeframeOrderNo && z.TeacherCode == item.TeacherCode);
                 if (potentialClasses.Count() > 1)
                 {
                     // Only the first entry of the period is compared with this one. An entry whose
