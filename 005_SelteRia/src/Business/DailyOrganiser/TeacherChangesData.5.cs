@@ -54,7 +54,7 @@ namespace SelteRia.Business.DailyOrganiser
                                       equals new { p = c.PeriodId, m = c.Order }
 
                                       join d in allStudents on a.StudentCode equals d.Code
-                                      where b.ClassID.Equals(classId)
+                                      where b.ClassID.Equals(classId) && a.TimeframeOrderNo == timeframeOrderNo
                                       select new { Student = d, ClassId = b.ClassID };
 
             // This is the mirror of rule 2. It joins on NormalGroupRowID to find students whose
@@ -65,7 +65,7 @@ namespace SelteRia.Business.DailyOrganiser
                                       equals new { p = c.PeriodId, m = c.Order }
 
                                       join d in allStudents on a.StudentCode equals d.Code
-                                      where b.ClassID.Equals(classId)
+                                      where b.ClassID.Equals(classId) && a.TimeframeOrderNo == timeframeOrderNo
                                       select new { Student = d, ClassId = b.ClassID };
 
             //Get Calendar Activities
