@@ -74,10 +74,10 @@ namespace SelteRia.Business.DailyOrganiser
         {
             var result = new List<TeacherChangesInfo>();
 
-            // Any non-empty value of DONotifications turns the feature on, even "false"; an empty
-            // or missing value gives an empty result and no emails.
+            // Any non-empty value of DONotifications other than "false" turns the feature on; an
+            // empty, missing or "false" value gives an empty result and no emails.
             var doNotifications = await SettingsData.GetSetting(schoolId, "DONotifications", requestorId);
-            if (!string.IsNullOrEmpty(doNotifications))
+            if (!string.IsNullOrEmpty(doNotifications) && !string.Equals(doNotifications, "false", StringComparison.OrdinalIgnoreCase))
             {
                 var calendarId = await DailyOrganiser.CalendarData.GetPublishedCalendarID(schoolId, requestorId);
                 var calendar = await CalendarData.GetCalendar(calendarId, requestorId);
