@@ -84,7 +84,7 @@ namespace SelteRia.Business.DailyOrganiser
                         if (old != null && (old.Uncounted != item.Uncounted || old.CycleLimit != item.CycleLimit))
                         {                        
                             List<TeacherUncounted> updateduncounteds = await TeacherDetailsData.UpdateTeacherUncounted(calendarId, date, item.TeacherID, item.Uncounted, item.CycleLimit, requestorId, db);
-                            updatedUncounteds = updateduncounteds;
+                            updatedUncounteds.AddRange(updateduncounteds);
                         }
                         
 
