@@ -134,11 +134,11 @@ namespace SelteRia.Business.DailyOrganiser
                 using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
                     var dofId = await db.DO_Calendars
-                            .Where(p => p.Id.Equals(items.First().CalendarID))
+                            .Where(p => p.Id.Equals(calendarId))
                             .Select(p => p.DOFID.Value)
                             .FirstAsync();
                     int nextOrder = await db.DO_TeacherDetails
-                        .Where(p => p.CalendarID.Equals(items.First().CalendarID))
+                        .Where(p => p.CalendarID.Equals(calendarId))
                         .OrderByDescending(p => p.Order)
                         .Select(p => p.Order)
                         .FirstOrDefaultAsync();
@@ -495,7 +495,9 @@ namespace SelteRia.Business.DailyOrganiser
                     schoolId = item.SchoolID;
                     calendarId = item.CalendarID;
                     addTeachers.Add(new EmergencyTeacher(item));
+                    db.DO_TeacherDetails.Remove(item);
                 }
+                await db.SaveChangesAsync();
             }
             //add to emergency
             await EmergencyTeacherData.AddEmergencyTeachers(addTeachers, schoolId, calendarId, null, null, requestorId);
