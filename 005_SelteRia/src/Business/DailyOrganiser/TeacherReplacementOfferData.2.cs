@@ -29,10 +29,10 @@ namespace SelteRia.Business.DailyOrganiser
 
             // Withdrawn offers are excluded but completed ones are kept. Absences are matched on
             // the date part only.
-            var replacements = await db.DO_TeacherAbsences
-                .Include(a => a.DO_TeacherReplacements).ThenInclude(a => a.ReplacementOffers).ThenInclude(a => a.OfferedTeachers)
-                .Where(a => a.CalendarID == calendarId && a.Date.Date == date.Date)
-                .SelectMany(a => a.DO_TeacherReplacements.SelectMany(a => a.ReplacementOffers)).Where(a => !a.Withdrawn)
+            var replacements = await db.DO_TeacherReplacementOffers
+                .Include(o => o.OfferedTeachers)
+                .Where(o => !o.Withdrawn && db.DO_TeacherAbsences.Any(a => a.CalendarID == calendarId && a.Date.Date == date.Date
+                    && a.DO_TeacherReplacements.Any(r => r.Id == o.TeacherReplacementID)))
                 .ToArrayAsync();
 
             return replacements;
