@@ -115,7 +115,8 @@ public class TeacherReplacementOfferData
 
                         string message = $"Hello [NAME], Your replacement at {school2.ShortName} on {absence2.Date.ToString("d MMM")} has been confirmed.";
 
-                        await SendOfferUpdate(new[] { offerTeacher }, message);
+                        if (offer.ReplacementTeacherCode == offerTeacher.TeacherCode)
+                            await SendOfferUpdate(new[] { offerTeacher }, message);
                     }
                 }
 
