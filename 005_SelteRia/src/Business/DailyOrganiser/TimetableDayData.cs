@@ -53,11 +53,12 @@ namespace SelteRia.Business.DailyOrganiser
                 cday => cday.Archive_TDID,
                 aday => aday.Archive_TDID,
                 (cdays, adays) => new { cdays, adays })
+                .Where(a => a.cdays.DayOrderNo == a.adays.Order)
                 .ToArrayAsync();
 
-            // Joining on Archive_TDID alone pairs each calendar date with every day of that
-            // archive, so a date's group can hold several archive days; First keeps one without
-            // any ordering, so which day wins depends on the row order the database returns.
+            // Joining on Archive_TDID and matching the day order number pairs each calendar date
+            // with the archive day of that order; First keeps one should a date's group still
+            // hold several archive days.
             var dayMappings = joinedDays
                 .GroupBy(a => a.cdays.Date, a => a.adays)
                 .Select(g => new
