@@ -350,6 +350,8 @@ namespace SelteRia.Business.DailyOrganiser
 
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
+            await DataAccessSecurity.CheckCalendarAccess(items.Select(p => p.CalendarID).Distinct().ToArray(), requestorId);
+
             int? dofId = await useDb.DO_Calendars.Where(a => a.Id.Equals(calendarId)).Select(a => a.DOFID).FirstOrDefaultAsync();
 
             foreach (var item in items)
@@ -368,6 +370,8 @@ namespace SelteRia.Business.DailyOrganiser
                 }
 
                 var data = item.YardDutyCancellationData;    
+
+                useDb.DO_YardDutyCancellations.Add(data);
 
                 result.Add(new YardDutyCancellation(data));
             }
