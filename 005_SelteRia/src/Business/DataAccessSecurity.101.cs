@@ -56,7 +56,7 @@ namespace SelteRia.Business
                         .Select(x => x.u.SchoolID).ToArray();
 
                 if (db.Users.Join(db.SchoolPeople, p => p.PersonID, r => r.PersonID, (p, r) => new { p, r })
-                    .Where(x => ids.Contains(x.p.UserID) && schoolIds.Contains(x.r.SchoolID) && x.r.RecycledOn == null).Select(x => x.p.PersonID).Distinct().Count() != ids.Count())
+                    .Where(x => ids.Contains(x.p.PersonID) && schoolIds.Contains(x.r.SchoolID) && x.r.RecycledOn == null).Select(x => x.p.PersonID).Distinct().Count() != ids.Count())
                     throw new UnauthorizedAccessException();
             }
         }
