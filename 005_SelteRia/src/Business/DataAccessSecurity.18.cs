@@ -434,19 +434,23 @@ namespace SelteRia.Business
             // PersonIDs must not be empty, because "IN ()" is not valid T-SQL and the command
             // fails. The IDs are ints, so the list holds only digits and commas; for example,
             // [3,7] gives "IN (3,7)". The test DSY.IsActive = 0 rejects rows where the LEFT JOIN
-            // found no year row (NULL), so only links to a school with an inactive year row are
-            // removed.
+            // found no year row (NULL), so only links to a school with an inactive year row and no
+            // active year row are removed.
             await db.Database.ExecuteSqlRawAsync($@" DELETE SP
                 FROM [dbo].[SchoolPerson] SP
                 LEFT JOIN [dbo].[District_School_Year] DSY
                     ON SP.SchoolID = DSY.SchoolID
-                WHERE SP.PersonID IN ({string.Join(",", PersonIDs)}) AND DSY.IsActive = 0;");
+                WHERE SP.PersonID IN ({string.Join(",", PersonIDs)}) AND DSY.IsActive = 0
+                AND NOT EXISTS (SELECT 1 FROM [dbo].[District_School_Year] A
+                    WHERE A.SchoolID = SP.SchoolID AND A.IsActive = 1);");
             await db.Database.ExecuteSqlRawAsync($@" DELETE DP
                 FROM [dbo].[DistrictPerson] DP
                     LEFT JOIN [dbo].[District_Schools_Year] DSY
                         ON DP.DistrictID = DSY.DistrictID
                 WHERE DP.PersonID IN ({string.Join(",", PersonIDs)})
-                AND DSY.IsActive = 0;");
+                AND DSY.IsActive = 0
+                AND NOT EXISTS (SELECT 1 FROM [dbo].[District_Schools_Year] A
+                    WHERE A.DistrictID = DP.DistrictID AND A.IsActive = 1);");
             // The remaining deletes run for every listed person, whatever their active state. Each
             // statement is sent on its own, so earlier deletes persist after a later one fails
             // unless the caller has a transaction open on db.
