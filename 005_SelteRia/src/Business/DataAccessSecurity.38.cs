@@ -26,7 +26,7 @@ namespace SelteRia.Business
                     }
                     using (var dbMessages = new TDSContext(TDSContext.ConnectionType.Messaging, false, false))
                     {
-                        var messageCheck = await dbMessages.Messaging_Messages.Join(dbMessages.Messaging_Recipients, a => a.Id, b => b.MessageId, (a, b) => new { a, b }).Where(a => ids.Contains(a.a.Id) && a.b.Type == 0 && (a.b.RecipientID == requestorId || schoolIds.Contains(a.a.SchoolID))).Select(a => a.a.Id).AnyAsync();
+                        var messageCheck = await dbMessages.Messaging_Messages.Join(dbMessages.Messaging_Recipients, a => a.Id, b => b.MessageId, (a, b) => new { a, b }).Where(a => ids.Contains(a.a.Id) && a.b.Type == 0 && (a.b.RecipientID == requestorId || schoolIds.Contains(a.a.SchoolID))).Select(a => a.a.Id).Distinct().CountAsync() == ids.Distinct().Count();
 
                         if (!messageCheck)
                             throw new UnauthorizedAccessException(string.Format("You do not have access to the messages {0}", ArrayToString(ids)));
