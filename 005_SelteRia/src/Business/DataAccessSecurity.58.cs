@@ -62,7 +62,8 @@ namespace SelteRia.Business
             {
                 using var db = new TDSContext(TDSContext.ConnectionType.Primary);
 
-                var isValid = await db.SchoolPeople.AnyAsync(p => p.UserID == requestorId && ids.Contains(p.SchoolID));
+                var schoolIds = await db.SchoolPeople.Where(p => p.UserID == requestorId).Select(p => p.SchoolID).ToListAsync();
+                var isValid = ids.Any() && ids.All(id => schoolIds.Contains(id));
 
                 if (!isValid)
                     throw new UnauthorizedAccessException(string.Format("You do not have access to schools {0}", ArrayToString(ids)));
@@ -79,7 +80,7 @@ namespace SelteRia.Business
             {
                 using var db = new TDSContext(TDSContext.ConnectionType.Primary);
 
-                if (ids.Any(id => db.SessionClasses.Any(p => p.ID == id && p.ST_ClassID != null && p.ST_Class.ST_File.SchoolID != db.SchoolPeople.Where(p => p.UserID == requestorId).Select(p => p.SchoolID).FirstOrDefault())))
+                if (ids.Any(id => db.SessionClasses.Any(p => p.ID == id && p.ST_ClassID != null && !db.SchoolPeople.Where(p => p.UserID == requestorId).Select(p => p.SchoolID).Contains(p.ST_Class.ST_File.SchoolID))))
                 {
                     throw new UnauthorizedAccessException($"You do not have access to the ST Class {ArrayToString(ids)}");
                 }
@@ -160,7 +161,7 @@ namespace SelteRia.Business
                 {
                     using var db = new TDSContext(TDSContext.ConnectionType.Primary);
                     var accessCheck = await db.ST_Files.Where(p => ids.Contains(p.ID)).Select(p => p.SchoolID)
-                        .AnyAsync(s => db.SchoolPeople.Where(p => p.UserID == requestorId).Select(p => p.SchoolID).Contains(s));
+                        .AllAsync(s => db.SchoolPeople.Where(p => p.UserID == requestorId).Select(p => p.SchoolID).Contains(s));
                     if (!accessCheck)
                         throw new Exception("You do not have access to this upload.");
                 }
