@@ -330,9 +330,10 @@ namespace SelteRia.Business
                     using (TDSContext db = new TDSContext(ConnectionType.Primary, connectionWritable: false))
                     {
                         // The self-join on SchoolID passes when a single school holds both the
-                        // target person and a row whose PersonID equals requestorID.
+                        // target person and the person linked to the requestor's user.
                         bool isAble = await db.SchoolPeople.Join(db.SchoolPeople, p => p.SchoolID, r => r.SchoolID,
-                                (p, r) => new { p, r }).Where(wh => wh.r.PersonID == personID && wh.p.PersonID == requestorID)
+                                (p, r) => new { p, r }).Where(wh => wh.r.PersonID == personID
+                                    && db.Users.Where(u => u.UserID == requestorID).Select(u => u.PersonID).Contains(wh.p.PersonID))
                             .AnyAsync();
                         if (!isAble)
                             throw new UnauthorizedAccessException("Unauthorized attempt to upsert person with id:" + personID);
@@ -350,9 +351,8 @@ namespace SelteRia.Business
                 {
                     using (TDSContext db = new TDSContext(ConnectionType.Primary, connectionWritable: false))
                     {
-                        // Only one school row of the target user is compared, and no ordering is
-                        // applied, so for a user in several schools the database decides which
-                        // school the requestor must share.
+                        // The first school row of the target user only confirms the user exists;
+                        // the requestor passes when sharing any school of the target user.
                         var receivingUser = await db.Users.Join(db.SchoolPeople, u => u.PersonID, p => p.PersonID,
                             (u, p) => new { u, p }).Where(v => v.u.ID == userID).FirstOrDefaultAsync();
                         // An unknown target user leaves receivingUser null and the request is
@@ -360,7 +360,9 @@ namespace SelteRia.Business
                         // through.
                         bool isAble = receivingUser != null
                             && await db.Users.Join(db.SchoolPeople, u => u.PersonID, p => p.PersonID,
-                            (u, p) => new { u, p }).Where(u => u.u.UserID == requestorID && u.p.SchoolID == receivingUser.p.SchoolID)
+                            (u, p) => new { u, p }).Where(u => u.u.UserID == requestorID
+                                && db.Users.Join(db.SchoolPeople, t => t.PersonID, s => s.PersonID, (t, s) => new { t, s })
+                                    .Where(r => r.t.ID == userID).Select(r => r.s.SchoolID).Contains(u.p.SchoolID))
                             .AnyAsync();
                         if (!isAble)
                             throw new UnauthorizedAccessException("Unauthorized attempt to upsert user with id:" + userID);
@@ -404,7 +406,8 @@ namespace SelteRia.Business
                         var database = db.SchoolPeople;
                         // Kept as an unexecuted query so it becomes a subquery of the next
                         // statement, which needs one round trip.
-                        var schoolIdx = database.Where(p => p.PersonID == requestorId).Select(p => p.SchoolID);
+                        var schoolIdx = database.Join(db.Users, u => u.PersonID, v => v.PersonID,
+                                    (u, v) => new { u, v }).Where(v => v.v.UserID == requestorId).Select(u => u.u.SchoolID);
                         // isAble is true when a requested school has a member row outside the
                         // requestor's schools, which is the refusal case. A school with no
                         // SchoolPeople rows matches nothing and passes.
