@@ -23,7 +23,7 @@ namespace SelteRia.Business
             if (ids.Any())
                 if (!await AuthenticationData.CheckHasAdmin(requestorId))
                     using (TDSContext db = new TDSContext())
-                        if (await db.TT_Files.Include(p => p.User).Where(p => ids.Contains(p.ID) && !db.SchoolPeople.Where(p => p.PersonID == requestorId && p.Role == Role.Administrator).Select(p => p.SchoolID).Contains(p.User.SchoolID)).AnyAsync())
+                        if (await db.TT_Files.Include(p => p.User).Where(p => ids.Contains(p.ID) && !(from u in db.SchoolPeople join v in db.Users on u.PersonID equals v.PersonID where v.UserID == requestorId && u.Role == Role.Administrator select u.SchoolID).Contains(p.User.SchoolID)).AnyAsync())
                             throw new UnauthorizedAccessException(String.Format($"You do not have access to the TT File {ArrayToString(ids)}"));
         }
     }
