@@ -161,6 +161,7 @@ namespace SelteRia.Business
         public static async Task<TDS_EmailServer> UpdateEmailServer(TDS_EmailServer server, int schoolId, int requestorId)
         {
             await DataAccessSecurity.CheckEmailServerAccess(server.ID, requestorId);
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
 
             using (var db = new TDSContext())
@@ -201,7 +202,7 @@ namespace SelteRia.Business
                 changeSet.LoggedChange(currServer, server, "UseCredentials");
                 changeSet.LoggedChange(currServer, server, "UseSSL");
                 changeSet.LoggedChange(currServer, server, "UserName");
-                changeSet.LoggedChange(currServer, server, "Password");
+                currServer.Password = server.Password;
                 ((LogChangeSet)changeSet).LoggedChange(currServer, "Tested", (object)null);
                 changeSet.LoggedChange(currServer, server, "ErrorMessage");
 
@@ -420,6 +421,8 @@ namespace SelteRia.Business
         public static async Task TestConnection(int schoolId, int requestorId)
         {
             TDS_EmailServer serverToTest = await GetEmailServerBySchool(schoolId, requestorId);
+            if (serverToTest == null)
+                return;
             // Read here, while the request whose claims hold it lasts: the tests run on after it ends
             string database = SessionAccess.GetClaim("Database");
 
