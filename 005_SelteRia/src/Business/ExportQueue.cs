@@ -142,10 +142,15 @@ public static class ExportQueue {
         }
 
         // Leave out the files that are already part of this bundle.
+        EXPORT_File[] bundledFiles = await db.EXPORT_BundleFiles
+            .Where(ebf => ebf.ExportBundleId == dbBundle.Id)
+            .Join(db.EXPORT_Files, ebf => ebf.ExportFileId, ef => ef.Id, (ebf, ef) => ef)
+            .ToArrayAsync();
         List<QueuedExportFile> newFiles = files.Except(files
-                .Join(db.EXPORT_BundleFiles, f => f.Id, ebf => ebf.ExportFileId, (f, ebf) => new { f, ebf })
-                .Where(a => a.ebf.ExportBundleId == dbBundle.Id)
-                .Select(a => a.f))
+                .Where(f => bundledFiles.Any(ef => ef.ExportFileId == f.FileId
+                    && ef.ExportFileType == f.Type.ToString()
+                    && ef.SubType == (f.SubType == QueuedExportSubType.Undefined ? (QueuedExportSubType?)null : f.SubType)
+                    && ef.TrackerDate == f.Date)))
             .ToList();
 
         // Create a new export_file to tie it to our bundle
