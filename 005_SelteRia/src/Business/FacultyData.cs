@@ -70,12 +70,12 @@ public class FacultyData
                 .ToArrayAsync();
             foreach (var entry in data)
             {
-                // Only two nested levels are filtered for archived children; the third included
-                // level is returned unfiltered.
-                entry.Faculties = entry.Faculties.Where(a => !a.IsArchived).ToArray();
+                // Only two nested levels are filtered for archived and deleted children; the third
+                // included level is returned unfiltered.
+                entry.Faculties = entry.Faculties.Where(a => !a.IsArchived && !a.IsDeleted).ToArray();
                 foreach (var entry2 in entry.Faculties)
                 {
-                    entry2.Faculties = entry2.Faculties.Where(a => !a.IsArchived).ToArray();
+                    entry2.Faculties = entry2.Faculties.Where(a => !a.IsArchived && !a.IsDeleted).ToArray();
                 }
             }
             return data;
@@ -281,7 +281,7 @@ public class FacultyData
                 // ParentID first.
                 DoUpdatedFacultyDetails(item.Faculties, dbItems, logs, requestorId, item);
                 //Detach removed children
-                foreach (var dbChild in dbItem.Faculties)
+                if (dbItem != null) foreach (var dbChild in dbItem.Faculties)
                 {
                     if (!item.Faculties.Any(a => a.ID == dbChild.ID))
                     {
@@ -342,6 +342,7 @@ public class FacultyData
     /// </summary>
     public static async Task<NORLAVEX_ImportLog> ImportFromTDF(int schoolId, int tdfId, int requestorId, Guid authenticationSession, ILogger logger, SchoolSetupOptions options = null)
     {
+        await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
         string typeName = "Faculties";
         //Open TDF file
         TDFFileManager tdfData = FileManager.GetTDF(tdfId, requestorId, logger, authenticationSession);
@@ -450,6 +451,7 @@ public class FacultyData
                     TypedLogChangeSet<Faculty> changeSet = new(match.ID, match.Name, match.ID.ToString(), match);
                     changeSet.LoggedChange(match, item, nameof(match.Name), nameof(item.FacultyName));
                     changeSet.LoggedChange(match, nameof(match.Order), ++index);
+                    match.IsArchived = false;
                     match.EditedOn = DateTime.UtcNow;
                     match.EditedBy = requestorId;
                     updItems.Add(match);
