@@ -398,7 +398,9 @@ namespace SelteRia.Business
 
                 db.FileLocks.Add(fileLock.FileLockData);
 
-                db.FileLocks.RemoveRange((await db.FileLocks.Where(a => (a.DOFID == fileLock.DOFID || a.TDFID == fileLock.TDFID || a.SOID == fileLock.SOID) && a.Lock_User == fileLock.Lock_User)
+                db.FileLocks.RemoveRange((await db.FileLocks.Where(a => ((fileLock.DOFID != null && a.DOFID == fileLock.DOFID) || (fileLock.TDFID != null && a.TDFID == fileLock.TDFID) || (fileLock.SOID != null && a.SOID == fileLock.SOID)
+                    || (fileLock.STID != null && a.STID == fileLock.STID) || (fileLock.TTID != null && a.TTID == fileLock.TTID) || (fileLock.WPID != null && a.WPID == fileLock.WPID)
+                    || (fileLock.GenericID != null && a.GenericID == fileLock.GenericID && a.GenericType == (int)fileLock.GenericType)) && a.Lock_User == fileLock.Lock_User)
                      .ToArrayAsync()));
 
                 await db.SaveChangesAsync();
@@ -649,6 +651,11 @@ namespace SelteRia.Business
 
             var fileLock = await GetUserLockForSO(sofId, requestorId);
 
+            if (fileLock == null)
+            {
+                throw new KeyNotFoundException("You do not hold a lock for this file");
+            }
+
             await DeleteFileLock(authenticationToken, fileLock.ID, requestorId);
         }
 
@@ -656,6 +663,11 @@ namespace SelteRia.Business
         {
 
             var fileLock = await GetUserLockForTDF(tdfId, requestorId);
+
+            if (fileLock == null)
+            {
+                throw new KeyNotFoundException("You do not hold a lock for this file");
+            }
 
             await DeleteFileLock(authenticationToken, fileLock.ID, requestorId);
         }
@@ -665,6 +677,11 @@ namespace SelteRia.Business
 
             var fileLock = await GetUserLockForDOF(dofId, requestorId);
 
+            if (fileLock == null)
+            {
+                throw new KeyNotFoundException("You do not hold a lock for this file");
+            }
+
             await DeleteFileLock(authenticationToken, fileLock.ID, requestorId);
         }
 
@@ -672,6 +689,11 @@ namespace SelteRia.Business
         {
 
             var fileLock = await GetUserLockForST(itemId, requestorId);
+
+            if (fileLock == null)
+            {
+                throw new KeyNotFoundException("You do not hold a lock for this file");
+            }
 
             await DeleteFileLock(authenticationToken, fileLock.ID, requestorId);
         }
@@ -681,6 +703,11 @@ namespace SelteRia.Business
 
             var fileLock = await GetUserLockForTT(itemId, requestorId);
 
+            if (fileLock == null)
+            {
+                throw new KeyNotFoundException("You do not hold a lock for this file");
+            }
+
             await DeleteFileLock(authenticationToken, fileLock.ID, requestorId);
         }
         
@@ -689,6 +716,11 @@ namespace SelteRia.Business
 
             var fileLock = await GetUserLockForWP(itemId, requestorId);
 
+            if (fileLock == null)
+            {
+                throw new KeyNotFoundException("You do not hold a lock for this file");
+            }
+
             await DeleteFileLock(authenticationToken, fileLock.ID, requestorId);
         }
 
@@ -696,6 +728,11 @@ namespace SelteRia.Business
         {
 
             var fileLock = await GetUserLockForGeneric(type, itemId, requestorId);
+
+            if (fileLock == null)
+            {
+                throw new KeyNotFoundException("You do not hold a lock for this file");
+            }
 
             await DeleteFileLock(authenticationToken, fileLock.ID, requestorId);
         }
