@@ -620,7 +620,7 @@ namespace SelteRia.Business
                 db.FileLocks.Add(fileLock.FileLockData);
 
                 //remove any locks made previously to prevent deadlock from the same user
-                db.FileLocks.RemoveRange(await db.FileLocks.Where(a => (a.DOFID == fileLock.DOFID || a.TDFID == fileLock.TDFID || a.SOID == fileLock.SOID) && a.Lock_User == fileLock.Lock_User).ToArrayAsync());
+                db.FileLocks.RemoveRange(await db.FileLocks.Where(a => ((fileLock.DOFID != null && a.DOFID == fileLock.DOFID) || (fileLock.TDFID != null && a.TDFID == fileLock.TDFID) || (fileLock.SOID != null && a.SOID == fileLock.SOID)) && a.Lock_User == fileLock.Lock_User).ToArrayAsync());
 
                 await db.SaveChangesAsync();
 
