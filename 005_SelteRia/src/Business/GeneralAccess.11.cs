@@ -43,10 +43,10 @@ public partial class GeneralAccess
             var dayDetails = await TDArchiveData.GetTimetableDaysOfWeek(calendar, requestorId);
 
             // This query is deferred and only runs when the foreach below enumerates it. Each
-            // activity is paired with the day sharing its Id, and each detail group is then
+            // activity is paired with the day whose Reference is its Id, and each detail group is then
             // left-joined onto that pair.
             var details = from a in activities
-                          join b in activityDays on a.Id equals b.Id
+                          join b in activityDays on (int?)a.Id equals (int?)b.Reference
 
                           //periods
                           join dpg in (from d in activityDays
