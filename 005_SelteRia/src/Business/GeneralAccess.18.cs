@@ -329,15 +329,14 @@ namespace SelteRia.Business
                     {
                         foreach (var calDayUntracked in calDays)
                         {
-                            // These order numbers select timeframes by their Order value, not by
-                            // the TimeframeID on the day row. Every ArchiveTimeframe that shares
-                            // one of these Order values is returned.
-                            var timeframeOrderNos = calDayUntracked.DayTimeframes.Select(r => r.TimeframeOrderNo).ToList();
+                            // These IDs select the timeframes linked to this day through the
+                            // TimeframeID on the day row.
+                            var timeframeIDs = calDayUntracked.DayTimeframes.Select(r => r.TimeframeID).ToList();
 
                             // The three lookups below each run as their own query per matching
                             // day. With N days, that is 3N extra database calls.
                             var queryTimeframe = dataEntities.ArchiveTimeframes
-                                .Where(r => timeframeOrderNos.Contains(r.Order));
+                                .Where(r => timeframeIDs.Contains(r.ID));
 
                             // Teachers come back as the tracked UserDetailTeacher entities
                             // themselves, with every column, not trimmed copies.
