@@ -254,11 +254,9 @@ namespace SelteRia.Business
                         where a.Day.Date == date && a.Id == calendarId
                         select new
                         {
-                            // Live roll classes for the date and archive are returned here without
-                            // filtering on rollClassId; only the archive query below narrows by
-                            // it.
+                            // Live roll classes for the date, archive and roll class are returned here.
                             RollClasses = (from rl in db.RollClasses
-                                           where rl.CalendarId == calendarId && rl.CalendarDate == date && rl.ArchiveId == archiveId && (rl.IsRemoved == null || rl.IsRemoved != 1)
+                                           where rl.CalendarId == calendarId && rl.CalendarDate == date && rl.ID == rollClassId && rl.ArchiveId == archiveId && (rl.IsRemoved == null || rl.IsRemoved != 1)
                                            select new TDS_RollClassesArchive(calendarId, date, archiveId)
                                            {
                                                Id = rl.ID,
@@ -306,7 +304,7 @@ namespace SelteRia.Business
             {
                 
                 // Check to see if there are records in the record set
-                if (data1 != null)
+                if (data1.AsEnumerable().Any(d => d.RollClasses.Count > 0))
                 {
                     
                     // Convert records into json
@@ -454,8 +452,8 @@ namespace SelteRia.Business
                 try
                 {
                     // A LINQ ToListAsync result is a list, empty when no attendance rows match, so
-                    // the archive branch below runs only if the call itself yields null.
-                    if (data2 != null)
+                    // the archive branch below runs when the list is empty.
+                    if (data2.Count > 0)
                     {
                         string JSONString = Newtonsoft.Json.JsonConvert.SerializeObject(data2, Newtonsoft.Json.Formatting.None,
                                 new Newtonsoft.Json.JsonSerializerSettings
@@ -603,7 +601,7 @@ namespace SelteRia.Business
         {
             using TDSContext db = new();
 
-            var data1 = from a in db.Calendar
+            var data1 = from a in db.Calendar.Take(1)
                         select new
                         {
                             Timeframes = (from t in db.Timeframe
@@ -727,8 +725,19 @@ namespace SelteRia.Business
                                                    Room = rl.RollClass.Room,
                                                    Building = rl.RollClass.Building,
                                                    CancellationReasonId = rl.RollClass.CancellationReasonId == null ? 0 : rl.RollClass.CancellationReasonId,
+                                               } into rc
+                                               orderby rc.Key.ID
+                                               select new RollClassesArchive(calendarId, date, archiveId)
+                                               {
+                                                   Id = rc.Key.ID,
+                                                   Description = rc.Key.Description,
+                                                   SkFyid = rc.Key.SkFyid,
+                                                   Periods = rc.Key.Periods,
+                                                   AwayThan10Min = rc.Key.Room != null && rc.Key.Building != null ?
+                                                   (from c in db.RoomRoute where c.OriginId == rc.Key.Room && c.DestinationId == rc.Key.Building select c.AwayThan10Min).FirstOrDefault() : false,
+                                                   CancellationReasonId = rc.Key.CancellationReasonId,
                                                    Students = (from tr in db.Attendance
-                                                               where tr.RcdaId == rl.RollClassId && tr.TimeframeId == timeframeId && tr.CalendarId == calendarId && tr.CalendarDate == date && tr.RollClassTeacherName != null
+                                                               where tr.RcdaId == rc.Key.ID && tr.TimeframeId == timeframeId && tr.CalendarId == calendarId && tr.CalendarDate == date && tr.RollClassTeacherName != null
                                                                group tr.Student by new
                                                                {
 
@@ -788,19 +797,6 @@ namespace SelteRia.Business
                                                                    HomeRoomTeacherEmail = g.Key.HomeRoomTeacherEmail,
 
                                                                }).ToList(),
-
-                                               } into g
-                                               orderby g.Key.ID
-                                               select new RollClassesArchive(calendarId, date, archiveId)
-                                               {
-                                                   Id = g.Key.ID,
-                                                   Description = g.Key.Description,
-                                                   SkFyid = g.Key.SkFyid,
-                                                   Periods = g.Key.Periods,
-                                                   AwayThan10Min = g.Key.Room != null && g.Key.Building != null ?
-                                                   (from c in db.RoomRoute where c.OriginId == g.Key.Room && c.DestinationId == g.Key.Building select c.AwayThan10Min).FirstOrDefault() : false,
-                                                   Students = g.Key.Students,
-                                                   CancellationReasonId = g.Key.CancellationReasonId,
                                                }).ToList()
                             };
 
