@@ -32,7 +32,7 @@ namespace SelteRia.Business {
                                     ClassCode = classes.Code,
                                     RoomCode = rooms != null ? rooms.Code : string.Empty,
                                     timetable.GroupRowID,
-                                    RollClassCode = rollclasses.RollClassesData.Code
+                                    RollClassCode = rollclasses != null ? rollclasses.RollClassesData.Code : string.Empty
                                 };
 
             //Get the replacement allocations
