@@ -37,10 +37,10 @@ namespace SelteRia.Business
 
             foreach (var rl in novaExRoomList)
             {
-                sb.Append(AddDoubleQuote(rl.AssignedRoom.Code) + "," +
+                sb.Append(AddDoubleQuote(rl.TimeTabledRoom.Code) + "," +
 					AddDoubleQuote(rl.TimeFrame.Period.Code) + ","+
                  AddDoubleQuote(rl.Teachers != null ? rl.Teachers.Code : string.Empty) + "," +
-                 AddDoubleQuote(rl.TimeTabledRoom.Code)  + "," +
+                 AddDoubleQuote(rl.AssignedRoom.Code)  + "," +
                  AddDoubleQuote(rl.RollClass != null ? rl.RollClass.Code : string.Empty) + "," +
                  AddDoubleQuote(rl.Classes.Code));
                 sb.Append("\n"); 
