@@ -55,20 +55,20 @@ namespace SelteRia.Business
                 });
             }
             // Union compares whole key/value pairs, so a key shared by an emergency and a regular
-            // teacher survives twice unless the values are equal, and ToDictionary then throws.
+            // teacher survives twice unless the values are equal; the merged list is keyed by position.
             // The two dictionaries use different keys: emergency teachers by TeacherID, regular
             // teachers by ArchiveTeacherID.
-            allTeachersList = allTeachersList.Union(teachersList).ToDictionary(p => p.Key, q => q.Value);
+            allTeachersList = allTeachersList.Union(teachersList).Select((p, i) => new { p.Value, i }).ToDictionary(x => x.i, x => x.Value);
             var teacherReplacementsList = await TeacherReplacements(calendarId, date, requestorId);
             // The left joins keep an activity that has no matched timeframes or teachers and give
             // it empty arrays. Teachers are matched by code against TeacherList only, so emergency
             // teachers never receive activity rows. Timeframes are matched by order number against
-            // all Timeframes, not only this day's.
+            // this day's timeframes only.
             var activitiesList = (from p in activities
                                   join q in activityDays on p.ID equals q.CalendarActivityID
                                   join r in (from d in activityDays
                                              join c in CalActivities.CalendarActivityTimeframes on d.ID equals c.CalendarActivityDayID
-                                             join f in Timeframes on c.TimeframeOrderNo equals f.Order
+                                             join f in timeframes on c.TimeframeOrderNo equals f.Order
                                              group f by d into g
                                              select new { CalendarActivityDayID = g.Key.ID, Timeframes = g }) on q.ID equals r.CalendarActivityDayID into r_join
                                   from r in r_join.DefaultIfEmpty()
@@ -129,7 +129,7 @@ namespace SelteRia.Business
                                                                  where p.TeacherCode.Equals(item.Code)
                                                                  select new { p, q }).OrderBy(p => p.q.Order).Select(p => p.q)
                                                                 .Union((from p in CalActivities.CalendarActivities
-                                                                        join q in CalActivities.CalendarActivityDays on p.ID equals q.CalendarActivityID
+                                                                        join q in activityDays on p.ID equals q.CalendarActivityID
                                                                         join r in CalActivities.CalendarActivityTeachers on q.ID equals r.CalendarActivityDayID
                                                                         join s in CalActivities.CalendarActivityTimeframes on q.ID equals s.CalendarActivityDayID
                                                                         join t in timeframes on s.TimeframeOrderNo equals t.Order
