@@ -49,10 +49,10 @@ namespace SelteRia.Business
                 }); ;
             }
 
-            // Union compares key/value pairs, so ToDictionary throws when an archive ID equals an
-            // emergency teacher ID but the two entries differ. Either source can then resolve a
-            // replacement code.
-            emergencyTeachList = emergencyTeachList.Union(teachList).ToDictionary(p => p.Key, q => q.Value);
+            // Union compares key/value pairs, so an archive ID that equals an emergency teacher ID
+            // with a different entry repeats a key; the merged list is keyed by position. Either
+            // source can then resolve a replacement code.
+            emergencyTeachList = emergencyTeachList.Union(teachList).Select((p, i) => new { p.Value, i }).ToDictionary(x => x.i, x => x.Value);
 
             // Joins timeframe to absence by order, absence to replacement, replacement code to a
             // known teacher, then absent teacher code to the duty held in the timeframe's
