@@ -107,10 +107,10 @@ namespace SelteRia.Business
 				using (var db = new TDSContext())
 				{
 					var query = db.States.Where(p => p.Name.Equals(stateName));
-					// Single throws if more than one state shares the name, so duplicate names
-					// make this method fail, while GetStateID takes the first match.
+					// When more than one state shares the name, the first match is taken,
+					// as GetStateID does.
 					if (query.Any())
-					{ result = query.Single(); }
+					{ result = query.First(); }
 				}
 			}
 			return result;
