@@ -92,15 +92,20 @@ namespace SelteRia.Business
             var result = new List<User>();  
             var requestUrl = GRAPHAPIBASEURL + $@"groups/{userGroupId}/members";
 
-            var response = await SendGraphQuery(accessToken, requestUrl);
-
-            if (response.IsSuccessStatusCode)
+            while (!string.IsNullOrEmpty(requestUrl))
             {
-                string resultString = await response.Content.ReadAsStringAsync();
-                dynamic res = JsonConvert.DeserializeObject(resultString);
-                var dataValue = res.value;
-                var resultValue = (JArray)dataValue;
-                result = BuildUsers(resultValue, mappingConfig, userType, requestorId);
+                var response = await SendGraphQuery(accessToken, requestUrl);
+                requestUrl = null;
+
+                if (response.IsSuccessStatusCode)
+                {
+                    string resultString = await response.Content.ReadAsStringAsync();
+                    dynamic res = JsonConvert.DeserializeObject(resultString);
+                    var dataValue = res.value;
+                    var resultValue = (JArray)dataValue;
+                    result.AddRange(BuildUsers(resultValue, mappingConfig, userType, requestorId));
+                    requestUrl = (string)((JObject)res)["@odata.nextLink"];
+                }
             }
 
             return result;
