@@ -1168,7 +1168,7 @@ namespace SelteRia.Business
                 {
                     await db.SaveChangesAsync(); // Avoid unwanted exception
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { DiscardPendingChanges(db, ex); }
 
                 // Remove SO_Files
                 db.SO_Files.RemoveRange(db.SO_Files.Where(a => soFileIds.Contains(a.ID)));
@@ -1176,7 +1176,7 @@ namespace SelteRia.Business
                 {
                     await db.SaveChangesAsync(); // Avoid unwanted exception
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { DiscardPendingChanges(db, ex); }
 
                 // Remove xml recrods
                 db.TDFXes.RemoveRange(db.TDFXes.Where(a => a.ID == file.TDFID));
@@ -1184,14 +1184,14 @@ namespace SelteRia.Business
                 {
                     await db.SaveChangesAsync(); // Avoid unwanted exception
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { DiscardPendingChanges(db, ex); }
 
                 db.SOFXes.RemoveRange(db.SOFXes.Where(a => soIds.Contains(a.ID)));
                 try
                 {
                     await db.SaveChangesAsync(); // Avoid unwanted exception
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { DiscardPendingChanges(db, ex); }
             }
 
             if (removeAll)
@@ -1203,7 +1203,7 @@ namespace SelteRia.Business
                 {
                     await db.SaveChangesAsync(); // Avoid unwanted exception
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { DiscardPendingChanges(db, ex); }
 
                 int[] integrationSOFXFileIDs = await db.SOFXes.Where(w => w.Name.StartsWith("SOF Integration") && w.SchoolID == consumption.SchoolID).Select(s => s.ID).ToArrayAsync();
                 int[] integrationSOFileIDs = await db.SO_Files.Where(a => integrationSOFXFileIDs.Contains(a.SOFID ?? 0)).Select(a => a.ID).ToArrayAsync();
@@ -1213,7 +1213,7 @@ namespace SelteRia.Business
                 {
                     await db.SaveChangesAsync(); // Avoid unwanted exception
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { DiscardPendingChanges(db, ex); }
             }
 
             // Update
@@ -1222,7 +1222,16 @@ namespace SelteRia.Business
             {
                 await db.SaveChangesAsync(); // Avoid unwanted exception
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { DiscardPendingChanges(db, ex); }
+        }
+
+        private static void DiscardPendingChanges(TDSContext db, Exception ex)
+        {
+            Trace.TraceError("Error removing integration files: " + ex.Message);
+            foreach (var entry in db.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
+            {
+                entry.State = entry.State == EntityState.Added ? EntityState.Detached : EntityState.Unchanged;
+            }
         }
 
         public static async Task DeleteLISSIntegrationRefTables(int consumptionId, int requestorId, ILogger? logger)
@@ -1286,7 +1295,7 @@ namespace SelteRia.Business
                 FileType = TDS_SystemFileDetails.SystemFileType.TimetableFile
             });
 
-            foreach (SelteRia.Model.StudentOptions.SO_File file1 in await StudentOptions.FileData.GetSO_FilesByTT_File((int)file.TDFID, requestorId))
+            foreach (SelteRia.Model.StudentOptions.SO_File file1 in await StudentOptions.FileData.GetSO_FilesByTT_File(tT_FileID, requestorId))
             {
                 if (file1 != null && file1.SOFID.HasValue)
                 {
