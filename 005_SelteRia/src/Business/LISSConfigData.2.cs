@@ -116,7 +116,7 @@ namespace SelteRia.Business
         /// <summary>
         /// Precedence: a code stored on the consumption itself, then "1" when no timetable
         /// structures exist, then the only structure whatever its dates, and otherwise the
-        /// structure whose dates include today.
+        /// structure whose dates include today, or "1" when none does.
         /// </summary>
         public static async Task<Dictionary<string, bool>> GetTimetableStructureCode(int lissConsumptionId, int schoolID, DateTime today, int requestorId)
         {
@@ -147,7 +147,9 @@ namespace SelteRia.Business
 
                 // Both the start and end dates count as inside the range. If ranges overlap, the
                 // first one returned wins.
-                return new Dictionary<string, bool>() { { activeTimetable.Where(ts => today >= ts.StartDate && today <= ts.EndDate).FirstOrDefault().Code, true } };
+                // When no range includes today, fall back to basic logic.
+                var currentTimetable = activeTimetable.Where(ts => today >= ts.StartDate && today <= ts.EndDate).FirstOrDefault();
+                return new Dictionary<string, bool>() { { currentTimetable?.Code ?? "1", true } };
             }
         }
 
