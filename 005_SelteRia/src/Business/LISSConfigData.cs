@@ -87,8 +87,8 @@ namespace SelteRia.Business
         }
 
         /// <summary>
-        /// Saves are only made when "CMS Credit Receipt" is present and false; when it is true the
-        /// checks run and then nothing is saved, and when it is absent nothing happens at all.
+        /// Saves are made once the checks for "CMS Credit Receipt" pass; when it is absent no checks
+        /// run before the save.
         /// </summary>
         public static async Task UpdateLISSConsumptionConfig(int lissConsumptionId, int[] lissConfigIds, int requestorId)
         {
@@ -122,15 +122,15 @@ namespace SelteRia.Business
                 {
                     throw new Exception("Changes to LISS Data Configurations is not allowed for CMS Credit Receipt. Please contact the administrator.");
                 }
-                await UpdateProcess(lissConsumptionId, lissConfigIds, requestorId);
             }
+            await UpdateProcess(lissConsumptionId, lissConfigIds, requestorId);
         }
 
         /// <summary>
         /// Works out the structure code in force, in this order: an explicit TtStructure on the
         /// consumption, then "1" when no structures exist, then the only structure, then the one
-        /// whose date range contains today. The result always holds exactly one key with the value
-        /// true.
+        /// whose date range contains today, else "1". The result always holds exactly one key with
+        /// the value true.
         /// </summary>
         public async static Task<Dictionary<string, bool>> GetTimetableStructureCode(int lissConsumptionId, int schoolID, DateTime today, int requestorId)
         {
@@ -158,7 +158,7 @@ namespace SelteRia.Business
                         result = new Dictionary<string, bool> { { activeTimetable[0].Code, true } };
                     }
                     else
-                        result = new Dictionary<string, bool> { { activeTimetable.Where(ts => today >= ts.StartDate && today <= ts.EndDate).FirstOrDefault().Code, true } };
+                        result = new Dictionary<string, bool> { { activeTimetable.Where(ts => today >= ts.StartDate && today <= ts.EndDate).FirstOrDefault()?.Code ?? "1", true } };
                 }
                 return result;
             }
