@@ -72,7 +72,7 @@ namespace SelteRia.Business
 		public static async Task<IEnumerable<CloudBlockBlob>> GetExpiringLogArchiveList(int schoolId, int cleanupMonths)
 		{
 			return (await StorageManagement.GetSchoolArchiveBlobList(schoolId, await AzureStorage.GetConnString(schoolId)))
-				.Where(b => IsExpireSoon((DatesAndTimes.Today.AddMonths(-1 * cleanupMonths) - b.Properties.Created.Value.Date).TotalDays))
+				.Where(b => IsExpireSoon((b.Properties.Created.Value.Date - DatesAndTimes.Today.AddMonths(-1 * cleanupMonths)).TotalDays))
 			.ToList();
 		}
 
