@@ -124,6 +124,19 @@ namespace SelteRia.Business
                     if (dbItem == null)
                         continue;
 
+                    foreach (var person in item.Members)
+                    {
+                        var pFound = dbItem.Members.FirstOrDefault(a => a.PersonID == person.PersonID);
+                        if (pFound == null)
+                            dbItem.Members.Add(person);
+                    }
+                    foreach (var person in dbItem.Members.ToArray())
+                    {
+                        var pFound = item.Members.FirstOrDefault(a => a.PersonID == person.PersonID);
+                        if (pFound == null)
+                            dbItem.Members.Remove(person);
+                    }
+
                     RecurseUnits(item, dbItem, logs);
                 }
 
