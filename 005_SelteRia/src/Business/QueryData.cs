@@ -359,7 +359,8 @@ namespace SelteRia.Business
                     }
 
                     db.QueryItems.RemoveRange(from p in queries
-                                              join q in db.QueryItems on p.ID equals q.QueryGroupID
+                                              join g in db.QueryGroupFields on p.ID equals g.QueryID
+                                              join q in db.QueryItems on g.ID equals q.QueryGroupID
                                               select q);
                     db.QueryGroupFields.RemoveRange(from p in queries
                                                     join q in db.QueryGroupFields on p.ID equals q.QueryID
@@ -528,6 +529,7 @@ namespace SelteRia.Business
                 int insertedQueryGroupId = queryGroup.ID;
                 foreach (var item in queryItems)
                 {
+                    item.QueryGroupID = insertedQueryGroupId;
                     await AddQueryItem(item, requestorId);
                 }
             }
@@ -609,6 +611,7 @@ namespace SelteRia.Business
                 {
                     var dbQueryItem = await db.QueryItems.Where(p => p.ID.Equals(queryItem.ID)).FirstOrDefaultAsync();
                     dbQueryItem.QueryGroupID = queryItem.QueryGroupID;
+                    dbQueryItem.QueryFieldID = queryItem.QueryFieldID;
                     dbQueryItem.Operation = (int)queryItem.Operation;
                     dbQueryItem.Value = queryItem.Value;
                     dbQueryItem.Index = queryItem.Index;
@@ -952,6 +955,7 @@ namespace SelteRia.Business
                     var newQueryItem = GetNewQueryFilterItem(requestorId);
                     newQueryItem.ID = item.ID;
                     newQueryItem.QueryFilterID = updatedQuery.ID;
+                    newQueryItem.Logic = item.Logic;
                     newQueryItem.Operation = item.Operation;
                     newQueryItem.Value = item.Value;
                     await AddQueryFilterItem(newQueryItem, requestorId);
