@@ -111,7 +111,7 @@ namespace SelteRia.Business
                     // deletes the setting instead of storing it. IdReadingText and IdLearningText
                     // both take NHA_ID__c. The school ID falls back to 0 when it is not held as a
                     // long.
-                    Parallel.ForEach(dounlySchoolSettings, async (setting) =>
+                    foreach (var setting in dounlySchoolSettings)
                     {
                         if (setting.Value == null)
                             await SelteRia.DBData.Primary.SchoolSettingsData.DeleteSchoolSetting(school.ID as long? ?? 0, setting.Key);
@@ -130,7 +130,6 @@ namespace SelteRia.Business
                                 SettingValue = setting.Value
                             }));
                     }
-                    );
 
                     //synchronise the address (master)
                     var Address = (await school.GetAddress()).FirstOrDefault(a => (a.AddressType?.ID ?? 0) == 1);
@@ -278,7 +277,7 @@ namespace SelteRia.Business
                                                     {"Additional-Licence", (sfSubscription.Additional_Licence_Telephone__c ?? 0) == 0 ? "0" : "1"}
                                                 };
 
-                                                Parallel.ForEach(dounlySubscriptionSettings, async (setting) =>
+                                                foreach (var setting in dounlySubscriptionSettings)
                                                 {
                                                     if (setting.Value == null)
                                                         await SelteRia.DBData.Primary.SchoolSettingsData.DeleteSchoolSetting(school.ID as long? ?? 0, setting.Key);
@@ -297,7 +296,6 @@ namespace SelteRia.Business
                                                             SettingValue = setting.Value
                                                         }));
                                                 }
-                                                );
                                             }
                                         }
                                     }
@@ -328,6 +326,7 @@ namespace SelteRia.Business
                         {
                             await school.RemoveProductSubscription(sub);
                         }
+                        subscriptions = await school.GetProductSubscriptions();
 
                         //create subcriptions from scratch
                         foreach (var sfSubscription in sfSubscriptions)
@@ -387,7 +386,7 @@ namespace SelteRia.Business
                                                     {"Additional-Licence", (sfSubscription.Additional_Licence_Telephone__c ?? 0) == 0 ? "0" : "1"}
                                                 };
 
-                                            Parallel.ForEach(dounlySubscriptionSettings, async (setting) =>
+                                            foreach (var setting in dounlySubscriptionSettings)
                                             {
                                                 if (setting.Value == null)
                                                     await SelteRia.DBData.Primary.SchoolSettingsData.DeleteSchoolSetting(school.ID as long? ?? 0, setting.Key);
@@ -406,7 +405,6 @@ namespace SelteRia.Business
                                                         SettingValue = setting.Value
                                                     }));
                                             }
-                                            );
                                         }
                                     }
                                 }
