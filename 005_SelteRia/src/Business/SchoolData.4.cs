@@ -32,6 +32,7 @@ namespace SelteRia.Business
 
                 schools.AddRange(tds.Schools
                     .Where(a => isAdmin || schoolIDs.Contains(a.ID))
+                    .OrderBy(a => a.ID)
                     .Skip(pageIndex * pageSize)
                     .Take(pageSize)
                     .Select(TDS_School.WithoutImageLoadModel));
