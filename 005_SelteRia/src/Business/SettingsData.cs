@@ -120,7 +120,15 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             TimeSpan value = new TimeSpan();
-            using (TDSContext db = new TDSContext(ConnectionType.Primary, false, true))
+            string dbName = "";
+            using (AuthContext ctx = await AuthContext.GetContext(false))
+            {
+                dbName = await ctx.Schools.Where(a => a.SchoolID == schoolId)
+                                           .Select(a => a.Database)
+                                           .FirstOrDefaultAsync() ?? Settings.GetSetting("PrimaryDatabaseName", "");
+            }
+
+            using (TDSContext db = new TDSContext(dbName, false, true))
             {
                 var temp = await db.NVPs
                                    .FirstOrDefaultAsync(a => a.SchoolID == schoolId && a.Name == settingName);
