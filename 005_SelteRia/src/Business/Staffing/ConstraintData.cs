@@ -638,6 +638,8 @@ namespace SelteRia.Business.Staffing
 
 		public static async Task ConvertST_Constraint(int fileId, int requestorId)
 		{
+			await DataAccessSecurity.CheckSTFileAccess(fileId, requestorId);
+
 			using (TDSContext db = new TDSContext())
 			{
 				await db.StoredProcedures.ST_EnsureStaffingAllocationConstraints(fileId, requestorId);
