@@ -118,9 +118,9 @@ namespace SelteRia.Business.Staffing
 
                 // Subjects are reloaded after the save, so subjects added above now have IDs and
                 // classes can be linked to them.
-                foreach (var stSubject in existingSubjects.Join(readerWriter.ReadSubjects(), x => x.Code, y => y.Code, (x, y) => x))
+                foreach (var (stSubject, impCode) in existingSubjects.Join(readerWriter.ReadSubjects(), x => x.Code, y => y.Code, (x, y) => (x, y.Code), StringComparer.OrdinalIgnoreCase))
                 {
-                    if (subCodeToClassesMap.TryGetValue(stSubject.Code, out impSubjectClasses!))
+                    if (subCodeToClassesMap.TryGetValue(impCode, out impSubjectClasses!))
                     {
                         var stSubjectClasses = existingClasses.Where(x => x.SubjectID == stSubject.ID).ToList();
                         var dbNewClasses = stSubjectClasses.Where(x => x.Generated).ToList();
