@@ -44,10 +44,11 @@ namespace SelteRia.Business.Staffing
                     if (!upsertCounts.ContainsKey(impConstraint.Type) || upsertCounts[impConstraint.Type] == null)
                         continue;
 
-                    // A constraint matches on type, minimum and maximum. A split constraint must
+                    // A constraint not yet matched in this pass matches on type, minimum and maximum. A split constraint must
                     // also share the split value of the first imported split, and First throws if
                     // the imported split constraint has none.
                     var constraint = constraints.FirstOrDefault(x =>
+                        !updConstraints.Contains(x) &&
                         x.Type == impConstraint.Type &&
                         x.Minimum == impConstraint.Minimum &&
                         x.Maximum == impConstraint.Maximum &&
