@@ -391,8 +391,9 @@ namespace SelteRia.Business.Staffing
                             // Faculty links are only added for faculties not linked yet; links
                             // missing from the input are left in place.
                             var existingFacultyIds = dbData.ST_SubjectFaculties.Select(p => p.ST_FacultyID).ToArray();
-                            var facultyIds = item.Faculties.Select(p => p.FacultyID).ToArray();
+                            var facultyIds = item.Faculties?.Select(p => p.FacultyID).ToArray();
 
+                            if (item.Faculties != null)
                             foreach (var subItem in item.Faculties.Where(a => !existingFacultyIds.Contains(a.FacultyID)))
                             {
                                 db.ST_SubjectFaculties.Add(new DBData.Primary.Model.ST_SubjectFaculty
