@@ -178,18 +178,18 @@ namespace SelteRia.Business.Staffing
                         }
                         // The incoming Order is treated as an offset above the current highest
                         // order in the file. For example, a highest order of 12 and an incoming 1
-                        // gives 13. An empty file keeps the incoming value as it is. A new item
-                        // still carrying int.MaxValue would overflow this sum, so callers are
-                        // expected to pass a small offset here.
+                        // gives 13. An empty file keeps the incoming value as it is. A sum above
+                        // int.MaxValue, as for a new item still carrying int.MaxValue, is capped
+                        // there, so such an item still sorts last.
                         item.Staffing.FileID = fileId;
                         // Order
                         item.Staffing.Order = (await db.ST_Teachers
                             .Where(a => a.ST_FileID == fileId)
                             .AnyAsync())
-                            ? await db.ST_Teachers
+                            ? (int)Math.Min((long)await db.ST_Teachers
                                 .Where(a => a.ST_FileID == fileId)
                                 .Select(a => a.Teacher.Order)
-                                .MaxAsync() + item.Staffing.Order
+                                .MaxAsync() + item.Staffing.Order, int.MaxValue)
                             : item.Staffing.Order;
 
                         // The faculty and class rows below point at this same entity, so all of
