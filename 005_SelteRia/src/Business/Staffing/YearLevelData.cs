@@ -275,7 +275,7 @@ namespace SelteRia.Business.Staffing
                     }
                     catch (DbUpdateConcurrencyException)
                     {
-
+                        throw;
                     }
 
                     //Do sorting on added/changed items
