@@ -92,6 +92,7 @@ namespace SelteRia.Business
 
                     // Get duplicate user names
                     List<string> newUserName = authUsers.Select(s => s.Username).ToList();
+                    if (newUserName.GroupBy(a => a).Any(a => a.Count() > 1)) throw new InvalidInputException("Each student with a user account must have a unique email address");
 
                     // Only names already stored are checked; duplicates inside this batch are not
                     // caught by this query.
@@ -134,8 +135,7 @@ namespace SelteRia.Business
                     }
 
                     // Keyed by username, which is the primary email or else the first email;
-                    // ToDictionary throws on a repeat, so two students in one batch sharing that
-                    // address fail here, after the auth users have already been saved.
+                    // repeats within the batch are rejected before the auth users are saved.
                     var usernameToUser = primaryUsers.ToDictionary(u => u.Username);
                     foreach (Student item in items)
                     {
@@ -190,6 +190,7 @@ namespace SelteRia.Business
                             EmailAddress = new()
                             {
                                 Address = a.Address,
+                                Primary = a.Primary,
                                 CreatedOn = DateTime.UtcNow,
                                 CreatedBy = requestorId,
                                 EditedOn = DateTime.UtcNow,
