@@ -152,7 +152,7 @@ namespace SelteRia.Business
                     // update the student email address if it exists, or else add it
                     PersonEmailAddress itemEmail = dbItem.Person.PersonEmailAddresses.FirstOrDefault(a => a.EmailAddress.Primary);
                     if (itemEmail != null) itemEmail.EmailAddress.Address = item.Email;
-                    else await PersonData.AddPersonEmailAddress(item.PersonID, item.Email, true, requestorId);
+                    else await PersonData.AddPersonEmailAddress(dbItem.PersonID, item.Email, true, requestorId);
 
                     // track the strings to log the data that will be changed, and update the database versions with the new values
                     changeSet.LoggedChange(dbItem, item, nameof(NORLAVEX_Student.Code));
