@@ -54,6 +54,10 @@ public partial class StudentData
                 .Include(a => a.Person)
                 .ThenInclude(a => a.PersonEmailAddresses)
                 .ThenInclude(a => a.EmailAddress)
+                .Include(a => a.Person.Contacts)
+                .ThenInclude(a => a.Person)
+                .ThenInclude(a => a.PersonEmailAddresses)
+                .ThenInclude(a => a.EmailAddress)
                 .Where(a => a.SchoolStudents.Any(b => b.SchoolID == schoolId) && !a.IsDeleted && !a.IsArchived)
                 .ToArrayAsync();
 
