@@ -284,7 +284,7 @@ namespace SelteRia.Business
                         item.Person.IsArchived = true;
 
                         // remove student from school to enable relinking later on
-                        if (item.Person.SchoolPeople?.Any() ?? false) ctx.SchoolPeople.RemoveRange(item.Person.SchoolPeople);
+                        if (item.Person.SchoolPeople?.Any() ?? false) ctx.SchoolPeople.RemoveRange(item.Person.SchoolPeople.Where(a => a.SchoolID == schoolId).ToArray());
 
                         item.EditedOn = DateTime.UtcNow;
                         item.EditedBy = requestorId;
