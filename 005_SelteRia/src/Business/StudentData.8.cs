@@ -58,10 +58,9 @@ namespace SelteRia.Business
                         .Where(a => a.ParentOrg.ID == 1)
                         .Select(a => a.ID)
                         .ToList();
-                    // When any district exists under parent org 1, every school in the state
-                    // passes the filter below; the Contains test only decides the outcome when the
-                    // list is empty, and then it matches nothing.
-                    var hasBpSchool = bpUserSchools.Any();
+                    // Every school in the state passes the filter below, whether or not any
+                    // district exists under parent org 1; the list only decides the icon.
+                    var hasBpSchool = true;
 
                     // One NORLAVEX_Student is produced per matching school, so a student enrolled in
                     // two schools of the state appears twice in the result.
@@ -359,11 +358,9 @@ namespace SelteRia.Business
                         var tdsUser = new TDS_User(dbStudent.User, dbUser.Email, dbUser.Account);
                         authExternalContext.ProcessUserSchools(tdsUser);
 
-                        // When the user has a name and any change has been logged so far, the
-                        // enrollment is reset; otherwise only the account is updated. changeLog is
-                        // shared across the whole batch, so one changed student causes a reset for
-                        // every student after it.
-                        if (!string.IsNullOrWhiteSpace(tdsUser.Account.UserName) && changeLog.HasChanges)
+                        // When the user has a name and this student has changed properties, the
+                        // enrollment is reset; otherwise only the account is updated.
+                        if (!string.IsNullOrWhiteSpace(tdsUser.Account.UserName) && properties.Any())
                         {
                             await authExternalContext.ResetEnrollmentAsync(tdsUser, schoolId, false, true, requestorId, dbStudent.Name.FullUserName(tdsUser.Account.UserName));
                         }
