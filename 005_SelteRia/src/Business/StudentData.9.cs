@@ -161,10 +161,9 @@ public partial class StudentData
                         }
                         else
                         {
-                            // The lookup matched on this same address, so this branch only changes
-                            // the login when the address already equals it in a case the
-                            // comparison treats as unequal.
-                            if (email == primaryEmail && email.Address != dbEmail.Address && hasLinkedUser)
+                            // When the primary flag moves to an address that is already stored,
+                            // it becomes both the username and email of the linked login.
+                            if (email == primaryEmail && !dbEmail.Primary && hasLinkedUser)
                             {
                                 var user = authContext.Users.First(a => a.UserID == item.UserID);
                                 user.Username = email.Address;
