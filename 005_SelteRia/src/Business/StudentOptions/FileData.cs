@@ -182,9 +182,8 @@ namespace SelteRia.Business.StudentOptions {
                     dbItems.Add(newItem);
                 }
                 // The log entry is written before SaveChangesAsync using the context, so it is
-                // saved in the same save as the new files. At this point result is still the empty
-                // array.
-                await Log.MultiLog(Operation.Add, DataType.SOFile, default, default, nameof(DBData.Primary.Model.SO_File.ID), null, "{Name}", "ID", nameof(DBData.Primary.Model.SO_File.ID), result.ToArray(), requestorId, schoolId, db);
+                // saved in the same save as the new files.
+                await Log.MultiLog(Operation.Add, DataType.SOFile, default, default, nameof(DBData.Primary.Model.SO_File.ID), null, "{Name}", "ID", nameof(DBData.Primary.Model.SO_File.ID), dbItems.ToArray(), requestorId, schoolId, db);
                 await db.SaveChangesAsync();
                 // IDs are read only after SaveChangesAsync, once the database has assigned them to
                 // the new rows.
