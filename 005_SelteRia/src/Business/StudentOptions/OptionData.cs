@@ -243,7 +243,7 @@ public class OptionData
                 }
                 foreach (var dbConstraint in dbItem.SubgridConstraints.ToArray())
                 {
-                    if (!item.SubgridConstraints.Any(a => a.ID == dbConstraint.ID))
+                    if (dbConstraint.ID > 0 && !item.SubgridConstraints.Any(a => a.ID == dbConstraint.ID))
                         dbItem.SubgridConstraints.Remove(dbConstraint);
                 }
 
@@ -303,7 +303,7 @@ public class OptionData
                 foreach (var classItem in dbItem.Classes)
                 {
                     var existing = item.Classes.FirstOrDefault(a => a.ID == classItem.ID);
-                    if (existing == null)
+                    if (classItem.ID > 0 && existing == null)
                         removedClasses.Add(classItem);
                 }
 
