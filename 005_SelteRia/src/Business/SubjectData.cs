@@ -119,6 +119,7 @@ namespace SelteRia.Business
 
         public static async System.Threading.Tasks.Task<IEnumerable<DBData.Primary.Model.Subject>> AddSubjects(IEnumerable<DBData.Primary.Model.Subject> items, int schoolId, int requestorId)
         {
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             using (DBData.Primary.TDSContext ctx = new DBData.Primary.TDSContext())
             {
                 // Check existing for errors
@@ -794,7 +795,7 @@ namespace SelteRia.Business
             var result = new CodeDescriptor();
             // Extract sub-components
             result.SpacerChar = (char)(Math.Floor(scheme / 10000000000.0) is double dub && dub > 0 ? (ushort)dub : 45);
-            scheme = scheme - (int)(Math.Floor(scheme / 10000000000.0) * 10000000000.0);
+            scheme = scheme - (long)(Math.Floor(scheme / 10000000000.0) * 10000000000.0);
             result.IncludeSubgrid = (int)Math.Floor(scheme / 10000000.0);
             scheme = scheme - (int)(Math.Floor(scheme / 10000000.0) * 10000000.0);
             result.LetterCasing = (int)Math.Floor(scheme / 1000000.0);
