@@ -7,7 +7,7 @@ using SelteRia.DBData.Primary;
 
 namespace SelteRia.Business
 {
-  public class SubscriptionData
+  public partial class SubscriptionData
   {
     /// Get a count of the number of items available based on the supplied criteria
     /// ID of the requesting user. We will return all items that are available to
