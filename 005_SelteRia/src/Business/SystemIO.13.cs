@@ -35,7 +35,7 @@ namespace SelteRia.Business
                        // order but keep climbing if the result is enumerated a second time.
                        row = row++,
                        code = a.Code,
-                       type = f != null ? (f.YardDuty.Precedes ? "Before " + f.Period.Code + " (0)" : "After " + f.Period.Code + " (0)") : e.Code,
+                       type = f != null ? (f.YardDuty.Precedes ? "Before " + f.Period.Code + " (0)" : "After " + f.Period.Code + " (0)") : (e != null ? e.Code : null),
                        calDayKey = AddCurlyBraces(c.Key ?? Guid.Empty),
                        calActKey = AddCurlyBraces((a.CalendarActivityData.CalendarActivityKey) ?? Guid.Empty)
                    };
