@@ -36,8 +36,9 @@ namespace SelteRia.Business
         /// <param name="authenticationSession">authentication token for the user making the request</param>
         public static void UnifiedPublishing(int schoolId, int requestorId, Guid authenticationSession, ILogger logger)
         {
-            // Any exception ends the whole run at the point it occurs. Files not yet reached keep
-            // their NeedsPublish flag and remain eligible for a later trigger.
+            // An exception outside a file's own publish ends the whole run at the point it occurs.
+            // Files not yet reached keep their NeedsPublish flag and remain eligible for a later
+            // trigger.
             try
             {
                 using (var ctx = new TDSContext(ConnectionType.Primary))
@@ -54,9 +55,7 @@ namespace SelteRia.Business
                     {
                         using (var tdfMgr = FileManager.GetTDF(tdfId, requestorId, logger, authenticationSession))
                         {
-                            // Publish returns a task. Its outcome is not observed here, so a
-                            // failure inside it does not reach the catch block below.
-                            tdfMgr.Publish().ConfigureAwait(true);
+                            PublishFlagged(tdfMgr);
                         }
                     }
 
@@ -70,7 +69,7 @@ namespace SelteRia.Business
                     {
                         using (var sofMgr = FileManager.GetSOF(sofId, requestorId, logger, authenticationSession))
                         {
-                            sofMgr.Publish().ConfigureAwait(true);
+                            PublishFlagged(sofMgr);
                         }
                     }
 
@@ -84,7 +83,7 @@ namespace SelteRia.Business
                     {
                         using (var dofMgr = FileManager.GetDOF(dofId, requestorId, logger, authenticationSession))
                         {
-                            dofMgr.Publish().ConfigureAwait(true);
+                            PublishFlagged(dofMgr);
                         }
                     }
                 }
@@ -101,6 +100,23 @@ namespace SelteRia.Business
                     LogError(string.Format("An error occurred while publishing items: {0}\n{1}", ex.Message, ex.StackTrace));
                 }
                 catch (Exception) { }
+            }
+        }
+
+        /// <summary>
+        /// Publishes one flagged file and waits for it, before its manager is disposed. A failure is
+        /// logged and the run goes on with the next file, so one file that can't be published holds
+        /// back none of the others.
+        /// </summary>
+        private static void PublishFlagged(FileManager manager)
+        {
+            try
+            {
+                manager.Publish().ConfigureAwait(false).GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                LogError(string.Format("An error occurred while publishing items: {0}\n{1}", ex.Message, ex.StackTrace));
             }
         }
 
