@@ -77,7 +77,7 @@ namespace SelteRia.Business
 						on new { CalendarActivityDayID = activityDay.ID, activityTeacher.TeacherCode }
 						equals new { roomStudent.CalendarActivityDayID, roomStudent.TeacherCode }
 					where activity.ActivityType == 1 && activityDay.Date.Date == date.Date
-					orderby activity.Order, replacement?.TeacherCode ?? teacher.Code
+					orderby activity.Order, replacement?.TeacherCode ?? teacher?.Code
 					select new
 					{
 						// A missing key becomes the empty Guid in braces rather than null.
@@ -86,7 +86,7 @@ namespace SelteRia.Business
 						Activity_Code = activity.Code,
 						Activity_Guid = AddCurlyBraces(activity.CalendarActivityData.CalendarActivityKey ?? Guid.Empty),
 						Period_ForwardSlash_Yard_Duty_Session_Guid = AddCurlyBraces(activityTimeframe.Key ?? Guid.Empty),
-						Teacher_Code = replacement?.TeacherCode ?? teacher.Code,
+						Teacher_Code = replacement?.TeacherCode ?? teacher?.Code,
 						Teacher_Guid = AddCurlyBraces(activityTeacher.Key ?? Guid.Empty),
 						Room_Code = roomStudent.RoomCode,
 						Student_Code = roomStudent.Student.Code,
