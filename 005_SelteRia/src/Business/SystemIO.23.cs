@@ -183,8 +183,8 @@ namespace SelteRia.Business
 						rm = a.a.a.a.a.f.RoomCode,
 						period = a.h != null ? (a.h.YardDuty.Precedes ? "Before " : "After ") + 
 							a.h.Period.Code + " (0)" : a.a.a.g.Code,
-						TF_ID = AddCurlyBraces(a.a.a.a.a.a.a.a.a.c.Key ?? Guid.Empty),
-						CalAct_ID = AddCurlyBraces(a.a.a.a.a.a.a.a.d.Key ?? Guid.Empty),
+						TF_ID = AddCurlyBraces(a.a.a.a.a.a.a.a.d.Key ?? Guid.Empty),
+						CalAct_ID = AddCurlyBraces(a.a.a.a.a.a.a.a.a.c.Key ?? Guid.Empty),
 						Act_ID = AddCurlyBraces(a.a.a.a.a.a.a.a.a.a.a.CalendarActivityData.CalendarActivityKey ?? Guid.Empty)
 					}
 				);
