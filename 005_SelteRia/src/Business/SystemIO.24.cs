@@ -83,9 +83,9 @@ namespace SelteRia.Business
             DateTime baseDate = new DateTime(date.Year, date.Month, date.Day);
 
             string dayCode = await TDArchiveData.GetDayCode(calendarId, baseDate, requestorId);
-            // FirstOrDefault yields null when the archive has no day with this code, and reading
-            // Order then throws.
-            int dayOrder = db.Archive_Days.Where(x => x.Archive_TDID == tdArchiveId && x.Code == dayCode).FirstOrDefault().Order;
+            // FirstOrDefault yields null when the archive has no day with this code, and the
+            // No field is then left empty.
+            int? dayOrder = db.Archive_Days.Where(x => x.Archive_TDID == tdArchiveId && x.Code == dayCode).FirstOrDefault()?.Order;
 
             // Fields in the data row are not quoted, unlike the header, so a comma in the
             // formatted date or day code would shift columns.
