@@ -97,7 +97,7 @@ namespace SelteRia.Business
                         Additional = true
                      } into roomReps2
                      from roomReps3 in roomReps2.DefaultIfEmpty()
-                     where ad.Date.Date == date &&
+                     where ad.Date.Date == date.Date &&
                            ac.ActivityType == 1
                      select new
                             {
