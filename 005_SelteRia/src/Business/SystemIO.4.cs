@@ -49,8 +49,9 @@ namespace SelteRia.Business
                     using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
                     {
                         // Only the first valid archive for the date is used. The database-backed
-                        // files below are all built from this one archive ID.
-                        int archiveId = TDArchiveData.GetValidArchives(calendarId, currentDate, db).FirstOrDefault().ID;
+                        // files below are all built from this one archive ID, and are empty where
+                        // the date has none (ID 0).
+                        int archiveId = TDArchiveData.GetValidArchives(calendarId, currentDate, db).FirstOrDefault()?.ID ?? 0;
 
                         switch (options.ExportType)
                         {
@@ -136,9 +137,10 @@ namespace SelteRia.Business
         }
 
         /// <summary>
-        /// Zips the daily organiser file, every valid timetable file for the date and a
-        /// TimetableDays.xml. It returns the zip as Base64. Each file manager is recorded as soon
-        /// as it is obtained so that the finally block can dispose it, even if a later step throws.
+        /// Zips the daily organiser file, every valid timetable file for the date and, where there
+        /// is one, a TimetableDays.xml. It returns the zip as Base64. Each file manager is
+        /// recorded as soon as it is obtained so that the finally block can dispose it, even if a
+        /// later step throws.
         /// </summary>
         public static async Task<string> GetDOFExport(int calendarId, DateTime currentDate, ExportOptions options, int requestorId)
         {
@@ -174,7 +176,7 @@ namespace SelteRia.Business
                             // The timetable days data is taken from the first valid archive only.
                             // The database context is closed before any timetable file is read, so
                             // the file work below does not hold a connection open.
-                            timetableDaysData = GetTimetableDays(archives.FirstOrDefault().ID, db);
+                            timetableDaysData = archives.Length > 0 ? GetTimetableDays(archives[0].ID, db) : null;
                         }
 
                         foreach (Archive_TD archiveTable in archives)
@@ -195,7 +197,10 @@ namespace SelteRia.Business
                             LogInfo($"Exporting TD file: {tdManager.DataContainer.Name} finished");
                         }
 
-                        archive.AddToArchive("TimetableDays.xml", UtilityMethods.XMLSerialize(timetableDaysData, "http://www.vendor.example/DODV9"));
+                        if (archives.Length > 0)
+                        {
+                            archive.AddToArchive("TimetableDays.xml", UtilityMethods.XMLSerialize(timetableDaysData, "http://www.vendor.example/DODV9"));
+                        }
                     }
 
                     LogInfo("DO export completed");
