@@ -33,7 +33,7 @@ namespace SelteRia.Business
 							 select new
 							 {
 								Teacher = f.Code,
-								DayName = a.Name,
+								DayName = e.Name,
 								DayOrder = e.Order,
 								PeriodOrder = d.Order,
 								Duration = a.Load * 10
