@@ -174,10 +174,15 @@ namespace SelteRia.Business
                 }
             }
 
-            // Lines are added only when the batch stays within max_sample_size.
+            // Lines are added only when the batch stays within max_sample_size; other lines are
+            // saved on their own.
             if ((max_sample_size >= sampleLog.Length + length))
             {
                 sampleLog.AppendLine(string.Join("\r\n", lines_));
+            }
+            else
+            {
+                saveLog(string.Join("\r\n", lines_));
             }
         }
     }
