@@ -34,7 +34,7 @@ namespace SelteRia.Business
                                                    // fills in only where the emergency value is null.
                                                    a.TimeframeOrderNo,
                                                    b.GroupRowID,
-                                                   Teacher = new TeacherDetail { Code = d?.Code ?? c.Code, FirstName = d?.FirstName ?? c.FirstName, LastName = d?.LastName ?? c.LastName },
+                                                   Teacher = new TeacherDetail { Code = d?.Code ?? c?.Code, FirstName = d?.FirstName ?? c?.FirstName, LastName = d?.LastName ?? c?.LastName },
                                                    a.Date
                                                };
 
