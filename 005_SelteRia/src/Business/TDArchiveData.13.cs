@@ -73,6 +73,7 @@ namespace SelteRia.Business
         }
         public static async Task< BaseTeacherArchiveData> GetBaseTeacherArchiveData(int calendarId, DateTime selectedDate, int requestorId)
         {
+            await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
             BaseTeacherArchiveData result = new BaseTeacherArchiveData();
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
