@@ -80,8 +80,9 @@ namespace SelteRia.Business
                 }
                 var selectedDate = date;
                 // The current timetable is the first archive in that range whose start date is on
-                // or before the requested date.
-                var currentTD = (from td in TDArchiveData.GetTDArchivesForRange(calendarId, dbTDArchive!.EndDate!.Value.AddDays((double)dbTDArchive!.NumberOfTDDays), dbTDArchive!.EndDate!.Value)
+                // or before the requested date; without an end date or such an archive, it is the
+                // archive found above.
+                var currentTD = dbTDArchive?.EndDate == null ? null : (from td in TDArchiveData.GetTDArchivesForRange(calendarId, dbTDArchive!.EndDate!.Value.AddDays((double)dbTDArchive!.NumberOfTDDays), dbTDArchive!.EndDate!.Value)
                                  where td.StartDate.Date <= selectedDate
                                  select td).FirstOrDefault();
                 try
@@ -99,7 +100,7 @@ namespace SelteRia.Business
                     tdArchive.NextTDSDate = null;
                 }
 
-                tdArchive.CurrentTDSDate = currentTD!.StartDate;
+                tdArchive.CurrentTDSDate = currentTD == null ? tdArchiveDb.StartDate : currentTD.StartDate;
             }
             return tdArchive;
         }
