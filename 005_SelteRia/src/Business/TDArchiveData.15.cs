@@ -339,8 +339,7 @@ public partial class TDArchiveData
 
     /// <summary>
     /// Keys are archive upload times; two archives with the same UploadedAt make Dictionary.Add
-    /// throw. Each entry holds timeframes from every archive of the calendar, because the helper
-    /// filters by calendar only.
+    /// throw. Each entry holds only the timeframes of its own archive.
     /// </summary>
     public async Task<Dictionary<DateTime, IEnumerable<TimeframeArchive>>> ListCalendarTimeframeArchivesAsync(int calendarId, int userId) {
         var datewTimeFrames = new Dictionary<DateTime, IEnumerable<TimeframeArchive>>();
@@ -352,7 +351,22 @@ public partial class TDArchiveData
             {
                 // The calls are awaited one at a time on the same context, which EF Core requires
                 // since a context does not allow concurrent operations.
-                var dbResult= await GetTimeframedetailsAsync(db, archive.CalendarId);
+                var dbResult = await db.Archive_TD.Where(x => x.Id == archive.Id)
+                    .SelectMany(x => x.TimeframeArchives)
+                    .Select(x => new TimeframeArchive {
+                        Id = x.Id,
+                        DayId = x.TimeframeDay.DayId,
+                        DayCode = x.TimeframeDay.Day.Code,
+                        Day = x.TimeframeDay.Day.Name,
+                        OrderNo = x.OrderNo,
+                        TimeframeDayId = x.TimeframeDayId,
+                        PeriodId = x.PeriodId,
+                        PeriodCode = x.Period.Code,
+                        SessionNo = x.SessionNo,
+                        PeriodName = x.Period.Name,
+                        DayPeriodId = x.DayPeriodId
+                    })
+                    .ToListAsync();
                 datewTimeFrames.Add(archive.UploadedAt, dbResult);
             }
             
@@ -454,11 +468,10 @@ public partial class TDArchiveData
                     DayPeriodId = x.DayPeriodId
                 });
 
-        // The flattened query has no ordering before Skip and Take, so the contents of a page are
-        // left to the database.
+        // The flattened query is ordered by timeframe id before Skip and Take, so pages are stable.
         if (pageIndex != null && pageSize != null) {
             int startNo = (Convert.ToInt32(pageIndex) - 1) * Convert.ToInt32(pageSize);
-            query = query.Skip(startNo).Take(Convert.ToInt32(pageSize));
+            query = query.OrderBy(x => x.Id).Skip(startNo).Take(Convert.ToInt32(pageSize));
         }
         
             result = await query.ToListAsync();
