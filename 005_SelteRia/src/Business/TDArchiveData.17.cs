@@ -82,7 +82,7 @@ public partial class TDArchiveData
 
         foreach (var day in daysInWeek)
         {
-            List<TDS_CalendarEvent> calendarItems = await new CalendarEventData(contextProvider: contextProvider).GetCalendarEvents(calendarId, currentUserId: currentUserId, includeAllDetails: true);
+            List<TDS_CalendarEvent> calendarItems = await new CalendarEventData(contextProvider: contextProvider).GetCalendarEvents(calendarId, currentUserId: currentUserId, startDate: day, endDate: day.Date, includeAllDetails: true);
 
             foreach (TDS_CalendarEvent evt in calendarItems)
             {
@@ -174,7 +174,7 @@ public partial class TDArchiveData
 
         var validTeachers = await new DataManager(contextProvider: contextProvider).GetFilteredTeachersForCalendar(fd);
 
-        List<days_of_week> DOW = await lessonPlanningData._context.Days_Of_Weeks.Where(x => x.Calendar_ID == calendarId && x.WeekDate == archiveDate).ToListAsync();
+        List<days_of_week> DOW = await lessonPlanningData._context.Days_Of_Weeks.Where(x => x.Calendar_ID == calendarId && x.WeekDate.Date == sundayDateForSelectedDate).OrderBy(x => x.WeekDate).ToListAsync();
 
         Archive_Calendar ac = new Archive_Calendar(AutoMapperHelper.Mapper.Map<TDS_Calendar>(await lessonPlanningData._context.Calendars.Where(x => x.ID == calendarId).FirstOrDefaultAsync())) { ArchiveDate = archiveDate == null ? DateTime.Now : archiveDate.Value, WeekStart = DOW.First().WeekStart.Value, WeekEnd = DOW.First().WeekEnd.Value };
         await ac.Update(currentUserId, contextProvider: contextProvider);
@@ -407,12 +407,13 @@ public partial class TDArchiveData
         try
         {
             using TDSContext context = new TDSContext(); 
-            return await context.Archive_Calendars
+            return (await context.Archive_Calendars
             .Where(x => x.SchoolID == calendarId && (!stampedOnly || x.StampedAsArchive) && (selectedDate.ArchiveDate_Ticks.HasValue && x.ArchiveDate_Ticks == selectedDate.ArchiveDate_Ticks || !selectedDate.ArchiveDate_Ticks.HasValue && x.ArchiveDate.Date == selectedDate.ArchiveDate.Date))
                 .OrderBy(x => x.ArchiveDate)
                 .Select(x => AutoMapperHelper.Mapper.Map<TDS_Calendar>(x.ConvertToCalendar()))
+                .ToListAsync())
                 .OrderByDescending(x => x.ID)
-                .ToListAsync();
+                .ToList();
         }
         catch (Exception ex)
         {
@@ -426,11 +427,12 @@ public partial class TDArchiveData
         try
         {
             using TDSContext context = new TDSContext(); 
-            var results = await context.Archive_Calendars.Where(x => x.SchoolID == schoolId && (!stampedOnly || x.StampedAsArchive) && (x.ArchiveDate.Date >= bottom.Date && x.ArchiveDate.Date <= top.GetValueOrDefault(DateTime.MaxValue.Date)))
+            var results = (await context.Archive_Calendars.Where(x => x.SchoolID == schoolId && (!stampedOnly || x.StampedAsArchive) && (x.ArchiveDate.Date >= bottom.Date && x.ArchiveDate.Date <= top.GetValueOrDefault(DateTime.MaxValue.Date)))
                 .OrderBy(x => x.ArchiveDate)
                 .Select(x => AutoMapperHelper.Mapper.Map<TDS_Calendar>(x.ConvertToCalendar()))
+                .ToListAsync())
                 .OrderByDescending(x => x.ID)
-                .ToListAsync();
+                .ToList();
 
             if (results == null || results.Count == 0)
             {
@@ -587,7 +589,7 @@ public partial class TDArchiveData
             await DataAccessSecurity.CheckArchiveTeacherAccess(archivedTeacherId, currentUserId);
 
             using TDSContext context = new TDSContext();
-            var archiveClassGroup = await context.Archive_ClassGroups.Where(x => x.ID == archivedTeacherId).FirstOrDefaultAsync();
+            var archiveClassGroup = await context.Archive_TDs.Where(x => x.TeacherID == archivedTeacherId && x.WeekStart == date).FirstOrDefaultAsync();
 
             if (archiveClassGroup == null)
                 throw new Exception("Unable to find archived group");
@@ -955,7 +957,7 @@ public partial class TDArchiveData
 
         using TDSContext context = new TDSContext();
         var query = from p in context.Archive_ClassGroups
-                    join q in GetValidArchives(calendarId, date, context) on p.Archive_TDID equals q.ID
+                    join q in GetValidArchives(calendarId, date, context) on p.Archive_CalendarID equals q.ID
                     orderby p.ID
                     select new TDS_ClassGroupsArchive(p);
 
@@ -972,7 +974,7 @@ public partial class TDArchiveData
 
         using TDSContext context = new TDSContext();
         var query = from p in context.Archive_ClassGroups
-                    join q in GetValidArchives(calendarId, date, context) on p.Archive_TDID equals q.ID
+                    join q in GetValidArchives(calendarId, date, context) on p.Archive_CalendarID equals q.ID
                     orderby p.ID
                     select p;
 
