@@ -74,8 +74,8 @@ namespace SelteRia.Business
                     {
                         SL = x,
                         TD = y
-                    }).OrderBy(x => x.SL.ID)
-                    .Select(p => p.SL).Distinct()
+                    }).Select(p => p.SL).Distinct()
+                    .OrderBy(x => x.ID)
                     .Skip(page * pageSize)
                     .Take(pageSize))
                     result.Add(new TDS_StudentLessonsArchive(s));
