@@ -70,9 +70,9 @@ namespace SelteRia.Business
             int count = 0;
             using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                // This counts timetables in every archive of the school, without restricting to
+                // This counts timetable edits in every archive of the school, without restricting to
                 // the calendar's valid archives.
-                var data = (from p in context.Archive_Timetables
+                var data = (from p in context.Archive_TimetableEdits
                             join q in context.Archive_TDs
                             on p.Archive_TDID equals q.ID
                             where q.SchoolID == schoolId
