@@ -107,7 +107,7 @@ namespace SelteRia.Business
             var result = new List<TimeframeArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                DO_CalendarDay[] calDays = await db.DO_CalendarDays.Where(a => a.CalendarID == calendarId).ToArrayAsync();
+                DO_CalendarDay[] calDays = await db.DO_CalendarDays.Where(a => a.CalendarID == calendarId).OrderBy(a => a.Date).ToArrayAsync();
                 // Falls back to the calendar's first loaded day when no day is on or before the
                 // date. First throws if the calendar has no days at all.
                 DO_CalendarDay calDay = calDays.LastOrDefault(a => a.Date <= date) ?? calDays.First();
@@ -403,8 +403,9 @@ namespace SelteRia.Business
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 // The latest calendar day on or before the date selects the archive. If there is
-                // none, archiveD is null and reading Archive_TDID throws.
+                // none, the list is returned empty.
                 var archiveD = db.DO_CalendarDays.Where(d => d.CalendarID.Equals(calendarId) && d.Date <= date).OrderByDescending(d => d.Date).FirstOrDefault(d => d.CalendarID.Equals(calendarId));
+                if (archiveD == null) return result;
 
                 foreach (var item in db.Archive_TimetableEdits
                     .Where(p => p.Archive_TDID.Equals(archiveD.Archive_TDID))
@@ -512,6 +513,7 @@ namespace SelteRia.Business
                 // Selects the archive the same way as the paged overload but returns all of its
                 // duties, with no paging.
                 var archiveD = db.DO_CalendarDays.Where(d => d.CalendarID.Equals(calendarId) && d.Date <= date).OrderByDescending(d => d.Date).FirstOrDefault(d => d.CalendarID.Equals(calendarId));
+                if (archiveD == null) return result;
 
                 foreach (var item in await db.Archive_UnscheduledDuties
                     .Where(p => p.Archive_TDID.Equals(archiveD.Archive_TDID))
@@ -540,8 +542,10 @@ namespace SelteRia.Business
             var result = new List<TDS_UnscheduledDutiesArchive>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                // Throws the same way when the calendar has no day on or before the date.
+                // Returns the list empty the same way when the calendar has no day on or before
+                // the date.
                 var archiveD = db.DO_CalendarDays.Where(d => d.CalendarID.Equals(calendarId) && d.Date <= date).OrderByDescending(d => d.Date).FirstOrDefault(d => d.CalendarID.Equals(calendarId));
+                if (archiveD == null) return result;
 
                 foreach (var item in db.Archive_UnscheduledDuties
                     .Where(p => p.Archive_TDID.Equals(archiveD.Archive_TDID))
