@@ -14,13 +14,14 @@ namespace SelteRia.Business
             List<Task> tasks = new();
             using (DBData.Primary.TDSContext context = new(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
-                // The inner join yields a task once per unfinished run, so a task with several
-                // open runs appears several times in the result.
+                // The inner join yields a task once per unfinished run; Distinct keeps a task
+                // with several open runs to a single entry in the result.
                 DBData.Primary.Model.Tasks_Task[] dtoTasks = await context
                     .Tasks_Tasks
                     .Join(context.Tasks_Executions, p => p.ID, q => q.TaskID, (p, q) => new { p, q })
                     .Where(o => !o.q.RecycledOn.HasValue && o.q.Complete.Equals(false))
                     .Select(m => m.p)
+                    .Distinct()
                     .ToArrayAsync();
 
                 foreach (DBData.Primary.Model.Tasks_Task dtoTask in dtoTasks)
