@@ -45,6 +45,8 @@ public partial class TeacherData
 
 	public static async Task<IEnumerable<Teacher>> AddTeachers(IEnumerable<Teacher> items, int schoolId, int requestorId)
 	{
+		await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+
 		using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
 		using (var ctx2 = await DBData.Authentication.AuthContext.GetContext())
 		{
@@ -87,6 +89,8 @@ public partial class TeacherData
 			foreach (var item in items.Where(i => i.IsUser))
 			{
 				var username = (item.Emails.FirstOrDefault(a => a.Primary) ?? item.Emails.First()).Address;
+				if (string.IsNullOrWhiteSpace(username))
+					throw new InvalidInputException("This teacher does not have a valid email address to use as a username");
 
 				authUsers.Add(new()
 				{
@@ -109,6 +113,9 @@ public partial class TeacherData
 			}
 
 			List<string> newUserName = authUsers.Select(s => s.Username).ToList();
+
+			if (newUserName.GroupBy(a => a).Any(a => a.Count() > 1))
+				throw new InvalidInputException("Each teacher with a user account must have a unique username");
 
 			List<string> existingUserNames = await ctx2.Users
 				.Where(u => newUserName.Contains(u.Username))
