@@ -22,6 +22,7 @@ public partial class TeacherData
     /// <returns></returns>
     public static async Task<IEnumerable<TDS_Teacher>> AddTDSTeachers(IEnumerable<TDS_Teacher> items, int schoolId, int requestorId)
     {
+        await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
         using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
         {
             if (items.Any(a => a.ID > 0)) throw new InvalidInputException("Existing records cannot be added, they must be updated");
