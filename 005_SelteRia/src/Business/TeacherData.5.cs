@@ -135,11 +135,10 @@ namespace SelteRia.Business
                         // holds, divided by 100, replaces the stored value.
                         changeSet.LoggedChange(match, nameof(DBData.Primary.Model.Teacher.ProposedLoad), item.ProposedLoad / 100);
                         changeSet.LoggedChange(match, nameof(DBData.Primary.Model.Teacher.ActualLoad), item.ActualLoad / 100);
-                        // A missing limit keeps the stored value, but the stored value is still
-                        // divided by sac. For example, a stored 500 becomes 5 on each import that
-                        // leaves the field empty.
-                        changeSet.LoggedChange(match, nameof(DBData.Primary.Model.Teacher.CycleLimit), ((decimal?)item.CycleLimit ?? match.CycleLimit) / sac);
-                        changeSet.LoggedChange(match, nameof(DBData.Primary.Model.Teacher.OverallLimit), ((decimal?)item.OverallLimit ?? match.OverallLimit) / sac);
+                        // A missing limit keeps the stored value as it is. Only a value taken
+                        // from the file is divided by sac.
+                        changeSet.LoggedChange(match, nameof(DBData.Primary.Model.Teacher.CycleLimit), ((decimal?)item.CycleLimit / sac ?? match.CycleLimit));
+                        changeSet.LoggedChange(match, nameof(DBData.Primary.Model.Teacher.OverallLimit), ((decimal?)item.OverallLimit / sac ?? match.OverallLimit));
                         // The index counter is shared with new teachers. An existing teacher whose
                         // file Number is not positive takes the next index, so both branches draw
                         // from one running sequence.
