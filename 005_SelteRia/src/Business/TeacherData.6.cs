@@ -234,11 +234,6 @@ namespace SelteRia.Business
 
                         if(rightUser.ID == teacher.ID)
                         {
-                            // Single requires the auth user to hold exactly one linked user. Any
-                            // other count throws.
-                            teacher.AuthenticationUserId = authUserKeyPair.Value.Users.Single().ID;
-                            changes[teacher].AddNotes($"Teacher '{teacher.DisplayName}' has been assigned the id of {teacher.AuthenticationUserId}");
-
                             //check if there is a duplicate user in the current data context
                             var existingDatUser = await authUpdateCtx.Users.Include(x => x.Roles).Where(u => u.UserName == authUserKeyPair.Value.UserName).FirstOrDefaultAsync();
                             // An auth user with the same username is removed before the new one is
@@ -250,6 +245,8 @@ namespace SelteRia.Business
                             //add/update the nes auth user
                             await authUpdateCtx.AddAsync(authUserKeyPair.Value);
                             await authUpdateCtx.SaveAsync();
+                            teacher.AuthenticationUserId = authUserKeyPair.Value.ID;
+                            changes[teacher].AddNotes($"Teacher '{teacher.DisplayName}' has been assigned the id of {teacher.AuthenticationUserId}");
                         }
                     }
                 }
@@ -307,8 +304,8 @@ namespace SelteRia.Business
                     if (t.ABSID == null)
                     {
                         assignTeacherABSID = t;
-                        n = Math.Max(n, t.ABSID ?? 0);
                     }
+                    n = Math.Max(n, t.ABSID ?? 0);
                 }
 
                 if (dbTeacher != null)
@@ -381,8 +378,6 @@ namespace SelteRia.Business
                     await authCtx.SaveAsync();
                     foreach(var authUserKeyPair in this.incompleteUserTeachers)
                     {
-                        // Single requires the auth user to hold exactly one linked user.
-                        teacher.AuthenticationUserId = authUserKeyPair.Key.Users.Single().ID;
                         //check if there is a duplicate user in the current data context
                         var existingDatUser = await authCtx.Users.Include(x => x.Roles).Where(u => u.UserName == authUserKeyPair.Key.UserName).FirstOrDefaultAsync();
                         // An existing auth user with the same username is removed so that the new
@@ -396,6 +391,8 @@ namespace SelteRia.Business
                     }
 
                     await authCtx.SaveAsync();
+                    foreach (var authUserKeyPair in this.incompleteUserTeachers)
+                        teacher.AuthenticationUserId = authUserKeyPair.Key.ID;
 
                     foreach (var teacherV in changes.Objects) 
                     {
