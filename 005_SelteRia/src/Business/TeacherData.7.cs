@@ -49,7 +49,7 @@ namespace SelteRia.Business
                     .Include(a => a.SchoolTeachers)
                     .Where(a => codes.Contains(a.Code) && a.SchoolTeachers.Any(b => b.SchoolID == schoolId) && !a.IsDeleted && !a.IsArchived)
                     .ToArrayAsync();
-                if (teacherDBs.Any(a => codes.Where(b => a.Code == b).Count() > 1)) throw new InvalidInputException("Each teacher must have a unique code");
+                if (teacherDBs.Any(a => !items.Any(b => b.ID == a.TeacherID))) throw new InvalidInputException("Each teacher must have a unique code");
 
                 // An account needs an e-mail because its username is taken from the primary
                 // address.
@@ -114,6 +114,7 @@ namespace SelteRia.Business
                         if (addressDB == null)
                         {
                             PersonAddress newPersonAddress = new PersonAddress();
+                            newPersonAddress.Type = address.Type;
                             newPersonAddress.Address = new DBData.Primary.Model.Address();
                             newPersonAddress.Address.Line1 = address.Line1;
                             newPersonAddress.Address.Line2 = address.Line2;
@@ -178,6 +179,7 @@ namespace SelteRia.Business
                                 }
                                 teacherDB.Person.PersonEmailAddresses.Add(new PersonEmailAddress()
                                 {
+                                    Type = address.Type,
                                     EmailAddress = new DBData.Primary.Model.EmailAddress()
                                     {
                                         Address = address.Address,
@@ -283,7 +285,7 @@ namespace SelteRia.Business
                         string? mobileNumber = item.Numbers.FirstOrDefault(a => a.Type == Model.NORLAVEX_Number.NumberType.Mobile)?.Number;
                         // A clashing username is an error only when isNewUser is true; otherwise
                         // the teacher is saved without an account and no error is raised.
-                        if (await authContext.Users.AnyAsync(a => a.Username == username))
+                        if (await authContext.Users.AnyAsync(a => a.Username == username) || newUsers.Values.Any(a => a.Username == username))
                         {
                             if (isNewUser) throw new InvalidInputException("Each user must have a unique username: \"" + username + "\"");
                         }
