@@ -61,7 +61,7 @@ namespace ZenvaFen.Caching
         protected virtual async Task<object> GetState(long contextId, DateTime? date)
         {
             if (this.SupportsPagedList())
-                return await this.PerformPagedList(0, 3);
+                return await this.PerformPagedList(0, int.MaxValue);
             return await this.PerformList();
         }
 
@@ -102,8 +102,8 @@ namespace ZenvaFen.Caching
             var key = this.GetKey();
             var data = await GetHashedState(contextId, date);
             // Initialize must have run for this key first, or the indexer throws
-            // KeyNotFoundException. A null entry, as left by StateChangeData, reports no change
-            // once and then stores the fresh hash.
+            // KeyNotFoundException. A null entry reports no change once and then stores the fresh
+            // hash.
             bool result;
             lock (_context)
             {
@@ -111,15 +111,16 @@ namespace ZenvaFen.Caching
                 _context[key] = data;
             }
             if (result)
-                this.Release("", contextId, date);
+                await this.Release("", contextId, date);
             return result;
         }
         public override async Task<object> StateChangeData(long contextId, DateTime? date)
         {
-            // Clearing the stored hash means the next StateChanged call only records the current
-            // hash and returns false, since this caller has just fetched the data.
+            // Storing the current hash makes the data handed out the baseline for the next
+            // StateChanged call, so a later change is still reported.
+            var state = await GetHashedState(contextId, date);
             lock (_context)
-                _context[this.GetKey()] = null;
+                _context[this.GetKey()] = state;
             return await this.List();
         }
         public async Task Finalize(long contextId, DateTime? date)
@@ -147,7 +148,7 @@ namespace ZenvaFen.Caching
             var result = await PerformNew(name);
             // The cache is released only after the write succeeds. If the write throws, the cache
             // stays as it was.
-            Release("", 0, DateTime.Now);
+            await Release("", 0, DateTime.Now);
             return result;
         }
 
@@ -209,19 +210,19 @@ namespace ZenvaFen.Caching
         public async Task<IEnumerable<T>> Add(string clientId, IEnumerable<T> data)
         {
             var result = await PerformAdd(data);
-            Release(clientId, 0, DateTime.Now);
+            await Release(clientId, 0, DateTime.Now);
             return result;
         }
         public async Task<IEnumerable<T>> Update(string clientId, IEnumerable<T> data)
         {
             var result = await PerformUpdate(data);
-            Release(clientId, 0, DateTime.Now);
+            await Release(clientId, 0, DateTime.Now);
             return result;
         }
         public async Task Delete(string clientId, IEnumerable<long> ids)
         {
             await PerformDelete(ids);
-            Release(clientId, 0, DateTime.Now);
+            await Release(clientId, 0, DateTime.Now);
         }
 
         public virtual bool IsPeriodicCheck()
