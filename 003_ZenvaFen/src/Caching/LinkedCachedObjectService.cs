@@ -65,7 +65,7 @@ namespace ZenvaFen.Caching
         protected virtual async Task<object> GetState(long contextId, DateTime? date)
         {
             if (SupportsPagedList())
-                return await PerformPagedList(contextId, 0, 3);
+                return await PerformPagedList(contextId, 0, int.MaxValue);
 
             return await PerformList(contextId);
         }
@@ -91,8 +91,9 @@ namespace ZenvaFen.Caching
 
             // Only the first state seen for a key is kept; later calls leave the baseline
             // untouched.
-            if (!_context.ContainsKey(key))
-                _context.Add(key, state);
+            lock (_context)
+                if (!_context.ContainsKey(key))
+                    _context.Add(key, state);
 		}
 
         public async Task<bool> StateChanged(long contextId, DateTime? date)
@@ -101,13 +102,16 @@ namespace ZenvaFen.Caching
             string data = await GetHashedState(contextId, date);
 
             // Initialize must have run for this context first, or the lookup throws. A null entry
-            // (set by StateChangeData) never counts as a change, but the current hash is still
-            // stored as the new baseline.
-            bool result = _context[key] != null && _context[key] != data;
-            _context[key] = data;
+            // never counts as a change, but the current hash is still stored as the new baseline.
+            bool result;
+            lock (_context)
+            {
+                result = _context[key] != null && _context[key] != data;
+                _context[key] = data;
+            }
 
-            // Releasing also raises CacheReleased, which calls StateChangeData and resets this
-            // entry to null.
+            // Releasing also raises CacheReleased, which calls StateChangeData and stores the
+            // hash of the data it hands out.
             if (result)
                 await Release("", contextId, date);
 
@@ -116,9 +120,11 @@ namespace ZenvaFen.Caching
 
 		public override async Task<object> StateChangeData(long contextId, DateTime? date)
 		{
-            // Clears the stored hash so the next StateChanged records a fresh baseline instead of
-            // reporting a change.
-            _context[$"{GetKey()}_{contextId}"] = null;
+            // Stores the current hash so the data handed out is the baseline for the next
+            // StateChanged, and a later change is still reported.
+            string state = await GetHashedState(contextId, date);
+            lock (_context)
+                _context[$"{GetKey()}_{contextId}"] = state;
             return await List(contextId);
 		}
 
