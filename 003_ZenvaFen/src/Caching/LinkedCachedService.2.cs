@@ -29,10 +29,10 @@ public abstract class LinkedCachedService<T> : LinkedCachedService, ILinkedDataS
     protected virtual async Task<IEnumerable<T>> PerformUpdate(IEnumerable<T> data, long linkId) { throw new NotImplementedException(); }
     protected virtual async Task PerformDelete(IEnumerable<long> ids, long linkId) { throw new NotImplementedException(); }
     /// <summary>
-    /// When paging is supported, only the first page of three items is hashed, so a change beyond
-    /// those three items does not alter the state.
+    /// When paging is supported, one page holding every item is hashed, so a change to any item
+    /// alters the state.
     /// </summary>
-    protected virtual async Task<object> GetState(long contextId, DateTime? date) { if (SupportsPagedList()) return await PerformPagedList(contextId, 0, 3); return await PerformList(contextId); }
+    protected virtual async Task<object> GetState(long contextId, DateTime? date) { if (SupportsPagedList()) return await PerformPagedList(contextId, 0, int.MaxValue); return await PerformList(contextId); }
     /// <summary>
     /// Any failure while reading or hashing the state yields an empty string, which then compares
     /// like any other hash.
@@ -48,26 +48,30 @@ public abstract class LinkedCachedService<T> : LinkedCachedService, ILinkedDataS
         string state = await GetHashedState(contextId, date);
         // Only the first recorded state for a key is kept, so a repeated Initialize does not
         // overwrite a baseline that StateChanged has not yet compared.
-        if (!_context.ContainsKey(key)) _context.Add(key, state);
+        lock (_context) if (!_context.ContainsKey(key)) _context.Add(key, state);
     }
     public async Task<bool> StateChanged(long contextId, DateTime? date)
     {
         string key = $"{GetKey()}_{contextId}";
         string data = await GetHashedState(contextId, date);
         // Indexing throws KeyNotFoundException when Initialize was never called for this key. A
-        // null entry, set by StateChangeData, means no change is reported and only the new hash is
-        // stored.
-        bool changed = (_context[key] != null) && _context[key] != data;
-        _context[key] = data;
+        // null entry means no change is reported and only the new hash is stored.
+        bool changed;
+        lock (_context)
+        {
+            changed = (_context[key] != null) && _context[key] != data;
+            _context[key] = data;
+        }
         // The release uses an empty client id, not one tied to the caller.
         if (changed) await Release("", contextId, date);
         return changed;
     }
     public override async Task<object> StateChangeData(long contextId, DateTime? date)
     {
-        // Clearing the stored hash makes the next StateChanged report no change, since the data is
-        // already being sent here.
-        _context[$"{GetKey()}_{contextId}"] = null;
+        // Storing the current hash makes the data sent here the baseline for the next
+        // StateChanged, so only a later change is reported.
+        string state = await GetHashedState(contextId, date);
+        lock (_context) _context[$"{GetKey()}_{contextId}"] = state;
         if (MustSpecifyParent()) return null;
         return await List(contextId);
     }
@@ -122,10 +126,11 @@ public abstract class LinkedCachedService<T> : LinkedCachedService, ILinkedDataS
     public async Task<T> Get(long id, long linkId)
     {
         await ReleaseCacheIfStale("", linkId);
-        // The key depends only on the link id, not the record id, so every id under one parent
-        // reads and writes the same cache entry.
+        // Items are cached per id within the one entry for the parent, so a hit matches id.
         string key = BuildKey("single", linkId);
-        T result = await Cache.Default.Get<T>(key);
+        Dictionary<long, T> cached = await Cache.Default.Get<Dictionary<long, T>>(key);
+        T result = default(T);
+        if (cached != null) cached.TryGetValue(id, out result);
         // A NotImplementedException from PerformGet falls back to picking the record out of the
         // full list.
         try
@@ -134,7 +139,9 @@ public abstract class LinkedCachedService<T> : LinkedCachedService, ILinkedDataS
                 if (SupportsGet())
                 {
                     result = await PerformGet(id);
-                    await Cache.Default.Set(key, result);
+                    cached = cached == null ? new Dictionary<long, T>() : new Dictionary<long, T>(cached);
+                    cached[id] = result;
+                    await Cache.Default.Set(key, cached);
                 }
                 else
                     result = SelectSingle(id, await List(linkId));
