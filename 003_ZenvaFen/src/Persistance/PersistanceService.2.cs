@@ -54,9 +54,9 @@ public class PersistanceService<T> : PersistanceService, IDataService<T, long>, 
 
     protected virtual async Task<object?> GetState(long contextId, DateTime? date)
     {
-        // When the concrete type declares PerformPagedList, only the first three items form the
-        // fingerprint, so changes beyond them are missed.
-        if (SupportsPagedList()) return await PerformPagedList(0, 3);
+        // When the concrete type declares PerformPagedList, one page holding every item forms the
+        // fingerprint, so changes anywhere in the data are seen.
+        if (SupportsPagedList()) return await PerformPagedList(0, int.MaxValue);
         return await PerformList();
     }
 
@@ -80,7 +80,7 @@ public class PersistanceService<T> : PersistanceService, IDataService<T, long>, 
         var key = GetKey();
         var state = await GetHashedState(contextId, date);
         // The first baseline per key wins; repeated Initialize calls do not refresh it.
-        if (!_context.ContainsKey(key)) _context.Add(key, state);
+        lock (_context) if (!_context.ContainsKey(key)) _context.Add(key, state);
     }
 
     public async Task<bool> StateChanged(long contextId, DateTime? date)
@@ -89,9 +89,13 @@ public class PersistanceService<T> : PersistanceService, IDataService<T, long>, 
         var data = await GetHashedState(contextId, date);
         // No change is reported while the baseline is null, and a missing key throws
         // KeyNotFoundException.
-        var changed = _context[key] is not null && _context[key] != data;
+        bool changed;
+        lock (_context)
+        {
+            changed = _context[key] is not null && _context[key] != data;
 
-        _context[key] = data;
+            _context[key] = data;
+        }
 
         if (changed) Release("", contextId, date);
 
@@ -100,9 +104,10 @@ public class PersistanceService<T> : PersistanceService, IDataService<T, long>, 
 
     public override async Task<object?> StateChangeData(long contextId, DateTime? date)
     {
-        // Resetting the hash makes the following StateChanged only re-baseline instead of
-        // signalling again.
-        _context[GetKey()] = null;
+        // Storing the current hash makes the data handed out the baseline for the next
+        // StateChanged, so only a later change signals again.
+        var state = await GetHashedState(contextId, date);
+        lock (_context) _context[GetKey()] = state;
         return await PerformList();
     }
 
