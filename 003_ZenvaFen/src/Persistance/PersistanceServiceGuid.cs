@@ -82,7 +82,7 @@ public class PersistanceServiceGuid<T> : PersistanceService, IDataService<T, Gui
         var key = GetKey();
         var state = await GetHashedState(contextId, date);
         // Only the first call per key records a baseline; later calls keep the earlier hash.
-        if (!_context.ContainsKey(key)) _context.Add(key, state);
+        lock (_context) if (!_context.ContainsKey(key)) _context.Add(key, state);
     }
 
     public async Task<bool> StateChanged(long contextId, DateTime? date)
@@ -91,9 +91,13 @@ public class PersistanceServiceGuid<T> : PersistanceService, IDataService<T, Gui
         var data = await GetHashedState(contextId, date);
         // A null baseline suppresses the change signal once, so the next call only re-establishes
         // the hash. The indexer throws if Initialize never ran for this key.
-        var changed = _context[key] is not null && _context[key] != data;
+        bool changed;
+        lock (_context)
+        {
+            changed = _context[key] is not null && _context[key] != data;
 
-        _context[key] = data;
+            _context[key] = data;
+        }
 
         if (changed) Release("", contextId, date);
 
@@ -102,9 +106,10 @@ public class PersistanceServiceGuid<T> : PersistanceService, IDataService<T, Gui
 
     public override async Task<object?> StateChangeData(long contextId, DateTime? date)
     {
-        // Clearing the stored hash keeps the next StateChanged from reporting this same change
-        // again after clients have fetched the data.
-        _context[GetKey()] = null;
+        // Storing the current hash keeps the next StateChanged from reporting this same change
+        // again after clients have fetched the data, while a later change is still reported.
+        var state = await GetHashedState(contextId, date);
+        lock (_context) _context[GetKey()] = state;
         return await PerformList();
     }
 
