@@ -64,10 +64,10 @@ namespace ZenvaFen.Persistance
 
         protected virtual async Task<object> GetState(long contextId, DateTime? date)
         {
-            // Only the first page of three records is hashed, so changes outside it go unnoticed
-            // when paging is supported.
+            // One page holding every record is hashed when paging is supported, so a change to any
+            // record is noticed.
             if (SupportsPagedList())
-                return await PerformPagedList(contextId, 0, 3);
+                return await PerformPagedList(contextId, 0, int.MaxValue);
 
             return await PerformList(contextId);
         }
@@ -92,8 +92,9 @@ namespace ZenvaFen.Persistance
             var key = $"{GetKey()}_{contextId}";
             var state = await GetHashedState(contextId, date);
             // An existing hash is kept, so a second Initialize does not reset the baseline.
-            if (!(_context.ContainsKey(key)))
-                _context.Add(key, state);
+            lock (_context)
+                if (!(_context.ContainsKey(key)))
+                    _context.Add(key, state);
 
         }
 
@@ -105,10 +106,13 @@ namespace ZenvaFen.Persistance
             var data = await GetHashedState(contextId, date);
 
 
-            // A null entry means the data was just sent out by StateChangeData, so the first
-            // comparison after that reports no change.
-            var result = _context[key] != null && _context[key] != data;
-            _context[key] = data;
+            // A null entry makes the first comparison after it report no change.
+            bool result;
+            lock (_context)
+            {
+                result = _context[key] != null && _context[key] != data;
+                _context[key] = data;
+            }
             if (result)
                 _ = Release("", contextId, date, false);
             return result;
@@ -116,9 +120,11 @@ namespace ZenvaFen.Persistance
 
         public override async Task<object> StateChangeData(long contextId, DateTime? date)
         {
-            // Clears the stored hash so the next StateChanged compares against null and reports no
-            // change for data already broadcast.
-            _context[$"{GetKey()}_{contextId}"] = null;
+            // Stores the current hash so the next StateChanged reports no change for data already
+            // broadcast, but still reports a later change.
+            var state = await GetHashedState(contextId, date);
+            lock (_context)
+                _context[$"{GetKey()}_{contextId}"] = state;
             // Services that need a parent broadcast no payload; clients must fetch the data
             // themselves.
             if (MustSpecifyParent())
