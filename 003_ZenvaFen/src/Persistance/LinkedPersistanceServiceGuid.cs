@@ -36,9 +36,9 @@ public abstract class LinkedPersistanceServiceGuid<T> : LinkedPersistanceService
 
     protected virtual async Task<object> GetState(long contextId, DateTime? date)
     {
-        // Only the first page of three records is hashed when paging is supported, so changes
-        // outside that page are not detected.
-        if (SupportsPagedList()) return await PerformPagedList(contextId, 0, 3);
+        // One page holding every record is hashed when paging is supported, so a change to any
+        // record is detected.
+        if (SupportsPagedList()) return await PerformPagedList(contextId, 0, int.MaxValue);
         return await PerformList(contextId);
     }
 
@@ -62,7 +62,7 @@ public abstract class LinkedPersistanceServiceGuid<T> : LinkedPersistanceService
         var key = $"{GetKey()}_{contextId}";
         var state = await GetHashedState(contextId, date);
         // The first hash taken for a key is kept; later calls leave the baseline unchanged.
-        if (!_context.ContainsKey(key)) _context.Add(key, state);
+        lock (_context) if (!_context.ContainsKey(key)) _context.Add(key, state);
     }
 
     public async Task<bool> StateChanged(long contextId, DateTime? date)
@@ -71,8 +71,12 @@ public abstract class LinkedPersistanceServiceGuid<T> : LinkedPersistanceService
         var data = await GetHashedState(contextId, date);
         // A key never seeded by Initialize makes this indexer throw; a null entry makes the
         // first check after it report no change and only reseed the hash.
-        var result = _context[key] == null ? false : _context[key] == data ? false : true;
-        _context[key] = data;
+        bool result;
+        lock (_context)
+        {
+            result = _context[key] == null ? false : _context[key] == data ? false : true;
+            _context[key] = data;
+        }
         if (result) Release("", contextId, date);
         return result;
     }
@@ -81,7 +85,8 @@ public abstract class LinkedPersistanceServiceGuid<T> : LinkedPersistanceService
     {
         // Storing the current hash here makes the data handed out the baseline for the next
         // StateChanged call, so a later change is still reported.
-        _context[$"{GetKey()}_{contextId}"] = await GetHashedState(contextId, date);
+        var state = await GetHashedState(contextId, date);
+        lock (_context) _context[$"{GetKey()}_{contextId}"] = state;
         if (MustSpecifyParent()) return null;
         return await PerformList(contextId);
     }
