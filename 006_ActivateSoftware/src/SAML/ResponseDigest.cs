@@ -112,9 +112,8 @@ namespace ActivateSoftware.SAML
         /// <param name="statusCode">The Status code returned from the AoTH service as part of the response.</param>
         public void SetStatus(string statusCode)
         {
-            // Matching is exact and case-sensitive. An unknown or null code leaves Status
-            // unchanged, which defaults to Success (0) on a new digest. So an unrecognised code
-            // cannot be told apart from success by Status alone.
+            // Matching is exact and case-sensitive. An unknown or null code sets Status to
+            // Responder, a failure status.
             switch (statusCode)
             {
                 case "urn:oasis:names:tc:SAML:2.0:status:Success":
@@ -185,6 +184,9 @@ namespace ActivateSoftware.SAML
                     break;
                 case "urn:oasis:names:tc:SAML:2.0:status:UnsupportedBinding":
                     this.Status = ResponseStatus.UnsupportedBinding;
+                    break;
+                default:
+                    this.Status = ResponseStatus.Responder;
                     break;
             }
         }
