@@ -1,3 +1,4 @@
+using ZenvaFen.Dependency;
 using ZenvaFen.Security;
 using static ZenvaFen.Security.Security;
 
@@ -23,5 +24,10 @@ public class PermissionSetTests
         Assert.Equal(teacher, back.GetReadSinglePermissionsMask());
         Assert.Equal(schedule, back.GetReadAdminPermissionsMask());
         Assert.Equal(teacher, back.GetWriteMultiPermissionsMask());
+
+        // In Any mode only the masks given are checked: a mask the user lacks is refused alone.
+        long school = 1L << (int)Permission.School;
+        Assert.False(set.CanMask(multiReadMask: school, mode: PermissionsMode.Any));
+        Assert.True(set.CanMask(singleReadMask: teacher, multiReadMask: school, mode: PermissionsMode.Any));
     }
 }
