@@ -19,15 +19,21 @@ public class DataTests
         var headerless = ImportTools.CSVToDataTable(csv, new ImportOptions { FirstRowContainsColumns = false });
         Assert.Equal(3, headerless.Rows.Count);
         Assert.Equal("Code", headerless.Rows[0]["Column 1"]);
+        // A headerless row longer than the first gets a column of its own.
+        var ragged = ImportTools.CSVToDataTable(Convert.ToBase64String(Encoding.UTF8.GetBytes("MA,Maths\nEN,English,B12\n")), new ImportOptions { FirstRowContainsColumns = false });
+        Assert.Equal("B12", ragged.Rows[1]["Column 3"]);
 
         using var package = new ExcelPackage();
         var sheet = package.Workbook.Worksheets.Add("Rooms");
         sheet.Cells[1, 1].Value = "Room"; sheet.Cells[1, 2].Value = "Seats";
         sheet.Cells[2, 1].Value = "B12"; sheet.Cells[2, 2].Value = 30;
+        // A column with an empty header cell keeps the columns after it in place.
+        sheet.Cells[2, 3].Value = "air con"; sheet.Cells[1, 4].Value = "Wing"; sheet.Cells[2, 4].Value = "North";
         var data = ImportTools.XLSToDataSet(Convert.ToBase64String(package.GetAsByteArray()), new ImportOptions { FirstRowContainsColumns = true });
         var rooms = Assert.Single(data.Tables.Cast<System.Data.DataTable>());
         Assert.Equal("B12", rooms.Rows[0]["Room"].ToString());
         Assert.Equal("30", rooms.Rows[0]["Seats"].ToString());
+        Assert.Equal("North", rooms.Rows[0]["Wing"].ToString());
     }
 
     [Fact]
