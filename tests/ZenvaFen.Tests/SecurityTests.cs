@@ -1,4 +1,7 @@
+using System.Security.Cryptography;
 using System.Text;
+using Microsoft.IdentityModel.Tokens;
+using ZenvaFen.Security.JWT;
 using static ZenvaFen.Security.Security;
 
 namespace ZenvaFen.Tests;
@@ -29,5 +32,16 @@ public class SecurityTests
         var secret = GenerateRandomAuthenticatorCode();
         Assert.Equal(16, secret.Length);
         Assert.Equal(6, GenerateAuthenticatorPin(secret).Length);
+    }
+
+    [Fact]
+    public void ASignedTokenWithoutNotBeforeVerifies()
+    {
+        // The not-before claim is optional: a token with only an expiry verifies.
+        using var rsa = RSA.Create(2048);
+        var unsigned = Base64UrlEncoder.Encode("{\"alg\":\"RS256\"}") + "." + Base64UrlEncoder.Encode($"{{\"exp\":{DateTimeOffset.UtcNow.AddMinutes(5).ToUnixTimeSeconds()}}}");
+        var signature = Base64UrlEncoder.Encode(rsa.SignData(Encoding.UTF8.GetBytes(unsigned), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+        var key = rsa.ExportParameters(false);
+        new JsonWebToken(unsigned + "." + signature).Verify(Base64UrlEncoder.Encode(key.Modulus), Base64UrlEncoder.Encode(key.Exponent));
     }
 }
