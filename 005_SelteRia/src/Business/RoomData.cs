@@ -280,7 +280,7 @@ namespace SelteRia.Business
                 {
                     var match = items.FirstOrDefault(a => a.Code == item.RoomCode);
 
-                    var campusId = (item.SiteNo <= 0 || campuses.Length <= item.SiteNo) ? 0 : campuses[item.SiteNo].ID;
+                    var campusId = (item.SiteNo <= 0 || campuses.Length < item.SiteNo) ? 0 : campuses[item.SiteNo - 1].ID;
 
                     if (match == null)
                     {
