@@ -145,6 +145,16 @@ public class OrganiserTests
         Assert.Equal(3, Assert.Single(bundle.CalendarActivityTimeframes).TimeframeOrderNo);
     }
 
+    [Fact]
+    public async Task Activity_BulkSavedWithoutDaysOrRollClasses()
+    {
+        var (session, calendar) = await NewCalendar("bulk save");
+
+        await As(session, () => BrataZo.Client.Organisers.CalendarActivity_BulkSave(new CalendarActivity { CalendarID = calendar.ID, Code = "BLK", Name = "Bulk" }));
+
+        Assert.Equal("BLK", Assert.Single(await As(session, () => BrataZo.Client.Organisers.CalendarActivity_List(calendar.ID))).Code);
+    }
+
     private static async Task<TeacherAbsence> Absence(Guid session, Calendar calendar)
     {
         var reason = (await As(session, () => BrataZo.Client.Organisers.TeacherAbsenceReason_Add(new[] { new TeacherAbsenceReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "SICK", Name = "Sick" } }))).Single();
