@@ -13,6 +13,7 @@ using ZenvaFen;
 using ZenvaFen.Security.Errors;
 using CourseManager = BrataZo.Client.CourseManager;
 using FileVersion = SelteRia.Model.TDS_SystemFileDetails.FileVersion;
+using IOMapping = SelteRia.Model.IOMapping;
 using PreferencesManager = BrataZo.Client.PreferencesManager;
 using Primary = SelteRia.DBData.Primary.Model;
 using ReportShare = SelteRia.DBData.Primary.Model.ReportShare;
@@ -131,6 +132,31 @@ public class ModuleTests
         Assert.Equal([Server.UserId], await As(session, () => CourseManager.GetFileUsers(studentFile.Id)));
         Assert.Contains("StudentOptionsData", System.Text.Encoding.UTF8.GetString(exported));
         Assert.Equal(sofName, Assert.Single(await As(session, () => CourseManager.Subject_List(studentFile.Id))).Code);
+    }
+
+    [Fact]
+    public async Task CourseManager_TimetableImport_EnrolsInItsNewClasses_AndKeepsItsDaysWhenImportedAgain()
+    {
+        var session = await Server.SignIn();
+        string name = "enrolments" + Guid.NewGuid().ToString("N")[..8];
+        Guid day = Guid.NewGuid();
+        int tdfId = SeedTimetableFile(name, await Tdf9Written(w =>
+        {
+            w.WriteDays([new IOMapping.Day { MyGuid = day, DayCode = "MON", DayName = "Monday", DayNo = 1 }]);
+            w.WritePeriods([new IOMapping.Period { MyGuid = Guid.NewGuid(), DayID = day, DayNo = 1, PeriodCode = "P1", PeriodName = "Period 1", PeriodNo = 1 }]);
+            w.WriteClasses([new IOMapping.SchoolClass { MyGuid = Guid.NewGuid(), ClassCode = "7MA", ClassName = "Maths" }]);
+            w.WriteStudentLessons([new IOMapping.StudentLesson { StudentID = Guid.NewGuid(), ClassCode = "7MA", LessonType = "C" }]);
+        }));
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+
+        await As(session, () => CourseManager.File_ImportTD(tdfId));
+        int fileId = db.CM_Files.Single(f => f.Name == name).ID;
+        int enrolments = db.CM_ClassStudents.Count(s => s.CM_Class.CM_FileID == fileId);
+        await As(session, () => CourseManager.File_ImportTD(tdfId));
+
+        Assert.Equal(1, enrolments);
+        Assert.Equal(("MON", 1), db.CM_Days.Where(d => d.CM_FileID == fileId).AsEnumerable().Select(d => (d.Code, d.Number)).Single());
+        Assert.Equal("P1", db.CM_Periods.Single(p => p.CM_FileID == fileId).Code);
     }
 
     [Theory]
@@ -346,6 +372,18 @@ public class ModuleTests
         return System.Text.Encoding.UTF8.GetBytes(text);
     }
 
+    /// <summary>The version 9 blank timetable file with the lists the product's writer puts in it.</summary>
+    private static async Task<byte[]> Tdf9Written(Action<TDFFileReaderWriter> write)
+    {
+        string name = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".tdf9");
+        await FileAdapter.WriteDataStream(Server.SchoolId, name, name, SystemIO.GetBlankTDF9());
+        using (var writer = new TDFFileReaderWriter(new XMLFileAdapter(Server.SchoolId, name, name, NullLogger.Instance), NullLogger.Instance))
+            write(writer);
+        using var data = new System.IO.MemoryStream();
+        using (var stream = await FileAdapter.ReadDataStream(Server.SchoolId, name, name)) await stream.CopyToAsync(data);
+        return data.ToArray();
+    }
+
     /// <summary>An exported options file as its file manager reads it (V9: XML, V10: JSON).</summary>
     private static async Task<SOFFileReaderWriter> Written(byte[] exported, FileVersion version)
     {
@@ -364,11 +402,11 @@ public class ModuleTests
         return sof.ID;
     }
 
-    private static int SeedTimetableFile()
+    private static int SeedTimetableFile(string name = "timetable", byte[]? data = null)
     {
         using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
         var now = DateTime.UtcNow;
-        var tdf = new Primary.TDFX { Name = "timetable.tdf9", DisplayName = "timetable.tdf9", SchoolID = Server.SchoolId, FolderID = Server.PublishedTimetablesFolderId, Status = (int)Stateful.CurrentStatus.Normal, Version = (int)FileVersion.V9, FileData = SystemIO.GetBlankTDF9(), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId, PublishedBy = Server.UserId };
+        var tdf = new Primary.TDFX { Name = name + ".tdf9", DisplayName = name + ".tdf9", SchoolID = Server.SchoolId, FolderID = Server.PublishedTimetablesFolderId, Status = (int)Stateful.CurrentStatus.Normal, Version = (int)FileVersion.V9, FileData = data ?? SystemIO.GetBlankTDF9(), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId, PublishedBy = Server.UserId };
         db.TDFXes.Add(tdf);
         db.SaveChanges();
         return tdf.ID;
