@@ -173,6 +173,19 @@ public class OrganiserTests
     }
 
     [Fact]
+    public async Task AbsenceReason_DeletedWithARelocation_MovesTheActivitiesUsingIt()
+    {
+        var (session, calendar) = await NewCalendar("absence reasons");
+        var reasons = await As(session, () => BrataZo.Client.Organisers.TeacherAbsenceReason_Add(new[] { "OLD", "NEW" }.Select(c => new TeacherAbsenceReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = c, Name = c }).ToArray()));
+        var (old, relocated) = (reasons.Single(r => r.Code == "OLD").ID, reasons.Single(r => r.Code == "NEW").ID);
+        var activity = (await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivity_Add(new[] { new CalendarActivity { CalendarID = calendar.ID, Code = "PD", Name = "Training", TeacherAbsenceReasonID = old } }))).Single();
+
+        await As(session, () => BrataZo.Client.Organisers.TeacherAbsenceReason_Delete(old, relocated));
+
+        Assert.Equal(relocated, (await As(session, () => BrataZo.Client.Organisers.CalendarActivity_Get(activity.ID))).TeacherAbsenceReasonID);
+    }
+
+    [Fact]
     public async Task Replacement_AssignedAndCounted()
     {
         var (session, calendar) = await NewCalendar("replacements");
