@@ -233,6 +233,21 @@ public class OrganiserTests
     }
 
     [Fact]
+    public async Task RoomReplacement_WithADuplicate_StoresTheDuplicateUnderIt()
+    {
+        var (session, calendar) = await NewCalendar("room duplicates", timetableDays: 1);
+        var reason = (await As(session, () => BrataZo.Client.Organisers.RoomAvailabilityReason_Add(new[] { new RoomAvailabilityReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "LEAK", Name = "Leak" } }))).Single();
+        // A timeframe no other test's room availability takes (see RoomAvailabilities_AddedTogether_AreStoredOnce).
+        var availability = (await As(session, () => BrataZo.Client.Organisers.RoomAvailability_Add(new[] { new RoomAvailability { CalendarID = calendar.ID, Date = Day, RoomCode = "R7", TimeframeOrderNo = 7, RoomAvailabilityReasonID = reason.ID } }))).Single();
+        RoomReplacement Replacement(string groupRowId, List<RoomReplacement> duplicates) => new() { CalendarID = calendar.ID, Date = Day, TimeframeOrderNo = 7, RoomAvailabilityID = availability.ID, GroupRowID = groupRowId, ReplacementRoomCode = "", Notes = "", Duplicates = duplicates, CreatedBy = Server.UserId, EditedBy = Server.UserId, CreatedOn = DateTime.UtcNow, EditedOn = DateTime.UtcNow };
+
+        var replacement = (await As(session, () => BrataZo.Client.Organisers.RoomReplacement_Add(new[] { Replacement("1", [Replacement("2", [])]) }))).Single();
+        var listed = await As(session, () => BrataZo.Client.Organisers.RoomReplacement_ListForCalendar(calendar.ID, Day));
+
+        Assert.Equal(replacement.ID, Assert.Single(listed, r => r.GroupRowID == "2").DuplicateRoomReplacementID);
+    }
+
+    [Fact]
     public async Task LessonCancellation_AddThenList()
     {
         var (session, calendar) = await NewCalendar("cancellations");
