@@ -300,6 +300,20 @@ public class OrganiserTests
     }
 
     [Fact]
+    public async Task Casual_WithACodeTheCalendarOrTheBatchHoldsAlready_IsRefused()
+    {
+        var (session, calendar) = await NewCalendar("casual codes");
+        EmergencyTeacher Casual(string code) => new() { Code = code, Title = "Ms", FirstName = "Cas", LastName = code, Address = "", Suburb = "", PostCode = "", Phone = "", Mobile = "", OtherPhone = "", Email = "", Notes = "" };
+        await As(session, () => BrataZo.Client.OrganiserExt.Casuals_Add(calendar.ID, new[] { Casual("CAS") }));
+
+        var inTheCalendar = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.Organisers.EmergencyTeacher_Add(calendar.ID, new[] { Casual("CAS") })));
+        var inTheBatch = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.OrganiserExt.Casuals_Add(calendar.ID, new[] { Casual("TWO"), Casual("TWO") })));
+
+        Assert.Contains("Duplicate code values are not allowed: CAS", inTheCalendar.Response);
+        Assert.Contains("Duplicate code values are not allowed: TWO", inTheBatch.Response);
+    }
+
+    [Fact]
     public async Task LoadAdjustment_AddThenListForTheTeacher()
     {
         var (session, calendar) = await NewCalendar("loads");
