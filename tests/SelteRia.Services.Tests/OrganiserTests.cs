@@ -314,6 +314,20 @@ public class OrganiserTests
     }
 
     [Fact]
+    public async Task CasualAvailability_UpdatedToAllDay_IsKept()
+    {
+        var (session, calendar) = await NewCalendar("casual availability");
+        var casual = (await As(session, () => BrataZo.Client.OrganiserExt.Casuals_Add(calendar.ID, new[] { new EmergencyTeacher { Code = "AV", Title = "Mr", FirstName = "Avail", LastName = "Able", Address = "", Suburb = "", PostCode = "", Phone = "", Mobile = "", OtherPhone = "", Email = "" } }))).Single();
+        var availability = (await As(session, () => BrataZo.Client.Organisers.EmergencyTeacherAvailability_Add(calendar.ID, new[] { new EmergencyTeacherAvailability { CalendarID = calendar.ID, Date = Day, EmergencyTeacherID = casual.ID, TimeframeOrderNo = 1, IsAvailable = true } }))).Single();
+
+        (availability.AllDay, availability.TimeframeIndexes) = (true, 6);
+        await As(session, () => BrataZo.Client.Organisers.EmergencyTeacherAvailability_Update(new[] { availability }));
+        var stored = await As(session, () => BrataZo.Client.Organisers.EmergencyTeacherAvailability_Get(availability.ID));
+
+        Assert.Equal((true, 6L), (stored.AllDay, stored.TimeframeIndexes));
+    }
+
+    [Fact]
     public async Task LoadAdjustment_AddThenListForTheTeacher()
     {
         var (session, calendar) = await NewCalendar("loads");
