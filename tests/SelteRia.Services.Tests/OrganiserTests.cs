@@ -328,6 +328,21 @@ public class OrganiserTests
     }
 
     [Fact]
+    public async Task TeacherDetail_AddedAsNew_ThenConvertedToACasual_MovesToTheCasuals()
+    {
+        var (session, calendar) = await NewCalendar("teacher details", timetableDays: 1);
+
+        // A new item, its calendar left 0 as the new-item template leaves it.
+        var added = (await As(session, () => BrataZo.Client.Organisers.TeacherDetail_Add(calendar.ID, new[] { new TeacherDetail { Code = "TD", Title = "Ms", FirstName = "Tea", LastName = "Cher", Email = "", Phone = "", Mobile = "", OtherPhone = "" } }))).Single();
+        var listed = await As(session, () => BrataZo.Client.Organisers.TeacherDetail_List(calendar.ID, Day));
+        await As(session, () => BrataZo.Client.OrganiserExt.OtherTeacherDetail_ConvertToEmergency(new[] { added.ID }));
+
+        Assert.Equal("TD", Assert.Single(listed).Code);
+        Assert.Empty(await As(session, () => BrataZo.Client.Organisers.TeacherDetail_List(calendar.ID, Day)));
+        Assert.Equal("TD", Assert.Single(await As(session, () => BrataZo.Client.Organisers.EmergencyTeacher_ListForCalendar(calendar.ID, Day))).Code);
+    }
+
+    [Fact]
     public async Task LoadAdjustment_AddThenListForTheTeacher()
     {
         var (session, calendar) = await NewCalendar("loads");
