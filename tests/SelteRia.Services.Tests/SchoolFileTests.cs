@@ -414,6 +414,19 @@ public class SchoolFileTests
     }
 
     [Fact]
+    public async Task LockingAnotherFile_KeepsTheFirstLock()
+    {
+        var session = await Server.SignIn();
+        var tdf = await As(session, () => IO.AddTDF(Folder("locks_first"), SystemIO.GetBlankTDF9(), "first.tdf9", FileVersion.V9));
+        var dof = await As(session, () => IO.AddDOF(Folder("locks_second"), SystemIO.GetBlankDOF9(), "second.dof9", FileVersion.V9));
+
+        var fileLock = await As(session, () => Locks.LockTDF(tdf!.ID));
+        await As(session, () => Locks.LockDOF(dof!.Id));
+
+        Assert.Equal(fileLock.ID, Assert.Single(await As(session, () => Locks.TDFList(tdf!.ID))).ID);
+    }
+
+    [Fact]
     public async Task AdminUnlock_RemovesTheLock()
     {
         var session = await Server.SignIn();
