@@ -253,11 +253,15 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         template.Subject = "Welcome aboard";
         await As(session, () => BrataZo.Client.EmailTemplates.TemplateUpdate([template]));
         var server = await As(session, () => BrataZo.Client.EmailServers.Add(new TDS_EmailServer { Address = "127.0.0.1", Port = 2525, SendFromAddresses = [] }));
-        server.Port = 2526;
+        (server.Port, server.Password) = (2526, "smtp-secret");
         await As(session, () => BrataZo.Client.EmailServers.Update(server));
 
         Assert.Contains(await As(session, () => BrataZo.Client.EmailTemplates.TemplateList()), t => t.ID == template.ID && t.Subject == "Welcome aboard");
-        Assert.Equal(2526, (await As(session, () => BrataZo.Client.EmailServers.Get())).Port);
+        var saved = await As(session, () => BrataZo.Client.EmailServers.Get());
+        Assert.Equal(2526, saved.Port);
+        Assert.Equal("smtp-secret", saved.Password);
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        Assert.DoesNotContain(db.SystemLogs, l => l.EndValue == "smtp-secret");
     }
 
     [Fact]
@@ -345,12 +349,14 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         var filter = await As(session, () => Task.Run(() => BrataZo.Client.QueryFilters.GetNew()));
         filter.Name = "Absent today";
         filter.QueryFieldID = seed.QueryFieldId;
+        filter.Items = [new BrataZo.Services.TDS_QueryFilterItem { Logic = TDS_QueryFilterItem.LogicType.OR, Operation = BrataZo.Services.OperationType.Equals, Value = "T1" }];
 
         query = await As(session, () => Task.Run(() => BrataZo.Client.Queries.Add(query)));
         filter = await As(session, () => Task.Run(() => BrataZo.Client.QueryFilters.Add(filter)));
 
         Assert.Equal("Teachers without e-mail", (await As(session, () => Task.Run(() => BrataZo.Client.Queries.Get(query.Id)))).Name);
         Assert.Contains(await As(session, () => Task.Run(() => BrataZo.Client.QueryFilters.List())), f => f.Id == filter.Id);
+        Assert.Equal(TDS_QueryFilterItem.LogicType.OR, Assert.Single((await As(session, () => Task.Run(() => BrataZo.Client.QueryFilters.Get(filter.Id)))).Items).Logic);
         Assert.Equal("Teacher code", (await As(session, () => Task.Run(() => BrataZo.Client.QueryFields.Get(seed.QueryFieldId)))).Name);
     }
 
