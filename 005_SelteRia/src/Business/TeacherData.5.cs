@@ -200,7 +200,7 @@ namespace SelteRia.Business
                         // Removing the SchoolPeople rows takes the person out of this school while
                         // the Person and Teacher rows remain, only flagged as archived.
                         if (item.Person.SchoolPeople?.Any() ?? false)
-                            ctx.SchoolPeople.RemoveRange(item.Person.SchoolPeople);
+                            ctx.SchoolPeople.RemoveRange(item.Person.SchoolPeople.Where(a => a.SchoolID == schoolId).ToArray());
                         item.EditedOn = DateTime.UtcNow;
                         item.EditedBy = requestorId;
                         arcItems.Add(item);
