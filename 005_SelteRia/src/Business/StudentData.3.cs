@@ -63,6 +63,7 @@ namespace SelteRia.Business
                         // else the first one. Both must stay identical or the dictionary lookup
                         // misses with KeyNotFoundException.
                         string username = item.Emails.FirstOrDefault(a => a.Primary)?.Address ?? item.Emails.First().Address;
+                        if (string.IsNullOrWhiteSpace(username)) throw new InvalidInputException("This student does not have a valid email address to use as a username");
 
                         authUsers.Add(new()
                         {
@@ -259,8 +260,7 @@ namespace SelteRia.Business
                         student.EditedBy = requestorId;
                         PrimaryModel.Student newStudent = student;
                         // Only students flagged as users are checked; a blank primary or first
-                        // address is rejected, but the auth user has already been saved by this
-                        // point.
+                        // address was already rejected before the auth users were saved.
                         if (newStudent.Person.Users.Any() && string.IsNullOrWhiteSpace(newStudent.Person.Users.First().Username)) throw new InvalidInputException("This student does not have a valid email address to use as a username");
 
                         results.Add(item, newStudent);
