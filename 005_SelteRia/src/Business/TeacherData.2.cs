@@ -206,6 +206,7 @@ public partial class TeacherData
 							EmailAddress = new()
 							{
 								Address = a.Address,
+								Primary = a.Primary,
 								CreatedOn = DateTime.UtcNow,
 								CreatedBy = requestorId,
 								EditedOn = DateTime.UtcNow,
