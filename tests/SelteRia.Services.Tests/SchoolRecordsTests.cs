@@ -134,6 +134,21 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
+    public async Task Students_AddedWithEmails_KeepThePrimaryOne_AndTwoAccountsOnOneEmailAreRefused()
+    {
+        var session = await Server.SignIn();
+        Student New(string code, bool isUser, params EmailAddress[] emails) => new() { Code = code, FirstName = "Uma", LastName = "User", Gender = "F", YearLevel = "9", IsUser = isUser, Emails = emails, Addresses = [], Numbers = [] };
+
+        var student = (await As(session, () => BrataZo.Client.Students.Add([New("S300", false, new EmailAddress { Address = "home@uma.test" }, new EmailAddress { Address = "uma@school.test", Primary = true })]))).Single();
+        // Two students whose accounts would take one address are refused, and no account is left behind.
+        await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.Students.Add([New("S301", true, new EmailAddress { Address = "twin@school.test" }), New("S302", true, new EmailAddress { Address = "twin@school.test" })])));
+
+        Assert.Equal("uma@school.test", Assert.Single(Assert.Single(await As(session, () => BrataZo.Client.Students.List()), s => s.ID == student.ID).Emails, e => e.Primary).Address);
+        using var auth = await AuthContext.GetContext(noRetry: true);
+        Assert.False(await auth.Users.AnyAsync(u => u.Username == "twin@school.test"));
+    }
+
+    [Fact]
     public async Task AreasFacultiesYearLevels_AddUpdateList()
     {
         var session = await Server.SignIn();
