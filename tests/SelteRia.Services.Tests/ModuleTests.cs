@@ -80,6 +80,31 @@ public class ModuleTests
     }
 
     [Fact]
+    public async Task StaffingConstraints_TwoAlikeGroups_ImportedIntoAFileWithOne()
+    {
+        var session = await Server.SignIn();
+        var source = await StaffingFileWithSubject(session, "MAT");
+        var target = await StaffingFileWithSubject(session, "MAT");
+        foreach (var (file, name) in new[] { (source, "Group A"), (source, "Group B"), (target, "Target group") })
+        {
+            var group = JObject.FromObject(await As(session, () => Staffing.Constraint_New(name)));
+            int classId = Assert.Single(await As(session, () => Staffing.Class_List(file.Id))).ID;
+            group["Type"] = "ClassGroupComposite";
+            group["Classes"] = JArray.FromObject(new[] { new { ClassID = classId } });
+            await As(session, () => Staffing.Constraint_Add([group.ToObject<ST_Constraint>()], file.Id));
+        }
+
+        var log = await As(session, () => Staffing.File_ImportST(target.Id, new ST_ImportOptions { FileId = source.Id, ImportCCGs = true }));
+        var counts = log.UpsertCounts.Single(c => c.Name == "Composite Class Groups");
+        var imported = await As(session, () => Staffing.Constraint_ListForType(target.Id, ConstriantType.ClassGroupComposite));
+
+        // The target's group takes one of them and the other is added: neither is lost.
+        Assert.Equal((1, 1), (counts.InsertCount, counts.UpdateCount));
+        Assert.Equal(2, imported.Count());
+        Assert.All(imported, c => Assert.Single(c.Classes));
+    }
+
+    [Fact]
     public async Task StaffingFile_ExportedToStudentOptionsFile_GivesItsClassTheTeacher()
     {
         var session = await Server.SignIn();
