@@ -256,6 +256,13 @@ public class ModuleTests
         Assert.Equal(2, (await As(session, () => StudentOptions.Option_List(file.ID))).Count());
         Assert.Equal("Blue", listed.House);
         Assert.Equal(0, await As(session, () => StudentOptions.Student_Count(file.ID)));
+        // Adding the file is in the change log.
+        Assert.Contains(await As(session, () => BrataZo.Client.Logs.GetLogData(DataType.SOFile, 0, 50)), e => e.Message.StartsWith("SOFile Options ") && e.Message.EndsWith(" was added"));
+        // A subgrid constraint new to an option, numbered below zero as a client numbers new rows, is kept.
+        var option = (await As(session, () => StudentOptions.Option_List(file.ID))).First();
+        option.SubgridConstraints = [new SO_SubgridConstraint { ID = -1, FileID = file.ID, Subgrid = 1, Minimum = 0, Maximum = 2 }];
+        await As(session, () => StudentOptions.Option_Update(file.ID, [option]));
+        Assert.Equal(2, Assert.Single(Assert.Single(await As(session, () => StudentOptions.Option_List(file.ID)), o => o.ID == option.ID).SubgridConstraints).Maximum);
         // A subject deleted from the file goes with its option, and the change log names it.
         await As(session, () => StudentOptions.Subject_Delete(file.ID, [subjects.Subjects.Single(a => a.SubjectID == addedId).ID]));
         Assert.Equal([subjectId], (await As(session, () => StudentOptions.Subject_List(file.ID))).Select(a => a.SubjectID));
