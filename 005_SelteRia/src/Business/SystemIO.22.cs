@@ -46,7 +46,7 @@ namespace SelteRia.Business
                 .GroupJoin(baseData.YardDutySessions.Join(baseData.Periods, a => a.PeriodID, b => b.ID, (a, b) => new { YardDuty = a, Period = b }), a => a.a.a.a.a.e.YardDutySessionId, h => (int?)h.YardDuty.ID, (a, h2) => new { a = a, h2 = h2 })
                 .SelectMany(a => a.h2.DefaultIfEmpty(), (a, h) => new { a = a, h = h })
                 .Where(a => a.a.a.a.a.a.a.a.a.a.a.ActivityType == 1 && a.a.a.a.a.a.a.a.a.c.Additional && a.a.a.a.a.f?.TeacherCode != null && a.a.a.a.a.a.a.a.a.a.b.Date.Date == date.Date)
-                .OrderBy(a => a.h == null ? a.a.a.g.Order : a.h.Period.Order)
+                .OrderBy(a => a.h == null ? a.a.a.g?.Order : a.h.Period.Order)
                 .ThenBy(a => a.h == null ? 0 : (a.h.YardDuty.Precedes == true ? -1 : 1))
                 .ThenBy(a => a.a.a.a.a.a.a.a.a.a.a.Order)
                 .Select(a => new
@@ -54,7 +54,7 @@ namespace SelteRia.Business
                     RowID = row++,
                     ActivityCode = a.a.a.a.a.a.a.a.a.a.a.Code,
                     TeacherCode = a.a.a.a.a.f.TeacherCode,
-                    Timeframe = a.h == null ? a.a.a.g.Code : ((a.h.YardDuty.Precedes == true ? "Before " : "After ") + a.h.Period.Code + " (0)"),
+                    Timeframe = a.h == null ? a.a.a.g?.Code : ((a.h.YardDuty.Precedes == true ? "Before " : "After ") + a.h.Period.Code + " (0)"),
                     ActivityTeacherGuid = AddCurlyBraces(a.a.a.a.a.a.a.a.a.c.Key ?? Guid.Empty),
                     TimeframeGuid = AddCurlyBraces(a.a.a.a.a.a.a.a.d.Key ?? Guid.Empty),
                     ActivityGuid = AddCurlyBraces(a.a.a.a.a.a.a.a.a.a.a.CalendarActivityData.CalendarActivityKey ?? Guid.Empty),
