@@ -167,7 +167,7 @@ namespace SelteRia.Business
 						a.a.a.a.a.a.a.a.a.a.b.Date.Date == date.Date
 				)
 				.OrderBy(
-					a => a.h != null ? a.h.Period.Order : a.a.a.g.Order
+					a => a.h != null ? a.h.Period.Order : a.a.a.g?.Order
 				)
 				.ThenBy(
 					a => a.h != null ? a.h.YardDuty.Precedes ? -1 : 1 : 0
@@ -182,7 +182,7 @@ namespace SelteRia.Business
 						activity = a.a.a.a.a.a.a.a.a.a.a.Code,
 						rm = a.a.a.a.a.f.RoomCode,
 						period = a.h != null ? (a.h.YardDuty.Precedes ? "Before " : "After ") + 
-							a.h.Period.Code + " (0)" : a.a.a.g.Code,
+							a.h.Period.Code + " (0)" : a.a.a.g?.Code,
 						TF_ID = AddCurlyBraces(a.a.a.a.a.a.a.a.d.Key ?? Guid.Empty),
 						CalAct_ID = AddCurlyBraces(a.a.a.a.a.a.a.a.a.c.Key ?? Guid.Empty),
 						Act_ID = AddCurlyBraces(a.a.a.a.a.a.a.a.a.a.a.CalendarActivityData.CalendarActivityKey ?? Guid.Empty)
