@@ -398,8 +398,11 @@ public class OrganiserTests
         }
 
         var refused = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.Organisers.Calendar_Get(calendarId)));
+        // Nor is its teachers' published timetable data given.
+        var refusedTeachers = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.TimetablesPublished.GetBaseTeacherArchiveData(calendarId, Day)));
 
         Assert.Contains("You do not have access to the calendars", refused.Response);
+        Assert.Contains("You do not have access to the calendars", refusedTeachers.Response);
     }
 
     [Fact]
