@@ -188,6 +188,8 @@ public class WorkerTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns
             Assert.Null(publishedFile());
             Settings.GetSection("CALLANIX")!["DesktopServicePublishing"] = "true";
             await new ScheduledJobs(NullLogger<ScheduledJobs>.Instance).PublishFlaggedFiles();
+            // The run waits for the file's publish: it is published as the run returns.
+            Assert.Equal(Model.Stateful.CurrentStatus.Normal, publishedFile()?.Status);
             Assert.Equal(Model.Stateful.CurrentStatus.Normal, (await WaitFor(publishedFile))?.Status);
         }
         finally
