@@ -33,15 +33,7 @@ namespace SelteRia.Business
             {
                 await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-                string dbName = "";
-                using (AuthContext ctx = await AuthContext.GetContext(false))
-                {
-                    dbName = await ctx.Schools.Where(a => a.SchoolID == schoolId)
-                                               .Select(a => a.Database)
-                                               .FirstOrDefaultAsync() ?? Settings.GetSetting("PrimaryDatabaseName", "");
-                }
-
-                using (TDSContext db = new TDSContext(dbName, false, true))
+                using (TDSContext db = new TDSContext(await SchoolDatabase(schoolId), false, true))
                 {
                     value = (await db.NVPs
                                      .FirstOrDefaultAsync(a => a.SchoolID == schoolId && a.Name == settingName))?.Value ?? "";
@@ -115,20 +107,26 @@ namespace SelteRia.Business
             return ret;
         }
 
+        /// <summary>
+        /// The school's own database, where its settings are kept, or the primary database where
+        /// the school names none.
+        /// </summary>
+        private static async Task<string> SchoolDatabase(int schoolId)
+        {
+            using (AuthContext ctx = await AuthContext.GetContext(false))
+            {
+                return await ctx.Schools.Where(a => a.SchoolID == schoolId)
+                                        .Select(a => a.Database)
+                                        .FirstOrDefaultAsync() ?? Settings.GetSetting("PrimaryDatabaseName", "");
+            }
+        }
+
         public static async Task<TimeSpan> GetSettingAge(int schoolId, string settingName, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             TimeSpan value = new TimeSpan();
-            string dbName = "";
-            using (AuthContext ctx = await AuthContext.GetContext(false))
-            {
-                dbName = await ctx.Schools.Where(a => a.SchoolID == schoolId)
-                                           .Select(a => a.Database)
-                                           .FirstOrDefaultAsync() ?? Settings.GetSetting("PrimaryDatabaseName", "");
-            }
-
-            using (TDSContext db = new TDSContext(dbName, false, true))
+            using (TDSContext db = new TDSContext(await SchoolDatabase(schoolId), false, true))
             {
                 var temp = await db.NVPs
                                    .FirstOrDefaultAsync(a => a.SchoolID == schoolId && a.Name == settingName);
