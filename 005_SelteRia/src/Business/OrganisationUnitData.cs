@@ -124,19 +124,6 @@ namespace SelteRia.Business
                     if (dbItem == null)
                         continue;
 
-                    foreach (var person in item.Members)
-                    {
-                        var pFound = dbItem.Members.FirstOrDefault(a => a.PersonID == person.PersonID);
-                        if (pFound == null)
-                            dbItem.Members.Add(person);
-                    }
-                    foreach (var person in dbItem.Members.ToArray())
-                    {
-                        var pFound = item.Members.FirstOrDefault(a => a.PersonID == person.PersonID);
-                        if (pFound == null)
-                            dbItem.Members.Remove(person);
-                    }
-
                     RecurseUnits(item, dbItem, logs);
                 }
 
@@ -162,6 +149,20 @@ namespace SelteRia.Business
             log.LoggedChange(match, parent, "Type");
             logs.Add(log);
 
+            foreach (var person in parent.Members)
+            {
+                var pFound = match.Members.FirstOrDefault(a => a.PersonID == person.PersonID);
+                if (pFound == null)
+                    match.Members.Add(person);
+            }
+            // Copy, since members are removed while iterating; removal compares by PersonID only.
+            foreach (var person in match.Members.ToArray())
+            {
+                var pFound = parent.Members.FirstOrDefault(a => a.PersonID == person.PersonID);
+                if (pFound == null)
+                    match.Members.Remove(person);
+            }
+
             // Iterates over a copy because stored children are removed from the collection inside
             // the loop; any stored child not present in the incoming tree is dropped.
             foreach (var unit in match.Children.ToArray())
@@ -185,21 +186,6 @@ namespace SelteRia.Business
                 }
                 else
                 {
-                    foreach (var person in unit.Members)
-                    {
-                        var pFound = found.Members.FirstOrDefault(a => a.PersonID == person.PersonID);
-                        if (pFound == null)
-                            found.Members.Add(person);
-                    }
-                    // Copy again, since members are removed while iterating; removal compares by
-                    // PersonID only.
-                    foreach (var person in found.Members.ToArray())
-                    {
-                        var pFound = unit.Members.FirstOrDefault(a => a.PersonID == person.PersonID);
-                        if (pFound == null)
-                            found.Members.Remove(person);
-                    }
-
                     RecurseUnits(unit, found, logs);
                 }
             }
