@@ -330,7 +330,7 @@ public partial class TDArchiveData
         Archive_TD? archive = await db.Archive_TD.FirstOrDefaultAsync(x => x.Id == archiveId);
         if (archive != null) {
 
-            result = await GetTimeframedetailsAsync(db, archive.CalendarId, page, pageSize);
+            result = await GetTimeframedetailsAsync(db.Archive_TD.Where(x => x.CalendarId == archive.CalendarId), page, pageSize);
           
         }
 
@@ -351,22 +351,7 @@ public partial class TDArchiveData
             {
                 // The calls are awaited one at a time on the same context, which EF Core requires
                 // since a context does not allow concurrent operations.
-                var dbResult = await db.Archive_TD.Where(x => x.Id == archive.Id)
-                    .SelectMany(x => x.TimeframeArchives)
-                    .Select(x => new TimeframeArchive {
-                        Id = x.Id,
-                        DayId = x.TimeframeDay.DayId,
-                        DayCode = x.TimeframeDay.Day.Code,
-                        Day = x.TimeframeDay.Day.Name,
-                        OrderNo = x.OrderNo,
-                        TimeframeDayId = x.TimeframeDayId,
-                        PeriodId = x.PeriodId,
-                        PeriodCode = x.Period.Code,
-                        SessionNo = x.SessionNo,
-                        PeriodName = x.Period.Name,
-                        DayPeriodId = x.DayPeriodId
-                    })
-                    .ToListAsync();
+                var dbResult = await GetTimeframedetailsAsync(db.Archive_TD.Where(x => x.Id == archive.Id));
                 datewTimeFrames.Add(archive.UploadedAt, dbResult);
             }
             
@@ -448,11 +433,11 @@ public partial class TDArchiveData
     /// Paging runs only when both pageIndex and pageSize are given; if either is null every
     /// matching timeframe is loaded.
     /// </summary>
-    private async Task<List<TimeframeArchive>> GetTimeframedetailsAsync(TDSContext db, int calendarId, int? pageIndex = null, int? pageSize = null) {
+    private async Task<List<TimeframeArchive>> GetTimeframedetailsAsync(IQueryable<Archive_TD> archives, int? pageIndex = null, int? pageSize = null) {
         var result = new List<TimeframeArchive>();
-        // Timeframes are flattened across all archives sharing the calendar, so the same timeframe
-        // layout can appear once per archive.
-        IQueryable<TimeframeArchive> query = db.Archive_TD.Where(x => x.CalendarId == calendarId)
+        // Timeframes are flattened across the archives given, so the same timeframe layout can
+        // appear once per archive.
+        IQueryable<TimeframeArchive> query = archives
                 .SelectMany(x => x.TimeframeArchives.Select(x => x))
                 .Select(x => new TimeframeArchive {
                     Id = x.Id,
