@@ -92,7 +92,7 @@ namespace SelteRia.Business.Timetabling
         }
 
 		/// <summary>
-		/// Classes are looked up by ID across any file. Recycled classes are not filtered out here.
+		/// Classes are looked up by ID across any file. Recycled classes are left out when notRecycled is true.
 		/// </summary>
 		public static async Task<IEnumerable<TT_Class>> GetTT_Class_List(long[] classIds, bool notRecycled, int requestorId)
         {
@@ -103,7 +103,7 @@ namespace SelteRia.Business.Timetabling
 			using (TDSContext db = new TDSContext())
 			{
 				var classes = await db.TT_Classes
-					.Where(a => classIds.Contains(a.ID))
+					.Where(a => classIds.Contains(a.ID) && (!notRecycled || !a.RecycledOn.HasValue))
 					.ToArrayAsync();
 
 				var classStudents = await db.TT_ClassStudents
