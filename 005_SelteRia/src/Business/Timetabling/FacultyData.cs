@@ -121,7 +121,7 @@ namespace SelteRia.Business.Timetabling
                         // missing code is looked up first and only then rejected. Recycled
                         // faculties are ignored here, so a code held only by a recycled faculty in
                         // the same file can be reused.
-                        if (await db.TT_Faculties.Where(a => a.Faculty.Code == item.Code && a.TT_FileID == fileId && !a.RecycledOn.HasValue).AnyAsync())
+                        if (result.Any(r => r.Code == item.Code) || await db.TT_Faculties.Where(a => a.Faculty.Code == item.Code && a.TT_FileID == fileId && !a.RecycledOn.HasValue).AnyAsync())
                         {
                             throw new InvalidInputException("The given code is currently in use by another faculty, please enter a unique name.");
                         }
