@@ -539,6 +539,7 @@ namespace SelteRia.Business.Timetabling
                 }
 				catch(Exception)
 				{
+					throw;
 				}
             }
 
