@@ -130,7 +130,7 @@ namespace SelteRia.Business.Timetabling
                         {
                             throw new InvalidInputException("An existing meeting cannot be added, it must be updated");
                         }
-                        if (await db.TT_Meetings.AnyAsync(a => a.Code.Equals(item.Code) && a.TT_FileID.Equals(fileId)))
+                        if (result.Any(a => a.Code == item.Code) || await db.TT_Meetings.AnyAsync(a => a.Code.Equals(item.Code) && a.TT_FileID.Equals(fileId)))
                         {
                             throw new InvalidInputException("The given code is currently in use by another meeting, please enter a unique code.");
                         }
@@ -295,9 +295,9 @@ namespace SelteRia.Business.Timetabling
                             });
                         }
                         // Teachers are removed by teacher ID, not by link ID. Any stored row whose
-                        // teacher is missing from the inbound list is deleted, including rows just
-                        // retargeted by the join above.
-                        db.TT_MeetingTeachers.RemoveRange(await db.TT_MeetingTeachers.Where(a => a.TT_MeetingID.Equals(item.ID) && !teacherIds.Contains(a.TT_TeacherID)).ToArrayAsync());
+                        // teacher, as set by the join above, is missing from the inbound list is
+                        // deleted.
+                        db.TT_MeetingTeachers.RemoveRange(existingTeachers.Where(a => !teacherIds.Contains(a.TT_TeacherID)).ToArray());
                         var instanceIds = item.Instances.Select(a => a.PeriodID).ToArray();
                         TT_MeetingInstance[] existingInstances = await db.TT_MeetingInstances
                             .Where(a => a.TT_MeetingID.Equals(item.ID)).ToArrayAsync();
@@ -326,7 +326,7 @@ namespace SelteRia.Business.Timetabling
                         }
                         // Instances are removed by period ID. A stored instance survives only if
                         // some inbound instance uses the same period, whatever its room or link.
-                        db.TT_MeetingInstances.RemoveRange(await db.TT_MeetingInstances.Where(a => a.TT_MeetingID.Equals(item.ID) && !instanceIds.Contains(a.TT_PeriodID)).ToArrayAsync());
+                        db.TT_MeetingInstances.RemoveRange(existingInstances.Where(a => !instanceIds.Contains(a.TT_PeriodID)).ToArray());
                         var unavailableIds = item.Unavailables.Select(a => a.PeriodID).ToArray();
                         TT_MeetingUnavailable[] existingUnavailables = await db.TT_MeetingUnavailables
                             .Where(a => a.TT_MeetingID.Equals(item.ID)).ToArrayAsync();
