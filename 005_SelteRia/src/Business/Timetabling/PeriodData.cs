@@ -110,7 +110,7 @@ namespace SelteRia.Business.Timetabling
                         // through UpdateTT_Periods instead.
                         if (item.ID > 0) throw new InvalidInputException("An existing period cannot be added, it must be updated");
                         //name validation
-                        if (await db.TT_Periods.Where(a => a.Code == item.Code && a.TT_DayID == item.DayID).AnyAsync())
+                        if (result.Any(a => a.Code == item.Code && a.DayID == item.DayID) || await db.TT_Periods.Where(a => a.Code == item.Code && a.TT_DayID == item.DayID).AnyAsync())
                             throw new InvalidInputException("The given code is currently in use by another period, please enter a unique name.");
 
                         if (item.Code is null || item.Code.Length == 0) throw new InvalidInputException("Periods must have a code");
