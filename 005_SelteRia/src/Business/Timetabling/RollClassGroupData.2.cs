@@ -63,6 +63,8 @@ namespace SelteRia.Business.Timetabling
             using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
                 var item = await db.TT_RollClassGroups
+                    .Include(a => a.TT_RollClassGroupAllocations)
+                    .Include(a => a.TT_RollClassGroupUnavailables)
                     .Where(p => p.ID.Equals(itemId)).FirstOrDefaultAsync();
 
                 if (item != null)
