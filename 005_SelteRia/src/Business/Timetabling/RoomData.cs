@@ -222,8 +222,8 @@ namespace SelteRia.Business.Timetabling
                         }
 
                         // A non-empty message causes a skip only during an import, which means a
-                        // consumption id and a logger were both passed. Otherwise the item goes on
-                        // to be added.
+                        // consumption id and a logger were both passed. Otherwise an exception is
+                        // thrown, and only a valid item goes on to be added.
                         if (!string.IsNullOrEmpty(exceptionMessage)
                             && consumptionId.HasValue
                             && errorLogger != null)
@@ -236,6 +236,10 @@ namespace SelteRia.Business.Timetabling
                             // Skipped items are never attached to the context and never appear in
                             // the response.
                             continue;
+                        }
+                        else if (!string.IsNullOrEmpty(exceptionMessage))
+                        {
+                            throw new Exception(exceptionMessage.Trim());
                         }
                         else
                         {
@@ -388,6 +392,10 @@ namespace SelteRia.Business.Timetabling
                                 $"LISS Provider: ({CallContext.GetData("dbName")}) " +
                                 $"{consumptionId.Value}, " +
                                 $"Message: Room with id = {item.ID} was skipped due to {exceptionMessage.Trim()}");
+                        }
+                        else if (!string.IsNullOrEmpty(exceptionMessage))
+                        {
+                            throw new Exception(exceptionMessage.Trim());
                         }
                         else
                         {
