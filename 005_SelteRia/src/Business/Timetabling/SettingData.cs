@@ -165,8 +165,9 @@ namespace SelteRia.Business.Timetabling
 
                         // Access is checked both for the file IDs the caller sent and for the file
                         // the stored row belongs to, so moving a setting needs access to both.
-                        if (dItem != null)
-                            await DataAccessSecurity.CheckTTFileAccess(new[] { dItem.TT_FileID }, requestorId);
+                        if (dItem == null)
+                            throw new Exception("The setting to update does not exist");
+                        await DataAccessSecurity.CheckTTFileAccess(new[] { dItem.TT_FileID }, requestorId);
 
                         // Same site-count cap as when adding: a value above 4 is rejected.
                         if (item.Type == TT_SettingType.NoOfSites)
