@@ -221,7 +221,7 @@ namespace SelteRia.Business.Timetabling
                         outData.Add(data);
                     }
 
-                    await Log.MultiLog(Log.Operation.Add, Log.DataType.TTStudent, null, null, "StudentID", null, "{FirstName} {LastName}", "Code", "Code", result.ToArray(), requestorId, schoolId, db);
+                    await Log.MultiLog(Log.Operation.Add, Log.DataType.TTStudent, null, null, "StudentID", null, "{FirstName} {LastName}", "Code", "Code", items.ToArray(), requestorId, schoolId, db);
 
                     await db.SaveChangesAsync();
 
