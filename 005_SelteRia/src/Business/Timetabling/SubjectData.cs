@@ -95,14 +95,14 @@ namespace SelteRia.Business.Timetabling
                         Subject = tt_Subject,
                         Class = tt_Class
                     })
-                .GroupJoin(db.TT_TeacherUnscheduledDuties,
+                .Join(db.TT_TeacherUnscheduledDuties,
                     subject => subject.Class.ID,
                     duty => duty.TT_ClassID,
                     (subject, duty) => new
                     {
                         Subject = subject.Subject,
                         Class = subject.Class,
-                        Duty = duty.SingleOrDefault()
+                        Duty = duty
                     })
                 .ToArrayAsync();
 
@@ -301,8 +301,6 @@ namespace SelteRia.Business.Timetabling
                     }
                 }
 
-                await Log.MultiLog(Log.Operation.Add, Log.DataType.TTSubject, null, null, "SubjectID", null, "{Name}", "Code", "Code", output.ToArray(), requestorId, schoolId, db);
-
                 await db.SaveChangesAsync();
 
                 int index = 1;
@@ -322,6 +320,8 @@ namespace SelteRia.Business.Timetabling
                 {
                     item.RefreshIDs();
                 }
+
+                await Log.MultiLog(Log.Operation.Add, Log.DataType.TTSubject, null, null, "SubjectID", null, "{Name}", "Code", "Code", output.ToArray(), requestorId, schoolId);
             }
 
             return output;
