@@ -409,7 +409,7 @@ namespace SelteRia.Business.Timetabling
                         if (item.LastName?.Length > 80) exceptionMessage += $" Teacher last names may only be up to 80 characters long";
 
                         // Items are skipped only when both consumptionId and errorLogger are set;
-                        // otherwise the message is not used and the item continues to be added.
+                        // otherwise the message is thrown and nothing is added.
                         if (!string.IsNullOrEmpty(exceptionMessage))
                         {
                             if (consumptionId != null && errorLogger != null)
@@ -418,6 +418,10 @@ namespace SelteRia.Business.Timetabling
                                 errorLogger.LogWarning($"SIF Provider: ({CallContext.GetData("dbName")}) {consumptionId.Value}, Message: Teacher was skipped due to {exceptionMessage.Trim()}");
 
                                 continue;
+                            }
+                            else
+                            {
+                                throw new Exception(exceptionMessage.Trim());
                             }
                         }
 
@@ -498,7 +502,7 @@ namespace SelteRia.Business.Timetabling
                     // so it is stored in the same save as the new teachers.
                     await Log.MultiLog(Log.Operation.Add, Log.DataType.TTTeacher, null, null,
                         "TeacherID", null, "{FirstName} {LastName}", "Code", "Code",
-                        result.ToArray(), requestorId, schoolId, db);
+                        items.Where(p => !invalidItems.Contains(p)).ToArray(), requestorId, schoolId, db);
                     await db.SaveChangesAsync();
 
                     // Renumbers every teacher in the file to 1..n by current order. Example:
@@ -582,6 +586,10 @@ namespace SelteRia.Business.Timetabling
                                 errorLogger.LogWarning($"SIF Provider: ({CallContext.GetData("dbName")}) {consumptionId.Value}, Message: eacher with id = {item.ID} was skipped due to {exceptionMessage.Trim()}");
 
                                 continue;
+                            }
+                            else
+                            {
+                                throw new Exception(exceptionMessage.Trim());
                             }
                         }
 
