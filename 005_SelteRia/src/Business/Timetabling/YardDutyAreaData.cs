@@ -127,10 +127,10 @@ namespace SelteRia.Business.Timetabling
                         if (item.ID > 0)
                             throw new InvalidInputException("An existing yard duty area cannot be added, it must be updated");
 
-                        // This uniqueness query reads only saved rows, so two items in one batch
-                        // that share a code are not caught here. It runs before the null and
+                        // This uniqueness check reads saved rows and the items added earlier in
+                        // this batch. It runs before the null and
                         // length checks below.
-                        if (await db.TT_YardDutyAreas.Where(a => a.Code == item.Code && a.TT_FileID == fileId).AnyAsync())
+                        if (await db.TT_YardDutyAreas.Where(a => a.Code == item.Code && a.TT_FileID == fileId).AnyAsync() || result.Any(r => r.Code == item.Code))
                             throw new InvalidInputException("The given code is currently in use by another yard duty area, please enter a unique name.");
 
                         if (item.Code == null || item.Code.Length == 0)
