@@ -106,7 +106,7 @@ public class YearLevelData
                     throw new InvalidInputException("An existing year level cannot be added, it must be updated");
                 }
                 //validate unique key
-                if (db.TT_YearLevels.Where(a => a.Code == item.Code && a.TT_FileID == fileId).Any())
+                if (db.TT_YearLevels.Where(a => a.Code == item.Code && a.TT_FileID == fileId).Any() || result.Any(r => r.Code == item.Code))
                 {
                     throw new InvalidInputException("The given code is currently in use by another year level, please enter a unique name.");
                 }
