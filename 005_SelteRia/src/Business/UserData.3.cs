@@ -21,9 +21,9 @@ namespace SelteRia.Business
                     .Include(a => a.Person)
                     .ThenInclude(a => a.PersonEmailAddresses)
                     .ThenInclude(a => a.EmailAddress)
-                    .Where(a => a.Person.PersonEmailAddresses.Any(b => b.EmailAddress.Address == emailAddress)).Select(a => a.UserID)
+                    .Where(a => a.Person.PersonEmailAddresses.Any(b => b.EmailAddress.Address == emailAddress)).Select(a => (long?)a.UserID)
                     .FirstOrDefaultAsync();
-                // UserID is nullable here, so FirstOrDefaultAsync yields null when no address
+                // UserID is selected as nullable, so FirstOrDefaultAsync yields null when no address
                 // matches; the result is then null instead of a lookup of id zero.
                 return userId != null ? await GetUser((int) userId, requestorId) : null;
             }
@@ -35,7 +35,7 @@ namespace SelteRia.Business
             {
                 // The person must belong to the given school; a user whose person has no matching
                 // school link gives null.
-                var userId = await ctx.Users.Include(a => a.Person).ThenInclude(a => a.PersonEmailAddresses).ThenInclude(a => a.EmailAddress).Include(a => a.Person).ThenInclude(a => a.SchoolPeople).Where(a => a.Person.SchoolPeople.Any(b => b.SchoolID == schoolId) && a.Person.ID == personId).Select(a => a.UserID).FirstOrDefaultAsync();
+                var userId = await ctx.Users.Include(a => a.Person).ThenInclude(a => a.PersonEmailAddresses).ThenInclude(a => a.EmailAddress).Include(a => a.Person).ThenInclude(a => a.SchoolPeople).Where(a => a.Person.SchoolPeople.Any(b => b.SchoolID == schoolId) && a.Person.ID == personId).Select(a => (long?)a.UserID).FirstOrDefaultAsync();
                 return userId != null ? await GetUser((int)userId, requestorId) : null;
             }
         }
