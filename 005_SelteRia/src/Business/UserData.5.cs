@@ -267,6 +267,7 @@ namespace SelteRia.Business
                         // counted as updates, even when they were merged from another person.
                         IEnumerable<Model.Teacher> existingTeacherOverlap = allTeachers.Where(a => a.Code == user.TeacherCode);
                         IEnumerable<Model.Student> existingStudentOverlap = allStudents.Where(a => a.Code == user.StudentCode);
+                        bool updatesInThisSchool = existingUser.Schools.Contains(schoolId) || (user.ID == 0x0 && !existingUser.Schools.Any());
                         int existingTeacherOverlapCount = existingTeacherOverlap.Count();
                         udpTeacherCount += existingTeacherOverlapCount;
                         if (existingTeacherOverlapCount > 0)
@@ -277,7 +278,7 @@ namespace SelteRia.Business
                                 // A code already owned by a different person is merged into this
                                 // user's person before the user update runs, so the later
                                 // UpdateUsers call sees a single person holding the code.
-                                if (teacher.PersonID != existingUser.PersonID)
+                                if (updatesInThisSchool && teacher.PersonID != existingUser.PersonID)
                                 {
                                     // teacher code + teacher data belong to another person, we need to merge it into this user's person
                                     await TeacherData.MergeTeacherIntoPerson(teacher.ID, existingUser.PersonID, requestorId);
@@ -298,7 +299,7 @@ namespace SelteRia.Business
                             // we need to make sure students aren't overlapping into person/user
                             foreach (Model.Student student in existingStudentOverlap)
                             {
-                                if (student.PersonID != existingUser.PersonID)
+                                if (updatesInThisSchool && student.PersonID != existingUser.PersonID)
                                 {
                                     // student code + student data belong to another person, we need to merge it into this user's person
                                     await StudentData.MergeStudentIntoPerson((int)student.ID, existingUser.PersonID, requestorId);
