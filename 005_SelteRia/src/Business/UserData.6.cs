@@ -77,7 +77,9 @@ namespace SelteRia.Business
             {
                 List<User> teachers = await GraphData.GetAzureADUsers(mappingConfig.AccessToken, mappingConfig.Teacher.UserGroupId, mappingConfig, User.UserType.Teacher, requestorId);
 
-                result = await ImportUsers(teachers, schoolId, User.UserType.Teacher, requestorId);
+                NORLAVEX_ImportLog tResult = await ImportUsers(teachers, schoolId, User.UserType.Teacher, requestorId);
+                result.UpsertCounts.AddRange(tResult.UpsertCounts);
+                result.SkippedItems.AddRange(tResult.SkippedItems);
             }
 
             if (mappingConfig.ImportStudents)
@@ -215,6 +217,8 @@ namespace SelteRia.Business
                     }
                     catch (Exception)
                     {
+                        foreach (var entry in db.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToArray())
+                            entry.State = entry.State == EntityState.Added ? EntityState.Detached : EntityState.Unchanged;
                         Trace.TraceError($"Password not generated for user {pass.UserID}");
                     }
                     
