@@ -53,14 +53,14 @@ namespace SelteRia.Business
                 var userSetUserIds = userSetDetails.Select(c => c.ID).ToArray();
 
                 // Finds memberships in other pending sets of the same school that contain any of
-                // these users. Every membership of a matching set is removed, not only those of
-                // the overlapping users, so each such set is emptied.
+                // these users. Only the memberships of the overlapping users are removed from each
+                // such set.
                 var requestOverlap = await ctx.UserSets
                     .Include(a => a.UserSetMemberships)
                     .Where(a => a.SchoolID == userSetRecord.SchoolID &&
                            a.SetID != userSetRecord.SetID &&
                            a.UserSetMemberships.Any(b => userSetUserIds.Contains(b.UserID)))
-                    .SelectMany(a => a.UserSetMemberships)
+                    .SelectMany(a => a.UserSetMemberships.Where(b => userSetUserIds.Contains(b.UserID)))
                     .ToArrayAsync();
 
                 if (requestOverlap.Any())
