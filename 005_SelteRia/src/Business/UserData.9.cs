@@ -42,13 +42,16 @@ namespace SelteRia.Business
                 .Include(a => a.Person).ThenInclude(a => a.Students).ThenInclude(a => a.SchoolStudents)
                 .Include(a => a.Person).ThenInclude(a => a.Teachers).ThenInclude(a => a.SchoolTeachers)
                 .Include(a => a.UserRole_Memberships)
+                .Include(a => a.UserSystemAccessUsers)
+                .Include(a => a.UserGroupMembershipUsers)
+                .Include(a => a.UserSessions)
                 .Where(a => userIds.Contains(a.UserID)).ToArrayAsync();
 
             // This takes every user of each loaded person, not only the requested ones, so the
             // auth accounts fetched below cover all of them.
             var allUserIds = users.SelectMany(a => a.Person.Users).Select(a => (long)a.UserID);
 
-            var authUsers = await context.Users.Include(a => a.Schools).Where(a => allUserIds.Contains(a.UserID)).ToArrayAsync();
+            var authUsers = await context.Users.Include(a => a.Schools).Include(a => a.UserSessions).Where(a => allUserIds.Contains(a.UserID)).ToArrayAsync();
 
             foreach (User item in users)
             {
