@@ -68,7 +68,7 @@ namespace SelteRia.Business
             {
                 result = (from m in db.UserRole_Memberships
                           join r in db.UserRoles on m.UserRoleID equals r.ID
-                          where m.UserID == userId
+                          where m.UserID == userId && (r.SchoolID == schoolId || r.SchoolID == 0)
                           select new UserRole
                           {
                               ID = m.UserRoleID,
@@ -83,6 +83,7 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             using (var db = new TDSContext())
             {
+                if (!db.Users.Any(u => u.UserID == userId && u.Person.SchoolPeople.Any(c => c.SchoolID == schoolId))) throw new UnauthorizedAccessException("You do not have permission to modify this user's role memberships");
                 var role = db.UserRoles.FirstOrDefault(r => r.Name == roleName && (r.SchoolID == schoolId || r.SchoolID == 0));
                 if (role == null) throw new InvalidInputException("UserRole '" + roleName + "' not exists");
                 await CheckRoleAccess(new UserRole { ID = role.ID, Name = role.Name }, requestorId, db);
@@ -101,7 +102,7 @@ namespace SelteRia.Business
             //Check License
             var minLicenceCount = db.ProductSubscriptions.Where(a => a.SchoolID == schoolId && role.Apps.Contains(a.ClientSystemID)).Select(a => a.LicenceCount).Min();
             if (minLicenceCount.HasValue && role.Users.Count() > minLicenceCount.Value) throw new InvalidInputException("Assigning this role would exceed your licensed number of users");
-            var inactiveUsers = db.Users.Where(a => role.Users.Contains(a.UserID) && a.IsDeleted).Select(a => a.UserID).ToArray();
+            var inactiveUsers = db.Users.Where(a => role.Users.Contains(a.UserID) && (a.IsDeleted || !a.Person.SchoolPeople.Any(c => c.SchoolID == schoolId))).Select(a => a.UserID).ToArray();
             role.Users = role.Users.Where(a => !inactiveUsers.Contains(a)).ToList();
             var memberships = db.UserRole_Memberships.Where(a => a.User.Person.SchoolPeople.Any(c => c.SchoolID == schoolId) && a.UserRoleID == role.ID).ToArray();
             var allMembers = db.UserRole_Memberships.Where(a => a.UserRoleID == role.ID).ToArray();
