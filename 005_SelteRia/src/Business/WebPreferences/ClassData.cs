@@ -203,17 +203,17 @@ namespace SelteRia.Business.WebPreferences
 					// Only students not already restricted are added, and the next step removes
 					// those no longer listed, so afterwards the stored restrictions match
 					// item.RestrictedStudents exactly.
-					var restrictedStudents = item.RestrictedStudents
+					var restrictedStudents = item.RestrictedStudents?
 						.Where(a => !existingRestricts.Select(b => b.WP_StudentID).Contains(a))
-						.Select(a => new WP_RestrictedClass() { WP_ClassID = dbData.ID, WP_StudentID = a });
+						.Select(a => new WP_RestrictedClass() { WP_ClassID = dbData.ID, WP_StudentID = a }) ?? Array.Empty<WP_RestrictedClass>();
 					if (restrictedStudents.Any()) db.WP_RestrictedClasses.AddRange(restrictedStudents);
 
 					//in case deletion was present	
-					db.WP_RestrictedClasses.RemoveRange(existingRestricts.Where(a => !item.RestrictedStudents.Contains(a.WP_StudentID)));
+					db.WP_RestrictedClasses.RemoveRange(existingRestricts.Where(a => !(item.RestrictedStudents?.Contains(a.WP_StudentID) ?? false)));
 
 					// The returned restrictions are rebuilt from the requested student list rather
 					// than read back from the database.
-					result.Add(new WP_Class(dbData, item.RestrictedStudents.Select(a => new WP_RestrictedClass() { WP_ClassID = dbData.ID, WP_StudentID = a })));
+					result.Add(new WP_Class(dbData, item.RestrictedStudents?.Select(a => new WP_RestrictedClass() { WP_ClassID = dbData.ID, WP_StudentID = a }) ?? Array.Empty<WP_RestrictedClass>()));
 				}
 				// Edit logs go through the same context before saving, so they are stored together
 				// with the changes.
