@@ -240,28 +240,28 @@ namespace SelteRia.Business.WebPreferences
 
             // Adds only subject IDs not already linked, so an unchanged subject keeps its existing
             // row. The query is deferred and is evaluated again by Any and AddRange.
-            var restrictedSubjects = item.SubjectIDs
+            var restrictedSubjects = item.SubjectIDs?
               .Where(a => !existingSubjects.Select(b => b.WP_SubjectID).Contains(a))
               .Select(a => new WP_ConstraintSubject()
               {
                 WP_ConstraintID = dbData.ID,
                 WP_SubjectID = a
-              });
+              }) ?? new WP_ConstraintSubject[] { };
 
             if (restrictedSubjects.Any())
               db.WP_ConstraintSubjects.AddRange(restrictedSubjects);
 
 
             // Remove what wasn't included
-            db.WP_ConstraintSubjects.RemoveRange(existingSubjects.Where(a => !item.SubjectIDs.Contains(a.WP_SubjectID)));
+            db.WP_ConstraintSubjects.RemoveRange(existingSubjects.Where(a => item.SubjectIDs?.Contains(a.WP_SubjectID) != true));
 
             // The returned subject list is built from the request rather than reread from the
             // database.
-            result.Add(new WP_Constraint(dbData, item.SubjectIDs.Select(a => new WP_ConstraintSubject()
+            result.Add(new WP_Constraint(dbData, item.SubjectIDs?.Select(a => new WP_ConstraintSubject()
             {
               WP_ConstraintID = dbData.ID,
               WP_SubjectID = a
-            })));
+            }) ?? new WP_ConstraintSubject[] { }));
           }
 
           await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.WPConstraint, null, default,
