@@ -120,11 +120,12 @@ namespace SelteRia.Business.WebPreferences
                 foreach (var item in subjectData)
                 {
                     // Subjects are matched by Code only. A subject code that repeats in the file
-                    // and is not yet in the dataset is added once per row, because addSubjects is
-                    // not checked for the code.
+                    // and is not yet in the dataset is added once, from its first row.
                     var nSubject = subjects.FirstOrDefault(a => a.Code == item.Code);
                     if (nSubject == null)
                     {
+                        if (addSubjects.Any(a => a.Code == item.Code))
+                            continue;
                         nSubject = new Subject()
                         {
                             Code = item.Code,
@@ -228,9 +229,9 @@ namespace SelteRia.Business.WebPreferences
                     if (nStudent == null)
                     {
                         // Duplicate student codes in the file produce only one new student. For a
-                        // repeated code nStudent stays null, and the unit block below would then
-                        // dereference null.
-                        if (!addStudents.Any(a => a.Code == item.Code))
+                        // repeated code the student already queued for adding is reused.
+                        nStudent = addStudents.FirstOrDefault(a => a.Code == item.Code);
+                        if (nStudent == null)
                         {
                             nStudent = new Student()
                             {
@@ -384,9 +385,9 @@ namespace SelteRia.Business.WebPreferences
             }
 
             // Completed subjects are only imported when options are given, both students and
-            // subjects are selected, and ImportCompletedSubjects is false. A null options value
+            // subjects are selected, and ImportCompletedSubjects is true. A null options value
             // skips this block and handles preferences later instead.
-            if (options != null && options.Students && options.Subjects && !options.ImportCompletedSubjects)
+            if (options != null && options.Students && options.Subjects && options.ImportCompletedSubjects)
             {
                 var updSubjects = new List<WP_Subject>();
                 var updStudents = new List<WP_Student>();
