@@ -204,10 +204,6 @@ public class GroupData
 					}
 				}
 
-				// At this point result is still empty, because it is only filled after the saves
-				// below, so this call receives no items.
-				await Log.MultiLog(Log.Operation.Add, Log.DataType.WPGroup, null, null, "ID", null, "{ID}", "ID", "ID", result.ToArray(), requestorId, schoolId, db);
-
 				// This first save is needed so the new rows get their IDs and appear in the
 				// renumbering query that follows.
 				await db.SaveChangesAsync();
@@ -236,6 +232,11 @@ public class GroupData
 				{
 					item.RefreshIDs();
 				}
+
+				// The log is written once result holds the saved groups, and is persisted through
+				// the same context.
+				await Log.MultiLog(Log.Operation.Add, Log.DataType.WPGroup, null, null, "ID", null, "{ID}", "ID", "ID", result.ToArray(), requestorId, schoolId, db);
+				await db.SaveChangesAsync();
 			}
 		}
 
