@@ -75,7 +75,9 @@ namespace SelteRia.Business.WebPreferences
 
         public static async Task<WP_Line?> AddWP_Line(int schoolId, string code, int fileId, int requestorId)
         {
-            return await AddWP_Line(GetNewWP_Line(schoolId, code, requestorId), fileId, schoolId, requestorId);
+            WP_Line item = GetNewWP_Line(fileId, code, requestorId);
+            item.Name = "{NewName}";
+            return await AddWP_Line(item, fileId, schoolId, requestorId);
         }
 
         public static async Task<WP_Line?> AddWP_Line(WP_Line item, int fileId, int schoolId, int requestorId)
