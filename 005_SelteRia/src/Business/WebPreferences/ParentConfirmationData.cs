@@ -127,7 +127,7 @@ namespace SelteRia.Business.WebPreferences
 
                     foreach (WP_ParentConfirmation item in items)
                     {
-                        if (item.ReceiptID > 0)
+                        if (db.WP_ParentConfirmations.Any(a => a.ResponseID.Equals(item.ResponseID)))
                         {
                             throw new InvalidInputException("An existing parent confirmation cannot be added, it must be updated");
                         }
@@ -136,7 +136,7 @@ namespace SelteRia.Business.WebPreferences
                         db.WP_ParentConfirmations.Add(data);  
                     }
 
-                    await Log.MultiLog(Log.Operation.Add, Log.DataType.WPParentConfirmation, null, null, "ResponseID", null, "{ResponseID}", null, result.ToArray(), requestorId, db);
+                    await Log.MultiLog(Log.Operation.Add, Log.DataType.WPParentConfirmation, null, null, "ResponseID", null, "{ResponseID}", null, items.ToArray(), requestorId, db);
                     await db.SaveChangesAsync();
 
                     int index = 1;
@@ -182,6 +182,10 @@ namespace SelteRia.Business.WebPreferences
                     foreach (WP_ParentConfirmation item in items)
                     {
                         DBData.Primary.Model.WP_ParentConfirmation dbData = db.WP_ParentConfirmations.Where(a => a.ResponseID.Equals(item.ResponseID)).FirstOrDefault();
+                        if (dbData.WP_ReceiptID != item.ReceiptID)
+                        {
+                            throw new InvalidInputException("Parent confirmation does not belong to the given receipt");
+                        }
                         
                        
                         if (db.WP_ParentConfirmations.Where(a => a.WP_ReceiptID == item.ReceiptID && a.ContactID ==dbData.ContactID).Count() > 1)
