@@ -191,6 +191,7 @@ namespace SelteRia.Business.WebPreferences
 
 					await db.SaveChangesAsync();
 
+					result.Clear();
 					foreach (var item in items)
 					{
 						result.Add(new WP_Stream(item.Data));
