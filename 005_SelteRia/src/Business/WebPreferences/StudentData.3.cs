@@ -325,9 +325,9 @@ namespace SelteRia.Business.WebPreferences
                     if (existingStudent == null)
                         throw new Exception("Element does not exist");
 
-                    // Each student gets one adjustment object. Every changed attribute below
-                    // writes into this same object and adds it to the list again.
-                    var adjustment = new DBData.Primary.Model.WP_Adjustment()
+                    // Each changed attribute below gets its own adjustment object, built from the
+                    // same base values for this student, and adds it to the list.
+                    Func<DBData.Primary.Model.WP_Adjustment> newAdjustment = () => new DBData.Primary.Model.WP_Adjustment()
                     {
                         IsUndone = false,
                         PreferenceChangeBatchID = location.ID,
@@ -348,6 +348,7 @@ namespace SelteRia.Business.WebPreferences
                     // differences.
                     if(existingStudent.YearLevel != updateItem.YearLevel)
                     {
+                        var adjustment = newAdjustment();
                         adjustment.AdjustedFrom = (int)WP_Adjustment.eStudentAttribute.YearLevel;
                         adjustment.AdjustedFromString = existingStudent.YearLevel;
                         adjustment.AdjustedToString = updateItem.YearLevel;
@@ -355,6 +356,7 @@ namespace SelteRia.Business.WebPreferences
                     }
                     if (existingStudent.House != updateItem.House)
                     {
+                        var adjustment = newAdjustment();
                         adjustment.AdjustedFrom = (int)WP_Adjustment.eStudentAttribute.House;
                         adjustment.AdjustedFromString = existingStudent.House;
                         adjustment.AdjustedToString = updateItem.House;
@@ -362,6 +364,7 @@ namespace SelteRia.Business.WebPreferences
                     }
                     if (existingStudent.HomeGroup != updateItem.HomeGroup)
                     {
+                        var adjustment = newAdjustment();
                         adjustment.AdjustedFrom = (int)WP_Adjustment.eStudentAttribute.Homegroup;
                         adjustment.AdjustedFromString = existingStudent.HomeGroup;
                         adjustment.AdjustedToString = updateItem.HomeGroup;
@@ -369,6 +372,7 @@ namespace SelteRia.Business.WebPreferences
                     }
                     if (existingStudent.RollClass != updateItem.RollClass)
                     {
+                        var adjustment = newAdjustment();
                         adjustment.AdjustedFrom = (int)WP_Adjustment.eStudentAttribute.RollClass;
                         adjustment.AdjustedFromString = existingStudent.RollClass;
                         adjustment.AdjustedToString = updateItem.RollClass;
@@ -376,6 +380,7 @@ namespace SelteRia.Business.WebPreferences
                     }
                     if (existingStudent.UnitCutoff != updateItem.UnitCutoff)
                     {
+                        var adjustment = newAdjustment();
                         adjustment.AdjustedFrom = (int)WP_Adjustment.eStudentAttribute.UnitCutoff;
                         adjustment.AdjustedFromInt = existingStudent.UnitCutoff;
                         adjustment.AdjustedToInt = updateItem.UnitCutoff;
@@ -383,6 +388,7 @@ namespace SelteRia.Business.WebPreferences
                     }  
                     if (existingStudent.Exempt != updateItem.Exempt)
                     {
+                        var adjustment = newAdjustment();
                         adjustment.AdjustedFrom = (int)WP_Adjustment.eStudentAttribute.Exempt;
                         adjustment.AdjustedFromBool = existingStudent.Exempt;
                         adjustment.AdjustedToBool = updateItem.Exempt;
@@ -422,26 +428,26 @@ namespace SelteRia.Business.WebPreferences
                         {
                             // Otherwise the rows are compared per attribute. When the stored "to"
                             // value equals the new "from" value, the new change continues the
-                            // earlier one, and only AdjustedTo is carried forward. When they
+                            // earlier one, and the new target value is carried forward. When they
                             // differ, the stored row's AdjustmentType is set to Delete.
                             if (matchingAdjustment.AdjustedFrom == (int)WP_Adjustment.eStudentAttribute.YearLevel)
                             {
                                 if (matchingAdjustment.AdjustedToString == adjustmentItem.AdjustedFromString)
-                                    matchingAdjustment.AdjustedTo = adjustmentItem.AdjustedTo;
+                                { matchingAdjustment.AdjustedTo = adjustmentItem.AdjustedTo; matchingAdjustment.AdjustedToString = adjustmentItem.AdjustedToString; }
                                 else
                                     matchingAdjustment.AdjustmentType = (int)WP_Adjustment.eAdjustmentType.Delete;
                             }
                             else if (matchingAdjustment.AdjustedFrom == (int)WP_Adjustment.eStudentAttribute.House)
                             {
                                 if (matchingAdjustment.AdjustedToString == adjustmentItem.AdjustedFromString)
-                                    matchingAdjustment.AdjustedTo = adjustmentItem.AdjustedTo;
+                                { matchingAdjustment.AdjustedTo = adjustmentItem.AdjustedTo; matchingAdjustment.AdjustedToString = adjustmentItem.AdjustedToString; }
                                 else
                                     matchingAdjustment.AdjustmentType = (int)WP_Adjustment.eAdjustmentType.Delete;
                             }
                             else if (matchingAdjustment.AdjustedFrom == (int)WP_Adjustment.eStudentAttribute.Homegroup)
                             {
                                 if (matchingAdjustment.AdjustedToString == adjustmentItem.AdjustedFromString)
-                                    matchingAdjustment.AdjustedTo = adjustmentItem.AdjustedTo;
+                                { matchingAdjustment.AdjustedTo = adjustmentItem.AdjustedTo; matchingAdjustment.AdjustedToString = adjustmentItem.AdjustedToString; }
                                 else
                                     matchingAdjustment.AdjustmentType = (int)WP_Adjustment.eAdjustmentType.Delete;
                             }
@@ -449,7 +455,7 @@ namespace SelteRia.Business.WebPreferences
                             {
 
                                 if (matchingAdjustment.AdjustedToString == adjustmentItem.AdjustedFromString)
-                                    matchingAdjustment.AdjustedTo = adjustmentItem.AdjustedTo;
+                                { matchingAdjustment.AdjustedTo = adjustmentItem.AdjustedTo; matchingAdjustment.AdjustedToString = adjustmentItem.AdjustedToString; }
                                 else
                                     matchingAdjustment.AdjustmentType = (int)WP_Adjustment.eAdjustmentType.Delete;
                             }
@@ -463,6 +469,7 @@ namespace SelteRia.Business.WebPreferences
                                 if (matchingAdjustment.AdjustedToInt == adjustmentItem.AdjustedFromInt)
                                 {
                                     matchingAdjustment.AdjustedTo = adjustmentItem.AdjustedTo;
+                                    matchingAdjustment.AdjustedToInt = adjustmentItem.AdjustedToInt;
                                 }
                                 else
                                     matchingAdjustment.AdjustmentType = (int)WP_Adjustment.eAdjustmentType.Delete;
@@ -472,15 +479,16 @@ namespace SelteRia.Business.WebPreferences
 
                                 // Same chaining rule, compared on the bool values.
                                 if (matchingAdjustment.AdjustedToBool == adjustmentItem.AdjustedFromBool)
-                                    matchingAdjustment.AdjustedTo = adjustmentItem.AdjustedTo;
+                                { matchingAdjustment.AdjustedTo = adjustmentItem.AdjustedTo; matchingAdjustment.AdjustedToBool = adjustmentItem.AdjustedToBool; }
                                 else
                                     matchingAdjustment.AdjustmentType = (int)WP_Adjustment.eAdjustmentType.Delete;
                             }
                         }
 
                         // A merged adjustment is taken out of the list, so the AddRange below
-                        // inserts only adjustments with no earlier match.
-                        adjustments.Remove(adjustmentItem);
+                        // inserts only adjustments that were not merged.
+                        if (matchingAdjustment.AdjustmentType != (int)WP_Adjustment.eAdjustmentType.Delete)
+                            adjustments.Remove(adjustmentItem);
                     }
                 }
                 
