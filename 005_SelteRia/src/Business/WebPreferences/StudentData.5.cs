@@ -128,7 +128,7 @@ namespace SelteRia.Business.WebPreferences
 						   (a, wps) => new { a.s, a.p, wps })
 					.SelectMany(
 						   x => db.WP_Receipts.Where(a => a.WP_StudentID == x.wps.ID).DefaultIfEmpty(),
-						   (a, r) => new { a.s, a.p, a.wps, r = r.NAME })
+						   (a, r) => new { a.s, a.p, a.wps, r })
 					.AsEnumerable()
 					.GroupBy(x => new { x.s, x.p, x.wps }, x => x.r)
 					.Select(q => new
@@ -141,7 +141,7 @@ namespace SelteRia.Business.WebPreferences
 						FirstName = q.Key.p.FirstName,
 						MiddleName = q.Key.p.MiddleName,
 						LastName = q.Key.p.LastName,
-						Submission = q.Any() ? "SUBMIT" : "YETSUBMIT"
+						Submission = q.Any(r => r != null) ? "SUBMIT" : "YETSUBMIT"
 					}).Where(x =>
 							(x.HomeGroup == homeGroupF.Value == homeGroupF.Like)
 							&& (x.House == houseF.Value == houseF.Like)
@@ -266,11 +266,22 @@ namespace SelteRia.Business.WebPreferences
 						var considered = existingReceipt.Key.WP_Preferences.Where(a => !preferenceIds.Contains((int)a.ID));
 						foreach (DBData.Primary.Model.WP_Preference preference in considered)
 						{
-							Model.WebPreferences.WP_Preference existingPref = existingReceipt.Value.Preferences.First(p => (int)p.Preference_ID == preference.Preference_ID);
+							Model.WebPreferences.WP_Preference existingPref = existingReceipt.Value.Preferences.First(p => p.ID == preference.ID);
+							preference.Preference_ID = (int)existingPref.Preference_ID;
 							preference.CourseOfferingID = (int)existingPref.CourseOfferingID;
 							preference.Rank = (int)existingPref.Rank;
 							preference.Update(requestorId);
 						}
+						db.WP_Preferences.AddRange(existingReceipt.Value.Preferences.Where(a => a.ID == 0).Select(a => new DBData.Primary.Model.WP_Preference()
+						{
+							Rank = (int)a.Rank,
+							Preference_ID = (int)a.Preference_ID,
+							WP_Receipt = existingReceipt.Key,
+							CreatedBy = requestorId,
+							EditedBy = requestorId,
+							CreatedOn = Now,
+							EditedOn = Now
+						}));
 						db.WP_Preferences.RemoveRange(db.WP_Preferences.Where(p => preferenceIds.Contains((int)p.ID)));
 					}
 					db.WP_Receipts.RemoveRange(db.WP_Receipts.Where(a => receiptIds.Contains((int)a.ID) && !rcptsToRemove.Select(b => (int)b.ID).Contains((int)a.ID)));
