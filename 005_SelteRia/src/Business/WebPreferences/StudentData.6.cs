@@ -301,10 +301,9 @@ namespace SelteRia.Business.WebPreferences
 							{
 								if (fileMode == WP_File.FileMode.CourseManager)
 								{
-									// Unlike the other lookups this one has no Include, so Subject
-									// may not be loaded and subjectCode can be null even when the
-									// subject exists.
-									var subjectCode = context.WP_Subjects.FirstOrDefault(a => (long?)a.ID == preference.SubjectID)?.Subject?.Code;
+									// Like the other lookups this one includes Subject so the code
+									// is available when the subject exists.
+									var subjectCode = context.WP_Subjects.Include(a => a.Subject).FirstOrDefault(a => (long?)a.ID == preference.SubjectID)?.Subject?.Code;
 									var classCode = context.WP_Classes.FirstOrDefault(a => (long?)a.ID == preference.ClassID)?.Code;
 
 									if (subjectCode != null || classCode != null)
