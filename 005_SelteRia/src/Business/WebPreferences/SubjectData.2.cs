@@ -102,10 +102,10 @@ namespace SelteRia.Business.WebPreferences
                         })
                     )
                     .ToArray();
-                // Rows here are kept unless the linked Subject is recycled, deleted or archived.
+                // Rows here are kept unless the row is recycled or its linked Subject is deleted or archived.
                 var subjects = await ctx.WP_Subjects
                     .Include(a => a.Subject)
-                    .Where(a => a.WP_FileID == fileId && !a.Subject.RecycledOn.HasValue && !a.Subject.IsDeleted && !a.Subject.IsArchived)
+                    .Where(a => a.WP_FileID == fileId && !a.RecycledOn.HasValue && !a.Subject.IsDeleted && !a.Subject.IsArchived)
                     .Where(filter == null ? (a => true) : filter.ToPredicate<Subject_WP>())
                     .Select(WP_Subject.Projection)
                     .ToArrayAsync();
