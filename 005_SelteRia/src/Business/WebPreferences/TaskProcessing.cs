@@ -108,6 +108,11 @@ namespace SelteRia.Business.WebPreferences
             string fileName = "Report.pdf";
 
             var file = await FileData.GetWP_File(fileId, userContext);
+            if (file == null)
+            {
+                _logger.LogInformation("Scheduled Task - file not found");
+                return;
+            }
             var school = await SchoolData.GetSchool(schoolId, userContext);
 
             // Same rule as in EmailAction: an empty filter string becomes null. Only reports 2, 5,
