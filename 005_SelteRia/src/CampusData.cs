@@ -71,8 +71,10 @@ namespace SelteRia
                     .ThenInclude(a => a.Children)
                     .FirstOrDefaultAsync(a => a.ID == campusId);
                 
-                // FirstOrDefaultAsync yields null for an unknown ID, so this line throws a
-                // NullReferenceException rather than returning null.
+                // FirstOrDefaultAsync yields null for an unknown ID, in which case null is
+                // returned.
+                if (campus == null)
+                    return null;
                 campus.Terms = campus.Terms.Where(a => a.Year >= DateTime.UtcNow.Year - 7).ToList();
                 TermDateData.SetTermGeography(campus.Terms);
                 return campus;
@@ -312,9 +314,11 @@ namespace SelteRia
 
                             foreach (var range in term.Ranges)
                             {
-                                var match = matchTerm.Ranges.FirstOrDefault(a => a.ID == range.ID);
+                                var match = matchTerm.Ranges.FirstOrDefault(a => a.ID == range.ID && range.ID > 0);
                                 if(match != null)
                                     TermDateData.UpdateRanges(range, match);
+                                else
+                                    matchTerm.Ranges.Add(range);
                             }
 
                             // ToArray copies the ranges so removing from the collection does not
