@@ -121,7 +121,7 @@ namespace SelteRia.Configuration
                 // Messy convert to string due to typecasting issue when comparing int/long
                 if (((DataRow) fieldSource).Table.Columns.Contains(fieldName))
                 {
-                    return (((DataRow) fieldSource)[fieldName]).ToString();
+                    return ((DataRow) fieldSource).IsNull(fieldName) ? null : (((DataRow) fieldSource)[fieldName]).ToString();
                 }
 
                 throw new Exception($"The indicated field {fieldName} was not found in the datasource");
