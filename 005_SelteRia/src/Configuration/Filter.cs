@@ -131,10 +131,10 @@ namespace SelteRia.Configuration
 							}
 							else
 							{
-								// The bracketed group replaces this whole call's result, so
-								// anything after its closing bracket at this level is not parsed
-								// here.
-								return ProcessFilter(ref index);
+								// The bracketed group becomes this call's result so far, and
+								// parsing resumes after its closing bracket.
+								retval = ProcessFilter(ref index);
+								continue;
 							}
 						}
 						else if (filter[index] == '[')
@@ -161,7 +161,7 @@ namespace SelteRia.Configuration
 				}
 				// A closing bracket ends this level and is consumed, so the caller resumes after
 				// it.
-				if (index < filter.Length && filter[index] == ')')
+				if (index < filter.Length && filter[index] == ')' && !isStringVariable && !isField)
 				{
 					index++;
 					break;
