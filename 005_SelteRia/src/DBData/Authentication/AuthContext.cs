@@ -112,8 +112,9 @@ namespace SelteRia.DBData.Authentication
         private async Task<T[]> execSPSelect<T>(string procName, params DbParameter[] parameters)
         {
             // Runs on a new context from the factory rather than this instance, and that context
-            // is not disposed here.
-            ProcedureResultSet resultSet = await (await GetContext()).MultipleResultStoredProcedure(procName, parameters, [typeof(T)]);
+            // is disposed when this call ends.
+            await using AuthContext context = await GetContext();
+            ProcedureResultSet resultSet = await context.MultipleResultStoredProcedure(procName, parameters, [typeof(T)]);
             return resultSet.GetResult<T>().ToArray();
         }
 
