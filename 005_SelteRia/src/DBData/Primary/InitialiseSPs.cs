@@ -141,8 +141,8 @@ public class InitialiseSPs
             double dbVersion = await GetDBVersion(database);
             processLog_item.Add("dbVersion_before", dbVersion.ToString());
             //first check if there are updates that need to be applied
-            var updates = assembly.GetManifestResourceNames().Where(a => a.StartsWith(@"SelteRia.DBData.Primary.Updates.V")).OrderBy(a => a);
-            // Updates are ordered by resource name as plain text, not numerically. An update is
+            var updates = assembly.GetManifestResourceNames().Where(a => a.StartsWith(@"SelteRia.DBData.Primary.Updates.V")).OrderBy(a => GetUpdateVersion(a)).ThenBy(a => a);
+            // Updates are ordered by their parsed version number. An update is
             // applied only when its parsed version is higher than the version read before the
             // loop, and the stored version is set after each one succeeds.
             foreach (var update in updates)
@@ -213,6 +213,13 @@ public class InitialiseSPs
             processLog?.Add(database, processLog_item);
         }
 
+    }
+
+    private static double GetUpdateVersion(string update)
+    {
+        List<string> segs = update.Replace(@"SelteRia.DBData.Primary.Updates.V", "").Replace(".sql", "").Split(@".").ToList();
+        segs.Remove(segs.Last());
+        return double.Parse(string.Join('.', segs).Replace("_", ""));
     }
 
     static string GetProcedureName(string procedure)
