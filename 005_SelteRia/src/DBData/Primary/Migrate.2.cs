@@ -48,8 +48,8 @@ namespace SelteRia.DBData.Primary
                     if (school.Database == primaryDatabase)
                     {
                         school.Database = dbName;
-                        await authContext.SaveChangesAsync();
                     }
+                    await authContext.SaveChangesAsync();
                     await transaction.CommitAsync();
                 }
                 catch (Exception ex)
@@ -68,7 +68,7 @@ namespace SelteRia.DBData.Primary
         /// <summary>
         /// Copies one school's data from primaryDatabase into dbName inside one transaction on the
         /// new database, logging each step, then points the school's sign-in record at dbName. If
-        /// any step throws, everything written to the new database is rolled back and the exception
+        /// any copy step throws, everything written to the new database is rolled back and the exception
         /// reaches the caller.
         /// </summary>
         public static async Task MigrateData(IEnumerable<int> userIds, string dbName, string primaryDatabase, int schoolId, ILogger logger)
@@ -92,14 +92,14 @@ namespace SelteRia.DBData.Primary
                     await MigrateArchive(contextPrimary, context);
                     logger.LogInformation("migrating running plans");
                     await MigrateRunningPlan(contextPrimary, context);
+                    logger.LogInformation("migrating periods");
+                    await MigratePeriods(contextPrimary, context);
                     logger.LogInformation("migrating teacher");
                     await MigrateTeacher(userIds, contextPrimary, context);
                     logger.LogInformation("migrating payroll and users");
                     await MigratePayroll(userIds, contextPrimary, context);
                     logger.LogInformation("migrating user notification");
                     await MigrateUserNotification(contextPrimary, context);
-                    logger.LogInformation("migrating periods");
-                    await MigratePeriods(contextPrimary, context);
                     logger.LogInformation("migrating one time periods");
                     await MigrateOneTimePeriods(contextPrimary, context);
                     logger.LogInformation("migrating year levels");
@@ -154,8 +154,6 @@ namespace SelteRia.DBData.Primary
                     await MigrateYardDutyArea(contextPrimary, context);
                     logger.LogInformation("migrating teacher yard duty unavailable");
                     await MigrateTeacherYardDutyUnavailable(contextPrimary, context);
-                    logger.LogInformation("migrating yard duty");
-                    await MigrateYardDuty(contextPrimary, context);
                     logger.LogInformation("migrating unscheduled duty");
                     await MigrateUnscheduledDuty(contextPrimary, context);
                     logger.LogInformation("migrating classes");
@@ -193,15 +191,6 @@ namespace SelteRia.DBData.Primary
                     logger.LogInformation("migrating absence file");
                     await MigrateAbsenceFiles(contextPrimary, context);
 
-                    // The switch goes through a separate sign-in context. As in MigrateLoginData,
-                    // the record changes only if it still names primaryDatabase.
-                    using var authContext = await AuthContext.GetContext();
-                    var school = await authContext.Schools.FirstAsync(a => a.SchoolID == schoolId);
-                    if (school.Database == primaryDatabase)
-                    {
-                        school.Database = dbName;
-                        await authContext.SaveChangesAsync();
-                    }
                     await transaction.CommitAsync();
                 }
                 catch (Exception ex)
@@ -213,6 +202,17 @@ namespace SelteRia.DBData.Primary
                 }
                 await context.Database.CloseConnectionAsync();
                 if (exception != null) throw exception;
+
+                // The switch goes through a separate sign-in context, once the new database has
+                // committed. As in MigrateLoginData, the record changes only if it still names
+                // primaryDatabase.
+                using var authContext = await AuthContext.GetContext();
+                var school = await authContext.Schools.FirstAsync(a => a.SchoolID == schoolId);
+                if (school.Database == primaryDatabase)
+                {
+                    school.Database = dbName;
+                    await authContext.SaveChangesAsync();
+                }
             }
         }
 
@@ -477,10 +477,17 @@ exec [dbo].[sp_CR_GetStudentLessonData] @CourseIDSet, @LessonExceptionIDSet;").T
                 RoomID = a.RoomID,
                 Remarks = a.Remarks
             }));
-            var mrcg = await contextPrimary.MRCGs.AsNoTracking().ToArrayAsync();
-            await context.MRCGs.BulkInsertAsync(mrcg);
-            var mrcgClassGroups =await contextPrimary.MRCGClassGroups.AsNoTracking().ToArrayAsync();
-            await context.MRCGClassGroups.BulkInsertAsync(mrcgClassGroups);
+            // MRCGs and their class groups may already have been copied by MigrateGroup.
+            if (!await context.MRCGs.AnyAsync())
+            {
+                var mrcg = await contextPrimary.MRCGs.AsNoTracking().ToArrayAsync();
+                await context.MRCGs.BulkInsertAsync(mrcg);
+            }
+            if (!await context.MRCGClassGroups.AnyAsync())
+            {
+                var mrcgClassGroups =await contextPrimary.MRCGClassGroups.AsNoTracking().ToArrayAsync();
+                await context.MRCGClassGroups.BulkInsertAsync(mrcgClassGroups);
+            }
         }
 
         /// <summary>
@@ -744,7 +751,7 @@ exec [sp_TP_GetTeacherRecord_v2] null, @UserIDSet;
             await context.Teachers.BulkInsertAsync(data);
             // Periods are read from the new database, not the primary one, so the boundary checks
             // below see only periods copied there before this call. In MigrateData this method
-            // runs before MigratePeriods.
+            // runs after MigratePeriods.
             var periods = await context.Periods.AsNoTracking().ToArrayAsync();
             foreach(var item in result)
             {
@@ -769,7 +776,7 @@ exec [sp_TP_GetTeacherRecord_v2] null, @UserIDSet;
                         if(!(item.FromDate.Date == item.ToDate.Date 
                             &&  item.FromPeriodID.HasValue && item.ToPeriodID.HasValue
                             && (periods.FirstOrDefault(b => b.PeriodID == item.FromPeriodID && b.StartTime == new TimeSpan(0, 0, 0, 0, 0)) == default
-                            || periods.FirstOrDefault(b => b.PeriodID == item.ToPeriodID && b.EndTime == new TimeSpan(23, 59, 59, 990)) == default))) {
+                            || periods.FirstOrDefault(b => b.PeriodID == item.ToPeriodID && b.EndTime == new TimeSpan(0, 23, 59, 59, 990)) == default))) {
                             // The last day, which is also the only day of a one-day leave, gets a
                             // row only when neither given period passes its boundary check. A
                             // FromPeriodID that is a zero-start period, or a ToPeriodID that
@@ -788,7 +795,7 @@ exec [sp_TP_GetTeacherRecord_v2] null, @UserIDSet;
                                 }
                                 if (item.ToPeriodID.HasValue)
                                 {
-                                    var checkTo = periods.FirstOrDefault(b => b.PeriodID == item.ToPeriodID && b.EndTime == new TimeSpan(23, 59, 59, 990));
+                                    var checkTo = periods.FirstOrDefault(b => b.PeriodID == item.ToPeriodID && b.EndTime == new TimeSpan(0, 23, 59, 59, 990));
                                     if (checkTo != default)
                                     {
                                         hasTo = true;
@@ -1113,7 +1120,8 @@ exec [dbo].[sp_TM_GetArchiveCourse] @TimetableArchiveIDSet;").ToArrayAsync();
                 // primary row with that date is left out. Session, DateStart, TYDate and Date
                 // below work the same way: if the target has one unscheduled duty on a day and the
                 // primary has three on that day, none of the three is copied.
-                var archiveTD = await contextPrimary.Archive_TDs.Where(a => !context.Archive_TDs.Any(b => b.TDDate == a.TDDate) && a.TDDate < new DateTime(2000, 1, 1)).ToArrayAsync();
+                var existingTDDates = await context.Archive_TDs.Select(b => b.TDDate).ToArrayAsync();
+                var archiveTD = await contextPrimary.Archive_TDs.Where(a => !existingTDDates.Contains(a.TDDate) && a.TDDate < new DateTime(2000, 1, 1)).ToArrayAsync();
                 await context.Archive_TDs.BulkInsertOptimizedAsync(archiveTD);
 
                 var archiveDay = await contextPrimary.Archive_Days.AsNoTracking().ToArrayAsync();
