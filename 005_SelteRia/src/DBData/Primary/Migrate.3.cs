@@ -44,6 +44,7 @@ namespace SelteRia.DBData.Primary
                         {
                             var file = await CopyData(userIds, dbContext.CM_Files
                                 .Where(a => a.SchoolID == schoolId)
+                                .OrderBy(a => a.ID)
                                 .Skip(batchSize * i)
                                 .Take(batchSize), destContext, "CM_Files", nameof(CM_File), false, "dbo");
                             // The rows copied below are limited to those whose CM_FileID is in
