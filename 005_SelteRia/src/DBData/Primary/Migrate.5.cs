@@ -11,6 +11,7 @@ namespace SelteRia.DBData.Primary
 {
     public partial class Migrate
     {
+        private static readonly AsyncLocal<HashSet<int>?> migratedPersonIds = new AsyncLocal<HashSet<int>?>();
         /// <summary>
         /// Copies the given persons with their addresses, e-mail addresses, numbers and membership
         /// of schoolId, then their contacts and the contact rows. Each batch commits in its own
@@ -64,13 +65,15 @@ namespace SelteRia.DBData.Primary
                 }
                 #endregion
             }
-            int[] cids = migcon.Select((Contact a) => a.ContactID).ToArray();
+            HashSet<int> seen = migratedPersonIds.Value ?? (migratedPersonIds.Value = new HashSet<int>());
+            seen.UnionWith(personIds);
+            int[] cids = migcon.Select((Contact a) => a.ContactID).Where(id => seen.Add(id)).ToArray();
             bool flag = migcon.Any();
             if (flag)
             {
                 // The listed contacts, and in turn their own contacts, are migrated first, so both
                 // ends of each copied contact row exist in the target. The recursion stops once a
-                // batch of persons lists no contacts.
+                // batch of persons lists no contacts not already migrated in this run.
                 await MigratePersons(userIds, dbName, primaryDatabase, cids, schoolId);
                 using TDSContext con2 = new TDSContext(primaryDatabase, false, true);
                 #region Execute
