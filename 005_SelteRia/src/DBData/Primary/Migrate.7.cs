@@ -221,7 +221,9 @@ namespace SelteRia.DBData.Primary
 
                     // A stage-1 failure that is not a cancellation neither notifies nor drops. The
                     // record stays open at stage 1 so the next call retries it.
-                    if (migration.Stage > 1 || migration.Cancelled)
+                    // From stage _lastMigrationStage - 1 the school already runs on the new
+                    // database, so it is never dropped there.
+                    if ((migration.Stage > 1 || migration.Cancelled) && migration.Stage < _lastMigrationStage - 1)
                     {
                         if (logger != null) logger.LogInformation($"Attempt Exception - ProcessNotification message for School {schoolId}");
                         // Notification comes before the drop. An exception here skips the drop and
@@ -251,10 +253,11 @@ namespace SelteRia.DBData.Primary
                 // successful run at _lastMigrationStage - 1 lands on _lastMigrationStage.
                 loggingMigration.Complete = loggingMigration.Stage == _lastMigrationStage;
 
-                // Reads as (failed and (past stage 1 or cancelled)) or complete. Setting Completed
+                // Reads as (failed and (past stage 1 or cancelled) and (before stage
+                // _lastMigrationStage - 1 or cancelled)) or complete. Setting Completed
                 // removes the record from the open-migration filter, so any later call finds none
                 // and throws.
-                if (correlationId != null && (loggingMigration.Stage > 1 || loggingMigration.Cancelled) || loggingMigration.Complete)
+                if (correlationId != null && (loggingMigration.Stage > 1 || loggingMigration.Cancelled) && (loggingMigration.Stage < _lastMigrationStage - 1 || loggingMigration.Cancelled) || loggingMigration.Complete)
                 {
                     loggingMigration.Completed = DateTime.UtcNow;
                     clearLogOnFailure = false;
