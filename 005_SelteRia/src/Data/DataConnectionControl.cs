@@ -10,6 +10,7 @@ namespace SelteRia.Data
     public sealed class DataConnectionControl : IDisposable
     {
         private readonly string _connName;
+        private readonly bool _lockTaken;
         private static readonly SemaphoreSlim _intensiveLock = new SemaphoreSlim(1, 1);
 
         public static void SetConnection(string connectionName)
@@ -18,8 +19,8 @@ namespace SelteRia.Data
 
         /// <summary>
         /// waitTimeout is in minutes, so the default of 5 means a five-minute wait. The boolean
-        /// result of Wait is discarded, so construction finishes after the timeout whether or not
-        /// the lock was taken.
+        /// result of Wait is kept so Dispose releases only a lock that was taken; construction
+        /// finishes after the timeout whether or not the lock was taken.
         /// </summary>
         public DataConnectionControl(string connectionName, int waitTimeout = 5)
         {
@@ -28,7 +29,7 @@ namespace SelteRia.Data
             // A null name skips locking entirely, and Dispose then skips release to match.
             if (_connName != null)
             {
-                _intensiveLock.Wait(TimeSpan.FromMinutes(waitTimeout));
+                _lockTaken = _intensiveLock.Wait(TimeSpan.FromMinutes(waitTimeout));
 
                 SetConnection(_connName);
             }
@@ -36,7 +37,7 @@ namespace SelteRia.Data
 
         public void Dispose()
         {
-            if (_connName != null)
+            if (_lockTaken)
             {
                 try
                 {
