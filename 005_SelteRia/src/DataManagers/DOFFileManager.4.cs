@@ -220,7 +220,7 @@ namespace SelteRia.DataManagers
             // it. If two import rows share a Code under different Guids, the stored reason appears
             // once per Guid. ToDictionary throws if one import Guid matches the Codes of two
             // stored reasons.
-            return temp.GroupJoin(importData, p => p.Code, q => q.Code, (p, r) => new { p, r }).SelectMany(a => a.r.DefaultIfEmpty(),
+            return temp.GroupJoin(importData.GroupBy(a => a.TeacherAbsenceReasonID).Select(a => a.First()), p => p.Code, q => q.Code, (p, r) => new { p, r }).SelectMany(a => a.r.DefaultIfEmpty(),
                 (a, q) => new { Key = q == null ? Guid.NewGuid() : q.TeacherAbsenceReasonID, a.p }).ToDictionary(a => a.Key, b => b.p);
         }
 
