@@ -256,10 +256,12 @@ public partial class DOFFileManager : DataFileManager<Model.DOF, DOFFileReaderWr
             .DistinctBy(a => TDSCrypto.EnDeCrypt(a.StaffIdentifier))
             .ToArray();
 
+        var filtered = new List<DO_EmergencyTeacherAvailability>();
+
         foreach (var emergencyTeacherAvailable in result)
         {
-            // This compares each row's yard-duty flag with the requested one. The loaded list is
-            // returned as a whole.
+            // This compares each row's yard-duty flag with the requested one. Only rows that pass
+            // the checks are returned.
             if (emergencyTeacherAvailable.IsYardDuty != isYardDuty) continue;
 
             if (!isCurrentCalendar)
@@ -270,10 +272,14 @@ public partial class DOFFileManager : DataFileManager<Model.DOF, DOFFileReaderWr
                 var timetable = await calendariumClient.GroupTimetable(calendariumApp, timetableStudent);
                 var period = timetable.Sessions.FirstOrDefault(a =>
                     a.StartDateTime.Value.Date.Equals(emergencyTeacherAvailable.Date) && a.Period.Equals(emergencyTeacherAvailable.PeriodNo));
+
+                if (period == null) continue;
             }
+
+            filtered.Add(emergencyTeacherAvailable);
         }
 
-        return result;
+        return filtered;
     }
 
     public async Task<Dictionary<int, Guid>> GetTeacherReplacementIdLookup(int calendarId)
