@@ -149,12 +149,12 @@ namespace SelteRia.DataManagers
                     item.q.MeetingID = result.ContainsKey(item.p.MeetingID) ? result[item.p.MeetingID] : -1;
                 }
 
-                // Unlike allocations, new teacher links are added without filtering out -1 IDs.
+                // As with allocations, new teacher links are only added when both IDs resolved.
                 db.Archive_MeetingTeachers.AddRange(diffQueryTeachers.Where(p => p.q == null).Select(p => new DBData.Primary.Model.Archive_MeetingTeacher
                 {
                     MeetingID = result.ContainsKey(p.p.MeetingID) ? result[p.p.MeetingID] : -1,
                     TeacherID = teacherIdLookup.ContainsKey(p.p.TeacherID) ? teacherIdLookup[p.p.TeacherID] : -1,
-                }));
+                }).Where(q => q.MeetingID != -1 && q.TeacherID != -1));
 
                 db.Archive_MeetingTeachers.RemoveRange(existingTeachers.GroupJoin(meetingTeacherList,
                         p => new { p.MeetingID, p.TeacherID },
@@ -188,7 +188,7 @@ namespace SelteRia.DataManagers
                     MeetingID = result.ContainsKey(p.p.MeetingID) ? result[p.p.MeetingID] : -1,
                     PeriodID = periodIdLookup.ContainsKey(p.p.PeriodID) ? periodIdLookup[p.p.PeriodID] : -1,
                     Reason = p.p.Reason,
-                }));
+                }).Where(q => q.MeetingID != -1 && q.PeriodID != -1));
 
                 db.Archive_MeetingUnavailables.RemoveRange(existingUnavailables.GroupJoin(meetingUnavailableList,
                         p => new { p.MeetingID, p.PeriodID },
