@@ -63,6 +63,7 @@ namespace SelteRia.DataManagers
 					Name = p.Import.Name,
 					Load = (decimal)p.Import.Load / 100,
 					Order = p.Order,
+					Key = p.Import.MyGuid,
 					Archive_TDID = tdArchiveId
 				}));
 
