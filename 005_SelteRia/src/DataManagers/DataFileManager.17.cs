@@ -37,9 +37,9 @@ namespace SelteRia.DataManagers
                 var roomIdLookup = await db.Archive_Rooms.Where(a => a.Archive_TDID == tdArchiveId && a.RoomKey != null).ToDictionaryAsync(a => a.RoomKey.Value, a => a.ID);
                 var classIdLookup = await db.Archive_Classes.Where(a => a.Archive_TDID == tdArchiveId && a.ClassKey != null).ToDictionaryAsync(a => a.ClassKey.Value, a => a.ID);
                 var facultyIdLookup = await db.Archive_Faculties.Where(a => a.Archive_TDID == tdArchiveId && a.FacultyKey != null).ToDictionaryAsync(a => a.FacultyKey.Value, a => a.ID);
-                // Unlike the other lookups this one does not filter out a null ClassGroupKey, so
-                // such a row makes .Value throw.
-                var groupRowIDLookup = await db.Archive_ClassGroups.Include(a => a.RollClass).Where(a => a.Archive_TDID == tdArchiveId).ToDictionaryAsync(a => a.ClassGroupKey.Value, a => a.RollClass.Code + " " + a.RollClassBlock);
+                // Like the other lookups this one filters out a null ClassGroupKey before reading
+                // .Value.
+                var groupRowIDLookup = await db.Archive_ClassGroups.Include(a => a.RollClass).Where(a => a.Archive_TDID == tdArchiveId && a.ClassGroupKey != null).ToDictionaryAsync(a => a.ClassGroupKey.Value, a => a.RollClass.Code + " " + a.RollClassBlock);
 
                 //Join the source allocations to the target allocations based on their keys.
                 //If the allocation exists in the target list, we then update it as necessary, else we create the import object and mark the allocation for addition to the db context
