@@ -369,6 +369,9 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
             await SystemIO.EnsureWontExceedMaxRawFiles(Folder.SchoolID, UserContext, 1);
         }
 
+        var originalName = DataContainer.Name;
+        var originalDisplayName = DataContainer.DisplayName;
+
         if (!string.IsNullOrEmpty(newFileName))
         {
             // This renames the source container in memory before the copy manager is created. The
@@ -393,7 +396,16 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
         }
         else
         {
-            if(DataContainer.StorageToken == null) await MigrateToStorage();
+            if(DataContainer.StorageToken == null)
+            {
+                var copyName = DataContainer.Name;
+                var copyDisplayName = DataContainer.DisplayName;
+                DataContainer.Name = originalName;
+                DataContainer.DisplayName = originalDisplayName;
+                await MigrateToStorage();
+                DataContainer.Name = copyName;
+                DataContainer.DisplayName = copyDisplayName;
+            }
         }
 
         // Add runs only when no file with that name exists in the target folder. A name collision
