@@ -101,11 +101,11 @@ namespace SelteRia.DataManagers
                         j => j.StudentCode,
                         (p, j1) => new { p, j1 })
                     .SelectMany(a => a.j1.DefaultIfEmpty(), (a, j) => new { a.p.Import, a.p.Existing, a.p.Order, j })
-                    .Where(p => p.Existing == null && p.Import.CalendarActivityTeacherRoomLinkID.HasValue && activityLookup.ContainsKey(p.Import.CalendarActivityTeacherRoomLinkID) &&
-                           !(p.j != null && p.j.CalendarActivityDayID == activityLookup[p.Import.CalendarActivityTeacherRoomLinkID] && (p.j.CalendarActivityTeacherRoomLinkID != null && p.j.CalendarActivityTeacherRoomLinkID > 0)))
+                    .Where(p => p.Existing == null && p.Import.CalendarActivityTeacherRoomLinkID.HasValue && activityDayLookup.ContainsKey(p.Import.CalendarActivityTeacherRoomLinkID.Value) && activityLookup.ContainsKey(activityDayLookup[p.Import.CalendarActivityTeacherRoomLinkID.Value]) &&
+                           !(p.j != null && p.j.CalendarActivityDayID == activityLookup[activityDayLookup[p.Import.CalendarActivityTeacherRoomLinkID.Value]] && (p.j.CalendarActivityTeacherRoomLinkID != null && p.j.CalendarActivityTeacherRoomLinkID > 0)))
                        .Select(p => new DO_CalendarActivityStudent
                        {
-                           CalendarActivityDayID = activityLookup[p.Import.CalendarActivityTeacherRoomLinkID],
+                           CalendarActivityDayID = activityLookup[activityDayLookup[p.Import.CalendarActivityTeacherRoomLinkID.Value]],
                            StudentCode = p.Import.StudentCode,
                            Order = p.Order,
                            CreatedBy = UserContext,
