@@ -110,7 +110,7 @@ namespace SelteRia.DataManagers
 
                 // The existing lesson cancellations on the activity dates; they are loaded with
                 // tracking so changes to them can be saved.
-                var cancellations1 = await db.DO_LessonCancellations.Where(a =>
+                var cancellations1 = await db.DO_LessonCancellations.AsTracking().Where(a =>
                                         a.CalendarID == calendarId
                                         && allActivityDates.Contains(a.Date.Date)
 
@@ -125,7 +125,7 @@ namespace SelteRia.DataManagers
 
                 var absenceReasons = await db.DO_TeacherAbsenceReasons.Where(a => absenceReasonIds.Contains(a.Id)).ToArrayAsync();
 
-                var availabilities = await db.DO_EmergencyTeacherAvailabilities.Where(a => a.CalendarID == calendarId && allActivityDates.Contains(a.Date.Date)).ToArrayAsync();
+                var availabilities = await db.DO_EmergencyTeacherAvailabilities.AsTracking().Where(a => a.CalendarID == calendarId && allActivityDates.Contains(a.Date.Date)).ToArrayAsync();
 
                 // Entities are collected here during the loop and saved in stages after it, in
                 // this order: deletions, additions, absences, availabilities.
@@ -184,7 +184,7 @@ namespace SelteRia.DataManagers
                         // date; they select which of the activity's timeframes are affected.
                         var periods = parentIds.Where(a => a.Date == calDay.ActivityDay.Date.Date).Select(a => a.Order).ToArray();
 
-                        var timeframeIds = existingTime.Where(a => periods.Contains(a.TimeframeOrderNo)).Select(a => (int?)a.Id).ToArray();
+                        var timeframeIds = existingTime.Where(a => a.CalendarActivityDayID == calDay.ActivityDay.Id && periods.Contains(a.TimeframeOrderNo)).Select(a => (int?)a.Id).ToArray();
 
                         Archive_LessonDigest[] cancelLessons = new Archive_LessonDigest[0];
 
@@ -207,11 +207,11 @@ namespace SelteRia.DataManagers
                         // removal, so new ones can replace them instead of doubling up.
                         cancellationDeletions.AddRange(cancellations1.Where(a => timeframeIds.Contains(a.CalendarActivityTimeframeID)));
 
-                        foreach (var existing in cancellations1.Where(a => allActivityDates.Contains(a.Date.Date)))
+                        foreach (var existing in cancellations1.Where(a => a.Date.Date == calDay.ActivityDay.Date.Date))
                         {
-                            // First throws if this activity day has no timeframe with the
-                            // cancellation's order, so the ?. never receives null.
-                            existing.CalendarActivityTimeframeID = existingTime.First(a => a.CalendarActivityDayID == calDay.ActivityDay.Id && a.TimeframeOrderNo == existing.TimeframeOrderNo)?.Id;
+                            // If this activity day has no timeframe with the cancellation's
+                            // order, the cancellation keeps its current timeframe.
+                            existing.CalendarActivityTimeframeID = existingTime.FirstOrDefault(a => a.CalendarActivityDayID == calDay.ActivityDay.Id && a.TimeframeOrderNo == existing.TimeframeOrderNo)?.Id ?? existing.CalendarActivityTimeframeID;
                         }
 
                         // The key joins date, day code, class code and timetable year with "|";
@@ -220,7 +220,7 @@ namespace SelteRia.DataManagers
                             .Select(a => new DO_LessonCancellation
                             {
                                 LessonCancellationKey = $"{a.Date}|{a.DayCode}|{a.ClassCode}|{a.TimetableYear}",
-                                CalendarActivityTimeframeID = existingTime.First(b => b.CalendarActivityDayID == calDay.ActivityDay.Id && b.TimeframeOrderNo == a.TimeframeOrderNo)?.Id,
+                                CalendarActivityTimeframeID = existingTime.FirstOrDefault(b => b.CalendarActivityDayID == calDay.ActivityDay.Id && b.TimeframeOrderNo == a.TimeframeOrderNo)?.Id,
                                 CalendarID = calendarId,
                                 ClassOrder = a.ClassOrder,
                                 Date = a.Date,
@@ -248,11 +248,11 @@ namespace SelteRia.DataManagers
                         var maxLoop = Math.Min(calDay.ActivityDay.AddRooms, calDay.ActivityDay.AddTeachers);
                         for (int index = 1; index <= maxLoop; index++)
                         {
-                            // The lists cover every activity day loaded, so the first match for an
-                            // order number may belong to another day.
-                            var addRoom = rooms.FirstOrDefault(a => a.Order == index);
+                            // The lists cover every activity day loaded, so the match is limited
+                            // to this day's placeholders.
+                            var addRoom = rooms.FirstOrDefault(a => a.CalendarActivityDayID == calDay.ActivityDay.Id && a.Additional == true && a.Order == index);
 
-                            var addTeacher = teachers.FirstOrDefault(a => a.Order == index);
+                            var addTeacher = teachers.FirstOrDefault(a => a.CalendarActivityDayID == calDay.ActivityDay.Id && a.Additional == true && a.Order == index);
                             // An existing link with the same room and teacher codes is not added a
                             // second time.
                             if (addRoom != null && addTeacher != null
@@ -275,16 +275,15 @@ namespace SelteRia.DataManagers
                     }
                     var absenseReason = absenceReasons.FirstOrDefault(a => a.Id == calDay.Activity.TeacherAbsenceReasonID);
 
-                    // Only timeframes of types 1, 2 and 6 are processed. The list is not limited
-                    // to the current activity day, so every loaded timeframe is visited for each
-                    // calDay.
-                    foreach (var timeframe in existingTime.Where(a => a.TimeframeType == 1 || a.TimeframeType == 2 || a.TimeframeType == 6))
+                    // Only timeframes of types 1, 2 and 6 are processed. The list is limited to
+                    // the current activity day, so each calDay visits only its own timeframes.
+                    foreach (var timeframe in existingTime.Where(a => a.CalendarActivityDayID == calDay.ActivityDay.Id && (a.TimeframeType == 1 || a.TimeframeType == 2 || a.TimeframeType == 6)))
                     {
                         // Activity type 3 records relief-teacher availability for the activity's
                         // own teacher; other types record absences and room availability.
                         if (calDay.Activity.ActivityType == 3)
                         {
-                            foreach (var teacher in teachers.Where(a => a.TeacherCode == calDay.Activity.ForTeacherCode))
+                            foreach (var teacher in teachers.Where(a => a.CalendarActivityDayID == calDay.ActivityDay.Id && a.TeacherCode == calDay.Activity.ForTeacherCode))
                             {
                                 var emTeach = emergencyTeachers.FirstOrDefault(a => a.Key.EmergencyTeacherCode == teacher.TeacherCode);
                                 // The default KeyValuePair has a null Value, so a teacher code
@@ -324,14 +323,14 @@ namespace SelteRia.DataManagers
                         }
                         else
                         {
-                            // tfDetailsRecord is only null when no archive timeframe matches all
-                            // four fields; if it is null, the absence rows built below will throw.
-                            var tfDetailsRecord= parentIds.FirstOrDefault(a => a.PeriodId == timeframe.TimeframeID && a.YardDutySessionId == timeframe.YardDutySessionID && a.Order == timeframe.TimeframeOrderNo && a.Load == timeframe.TimeframeLoad);
+                            // tfDetailsRecord is only null when no archive timeframe on this date
+                            // matches all four fields; if it is null, no absence rows are built.
+                            var tfDetailsRecord= parentIds.FirstOrDefault(a => a.Date == calDay.ActivityDay.Date.Date && a.PeriodId == timeframe.TimeframeID && a.YardDutySessionId == timeframe.YardDutySessionID && a.Order == timeframe.TimeframeOrderNo && a.Load == timeframe.TimeframeLoad);
 
                             // The placeholder teachers and the activity's own teacher are not
                             // marked absent; every other listed teacher is, for each timeframe.
-                            var absentTeachers = teachers.Where(a => (a.Additional == null ||a.Additional==false) && a.TeacherCode != calDay.Activity.ForTeacherCode);
-                            if (absentTeachers.Any())
+                            var absentTeachers = teachers.Where(a => a.CalendarActivityDayID == calDay.ActivityDay.Id && (a.Additional == null ||a.Additional==false) && a.TeacherCode != calDay.Activity.ForTeacherCode);
+                            if (tfDetailsRecord != null && absentTeachers.Any())
                                 teacherAbsences.AddRange(absentTeachers.Select(teacher => new DO_TeacherAbsence
                                 {
                                     TeacherAbsenceKey = string.Concat(teacher.Id, "|", tfDetailsRecord.Date, "|", timeframe.PeriodId, "|", timeframe.TimeframeOrderNo),
@@ -347,7 +346,7 @@ namespace SelteRia.DataManagers
 
                             // Only real rooms get availability rows; the added placeholder rooms
                             // are left out.
-                            var unavailableRooms = rooms.Where(a => (a.Additional==null || a.Additional==false));
+                            var unavailableRooms = rooms.Where(a => a.CalendarActivityDayID == calDay.ActivityDay.Id && (a.Additional==null || a.Additional==false));
                             if (unavailableRooms.Any())
                                 roomAvailability.AddRange(unavailableRooms.Select(room => new DO_RoomAvailability
                                 {
@@ -358,7 +357,7 @@ namespace SelteRia.DataManagers
                                     CalendarActivityTimeframeID = timeframe.Id,
                                     RoomCode = room.RoomCode,
                                     RoomName = room.RoomName,
-                                    IsAvailable = (bool)calDay.Activity.Available,
+                                    IsAvailable = calDay.Activity.Available.GetValueOrDefault(),
                                     CalendarID = calendarId,
                                     CalendarDayID = calDay.ActivityDay.CalendarDayID
                                 }));
