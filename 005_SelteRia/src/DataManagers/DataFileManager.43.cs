@@ -59,7 +59,7 @@ namespace SelteRia.DataManagers
                 // left-joins the existing rows. A null q means the pair is new.
                 var diffQuery2 =
                     (from p in (from a in cate.importList join b in diffQuery on a.TeacherCode equals b.Code where a.TeacherCode != null && a.TeacherCode.Trim().Length > 0 select new { a, b })
-                     group p.a by new { p.a.TeacherCode, p.a.CalendarActivityDayID } into g select new CalendarActivityTeacher { TeacherCode = g.Key.TeacherCode, CalendarActivityDayID = g.Key.CalendarActivityDayID })
+                     group p.a by new { p.a.TeacherCode, p.a.CalendarActivityDayID } into g select new CalendarActivityTeacher { TeacherCode = g.Key.TeacherCode, CalendarActivityDayID = g.Key.CalendarActivityDayID, Order = g.First().Order, Additional = g.First().Additional })
                     .GroupJoin(dup, p => new { CalendarActivityDayID = (Guid?)p.CalendarActivityDayID, TeacherCode = p.TeacherCode }, q => new { CalendarActivityDayID = q.CalendarActivityDay.CalendarActivityDayKey, TeacherCode = q.TeacherCode }, (p, q2) => new { p, q2 })
                     .SelectMany(a => a.q2.DefaultIfEmpty(), (a, q) => new { a, q });
 
