@@ -39,7 +39,7 @@ namespace SelteRia.DataManagers
                 // A negative result from the procedure counts as failure.
                 if (uncounts < 0) throw new Exception("There was a problem inserting teacher uncounted data");
 
-                var dates = absencesWithReasons.Select(a => a.Date).Distinct().ToList();
+                var dates = absencesWithReasons.Select(a => a.Date.Date).Distinct().ToList();
 
                 // Duty sessions take their period's code. Comparing Date.Date ignores any time
                 // part.
