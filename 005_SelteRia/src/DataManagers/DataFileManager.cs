@@ -255,7 +255,7 @@ namespace SelteRia.DataManagers
 					// This recursion ends after one step, because an Error publish status is never
 					// stored (GetPublishStatus keeps the earlier stage instead). For example, an
 					// error during PublishingRoom gives "Error publishing publishing room data".
-					return "Error publishing " + (DataContainer.PublishStatus.HasValue ? GetStatusMessage(DataContainer.PublishStatus.Value).ToLower() : "unknown");
+					return "Error publishing " + (DataContainer.PublishStatus.HasValue ? (GetStatusMessage(DataContainer.PublishStatus.Value)?.ToLower() ?? "unknown") : "unknown");
 				case CurrentStatus.Normal:
 					return null;
 				case CurrentStatus.Processing:
