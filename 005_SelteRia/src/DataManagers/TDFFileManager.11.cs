@@ -55,9 +55,11 @@ namespace SelteRia.DataManagers
                     foreach (var subItem in item.Linked)
                     {
                         // Searching dataToUpdate as well as existingData lets a later allocation
-                        // for the same Key reuse a row touched earlier in this import, so one Key
-                        // never yields two rows. The last allocation processed for a Key wins.
-                        dat = (from r in existingData.Union(dataToUpdate)
+                        // for the same Key reuse a row touched earlier in this import. Rows added
+                        // in this import are searched only within this period, so the allocations
+                        // of the linked groups for one period add one row per group, and each
+                        // period keeps its own row.
+                        dat = (from r in existingData.Union(dataToUpdate).Union(dataToAdd.Where(a => a.TT_PeriodID == item.TT_PeriodID))
                                where
                                    r.Key == subItem.Key
                                select r).FirstOrDefault();
@@ -85,7 +87,7 @@ namespace SelteRia.DataManagers
                         // ID <= 0 marks a row not yet saved.
                         if (dat.ID <= 0)
                         {
-                            dataToAdd.Add(dat);
+                            if (!dataToAdd.Contains(dat)) dataToAdd.Add(dat);
                         }
                         else
                         {
@@ -96,7 +98,7 @@ namespace SelteRia.DataManagers
                 else
                 {
                     // Unlinked allocations are matched on the allocation's own Key.
-                    dat = (from r in existingData.Union(dataToUpdate)
+                    dat = (from r in existingData.Union(dataToUpdate).Union(dataToAdd)
                            where
                                r.Key == item.Key
                            select r).FirstOrDefault();
@@ -123,7 +125,7 @@ namespace SelteRia.DataManagers
 
                     if (dat.ID <= 0)
                     {
-                        dataToAdd.Add(dat);
+                        if (!dataToAdd.Contains(dat)) dataToAdd.Add(dat);
                     }
                     else
                     {
