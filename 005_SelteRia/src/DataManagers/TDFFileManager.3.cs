@@ -37,7 +37,7 @@ namespace SelteRia.DataManagers
                 UserContext);
 
             // Update Student that don't have Keys
-            IEnumerable<TT_Student> updateStudents = students.Where(a => a.StudentKey == Guid.Empty);
+            IEnumerable<TT_Student> updateStudents = students.Where(a => a.StudentKey == Guid.Empty).ToList();
             foreach (TT_Student student in updateStudents)
             {
                 // A new key is set before the student list is written, so every written student
@@ -55,7 +55,7 @@ namespace SelteRia.DataManagers
                 UserContext);
 
             // Update Teachers that don't have Keys
-            IEnumerable<TT_Teacher> updateTeachers = teachers.Where(a => a.TeacherKey == Guid.Empty);
+            IEnumerable<TT_Teacher> updateTeachers = teachers.Where(a => a.TeacherKey == Guid.Empty).ToList();
             foreach (TT_Teacher teacher in updateTeachers)
             {
                 teacher.TeacherKey = Guid.NewGuid();
@@ -69,7 +69,7 @@ namespace SelteRia.DataManagers
             IEnumerable<TT_Subject> subjects = await SubjectData.GetTT_Subject_List(timetable.ID, true, UserContext);
 
             // Update Subjects that don't have Keys
-            IEnumerable<TT_Subject> updateSubjects = subjects.Where(a => a.SubjectKey == Guid.Empty);
+            IEnumerable<TT_Subject> updateSubjects = subjects.Where(a => a.SubjectKey == Guid.Empty).ToList();
             foreach (TT_Subject subject in updateSubjects)
             {
                 subject.SubjectKey = Guid.NewGuid();
@@ -83,7 +83,7 @@ namespace SelteRia.DataManagers
             IEnumerable<TT_Faculty> faculties = await FacultyData.GetTT_Faculties_List(timetable.ID, UserContext);
 
             // Update Faculties that don't have Keys
-            IEnumerable<TT_Faculty> updateFaculties = faculties.Where(a => a.FacultyKey == Guid.Empty);
+            IEnumerable<TT_Faculty> updateFaculties = faculties.Where(a => a.FacultyKey == Guid.Empty).ToList();
             foreach (TT_Faculty faculty in updateFaculties)
             {
                 faculty.FacultyKey = Guid.NewGuid();
@@ -97,7 +97,7 @@ namespace SelteRia.DataManagers
             IEnumerable<TT_Day> days = await DayData.GetTT_Days_List(timetable.ID, UserContext);
 
             // Update Days that don't have Keys
-            IEnumerable<TT_Day> updateDays = days.Where(a => a.Key == Guid.Empty);
+            IEnumerable<TT_Day> updateDays = days.Where(a => a.Key == Guid.Empty).ToList();
             foreach (TT_Day day in updateDays)
             {
                 day.Key = Guid.NewGuid();
@@ -122,7 +122,7 @@ namespace SelteRia.DataManagers
             IEnumerable<TT_Period> periods = await PeriodData.GetTT_Periods_List(timetable.ID, UserContext);
 
             // Update Periods that don't have Keys
-            IEnumerable<TT_Period> updatePeriods = periods.Where(a => a.Key == Guid.Empty);
+            IEnumerable<TT_Period> updatePeriods = periods.Where(a => a.Key == Guid.Empty).ToList();
             foreach (TT_Period period in updatePeriods)
             {
                 period.Key = Guid.NewGuid();
@@ -162,7 +162,7 @@ namespace SelteRia.DataManagers
             IEnumerable<TT_Room> rooms = await RoomData.GetTT_Rooms_List(timetable.ID, UserContext);
 
             // Update Rooms that don't have Keys
-            IEnumerable<TT_Room> updateRooms = rooms.Where(a => a.RoomKey == null || a.RoomKey == Guid.Empty);
+            IEnumerable<TT_Room> updateRooms = rooms.Where(a => a.RoomKey == null || a.RoomKey == Guid.Empty).ToList();
             foreach (TT_Room room in updateRooms)
             {
                 room.RoomKey = Guid.NewGuid();
