@@ -154,10 +154,10 @@ namespace SelteRia.DataManagers
                     update.Add(_class);
             }
 
-            // Instances counts only classes created in this import; classes that already existed
-            // add nothing, so a subject with 3 new classes and 2 existing ones gets 3.
+            // Instances counts the classes created or matched in this import, so a subject with
+            // 3 new classes and 2 existing ones gets 5.
             foreach(var subject in importData2)
-                subject.Instances = insert.Count(a => a.TT_Subject == subject);
+                subject.Instances = insert.Concat(update).Count(a => a.TT_Subject == subject);
 
             if (insert.Any()) db.TT_Classes.AddRange(insert);
         }
