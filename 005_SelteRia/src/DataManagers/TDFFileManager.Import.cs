@@ -53,9 +53,9 @@ public partial class TDFFileManager
                 foreach (var subItem in item.Linked)
                 {
                     // A record is matched on group and period. Records already queued in toUpdate
-                    // are searched again, so a later row for the same group and period overwrites
-                    // the earlier reason.
-                    existing = databaseData.Union(toUpdate).Where(a => a.TT_RollClassGroupID == subItem.ID && a.TT_PeriodID == item.TT_PeriodID).FirstOrDefault();
+                    // or toCreate are searched again, so a later row for the same group and period
+                    // overwrites the earlier reason.
+                    existing = databaseData.Union(toUpdate).Union(toCreate).Where(a => a.TT_RollClassGroupID == subItem.ID && a.TT_PeriodID == item.TT_PeriodID).FirstOrDefault();
                     if (existing == null)
                     {
                         existing = new TT_RollClassGroupUnavailable
@@ -83,7 +83,7 @@ public partial class TDFFileManager
             }
             else
             {
-                existing = databaseData.Union(toUpdate).Where(a => a.TT_RollClassGroupID == item.TT_RollClassGroupID && a.TT_PeriodID == item.TT_PeriodID).FirstOrDefault();
+                existing = databaseData.Union(toUpdate).Union(toCreate).Where(a => a.TT_RollClassGroupID == item.TT_RollClassGroupID && a.TT_PeriodID == item.TT_PeriodID).FirstOrDefault();
                 if (existing == null)
                 {
                     existing = new TT_RollClassGroupUnavailable
