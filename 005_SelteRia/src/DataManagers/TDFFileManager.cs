@@ -283,9 +283,9 @@ public partial class TDFFileManager : DataFileManager<TDF, TDFFileReaderWriter>
     {
         using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
-            // A lock counts as held only when it belongs to a different user and matches this
-            // session.
-            return await db.FileLocks.AnyAsync(a => a.TDFID == DataContainer.ID && a.Lock_User != UserContext && a.Lock_Session == AuthenticationSession);
+            // A lock counts as held only when it belongs to a different user and comes from
+            // another session.
+            return await db.FileLocks.AnyAsync(a => a.TDFID == DataContainer.ID && a.Lock_User != UserContext && a.Lock_Session != AuthenticationSession);
         }
     }
 
