@@ -22,9 +22,10 @@ public  class EmailServer
         if(EmailServer == null && sendFromAddressId != null)
         {
             var sendFrom = await db.NORLAVEX_SendFromAddress.Where(x => x.ID == sendFromAddressId.Value).FirstOrDefaultAsync();
-            // sendFrom is null when the address id matches no row, so this lookup throws rather
-            // than falling through.
-            EmailServer = await db.NORLAVEX_EmailServer.Where(x => x.SchoolID == sendFrom.SchoolID).FirstOrDefaultAsync();
+            // sendFrom is null when the address id matches no row, so this lookup is skipped and
+            // the account-wide server is used.
+            if (sendFrom != null)
+                EmailServer = await db.NORLAVEX_EmailServer.Where(x => x.SchoolID == sendFrom.SchoolID).FirstOrDefaultAsync();
         }
         if (EmailServer == null)
         {
@@ -97,9 +98,8 @@ public  class EmailServer
 
     }
     /// <summary>
-    /// Same lookups as the two methods above but sharing one context. Unlike
-    /// GetConfiguredEmailServer, a missing address row skips the sender-school lookup instead of
-    /// throwing.
+    /// Same lookups as the two methods above but sharing one context. As in
+    /// GetConfiguredEmailServer, a missing address row skips the sender-school lookup.
     /// </summary>
     public static async Task<Tuple<NORLAVEX_EmailServer, NORLAVEX_SendFromAddress>> GetConfiguredSendAddressAndServer(int schoolId, int? sendFromAddressId)
     {
