@@ -67,8 +67,8 @@ namespace SelteRia.FileIO.ReaderWriters
         }
 
         /// <summary>
-        /// The first call for a type returns Current before any MoveNext, which is undefined for a
-        /// list enumerator, and reading past the end does not signal the finish here.
+        /// The first call for a type moves to the first record before returning Current, and
+        /// reading past the end does not signal the finish here.
         /// </summary>
         public virtual T ReadNext<T>()
         {
@@ -77,6 +77,7 @@ namespace SelteRia.FileIO.ReaderWriters
             {
                 var data = LoadType<T>();
                 _enumerators.Add(t, data.GetEnumerator());
+                _enumerators[t].MoveNext();
             }
             else
             {
