@@ -54,8 +54,8 @@ namespace SelteRia.FileIO.Readers
         
 
         /// <summary>
-        /// The first call for a type creates an enumerator without advancing it, and each later
-        /// call advances it before reading Current.
+        /// The first call for a type creates an enumerator and advances it to the first record, and
+        /// each later call advances it before reading Current.
         /// </summary>
         public virtual T ReadNext<T>()
         {
@@ -65,6 +65,7 @@ namespace SelteRia.FileIO.Readers
             {
                 var data = LoadType<T>();
                 _enumerators.Add(type, data.GetEnumerator());
+                _enumerators[type].MoveNext();
             } 
             else
             {
