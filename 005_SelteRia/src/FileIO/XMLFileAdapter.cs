@@ -290,7 +290,7 @@ namespace SelteRia.FileIO
                                                         // Converts through DateTime and keeps only
                                                         // TimeOfDay. A span of a day or more, or a negative
                                                         // one, is therefore not kept as parsed.
-                                                        value = Convert.ToDateTime(standardTS).TimeOfDay;
+                                                        value = new DateTime(2000, 1, 1).Add(standardTS).TimeOfDay;
                                                     }
                                                 }
                                                 // parse odd TimeSpan ES-35
@@ -334,7 +334,7 @@ namespace SelteRia.FileIO
                     // Defaults apply only when no source value replaced the sentinel, and also
                     // when a value was found but became null. If the first default has no
                     // MatchField, only that first entry is used.
-                    if (value == newValue && field.Defaults != null && field.Defaults.Length > 0)
+                    if ((value == newValue || value == null) && field.Defaults != null && field.Defaults.Length > 0)
                     {
                         if (field.Defaults.First().MatchField == null || field.Defaults.First().MatchField.Length == 0)
                         {
@@ -423,6 +423,9 @@ namespace SelteRia.FileIO
         /// <returns>The sibling index of a node.</returns>
         private static int GetSiblingIndex(XmlElement currentNode, string groupField)
         {
+            if (currentNode.ParentNode == null)
+                return -1;
+
             var list = new List<XmlNode>(currentNode.ParentNode.ChildNodes.Cast<XmlNode>());
 
             if (!string.IsNullOrEmpty(groupField))
@@ -788,19 +791,18 @@ namespace SelteRia.FileIO
                     return XmlConvert.ToString((DateTimeOffset)value);
 
                 case "decimal":
-                    // Whole numbers are written without a fraction, so 5.0 becomes "5". The int
-                    // cast overflows outside the Int32 range. A negative value with a fraction
-                    // also has a non-positive remainder and takes this branch, which rounds it.
-                    if ((decimal)value % 1.0M > 0.0M)
+                    // Whole numbers are written without a fraction, so 5.0 becomes "5". Values
+                    // with a fraction, positive or negative, are written in full.
+                    if ((decimal)value % 1.0M != 0.0M)
                         return XmlConvert.ToString((decimal)value);
                     else
-                        return XmlConvert.ToString((int)Math.Round((decimal)value));
+                        return ((decimal)value).ToString("0", System.Globalization.CultureInfo.InvariantCulture);
 
                 case "double":
-                    if ((double)value % 1.0 > 0.0)
+                    if ((double)value % 1.0 != 0.0)
                         return XmlConvert.ToString((double)value);
                     else
-                        return XmlConvert.ToString((int)Math.Round((double)value));
+                        return ((double)value).ToString("0", System.Globalization.CultureInfo.InvariantCulture);
 
                 case "guid":
                     // A Guid is written upper-case in braces, for example "{0A1B...}".
