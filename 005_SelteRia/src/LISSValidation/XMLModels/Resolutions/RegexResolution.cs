@@ -52,6 +52,11 @@ public class RegexResolution : Resolution
 		foreach (var item in itemsToTransform)
 		{
 			var stringToReplace = (string)pi.GetValue(item);
+			if (stringToReplace == null)
+			{
+				continue;
+			}
+
 			// Configured values take priority over the call data. With no replacement from either
 			// source, matches are deleted. Items are changed in place.
 			pi.SetValue(item, rx.Replace(stringToReplace, Replacement ?? data2 ?? ""));
