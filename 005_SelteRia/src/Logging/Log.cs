@@ -510,7 +510,7 @@ namespace SelteRia.Logging
                     FileType = fileType == null ? (int?)null : (int)fileType,
                     FileID = fileId,
                     DataName = nameField == null ? null : Utils.Left(BuildNameString(item, nameField, GetFieldNames(nameField)), 200),
-                    DataCode = codeField == null ? null : Utils.Left(properties.First(a => a.Name == codeField).GetValue(item, null).ToString(), 100),
+                    DataCode = codeField == null ? null : Utils.Left(properties.First(a => a.Name == codeField).GetValue(item, null)?.ToString(), 100),
                     DataID = id,
                     SecondaryDataID = id2,
                     FieldName = fieldName,
