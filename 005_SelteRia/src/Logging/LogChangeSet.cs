@@ -52,14 +52,14 @@ namespace SelteRia.Logging
             PropertyInfo propInfoB = objectB.GetType().GetProperty(propertyB)!;
             object valueA = propInfoA.GetValue(objectA)!;
             object valueB = propInfoB.GetValue(objectB)!;
+            // When the property types differ and the new value is not already of the target
+            // type, it goes through its text and the target type's converter before the
+            // comparison, e.g. the string "42" becomes an int 42.
+            if (propInfoA.PropertyType != propInfoB.PropertyType && valueB != null && !propInfoA.PropertyType.IsInstanceOfType(valueB))
+                valueB = TypeDescriptor.GetConverter(propInfoA.PropertyType)!.ConvertFrom(valueB.ToString()!)!;
             bool hasChanged = DoCheck(propertyA, valueA, valueB);
             if (hasChanged)
             {
-                // When the property types differ, the new value goes through its text and the
-                // target type's converter, e.g. the string "42" becomes an int 42.
-                if (propInfoA.PropertyType != propInfoB.PropertyType)
-                    valueB = TypeDescriptor.GetConverter(propInfoA.PropertyType)!.ConvertFrom(valueB.ToString()!)!;
-
                 // The target is written only when a change was logged.
                 propInfoA.SetValue(objectA, valueB);
             }
