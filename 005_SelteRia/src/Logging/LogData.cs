@@ -305,8 +305,8 @@ namespace SelteRia.Logging
                                 ObjectName = p.DataName,
                                 Date = p.ActionDate
                             })
-                    .Skip(pageIndex * pageSize).Take(pageSize)
                     .OrderByDescending(g => g.Date)
+                    .Skip(pageIndex * pageSize).Take(pageSize)
                     .ToArrayAsync();
 
                 foreach (RoomLogDataSet room in queryResults)
@@ -348,7 +348,7 @@ namespace SelteRia.Logging
 
             using (TDSContext db = new TDSContext(ConnectionType.Primary, enableSensitiveLogging: false, shouldSetRequestorAndSchool: false))
             {
-                rv = await filterExpression.GenerateFilteredQuery(db.SystemLogs.Where(p => p.FileType.Equals(fileType) && p.FileID.Equals(fileId))).CountAsync();
+                rv = await filterExpression.GenerateFilteredQuery(db.SystemLogs.Where(p => p.FileType.Equals((int)fileType) && p.FileID.Equals(fileId))).CountAsync();
             }
 
             return rv;
@@ -365,7 +365,7 @@ namespace SelteRia.Logging
                 IQueryable<SystemLog> query = db.SystemLogs.Where(p => p.FileID.Equals(fileId) && p.FileType.Equals((int)fileType));
                 SystemLog[] queryResults = await sortExpression.GenerateSortedQuery(filterExpression.GenerateFilteredQuery(query)).Skip(pageIndex * pageSize).Take(pageSize).ToArrayAsync();
 
-                return await GenerateLogEntries(queryResults, db, false);
+                return await GenerateLogEntries(queryResults, db, true);
             }
         }
 
