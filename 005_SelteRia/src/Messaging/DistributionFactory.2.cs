@@ -58,13 +58,15 @@ namespace SelteRia.Messaging
                 Message[] toDistribute = [];
                 using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Messaging, false, false))
                 {
-                    // Rows are message and distribution pairs, oldest first, so the limit counts
-                    // pending channels rather than messages.
-                    toDistribute = await ctx.Messaging_Messages.SelectMany((a) => a.Messaging_Message_Distributions, (a, b) => new { a, b })
-                .Where(a => (!a.b.Sent.HasValue && a.b.Type != 0 && (messageId == null || a.a.Id == messageId)))
-                .OrderBy((a => a.a.CreateOn))
-                .Select((a) => new Message(a.a))
-                .Take(limit).ToArrayAsync();
+                    // Rows are messages with at least one pending channel, oldest first, so the
+                    // limit counts messages.
+                    toDistribute = await ctx.Messaging_Messages
+                .Where(a => (a.Messaging_Message_Distributions.Any(b => !b.Sent.HasValue && b.Type != 0) && (messageId == null || a.Id == messageId)))
+                .OrderBy((a => a.CreateOn))
+                .Take(limit)
+                .Select((a) => new Message(a))
+                .ToArrayAsync();
+
                 }
 
                 foreach (var message in toDistribute)
