@@ -220,7 +220,7 @@ namespace SelteRia.Messaging
                     // An SMTP failure on a school server clears that server's tested flag, so
                     // later sends use the main server. The recipient is marked tried rather than
                     // failed.
-                    if (sendServer!.Item1.ID != mainServer!.Item1.ID)
+                    if (mainServer != null && sendServer!.Item1.ID != mainServer.Item1.ID)
                     {
                         sendServer.Item1.Tested = false;
                         await EmailServerData.UpdateEmailServer(sendServer.Item1, sendServer.Item1.SchoolID.GetValueOrDefault(), 1);
