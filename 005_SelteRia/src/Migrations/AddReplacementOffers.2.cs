@@ -114,7 +114,7 @@ namespace SelteRia.Migrations
                         principalSchema: "AppData",
                         principalTable: "TaxSeries",
                         principalColumn: "IdTaxSeries",
-                        onDelete: ReferentialAction.Cascade);
+                        onDelete: ReferentialAction.Restrict);
                     table.ForeignKey(
                         name: "FK_BillableServiceTrackedEntityFlatFeeSeriesOffer_TaxSeries_IdTaxSeries",
                         column: x => x.IdTaxSeries,
