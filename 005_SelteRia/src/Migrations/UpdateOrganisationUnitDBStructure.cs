@@ -119,14 +119,14 @@ namespace SelteRia.Migrations
                 nullable: false,
                 defaultValue: 0);
 
-            // Existing rows receive DateTime(1,1,1) as CreatedOn. SQL Server datetime starts at
-            // 1753, so this default is outside its range.
+            // Existing rows receive DateTime(1753,1,1) as CreatedOn, the earliest value that
+            // SQL Server datetime accepts.
             migrationBuilder.AddColumn<DateTime>(
                 name: "CreatedOn",
                 table: "OrganisationUnit",
                 type: "datetime",
                 nullable: false,
-                defaultValue: new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified));
+                defaultValue: new DateTime(1753, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified));
 
             migrationBuilder.AddColumn<int>(
                 name: "EditedBy",
@@ -140,7 +140,7 @@ namespace SelteRia.Migrations
                 table: "OrganisationUnit",
                 type: "datetime",
                 nullable: false,
-                defaultValue: new DateTime(1, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified));
+                defaultValue: new DateTime(1753, 1, 1, 0, 0, 0, 0, DateTimeKind.Unspecified));
 
             migrationBuilder.AddColumn<int>(
                 name: "RecycledBy",
