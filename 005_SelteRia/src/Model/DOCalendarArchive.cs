@@ -76,9 +76,9 @@ namespace SelteRia.Model
 					.ThenInclude(a => a.Ranges)
 					.FirstOrDefault(a => a.ID == calendar.ArchiveGroupID);
 
-				// Without a campus and term dates the group's own name is used instead of a term
-				// label.
-				if (group.Campus != null && group.TermDates != null)
+				// Without a campus and term dates holding at least one range the group's own name
+				// is used instead of a term label.
+				if (group.Campus != null && group.TermDates != null && group.TermDates.Ranges.Any())
 				{
 					// Min and Max throw on an empty Ranges set, so term dates need at least one
 					// range to reach this point.
