@@ -25,7 +25,7 @@ namespace SelteRia.Model.Daily
                 // are never written from here.
                 dOSetting.Id = ID;
                 dOSetting.SchoolID = SchoolID;
-                dOSetting.CalendarID = CalendarID;
+                dOSetting.CalendarID = CalendarID == 0 && !dOSetting.CalendarID.HasValue ? (int?)null : CalendarID;
                 dOSetting.DateFormat = DateFormat;
                 dOSetting.EmergencyTeacherSpareField1 = EmergencyTeacherSpareField1;
                 dOSetting.EmergencyTeacherSpareField2 = EmergencyTeacherSpareField2;
@@ -109,7 +109,7 @@ namespace SelteRia.Model.Daily
         {
 			ID = dOSetting.Id;
 			SchoolID = dOSetting.SchoolID;
-			// A null CalendarID becomes 0, and the getter then writes 0 back rather than null.
+			// A null CalendarID becomes 0, and the getter writes null back while it is still 0.
 			CalendarID = dOSetting.CalendarID.GetValueOrDefault();
 			CampusID = dOSetting.Calendar?.CampusID;
 			TermDatesID = dOSetting.Calendar?.TermDatesID;
