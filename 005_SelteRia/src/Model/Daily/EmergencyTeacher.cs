@@ -499,14 +499,14 @@ namespace SelteRia.Model.Daily
                 this.Email = emergencyTeacher.Teacher.Person.PersonEmailAddresses.Count > 0 ? emergencyTeacher.Teacher.Person.PersonEmailAddresses.First().EmailAddress.Address : string.Empty;
             }
 
-            // Audit values go straight into the base teacher's backing fields, bypassing the
-            // setters, so the dirty flag is not touched.
-            this._TCreatedOn = DateTime.SpecifyKind(emergencyTeacher.CreatedOn, DateTimeKind.Utc);
-            this._TCreatedBy = emergencyTeacher.CreatedBy;
-            this._TEditedOn = DateTime.SpecifyKind(emergencyTeacher.EditedOn, DateTimeKind.Utc);
-            this._TEditedBy = emergencyTeacher.EditedBy;
-            this._TRecycledOn = emergencyTeacher.RecycledOn == null ? null : (DateTime?)DateTime.SpecifyKind(emergencyTeacher.RecycledOn.Value, DateTimeKind.Utc);
-            this._TRecycledBy = emergencyTeacher.RecycledBy;
+            // Audit values go straight into the emergency and base teacher's backing fields,
+            // bypassing the setters, so the dirty flag is not touched.
+            this._ECreatedOn = this._TCreatedOn = DateTime.SpecifyKind(emergencyTeacher.CreatedOn, DateTimeKind.Utc);
+            this._ECreatedBy = this._TCreatedBy = emergencyTeacher.CreatedBy;
+            this._EEditedOn = this._TEditedOn = DateTime.SpecifyKind(emergencyTeacher.EditedOn, DateTimeKind.Utc);
+            this._EEditedBy = this._TEditedBy = emergencyTeacher.EditedBy;
+            this._ERecycledOn = this._TRecycledOn = emergencyTeacher.RecycledOn == null ? null : (DateTime?)DateTime.SpecifyKind(emergencyTeacher.RecycledOn.Value, DateTimeKind.Utc);
+            this._ERecycledBy = this._TRecycledBy = emergencyTeacher.RecycledBy;
 
             // Keeping the given entity means later reads of EmergencyTeacherData update this same
             // object instead of creating a new one.
@@ -516,7 +516,7 @@ namespace SelteRia.Model.Daily
         /// Initializes a new instance of the EmergencyTeacher class using data from a teacher detail.
         /// </summary>
         public EmergencyTeacher(DO_TeacherDetail teacherDetail)
-            : base(teacherDetail.Teacher.Person, teacherDetail.Teacher, false)
+            : base(teacherDetail.Teacher != null ? teacherDetail.Teacher.Person : null, teacherDetail.Teacher, false)
         {
             // An ID of zero marks this as a new emergency entry, created from an existing
             // teacher's details.
