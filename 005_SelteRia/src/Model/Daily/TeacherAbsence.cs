@@ -139,6 +139,8 @@ namespace SelteRia.Model.Daily
             this.IsYardDuty = teacherAbsence.IsYardDuty;
             this.CalendarActivityTeacherID = teacherAbsence.CalendarActivityTeacherID;
             this.CalendarActivityTimeframeID = teacherAbsence.CalendarActivityTimeframeID;
+            this.AllDay = teacherAbsence.AllDay;
+            this.TimeframeIndexes = teacherAbsence.TimeframeIndexes;
             // Marks stored timestamps as UTC without converting them; the stored values are taken
             // as UTC already.
             this.CreatedOn = DateTime.SpecifyKind(teacherAbsence.CreatedOn, DateTimeKind.Utc);
