@@ -77,9 +77,9 @@ namespace SelteRia.Model.Email
                 emailServer.EditedOn = EditedOn;
                 emailServer.RecycledBy = RecycledBy;
                 emailServer.RecycledOn = RecycledOn;
-                // Appends every current sender address to whatever the row already holds, so each
-                // read of this property adds them again; throws if SendFromAddresses is null.
-                emailServer.SendFromAddresses = (emailServer.SendFromAddresses ?? Array.Empty<SendFromAddress>()).Concat(SendFromAddresses.Select(x => x.SendFromAddressData)).ToArray();
+                // Replaces the row's sender addresses with the current ones, so repeated reads
+                // do not add them again; throws if SendFromAddresses is null.
+                emailServer.SendFromAddresses = SendFromAddresses.Select(x => x.SendFromAddressData).ToArray();
 
                 return emailServer;
             }
