@@ -41,11 +41,11 @@ namespace SelteRia.Model.IOMapping
             ClassGroupRowIDSplit oc = ClassGroupRowIDSplit.SplitGroupRowID(data.NormalGroupRowID);
 
             // Left join of periods to timeframes, keeping the first period whose timeframe order
-            // matches; a period with no timeframe yields a null b, which the Where dereferences.
+            // matches; a period with no timeframe yields a null b, which the Where skips.
             var period = periodLookup
                 .GroupJoin(timeframeLookup, a => (int?)a.ID, b => b.PeriodId, (a, b2) => new { a, b2 })
                 .SelectMany(a => a.b2.DefaultIfEmpty(), (a, b) => new { a, b })
-                .Where(a => a.b.Order == data.TimeframeOrderNo)
+                .Where(a => a.b != null && a.b.Order == data.TimeframeOrderNo)
                 .Select(a => a.a.a)
                 .FirstOrDefault();
 
