@@ -270,13 +270,13 @@ namespace SelteRia.Model.IOMapping
         }
 
         /// <summary>
-        /// Picks the first key, in array order, that falls on or before the date. If no key
+        /// Picks the latest key that falls on or before the date. If no key
         /// qualifies, it falls back to the earliest key. The result is always one of the keys, so
         /// the dictionary indexers that use it cannot miss. An empty key set makes Min throw.
         /// </summary>
         private static DateTime LookupKey(DateTime[] keys, DateTime startDate)
         {
-            var date = keys.FirstOrDefault(a => a <= startDate);
+            var date = keys.Where(a => a <= startDate).DefaultIfEmpty().Max();
             if (date == default(DateTime))
                 date = keys.Min();
             return date;
