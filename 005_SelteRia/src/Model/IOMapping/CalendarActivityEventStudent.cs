@@ -102,14 +102,13 @@ namespace SelteRia.Model.IOMapping
             return calendarActivityEventStudents;
         }
         /// <summary>
-        /// Returns the first key, in the dictionary's enumeration order, that is on or before
-        /// startDate. If none is, it falls back to the earliest key. Keys are not sorted here, so
-        /// with several keys at or before the date, the one returned depends on insertion order. An
+        /// Returns the latest key that is on or before startDate. If none is, it falls back to the
+        /// earliest key. An
         /// empty keys array makes Min throw InvalidOperationException.
         /// </summary>
         private static DateTime LookupKey(DateTime[] keys, DateTime startDate)
         {
-            DateTime key = keys.FirstOrDefault(a => a <= startDate);
+            DateTime key = keys.Where(a => a <= startDate).OrderByDescending(a => a).FirstOrDefault();
             // A matching key equal to DateTime.MinValue cannot be told apart from "no match", so
             // it also takes the Min fallback.
             if(key == default(DateTime))
