@@ -364,17 +364,17 @@ namespace SelteRia.Model.IOMapping
         }
 
         /// <summary>
-        /// Picks which dated archive set applies to a date. It returns the first key, in the
-        /// dictionary's enumeration order, that is on or before the date. If no key qualifies, it
+        /// Picks which dated archive set applies to a date. It returns the latest key that is on
+        /// or before the date, whatever the dictionary's enumeration order. If no key qualifies, it
         /// falls back to the earliest key. An empty key set makes Min throw
         /// InvalidOperationException.
         /// </summary>
         static private DateTime LookupKey(DateTime[] keys, DateTime startDate)
         {
-            // This depends on the order the keys come in, not on the nearest date. For example,
+            // This picks the nearest earlier date, not the order the keys come in. For example,
             // with keys enumerated as 1 Feb then 1 Jan, a date of 15 Feb gets 1 Feb, and a date of
             // 20 Jan gets 1 Jan.
-            var key = keys.FirstOrDefault(a => a <= startDate);
+            var key = keys.Where(a => a <= startDate).OrderByDescending(a => a).FirstOrDefault();
             // A date earlier than every key still gets a structure: the oldest one.
             if (key == default(DateTime)) key = keys.Min();
             return key;
