@@ -35,7 +35,7 @@ namespace SelteRia.Model.IOMapping
        
 
         /// <summary>
-        /// Link and day ids are both looked up with CalendarActivityTeacherRoomLinkID; a missing
+        /// Link and day ids are looked up with their own keys; a missing
         /// match gives id 0.
         /// </summary>
         public static DO_CalendarActivityStudent Map(CalendarActivityStudent data ,  IEnumerable<DO_CalendarActivityDay> activityDays , IEnumerable<DO_CalendarActivityTeacherRoomLink> roomLinks, int orderNo, int userId )
@@ -43,7 +43,7 @@ namespace SelteRia.Model.IOMapping
              DO_CalendarActivityStudent model= new DO_CalendarActivityStudent()
             {
                 CalendarActivityTeacherRoomLinkID = roomLinks.Where(p => p.CATeacherRoomLinkKey.Equals(data.CalendarActivityTeacherRoomLinkID)).Select(p => p.Id).FirstOrDefault(), 
-                CalendarActivityDayID = activityDays.Where(p => p.CalendarActivityDayKey.Equals(data.CalendarActivityTeacherRoomLinkID)).Select(p => p.Id).FirstOrDefault(),
+                CalendarActivityDayID = activityDays.Where(p => p.CalendarActivityDayKey.Equals(data.CalendarActivityDayID)).Select(p => p.Id).FirstOrDefault(),
                 StudentCode = data.StudentCode,
                 Order= orderNo,                
                 CreatedBy = userId,
@@ -67,8 +67,8 @@ namespace SelteRia.Model.IOMapping
       
 
         /// <summary>
-        /// Output follows stored Order; each record yields one entry for its day and, if it has a
-        /// link, a second entry for that link.
+        /// Output follows stored Order; each record yields one entry carrying its day and, if it has a
+        /// link, that link as well.
         /// </summary>
         public static IEnumerable<CalendarActivityStudent> Map(IEnumerable<DO_CalendarActivityStudent> data, Dictionary<int, Guid> activityDaysIdLookup, Dictionary<int, Guid> activityTeacherRoomLinkIdLookup)
         {
@@ -76,11 +76,14 @@ namespace SelteRia.Model.IOMapping
             foreach (var item in data.OrderBy(p=>p.Order))
             {                
                 // Throws KeyNotFoundException if the day id is missing from the lookup.
-                items.Add(Map(item, activityDaysIdLookup[item.CalendarActivityDayID]));
+                var student = Map(item, activityDaysIdLookup[item.CalendarActivityDayID]);
+                student.CalendarActivityDayID = student.CalendarActivityTeacherRoomLinkID;
+                student.CalendarActivityTeacherRoomLinkID = null;
                 if (item.CalendarActivityTeacherRoomLinkID != null)
                 {
-                    items.Add(Map(item, activityTeacherRoomLinkIdLookup[item.CalendarActivityTeacherRoomLinkID.Value ]));
+                    student.CalendarActivityTeacherRoomLinkID = activityTeacherRoomLinkIdLookup[item.CalendarActivityTeacherRoomLinkID.Value ];
                 }
+                items.Add(student);
             }
 
             return items;
