@@ -108,12 +108,12 @@ public class CalendarActivityTimeframePeriod
     }
 
     /// <summary>
-    /// Intended to pick the archive set in effect on startDate; it takes the first key not after
-    /// the date in dictionary order, not the latest one.
+    /// Picks the archive set in effect on startDate; it takes the latest key not after
+    /// the date.
     /// </summary>
     private static DateTime LookupKey(DateTime[] keys, DateTime startDate)
     {
-        var result = keys.Where(a => a <= startDate).FirstOrDefault();
+        var result = keys.Where(a => a <= startDate).OrderByDescending(a => a).FirstOrDefault();
         // No key on or before the date falls back to the earliest key; an empty key array makes
         // Min throw.
         if (result == default(DateTime))
