@@ -114,12 +114,12 @@ public class CalendarActivityTimeframeYardDuty
     }
 
     /// <summary>
-    /// Returns the first key in dictionary order not after startDate, else the earliest key; throws
+    /// Returns the latest key not after startDate, else the earliest key; throws
     /// on no keys.
     /// </summary>
     private static DateTime LookupKey(DateTime[] keys, DateTime startDate)
     {
-        var result = keys.Where(a => a <= startDate).FirstOrDefault();
+        var result = keys.Where(a => a <= startDate).OrderByDescending(a => a).FirstOrDefault();
         if (result == default(DateTime))
         {
             result = keys.Min();
