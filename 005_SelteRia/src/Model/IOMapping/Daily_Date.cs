@@ -303,13 +303,13 @@ public class Daily_Date
     }
 
     /// <summary>
-    /// Returns the first key, in the dictionary's enumeration order, that is on or before
+    /// Returns the latest key that is on or before
     /// startDate. If no key matches, it falls back to the earliest key. A day before every key
     /// therefore uses the earliest set rather than failing.
     /// </summary>
     private static DateTime LookupKey(DateTime[] keys, DateTime startDate)
     {
-        var result = keys.FirstOrDefault(x => x <= startDate);
+        var result = keys.Where(x => x <= startDate).DefaultIfEmpty().Max();
         if (result == default) result = keys.Min();
         return result;
     }
