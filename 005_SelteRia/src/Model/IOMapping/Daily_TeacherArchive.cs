@@ -37,7 +37,7 @@ public class Daily_TeacherArchive : TeacherDetail
 
     /// <summary>
     /// The data argument is not read; every value comes from teacher, so a null teacher throws.
-    /// CycleLimit.Value and OverallLimit.Value throw if either is null. Mobile and OtherPhone
+    /// A null CycleLimit or OverallLimit maps to 0. Mobile and OtherPhone
     /// always come out null.
     /// </summary>
     public static Daily_TeacherArchive Map(Archive_Teacher data, TDS_Teacher teacher)
@@ -58,8 +58,8 @@ public class Daily_TeacherArchive : TeacherDetail
             Eligible = teacher.Eligible,
             Priority = teacher.Priority,
             Uncounted = (int) teacher.Uncounted,
-            CycleLimit = (int) teacher.CycleLimit.Value,
-            OverallLimit = (int) teacher.OverallLimit.Value,
+            CycleLimit = (int) teacher.CycleLimit.GetValueOrDefault(),
+            OverallLimit = (int) teacher.OverallLimit.GetValueOrDefault(),
             FirstName = teacher.FirstName,
             MiddleName = teacher.MiddleName,
             LastName = teacher.LastName,
