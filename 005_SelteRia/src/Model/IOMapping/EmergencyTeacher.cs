@@ -119,8 +119,7 @@ namespace SelteRia.Model.IOMapping
             // A missing address or a non-numeric postcode leaves PostcodeNo at 0; TryParse writes
             // 0 on failure, so the result is never an exception.
             int.TryParse(teacherAddress?.Postcode ?? "0", out postCodeNo);
-            // Address is always exported as an empty string even when the person has a street
-            // line, so a round trip through this format loses that line.
+            // Address is exported from the street line of the first address, or empty without one.
             return new EmergencyTeacher()
             {
                 EmergencyTeacherID = data.EmergencyTeacherKey ?? Guid.Empty,
@@ -130,7 +129,7 @@ namespace SelteRia.Model.IOMapping
                 LastName = teacher.LastName,
                 Salutation = teacher.Title,
                 Email = teacher.Email,
-                Address = "",
+                Address = teacherAddress?.Line1 ?? "",
                 Suburb = teacherAddress?.City,
                 State = teacherAddress?.StateName,
                 Postcode = teacherAddress?.Postcode,
