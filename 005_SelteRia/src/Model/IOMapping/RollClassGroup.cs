@@ -27,7 +27,8 @@ namespace SelteRia.Model.IOMapping
         #region Mapping
 
         /// <summary>
-        /// Copies the group's counts as given and stamps both created and edited with the same user
+        /// Copies the group's counts as given, scales the exported load back down by 100, and stamps
+        /// both created and edited with the same user
         /// and the current time. The school id is accepted but not stored on the record.
         /// </summary>
         public static TT_RollClassGroup ImportClassGroup(TT_RollClass rollClass, RollClassGroup data, int schoolId, int userId)
@@ -37,7 +38,7 @@ namespace SelteRia.Model.IOMapping
                 Key = data.ClassGroupID,
                 TT_RollClassID = rollClass.ID,
                 Block = data.RollClassBlock,
-                Load = data.Load,
+                Load = data.Load / 100m,
                 Periods = data.Periods,
                 Doubles = data.Doubles,
                 Triples = data.Triples,
