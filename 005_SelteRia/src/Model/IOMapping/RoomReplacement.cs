@@ -100,11 +100,12 @@ namespace SelteRia.Model.IOMapping
             int timeframeOrderNo = data.TimeframeOrderNo;
 
             // Same timetabled and replacement room marks a duplicate entry: it links to an
-            // existing unlinked replacement in that timeframe instead of finding an availability,
-            // so primaryRoomAvailability stays null and this path yields null.
+            // existing unlinked replacement on that date and timeframe instead of finding an
+            // availability, and takes its availability from that replacement.
             if (data.TimetabledRoomCode.Equals(data.ReplacementRoomCode))
             {
-                duplicateRoomReplacement = roomReplacements.Where(p => p.RoomAvailability.TimeframeOrderNo.Equals(timeframeOrderNo) && p.ReplacementRoomCode.Equals(data.TimetabledRoomCode) && !p.DuplicateRoomReplacementID.HasValue).FirstOrDefault();
+                duplicateRoomReplacement = roomReplacements.Where(p => p.RoomAvailability.Date.Equals(date) && p.RoomAvailability.TimeframeOrderNo.Equals(timeframeOrderNo) && p.ReplacementRoomCode.Equals(data.TimetabledRoomCode) && !p.DuplicateRoomReplacementID.HasValue).FirstOrDefault();
+                primaryRoomAvailability = duplicateRoomReplacement?.RoomAvailability;
             }
             else
             {
@@ -174,9 +175,9 @@ namespace SelteRia.Model.IOMapping
             // duplicate needs to find its primary.
             foreach (RoomReplacement rr in data.OrderBy(p => p.ReplacementRoomCode.Equals(p.TimetabledRoomCode) ? 1 : 0))
             {
-                // Lookups use the original roomReplacements, not output, so records added earlier
-                // in this loop are not visible to duplicates.
-                DO_RoomReplacement roomReplacement = Map(rr, roomReplacements, roomAvailabilities, calendarId, date, userId);
+                // Lookups use output, so records added earlier in this loop are visible to
+                // duplicates.
+                DO_RoomReplacement roomReplacement = Map(rr, output, roomAvailabilities, calendarId, date, userId);
 
                 if (roomReplacement != null)
                     output.Add(roomReplacement);
