@@ -62,11 +62,11 @@ namespace SelteRia.Model.IOMapping
 
         /// <summary>
         /// Converts back to whole percentages, clamped to the int range: 0.25 becomes 25. A null
-        /// limit comes out as 0, not -1, so a round trip turns "no limit" into a zero limit.
+        /// limit comes out as -1, so a round trip keeps "no limit".
         /// </summary>
         public static TeacherDetail Map(SelteRia.Model.Daily.TeacherDetail data)
         {
-            return new TeacherDetail() { ID = System.Guid.NewGuid(), Code = data.Code, CycleLimit = data.CycleLimit == null ? 0 : (int)Math.Min(Math.Max((decimal)data.CycleLimit * 100, int.MinValue), int.MaxValue), Eligible = data.Eligible, Mobile = data.Mobile, Order = data.Order, OtherPhone = data.OtherPhone, OverallLimit = data.OverallLimit == null ? 0 : (int)Math.Min(Math.Max((decimal)data.OverallLimit * 100, int.MinValue), int.MaxValue), Phone = data.Phone, Priority = data.Priority, Uncounted = (int)Math.Min(Math.Max(data.Uncounted * 100, int.MinValue), int.MaxValue) };
+            return new TeacherDetail() { ID = System.Guid.NewGuid(), Code = data.Code, CycleLimit = data.CycleLimit == null ? -1 : (int)Math.Min(Math.Max((decimal)data.CycleLimit * 100, int.MinValue), int.MaxValue), Eligible = data.Eligible, Mobile = data.Mobile, Order = data.Order, OtherPhone = data.OtherPhone, OverallLimit = data.OverallLimit == null ? -1 : (int)Math.Min(Math.Max((decimal)data.OverallLimit * 100, int.MinValue), int.MaxValue), Phone = data.Phone, Priority = data.Priority, Uncounted = (int)Math.Min(Math.Max(data.Uncounted * 100, int.MinValue), int.MaxValue) };
         }
 
         /// <summary>
