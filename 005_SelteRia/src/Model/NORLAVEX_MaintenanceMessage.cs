@@ -37,13 +37,13 @@ namespace SelteRia.Model
                 }
 
                 maintenanceMessage.ID = ID;
-                // Drops seconds and sub-seconds and converts to UTC. The new DateTime has
-                // Unspecified kind, which ToUniversalTime treats as local time. For example,
+                // Drops seconds and sub-seconds and converts to UTC. The new DateTime keeps the
+                // source kind; ToUniversalTime treats Unspecified as local time. For example,
                 // 10:30:45 local at UTC+2 is stored as 08:30:00.
-                maintenanceMessage.StartDate = new DateTime(StartDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, StartDate.Minute, 0).ToUniversalTime();
-                maintenanceMessage.EndDate = new DateTime(EndDate.Year, EndDate.Month, EndDate.Day, EndDate.Hour, EndDate.Minute, 0).ToUniversalTime();
-                maintenanceMessage.DownStartDate = new DateTime(DownStartDate.Year, DownStartDate.Month, DownStartDate.Day, DownStartDate.Hour, DownStartDate.Minute, 0).ToUniversalTime();
-                maintenanceMessage.DownEndDate = new DateTime(DownEndDate.Year, DownEndDate.Month, DownEndDate.Day, DownEndDate.Hour, DownEndDate.Minute, 0).ToUniversalTime();
+                maintenanceMessage.StartDate = new DateTime(StartDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, StartDate.Minute, 0, StartDate.Kind).ToUniversalTime();
+                maintenanceMessage.EndDate = new DateTime(EndDate.Year, EndDate.Month, EndDate.Day, EndDate.Hour, EndDate.Minute, 0, EndDate.Kind).ToUniversalTime();
+                maintenanceMessage.DownStartDate = new DateTime(DownStartDate.Year, DownStartDate.Month, DownStartDate.Day, DownStartDate.Hour, DownStartDate.Minute, 0, DownStartDate.Kind).ToUniversalTime();
+                maintenanceMessage.DownEndDate = new DateTime(DownEndDate.Year, DownEndDate.Month, DownEndDate.Day, DownEndDate.Hour, DownEndDate.Minute, 0, DownEndDate.Kind).ToUniversalTime();
                 maintenanceMessage.Message = Message;
                 maintenanceMessage.DisableAccess = DisableAccess;
                 // Audit fields are copied with no conversion, unlike the four schedule dates
