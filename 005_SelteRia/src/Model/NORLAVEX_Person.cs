@@ -101,7 +101,7 @@ namespace SelteRia.Model
                 person.LastName = _LastName;
                 person.OtherNames = _PreferredName;
                 person.MiddleName = _MiddleName;
-                person.Gender = _Gender.ToString();
+                person.Gender = this.Gender;
                 try
                 {
                     // ToArray gives the record its own copy, so later edits to this object's array
@@ -111,7 +111,7 @@ namespace SelteRia.Model
                 catch (Exception) {
 
                 }
-                if (person.ProfilePictureFile != null && person.ProfilePictureFile.Length != 0) {
+                if (person.ProfilePictureFile != null && person.ProfilePictureFile.Length == 0) {
                     person.ProfilePictureFile = null;
                 }
                 person.CreatedOn = _CreatedOn;
