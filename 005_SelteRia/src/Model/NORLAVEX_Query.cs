@@ -66,11 +66,12 @@ namespace SelteRia.Model
         public NORLAVEX_Query() { }
 
         /// <summary>
-        /// Groups and Items start as empty arrays rather than null. The record itself is not kept,
-        /// so HasData stays false until QueryData is read.
+        /// Groups and Items start as empty arrays rather than null. The record itself is kept,
+        /// so QueryData returns it with its ID and HasData is true.
         /// </summary>
         public NORLAVEX_Query(Query query)
         {
+            this.query = query;
             this.ID = query.ID;
             this.Name = query.Name;
             this.Groups = new TDS_QueryGroupField[0];
