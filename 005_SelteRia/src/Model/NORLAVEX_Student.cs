@@ -507,10 +507,12 @@ namespace SelteRia.Model
       this._SCreatedBy = student.CreatedBy;
       this._SEditedOn = DateTime.SpecifyKind(student.EditedOn, DateTimeKind.Utc);
       this._SEditedBy = student.EditedBy;
-      // Recycle fields go into the base fields here, not the student copies, so StudentData writes
-      // the student copies, which stay at their defaults unless a setter has run.
+      // Recycle fields go into the base fields and the student copies here, so StudentData writes
+      // back the loaded values unless a setter has run.
       this._RecycledBy = student.RecycledBy;
       this._RecycledOn = student.RecycledOn!= null ? DateTime.SpecifyKind(student.RecycledOn.Value, DateTimeKind.Utc): null;
+      this._SRecycledBy = this._RecycledBy;
+      this._SRecycledOn = this._RecycledOn;
 
       if (!noLoad && person.PersonEmailAddresses.Where(p => !p.RecycledOn.HasValue).Any())
       {
