@@ -73,6 +73,7 @@ public class Execution
 
     internal Execution(MDB.Model.Tasks_Execution execution)
     {
+        this.execution = execution;
         ID = execution.ID;
         TaskID = execution.TaskID;
         Date = execution.Date;
