@@ -77,8 +77,8 @@ namespace SelteRia.Model.TDArchive
             this.SiteNo = course.SiteNo;
             this.Row = course.Row;
             this.ClassGroupID = course.ClassGroupID;
-            // Trims padding from the stored value; a null GroupRowID on the entity throws here.
-            this.GroupRowID = course.GroupRowID.Trim();
+            // Trims padding from the stored value; a null GroupRowID on the entity stays null.
+            this.GroupRowID = course.GroupRowID?.Trim();
             this.Key = course.Key;
             this.Order = course.Order;
             this.course = course;
