@@ -16,7 +16,7 @@ namespace SelteRia.Model.TDArchive
     {
         private Archive_Timeframe timeframe = null; //store any live data links
         /// <summary>
-        /// Writes back only the scalar keys and Load. DayID and the nested Period, YardDutySession
+        /// Writes back only the scalar keys and Load. The nested Period, YardDutySession
         /// and Day objects are never copied onto the entity.
         /// </summary>
         internal Archive_Timeframe TimeframeData 
@@ -29,6 +29,7 @@ namespace SelteRia.Model.TDArchive
                     timeframe = new Archive_Timeframe() { };
                 }
                 timeframe.Archive_TDID = TDArchiveID;
+                timeframe.DayID = this.DayID;
                 timeframe.Order = this.Order;
                 timeframe.PeriodId = this.PeriodId;
                 timeframe.YardDutySessionId = this.YardDutySessionId;
