@@ -144,12 +144,21 @@ namespace SelteRia.Model
     }
 
     /// <summary>
-    /// Creates an empty contact record when none is held, so after this the identifiers read as 0
-    /// and the recycle fields as null.
+    /// Creates an empty contact record when neither a contact nor a school contact record is held, so
+    /// after this the identifiers read as 0 and the recycle fields as null.
     /// </summary>
     internal virtual void RefreshIds()
     {
       base.RefreshIds();
+      if (contact is null && schoolContact != null)
+      {
+        ContactID = schoolContact.ContactID;
+        SchoolID = schoolContact.SchoolID;
+        UserID = person.Users.Where(a => !a.RecycledOn.HasValue && !a.IsDeleted).FirstOrDefault()?.UserID;
+        RecycledOn = schoolContact.RecycledOn is null ? null : DateTime.SpecifyKind(schoolContact.RecycledOn.Value, DateTimeKind.Utc);
+        RecycledBy = schoolContact.RecycledBy;
+        return;
+      }
       if (contact is null)
       {
         contact = new DBData.Primary.Model.Contact();
