@@ -279,7 +279,7 @@ namespace SelteRia.Model
             ChildTDFCount = 0;
             ChildDOFCount = 0;
             TimetableFileId = 0;
-            FileType = SystemFileType.DailyOrganiserFile;
+            FileType = SystemFileType.ArchiveFile;
             ParentFileType = SystemFileType.Unknown;
             Status = (Stateful.CurrentStatus)archive.TDF.Status;
             Version = (FileVersion) archive.TDF.Version;
@@ -466,7 +466,7 @@ namespace SelteRia.Model
                     ChildDOFCount = 0,
                     TimetableFileId = 0,
                     FolderId = query.TDF.FolderID,
-                    FileType = SystemFileType.DailyOrganiserFile,
+                    FileType = SystemFileType.ArchiveFile,
                     ParentFileType = SystemFileType.Unknown,
                     Status = (Stateful.CurrentStatus)query.TDF.Status,
                     Version = (FileVersion) query.TDF.Version,
