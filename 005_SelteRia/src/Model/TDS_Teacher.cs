@@ -25,8 +25,8 @@ namespace SelteRia.Model
         /// <summary>
         /// Every read copies the current property values onto the cached entity, or onto a new one
         /// if none is held. Callers get the same instance each time, and it reflects edits made
-        /// since the last read. TeacherID and Priority are not copied back, so the entity keeps its
-        /// own values for those.
+        /// since the last read. TeacherID is not copied back, so the entity keeps its
+        /// own value for that.
         /// </summary>
         internal DbTeacher TeacherData
         {
@@ -58,6 +58,7 @@ namespace SelteRia.Model
                 _Teacher.OverallLimit = OverallLimit;
 
                 _Teacher.Order = Order;
+                _Teacher.Priority = Priority;
                 _Teacher.SpareField1 = SpareField1;
                 _Teacher.SpareField2 = SpareField2;
                 _Teacher.SpareField3 = SpareField3;
