@@ -61,6 +61,7 @@ namespace SelteRia.Model
         {
             if (data != null)
             {
+                _timetableStructure = data;
                 Code = data.Code;
                 Year = data.Year;
                 StartDate = data.StartDate;
