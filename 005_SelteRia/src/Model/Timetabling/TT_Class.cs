@@ -164,7 +164,7 @@ public class TT_Class
     /// Initializes a new instance of <see cref="TT_Class"/> from a database model
     /// </summary>
     /// <param name="data"></param>
-    internal TT_Class(DbModel.TT_Class data)
+    internal TT_Class(DbModel.TT_Class data) : this()
     {
         Key = data.Key;
         ID = data.ID;
@@ -172,6 +172,10 @@ public class TT_Class
         SubjectID = data.TT_SubjectID;
         Code = data.Code;
         Name = data.Name;
+        BOSCode1 = data.BOSCode1;
+        BOSCode2 = data.BOSCode2;
+        BOSCode3 = data.BOSCode3;
+        Order = data.Order;
         RecycledBy = data.RecycledBy;
         RecycledOn = data.RecycledOn.HasValue ? DateTime.SpecifyKind(data.RecycledOn.Value, DateTimeKind.Utc) : null;
 
