@@ -15,16 +15,17 @@ public class TT_Line
     /// <summary>
     /// Timetabling <see cref="TT_Line"/> data
     /// </summary>
-    private readonly DbModel.TT_Line data;
+    private DbModel.TT_Line data;
 
     /// <summary>
-    /// No null check here, unlike the other items: reading Data on a line made with the
-    /// parameterless constructor throws.
+    /// Reading Data on a line made with the parameterless constructor creates a new
+    /// database object.
     /// </summary>
     internal DbModel.TT_Line Data
     {
         get
         {
+            data ??= new DbModel.TT_Line();
             data.TT_FileID = FileID;
             data.Number = Number;
             data.Name = Name;
@@ -37,7 +38,7 @@ public class TT_Line
     }
 
     /// <summary>
-    /// Only true for lines built from a stored record.
+    /// Only true for lines built from a stored record or whose Data has been read.
     /// </summary>
     public bool HasData => data != null;
 
