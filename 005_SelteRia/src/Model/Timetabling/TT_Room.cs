@@ -64,6 +64,10 @@ namespace SelteRia.Model.Timetabling
             // the same record.
             RoomID = ttRoom.Room.ID;
             FileID = ttRoom.TT_FileID;
+            EditedOn = ttRoom.EditedOn;
+            EditedBy = ttRoom.EditedBy;
+            RecycledOn = ttRoom.RecycledOn;
+            RecycledBy = ttRoom.RecycledBy;
             foreach (var a in unavailables)
             {
                 Unavailables.Add(new RoomUnavailable(a));
