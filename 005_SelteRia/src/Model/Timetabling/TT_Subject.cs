@@ -142,7 +142,7 @@ namespace SelteRia.Model.Timetabling
 
             ID = data.ID;
             FileID = data.TT_FileID;
-            SubjectID = data.Subject.ID;
+            SubjectID = subject.ID;
             Core = data.Core;
             Instances = data.Instances;
             AutoInstances = data.AutoInstances;
