@@ -496,8 +496,7 @@ namespace SelteRia.Model.WebPreferences
     /// <summary>
     /// Expression for Entity Framework Core to translate into SQL, so the counts are computed in
     /// the query rather than by loading child collections. It may only use members the provider can
-    /// translate. Mode is not set here, so it keeps its default of PreferencesManager whatever the
-    /// stored mode is.
+    /// translate. Mode is copied from the stored record.
     /// </summary>
     public static System.Linq.Expressions.Expression<Func<Model.WP_File, WP_File>> Projection(FileMode mode)
     {
@@ -513,6 +512,7 @@ namespace SelteRia.Model.WebPreferences
           SchoolID = f.SchoolID,
           Code = f.Code,
           Name = f.Name,
+          Mode = (FileMode)f.Mode,
           SubgridName = f.SubgridName,
           MinUnitCutoff = f.MinUnitCutoff,
           MaxUnitCutoff = f.MaxUnitCutoff,
