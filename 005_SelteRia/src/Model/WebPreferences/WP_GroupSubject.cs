@@ -33,8 +33,10 @@ namespace SelteRia.Model.WebPreferences
                 data.WP_SubjectID = SubjectID;
                 data.Subgrid = Subgrid;
                 data.Mandatory = Mandatory;
-                // Multi, MultiMode and Options are not copied back, so changes to them here never
-                // reach the record through Data.
+                // Multi, MultiMode and Options are copied back as well.
+                data.Multi = Multi;
+                data.MultiMode = MultiMode;
+                data.Options = Options;
                 data.YesNo = YesNo;
                 // ID is not copied back; the record's own key is left for the database to assign.
                 data.Locked = Locked;
