@@ -21,11 +21,12 @@ namespace SelteRia.SortingAndFiltering
         }
 
         /// <summary>
-        /// Each entry calls OrderBy again rather than ThenBy, so the last entry in SortColumns
-        /// decides the final order.
+        /// The first entry calls OrderBy and later entries call ThenBy, so earlier entries in
+        /// SortColumns take precedence.
         /// </summary>
         internal IQueryable<School> GenerateSortedQuery(IQueryable<School> query)
         {
+            bool first = true;
             foreach (SchoolColumnSort cs in SortColumns)
             {
                 switch (cs.SortDirection)
@@ -35,24 +36,25 @@ namespace SelteRia.SortingAndFiltering
                         // object-returning one from GetSortQuery.
                         if (cs.Column == SchoolColumns.ExpiryMonth)
                         {
-                            query = query.AsQueryable().OrderBy(p => p.ExpiryMonth);
+                            query = first ? query.AsQueryable().OrderBy(p => p.ExpiryMonth) : ((IOrderedQueryable<School>)query).ThenBy(p => p.ExpiryMonth);
                         }
                         else
                         {
-                            query = query.AsQueryable().OrderBy(GetSortQuery(cs.Column));
+                            query = first ? query.AsQueryable().OrderBy(GetSortQuery(cs.Column)) : ((IOrderedQueryable<School>)query).ThenBy(GetSortQuery(cs.Column));
                         }
                         break;
                     case ColumnSort.Direction.Descending:
                         if (cs.Column == SchoolColumns.ExpiryMonth)
                         {
-                            query = query.AsQueryable().OrderByDescending(p => p.ExpiryMonth);
+                            query = first ? query.AsQueryable().OrderByDescending(p => p.ExpiryMonth) : ((IOrderedQueryable<School>)query).ThenByDescending(p => p.ExpiryMonth);
                         }
                         else
                         {
-                            query = query.AsQueryable().OrderByDescending(GetSortQuery(cs.Column));
+                            query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(cs.Column)) : ((IOrderedQueryable<School>)query).ThenByDescending(GetSortQuery(cs.Column));
                         }
                         break;
                 }
+                first = false;
             }
 
             return query;
