@@ -39,19 +39,21 @@ namespace SelteRia.SortingAndFiltering
         /// </summary>
         internal IQueryable<StudentDataSet> GenerateSortedQuery(IQueryable<StudentDataSet> query)
         {
+            bool ordered = false;
             foreach(StudentColumnSort colSort in SortColumns)
             {
                 // Any direction other than Descending is treated as ascending.
                 switch(colSort.SortDirection)
                 {
                     case ColumnSort.Direction.Descending:
-                        query = query.AsQueryable().OrderByDescending(GetSortQuery(colSort.Column));
+                        query = ordered ? ((IOrderedQueryable<StudentDataSet>)query).ThenByDescending(GetSortQuery(colSort.Column)) : query.AsQueryable().OrderByDescending(GetSortQuery(colSort.Column));
                         break;
                     default:
-                        query = query.AsQueryable().OrderBy(GetSortQuery(colSort.Column));
+                        query = ordered ? ((IOrderedQueryable<StudentDataSet>)query).ThenBy(GetSortQuery(colSort.Column)) : query.AsQueryable().OrderBy(GetSortQuery(colSort.Column));
                         break;
 
                 }
+                ordered = true;
             }
             return query;
         }
@@ -62,6 +64,7 @@ namespace SelteRia.SortingAndFiltering
         /// </summary>
         internal IQueryable<StudentLogDataSet> GenerateSortedLogQuery(IQueryable<StudentLogDataSet> query)
         {
+            bool ordered = false;
             foreach(StudentColumnSort colSort in SortColumns)
             {
                 switch(colSort.SortDirection)
@@ -71,11 +74,11 @@ namespace SelteRia.SortingAndFiltering
                         // object-typed selector, so the date is ordered as a date.
                         if(colSort.Column == StudentColumns.EditedOn)
                         {
-                            query = query.AsQueryable().OrderByDescending(p => p.Log.ActionDate);
+                            query = ordered ? ((IOrderedQueryable<StudentLogDataSet>)query).ThenByDescending(p => p.Log.ActionDate) : query.AsQueryable().OrderByDescending(p => p.Log.ActionDate);
                         }
                         else 
                         {
-                            query = query.AsQueryable().OrderByDescending(GetSortLogQuery(colSort.Column));
+                            query = ordered ? ((IOrderedQueryable<StudentLogDataSet>)query).ThenByDescending(GetSortLogQuery(colSort.Column)) : query.AsQueryable().OrderByDescending(GetSortLogQuery(colSort.Column));
                         }
                         break;
                     default:
@@ -83,15 +86,16 @@ namespace SelteRia.SortingAndFiltering
                         // way in both directions.
                         if(colSort.Column == StudentColumns.EditedOn)
                         {
-                            query = query.AsQueryable().OrderBy(p => p.Log.ActionDate);
+                            query = ordered ? ((IOrderedQueryable<StudentLogDataSet>)query).ThenBy(p => p.Log.ActionDate) : query.AsQueryable().OrderBy(p => p.Log.ActionDate);
                         }
                         else
                         {
-                            query = query.AsQueryable().OrderBy(GetSortLogQuery(colSort.Column));
+                            query = ordered ? ((IOrderedQueryable<StudentLogDataSet>)query).ThenBy(GetSortLogQuery(colSort.Column)) : query.AsQueryable().OrderBy(GetSortLogQuery(colSort.Column));
                         }
                         break;
 
                 }
+                ordered = true;
             }
             return query;
         }
