@@ -31,18 +31,20 @@ namespace SelteRia.SortingAndFiltering
 		/// </summary>
 		internal IQueryable<Subject> GenerateSortedQuery(IQueryable<Subject> query)
 		{
+			bool first = true;
 			foreach (SubjectColumnSort colsort in this.SortColumns)
 			{
 				switch (colsort.SortDirection)
 				{
 					case ColumnSort.Direction.Descending:
-						query = query.AsQueryable().OrderByDescending(GetSortQuery(colsort.Column));
+						query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(colsort.Column)) : ((IOrderedQueryable<Subject>)query).ThenByDescending(GetSortQuery(colsort.Column));
 						break;
 					// Any direction other than Descending sorts ascending.
 					default:
-						query = query.AsQueryable().OrderBy(GetSortQuery(colsort.Column));
+						query = first ? query.AsQueryable().OrderBy(GetSortQuery(colsort.Column)) : ((IOrderedQueryable<Subject>)query).ThenBy(GetSortQuery(colsort.Column));
 						break;
 				}
+				first = false;
 			}
 			return query;
 		}
@@ -52,6 +54,7 @@ namespace SelteRia.SortingAndFiltering
 		/// </summary>
 		internal IQueryable<SubjectLogDataSet> GenerateSortedLogQuery(IQueryable<SubjectLogDataSet> query)
 		{
+			bool first = true;
 			foreach (SubjectColumnSort colsort in this.SortColumns)
 			{
 				switch (colsort.SortDirection)
@@ -62,10 +65,10 @@ namespace SelteRia.SortingAndFiltering
 							// EditedOn has no mapping in GetSortLogQuery, so it is handled here by
 							// the log action date.
 							case SubjectColumns.EditedOn:
-								query = query.AsQueryable().OrderByDescending(p => p.Log.ActionDate);
+								query = first ? query.AsQueryable().OrderByDescending(p => p.Log.ActionDate) : ((IOrderedQueryable<SubjectLogDataSet>)query).ThenByDescending(p => p.Log.ActionDate);
 								break;
 							default:
-								query = query.AsQueryable().OrderByDescending(GetSortLogQuery(colsort.Column));
+								query = first ? query.AsQueryable().OrderByDescending(GetSortLogQuery(colsort.Column)) : ((IOrderedQueryable<SubjectLogDataSet>)query).ThenByDescending(GetSortLogQuery(colsort.Column));
 								break;
 						}
 						break;
@@ -73,14 +76,15 @@ namespace SelteRia.SortingAndFiltering
 						switch (colsort.Column)
 						{
 							case SubjectColumns.EditedOn:
-								query = query.AsQueryable().OrderBy(p => p.Log.ActionDate);
+								query = first ? query.AsQueryable().OrderBy(p => p.Log.ActionDate) : ((IOrderedQueryable<SubjectLogDataSet>)query).ThenBy(p => p.Log.ActionDate);
 								break;
 							default:
-								query = query.AsQueryable().OrderBy(GetSortLogQuery(colsort.Column));
+								query = first ? query.AsQueryable().OrderBy(GetSortLogQuery(colsort.Column)) : ((IOrderedQueryable<SubjectLogDataSet>)query).ThenBy(GetSortLogQuery(colsort.Column));
 								break;
 						}
 						break;
 				}
+				first = false;
 			}
 			return query;
 		}
@@ -98,9 +102,9 @@ namespace SelteRia.SortingAndFiltering
 				case SubjectColumns.Name:
 					return p => p.Name;
 				case SubjectColumns.NoOfSubgrids:
-					return p => p.NoOfSubgrids.ToString();
+					return p => p.NoOfSubgrids;
 				case SubjectColumns.UnitValue:
-					return p => p.UnitValue.ToString();
+					return p => p.UnitValue;
 				case SubjectColumns.MaxClass:
 					return p => p.MaxClassSize;
 				case SubjectColumns.SubjectValue:
