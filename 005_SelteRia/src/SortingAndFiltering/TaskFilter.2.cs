@@ -112,9 +112,9 @@ namespace SelteRia.SortingAndFiltering
                     switch (type)
                     {
                         case ColumnFilter.FilterTypes.Equals:
-                            return (p) => p.Tasks_Occurrences.Take(1).Single().Days.HasValue && Int32.Parse(filterValue.ToString()).Equals(2);
+                            return (p) => p.Tasks_Occurrences.Take(1).Any(o => o.Days.HasValue) == Int32.Parse(filterValue.ToString()).Equals(2);
                         case ColumnFilter.FilterTypes.DoesntEqual:
-                            return (p) => !(p.Tasks_Occurrences.Take(1).Single().Days.HasValue && Int32.Parse(filterValue.ToString()).Equals(2));
+                            return (p) => !(p.Tasks_Occurrences.Take(1).Any(o => o.Days.HasValue) == Int32.Parse(filterValue.ToString()).Equals(2));
                         default:
                             return null;
                     }
@@ -122,9 +122,9 @@ namespace SelteRia.SortingAndFiltering
                     switch (type)
                     {
                         case ColumnFilter.FilterTypes.Equals:
-                            return (p) => p.Tasks_Occurrences.Take(1).Single().Repeat.HasValue && Boolean.Parse(filterValue.ToString());
+                            return (p) => p.Tasks_Occurrences.Take(1).Any(o => o.Repeat.HasValue) == Boolean.Parse(filterValue.ToString());
                         case ColumnFilter.FilterTypes.DoesntEqual:
-                            return (p) => !(p.Tasks_Occurrences.Take(1).Single().Repeat.HasValue && Boolean.Parse(filterValue.ToString()));
+                            return (p) => !(p.Tasks_Occurrences.Take(1).Any(o => o.Repeat.HasValue) == Boolean.Parse(filterValue.ToString()));
                         default:
                             return null;
                     }
