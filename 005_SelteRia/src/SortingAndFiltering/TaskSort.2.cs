@@ -31,6 +31,7 @@ namespace SelteRia.SortingAndFiltering
         /// </summary>
         internal System.Linq.IQueryable<SelteRia.DBData.Primary.Model.Tasks_Task> GenerateSortedQuery(System.Linq.IQueryable<SelteRia.DBData.Primary.Model.Tasks_Task> query)
         {
+            bool first = true;
             foreach (TaskColumnSort colsort in SortColumns)
             {
                 switch(colsort.SortDirection)
@@ -41,10 +42,12 @@ namespace SelteRia.SortingAndFiltering
                             // This column is sorted here because GetSortQuery has no case for it,
                             // and would sort by ID instead.
                             case TaskColumns.NextExecution:
-                                query = query.AsQueryable().OrderByDescending(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date);
+                                query = first ? query.AsQueryable().OrderByDescending(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date)
+                                    : ((IOrderedQueryable<Tasks_Task>)query).ThenByDescending(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date);
                                 break;
                             default:
-                                query = query.AsQueryable().OrderByDescending(GetSortQuery(colsort.Column));
+                                query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(colsort.Column))
+                                    : ((IOrderedQueryable<Tasks_Task>)query).ThenByDescending(GetSortQuery(colsort.Column));
                                 break;
                         }
                         break;
@@ -53,14 +56,17 @@ namespace SelteRia.SortingAndFiltering
                         switch (colsort.Column)
                         {
                             case TaskColumns.NextExecution:
-                                query = query.AsQueryable().OrderBy(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date);
+                                query = first ? query.AsQueryable().OrderBy(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date)
+                                    : ((IOrderedQueryable<Tasks_Task>)query).ThenBy(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date);
                                 break;
                             default:
-                                query = query.AsQueryable().OrderBy(GetSortQuery(colsort.Column));
+                                query = first ? query.AsQueryable().OrderBy(GetSortQuery(colsort.Column))
+                                    : ((IOrderedQueryable<Tasks_Task>)query).ThenBy(GetSortQuery(colsort.Column));
                                 break;
                         }
                         break;
                 }
+                first = false;
             }
 
             return query;
