@@ -24,6 +24,7 @@ namespace SelteRia.SortingAndFiltering
 		/// </summary>
 		internal IQueryable<Tasks_Task> GenerateSortedQuery(IQueryable<Tasks_Task> query)
 		{
+			bool first = true;
 			foreach (TaskColumnSort colsort in this.SortColumns)
 			{
 				switch (colsort.SortDirection)
@@ -35,10 +36,12 @@ namespace SelteRia.SortingAndFiltering
 							// neither complete nor failed. It is built inline because GetSortQuery
 							// does not map this column.
 							case TaskColumns.NextExecution:
-								query = query.AsQueryable().OrderByDescending(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date);
+								query = first ? query.AsQueryable().OrderByDescending(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Select(q => q.Date).FirstOrDefault())
+									: ((IOrderedQueryable<Tasks_Task>)query).ThenByDescending(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Select(q => q.Date).FirstOrDefault());
 								break;
 							default:
-								query = query.AsQueryable().OrderByDescending(GetSortQuery(colsort.Column));
+								query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(colsort.Column))
+									: ((IOrderedQueryable<Tasks_Task>)query).ThenByDescending(GetSortQuery(colsort.Column));
 								break;
 						}
 						break;
@@ -46,14 +49,17 @@ namespace SelteRia.SortingAndFiltering
 						switch (colsort.Column)
 						{
 							case TaskColumns.NextExecution:
-								query = query.AsQueryable().OrderBy(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date);
+								query = first ? query.AsQueryable().OrderBy(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Select(q => q.Date).FirstOrDefault())
+									: ((IOrderedQueryable<Tasks_Task>)query).ThenBy(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Select(q => q.Date).FirstOrDefault());
 								break;
 							default:
-								query = query.AsQueryable().OrderBy(GetSortQuery(colsort.Column));
+								query = first ? query.AsQueryable().OrderBy(GetSortQuery(colsort.Column))
+									: ((IOrderedQueryable<Tasks_Task>)query).ThenBy(GetSortQuery(colsort.Column));
 								break;
 						}
 						break;
 				}
+				first = false;
 			}
 			return query;
 		}
