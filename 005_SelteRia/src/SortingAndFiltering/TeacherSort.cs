@@ -39,17 +39,19 @@ namespace SelteRia.SortingAndFiltering
         internal IQueryable<Data.TeacherDataSet> GenerateSortedQuery(IQueryable<Data.TeacherDataSet> query)
         {
             // An empty list returns the query unchanged.
+            bool first = true;
             foreach (TeacherColumnSort sortedCol in this.SortColumns)
             {
                 switch (sortedCol.SortDirection)
                 {
                     case ColumnSort.Direction.Descending:
-                        query = query.AsQueryable().OrderByDescending(GetSortQuery(sortedCol.Column));
+                        query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.TeacherDataSet>)query).ThenByDescending(GetSortQuery(sortedCol.Column));
                         break;
                     default:
-                        query = query.AsQueryable().OrderBy(GetSortQuery(sortedCol.Column));
+                        query = first ? query.AsQueryable().OrderBy(GetSortQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.TeacherDataSet>)query).ThenBy(GetSortQuery(sortedCol.Column));
                         break;
                 }
+                first = false;
             }
 
             return query;
@@ -61,6 +63,7 @@ namespace SelteRia.SortingAndFiltering
         /// </summary>
         internal IQueryable<Data.TeacherLogDataSet> GenerateSortedLogQuery(IQueryable<Data.TeacherLogDataSet> query)
         {
+            bool first = true;
             foreach (TeacherColumnSort sortedCol in this.SortColumns)
             {
                 switch (sortedCol.SortDirection)
@@ -71,10 +74,10 @@ namespace SelteRia.SortingAndFiltering
                         switch (sortedCol.Column)
                         {
                             case TeacherColumns.EditedOn:
-                                query = query.AsQueryable().OrderByDescending(p => p.Log.ActionDate);
+                                query = first ? query.AsQueryable().OrderByDescending(p => p.Log.ActionDate) : ((IOrderedQueryable<Data.TeacherLogDataSet>)query).ThenByDescending(p => p.Log.ActionDate);
                                 break;
                             default:
-                                query = query.AsQueryable().OrderByDescending(GetSortLogQuery(sortedCol.Column));
+                                query = first ? query.AsQueryable().OrderByDescending(GetSortLogQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.TeacherLogDataSet>)query).ThenByDescending(GetSortLogQuery(sortedCol.Column));
                                 break;
                         }
                         break;
@@ -82,14 +85,15 @@ namespace SelteRia.SortingAndFiltering
                         switch (sortedCol.Column)
                         {
                             case TeacherColumns.EditedOn:
-                                query = query.AsQueryable().OrderBy(p => p.Log.ActionDate);
+                                query = first ? query.AsQueryable().OrderBy(p => p.Log.ActionDate) : ((IOrderedQueryable<Data.TeacherLogDataSet>)query).ThenBy(p => p.Log.ActionDate);
                                 break;
                             default:
-                                query = query.AsQueryable().OrderBy(GetSortLogQuery(sortedCol.Column));
+                                query = first ? query.AsQueryable().OrderBy(GetSortLogQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.TeacherLogDataSet>)query).ThenBy(GetSortLogQuery(sortedCol.Column));
                                 break;
                         }
                         break;
                 }
+                first = false;
             }
 
             return query;
