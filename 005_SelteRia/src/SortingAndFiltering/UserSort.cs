@@ -37,17 +37,19 @@ namespace SelteRia.SortingAndFiltering
         internal IQueryable<Data.UserDataSet> GenerateSortedQuery(IQueryable<Data.UserDataSet> query)
         {
             // An empty list returns the query unchanged.
+            bool first = true;
             foreach (UserColumnSort sortedCol in this.SortColumns)
             {
                 switch (sortedCol.SortDirection)
                 {
                     case ColumnSort.Direction.Descending:
-                        query = query.AsQueryable().OrderByDescending(GetSortQuery(sortedCol.Column));
+                        query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.UserDataSet>)query).ThenByDescending(GetSortQuery(sortedCol.Column));
                         break;
                     default:
-                        query = query.AsQueryable().OrderBy(GetSortQuery(sortedCol.Column));
+                        query = first ? query.AsQueryable().OrderBy(GetSortQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.UserDataSet>)query).ThenBy(GetSortQuery(sortedCol.Column));
                         break;
                 }
+                first = false;
             }
 
             return query;
@@ -59,6 +61,7 @@ namespace SelteRia.SortingAndFiltering
         /// </summary>
         internal IQueryable<Data.UserLogDataSet> GenerateSortedLogQuery(IQueryable<Data.UserLogDataSet> query)
         {
+            bool first = true;
             foreach (UserColumnSort sortedCol in this.SortColumns)
             {
                 switch (sortedCol.SortDirection)
@@ -69,10 +72,10 @@ namespace SelteRia.SortingAndFiltering
                         switch (sortedCol.Column)
                         {
                             case UserColumns.EditedOn:
-                                query = query.AsQueryable().OrderByDescending(p => p.Log.ActionDate);
+                                query = first ? query.AsQueryable().OrderByDescending(p => p.Log.ActionDate) : ((IOrderedQueryable<Data.UserLogDataSet>)query).ThenByDescending(p => p.Log.ActionDate);
                                 break;
                             default:
-                                query = query.AsQueryable().OrderByDescending(GetSortLogQuery(sortedCol.Column));
+                                query = first ? query.AsQueryable().OrderByDescending(GetSortLogQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.UserLogDataSet>)query).ThenByDescending(GetSortLogQuery(sortedCol.Column));
                                 break;
                         }
                         break;
@@ -80,14 +83,15 @@ namespace SelteRia.SortingAndFiltering
                         switch (sortedCol.Column)
                         {
                             case UserColumns.EditedOn:
-                                query = query.AsQueryable().OrderBy(p => p.Log.ActionDate);
+                                query = first ? query.AsQueryable().OrderBy(p => p.Log.ActionDate) : ((IOrderedQueryable<Data.UserLogDataSet>)query).ThenBy(p => p.Log.ActionDate);
                                 break;
                             default:
-                                query = query.AsQueryable().OrderBy(GetSortLogQuery(sortedCol.Column));
+                                query = first ? query.AsQueryable().OrderBy(GetSortLogQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.UserLogDataSet>)query).ThenBy(GetSortLogQuery(sortedCol.Column));
                                 break;
                         }
                         break;
                 }
+                first = false;
             }
 
             return query;
