@@ -105,7 +105,7 @@ namespace SelteRia
                 throw new InvalidInputException("Term dates can only be entered for 5 years into the future and 7 years into the past");
 
             var years = items.Select(a => (a.Year, a.CampusID, a.ID)).ToArray();
-            if (years.GroupBy(a => a).Any(a => a.Count() > 1))
+            if (years.GroupBy(a => (a.Year, a.CampusID)).Any(a => a.Count() > 1))
                 throw new InvalidInputException("There can be only one term date definition per year");
 
             // Rows with the item's own ID are excluded, so keeping a record's existing year is not
@@ -144,8 +144,9 @@ namespace SelteRia
                 //Recursively update the ranges
                 foreach (TermDateRange range in item.Ranges)
                 {
-                    TermDateRange? dbRange = dbItem.Ranges.FirstOrDefault(a => a.ID == range.ID);
+                    TermDateRange? dbRange = dbItem.Ranges.FirstOrDefault(a => a.ID == range.ID && a.ID != 0);
                     if (dbRange != null) UpdateRanges(range, dbRange);
+                    else dbItem.Ranges.Add(range);
                 }
 
                 //delete orphaned ranges
@@ -212,7 +213,7 @@ namespace SelteRia
             {
                 foreach (TermDateRange range in source.Children)
                 {
-                    TermDateRange? dbRange = target.Children.FirstOrDefault(a => a.ID == range.ID);
+                    TermDateRange? dbRange = target.Children.FirstOrDefault(a => a.ID == range.ID && a.ID != 0);
                     if (dbRange != null)
                         UpdateRanges(range, dbRange);
                     else
