@@ -196,12 +196,26 @@ namespace ActivateSoftware
             var itemSchoolId = (int)((StackPanel)sender).Tag;
             var itemSourceSchool = _schools!.FirstOrDefault(a => a.Id == itemSchoolId);
             if (itemSourceSchool == lstBoxMain.SelectedItem)
-                await SelectSchool(itemSourceSchool);
+                await SelectSchoolSafe(itemSourceSchool);
         }
 
         private async void LstBoxMain_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            await SelectSchool((TDS_UserSchool)lstBoxMain.SelectedItem);
+            await SelectSchoolSafe((TDS_UserSchool)lstBoxMain.SelectedItem);
+        }
+
+        private async Task SelectSchoolSafe(TDS_UserSchool selectedSchool)
+        {
+            try
+            {
+                await SelectSchool(selectedSchool);
+            }
+            catch (Exception ex)
+            {
+                Log.Write($"School selection error: {ex.Message}\n{ex.StackTrace}", LogLevel.Error);
+                Loading.Invoke(this, false);
+                await ErrorShow!.Invoke(this, "School Selection Error", ex.Message);
+            }
         }
 
         /// <summary>
