@@ -348,7 +348,7 @@ namespace SelteRia.Business.Timetabling
                             });
                         }
                         // Unavailables are pruned by period ID in the same way.
-                        db.TT_MeetingUnavailables.RemoveRange(await db.TT_MeetingUnavailables.Where(a => a.TT_MeetingID.Equals(item.ID) && !unavailableIds.Contains(a.TT_PeriodID)).ToArrayAsync());
+                        db.TT_MeetingUnavailables.RemoveRange(existingUnavailables.Where(a => !unavailableIds.Contains(a.TT_PeriodID)).ToArray());
                         dbItems.Add(dItem);
                     }
                     // The change log is queued on this context before the save, so it is committed
