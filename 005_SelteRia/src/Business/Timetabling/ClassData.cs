@@ -206,9 +206,10 @@ namespace SelteRia.Business.Timetabling
 							throw new InvalidInputException("An existing class cannot be added, it must be updated");
 						}
 
-						// The uniqueness check only compares against rows already saved in this
-						// file. It runs before the null and length checks on Code.
-						if (db.TT_Classes.Any(a => a.Code == item.Code && a.TT_FileID == fileId))
+						// The uniqueness check compares against rows already saved in this file
+						// and the classes added earlier in this batch. It runs before the null and
+						// length checks on Code.
+						if (result.Any(r => r.Code == item.Code) || db.TT_Classes.Any(a => a.Code == item.Code && a.TT_FileID == fileId))
 						{
 							throw new InvalidInputException("The given code is currently in use by another class, please enter a unique name.");
 						}
