@@ -115,9 +115,9 @@ namespace SelteRia.Business.Timetabling
                         {
                             throw new InvalidInputException("An existing day cannot be added, it must be updated");
                         }
-                        // The uniqueness check only looks at days already stored in this file. A
-                        // code repeated within the same batch is not caught here.
-                        if (await db.TT_Days.Where(a => a.Code == item.Code && a.TT_FileID == fileId).AnyAsync())
+                        // The uniqueness check looks at days already stored in this file and at
+                        // the days added earlier in this batch.
+                        if (result.Any(r => r.Code == item.Code) || await db.TT_Days.Where(a => a.Code == item.Code && a.TT_FileID == fileId).AnyAsync())
                         {
                             throw new InvalidInputException("The given code is currently in use by another day, please enter a unique name.");
                         }
