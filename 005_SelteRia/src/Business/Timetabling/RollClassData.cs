@@ -148,7 +148,7 @@ public class RollClassData
                     {
                         // Codes must be unique only within one file. The same code may exist in
                         // other files.
-                        if (await db.TT_RollClasses.Where(a => a.Code == rc.Code && a.TT_FileID == fileId).AnyAsync())
+                        if (result.Any(r => r.Code == rc.Code) || await db.TT_RollClasses.Where(a => a.Code == rc.Code && a.TT_FileID == fileId).AnyAsync())
                         {
                             throw new InvalidInputException("The given code is currently in use by another roll class, please enter a unique name.");
                         }
