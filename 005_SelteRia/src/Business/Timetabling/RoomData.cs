@@ -187,7 +187,7 @@ namespace SelteRia.Business.Timetabling
                         }
 
                         // EXCEPTIONS
-                        if (await db.TT_Rooms
+                        if (response.Any(r => r.Code == item.Code) || await db.TT_Rooms
                             .Where(a => a.Room.Code == item.Code
                                 && a.TT_FileID == fileId
                                 && !a.RecycledOn.HasValue)
