@@ -208,7 +208,7 @@ namespace SelteRia.Business.Timetabling
                         throw new Exception("An existing subject cannot be added, it must be updated");
                     }
 
-                    if (await db.TT_Subjects.Where(a => a.Subject.Code == item.Code && a.TT_FileID == fileId).AnyAsync())
+                    if (items.TakeWhile(a => a != item).Any(a => a.Code == item.Code) || await db.TT_Subjects.Where(a => a.Subject.Code == item.Code && a.TT_FileID == fileId).AnyAsync())
                     {
                         throw new Exception("The given code is currently in use by another subject, please enter a unique code.");
                     }
