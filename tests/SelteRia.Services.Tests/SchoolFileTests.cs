@@ -196,6 +196,68 @@ public class SchoolFileTests
     }
 
     [Fact]
+    public async Task PeriodsWithOneCodeInOneAdd_AreRefused()
+    {
+        var session = await Server.SignIn();
+        int file = await TimetableFile(session, "dev_period_twice");
+        var day = await As(session, () => TD.Day_New("Thursday"));
+        day.Code = "THU";
+        long dayId = (await As(session, () => TD.Day_Add(new[] { day }, file))).Single().ID;
+
+        await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => TD.Period_Add(new[]
+        {
+            new TT_Period { DayID = dayId, Code = "P1", Name = "Period 1", Number = 1 },
+            new TT_Period { DayID = dayId, Code = "P1", Name = "Period 1 again", Number = 2 }
+        }, file)));
+        Assert.Empty(await As(session, () => TD.Period_List(file)));
+    }
+
+    [Fact]
+    public async Task RoomWithoutName_IsRefused()
+    {
+        var session = await Server.SignIn();
+        int file = await TimetableFile(session, "dev_room_unnamed");
+        var room = await As(session, () => TD.Room_New("R2"));
+        room.Name = "";
+
+        await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => TD.Room_Add(new[] { room }, file)));
+        Assert.Empty(await As(session, () => TD.Room_List(file)));
+    }
+
+    [Fact]
+    public async Task MeetingMovedToAnotherPeriod_KeepsItsInstanceAndUnavailable()
+    {
+        var session = await Server.SignIn();
+        int file = await TimetableFile(session, "dev_meeting_move");
+        var day = await As(session, () => TD.Day_New("Wednesday"));
+        day.Code = "WED";
+        long dayId = (await As(session, () => TD.Day_Add(new[] { day }, file))).Single().ID;
+        long[] periods = (await As(session, () => TD.Period_Add(new[]
+        {
+            new TT_Period { DayID = dayId, Code = "P1", Name = "Period 1", Number = 1 },
+            new TT_Period { DayID = dayId, Code = "P2", Name = "Period 2", Number = 2 }
+        }, file))).Select(p => p.Id).ToArray();
+        await As(session, () => TD.Meeting_Add(new[] { new TT_Meeting
+        {
+            Code = "STAFF", Name = "Staff meeting",
+            Instances = new[] { Json<MeetingInstance>(new { PeriodID = periods[0] }) },
+            Unavailables = new[] { Json<MeetingUnavailable>(new { PeriodID = periods[0], Reason = "Assembly" }) }
+        } }, file));
+        var meeting = Assert.Single(await As(session, () => TD.Meeting_List(file)));
+
+        meeting.Instances = new[] { Json<MeetingInstance>(new { meeting.Instances.Single().LinkID, PeriodID = periods[1] }) };
+        meeting.Unavailables = new[] { Json<MeetingUnavailable>(new { meeting.Unavailables.Single().LinkID, PeriodID = periods[1], Reason = "Assembly" }) };
+        await As(session, () => TD.Meeting_Update(new[] { meeting }));
+
+        meeting = Assert.Single(await As(session, () => TD.Meeting_List(file)));
+        Assert.Equal(periods[1], Assert.Single(meeting.Instances).PeriodID);
+        Assert.Equal(periods[1], Assert.Single(meeting.Unavailables).PeriodID);
+    }
+
+    /// <summary>A 005 link type whose setters are internal, built as the server reads it.</summary>
+    private static T Json<T>(object value) => Newtonsoft.Json.Linq.JObject.FromObject(value).ToObject<T>()!;
+
+    [Fact]
     public async Task SettingsAndAdditionalFields_AddThenList()
     {
         var session = await Server.SignIn();
