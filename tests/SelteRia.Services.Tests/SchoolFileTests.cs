@@ -99,6 +99,21 @@ public class SchoolFileTests
     }
 
     [Fact]
+    public async Task SubjectsAddedTogether_AreNumberedInTurn()
+    {
+        var session = await Server.SignIn();
+        int file = await TimetableFile(session, "dev_subjects_together");
+        var first = await As(session, () => TD.Subject_New(file, "MAT"));
+        var second = await As(session, () => TD.Subject_New(file, "ENG"));
+        first.Name = "Maths";
+        second.Name = "English";
+
+        await As(session, () => TD.Subject_Add(new[] { first, second }, file));
+
+        Assert.Equal(new[] { 1, 2 }, (await As(session, () => TD.Subject_List(file))).Select(s => s.OrderNo).Order());
+    }
+
+    [Fact]
     public async Task TeachersAndRooms_AddThenOrder()
     {
         var session = await Server.SignIn();
