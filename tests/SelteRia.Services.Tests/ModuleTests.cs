@@ -304,6 +304,51 @@ public class ModuleTests
     }
 
     /// <summary>
+    /// A file of another mode saved twice, the second time as the first save returned it, as a client does.
+    /// </summary>
+    [Fact]
+    public async Task PreferencesFile_OfAnotherMode_KeepsItsModeWhenSavedAsReturned()
+    {
+        var session = await Server.SignIn();
+        var newFile = await NewPreferencesFile(session);
+        newFile.Mode = SelteRia.Model.WebPreferences.WP_File.FileMode.CourseManager;
+        var file = Assert.Single(await As(session, () => PreferencesManager.File_Add([newFile])));
+        var saved = Assert.Single(await As(session, () => PreferencesManager.File_Update([file])));
+        await As(session, () => PreferencesManager.File_Update([saved]));
+
+        Assert.Equal(SelteRia.Model.WebPreferences.WP_File.FileMode.CourseManager, saved.Mode);
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        Assert.Equal((int)SelteRia.Model.WebPreferences.WP_File.FileMode.CourseManager, db.WP_Files.Single(f => f.ID == file.Id).Mode);
+    }
+
+    /// <summary>
+    /// An options file whose student has a subject placed in a class, imported with its completed subjects asked for.
+    /// </summary>
+    [Fact]
+    public async Task PreferencesFile_ImportWithCompletedSubjects_RecordsThem()
+    {
+        var session = await Server.SignIn();
+        string subjectCode = "DONE" + Guid.NewGuid().ToString("N")[..4], studentCode = "S" + Guid.NewGuid().ToString("N")[..8];
+        SeedSubject(subjectCode);
+        SeedStudent(studentCode);
+        var newFile = await NewPreferencesFile(session);
+        var file = Assert.Single(await As(session, () => PreferencesManager.File_Add([newFile])));
+        Guid subjectKey = Guid.NewGuid(), optionId = Guid.NewGuid(), studentKey = Guid.NewGuid();
+        int sofId = SeedStudentOptionsFile("completed" + file.Id, Sof9Filled(
+            ("<Subjects>", $"<SO_Subject><Code>{subjectCode}</Code><Name>Geography</Name><NoOfSubgrids>1</NoOfSubgrids><Key>{subjectKey}</Key></SO_Subject>"),
+            ("<Options>", $"<Option><OptionID>{optionId}</OptionID><SubjectID>{subjectKey}</SubjectID><OptionCode>{subjectCode}</OptionCode><SubgridNo>1</SubgridNo></Option>"),
+            ("<Students>", $"<Student><Code>{studentCode}</Code><Key>{studentKey}</Key></Student>"),
+            ("<Preferences>", $"<Preference><StudentID>{studentKey}</StudentID><OptionID>{optionId}</OptionID><ClassID>{Guid.NewGuid()}</ClassID></Preference>")));
+
+        await As(session, () => PreferencesManager.File_Import(file.Id, sofId, new BrataZo.Services.WP_ImportOptions { Students = true, Subjects = true, ImportCompletedSubjects = true }));
+
+        var subject = Assert.Single(await As(session, () => PreferencesManager.Subject_List(file.Id)));
+        var student = Assert.Single(await As(session, () => PreferencesManager.Student_List(file.Id)));
+        var completed = Assert.Single(student.Receipts, r => r.Type == SelteRia.Model.WebPreferences.WP_Receipt.ReceiptTypes.Completed);
+        Assert.Equal(subject.ID, Assert.Single(completed.Preferences).SubjectID);
+    }
+
+    /// <summary>
     /// A share's record (its report file goes to the product's storage account, which Azure's management service
     /// names: not here).
     /// </summary>
