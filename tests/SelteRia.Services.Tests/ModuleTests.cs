@@ -286,6 +286,8 @@ public class ModuleTests
         (subject.CapType, subject.CapCount) = (1, 1);
         await As(session, () => PreferencesManager.Subject_Update([subject]));
         var group = Assert.Single(await As(session, () => PreferencesManager.Group_Add([new WP_Group { Code = "G1", Name = "Group 1", PreferenceTotal = 1 }], file.Id)));
+        // Adding the group is in the change log.
+        Assert.Contains(await As(session, () => BrataZo.Client.Logs.GetLogData(DataType.WPGroup, 0, 50)), e => e.Message.StartsWith($"WPGroup {group.Id} ") && e.Message.EndsWith(" was added"));
         var studentIds = Enumerable.Range(0, 3).Select(_ => SeedStudent("S" + Guid.NewGuid().ToString("N")[..8])).ToArray();
         foreach (var student in await As(session, () => PreferencesManager.Student_Import(file.Id, studentIds)))
             await As(session, () => PreferencesManager.AddReceipt(student.ID, new WP_Receipt { FileID = file.Id, Type = SelteRia.Model.WebPreferences.WP_Receipt.ReceiptTypes.Preference, Preferences = [new WP_Preference { FileID = file.Id, GroupID = group.Id, SubjectID = subject.ID, Subgrid = 1, Order = 1 }] }));
