@@ -57,7 +57,7 @@ namespace SelteRia.DBData.Primary
                     logger.LogError(m);
                 else
                     System.Diagnostics.Trace.TraceError(m);
-                throw new Exception(m, ex.InnerException);
+                throw new Exception(m, ex);
             }
         }
 
