@@ -110,6 +110,7 @@ namespace SelteRia.DBData.Primary
                             // batches above.
                             await CopyData(userIds, dbContext.CM_Composites
                                 .Where(a => a.SchoolID == schoolId)
+                                .OrderBy(a => a.CompositeId)
                                 .Skip(batchSize * i)
                                 .Take(batchSize), destContext, "CM_Composites", null, false, "dbo");
                             await transaction.CommitAsync();
@@ -143,6 +144,7 @@ namespace SelteRia.DBData.Primary
                         {
                             await CopyData(userIds, dbContext.CM_CourseChanges
                                 .Where(a => a.SchoolID == schoolId)
+                                .OrderBy(a => a.Id)
                                 .Skip(batchSize * i)
                                 .Take(batchSize), destContext, "CM_CourseChanges", null, false, "dbo");
                             await transaction.CommitAsync();
