@@ -83,4 +83,25 @@ public class ScheduledReportTests(InitialisedDatabases databases) : IClassFixtur
         Assert.Contains("Subject_Descriptions.pdf", mail.Data);
         Assert.Contains("JVBERi", mail.Data); // the base64 of "%PDF"
     }
+
+    [Fact]
+    public async Task AMessageOnTwoChannelsIsMailedOnce()
+    {
+        ZenvaFen.Session.SessionAccess.Set("Database", databases.Database);
+        await new Message
+        {
+            SchoolID = 1,
+            ClientSystemID = 1,
+            Sender = 1,
+            Title = "Two channels",
+            Content = "<p>Sent by mail and SMS.</p>",
+            Distribution = [Types.DistributionType.Email, Types.DistributionType.SMS],
+            Recipients = [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = 1, CustomTarget = "twice@school.example" }],
+            Attachments = []
+        }.Store();
+
+        await DistributionFactory.DistributeMessages(NullLogger.Instance);
+
+        Assert.Single(databases.Smtp.Mails, a => a.To.Contains("twice@school.example"));
+    }
 }
