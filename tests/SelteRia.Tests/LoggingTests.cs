@@ -40,6 +40,30 @@ public class LoggingTests : IClassFixture<LoggingSchool>
     }
 
     [Fact]
+    public async Task AMultiLogOfAnItemWithNoCodeIsWritten()
+    {
+        await Log.MultiLog(Log.Operation.Add, Log.DataType.TTRoom, FileType.TDF, 9, "ID", "Name", "Code", "Name", [new { ID = 3, Name = "B1", Code = (string?)null }], User);
+
+        Assert.Equal(1, await LogData.CountSystemLogSummaryData(School, FileType.TDF, 9, new ChangeLogFilter()));
+    }
+
+    private sealed class Stored { public int? Order { get; set; } = 3; }
+    private sealed class Given { public long? Order { get; set; } }
+
+    [Fact]
+    public void AChangeBetweenPropertiesOfDifferentTypesIsComparedAfterConversion()
+    {
+        var stored = new Stored();
+        var changes = new LogChangeSet();
+
+        Assert.False(changes.LoggedChange(stored, new Given { Order = 3 }, "Order"));
+        Assert.Empty(changes);
+        Assert.True(changes.LoggedChange(stored, new Given { Order = null }, "Order"));
+        Assert.Null(stored.Order);
+        Assert.Single(changes);
+    }
+
+    [Fact]
     public async Task TheLogIsFilteredByUserAndDay()
     {
         await Log.AddLog(Log.Operation.Add, Log.DataType.Area, 3, "Gym", "G", "Name", null, "Gym", User);
