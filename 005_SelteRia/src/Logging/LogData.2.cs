@@ -328,7 +328,7 @@ namespace SelteRia.Logging
                         Log  = q.SystemLog
                     };
 
-                foreach (RoomLogDataSet dbLog in await query.Distinct().Skip(pageIndex *
+                foreach (RoomLogDataSet dbLog in await query.Distinct().OrderByDescending(a => a.Log.ActionDate).Skip(pageIndex *
                     pageSize).Take(pageSize).ToArrayAsync())
                 {
                     TDS_Room logEntry = new TDS_Room(dbLog.Room);
@@ -389,7 +389,7 @@ namespace SelteRia.Logging
                 return await GenerateLogEntries((await sortExpression.GenerateSortedQuery(filterExpression.GenerateFilteredQuery(query))
                     .Skip(pageIndex * pageSize)
                     .Take(pageSize)
-                    .ToArrayAsync()), db, false);
+                    .ToArrayAsync()), db, true);
             }
         }
 
