@@ -518,6 +518,17 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
+    public async Task SchoolContact_AddedNew_ComesBackWithItsSavedID()
+    {
+        var admin = await Server.SignIn(Server.AdminUsername, Server.AdminPassword);
+
+        var contact = await As(admin, () => BrataZo.Client.Contacts.AddSchoolNew());
+
+        Assert.NotEqual(0, contact.ContactID);
+        Assert.Contains(await As(admin, () => BrataZo.Client.Contacts.ListSchool()), c => c.ContactID == contact.ContactID);
+    }
+
+    [Fact]
     public async Task Contact_RecycledRestoredDeleted_IsInTheChangeLogByItsPersonsName()
     {
         // An administrator: a contact's person has no school link of its own, which the teacher's access check asks for.
