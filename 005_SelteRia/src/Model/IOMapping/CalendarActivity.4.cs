@@ -91,12 +91,12 @@ namespace SelteRia.Model.IOMapping {
             return collection;
         }
         /// <summary>
-        /// Takes the first key, in array order, that is on or before the start date. If none is
+        /// Takes the latest key that is on or before the start date. If none is
         /// found, it falls back to the earliest key. An empty array makes Min throw. A real key
         /// equal to default(DateTime) also triggers the fallback.
         /// </summary>
         static DateTime LookupKey(DateTime[] keys, DateTime startDate) {
-            DateTime key = keys.FirstOrDefault(a => a <= startDate);
+            DateTime key = keys.Where(a => a <= startDate).DefaultIfEmpty().Max();
             if (key == default) key = keys.Min();
             return key;
         }
