@@ -139,9 +139,8 @@ namespace SelteRia.Model.Daily
             TimeframeOrderNo = roomAvailability.TimeframeOrderNo;
             RoomCode = roomAvailability.RoomCode;
             RoomAvailabilityReasonID = roomAvailability.RoomAvailabilityReasonID;
-            // AllDay and TimeframeIndexes are not read from the record, so they stay false and 0
-            // here. Reading RoomAvailabilityData then writes those defaults over the stored
-            // values.
+            AllDay = roomAvailability.AllDay;
+            TimeframeIndexes = roomAvailability.TimeframeIndexes;
             Available = roomAvailability.Available;
             CreatedOn = DateTime.SpecifyKind(roomAvailability.CreatedOn, DateTimeKind.Utc);
             CreatedBy = roomAvailability.CreatedBy;
