@@ -175,6 +175,7 @@ namespace SelteRia.Model.Daily
             this.CountEdit = teacherReplacement.CountEdit;
             this.Notes = teacherReplacement.Notes;
             this.Obsolete = teacherReplacement.Obsolete;
+            this.TimeframeIndexes = teacherReplacement.TimeframeIndexes;
             // SpecifyKind only relabels the kind; no time conversion takes place, so stored values
             // must already be UTC.
             this.CreatedOn = DateTime.SpecifyKind(teacherReplacement.CreatedOn, DateTimeKind.Utc);
