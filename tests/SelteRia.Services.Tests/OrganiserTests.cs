@@ -173,6 +173,18 @@ public class OrganiserTests
     }
 
     [Fact]
+    public async Task TeacherAbsence_AllDay_IsListedAllDay()
+    {
+        var (session, calendar) = await NewCalendar("all-day absences");
+        var reason = (await As(session, () => BrataZo.Client.Organisers.TeacherAbsenceReason_Add(new[] { new TeacherAbsenceReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "SICK", Name = "Sick" } }))).Single();
+
+        await As(session, () => BrataZo.Client.Organisers.TeacherAbsence_Add(new[] { new TeacherAbsence { CalendarID = calendar.ID, Date = Day, TimeframeOrderNo = 1, TeacherCode = "AD", TeacherAbsenceReasonID = reason.ID, AllDay = true, TimeframeIndexes = 6 } }));
+        var listed = Assert.Single(await As(session, () => BrataZo.Client.Organisers.TeacherAbsence_List(calendar.ID, Day)), a => a.TeacherCode == "AD");
+
+        Assert.Equal((true, 6L), (listed.AllDay, listed.TimeframeIndexes));
+    }
+
+    [Fact]
     public async Task AbsenceReason_DeletedWithARelocation_MovesTheActivitiesUsingIt()
     {
         var (session, calendar) = await NewCalendar("absence reasons");
@@ -403,6 +415,19 @@ public class OrganiserTests
 
         Assert.Contains("You do not have access to the calendars", refused.Response);
         Assert.Contains("You do not have access to the calendars", refusedTeachers.Response);
+    }
+
+    [Fact]
+    public async Task RoomAvailability_AllDay_IsListedAllDay()
+    {
+        var (session, calendar) = await NewCalendar("all-day rooms");
+        var reason = (await As(session, () => BrataZo.Client.Organisers.RoomAvailabilityReason_Add(new[] { new RoomAvailabilityReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "SHUT", Name = "Shut" } }))).Single();
+
+        // A timeframe no other test's room availability takes (see RoomAvailabilities_AddedTogether_AreStoredOnce).
+        await As(session, () => BrataZo.Client.Organisers.RoomAvailability_Add(new[] { new RoomAvailability { CalendarID = calendar.ID, Date = Day, RoomCode = "R9", TimeframeOrderNo = 9, RoomAvailabilityReasonID = reason.ID, AllDay = true, TimeframeIndexes = 6 } }));
+        var listed = Assert.Single(await As(session, () => BrataZo.Client.Organisers.RoomAvailability_ListForCalendar(calendar.ID, Day)));
+
+        Assert.Equal((true, 6L), (listed.AllDay, listed.TimeframeIndexes));
     }
 
     [Fact]
