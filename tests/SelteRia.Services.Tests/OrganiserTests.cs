@@ -54,6 +54,23 @@ public class OrganiserTests
         Assert.Null(await As(session, () => BrataZo.Client.Organisers.Calendar_Get(copy.ID)));
     }
 
+    [Fact]
+    public async Task ArchiveList_OfAGroupWhoseTermHasNoRangesYet_NamesTheGroup()
+    {
+        var session = await Server.SignIn();
+        var term = Assert.Single(await As(session, () => BrataZo.Client.TermDates.Add([new Primary.TermDates { CampusID = Server.CampusId, Year = Day.Year - 5 }])));
+        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = Server.CampusId, TermDatesID = term.ID, Name = "term without ranges" }));
+        var calendar = (await As(session, () => BrataZo.Client.Organisers.Calendar_Add(new[] { new Calendar
+        {
+            CampusID = Server.CampusId, TermDatesID = term.ID, ArchiveGroupID = group.ID, DOFID = Server.ProcessedOrganiserFileId, Name = "term without ranges",
+            StartDate = new DateTime(Day.Year, 2, 1), EndDate = new DateTime(Day.Year, 4, 10), UseMonday = true
+        } }))).Single();
+
+        var listed = await As(session, () => BrataZo.Client.Organisers.DOCalendarArchiveList());
+
+        Assert.Equal("term without ranges", Assert.Single(listed, c => c.ID == calendar.ID).GroupName);
+    }
+
     /// <summary>
     /// A timetable published into the archive group, as the background worker leaves it once processed (its file's
     /// status normal, nothing left to publish), with days of order 1 to dayCount.
