@@ -1,0 +1,21 @@
+using SelteRia.DBData.Primary.Model;
+using SelteRia.Model.IOMapping;
+
+namespace SelteRia.Tests;
+
+public class OrganiserFileMappingTests
+{
+    [Fact]
+    public void OrganiserFileRoomReplacements_WithADuplicateOnEachDay_KeepEachDuplicateUnderItsOwnDaysReplacement()
+    {
+        DateTime first = new(2026, 2, 3), second = new(2026, 2, 4);
+        var availabilities = new[] { first, second }.Select(d => new DO_RoomAvailability { Date = d, TimeframeOrderNo = 1, RoomCode = "R1" }).ToArray();
+        RoomReplacement Row(string timetabled) => new() { TimetabledRoomCode = timetabled, ReplacementRoomCode = "R2", TimeframeOrderNo = 1, ClassGroupRowID = "7A A (1)" };
+        var dates = new[] { first, second }.Select(d => new Daily_Date { Date = d.ToOADate(), RoomReplacements = [Row("R1"), Row("R2")] });
+
+        var duplicates = RoomReplacement.Map(dates, availabilities, 1, 1).Where(r => r.DuplicateRoomReplacement != null).ToArray();
+
+        Assert.Equal(new[] { first, second }, duplicates.Select(r => r.DuplicateRoomReplacement.RoomAvailability.Date));
+        Assert.All(duplicates, r => Assert.Same(r.DuplicateRoomReplacement.RoomAvailability, r.RoomAvailability));
+    }
+}
