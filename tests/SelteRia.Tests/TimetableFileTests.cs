@@ -79,6 +79,31 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
     }
 
     [Fact]
+    public async Task LinkedClassGroupsKeepOneAllocationPerPeriod()
+    {
+        // Two class groups in one multi roll class group, both allocated to two periods: each group keeps one row
+        // per period, neither a row per allocation of its partner nor only its last period.
+        Guid year = Guid.NewGuid(), roll = Guid.NewGuid(), day = Guid.NewGuid(), mrcg = Guid.NewGuid();
+        Guid[] groups = [Guid.NewGuid(), Guid.NewGuid()], periods = [Guid.NewGuid(), Guid.NewGuid()];
+        var fileId = await Publish(TDS_SystemFileDetails.FileVersion.V9, writer =>
+        {
+            writer.WriteYearLevels([new YearLevel { YearLevelID = year, Code = "7" }]);
+            writer.WriteRollClasses([new RollClass { RollClassID = roll, YearLevelID = year, Code = "7A", Name = "7A" }]);
+            writer.WriteDays([new Day { DayCode = "MON", DayName = "Monday", DayNo = 1, MyGuid = day }]);
+            writer.WritePeriods(periods.Select((p, i) => new Period { PeriodCode = $"P{i + 1}", PeriodName = $"Period {i + 1}", DayNo = 1, DayID = day, PeriodNo = i + 1, MyGuid = p }));
+            writer.WriteClassGroups(groups.Select((g, i) => new RollClassGroup { ClassGroupID = g, RollClassID = roll, RollClassBlock = $"{i + 1}" }));
+            writer.WriteMRCGClassGroups(groups.Select(g => new MRCGClassGroup { Key = Guid.NewGuid(), MRCGID = mrcg, ClassGroupID = g }));
+            writer.WriteAllocations(periods.SelectMany(p => groups.Select(g => new Allocation { AllocationID = Guid.NewGuid(), ClassGroupID = g, PeriodID = p })));
+        });
+
+        using var db = new TDSContext(school.Name, noRetry: true);
+        var rows = await db.TT_RollClassGroupAllocations.Where(a => a.TT_File.TDFID == fileId)
+            .Select(a => new { a.TT_RollClassGroupID, a.TT_PeriodID }).ToListAsync();
+        Assert.Equal(4, rows.Count);
+        Assert.Equal(4, rows.Distinct().Count());
+    }
+
+    [Fact]
     public async Task RefusedStepLeavesTheFileInError()
     {
         // A room code longer than the 40 characters a room's code holds: the room step's rows are refused.
