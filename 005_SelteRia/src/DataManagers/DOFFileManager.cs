@@ -311,9 +311,9 @@ namespace SelteRia.DataManagers
         {
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                // The lock check matches only locks held by other users in the current
+                // The lock check matches only locks held by other users in another
                 // authentication session.
-                return await db.FileLocks.AnyAsync(a => a.DOFID == DataContainer.ID && a.Lock_User != UserContext && a.Lock_Session == AuthenticationSession);
+                return await db.FileLocks.AnyAsync(a => a.DOFID == DataContainer.ID && a.Lock_User != UserContext && a.Lock_Session != AuthenticationSession);
             }
         }
 

@@ -402,7 +402,7 @@ namespace SelteRia.DataManagers
 				return await db.FileLocks.AnyAsync(a =>
 					a.SOID == this.DataContainer.ID &&
 					a.Lock_User != UserContext &&
-					a.Lock_Session == AuthenticationSession
+					a.Lock_Session != AuthenticationSession
 				);
 			}
 		}
