@@ -153,6 +153,28 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
     }
 
     [Fact]
+    public async Task CopyUnderANewNameKeepsTheSourceName()
+    {
+        // A file whose data is in its row is moved to storage as it is copied; the copy's new name stays the copy's.
+        int[] folders;
+        using (var db = new TDSContext(school.Name, noRetry: true))
+        {
+            var made = Enumerable.Range(0, 2).Select(i => new DBData.Primary.Model.Folder { SchoolID = 1, Name = $"Copies {i}", CreatedOn = DateTime.UtcNow, CreatedBy = 1, EditedOn = DateTime.UtcNow, EditedBy = 1 }).ToArray();
+            db.Folders.AddRange(made);
+            await db.SaveChangesAsync();
+            folders = made.Select(a => a.ID).ToArray();
+        }
+        var fileId = await Store(await Write(TDS_SystemFileDetails.FileVersion.V9, writer => writer.WriteRooms([new Room { RoomCode = "R1", RoomName = "Room one", MyGuid = Guid.NewGuid() }])), TDS_SystemFileDetails.FileVersion.V9, folders[0]);
+
+        using (var manager = new TDFFileManager(fileId, true, 1, null, NullLogger.Instance))
+            await manager.Copy(folders[1], "copy.tdf9", null);
+
+        using var check = new TDSContext(school.Name, noRetry: true);
+        Assert.Equal("test.tdf9", (await check.TDFXes.SingleAsync(a => a.ID == fileId)).Name);
+        Assert.Equal("copy.tdf9", (await check.TDFXes.SingleAsync(a => a.FolderID == folders[1])).Name);
+    }
+
+    [Fact]
     public async Task FileMadeFromTheBlankReadsItsLists()
     {
         // Files made as the desktop programs make them: the blank with its lists filled under the names it gives them.
