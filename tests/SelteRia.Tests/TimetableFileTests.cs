@@ -104,6 +104,29 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
     }
 
     [Fact]
+    public async Task PublishedSubjectWithNoKeyKeepsTheKeyItsExportWrites()
+    {
+        // A subject stored with no key gets one as the published file is exported; that key is saved, so the next
+        // export and import find the same subject.
+        var fileId = await Publish(TDS_SystemFileDetails.FileVersion.V9, writer => writer.WriteSubjects([new TDS_Subject { Code = "MA", Name = "Maths" }]));
+        using (var db = new TDSContext(school.Name, noRetry: true))
+        {
+            var subject = (await db.TT_Subjects.Include(a => a.Subject).SingleAsync(a => a.TT_File.TDFID == fileId)).Subject;
+            subject.Key = Guid.Empty;
+            await db.SaveChangesAsync();
+        }
+
+        var name = "exported.tdf9";
+        var token = Guid.NewGuid().ToString();
+        await FileAdapter.WriteDataStream(1, name, token, await Export(fileId, TDS_SystemFileDetails.FileVersion.V9));
+        var written = Assert.Single(new TDFFileReaderWriter(new XMLFileAdapter(1, name, token, NullLogger.Instance), NullLogger.Instance).ReadSubjects()).SubjectKey;
+
+        using var check = new TDSContext(school.Name, noRetry: true);
+        Assert.NotEqual(Guid.Empty, written);
+        Assert.Equal(written, (await check.TT_Subjects.Include(a => a.Subject).SingleAsync(a => a.TT_File.TDFID == fileId)).Subject.Key);
+    }
+
+    [Fact]
     public async Task RefusedStepLeavesTheFileInError()
     {
         // A room code longer than the 40 characters a room's code holds: the room step's rows are refused.
