@@ -127,6 +127,23 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
     }
 
     [Fact]
+    public async Task RepublishedTimetableKeepsItsSubjectsClassCount()
+    {
+        // Republished, the subject's classes are found stored and still count.
+        var fileId = await Publish(TDS_SystemFileDetails.FileVersion.V9, writer =>
+        {
+            writer.WriteSubjects([new TDS_Subject { Code = "EN", Name = "English" }]);
+            writer.WriteClasses([new SchoolClass { ClassCode = "7EN1", OptionCode = "EN", MyGuid = Guid.NewGuid() }, new SchoolClass { ClassCode = "7EN2", OptionCode = "EN", MyGuid = Guid.NewGuid() }]);
+        });
+        using (var manager = FileManager.GetTDF(fileId, 1, NullLogger.Instance))
+            await manager.Republish();
+        await Publish(fileId);
+
+        using var db = new TDSContext(school.Name, noRetry: true);
+        Assert.Equal(2, (await db.TT_Subjects.SingleAsync(a => a.TT_File.TDFID == fileId)).Instances);
+    }
+
+    [Fact]
     public async Task RefusedStepLeavesTheFileInError()
     {
         // A room code longer than the 40 characters a room's code holds: the room step's rows are refused.
