@@ -79,10 +79,10 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
     }
 
     [Fact]
-    public async Task LinkedClassGroupsKeepOneAllocationPerPeriod()
+    public async Task LinkedClassGroupsKeepOneRowPerGroupAndPeriod()
     {
-        // Two class groups in one multi roll class group, both allocated to two periods: each group keeps one row
-        // per period, neither a row per allocation of its partner nor only its last period.
+        // Two class groups in one multi roll class group, both allocated to two periods and unavailable in the first:
+        // each group keeps one row per period, neither a row per row of its partner nor only its last period.
         Guid year = Guid.NewGuid(), roll = Guid.NewGuid(), day = Guid.NewGuid(), mrcg = Guid.NewGuid();
         Guid[] groups = [Guid.NewGuid(), Guid.NewGuid()], periods = [Guid.NewGuid(), Guid.NewGuid()];
         var fileId = await Publish(TDS_SystemFileDetails.FileVersion.V9, writer =>
@@ -94,6 +94,7 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
             writer.WriteClassGroups(groups.Select((g, i) => new RollClassGroup { ClassGroupID = g, RollClassID = roll, RollClassBlock = $"{i + 1}" }));
             writer.WriteMRCGClassGroups(groups.Select(g => new MRCGClassGroup { Key = Guid.NewGuid(), MRCGID = mrcg, ClassGroupID = g }));
             writer.WriteAllocations(periods.SelectMany(p => groups.Select(g => new Allocation { AllocationID = Guid.NewGuid(), ClassGroupID = g, PeriodID = p })));
+            writer.WriteData(groups.Select(g => new GroupPeriodUnavailable { ClassGroupID = g, PeriodID = periods[0], Reason = "Assembly" }));
         });
 
         using var db = new TDSContext(school.Name, noRetry: true);
@@ -101,6 +102,8 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
             .Select(a => new { a.TT_RollClassGroupID, a.TT_PeriodID }).ToListAsync();
         Assert.Equal(4, rows.Count);
         Assert.Equal(4, rows.Distinct().Count());
+        // Both groups unavailable in the first period: one row each.
+        Assert.Equal(2, await db.TT_RollClassGroupUnavailables.CountAsync(a => a.TT_File.TDFID == fileId));
     }
 
     [Fact]
