@@ -18,7 +18,9 @@ public class LISSValidationTests
           <schema name="Default">
             <validationTypes>
               <type name="LissRow">
-                <regexValidator id="1" propertyName="Code" regex="^[A-Z0-9]+$" isMatch="false" />
+                <regexValidator id="1" propertyName="Code" regex="^[A-Z0-9]+$" isMatch="false">
+                  <regexResolution id="11" propertyName="Code" regex="[^A-Z0-9]" replacement="" />
+                </regexValidator>
                 <lengthValidator id="2" propertyName="Code" minLength="2" maxLength="4">
                   <truncateExtendResolution id="21" propertyName="Code" minLength="2" maxLength="4" />
                 </lengthValidator>
@@ -51,6 +53,17 @@ public class LISSValidationTests
         Assert.False(regex.IsValidAll([new LissRow { Code = "AB1" }, bad], out var invalid));
         Assert.Same(bad, Assert.Single(invalid));
         Assert.True(regex.IsValid(new LissRow { Code = "Z9" }));
+    }
+
+    [Fact]
+    public void RegexResolutionFixesTheValuesItIsGivenAndPassesOverAMissingOne()
+    {
+        var fix = Assert.Single(Validators().Single(v => v.ID == 1).AvailableResolutions);
+        var bad = new LissRow { Code = "AB-1" };
+        var missing = new LissRow { Code = null! };
+        fix.Transform([missing, bad], [missing, bad], null!, null!);
+        Assert.Equal("AB1", bad.Code);
+        Assert.Null(missing.Code);
     }
 
     [Fact]
