@@ -199,9 +199,10 @@ namespace SelteRia.SortingAndFiltering
 
         internal IQueryable<SystemLog> GenerateSortedQuery(IQueryable<SystemLog> query)
         {
-            // Every column calls OrderBy or OrderByDescending rather than ThenBy, so each later
-            // column reorders the query. The last entry in SortColumns decides the final order. An
-            // empty list leaves the query unsorted.
+            // The first column calls OrderBy or OrderByDescending and later columns ThenBy, so
+            // earlier entries in SortColumns take precedence. An empty list leaves the query
+            // unsorted.
+            bool first = true;
             foreach (var sort in this.SortColumns)
             {
                 switch (sort.Column)
@@ -217,10 +218,10 @@ namespace SelteRia.SortingAndFiltering
                                     case ChangeLogColumns.Date:
                                         // Date sorts on the full timestamp, not just the date part
                                         // used by the filters.
-                                        query = query.AsQueryable<SystemLog>().OrderBy(p => p.ActionDate);
+                                        query = first ? query.AsQueryable<SystemLog>().OrderBy(p => p.ActionDate) : ((IOrderedQueryable<SystemLog>)query).ThenBy(p => p.ActionDate);
                                         break;
                                     default:
-                                        query = query.AsQueryable<SystemLog>().OrderBy(GetSortQuery(sort.Column));
+                                        query = first ? query.AsQueryable<SystemLog>().OrderBy(GetSortQuery(sort.Column)) : ((IOrderedQueryable<SystemLog>)query).ThenBy(GetSortQuery(sort.Column));
                                         break;
                                 }
                                 break;
@@ -228,16 +229,17 @@ namespace SelteRia.SortingAndFiltering
                                 switch (sort.Column)
                                 {
                                     case ChangeLogColumns.Date:
-                                        query = query.AsQueryable<SystemLog>().OrderByDescending(p => p.ActionDate);
+                                        query = first ? query.AsQueryable<SystemLog>().OrderByDescending(p => p.ActionDate) : ((IOrderedQueryable<SystemLog>)query).ThenByDescending(p => p.ActionDate);
                                         break;
                                     default:
-                                        query = query.AsQueryable<SystemLog>().OrderByDescending(GetSortQuery(sort.Column));
+                                        query = first ? query.AsQueryable<SystemLog>().OrderByDescending(GetSortQuery(sort.Column)) : ((IOrderedQueryable<SystemLog>)query).ThenByDescending(GetSortQuery(sort.Column));
                                         break;
                                 }
                                 break;
                         }
                         break;
                 }
+                first = false;
             }
             return (query);
         }
