@@ -30,23 +30,25 @@ namespace SelteRia.SortingAndFiltering
         }
 
         /// <summary>
-        /// Adds one OrderBy or OrderByDescending per entry, in list order. An empty list returns
-        /// the query as given.
+        /// The first entry calls OrderBy or OrderByDescending and later entries ThenBy, so earlier
+        /// entries take precedence. An empty list returns the query as given.
         /// </summary>
         internal IQueryable<UserDataSet> GenerateSortedQuery(IQueryable<UserDataSet> query)
         {
+            bool first = true;
             foreach (UserColumnSort column in SortColumns)
             {
                 switch (column.SortDirection)
                 {
                     case ColumnSort.Direction.Descending:
-                        query = query.AsQueryable().OrderByDescending(GetSortQuery(column.Column));
+                        query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(column.Column)) : ((IOrderedQueryable<UserDataSet>)query).ThenByDescending(GetSortQuery(column.Column));
                         break;
                     // Any direction other than Descending sorts ascending.
                     default:
-                        query = query.AsQueryable().OrderBy(GetSortQuery(column.Column));
+                        query = first ? query.AsQueryable().OrderBy(GetSortQuery(column.Column)) : ((IOrderedQueryable<UserDataSet>)query).ThenBy(GetSortQuery(column.Column));
                         break;
                 }
+                first = false;
             }
 
             return query;
@@ -54,6 +56,7 @@ namespace SelteRia.SortingAndFiltering
 
         internal IQueryable<UserLogDataSet> GenerateSortedLogQuery(IQueryable<UserLogDataSet> query)
         {
+            bool first = true;
             foreach (UserColumnSort column in SortColumns)
             {
                 switch (column.SortDirection)
@@ -64,10 +67,10 @@ namespace SelteRia.SortingAndFiltering
                         switch (column.Column)
                         {
                             case UserColumns.EditedOn:
-                                query = query.AsQueryable().OrderByDescending(p => p.Log.ActionDate);
+                                query = first ? query.AsQueryable().OrderByDescending(p => p.Log.ActionDate) : ((IOrderedQueryable<UserLogDataSet>)query).ThenByDescending(p => p.Log.ActionDate);
                                 break;
                             default:
-                                query = query.AsQueryable().OrderByDescending(GetSortLogQuery(column.Column));
+                                query = first ? query.AsQueryable().OrderByDescending(GetSortLogQuery(column.Column)) : ((IOrderedQueryable<UserLogDataSet>)query).ThenByDescending(GetSortLogQuery(column.Column));
                                 break;
                         }
                         break;
@@ -75,14 +78,15 @@ namespace SelteRia.SortingAndFiltering
                         switch (column.Column)
                         {
                             case UserColumns.EditedOn:
-                                query = query.AsQueryable().OrderBy(p => p.Log.ActionDate);
+                                query = first ? query.AsQueryable().OrderBy(p => p.Log.ActionDate) : ((IOrderedQueryable<UserLogDataSet>)query).ThenBy(p => p.Log.ActionDate);
                                 break;
                             default:
-                                query = query.AsQueryable().OrderBy(GetSortLogQuery(column.Column));
+                                query = first ? query.AsQueryable().OrderBy(GetSortLogQuery(column.Column)) : ((IOrderedQueryable<UserLogDataSet>)query).ThenBy(GetSortLogQuery(column.Column));
                                 break;
                         }
                         break;
                 }
+                first = false;
             }
 
             return query;
