@@ -128,9 +128,9 @@ namespace SelteRia.SortingAndFiltering
 				case SubjectColumns.Name:
 					return p => p.Subject.Subject_Name;
 				case SubjectColumns.NoOfSubgrids:
-					return p => p.Subject.Subject_NoOfSubgrids.ToString();
+					return p => p.Subject.Subject_NoOfSubgrids;
 				case SubjectColumns.UnitValue:
-					return p => p.Subject.Subject_UnitValue.ToString();
+					return p => p.Subject.Subject_UnitValue;
 				case SubjectColumns.MaxClass:
 					return p => p.Subject.Subject_MaxClassSize;
 				case SubjectColumns.SubjectValue:
