@@ -120,19 +120,19 @@ namespace SelteRia.SortingAndFiltering
                 case TeacherColumns.Gender:
                     return p => p.Person.Gender.ToString();
                 case TeacherColumns.ProposedLoad:
-                    return p => p.Teacher.ProposedLoad.ToString();
+                    return p => p.Teacher.ProposedLoad;
                 case TeacherColumns.ProposedAllotment:
-                    return p => p.Teacher.ProposedAllotment.ToString();
+                    return p => p.Teacher.ProposedAllotment;
                 case TeacherColumns.DaysUnavailable:
-                    return p => p.Teacher.DaysUnavailable.ToString();
+                    return p => p.Teacher.DaysUnavailable;
                 case TeacherColumns.PeriodsUnavailable:
-                    return p => p.Teacher.PeriodsUnavailable.ToString();
+                    return p => p.Teacher.PeriodsUnavailable;
                 case TeacherColumns.MaxYDLoad:
-                    return p => p.Teacher.MaxYDLoad.ToString();
+                    return p => p.Teacher.MaxYDLoad;
                 case TeacherColumns.ActualLoad:
-                    return p => p.Teacher.ActualLoad.ToString();
+                    return p => p.Teacher.ActualLoad;
                 case TeacherColumns.FinalLoad:
-                    return p => p.Teacher.FinalLoad.ToString();
+                    return p => p.Teacher.FinalLoad;
                 case TeacherColumns.PeriodsOff:
                     return p => p.Teacher.PeriodsOff.ToString();
                 case TeacherColumns.Status:
@@ -142,13 +142,13 @@ namespace SelteRia.SortingAndFiltering
                 case TeacherColumns.EditedBy:
                     return p => p.Teacher.EditedBy;
                 default:
-                    return p => p.Teacher.TeacherID.ToString();
+                    return p => p.Teacher.TeacherID;
             }
         }
 
         /// <summary>
-        /// Maps a teacher column to the key used to order history rows; non-text fields are
-        /// converted to strings so every case fits one object-typed selector.
+        /// Maps a teacher column to the key used to order history rows; gender and periods off are
+        /// converted to strings, numbers keep their type so they order as numbers.
         /// </summary>
         private static System.Linq.Expressions.Expression<Func<Data.TeacherLogDataSet, object>> GetSortLogQuery(TeacherColumns col)
         {
@@ -169,19 +169,19 @@ namespace SelteRia.SortingAndFiltering
                     // database provider has to translate that call.
                     return p => p.Teacher.Person_Gender.ToString();
                 case TeacherColumns.ProposedLoad:
-                    return p => p.Teacher.Teacher_ProposedLoad.ToString();
+                    return p => p.Teacher.Teacher_ProposedLoad;
                 case TeacherColumns.ProposedAllotment:
-                    return p => p.Teacher.Teacher_ProposedAllotment.ToString();
+                    return p => p.Teacher.Teacher_ProposedAllotment;
                 case TeacherColumns.DaysUnavailable:
-                    return p => p.Teacher.Teacher_DaysUnavailable.ToString();
+                    return p => p.Teacher.Teacher_DaysUnavailable;
                 case TeacherColumns.PeriodsUnavailable:
-                    return p => p.Teacher.Teacher_PeriodsUnavailable.ToString();
+                    return p => p.Teacher.Teacher_PeriodsUnavailable;
                 case TeacherColumns.MaxYDLoad:
-                    return p => p.Teacher.Teacher_MaxYDLoad.ToString();
+                    return p => p.Teacher.Teacher_MaxYDLoad;
                 case TeacherColumns.ActualLoad:
-                    return p => p.Teacher.Teacher_ActualLoad.ToString();
+                    return p => p.Teacher.Teacher_ActualLoad;
                 case TeacherColumns.FinalLoad:
-                    return p => p.Teacher.Teacher_FinalLoad.ToString();
+                    return p => p.Teacher.Teacher_FinalLoad;
                 case TeacherColumns.PeriodsOff:
                     return p => p.Teacher.Teacher_PeriodsOff.ToString();
                 case TeacherColumns.Status:
@@ -191,7 +191,7 @@ namespace SelteRia.SortingAndFiltering
                     return p => p.Log.ActionUser;
                 // Any column not listed, EditedOn included, falls back to the teacher ID.
                 default:
-                    return p => p.Teacher.Teacher_TeacherID.ToString();
+                    return p => p.Teacher.Teacher_TeacherID;
             }
         }
     }
