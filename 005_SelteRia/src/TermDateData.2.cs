@@ -96,7 +96,7 @@ namespace SelteRia
                 {
                     // Children are matched by ID. A source child with no stored match is added as
                     // the same object, not as a copy.
-                    TermDateRange? dbRange = target.Children.FirstOrDefault(a => a.ID == range.ID);
+                    TermDateRange? dbRange = target.Children.FirstOrDefault(a => a.ID == range.ID && a.ID != 0);
                     if (dbRange != null)
                         UpdateRanges(range, dbRange);
                     else
