@@ -50,6 +50,49 @@ public class SchoolDataTests : IClassFixture<SchoolDataSchool>
         }
     }
 
+    private static TermDateRange Range(string name, int month) => new() { Name = name, StartDate = new DateTime(Year, month, 1), EndDate = new DateTime(Year, month, 20) };
+
+    [Fact]
+    public async Task AnUpdateKeepsEveryNewRangeAndRefusesTwoTermsForOneYear()
+    {
+        var campus = await AddCampus("North");
+        try
+        {
+            var terms = (await TermDateData.AddTermDates([Term(Year, campus.ID), Term(Year + 1, campus.ID)], School, User)).ToArray();
+            terms[0].Ranges.Add(Range("Term 2", 5));
+            terms[0].Ranges.Add(Range("Term 3", 8));
+            await TermDateData.UpdateTermDates([terms[0]], School, User);
+            using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
+                Assert.Equal(["Term 1", "Term 2", "Term 3"], await db.TermDateRanges.Where(a => a.ParentTermDates.ID == terms[0].ID).Select(a => a.Name).OrderBy(a => a).ToArrayAsync());
+
+            terms[0].Year = terms[1].Year = Year + 2;
+            await Assert.ThrowsAsync<InvalidInputException>(() => TermDateData.UpdateTermDates(terms, School, User));
+        }
+        finally
+        {
+            await RemoveCampuses();
+        }
+    }
+
+    [Fact]
+    public async Task ACampusUpdateKeepsEveryNewRange()
+    {
+        var added = await AddCampus("East");
+        try
+        {
+            await TermDateData.AddTermDates([Term(Year, added.ID)], School, User);
+            var campus = await CampusData.GetCampus(added.ID, User);
+            campus.Terms.Single().Ranges.Add(Range("Term 2", 5));
+            campus.Terms.Single().Ranges.Add(Range("Term 3", 8));
+            await CampusData.UpdateCampus([campus], School, User);
+            Assert.Equal(3, (await CampusData.GetCampus(added.ID, User)).Terms.Single().Ranges.Count);
+        }
+        finally
+        {
+            await RemoveCampuses();
+        }
+    }
+
     private static async Task<ReportShare> AddShare(int expireAfter, DateTime createdOn, params int[] userIds)
     {
         using var db = new TDSContext(TDSContext.ConnectionType.Primary);
