@@ -355,6 +355,27 @@ public class CoreTests
     }
 
     [Fact]
+    public async Task UserSet_Refused_LeavesTheOtherUsersOfAnOverlappingSet()
+    {
+        int refused = await Server.SeedUser("refused@school.test"), waiting = await Server.SeedUser("waiting@school.test");
+        Guid setId = Guid.NewGuid(), otherId = Guid.NewGuid();
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            db.UserSets.Add(new Primary.UserSet { SetID = setId, SchoolID = Server.SchoolId, CreatedBy = Server.UserId, CreatedOn = DateTime.UtcNow });
+            db.UserSets.Add(new Primary.UserSet { SetID = otherId, SchoolID = Server.SchoolId, CreatedBy = Server.UserId, CreatedOn = DateTime.UtcNow });
+            db.UserSetMemberships.Add(new Primary.UserSetMembership { SetID = setId, UserID = refused });
+            db.UserSetMemberships.Add(new Primary.UserSetMembership { SetID = otherId, UserID = refused });
+            db.UserSetMemberships.Add(new Primary.UserSetMembership { SetID = otherId, UserID = waiting });
+            await db.SaveChangesAsync();
+        }
+        var session = await Server.SignIn();
+
+        await As(session, () => BrataZo.Client.UserSets.ActionUserSet(setId, false));
+
+        Assert.Equal(waiting, Assert.Single(await As(session, () => BrataZo.Client.UserSets.GetUserSet(otherId))).ID);
+    }
+
+    [Fact]
     public async Task ClientSystemMembership_GivesNoAccess_WithoutAProductSubscription()
     {
         int userId = await Server.SeedUser("member@school.test");
