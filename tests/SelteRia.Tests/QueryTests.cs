@@ -72,6 +72,17 @@ public class QueryTests : IClassFixture<QuerySchool>
     }
 
     [Fact]
+    public async Task TasksAreSortedOnSeveralColumnsAndFilteredOnTheirType()
+    {
+        var sort = Sort(TaskColumns.ActionCount, ColumnSort.Direction.Descending);
+        sort.AddSortedColumn(TaskColumns.Name, ColumnSort.Direction.Ascending);
+
+        Assert.Equal(["Publish timetable", "Publish organiser", "Clean up"], await Names(sort, new TaskFilter()));
+        // None of the tasks has days of the week set: each is a "This date only" task (type 1).
+        Assert.Equal(3, await TasksData.GetTaskCount(School, true, Filter(TaskColumns.Type, ColumnFilter.FilterTypes.Equals, 1), User));
+    }
+
+    [Fact]
     public void ConditionsAreJoinedAndTranslated()
     {
         using var db = new TDSContext(TDSContext.ConnectionType.Primary);
