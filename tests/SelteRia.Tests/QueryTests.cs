@@ -83,6 +83,15 @@ public class QueryTests : IClassFixture<QuerySchool>
     }
 
     [Fact]
+    public void AFilterReadsPastABracketedGroupAndKeepsBracketsInText()
+    {
+        var filter = new SelteRia.Configuration.Filter("([Name] = 'Clean up') or [Name] = 'Publish (all)'");
+
+        Assert.True(filter.Evaluate(new Tasks_Task { Name = "Publish (all)" }));
+        Assert.False(filter.Evaluate(new Tasks_Task { Name = "Publish" }));
+    }
+
+    [Fact]
     public void ConditionsAreJoinedAndTranslated()
     {
         using var db = new TDSContext(TDSContext.ConnectionType.Primary);
