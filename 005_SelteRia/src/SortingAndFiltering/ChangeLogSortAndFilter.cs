@@ -218,10 +218,10 @@ namespace SelteRia.SortingAndFiltering
                                     case ChangeLogColumns.Date:
                                         // Date sorts on the full timestamp, not just the date part
                                         // used by the filters.
-                                        query = first ? query.AsQueryable<SystemLog>().OrderBy(p => p.ActionDate) : ((IOrderedQueryable<SystemLog>)query).ThenBy(p => p.ActionDate);
+                                        query = query.OrderOrThenBy(p => p.ActionDate, first);
                                         break;
                                     default:
-                                        query = first ? query.AsQueryable<SystemLog>().OrderBy(GetSortQuery(sort.Column)) : ((IOrderedQueryable<SystemLog>)query).ThenBy(GetSortQuery(sort.Column));
+                                        query = query.OrderOrThenBy(GetSortQuery(sort.Column), first);
                                         break;
                                 }
                                 break;
@@ -229,10 +229,10 @@ namespace SelteRia.SortingAndFiltering
                                 switch (sort.Column)
                                 {
                                     case ChangeLogColumns.Date:
-                                        query = first ? query.AsQueryable<SystemLog>().OrderByDescending(p => p.ActionDate) : ((IOrderedQueryable<SystemLog>)query).ThenByDescending(p => p.ActionDate);
+                                        query = query.OrderOrThenByDescending(p => p.ActionDate, first);
                                         break;
                                     default:
-                                        query = first ? query.AsQueryable<SystemLog>().OrderByDescending(GetSortQuery(sort.Column)) : ((IOrderedQueryable<SystemLog>)query).ThenByDescending(GetSortQuery(sort.Column));
+                                        query = query.OrderOrThenByDescending(GetSortQuery(sort.Column), first);
                                         break;
                                 }
                                 break;

@@ -36,21 +36,21 @@ namespace SelteRia.SortingAndFiltering
                         // object-returning one from GetSortQuery.
                         if (cs.Column == SchoolColumns.ExpiryMonth)
                         {
-                            query = first ? query.AsQueryable().OrderBy(p => p.ExpiryMonth) : ((IOrderedQueryable<School>)query).ThenBy(p => p.ExpiryMonth);
+                            query = query.OrderOrThenBy(p => p.ExpiryMonth, first);
                         }
                         else
                         {
-                            query = first ? query.AsQueryable().OrderBy(GetSortQuery(cs.Column)) : ((IOrderedQueryable<School>)query).ThenBy(GetSortQuery(cs.Column));
+                            query = query.OrderOrThenBy(GetSortQuery(cs.Column), first);
                         }
                         break;
                     case ColumnSort.Direction.Descending:
                         if (cs.Column == SchoolColumns.ExpiryMonth)
                         {
-                            query = first ? query.AsQueryable().OrderByDescending(p => p.ExpiryMonth) : ((IOrderedQueryable<School>)query).ThenByDescending(p => p.ExpiryMonth);
+                            query = query.OrderOrThenByDescending(p => p.ExpiryMonth, first);
                         }
                         else
                         {
-                            query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(cs.Column)) : ((IOrderedQueryable<School>)query).ThenByDescending(GetSortQuery(cs.Column));
+                            query = query.OrderOrThenByDescending(GetSortQuery(cs.Column), first);
                         }
                         break;
                 }

@@ -39,21 +39,21 @@ namespace SelteRia.SortingAndFiltering
         /// </summary>
         internal IQueryable<StudentDataSet> GenerateSortedQuery(IQueryable<StudentDataSet> query)
         {
-            bool ordered = false;
+            bool first = true;
             foreach(StudentColumnSort colSort in SortColumns)
             {
                 // Any direction other than Descending is treated as ascending.
                 switch(colSort.SortDirection)
                 {
                     case ColumnSort.Direction.Descending:
-                        query = ordered ? ((IOrderedQueryable<StudentDataSet>)query).ThenByDescending(GetSortQuery(colSort.Column)) : query.AsQueryable().OrderByDescending(GetSortQuery(colSort.Column));
+                        query = query.OrderOrThenByDescending(GetSortQuery(colSort.Column), first);
                         break;
                     default:
-                        query = ordered ? ((IOrderedQueryable<StudentDataSet>)query).ThenBy(GetSortQuery(colSort.Column)) : query.AsQueryable().OrderBy(GetSortQuery(colSort.Column));
+                        query = query.OrderOrThenBy(GetSortQuery(colSort.Column), first);
                         break;
 
                 }
-                ordered = true;
+                first = false;
             }
             return query;
         }
@@ -64,7 +64,7 @@ namespace SelteRia.SortingAndFiltering
         /// </summary>
         internal IQueryable<StudentLogDataSet> GenerateSortedLogQuery(IQueryable<StudentLogDataSet> query)
         {
-            bool ordered = false;
+            bool first = true;
             foreach(StudentColumnSort colSort in SortColumns)
             {
                 switch(colSort.SortDirection)
@@ -74,11 +74,11 @@ namespace SelteRia.SortingAndFiltering
                         // object-typed selector, so the date is ordered as a date.
                         if(colSort.Column == StudentColumns.EditedOn)
                         {
-                            query = ordered ? ((IOrderedQueryable<StudentLogDataSet>)query).ThenByDescending(p => p.Log.ActionDate) : query.AsQueryable().OrderByDescending(p => p.Log.ActionDate);
+                            query = query.OrderOrThenByDescending(p => p.Log.ActionDate, first);
                         }
                         else 
                         {
-                            query = ordered ? ((IOrderedQueryable<StudentLogDataSet>)query).ThenByDescending(GetSortLogQuery(colSort.Column)) : query.AsQueryable().OrderByDescending(GetSortLogQuery(colSort.Column));
+                            query = query.OrderOrThenByDescending(GetSortLogQuery(colSort.Column), first);
                         }
                         break;
                     default:
@@ -86,16 +86,16 @@ namespace SelteRia.SortingAndFiltering
                         // way in both directions.
                         if(colSort.Column == StudentColumns.EditedOn)
                         {
-                            query = ordered ? ((IOrderedQueryable<StudentLogDataSet>)query).ThenBy(p => p.Log.ActionDate) : query.AsQueryable().OrderBy(p => p.Log.ActionDate);
+                            query = query.OrderOrThenBy(p => p.Log.ActionDate, first);
                         }
                         else
                         {
-                            query = ordered ? ((IOrderedQueryable<StudentLogDataSet>)query).ThenBy(GetSortLogQuery(colSort.Column)) : query.AsQueryable().OrderBy(GetSortLogQuery(colSort.Column));
+                            query = query.OrderOrThenBy(GetSortLogQuery(colSort.Column), first);
                         }
                         break;
 
                 }
-                ordered = true;
+                first = false;
             }
             return query;
         }

@@ -37,11 +37,11 @@ namespace SelteRia.SortingAndFiltering
 				switch (colsort.SortDirection)
 				{
 					case ColumnSort.Direction.Descending:
-						query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(colsort.Column)) : ((IOrderedQueryable<Subject>)query).ThenByDescending(GetSortQuery(colsort.Column));
+						query = query.OrderOrThenByDescending(GetSortQuery(colsort.Column), first);
 						break;
 					// Any direction other than Descending sorts ascending.
 					default:
-						query = first ? query.AsQueryable().OrderBy(GetSortQuery(colsort.Column)) : ((IOrderedQueryable<Subject>)query).ThenBy(GetSortQuery(colsort.Column));
+						query = query.OrderOrThenBy(GetSortQuery(colsort.Column), first);
 						break;
 				}
 				first = false;
@@ -65,10 +65,10 @@ namespace SelteRia.SortingAndFiltering
 							// EditedOn has no mapping in GetSortLogQuery, so it is handled here by
 							// the log action date.
 							case SubjectColumns.EditedOn:
-								query = first ? query.AsQueryable().OrderByDescending(p => p.Log.ActionDate) : ((IOrderedQueryable<SubjectLogDataSet>)query).ThenByDescending(p => p.Log.ActionDate);
+								query = query.OrderOrThenByDescending(p => p.Log.ActionDate, first);
 								break;
 							default:
-								query = first ? query.AsQueryable().OrderByDescending(GetSortLogQuery(colsort.Column)) : ((IOrderedQueryable<SubjectLogDataSet>)query).ThenByDescending(GetSortLogQuery(colsort.Column));
+								query = query.OrderOrThenByDescending(GetSortLogQuery(colsort.Column), first);
 								break;
 						}
 						break;
@@ -76,10 +76,10 @@ namespace SelteRia.SortingAndFiltering
 						switch (colsort.Column)
 						{
 							case SubjectColumns.EditedOn:
-								query = first ? query.AsQueryable().OrderBy(p => p.Log.ActionDate) : ((IOrderedQueryable<SubjectLogDataSet>)query).ThenBy(p => p.Log.ActionDate);
+								query = query.OrderOrThenBy(p => p.Log.ActionDate, first);
 								break;
 							default:
-								query = first ? query.AsQueryable().OrderBy(GetSortLogQuery(colsort.Column)) : ((IOrderedQueryable<SubjectLogDataSet>)query).ThenBy(GetSortLogQuery(colsort.Column));
+								query = query.OrderOrThenBy(GetSortLogQuery(colsort.Column), first);
 								break;
 						}
 						break;

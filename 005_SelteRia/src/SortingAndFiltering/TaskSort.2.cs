@@ -42,12 +42,10 @@ namespace SelteRia.SortingAndFiltering
                             // This column is sorted here because GetSortQuery has no case for it,
                             // and would sort by ID instead.
                             case TaskColumns.NextExecution:
-                                query = first ? query.AsQueryable().OrderByDescending(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date)
-                                    : ((IOrderedQueryable<Tasks_Task>)query).ThenByDescending(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date);
+                                query = query.OrderOrThenByDescending(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date, first);
                                 break;
                             default:
-                                query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(colsort.Column))
-                                    : ((IOrderedQueryable<Tasks_Task>)query).ThenByDescending(GetSortQuery(colsort.Column));
+                                query = query.OrderOrThenByDescending(GetSortQuery(colsort.Column), first);
                                 break;
                         }
                         break;
@@ -56,12 +54,10 @@ namespace SelteRia.SortingAndFiltering
                         switch (colsort.Column)
                         {
                             case TaskColumns.NextExecution:
-                                query = first ? query.AsQueryable().OrderBy(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date)
-                                    : ((IOrderedQueryable<Tasks_Task>)query).ThenBy(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date);
+                                query = query.OrderOrThenBy(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Take(1).Single().Date, first);
                                 break;
                             default:
-                                query = first ? query.AsQueryable().OrderBy(GetSortQuery(colsort.Column))
-                                    : ((IOrderedQueryable<Tasks_Task>)query).ThenBy(GetSortQuery(colsort.Column));
+                                query = query.OrderOrThenBy(GetSortQuery(colsort.Column), first);
                                 break;
                         }
                         break;

@@ -36,12 +36,10 @@ namespace SelteRia.SortingAndFiltering
 							// neither complete nor failed. It is built inline because GetSortQuery
 							// does not map this column.
 							case TaskColumns.NextExecution:
-								query = first ? query.AsQueryable().OrderByDescending(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Select(q => q.Date).FirstOrDefault())
-									: ((IOrderedQueryable<Tasks_Task>)query).ThenByDescending(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Select(q => q.Date).FirstOrDefault());
+								query = query.OrderOrThenByDescending(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Select(q => q.Date).FirstOrDefault(), first);
 								break;
 							default:
-								query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(colsort.Column))
-									: ((IOrderedQueryable<Tasks_Task>)query).ThenByDescending(GetSortQuery(colsort.Column));
+								query = query.OrderOrThenByDescending(GetSortQuery(colsort.Column), first);
 								break;
 						}
 						break;
@@ -49,12 +47,10 @@ namespace SelteRia.SortingAndFiltering
 						switch (colsort.Column)
 						{
 							case TaskColumns.NextExecution:
-								query = first ? query.AsQueryable().OrderBy(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Select(q => q.Date).FirstOrDefault())
-									: ((IOrderedQueryable<Tasks_Task>)query).ThenBy(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Select(q => q.Date).FirstOrDefault());
+								query = query.OrderOrThenBy(p => p.Tasks_Executions.Where(q => q.Complete.Equals(false) && q.Error.Equals(false)).Select(q => q.Date).FirstOrDefault(), first);
 								break;
 							default:
-								query = first ? query.AsQueryable().OrderBy(GetSortQuery(colsort.Column))
-									: ((IOrderedQueryable<Tasks_Task>)query).ThenBy(GetSortQuery(colsort.Column));
+								query = query.OrderOrThenBy(GetSortQuery(colsort.Column), first);
 								break;
 						}
 						break;

@@ -45,10 +45,10 @@ namespace SelteRia.SortingAndFiltering
                 switch (sortedCol.SortDirection)
                 {
                     case ColumnSort.Direction.Descending:
-                        query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.TeacherDataSet>)query).ThenByDescending(GetSortQuery(sortedCol.Column));
+                        query = query.OrderOrThenByDescending(GetSortQuery(sortedCol.Column), first);
                         break;
                     default:
-                        query = first ? query.AsQueryable().OrderBy(GetSortQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.TeacherDataSet>)query).ThenBy(GetSortQuery(sortedCol.Column));
+                        query = query.OrderOrThenBy(GetSortQuery(sortedCol.Column), first);
                         break;
                 }
                 first = false;
@@ -74,10 +74,10 @@ namespace SelteRia.SortingAndFiltering
                         switch (sortedCol.Column)
                         {
                             case TeacherColumns.EditedOn:
-                                query = first ? query.AsQueryable().OrderByDescending(p => p.Log.ActionDate) : ((IOrderedQueryable<Data.TeacherLogDataSet>)query).ThenByDescending(p => p.Log.ActionDate);
+                                query = query.OrderOrThenByDescending(p => p.Log.ActionDate, first);
                                 break;
                             default:
-                                query = first ? query.AsQueryable().OrderByDescending(GetSortLogQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.TeacherLogDataSet>)query).ThenByDescending(GetSortLogQuery(sortedCol.Column));
+                                query = query.OrderOrThenByDescending(GetSortLogQuery(sortedCol.Column), first);
                                 break;
                         }
                         break;
@@ -85,10 +85,10 @@ namespace SelteRia.SortingAndFiltering
                         switch (sortedCol.Column)
                         {
                             case TeacherColumns.EditedOn:
-                                query = first ? query.AsQueryable().OrderBy(p => p.Log.ActionDate) : ((IOrderedQueryable<Data.TeacherLogDataSet>)query).ThenBy(p => p.Log.ActionDate);
+                                query = query.OrderOrThenBy(p => p.Log.ActionDate, first);
                                 break;
                             default:
-                                query = first ? query.AsQueryable().OrderBy(GetSortLogQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.TeacherLogDataSet>)query).ThenBy(GetSortLogQuery(sortedCol.Column));
+                                query = query.OrderOrThenBy(GetSortLogQuery(sortedCol.Column), first);
                                 break;
                         }
                         break;

@@ -41,11 +41,11 @@ namespace SelteRia.SortingAndFiltering
                 switch (column.SortDirection)
                 {
                     case ColumnSort.Direction.Descending:
-                        query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(column.Column)) : ((IOrderedQueryable<UserDataSet>)query).ThenByDescending(GetSortQuery(column.Column));
+                        query = query.OrderOrThenByDescending(GetSortQuery(column.Column), first);
                         break;
                     // Any direction other than Descending sorts ascending.
                     default:
-                        query = first ? query.AsQueryable().OrderBy(GetSortQuery(column.Column)) : ((IOrderedQueryable<UserDataSet>)query).ThenBy(GetSortQuery(column.Column));
+                        query = query.OrderOrThenBy(GetSortQuery(column.Column), first);
                         break;
                 }
                 first = false;
@@ -67,10 +67,10 @@ namespace SelteRia.SortingAndFiltering
                         switch (column.Column)
                         {
                             case UserColumns.EditedOn:
-                                query = first ? query.AsQueryable().OrderByDescending(p => p.Log.ActionDate) : ((IOrderedQueryable<UserLogDataSet>)query).ThenByDescending(p => p.Log.ActionDate);
+                                query = query.OrderOrThenByDescending(p => p.Log.ActionDate, first);
                                 break;
                             default:
-                                query = first ? query.AsQueryable().OrderByDescending(GetSortLogQuery(column.Column)) : ((IOrderedQueryable<UserLogDataSet>)query).ThenByDescending(GetSortLogQuery(column.Column));
+                                query = query.OrderOrThenByDescending(GetSortLogQuery(column.Column), first);
                                 break;
                         }
                         break;
@@ -78,10 +78,10 @@ namespace SelteRia.SortingAndFiltering
                         switch (column.Column)
                         {
                             case UserColumns.EditedOn:
-                                query = first ? query.AsQueryable().OrderBy(p => p.Log.ActionDate) : ((IOrderedQueryable<UserLogDataSet>)query).ThenBy(p => p.Log.ActionDate);
+                                query = query.OrderOrThenBy(p => p.Log.ActionDate, first);
                                 break;
                             default:
-                                query = first ? query.AsQueryable().OrderBy(GetSortLogQuery(column.Column)) : ((IOrderedQueryable<UserLogDataSet>)query).ThenBy(GetSortLogQuery(column.Column));
+                                query = query.OrderOrThenBy(GetSortLogQuery(column.Column), first);
                                 break;
                         }
                         break;

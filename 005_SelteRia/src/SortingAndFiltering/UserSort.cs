@@ -43,10 +43,10 @@ namespace SelteRia.SortingAndFiltering
                 switch (sortedCol.SortDirection)
                 {
                     case ColumnSort.Direction.Descending:
-                        query = first ? query.AsQueryable().OrderByDescending(GetSortQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.UserDataSet>)query).ThenByDescending(GetSortQuery(sortedCol.Column));
+                        query = query.OrderOrThenByDescending(GetSortQuery(sortedCol.Column), first);
                         break;
                     default:
-                        query = first ? query.AsQueryable().OrderBy(GetSortQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.UserDataSet>)query).ThenBy(GetSortQuery(sortedCol.Column));
+                        query = query.OrderOrThenBy(GetSortQuery(sortedCol.Column), first);
                         break;
                 }
                 first = false;
@@ -72,10 +72,10 @@ namespace SelteRia.SortingAndFiltering
                         switch (sortedCol.Column)
                         {
                             case UserColumns.EditedOn:
-                                query = first ? query.AsQueryable().OrderByDescending(p => p.Log.ActionDate) : ((IOrderedQueryable<Data.UserLogDataSet>)query).ThenByDescending(p => p.Log.ActionDate);
+                                query = query.OrderOrThenByDescending(p => p.Log.ActionDate, first);
                                 break;
                             default:
-                                query = first ? query.AsQueryable().OrderByDescending(GetSortLogQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.UserLogDataSet>)query).ThenByDescending(GetSortLogQuery(sortedCol.Column));
+                                query = query.OrderOrThenByDescending(GetSortLogQuery(sortedCol.Column), first);
                                 break;
                         }
                         break;
@@ -83,10 +83,10 @@ namespace SelteRia.SortingAndFiltering
                         switch (sortedCol.Column)
                         {
                             case UserColumns.EditedOn:
-                                query = first ? query.AsQueryable().OrderBy(p => p.Log.ActionDate) : ((IOrderedQueryable<Data.UserLogDataSet>)query).ThenBy(p => p.Log.ActionDate);
+                                query = query.OrderOrThenBy(p => p.Log.ActionDate, first);
                                 break;
                             default:
-                                query = first ? query.AsQueryable().OrderBy(GetSortLogQuery(sortedCol.Column)) : ((IOrderedQueryable<Data.UserLogDataSet>)query).ThenBy(GetSortLogQuery(sortedCol.Column));
+                                query = query.OrderOrThenBy(GetSortLogQuery(sortedCol.Column), first);
                                 break;
                         }
                         break;
