@@ -147,15 +147,7 @@ public class InitialiseSPs
             // loop, and the stored version is set after each one succeeds.
             foreach (var update in updates)
             {
-                // Turns a resource name such as "...Updates.V3_1.Name.sql" into segments
-                // ["3_1","Name"]. The last segment is dropped, leaving "3_1", which parses as 31
-                // once underscores are removed. Any further dot inside the name becomes part of
-                // the number.
-                List<string> segs = update.Replace(@"SelteRia.DBData.Primary.Updates.V", "").Replace(".sql", "").Split(@".").ToList();
-                segs.Remove(segs.Last());
-                // double.Parse uses the current culture, so a dotted version string may parse
-                // differently on a machine whose decimal separator is a comma.
-                var version = double.Parse(string.Join('.', segs).Replace("_", ""));
+                var version = GetUpdateVersion(update);
                 if (version > dbVersion)
                 {
                     dbVersion_target = version;
@@ -217,8 +209,14 @@ public class InitialiseSPs
 
     private static double GetUpdateVersion(string update)
     {
+        // Turns a resource name such as "...Updates.V3_1.Name.sql" into segments
+        // ["3_1","Name"]. The last segment is dropped, leaving "3_1", which parses as 31
+        // once underscores are removed. Any further dot inside the name becomes part of
+        // the number.
         List<string> segs = update.Replace(@"SelteRia.DBData.Primary.Updates.V", "").Replace(".sql", "").Split(@".").ToList();
         segs.Remove(segs.Last());
+        // double.Parse uses the current culture, so a dotted version string may parse
+        // differently on a machine whose decimal separator is a comma.
         return double.Parse(string.Join('.', segs).Replace("_", ""));
     }
 
