@@ -369,8 +369,10 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
             await SystemIO.EnsureWontExceedMaxRawFiles(Folder.SchoolID, UserContext, 1);
         }
 
-        var originalName = DataContainer.Name;
-        var originalDisplayName = DataContainer.DisplayName;
+        // FileData stays empty for non-published sources. In that case the copy shares the
+        // source's StorageToken and FileHash, so the source is moved to storage first if it has no
+        // token, under its own name, before the rename below.
+        if (!Folder.Published && DataContainer.StorageToken == null) await MigrateToStorage();
 
         if (!string.IsNullOrEmpty(newFileName))
         {
@@ -385,27 +387,11 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
         //If we are copying from a file that isn't a live published file we can copy the filedata and storagetokens
         byte[] fileData = [];
 
-        // FileData stays empty for non-published sources. In that case the copy shares the
-        // source's StorageToken and FileHash, so the source is moved to storage first if it has no
-        // token.
         if (Folder.Published)
         {
             await CheckReloadNeeded();
             //If source file is published, we must use the group file (working copy) as the live copy is in the database
             fileData = await Export(await GetReaderWriter());
-        }
-        else
-        {
-            if(DataContainer.StorageToken == null)
-            {
-                var copyName = DataContainer.Name;
-                var copyDisplayName = DataContainer.DisplayName;
-                DataContainer.Name = originalName;
-                DataContainer.DisplayName = originalDisplayName;
-                await MigrateToStorage();
-                DataContainer.Name = copyName;
-                DataContainer.DisplayName = copyDisplayName;
-            }
         }
 
         // Add runs only when no file with that name exists in the target folder. A name collision
