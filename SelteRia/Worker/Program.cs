@@ -3,7 +3,7 @@
 // appsettings.json holds the connection string TDS (a template with [DBNAME]) and the section CALLANIX, as the server's:
 // ServiceBusConnection and the ServiceBusQueue_* names, WorkerUserID, the admin user the jobs run as, and
 // Report_RendererPath and Report_RendererKey, the PDF renderer the scheduled reports are printed through.
-// usage: cd 005_SelteRia/Worker && dotnet run
+// usage: cd SelteRia/Worker && dotnet run
 using SelteRia.DBData.Authentication;
 using SelteRia.DBData.Primary;
 using SelteRia.Worker;

@@ -2,7 +2,7 @@
 // (001 Services/ServiceClientBase.cs: POST /{Controller}/{Action}, a JSON object of the arguments by parameter name,
 // Authorization: Bearer <TDSAuthorization>). appsettings.json holds the connection string TDS (a template with [DBNAME])
 // and the section CALLANIX; App.config the settings 005 reads through ConfigurationManager.
-// usage: cd 005_SelteRia/Services && dotnet run   (reads appsettings.json there; listens on its Urls, http://127.0.0.1:5000)
+// usage: cd SelteRia/Services && dotnet run   (reads appsettings.json there; listens on its Urls, http://127.0.0.1:5000)
 using Microsoft.AspNetCore.Mvc.Formatters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
