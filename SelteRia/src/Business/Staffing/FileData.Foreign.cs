@@ -33,8 +33,8 @@ using System.Security.Cryptography;
 
 namespace SelteRia.Business.Staffing
 {
-    // The staffing spreadsheet and JSON exports and their data queries, moved out of FileData.3
-    // and FileData.4: they read P_* tables (P_Teacher, P_Class, P_Enrolment, P_Timetable, weights)
+    // The staffing spreadsheet and JSON exports and their data queries, moved out of FileData.ImportST
+    // and FileData.ExportAndBundle: they read P_* tables (P_Teacher, P_Class, P_Enrolment, P_Timetable, weights)
     // of a schema this product lacks.
     public partial class FileData
     {

@@ -28,10 +28,10 @@ using EmailAddress = SelteRia.Model.EmailAddress;
 
 namespace SelteRia.Business.WebPreferences
 {
-    // Exports and a student-file search moved out of FileData.4: they are written against a
+    // Exports and a student-file search moved out of FileData.CopyUsersDigests: they are written against a
     // schema this product lacks (the WP_File_Export and WP_File_Import_Spreadsheet result columns
     // of optimisation data, Analytics.FileData, ExcelFileGenerator, CsvExportData, WP_File.CompanyID,
-    // app-function checks). The preference file's export to a schedule file is BuildTIF (FileData.6).
+    // app-function checks). The preference file's export to a schedule file is BuildTIF (FileData.BuildTIF).
     public partial class FileData
     {
         public static async Task<byte[]> File_Export(int schoolId, int fileId, WP_ExportOptions options, int requestorId, Guid authenticationSession, ILogger logger )

@@ -27,7 +27,7 @@ namespace SelteRia.DataManagers
 {
     public partial class DOFFileManager : DataFileManager<SelteRia.Model.DOF, DOFFileReaderWriter>
     {
-        // Moved unchanged from DOFFileManager.2.cs: PartialImport, which nothing calls, written on a
+        // Moved unchanged from DOFFileManager.PublishAndCrud.cs: PartialImport, which nothing calls, written on a
         // CalendarData.CheckPartialImport this product lacks; and the Message_Center subscriber
         // notification that UpdateInternal sent before saving (shown as the lines it held).
         /// <summary>
@@ -137,7 +137,7 @@ namespace SelteRia.DataManagers
                     
         }
     
-        // Moved unchanged from DOFFileManager.2.cs: the section export, written on business-list writer forms
+        // Moved unchanged from DOFFileManager.PublishAndCrud.cs: the section export, written on business-list writer forms
         // (WriteSettings(calendar, user), XData.Get(UserContext, predicate)) this product lacks, and ConvertAbsensePeriod,
         // which only it calls (TDS_PeriodsArchive.IsEnabled exists nowhere).
         /// <summary>

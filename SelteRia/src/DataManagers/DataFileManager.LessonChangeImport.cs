@@ -100,7 +100,7 @@ namespace SelteRia.DataManagers
         /// Replaces the room replacements on the imported dates. Each replacement hangs on a room
         /// availability of the calendar, so the replacements of availabilities on those dates are
         /// removed and the file's replacements, mapped onto the calendar's availabilities, added.
-        /// The form on temp-table procedures is in DataFileManager.37.Foreign.cs.
+        /// The form on temp-table procedures is in DataFileManager.LessonChangeImport.Foreign.cs.
         /// </summary>
         protected async Task ProcessImportRoomReplacements(IEnumerable<IOModel.Daily_Date> importDates, int calendarId)
         {
@@ -140,7 +140,7 @@ namespace SelteRia.DataManagers
         /// Replaces the calendar's lesson cancellations on the imported dates with the file's,
         /// cancellation reasons resolved through cancelReasonIdLookup; rows an activity made stay
         /// (the activity stages own them). The form on temp-table
-        /// procedures is in DataFileManager.37.Foreign.cs.
+        /// procedures is in DataFileManager.LessonChangeImport.Foreign.cs.
         /// </summary>
         protected async Task ProcessImportLessonCancellations(IEnumerable<IOModel.Daily_Date> importDates,
             IDictionary<Guid, int> cancelReasonIdLookup, int calendarId)

@@ -392,7 +392,7 @@ namespace SelteRia.DataManagers
                     // The row is written only when the version, the hash the row held before the new
                     // data or the display name differs from the stored row. The attachment,
                     // cycle-length, V10 school and priority columns and the comms notification of
-                    // the full form (TDFFileManager.4.Foreign.cs) have no place in this schema.
+                    // the full form (TDFFileManager.FileOperations.Foreign.cs) have no place in this schema.
                     if (tdf != null &&
                         (tdf.Version != (int)DataContainer.Version ||
                          (heldHash ?? tdf.FileHash) != DataContainer.FileHash ||

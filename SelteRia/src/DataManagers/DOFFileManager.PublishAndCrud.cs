@@ -198,7 +198,7 @@ namespace SelteRia.DataManagers
                     break;
 
                 case CurrentStatus.PublishingRoomEdits:
-                    // Room edits have no table in this schema (their import stands in DataFileManager.37.Foreign.cs).
+                    // Room edits have no table in this schema (their import stands in DataFileManager.LessonChangeImport.Foreign.cs).
                     await SetFileStatus(CurrentStatus.PublishingRoomReplacement, "...");
                     break;
 
@@ -266,7 +266,7 @@ namespace SelteRia.DataManagers
         /// <summary>
         /// Export is only allowed once publishing is finished (a null publish status), as for TDF. It returns
         /// the file as stored: writing the sections back from the database needs the daily-organiser writer
-        /// forms this product lacks (the section export stands in DOFFileManager.2.Foreign.cs).
+        /// forms this product lacks (the section export stands in DOFFileManager.PublishAndCrud.Foreign.cs).
         /// </summary>
         protected override async Task<byte[]> Export(DOFFileReaderWriter readerWriter)
         {
@@ -456,7 +456,7 @@ namespace SelteRia.DataManagers
                 if (file is not null)
                 {
                     // Subscribers hear of the change through the change log written below, which
-                    // this product's subscriptions read (Message_Center form: DOFFileManager.2.Foreign.cs).
+                    // this product's subscriptions read (Message_Center form: DOFFileManager.PublishAndCrud.Foreign.cs).
 
                     string name = file.Name;
                     file.Name = DataContainer.Name;

@@ -29,10 +29,10 @@ namespace SelteRia.DataManagers
 {
     public partial class TDFFileManager : DataFileManager<TDF, TDFFileReaderWriter>
     {
-        // Moved unchanged from TDFFileManager.4.cs: the full TDF record update, written on TDFX
+        // Moved unchanged from TDFFileManager.FileOperations.cs: the full TDF record update, written on TDFX
         // columns this schema lacks (TeacherAttachments, ClassAttachments, CycleLength, SchemaVersion and
         // the V10 school details, DataModificationPriority, NotificationSendPriority), OpenTimetableJson
-        // and a CommsManager notification framework; TDFFileManager.4.cs holds the form built here.
+        // and a CommsManager notification framework; TDFFileManager.FileOperations.cs holds the form built here.
         protected override async Task<TDF> UpdateInternal()
         {
             if (DataContainer.NeedsPublish)

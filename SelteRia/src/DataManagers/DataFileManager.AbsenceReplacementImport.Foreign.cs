@@ -20,7 +20,7 @@ namespace SelteRia.DataManagers
     public abstract partial class DataFileManager<T, U> : TypedFileManager<T> where T : DataFile
         where U : DataFileReaderWriter
     {
-        // Moved unchanged from DataFileManager.38.cs: the archive-linked organiser reprocessing and
+        // Moved unchanged from DataFileManager.AbsenceReplacementImport.cs: the archive-linked organiser reprocessing and
         // reset, written on DO_CalendarDay organiser columns, Primary_CBLinks, Log_DailyOrganisers,
         // DailyOrganiserBuilder and DailyOrganiser_* procedures this schema lacks.
         /// <summary>
@@ -345,10 +345,10 @@ namespace SelteRia.DataManagers
             await db.StoredProcedures.DailyOrganiser_SyncCBLinksWithDO_CalendarDays();
         }
     
-        // Moved unchanged from DataFileManager.38.cs: the room availability import on room-class
+        // Moved unchanged from DataFileManager.AbsenceReplacementImport.cs: the room availability import on room-class
         // JSON rows (DO_RoomClasses, UploadTypes, DailyOrganiserDate, DailyOrganiserRoomData,
         // Daily_Date.Rooms) and the yard duty cancellation import on named blocks (Block, Notes,
-        // Name, ImportOptions) this schema lacks. DataFileManager.38 builds their plain form.
+        // Name, ImportOptions) this schema lacks. DataFileManager.AbsenceReplacementImport builds their plain form.
 
 
         protected async Task ProcessImportRoomAvailabilities(
@@ -564,9 +564,9 @@ namespace SelteRia.DataManagers
             await db.SaveChangesAsync();
         }
     
-        // Moved unchanged from DataFileManager.38.cs: the teacher absence import on delegate and
+        // Moved unchanged from DataFileManager.AbsenceReplacementImport.cs: the teacher absence import on delegate and
         // non-delegate absence rows (DO_Absences, DO_NonDelegateAbsences, DO_TeacherData,
-        // Daily_Date.Absences, UploadTypes) this schema lacks. DataFileManager.38 builds its plain form.
+        // Daily_Date.Absences, UploadTypes) this schema lacks. DataFileManager.AbsenceReplacementImport builds its plain form.
         /// <summary>
         /// Syncs absences per date for the first absence reason only. Matching rows are updated,
         /// unmatched existing rows are removed and new codes are added. Each date is saved on its
@@ -771,9 +771,9 @@ namespace SelteRia.DataManagers
 
         }
     
-        // Moved unchanged from DataFileManager.38.cs: the teacher replacement pass on DO_Replacements
+        // Moved unchanged from DataFileManager.AbsenceReplacementImport.cs: the teacher replacement pass on DO_Replacements
         // rows, Daily_Date.Replacements, DailyOrganiserDate stubs and TeacherReplacement.AddDailyData
-        // this product lacks. DataFileManager.38 builds its plain form.
+        // this product lacks. DataFileManager.AbsenceReplacementImport builds its plain form.
         private async Task ProcessTeacherReplacements(
             IEnumerable<Daily_Date> importDates,
             int calendarId,

@@ -98,7 +98,7 @@ namespace SelteRia.Business
         /// reads it back) and completed. Undefined, V8 and V9 are the file itself, the last two in that version;
         /// TD_CSV, TD_Simon and EWorkspace are, for a daily organiser file, its calendar's export for the file's date
         /// (today where none is given). CSV and XLSX have no exporter in 005 (the organiser's CSV/XLS export is the
-        /// left-out SystemIO.3), nor have the calendar's exports of other files: such a file is completed without an
+        /// left-out SystemIO.DOCSVXLSExport), nor have the calendar's exports of other files: such a file is completed without an
         /// export, as is a file whose export fails (its error logged through the logger given, else traced).
         /// </summary>
         public static async Task ExportQueuedFiles(int requestorId, ILogger? logger = null)

@@ -19,10 +19,10 @@ namespace SelteRia.DataManagers
         where T : DataFile
         where U : DataFileReaderWriter
     {
-        // Moved unchanged from DataFileManager.37.cs: the room replacement and lesson cancellation
+        // Moved unchanged from DataFileManager.LessonChangeImport.cs: the room replacement and lesson cancellation
         // imports on temp-table procedures (FN_CreateRoomEditsImportTable, WriteIdsToTempTable,
         // FN_DeleteTempTable), DailyOrganiserUtils processes, Daily_Date.GetDate and a
-        // Model.Framework user context this product lacks. DataFileManager.37 builds their plain form.
+        // Model.Framework user context this product lacks. DataFileManager.LessonChangeImport builds their plain form.
         protected async Task ProcessImportRoomReplacements(IEnumerable<IOModel.Daily_Date> importDates, int calendarId)
         {
             // Non-duplicate replacements are processed in full before duplicates, so duplicates
@@ -171,7 +171,7 @@ namespace SelteRia.DataManagers
         }
     
 
-        // Moved unchanged from DataFileManager.37.cs: the room-edit import, written on a DO_RoomEdits table,
+        // Moved unchanged from DataFileManager.LessonChangeImport.cs: the room-edit import, written on a DO_RoomEdits table,
         // room-edit batches and temp-table procedures this schema lacks.
         protected async Task ProcessImportRoomEdits(IEnumerable<IOModel.Daily_Date> importDates, int calendarId)
         {

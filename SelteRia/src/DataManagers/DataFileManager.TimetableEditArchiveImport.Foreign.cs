@@ -14,7 +14,7 @@ namespace SelteRia.DataManagers;
 public abstract partial class DataFileManager<T, U> : TypedFileManager<T> where T : DataFile
                                                           where U : DataFileReaderWriter
 {
-    // Moved unchanged from DataFileManager.3.cs: the TNM/NM/CNM timetable-edit import and the
+    // Moved unchanged from DataFileManager.TimetableEditArchiveImport.cs: the TNM/NM/CNM timetable-edit import and the
     // new-style Timetables import, written against Archive_TimetableEdit/Archive_Timetable columns
     // and IOMapping edit types this schema lacks; nothing calls them.
     /// <summary>

@@ -14,7 +14,7 @@ namespace SelteRia.DataManagers;
 
 public partial class DOFFileManager : DataFileManager<Model.DOF, DOFFileReaderWriter>
 {
-    // Moved unchanged from DOFFileManager.3.cs: the period renumbering that only DOFFileManager.9's
+    // Moved unchanged from DOFFileManager.AddPublishLink.cs: the period renumbering that only DOFFileManager.ExportFromDB's
     // export calls, on period flags (IsTeacherCount) this schema lacks.
     /// <summary>
     /// Renumbers each item's PeriodNo from its 1-based position in the full period list to its
