@@ -21,8 +21,8 @@ namespace SelteRia.Business
                         // True when any requested announcement belongs to another account, which
                         // refuses the whole request. IDs with no matching row are not counted, so
                         // unknown IDs pass.
-                        bool hasAccess = await db.Announcements.Where(p => ids.Contains(p.ID) && p.AccountID != requestorId).AnyAsync();
-                        if (hasAccess)
+                        bool denied = await db.Announcements.Where(p => ids.Contains(p.ID) && p.AccountID != requestorId).AnyAsync();
+                        if (denied)
                             throw new UnauthorizedAccessException($"You do not have access to the announcements {ArrayToString(ids)}");
                     }
                 }

@@ -27,7 +27,7 @@ namespace SelteRia.Business
                         // True when any requested roll class sits in a school the requestor is not
                         // linked to through SchoolPeople. Ids matching no row are ignored and
                         // never cause a refusal.
-                        var hasAccess = await db.DO_CalendarActivityRollClasses
+                        var denied = await db.DO_CalendarActivityRollClasses
                             .Where(p => ids.Contains(p.Id) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
                             .Where(h => h.v.UserID == requestorId)
                             .Select(h => h.u.SchoolID)
@@ -35,7 +35,7 @@ namespace SelteRia.Business
 
                         // The message lists every requested id, not only those outside the user's
                         // schools.
-                        if (hasAccess)
+                        if (denied)
                             throw new UnauthorizedAccessException($"You do not have access to the calendar activity roll classes {ArrayToString(ids)}");
                     }
                 }
@@ -52,13 +52,13 @@ namespace SelteRia.Business
                     using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
                     {
                         // Same rule, but the school comes from the activity's own calendar.
-                        var hasAccess = await db.DO_CalendarActivities
+                        var denied = await db.DO_CalendarActivities
                             .Where(p => ids.Contains(p.Id) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
                             .Where(h => h.v.UserID == requestorId)
                             .Select(h => h.u.SchoolID)
                             .Contains(p.Calendar.SchoolID)).AnyAsync();
 
-                        if (hasAccess)
+                        if (denied)
                             throw new UnauthorizedAccessException($"You do not have access to the calendar activities {ArrayToString(ids)}");
                     }
                 }

@@ -22,8 +22,8 @@ public partial class DataAccessSecurity
                 // True when any requested period's calendar belongs to a school not linked to the
                 // requestor through SchoolPeople and Users; that single match refuses the whole
                 // request.
-                var hasAccess = await db.DO_CalendarActivityTimeframes.Where(p => ids.Contains(p.Id) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u,v) => new {u,v } ).Where(v=>v.v.UserID == requestorId).Select(v => v.u.SchoolID).Contains(p.CalendarActivityDay.CalendarActivity.Calendar.SchoolID)).AnyAsync();
-                if (hasAccess)
+                var denied = await db.DO_CalendarActivityTimeframes.Where(p => ids.Contains(p.Id) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u,v) => new {u,v } ).Where(v=>v.v.UserID == requestorId).Select(v => v.u.SchoolID).Contains(p.CalendarActivityDay.CalendarActivity.Calendar.SchoolID)).AnyAsync();
+                if (denied)
                     throw new UnauthorizedAccessException($"You do not have access to the calendar activity periods {ArrayToString(ids)}");
             }
         }

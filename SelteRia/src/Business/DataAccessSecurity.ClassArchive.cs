@@ -27,10 +27,10 @@ namespace SelteRia.Business
                     using var db = new TDSContext(TDSContext.ConnectionType.Primary);
                     // Looks for any requested class whose archive's school is not among the
                     // schools linked to the requestor's person.
-                    var hasAccess = await db.Archive_Classes.Join(db.Archive_TDs, p => p.Archive_TDID, q => q.ID, (p, q) => new { p, q })
+                    var denied = await db.Archive_Classes.Join(db.Archive_TDs, p => p.Archive_TDID, q => q.ID, (p, q) => new { p, q })
                     .Where(m => ids.Contains(m.p.ID) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Where(n => n.v.UserID == requestorId).Select(n => n.u.SchoolID).Contains(m.q.SchoolID)).Select(m => m.p.ID).AnyAsync();
                     // One such class refuses the whole request.
-                    if (hasAccess)
+                    if (denied)
                         throw new UnauthorizedAccessException(string.Format("You do not have access to the Class Archives {0}", ArrayToString(ids)));
                 }
             }

@@ -22,7 +22,7 @@ namespace SelteRia.Business
                     using var db = new TDSContext(TDSContext.ConnectionType.Primary);
                     // True when any requested room's archive TD sits in a school the requestor's
                     // person is not linked to; ids matching no room never count.
-                    var hasAccess = await db.Archive_Rooms.Join(db.Archive_TDs, u => u.Archive_TDID, v => v.ID, (u, v) => new { u, v })
+                    var denied = await db.Archive_Rooms.Join(db.Archive_TDs, u => u.Archive_TDID, v => v.ID, (u, v) => new { u, v })
                         .Where(q => ids.Contains(q.u.ID) && !db.SchoolPeople.Join(db.Users, u => u.PersonID, v => v.PersonID, (u, v) => new { u, v })
                         .Where(q => q.v.UserID == requestorId)
                         .Select(r => r.u.SchoolID)
@@ -30,7 +30,7 @@ namespace SelteRia.Business
                         .Select(p => p.u.ID)
                         .AnyAsync();
                     // True here means refuse.
-                    if (hasAccess)
+                    if (denied)
                         throw new UnauthorizedAccessException($"You do not have access to the Room Archives {ArrayToString(ids)}");
                 }
             }

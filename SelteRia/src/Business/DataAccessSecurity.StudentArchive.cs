@@ -27,7 +27,7 @@ namespace SelteRia.Business
                 {
                     using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, false))
                     {
-                        bool hasAccess = await (from p in db.Archive_Students
+                        bool denied = await (from p in db.Archive_Students
                                 join q in db.Archive_TDs
                                     on p.Archive_TDID equals q.ID
                                 where ids.Contains(p.ID)
@@ -37,7 +37,7 @@ namespace SelteRia.Business
                                             where v.UserID == requestorId
                                             select u.SchoolID).Contains(q.SchoolID)
                                 select p.ID).AnyAsync();
-                        if (hasAccess)
+                        if (denied)
                             throw new UnauthorizedAccessException(string.Format("You do not have access to the Student Archives {0}", ArrayToString(ids)));
                     }
                 }

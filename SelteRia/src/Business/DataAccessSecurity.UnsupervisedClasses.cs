@@ -32,14 +32,14 @@ namespace SelteRia.Business
                         // True when any requested class's calendar belongs to a school not linked
                         // to the requestor's person, so one foreign class refuses the whole
                         // request.
-                        bool hasAccess = await db.DO_UnsupervisedClasses
+                        bool denied = await db.DO_UnsupervisedClasses
                             .Where(p => ids.Contains(p.Id) && !(from u in db.SchoolPeople
                                                                 join v in db.Users on u.PersonID equals v.PersonID
                                                                 where v.UserID == requestorId
                                                                 select u.SchoolID).Contains(p.Calendar.SchoolID))
                             .AnyAsync();
 
-                        if (hasAccess)
+                        if (denied)
                         {
                             throw new UnauthorizedAccessException(string.Format("You do not have access to the unsupervised classes {0}", ArrayToString(ids)));
                         }

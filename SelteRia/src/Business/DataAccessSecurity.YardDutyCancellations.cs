@@ -18,7 +18,7 @@ namespace SelteRia.Business
                     using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                     // True when any requested cancellation's calendar school is not among the
                     // requestor's linked schools; ids matching no row add nothing.
-                    bool hasAccess = await db.DO_YardDutyCancellations.Where(p => ids.Contains(p.Id) && !db.SchoolPeople.Join(
+                    bool denied = await db.DO_YardDutyCancellations.Where(p => ids.Contains(p.Id) && !db.SchoolPeople.Join(
                             db.Users,
                             u => u.PersonID,
                             v => v.PersonID,
@@ -27,7 +27,7 @@ namespace SelteRia.Business
                                 u,
                                 v
                             }).Where(pair => pair.v.UserID == requestorId).Select(pair => pair.u.SchoolID).Contains(p.Calendar.SchoolID)).AnyAsync();
-                    if (hasAccess)
+                    if (denied)
                     {
                         throw new UnauthorizedAccessException($"You do not have access to the yard duty cancellations {ArrayToString(ids)}");
                     }
