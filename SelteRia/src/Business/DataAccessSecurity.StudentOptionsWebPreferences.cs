@@ -364,7 +364,7 @@ namespace SelteRia.Business
                 return;
             }
 
-            if (settingConfig.Area == 0 && settingConfig.Scope == 0)
+            if (settingConfig.Area == (int)Permission.Unknown && settingConfig.Scope == 0)
             {
                 throw new IncorrectAccessException($"This is an public setting and cannot be modified by users");
             }
@@ -375,7 +375,7 @@ namespace SelteRia.Business
                 throw new IncorrectAccessException($"{Enum.GetName(typeof(AccessScope), settingConfig.Scope)}  write permissions to {Enum.GetName(typeof(Permission), settingConfig.Area).ToLower()} data are required to change this setting");
             }
 
-            if (settingConfig.Area == 1 && settingConfig.Scope == 4 && (authenticationToken == null || !(await AuthenticationData.CheckSessionAge(authenticationToken.Value, null, 0))))
+            if (settingConfig.Area == (int)Permission.School && settingConfig.Scope == (int)AccessScope.Admin && (authenticationToken == null || !(await AuthenticationData.CheckSessionAge(authenticationToken.Value, null, 0))))
             {
                 throw new IncorrectAccessException($"Settings requiring {Enum.GetName(typeof(AccessScope), settingConfig.Scope).ToLower()} write permissions to {Enum.GetName(typeof(Permission), settingConfig.Area).ToLower()} data require re-authentication to update");
             }
