@@ -12,12 +12,7 @@ namespace SelteRia.Business
         public static async Task HasAccessToEmailTemplates(IEnumerable<int> ids, int requestorId)
         {
             // An empty id list passes without an admin check or query.
-            var needsCheck = ids.Any();
-            if (needsCheck)
-            {
-                needsCheck = !await AuthenticationData.CheckHasAdmin(requestorId);
-            }
-            if (needsCheck)
+            if (ids.Any() && !await AuthenticationData.CheckHasAdmin(requestorId))
             {
                 using var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false);
                 // Templates without a SchoolId, and ids matching no template, never fail. One
