@@ -16,7 +16,7 @@ namespace SelteRia.Business
 			// Inner joins drop any change without a matching room, timeframe, timetable entry,
 			// class, course or class group. A class with several courses yields one row per
 			// course.
-			var novaExRoomList = from p in RoomData.RoomAvailabilities
+			var roomChanges = from p in RoomData.RoomAvailabilities
 								join q in RoomData.RoomReplacements on p.ID equals q.RoomAvailabilityID
 								join r in BaseData.Rooms on p.RoomCode equals r.Code
 								join s in BaseData.Rooms on q.ReplacementRoomCode equals s.Code
@@ -35,7 +35,7 @@ namespace SelteRia.Business
             sb.Append("\"Room Code New\",\"Period No\",\"Teacher Code\",\"Room Code\", \"Roll Class Code\"," + "\"Class Code\"");
             sb.Append("\n"); 
 
-            foreach (var rl in novaExRoomList)
+            foreach (var rl in roomChanges)
             {
                 sb.Append(AddDoubleQuote(rl.TimeTabledRoom.Code) + "," +
 					AddDoubleQuote(rl.TimeFrame.Period.Code) + ","+
