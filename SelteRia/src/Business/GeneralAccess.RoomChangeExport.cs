@@ -30,17 +30,17 @@ namespace SelteRia.Business
 								join x in TeacherList on v.TeacherID equals x.ArchiveTeacherID into teacherDetails
 								from x in teacherDetails.DefaultIfEmpty()
 								orderby t.Order
-								select new {AssignedRoom = r, TimeTabledRoom = s, TimeFrame = t, Classes = w, Teachers = x, RollClass = rc};
+								select new {TimeTabledRoom = r, AssignedRoom = s, TimeFrame = t, Classes = w, Teachers = x, RollClass = rc};
 
             sb.Append("\"Room Code New\",\"Period No\",\"Teacher Code\",\"Room Code\", \"Roll Class Code\"," + "\"Class Code\"");
             sb.Append("\n"); 
 
             foreach (var rl in roomChanges)
             {
-                sb.Append(AddDoubleQuote(rl.TimeTabledRoom.Code) + "," +
+                sb.Append(AddDoubleQuote(rl.AssignedRoom.Code) + "," +
 					AddDoubleQuote(rl.TimeFrame.Period.Code) + ","+
                  AddDoubleQuote(rl.Teachers != null ? rl.Teachers.Code : string.Empty) + "," +
-                 AddDoubleQuote(rl.AssignedRoom.Code)  + "," +
+                 AddDoubleQuote(rl.TimeTabledRoom.Code)  + "," +
                  AddDoubleQuote(rl.RollClass != null ? rl.RollClass.Code : string.Empty) + "," +
                  AddDoubleQuote(rl.Classes.Code));
                 sb.Append("\n"); 
