@@ -46,8 +46,7 @@ namespace SelteRia.Business
                 sb.Append("\n"); 
             }
 
-            var csv = sb.ToString();
-            return csv;
+            return sb.ToString();
         }
     }
 }
