@@ -110,8 +110,7 @@ namespace SelteRia.Business
             sb.Append("\n");
             sb.Append(GetNYarddty(calendarId, date, archiveId, requestorId));
             sb.Append("<br><br>");
-            var result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
 
     }
