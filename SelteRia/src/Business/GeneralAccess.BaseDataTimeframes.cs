@@ -43,9 +43,7 @@ namespace SelteRia.Business
         {
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
-                var day = db.Archive_Days.Where(da => da.ID == id).FirstOrDefault();
-
-                return day;
+                return db.Archive_Days.Where(da => da.ID == id).FirstOrDefault();
             }
         }
 
