@@ -53,9 +53,7 @@ namespace SelteRia.Business
                 var versionInfo = clientSystems.FirstOrDefault(a => a.Version == versionName);
                 // Version and path come from one row: the saved version if it matches, otherwise
                 // the first row, so a missing or stale preference falls back to the first version.
-                var returnValue = Tuple.Create(versionInfo?.Version ?? clientSystems[0].Version, versionInfo?.ApplicationPath ?? clientSystems[0].ApplicationPath);
-
-                return returnValue;
+                return Tuple.Create(versionInfo?.Version ?? clientSystems[0].Version, versionInfo?.ApplicationPath ?? clientSystems[0].ApplicationPath);
             }
         }
 
