@@ -346,9 +346,7 @@ namespace SelteRia.Business
                     WriteAdminPermissions = a.WriteAdminPermissions,
                 }).FirstOrDefaultAsync();
 
-                var result = CheckUserPermission(session, scope, permission);
-
-                return result;
+                return CheckUserPermission(session, scope, permission);
             }
         }
 
