@@ -18,8 +18,7 @@ namespace SelteRia.Business
       using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
       {
         // Only the requestor's own subscriptions for the school are counted.
-        var dbData = await db.Subscriptions.Where(a => a.SchoolID.Equals(schoolId) && a.UserID.Equals(requestorId)).CountAsync();
-        result = dbData;
+        result = await db.Subscriptions.Where(a => a.SchoolID.Equals(schoolId) && a.UserID.Equals(requestorId)).CountAsync();
       }
       return result;
     }
