@@ -149,10 +149,9 @@ namespace SelteRia.Business
       using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
       {
         //Delete the items and then save the changes
-        var items = db.Subscriptions;
         // IDs that do not exist or belong to another user are skipped without error. An empty list
         // deletes nothing.
-        items.RemoveRange(await db.Subscriptions
+        db.Subscriptions.RemoveRange(await db.Subscriptions
           .Where(a => itemIds.ToArray().Contains(a.Id) && a.UserID.Equals(requestorId)).ToArrayAsync());
         await db.SaveChangesAsync();
       }
