@@ -17,10 +17,8 @@ namespace SelteRia.Business
         public static async Task<int> Count(int schoolId, bool notRecycled, int requestorId)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-            var count = 0;
             using var db = new TDSContext();
-            count = db.UserRoles.Where(a => a.Name != "Users" && (a.SchoolID == schoolId || a.SchoolID == 0) && a.RecycledOn.HasValue != notRecycled).Count();
-            return count;
+            return db.UserRoles.Where(a => a.Name != "Users" && (a.SchoolID == schoolId || a.SchoolID == 0) && a.RecycledOn.HasValue != notRecycled).Count();
         }
         public static async Task<IEnumerable<UserRole>> List(int schoolId, bool notRecycled, int requestorId)
         {
