@@ -50,16 +50,14 @@ namespace SelteRia.Business.DailyOrganiser
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            using var cnt = new TDSContext(ConnectionType.Primary, commandLog: false);
+            using var dbContext = new TDSContext(ConnectionType.Primary, commandLog: false);
 
             // Uses the same join and school filter as GetCalendarDayEdit, so this count matches
             // that list's length; change both together.
-            int roundsCount = await (from p in cnt.DO_CalendarDayEdits
-                              join q in cnt.DO_Calendars on p.CalendarID equals q.Id
+            return await (from p in dbContext.DO_CalendarDayEdits
+                              join q in dbContext.DO_Calendars on p.CalendarID equals q.Id
                               where q.DOF.SchoolID.Equals(schoolId)
                               select p).CountAsync();
-
-            return roundsCount;
         }
     }
 }
