@@ -16,7 +16,7 @@ namespace SelteRia.Business
         /// Returns the Order of the lowest-Id matching timeframe, not its Id, and 0 when no
         /// timeframe in the valid archives matches.
         /// </summary>
-        public async static Task<int> GetTimeframeIDByPeriod(int calendarId, DateTime date, string yardDutySessionCode, int sessionNo, bool precedes)
+        public async static Task<int> GetTimeframeOrderByYardDutySession(int calendarId, DateTime date, string yardDutySessionCode, int sessionNo, bool precedes)
         {
             int val = 0;
             using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
