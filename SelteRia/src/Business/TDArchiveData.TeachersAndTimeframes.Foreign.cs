@@ -14,7 +14,7 @@ namespace SelteRia.Business
         /// </summary>
         /// <param name="itemId"></param>
         /// <returns></returns>
-        public async Task<TimeframeArchive> GetArchivedTeacher(int itemId, int userId)
+        public async Task<TimeframeArchive> GetArchivedTimeframe(int itemId, int userId)
         {
             await DataAccessSecurity.CheckTimeframeArchiveAccess(itemId, userId);  // 权限检查
 
