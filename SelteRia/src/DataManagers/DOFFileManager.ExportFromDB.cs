@@ -48,9 +48,9 @@ public partial class DOFFileManager : DataFileManager<Model.DOF, DOFFileReaderWr
 
             // These dictionaries map each reason Guid to its numeric Id. Only the room one is
             // passed on, to Daily_Date.Map; the other two are built but not read in this method.
-            Dictionary<Guid, int> teacherAbsenceDivider = absenceReasons.ToDictionary(p => p.Key, p => p.Value.Id);
-            Dictionary<Guid, int> cancelDivider = cancelReasons.ToDictionary(p => p.Key, p => p.Value.Id);
-            Dictionary<Guid, int> roomDivider = availableReasons.ToDictionary(p => p.Key, p => p.Value.Id);
+            Dictionary<Guid, int> absenceReasonIdLookup = absenceReasons.ToDictionary(p => p.Key, p => p.Value.Id);
+            Dictionary<Guid, int> cancelReasonIdLookup = cancelReasons.ToDictionary(p => p.Key, p => p.Value.Id);
+            Dictionary<Guid, int> availabilityReasonIdLookup = availableReasons.ToDictionary(p => p.Key, p => p.Value.Id);
 
             var activities = await GetActivities(calendar.ID);
             LogInfo($"DO file export:{DataContainer.Name} activities read complete");
@@ -151,7 +151,7 @@ public partial class DOFFileManager : DataFileManager<Model.DOF, DOFFileReaderWr
             // ToDictionary throws on a duplicate Id, so each mapped activity must carry a distinct
             // Id. The result maps each Id to its CalendarActivityID, which later links roll
             // classes and teacher-room links back to activities.
-            var archiveActivityDivider = activityList.ToDictionary(p => p.Id, q => q.CalendarActivityID);
+            var activityIdLookup = activityList.ToDictionary(p => p.Id, q => q.CalendarActivityID);
             readerWriter.WriteActivities(activityList);
             LogInfo($"DO file export:{DataContainer.Name} Activity write complete");
             // The event period, event yard duty and event student sections are written unless the
@@ -166,32 +166,32 @@ public partial class DOFFileManager : DataFileManager<Model.DOF, DOFFileReaderWr
                 readerWriter.WriteActivityEventStudents(CalendarActivityEventStudent.Map(activities, activityDays, activityYardDuties, activityStudents, archiveStudents));
                 LogInfo($"DO file export:{DataContainer.Name} Activity Event Student write complete");
             }
-            var dayList = CalendarActivityDay.Map(activityDays, archiveActivityDivider);
+            var dayList = CalendarActivityDay.Map(activityDays, activityIdLookup);
             // A CalendarActivityDayID of null is stored as 0 in this map. Periods, yard duties,
             // rooms, teachers and students written after this point resolve their day through it,
             // so day rows must be written before them.
-            var activityDayDivider = dayList.ToDictionary(p => p.Id, q => q.CalendarActivityDayID.GetValueOrDefault());
+            var activityDayIdLookup = dayList.ToDictionary(p => p.Id, q => q.CalendarActivityDayID.GetValueOrDefault());
             readerWriter.WriteActivityDays(dayList);
             LogInfo($"DO file export:{DataContainer.Name} Activity Day write complete");
-            readerWriter.WriteActivityPeriods(CalendarActivityTimeframePeriod.Map(activityPeriods, activityDays, timeframes, archivePeriods, activityDayDivider));
+            readerWriter.WriteActivityPeriods(CalendarActivityTimeframePeriod.Map(activityPeriods, activityDays, timeframes, archivePeriods, activityDayIdLookup));
             LogInfo($"DO file export:{DataContainer.Name} Activity Period write complete");
-            readerWriter.WriteActivityYardDuties(CalendarActivityTimeframeYardDuty.Map(activityYardDuties, activityDays, timeframes, archiveYardSessions, archivePeriods, activityDayDivider));
+            readerWriter.WriteActivityYardDuties(CalendarActivityTimeframeYardDuty.Map(activityYardDuties, activityDays, timeframes, archiveYardSessions, archivePeriods, activityDayIdLookup));
             LogInfo($"DO file export:{DataContainer.Name} Activity Yard Duty write complete");
-            readerWriter.WriteActivityRollClasses(CalendarActivityRollClass.Map(activityRollClasses, archiveActivityDivider));
+            readerWriter.WriteActivityRollClasses(CalendarActivityRollClass.Map(activityRollClasses, activityIdLookup));
             LogInfo($"DO file export:{DataContainer.Name} Activity Roll Class write complete");
-            var rooms = CalendarActivityRoom.Map(await GetActivityRooms(calendar.ID), activityDayDivider);
+            var rooms = CalendarActivityRoom.Map(await GetActivityRooms(calendar.ID), activityDayIdLookup);
             readerWriter.WriteActivityRooms(rooms);
             LogInfo($"DO file export:{DataContainer.Name} Activity Room write complete");
-            readerWriter.WriteActivityTeachers(CalendarActivityTeacher.Map(activityTeachers, activityDayDivider));
+            readerWriter.WriteActivityTeachers(CalendarActivityTeacher.Map(activityTeachers, activityDayIdLookup));
             LogInfo($"DO file export:{DataContainer.Name} Activity Teacher write complete");
             var tempLink = await GetActivityTeacherLinks(calendar.ID);
-            var links = CalendarActivityTeacherRoomLink.Map(tempLink, archiveActivityDivider, activityDayDivider, activityDays);
+            var links = CalendarActivityTeacherRoomLink.Map(tempLink, activityIdLookup, activityDayIdLookup, activityDays);
             readerWriter.WriteActivityTeacherRoomLinks(links);
             LogInfo($"DO file export:{DataContainer.Name} Activity Teacher Link write complete");
             var tempActStudents = await GetActivityStudents(calendar.ID);
             // Students are keyed to teacher-room links through the links built just above, so this
             // must follow WriteActivityTeacherRoomLinks.
-            readerWriter.WriteActivityStudents(CalendarActivityStudent.Map(tempActStudents, activityDayDivider, links.ToDictionary(p => p.Id, q => q.CalendarActivityTeacherRoomLinkID)));
+            readerWriter.WriteActivityStudents(CalendarActivityStudent.Map(tempActStudents, activityDayIdLookup, links.ToDictionary(p => p.Id, q => q.CalendarActivityTeacherRoomLinkID)));
             LogInfo($"DO file export:{DataContainer.Name} Activity Student write complete");
             var cycledates = await GetCycleDates(calendar.ID);
             // The effective version is the mask when one is set, otherwise the file's own version.
@@ -237,7 +237,7 @@ public partial class DOFFileManager : DataFileManager<Model.DOF, DOFFileReaderWr
             LogInfo($"DO file export:{DataContainer.Name} Unsupervised Class write complete");
             var dailyDates = await GetDailyDates(calendar.ID);
             var dates = Daily_Date.Map(dailyDates, archiveDays, timeframes, archivePeriods, archiveYardSessions, archiveYardAreas, archiveTimetables,
-                                       archiveClasses, archiveRollClasses, archiveRooms, teachersCRT, teachers, cancelReasons, roomDivider, absenceReasons, MaskVersion ?? DataContainer.Version);
+                                       archiveClasses, archiveRollClasses, archiveRooms, teachersCRT, teachers, cancelReasons, availabilityReasonIdLookup, absenceReasons, MaskVersion ?? DataContainer.Version);
             readerWriter.WriteDates(dates);
             LogInfo($"DO file export:{DataContainer.Name} Daily Date write complete");
             // The same version gate as the event sections. A V8 file exported without the V8 mask
