@@ -22,7 +22,7 @@ namespace SelteRia.DataManagers
             // With archiveId null, only archives tied to the current data file match. Nothing
             // removes duplicates, so a calendar whose group holds several matching archives is
             // returned, and rebuilt, once per match.
-            var tffs = await (from a in db.Archive_TDs
+            var calendars = await (from a in db.Archive_TDs
                               join b in db.DO_Calendars on a.ArchiveGroupID equals b.ArchiveGroupID
                               join c in db.DOFs on b.DOFID equals c.ID
                               where ((a.TDFID == DataContainer.ID || archiveId == a.ID) && !c.Deleted &&
@@ -31,9 +31,9 @@ namespace SelteRia.DataManagers
                               orderby b.CreatedOn
                               select b).ToListAsync();
             // Calendars are rebuilt one at a time, oldest CreatedOn first.
-            foreach (var tff in tffs)
+            foreach (var calendar in calendars)
             {
-                await Business.DailyOrganiser.CalendarDaysData.SetDOCalendarDays(tff.Id);
+                await Business.DailyOrganiser.CalendarDaysData.SetDOCalendarDays(calendar.Id);
             }
         }
     }
