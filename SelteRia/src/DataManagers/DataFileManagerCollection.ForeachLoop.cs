@@ -18,11 +18,11 @@ public class DataFileManagerCollection<T,U> : List<T> where T : TypedFileManager
     {
         // Built eagerly, calling GetDetails once per manager in collection order; an empty
         // collection yields an empty list.
-        List<U> dataly = new();
+        List<U> details = new();
         foreach (T item in this)
         {
-            dataly.Add(item.GetDetails());
+            details.Add(item.GetDetails());
         }
-        return dataly;
+        return details;
     }
 }
