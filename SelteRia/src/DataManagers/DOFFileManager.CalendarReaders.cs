@@ -131,13 +131,13 @@ public partial class DOFFileManager : DataFileManager<DOF, DOFFileReaderWriter>
     public async Task<IEnumerable<DO_EmergencyTeacherAvailability>> GetEmergencyTeacherAvailabilitiesByCalendarId_IsYardDuty(int calendarId, bool isYardDuty)
     {
         DO_EmergencyTeacherAvailability[] emergencyTeacherAvailabilities;
-        DO_Calendar calMac;
+        DO_Calendar calendar;
 
         await using (TDSContext context = new TDSContext())
         {
             // AsNoTracking keeps the calendar out of the change tracker. It is used after the
             // context is disposed, to map the ids back.
-            calMac = await context.Calendars
+            calendar = await context.Calendars
                 .Where(x => x.Publicid == calendarId)
                 .AsNoTracking()
                 .FirstAsync();
@@ -145,14 +145,14 @@ public partial class DOFFileManager : DataFileManager<DOF, DOFFileReaderWriter>
             // The availabilities are stored against the internal calendar Id, not the public id
             // passed in.
             emergencyTeacherAvailabilities = await context.EmergencyTeacherAvailabilities
-                .Where(x => x.CalendarId == calMac.Id && x.IsYardDuty == isYardDuty)
+                .Where(x => x.CalendarId == calendar.Id && x.IsYardDuty == isYardDuty)
                 .ToArrayAsync();
         }
 
         // ReverseTransformIDs runs only after the context is disposed, so anything it changes on
         // these entities is never saved by this method.
         foreach (var eta in emergencyTeacherAvailabilities)
-            eta.ReverseTransformIDs(calMac);
+            eta.ReverseTransformIDs(calendar);
 
         return emergencyTeacherAvailabilities;
     }
