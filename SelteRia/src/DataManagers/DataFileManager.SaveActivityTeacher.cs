@@ -26,7 +26,7 @@ namespace SelteRia.DataManagers
         {
             // Takes a shallow copy of the list, so later changes to the caller's list don't affect
             // the queries below. A null importData throws here.
-            var cate = new { calendarId, importList = new List<CalendarActivityTeacher>(importData) };
+            var importList = new List<CalendarActivityTeacher>(importData);
             using (var context = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
                 // Teachers known for the calendar are emergency or detailed teachers that are not
@@ -34,31 +34,31 @@ namespace SelteRia.DataManagers
                 var diffQuery = (from p in context.Teachers
                                  join q in context.DO_EmergencyTeachers on p.TeacherID equals q.TeacherID
                                  where
-                                 q.CalendarID == cate.calendarId &&
+                                 q.CalendarID == calendarId &&
                                  q.RecycledOn == null
                                  orderby p.Order
                                  select p).Union(
                                     (from p in context.Teachers
                                      join q in context.DO_TeacherDetails on p.TeacherID equals q.TeacherID
                                      where
-                                     q.CalendarID == cate.calendarId &&
+                                     q.CalendarID == calendarId &&
                                      q.RecycledOn == null
                                      orderby p.Order
                                      select p)
                                  ).ToList();
 
                 // Maps each day key in this calendar to its row Id. Duplicate keys throw.
-                var activityLookup = context.DO_CalendarActivityDays.Where(p => p.CalendarActivity.CalendarID == cate.calendarId)
+                var activityLookup = context.DO_CalendarActivityDays.Where(p => p.CalendarActivity.CalendarID == calendarId)
                                     .ToDictionary(a => a.CalendarActivityDayKey, b => b.Id);
 
                 // Only non-additional rows are updated or removed. Additional rows are never
                 // touched.
-                var dup = context.DO_CalendarActivityTeachers.Where(p => p.CalendarActivityDay.CalendarActivity.CalendarID == cate.calendarId && p.Additional == false).ToList();
+                var dup = context.DO_CalendarActivityTeachers.Where(p => p.CalendarActivityDay.CalendarActivity.CalendarID == calendarId && p.Additional == false).ToList();
 
                 // Keeps one entry per (code, day) for non-blank codes of known teachers, then
                 // left-joins the existing rows. A null q means the pair is new.
                 var diffQuery2 =
-                    (from p in (from a in cate.importList join b in diffQuery on a.TeacherCode equals b.Code where a.TeacherCode != null && a.TeacherCode.Trim().Length > 0 select new { a, b })
+                    (from p in (from a in importList join b in diffQuery on a.TeacherCode equals b.Code where a.TeacherCode != null && a.TeacherCode.Trim().Length > 0 select new { a, b })
                      group p.a by new { p.a.TeacherCode, p.a.CalendarActivityDayID } into g select new CalendarActivityTeacher { TeacherCode = g.Key.TeacherCode, CalendarActivityDayID = g.Key.CalendarActivityDayID, Order = g.First().Order, Additional = g.First().Additional })
                     .GroupJoin(dup, p => new { CalendarActivityDayID = (Guid?)p.CalendarActivityDayID, TeacherCode = p.TeacherCode }, q => new { CalendarActivityDayID = q.CalendarActivityDay.CalendarActivityDayKey, TeacherCode = q.TeacherCode }, (p, q2) => new { p, q2 })
                     .SelectMany(a => a.q2.DefaultIfEmpty(), (a, q) => new { a, q });
@@ -86,7 +86,7 @@ namespace SelteRia.DataManagers
                 // it, even one whose code is unknown.
                 context.DO_CalendarActivityTeachers.RemoveRange(
                     dup
-                    .GroupJoin(cate.importList, p => new { CalendarActivityDayID = p.CalendarActivityDay.CalendarActivityDayKey, TeacherCode = p.TeacherCode }, q => new { CalendarActivityDayID = (Guid?)q.CalendarActivityDayID, TeacherCode = q.TeacherCode },
+                    .GroupJoin(importList, p => new { CalendarActivityDayID = p.CalendarActivityDay.CalendarActivityDayKey, TeacherCode = p.TeacherCode }, q => new { CalendarActivityDayID = (Guid?)q.CalendarActivityDayID, TeacherCode = q.TeacherCode },
                         (p, q2) => new { p, q2 })
                     .SelectMany(a => a.q2.DefaultIfEmpty(), (a, q) => new { a, q }).Where(a => a.q == null).Select(i => i.a.p));
 
