@@ -95,7 +95,6 @@ namespace SelteRia.DataManagers
                         db.Tasks_PublishActions.Remove(action.Item2);
                     }
                     await db.SaveChangesAsync();
-                    t = null;
                 }
             }
         }
