@@ -61,7 +61,7 @@ namespace SelteRia.Messaging
                     // Rows are messages with at least one pending channel, oldest first, so the
                     // limit counts messages.
                     toDistribute = await ctx.Messaging_Messages
-                .Where(a => (a.Messaging_Message_Distributions.Any(b => !b.Sent.HasValue && b.Type != 0) && (messageId == null || a.Id == messageId)))
+                .Where(a => (a.Messaging_Message_Distributions.Any(b => !b.Sent.HasValue && b.Type != (int)Types.DistributionType.TDS) && (messageId == null || a.Id == messageId)))
                 .OrderBy((a => a.CreateOn))
                 .Take(limit)
                 .Select((a) => new Message(a))

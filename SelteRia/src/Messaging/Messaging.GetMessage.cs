@@ -50,7 +50,7 @@ namespace SelteRia.Messaging
                             a,
                             b
                         })
-                    .Where(a => a.a.Id == id && a.b.Type == 1)
+                    .Where(a => a.a.Id == id && a.b.Type == (int)Types.DistributionType.Email)
                     .Select(a => new
                     {
                         MessageId = a.a.Id,

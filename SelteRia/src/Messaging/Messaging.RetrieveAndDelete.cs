@@ -39,7 +39,7 @@ namespace SelteRia.Messaging
 
                 var messages = await (from a in context.Messaging_Messages
                                       join b in context.Messaging_Message_Distributions on a.Id equals b.MessageId
-                                      where a.Id == id && b.Type == 0
+                                      where a.Id == id && b.Type == (int)Types.DistributionType.TDS
                                       select new
                                       {
                                           // The join can produce one row per type-0 distribution;
