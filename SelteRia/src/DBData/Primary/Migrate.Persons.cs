@@ -19,7 +19,7 @@ namespace SelteRia.DBData.Primary
         /// </summary>
         public static async System.Threading.Tasks.Task MigratePersons(IEnumerable<int> userIds, string? dbName, string? primaryDatabase, IEnumerable<int> personIds, int schoolId)
         {
-            Contact[] migcon = new Contact[0];
+            Contact[] contacts = new Contact[0];
 
             using (TDSContext con1 = new TDSContext(primaryDatabase, false, true))
             {
@@ -59,7 +59,7 @@ namespace SelteRia.DBData.Primary
                     }
                     // Contact rows are read from the primary database after the target transaction
                     // has committed.
-                    migcon = await (from a in con1.Contacts
+                    contacts = await (from a in con1.Contacts
                                     where personIds.Contains(a.OwnerID)
                                     select a).ToArrayAsync<Contact>(default(CancellationToken));
                 }
@@ -67,8 +67,8 @@ namespace SelteRia.DBData.Primary
             }
             HashSet<int> seen = migratedPersonIds.Value ?? (migratedPersonIds.Value = new HashSet<int>());
             seen.UnionWith(personIds);
-            int[] cids = migcon.Select((Contact a) => a.ContactID).Where(id => seen.Add(id)).ToArray();
-            bool flag = migcon.Any();
+            int[] cids = contacts.Select((Contact a) => a.ContactID).Where(id => seen.Add(id)).ToArray();
+            bool flag = contacts.Any();
             if (flag)
             {
                 // The listed contacts, and in turn their own contacts, are migrated first, so both
