@@ -68,8 +68,7 @@ namespace SelteRia.DBData.Primary
             HashSet<int> seen = migratedPersonIds.Value ?? (migratedPersonIds.Value = new HashSet<int>());
             seen.UnionWith(personIds);
             int[] cids = contacts.Select((Contact a) => a.ContactID).Where(id => seen.Add(id)).ToArray();
-            bool flag = contacts.Any();
-            if (flag)
+            if (contacts.Any())
             {
                 // The listed contacts, and in turn their own contacts, are migrated first, so both
                 // ends of each copied contact row exist in the target. The recursion stops once a
@@ -85,7 +84,7 @@ namespace SelteRia.DBData.Primary
                         try
                         {
                             // Same filter as the earlier read, run on a fresh primary context.
-                            IEnumerable<Contact> result = await CopyData(userIds, con2.Contacts.Where(a => personIds.Contains(a.OwnerID)), connection, "Contacts");
+                            await CopyData(userIds, con2.Contacts.Where(a => personIds.Contains(a.OwnerID)), connection, "Contacts");
                             await transaction2.CommitAsync(default(CancellationToken));
                         }
                         catch (Exception)
