@@ -180,7 +180,7 @@ namespace SelteRia.Model.IOMapping
             // numbers are 1-based positions in archiveDays' order: the third day gives 3, and an
             // unresolved day gives -1 + 1 = 0. Teacher codes are de-duplicated, but roll class
             // codes are joined as given.
-            CalendarActivity returnty = new CalendarActivity
+            return new CalendarActivity
             {
                 Id = data.Id,
                 CalendarActivityID = data.CalendarActivityKey ?? Guid.NewGuid(),
@@ -215,8 +215,6 @@ namespace SelteRia.Model.IOMapping
                 Teachers = String.Join(",", teachers.Select(a => a.TeacherCode).Distinct().ToArray()),
                 RollClasses = String.Join(",", rollClasses.Select(a => a.RollClassCode).ToArray()),
             };
-
-            return returnty;
         }
     }
 }
