@@ -18,7 +18,7 @@ namespace SelteRia.Business
 		public static async Task CheckStudentsArchiveAccess(int itemId, int requestorId) => await CheckStudentsArchiveAccess(new int[] { itemId }, requestorId);
         public static async Task CheckStudentsArchiveAccess(IEnumerable<int> ids, int requestorId)
         {
-            await CheckArchiveTestDeliveryAccess(requestorId, ids);
+            await CheckArchiveStudentsAccess(requestorId, ids);
         }
         public static async Task CheckTeachersArchiveAccess(int itemId, int requestorId) => await CheckTeachersArchiveAccess(new int[] { itemId }, requestorId);
         public static async Task CheckTeachersArchiveAccess(IEnumerable<int> ids, int requestorId)
@@ -163,7 +163,7 @@ namespace SelteRia.Business
         public static async Task CheckTTPeriodAccess(long itemId, int requestorId) => await CheckTTPeriodAccess(new long[] { itemId }, requestorId);
         public static async Task CheckTTPeriodAccess(IEnumerable<long> ids, int requestorId)
         {
-            await CheckLocationPeriodAccess(ids, requestorId);
+            await ConfirmTTPeriodIDs(ids, requestorId);
         }
         public static async Task CheckTTRoomAccess(long itemId, int requestorId) => await CheckTTRoomAccess(new long[] { itemId }, requestorId);
         public static async Task CheckTTRoomAccess(IEnumerable<long> ids, int requestorId)

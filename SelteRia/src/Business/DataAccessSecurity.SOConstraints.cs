@@ -14,10 +14,10 @@ namespace SelteRia.Business
     {
         /// <summary>
         /// Throws UnauthorizedAccessException unless the requestor is an administrator or every
-        /// listed line's file belongs to one of the requestor's schools. The ids are enumerated
+        /// listed constraint's file belongs to one of the requestor's schools. The ids are enumerated
         /// several times, so they must be re-enumerable.
         /// </summary>
-        public static async Task CheckSO_LinesPermission(IEnumerable<long> ids, int requestorId)
+        public static async Task CheckSO_ConstraintsPermission(IEnumerable<long> ids, int requestorId)
         {
             // An empty list passes with no admin lookup and no database query.
             if (ids.Any())
@@ -28,7 +28,7 @@ namespace SelteRia.Business
                 {
                     using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                     {
-                        // True when any requested line's file school is outside the schools linked
+                        // True when any requested constraint's file school is outside the schools linked
                         // to the requestor's person through SchoolPeople.
                         var hasMissmatchPermission = await db.SO_Constraints
                             .Where(p => ids.Contains(p.ID) && (from u in db.SchoolPeople
@@ -44,9 +44,9 @@ namespace SelteRia.Business
         }
 
         /// <summary>
-        /// Same check for int ids; line IDs are cast to int for the comparison.
+        /// Same check for int ids; constraint IDs are cast to int for the comparison.
         /// </summary>
-        public static async Task CheckSO_LinesPermission(IEnumerable<int> ids, int requestorId)
+        public static async Task CheckSO_ConstraintsPermission(IEnumerable<int> ids, int requestorId)
         {
             if (ids.Any())
             {

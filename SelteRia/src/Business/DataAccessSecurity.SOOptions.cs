@@ -16,7 +16,7 @@ namespace SelteRia.Business
         /// <summary>
         /// Returning normally means allowed; refusal is only ever an UnauthorizedAccessException.
         /// </summary>
-        public static async Task ValidateSecurityOSOLine(IEnumerable<long> ids, int requestorId)
+        public static async Task ValidateSecuritySOOption(IEnumerable<long> ids, int requestorId)
         {
             // An empty set returns before any lookup, so it always passes.
             if (ids.Any())

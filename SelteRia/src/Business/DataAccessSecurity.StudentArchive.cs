@@ -18,7 +18,7 @@ namespace SelteRia.Business
         /// <param name="requestorId"></param>
         /// <param name="ids"></param>
         /// <exception cref="UnauthorizedAccessException"></exception>
-        public static async Task CheckArchiveTestDeliveryAccess(int requestorId, IEnumerable<int> ids)
+        public static async Task CheckArchiveStudentsAccess(int requestorId, IEnumerable<int> ids)
         {
             if (ids.Any())
             {

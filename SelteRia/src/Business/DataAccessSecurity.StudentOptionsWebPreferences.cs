@@ -56,7 +56,7 @@ namespace SelteRia.Business
 
         public static async Task CheckSOViewAccess(IEnumerable<long> ids, int requestorId)
         {
-            await CheckHasAccessToSOSubjects(requestorId, ids);
+            await CheckHasAccessToSOViews(requestorId, ids);
         }
 
         public static async Task CheckSOSubjectAccess(long itemId, int requestorId)
@@ -102,7 +102,7 @@ namespace SelteRia.Business
 
         public static async Task CheckSOOptionAccess(IEnumerable<long> ids, int requestorId)
         {
-            await ValidateSecurityOSOLine(ids, requestorId);
+            await ValidateSecuritySOOption(ids, requestorId);
         }
 
         public static async Task CheckSOConstraintAccess(long itemId, int requestorId)
@@ -112,7 +112,7 @@ namespace SelteRia.Business
 
         public static async Task CheckSOConstraintAccess(IEnumerable<long> ids, int requestorId)
         {
-            await CheckSO_LinesPermission(ids, requestorId);
+            await CheckSO_ConstraintsPermission(ids, requestorId);
         }
         public static async Task CheckWPFileAccess(int fileId, int requestorId)
         {
@@ -501,7 +501,7 @@ namespace SelteRia.Business
         /// Returns normally when access is allowed, otherwise throws UnauthorizedAccessException
         /// listing every requested ID.
         /// </summary>
-        public static async Task CheckHasAccessToSOSubjects(int requestorId, IEnumerable<long> ids)
+        public static async Task CheckHasAccessToSOViews(int requestorId, IEnumerable<long> ids)
         {
             // An empty list returns without the admin lookup or any query.
             if(ids.Any())

@@ -16,7 +16,7 @@ namespace SelteRia.Business
     {
         #region Core
 
-        public static async Task CheckLocationPeriodAccess(IEnumerable<long> ids, int requestorId)
+        public static async Task ConfirmTTPeriodIDs(IEnumerable<long> ids, int requestorId)
         {
             // An empty set returns at once, without even the admin lookup.
             if(ids.Any())

@@ -17,7 +17,7 @@ namespace SelteRia.Business
         /// <param name="ids"></param>
         /// <param name="requestorId">The userid of currently logged In user.</param>
         /// <exception cref="UnauthorizedAccessException"></exception>
-        public static async Task ConfirmUserIDs(IEnumerable<int> ids, int requestorId)
+        public static async Task ConfirmTeacherIDs(IEnumerable<int> ids, int requestorId)
         {
             // An empty id list returns without any check or exception.
             if (ids.Any())

@@ -438,7 +438,7 @@ namespace SelteRia.Business
         }
         public static async Task CheckTeacherAccess(IEnumerable<int> ids, int requestorId)
         {
-            await ConfirmUserIDs(ids, requestorId);
+            await ConfirmTeacherIDs(ids, requestorId);
         }
 
         public static async Task CheckTeacherAccess(string teacherCode, int requestorId)
