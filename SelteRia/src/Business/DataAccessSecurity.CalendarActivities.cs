@@ -66,7 +66,7 @@ namespace SelteRia.Business
         }
     
 
-        public static async Task CheckAccessForClassRoles(IEnumerable<int> ids, int requestorId)
+        public static async Task CheckCalendarActivityRoomAccess(IEnumerable<int> ids, int requestorId)
         {
             if (ids.Any())
             {

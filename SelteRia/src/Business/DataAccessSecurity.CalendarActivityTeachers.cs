@@ -17,7 +17,7 @@ namespace SelteRia.Business
         /// <summary>
         /// Returns normally on access; refusal comes only as UnauthorizedAccessException.
         /// </summary>
-        public static async Task ReadDOCalendarActivityTeacherById(IEnumerable<int> ids, int requestorId)
+        public static async Task CheckCalendarActivityTeacherAccess(IEnumerable<int> ids, int requestorId)
         {
             // An empty id list or an admin requestor returns without querying, so both pass.
             if (ids.Any() && !(await AuthenticationData.CheckHasAdmin(requestorId)))

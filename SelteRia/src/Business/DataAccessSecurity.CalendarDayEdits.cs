@@ -19,7 +19,7 @@ namespace SelteRia.Business
     /// </summary>
     public partial class DataAccessSecurity
     {
-        public static async Task DeleteDataAccessRequestAsync(IEnumerable<int> ids, int requestorId)
+        public static async Task CheckCalendarDayEditAccess(IEnumerable<int> ids, int requestorId)
         {
             if (ids.Any())
             {

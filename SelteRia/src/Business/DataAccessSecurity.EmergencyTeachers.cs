@@ -19,7 +19,7 @@ namespace SelteRia.Business
     #region DataAccessSecurity
     public partial class DataAccessSecurity
     {
-        public static async Task CheckHasSchoolAccess(IEnumerable<int> ids, int requestorId)
+        public static async Task CheckEmergencyTeacherAccess(IEnumerable<int> ids, int requestorId)
         {
             // Empty ids return at once, skipping the admin lookup.
             if (ids.Any())

@@ -138,7 +138,7 @@ namespace SelteRia.Business.DailyOrganiser
         }
         public async static Task<CalendarActivityRoom> GetCalendarActivityRoom(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckAccessForClassRoles(itemId, requestorId);
+            await DataAccessSecurity.CheckCalendarActivityRoomAccess(itemId, requestorId);
             CalendarActivityRoom result = null;
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {
@@ -213,7 +213,7 @@ namespace SelteRia.Business.DailyOrganiser
             var result = new List<CalendarActivityRoom>();
             if (items.Any())
             {
-                await DataAccessSecurity.CheckAccessForClassRoles(items.Select(p=>p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.CheckCalendarActivityRoomAccess(items.Select(p=>p.ID).ToArray(), requestorId);
                 int calendarId = 0;
 
                 using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
@@ -256,7 +256,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task DeleteCalendarActivityRooms_V3(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckAccessForClassRoles(itemIds, requestorId);
+            await DataAccessSecurity.CheckCalendarActivityRoomAccess(itemIds, requestorId);
             int? dofId = null;
             var logData = new List<CalendarActivityRoom>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))

@@ -194,7 +194,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             CalendarActivityTeacher result;
 
-            await DataAccessSecurity.ReadDOCalendarActivityTeacherById(itemId, requestorId);
+            await DataAccessSecurity.CheckCalendarActivityTeacherAccess(itemId, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -315,7 +315,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             if (items.Any())
             {
-                await DataAccessSecurity.ReadDOCalendarActivityTeacherById(
+                await DataAccessSecurity.CheckCalendarActivityTeacherAccess(
                     items.Select(p => p.ID).ToArray(),
                     requestorId);
 
@@ -390,7 +390,7 @@ namespace SelteRia.Business.DailyOrganiser
             int count = itemIds.Count();
             List<CalendarActivityTeacher> items = new List<CalendarActivityTeacher>();
 
-            await DataAccessSecurity.ReadDOCalendarActivityTeacherById(itemIds, requestorId);
+            await DataAccessSecurity.CheckCalendarActivityTeacherAccess(itemIds, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -419,7 +419,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task DeleteCalendarActivityTeachers_V3(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.ReadDOCalendarActivityTeacherById(itemIds, requestorId);
+            await DataAccessSecurity.CheckCalendarActivityTeacherAccess(itemIds, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {

@@ -25,7 +25,7 @@ namespace SelteRia.Business.DailyOrganiser
                 int[] ids = items.Select(a => a.ID).ToArray();
 
                 // Access is checked for every supplied id before any row is loaded.
-                await DataAccessSecurity.DeleteDataAccessRequestAsync(ids, requestorId);
+                await DataAccessSecurity.CheckCalendarDayEditAccess(ids, requestorId);
 
                 using (var db = new final.TDSContext(final.TDSContext.ConnectionType.Primary, false, true))
                 {
@@ -77,7 +77,7 @@ namespace SelteRia.Business.DailyOrganiser
         public static async Task DeleteCalendarDayEditsNG(IEnumerable<int> itemIds, int calendarId, int requestorId)
         {
 
-            await DataAccessSecurity.DeleteDataAccessRequestAsync(itemIds, requestorId);
+            await DataAccessSecurity.CheckCalendarDayEditAccess(itemIds, requestorId);
 
             List<inter.DO_CalendarDayEdit> edits = new List<inter.DO_CalendarDayEdit>();
 

@@ -29,7 +29,7 @@ namespace SelteRia.Business.DailyOrganiser
          {
             // Access to every edit is checked before any database work. One failing ID stops the
             // whole batch.
-            await DataAccessSecurity.DeleteDataAccessRequestAsync(items.Select(p => p.ID).ToArray(), requestorId);
+            await DataAccessSecurity.CheckCalendarDayEditAccess(items.Select(p => p.ID).ToArray(), requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -122,7 +122,7 @@ namespace SelteRia.Business.DailyOrganiser
       /// <param name="requestorId">The ID of the requesting user</param>
       public async static Task RecycleCalendarDayEdits(IEnumerable<int> itemIds, int requestorId)
       {
-         await DataAccessSecurity.DeleteDataAccessRequestAsync(itemIds, requestorId);
+         await DataAccessSecurity.CheckCalendarDayEditAccess(itemIds, requestorId);
          int? dofId = null;
          int count = itemIds.Count();
          List<SelteRia.Model.Daily.CalendarDayEdit> items = new List<Model.Daily.CalendarDayEdit>();
@@ -162,7 +162,7 @@ namespace SelteRia.Business.DailyOrganiser
       /// <param name="requestorId">The ID of the requesting user</param>
       public async static Task RestoreCalendarDayEdits(IEnumerable<int> itemIds, int requestorId)
       {
-         await DataAccessSecurity.DeleteDataAccessRequestAsync(itemIds, requestorId);
+         await DataAccessSecurity.CheckCalendarDayEditAccess(itemIds, requestorId);
          int? dofId = null;
          int count = itemIds.Count();
          List<SelteRia.Model.Daily.CalendarDayEdit> items = new List<Model.Daily.CalendarDayEdit>();
@@ -201,7 +201,7 @@ namespace SelteRia.Business.DailyOrganiser
       /// <param name="skipLinkedData">When true, it will not uprapply linked data</param>      
       public async static Task<IEnumerable<Model.Daily.CalendarDayEdit>> DeleteCalendarDayEdits(int calendarId, IEnumerable<int> itemIds, int requestorId, bool skipLinkedData = false)
       {
-         await DataAccessSecurity.DeleteDataAccessRequestAsync(itemIds, requestorId);
+         await DataAccessSecurity.CheckCalendarDayEditAccess(itemIds, requestorId);
          int? dofId = null;
          int count = itemIds.Count();
          List<SelteRia.Model.Daily.CalendarDayEdit> edits = new List<Model.Daily.CalendarDayEdit>();

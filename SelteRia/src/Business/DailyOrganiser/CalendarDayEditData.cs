@@ -288,7 +288,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             // Access is checked against the edit itself rather than a calendar, so the requestor
             // needs rights on the school that owns this item.
-            await DataAccessSecurity.DeleteDataAccessRequestAsync(itemId, requestorId);
+            await DataAccessSecurity.CheckCalendarDayEditAccess(itemId, requestorId);
 
             CalendarDayEdit result = null;
 

@@ -8,7 +8,7 @@ using SelteRia.DBData.Primary;
 namespace SelteRia.Business.DailyOrganiser {
     public partial class EmergencyTeacherData {
         public static async Task Delete(IEnumerable<int> itemIds, int requestorId) {
-            await DataAccessSecurity.CheckHasSchoolAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckEmergencyTeacherAccess(itemIds, requestorId);
             int? calendarId = null;
             int? schoolId = null;
             int numItemIds = itemIds.Count();

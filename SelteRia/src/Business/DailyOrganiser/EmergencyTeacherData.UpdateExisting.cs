@@ -26,7 +26,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 int[] ids = items.Select(a => a.ID).ToArray();
                 // The access check covers every ID sent in, before any record is loaded.
-                await DataAccessSecurity.CheckHasSchoolAccess(ids, requestorId);
+                await DataAccessSecurity.CheckEmergencyTeacherAccess(ids, requestorId);
 
                 //ensure data is up to date
                 using (TDSContext context = new TDSContext(TDSContext.ConnectionType.Primary))

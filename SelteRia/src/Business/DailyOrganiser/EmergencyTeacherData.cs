@@ -79,7 +79,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <returns></returns>
         public static async Task<EmergencyTeacher?> GetEmergencyTeacher(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckHasSchoolAccess(itemId, requestorId);
+            await DataAccessSecurity.CheckEmergencyTeacherAccess(itemId, requestorId);
 
             EmergencyTeacher? item = null;
             using (TDSContext db = new TDSContext())
@@ -104,7 +104,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <returns></returns>
         public static async Task<EmergencyTeacher?> GetEmergencyTeacherDetails(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckHasSchoolAccess(itemId, requestorId);
+            await DataAccessSecurity.CheckEmergencyTeacherAccess(itemId, requestorId);
 
             EmergencyTeacher? item;
             using (TDSContext db = new TDSContext())
@@ -264,7 +264,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 // All ids are checked for access before any row is read.
-                await DataAccessSecurity.CheckHasSchoolAccess(ids, requestorId);
+                await DataAccessSecurity.CheckEmergencyTeacherAccess(ids, requestorId);
 
                 // create map for cache coherency
                 Dictionary<string, Tuple<int,string>> codeRemaps = new Dictionary<string, Tuple<int,string>>();
@@ -478,7 +478,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <param name="itemIds">The primary keys of the items to recycle.</param>
         public static async Task RecycleEmergencyTeachers(IEnumerable<int> itemIds, int requestorId)
         {
-            await DataAccessSecurity.CheckHasSchoolAccess(itemIds, requestorId);
+            await DataAccessSecurity.CheckEmergencyTeacherAccess(itemIds, requestorId);
             int? dofId = null;
 
             // This count is never read.
