@@ -88,8 +88,7 @@ namespace ZenvaFen
             {
                 // On failure the result is null, not an empty sequence, so callers must check for
                 // null before enumerating.
-                var services = container.ResolveAll<T>();
-                return services;
+                return container.ResolveAll<T>();
             }
             catch (Exception)
             {
@@ -106,8 +105,7 @@ namespace ZenvaFen
             {
                 // On failure the result is null, not an empty sequence, so check for null before
                 // enumerating.
-                var services = container.ResolveAll(type);
-                return services;
+                return container.ResolveAll(type);
             }
             catch (Exception)
             {

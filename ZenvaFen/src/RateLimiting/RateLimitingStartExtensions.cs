@@ -32,13 +32,11 @@ namespace ZenvaFen.RateLimiting
         }
         public static IApplicationBuilder UseCALLANIXClientRateLimiting(this IApplicationBuilder builder)
         {
-            var a = builder.UseMiddleware<CALLANIXClientRateLimitMiddleware>();
-            return a;
+            return builder.UseMiddleware<CALLANIXClientRateLimitMiddleware>();
         }
         public static IApplicationBuilder UseCALLANIXGenericRateLimiting(this IApplicationBuilder builder)
         {
-            var a = builder.UseMiddleware<CALLANIXGenericRateLimitMiddleware>();
-            return a;
+            return builder.UseMiddleware<CALLANIXGenericRateLimitMiddleware>();
         }
     }
 }

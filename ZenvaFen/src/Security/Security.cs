@@ -592,8 +592,7 @@ namespace ZenvaFen.Security
                     {
                         using (var srDecrypt = new StreamReader(csDecrypt))
                         {
-                            var data = srDecrypt.ReadToEnd();
-                            return data;
+                            return srDecrypt.ReadToEnd();
                         }
                     }
                 }

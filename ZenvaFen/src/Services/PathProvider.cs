@@ -20,8 +20,7 @@ namespace ZenvaFen.Services
         public static string MapPath(string path)
         {
             var currentRequest = Session.SessionAccess.CurrentContext.Request;
-            var url = System.IO.Path.Combine($"{currentRequest.Scheme}://{currentRequest.Host}{currentRequest.PathBase}/", path);
-            return url;
+            return System.IO.Path.Combine($"{currentRequest.Scheme}://{currentRequest.Host}{currentRequest.PathBase}/", path);
         }
 
         /// <summary>
@@ -29,8 +28,7 @@ namespace ZenvaFen.Services
         /// </summary>
         public static string MapServerPath(string path)
         {
-            var serverPath = System.IO.Path.Combine(_hostEnvironment.ContentRootPath, path);
-            return serverPath;
+            return System.IO.Path.Combine(_hostEnvironment.ContentRootPath, path);
         }
 
         /// <summary>
@@ -39,8 +37,7 @@ namespace ZenvaFen.Services
         /// </summary>
         public static string MapContentServerPath(string path)
         {
-            var serverPath = System.IO.Path.Combine(_hostEnvironment.WebRootPath, path);
-            return serverPath;
+            return System.IO.Path.Combine(_hostEnvironment.WebRootPath, path);
         }
     }
 

@@ -99,8 +99,7 @@ namespace ZenvaFen.Session
             var currentClaims = CurrentContext?.User?.Claims ?? Enumerable.Empty<Claim>();
             foreach (var claim in claims)
                 currentClaims = currentClaims.Where(c => c.Type != claim.Type);
-            var newClaims = currentClaims.Concat(claims);
-            return newClaims;
+            return currentClaims.Concat(claims);
         }
 
         #endregion

@@ -12,8 +12,7 @@ namespace ZenvaFen.Security.ApplicationAuthentication
 			if (!claims.Any(a => a.Type == "AuthID"))
 				claims = claims.Union(new List<Claim>() { new Claim("AuthID", Guid.NewGuid().ToString()) });
 			
-			var identity = new ClaimsIdentity(claims, "Login");
-			return identity;
+			return new ClaimsIdentity(claims, "Login");
 		}
 	}
 }

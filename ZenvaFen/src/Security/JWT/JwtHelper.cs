@@ -63,8 +63,7 @@ namespace ZenvaFen.Security.JWT
                 signature = Convert.ToBase64String(rsa.SignData(Encoding.UTF8.GetBytes(requestToken), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
             }
 
-            var completedToken = requestToken + "." + signature;
-            return completedToken;
+            return requestToken + "." + signature;
 
         }
     }
