@@ -164,9 +164,7 @@ namespace SelteRia.Business
                 var credential = JsonSerializer.Deserialize<Fido2NetLib.Development.StoredCredential>(config.PasswordlessPublicKey);
                 descriptors.Add(credential.Descriptor);
             }
-            var options = fido2.GetAssertionOptions(new GetAssertionOptionsParams { AllowedCredentials = descriptors, UserVerification = Fido2NetLib.Objects.UserVerificationRequirement.Required });
-
-            return options;
+            return fido2.GetAssertionOptions(new GetAssertionOptionsParams { AllowedCredentials = descriptors, UserVerification = Fido2NetLib.Objects.UserVerificationRequirement.Required });
         }
         /// <summary>
         /// GetChallenge for a Fido2 login
@@ -183,9 +181,7 @@ namespace SelteRia.Business
                 var credential = JsonSerializer.Deserialize<Fido2NetLib.Development.StoredCredential>(config.PasswordlessPublicKey);
                 descriptors.Add(credential.Descriptor);
             }
-            var options = fido2.GetAssertionOptions(new GetAssertionOptionsParams { AllowedCredentials = descriptors, UserVerification = Fido2NetLib.Objects.UserVerificationRequirement.Required });
-
-            return options;
+            return fido2.GetAssertionOptions(new GetAssertionOptionsParams { AllowedCredentials = descriptors, UserVerification = Fido2NetLib.Objects.UserVerificationRequirement.Required });
         }
         /// <summary>
         /// The session's permission masks: every group the user belongs to, merged by bitwise OR.

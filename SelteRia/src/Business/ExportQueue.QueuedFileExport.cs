@@ -251,9 +251,7 @@ namespace SelteRia.Business
                     Join(db.EXPORT_Bundles, f => f.ebf.ExportBundleId, bdl => bdl.Id, (f, bdl) => bdl).
                     Distinct();
 
-                var retVal = await bundles.Select(x => new QueuedExportBundle(x)).ToArrayAsync();
-                
-                return retVal;
+                return await bundles.Select(x => new QueuedExportBundle(x)).ToArrayAsync();
             }
         }
 
@@ -393,9 +391,7 @@ namespace SelteRia.Business
                             a.EXPORT_BundleFiles.Select(b => b.ExportFile).All(b => b.CompletedOn != null) &&
                             a.EXPORT_BundleFiles.Select(b => b.ExportFile).Max(x => x.CompletedOn) < expiry);
 
-                var retVal = await expired.Select(x => new QueuedExportBundle(x)).ToArrayAsync();
-
-                return retVal;
+                return await expired.Select(x => new QueuedExportBundle(x)).ToArrayAsync();
             }
         }
     }

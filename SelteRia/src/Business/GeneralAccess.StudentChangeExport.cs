@@ -77,8 +77,7 @@ namespace SelteRia.Business
                 stringBuilder.Append("\n");
             }
 
-            var ret = stringBuilder.ToString();
-            return ret;
+            return stringBuilder.ToString();
         }
     }
 }

@@ -25,11 +25,10 @@ namespace SelteRia.Business
         /// </summary>
         public static AuthResponse GetAzureADAPPSettings()
         {
-            var result = new AuthResponse
+            return new AuthResponse
             {
                 ClientId = Settings.GetSetting("ADAPPClientId", "")
             };
-            return result;
         }
 
         public static async Task<AuthResponse> GetAzureADProfileProperties(string accessToken)

@@ -30,7 +30,7 @@ namespace SelteRia.Business
             {
                 // Only root units are returned; the includes load descendants and their members
                 // down to seven levels, so anything deeper comes back without its children.
-                var result = await db.OrganisationUnits
+                return await db.OrganisationUnits
                     .Include(a => a.Members)
                     .Include(a => a.Children).ThenInclude(a => a.Members)
                     .Include(a => a.Children).ThenInclude(a => a.Children).ThenInclude(a => a.Members)
@@ -39,7 +39,6 @@ namespace SelteRia.Business
                     .Include(a => a.Children).ThenInclude(a => a.Children).ThenInclude(a => a.Children).ThenInclude(a => a.Children).ThenInclude(a => a.Children).ThenInclude(a => a.Members)
                     .Include(a => a.Children).ThenInclude(a => a.Children).ThenInclude(a => a.Children).ThenInclude(a => a.Children).ThenInclude(a => a.Children).ThenInclude(a => a.Children).ThenInclude(a => a.Members)
                     .Where(a => a.SchoolID == schoolId && a.ParentID == null).ToArrayAsync();
-                return result;
             }
         }
 

@@ -27,9 +27,7 @@ namespace SelteRia.Business
         {
             using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                var result = await ctx.SchoolRooms.Include(a => a.Room).Where(a => a.SchoolID == schoolId && !a.Room.IsArchived).Select(a => a.Room).ToArrayAsync();
-
-                return result;
+                return await ctx.SchoolRooms.Include(a => a.Room).Where(a => a.SchoolID == schoolId && !a.Room.IsArchived).Select(a => a.Room).ToArrayAsync();
             }
         }
 
@@ -37,9 +35,7 @@ namespace SelteRia.Business
         {
             using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                var result = await ctx.SchoolRooms.Include(a => a.Room).Where(a => a.SchoolID == schoolId && a.Room.IsArchived).Select(a => a.Room).ToArrayAsync();
-
-                return result;
+                return await ctx.SchoolRooms.Include(a => a.Room).Where(a => a.SchoolID == schoolId && a.Room.IsArchived).Select(a => a.Room).ToArrayAsync();
             }
         }
 
@@ -57,9 +53,7 @@ namespace SelteRia.Business
 
             using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary))
 			{
-				var room = await ctx.SchoolRooms.Include(a => a.Room).Where(a => a.RoomID == roomId).Select(a => a.Room).FirstOrDefaultAsync();
-
-				return room;
+				return await ctx.SchoolRooms.Include(a => a.Room).Where(a => a.RoomID == roomId).Select(a => a.Room).FirstOrDefaultAsync();
 			}
         }
 

@@ -116,7 +116,7 @@ namespace SelteRia.Business
 
             using (var ctx = new TDSContext(dbName, false, true))
             {
-                var schoolStats = await ctx.Schools
+                return await ctx.Schools
                     .Where(a => a.ID == schoolId)
                     .Include(x=>x.SchoolTeachers).ThenInclude(y => y.Teacher)
                     .Include(x=>x.SchoolStudents).ThenInclude(y => y.Student)
@@ -132,8 +132,6 @@ namespace SelteRia.Business
                             FacultyCount = a.SchoolFaculties.Count(b=> !b.Faculty.IsArchived)
                         })
                     .FirstOrDefaultAsync();
-
-                return schoolStats;
             }
         }
 
@@ -196,7 +194,7 @@ namespace SelteRia.Business
         /// <summary>Returns a new school with default property settings</summary>
         public static TDS_School GetNewSchool(string key, int requestorId)
         {
-            var result = new TDS_School(new DBData.Primary.Model.School()
+            return new TDS_School(new DBData.Primary.Model.School()
             {
                 Key = key,
                 Name = string.Empty,
@@ -207,8 +205,6 @@ namespace SelteRia.Business
                 RecycledBy = null,
                 RecycledOn = null
             });
-
-            return result;
         }
 
         /// <summary>Add the provided school to the data collection</summary>
@@ -610,11 +606,10 @@ namespace SelteRia.Business
         /// <summary>Get a new school contact</summary>
         public static TDS_Contact GetNewSchoolContact(int requestorId)
         {
-            var result = new Model.TDS_Contact(
+            return new Model.TDS_Contact(
                 Business.PersonData.GetNewPerson(requestorId),
                 new DBData.Primary.Model.SchoolContact() { SchoolID = 0}
             );
-            return result;
         }
 
         /// <summary>Insert an school contact into the data collection</summary>

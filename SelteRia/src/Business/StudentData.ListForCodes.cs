@@ -19,7 +19,7 @@ namespace SelteRia.Business
             // repeated. Only students enrolled at this school, with no RecycledOn date and not
             // deleted or archived, are returned. The codes filter becomes an IN list, so an empty
             // list returns no students.
-            var results = await ctx.SchoolStudents
+            return await ctx.SchoolStudents
                 .Include(a => a.Student)
                 .Include(a => a.Student.Person)
                 .ThenInclude(a => a.PersonEmailAddresses)
@@ -43,8 +43,6 @@ namespace SelteRia.Business
                 .Select(a => a.Student)
                 .Select(Model.Student.Projection)
                 .ToArrayAsync();
-
-            return results;
         }
     }
 }

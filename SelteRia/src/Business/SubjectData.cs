@@ -70,13 +70,12 @@ namespace SelteRia.Business
         {
             using (TDSContext ctx = new TDSContext())
             {
-                var result = await ctx.SchoolSubjects
+                return await ctx.SchoolSubjects
                     .Include(a => a.Subject)
                         .ThenInclude(a => a.Classes)
                     .Where(a => a.SchoolID == schoolId && !a.Subject.IsDeleted && !a.Subject.IsArchived)
                     .Select(a => a.Subject)
                     .ToArrayAsync();
-                return result;
             }
         }
 
@@ -84,13 +83,12 @@ namespace SelteRia.Business
         {
             using (TDSContext ctx = new TDSContext())
             {
-                var result = await ctx.SchoolSubjects
+                return await ctx.SchoolSubjects
                     .Include(a => a.Subject)
                         .ThenInclude(a => a.Classes)
                     .Where(a => a.SchoolID == schoolId && !a.Subject.IsDeleted && a.Subject.IsArchived)
                     .Select(a => a.Subject)
                     .ToArrayAsync();
-                return result;
             }
         }
 
@@ -109,11 +107,10 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckSubjectAccess(subjectId, requestorId);
             using (TDSContext ctx = new TDSContext())
             {
-                var subject = await ctx.SchoolSubjects
+                return await ctx.SchoolSubjects
                     .Include(a => a.Subject)
                     .Where(a => a.SubjectID == subjectId)
                     .Select(a => a.Subject).FirstOrDefaultAsync();
-                return subject;
             }
         }
 

@@ -18,7 +18,7 @@ namespace SelteRia.Business
 
             // The property names here become the output field names; note that City is exposed as
             // Suburb.
-            var result = rv.Select(t => new
+            return rv.Select(t => new
             {
                 Title = t.Title,
                 First_Name = t.FirstName,
@@ -40,7 +40,6 @@ namespace SelteRia.Business
                 Sparefield3 = t.SpareField3,
                 EmergencyTeacherID = t.Id
             });
-            return result;
         }
 
         public static IQueryable GetRoomAvailabilityReasons(int schoolId, int calendarId, TDSContext db)
@@ -51,13 +50,12 @@ namespace SelteRia.Business
                    where r.SchoolID == schoolId && r.CalendarID == calendarId && r.RecycledOn == null
                    select r;
 
-            var result = rv.Select(r => new
+            return rv.Select(r => new
             {
                 Code = r.Code,
                 Name = r.Name,
                 RoomAvailabilityID = r.Id
             });
-            return result;
         }
 
         public static IQueryable GetTeacherAbsenceReasons(int schoolId, int calendarId, TDSContext db)
@@ -66,14 +64,13 @@ namespace SelteRia.Business
                    where r.SchoolID == schoolId && r.CalendarID == calendarId && r.RecycledOn == null
                    select r;
 
-            var result = rv.Select(r => new
+            return rv.Select(r => new
             {
                 Code = r.Code,
                 Name = r.Name,
                 Counted = r.Counted,
                 TeacherAbsenceReasonID = r.Id
             });
-            return result;
         }
 
         public static IQueryable GetRoomDetails(int schoolId, int archiveId, TDSContext db)
@@ -89,7 +86,7 @@ namespace SelteRia.Business
 
             // No ordering is applied, so row order is not guaranteed; Number carries the stored
             // room Order.
-            var result = rv.Select(x => new
+            return rv.Select(x => new
             {
                 Number = x.r.Order,
                 Name = x.r.Name,
@@ -98,7 +95,6 @@ namespace SelteRia.Business
                 Notes = x.r.Notes,
                 SiteNo = x.r.SiteNo
             });
-            return result;
         }
     }
 }

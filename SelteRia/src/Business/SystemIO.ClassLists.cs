@@ -15,7 +15,7 @@ namespace SelteRia.Business
         /// </summary>
         public static IQueryable GetYearLevelDetails(int schoolId, int archiveId, TDSContext db)
         {
-            var query = from y in db.Archive_YearLevels
+            return from y in db.Archive_YearLevels
                         join t in db.Archive_TDs on y.Archive_TDID equals t.ID
                         where t.SchoolID == schoolId
                         && t.ID == archiveId
@@ -24,7 +24,6 @@ namespace SelteRia.Business
                             Year_Level_Name = y.Code,
                             Year_Level_Code = y.Code
                         };
-            return query;
         } 
         #endregion
 
@@ -32,7 +31,7 @@ namespace SelteRia.Business
         public static IQueryable GetClassListCycle(int schoolId, int archiveId, TDSContext db)
         {
             // Rows are ordered by class ID, while the No column carries the class's Order value.
-            var query = from l in db.Archive_StudentLessons.Where(l => l.Archive_TD.SchoolID == schoolId && l.Archive_TDID == archiveId).OrderBy(l => l.Class.ID)
+            return from l in db.Archive_StudentLessons.Where(l => l.Archive_TD.SchoolID == schoolId && l.Archive_TDID == archiveId).OrderBy(l => l.Class.ID)
                         select new
                         {
                             No = l.Class.Order,
@@ -41,7 +40,6 @@ namespace SelteRia.Business
                             Student_Code = l.Student.Code,
                             Student_Guid = AddCurlyBraces(Convert.ToString(l.Student.StudentKey))
                         };
-            return query;
         }
         #endregion
         #region Getting Phone Numbers for Person
@@ -49,7 +47,7 @@ namespace SelteRia.Business
         {
             // Task.FromResult only wraps a query that is already built. The database is hit when
             // the result is enumerated, not when it is awaited.
-            var query = await Task.FromResult(from cl in db.DO_CalendarDays.Where(cl => cl.CalendarID == calendarId && cl.Archive_TDID == archiveId && cl.Date.Date == date.Date)
+            return await Task.FromResult(from cl in db.DO_CalendarDays.Where(cl => cl.CalendarID == calendarId && cl.Archive_TDID == archiveId && cl.Date.Date == date.Date)
                                               join l in db.Archive_StudentLessons on cl.Archive_TDID equals l.Archive_TDID
                                               orderby l.Class.ID
                                               select new
@@ -62,8 +60,6 @@ namespace SelteRia.Business
                                                   Student_Key = l.Student.StudentKey
                                               }
                               );
-
-            return query;
         }
 
         static IQueryable<PersonPhone> GetPhoneNums(int schoolId, TDSContext db, int numType)

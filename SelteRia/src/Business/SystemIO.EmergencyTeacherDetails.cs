@@ -16,7 +16,7 @@ namespace SelteRia.Business
         /// </summary>
         public static IQueryable GetYearLevelDetails (int archiveId, TDSContext db)
         {
-            var query = from y in db.Archive_YearLevels
+            return from y in db.Archive_YearLevels
                         join a in db.Archive_TDs
                         on y.Archive_TDID equals a.ID
                         where a.ID.Equals(archiveId)
@@ -28,8 +28,6 @@ namespace SelteRia.Business
                             Year_Level_Name = y.Code,
                             Year_Level_Code = y.Code
                         };
-
-            return query;
         }
 
         /// <summary>
@@ -38,7 +36,7 @@ namespace SelteRia.Business
         /// </summary>
         public static IQueryable GetCancelReasons (int schoolId, int? calendarId, TDSContext db)
         {
-            var query = from x in db.DO_CancellationReasons
+            return from x in db.DO_CancellationReasons
                         where x.SchoolID == schoolId
                         && x.CalendarID == calendarId
                         && x.RecycledOn == null
@@ -48,8 +46,6 @@ namespace SelteRia.Business
                             Name = x.Name,
                             CancelReasonID = x.Id
                         };
-
-            return query;
         }
 
         /// <summary>
@@ -60,7 +56,7 @@ namespace SelteRia.Business
         {
             var q = GetEmergencyTeacherData(schoolId, calendarId, db);
 
-            var query = from t in q
+            return from t in q
                         select new
                         {
                             No = t.Number,
@@ -85,8 +81,6 @@ namespace SelteRia.Business
                             SpareField3 = t.SpareField3,
                             EmergencyTeachId = t.Id
                         };
-
-            return query;
            
         }
 
@@ -98,7 +92,7 @@ namespace SelteRia.Business
         {
             var q = GetEmergencyTeacherData(schoolId, calendarId, db);
 
-            var query = from t in q
+            return from t in q
                         select new
                         {
                             No = t.Number,
@@ -123,8 +117,6 @@ namespace SelteRia.Business
                             SpareField3 = t.SpareField3,
                             EmergencyTeachId = t.Id
                         };
-
-            return query;
            
         }
     }

@@ -14,7 +14,7 @@ namespace SelteRia.Business
         /// </summary>
         public static IQueryable GetTimetableDaysDetails(int archiveId, TDSContext db)
         {
-            var timetableDays_Detail = from s in db.Archive_Days
+            return from s in db.Archive_Days
                                        join a in db.Archive_TDs
                                        on s.Archive_TDID equals a.ID
                                        where a.ID.Equals(archiveId)
@@ -24,7 +24,6 @@ namespace SelteRia.Business
                                            Name = s.Name,
                                            Code = s.Code
                                        };
-            return timetableDays_Detail;
         }
 
         public static XmlDailyOrganiserDayData GetTimetableDays(int archiveId, TDSContext db)
@@ -55,7 +54,7 @@ namespace SelteRia.Business
         /// </summary>
         public static IQueryable GetYardDutyAreasDetails(int archiveId, TDSContext db)
         {
-            var yardDutyAreasDetail = from s in db.Archive_YardDutyAreas
+            return from s in db.Archive_YardDutyAreas
                                       join a in db.Archive_TDs
                                       on s.Archive_TDID equals a.ID
                                       where a.ID.Equals(archiveId)
@@ -65,7 +64,6 @@ namespace SelteRia.Business
                                           Area_Name = s.Name,
                                           Area_Code = s.Code
                                       };
-            return yardDutyAreasDetail;
         }
     }
 }

@@ -33,7 +33,7 @@ namespace SelteRia.Business
                        select new { a, c };
             // The period join only filters out rows whose period id is missing from the archive;
             // no period field is used in the output, and Order comes from the timeframe.
-            var v8n = from a in v7nc
+            return from a in v7nc
                       join d in baseData.Periods on a.c.PeriodId equals d.ID
                       select new
                       {
@@ -43,8 +43,6 @@ namespace SelteRia.Business
                           ClassCode = a.a.b.ClassCode,
                           RoomCode = a.a.b.RoomCode
                       };
-
-            return v8n;
         }
         /// <summary>
         /// Returns rows in the V8N cancelled yard duty layout. The date parameter is not used;
@@ -67,7 +65,7 @@ namespace SelteRia.Business
                        select new { a, c };
             // Unlike lesson cancellations, Order here is the period's own order rather than the
             // timeframe order.
-            var v8n = from a in v7nc
+            return from a in v7nc
                       join d in baseData.Periods on a.c.PeriodID equals d.ID
                       select new
                       {
@@ -77,8 +75,6 @@ namespace SelteRia.Business
                           Precedes = a.c.Precedes,
                           SessionNo = a.c.SessionNo
                       };
-
-            return v8n;
         }
 
         private static IEnumerable GetV8NCorsDet(BaseArchiveData baseData)
@@ -135,7 +131,7 @@ namespace SelteRia.Business
                      join b in emTeachList on a.a.b.ReplacementTeacherCode equals b.Code
                      select new { a, c = b };
 
-            var v8 = from a in v7
+            return from a in v7
                      join d in baseData.Periods on a.a.c.PeriodId equals d.ID
                      join e in baseData.Days on d.DayID equals e.ID
                      select new
@@ -149,7 +145,6 @@ namespace SelteRia.Business
                          RClass = a.a.c.RollClass.Code,
                          Cors = a.a.c.ClassCode
                      };
-            return v8;
         }
     }
 }

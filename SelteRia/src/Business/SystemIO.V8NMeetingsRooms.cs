@@ -24,7 +24,7 @@ namespace SelteRia.Business
 		private static System.Collections.IEnumerable GetV8NMeeting(DateTime date, BaseArchiveData baseData, BaseTeacherArchiveData baseTcData, IEnumerable<SelteRia.Model.Daily.TeacherDetail> teacherList)
 		{
 			// No ordering is applied, so rows come out in join order.
-			var v8nMeeting = from a in baseData.Meetings
+			return from a in baseData.Meetings
 							 join b in baseTcData.TeacherMeetings on a.ID equals b.MeetingID
 							 join c in baseData.MeetingAllocations on a.ID equals c.MeetingID
 							join d in baseData.Periods on c.PeriodID equals d.ID
@@ -38,14 +38,13 @@ namespace SelteRia.Business
 								PeriodOrder = d.Order,
 								Duration = a.Load * 10
 					};
-			return v8nMeeting;
 		}
 
 		private static System.Collections.IEnumerable GetV8NParamTT(BaseArchiveData baseData)
 		{
 			// Rows are sorted by day order and then by period order, giving one row per slot of
 			// the grid.
-			var v8nParamTT = from a in baseData.Days
+			return from a in baseData.Days
 				join b in baseData.Periods on a.ID equals b.DayID
 				orderby a.Order, b.Order
 				select new
@@ -54,12 +53,11 @@ namespace SelteRia.Business
 					PeriodName = b.Name,
 					PeriodCode = b.Code
 				};
-			return v8nParamTT;
 		}
 
 		private static System.Collections.IEnumerable GetV8NPupils(IEnumerable<TDS_StudentsArchive> studentList)
 		{
-			var v8nPupils = from a in studentList
+			return from a in studentList
 							orderby a.Order
 							select new
 							{
@@ -77,33 +75,28 @@ namespace SelteRia.Business
 								GivenNames = a.FirstName,
 								PreferredName = a.MiddleName
 							};
-
-			return v8nPupils;
 		}
 
 		private static System.Collections.IEnumerable GetV8NRClassCF(BaseArchiveData baseData)
 		{
-			var v8nRClassCF = from a in baseData.RollClasses
+			return from a in baseData.RollClasses
 							orderby a.Order
 							select new
 							{
 								Code = a.Code,
 								Name = a.Name,
 							};
-			return v8nRClassCF;
 		}
 
 		private static System.Collections.IEnumerable GetV8NRoomCF(BaseArchiveData baseData)
 		{
-			var v8nRoomCF = from a in baseData.Rooms
+			return from a in baseData.Rooms
 						   orderby a.Order
 						   select new
 						   {
 							   Code = a.Code,
 							   Names = a.Name,
 						   };
-
-			return v8nRoomCF;
 		}
 
 		private static System.Collections.IEnumerable GetV8NRoomCh(IEnumerable<TimeframeArchive> timeframes, BaseArchiveData baseData, BaseRoomDOData roomDOFData, IEnumerable<TimetableData> timetables)
@@ -112,7 +105,7 @@ namespace SelteRia.Business
 			// still kept, and its teacher, roll class and class codes become empty strings. The
 			// later joins to timeframes and periods are inner, so a replacement whose timeframe
 			// order or period is not found is dropped.
-			var v8nRoomCF = (from a in roomDOFData.RoomAvailabilities
+			return (from a in roomDOFData.RoomAvailabilities
 							 join b in roomDOFData.RoomReplacements on a.ID equals b.RoomAvailabilityID
 							 select new
 							 {
@@ -139,8 +132,6 @@ namespace SelteRia.Business
 								RClassCode = e3.e.c2?.RollClass?.Code ?? "",
 								LearnSubjectCode = e3.e.c2?.ClassCode ?? ""
 							 });
-
-			return v8nRoomCF;
 		}
 
 

@@ -67,7 +67,7 @@ namespace SelteRia.Business
             // Teacher, emergency teacher, timetable and activity joins are left joins, so missing
             // matches keep the row. The timeframe, session, period and day joins are inner joins,
             // so an absence outside a yard duty timeframe produces no row.
-            var final = (from a in distinctReplacements
+            return (from a in distinctReplacements
                         join c in teachrList on a.Replacememt.ReplacementTeacherCode equals c.Code into c_gp
                         from c in c_gp.DefaultIfEmpty()
                         join d in emTeacher on a.Replacememt.ReplacementTeacherCode equals d.Code into d_gp
@@ -108,7 +108,6 @@ namespace SelteRia.Business
                         select new { date, dayNo, dayCode, sesNo, sesCode, YDCode, YDPrecedes, yardDutySessionNo, absentTeacherCode, replTeacherCode, emw, qw, mw, notes, activityCode, yardDutyAreaCode }).
                         Distinct().
                         AsQueryable();
-            return final;
 
         }
     }

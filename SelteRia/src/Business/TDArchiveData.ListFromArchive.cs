@@ -293,9 +293,8 @@ public partial class TDArchiveData
             // against Day.Code depends on the thread culture; under en-US, 2024-03-04 gives "Mon".
             // Only the archive's CalendarId is used here, so the count covers live timetable rows
             // for that calendar and weekday, not rows captured in the archive.
-            var count = await db.TeacherTimetable.Where(x => x.CalendarId == archive.CalendarId && x.Day.Code == date.ToString("ddd"))
+            return await db.TeacherTimetable.Where(x => x.CalendarId == archive.CalendarId && x.Day.Code == date.ToString("ddd"))
                 .CountAsync();
-            return count;
         }
         else
         {
@@ -311,11 +310,10 @@ public partial class TDArchiveData
     /// </summary>
     public async Task<TimeframeArchive> GetTimeframeDetailsAsync(int itemId, int userId) {
         using var db = new TDSContext();
-        var dbResult = await db.Archive_Timeframe
+        return await db.Archive_Timeframe
             .Where(x => x.Id == itemId)
             .ProjectTo<TimeframeArchive>(StaticMapper.Mapper.ConfigurationProvider)
             .FirstOrDefaultAsync();
-        return dbResult;
     }
 
 
@@ -414,14 +412,13 @@ public partial class TDArchiveData
             // date and userId are not used; the match is on yard-duty period, teacher, timeframe
             // order number and day id only. Returns null when the teacher code is unknown or no
             // entry matches.
-            var dbResult = await db.TeacherTimetable.Where(x => x.Timeframe.Period.IsYardDuty == true
+            return await db.TeacherTimetable.Where(x => x.Timeframe.Period.IsYardDuty == true
                     && x.TeacherId == teacherId.Id
                     && x.Timeframe.OrderNo == timeframeOrderNo
                     && x.Timeframe.Day.Id == dayId
                     )
                     .ProjectTo<TeacherYardDuty>(StaticMapper.Mapper.ConfigurationProvider)
                     .FirstOrDefaultAsync();
-            return dbResult;
         }
             else
             return null;

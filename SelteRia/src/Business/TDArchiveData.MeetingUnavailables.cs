@@ -23,14 +23,13 @@ namespace SelteRia.Business
             // This is an inner join, so unavailables whose meeting is not in Archive_Meetings are
             // not counted. It uses the same join and filter as the paged overload, so the count
             // matches the total that can be paged through.
-            var resultsList = context.Archive_MeetingUnavailables
+            return context.Archive_MeetingUnavailables
                 .Join(context.Archive_Meetings, p => p.MeetingID, q => q.ID, (p, q) => new { p, q })
                 .Where(q => q.q.Archive_TDID.Equals(tdArchiveId))
                 .OrderBy(p => p.p.MeetingID)
                 .ThenBy(p => p.p.PeriodID)
                 .Select(p => p.p)
                 .Count();
-            return resultsList;
         }
 
         /// <summary>

@@ -103,7 +103,7 @@ namespace SelteRia.Business
                     assignedTeam.Add(duty);
                 }
 
-                var yardDutySession = new IOMapping.TeacherYardDuty()
+                return new IOMapping.TeacherYardDuty()
                 {
                     TeacherName = teacher.Name,
                     ArchiveStart = yardDuty.ArchiveDateStart,
@@ -123,8 +123,6 @@ namespace SelteRia.Business
                     },
                     AssignedTeam = assignedTeam.ToArray()
                 };
-
-                return yardDutySession;
             }
         }
         /// <summary>

@@ -58,14 +58,13 @@ namespace SelteRia.Business
             // The using declaration disposes the auth context when the method returns, after the
             // query has been materialised.
             using var auth = await AuthContext.GetContext();
-            var returnValue = await auth.Users
+            return await auth.Users
                 .Include(a => a.AdminUser)
                 .Include(a => a.SupportUser)
                 .Include(a => a.Schools)
                 .Where(a => userIds.Contains((int)a.UserID))
                 .Select(UserDigest.Projection)
                 .ToArrayAsync();
-            return returnValue;
         }
 
         public static async Task<IEnumerable<UserDigest>> ListBySchool(int schoolId, string? userGroup, int requestorId)

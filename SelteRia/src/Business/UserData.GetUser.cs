@@ -91,11 +91,9 @@ namespace SelteRia.Business
                                          ;
 
 
-                var ret = authUser.Select(a => new Model.User.UserProjectType() { Auth = a, User = null })
+                return authUser.Select(a => new Model.User.UserProjectType() { Auth = a, User = null })
                                        .AsQueryable()
                                        .Select(Model.User.Cutdown).FirstOrDefault();
-
-                return ret;
             }
         }
 

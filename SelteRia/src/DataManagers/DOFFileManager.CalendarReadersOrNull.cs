@@ -77,13 +77,11 @@ namespace SelteRia.DataManagers
 			{
 				using var context = new TDSContext(TDSContext.ConnectionType.Primary, false);
 
-				var dataItems = await context.DO_CalendarActivityRollClasses.Join(context.DO_CalendarActivities,
+				return await context.DO_CalendarActivityRollClasses.Join(context.DO_CalendarActivities,
 						p => p.CalendarActivityID,
 						q => q.Id,
 						(p, q) => new { p, q }
 					).Where(h__TransparentIdentifier0 => h__TransparentIdentifier0.q.CalendarID.Equals(calendarId)).Select(h__TransparentIdentifier0 => h__TransparentIdentifier0.p).ToArrayAsync();
-
-				return dataItems;
 			}
 			catch
 			{
@@ -98,9 +96,7 @@ namespace SelteRia.DataManagers
 				using var context = new TDSContext(TDSContext.ConnectionType.Primary, false);
 
 				// Only non-yard-duty activities count here; rows come sorted by StudentKey.
-				var dataItems = await context.DO_CalendarActivityStudents.Include(p => p.CalendarActivity).Where(p => p.CalendarActivity.CalendarID == calendarId && p.CalendarActivity.IsYardDuty == false).OrderBy(p => p.StudentKey).ToArrayAsync();
-
-				return dataItems;
+				return await context.DO_CalendarActivityStudents.Include(p => p.CalendarActivity).Where(p => p.CalendarActivity.CalendarID == calendarId && p.CalendarActivity.IsYardDuty == false).OrderBy(p => p.StudentKey).ToArrayAsync();
 			}
 			catch
 			{
@@ -114,13 +110,11 @@ namespace SelteRia.DataManagers
 			{
 				using var context = new TDSContext(TDSContext.ConnectionType.Primary, false);
 
-				var dataItems = await context.DO_CalendarActivityRooms.Join(context.DO_CalendarActivities,
+				return await context.DO_CalendarActivityRooms.Join(context.DO_CalendarActivities,
 						p => p.CalendarActivityID,
 						q => q.Id,
 						(p, q) => new { p, q }
 					).Where(h__TransparentIdentifier0 => h__TransparentIdentifier0.q.CalendarID.Equals(calendarId)).Select(h__TransparentIdentifier0 => h__TransparentIdentifier0.p).ToArrayAsync();
-
-				return dataItems;
 			}
 			catch
 			{
@@ -159,9 +153,7 @@ namespace SelteRia.DataManagers
 				using var context = new TDSContext(TDSContext.ConnectionType.Primary, false);
 
 				// Only non-yard-duty activities count here; rows come sorted by TeacherKey.
-				var dataItems = await context.DO_CalendarActivityTeachers.Include(p => p.CalendarActivity).Where(p => p.CalendarActivity.CalendarID == calendarId && p.CalendarActivity.IsYardDuty == false).OrderBy(p => p.TeacherKey).ToArrayAsync();
-
-				return dataItems;
+				return await context.DO_CalendarActivityTeachers.Include(p => p.CalendarActivity).Where(p => p.CalendarActivity.CalendarID == calendarId && p.CalendarActivity.IsYardDuty == false).OrderBy(p => p.TeacherKey).ToArrayAsync();
 			}
 			catch
 			{
@@ -179,9 +171,7 @@ namespace SelteRia.DataManagers
 
 				// Each of the three teacher links is loaded along with that teacher's
 				// CalendarAssessments, filtered by the isYardDuty flag.
-				var dataItems = await context.DO_EmergencyTeacherAvailabilities.Where(p => p.CalendarID == calendarId && p.IsYardDuty == isYardDuty).Include(p => p.ABPsyTeacher).ThenInclude(p => p.CalendarAssessments).Include(p => p.IA1Teacher).ThenInclude(p => p.CalendarAssessments).Include(p => p.IA2Teacher).ThenInclude(p => p.CalendarAssessments).ToArrayAsync();
-
-				return dataItems;
+				return await context.DO_EmergencyTeacherAvailabilities.Where(p => p.CalendarID == calendarId && p.IsYardDuty == isYardDuty).Include(p => p.ABPsyTeacher).ThenInclude(p => p.CalendarAssessments).Include(p => p.IA1Teacher).ThenInclude(p => p.CalendarAssessments).Include(p => p.IA2Teacher).ThenInclude(p => p.CalendarAssessments).ToArrayAsync();
 			}
 			catch
 			{
@@ -197,9 +187,7 @@ namespace SelteRia.DataManagers
 
 				// FromSqlInterpolated sends calendarId as a parameter of the stored procedure, not
 				// as text in the SQL; the rows are then mapped to TDS_Teacher with AutoMapper.
-				var dataItems = Mapping.Mapper.Map<TeacherDataSet[], TDS_Teacher[]>(await context.Set<TeacherDataSet>().FromSqlInterpolated($"spGetTeacherAssignmentReview {calendarId}").ToArrayAsync());
-
-				return dataItems;
+				return Mapping.Mapper.Map<TeacherDataSet[], TDS_Teacher[]>(await context.Set<TeacherDataSet>().FromSqlInterpolated($"spGetTeacherAssignmentReview {calendarId}").ToArrayAsync());
 			}
 			catch
 			{
@@ -214,9 +202,7 @@ namespace SelteRia.DataManagers
 				using var context = new TDSContext(TDSContext.ConnectionType.Primary, false);
 
 				// The stored procedure rows are returned as RoomEdit with no mapping step.
-				var dataItems = await context.Set<RoomEdit>().FromSqlInterpolated($"spGetRoomAssignments {calendarId}").ToArrayAsync();
-
-				return dataItems;
+				return await context.Set<RoomEdit>().FromSqlInterpolated($"spGetRoomAssignments {calendarId}").ToArrayAsync();
 			}
 			catch
 			{

@@ -200,9 +200,7 @@ namespace SelteRia.DataManagers
     {
       using (var context = new TDSContext(TDSContext.ConnectionType.Primary))
       {
-        var teachers = await context.Teachers.ToArrayAsync();
-
-        return teachers;
+        return await context.Teachers.ToArrayAsync();
       }
     }
   }

@@ -146,7 +146,7 @@ namespace SelteRia.DataManagers
         /// </summary>
         protected async Task<Dictionary<Guid, int>> ProcessImportTeachersArchive(IEnumerable<TDS_Teacher> importTeachers, int tdArchiveId)
         {
-            var teacherIdLookup = await TDArchiveData.AddArchiveTeachers(
+            return await TDArchiveData.AddArchiveTeachers(
                 importTeachers,
                 base.DataContainer.SchoolID,
                 null,
@@ -154,8 +154,6 @@ namespace SelteRia.DataManagers
                 false,
                 this.UserContext,
                 tdArchiveId);
-
-            return teacherIdLookup;
         }
         #endregion
     }

@@ -161,12 +161,10 @@ namespace SelteRia.DataManagers
 
 		protected override async Task<SOF> NewDataContainer()
 		{
-			var result = new SelteRia.Model.SOF
+			return new SelteRia.Model.SOF
 			{
 				IsNew = true,
 			};
-
-			return result;
 		}
 
 		/// <summary>

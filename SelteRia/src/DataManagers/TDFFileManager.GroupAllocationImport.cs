@@ -144,11 +144,9 @@ namespace SelteRia.DataManagers
         /// </summary>
         private IEnumerable<TT_RollClassGroupAllocation> Import_GetRollClassGroupBlockingAllocations(TT_File file, TDSContext db)
         {
-            var existingData = db.TT_RollClassGroupAllocations
+            return db.TT_RollClassGroupAllocations
                 .Where(a => a.TT_FileID == file.ID && a.Blocking == true)
                 .ToArray();
-
-            return existingData;
         }
     }
 }

@@ -98,8 +98,7 @@ namespace SelteRia.DynamicQuery
 		/// </summary>
 		public bool Matches(T row)
 		{
-			var matches = Del(row);
-			return matches;
+			return Del(row);
 		}
 		#endregion
 

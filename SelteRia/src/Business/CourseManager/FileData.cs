@@ -854,9 +854,7 @@ public partial class FileData
 
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
         {
-            var test = await db.StoredProcedures.CM_GetFileChanges(fileId, startDate, endDate, studentCode);
-
-            return test;
+            return await db.StoredProcedures.CM_GetFileChanges(fileId, startDate, endDate, studentCode);
         }
     }
 

@@ -364,8 +364,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             using (TDSContext db = new TDSContext())
             {
-                var data = MapperFactory.CreateInstance<IEnumerable<DO_GetLessonDigestResult>, IEnumerable<LessonDigest>>(await db.StoredProcedures.DO_GetLessonDigest(calendarId, date));
-                return data;
+                return MapperFactory.CreateInstance<IEnumerable<DO_GetLessonDigestResult>, IEnumerable<LessonDigest>>(await db.StoredProcedures.DO_GetLessonDigest(calendarId, date));
             }
         }
 
@@ -399,9 +398,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             using (TDSContext db = new TDSContext())
             {
-                var data = MapperFactory.CreateInstance<IEnumerable<DO_GetLessonDigestCycleResult>, IEnumerable<LessonDigestCycle>>(await db.StoredProcedures.DO_GetLessonDigestCycle(calendarId, date));
-
-                return data;
+                return MapperFactory.CreateInstance<IEnumerable<DO_GetLessonDigestCycleResult>, IEnumerable<LessonDigestCycle>>(await db.StoredProcedures.DO_GetLessonDigestCycle(calendarId, date));
             }
         }
 

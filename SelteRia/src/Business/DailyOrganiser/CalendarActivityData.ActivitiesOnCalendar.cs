@@ -21,12 +21,10 @@ namespace SelteRia.Business.DailyOrganiser
 
             using (var db = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary))
             {
-                var results = await (from a in db.DO_CalendarActivities
+                return await (from a in db.DO_CalendarActivities
                                      join c in db.DO_Calendars on a.CalendarID equals c.Id
                                      where c.Id.Equals(calendarId) && a.ActivityType.Equals(type)
                                      select new CalendarActivity(a)).ToArrayAsync();
-
-                return results;
             }
         }
         ///<summary> Saves all the modifed calendar activities. 

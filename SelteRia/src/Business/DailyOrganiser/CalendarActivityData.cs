@@ -136,8 +136,7 @@ namespace SelteRia.Business.DailyOrganiser
                 RecycledBy = null,
             };
             // Nothing is written to the database here.
-            var result = new CalendarActivity(data);
-            return result;
+            return new CalendarActivity(data);
         }
         /// <summary>
         /// Keeps the Order of each activity type continuous per calendar. The keys are activity

@@ -101,8 +101,7 @@ namespace SelteRia.Business.DailyOrganiser
             await DataAccessSecurity.CheckCalendarAccessAll(calendarIds, null, requestorId);
             // The range is inclusive at both ends, by date only. A start of Monday 10:00 and an
             // end of Wednesday 08:00 covers all of Monday to Wednesday.
-            var temp = await (from p in db.DO_CalendarActivityTeachers where (calendarIds.Contains(p.CalendarActivityDay.CalendarActivity.CalendarID) && p.CalendarActivityDay.Date.Date >= startDate.Date && p.CalendarActivityDay.Date.Date <= endDate.Date) orderby p.TeacherCode select new CalendarActivityTeacher(p)).ToArrayAsync();
-            return temp;
+            return await (from p in db.DO_CalendarActivityTeachers where (calendarIds.Contains(p.CalendarActivityDay.CalendarActivity.CalendarID) && p.CalendarActivityDay.Date.Date >= startDate.Date && p.CalendarActivityDay.Date.Date <= endDate.Date) orderby p.TeacherCode select new CalendarActivityTeacher(p)).ToArrayAsync();
         }
         public async static Task<CalendarActivityTeacher> GetCalendarActivityTeacher(int itemId, int requestorId)
         {

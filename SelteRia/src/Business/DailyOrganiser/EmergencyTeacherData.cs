@@ -121,7 +121,7 @@ namespace SelteRia.Business.DailyOrganiser
         {
             // Returns an unsaved template with id 0, so it is accepted by the add methods. The
             // name argument is not used.
-            var item = new EmergencyTeacher(new DO_EmergencyTeacher
+            return new EmergencyTeacher(new DO_EmergencyTeacher
             {
                 Id = 0,
                 SchoolID = 0,
@@ -136,8 +136,6 @@ namespace SelteRia.Business.DailyOrganiser
                 RecycledBy = null,
                 RecycledOn = null
             });
-
-            return item;
         }
 
         public static async Task<EmergencyTeacher?> AddEmergencyTeacher(EmergencyTeacher item, int schoolId, int calendarId, int requestorId)

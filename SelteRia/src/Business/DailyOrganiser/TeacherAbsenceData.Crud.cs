@@ -194,8 +194,7 @@ namespace SelteRia.Business.DailyOrganiser
                 RecycledOn = null,
                 RecycledBy = null
             };
-            var TeacherAbsence = new TeacherAbsence(item);
-			return TeacherAbsence;
+            return new TeacherAbsence(item);
 		}
 
 		/// <summary>

@@ -24,7 +24,7 @@ namespace SelteRia.Business.DailyOrganiser
             IEnumerable<CalendarActivityStudent> students = linkStudents ?? new CalendarActivityStudent[0];
             // Only archived students whose Code appears among the linked student codes are kept,
             // in ascending Order. Linked codes with no archived record are dropped without notice.
-            var filteredStudents = allStudents
+            return allStudents
                 .Where(p => students.Select(a => a.StudentCode).Contains(p.Code))
                 .OrderBy(p => p.Order)
                 .Select(p => new TeacherChangeStudentDetails
@@ -49,7 +49,6 @@ namespace SelteRia.Business.DailyOrganiser
                 })
                 .Distinct()
                 .ToList();
-            return filteredStudents;
         }
         private static string GetLoad(bool isYardDuty, int timeframeNo, IEnumerable<TDS_YardDutySessionsArchive> yardSessions, IEnumerable<TDS_YardDutiesArchive> teacherYardDuties, IEnumerable<TimeframeArchive> periods)
         {

@@ -85,11 +85,9 @@ public partial class TeacherReplacementData
 
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
         {
-            var items = await db.DO_TeacherReplacements.Include(a => a.TeacherAbsence)
+            return await db.DO_TeacherReplacements.Include(a => a.TeacherAbsence)
                 .Where(a => calendarIds.Contains(a.TeacherAbsence.CalendarID))
                 .Select(a => new TeacherReplacement(a)).ToArrayAsync();
-
-            return items;
         }
     }
 
@@ -167,11 +165,9 @@ public partial class TeacherReplacementData
 
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
-            var items = await db.DO_TeacherReplacements.Include(a => a.TeacherAbsence)
+            return await db.DO_TeacherReplacements.Include(a => a.TeacherAbsence)
                 .Where(a => calendarIds.Contains(a.TeacherAbsence.CalendarID) && a.TeacherAbsence.Date == date)
                 .Select(a => new TeacherReplacement(a)).ToArrayAsync();
-
-            return items;
         }
     }
 
@@ -189,11 +185,9 @@ public partial class TeacherReplacementData
 
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
-            var items = await db.DO_TeacherReplacements.Include(a => a.TeacherAbsence)
+            return await db.DO_TeacherReplacements.Include(a => a.TeacherAbsence)
                 .Where(a => calendarIds.Contains(a.TeacherAbsence.CalendarID) && a.TeacherAbsence.Date >= startDate && a.TeacherAbsence.Date <= endDate)
                 .Select(a => new TeacherReplacement(a)).ToArrayAsync();
-
-            return items;
         }
     }
 

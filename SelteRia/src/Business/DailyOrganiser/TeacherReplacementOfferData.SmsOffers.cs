@@ -29,13 +29,11 @@ namespace SelteRia.Business.DailyOrganiser
 
             // Withdrawn offers are excluded but completed ones are kept. Absences are matched on
             // the date part only.
-            var replacements = await db.DO_TeacherReplacementOffers
+            return await db.DO_TeacherReplacementOffers
                 .Include(o => o.OfferedTeachers)
                 .Where(o => !o.Withdrawn && db.DO_TeacherAbsences.Any(a => a.CalendarID == calendarId && a.Date.Date == date.Date
                     && a.DO_TeacherReplacements.Any(r => r.Id == o.TeacherReplacementID)))
                 .ToArrayAsync();
-
-            return replacements;
         }
 
         /// <summary>
@@ -345,12 +343,10 @@ namespace SelteRia.Business.DailyOrganiser
                 Password = authToken
             };
 
-            var response = await smsApi.SmsSend(new ZenvaFen.ClickSend.MessageCollection()
+            return await smsApi.SmsSend(new ZenvaFen.ClickSend.MessageCollection()
             {
                 Messages = new List<ZenvaFen.ClickSend.Message>(messages)
             });
-
-            return response;
         }
 
     }

@@ -27,8 +27,7 @@ namespace SelteRia.Business.DailyOrganiser
             // The indexer throws KeyNotFoundException when the date has no calendar day or no
             // matching archive day; the lookup also needs the time part of the date to match the
             // stored Date exactly.
-            var dayMapping = dates[date];
-            return dayMapping;
+            return dates[date];
         }
 
         /// <summary>

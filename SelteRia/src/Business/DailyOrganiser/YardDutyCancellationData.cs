@@ -105,13 +105,11 @@ namespace SelteRia.Business.DailyOrganiser
 
             using TDSContext db = new(TDSContext.ConnectionType.Archive);
 
-            var yds = await db.DO_YardDutyCancellations
+            return await db.DO_YardDutyCancellations
                 .Where(p => p.TeacherCode != null &&
                        db.DO_TeacherDetails.Any(t => t.CalendarID == p.CalendarID && t.Teacher.Code == p.TeacherCode && teacherIds.Contains(t.TeacherID)))
                 .Select(p => new YardDutyCancellation(p))
                 .ToArrayAsync();
-
-            return yds;
 
         }
         public static async Task<IEnumerable<YardDutyCancellation>> GetYardDutyCancellation_ListForCalendar(int calendarId, DateTime date, int requestorId)

@@ -22,7 +22,7 @@ namespace SelteRia.Business.Staffing
             // Inner join, so links with no matching faculty row are dropped. The code is cut to 15
             // characters before every "&" is removed, so a 20-character "&ABC…" code yields 14
             // characters.
-            var val = await db.ST_Faculties
+            return await db.ST_Faculties
                             .Where(a => a.ST_FileID == fileId)
                             .Join(db.Faculties,
                                     a => a.FacultyID,
@@ -39,7 +39,6 @@ namespace SelteRia.Business.Staffing
                                 GroupName = (a.b.Name == null) ? "<<NO NAME>>" : a.b.Name
                             })
                             .ToArrayAsync();
-            return val;
         }
     }
 

@@ -224,7 +224,7 @@ namespace SelteRia.Business.Staffing
                         // First throws if a class points at a subject that is missing from the
                         // reloaded list.
                         var stSubject = existingSubjects.First(y => y.ID == x.SubjectID);
-                        var newTC = new TeacherClass
+                        return new TeacherClass
                         {
                             ClassID = x.ID,
                             Current = options.ImportAllocations,
@@ -233,7 +233,6 @@ namespace SelteRia.Business.Staffing
                             Subgrid = x.Subgrid,
                             AutoAllocated = false
                         };
-                        return newTC;
                     }));
                 }
                 await TeacherData.UpdateST_Teachers(schoolId, existingTeachers, requestorId);

@@ -56,13 +56,12 @@ namespace SelteRia.Business.Staffing
 
         public static async Task<IEnumerable> YearLevelList(int fileId, TDSContext db)
         {
-            var data = await (
+            return await (
                 from a in db.ST_YearLevels
                 where a.ST_FileID == fileId
                 orderby a.Order
                 select new { YearCode = a.Code }
             ).ToArrayAsync();
-            return data;
         }
     }
 }

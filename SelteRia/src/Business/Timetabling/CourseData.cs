@@ -161,11 +161,10 @@ namespace SelteRia.Business.Timetabling
 		public static TT_Course GetNewTT_Course(string code, int requestorId)
 		{
 			// The returned course has no ID, so it must go through AddTT_Course, not an update.
-			var result = new TT_Course(new DBData.Primary.Model.TT_Course(),
+			return new TT_Course(new DBData.Primary.Model.TT_Course(),
 										new TT_CourseInstance[0],
 										new TT_CourseTeacher[0],
 										new TT_CourseRoom[0]);
-			return result;
 		}
 
 		/// <summary>

@@ -69,8 +69,7 @@ namespace SelteRia.Business.Timetabling
         {
             // Only the name is set. The code, key and file are filled in later when the day is
             // added.
-            var result = new TT_Day(new DBData.Primary.Model.TT_Day() { Name = name });
-            return result;
+            return new TT_Day(new DBData.Primary.Model.TT_Day() { Name = name });
         }
 
         /// <summary>

@@ -69,8 +69,7 @@ namespace SelteRia.Business.Timetabling
         public static TT_Setting GetNewTT_Setting(string code, int requestorId)
         {
             // Returns a blank setting with no teachers; the code and requestor are not used.
-            var result = new TT_Setting(new DBData.Primary.Model.TT_Setting(), Array.Empty<long>());
-            return result;
+            return new TT_Setting(new DBData.Primary.Model.TT_Setting(), Array.Empty<long>());
         }
         #endregion
 

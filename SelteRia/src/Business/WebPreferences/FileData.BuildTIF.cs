@@ -564,8 +564,7 @@ namespace SelteRia.Business.WebPreferences
             // Buffered writes must be flushed before the file bytes are read.
             rw.FlushAll();
 
-            var blank = await reader.GetFileData();
-            return blank;
+            return await reader.GetFileData();
         }
     }
 }

@@ -156,15 +156,13 @@ namespace SelteRia.Business.WebPreferences
                 }
             }
 
-            var data = new
+            return new
             {
                 model = new
                 {
                     data = subjectData,
                 }
             };
-
-            return data;
         }
         /// <summary>
         /// For each student, in Code order, lists the subjects on their Completed receipt.
@@ -199,15 +197,13 @@ namespace SelteRia.Business.WebPreferences
                 studentsData.Add(studentData);
             }
 
-            var data = new
+            return new
             {
                 model = new
                 {
                     data = studentsData
                 }
             };
-
-            return data;
         }
         /// <summary>
         /// Subjects in Code order with their description; a null description becomes an empty
@@ -217,15 +213,13 @@ namespace SelteRia.Business.WebPreferences
         {
             var subjects = (await SubjectData.GetSubjectList(fileId, requestor, null)).OrderBy(s => s.Code);
 
-            var data = new
+            return new
             {
                 model = new
                 {
                     data = subjects.Select(sub => new { Display = $"{sub.Code} / {sub.Name}", Description = sub.Description ?? "" }).ToList()
                 }
             };
-
-            return data;
         }
         /// <summary>
         /// Per-student details for access guides, in Code order. Null text fields become empty
@@ -235,15 +229,13 @@ namespace SelteRia.Business.WebPreferences
         {
             var students = (await StudentData.GetWP_Student_List(fileId, true, requestor, filter)).OrderBy(s => s.Code);
 
-            var data = new
+            return new
             {
                 model = new
                 {
                     data = students.Select(student => new { Code = student.Code ?? "", Display = $"{student.FirstName} {student.LastName}", House = student.House ?? "", YearLevel = student.YearLevel ?? "", HomeGroup = student.HomeGroup ?? "", RollClass = student.RollClass ?? ""}).ToList()
                 }
             };
-
-            return data;
         }
         /// <summary>
         /// One row per student, built as an ExpandoObject so the contact columns can get numbered
@@ -285,15 +277,13 @@ namespace SelteRia.Business.WebPreferences
                 studentsData.Add(studentData);
             }
 
-            var data = new
+            return new
             {
                 model = new
                 {
                     data = studentsData.ToList()
                 }
             };
-
-            return data;
         }
 
         /// <summary>
@@ -364,7 +354,7 @@ namespace SelteRia.Business.WebPreferences
                 }
             }
 
-            var data = new
+            return new
             {
                 model = new
                 {
@@ -374,8 +364,6 @@ namespace SelteRia.Business.WebPreferences
                     unpreferenced,
                 }
             };
-
-            return data;
         }
 
         /// <summary>
@@ -457,15 +445,13 @@ namespace SelteRia.Business.WebPreferences
                 studentsData.Add(studentData);
             }
 
-            var data = new
+            return new
             {
                 model = new
                 {
                     data = studentsData
                 }
             };
-
-            return data;
         }
 
         /// <summary>
@@ -559,15 +545,13 @@ namespace SelteRia.Business.WebPreferences
                 studentsData.Add(studentData);
             }
 
-            var data = new
+            return new
             {
                 model = new
                 {
                     data = studentsData
                 }
             };
-
-            return data;
         }
 
         /// <summary>
@@ -677,15 +661,13 @@ namespace SelteRia.Business.WebPreferences
                 studentsData.Add(studentData);
             }
 
-            var data = new
+            return new
             {
                 model = new
                 {
                     data = studentsData
                 }
             };
-
-            return data;
         }
         /// <summary>
         /// A wide table with one row per student and one column per free-text question across all
@@ -770,7 +752,7 @@ namespace SelteRia.Business.WebPreferences
                 stream = null;
             }
 
-            var data = new
+            return new
             {
                 model = new
                 {
@@ -778,8 +760,6 @@ namespace SelteRia.Business.WebPreferences
                     cols = colsData
                 }
             };
-
-            return data;
         }
 
         /// <summary>
@@ -893,7 +873,7 @@ namespace SelteRia.Business.WebPreferences
                 studentsData.Add(studentData);
             }
 
-            var data = new
+            return new
             {
                 actions = new
                 {
@@ -906,8 +886,6 @@ namespace SelteRia.Business.WebPreferences
                     data = studentsData
                 }
             };
-
-            return data;
         }
 
         /// <summary>
@@ -1062,7 +1040,7 @@ namespace SelteRia.Business.WebPreferences
             }
 
 
-            var data = new
+            return new
             {
                 model = new
                 {
@@ -1070,7 +1048,6 @@ namespace SelteRia.Business.WebPreferences
                     data = subjectsData,
                 }
             };
-            return data;
         }
 
         /// <summary>
@@ -1254,7 +1231,7 @@ namespace SelteRia.Business.WebPreferences
                 subjectsData.Add(SubjectEntry(subject, $"{subject.Code} / {subject.Name}", prefData));
             }
 
-            var data = new
+            return new
             {
                 model = new
                 {
@@ -1262,8 +1239,6 @@ namespace SelteRia.Business.WebPreferences
                     data = subjectsData
                 }
             };
-
-            return data;
         }
 
         /// <summary>
@@ -1379,15 +1354,13 @@ namespace SelteRia.Business.WebPreferences
 
             }
 
-            var data = new
+            return new
             {
                 model = new
                 {
                     data = subjectsData
                 }
             };
-
-            return data;
         }
 
         /// <summary>
@@ -1460,14 +1433,13 @@ namespace SelteRia.Business.WebPreferences
                 studentsData.Add(studentData);
             }
 
-            var data = new
+            return new
             {
                 model = new
                 {
                     data = studentsData
                 }
             };
-            return data;
         }
     }
 }

@@ -84,12 +84,11 @@ namespace SelteRia.Business.WebPreferences
                     {
                         // Receipts are keyed by ID and date, so two receipts with the same
                         // CreatedOn stay separate and Take(1) keeps just one of them.
-                        var receipts = a
+                        return a
                        .GroupBy(c => new { c.WP_ReceiptID, c.CreatedOn })
                        .OrderByDescending(d => d.Key.CreatedOn)
                        .Take(1)
                        .SelectMany(e => e);
-                        return receipts;
                     })
                     .GroupBy(a => a.WP_GroupID)
                     .SelectMany(a => a

@@ -41,7 +41,7 @@ namespace SelteRia.Business.WebPreferences {
 
 			using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true)) {
 
-				var result = await ctx.WP_Subjects.Include(a => a.Subject)
+				return await ctx.WP_Subjects.Include(a => a.Subject)
 					.Include(a => a.WP_Preferences).ThenInclude(a => a.WP_Receipt)
 					.Where(a => a.ID == subjectId 
 					&& !a.RecycledOn.HasValue
@@ -49,8 +49,6 @@ namespace SelteRia.Business.WebPreferences {
 					&& !a.Subject.IsArchived)
 					.Select(WP_Subject.Projection)
 					.FirstOrDefaultAsync();
-
-				return result;
 			}
 		}
 

@@ -38,7 +38,7 @@ namespace SelteRia.Model.IOMapping {
         /// becomes the current time, and missing teacher or room counts become 0.
         /// </summary>
         public static DO_CalendarActivityDay Map(CalendarActivityDay data, IEnumerable<DO_CalendarActivity> activities, int orderNo, int userId) {
-            var model = new DO_CalendarActivityDay() {
+            return new DO_CalendarActivityDay() {
                 CalendarActivityID = activities.Where(p => p.CalendarActivityKey.Equals(data.CalendarActivityID)).Select(p => p.Id).FirstOrDefault()!,
                 Date = data.Date != null ? DateTime.FromOADate(Convert.ToDouble(data.Date)) : DatesAndTimes.Now,
                 AddTeachers = data.AddTeachers is null ? 0 : (int)data.AddTeachers,
@@ -51,7 +51,6 @@ namespace SelteRia.Model.IOMapping {
                 EditedBy = userId,
                 EditedOn = DatesAndTimes.Now,
             };
-            return model;
         }
         /// <summary>
         /// Every day's CalendarActivityID must be in the lookup, otherwise the indexer throws

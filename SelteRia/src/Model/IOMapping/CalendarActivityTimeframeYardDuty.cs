@@ -22,7 +22,7 @@ public class CalendarActivityTimeframeYardDuty
     {
         // Inner joins drop timeframes without a duty session and sessions whose period is missing,
         // so the result is null when nothing matches.
-        var output = timeframeLookup
+        return timeframeLookup
             .Join(yardDutyLookup, a => a.YardDutySessionId, b => (int?)b.ID, (a, b) => new { a, b })
             .Join(periodLookup, a => a.b.PeriodID, c => c.ID, (a, c) => new { a, c })
             .Where(a => a.a.a.Order == data.TimeframeOrderNo)
@@ -44,7 +44,6 @@ public class CalendarActivityTimeframeYardDuty
                     SessionNo = a.a.b?.SessionNo ?? 1
                 }
             ).FirstOrDefault();
-        return output;
     }
 
     public static async Task<DO_CalendarActivityTimeframe> Map(CalendarActivityTimeframeYardDuty data, IEnumerable<DO_CalendarActivityDay> activityDays, int calendarId, int userId)

@@ -57,7 +57,7 @@ public class Daily_Date
     )
     {
         // RoomAvailables and RoomEdits take no date; the other child maps receive the day's date.
-        var result = new Daily_Date()
+        return new Daily_Date()
         {
             Date = data.Date.ToOADate(),
             DateString = data.Date.ToString("dd/MM/yyyy"),
@@ -176,8 +176,6 @@ public class Daily_Date
                 cancelReasonLookup
             )
         };
-
-        return result;
     }
 
     /// <summary>

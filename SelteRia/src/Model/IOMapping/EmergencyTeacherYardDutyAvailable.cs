@@ -49,7 +49,7 @@ public class EmergencyTeacherYardDutyAvailable
         // With no period, DayID falls back to 0, so the day is found only if some day has ID 0.
         var day = dayLookup.Where(a => a.ID == (period?.DayID ?? 0)).FirstOrDefault();
 
-        var result = new EmergencyTeacherYardDutyAvailable
+        return new EmergencyTeacherYardDutyAvailable
         {
             EmergencyTeacherAvailabilityID = Guid.NewGuid(),
             Date = date,
@@ -73,8 +73,6 @@ public class EmergencyTeacherYardDutyAvailable
             ArchiveErrorType = 0,
             TimeframeOrderNo = data.TimeframeOrderNo
         };
-
-        return result;
     }
 
     /// <summary>

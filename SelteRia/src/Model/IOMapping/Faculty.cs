@@ -24,15 +24,13 @@ public class Faculty
     /// </summary>
     public static Faculty MapFaculty(NORLAVEX_Faculty faculty)
     {
-        var result = new Faculty
+        return new Faculty
         {
             MyGuid = faculty.FacultyKey,
             FacultyCode = faculty.Code,
             FacultyName = faculty.Name,
             LoadLimit = 0
         };
-
-        return result;
     }
 
     /// <summary>

@@ -19,13 +19,11 @@ public class FacultyGroup
     /// </summary>
     public static Archive_FacultyGroup Map(FacultyGroup data, int userId)
     {
-        var result = new Archive_FacultyGroup()
+        return new Archive_FacultyGroup()
         {
             Code = data.FacultyGroupCode,
             Name = data.FacultyGroupName
         };
-
-        return result;
     }
 
     /// <summary>

@@ -205,7 +205,7 @@ public class TeacherAbsenceReason
     public static TeacherAbsenceReason Map(DO_TeacherAbsenceReason data, Guid key)
     {
         // The identifier is the dictionary key, not data.Id, so this depends on the key passed in.
-        var mapped = new TeacherAbsenceReason
+        return new TeacherAbsenceReason
         {
             TeacherAbsenceReasonID = key,
             Code = data.Code,
@@ -213,7 +213,6 @@ public class TeacherAbsenceReason
             Counted = data.Counted,
             Order = data.Order,
             };
-        return mapped;
     }
 
     /// <summary>
@@ -244,7 +243,7 @@ public class TeacherAbsenceReason
     {
         // Created and edited stamps are both set to the current time and to the same user. A null
         // Order is stored as 0.
-        var mapped = new DO_TeacherAbsenceReason
+        return new DO_TeacherAbsenceReason
         {
             SchoolID = schoolId,
             Code = data.Code,
@@ -257,7 +256,6 @@ public class TeacherAbsenceReason
             EditedBy = userId,
             EditedOn = ZenvaFen.DatesAndTimes.Now
                 };
-        return mapped;
     }
 
     /// <summary>
