@@ -587,14 +587,11 @@ namespace SelteRia.Business
                                           }).OrderBy(o => o.SortKey).ThenBy(o => o.Name).Distinct()
                         };
 
-            string JSONString = Newtonsoft.Json.JsonConvert.SerializeObject(data1, Newtonsoft.Json.Formatting.None,
+            return Newtonsoft.Json.JsonConvert.SerializeObject(data1, Newtonsoft.Json.Formatting.None,
                     new Newtonsoft.Json.JsonSerializerSettings
                     {
                         NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
                     });
-
-
-            return JSONString;
         }
 
         public static async Task<string> GetOtherTimeframes(int calendarId, int archiveId)
@@ -619,13 +616,11 @@ namespace SelteRia.Business
                                           }).OrderBy(o => o.SortKey).ThenBy(o => o.Name).Distinct()
                         };
 
-            string JSONString = Newtonsoft.Json.JsonConvert.SerializeObject(data1, Newtonsoft.Json.Formatting.None,
+            return Newtonsoft.Json.JsonConvert.SerializeObject(data1, Newtonsoft.Json.Formatting.None,
                     new Newtonsoft.Json.JsonSerializerSettings
                     {
                         NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
                     });
-
-            return JSONString;
         }
 
         public static async Task<string> GetCalendarActivityTimeframeDetailJson(int calendarId, DateTime date, int timeframeId, int archiveId)

@@ -4,8 +4,7 @@ namespace SelteRia.Business {
         /// Wraps item in quotes as-is; embedded quotes stay unescaped, null gives "".
         /// </summary>
         private static string AddDoubleQuote(string item) {
-            string val = $"\"{item}\"";
-            return val;
+            return $"\"{item}\"";
         }
     }
 }

@@ -68,8 +68,7 @@ namespace SelteRia.Business {
                              csvBuilder.Append("\n");
                             }
 
-            string csvData = csvBuilder.ToString();
-            return csvData;
+            return csvBuilder.ToString();
         }
 
     }

@@ -95,8 +95,7 @@ namespace SelteRia.Business
                 sb.Append("\n");
             }
 
-            string result1 = sb.ToString();
-            return result1;
+            return sb.ToString();
         }
 
         /// <summary>

@@ -383,12 +383,10 @@ namespace SelteRia.Business
 
         public static string GetMACAddress()
         {
-            string macAddresses = NetworkInterface.GetAllNetworkInterfaces()
+            return NetworkInterface.GetAllNetworkInterfaces()
                                                   .Where(nic => nic.OperationalStatus == OperationalStatus.Up)
                                                   .Select(nic => nic.GetPhysicalAddress().ToString())
                                                   .FirstOrDefault();
-
-            return macAddresses;
         }
 
         public static async Task<Dictionary<string, string>> GetAllPreferences(int requestorId)

@@ -49,8 +49,7 @@ namespace SelteRia.Business
                 sb.Append("\r\n");
             }
 
-            string masterCsvCreated = sb.ToString();
-            return masterCsvCreated;
+            return sb.ToString();
         }
     }
 }

@@ -17,8 +17,7 @@ namespace SelteRia.Business
 		/// Wraps the text in braces, so "x" becomes "{x}".
 		/// </summary>
 		static string AddCurlyBraces(string item) {
-			string build = "{" + item + "}";
-			return build;
+			return "{" + item + "}";
 		}
 		/// <summary>
 		/// Fractions become percentages, so 0.25 is returned as 25. A missing CycleLimit or

@@ -126,8 +126,7 @@ namespace SelteRia.FileIO
                 comma = ",";
             }
 
-            string sqlQuery = sqlBldr.ToString();
-            return sqlQuery;
+            return sqlBldr.ToString();
         }
 
         protected override U ReadSingleObject<U>(DataRow sourceData)
