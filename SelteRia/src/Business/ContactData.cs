@@ -615,7 +615,7 @@ namespace SelteRia.Business
                     if (thisAddress == null)
                         continue;
 
-                    TypedLogChangeSet<TDS_Address> changeSet = new TypedLogChangeSet<TDS_Address>( (int)thisAddress.ID, thisAddress.Line1, thisAddress.ID.ToString(), address);
+                    TypedLogChangeSet<TDS_Address> changeSet = new TypedLogChangeSet<TDS_Address>(thisAddress.ID, thisAddress.Line1, thisAddress.ID.ToString(), address);
 
                     try
                     {
@@ -836,7 +836,7 @@ namespace SelteRia.Business
                     if (thisNumber == null)
                         continue;
 
-                    TypedLogChangeSet<NORLAVEX_Number> changeSet = new TypedLogChangeSet<NORLAVEX_Number>((int)thisNumber.ID, thisNumber.PhoneNumber, thisNumber.ID.ToString(), number);
+                    TypedLogChangeSet<NORLAVEX_Number> changeSet = new TypedLogChangeSet<NORLAVEX_Number>(thisNumber.ID, thisNumber.PhoneNumber, thisNumber.ID.ToString(), number);
                     
                     try
                     {
@@ -1061,7 +1061,7 @@ namespace SelteRia.Business
                     if (thisEmail == null)
                         continue;
 
-                    TypedLogChangeSet<TDS_EmailAddress> changeSet = new TypedLogChangeSet<TDS_EmailAddress>((int)thisEmail.ID, thisEmail.Address, thisEmail.ID.ToString(), email);
+                    TypedLogChangeSet<TDS_EmailAddress> changeSet = new TypedLogChangeSet<TDS_EmailAddress>(thisEmail.ID, thisEmail.Address, thisEmail.ID.ToString(), email);
 
                     try
                     {

@@ -487,7 +487,7 @@ namespace SelteRia.Business
 
                 using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging, false, false))
                 {
-                    List<Guid> accessibleIds = await db.Messaging_Messages.Where(a => ids.Contains(a.Id) && schoolIds.Contains((long)a.SchoolID)).Select(a => a.Id).ToListAsync();
+                    List<Guid> accessibleIds = await db.Messaging_Messages.Where(a => ids.Contains(a.Id) && schoolIds.Contains(a.SchoolID)).Select(a => a.Id).ToListAsync();
                     if (ids.Except(accessibleIds).Any())
                     {
                         throw new UnauthorizedAccessException($"You do not have access to the emails {ArrayToString(ids.Except(accessibleIds))}");

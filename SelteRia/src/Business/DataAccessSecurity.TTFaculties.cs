@@ -37,7 +37,7 @@ namespace SelteRia.Business
                                                                                  (u, v) => new { u, v })
                                                                                  .Where(v => v.v.UserID == requestorId)
                                                                                  .Select(u => u.u.SchoolID)
-                                                                                 .Contains((int)p.TT_File.SchoolID))
+                                                                                 .Contains(p.TT_File.SchoolID))
                                                     .AnyAsync();
 
                         // One faculty outside the requestor's schools refuses the whole request,

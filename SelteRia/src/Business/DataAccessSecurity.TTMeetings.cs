@@ -29,7 +29,7 @@ namespace SelteRia.Business
                             u => u.PersonID,
                             v => v.PersonID, (u, v) => new { u, v })
                         .Where(v => v.v.UserID == requestorId)
-                        .Select(u => u.u.SchoolID).Contains((int)p.TT_File.SchoolID)==false))
+                        .Select(u => u.u.SchoolID).Contains(p.TT_File.SchoolID)==false))
                     {
                         // The message is built from every requested ID, not only the refused ones.
                         throw new UnauthorizedAccessException(string.Format("You do not have access to the TT Meeting {0}", ArrayToString(ids)));

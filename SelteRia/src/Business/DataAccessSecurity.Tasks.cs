@@ -27,7 +27,7 @@ namespace SelteRia.Business
                     // True when any requested task's school is not linked to the requestor's
                     // person; ids matching no task never cause refusal, and a requestor without
                     // school links is refused.
-                    var authorized = await db.Tasks_Tasks.Where(p => ids.Contains(p.ID) && !db.SchoolPeople.Join(db.Users.Where(v => v.UserID == requestorId), u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Select(h__TransparentIdentifier0 => h__TransparentIdentifier0.u.SchoolID).Contains((int)p.SchoolID)).AnyAsync();
+                    var authorized = await db.Tasks_Tasks.Where(p => ids.Contains(p.ID) && !db.SchoolPeople.Join(db.Users.Where(v => v.UserID == requestorId), u => u.PersonID, v => v.PersonID, (u, v) => new { u, v }).Select(h__TransparentIdentifier0 => h__TransparentIdentifier0.u.SchoolID).Contains(p.SchoolID)).AnyAsync();
 
                     if (authorized)
                         throw new UnauthorizedAccessException($"You do not have access to the tasks {ArrayToString(ids)}");

@@ -203,7 +203,7 @@ namespace SelteRia.Business
                 changeSet.LoggedChange(currServer, server, "UseSSL");
                 changeSet.LoggedChange(currServer, server, "UserName");
                 currServer.Password = server.Password;
-                ((LogChangeSet)changeSet).LoggedChange(currServer, "Tested", (object)null);
+                changeSet.LoggedChange(currServer, "Tested", (object)null);
                 changeSet.LoggedChange(currServer, server, "ErrorMessage");
 
 
@@ -324,7 +324,7 @@ namespace SelteRia.Business
                 changeSet.LoggedChange(currAddress, address, "Default");
                 changeSet.LoggedChange(currAddress, address, "Address");
                 changeSet.LoggedChange(currAddress, address, "Global");
-                ((LogChangeSet)changeSet).LoggedChange(currAddress, "Tested", (object)null);
+                changeSet.LoggedChange(currAddress, "Tested", (object)null);
                 currAddress.EditedBy = requestorId;
                 currAddress.EditedOn = DatesAndTimes.Now;
                 logs.Add(changeSet);

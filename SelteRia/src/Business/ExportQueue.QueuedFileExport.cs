@@ -188,7 +188,7 @@ namespace SelteRia.Business
                             Id = Guid.NewGuid(),
                             Type = (int)file.Type,
                             CreatedOn = DateTime.UtcNow,
-                            FileId = (long)file.FileId,
+                            FileId = file.FileId,
                             SchoolID = schoolId,
                             SubType = file.SubType == QueuedExportSubType.Undefined ? null : (int)file.SubType,
                             Date = file.Date
@@ -231,7 +231,7 @@ namespace SelteRia.Business
         {
             // The school check runs before any query, so no data is read for a requestor it
             // rejects.
-            await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             using (var db = new TDSContext())
             {

@@ -422,7 +422,7 @@ namespace SelteRia.Business
                     await db.SaveChangesAsync();
                 }
             }
-            await Log.AddLog(Log.Operation.Edit, Log.DataType.Folder, folderId, (long?) folder.ParentID, folder.Name, null, "Name", folder.Name, null, requestorId);
+            await Log.AddLog(Log.Operation.Edit, Log.DataType.Folder, folderId, folder.ParentID, folder.Name, null, "Name", folder.Name, null, requestorId);
         }
         internal static async Task DoFolderDelete(int folderId, int requestorId)
         {
@@ -436,7 +436,7 @@ namespace SelteRia.Business
                     await db.SaveChangesAsync();
                 }
             }
-            if (folder != null) await Log.AddLog(Log.Operation.Delete, Log.DataType.Folder, folderId, (long?)folder.ParentID, folder.Name, null, "Name", folder.Name, null, requestorId);
+            if (folder != null) await Log.AddLog(Log.Operation.Delete, Log.DataType.Folder, folderId, folder.ParentID, folder.Name, null, "Name", folder.Name, null, requestorId);
         }
         public static async Task DeleteFolder(int folderId, int requestorId)
         {

@@ -17,11 +17,11 @@ namespace SelteRia.Business {
             // are dropped, and a class with several courses yields one block per course. A missing
             // room gives an empty room code.
             var resultsBlocks = from timetable in BaseData.Timetables
-                                join classes in BaseData.Classes on timetable.ClassID equals (int?)classes.ID
-                                join rooms in BaseData.Rooms on timetable.RoomID equals (int?)rooms.ID into rg
+                                join classes in BaseData.Classes on timetable.ClassID equals classes.ID
+                                join rooms in BaseData.Rooms on timetable.RoomID equals rooms.ID into rg
                                 from rooms in rg.DefaultIfEmpty()
-                                join courses in BaseData.Courses on (int?)classes.ID equals courses.ClassID
-                                join classgroups in BaseData.ClassGroups on courses.ClassGroupID equals (int?)classgroups.ID
+                                join courses in BaseData.Courses on classes.ID equals courses.ClassID
+                                join classgroups in BaseData.ClassGroups on courses.ClassGroupID equals classgroups.ID
                                 join rollclasses in BaseData.RollClasses on classgroups.RollClassID equals rollclasses.ID into rc
                                 from rollclasses in rc.DefaultIfEmpty()
                                 select new

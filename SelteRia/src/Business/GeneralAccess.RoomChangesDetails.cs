@@ -37,11 +37,11 @@ namespace SelteRia.Business
                 join v in BaseData.Timetables
                     on new { PeriodID = t.PeriodId.GetValueOrDefault(), RoomID = r.ID }
                     equals new { v.PeriodID, RoomID = (v.RoomID == null) ? 0 : (int)v.RoomID }
-                join w in BaseData.Classes on v.ClassID equals (int?)w.ID
-                join x in TeacherList on v.TeacherID equals (int?)x.ArchiveTeacherID into x2
+                join w in BaseData.Classes on v.ClassID equals w.ID
+                join x in TeacherList on v.TeacherID equals x.ArchiveTeacherID into x2
                 from x in x2.DefaultIfEmpty()
-                join a in BaseData.Courses on (int?)w.ID equals a.ClassID
-                join b in BaseData.ClassGroups on a.ClassGroupID equals (int?)b.ID
+                join a in BaseData.Courses on w.ID equals a.ClassID
+                join b in BaseData.ClassGroups on a.ClassGroupID equals b.ID
                 join c in BaseData.RollClasses on b.RollClassID equals c.ID into c2
                 from c in c2.DefaultIfEmpty()
                 orderby t.Order

@@ -25,13 +25,13 @@ namespace SelteRia.Business
             var attendanceChanges = StudentData.StudentAttendanceChanges
                     .Join(StudentsList, p => p.StudentCode, q => q.Code, (p, q) => new { p, q })
                     .Join(BaseData.Courses, a => a.p.NewGroupRowID, crnew => crnew.GroupRowID, (a, crnew) => new { a, crnew })
-                    .Join(BaseData.ClassGroups, a => a.crnew.ClassGroupID, cgNew => (int?)cgNew.ID, (a, cgNew) => new { a, cgNew })
+                    .Join(BaseData.ClassGroups, a => a.crnew.ClassGroupID, cgNew => cgNew.ID, (a, cgNew) => new { a, cgNew })
                     .Join(BaseData.RollClasses, a => a.cgNew.RollClassID, rcNew => rcNew.ID, (a, rcNew) => new { a, rcNew })
-                    .Join(BaseData.Classes, a => a.a.a.crnew.ClassID, clNew => (int?)clNew.ID, (a, clNew) => new { a, clNew })
+                    .Join(BaseData.Classes, a => a.a.a.crnew.ClassID, clNew => clNew.ID, (a, clNew) => new { a, clNew })
                     .Join(BaseData.Courses, a => a.a.a.a.a.p.NormalGroupRowID, crNorm => crNorm.GroupRowID, (a, crNorm) => new { a, crNorm })
-                    .Join(BaseData.ClassGroups, a => a.crNorm.ClassGroupID, cgNorm => (int?)cgNorm.ID, (a, cgNorm) => new { a, cgNorm })
+                    .Join(BaseData.ClassGroups, a => a.crNorm.ClassGroupID, cgNorm => cgNorm.ID, (a, cgNorm) => new { a, cgNorm })
                     .Join(BaseData.RollClasses, a => a.cgNorm.RollClassID, rcNorm => rcNorm.ID, (a, rcNorm) => new { a, rcNorm })
-                    .Join(BaseData.Classes, a => a.a.a.crNorm.ClassID, clNorm => (int?)clNorm.ID, (a, clNorm) =>
+                    .Join(BaseData.Classes, a => a.a.a.crNorm.ClassID, clNorm => clNorm.ID, (a, clNorm) =>
                     new
                     {
                         AttendanceChange = a.a.a.a.a.a.a.a.p,
@@ -58,7 +58,7 @@ var result = new StringBuilder();
             int index = 0;
             // A row appears only when a timetable entry exists for that period and class, with a
             // matching room and teacher. Distinct again drops repeats from these joins.
-            foreach (var item in attendanceChangePeriods.Join(BaseData.Timetables, p => new {PeriodID = p.Period.ID, ClassID = (int?)p.NewClassID}, r => new {PeriodID = r.PeriodID, ClassID = r.ClassID}, (p, r) => new {p, r}).Join(BaseData.Rooms, a => a.r.RoomID, s => (int?)s.ID, (a,s) => new { a, s }).Join(TeacherList, a => a.a.r.TeacherID, t => (int?)t.ArchiveTeacherID, (a, t) => new { AttendanceChangeDetails = a.a.p, Period = a.a.p.Period, NewRoom = a.s.Code, NewTeacher = t.Code }).Distinct())
+            foreach (var item in attendanceChangePeriods.Join(BaseData.Timetables, p => new {PeriodID = p.Period.ID, ClassID = (int?)p.NewClassID}, r => new {PeriodID = r.PeriodID, ClassID = r.ClassID}, (p, r) => new {p, r}).Join(BaseData.Rooms, a => a.r.RoomID, s => s.ID, (a,s) => new { a, s }).Join(TeacherList, a => a.a.r.TeacherID, t => t.ArchiveTeacherID, (a, t) => new { AttendanceChangeDetails = a.a.p, Period = a.a.p.Period, NewRoom = a.s.Code, NewTeacher = t.Code }).Distinct())
             {
                 // Family name comes first, separated by a single space.
                 string studentName = (item.AttendanceChangeDetails.Student.FamilyName + " " + item.AttendanceChangeDetails.Student.FirstName);

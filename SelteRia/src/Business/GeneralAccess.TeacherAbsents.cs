@@ -48,11 +48,11 @@ namespace SelteRia.Business
                     // Calendar activity absences are found by linking activity, activity day and
                     // the teachers on that day, then the activity's reason; the reason ID is cast
                     // to int? so it can match the activity's nullable reason ID.
-                    absences.AddRange(CalActivities.CalendarActivities.Join(CalActivities.CalendarActivityDays, p => p.ID, q => q.CalendarActivityID, (p, q) => new { p, q }).Join(CalActivities.CalendarActivityTeachers, a => a.q.ID, r => r.CalendarActivityDayID, (a, r) => new { a, r }).Join(ReasonData.AbsenceReasons, a => a.a.p.TeacherAbsenceReasonID, s => (int?)s.ID, (a, s) => new { a, s }).Where(a => a.a.r.TeacherCode.Equals(item.Code)).Select(a => a.s));
+                    absences.AddRange(CalActivities.CalendarActivities.Join(CalActivities.CalendarActivityDays, p => p.ID, q => q.CalendarActivityID, (p, q) => new { p, q }).Join(CalActivities.CalendarActivityTeachers, a => a.q.ID, r => r.CalendarActivityDayID, (a, r) => new { a, r }).Join(ReasonData.AbsenceReasons, a => a.a.p.TeacherAbsenceReasonID, s => s.ID, (a, s) => new { a, s }).Where(a => a.a.r.TeacherCode.Equals(item.Code)).Select(a => a.s));
                   
                     // Repeats the activity join from above to tell ProcessTimeframesCollection
                     // whether any of the absences came from calendar activities.
-                    bool hasActivities = CalActivities.CalendarActivities.Join(CalActivities.CalendarActivityDays, p => p.ID, q => q.CalendarActivityID, (p, q) => new { p, q }).Join(CalActivities.CalendarActivityTeachers, a => a.q.ID, r => r.CalendarActivityDayID, (a, r) => new { a, r }).Join(ReasonData.AbsenceReasons, a => a.a.p.TeacherAbsenceReasonID, s => (int?)s.ID, (a, s) => new { a, s }).Where(a => a.a.r.TeacherCode.Equals(item.Code)).Select(a => a.s).Any();
+                    bool hasActivities = CalActivities.CalendarActivities.Join(CalActivities.CalendarActivityDays, p => p.ID, q => q.CalendarActivityID, (p, q) => new { p, q }).Join(CalActivities.CalendarActivityTeachers, a => a.q.ID, r => r.CalendarActivityDayID, (a, r) => new { a, r }).Join(ReasonData.AbsenceReasons, a => a.a.p.TeacherAbsenceReasonID, s => s.ID, (a, s) => new { a, s }).Where(a => a.a.r.TeacherCode.Equals(item.Code)).Select(a => a.s).Any();
 
                     // Teachers with no leave and no activity reason get no row at all, so an empty
                     // roster yields only the two header lines.

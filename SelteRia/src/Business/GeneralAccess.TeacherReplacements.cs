@@ -44,8 +44,8 @@ namespace SelteRia.Business
             }
 
             // Starting with Classes
-            var timeTableRooms = BaseData.Timetables.GroupJoin(BaseData.Rooms.Select(p => new CodeDetails { ID = p.ID, Code = p.Code, Name = p.Name }), p => p.RoomID, q => (int?)q.ID,
-            (p, q2) => { return new { p, q2 }; }).SelectMany(a => a.q2.DefaultIfEmpty(), (a, q) => new { p = a.p, q = q }).GroupJoin(BaseData.Classes, p => p.p.ClassID, r => (int?)r.ID,
+            var timeTableRooms = BaseData.Timetables.GroupJoin(BaseData.Rooms.Select(p => new CodeDetails { ID = p.ID, Code = p.Code, Name = p.Name }), p => p.RoomID, q => q.ID,
+            (p, q2) => { return new { p, q2 }; }).SelectMany(a => a.q2.DefaultIfEmpty(), (a, q) => new { p = a.p, q = q }).GroupJoin(BaseData.Classes, p => p.p.ClassID, r => r.ID,
             (a, r2) => new { a, r2 }).SelectMany(a => a.r2.DefaultIfEmpty(), (a, r) => new
             {
                 Timetable = a.a.p,
@@ -128,7 +128,7 @@ namespace SelteRia.Business
             foreach (var item in (from p in TeacherData.TeacherReplacements
                                   join q in (from tr in TeacherData.TeacherReplacements
                                              join cr in BaseData.Courses on tr.GroupRowID equals cr.GroupRowID
-                                             join cg in BaseData.ClassGroups on cr.ClassGroupID equals (int?)cg.ID
+                                             join cg in BaseData.ClassGroups on cr.ClassGroupID equals cg.ID
                                              join rc in BaseData.RollClasses on cg.RollClassID equals rc.ID
                                              join ab in absentTeachers on tr.TeacherAbsenceID equals ab.Absence.ID
                                              select new { ab, rc })

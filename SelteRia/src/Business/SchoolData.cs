@@ -343,7 +343,7 @@ namespace SelteRia.Business
         /// <summary>Update the provided existing school on the data collection</summary>
         public static async Task<TDS_School> UpdateSchool(TDS_School school, int requestorId)
         {
-            await DataAccessSecurity.CheckSchoolAccess((long)school.ID, requestorId);
+            await DataAccessSecurity.CheckSchoolAccess(school.ID, requestorId);
             var changeSet = new Logging.LogChangeSet();
             TDS_School result;
 
@@ -450,7 +450,7 @@ namespace SelteRia.Business
         /// <summary>Delete the provided school from the data collection</summary>
         public static async Task DeleteSchoolDetails(int schoolId, int requestorId)
         {
-            await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             DBData.Primary.Model.School[] schools;
 
             using (var db = new TDSContext())
@@ -477,7 +477,7 @@ namespace SelteRia.Business
         /// <summary>Marks the school recycled (or restores it) in its database and logs the change</summary>
         private static async Task SetSchoolRecycled(int schoolId, int requestorId, Logging.Log.Operation operation)
         {
-            await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             DBData.Primary.Model.School[] schools;
 
             using (var db = new TDSContext())
@@ -509,7 +509,7 @@ namespace SelteRia.Business
         }
         public static async Task<DatabaseMigration> GetSchoolMigration(int schoolId, int requestorId)
         {
-            await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             using (var ctx = await AuthContext.GetContext())
             {
@@ -521,7 +521,7 @@ namespace SelteRia.Business
         }
         public static async Task CancelSchoolMigration(int schoolId, int requestorId)
         {
-            await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             using (var ctx = await AuthContext.GetContext())
             {
@@ -547,7 +547,7 @@ namespace SelteRia.Business
 
         public static async Task MigrateSchool(int schoolId, Model.MigrationOptions options, int requestorId)
         {
-            await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             using (var ctx = await AuthContext.GetContext())
             {
@@ -772,7 +772,7 @@ namespace SelteRia.Business
         /// <summary>Get a list of school resources by school</summary>
         public static async Task<IEnumerable<TDS_SchoolResource>> GetSchoolResourceList(int schoolId, bool notRecycled, int requestorId)
         {
-            await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
             var resourceList = new List<Model.TDS_SchoolResource>();
 
             using (var db = new TDSContext())
@@ -905,7 +905,7 @@ namespace SelteRia.Business
         /// <summary>Insert a school resource into the data collection</summary>
         public static async Task<TDS_SchoolResource> AddSchoolResource(TDS_SchoolResource resource, int schoolId, int requestorId)
         {
-            await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
             if (resource.ID > 0)
             {

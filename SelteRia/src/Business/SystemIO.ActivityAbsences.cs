@@ -21,7 +21,7 @@ namespace SelteRia.Business
             var data =
                 (from a in teachrData.TeacherAbsences
                  join b in reasonData.AbsenceReasons on a.TeacherAbsenceReasonID equals b.ID
-                 join c in calActData.CalendarActivityTeachers on a.CalendarActivityTeacherID equals (int?)c.ID
+                 join c in calActData.CalendarActivityTeachers on a.CalendarActivityTeacherID equals c.ID
                  join d in calActData.CalendarActivityDays on c.CalendarActivityDayID equals d.ID
                  join e in calActData.CalendarActivities on d.CalendarActivityID equals e.ID
                  join f in timeframes on a.TimeframeOrderNo equals f.Order

@@ -48,7 +48,7 @@ namespace SelteRia.Business
 							   join roomLink in calActData.CalendarActivityTeacherRoomLinks
 									on new { CalendarActivityDayID = activityDay.ID, activityRoom.RoomCode }
 									equals new { roomLink.CalendarActivityDayID, roomLink.RoomCode }
-							   join activityStudent in calActData.CalendarActivityStudents on (int?)roomLink.ID equals activityStudent.CalendarActivityTeacherRoomLinkID
+							   join activityStudent in calActData.CalendarActivityStudents on roomLink.ID equals activityStudent.CalendarActivityTeacherRoomLinkID
 							   join student in studentList on activityStudent.StudentCode equals student.Code
 							   where !activityRoom.Additional
 							   select new

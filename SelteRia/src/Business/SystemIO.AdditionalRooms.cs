@@ -124,7 +124,7 @@ namespace SelteRia.Business
 				.GroupJoin(
 					baseData.Periods,
 					a => a.a.a.e.PeriodId,
-					g => (int?)g.ID,
+					g => g.ID,
 					(a, g2) => new
 					{
 						a, g2
@@ -148,7 +148,7 @@ namespace SelteRia.Business
 						}
 					), 
 					a => a.a.a.a.a.e.YardDutySessionId, 
-					h => (int?)h.YardDuty.ID, 
+					h => h.YardDuty.ID, 
 					(a, h2) => new
 					{
 						a, h2

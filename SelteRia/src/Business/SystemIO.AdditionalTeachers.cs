@@ -41,9 +41,9 @@ namespace SelteRia.Business
                     f => new { f.CalendarActivityTeacherID, f.CalendarActivityTimeframeID },
                     (a, f2) => new { a = a, f2 = f2 })
                 .SelectMany(a => a.f2.DefaultIfEmpty(), (a, f) => new { a = a, f = f })
-                .GroupJoin(baseData.Periods, a => a.a.a.e.PeriodId, g => (int?)g.ID, (a, g2) => new { a = a, g2 = g2 })
+                .GroupJoin(baseData.Periods, a => a.a.a.e.PeriodId, g => g.ID, (a, g2) => new { a = a, g2 = g2 })
                 .SelectMany(a => a.g2.DefaultIfEmpty(), (a, g) => new { a = a, g = g })
-                .GroupJoin(baseData.YardDutySessions.Join(baseData.Periods, a => a.PeriodID, b => b.ID, (a, b) => new { YardDuty = a, Period = b }), a => a.a.a.a.a.e.YardDutySessionId, h => (int?)h.YardDuty.ID, (a, h2) => new { a = a, h2 = h2 })
+                .GroupJoin(baseData.YardDutySessions.Join(baseData.Periods, a => a.PeriodID, b => b.ID, (a, b) => new { YardDuty = a, Period = b }), a => a.a.a.a.a.e.YardDutySessionId, h => h.YardDuty.ID, (a, h2) => new { a = a, h2 = h2 })
                 .SelectMany(a => a.h2.DefaultIfEmpty(), (a, h) => new { a = a, h = h })
                 .Where(a => a.a.a.a.a.a.a.a.a.a.a.ActivityType == 1 && a.a.a.a.a.a.a.a.a.c.Additional && a.a.a.a.a.f?.TeacherCode != null && a.a.a.a.a.a.a.a.a.a.b.Date.Date == date.Date)
                 .OrderBy(a => a.h == null ? a.a.a.g?.Order : a.h.Period.Order)

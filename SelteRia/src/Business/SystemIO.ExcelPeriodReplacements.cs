@@ -56,7 +56,7 @@ namespace SelteRia.Business
                      }).GroupJoin(timetables, a => new { a.rep.GroupRowID, a.abs.TimeframeOrderNo }, b => new { b.GroupRowID, b.TimeframeOrderNo }, (a, b_gp) => new { a, b_gp })
                     .SelectMany(a => a.b_gp.DefaultIfEmpty(), (a, b) => new { a, b })
                     .Join(timeframes.Where(x => x.PeriodId.HasValue), a => a.a.a.abs.TimeframeOrderNo, q => q.Order, (a, q) => new { a, q })
-                    .Join(baseData.Periods, a => a.q.PeriodId, ap => (int?)ap.ID, (a, ap) => new { a, ap })
+                    .Join(baseData.Periods, a => a.q.PeriodId, ap => ap.ID, (a, ap) => new { a, ap })
                     .Join(baseData.Days, a => a.a.q.DayID, ad => ad.ID, (a, ad) => new { a, ad })
                     .GroupJoin(r, a => new { timeframeID = a.a.a.a.a.a.abs.CalendarActivityTimeframeID ?? -1, tchrID = a.a.a.a.a.a.abs.CalendarActivityTeacherID ?? -1 }, e => new { timeframeID = e.tf.ID, tchrID = e.tchr.ID }, (a, e_gp) => new { a, e_gp })
                         .SelectMany(a => a.e_gp.DefaultIfEmpty(), (a, e) => new { a, e })

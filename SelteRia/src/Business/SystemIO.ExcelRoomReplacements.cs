@@ -38,7 +38,7 @@ namespace SelteRia.Business
 
                         join s in baseData.Timetables on
                         new { P1 = q.PeriodId.Value, P2 = timetableRoom.ID } equals
-                        new { P1 = (int)s.PeriodID, P2 = (int)s.RoomID.GetValueOrDefault() }
+                        new { P1 = s.PeriodID, P2 = s.RoomID.GetValueOrDefault() }
 
                         join t in baseData.Classes on s.ClassID equals t.ID
 

@@ -48,10 +48,10 @@ namespace SelteRia.Business
 				.SelectMany(a => a.e_gp.DefaultIfEmpty(), (a, e) => new { rep = a.a.a.a.a.a.Replacememt, abs = a.a.a.a.a.a.Absence, absentTeacher = e })
 				.GroupJoin(digestData,
 					a => new { TeacherCode = a.abs.TeacherCode, TimeframeOrderNo = (int?)a.abs.TimeframeOrderNo, Date = (DateTime?)a.abs.Date, GroupRowID = a.rep.GroupRowID },
-					b => new { TeacherCode = b.TeacherCode, TimeframeOrderNo = (int?)b.TimeframeOrderNo, Date = (DateTime?)b.Date, GroupRowID = b.GroupRowID },
+					b => new { TeacherCode = b.TeacherCode, TimeframeOrderNo = b.TimeframeOrderNo, Date = (DateTime?)b.Date, GroupRowID = b.GroupRowID },
 					(a, b2) => new { a, b2 }).SelectMany(a => a.b2.DefaultIfEmpty(), (a, b) => new { a, b })
 				.Join(timeframes.Where(x => x.PeriodId.HasValue), a => a.a.a.abs.TimeframeOrderNo, q => q.Order, 
-					(a, q) => new { a, q }).Join(baseData.Periods, a => a.q.PeriodId, ap => (int?)ap.ID, (a, ap) => new {a, ap})
+					(a, q) => new { a, q }).Join(baseData.Periods, a => a.q.PeriodId, ap => ap.ID, (a, ap) => new {a, ap})
 				.Join(baseData.Days, a => a.a.q.DayID, ad => ad.ID, 
 					(a, ad) => new { a, ad })
 				.GroupJoin(padData, a => new { tf = a.a.a.a.a.a.abs.CalendarActivityTimeframeID ?? -1, tchr = a.a.a.a.a.a.abs.CalendarActivityTeacherID ?? -1 },

@@ -27,11 +27,11 @@ namespace SelteRia.Business
             var ret = (from rr in roomDOData.RoomReplacements.Where(x => !x.Obsolete)
                        join ra in roomDOData.RoomAvailabilities on rr.RoomAvailabilityID equals ra.ID
                        join q in timeframes.Where(x => x.PeriodId != null) on ra.TimeframeOrderNo equals q.Order
-                       join ap in baseData.Periods on q.PeriodId equals (int?)ap.ID
+                       join ap in baseData.Periods on q.PeriodId equals ap.ID
                        join ad in baseData.Days on ap.DayID equals ad.ID
                        join digest in digestData on new { ra.Date, GroupName = rr.GroupRowID ?? "Invalid", ra.RoomCode } equals new { digest.Date, GroupName = digest.GroupRowID, digest.RoomCode } into digest2
                        from digest in digest2.DefaultIfEmpty()
-                       join drr in roomDOData.RoomReplacements on rr.DuplicateRoomReplacementID equals (int?)drr.ID into drr2
+                       join drr in roomDOData.RoomReplacements on rr.DuplicateRoomReplacementID equals drr.ID into drr2
                        from drr in drr2.DefaultIfEmpty()
                        join dRoom in baseData.Rooms on new { Code = drr?.ReplacementRoomCode ?? "" } equals new { dRoom.Code } into dRoom2
                        from dRoom in dRoom2.DefaultIfEmpty()

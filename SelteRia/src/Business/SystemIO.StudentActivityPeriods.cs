@@ -47,7 +47,7 @@ namespace SelteRia.Business
                 .GroupJoin(
                     baseData.Periods,
                     a => a.d.PeriodId,
-                    e => (int?)e.ID,
+                    e => e.ID,
                     (a, e) => new { a, p = e.DefaultIfEmpty() }
                 )
                 .SelectMany(
@@ -61,7 +61,7 @@ namespace SelteRia.Business
                         (a, b) => new { YardDuty = a, Period = b }
                     ),
                     a => a.a.a.d.YardDutySessionId,
-                    f => (int?)f.YardDuty.ID,
+                    f => f.YardDuty.ID,
                     (a, f) => new { a, y = f.DefaultIfEmpty() }
                 )
                 .SelectMany(

@@ -33,12 +33,12 @@ namespace SelteRia.Business {
                 .GroupJoin(teacherList, a => a.TeacherCode, b => b.Code, (a, b2) => new { a, b2 })
                 .SelectMany(b => b.b2.DefaultIfEmpty(),
                     (b, b1) => new { b, b1 }).Where(a => a.b1 != null)
-                .GroupBy(a => (int)a.b.a.CalendarActivityDayID,
+                .GroupBy(a => a.b.a.CalendarActivityDayID,
                     a => new { Teacher = a.b1 != null ? a.b1.LastName + " " + a.b1.FirstName : "" })
                 .Select(d => new
 
                 {
-                    CalendarActivityDayID = (int)d.Key,
+                    CalendarActivityDayID = d.Key,
                     Teachers = d.Select(a => a.Teacher).Distinct()
                 });
 
@@ -48,10 +48,10 @@ namespace SelteRia.Business {
                 .GroupJoin(baseData.Rooms, a => a.RoomCode, b => b.Code, (a, b2) => new { a, b2 })
                 .SelectMany(b => b.b2.DefaultIfEmpty(),
                     (b, b1) => new { b, b1 }).Where(a => a.b1 != null)
-                .GroupBy(a => (int)a.b.a.CalendarActivityDayID, a => new { Room = a.b1.Code })
+                .GroupBy(a => a.b.a.CalendarActivityDayID, a => new { Room = a.b1.Code })
                 .Select(d => new
                 {
-                    CalendarActivityDayID = (int)d.Key,
+                    CalendarActivityDayID = d.Key,
                     Rooms = d.Select(a => a.Room)
                 });
 

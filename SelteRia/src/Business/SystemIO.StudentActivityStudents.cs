@@ -20,7 +20,7 @@ namespace SelteRia.Business
             var data1 = from a in calActData.CalendarActivities
                         join b in calActData.CalendarActivityDays on a.ID equals b.CalendarActivityID
                         join d in calActData.CalendarActivityTimeframes on b.ID equals d.CalendarActivityDayID
-                        join g in calActData.CalendarActivityStudents.Where(x => x.CalendarActivityTeacherRoomLinkID == null) on (int?)b.ID equals g.CalendarActivityDayID
+                        join g in calActData.CalendarActivityStudents.Where(x => x.CalendarActivityTeacherRoomLinkID == null) on b.ID equals g.CalendarActivityDayID
                         join h in studentList on g.StudentCode equals h.Code
                         where a.ActivityType == (int)Base.Utils.CalendarActvityType.StudentActivity && b.Date.Date == date.Date
                         orderby a.Order

@@ -32,7 +32,7 @@ public partial class SystemIO
     public static IQueryable GetRollClassDetails(int archiveId, TDSContext db)
     {
         return from r in db.Archive_RollClasses
-               join y in db.Archive_YearLevels on r.YearLevelID equals (int?)y.ID into y2
+               join y in db.Archive_YearLevels on r.YearLevelID equals y.ID into y2
                from y in y2.DefaultIfEmpty()
                where r.Archive_TDID == archiveId
                orderby r.Order

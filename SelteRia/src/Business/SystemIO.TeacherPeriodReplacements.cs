@@ -74,14 +74,14 @@ namespace SelteRia.Business
 
                            join d in digestData
                            on new { a.rep.GroupRowID, TimeframeOrderNo = (int?)a.abs.TimeframeOrderNo, Date = (DateTime?)a.abs.Date, a.abs.TeacherCode }
-                           equals new { d.GroupRowID, TimeframeOrderNo = (int?)d.TimeframeOrderNo, Date = (DateTime?)d.Date, d.TeacherCode } into d2
+                           equals new { d.GroupRowID, TimeframeOrderNo = d.TimeframeOrderNo, Date = (DateTime?)d.Date, d.TeacherCode } into d2
                            from d in d2.DefaultIfEmpty()
 
                            join q in timeframes.Where(x => x.PeriodId != null)
                            on a.abs.TimeframeOrderNo equals q.Order
 
                            join ap in baseData.Periods
-                           on q.PeriodId equals (int?)ap.ID
+                           on q.PeriodId equals ap.ID
 
                            join ad in baseData.Days
                            on q.DayID equals ad.ID
@@ -101,7 +101,7 @@ namespace SelteRia.Business
 
                            join dd in digestData
                            on new { GroupRowID = a.rep.GroupRowID ?? "Invalid", TimeframeOrderNo = a.abs?.TimeframeOrderNo, Date = a?.abs.Date, TeacherCode = dr?.Replacememt?.ReplacementTeacherCode }
-                           equals new { dd.GroupRowID, TimeframeOrderNo = (int?)dd.TimeframeOrderNo, Date = (DateTime?)dd.Date, dd.TeacherCode } into dd2
+                           equals new { dd.GroupRowID, TimeframeOrderNo = dd.TimeframeOrderNo, Date = (DateTime?)dd.Date, dd.TeacherCode } into dd2
                            from dd in dd2.DefaultIfEmpty()
 
                            orderby a.abs.Date

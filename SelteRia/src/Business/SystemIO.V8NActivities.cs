@@ -43,7 +43,7 @@ namespace SelteRia.Business
                      } into atr2
                      from atr22 in atr2.DefaultIfEmpty()
                      join tf3 in timeframes on atf.TimeframeOrderNo equals tf3.Order
-                     join p3 in baseData.Periods on tf3.PeriodId equals (int?)p3.ID
+                     join p3 in baseData.Periods on tf3.PeriodId equals p3.ID
                      join trep in
                      (from taba in teacherData.TeacherAbsences
                       join rep in teacherData.TeacherReplacements on taba.ID equals rep.TeacherAbsenceID

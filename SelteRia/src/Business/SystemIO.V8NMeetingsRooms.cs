@@ -123,7 +123,7 @@ namespace SelteRia.Business
 								(x, c2) => new { x.c, c2 })
 							.Join(timeframes, e => e.c.TimeframeOrderNo, c => c.Order,
 								(e, c) => new { e, c })
-							.Join(baseData.Periods, e=> (int?)e.c.PeriodId, d => (int?)d.ID, (e3,d) => new
+							.Join(baseData.Periods, e=> e.c.PeriodId, d => d.ID, (e3,d) => new
 							{
 								ReplacementRoomCode = e3.e.c.ReplacementRoomCode,
 								PeriodOrder = d.Order,

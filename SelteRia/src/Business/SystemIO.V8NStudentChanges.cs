@@ -27,13 +27,13 @@ namespace SelteRia.Business
                                                       (from a in calActData.CalendarActivities
                                                        join b in calActData.CalendarActivityDays on a.ID equals b.CalendarActivityID
                                                        select new { a, b }) // Created a, then b
-                                                  join c in calActData.CalendarActivityStudents on (int?)a.b.ID equals c.CalendarActivityDayID
+                                                  join c in calActData.CalendarActivityStudents on a.b.ID equals c.CalendarActivityDayID
                                                   select new { a, c }) // a is the previous anonymous type, c is activity student now
                                              join d in calActData.CalendarActivityTimeframes on a.a.b.ID equals d.CalendarActivityDayID
                                              select new { a, d }) // a is the previous anonymous type, d is the timeframes now
                                         join e in timeframes on a.d.TimeframeOrderNo equals e.Order
                                         select new { a, e }) // a is the previous anonymous type, e is the archived timeframe now
-                                   join f in baseData.Periods on a.e.PeriodId equals (int?)f.ID
+                                   join f in baseData.Periods on a.e.PeriodId equals f.ID
                                    where a.a.a.a.b.Date.Date == date && a.a.a.a.a.ActivityType == 1
                                    orderby f.Order
                                    group f by new { Activity = a.a.a.a.a, Student = a.a.a.c } into g // Grouping by activity and student
@@ -86,7 +86,7 @@ namespace SelteRia.Business
                                        join periods in timetables on new { a.a.a.TimeframeOrderNo, GroupRowID = a.a.a.NewGroupRowID } equals new { periods.TimeframeOrderNo, periods.GroupRowID }
                                        select new { a, periods })
                                   join timeframe in timeframes on a.a.a.a.TimeframeOrderNo equals timeframe.Order
-                                  join c in baseData.Periods on timeframe.PeriodId equals (int?)c.ID
+                                  join c in baseData.Periods on timeframe.PeriodId equals c.ID
                                   select new
                                   {
                                       // A change row appears only when both the normal group and

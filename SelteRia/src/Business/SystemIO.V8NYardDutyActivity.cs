@@ -44,7 +44,7 @@ namespace SelteRia.Business
                     }
                 ) on new { TeacherID = (int?)c.ID, TimeframeID = (int?)d.ID } equals new { TeacherID = f.CalendarActivityTeacherID, TimeframeID = f.CalendarActivityTimeframeID } into f2
                 from f in f2.DefaultIfEmpty()
-                join g in baseData.YardDutySessions on e.YardDutySessionId equals (int?)g.ID
+                join g in baseData.YardDutySessions on e.YardDutySessionId equals g.ID
                 join h in baseData.Periods on g.PeriodID equals h.ID
                 where a.ActivityType == 1 && (f?.TeacherCode ?? (c.Additional ? null : c.TeacherCode)) != null
                 select new

@@ -23,8 +23,8 @@ namespace SelteRia.Business
             var details = from a in baseTcData.TeacherYardDuties
                           join b in baseData.YardDutyAreas on a.YardDutyAreaID equals b.ID
                           join c in baseData.YardDutySessions on a.YardDutySessionID equals c.ID
-                          join d in timeframes on (int?)c.ID equals d.YardDutySessionId
-                          join e in teacherList on a.TeacherID equals (int?)e.ArchiveTeacherID
+                          join d in timeframes on c.ID equals d.YardDutySessionId
+                          join e in teacherList on a.TeacherID equals e.ArchiveTeacherID
                           join g in baseData.Periods on c.PeriodID equals g.ID
                           orderby c.Order, b.Order
                           select new

@@ -40,10 +40,10 @@ namespace SelteRia.Business
                                   (a, c) => new { a.TeacherYardDuty, a.YardDutyArea, YardDutySession = c })
                             .Join(teacherList,
                                   a => a.TeacherYardDuty.TeacherID,
-                                  d => (int?)d.ArchiveTeacherID,
+                                  d => d.ArchiveTeacherID,
                                   (a, d) => new { a.TeacherYardDuty, a.YardDutyArea, a.YardDutySession, Replacement = d })
                             .Join(timeframes,
-                                  a => (int?)a.YardDutySession.ID,
+                                  a => a.YardDutySession.ID,
                                   e => e.YardDutySessionId,
                                   (a, e) => new { a.TeacherYardDuty, a.YardDutyArea, a.YardDutySession, a.Replacement, Timeframe = e })
                             .GroupJoin(teacherData.TeacherAbsences

@@ -98,10 +98,10 @@ namespace SelteRia.Business
                         let yardDutySessionNo = c.SessionNo
                         let absentTeacherCode = a.abs.TeacherCode
                         let replTeacherCode = a.rep.ReplacementTeacherCode
-                        let emw = a.rep.Load * (decimal)w
+                        let emw = a.rep.Load * w
                         let count = a.rep.Editted ? (a.rep.CountEdit.HasValue ? a.rep.CountEdit : a.rep.Count) : a.rep.Count
-                        let qw = count.HasValue ? count * (decimal)w : null 
-                        let mw = a.rep.InLieu * (decimal)w
+                        let qw = count.HasValue ? count * w : null 
+                        let mw = a.rep.InLieu * w
                         let yardDutyAreaCode = a.rep.YardDutyAreaCode ?? ""
                         let notes = a.rep.Notes 
                         let activityCode = f != null && f.act.ActivityType == (int)Base.Utils.CalendarActvityType.StudentActivity && f.tchr.Additional ? f.act.Code : ""

@@ -387,7 +387,7 @@ public partial class TDArchiveData
                 // The day's lessons are the archived timetable rows in the periods of that day,
                 // placed at the timeframe that holds each period.
                 lessons = await db.Archive_Timetables.Where(t => t.Archive_TDID == archiveId && t.Period.DayID == dayId)
-                    .Join(db.Archive_Timeframes, t => (int?)t.PeriodID, f => f.PeriodId, (t, f) => new Lesson { ArchiveTDID = archiveId, TimetableID = timetableID, GroupRowID = t.GroupRowID, TimeframeOrderNo = f.Order })
+                    .Join(db.Archive_Timeframes, t => t.PeriodID, f => f.PeriodId, (t, f) => new Lesson { ArchiveTDID = archiveId, TimetableID = timetableID, GroupRowID = t.GroupRowID, TimeframeOrderNo = f.Order })
                     .ToListAsync();
             }
             else

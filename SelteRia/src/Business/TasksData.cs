@@ -917,7 +917,7 @@ namespace SelteRia.Business
 				// Dates are stored in UTC. A value with Kind Unspecified is treated as local time
 				// by ToUniversalTime before it is converted.
 				data.Date = data.Date.ToUniversalTime();
-				data.EndDate = data.EndDate.HasValue ? data.EndDate.Value.ToUniversalTime() : (DateTime?)null;
+				data.EndDate = data.EndDate.HasValue ? data.EndDate.Value.ToUniversalTime() : null;
 				db.Tasks_Occurrences.Add(data);
 				await db.SaveChangesAsync();
 
@@ -1247,7 +1247,7 @@ namespace SelteRia.Business
 					// Sunday is bit 1, Monday bit 2, up to Saturday bit 64. With Days = 42
 					// (Monday, Wednesday, Friday), starting on a Monday returns Wednesday.
 					int dayC = (int)Math.Pow(2, (int)tempDate.DayOfWeek);
-					day = occ.Days == null ? (int?)null : ((dayC) & (int)occ.Days);
+					day = occ.Days == null ? null : ((dayC) & (int)occ.Days);
 				}
 				while (day == 0);
 				nextDate = tempDate;

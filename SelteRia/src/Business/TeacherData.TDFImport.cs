@@ -137,8 +137,8 @@ namespace SelteRia.Business
                         changeSet.LoggedChange(match, nameof(DBData.Primary.Model.Teacher.ActualLoad), item.ActualLoad / 100);
                         // A missing limit keeps the stored value as it is. Only a value taken
                         // from the file is divided by sac.
-                        changeSet.LoggedChange(match, nameof(DBData.Primary.Model.Teacher.CycleLimit), ((decimal?)item.CycleLimit / sac ?? match.CycleLimit));
-                        changeSet.LoggedChange(match, nameof(DBData.Primary.Model.Teacher.OverallLimit), ((decimal?)item.OverallLimit / sac ?? match.OverallLimit));
+                        changeSet.LoggedChange(match, nameof(DBData.Primary.Model.Teacher.CycleLimit), (item.CycleLimit / sac ?? match.CycleLimit));
+                        changeSet.LoggedChange(match, nameof(DBData.Primary.Model.Teacher.OverallLimit), (item.OverallLimit / sac ?? match.OverallLimit));
                         // The index counter is shared with new teachers. An existing teacher whose
                         // file Number is not positive takes the next index, so both branches draw
                         // from one running sequence.

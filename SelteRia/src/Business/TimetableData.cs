@@ -847,7 +847,7 @@ namespace SelteRia.Business
                 facultyArchive.Code = faculty.FacultyCode;
                 facultyArchive.Name = faculty.FacultyName;
                 // LoadLimit is converted to decimal for storage.
-                facultyArchive.LoadLimit = (decimal)faculty.LoadLimit;
+                facultyArchive.LoadLimit = faculty.LoadLimit;
                 facultyArchive.Order = order;
                 facultyArchive.FacultyKey = faculty.MyGuid;
 

@@ -100,7 +100,7 @@ namespace SelteRia.Business
                     contextPrimary.UserSessions.RemoveRange(item.UserSessions);
 
                 // This runs one query per user inside the loop.
-                var multiSiteUser = await context.MultiSiteUsers.FirstOrDefaultAsync(a => a.UserID == (long)item.UserID);
+                var multiSiteUser = await context.MultiSiteUsers.FirstOrDefaultAsync(a => a.UserID == item.UserID);
                 var authUser = authUsers.FirstOrDefault(a => a.UserID == item.UserID);
 
                 if (authUser != null)

@@ -42,7 +42,7 @@ namespace SelteRia.Business
 
                     activeUserIds = await dbContext.Users
                         .Join(dbContext.SchoolPeople, p => p.PersonID, r => r.PersonID, (p, r) => new {p, r})
-                        .Where(j => validSchoolIds.Contains(j.r.SchoolID) && j.r.RecycledOn == null && userIds.Contains((long) j.p.UserID))
+                        .Where(j => validSchoolIds.Contains(j.r.SchoolID) && j.r.RecycledOn == null && userIds.Contains(j.p.UserID))
                         .Select(j => (long) j.p.UserID)
                         .ToArrayAsync();
                     // Intersect also drops duplicate ids. If the requester has no live school

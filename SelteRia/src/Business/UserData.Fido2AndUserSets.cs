@@ -130,7 +130,7 @@ namespace SelteRia.Business
 
         public static async Task RemoveFido2Config(int userId, string deviceName, int requestorId)
         {
-            await DataAccessSecurity.CheckUserAccess(userId, (int)requestorId);
+            await DataAccessSecurity.CheckUserAccess(userId, requestorId);
 
             using (var db = await AuthContext.GetContext())
             {
@@ -144,7 +144,7 @@ namespace SelteRia.Business
 
         public static async Task<string> GetFido2Config(int userId, int requestorId)
         {
-            await DataAccessSecurity.CheckUserAccess(userId, (int)requestorId);
+            await DataAccessSecurity.CheckUserAccess(userId, requestorId);
 
             using (var db = await AuthContext.GetContext())
             {
@@ -267,7 +267,7 @@ namespace SelteRia.Business
 
         public static async Task<TDS_School> GetUserSchool(int userId, int requestorId)
         {
-            await DataAccessSecurity.CheckUserAccess(userId, (int)requestorId);
+            await DataAccessSecurity.CheckUserAccess(userId, requestorId);
 
             TDS_School result = null;
             using (AuthContext ctx = await AuthContext.GetContext())

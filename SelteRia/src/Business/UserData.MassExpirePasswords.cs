@@ -40,7 +40,7 @@ namespace SelteRia.Business
             using (AuthContext authDb = await AuthContext.GetContext(false))
             {
                 // get authContext users linked to the requested school
-                var query = authDb.Users.Include(a => a.AdminUser).Include(a => a.SupportUser).Include(a => a.Schools).Where(a => a.Schools.Any(b => b.SchoolID == ((long)schoolId)));
+                var query = authDb.Users.Include(a => a.AdminUser).Include(a => a.SupportUser).Include(a => a.Schools).Where(a => a.Schools.Any(b => b.SchoolID == schoolId));
                 var userDigestas = (await query.ToArrayAsync()).AsEnumerable();
                 // The join runs in memory because the two sets come from separate contexts. An
                 // account is kept only if a primary-store user with the same UserID is linked to

@@ -75,7 +75,7 @@ namespace SelteRia.Business
                     if (dbItem != null)
                     {
                         TypedLogChangeSet<PrimaryModel.User> changeSet = new TypedLogChangeSet<PrimaryModel.User>(userId, dbItem.Person.FirstName + " " + dbItem.Person.LastName, userId.ToString(), dbItem);
-                        ((LogChangeSet)changeSet).LoggedChange(dbItem.Person, "ProfilePictureFile", null);
+                        changeSet.LoggedChange(dbItem.Person, "ProfilePictureFile", null);
                         dbItem.EditedBy = requestorId;
                         dbItem.EditedOn = DateTime.UtcNow;
                         logs.Add(changeSet);
@@ -354,7 +354,7 @@ namespace SelteRia.Business
                         // if auth already has this username, it's in somebody else's school
                         if (existingAuthUsernames.Contains(user.Username.ToLowerInvariant()))
                         {
-                            skpUserOtherSchool_Detail.Add((string)$"Email '{user.Username}' In Use by another school.");
+                            skpUserOtherSchool_Detail.Add($"Email '{user.Username}' In Use by another school.");
                             skpUserOtherSchool_Count++;
                             continue;
                         }
@@ -367,7 +367,7 @@ namespace SelteRia.Business
                             (userType == Model.User.UserType.Student && await StudentCodeInUse(user.StudentCode, 0, schoolId))
                         )
                         {
-                            skpUserCodeConflict_Detail.Add((string)$"Code '{code}' already In Use, cannot assign User '{user.Username}'.");
+                            skpUserCodeConflict_Detail.Add($"Code '{code}' already In Use, cannot assign User '{user.Username}'.");
                             skpUserCodeConflict_Count++;
                         }
                         else

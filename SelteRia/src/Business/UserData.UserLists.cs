@@ -93,7 +93,7 @@ namespace SelteRia.Business
                 .Include(a => a.SupportUser)
                 .Include(a => a.AdminUser)
                 .Include(a => a.Schools)
-                    .Where(a => userIds.Contains((long)a.UserID))
+                    .Where(a => userIds.Contains(a.UserID))
                 .ToArrayAsync();
 
                 // Only users not recycled and not deleted are loaded here; the authentication
@@ -121,7 +121,7 @@ namespace SelteRia.Business
                         .Include(a => a.Person)
                             .ThenInclude(a => a.PersonEmailAddresses)
                                 .ThenInclude(a => a.EmailAddress)
-                    .Where(a => userIds.Contains((long)a.UserID) &&
+                    .Where(a => userIds.Contains(a.UserID) &&
                                 !a.RecycledOn.HasValue &&
                                 !a.IsDeleted)
                     .ToArrayAsync();
@@ -132,8 +132,8 @@ namespace SelteRia.Business
                 // partial users.
                 return users.Join(
                     authUsers,
-                    a => (long)a.UserID,
-                    a => (long)a.UserID, 
+                    a => a.UserID,
+                    a => a.UserID, 
                     (a, b) => new Model.User.UserProjectType()
                     {
                         Auth = a,

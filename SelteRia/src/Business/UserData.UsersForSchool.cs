@@ -68,7 +68,7 @@ namespace SelteRia.Business
             // once per match.
             IEnumerable<Model.User.UserProjectType> returnData = from a in authUsersFiltered
                                                                  join b in primaryUsers
-                                                                 on a.UserID equals (long)b.UserID
+                                                                 on a.UserID equals b.UserID
                                                                  select new Model.User.UserProjectType(a, b);
             // AsQueryable lets Cutdown (the limited view) be applied as an expression to the in-memory results.
             return returnData.AsQueryable().Select(Model.User.Cutdown).ToArray();

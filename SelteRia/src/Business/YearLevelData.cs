@@ -235,7 +235,7 @@ public class YearLevelData
         // Renumbers the school's active year levels 1..n in their current Order, so gaps left by
         // delete, archive or import are closed. Example: Orders 2, 5, 9 become 1, 2, 3; rows
         // already at their position are skipped and get no log entry.
-        await DataAccessSecurity.CheckSchoolAccess((long)schoolId, requestorId);
+        await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
         var logs = new Logging.TypedLogChangeSetCollection<DBData.Primary.Model.YearLevel>();
 

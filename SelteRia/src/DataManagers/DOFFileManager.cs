@@ -120,7 +120,7 @@ namespace SelteRia.DataManagers
                     {
                         try
                         {
-                            data.FileData = await StorageManagement.GetSchoolPermenantBlob((int)data.SchoolID, data.StorageToken.ToString(), await AzureStorage.GetConnString((int)data.SchoolID));
+                            data.FileData = await StorageManagement.GetSchoolPermenantBlob(data.SchoolID, data.StorageToken.ToString(), await AzureStorage.GetConnString(data.SchoolID));
                         }
                         catch (StorageException ex)
                         {
@@ -157,7 +157,7 @@ namespace SelteRia.DataManagers
                     {
                         try
                         {
-                            data.FileData = await StorageManagement.GetSchoolPermenantBlob((int)data.SchoolID, data.StorageToken.ToString(), await AzureStorage.GetConnString((int)data.SchoolID));
+                            data.FileData = await StorageManagement.GetSchoolPermenantBlob(data.SchoolID, data.StorageToken.ToString(), await AzureStorage.GetConnString(data.SchoolID));
                         }
                         catch (StorageException ex)
                         {

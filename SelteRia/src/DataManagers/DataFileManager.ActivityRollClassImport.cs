@@ -65,7 +65,7 @@ namespace SelteRia.DataManagers
                 // Delete removed
                 foreach (var item in from a in existing
                                      join b in importList                                 
-                                     on new { IdKey = (Guid?)a.CalendarActivity.CalendarActivityKey, a.RollClassCode } equals new { IdKey = (Guid?)b.CalendarActivityID, b.RollClassCode }
+                                     on new { IdKey = a.CalendarActivity.CalendarActivityKey, a.RollClassCode } equals new { IdKey = (Guid?)b.CalendarActivityID, b.RollClassCode }
                                      into all
                                      from comb in all.DefaultIfEmpty()
                                      where comb == null || !diffQuery.Where(r => r.Existing != null).Select(r => r.Existing).Contains(a)

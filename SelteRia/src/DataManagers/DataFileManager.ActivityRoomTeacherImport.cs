@@ -70,10 +70,10 @@ namespace SelteRia.DataManagers
                 // Imports whose day key has no activity day in this calendar are skipped, not
                 // added.
                 db.DO_CalendarActivityRooms.AddRange(
-                    diffQuery.Where(p => p.Existing == null && activityLookup.ContainsKey((Guid)p.Import.CalendarActivityDayID))
+                    diffQuery.Where(p => p.Existing == null && activityLookup.ContainsKey(p.Import.CalendarActivityDayID))
                         .Select(p => new DO_CalendarActivityRoom()
                         {
-                            CalendarActivityDayID = activityLookup[(Guid)p.Import.CalendarActivityDayID],
+                            CalendarActivityDayID = activityLookup[p.Import.CalendarActivityDayID],
                             RoomCode = p.Import.RoomCode,
                             Order = p.Order,
                             CreatedBy = this.UserContext,

@@ -132,11 +132,11 @@ namespace SelteRia.DataManagers
 					var course = item.Existing;
 					// When a link is missing, the existing row's reference is cleared and not
 					// kept.
-					course.ClassGroupID = classGroupIdLookup.ContainsKey(item.Import.ClassGroupID) ? classGroupIdLookup[item.Import.ClassGroupID] : (int?)null;
-					course.FacultyID = item.Import.FacultyID != null && facultyIdLookup.ContainsKey(item.Import.FacultyID.Value) ? facultyIdLookup[item.Import.FacultyID.Value] : (int?)null;
-					course.TeacherID = teacherIdLookup.ContainsKey(item.Import.TeacherID) ? teacherIdLookup[item.Import.TeacherID] : (int?)null;
-					course.ClassID = classIdLookup.ContainsKey(item.Import.ClassID) ? classIdLookup[item.Import.ClassID] : (int?)null;
-					course.RoomID = item.Import.RoomID != null && roomIdLookup.ContainsKey(item.Import.RoomID.Value) ? roomIdLookup[item.Import.RoomID.Value] : (int?)null;
+					course.ClassGroupID = classGroupIdLookup.ContainsKey(item.Import.ClassGroupID) ? classGroupIdLookup[item.Import.ClassGroupID] : null;
+					course.FacultyID = item.Import.FacultyID != null && facultyIdLookup.ContainsKey(item.Import.FacultyID.Value) ? facultyIdLookup[item.Import.FacultyID.Value] : null;
+					course.TeacherID = teacherIdLookup.ContainsKey(item.Import.TeacherID) ? teacherIdLookup[item.Import.TeacherID] : null;
+					course.ClassID = classIdLookup.ContainsKey(item.Import.ClassID) ? classIdLookup[item.Import.ClassID] : null;
+					course.RoomID = item.Import.RoomID != null && roomIdLookup.ContainsKey(item.Import.RoomID.Value) ? roomIdLookup[item.Import.RoomID.Value] : null;
 					// GroupRowID is set only on insert, so existing rows keep their old label even
 					// when Row or the class group changes.
 					course.Row = item.Import.Row;
@@ -147,11 +147,11 @@ namespace SelteRia.DataManagers
 				db.Archive_Courses.AddRange(diffQueryCourses.Where(a => a.Existing == null).Select(a =>
 				new Archive_Course
 				{
-					ClassGroupID = classGroupIdLookup.ContainsKey(a.Import.ClassGroupID) ? classGroupIdLookup[a.Import.ClassGroupID] : (int?)null,
-					FacultyID = a.Import.FacultyID != null && facultyIdLookup.ContainsKey(a.Import.FacultyID.Value) ? facultyIdLookup[a.Import.FacultyID.Value] : (int?)null,
-					TeacherID = teacherIdLookup.ContainsKey(a.Import.TeacherID) ? teacherIdLookup[a.Import.TeacherID] : (int?)null,
-					ClassID = classIdLookup.ContainsKey(a.Import.ClassID) ? classIdLookup[a.Import.ClassID] : (int?)null,
-					RoomID = a.Import.RoomID != null && roomIdLookup.ContainsKey(a.Import.RoomID.Value) ? roomIdLookup[a.Import.RoomID.Value] : (int?)null,
+					ClassGroupID = classGroupIdLookup.ContainsKey(a.Import.ClassGroupID) ? classGroupIdLookup[a.Import.ClassGroupID] : null,
+					FacultyID = a.Import.FacultyID != null && facultyIdLookup.ContainsKey(a.Import.FacultyID.Value) ? facultyIdLookup[a.Import.FacultyID.Value] : null,
+					TeacherID = teacherIdLookup.ContainsKey(a.Import.TeacherID) ? teacherIdLookup[a.Import.TeacherID] : null,
+					ClassID = classIdLookup.ContainsKey(a.Import.ClassID) ? classIdLookup[a.Import.ClassID] : null,
+					RoomID = a.Import.RoomID != null && roomIdLookup.ContainsKey(a.Import.RoomID.Value) ? roomIdLookup[a.Import.RoomID.Value] : null,
 					Row = a.Import.Row,
 					SiteNo = a.Import.SiteNo,
 					Order = a.Order,

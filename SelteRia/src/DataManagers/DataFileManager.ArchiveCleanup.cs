@@ -33,7 +33,7 @@ namespace SelteRia.DataManagers
                 var publishDates = await TasksData.GetSOFPublishDates(sofs.Select(p => p.ID).ToArray());
                 foreach (var sof in sofs)
                 {
-                    sofList.Add(new SOF(sof, publishDates.ContainsKey(sof.ID) ? publishDates[sof.ID] : (DateTime?)null));
+                    sofList.Add(new SOF(sof, publishDates.ContainsKey(sof.ID) ? publishDates[sof.ID] : null));
                 }
             }
 

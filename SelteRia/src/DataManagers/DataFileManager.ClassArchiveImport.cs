@@ -57,7 +57,7 @@ namespace SelteRia.DataManagers
                     item.q.BOSCode3 = item.p.BOSCode3 ?? "";
                     // FacultyID is null when the archive has no faculties or the import's
                     // FacultyID has no match.
-                    item.q.FacultyID = (facultyIdLookup.Count == 0 ? ((int?)null) : (facultyIdLookup.ContainsKey(item.p.FacultyID) ? facultyIdLookup[item.p.FacultyID] : ((int?)null)));
+                    item.q.FacultyID = (facultyIdLookup.Count == 0 ? null : (facultyIdLookup.ContainsKey(item.p.FacultyID) ? facultyIdLookup[item.p.FacultyID] : null));
                     item.q.SubjectCode = item.p.OptionCode ?? "";
                     item.q.SubjectName = item.p.OptionName ?? "";
                     item.q.Suffix = item.p.ClassSuffix ?? "";
@@ -69,7 +69,7 @@ namespace SelteRia.DataManagers
                 db.Archive_Classes.AddRange(diffQuery.Where(p => p.q == null).Select(p => new Archive_Class() 
                 { Code = p.p.ClassCode, Name = p.p.ClassName,
                     BOSCode1 = p.p.BOSClassCode ?? "", BOSCode2 = p.p.BOSCode2 ?? "", BOSCode3 = p.p.BOSCode3 ?? "",
-                    FacultyID = (facultyIdLookup.Count == 0 ? ((int?)null) : (facultyIdLookup.ContainsKey(p.p.FacultyID) ? facultyIdLookup[p.p.FacultyID] : ((int?)null))),
+                    FacultyID = (facultyIdLookup.Count == 0 ? null : (facultyIdLookup.ContainsKey(p.p.FacultyID) ? facultyIdLookup[p.p.FacultyID] : null)),
                     SubjectCode = p.p.OptionCode ?? "", SubjectName = p.p.OptionName ?? "", Suffix = p.p.ClassSuffix, Order=p.Order, ClassKey = p.p.MyGuid,
                     Archive_TDID=tdArchiveId,
                     StartDate = p.p.StartDate, EndDate = p.p.EndDate }));

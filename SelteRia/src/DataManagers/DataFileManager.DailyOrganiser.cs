@@ -41,7 +41,7 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T> where 
         #region Helper statements
 
         var editTypeO3 = importData.Where(a => a.Type == 3 && a.DateAndDay is not null)
-            .Join(archiveDays, a => a.DateAndDay.DayIndex, b => b.Order, (a, b) => new { Date = a.Date, Type = a.Type, Order = (int)b.Order });
+            .Join(archiveDays, a => a.DateAndDay.DayIndex, b => b.Order, (a, b) => new { Date = a.Date, Type = a.Type, Order = b.Order });
 
         var editType24 = importData.Where(a => a.Type == 2 || a.Type == 4)
             .Select(a => new

@@ -115,7 +115,7 @@ namespace SelteRia.DataManagers
                     // LoadLimit is divided by 100 before the cast, so an import value of 250 is
                     // stored as 2.5; if LoadLimit is an integral type the division truncates
                     // first, giving 2.
-                    item.Existing!.LoadLimit = (decimal)(item.Import.LoadLimit / 100);
+                    item.Existing!.LoadLimit = item.Import.LoadLimit / 100;
                     // An import faculty whose FacultyGroupID is not among the imported groups
                     // throws KeyNotFoundException here, because the lookup only holds groups kept
                     // above.
@@ -130,7 +130,7 @@ namespace SelteRia.DataManagers
                     Code = a.Import.FacultyCode,
                     Name = a.Import.FacultyName,
                     Order = a.Order,
-                    LoadLimit = (decimal)(a.Import.LoadLimit / 100),
+                    LoadLimit = a.Import.LoadLimit / 100,
                     FacultyGroupID = a.Import.FacultyGroupID.HasValue
                         ? facultyGroupIdLookup[a.Import.FacultyGroupID.Value]
                         : null,

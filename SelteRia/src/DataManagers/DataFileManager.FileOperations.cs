@@ -81,7 +81,7 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
                 // finally block send the import notifications.
                 if (DataContainer.PublishStatus == CurrentStatus.Normal)
                 {
-                    ((DataFile)base.DataContainer).PublishStatus = null;
+                    DataContainer.PublishStatus = null;
                     DataContainer.NeedsPublish = false;
                     await Update();
                 }
@@ -123,7 +123,7 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
             string useMessage = ex.Message.Truncate(482);
             useMessage = useMessage.Substring(0, 1).ToLower() + useMessage.Substring(1);
             await SetFileStatusInternal(CurrentStatus.Error, "Error publishing, " + useMessage);
-            ((DataFile)base.DataContainer).PublishStatus = null;
+            DataContainer.PublishStatus = null;
             await Update();
         }
         finally
@@ -314,7 +314,7 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
             async Task T()
             {
                 var data = await Export(await GetReaderWriter());
-                ((DataFile)DataContainer).FileData = data;
+                DataContainer.FileData = data;
                 await Depublish();
             }
 

@@ -29,13 +29,13 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
   {
     // Keeps one room per key, the last occurrence, so later duplicates in the file override
     // earlier ones.
-    List<Room> roomList = importArchiveRooms.GroupBy((Func<Room, Guid>) (a => a.MyGuid)).Select<IGrouping<Guid, Room>, Room>((Func<IGrouping<Guid, Room>, Room>) (b => b.Last<Room>())).ToList<Room>();
+    List<Room> roomList = importArchiveRooms.GroupBy(a => a.MyGuid).Select<IGrouping<Guid, Room>, Room>(b => b.Last<Room>()).ToList<Room>();
     Dictionary<Guid, int> result = new Dictionary<Guid, int>();
     using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
     {
-      ((DatabaseFacade) db.Database).SetCommandTimeout(new int?(300));
+      db.Database.SetCommandTimeout(new int?(300));
       // Loaded and tracked so edits to these entities are saved by SaveChangesAsync.
-      List<Archive_Room> list = db.Archive_Rooms.Where<Archive_Room>((Expression<Func<Archive_Room, bool>>) (p => p.Archive_TDID.Equals(tdArchiveId))).ToList<Archive_Room>();
+      List<Archive_Room> list = db.Archive_Rooms.Where<Archive_Room>(p => p.Archive_TDID.Equals(tdArchiveId)).ToList<Archive_Room>();
       // Left join of imports to stored rooms by key. Order is the 1-based position in the
       // deduplicated list, so the third distinct room gets Order 3.
       var diffQuery = from p in roomList
@@ -74,7 +74,7 @@ public abstract partial class DataFileManager<T, U> : TypedFileManager<T>
       await db.SaveChangesAsync();
       // Every stored room of the archive must have a RoomKey and a unique one, or .Value or Add
       // throws; stale and duplicate rows were removed above.
-      foreach (Archive_Room archiveRoom in db.Archive_Rooms.Where<Archive_Room>((Expression<Func<Archive_Room, bool>>) (p => p.Archive_TDID.Equals(tdArchiveId))))
+      foreach (Archive_Room archiveRoom in db.Archive_Rooms.Where<Archive_Room>(p => p.Archive_TDID.Equals(tdArchiveId)))
         result.Add(archiveRoom.RoomKey.Value, archiveRoom.ID);
     }
     return result;

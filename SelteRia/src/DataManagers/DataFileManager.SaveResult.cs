@@ -71,7 +71,7 @@ namespace SelteRia.DataManagers
 
             // One row per course, per allocated period of its class group. GroupRowID example:
             // roll class "7A", block 2, row 3 gives "7A 2 (3)".
-            foreach (var result in ccs.Join(courses, p => (int?)p.ID, q => q.ClassGroupID, (p, q) => new { p, q })
+            foreach (var result in ccs.Join(courses, p => p.ID, q => q.ClassGroupID, (p, q) => new { p, q })
                 .Join(combinedAllocs, a => a.p.ID, r => r.ccId, (a, r) => new { a, r })
                 .Join(rollClasses, b => b.a.p.RollClassID, s => s.ID, (b, s) => new { b.a.p.Archive_TDID, b.a.p.RollClassID, b.r.periodId, b.a.q.ClassID, b.a.q.RoomID, b.a.q.TeacherID, rid = s.Code + " " + b.a.p.RollClassBlock + " (" + b.a.q.Row + ")" }))
             {
@@ -92,9 +92,9 @@ namespace SelteRia.DataManagers
             //we now have a list of timetables that have been generated from MRCGG
 
             var toLink = timetable.Join(courses, p => new { p.ClassID, p.GroupRowID }, q => new { q.ClassID, q.GroupRowID }, (p, q) => new { p, q })
-                .GroupJoin(teachers, a => a.p.TeacherID, r => (int?)r.TeacherID, (a, pr) => new { a, pr })
+                .GroupJoin(teachers, a => a.p.TeacherID, r => r.TeacherID, (a, pr) => new { a, pr })
                 .SelectMany(a => a.pr.DefaultIfEmpty(), (a, r2) => new { a.a, r2 })
-                .GroupJoin(rooms, a => a.a.p.RoomID, s => (int?)s.ID, (a, ps) => new { a, ps })
+                .GroupJoin(rooms, a => a.a.p.RoomID, s => s.ID, (a, ps) => new { a, ps })
                 .SelectMany(a => a.ps.DefaultIfEmpty(), (a, s2) => new { Timetable = a.a.a.p, Course = a.a.a.q })
                 .Distinct().ToList();
 

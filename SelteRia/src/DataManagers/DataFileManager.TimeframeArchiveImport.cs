@@ -41,7 +41,7 @@ namespace SelteRia.DataManagers
                 var dayId = dayIdLookup[prd.DayID];
 
 
-                var newTimeframePeriod = new TimeframePeriod(dayId, periodId, tdArchiveId, (decimal)prd.Load);
+                var newTimeframePeriod = new TimeframePeriod(dayId, periodId, tdArchiveId, prd.Load);
 
                 // The join drops any session that has no entry in the id lookup instead of
                 // throwing. Sorting by SessionNo sets the order of the sessions before the period.
@@ -49,7 +49,7 @@ namespace SelteRia.DataManagers
                     .Join(yardDutySessionIdLookup, y => y.MyGuid, yid => yid.Key, (y, yid) => new { y, yid })
                     .Where(a => a.y.Precedes && a.y.PeriodID == prd.MyGuid)
                     .OrderBy(a => a.y.SessionNo)
-                    .Select(a => new TimeframeData() { ID = a.yid.Value, Load = (decimal)a.y.Load })
+                    .Select(a => new TimeframeData() { ID = a.yid.Value, Load = a.y.Load })
                     .ToList();
 
                 newTimeframePeriod.PreList.AddRange(prelist);
@@ -58,7 +58,7 @@ namespace SelteRia.DataManagers
                     .Join(yardDutySessionIdLookup, y => y.MyGuid, yid => yid.Key, (y, yid) => new { y, yid })
                     .Where(a => !a.y.Precedes && a.y.PeriodID == prd.MyGuid)
                     .OrderBy(a => a.y.SessionNo)
-                    .Select(a => new TimeframeData() { ID = a.yid.Value, Load = (decimal)a.y.Load })
+                    .Select(a => new TimeframeData() { ID = a.yid.Value, Load = a.y.Load })
                     .ToList();
 
                 newTimeframePeriod.PostList.AddRange(postlist);

@@ -458,7 +458,7 @@ namespace SelteRia.DataManagers
 		{
 			LogInfo("Adding new file: " + fileName);
 			// School access is checked before the folder lookup or any limit check.
-			await DataAccessSecurity.CheckSchoolAccess((long)schoolId, UserContext);
+			await DataAccessSecurity.CheckSchoolAccess(schoolId, UserContext);
 
 			var target = await FolderData.GetFolder(folderId, UserContext);
 			if (target == null)
@@ -557,7 +557,7 @@ namespace SelteRia.DataManagers
 				}
 
 				// The add is logged only after the final Update, so the log records the stored ID.
-				await Log.AddLog(Log.Operation.Add, GetLogType(), (long)DataContainer.ID, Folder.ID, DataContainer.Name, DataContainer.Name, "Name", null, DataContainer.Name, UserContext);
+				await Log.AddLog(Log.Operation.Add, GetLogType(), DataContainer.ID, Folder.ID, DataContainer.Name, DataContainer.Name, "Name", null, DataContainer.Name, UserContext);
 
 				return DataContainer;
 			}

@@ -186,7 +186,7 @@ namespace SelteRia.DataManagers
 					if (this.WithData && data.StorageToken != null)
 						try
 						{
-							data.FileData = await ZenvaFen.Azure.StorageManagement.GetSchoolPermenantBlob((int)data.SchoolID, data.StorageToken.ToString(), await Business.AzureStorage.GetConnString(data.SchoolID));
+							data.FileData = await ZenvaFen.Azure.StorageManagement.GetSchoolPermenantBlob(data.SchoolID, data.StorageToken.ToString(), await Business.AzureStorage.GetConnString(data.SchoolID));
 						}
 						catch (Microsoft.WindowsAzure.Storage.StorageException e)
 						{
@@ -223,7 +223,7 @@ namespace SelteRia.DataManagers
 					if (this.WithData && data.StorageToken != null)
 						try
 						{
-							data.FileData = await ZenvaFen.Azure.StorageManagement.GetSchoolPermenantBlob((int)data.SchoolID, data.StorageToken.ToString(), await Business.AzureStorage.GetConnString(data.SchoolID));
+							data.FileData = await ZenvaFen.Azure.StorageManagement.GetSchoolPermenantBlob(data.SchoolID, data.StorageToken.ToString(), await Business.AzureStorage.GetConnString(data.SchoolID));
 						}
 						catch (Microsoft.WindowsAzure.Storage.StorageException e)
 						{
@@ -810,7 +810,7 @@ namespace SelteRia.DataManagers
 					if (sof.StorageToken != null)
 						if (!db.SOFXes.Any(a => a.StorageToken == sof.StorageToken && a.ID != sof.ID && !a.Deleted))
 							await ZenvaFen.Azure.StorageManagement.DeleteSchoolPermenantBlob(
-								(int)sof.SchoolID,
+								sof.SchoolID,
 								sof.StorageToken.ToString(),
 								await Business.AzureStorage.GetConnString(sof.SchoolID));
 

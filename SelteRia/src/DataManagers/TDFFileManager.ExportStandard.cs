@@ -383,7 +383,7 @@ namespace SelteRia.DataManagers
                                                             // Student keys were generated at the top of this
                                                             // method, so this cast does not meet a missing key
                                                             // for students that came from that list.
-                                                            StudentID = (Guid)c.StudentKey,
+                                                            StudentID = c.StudentKey,
                                                             ClassCode = a.Code,
                                                             RollClassCode = d?.RollClass ?? "",
                                                             LessonType = b.LessonType

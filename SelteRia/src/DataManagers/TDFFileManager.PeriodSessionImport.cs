@@ -144,7 +144,7 @@ namespace SelteRia.DataManagers
                     // period ending 15:00 gives 15:00–15:15.
                     existingData.EndTime = (nextPeriod?.StartTime ?? item.Period.EndTime.Add(new TimeSpan(0, 15, 0)));
                 }
-                existingData.Load = (decimal)item.NewData.Load;
+                existingData.Load = item.NewData.Load;
                 // STEP 15.3.4: If new then add to New list
                 if (existingData.ID <= 0)
                 {

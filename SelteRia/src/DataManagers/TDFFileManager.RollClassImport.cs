@@ -118,7 +118,7 @@ namespace SelteRia.DataManagers
                 item.TT_RollClassID = a.RollClass.ID;
                 item.Block = a.NewData.RollClassBlock;
                 // The file holds load in hundredths, for example 150 becomes 1.5.
-                item.Load = (decimal)a.NewData.Load / 100m;
+                item.Load = a.NewData.Load / 100m;
                 item.Periods = a.NewData.Periods;
                 item.Doubles = a.NewData.Doubles;
                 item.Triples = a.NewData.Triples;

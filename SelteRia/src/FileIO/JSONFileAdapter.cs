@@ -668,7 +668,7 @@ namespace SelteRia.FileIO
                                 // without the parent's key. In the non-deep case, a parent with no
                                 // child array makes item[childDonor] null and this line throws
                                 // into the catch.
-                                item[childDonor].Select(jo => (JObject)jo).ToList().ForEach(x => ((JToken)x.Property(usevl)).Remove());
+                                item[childDonor].Select(jo => (JObject)jo).ToList().ForEach(x => x.Property(usevl).Remove());
                             }
                         }
                     }
@@ -679,7 +679,7 @@ namespace SelteRia.FileIO
                         // Only a single-level source is put back under the top-level property.
                         // Deep sources are edited in place through the tokens returned by
                         // SelectTokens.
-                        jsonDoc[propertyName] = new JArray((object)origData);
+                        jsonDoc[propertyName] = new JArray(origData);
                     }
                 }
 

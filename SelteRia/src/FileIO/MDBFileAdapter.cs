@@ -46,7 +46,7 @@ namespace SelteRia.FileIO
 
                         // DISTINCT drops duplicate rows across the mapped columns, so identical
                         // source records produce one object.
-                        using (OleDbDataAdapter da = new OleDbDataAdapter(String.Format("SELECT DISTINCT {0} FROM [{1}]", (object)BuildFieldString(mappings), mappings.Source), conn))
+                        using (OleDbDataAdapter da = new OleDbDataAdapter(String.Format("SELECT DISTINCT {0} FROM [{1}]", BuildFieldString(mappings), mappings.Source), conn))
                         {
                             da.Fill(data);
                         }

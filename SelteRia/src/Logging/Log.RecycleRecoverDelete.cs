@@ -284,7 +284,7 @@ namespace SelteRia.Logging
                     Operation = (int)operation,
                     DataType = (int)type,
                     SchoolID = currentSchoolId.Value,
-                    FileType = fileType != null ? (int) fileType : (int?) null,
+                    FileType = fileType != null ? (int) fileType : null,
                     FileID = fileId,
                     DataID = dataId,
                     DataName = Utils.Left(dataName ?? "", 200),
@@ -360,7 +360,7 @@ namespace SelteRia.Logging
                 Operation = (int)operation,
                 DataType = (int)type,
                 SchoolID = currentSchoolId.Value,
-                FileType = fileType != null ? (int) fileType : (int?) null,
+                FileType = fileType != null ? (int) fileType : null,
                 FileID = fileId,
                 DataID = dataId,
                 DataName = Utils.Left(dataName ?? "", 200),
@@ -446,12 +446,12 @@ namespace SelteRia.Logging
                         Operation = (int)operation,
                         DataType = (int)type,
                         SchoolID = currentSchoolId.Value,
-                        FileType = fileType != null ? (int) fileType : (int?) null,
+                        FileType = fileType != null ? (int) fileType : null,
                         FileID = fileId,
                         DataName = nameField == null ? null : Utils.Left(BuildNameString(item, nameField, GetFieldNames(nameField)), 200),
                         DataCode = codeField == null ? null : Utils.Left(ToStringNullEmpty(itemProperties.First(a => a.Name == codeField).GetValue(item)), 100),
                         DataID = Convert.ToInt64(itemProperties.First(a => a.Name == idField).GetValue(item)),
-                        SecondaryDataID = secondaryIdField == null ? (long?) null : Convert.ToInt64(itemProperties.First(a => a.Name == secondaryIdField).GetValue(item)),
+                        SecondaryDataID = secondaryIdField == null ? null : Convert.ToInt64(itemProperties.First(a => a.Name == secondaryIdField).GetValue(item)),
                         FieldName = fieldName,
                         ActionUser = myUser,
                         ActionDate = DatesAndTimes.Now
@@ -539,14 +539,14 @@ namespace SelteRia.Logging
                     // Unboxing must match the stored type exactly, so int, int? and everything
                     // else (long or long?) each take their own branch. A null int? stays null
                     // rather than becoming 0.
-                    secondaryId = secondaryIdInfo.PropertyType == typeof(int) ? (int) secondaryIdInfo.GetValue(item) : (secondaryIdInfo.PropertyType == typeof(int?) ? (int?) secondaryIdInfo.GetValue(item) == null ? (long?)null : ((int)secondaryIdInfo.GetValue(item)) : (long?) secondaryIdInfo.GetValue(item));
+                    secondaryId = secondaryIdInfo.PropertyType == typeof(int) ? (int) secondaryIdInfo.GetValue(item) : (secondaryIdInfo.PropertyType == typeof(int?) ? (int?) secondaryIdInfo.GetValue(item) == null ? null : ((int)secondaryIdInfo.GetValue(item)) : (long?) secondaryIdInfo.GetValue(item));
                 }
                 var entry = new SystemLog
                 {
                     Operation = (int)operation,
                     DataType = (int)type,
                     SchoolID = schoolId,
-                    FileType = fileType != null ? (int) fileType : (int?) null,
+                    FileType = fileType != null ? (int) fileType : null,
                     FileID = fileId,
                     DataName = nameField == null ? null : Utils.Left(BuildNameString(item, nameField, GetFieldNames(nameField)), 200),
                     DataCode = codeField == null ? null : Utils.Left(ToStringNullEmpty(itemProperties.First(a => a.Name == codeField).GetValue(item)), 100),
@@ -689,7 +689,7 @@ namespace SelteRia.Logging
                         Operation = (int)operation,
                         DataType = (int)type,
                         SchoolID = currentSchoolId,
-                        FileType = fileType != null ? (int) fileType : (int?) null,
+                        FileType = fileType != null ? (int) fileType : null,
                         FileID = fileId,
                         DataName = Utils.Left(entryItem.DataName != null ? entryItem.DataName : dataName, 200),
                         DataCode = Utils.Left(entryItem.DataCode != null ? entryItem.DataCode : dataCode, 100),
@@ -756,7 +756,7 @@ namespace SelteRia.Logging
                         Operation = (int)operation,
                         DataType = (int)type,
                         SchoolID = logItem.SchoolId ?? currentSchoolId.Value,
-                        FileType = logItem.FileType != null ? (int) logItem.FileType : (int?) null ?? (fileType != null ? (int) fileType : (int?) null),
+                        FileType = logItem.FileType != null ? (int) logItem.FileType : (int?) null ?? (fileType != null ? (int) fileType : null),
                         FileID = logItem.FileId ?? fileId,
                         DataName = Utils.Left(logItem.Name, 200),
                         DataCode = Utils.Left(logItem.Code, 100),

@@ -122,7 +122,7 @@ namespace SelteRia.Model
                 this.EditedOn = DateTime.SpecifyKind(tdfx.EditedOn, DateTimeKind.Utc);
                 this.EditedBy = tdfx.EditedBy;
                 this.RecycledBy = tdfx.RecycledBy;
-                this.RecycledOn = tdfx.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(tdfx.RecycledOn.Value, DateTimeKind.Utc);
+                this.RecycledOn = tdfx.RecycledOn == null ? null : DateTime.SpecifyKind(tdfx.RecycledOn.Value, DateTimeKind.Utc);
                 this.NeedsPublish = tdfx.NeedsPublish;
                 this.PublishedBy = tdfx.PublishedBy;
                 // Keeps null as null rather than casting it to the enum's zero value.
@@ -160,7 +160,7 @@ namespace SelteRia.Model
                 this.EditedOn = DateTime.SpecifyKind(sofx.EditedOn, DateTimeKind.Utc);
                 this.EditedBy = sofx.EditedBy;
                 this.RecycledBy = sofx.RecycledBy;
-                this.RecycledOn = sofx.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(sofx.RecycledOn.Value, DateTimeKind.Utc);
+                this.RecycledOn = sofx.RecycledOn == null ? null : DateTime.SpecifyKind(sofx.RecycledOn.Value, DateTimeKind.Utc);
                 this.NeedsPublish = sofx.NeedsPublish;
                 this.PublishedBy = sofx.PublishedBy;
                 this.PublishStatus = sofx.PublishStatus == null ? null : (Stateful.CurrentStatus?)sofx.PublishStatus.GetValueOrDefault();

@@ -160,7 +160,7 @@ namespace SelteRia.Model
             // A null recycle time means the record is not deleted and stays null here.
             RecycledOn = faculty.RecycledOn.HasValue
                 ? DateTime.SpecifyKind(faculty.RecycledOn.Value, DateTimeKind.Utc)
-                : (DateTime?)null;
+                : null;
             // Kept so FacultyData and RefreshIds work on the same entity the caller loaded.
             this.faculty = faculty;
         }
@@ -187,7 +187,7 @@ namespace SelteRia.Model
             RecycledBy = faculty.RecycledBy;
             RecycledOn = faculty.RecycledOn.HasValue
                 ? DateTime.SpecifyKind(faculty.RecycledOn.Value, DateTimeKind.Utc)
-                : (DateTime?)null;
+                : null;
         }
 
         #endregion

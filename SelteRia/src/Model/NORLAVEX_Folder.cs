@@ -194,7 +194,7 @@ namespace SelteRia.Model
             EditedBy = folder.EditedBy;
             RecycledOn = folder.RecycledOn.HasValue
                 ? DateTime.SpecifyKind(folder.RecycledOn.Value, DateTimeKind.Utc)
-                : (DateTime?)null;
+                : null;
             RecycledBy = folder.RecycledBy;
             // Each count enumerates a navigation collection, so those collections must already be
             // loaded; otherwise the count reflects only what is in memory or fails on a null
@@ -230,7 +230,7 @@ namespace SelteRia.Model
                     EditedBy = t.EditedBy,
                     RecycledOn = t.RecycledOn.HasValue
                         ? DateTime.SpecifyKind(t.RecycledOn.Value, DateTimeKind.Utc)
-                        : (DateTime?)null,
+                        : null,
                     RecycledBy = t.RecycledBy,
                     ChildFolderCount = t.InverseParent.Count(),
                     ChildSOFCount = t.SOFXes.Count(),
@@ -263,7 +263,7 @@ namespace SelteRia.Model
                     EditedBy = t.EditedBy,
                     RecycledOn = t.RecycledOn.HasValue
                         ? DateTime.SpecifyKind(t.RecycledOn.Value, DateTimeKind.Utc)
-                        : (DateTime?)null,
+                        : null,
                     RecycledBy = t.RecycledBy
                 };
             }

@@ -163,7 +163,7 @@ namespace SelteRia.Model
                 RecycledBy = phoneNumber.RecycledBy;
                 RecycledOn = phoneNumber.RecycledOn.HasValue
                     ? DateTime.SpecifyKind(phoneNumber.RecycledOn.Value, DateTimeKind.Utc)
-                    : (DateTime?)null;
+                    : null;
                 number = phoneNumber;
             }
         }

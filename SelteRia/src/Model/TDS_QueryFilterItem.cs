@@ -146,7 +146,7 @@ namespace SelteRia.Model
 
             // A missing recycle time stays null. Only a present value is marked as Utc.
             RecycledOn = item.RecycledOn == null
-                            ? (DateTime?)null
+                            ? null
                             : DateTime.SpecifyKind((DateTime)item.RecycledOn, DateTimeKind.Utc);
 
             RecycledBy = item.RecycledBy;

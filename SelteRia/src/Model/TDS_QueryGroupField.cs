@@ -122,7 +122,7 @@ namespace SelteRia.Model
             EditedOn = DateTime.SpecifyKind(queryGroup.EditedOn, DateTimeKind.Utc);
             EditedBy = queryGroup.EditedBy;
             RecycledOn = queryGroup.RecycledOn == null
-                         ? (DateTime?) null
+                         ? null
                          : DateTime.SpecifyKind((DateTime) queryGroup.RecycledOn, DateTimeKind.Utc);
             RecycledBy = queryGroup.RecycledBy;
         }

@@ -85,7 +85,7 @@ namespace SelteRia.Model
             EditedOn = DateTime.SpecifyKind(item.EditedOn, DateTimeKind.Utc);
             EditedBy = item.EditedBy;
             RecycledOn = item.RecycledOn == null
-                         ? (DateTime?) null
+                         ? null
                          : DateTime.SpecifyKind((DateTime) item.RecycledOn, DateTimeKind.Utc);
             RecycledBy = item.RecycledBy;
         }

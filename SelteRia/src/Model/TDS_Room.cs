@@ -84,7 +84,7 @@ namespace SelteRia.Model
             RecycledBy = room.RecycledBy;
             RecycledOn = room.RecycledOn != null
                              ? DateTime.SpecifyKind((DateTime) room.RecycledOn, DateTimeKind.Utc)
-                             : (DateTime?) null;
+                             : null;
 
             // Keeping the loaded record means RoomData updates this tracked entity instead of
             // creating a new row.

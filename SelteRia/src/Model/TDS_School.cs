@@ -103,7 +103,7 @@ namespace SelteRia.Model
             RecycledBy = school.RecycledBy;
             RecycledOn = school.RecycledOn != null
                          ? DateTime.SpecifyKind((DateTime) school.RecycledOn, DateTimeKind.Utc)
-                         : (DateTime?) null;
+                         : null;
 
             // The loaded entity is kept so that SchoolData updates it instead of making a new one.
             this.school = school;
@@ -196,7 +196,7 @@ namespace SelteRia.Model
                     RecycledBy = a.RecycledBy,
                     RecycledOn = a.RecycledOn != null
                                  ? DateTime.SpecifyKind((DateTime) a.RecycledOn, DateTimeKind.Utc)
-                                 : (DateTime?)null
+                                 : null
             };
             }
         }
@@ -224,7 +224,7 @@ namespace SelteRia.Model
                     RecycledBy = a.RecycledBy,
                     RecycledOn = a.RecycledOn != null
                                  ? DateTime.SpecifyKind((DateTime) a.RecycledOn, DateTimeKind.Utc)
-                                 : (DateTime?) null
+                                 : null
                 };
             }
         }

@@ -110,7 +110,7 @@ namespace SelteRia.Model
             RecycledBy = schoolResource.RecycledBy;
             RecycledOn = schoolResource.RecycledOn != null
                              ? DateTime.SpecifyKind((DateTime) schoolResource.RecycledOn, DateTimeKind.Utc)
-                             : (DateTime?) null;
+                             : null;
 
             this.schoolResource = schoolResource;
         }

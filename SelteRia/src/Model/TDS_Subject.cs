@@ -394,7 +394,7 @@ namespace SelteRia.Model
 			_EditedOn = DateTime.SpecifyKind(subject.EditedOn, DateTimeKind.Utc);
 			_EditedBy = subject.EditedBy;
             _RecycledBy = subject.RecycledBy;
-            _RecycledOn = subject.RecycledOn.HasValue ? DateTime.SpecifyKind(subject.RecycledOn.Value, DateTimeKind.Utc) : (DateTime?)null;
+            _RecycledOn = subject.RecycledOn.HasValue ? DateTime.SpecifyKind(subject.RecycledOn.Value, DateTimeKind.Utc) : null;
 			// Subgrid is not read from the record; it always starts at 1.
 			_Subgrid = 1; 
             // Must come after every assignment above, because setting ID through its property can

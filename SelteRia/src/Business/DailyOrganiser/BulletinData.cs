@@ -58,7 +58,7 @@ namespace SelteRia.Business.DailyOrganiser
 
         public static async Task<IEnumerable<Model.BulletinMessage>> GetBulletinMessage_ListForCalendars(int[] calendarIds, int requestorId)
         {
-            await DataAccessSecurity.CheckCalendarAccess((IEnumerable<int>)calendarIds, requestorId);
+            await DataAccessSecurity.CheckCalendarAccess(calendarIds, requestorId);
 
             Model.BulletinMessage[] result = [];
 

@@ -127,7 +127,7 @@ public partial class LessonCancellationData
                                 join b in useDb.Archive_LessonDigests on new { Archive_TDID = (int?)a.Archive_TDID, a.DayCode } equals new { b.Archive_TDID, b.DayCode }
                                 where a.CalendarID == item.CalendarID
                                     && a.Date.Date == item.Date.Date
-                                    && b.TimeframeOrderNo == (int?)item.TimeframeOrderNo
+                                    && b.TimeframeOrderNo == item.TimeframeOrderNo
                                     && b.GroupRowID == item.GroupRowID
                                 select new { b }).ToArrayAsync();
 

@@ -39,7 +39,7 @@ namespace SelteRia.Business.DailyOrganiser
                     on new { a.CalendarActivityDayID, a.TeacherCode }
                     equals new { e.CalendarActivityDayID, e.TeacherCode }
                 join c in calActStudents
-                    on (int?)a.ID equals c.CalendarActivityTeacherRoomLinkID into c2
+                    on a.ID equals c.CalendarActivityTeacherRoomLinkID into c2
                 from c in c2.DefaultIfEmpty()
                 join d in calActTimeframes
                     on a.CalendarActivityDayID equals d.CalendarActivityDayID into d1
@@ -93,7 +93,7 @@ namespace SelteRia.Business.DailyOrganiser
                 join d in allTeachers
                     on a.ReplacementTeacherCode equals d.Code
                 join e in calActivitiesTeacher
-                    on b.CalendarActivityTeacherID equals (int?)e.ID
+                    on b.CalendarActivityTeacherID equals e.ID
                 join f in calActivitiesDays
                     on e.CalendarActivityDayID equals f.ID
                 join g in calTeacherActivities

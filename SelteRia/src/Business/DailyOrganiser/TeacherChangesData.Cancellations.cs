@@ -35,12 +35,12 @@ namespace SelteRia.Business.DailyOrganiser
                 from lc in lessonCancellations
                 join u in periods on lc.TimeframeOrderNo equals u.Order
                 join tt in timetables on new { PeriodID = u.PeriodId ?? 0, lc.GroupRowID } equals new { tt.PeriodID, tt.GroupRowID }
-                join t in allTeachers on tt.TeacherID equals (int?)t.ArchiveTeacherID
+                join t in allTeachers on tt.TeacherID equals t.ArchiveTeacherID
                 join cr in cancelReasons on lc.CancellationReasonID equals cr.ID into cr2
                 from cr in cr2.DefaultIfEmpty()
-                join cl in classes on tt.ClassID equals (int?)cl.ID into cl2
+                join cl in classes on tt.ClassID equals cl.ID into cl2
                 from cl in cl2.DefaultIfEmpty()
-                join rm in rooms on tt.RoomID equals (int?)rm.ID into rm2
+                join rm in rooms on tt.RoomID equals rm.ID into rm2
                 from rm in rm2.DefaultIfEmpty()
                 select new
                 {
@@ -66,11 +66,11 @@ namespace SelteRia.Business.DailyOrganiser
             var yardDuties =
                 from yc in yardDutyCancellations
                 join u in periods on yc.TimeframeOrderNo equals u.Order
-                join ys in yardSessions on u.YardDutySessionId equals (int?)ys.ID
+                join ys in yardSessions on u.YardDutySessionId equals ys.ID
                 join t in allTeachers on yc.TeacherCode equals t.Code
                 join ty in teacherYardDuties on new { SessionID = ys.ID, TeacherID = (int?)t.ArchiveTeacherID } equals new { SessionID = ty.YardDutySessionID, ty.TeacherID } into ty2
                 from ty in ty2.DefaultIfEmpty()
-                join ya in yardDutyAreas on ty?.YardDutyAreaID equals (int?)ya.ID into ya2
+                join ya in yardDutyAreas on ty?.YardDutyAreaID equals ya.ID into ya2
                 from ya in ya2.DefaultIfEmpty()
                 join cr in cancelReasons on yc.CancellationReasonID equals cr.ID into cr2
                 from cr in cr2.DefaultIfEmpty()

@@ -73,7 +73,7 @@ namespace SelteRia.Business.DailyOrganiser
                                         from a in calActs.CalendarActivities
                                         join b in calActs.CalendarActivityDays on a.ID equals b.CalendarActivityID
                                         join c in calActs.CalendarActivityTimeframes on b.ID equals c.CalendarActivityDayID
-                                        join d in calActs.CalendarActivityStudents on (int?)b.ID equals d.CalendarActivityDayID
+                                        join d in calActs.CalendarActivityStudents on b.ID equals d.CalendarActivityDayID
                                         join e in allStudents on d.StudentCode equals e.Code
                                         where b.Date == date && c.TimeframeOrderNo == timeframeOrderNo
                                         select new { Student = e, ClassId = (int?)classId };

@@ -44,8 +44,8 @@ namespace SelteRia.Business.DailyOrganiser
                     on new { TimeframeOrderNo = (int?)p.TimeframeOrderNo, GroupRowID = q?.GroupRowID ?? "Activity" }
                     equals new { d.TimeframeOrderNo, GroupRowID = d.GroupRowID ?? "Invalid" } into c2
                 from c in c2.DefaultIfEmpty()
-                join rs in rollClasses on c?.RollClassID equals (int?)rs.ID
-                join t in classes on c?.ClassID equals (int?)t.ID
+                join rs in rollClasses on c?.RollClassID equals rs.ID
+                join t in classes on c?.ClassID equals t.ID
                 join rm in (from x in baseRoomData.RoomAvailabilities
                         join y in baseRoomData.RoomReplacements on x.ID equals y.RoomAvailabilityID
                         select new { RoomCode = x.RoomCode, x.TimeframeOrderNo, x.Date, ReplacementRoomCode = string.IsNullOrEmpty(y.ReplacementRoomCode) ? null : y.ReplacementRoomCode, y.GroupRowID })

@@ -27,7 +27,7 @@ namespace SelteRia.Business.DailyOrganiser
                 join c in digest on new { TimeframeOrderNo = (int?)q.TimeframeOrderNo, YardDutyCode = p?.YardDutyAreaCode ?? "" } equals new { c.TimeframeOrderNo, YardDutyCode = c.YardDutyCode ?? "" } into c2
                 from c in c2.DefaultIfEmpty()
                 join t in allTeachers on (p.DuplicateTeacherReplacementID != null ? c.TeacherCode : q.TeacherCode) equals t.Code
-                join ty in teacherYardDuties on new { DutySessionID = (int?)u.YardDutySessionId, TeacherID = (int?)t.ArchiveTeacherID } equals new { DutySessionID = (int?)ty.YardDutySessionID, TeacherID = ty.TeacherID }
+                join ty in teacherYardDuties on new { DutySessionID = u.YardDutySessionId, TeacherID = (int?)t.ArchiveTeacherID } equals new { DutySessionID = (int?)ty.YardDutySessionID, TeacherID = ty.TeacherID }
                     join tya in yardDutyAreas on ty.YardDutyAreaID equals tya.ID
                 join ys in yardSessions on ty.YardDutySessionID equals ys.ID
                     join s in allTeachers on p.ReplacementTeacherCode equals s.Code

@@ -27,7 +27,7 @@ namespace SelteRia.Business.Staffing {
 			// serve as parents, with "&" removed.
 			return result
 							.GroupJoin(result,
-								a => a.ST_FacultyID, b => (int?)b.ID, (a, b2) => new { a, b2 })
+								a => a.ST_FacultyID, b => b.ID, (a, b2) => new { a, b2 })
 							.SelectMany(a => a.b2.DefaultIfEmpty(), (a, b) => new { a, b })
 							.Where(a => a.a.a.Code == null || !a.a.a.Code.StartsWith("&"))
 							.OrderBy(a => a.b != null ? a.b.Code : "")

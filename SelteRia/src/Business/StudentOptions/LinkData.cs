@@ -55,7 +55,7 @@ namespace SelteRia.Business.StudentOptions
             {
                 // Every distinct file in the batch is checked, not just the first one, so a mixed
                 // batch cannot slip rows into a file the requestor may not use.
-                await DataAccessSecurity.CheckSOFileAccess((int)targetFileId, requestorId);
+                await DataAccessSecurity.CheckSOFileAccess(targetFileId, requestorId);
             }
             using (TDSContext ctx = new TDSContext())
             {

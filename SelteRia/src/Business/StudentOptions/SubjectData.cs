@@ -66,7 +66,7 @@ namespace SelteRia.Business.StudentOptions
             int requestorId)
         {
             // The int ID is widened to long to match the access check's parameter type.
-            await DataAccessSecurity.CheckSOSubjectAccess((long)subjectId, requestorId);
+            await DataAccessSecurity.CheckSOSubjectAccess(subjectId, requestorId);
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {
                 // This returns null when the subject is recycled, deleted or archived, as well as

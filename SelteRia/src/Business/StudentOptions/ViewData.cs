@@ -25,7 +25,7 @@ namespace SelteRia.Business.StudentOptions
 
         public static async Task<SelteRia.Model.StudentOptions.SO_View> GetView(int viewId, int requestorId)
         {
-            await DataAccessSecurity.CheckSOViewAccess((long)viewId, requestorId);
+            await DataAccessSecurity.CheckSOViewAccess(viewId, requestorId);
 
             using (var ctx = new TDSContext(TDSContext.ConnectionType.Primary, false, true))
             {

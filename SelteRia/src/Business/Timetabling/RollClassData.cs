@@ -75,7 +75,7 @@ public class RollClassData
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
             SelteRia.DBData.Primary.Model.TT_RollClass query = await db.TT_RollClasses
-                          .Where(p => p.ID.Equals((long)itemId))
+                          .Where(p => p.ID.Equals(itemId))
                           .FirstOrDefaultAsync();
             // Returns null when no row has this ID.
             if (query != null)

@@ -69,14 +69,14 @@ namespace SelteRia.Business.Timetabling
 
         public static async Task<TT_YardDutyArea?> GetTT_YardDutyArea(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckTTYardDutyAreaAccess((long)itemId, requestorId);
+            await DataAccessSecurity.CheckTTYardDutyAreaAccess(itemId, requestorId);
 
             TT_YardDutyArea? result = null;
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 TT_YardDutyAreaData.TT_YardDutyArea? query = await db.TT_YardDutyAreas
-                    .Where(p => p.ID.Equals((long)itemId))
+                    .Where(p => p.ID.Equals(itemId))
                     .FirstOrDefaultAsync();
 
                 if (query != null)

@@ -50,7 +50,7 @@ public class YearLevelData
     public static async Task<TT_YearLevel?> GetTT_YearLevel(int itemId, int requestorId)
     {
         // Access is checked for the item itself, since the file is not known from the id alone.
-        await DataAccessSecurity.CheckTTYearLevelAccess((long)itemId, requestorId);
+        await DataAccessSecurity.CheckTTYearLevelAccess(itemId, requestorId);
         TT_YearLevel? result = null;
         using (TDSContext db = new(TDSContext.ConnectionType.Primary))
         {

@@ -339,7 +339,7 @@ namespace SelteRia.Business.WebPreferences
                     // summed by subject unit value (a missing value counts as 0). Without
                     // preferences it falls back to the student's own cutoff, or the file maximum
                     // when that is 0 or less.
-                    var newMaximum = (primReceipt != null && primReceipt.Preferences != null && primReceipt.Preferences.Count() > 0) ? (primReceipt.Preferences.Join(wpSubjects, a => a.SubjectID, b => (long?)b.ID, (a, b) => new { a, b }).Where(a => !a.a.Reserve).Sum(a => a.b.UnitValue ?? 0)) : (editee.UnitCutoff > 0 ? editee.UnitCutoff : file.MaxUnitCutoff);
+                    var newMaximum = (primReceipt != null && primReceipt.Preferences != null && primReceipt.Preferences.Count() > 0) ? (primReceipt.Preferences.Join(wpSubjects, a => a.SubjectID, b => b.ID, (a, b) => new { a, b }).Where(a => !a.a.Reserve).Sum(a => a.b.UnitValue ?? 0)) : (editee.UnitCutoff > 0 ? editee.UnitCutoff : file.MaxUnitCutoff);
                     if (student == null)
                     {
                         student = new Student
@@ -506,9 +506,9 @@ namespace SelteRia.Business.WebPreferences
                     if (primReceipt != null)
                     {
                         foreach (var entry in (from pref in primReceipt.Preferences
-                                               join wpSubj in subjectEntries on pref.SubjectID equals (long?)wpSubj.ID
+                                               join wpSubj in subjectEntries on pref.SubjectID equals wpSubj.ID
                                                join opt in options2 on new { SubjectID = wpSubj.Key, SubgridNo = pref.Subgrid } equals new { opt.SubjectID, SubgridNo = (int?)opt.SubgridNo }
-                                               join wpClass in classes on pref.ClassID equals (long?)wpClass.ID into psc
+                                               join wpClass in classes on pref.ClassID equals wpClass.ID into psc
                                                from preferenceClass in psc.DefaultIfEmpty()
                                                join sc in classesRaw on new { OptionID = opt.OptionID, ClassCode = preferenceClass?.Code } equals new { OptionID = sc.OptionID, ClassCode = sc.ClassCode } into scg
                                                from schoolClass in scg.DefaultIfEmpty()
@@ -553,7 +553,7 @@ namespace SelteRia.Business.WebPreferences
                         classObj.classObj.MaximumClassSize = compMaxClass == 0 || totalTargets == 0 || totalTargets > compMaxClass
                             ? classObj.digest.Actual
                             // Multiply the option max class to the final target ratio
-                            : (int)Math.Round((Math.Round((decimal)classObj.digest.Actual / (decimal)totalTargets, 1) * (decimal)compMaxClass), 0);
+                            : (int)Math.Round((Math.Round(classObj.digest.Actual / (decimal)totalTargets, 1) * compMaxClass), 0);
                     }
                 }
 

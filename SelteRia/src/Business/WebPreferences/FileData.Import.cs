@@ -297,7 +297,7 @@ namespace SelteRia.Business.WebPreferences
                     var addedStudents = await SelteRia.Business.StudentData.AddStudents(addStudents, schoolId, requestorId);
                     // Student IDs are held as long here but are narrowed back to int when the
                     // students are linked to the file.
-                    studentIds.AddRange(addedStudents.Select(a => (long)a.ID));
+                    studentIds.AddRange(addedStudents.Select(a => a.ID));
                 }
                 if (updStudents.Any())
                     await SelteRia.Business.StudentData.AddOrUpdateStudents(schoolId, requestorId, updStudents, true);

@@ -45,7 +45,7 @@ namespace SelteRia.Business.WebPreferences
         }
         public static async Task<WP_Line?> GetWP_Line(int itemId, int requestorId)
         {
-            await DataAccessSecurity.CheckWPLineAccess((long)itemId, requestorId);
+            await DataAccessSecurity.CheckWPLineAccess(itemId, requestorId);
             WP_Line? result = null;
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, false))
             {

@@ -382,7 +382,7 @@ namespace SelteRia.Business.WebPreferences
                     temp = db.WP_Students.Where(p => tempIds.Contains(p.ID));
                     foreach (DBData.Primary.Model.WP_Student item in temp)
                     {
-                        if (!files.Contains((int)item.WP_FileID)) files.Add((int)item.WP_FileID);
+                        if (!files.Contains(item.WP_FileID)) files.Add(item.WP_FileID);
                         items.Add(new Model.WebPreferences.WP_Student(item));
                     }
                     db.WP_Preferences.RemoveRange(temp.SelectMany(a => a.WP_Receipts.SelectMany(b => b.WP_Preferences)));

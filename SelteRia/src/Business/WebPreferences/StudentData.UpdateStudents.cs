@@ -104,7 +104,7 @@ namespace SelteRia.Business.WebPreferences
 						changeSet.LoggedChange(dbData, student, "CheckedOutBy");
 						// The inbound time is treated as server local time and converted to UTC
 						// before it is compared with the stored value.
-						changeSet.LoggedChange(dbData, "CheckedOutOn", student.CheckedOutOn.HasValue ? (object)DateTime.SpecifyKind(student.CheckedOutOn.Value, DateTimeKind.Local).ToUniversalTime() : null);
+						changeSet.LoggedChange(dbData, "CheckedOutOn", student.CheckedOutOn.HasValue ? DateTime.SpecifyKind(student.CheckedOutOn.Value, DateTimeKind.Local).ToUniversalTime() : null);
 
 						var receiptIds = student.Receipts.Select(a => a.ID).ToArray();
 						var existingReceipts = context.WP_Receipts.Where(a => a.WP_StudentID.Equals(student.ID)).ToArray();
@@ -131,10 +131,10 @@ namespace SelteRia.Business.WebPreferences
 									// Codes are resolved before the preference is overwritten. A
 									// subject or class change is logged as a removal of the old
 									// code plus an addition of the new one.
-									var oldSubject = context.WP_Subjects.Include(a => a.Subject).FirstOrDefault(a => (long?)a.ID == existingPref.Exitsing.WP_SubjectID)?.Subject?.Code;
-									var oldClass = context.WP_Classes.FirstOrDefault(a => (long?)a.ID == existingPref.Exitsing.WP_ClassID)?.Code;
-									var newSubject = context.WP_Subjects.Include(a => a.Subject).FirstOrDefault(a => (long?)a.ID == existingPref.Inbound.SubjectID)?.Subject?.Code;
-									var newClass = context.WP_Classes.FirstOrDefault(a => (long?)a.ID == existingPref.Inbound.ClassID)?.Code;
+									var oldSubject = context.WP_Subjects.Include(a => a.Subject).FirstOrDefault(a => a.ID == existingPref.Exitsing.WP_SubjectID)?.Subject?.Code;
+									var oldClass = context.WP_Classes.FirstOrDefault(a => a.ID == existingPref.Exitsing.WP_ClassID)?.Code;
+									var newSubject = context.WP_Subjects.Include(a => a.Subject).FirstOrDefault(a => a.ID == existingPref.Inbound.SubjectID)?.Subject?.Code;
+									var newClass = context.WP_Classes.FirstOrDefault(a => a.ID == existingPref.Inbound.ClassID)?.Code;
 
 									// Removal rows use ChangeType 1 for a subject and 0 for a
 									// class; addition rows use 3 and 2. A class-only change inside
@@ -198,8 +198,8 @@ namespace SelteRia.Business.WebPreferences
 							{
 								if (fileMode == WP_File.FileMode.CourseManager)
 								{
-									var subjectCode = context.WP_Subjects.Include(a => a.Subject).FirstOrDefault(a => (long?)a.ID == existingRcpt.SubjectID)?.Subject?.Code;
-									var classCode = context.WP_Classes.FirstOrDefault(a => (long?)a.ID == existingRcpt.ClassID)?.Code;
+									var subjectCode = context.WP_Subjects.Include(a => a.Subject).FirstOrDefault(a => a.ID == existingRcpt.SubjectID)?.Subject?.Code;
+									var classCode = context.WP_Classes.FirstOrDefault(a => a.ID == existingRcpt.ClassID)?.Code;
 
 									// Additions follow the same codes: 2 when a class is known,
 									// otherwise 3 for a subject-only preference.
@@ -252,8 +252,8 @@ namespace SelteRia.Business.WebPreferences
 							{
 								if (fileMode == WP_File.FileMode.CourseManager)
 								{
-									var subjectCode = context.WP_Subjects.Include(a => a.Subject).FirstOrDefault(a => (long?)a.ID == removal.WP_SubjectID)?.Subject?.Code;
-									var classCode = context.WP_Classes.FirstOrDefault(a => (long?)a.ID == removal.WP_ClassID)?.Code;
+									var subjectCode = context.WP_Subjects.Include(a => a.Subject).FirstOrDefault(a => a.ID == removal.WP_SubjectID)?.Subject?.Code;
+									var classCode = context.WP_Classes.FirstOrDefault(a => a.ID == removal.WP_ClassID)?.Code;
 
 									if (subjectCode != null || classCode != null)
 									{
@@ -303,8 +303,8 @@ namespace SelteRia.Business.WebPreferences
 								{
 									// Like the other lookups this one includes Subject so the code
 									// is available when the subject exists.
-									var subjectCode = context.WP_Subjects.Include(a => a.Subject).FirstOrDefault(a => (long?)a.ID == preference.SubjectID)?.Subject?.Code;
-									var classCode = context.WP_Classes.FirstOrDefault(a => (long?)a.ID == preference.ClassID)?.Code;
+									var subjectCode = context.WP_Subjects.Include(a => a.Subject).FirstOrDefault(a => a.ID == preference.SubjectID)?.Subject?.Code;
+									var classCode = context.WP_Classes.FirstOrDefault(a => a.ID == preference.ClassID)?.Code;
 
 									if (subjectCode != null || classCode != null)
 									{

@@ -130,7 +130,7 @@ namespace SelteRia.Business.WebPreferences {
 			//3) Update Subject ID's
 
 			foreach (var fileId in items.Select(a => a.FileID).Distinct())
-				await DataAccessSecurity.CheckWPFileAccess((int)fileId, requestorId);
+				await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
 
 			var newSubjects = new List<Subject>();
 

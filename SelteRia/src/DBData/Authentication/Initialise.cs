@@ -195,7 +195,7 @@ namespace SelteRia.DBData.Authentication
 
                             // Links whose user was not copied drop out of the inner join.
                             foreach (var link in from schoolLink in schoolLinks
-                                                 join authUser in authUsers on (long)schoolLink.UserID equals authUser.UserID
+                                                 join authUser in authUsers on schoolLink.UserID equals authUser.UserID
                                                  select new { SchoolID = schoolLink.SchoolID, User = authUser })
                             {
                                 // Avoids adding a second link for the same school when the source
@@ -351,7 +351,7 @@ namespace SelteRia.DBData.Authentication
                                             .Skip(count * chunk)
                                             .Take(chunk)
                                             .ToArrayAsync())
-                                            .Where(log => userIds.Contains((long)log.UserId));
+                                            .Where(log => userIds.Contains(log.UserId));
 
                                 var accessLogs = from log in logs
                                                  select new AccessLog()

@@ -257,7 +257,7 @@ namespace SelteRia.DBData.Primary
                 int? dbTimeout_ctx1 = ctx1.Database.GetCommandTimeout();
                 if (logger != null) logger.LogInformation($"MigrateSystemLogs - get totalPages for school {schoolId}. dbTimeout_1:{dbTimeout_ctx1}.");
 
-                totalPages = Math.Ceiling((double)(await ctx1.SystemLogs.Where(a => a.SchoolID == schoolId).CountAsync()) / (double)pageSize);
+                totalPages = Math.Ceiling(await ctx1.SystemLogs.Where(a => a.SchoolID == schoolId).CountAsync() / (double)pageSize);
             }
 
             int page = 0;
@@ -319,7 +319,7 @@ namespace SelteRia.DBData.Primary
             double totalPages = 0;
             using (var ctx1 = new TDSContext(primaryDatabase, false, true))
             {
-                totalPages = Math.Ceiling((double)(await ctx1.Tasks_Tasks.Where(a => a.SchoolID == schoolId).CountAsync()) / (double)pageSize);
+                totalPages = Math.Ceiling(await ctx1.Tasks_Tasks.Where(a => a.SchoolID == schoolId).CountAsync() / (double)pageSize);
             }
 
             int page = 0;

@@ -178,7 +178,7 @@ namespace SelteRia.FileIO.ReaderWriters
                 // CourseID is nullable here, so the new Guid is cast to Guid? to give both
                 // branches of the conditional the same type. A null CourseID is not Guid.Empty, so
                 // it stays null.
-                studentLesson.CourseID = studentLesson.CourseID == Guid.Empty ? ( Guid? ) Guid.NewGuid() : studentLesson.CourseID;
+                studentLesson.CourseID = studentLesson.CourseID == Guid.Empty ? Guid.NewGuid() : studentLesson.CourseID;
             }
 
             foreach (var rollClass in ReadRollClasses())

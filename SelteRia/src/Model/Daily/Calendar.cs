@@ -52,7 +52,7 @@ namespace SelteRia.Model.Daily
                 // A zero DOFID is stored as null, so zero means "no DOF" here; the reading
                 // constructor turns a stored null back into 0, so a round trip gives 0, never
                 // null.
-                calendar.DOFID = DOFID == 0 ? (int?)null : DOFID;
+                calendar.DOFID = DOFID == 0 ? null : DOFID;
                 calendar.CampusID = CampusID;
                 calendar.TermDatesID = TermDatesID;
                 calendar.ArchiveGroupID = ArchiveGroupID;

@@ -114,7 +114,7 @@ namespace SelteRia.Model.Daily
             this.EditedBy = roomAvailabilityReason.EditedBy;
             // A null RecycledOn stays null, so a record that has not been recycled keeps no date.
             // The explicit cast lets the conditional produce a nullable DateTime.
-            this.RecycledOn = roomAvailabilityReason.RecycledOn.HasValue ? DateTime.SpecifyKind(roomAvailabilityReason.RecycledOn.Value, DateTimeKind.Utc) : (DateTime?)null;
+            this.RecycledOn = roomAvailabilityReason.RecycledOn.HasValue ? DateTime.SpecifyKind(roomAvailabilityReason.RecycledOn.Value, DateTimeKind.Utc) : null;
             this.RecycledBy = roomAvailabilityReason.RecycledBy;
             // The wrapped record is kept so that later writes through RoomAvailabilityReasonData
             // update this same instance rather than a new one.
@@ -303,7 +303,7 @@ namespace SelteRia.Model.Daily
                 this.CreatedBy = roomExtension.CreatedBy;
                 this.EditedOn = DateTime.SpecifyKind(roomExtension.EditedOn, DateTimeKind.Utc);
                 this.EditedBy = roomExtension.EditedBy;
-                this.RecycledOn = roomExtension.RecycledOn.HasValue ? DateTime.SpecifyKind(roomExtension.RecycledOn.Value, DateTimeKind.Utc) : (DateTime?)null;
+                this.RecycledOn = roomExtension.RecycledOn.HasValue ? DateTime.SpecifyKind(roomExtension.RecycledOn.Value, DateTimeKind.Utc) : null;
                 this.RecycledBy = roomExtension.RecycledBy;
             }
             else
@@ -365,7 +365,7 @@ namespace SelteRia.Model.Daily
                 this.CreatedBy = roomExtension.CreatedBy;
                 this.EditedOn = DateTime.SpecifyKind(roomExtension.EditedOn, DateTimeKind.Utc);
                 this.EditedBy = roomExtension.EditedBy;
-                this.RecycledOn = roomExtension.RecycledOn.HasValue ? DateTime.SpecifyKind(roomExtension.RecycledOn.Value, DateTimeKind.Utc) : (DateTime?)null;
+                this.RecycledOn = roomExtension.RecycledOn.HasValue ? DateTime.SpecifyKind(roomExtension.RecycledOn.Value, DateTimeKind.Utc) : null;
                 this.RecycledBy = roomExtension.RecycledBy;
             }
             if (roomExtension.Room != null)
@@ -509,7 +509,7 @@ namespace SelteRia.Model.Daily
             this.CreatedBy = roomReplacement.CreatedBy;
             this.EditedOn = DateTime.SpecifyKind(roomReplacement.EditedOn, DateTimeKind.Utc);
             this.EditedBy = roomReplacement.EditedBy;
-            this.RecycledOn = roomReplacement.RecycledOn.HasValue ? DateTime.SpecifyKind(roomReplacement.RecycledOn.Value, DateTimeKind.Utc) : (DateTime?)null;
+            this.RecycledOn = roomReplacement.RecycledOn.HasValue ? DateTime.SpecifyKind(roomReplacement.RecycledOn.Value, DateTimeKind.Utc) : null;
             this.RecycledBy = roomReplacement.RecycledBy;
             this.roomReplacement = roomReplacement;
         }
@@ -801,7 +801,7 @@ namespace SelteRia.Model.Daily
             this.CreatedBy = studentAttendanceChange.CreatedBy;
             this.EditedOn = DateTime.SpecifyKind(studentAttendanceChange.EditedOn, DateTimeKind.Utc);
             this.EditedBy = studentAttendanceChange.EditedBy;
-            this.RecycledOn = studentAttendanceChange.RecycledOn.HasValue ? DateTime.SpecifyKind(studentAttendanceChange.RecycledOn.Value, DateTimeKind.Utc) : (DateTime?)null;
+            this.RecycledOn = studentAttendanceChange.RecycledOn.HasValue ? DateTime.SpecifyKind(studentAttendanceChange.RecycledOn.Value, DateTimeKind.Utc) : null;
             this.RecycledBy = studentAttendanceChange.RecycledBy;
             this.studentAttendanceChange = studentAttendanceChange;
         }

@@ -25,7 +25,7 @@ namespace SelteRia.Model.Daily
                 // are never written from here.
                 dOSetting.Id = ID;
                 dOSetting.SchoolID = SchoolID;
-                dOSetting.CalendarID = CalendarID == 0 && !dOSetting.CalendarID.HasValue ? (int?)null : CalendarID;
+                dOSetting.CalendarID = CalendarID == 0 && !dOSetting.CalendarID.HasValue ? null : CalendarID;
                 dOSetting.DateFormat = DateFormat;
                 dOSetting.EmergencyTeacherSpareField1 = EmergencyTeacherSpareField1;
                 dOSetting.EmergencyTeacherSpareField2 = EmergencyTeacherSpareField2;
@@ -137,7 +137,7 @@ namespace SelteRia.Model.Daily
             EditedOn = DateTime.SpecifyKind(dOSetting.EditedOn, DateTimeKind.Utc);
             EditedBy = dOSetting.EditedBy;
             // A null RecycledOn stays null, and only a present value is marked UTC.
-            RecycledOn = dOSetting.RecycledOn.HasValue ? DateTime.SpecifyKind(dOSetting.RecycledOn.Value, DateTimeKind.Utc) : (DateTime?)null;
+            RecycledOn = dOSetting.RecycledOn.HasValue ? DateTime.SpecifyKind(dOSetting.RecycledOn.Value, DateTimeKind.Utc) : null;
             RecycledBy = dOSetting.RecycledBy;
             // The same record is kept so the getter updates this instance in place instead of
             // building a new one.

@@ -390,7 +390,7 @@ namespace SelteRia.Model.Daily
             this.CreatedBy = doTeacherData.CreatedBy;
             this.EditedOn = DateTime.SpecifyKind(doTeacherData.EditedOn, DateTimeKind.Utc);
             this.EditedBy = doTeacherData.EditedBy;
-            this.RecycledOn = doTeacherData.RecycledOn == null ? null : (DateTime?)DateTime.SpecifyKind(doTeacherData.RecycledOn.Value, DateTimeKind.Utc);
+            this.RecycledOn = doTeacherData.RecycledOn == null ? null : DateTime.SpecifyKind(doTeacherData.RecycledOn.Value, DateTimeKind.Utc);
             this.RecycledBy = doTeacherData.RecycledBy;
             this.emergencyTeacher = null;
         }
@@ -448,7 +448,7 @@ namespace SelteRia.Model.Daily
             this.CreatedBy = doTeacherData.CreatedBy;
             this.EditedOn = DateTime.SpecifyKind(doTeacherData.EditedOn, DateTimeKind.Utc);
             this.EditedBy = doTeacherData.EditedBy;
-            this.RecycledOn = doTeacherData.RecycledOn == null ? null : (DateTime?)DateTime.SpecifyKind(doTeacherData.RecycledOn.Value, DateTimeKind.Utc);
+            this.RecycledOn = doTeacherData.RecycledOn == null ? null : DateTime.SpecifyKind(doTeacherData.RecycledOn.Value, DateTimeKind.Utc);
             this.RecycledBy = doTeacherData.RecycledBy;
             this.emergencyTeacher = null;
         }
@@ -505,7 +505,7 @@ namespace SelteRia.Model.Daily
             this._ECreatedBy = this._TCreatedBy = emergencyTeacher.CreatedBy;
             this._EEditedOn = this._TEditedOn = DateTime.SpecifyKind(emergencyTeacher.EditedOn, DateTimeKind.Utc);
             this._EEditedBy = this._TEditedBy = emergencyTeacher.EditedBy;
-            this._ERecycledOn = this._TRecycledOn = emergencyTeacher.RecycledOn == null ? null : (DateTime?)DateTime.SpecifyKind(emergencyTeacher.RecycledOn.Value, DateTimeKind.Utc);
+            this._ERecycledOn = this._TRecycledOn = emergencyTeacher.RecycledOn == null ? null : DateTime.SpecifyKind(emergencyTeacher.RecycledOn.Value, DateTimeKind.Utc);
             this._ERecycledBy = this._TRecycledBy = emergencyTeacher.RecycledBy;
 
             // Keeping the given entity means later reads of EmergencyTeacherData update this same

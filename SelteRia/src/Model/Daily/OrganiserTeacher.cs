@@ -125,7 +125,7 @@ namespace SelteRia.Model.Daily
             EditedBy = doTeacherData.EditedBy;
             // A null RecycledOn stays null, so a record that was never recycled keeps no timestamp
             // instead of getting a default date.
-            RecycledOn = doTeacherData.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(doTeacherData.RecycledOn!.Value, DateTimeKind.Utc);
+            RecycledOn = doTeacherData.RecycledOn == null ? null : DateTime.SpecifyKind(doTeacherData.RecycledOn!.Value, DateTimeKind.Utc);
             RecycledBy = doTeacherData.RecycledBy;
         }
     }

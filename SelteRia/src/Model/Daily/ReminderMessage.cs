@@ -92,7 +92,7 @@ namespace SelteRia.Model.Daily
             CreatedBy = reminderMessage.CreatedBy;
             EditedOn = DateTime.SpecifyKind(reminderMessage.EditedOn, DateTimeKind.Utc);
             EditedBy = reminderMessage.EditedBy;
-            RecycledOn = reminderMessage.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(reminderMessage.RecycledOn!.Value, DateTimeKind.Utc);
+            RecycledOn = reminderMessage.RecycledOn == null ? null : DateTime.SpecifyKind(reminderMessage.RecycledOn!.Value, DateTimeKind.Utc);
             RecycledBy = reminderMessage.RecycledBy;
 
             // Keeps the source record so a save can reuse it and RefreshIDs can read the ID

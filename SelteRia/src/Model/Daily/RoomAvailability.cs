@@ -146,7 +146,7 @@ namespace SelteRia.Model.Daily
             CreatedBy = roomAvailability.CreatedBy;
             EditedOn = DateTime.SpecifyKind(roomAvailability.EditedOn, DateTimeKind.Utc);
             EditedBy = roomAvailability.EditedBy;
-            RecycledOn = roomAvailability.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(roomAvailability.RecycledOn!.Value, DateTimeKind.Utc);
+            RecycledOn = roomAvailability.RecycledOn == null ? null : DateTime.SpecifyKind(roomAvailability.RecycledOn!.Value, DateTimeKind.Utc);
             RecycledBy = roomAvailability.RecycledBy;
 
             CalendarActivityRoomID = roomAvailability.CalendarActivityRoomID;

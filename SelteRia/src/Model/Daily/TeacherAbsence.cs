@@ -147,7 +147,7 @@ namespace SelteRia.Model.Daily
             this.CreatedBy = teacherAbsence.CreatedBy;
             this.EditedOn = DateTime.SpecifyKind(teacherAbsence.EditedOn, DateTimeKind.Utc);
             this.EditedBy = teacherAbsence.EditedBy;
-            this.RecycledOn = teacherAbsence.RecycledOn == null ? null : (DateTime?)DateTime.SpecifyKind(teacherAbsence.RecycledOn.Value, DateTimeKind.Utc);
+            this.RecycledOn = teacherAbsence.RecycledOn == null ? null : DateTime.SpecifyKind(teacherAbsence.RecycledOn.Value, DateTimeKind.Utc);
             this.RecycledBy = teacherAbsence.RecycledBy;
 
             // Keeps the source record so HasData and RefreshIDs act on it, and so later writes go

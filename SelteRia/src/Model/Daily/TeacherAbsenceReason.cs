@@ -108,7 +108,7 @@ namespace SelteRia.Model.Daily
             this.CreatedBy = teacherAbsenceReason.CreatedBy;
             this.EditedOn = DateTime.SpecifyKind(teacherAbsenceReason.EditedOn, DateTimeKind.Utc);
             this.EditedBy = teacherAbsenceReason.EditedBy;
-            this.RecycledOn = teacherAbsenceReason.RecycledOn == null ? null : (DateTime?)DateTime.SpecifyKind(teacherAbsenceReason.RecycledOn.Value, DateTimeKind.Utc);
+            this.RecycledOn = teacherAbsenceReason.RecycledOn == null ? null : DateTime.SpecifyKind(teacherAbsenceReason.RecycledOn.Value, DateTimeKind.Utc);
             this.RecycledBy = teacherAbsenceReason.RecycledBy;
 
             this.teacherAbsenceReason = teacherAbsenceReason;

@@ -43,7 +43,7 @@ namespace SelteRia.Model.IOMapping
             // Left join of periods to timeframes, keeping the first period whose timeframe order
             // matches; a period with no timeframe yields a null b, which the Where skips.
             var period = periodLookup
-                .GroupJoin(timeframeLookup, a => (int?)a.ID, b => b.PeriodId, (a, b2) => new { a, b2 })
+                .GroupJoin(timeframeLookup, a => a.ID, b => b.PeriodId, (a, b2) => new { a, b2 })
                 .SelectMany(a => a.b2.DefaultIfEmpty(), (a, b) => new { a, b })
                 .Where(a => a.b != null && a.b.Order == data.TimeframeOrderNo)
                 .Select(a => a.a.a)
@@ -52,12 +52,12 @@ namespace SelteRia.Model.IOMapping
             // Class code for the normal placement, found through the timetable entry sharing its
             // group row ID; with no match the code becomes an empty string.
             var oldClass = timetableLookup
-                .Join(classLookup, a => a.ClassID, b => (int?)b.ID, (a, b) => new { a, b })
+                .Join(classLookup, a => a.ClassID, b => b.ID, (a, b) => new { a, b })
                 .Where(a => a.a.GroupRowID == data.NormalGroupRowID)
                 .Select(a => a.b).FirstOrDefault();
 
             var newClass = timetableLookup
-                .Join(classLookup, a => a.ClassID, b => (int?)b.ID, (a, b) => new { a, b })
+                .Join(classLookup, a => a.ClassID, b => b.ID, (a, b) => new { a, b })
                 .Where(a => a.a.GroupRowID == data.NewGroupRowID)
                 .Select(a => a.b).FirstOrDefault();
 

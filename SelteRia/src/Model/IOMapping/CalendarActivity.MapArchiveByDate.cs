@@ -54,12 +54,12 @@ namespace SelteRia.Model.IOMapping
                 startPeriodName = archiveTimeframesCollections[startArcTimeframeKey]
                                       .GroupJoin(archivePeriodsCollections[startArcPeriodKey],
                                             a => a.PeriodId,
-                                            b => (int?)b.ID,
+                                            b => b.ID,
                                             (a, b2) => (a, b2))
                                       .SelectMany(a => a.b2.DefaultIfEmpty(), (a, b) => (a, b))
                                       .GroupJoin(archiveYardDutiesCollections[startArcYardDutyKey],
                                             a => a.a.a.YardDutySessionId,
-                                            c => (int?)c.ID,
+                                            c => c.ID,
                                             (a, c2) => (a, c2))
                                       .SelectMany(a => a.c2.DefaultIfEmpty(), (a, c) => (a, c))
                                       .Where(a => a.a.a.a.a.Order == (startCalDay != null 
@@ -82,14 +82,14 @@ namespace SelteRia.Model.IOMapping
                 startArcDay = archiveTimeframesCollections[startArcTimeframeKey]
                                   .GroupJoin(archivePeriodsCollections[startArcPeriodKey],
                                         a => a.PeriodId,
-                                        b => (int?)b.ID,
+                                        b => b.ID,
                                         (a, b2) => (a, b2))
                                   .SelectMany(a => a.b2.DefaultIfEmpty(), (a, b) => (a, b))
                                   .GroupJoin(archiveYardDutiesCollections[startArcYardDutyKey],
                                         a => a.a.a.YardDutySessionId,
-                                        c => (int?)c.ID, (a, c2) => (a, c2))
+                                        c => c.ID, (a, c2) => (a, c2))
                                   .SelectMany(b => b.c2.DefaultIfEmpty(), (a, c) => (a, c))
-                                  .GroupJoin(archiveDaysCollections[startArcDateKey], a => a.a.a.b?.DayID, d => (int?)d.ID, (a, d2) => (a, d2))
+                                  .GroupJoin(archiveDaysCollections[startArcDateKey], a => a.a.a.b?.DayID, d => d.ID, (a, d2) => (a, d2))
                                   .SelectMany(a => a.d2.DefaultIfEmpty(), (a, d) => (a, d))
                                   .GroupJoin(archiveDaysCollections[startArcDateKey], a => a.a.a.c?.DayCode, e => e.Code, (a, e2) => (a, e2))
                                   .SelectMany(a => a.e2.DefaultIfEmpty(), (a, e) => (a, e))
@@ -108,12 +108,12 @@ namespace SelteRia.Model.IOMapping
                 endPeriodName = archiveTimeframesCollections[endArcTimeframeKey]
                                     .GroupJoin(archivePeriodsCollections[endArcPeriodKey],
                                           a => a.PeriodId,
-                                          b => (int?)b.ID,
+                                          b => b.ID,
                                           (a, b2) => (a, b2))
                                     .SelectMany(a => a.b2.DefaultIfEmpty(), (a, b) => (a, b))
                                     .GroupJoin(archiveYardDutiesCollections[endArcYardDutyKey],
                                           a => a.a.a.YardDutySessionId,
-                                          c => (int?)c.ID,
+                                          c => c.ID,
                                           (a, c2) => (a, c2))
                                     .SelectMany(a => a.c2.DefaultIfEmpty(), (a, c) => (a, c))
                                     .Where(a => a.a.a.a.a.Order == (endCalDay != null 
@@ -132,15 +132,15 @@ namespace SelteRia.Model.IOMapping
                 endArcDay =archiveTimeframesCollections[endArcTimeframeKey]
                               .GroupJoin(archivePeriodsCollections[endArcPeriodKey],
                                     a => a.PeriodId,
-                                    b => (int?)b.ID,
+                                    b => b.ID,
                                     (a, b2) => (a, b2))
                               .SelectMany(a => a.b2.DefaultIfEmpty(), (a, b) => (a, b))
                               .GroupJoin(archiveYardDutiesCollections[endArcYardDutyKey],
                                     a => a.a.a.YardDutySessionId,
-                                    c => (int?)c.ID,
+                                    c => c.ID,
                                     (a, c2) => (a, c2))
                               .SelectMany(b => b.c2.DefaultIfEmpty(), (a, c) => (a, c))
-                              .GroupJoin(archiveDaysCollections[endArcDateKey], a => a.a.a.b?.DayID, d => (int?)d.ID, (a, d2) => (a, d2))
+                              .GroupJoin(archiveDaysCollections[endArcDateKey], a => a.a.a.b?.DayID, d => d.ID, (a, d2) => (a, d2))
                               .SelectMany(a => a.d2.DefaultIfEmpty(), (a, d) => (a, d))
                               .GroupJoin(archiveDaysCollections[endArcDateKey], a => a.a.a.c?.DayCode, e => e.Code, (a, e2) => (a, e2))
                               .SelectMany(a => a.e2.DefaultIfEmpty(), (a, e) => (a, e))

@@ -35,7 +35,7 @@ namespace SelteRia.Model.IOMapping
                 // period name wins over the yard duty name, then "". The timeframe is picked by
                 // Order equal to the lowest TimeframeOrderNo on the start day, or 0 when there is
                 // no start day.
-                startPeriod = archiveTimeframes.GroupJoin(archivePeriods, a => a.PeriodId, b => (int?)b.ID, (a, b2) => new
+                startPeriod = archiveTimeframes.GroupJoin(archivePeriods, a => a.PeriodId, b => b.ID, (a, b2) => new
                 {
                     a = a,
                     b2 = b2,
@@ -43,7 +43,7 @@ namespace SelteRia.Model.IOMapping
                 {
                     a = a,
                     b = b,
-                }).GroupJoin(archiveYardDuties, a => a.a.a.YardDutySessionId, c => (int?)c.ID, (a, c2) => new
+                }).GroupJoin(archiveYardDuties, a => a.a.a.YardDutySessionId, c => c.ID, (a, c2) => new
                 {
                     a = a,
                     c2 = c2,
@@ -62,7 +62,7 @@ namespace SelteRia.Model.IOMapping
                 // The day is found through the period's DayID first. Failing that, the yard duty's
                 // DayCode is matched to a day Code. Both joins are left joins, so a miss on both
                 // yields null.
-                startDay = archiveTimeframes.GroupJoin(archivePeriods, a => a.PeriodId, b => (int?)b.ID, (a, b2) => new
+                startDay = archiveTimeframes.GroupJoin(archivePeriods, a => a.PeriodId, b => b.ID, (a, b2) => new
                 {
                     a = a,
                     b2 = b2,
@@ -70,7 +70,7 @@ namespace SelteRia.Model.IOMapping
                 {
                     a = a,
                     b = b,
-                }).GroupJoin(archiveYardDuties, a => a.a.a.YardDutySessionId, c => (int?)c.ID, (a, c2) => new
+                }).GroupJoin(archiveYardDuties, a => a.a.a.YardDutySessionId, c => c.ID, (a, c2) => new
                 {
                     a = a,
                     c2 = c2,
@@ -78,7 +78,7 @@ namespace SelteRia.Model.IOMapping
                 {
                     a = a,
                     c = c,
-                }).GroupJoin(archiveDays, a => a.a.a.b?.DayID, d => (int?)d.ID, (a, d2) => new
+                }).GroupJoin(archiveDays, a => a.a.a.b?.DayID, d => d.ID, (a, d2) => new
                 {
                     a = a,
                     d2 = d2,
@@ -112,7 +112,7 @@ namespace SelteRia.Model.IOMapping
             {
                 // Same joins as the start period, but matched against the highest TimeframeOrderNo
                 // on the end day.
-                endPeriod = archiveTimeframes.GroupJoin(archivePeriods, a => a.PeriodId, b => (int?)b.ID, (a, b2) => new
+                endPeriod = archiveTimeframes.GroupJoin(archivePeriods, a => a.PeriodId, b => b.ID, (a, b2) => new
                 {
                     a = a,
                     b2 = b2,
@@ -120,7 +120,7 @@ namespace SelteRia.Model.IOMapping
                 {
                     a = a,
                     b = b,
-                }).GroupJoin(archiveYardDuties, a => a.a.a.YardDutySessionId, c => (int?)c.ID, (a, c2) => new
+                }).GroupJoin(archiveYardDuties, a => a.a.a.YardDutySessionId, c => c.ID, (a, c2) => new
                 {
                     a = a,
                     c2 = c2,
@@ -137,7 +137,7 @@ namespace SelteRia.Model.IOMapping
             try
             {
                 // Same join chain as startDay, filtered by the end day's timeframes.
-                endDay = archiveTimeframes.GroupJoin(archivePeriods, a => a.PeriodId, b => (int?)b.ID, (a, b2) => new
+                endDay = archiveTimeframes.GroupJoin(archivePeriods, a => a.PeriodId, b => b.ID, (a, b2) => new
                 {
                     a = a,
                     b2 = b2,
@@ -145,7 +145,7 @@ namespace SelteRia.Model.IOMapping
                 {
                     a = a,
                     b = b,
-                }).GroupJoin(archiveYardDuties, a => a.a.a.YardDutySessionId, c => (int?)c.ID, (a, c2) => new
+                }).GroupJoin(archiveYardDuties, a => a.a.a.YardDutySessionId, c => c.ID, (a, c2) => new
                 {
                     a = a,
                     c2 = c2,
@@ -153,7 +153,7 @@ namespace SelteRia.Model.IOMapping
                 {
                     a = a,
                     c = c,
-                }).GroupJoin(archiveDays, a => a.a.a.b?.DayID, d => (int?)d.ID, (a, d2) => new
+                }).GroupJoin(archiveDays, a => a.a.a.b?.DayID, d => d.ID, (a, d2) => new
                 {
                     a = a,
                     d2 = d2,

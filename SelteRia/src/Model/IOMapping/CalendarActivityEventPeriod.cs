@@ -64,7 +64,7 @@ namespace SelteRia.Model.IOMapping
 
             var periodLoads = from timeframe in timeframes
                               join archiveTimeframe in archiveTimeframes on timeframe.TimeframeOrderNo equals archiveTimeframe.Order
-                              join period in periodData on archiveTimeframe.PeriodId equals (int?)period.ID
+                              join period in periodData on archiveTimeframe.PeriodId equals period.ID
                               select new { timeframe.CalendarActivityDayID, period.No, period.Load };
 
             return (from activity in activities
@@ -127,7 +127,7 @@ namespace SelteRia.Model.IOMapping
 
             var periodLoads = from timeframe in timeframes
                               join archiveTimeframe in archiveTimeframes on timeframe.TimeframeOrderNo equals archiveTimeframe.Order
-                              join period in periodData on archiveTimeframe.PeriodId equals (int?)period.ID
+                              join period in periodData on archiveTimeframe.PeriodId equals period.ID
                               select new { timeframe.CalendarActivityDayID, period.No, period.Load };
 
             return (from dayInfo in dayNumbers
@@ -196,7 +196,7 @@ namespace SelteRia.Model.IOMapping
 
             var periodLoads = from timeframe in timeframes
                               join archiveTimeframe in archiveTimeframes on timeframe.TimeframeOrderNo equals archiveTimeframe.Order
-                              join period in periodData on archiveTimeframe.PeriodId equals (int?)period.ID
+                              join period in periodData on archiveTimeframe.PeriodId equals period.ID
                               select new { timeframe.CalendarActivityDayID, period.No, period.Load };
 
             return (from dayInfo in dayNumbers

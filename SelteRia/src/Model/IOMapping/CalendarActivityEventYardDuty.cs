@@ -97,7 +97,7 @@ namespace SelteRia.Model.IOMapping
                     (a, b) => new { Activity = a, Day = b })
                 .Join(timeframes
                     .Join(archiveTimeframes, a => a.TimeframeOrderNo, b => b.Order, (a, b) => new { Timeframe = a, TimeframeData = b })
-                    .Join(yardDutyData, a => a.TimeframeData.YardDutySessionId, b => (int?)b.ID,
+                    .Join(yardDutyData, a => a.TimeframeData.YardDutySessionId, b => b.ID,
                     (a, b) => new { Timeframe = a.Timeframe, YardDutyData = b })
                     .Select(a => new { Timeframe = a.Timeframe, YardDutyData = a.YardDutyData })
                     .Select(a => new
@@ -202,7 +202,7 @@ namespace SelteRia.Model.IOMapping
                 .Select(a => new { day.CalendarActivityID, day.Id, day.Date, DayNo = a.DayData.No })
                 .Join(timeframes
                     .Join(archiveTimeframes, a => a.TimeframeOrderNo, b => b.Order, (a, b) => new { Timeframe = a, TimeframeData = b })
-                    .Join(yardDutyData, a => a.TimeframeData.YardDutySessionId, b => (int?)b.ID,
+                    .Join(yardDutyData, a => a.TimeframeData.YardDutySessionId, b => b.ID,
                     (a, b) => new { Timeframe = a.Timeframe, YardDutyData = b })
                     .Select(a => new { Timeframe = a.Timeframe, YardDutyData = a.YardDutyData })
                     .Select(a => new { DayID = a.Timeframe.CalendarActivityDayID, Precedes = a.YardDutyData.Precedes, SessionNo = a.YardDutyData.SessionNo, PeriodNo = a.YardDutyData.PeriodNo, Load = a.YardDutyData.Load }),
@@ -293,7 +293,7 @@ namespace SelteRia.Model.IOMapping
                 .Join(archiveDayData, a => a.TimetableDay.Value.Code, b => b.Code, (a, b) => new { a.Day.CalendarActivityID, a.Day.Id, a.Day.Date, DayNo = b.No })
                 .Join(timeframes
                     .Join(archiveTimeframes, a => a.TimeframeOrderNo, b => b.Order, (a, b) => new { Timeframe = a, TimeframeData = b })
-                    .Join(yardDutyData, a => a.TimeframeData.YardDutySessionId, b => (int?)b.ID,
+                    .Join(yardDutyData, a => a.TimeframeData.YardDutySessionId, b => b.ID,
                     (a, b) => new { DayID = a.Timeframe.CalendarActivityDayID, Precedes = b.Precedes, SessionNo = b.SessionNo, PeriodNo = b.PeriodNo, Load = b.Load }),
                     a => a.Id,
                     b => b.DayID,

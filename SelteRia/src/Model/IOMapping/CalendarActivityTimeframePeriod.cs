@@ -21,7 +21,7 @@ public class CalendarActivityTimeframePeriod
         // Finds the period whose timeframe has the stored order number; null when no timeframe
         // matches or the timeframe has no period.
         var output = timeframeLookup
-            .Join(periodLookup, a => a.PeriodId, b => (int?)b.ID, (a, b) => new { a, b })
+            .Join(periodLookup, a => a.PeriodId, b => b.ID, (a, b) => new { a, b })
             .Where(a => a.a.Order == data.TimeframeOrderNo)
             .Select(a => a.b)
             .FirstOrDefault();

@@ -23,7 +23,7 @@ public class CalendarActivityTimeframeYardDuty
         // Inner joins drop timeframes without a duty session and sessions whose period is missing,
         // so the result is null when nothing matches.
         return timeframeLookup
-            .Join(yardDutyLookup, a => a.YardDutySessionId, b => (int?)b.ID, (a, b) => new { a, b })
+            .Join(yardDutyLookup, a => a.YardDutySessionId, b => b.ID, (a, b) => new { a, b })
             .Join(periodLookup, a => a.b.PeriodID, c => c.ID, (a, c) => new { a, c })
             .Where(a => a.a.a.Order == data.TimeframeOrderNo)
             .Select(

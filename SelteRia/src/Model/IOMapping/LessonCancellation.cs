@@ -60,13 +60,13 @@ namespace SelteRia.Model.IOMapping
         {
             // The period is found through the timeframe whose Order matches the stored
             // TimeframeOrderNo. When several match, the first wins.
-            var period = timeframeLookup.Join(periodLookup, a => a.PeriodId, b => (int?)(b.ID), (a, b) => new { a, b })
+            var period = timeframeLookup.Join(periodLookup, a => a.PeriodId, b => b.ID, (a, b) => new { a, b })
                 .Where(a => a.a.Order == data.TimeframeOrderNo)
                 .Select(a => a.b)
                 .FirstOrDefault();
 
             // The class comes from the first archived timetable row with the same group row ID.
-            var _class = timetableLookup.Join(classLookup, a => a.ClassID, b => (int?)(b.ID), (a, b) => new { a, b })
+            var _class = timetableLookup.Join(classLookup, a => a.ClassID, b => b.ID, (a, b) => new { a, b })
                 .Where(a => a.a.GroupRowID == data.GroupRowID)
                 .Select(a => a.b)
                 .FirstOrDefault();

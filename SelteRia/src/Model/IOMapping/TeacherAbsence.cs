@@ -94,7 +94,7 @@ public class TeacherAbsence
         // Finds the yard-duty session whose timeframe has the same order number as the absence. If
         // no timeframe with that order has a yard-duty session, session stays null and the absence
         // is treated as a class period.
-        var session = timeframeLookup.Join(yardDutyLookup, a => a.YardDutySessionId, b => (int?)b.ID, (a, b) => new { a, b })
+        var session = timeframeLookup.Join(yardDutyLookup, a => a.YardDutySessionId, b => b.ID, (a, b) => new { a, b })
             .Where(a => a.a.Order == data.TimeframeOrderNo)
             .Select(a => a.b).FirstOrDefault();
         // Left-joins periods to timeframes so that periods without a timeframe are still
@@ -102,7 +102,7 @@ public class TeacherAbsence
         // period the yard-duty session belongs to. When neither applies, the comparison is with ID
         // 0.
         var period = periodLookup
-            .GroupJoin(timeframeLookup, a => (int?)a.ID, b => b.PeriodId, (a, b2) => new { a, b2 })
+            .GroupJoin(timeframeLookup, a => a.ID, b => b.PeriodId, (a, b2) => new { a, b2 })
             .SelectMany(a => a.b2.DefaultIfEmpty(), (a, b) => new { a, b })
             .Where(a => a.b?.Order == data.TimeframeOrderNo || (a.a.a.ID == (session?.PeriodID ?? 0)))
             .Select(a => a.a.a).FirstOrDefault();

@@ -28,7 +28,7 @@ namespace SelteRia.Model.IOMapping
             // TimeframeOrderNo; with no match every session-derived field falls back to a default
             // below.
             var session = timeframeLookup
-                .Join(yardDutyLookup, a => a.YardDutySessionId, b => (int?)b.ID, (a, b) => new { a, b })
+                .Join(yardDutyLookup, a => a.YardDutySessionId, b => b.ID, (a, b) => new { a, b })
                 .Where(a => a.a.Order == data.TimeframeOrderNo)
                 .Select(a => a.b)
                 .FirstOrDefault();
@@ -36,7 +36,7 @@ namespace SelteRia.Model.IOMapping
             // With no session the filter compares against ID 0, so period stays null unless a
             // period has ID 0.
             var period = timeframeLookup
-                .Join(periodLookup, a => a.PeriodId, b => (int?)b.ID, (a, b) => new { a, b })
+                .Join(periodLookup, a => a.PeriodId, b => b.ID, (a, b) => new { a, b })
                 .Where(a => a.b.ID == (session?.PeriodID ?? 0))
                 .Select(a => a.b)
                 .FirstOrDefault();

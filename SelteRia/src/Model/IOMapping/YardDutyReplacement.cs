@@ -39,13 +39,13 @@ namespace SelteRia.Model.IOMapping
         public static YardDutyReplacement Map(DateTime date, PeriodReplacementLookup data, PeriodReplacementLookup? duplicateTeacher, PeriodReplacementLookup? duplicateID, IEnumerable<TDS_DaysArchive> dayLookup, IEnumerable<TimeframeArchive> timeframeLookup, IEnumerable<TDS_PeriodsArchive> periodLookup, IEnumerable<TDS_YardDutySessionsArchive> yardDutyLookup, IEnumerable<TDS_YardDutyAreasArchive> yardAreaLookup)
         {
             var session = timeframeLookup
-                .Join(yardDutyLookup, a => a.YardDutySessionId, b => (int?)b.ID, (a, b) => new { a, b })
+                .Join(yardDutyLookup, a => a.YardDutySessionId, b => b.ID, (a, b) => new { a, b })
                 .Where(a => a.a.Order == data.TimeframeOrderNo)
                 .Select(a => a.b)
                 .FirstOrDefault();
 
             var period = timeframeLookup
-                .Join(periodLookup, a => a.PeriodId, b => (int?)b.ID, (a, b) => new { a, b })
+                .Join(periodLookup, a => a.PeriodId, b => b.ID, (a, b) => new { a, b })
                 .Where(a => a.b.ID == (session?.PeriodID ?? 0))
                 .Select(a => a.b)
                 .FirstOrDefault();

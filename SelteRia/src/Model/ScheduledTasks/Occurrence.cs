@@ -36,7 +36,7 @@ namespace SelteRia.Model.ScheduledTasks
                 occurrence.Days = Days;
                 // RepeatType.None is stored as null rather than 0, so a record read back with null
                 // maps to None again in the record constructor.
-                occurrence.Repeat = Repeat == RepeatType.None ? null : (int?)(int)Repeat;
+                occurrence.Repeat = Repeat == RepeatType.None ? null : (int)Repeat;
                 occurrence.EndDate = EndDate;
                 occurrence.EndNumber = EndNumber;
                 occurrence.TimeZone = TimeZone;

@@ -124,7 +124,7 @@ namespace SelteRia.Model.Staffing
             this.CreatedBy = item.CreatedBy;
             this.EditedOn = DateTime.SpecifyKind(item.EditedOn, DateTimeKind.Utc);
             this.EditedBy = item.EditedBy;
-            this.RecycledOn = item.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(item.RecycledOn.Value, DateTimeKind.Utc);
+            this.RecycledOn = item.RecycledOn == null ? null : DateTime.SpecifyKind(item.RecycledOn.Value, DateTimeKind.Utc);
             this.RecycledBy = item.RecycledBy;
             this.item = item;
         }
@@ -149,7 +149,7 @@ namespace SelteRia.Model.Staffing
             this.CreatedBy = item.CreatedBy;
             this.EditedOn = DateTime.SpecifyKind(item.EditedOn, DateTimeKind.Utc);
             this.EditedBy = item.EditedBy;
-            this.RecycledOn = item.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(item.RecycledOn.Value, DateTimeKind.Utc);
+            this.RecycledOn = item.RecycledOn == null ? null : DateTime.SpecifyKind(item.RecycledOn.Value, DateTimeKind.Utc);
             this.RecycledBy = item.RecycledBy;
             this.item = item;
         }

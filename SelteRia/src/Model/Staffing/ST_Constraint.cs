@@ -147,7 +147,7 @@ namespace SelteRia.Model.Staffing
             this.CreatedBy = item.CreatedBy;
             this.EditedOn = DateTime.SpecifyKind(item.EditedOn, DateTimeKind.Utc);
             this.EditedBy = item.EditedBy;
-            this.RecycledOn = item.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(item.RecycledOn.Value, DateTimeKind.Utc);
+            this.RecycledOn = item.RecycledOn == null ? null : DateTime.SpecifyKind(item.RecycledOn.Value, DateTimeKind.Utc);
             this.RecycledBy = item.RecycledBy;
             foreach (var con in classes)
             {

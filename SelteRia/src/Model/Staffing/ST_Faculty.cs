@@ -96,7 +96,7 @@ namespace SelteRia.Model.Staffing
             CreatedBy = item.CreatedBy;
             EditedOn = DateTime.SpecifyKind(item.EditedOn, DateTimeKind.Utc);
             EditedBy = item.EditedBy;
-            RecycledOn = item.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(item.RecycledOn.Value, DateTimeKind.Utc);
+            RecycledOn = item.RecycledOn == null ? null : DateTime.SpecifyKind(item.RecycledOn.Value, DateTimeKind.Utc);
             RecycledBy = item.RecycledBy;
             this.item = item;
         }

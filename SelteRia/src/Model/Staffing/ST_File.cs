@@ -117,7 +117,7 @@ namespace SelteRia.Model.Staffing
             this.CreatedBy = file.CreatedBy;
             this.EditedOn = DateTime.SpecifyKind(file.EditedOn, DateTimeKind.Utc);
             this.EditedBy = file.EditedBy;
-            this.RecycledOn = file.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(file.RecycledOn.Value, DateTimeKind.Utc);
+            this.RecycledOn = file.RecycledOn == null ? null : DateTime.SpecifyKind(file.RecycledOn.Value, DateTimeKind.Utc);
             this.RecycledBy = file.RecycledBy;
             this.file = file;
         }

@@ -65,7 +65,7 @@ namespace SelteRia.Model.TDArchive
         /// </summary>
         internal void RefreshIds()
         {
-            this.ID = (int)this.allocation.ID;
+            this.ID = allocation.ID;
         }
     }
 }

@@ -102,7 +102,7 @@ namespace SelteRia.Model.TDArchive
         /// </summary>
         internal void RefreshIds()
         {
-            this.ID = (int)this.classGroup.ID;
+            this.ID = classGroup.ID;
         }
     }
 }

@@ -121,7 +121,7 @@ namespace SelteRia.Model.TDArchive
         /// </summary>
         internal void RefreshIds()
         {
-            this.ID = (int)this.schoolClass.ID;
+            this.ID = schoolClass.ID;
         }
     }
 }

@@ -89,7 +89,7 @@ namespace SelteRia.Model.TDArchive
         /// </summary>
         internal void RefreshIds()
         {
-            this.ID = (int)this.course.ID;
+            this.ID = course.ID;
         }
     }
 }

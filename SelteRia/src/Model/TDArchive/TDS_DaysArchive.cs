@@ -64,7 +64,7 @@ namespace SelteRia.Model.TDArchive
         /// </summary>
         internal void RefreshIds()
         {
-            this.ID = (int)this.day.ID;
+            this.ID = day.ID;
         }
     }
 }

@@ -59,7 +59,7 @@ namespace SelteRia.Model.TDArchive
         /// </summary>
         internal void RefreshIds()
         {
-            this.ID = (int)this.facultyGroups.ID;
+            this.ID = facultyGroups.ID;
         }
     }
 }

@@ -66,7 +66,7 @@ namespace SelteRia.Model.TDArchive
         /// </summary>
         internal void RefreshIds()
         {
-            this.ID = (int)this.meetingAllocations.ID;
+            this.ID = meetingAllocations.ID;
         }
     }
 }

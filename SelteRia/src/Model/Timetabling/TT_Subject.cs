@@ -155,7 +155,7 @@ namespace SelteRia.Model.Timetabling
             // comparisons and serialization from treating them as local time.
             EditedOn = DateTime.SpecifyKind(data.EditedOn, DateTimeKind.Utc);
             EditedBy = data.EditedBy;
-            RecycledOn = data.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(data.RecycledOn.Value, DateTimeKind.Utc);
+            RecycledOn = data.RecycledOn == null ? null : DateTime.SpecifyKind(data.RecycledOn.Value, DateTimeKind.Utc);
             RecycledBy = data.RecycledBy;
 
             foreach (var faculty in faculties)

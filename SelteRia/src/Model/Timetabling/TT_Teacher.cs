@@ -95,7 +95,7 @@ namespace SelteRia.Model.Timetabling
             CreatedBy = ttTeacher.CreatedBy;
             EditedOn = DateTime.SpecifyKind(ttTeacher.EditedOn, DateTimeKind.Utc);
             EditedBy = ttTeacher.EditedBy;
-            RecycledOn = ttTeacher.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(ttTeacher.RecycledOn.Value, DateTimeKind.Utc);
+            RecycledOn = ttTeacher.RecycledOn == null ? null : DateTime.SpecifyKind(ttTeacher.RecycledOn.Value, DateTimeKind.Utc);
             RecycledBy = ttTeacher.RecycledBy;
 
             foreach (var faculty in faculties)

@@ -96,7 +96,7 @@ namespace SelteRia.Model.Timetabling
             Code = data.Code;
             Name = data.Name;
             Order = data.Order;
-            RecycledOn = data.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind((DateTime)data.RecycledOn,
+            RecycledOn = data.RecycledOn == null ? null : DateTime.SpecifyKind((DateTime)data.RecycledOn,
                                                                                               DateTimeKind.Utc);
             RecycledBy = data.RecycledBy;
             // Set the cache.

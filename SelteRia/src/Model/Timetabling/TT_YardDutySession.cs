@@ -127,7 +127,7 @@ namespace SelteRia.Model.Timetabling
             Index = data.Index;
             StartTime = data.StartTime;
             EndTime = data.EndTime;
-            RecycledOn = data.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind((DateTime)data.RecycledOn,
+            RecycledOn = data.RecycledOn == null ? null : DateTime.SpecifyKind((DateTime)data.RecycledOn,
                                                                                               DateTimeKind.Utc);
             RecycledBy = data.RecycledBy;
             // Set the cache.

@@ -115,7 +115,7 @@ namespace SelteRia.Model.Timetabling
             CreatedBy = data.CreatedBy;
             EditedOn = DateTime.SpecifyKind(data.EditedOn, DateTimeKind.Utc);
             EditedBy = data.EditedBy;
-            RecycledOn = data.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind((DateTime)data.RecycledOn,
+            RecycledOn = data.RecycledOn == null ? null : DateTime.SpecifyKind((DateTime)data.RecycledOn,
                                                                                               DateTimeKind.Utc);
             RecycledBy = data.RecycledBy;
 

@@ -542,7 +542,7 @@ namespace SelteRia.Model.WebPreferences
           CreatedBy = f.CreatedBy,
           EditedOn = DateTime.SpecifyKind(f.EditedOn, DateTimeKind.Utc),
           EditedBy = f.EditedBy,
-          RecycledOn = f.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(f.RecycledOn.Value, DateTimeKind.Utc),
+          RecycledOn = f.RecycledOn == null ? null : DateTime.SpecifyKind(f.RecycledOn.Value, DateTimeKind.Utc),
           RecycledBy = f.RecycledBy,
           // Advanced
           SubmissionCount = f.WP_Students.SelectMany(a => a.WP_Receipts.Where(b => b.Type == (byte)WP_Receipt.ReceiptTypes.Preference).Select(s => s.WP_StudentID).Distinct()).Count(),
@@ -609,7 +609,7 @@ namespace SelteRia.Model.WebPreferences
       this.CreatedBy = file.CreatedBy;
       this.EditedOn = DateTime.SpecifyKind(file.EditedOn, DateTimeKind.Utc);
       this.EditedBy = file.EditedBy;
-      this.RecycledOn = file.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(file.RecycledOn.Value, DateTimeKind.Utc);
+      this.RecycledOn = file.RecycledOn == null ? null : DateTime.SpecifyKind(file.RecycledOn.Value, DateTimeKind.Utc);
       this.RecycledBy = file.RecycledBy;
 
       // Receipts of type Receipt are made distinct per student, then counted and summed, so each
@@ -678,7 +678,7 @@ namespace SelteRia.Model.WebPreferences
       this.CreatedBy = file.CreatedBy;
       this.EditedOn = DateTime.SpecifyKind(file.EditedOn, DateTimeKind.Utc);
       this.EditedBy = file.EditedBy;
-      this.RecycledOn = file.RecycledOn == null ? (DateTime?)null : DateTime.SpecifyKind(file.RecycledOn.Value, DateTimeKind.Utc);
+      this.RecycledOn = file.RecycledOn == null ? null : DateTime.SpecifyKind(file.RecycledOn.Value, DateTimeKind.Utc);
       this.RecycledBy = file.RecycledBy;
 
       this.SubmissionCount = file.ReceiptCount;

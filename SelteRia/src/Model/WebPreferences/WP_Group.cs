@@ -296,7 +296,7 @@ namespace SelteRia.Model.WebPreferences
       this.CreatedBy = data.CreatedBy;
       this.EditedOn = System.DateTime.SpecifyKind(data.EditedOn, System.DateTimeKind.Utc);
       this.EditedBy = data.EditedBy;
-      this.RecycledOn = data.RecycledOn == null ? (System.DateTime?)null : System.DateTime.SpecifyKind(data.RecycledOn.Value, System.DateTimeKind.Utc);
+      this.RecycledOn = data.RecycledOn == null ? null : System.DateTime.SpecifyKind(data.RecycledOn.Value, System.DateTimeKind.Utc);
       this.RecycledBy = data.RecycledBy;
 
       if (subjects != null) {

@@ -112,7 +112,7 @@ namespace SelteRia.Model.WebPreferences
             EditedOn = DateTime.SpecifyKind(data.EditedOn, DateTimeKind.Utc);
             EditedBy = data.EditedBy;
             // A null RecycledOn stays null, which is read as the line not being recycled.
-            RecycledOn = data.RecycledOn != null ? DateTime.SpecifyKind(data.RecycledOn.Value, DateTimeKind.Utc) : (DateTime?)null;
+            RecycledOn = data.RecycledOn != null ? DateTime.SpecifyKind(data.RecycledOn.Value, DateTimeKind.Utc) : null;
             RecycledBy = data.RecycledBy;
 
             this.data = data;

@@ -53,7 +53,7 @@ namespace SelteRia.Model.WebPreferences
                 data.SetOn = SetOn;
                 // NotSet is stored as a null column rather than 2, so only an actual approval or
                 // rejection is written as a number.
-                data.Approval = Approval != ApprovalTypes.NotSet ? (Int16)Approval : (Int16?)null;
+                data.Approval = Approval != ApprovalTypes.NotSet ? (Int16)Approval : null;
                 data.ResponseDate = ResponseDate;
                 return data;
             }
@@ -66,7 +66,7 @@ namespace SelteRia.Model.WebPreferences
             ResponseID = data.ResponseID;
             ContactID = data.ContactID;
             ReceiptID = data.WP_ReceiptID;
-            SetOn = data.SetOn != null ? DateTime.SpecifyKind(data.SetOn.Value, DateTimeKind.Utc) : (DateTime?)null;
+            SetOn = data.SetOn != null ? DateTime.SpecifyKind(data.SetOn.Value, DateTimeKind.Utc) : null;
             // A null column is read back as 2, which is NotSet, so the pair of conversions
             // round-trips.
             Approval = (ApprovalTypes)(data.Approval.HasValue ? data.Approval.Value : 2);

@@ -151,7 +151,7 @@ namespace SelteRia.Model.WebPreferences
             CreatedBy = data.CreatedBy;
             EditedOn = DateTime.SpecifyKind(data.EditedOn, DateTimeKind.Utc);
             EditedBy = data.EditedBy;
-            RecycledOn = data.RecycledOn != null ? DateTime.SpecifyKind(data.RecycledOn.Value, DateTimeKind.Utc) : (DateTime?)null;
+            RecycledOn = data.RecycledOn != null ? DateTime.SpecifyKind(data.RecycledOn.Value, DateTimeKind.Utc) : null;
             RecycledBy = data.RecycledBy;
             // Score is assigned a second time with the same value, so this line has no further
             // effect.

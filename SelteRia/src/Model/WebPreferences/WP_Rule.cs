@@ -145,7 +145,7 @@ namespace SelteRia.Model.WebPreferences
             CreatedBy = data.CreatedBy;
             EditedOn = DateTime.SpecifyKind(data.EditedOn, DateTimeKind.Utc);
             EditedBy = data.EditedBy;
-            RecycledOn = data.RecycledOn != null ? DateTime.SpecifyKind(data.RecycledOn.Value, DateTimeKind.Utc) : (DateTime?)null;
+            RecycledOn = data.RecycledOn != null ? DateTime.SpecifyKind(data.RecycledOn.Value, DateTimeKind.Utc) : null;
             RecycledBy = data.RecycledBy;
 
             if (children != null)

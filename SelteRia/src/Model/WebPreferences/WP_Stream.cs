@@ -119,7 +119,7 @@ namespace SelteRia.Model.WebPreferences
             this.EditedBy = data.EditedBy;
             this.RecycledOn = data.RecycledOn.HasValue
                 ? DateTime.SpecifyKind(data.RecycledOn.Value, DateTimeKind.Utc)
-                : (DateTime?)null;
+                : null;
             this.RecycledBy = data.RecycledBy;
 
             if (groups != null)
