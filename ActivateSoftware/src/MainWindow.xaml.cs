@@ -139,8 +139,8 @@ namespace ActivateSoftware
 
         private void SetTabHeights(int height)
         {
-            tiPublishDailyOrginserFile.Height = (Double)height;
-            tiPublishTimetableDevelopment.Height = (Double)height;
+            tiPublishDailyOrginserFile.Height = height;
+            tiPublishTimetableDevelopment.Height = height;
         }
 
         public Tuple<DateTime, DateTime> GetDOStartAndFinishDate()

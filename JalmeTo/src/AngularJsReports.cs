@@ -141,11 +141,11 @@ public class AngularJsReports
                     object functionParentData = ParseScopeVariable(sourceFuncVar, scope);
                     ExpandoObject dataSourceScope = SetScope(scope, functionParentData, 0, "this");
                     var jsResult = CallJsFunction(sourceVar, dataSourceScope);
-                    dataSource = (dynamic)CleanseJurassicData(jsResult);
+                    dataSource = CleanseJurassicData(jsResult);
                 }
                 else
                 {
-                    dataSource = (dynamic)ParseScopeVariable(sourceVar, scope);
+                    dataSource = ParseScopeVariable(sourceVar, scope);
                 }
 
                 int i = 0;

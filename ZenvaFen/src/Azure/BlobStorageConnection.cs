@@ -205,7 +205,7 @@ public class BlobStorageConnection
     {
         // Data is compressed before upload, so raw reads through GetBlobWithoutDecompress return
         // the compressed bytes.
-        byte[] temp = (byte[])UtilityMethods.CompressByteStream(token, data);
+        byte[] temp = UtilityMethods.CompressByteStream(token, data);
         CloudBlobContainer blobContainer = await GetBlobContainer();
         await blobContainer.GetBlockBlobReference(token).UploadFromByteArrayAsync(temp, 0, temp.Length);
     }

@@ -696,7 +696,7 @@ namespace ZenvaFen.Communication
         {
             // Sends "application/json" even in Xml mode, but no body goes with it, so it has no
             // effect.
-            await Send(path, operation, (string)null, "application/json",null,
+            await Send(path, operation, null, "application/json",null,
                 response =>
                     success(SerializationMode == SerializationModes.Json ? JsonDeserialize<T>(response) : XmlDeserialize<T>(response)),
                 response => failed(response));
