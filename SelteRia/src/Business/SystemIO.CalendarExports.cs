@@ -350,9 +350,9 @@ namespace SelteRia.Business
                 // in any table still makes it non-zero. The cut-off is recomputed from
                 // DatesAndTimes.Now on each call, so a file drops out exactly one hour after its
                 // EditedOn.
-                importCount = db.TDFXes.Where(a => a.PublishedBy == requestorId && a.Status == 1 && a.Folder.Published && a.EditedOn >= DatesAndTimes.Now.AddHours(-1) && !a.RecycledOn.HasValue && !a.Deleted).Select(a => a.ID)
-                    .Union(db.SOFXes.Where(a => a.PublishedBy == requestorId && a.Status == 1 && a.Folder.Published && a.EditedOn >= DatesAndTimes.Now.AddHours(-1) && !a.RecycledOn.HasValue && !a.Deleted).Select(a => a.ID))
-                    .Union(db.DOFs.Where(a => a.PublishedBy == requestorId && a.Status == 1 && a.Folder.Published && a.EditedOn >= DatesAndTimes.Now.AddHours(-1) && !a.RecycledOn.HasValue && !a.Deleted).Select(a => a.ID))
+                importCount = db.TDFXes.Where(a => a.PublishedBy == requestorId && a.Status == (int)Stateful.CurrentStatus.Processing && a.Folder.Published && a.EditedOn >= DatesAndTimes.Now.AddHours(-1) && !a.RecycledOn.HasValue && !a.Deleted).Select(a => a.ID)
+                    .Union(db.SOFXes.Where(a => a.PublishedBy == requestorId && a.Status == (int)Stateful.CurrentStatus.Processing && a.Folder.Published && a.EditedOn >= DatesAndTimes.Now.AddHours(-1) && !a.RecycledOn.HasValue && !a.Deleted).Select(a => a.ID))
+                    .Union(db.DOFs.Where(a => a.PublishedBy == requestorId && a.Status == (int)Stateful.CurrentStatus.Processing && a.Folder.Published && a.EditedOn >= DatesAndTimes.Now.AddHours(-1) && !a.RecycledOn.HasValue && !a.Deleted).Select(a => a.ID))
                     .Count();
                 LogInfo($"{importCount} outstanding imports for user {requestorId}");
                 res = importCount == 0;

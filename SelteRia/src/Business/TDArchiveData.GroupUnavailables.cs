@@ -71,7 +71,7 @@ namespace SelteRia.Business
                               join e in ctx.Archive_TDs on c.ArchiveGroupID equals e.ArchiveGroupID
                               join f in ctx.TDFXes on e.TDFID equals f.ID
                               where !f.RecycledOn.HasValue &&
-                                !f.Deleted && f.Status == 0 &&
+                                !f.Deleted && f.Status == (int)Stateful.CurrentStatus.Normal &&
                                 f.PublishStatus == null && !f.NeedsPublish
                               select new PublishLink()
                               {

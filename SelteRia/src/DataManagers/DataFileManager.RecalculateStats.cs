@@ -27,7 +27,7 @@ namespace SelteRia.DataManagers
                               join c in db.DOFs on b.DOFID equals c.ID
                               where ((a.TDFID == DataContainer.ID || archiveId == a.ID) && !c.Deleted &&
                                                        c.RecycledOn == null && !c.NeedsPublish && c.PublishStatus == null &&
-                                                       c.Status == 0)
+                                                       c.Status == (int)Stateful.CurrentStatus.Normal)
                               orderby b.CreatedOn
                               select b).ToListAsync();
             // Calendars are rebuilt one at a time, oldest CreatedOn first.

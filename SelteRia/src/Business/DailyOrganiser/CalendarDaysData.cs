@@ -26,7 +26,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             // Newest start date first. GetArchive depends on this order to pick the latest archive
             // that has started by a given date.
-            Archive_TD[] archives = await db.Archive_TDs.Where(a => a.ArchiveGroupID == calendar.ArchiveGroupID && a.TDF.RecycledOn == null && a.TDF.Deleted == false && a.TDF.NeedsPublish == false && (a.TDF.Status == 0 || (a.TDF.Status == 1 && a.TDF.PublishStatus == 88))).OrderByDescending(a => a.StartDate).ToArrayAsync();
+            Archive_TD[] archives = await db.Archive_TDs.Where(a => a.ArchiveGroupID == calendar.ArchiveGroupID && a.TDF.RecycledOn == null && a.TDF.Deleted == false && a.TDF.NeedsPublish == false && (a.TDF.Status == (int)Model.Stateful.CurrentStatus.Normal || (a.TDF.Status == (int)Model.Stateful.CurrentStatus.Processing && a.TDF.PublishStatus == (int)Model.Stateful.CurrentStatus.PublishingCleanup))).OrderByDescending(a => a.StartDate).ToArrayAsync();
             DO_CalendarDay[] currentDates = await db.DO_CalendarDays.Where(a => a.CalendarID == calendarId).ToArrayAsync();
 
             List<DO_CalendarDay> dates = new List<DO_CalendarDay>();
