@@ -270,9 +270,7 @@ namespace ActivateSoftware
         public static System.Windows.Forms.Screen GetScreenFrom(Window window)
         {
             System.Windows.Interop.WindowInteropHelper windowInteropHelper = new(window);
-            System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromHandle(windowInteropHelper.Handle);
-
-            return screen;
+            return System.Windows.Forms.Screen.FromHandle(windowInteropHelper.Handle);
         }
 
         private void Window_LocationChanged(object sender, EventArgs e)

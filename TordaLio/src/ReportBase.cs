@@ -12,14 +12,13 @@ namespace TordaLio {
         public async Task<byte[]> GenerateReport(object data, string fileName, string schoolName, string reportName) {
             string reportContent = ParseReportTemplate(_template, data, _jsFunctions);
             ZenvaFen.Printing.PrintConfiguration config = Resources.ConfigManager.GetPrintConfig();
-            byte[] reportPdf = Convert.FromBase64String(await RequestReportRender(schoolName, fileName, null, new ZenvaFen.HTML.HtmlPackage {
+            return Convert.FromBase64String(await RequestReportRender(schoolName, fileName, null, new ZenvaFen.HTML.HtmlPackage {
                 Body = reportContent,
                 Styles = Resources.StyleManager.GetReportStyles(),
                 Configuration = config,
                 Header = Resources.HeaderManager.GetReportHeader(schoolName, reportName),
                 Footer = ""
             }));
-            return reportPdf;
         }
     }
 }

@@ -408,7 +408,7 @@ namespace ZenvaFen.Salesforce
 
             InternalSalesforceContact contact = contactResult.ReturnedData.First();
 
-            SalesforceContact result = new SalesforceContact
+            return new SalesforceContact
             {
                 Id = contact.Id,
                 FirstName = contact.FirstName,
@@ -423,8 +423,6 @@ namespace ZenvaFen.Salesforce
                 TDS_Administrator = contact.TDS_Administrator__c == "true",
                 TDS_Staffing = contact.Staffing__c == "true",
             };
-
-            return result;
         }
 
         /// <summary>

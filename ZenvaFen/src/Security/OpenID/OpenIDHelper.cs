@@ -25,8 +25,7 @@ namespace ZenvaFen.Security.OpenID
         {
             using (HttpClient httpClient = new HttpClient())
             {
-                JObject result = JObject.Parse(await httpClient.GetStringAsync(new Uri(MSOIDCONFIGURL.Replace("common", tenantId))));
-                return result;
+                return JObject.Parse(await httpClient.GetStringAsync(new Uri(MSOIDCONFIGURL.Replace("common", tenantId))));
             }
         }
 
@@ -101,8 +100,7 @@ namespace ZenvaFen.Security.OpenID
             using (HttpClient httpClient = new HttpClient())
             {
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken.AccessToken);
-                JObject result = JObject.Parse(await httpClient.GetStringAsync(new Uri(openIdConfig["userinfo_endpoint"].ToString())));
-                return result;
+                return JObject.Parse(await httpClient.GetStringAsync(new Uri(openIdConfig["userinfo_endpoint"].ToString())));
             }
         }
 
@@ -121,8 +119,7 @@ namespace ZenvaFen.Security.OpenID
             using (HttpClient httpClient = new HttpClient())
             {
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken.AccessToken);
-                JObject result = JObject.Parse(await httpClient.GetStringAsync(new Uri(GRAPHAPIBASEURL + "me")));
-                return result;
+                return JObject.Parse(await httpClient.GetStringAsync(new Uri(GRAPHAPIBASEURL + "me")));
             }
         }
 
