@@ -92,7 +92,7 @@ namespace ActivateSoftware.Tools
 				}
 				else
 				{
-					var processResult = Process.Start(new ProcessStartInfo(microsoftEdgeWebview2SetupInstallerPath, "/silent /install")
+					Process.Start(new ProcessStartInfo(microsoftEdgeWebview2SetupInstallerPath, "/silent /install")
 					{
 						CreateNoWindow = true,
 						UseShellExecute = false,

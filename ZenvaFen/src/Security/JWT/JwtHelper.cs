@@ -34,7 +34,6 @@ namespace ZenvaFen.Security.JWT
         public static string GetAuthReponse(string issuer, RequestDigest requestData, ResponseDigest responseData, string sessionId, X509Certificate2 signingCertificate)
         {
             DateTime now = DateTime.Now.ToUniversalTime();
-            ResponseType response = new ResponseType();
 
             string rawHeaders = JsonConvert.SerializeObject(new { typ = "JWT", alg = "RS256" });
 
