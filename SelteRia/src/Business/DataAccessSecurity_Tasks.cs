@@ -52,13 +52,13 @@ public partial class DataAccessSecurity
                     // True when any requested occurrence's task is at a school where the
                     // requestor's person has no SchoolPeople row. A single such occurrence
                     // refuses the whole request.
-                    bool hasAccess = await db.Tasks_Occurrences
+                    bool denied = await db.Tasks_Occurrences
                             .Where(p => ids.Contains(p.ID) && !(from u in db.SchoolPeople
                                                                 join v in db.Users on u.PersonID equals v.PersonID
                                                                 where v.UserID == requestorId
                                                                 select u.SchoolID).Contains(p.Task.SchoolID))
                                 .AnyAsync();
-                    if (hasAccess)
+                    if (denied)
                         throw new UnauthorizedAccessException($"You do not have access to the occurrences {ArrayToString(ids)}");
                 }
             }
