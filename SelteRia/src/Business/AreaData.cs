@@ -47,12 +47,12 @@ namespace SelteRia.Business
             }
         }
 
-        public static async Task<Area> GetArea(int roomId, int requestorId)
+        public static async Task<Area> GetArea(int areaId, int requestorId)
         {
-            await DataAccessSecurity.CheckAreasAccess(roomId, requestorId);
+            await DataAccessSecurity.CheckAreasAccess(areaId, requestorId);
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                Area area = await ctx.SchoolAreas.Include(a => a.Area).Where(a => a.AreaID == roomId).Select(a => a.Area).FirstOrDefaultAsync();
+                Area area = await ctx.SchoolAreas.Include(a => a.Area).Where(a => a.AreaID == areaId).Select(a => a.Area).FirstOrDefaultAsync();
                 return area;
             }
         }
