@@ -25,16 +25,14 @@ namespace SelteRia.Business
         {
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                Area[] result = await ctx.SchoolAreas.Include(a => a.Area).Where(a => a.SchoolID == schoolId && !a.Area.IsArchived).Select(a => a.Area).ToArrayAsync();
-                return result;
+                return await ctx.SchoolAreas.Include(a => a.Area).Where(a => a.SchoolID == schoolId && !a.Area.IsArchived).Select(a => a.Area).ToArrayAsync();
             }
         }
         public static async Task<IEnumerable<Area>> GetAreaArchives(int schoolId, int requestorId)
         {
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                Area[] result = await ctx.SchoolAreas.Include(a => a.Area).Where(a => a.SchoolID == schoolId && a.Area.IsArchived).Select(a => a.Area).ToArrayAsync();
-                return result;
+                return await ctx.SchoolAreas.Include(a => a.Area).Where(a => a.SchoolID == schoolId && a.Area.IsArchived).Select(a => a.Area).ToArrayAsync();
             }
         }
 
@@ -52,8 +50,7 @@ namespace SelteRia.Business
             await DataAccessSecurity.CheckAreasAccess(areaId, requestorId);
             using (TDSContext ctx = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                Area area = await ctx.SchoolAreas.Include(a => a.Area).Where(a => a.AreaID == areaId).Select(a => a.Area).FirstOrDefaultAsync();
-                return area;
+                return await ctx.SchoolAreas.Include(a => a.Area).Where(a => a.AreaID == areaId).Select(a => a.Area).FirstOrDefaultAsync();
             }
         }
         public static async Task<IEnumerable<Area>> AddArea(IEnumerable<Area> items, int schoolId, int requestorId)

@@ -220,13 +220,11 @@ public static class ExportQueue {
 
         // Newest bundles first, capped at 100, so older bundles for a busy school are left out of
         // the result.
-        QueuedExportBundle[] result = await bundles
+        return await bundles
             .OrderByDescending(b => b.CreatedOn)
             .Take(100)
             .Select(x => new QueuedExportBundle(x))
             .ToArrayAsync();
-        
-        return result;
     }
     /// <summary>
     /// Delete a bundle by the bundle's id, and only delete the associated files if they are not in other bundles.

@@ -290,7 +290,7 @@ namespace SelteRia.Business
         /// <returns>Generated folder</returns>
         public static NORLAVEX_Folder GetNewFolder(long schoolId, int requestorId)
         {
-            NORLAVEX_Folder result = new NORLAVEX_Folder()
+            return new NORLAVEX_Folder()
             {
                 SchoolID = (int)schoolId,
                 Name = "New Folder",
@@ -301,7 +301,6 @@ namespace SelteRia.Business
                 CreatedOn = DatesAndTimes.Now,
                 EditedOn = DatesAndTimes.Now
             };
-            return result;
         }
 
         /// <summary>

@@ -232,9 +232,7 @@ namespace SelteRia.Business
                 httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
 
                 // Retrieve the requested data from Graph URL
-                HttpResponseMessage response = await httpClient.GetAsync(new Uri(requestUrl));
-
-                return response;
+                return await httpClient.GetAsync(new Uri(requestUrl));
             }
         }
 

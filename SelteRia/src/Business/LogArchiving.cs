@@ -112,7 +112,7 @@ namespace SelteRia.Business
 
 			using (TDSContext db = new TDSContext())
 			{
-				List<SchoolLog> result = 
+				return 
 					await db.SystemLogs.Where(p => p.SchoolID.Equals((int)schoolId)
 						&& p.ActionDate < DatesAndTimes.Now.Date.AddDays(-expiredDays))
 						.Select(schoolSystemLog => new SchoolLog
@@ -133,7 +133,6 @@ namespace SelteRia.Business
 							ActionUser = schoolSystemLog.ActionUser.ToString(),
 							ActionDate = schoolSystemLog.ActionDate
 						}).ToListAsync();
-				return result;
 			}
 		}
 
