@@ -14,7 +14,7 @@ namespace SelteRia.Business
         /// <summary>
         /// Returns normally when access is allowed, otherwise throws UnauthorizedAccessException.
         /// </summary>
-        public static async Task EnsureUserId(IEnumerable<Guid> ids, int requestorId)
+        public static async Task EnsureUserSetAccess(IEnumerable<Guid> ids, int requestorId)
         {
             // An empty list passes without any role or database check.
             if (ids.Any())
