@@ -325,9 +325,9 @@ namespace SelteRia.Business
         }
 
 
-        public static async Task CheckUserSetAccess(Guid userId, int requestorId)
+        public static async Task CheckUserSetAccess(Guid setId, int requestorId)
         {
-            await CheckUserSetAccess(new List<Guid> { userId }, requestorId);
+            await CheckUserSetAccess(new List<Guid> { setId }, requestorId);
         }
 
         public static async Task CheckUserSetAccess(IEnumerable<Guid> ids, int requestorId)
