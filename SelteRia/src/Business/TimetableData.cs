@@ -669,37 +669,34 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
 
-            List<NORLAVEX_Faculty> roomList = new List<NORLAVEX_Faculty>();
+            List<NORLAVEX_Faculty> facultyList = new List<NORLAVEX_Faculty>();
 
             using (TDSContext db = new TDSContext())
             {
                 foreach (var item in await db.Faculties.Where(p => p.SchoolID.Equals(schoolId)).ToArrayAsync())
                 {
-                    roomList.Add(new NORLAVEX_Faculty(item));
+                    facultyList.Add(new NORLAVEX_Faculty(item));
                 }
             }
 
-            return roomList;
+            return facultyList;
         }
 
-        /// <summary>
-        /// Despite the parameter name, the ids here are faculty ids.
-        /// </summary>
-        public async static Task<IEnumerable<NORLAVEX_Faculty>> GetFacultyCollection(List<int> roomIds, bool notRecycled, int requestorId)
+        public async static Task<IEnumerable<NORLAVEX_Faculty>> GetFacultyCollection(List<int> facultyIds, bool notRecycled, int requestorId)
         {
-            await DataAccessSecurity.CheckFacultyAccess(roomIds.ToArray(), requestorId);
+            await DataAccessSecurity.CheckFacultyAccess(facultyIds.ToArray(), requestorId);
 
-            List<NORLAVEX_Faculty> roomSet = new List<NORLAVEX_Faculty>();
+            List<NORLAVEX_Faculty> facultySet = new List<NORLAVEX_Faculty>();
 
             using (TDSContext db = new TDSContext())
             {
-                foreach (var room in await db.Faculties.Where(p => roomIds.Contains(p.ID) && p.RecycledOn.HasValue != notRecycled).ToArrayAsync())
+                foreach (var faculty in await db.Faculties.Where(p => facultyIds.Contains(p.ID) && p.RecycledOn.HasValue != notRecycled).ToArrayAsync())
                 {
-                    roomSet.Add(new NORLAVEX_Faculty(room));
+                    facultySet.Add(new NORLAVEX_Faculty(faculty));
                 }
             }
 
-            return roomSet;
+            return facultySet;
         }
 
         public async static Task<NORLAVEX_Faculty> GetFaculty(int facultyId, int requestorId)
@@ -749,17 +746,17 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckFacultyAccess(facultyId, requestorId);
 
-            string roomInfo = string.Empty;
+            string facultyInfo = string.Empty;
 
             using (TDSContext db = new TDSContext())
             {
                 foreach (var item in await db.Faculties.Where(p => p.ID.Equals(facultyId)).ToArrayAsync())
                 {
-                    roomInfo = string.Format("{0};{1}", item.Code, item.Name);
+                    facultyInfo = string.Format("{0};{1}", item.Code, item.Name);
                 }
             }
 
-            return roomInfo;
+            return facultyInfo;
         }
 
         /// <summary>
@@ -871,7 +868,7 @@ namespace SelteRia.Business
         {
             await DataAccessSecurity.CheckFacultyAccess(faculty.Select(a => a.ID).ToArray(), requestorId);
 
-            List<NORLAVEX_Faculty> returnRooms = new List<NORLAVEX_Faculty>();
+            List<NORLAVEX_Faculty> returnFaculties = new List<NORLAVEX_Faculty>();
 
             using (TDSContext db = new TDSContext())
             {
@@ -880,18 +877,18 @@ namespace SelteRia.Business
                 foreach (NORLAVEX_Faculty fac in faculty)
                 {
                     TypedLogChangeSet<NORLAVEX_Faculty> changeSet = new TypedLogChangeSet<NORLAVEX_Faculty>(fac.ID, string.Format("{0}", fac.Name), fac.Code, fac, null, null, fac.SchoolID);
-                    Faculty currRoom = await db.Faculties.Where(p => p.ID.Equals(fac.ID)).FirstOrDefaultAsync();
-                    if (currRoom != null)
+                    Faculty currFaculty = await db.Faculties.Where(p => p.ID.Equals(fac.ID)).FirstOrDefaultAsync();
+                    if (currFaculty != null)
                     {
-                        changeSet.LoggedChange(currRoom, fac, "Code");
-                        changeSet.LoggedChange(currRoom, fac, "Name");
+                        changeSet.LoggedChange(currFaculty, fac, "Code");
+                        changeSet.LoggedChange(currFaculty, fac, "Name");
                         // The key is copied over without being recorded in the change set, unlike
                         // Code and Name.
-                        currRoom.Key = fac.FacultyKey;
-                        currRoom.EditedBy = requestorId;
-                        currRoom.EditedOn = DatesAndTimes.Now;
+                        currFaculty.Key = fac.FacultyKey;
+                        currFaculty.EditedBy = requestorId;
+                        currFaculty.EditedOn = DatesAndTimes.Now;
 
-                        returnRooms.Add(new NORLAVEX_Faculty(currRoom));
+                        returnFaculties.Add(new NORLAVEX_Faculty(currFaculty));
 
                         logs.Add(changeSet);
                     }
@@ -908,12 +905,12 @@ namespace SelteRia.Business
 
                 await db.SaveChangesAsync();
 
-                foreach (NORLAVEX_Faculty room in returnRooms)
+                foreach (NORLAVEX_Faculty fac in returnFaculties)
                 {
-                    room.RefreshIds();
+                    fac.RefreshIds();
                 }
             }
-            return returnRooms;
+            return returnFaculties;
         }
 
         public async static Task RecycleFaculty(int facultyId, int requestorId)
