@@ -420,10 +420,10 @@ namespace SelteRia.Business
             return consumption;
         }
 
-        public static async Task<IEnumerable<SIFConsumption>> AddSIFConsumption(IEnumerable<SIFConsumption> applications, int schoolId, int requestorId)
+        public static async Task<IEnumerable<SIFConsumption>> AddSIFConsumption(IEnumerable<SIFConsumption> consumptions, int schoolId, int requestorId)
         {
             List<SIFConsumption> result = new();
-            foreach (SIFConsumption item in applications)
+            foreach (SIFConsumption item in consumptions)
                 result.Add(await AddSIFConsumption(item, schoolId, requestorId));
             return result;
         }
