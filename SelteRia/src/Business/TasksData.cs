@@ -2022,7 +2022,7 @@ namespace SelteRia.Business
 				// and 3.
 				foreach (var temp in await db.Tasks_Executions
 					.Where(a => a.Complete == false && now <= a.Date)
-					.SelectMany(a => a.Task.Tasks_PublishActions.Where(p => p.Type == 1 && tdfIds.Contains(p.FileID)), (a, p) => new { p.FileID, a.Date })
+					.SelectMany(a => a.Task.Tasks_PublishActions.Where(p => p.Type == (int)Model.ScheduledTasks.PublishAction.PublishFileType.TDF && tdfIds.Contains(p.FileID)), (a, p) => new { p.FileID, a.Date })
 					.ToArrayAsync())
 				{
 					results.Add(temp.FileID, temp.Date);
@@ -2040,7 +2040,7 @@ namespace SelteRia.Business
 				DateTime now = DateTime.Now;
 				foreach (var temp in await db.Tasks_Executions
 					.Where(a => a.Complete == false && now <= a.Date)
-					.SelectMany(a => a.Task.Tasks_PublishActions.Where(p => p.Type == 2 && sofIds.Contains(p.FileID)), (a, p) => new { p.FileID, a.Date })
+					.SelectMany(a => a.Task.Tasks_PublishActions.Where(p => p.Type == (int)Model.ScheduledTasks.PublishAction.PublishFileType.SOF && sofIds.Contains(p.FileID)), (a, p) => new { p.FileID, a.Date })
 					.ToArrayAsync())
 				{
 					results.Add(temp.FileID, temp.Date);
@@ -2058,7 +2058,7 @@ namespace SelteRia.Business
 				DateTime now = DateTime.Now;
 				foreach (var temp in await db.Tasks_Executions
 					.Where(a => a.Complete == false && now <= a.Date)
-					.SelectMany(a => a.Task.Tasks_PublishActions.Where(p => p.Type == 3 && dofIds.Contains(p.FileID)), (a, p) => new { p.FileID, a.Date })
+					.SelectMany(a => a.Task.Tasks_PublishActions.Where(p => p.Type == (int)Model.ScheduledTasks.PublishAction.PublishFileType.DOF && dofIds.Contains(p.FileID)), (a, p) => new { p.FileID, a.Date })
 					.ToArrayAsync())
 				{
 					results.Add(temp.FileID, temp.Date);
