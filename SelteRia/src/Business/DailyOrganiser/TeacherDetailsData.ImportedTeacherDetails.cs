@@ -55,21 +55,21 @@ namespace SelteRia.Business.DailyOrganiser
                         join b in db.Numbers on a.NumberID equals b.ID
                         where
                             personIds.Contains(a.PersonID)
-                            && b.Type == 1
+                            && b.Type == (int)SelteRia.Model.NORLAVEX_Number.NumberType.Phone
                         select new { a.PersonID, Number = b }).ToArray();
                     var mobile = (
                         from a in db.PersonNumbers
                         join b in db.Numbers on a.NumberID equals b.ID
                         where
                             personIds.Contains(a.PersonID)
-                            && b.Type == 3
+                            && b.Type == (int)SelteRia.Model.NORLAVEX_Number.NumberType.Mobile
                         select new { a.PersonID, Number = b }).ToArray();
                     var other = (
                         from a in db.PersonNumbers
                         join b in db.Numbers on a.NumberID equals b.ID
                         where
                             personIds.Contains(a.PersonID)
-                            && b.Type == 5
+                            && b.Type == (int)SelteRia.Model.NORLAVEX_Number.NumberType.Other
                         select new { a.PersonID, Number = b }).ToArray();
 
                     // The inner join drops any input item whose ID has no existing detail row;
@@ -115,7 +115,7 @@ namespace SelteRia.Business.DailyOrganiser
                             var num = new DBData.Primary.Model.Number()
                             {
                                 PhoneNumber = first.input.Phone,
-                                Type = 1,
+                                Type = (int)SelteRia.Model.NORLAVEX_Number.NumberType.Phone,
                                 CreatedOn = DatesAndTimes.Now,
                                 CreatedBy = requestorId,
                                 EditedOn = DatesAndTimes.Now,
@@ -141,7 +141,7 @@ namespace SelteRia.Business.DailyOrganiser
                             var num = new DBData.Primary.Model.Number()
                             {
                                 PhoneNumber = first.input.Mobile,
-                                Type = 3,
+                                Type = (int)SelteRia.Model.NORLAVEX_Number.NumberType.Mobile,
                                 CreatedOn = DatesAndTimes.Now,
                                 CreatedBy = requestorId,
                                 EditedOn = DatesAndTimes.Now,
@@ -165,7 +165,7 @@ namespace SelteRia.Business.DailyOrganiser
                             var num = new DBData.Primary.Model.Number()
                             {
                                 PhoneNumber = first.input.OtherPhone,
-                                Type = 5,
+                                Type = (int)SelteRia.Model.NORLAVEX_Number.NumberType.Other,
                                 CreatedOn = DatesAndTimes.Now,
                                 CreatedBy = requestorId,
                                 EditedOn = DatesAndTimes.Now,
