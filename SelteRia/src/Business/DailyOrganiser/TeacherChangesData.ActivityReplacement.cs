@@ -124,7 +124,7 @@ namespace SelteRia.Business.DailyOrganiser
                 from l in l2.DefaultIfEmpty()
                 where k == null && e.Additional
                 let setVal = 2
-                let typeVal = 5
+                let typeVal = (int)TeacherChangeCodeDetails.CodeType.ACTIVITYREPLACEMENT
                 let teacherCodeVal = a.ReplacementTeacherCode
                 let periodCode = (
                     c.YardDutySession != null ? 

@@ -51,7 +51,7 @@ namespace SelteRia.Business.DailyOrganiser
 				TeacherChangeCodeDetails details = new TeacherChangeCodeDetails
 				{
 					Set = 2,
-					Type = 3,
+					Type = (int)TeacherChangeCodeDetails.CodeType.LESSONREPLACEMENT,
 					PeriodName = timeframe.YardDutySession != null ? timeframe.YardDutySession.Name : timeframe.Period.Name,
 					PeriodCode = timeframe.YardDutySession != null ? timeframe.YardDutySession.Code : timeframe.Period.Code,
 					ClassName = classPair.Class.Name,

@@ -39,7 +39,7 @@ namespace SelteRia.Business.DailyOrganiser
                         Code = new TeacherChangeCodeDetails
                         {
                             Set = 2,
-                            Type = 4,
+                            Type = (int)TeacherChangeCodeDetails.CodeType.YARDDUTYREPLACEMENT,
                             YardAreaCode = tya.Code,
                             YardAreaName = tya.Name,
                             YardDutyTimeCode = ys.Code,
