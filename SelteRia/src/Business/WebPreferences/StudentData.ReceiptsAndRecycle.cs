@@ -118,7 +118,7 @@ namespace SelteRia.Business.WebPreferences
                 {
                     WP_FileID = dbItem.WP_FileID,
                     WP_StreamID = receipt.StreamID,
-                    Type = 1,
+                    Type = (int)WP_Receipt.ReceiptTypes.Preference,
                     IsManagerOverride = receipt.IsManagerOverride,
                     StudentConfirmed = receipt.StudentConfirmed,
                     CreatedOn = DateTime.UtcNow,
