@@ -108,7 +108,7 @@ namespace SelteRia.Business.WebPreferences
                         
                         Message message = new Message
                         {
-                            Sender = 1,
+                            Sender = (int)Types.StandardUser.Bot,
                             SchoolID = receipt.WP_File.SchoolID,
                             ClientSystemID = 7,
                             Title = $"Please review the submitted subject preferences for {studentName}",
