@@ -210,7 +210,7 @@ public class CalendarActivityRollClassData
 
     public static CalendarActivityRollClass GetNewCalendarActivityRollClass(string name, int requestorId)
     {
-        CalendarActivityRollClass r = new CalendarActivityRollClass(new DO_CalendarActivityRollClass()
+        return new CalendarActivityRollClass(new DO_CalendarActivityRollClass()
         {
             #region Model Properties
             CalendarActivityID = 0,
@@ -224,7 +224,6 @@ public class CalendarActivityRollClassData
             RecycledBy = null
             #endregion
         });
-        return r;
     }
 
     public static async Task<CalendarActivityRollClass> AddCalendarActivityRollClass(CalendarActivityRollClass item, int schoolId, int requestorId)

@@ -159,7 +159,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// <returns>New Calendar activity Room</returns>
         public static CalendarActivityRoom GetNewCalendarActivityRoom(string name, int requestorId)
         {
-            CalendarActivityRoom result = new CalendarActivityRoom(new DO_CalendarActivityRoom()
+            return new CalendarActivityRoom(new DO_CalendarActivityRoom()
             {
                 CalendarActivityDayID = 0,
                 RoomCode = null,
@@ -171,7 +171,6 @@ namespace SelteRia.Business.DailyOrganiser
                 RecycledOn = null,
                 RecycledBy = null
             });
-            return result;
         }
 
         /// <summary>

@@ -211,7 +211,7 @@ public partial class TeacherReplacementData
     /// </summary>
     public static TeacherReplacement GetNewTeacherReplacement(int requestorId)
     {
-        TeacherReplacement returnItem = new TeacherReplacement(new DO_TeacherReplacement()
+        return new TeacherReplacement(new DO_TeacherReplacement()
         {
             Id = 0,
             TeacherAbsenceID = 0,
@@ -229,8 +229,6 @@ public partial class TeacherReplacementData
             RecycledOn = null,
             RecycledBy = null
         });
-
-        return returnItem;
     }
 
     public static async Task<TeacherReplacement> AddTeacherReplacement( TeacherReplacement item, int schoolId, int requestorId)

@@ -22,7 +22,7 @@ public class TeacherReplacementOfferData
     {
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
-            DO_TeacherReplacementOffer[] replacements = await db.DO_TeacherReplacementOffers
+            return await db.DO_TeacherReplacementOffers
                 .Include(a => a.TeacherReplacement)
                 .Include(a => a.TeacherReplacement.TeacherAbsence)
                 .Include(a => a.OfferedTeachers)
@@ -30,8 +30,6 @@ public class TeacherReplacementOfferData
                 a.TeacherReplacement.TeacherAbsence.Date == date.Date)
                 .OrderBy(a => a.Id)
                 .ToArrayAsync();
-
-            return replacements;
         }
     }
 
@@ -348,11 +346,9 @@ public class TeacherReplacementOfferData
             Password = authToken
         };
 
-        ClickSendResponse response = await smsApi.SmsSend(new MessageCollection()
+        return await smsApi.SmsSend(new MessageCollection()
         {
             Messages = new List<Message>(messages)
         });
-
-        return response;
     }
 }

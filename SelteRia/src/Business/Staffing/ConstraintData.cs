@@ -106,7 +106,7 @@ namespace SelteRia.Business.Staffing
 
 		public static ST_Constraint GetNewST_Constraint(string name, int requestorId)
 		{
-			ST_Constraint item = new ST_Constraint(new DBData.Primary.Model.ST_Constraint()
+			return new ST_Constraint(new DBData.Primary.Model.ST_Constraint()
 			{
 				ST_FileID = 0,
 				ST_TeacherID = null,
@@ -120,30 +120,24 @@ namespace SelteRia.Business.Staffing
 				CreatedOn = DatesAndTimes.Now,
 				EditedOn = DatesAndTimes.Now
 			});
-
-			return item;
 		}
 
 		public static ConstraintClass GetNewST_ConstraintClass(string code, int requestorId)
 		{
-			ConstraintClass item = new ConstraintClass()
+			return new ConstraintClass()
 			{
 				LinkID = 0,
 				ClassID = 0
 			};
-
-			return item;
 		}
 
 		public static ConstraintSplit GetNewST_ConstraintSplit(decimal split, int requestorId)
 		{
-			ConstraintSplit item = new ConstraintSplit()
+			return new ConstraintSplit()
 			{
 				LinkID = 0,
 				Split = split
 			};
-
-			return item;
 		}
 
 		/// <summary>

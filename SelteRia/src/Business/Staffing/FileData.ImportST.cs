@@ -17,8 +17,6 @@ public partial class FileData {
 		if (options is null)
 			return new ST_ImportLog();
 
-		ST_ImportLog importLog = await UpsertImport(schoolId, fileId, options, requestorId);
-
-		return importLog;
+		return await UpsertImport(schoolId, fileId, options, requestorId);
 	}
 }

@@ -103,8 +103,7 @@ namespace SelteRia.Business.Timetabling
         /// </summary>
         public static TT_Meeting GetNewTT_Meeting(string code, int requestorId)
         {
-            TT_Meeting result = new TT_Meeting(new DBTT_Meeting(), new TT_MeetingTeacher[0], new TT_MeetingInstance[0], new TT_MeetingUnavailable[0]);
-            return result;
+            return new TT_Meeting(new DBTT_Meeting(), new TT_MeetingTeacher[0], new TT_MeetingInstance[0], new TT_MeetingUnavailable[0]);
         }
 
         public static async Task<TT_Meeting> AddTT_Meeting(TT_Meeting item, int fileId, int schoolId, int requestorId)

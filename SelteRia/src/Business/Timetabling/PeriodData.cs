@@ -82,8 +82,7 @@ namespace SelteRia.Business.Timetabling
         {
             // The period is only built in memory and is not saved. Its ID keeps its default, so it
             // can be passed to AddTT_Periods.
-            TT_Period item = new(new DBData.Primary.Model.TT_Period() { Name = name });
-            return item;
+            return new TT_Period(new DBData.Primary.Model.TT_Period() { Name = name });
         }
 
         public static async Task<TT_Period?> AddTT_Period(TT_Period item, int fileId, int schoolId, int requestorId)

@@ -150,7 +150,7 @@ namespace SelteRia.Business.Timetabling
         {
             Model.Timetabling.TT_File file = await FileData.GetTT_File(fileId, requestorId);
 
-            Model.Timetabling.TT_Subject newItem = new Model.Timetabling.TT_Subject
+            return new Model.Timetabling.TT_Subject
             {
                 SchoolID = file.SchoolID,
                 FileID = 0,
@@ -168,18 +168,15 @@ namespace SelteRia.Business.Timetabling
                 CreatedOn = DatesAndTimes.Now,
                 EditedOn = DatesAndTimes.Now
             };
-
-            return newItem;
         }
 
         public static Model.Timetabling.TT_SubjectFaculty GetNewTT_SubjectFaculty(string code, int requestorId)
         {
-            Model.Timetabling.TT_SubjectFaculty newItem = new Model.Timetabling.TT_SubjectFaculty
+            return new Model.Timetabling.TT_SubjectFaculty
             {
                 LinkID = 0,
                 FacultyID = 0
             };
-            return newItem;
         }
 
         #endregion

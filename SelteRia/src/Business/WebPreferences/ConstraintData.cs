@@ -97,7 +97,7 @@ namespace SelteRia.Business.WebPreferences
 
     public static WP_Constraint GetNewWP_Constraint(int fileId, string code, int requestorId)
     {
-      WP_Constraint result = new WP_Constraint()
+      return new WP_Constraint()
       {
         FileID = fileId,
         Number = 0,
@@ -107,8 +107,6 @@ namespace SelteRia.Business.WebPreferences
         CreatedOn = DatesAndTimes.Now,
         EditedOn = DatesAndTimes.Now,
       };
-
-      return result;
     }
 
     public async static Task<WP_Constraint> AddWP_Constraint(int schoolId, string code, int fileId, int requestorId)
