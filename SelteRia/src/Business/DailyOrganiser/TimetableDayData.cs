@@ -69,7 +69,7 @@ namespace SelteRia.Business.DailyOrganiser
             // Dates are already unique after grouping, so ToDictionary cannot throw on a duplicate
             // key; each ArchiveDay is copied into a new object so the result holds no entities
             // from the disposed context.
-            var finalResults = dayMappings.ToDictionary(a => a.Date, b => new ArchiveDay()
+            return dayMappings.ToDictionary(a => a.Date, b => new ArchiveDay()
             {
                 Code = b.Day.Code,
                 Order = b.Day.Order,
@@ -78,8 +78,6 @@ namespace SelteRia.Business.DailyOrganiser
                 ID = b.Day.ID,
 
             });
-
-            return finalResults;
 
         }
 
