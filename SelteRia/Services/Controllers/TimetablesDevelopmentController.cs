@@ -222,7 +222,7 @@ namespace SelteRia.Services
             RoomData.UpdateTT_Rooms(body.Arg<TT_Room[]>("items"), RequestorId);
 
         public Task<IEnumerable<TT_Subject>> SubjectOrder_Update([FromBody] JObject body) =>
-            SubjectData.UpdateST_SubjectOrders(SchoolId, body.Arg<TT_Subject[]>("items"), RequestorId);
+            SubjectData.UpdateTT_SubjectOrders(SchoolId, body.Arg<TT_Subject[]>("items"), RequestorId);
 
         public Task<IEnumerable<TT_Subject>> Subject_Add([FromBody] JObject body) =>
             SubjectData.AddTT_Subjects(body.Arg<TT_Subject[]>("items"), body.Arg<int>("fileId"), SchoolId, RequestorId);

@@ -386,7 +386,7 @@ namespace SelteRia.Business.Timetabling
         }
 
 
-        public static async Task<IEnumerable<Model.Timetabling.TT_Subject>> UpdateST_SubjectOrders(int schoolId, IEnumerable<Model.Timetabling.TT_Subject> items, int requestorId, bool updateNewClassCodes = false)
+        public static async Task<IEnumerable<Model.Timetabling.TT_Subject>> UpdateTT_SubjectOrders(int schoolId, IEnumerable<Model.Timetabling.TT_Subject> items, int requestorId, bool updateNewClassCodes = false)
         {
             using (var locker = await Locking.CreateCrossProcessLock())
             {
