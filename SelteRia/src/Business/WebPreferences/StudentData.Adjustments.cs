@@ -302,7 +302,7 @@ namespace SelteRia.Business.WebPreferences
             // values are changed with no adjustment trail.
             if (newChangeBatch)
             {
-                var location = ctx.PreferenceChangeBatches.Add(new DBData.Primary.Model.PreferenceChangeBatch()
+                var batch = ctx.PreferenceChangeBatches.Add(new DBData.Primary.Model.PreferenceChangeBatch()
                 {
                     WP_FileID = fileId,
                     Stage = (int)Model.WebPreferences.PreferenceChangeBatch.eStage.UnitAllocationAdjustment,
@@ -313,7 +313,7 @@ namespace SelteRia.Business.WebPreferences
                     CreatedBy = requestorId,
                     CreatedOn = DateTime.UtcNow,
                 }).Entity;
-                // The batch is saved here so that location.ID is generated before the adjustments
+                // The batch is saved here so that batch.ID is generated before the adjustments
                 // below copy it into PreferenceChangeBatchID. This save happens before the
                 // students are validated, so the batch row stays saved even if a later student ID
                 // is not found.
@@ -330,13 +330,13 @@ namespace SelteRia.Business.WebPreferences
                     Func<DBData.Primary.Model.WP_Adjustment> newAdjustment = () => new DBData.Primary.Model.WP_Adjustment()
                     {
                         IsUndone = false,
-                        PreferenceChangeBatchID = location.ID,
+                        PreferenceChangeBatchID = batch.ID,
                         AdjustedType = (int)WP_Adjustment.eAdjustmentType.Student,
                         InOriginalCsvBatch = false,
                         WP_FileID = fileId,
                         WP_StudentID = updateItem.ID,
-                        StageNumber = location.Stage,
-                        SubStageNumber = location.SubStage,
+                        StageNumber = batch.Stage,
+                        SubStageNumber = batch.SubStage,
                         CreatedBy = requestorId,
                         CreatedOn = DateTime.UtcNow,
                         EditedBy = requestorId,
