@@ -261,8 +261,8 @@ namespace SelteRia.Business.DailyOrganiser
             List<CalendarActivityTeacher> items = new List<CalendarActivityTeacher>();
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary, false))
             {
-                var dicts = await (from r in db.DO_CalendarActivityTeachers where itemIds.Contains(r.Id) select r).ToArrayAsync();
-                foreach (var item in dicts)
+                var activityTeachers = await (from r in db.DO_CalendarActivityTeachers where itemIds.Contains(r.Id) select r).ToArrayAsync();
+                foreach (var item in activityTeachers)
                 {
                     items.Add(new CalendarActivityTeacher(item));
                     // Each row is logged against the DOF of its own calendar, not one shared
@@ -271,7 +271,7 @@ namespace SelteRia.Business.DailyOrganiser
                     // Each delete is logged through the same context before SaveChangesAsync.
                     await Log.LogChange(Log.Operation.Delete, Log.DataType.CalendarActivityTeacher, FileType.DOF, dofId, nameof(CalendarActivityTeacher.ID), item.ID.ToString(), "{" + nameof(CalendarActivityTeacher.TeacherCode) + "}", null, item, requestorId, db);
                 }
-                db.DO_CalendarActivityTeachers.RemoveRange(dicts);
+                db.DO_CalendarActivityTeachers.RemoveRange(activityTeachers);
                 await db.SaveChangesAsync();
             }
         }
