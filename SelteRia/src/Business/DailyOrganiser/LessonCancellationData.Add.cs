@@ -123,7 +123,7 @@ public partial class LessonCancellationData
             if (!skipStats)
             {
                 // Add date and teacher code to affected list for room statistics, too
-                var xx = await (from a in useDb.DO_CalendarDays
+                var lessonDigests = await (from a in useDb.DO_CalendarDays
                                 join b in useDb.Archive_LessonDigests on new { Archive_TDID = (int?)a.Archive_TDID, a.DayCode } equals new { b.Archive_TDID, b.DayCode }
                                 where a.CalendarID == item.CalendarID
                                     && a.Date.Date == item.Date.Date
@@ -131,7 +131,7 @@ public partial class LessonCancellationData
                                     && b.GroupRowID == item.GroupRowID
                                 select new { b }).ToArrayAsync();
 
-                foreach (var l in xx.ToArray())
+                foreach (var l in lessonDigests.ToArray())
                 {
                     if (!affectedTeacherReplacements.ContainsKey(item.Date.Date)) affectedTeacherReplacements.Add(item.Date.Date, new List<string>());
                     if (!affectedTeacherReplacements[item.Date.Date].Contains(l.b.TeacherCode)) affectedTeacherReplacements[item.Date.Date].Add(l.b.TeacherCode);
