@@ -31,8 +31,8 @@ namespace SelteRia.Business.DailyOrganiser
                 // Inner join on CalendarID, so a cancellation without a matching calendar is left
                 // out; school is taken from the calendar's DOF. ToArrayAsync loads rows before the
                 // context is disposed.
-                DO_LessonCancellation[] groups = await useDb.DO_LessonCancellations.Join(useDb.DO_Calendars, p => p.CalendarID, q => q.Id, (p, q) => new { p, q }).Where(q => q.q.DOF.SchoolID.Equals(schoolId)).Select(p => p.p).ToArrayAsync();
-                foreach (DO_LessonCancellation g in groups)
+                DO_LessonCancellation[] dbCancellations = await useDb.DO_LessonCancellations.Join(useDb.DO_Calendars, p => p.CalendarID, q => q.Id, (p, q) => new { p, q }).Where(q => q.q.DOF.SchoolID.Equals(schoolId)).Select(p => p.p).ToArrayAsync();
+                foreach (DO_LessonCancellation g in dbCancellations)
                 {
                     LessonCancellation c = new LessonCancellation(g);
                     cancellations.Add(c);
