@@ -10,7 +10,7 @@ namespace SelteRia.Business.DailyOrganiser {
         public static async Task Delete(IEnumerable<int> itemIds, int requestorId) {
             await DataAccessSecurity.CheckEmergencyTeacherAccess(itemIds, requestorId);
             int? calendarId = null;
-            int? schoolId = null;
+            int? dofId = null;
             int numItemIds = itemIds.Count();
             List<Model.Daily.EmergencyTeacher> items = new();
             using TDSContext context = new(TDSContext.ConnectionType.Primary);
@@ -19,12 +19,12 @@ namespace SelteRia.Business.DailyOrganiser {
                     => itemIds.Contains(p.Id)).ToArrayAsync();
             foreach (DBData.Primary.Model.DO_EmergencyTeacher item in dbItems) {
                 items.Add(new Model.Daily.EmergencyTeacher(item));
-                // Only the first calendar whose DOFID is non-null sets the school, and later items
-                // reuse it, so the log records one school for the whole batch.
-                schoolId = schoolId ?? (await context.DO_Calendars.Where(a => a.Id.Equals(item.CalendarID)).Select(a => a.DOFID).FirstOrDefaultAsync());
+                // Only the first calendar whose DOFID is non-null sets the DOF, and later items
+                // reuse it, so the log records one DOF for the whole batch.
+                dofId = dofId ?? (await context.DO_Calendars.Where(a => a.Id.Equals(item.CalendarID)).Select(a => a.DOFID).FirstOrDefaultAsync());
                 calendarId = calendarId ?? item.CalendarID;
 
-                var test
+                var replacements
                     = await context.DO_TeacherAbsences
                         .Join(context.DO_TeacherReplacements,
                             a => a.Id,
@@ -33,7 +33,7 @@ namespace SelteRia.Business.DailyOrganiser {
                         .Where(a => a.a.CalendarID == item.CalendarID && a.b.ReplacementTeacherCode == item.Teacher.Code)
                         .Select(pair => pair.b)
                         .ToArrayAsync();
-                foreach (DBData.Primary.Model.DO_TeacherReplacement replacement in test) {
+                foreach (DBData.Primary.Model.DO_TeacherReplacement replacement in replacements) {
                     // The replacement row is kept; only the deleted teacher's code is cleared from
                     // it.
                     replacement.ReplacementTeacherCode = "";
@@ -51,7 +51,7 @@ namespace SelteRia.Business.DailyOrganiser {
             if (calendarId.HasValue)
                 await RefreshEmergencyTeacherOrder(calendarId.Value);
 
-            await Logging.Log.MultiLog(Logging.Log.Operation.Delete, Logging.Log.DataType.EmergencyTeacher, ImportExport.FileType.DOF, schoolId, "ID", "{FirstName} {LastName}", "Code", "Code", items.ToArray(), requestorId);
+            await Logging.Log.MultiLog(Logging.Log.Operation.Delete, Logging.Log.DataType.EmergencyTeacher, ImportExport.FileType.DOF, dofId, "ID", "{FirstName} {LastName}", "Code", "Code", items.ToArray(), requestorId);
         }
     }
 }
