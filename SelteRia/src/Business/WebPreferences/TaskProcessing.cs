@@ -123,7 +123,7 @@ namespace SelteRia.Business.WebPreferences
             // message template.
             switch (action.TemplateID)
             {
-                case 1:
+                case (int)ReportData.ReportTypes.PreferenceGroupsReport:
                     reportName = "Preference Groups";
                     // The attachment name is the report name with spaces turned into underscores,
                     // for example "Preference Groups" becomes "Preference_Groups.pdf". The same
@@ -135,105 +135,105 @@ namespace SelteRia.Business.WebPreferences
                     reportPdf = await new PreferenceGroupsReport().GenerateReport(preferenceGroupsReportData, fileName, school.Name, reportName);
                     break;
 
-                case 2:
+                case (int)ReportData.ReportTypes.SubjectRulesReport:
                     reportName = "Selection Rules";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var SubjectRulesReportData = await ReportData.SubjectRulesReportData(fileId, userContext, filter);
                     reportPdf = await new SubjectRulesReport().GenerateReport(SubjectRulesReportData, fileName, school.Name, reportName);
                     break;
 
-                case 3:
+                case (int)ReportData.ReportTypes.CompletedSubjectsReport:
                     reportName = "Completed Subjects";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var CompletedSubjectsReportData = await ReportData.CompletedSubjectsReportData(fileId, userContext);
                     reportPdf = await new CompletedSubjectsReport().GenerateReport(CompletedSubjectsReportData, fileName, school.Name, reportName);
                     break;
 
-                case 4:
+                case (int)ReportData.ReportTypes.SubjectDescriptionsReport:
                     reportName = "Subject Descriptions";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var SubjectDescriptionsReportData = await ReportData.SubjectDescriptionsReportData(fileId, userContext);
                     reportPdf = await new SubjectDescriptionsReport().GenerateReport(SubjectDescriptionsReportData, fileName, school.Name, reportName);
                     break;
 
-                case 5:
+                case (int)ReportData.ReportTypes.StudentAccessGuides:
                     reportName = "Student Instructions";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var StudentInstructionsReportData = await ReportData.StudentInstructionsReportData(fileId, userContext, filter);
                     reportPdf = await new StudentInstructionsReport().GenerateReport(StudentInstructionsReportData, fileName, school.Name, reportName);
                     break;
 
-                case 6:
+                case (int)ReportData.ReportTypes.StudentDetailsReport:
                     reportName = "Student Details";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var StudentDetailsReportData = await ReportData.StudentDetailsReportData(fileId, userContext);
                     reportPdf = await new StudentDetailsReport().GenerateReport(StudentDetailsReportData, fileName, school.Name, reportName);
                     break;
 
-                case 7:
+                case (int)ReportData.ReportTypes.StudentStatusReport:
                     reportName = "Student Status";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var StudentStatusReportData = await ReportData.StudentStatusReportData(fileId, userContext, filter);
                     reportPdf = await new StudentStatusReport().GenerateReport(StudentStatusReportData, fileName, school.Name, reportName);
                     break;
 
-                case 8:
+                case (int)ReportData.ReportTypes.StudentandPreferencesReport:
                     reportName = "Students And Preferences";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var StudentsAndPreferencesReportData = await ReportData.StudentsAndPreferencesReportData(fileId, userContext, filter);
                     reportPdf = await new StudentsAndPreferencesReport().GenerateReport(StudentsAndPreferencesReportData, fileName, school.Name, reportName);
                     break;
 
-                case 9:
+                case (int)ReportData.ReportTypes.AllReceiptsbyStudentReport:
                     reportName = "All Receipts By Student";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var AllReceiptsByStudentReportData = await ReportData.AllReceiptsByStudentReportData(fileId, userContext);
                     reportPdf = await new AllReceiptsByStudentReport().GenerateReport(AllReceiptsByStudentReportData, fileName, school.Name, reportName);
                     break;
 
-                case 10:
+                case (int)ReportData.ReportTypes.TextEntryandPreferencesReport:
                     reportName = "Text Entry And Preferences";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var TextEntryAndPreferencesReportData = await ReportData.TextEntryAndPreferencesReportData(fileId, userContext);
                     reportPdf = await new TextEntryAndPreferencesReport().GenerateReport(TextEntryAndPreferencesReportData, fileName, school.Name, reportName);
                     break;
 
-                case 11:
+                case (int)ReportData.ReportTypes.TextEntryListing:
                     reportName = "Text Entry Listing";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var TextEntryListingReportData = await ReportData.TextEntryListingReportData(fileId, userContext);
                     reportPdf = await new TextEntryListingReport().GenerateReport(TextEntryListingReportData, fileName, school.Name, reportName);
                     break;
 
-                case 12:
+                case (int)ReportData.ReportTypes.SubmittedStudentReceipts:
                     reportName = "Submitted Student Receipts";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var SubmittedStudentReceiptsReportData = await ReportData.SubmittedStudentReceiptsReportData(fileId, userContext, filter);
                     reportPdf = await new SubmittedStudentReceiptsReport().GenerateReport(SubmittedStudentReceiptsReportData, fileName, school.Name, reportName);
                     break;
 
-                case 13:
+                case (int)ReportData.ReportTypes.TalliesReport:
                     reportName = "Tallies";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var TalliesReportData = await ReportData.TalliesReportData(fileId, userContext);
                     reportPdf = await new TalliesReport().GenerateReport(TalliesReportData, fileName, school.Name, reportName);
                     break;
 
-                case 14:
+                case (int)ReportData.ReportTypes.WaitListedSubjectsReport:
                     reportName = "Wait Listed Subjects";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var WaitListedSubjectsReportData = await ReportData.WaitListedSubjectsReportData(fileId, userContext);
                     reportPdf = await new WaitListedSubjectsReport().GenerateReport(WaitListedSubjectsReportData, fileName, school.Name, reportName);
                     break;
 
-                case 15:
+                case (int)ReportData.ReportTypes.StudentPreferencesbySubjectReport:
                     reportName = "Student Preferences by Subject";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var StudentPreferencesbySubjectReportData = await ReportData.StudentPreferencesbySubjectReportData(fileId, userContext);
                     reportPdf = await new StudentPreferencesbySubjectReport().GenerateReport(StudentPreferencesbySubjectReportData, fileName, school.Name, reportName);
                     break;
 
-                case 16:
+                case (int)ReportData.ReportTypes.CompletedSubjectsandPreferencesReport:
                     reportName = "Completed Subject and Preferences";
                     fileName = reportName.Replace(' ', '_') + ".pdf";
                     var CompletedSubjectandPreferencesReportData = await ReportData.CompletedSubjectandPreferencesReportData(fileId, userContext, filter);
