@@ -138,8 +138,7 @@ namespace SelteRia.FileIO
 
         protected string[] GetObjectSegments(string objectDescriptor)
         {
-            string[] segments = objectDescriptor.Split(new string[] { "->" }, StringSplitOptions.RemoveEmptyEntries);
-            return segments;
+            return objectDescriptor.Split(new string[] { "->" }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         protected string[] GetObjectFields(string objectSegment)
@@ -155,9 +154,7 @@ namespace SelteRia.FileIO
         }
         protected string[] GetChildDonors(string objectSegment)
         {
-            string[] childDonors = objectSegment.Split(new string[] { "||" }, StringSplitOptions.RemoveEmptyEntries);
-
-            return childDonors;
+            return objectSegment.Split(new string[] { "||" }, StringSplitOptions.RemoveEmptyEntries);
         }
         #endregion
 

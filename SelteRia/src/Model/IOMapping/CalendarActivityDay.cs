@@ -22,7 +22,7 @@ namespace SelteRia.Model.IOMapping {
         /// null stored key gets a fresh Guid, so that day's ID changes on every mapping.
         /// </summary>
         public static CalendarActivityDay Map(DO_CalendarActivityDay data, Guid calendarActivityGuid) {
-            CalendarActivityDay model = new CalendarActivityDay() {
+            return new CalendarActivityDay() {
                 Id = data.Id,
                 CalendarActivityDayID = data.CalendarActivityDayKey != null ? data.CalendarActivityDayKey : Guid.NewGuid(),
                 CalendarActivityID = calendarActivityGuid,
@@ -31,7 +31,6 @@ namespace SelteRia.Model.IOMapping {
                 AddTeachers = data.AddTeachers,
                 AddRooms = data.AddRooms
             };
-            return model;
         }
         /// <summary>
         /// If no activity key matches, FirstOrDefault gives 0 as CalendarActivityID. A missing date

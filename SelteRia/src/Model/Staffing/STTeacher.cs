@@ -198,7 +198,6 @@ public class TeacherClass
     private int GetClassSubGrid(int stClassId)
     {
         using DBData.Primary.TDSContext db = new(DBData.Primary.TDSContext.ConnectionType.Primary);
-        int subgrid = db.ST_Classes.Where(x => x.ID.Equals(stClassId)).FirstOrDefault()!.Subgrid;
-        return subgrid;
+        return db.ST_Classes.Where(x => x.ID.Equals(stClassId)).FirstOrDefault()!.Subgrid;
     }
 }
