@@ -236,7 +236,7 @@ namespace SelteRia.DataManagers
             var result = await Add(schoolId, folderId, SystemIO.GetBlankDOF9(), null, null, fileName, displayName,
                 TDS_SystemFileDetails.FileVersion.V9, null);
 
-            var calendar = await CalendarData.AddCalendar(
+            await CalendarData.AddCalendar(
                 new Calendar
                 {
                     SchoolID = result.SchoolID,

@@ -506,7 +506,7 @@ namespace SelteRia.FileIO
         protected override bool WriteSingleObject<U>(U writeData)
         {
             XmlDocument doc = GetDocument();
-            bool result = this.WriteSingleObject(typeof(U), writeData, ref doc);
+            this.WriteSingleObject(typeof(U), writeData, ref doc);
 
             // Always reports success, whatever the inner write returned.
             return true;

@@ -34,8 +34,6 @@ namespace SelteRia.Model.IOMapping
         /// </summary>
         public static async Task<DO_LessonCancellation> Map(DateTime date, LessonCancellation data, Dictionary<Guid, int> cancelReasons, int calendarId, int userId)
         {
-            // The split result is not used here; the parts are only read back on export.
-            var split = ClassGroupRowIDSplit.SplitGroupRowID(data.ClassGroupRowID);
             return new DO_LessonCancellation()
             {
                 CalendarID = calendarId,
