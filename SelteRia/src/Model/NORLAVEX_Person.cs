@@ -470,11 +470,11 @@ namespace SelteRia.Model
                 {
                     // Links whose Number is null are skipped. Type 1 fills Phone and Type 3 fills
                     // Mobile, taking the first match or "".
-                    this.Phone = person.PersonNumbers.Where(a => a.Number?.Type == 1).Select(a => a.Number).FirstOrDefault()?.PhoneNumber ?? "";
+                    this.Phone = person.PersonNumbers.Where(a => a.Number?.Type == (int)NORLAVEX_Number.NumberType.Phone).Select(a => a.Number).FirstOrDefault()?.PhoneNumber ?? "";
                 }
                 if (!noLoad)
                 {
-                    this.Mobile = person.PersonNumbers.Where(a => a.Number?.Type == 3).Select(a => a.Number).FirstOrDefault()?.PhoneNumber ?? "";
+                    this.Mobile = person.PersonNumbers.Where(a => a.Number?.Type == (int)NORLAVEX_Number.NumberType.Mobile).Select(a => a.Number).FirstOrDefault()?.PhoneNumber ?? "";
                 }
                 // A null status is read as false.
                 this._Status = person.Status.GetValueOrDefault();

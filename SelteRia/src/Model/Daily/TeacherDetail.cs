@@ -43,8 +43,8 @@ namespace SelteRia.Model.Daily
 			this.UserID = userID;
 			// These fill the hidden base properties. This class redeclares Phone and Mobile with
 			// new, so the assignments further down set separate properties.
-			base.Phone = teaNumbers.Where(a => a.Type == 1).FirstOrDefault()?.PhoneNumber ?? "";
-			base.Mobile = teaNumbers.Where(a => a.Type == 3).FirstOrDefault()?.PhoneNumber ?? "";
+			base.Phone = teaNumbers.Where(a => a.Type == (int)NORLAVEX_Number.NumberType.Phone).FirstOrDefault()?.PhoneNumber ?? "";
+			base.Mobile = teaNumbers.Where(a => a.Type == (int)NORLAVEX_Number.NumberType.Mobile).FirstOrDefault()?.PhoneNumber ?? "";
 			// Prefers the address flagged Primary. The later assignment to Email replaces this
 			// value with the first archived address, or else the first current one, with no
 			// Primary ordering.
@@ -71,9 +71,9 @@ namespace SelteRia.Model.Daily
 			this.InEmergency = false;
 			// Each number type falls back on its own. An archive lacking a mobile still takes the
 			// mobile from current data while using the archived phone.
-			this.Phone = aNumbers?.Where(a => a.Type == 1)?.Select(a => a.PhoneNumber)?.FirstOrDefault() ?? teaNumbers?.Where(a => a.Type == 1)?.Select(a => a.PhoneNumber)?.FirstOrDefault() ?? "";
-			this.Mobile = aNumbers?.Where(a => a.Type == 3)?.Select(a => a.PhoneNumber)?.FirstOrDefault() ?? teaNumbers?.Where(a => a.Type == 3)?.Select(a => a.PhoneNumber)?.FirstOrDefault() ?? "";
-			this.OtherPhone = aNumbers?.Where(a => a.Type == 5)?.Select(a => a.PhoneNumber)?.FirstOrDefault() ?? teaNumbers?.Where(a => a.Type == 5)?.Select(a => a.PhoneNumber)?.FirstOrDefault() ?? "";
+			this.Phone = aNumbers?.Where(a => a.Type == (int)NORLAVEX_Number.NumberType.Phone)?.Select(a => a.PhoneNumber)?.FirstOrDefault() ?? teaNumbers?.Where(a => a.Type == (int)NORLAVEX_Number.NumberType.Phone)?.Select(a => a.PhoneNumber)?.FirstOrDefault() ?? "";
+			this.Mobile = aNumbers?.Where(a => a.Type == (int)NORLAVEX_Number.NumberType.Mobile)?.Select(a => a.PhoneNumber)?.FirstOrDefault() ?? teaNumbers?.Where(a => a.Type == (int)NORLAVEX_Number.NumberType.Mobile)?.Select(a => a.PhoneNumber)?.FirstOrDefault() ?? "";
+			this.OtherPhone = aNumbers?.Where(a => a.Type == (int)NORLAVEX_Number.NumberType.Other)?.Select(a => a.PhoneNumber)?.FirstOrDefault() ?? teaNumbers?.Where(a => a.Type == (int)NORLAVEX_Number.NumberType.Other)?.Select(a => a.PhoneNumber)?.FirstOrDefault() ?? "";
 			this.Email = aEmails?.Select(a => a.Address)?.FirstOrDefault() ?? teaEmails?.Select(a => a.Address)?.FirstOrDefault() ?? "";
 			this.SpareField1 = archiveDetail != null ? aTeacher.SpareField1 : teaTeacher.SpareField1;
 			this.SpareField2 = archiveDetail != null ? aTeacher.SpareField2 : teaTeacher.SpareField2;
@@ -229,13 +229,13 @@ namespace SelteRia.Model.Daily
 			{
 				if (teacherDetail.Teacher.Person.PersonNumbers.Count > 0)
 				{
-					var pnm = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(1));
+					var pnm = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone));
 					Phone = pnm.Any() ? pnm.First().PhoneNumber : string.Empty;
 
-					var pnmM = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(3));
+					var pnmM = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Mobile));
 					Mobile = pnmM.Any() ? pnmM.First().PhoneNumber : string.Empty;
 
-					var pnm2 = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(5));
+					var pnm2 = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Other));
 					OtherPhone = pnm2.Any() ? pnm2.First().PhoneNumber : string.Empty;
 				}
 				else
@@ -286,13 +286,13 @@ namespace SelteRia.Model.Daily
 			{
 				if (teacherDetail.Teacher.Person.PersonNumbers.Count > 0)
 				{
-					var pnm = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(1));
+					var pnm = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone));
 					Phone = pnm.Any() ? pnm.First().PhoneNumber : string.Empty;
 
-					var pnmM = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(3));
+					var pnmM = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Mobile));
 					Mobile = pnmM.Any() ? pnmM.First().PhoneNumber : string.Empty;
 
-					var pnm2 = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(5));
+					var pnm2 = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Other));
 					OtherPhone = pnm2.Any() ? pnm2.First().PhoneNumber : string.Empty;
 				}
 				else
@@ -381,14 +381,14 @@ namespace SelteRia.Model.Daily
 				// here never deletes the stored number.
 				if (!string.IsNullOrEmpty(Phone))
 				{
-					var pnLandLine = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(1));
+					var pnLandLine = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone));
 
 					if (pnLandLine.Count() == 0)
 						teacherDetail.Teacher.Person.PersonNumbers.Add(new PersonNumber()
 						{
 							Number = new SelteRia.DBData.Primary.Model.Number()
 							{
-								Type = 1,
+								Type = (int)NORLAVEX_Number.NumberType.Phone,
 								CreatedBy = CreatedBy,
 								CreatedOn = CreatedOn,
 								EditedBy = EditedBy,
@@ -398,21 +398,21 @@ namespace SelteRia.Model.Daily
 
 					// Re-queried so the number added just above is the one that receives the
 					// value.
-					pnLandLine = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(1));
+					pnLandLine = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone));
 
 					pnLandLine.First().PhoneNumber = Phone;
 				}
 
 				if (!string.IsNullOrEmpty(Mobile))
 				{
-					var pnMobile = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(3));
+					var pnMobile = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Mobile));
 
 					if (pnMobile.Count() == 0)
 						teacherDetail.Teacher.Person.PersonNumbers.Add(new PersonNumber()
 						{
 							Number = new SelteRia.DBData.Primary.Model.Number()
 							{
-								Type = 3,
+								Type = (int)NORLAVEX_Number.NumberType.Mobile,
 								CreatedBy = CreatedBy,
 								CreatedOn = CreatedOn,
 								EditedBy = EditedBy,
@@ -427,14 +427,14 @@ namespace SelteRia.Model.Daily
 
 				if (!string.IsNullOrEmpty(OtherPhone))
 				{
-					var pnOther = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(5));
+					var pnOther = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Other));
 
 					if (pnOther.Count() == 0)
 						teacherDetail.Teacher.Person.PersonNumbers.Add(new PersonNumber()
 						{
 							Number = new SelteRia.DBData.Primary.Model.Number()
 							{
-								Type = 5,
+								Type = (int)NORLAVEX_Number.NumberType.Other,
 								CreatedBy = CreatedBy,
 								CreatedOn = CreatedOn,
 								EditedBy = EditedBy,
@@ -625,7 +625,7 @@ namespace SelteRia.Model.Daily
 				{
 					if (teacherDetail.Teacher.Person.PersonNumbers.Count > 0)
 					{
-						var pnm = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(1));
+						var pnm = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone));
 
 						if (pnm.Any())
 						{
@@ -633,7 +633,7 @@ namespace SelteRia.Model.Daily
 							this.Phone = pnm.First().PhoneNumber;
 						}
 
-						var pnmM = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(3));
+						var pnmM = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Mobile));
 
 						if (pnmM.Any())
 						{
@@ -641,7 +641,7 @@ namespace SelteRia.Model.Daily
 							this.Mobile = pnmM.First().PhoneNumber;
 						}
 
-						var pnm2 = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(5));
+						var pnm2 = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Other));
 
 						if (pnm2.Any())
 						{
@@ -678,21 +678,21 @@ namespace SelteRia.Model.Daily
 				{
 					if (teacherDetail.Teacher.Person.PersonNumbers.Count > 0)
 					{
-						var pnm = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(1));
+						var pnm = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Phone));
 
 						if (pnm.Any())
 						{
 							this.Phone = pnm.First().PhoneNumber;
 						}
 
-						var pnmM = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(3));
+						var pnmM = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Mobile));
 
 						if (pnmM.Any())
 						{
 							this.Mobile = pnmM.First().PhoneNumber;
 						}
 
-						var pnm2 = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals(5));
+						var pnm2 = teacherDetail.Teacher.Person.PersonNumbers.Select(q => q.Number).Where(p => p.Type.Equals((int)NORLAVEX_Number.NumberType.Other));
 
 						if (pnm2.Any())
 						{
