@@ -38,9 +38,9 @@ namespace SelteRia.DataManagers
                 if (!db.DO_CalendarDays.Any(a => a.CalendarID == calendarId))
                     throw new Exception("Calendar days not built correctly for import");
 
-                // Despite its name this holds the whole calendar row; its Id and DOFID are passed
+                // This holds the whole calendar row; its Id and DOFID are passed
                 // to the cancellation calls after the loop.
-                var calendarID = await db.DO_Calendars.FirstAsync(a => a.Id == calendarId);
+                var calendar = await db.DO_Calendars.FirstAsync(a => a.Id == calendarId);
 
                 // One row per activity day, so an activity that spans three days appears three
                 // times, each with that day's timeframes and links.
@@ -369,13 +369,13 @@ namespace SelteRia.DataManagers
                 // Deletions are saved before additions, so replacement cancellations for the same
                 // timeframe do not meet the old ones.
                 if (cancellationDeletions.Any())
-                    await LessonCancellationData.DeleteLessonCancellations(db, cancellationDeletions, calendarID.Id, calendarID.DOFID.GetValueOrDefault(), DataContainer.SchoolID, UserContext, loggedIn: true);
+                    await LessonCancellationData.DeleteLessonCancellations(db, cancellationDeletions, calendar.Id, calendar.DOFID.GetValueOrDefault(), DataContainer.SchoolID, UserContext, loggedIn: true);
                 await db.SaveChangesAsync();
 
                 await SetFileStatusInternal(Model.Stateful.CurrentStatus.Processing, $"Processing activity data - cancellation additions");
 
                 if (cancellations.Any())
-                    await LessonCancellationData.AddLessonCancellations(db, cancellations, calendarID.Id, calendarID.DOFID.GetValueOrDefault(), DataContainer.SchoolID, UserContext);
+                    await LessonCancellationData.AddLessonCancellations(db, cancellations, calendar.Id, calendar.DOFID.GetValueOrDefault(), DataContainer.SchoolID, UserContext);
                 await db.SaveChangesAsync();
 
                 await SetFileStatusInternal(Model.Stateful.CurrentStatus.Processing, $"Processing activity data - absences");
