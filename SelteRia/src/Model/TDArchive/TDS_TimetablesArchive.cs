@@ -38,19 +38,19 @@ namespace SelteRia.Model.TDArchive
         public TDS_TimetablesArchive() { }
 
         /// <summary>
-        /// The parameter is a timetable record, despite its name.
+        /// The parameter is a timetable record.
         /// </summary>
-        internal TDS_TimetablesArchive(Archive_Timetable timetableEdits)
+        internal TDS_TimetablesArchive(Archive_Timetable timetable)
         {
-            this.ID = timetableEdits.ID;
-            this.TDArchiveID = timetableEdits.Archive_TDID;
-            this.PeriodID = timetableEdits.PeriodID;
-            this.RollClassID = timetableEdits.RollClassID;
-            this.ClassID = timetableEdits.ClassID;
-            this.RoomID = timetableEdits.RoomID;
-            this.TeacherID = timetableEdits.TeacherID;
-            this.GroupRowID = timetableEdits.GroupRowID;
-            this.timetables = timetableEdits;
+            this.ID = timetable.ID;
+            this.TDArchiveID = timetable.Archive_TDID;
+            this.PeriodID = timetable.PeriodID;
+            this.RollClassID = timetable.RollClassID;
+            this.ClassID = timetable.ClassID;
+            this.RoomID = timetable.RoomID;
+            this.TeacherID = timetable.TeacherID;
+            this.GroupRowID = timetable.GroupRowID;
+            this.timetables = timetable;
         }
 
         /// <summary>
