@@ -119,7 +119,7 @@ namespace SelteRia.FileIO.ReaderWriters
         public void WriteStudentLessons(IEnumerable<StudentLesson> data) => WriteData(data);
         public void WriteStudentLessonsArchive(IEnumerable<StudentLessonArchive> data) => WriteData(data);
         public void WriteMeetings(IEnumerable<Meeting> data) => WriteData(data);
-        public void WriteMeetingTeachers(IEnumerable<MeetingTeacherArchive> data) => WriteData(data);
+        public void WriteMeetingTeachersArchive(IEnumerable<MeetingTeacherArchive> data) => WriteData(data);
         public void WriteMeetingAllocations(IEnumerable<MeetingAllocationArchive> data) => WriteData(data);
         public void WriteUnscheduledDuties(IEnumerable<UnscheduledDuty> data) => WriteData(data);
         public void WriteUnscheduledDutiesArchive(IEnumerable<UnscheduledDutyArchive> data) => WriteData(data);

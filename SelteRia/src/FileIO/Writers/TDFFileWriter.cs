@@ -58,10 +58,10 @@ namespace SelteRia.FileIO.Writers
         public void WriteStudentLessonsArchive(IEnumerable<StudentLessonArchive> data) => WriteData(data);
         public void WriteMeetings(IEnumerable<Meeting> data) => WriteData(data);
         /// <summary>
-        /// Despite the name this writes MeetingTeacherArchive records; live MeetingTeacher records
+        /// Writes MeetingTeacherArchive records; live MeetingTeacher records
         /// go through WriteMeetingTeacher.
         /// </summary>
-        public void WriteMeetingTeachers(IEnumerable<MeetingTeacherArchive> data) => WriteData(data);
+        public void WriteMeetingTeachersArchive(IEnumerable<MeetingTeacherArchive> data) => WriteData(data);
         public void WriteMeetingAllocations(IEnumerable<MeetingAllocationArchive> data) => WriteData(data);
         public void WriteUnscheduledDuties(IEnumerable<UnscheduledDuty> data) => WriteData(data);
         public void WriteUnscheduledDutiesArchive(IEnumerable<UnscheduledDutyArchive> data) => WriteData(data);
@@ -73,7 +73,7 @@ namespace SelteRia.FileIO.Writers
         public void WriteTeacherUnavailable(IEnumerable<TeacherUnavailable> data) => WriteData(data);
         /// <summary>
         /// Writes the live meeting-teacher type, which is a different cache slot from
-        /// WriteMeetingTeachers above.
+        /// WriteMeetingTeachersArchive above.
         /// </summary>
         public void WriteMeetingTeacher(IEnumerable<MeetingTeacher> data) => WriteData(data);
         public void WriteYardDuties(IEnumerable<YardDuty> data) => WriteData(data);
