@@ -178,7 +178,7 @@ namespace SelteRia.DataManagers
 
                     // Activity type 1 cancels lessons and links the extra rooms and teachers; the
                     // other types skip this block.
-                    if (calDay.Activity.ActivityType == 1)
+                    if (calDay.Activity.ActivityType == (int)Base.Utils.CalendarActvityType.StudentActivity)
                     {
                         // These are the timeframe orders from the archive for this activity's
                         // date; they select which of the activity's timeframes are affected.
@@ -281,7 +281,7 @@ namespace SelteRia.DataManagers
                     {
                         // Activity type 3 records relief-teacher availability for the activity's
                         // own teacher; other types record absences and room availability.
-                        if (calDay.Activity.ActivityType == 3)
+                        if (calDay.Activity.ActivityType == (int)Base.Utils.CalendarActvityType.EmergencyTeacherActivity)
                         {
                             foreach (var teacher in teachers.Where(a => a.CalendarActivityDayID == calDay.ActivityDay.Id && a.TeacherCode == calDay.Activity.ForTeacherCode))
                             {
