@@ -35,18 +35,14 @@ namespace SelteRia.Configuration
         private static readonly MapperFactory _instance = new MapperFactory();
         public static D CreateInstance<S, D>(S source)
         {
-            D result = default(D);
-            result = _instance._mapper.Map<D>(source);
-            return result;
+            return _instance._mapper.Map<D>(source);
         }
 
         public static IEnumerable<D> CreateInstances<S, D>(IEnumerable<S> source)
         {
-            IEnumerable<D>? result = null;
             // Mapping to IEnumerable lets AutoMapper map each element through the pairs configured
             // above.
-            result = _instance._mapper.Map<IEnumerable<S>, IEnumerable<D>>(source);
-            return result;
+            return _instance._mapper.Map<IEnumerable<S>, IEnumerable<D>>(source);
         }
     }
 }
