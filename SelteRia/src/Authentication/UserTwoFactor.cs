@@ -214,7 +214,7 @@ public partial class UserTwoFactor
     {
         Message message = new Message()
         {
-            Sender = 1,
+            Sender = (int)StandardUser.Bot,
             SchoolID = 1,
             ClientSystemID = 1,
             Title = "Contoso Scheduling Two Factor",

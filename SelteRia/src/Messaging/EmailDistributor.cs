@@ -223,7 +223,7 @@ namespace SelteRia.Messaging
                     if (mainServer != null && sendServer!.Item1.ID != mainServer.Item1.ID)
                     {
                         sendServer.Item1.Tested = false;
-                        await EmailServerData.UpdateEmailServer(sendServer.Item1, sendServer.Item1.SchoolID.GetValueOrDefault(), 1);
+                        await EmailServerData.UpdateEmailServer(sendServer.Item1, sendServer.Item1.SchoolID.GetValueOrDefault(), (int)Types.StandardUser.Bot);
 
                         await recipient.SetTried(Types.DistributionType.Email);
                     }

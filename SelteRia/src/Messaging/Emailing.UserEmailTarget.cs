@@ -54,7 +54,7 @@ namespace SelteRia.Messaging
                     logger?.LogTrace($"Emailing - target email address {target}");
                     var message = new Message
                     {
-                        Sender = 1,
+                        Sender = (int)Types.StandardUser.Bot,
                         SchoolID = schoolID ?? 1,
                         ClientSystemID = 1,
                         Title = subject,
@@ -108,7 +108,7 @@ namespace SelteRia.Messaging
                 var template = (await Messaging.GetSystemMessageTemplates("GenericEmailTemplate")).First();
                 var message = new Message
                 {
-                    Sender = 1,
+                    Sender = (int)Types.StandardUser.Bot,
                     SchoolID = 1,
                     ClientSystemID = 1,
                     Title = subject,
@@ -150,7 +150,7 @@ namespace SelteRia.Messaging
                 var template = (await Messaging.GetSystemMessageTemplates("GenericEmailTemplate")).First();
                 var message = new Message
                 {
-                    Sender = metadata != null && metadata.Sender != 0 ? metadata.Sender : 1,
+                    Sender = metadata != null && metadata.Sender != 0 ? metadata.Sender : (int)Types.StandardUser.Bot,
                     SchoolID = metadata?.SchoolID ?? 1,
                     ClientSystemID = metadata?.ClientSystemID ?? 1,
                     Title = subject,

@@ -54,11 +54,11 @@ namespace SelteRia.Messaging
             }
 
             // First throws if no generic template is found.
-            MessageTemplate template = (await Messaging.GetSystemMessageTemplates("GenericEmailTemplate", 1)).First();
+            MessageTemplate template = (await Messaging.GetSystemMessageTemplates("GenericEmailTemplate", (int)Types.StandardUser.Bot)).First();
 
             Message message = new()
             {
-                Sender = 1,
+                Sender = (int)Types.StandardUser.Bot,
                 SchoolID = schoolID.Value,
                 ClientSystemID = 1,
                 Title = subject,
@@ -101,11 +101,11 @@ namespace SelteRia.Messaging
         {
             if (users.Any())
             {
-                MessageTemplate template = (await Messaging.GetSystemMessageTemplates("GenericEmailTemplate", 1)).First();
+                MessageTemplate template = (await Messaging.GetSystemMessageTemplates("GenericEmailTemplate", (int)Types.StandardUser.Bot)).First();
 
                 Message message = new()
                 {
-                    Sender = 1,
+                    Sender = (int)Types.StandardUser.Bot,
                     SchoolID = 1,
                     ClientSystemID = 1,
                     Title = subject,
@@ -142,11 +142,11 @@ namespace SelteRia.Messaging
         /// </summary>
         public async static Task<Guid> SendGenericEmailTemplate(string subject, string title, string content, IEnumerable<MessageRecipient> recipients, IEnumerable<Types.DistributionType>? distributionTypes = null, IEnumerable<MessageAttachment>? attachments = null, Dictionary<Types.DistributionType, int>? customDistribution = null, MessageMetadata? metadata = null)
         {
-            var template = (await Messaging.GetSystemMessageTemplates("GenericEmailTemplate", 1)).First();
+            var template = (await Messaging.GetSystemMessageTemplates("GenericEmailTemplate", (int)Types.StandardUser.Bot)).First();
 
             Message message = new()
             {
-                Sender = metadata != null && metadata.Sender != 0 ? metadata.Sender : 1,
+                Sender = metadata != null && metadata.Sender != 0 ? metadata.Sender : (int)Types.StandardUser.Bot,
                 SchoolID = metadata?.SchoolID ?? 1,
                 ClientSystemID = metadata?.ClientSystemID ?? 1,
                 Title = subject,

@@ -33,7 +33,7 @@ namespace SelteRia.Messaging
           /// </summary>
           private async static Task<string> AdaptEmailBody(string emailBody, MessageRecipient recipient)
           {
-               var mergeData = await GetMergeData(recipient.RecipientType, recipient.RecipientID, 1);
+               var mergeData = await GetMergeData(recipient.RecipientType, recipient.RecipientID, (int)Types.StandardUser.Bot);
                if (mergeData.Teacher != null)
                {
                     var mergedEmailBody = emailBody
