@@ -17,7 +17,6 @@ namespace SelteRia.DynamicQuery
 			List<TDest> destObjs = new List<TDest>();
 			List<TSource> sourceObjs = source.ToList();
 
-			Type sourceType = typeof(TSource);
 			Type destType = typeof(TDest);
 			
 
