@@ -20,7 +20,7 @@ namespace SelteRia.DynamicQuery
 			Type destType = typeof(TDest);
 			
 
-			foreach (var soption in sourceObjs)
+			foreach (var sourceObj in sourceObjs)
 			{
 				// TDest needs a public parameterless constructor.
 				TDest destObj = Activator.CreateInstance<TDest>();
@@ -28,7 +28,7 @@ namespace SelteRia.DynamicQuery
 				foreach (var param in paramsList)
 				{
 					PropertyInfo destProp = destType.GetProperty(param.Name);
-					destProp.SetValue(destObj, param.GetValue(soption, null), null);
+					destProp.SetValue(destObj, param.GetValue(sourceObj, null), null);
 				}
 				destObjs.Add(destObj);
 
