@@ -97,12 +97,12 @@ namespace SelteRia.SortingAndFiltering
             // kept. An empty list returns the query unchanged.
             foreach (var sort in this.FilterColumns)
             {
-                query = query.AsQueryable<SystemLog>().Where(GetSortQuery(sort.Column, sort.FilterType, sort.FilterValue));
+                query = query.AsQueryable<SystemLog>().Where(GetFilterQuery(sort.Column, sort.FilterType, sort.FilterValue));
             }
             return (query);
         }
 
-        private static Expression<Func<SystemLog, bool>> GetSortQuery(ChangeLogColumns col, ColumnFilter.FilterTypes type, object filterValue)
+        private static Expression<Func<SystemLog, bool>> GetFilterQuery(ChangeLogColumns col, ColumnFilter.FilterTypes type, object filterValue)
         {
 
             switch (col)

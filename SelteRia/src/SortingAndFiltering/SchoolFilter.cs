@@ -31,9 +31,9 @@ namespace SelteRia.SortingAndFiltering
         {
             foreach (SchoolColumnFilter cs in FilterColumns)
             {
-                // A null expression from GetSortQuery makes Where throw, so every column and type
+                // A null expression from GetFilterQuery makes Where throw, so every column and type
                 // pair used must be handled below.
-                query = query.AsQueryable().Where(GetSortQuery(cs.Column, cs.FilterType, cs.FilterValue));
+                query = query.AsQueryable().Where(GetFilterQuery(cs.Column, cs.FilterType, cs.FilterValue));
             }
             return query;
         }
@@ -41,7 +41,7 @@ namespace SelteRia.SortingAndFiltering
         /// <summary>
         /// Unmatched column and type pairs fall through to null, e.g. GreaterThan on any column.
         /// </summary>
-        private static Expression<Func<School, bool>> GetSortQuery(SchoolColumns col, ColumnFilter.FilterTypes type, object filterValue)
+        private static Expression<Func<School, bool>> GetFilterQuery(SchoolColumns col, ColumnFilter.FilterTypes type, object filterValue)
         {
             switch (col)
             {

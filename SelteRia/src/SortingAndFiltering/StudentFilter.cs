@@ -49,16 +49,16 @@ namespace SelteRia.SortingAndFiltering
 
             foreach (StudentColumnFilter item in FilterColumns)
             {
-                // GetSortQuery returns null for a column and type pair it does not handle, and
+                // GetFilterQuery returns null for a column and type pair it does not handle, and
                 // Where does not accept a null predicate.
-                query = query.Where(GetSortQuery(item.Column, item.FilterType, item.FilterValue)).AsQueryable();
+                query = query.Where(GetFilterQuery(item.Column, item.FilterType, item.FilterValue)).AsQueryable();
             }
             return query;
         }
 
         /// <summary>
         /// This is the same combining rule as GenerateFilteredQuery, applied to the change-history
-        /// rows. It uses the log column mapping in GetSortLogQuery, which differs from the live
+        /// rows. It uses the log column mapping in GetFilterLogQuery, which differs from the live
         /// mapping for some columns.
         /// </summary>
         internal System.Linq.IQueryable<StudentLogDataSet> GenerateFilteredLogQuery(System.Linq.IQueryable<StudentLogDataSet> query)
@@ -66,9 +66,9 @@ namespace SelteRia.SortingAndFiltering
 
             foreach (StudentColumnFilter item in FilterColumns)
             {
-                // A null predicate from GetSortLogQuery stops the query here, just as it does for
+                // A null predicate from GetFilterLogQuery stops the query here, just as it does for
                 // the live query.
-                query = query.Where(GetSortLogQuery(item.Column, item.FilterType, item.FilterValue)).AsQueryable();
+                query = query.Where(GetFilterLogQuery(item.Column, item.FilterType, item.FilterValue)).AsQueryable();
             }
             return query;
         }
@@ -79,7 +79,7 @@ namespace SelteRia.SortingAndFiltering
         /// DoesntEqual. Any other pairing returns null, so callers must only combine a column with
         /// a type it supports.
         /// </summary>
-        private static Expression<Func<StudentDataSet, bool>> GetSortQuery(StudentColumns col, ColumnFilter.FilterTypes type, object filterValue)
+        private static Expression<Func<StudentDataSet, bool>> GetFilterQuery(StudentColumns col, ColumnFilter.FilterTypes type, object filterValue)
         {
             switch (col)
             {
@@ -373,7 +373,7 @@ namespace SelteRia.SortingAndFiltering
         /// flattened into Student_ and Person_ prefixed members. Email has no case here, so an
         /// Email filter on the log falls through to the student ID branch.
         /// </summary>
-        private static Expression<Func<StudentLogDataSet, bool>> GetSortLogQuery(StudentColumns col, ColumnFilter.FilterTypes type, object filterValue)
+        private static Expression<Func<StudentLogDataSet, bool>> GetFilterLogQuery(StudentColumns col, ColumnFilter.FilterTypes type, object filterValue)
         {
             switch (col)
             {

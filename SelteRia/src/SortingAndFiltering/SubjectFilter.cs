@@ -48,7 +48,7 @@ namespace SelteRia.SortingAndFiltering
                 
                         // Builds the predicate from the column, type and value stored in this
                         // entry.
-                        query = query.AsQueryable().Where(GetSortQuery(colFilter.Column, colFilter.FilterType, colFilter.FilterValue));
+                        query = query.AsQueryable().Where(GetFilterQuery(colFilter.Column, colFilter.FilterType, colFilter.FilterValue));
                     
             }
             return query;
@@ -63,7 +63,7 @@ namespace SelteRia.SortingAndFiltering
             foreach (SubjectColumnFilter colFilter in FilterColumns)
             {
 
-                query = query.AsQueryable().Where(GetSortLogQuery(colFilter.Column, colFilter.FilterType, colFilter.FilterValue));
+                query = query.AsQueryable().Where(GetFilterLogQuery(colFilter.Column, colFilter.FilterType, colFilter.FilterValue));
 
             }
             return query;
@@ -74,7 +74,7 @@ namespace SelteRia.SortingAndFiltering
         /// Gender accepts only Equals and DoesntEqual, and numeric columns compare against an int
         /// parsed from the value. Any other pairing of column and type returns null.
         /// </summary>
-        private static System.Linq.Expressions.Expression<System.Func<Subject, bool>> GetSortQuery(SubjectColumns col, FilterTypes type, object filterValue)
+        private static System.Linq.Expressions.Expression<System.Func<Subject, bool>> GetFilterQuery(SubjectColumns col, FilterTypes type, object filterValue)
         {
             switch (col)
             {
@@ -213,10 +213,10 @@ namespace SelteRia.SortingAndFiltering
             }
         }
         /// <summary>
-        /// Log counterpart of GetSortQuery. It reads the same fields through p.Subject under their
+        /// Log counterpart of GetFilterQuery. It reads the same fields through p.Subject under their
         /// prefixed names, and it also supports Status.
         /// </summary>
-        private static System.Linq.Expressions.Expression<System.Func<SubjectLogDataSet, bool>> GetSortLogQuery(SubjectColumns col, FilterTypes type, object filterValue)
+        private static System.Linq.Expressions.Expression<System.Func<SubjectLogDataSet, bool>> GetFilterLogQuery(SubjectColumns col, FilterTypes type, object filterValue)
         {
             switch (col)
             {

@@ -35,7 +35,7 @@ namespace SelteRia.SortingAndFiltering
         {
             foreach (TaskColumnFilter colfil in FilterColumns)
             {
-                query = query.AsQueryable().Where(GetSortQuery(colfil.Column, colfil.FilterType, colfil.FilterValue));
+                query = query.AsQueryable().Where(GetFilterQuery(colfil.Column, colfil.FilterType, colfil.FilterValue));
             }
 
             return query;
@@ -45,7 +45,7 @@ namespace SelteRia.SortingAndFiltering
         /// Builds the predicate for one column and filter type. Only the pairs listed below produce
         /// a predicate; any other pair yields null.
         /// </summary>
-        private static Expression<Func<Tasks_Task, bool>> GetSortQuery(TaskColumns col, ColumnFilter.FilterTypes type, object filterValue)
+        private static Expression<Func<Tasks_Task, bool>> GetFilterQuery(TaskColumns col, ColumnFilter.FilterTypes type, object filterValue)
         {
             switch (col)
             {

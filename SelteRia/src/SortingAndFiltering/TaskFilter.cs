@@ -30,7 +30,7 @@ namespace SelteRia.SortingAndFiltering
 		{
 			foreach (TaskColumnFilter colfilter in this.FilterColumns)
 			{
-				query = query.AsQueryable().Where(GetSortQuery(colfilter.Column, colfilter.FilterType, colfilter.FilterValue));
+				query = query.AsQueryable().Where(GetFilterQuery(colfilter.Column, colfilter.FilterType, colfilter.FilterValue));
 			}
 			return query;
 		}

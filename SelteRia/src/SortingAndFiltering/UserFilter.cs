@@ -46,7 +46,7 @@ namespace SelteRia.SortingAndFiltering
             {
                 // The filter value is captured in the predicate, so changing it after this call
                 // changes what a later execution compares against.
-                query = query.AsQueryable().Where(GetSortQuery(filter.Column, filter.FilterType, filter.FilterValue));
+                query = query.AsQueryable().Where(GetFilterQuery(filter.Column, filter.FilterType, filter.FilterValue));
             }
 
             return query;
@@ -60,7 +60,7 @@ namespace SelteRia.SortingAndFiltering
         {
             foreach (UserColumnFilter filter in this.FilterColumns)
             {
-                query = query.AsQueryable().Where(GetSortLogQuery(filter.Column, filter.FilterType, filter.FilterValue));
+                query = query.AsQueryable().Where(GetFilterLogQuery(filter.Column, filter.FilterType, filter.FilterValue));
             }
 
             return query;
@@ -71,7 +71,7 @@ namespace SelteRia.SortingAndFiltering
         /// columns accept all six text filter types; Gender, Status and the default column accept
         /// only Equals and DoesntEqual.
         /// </summary>
-        private static System.Linq.Expressions.Expression<Func<Data.UserDataSet, bool>> GetSortQuery(UserColumns col, ColumnFilter.FilterTypes type, object filterValue)
+        private static System.Linq.Expressions.Expression<Func<Data.UserDataSet, bool>> GetFilterQuery(UserColumns col, ColumnFilter.FilterTypes type, object filterValue)
         {
             switch (col)
             {
@@ -174,10 +174,10 @@ namespace SelteRia.SortingAndFiltering
         }
 
         /// <summary>
-        /// Predicate builder for change-history rows; mirrors GetSortQuery column for column but
+        /// Predicate builder for change-history rows; mirrors GetFilterQuery column for column but
         /// reads the flattened fields of the logged user.
         /// </summary>
-        private static System.Linq.Expressions.Expression<Func<Data.UserLogDataSet, bool>> GetSortLogQuery(UserColumns col, ColumnFilter.FilterTypes type, object filterValue)
+        private static System.Linq.Expressions.Expression<Func<Data.UserLogDataSet, bool>> GetFilterLogQuery(UserColumns col, ColumnFilter.FilterTypes type, object filterValue)
         {
             // EditedBy and EditedOn have no case here, so they fall through to the user ID
             // comparison.
