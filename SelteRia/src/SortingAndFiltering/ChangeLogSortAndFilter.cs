@@ -95,9 +95,9 @@ namespace SelteRia.SortingAndFiltering
         {
             // Each filter adds another Where clause, so all filters must hold for an entry to be
             // kept. An empty list returns the query unchanged.
-            foreach (var sort in this.FilterColumns)
+            foreach (var filter in this.FilterColumns)
             {
-                query = query.AsQueryable<SystemLog>().Where(GetFilterQuery(sort.Column, sort.FilterType, sort.FilterValue));
+                query = query.AsQueryable<SystemLog>().Where(GetFilterQuery(filter.Column, filter.FilterType, filter.FilterValue));
             }
             return (query);
         }
