@@ -32,7 +32,7 @@ namespace SelteRia.DBData.Primary
                 authschool = await context.Schools.FirstAsync(a => a.SchoolID == schoolId);
                 // FirstAsync throws when the school has no open type-0 migration. That happens
                 // before the try, so nothing is logged or saved.
-                migration = await context.DatabaseMigrations.FirstAsync(a => a.SchoolID == schoolId && a.Type == 0 && a.Completed == null && a.Complete == false);
+                migration = await context.DatabaseMigrations.FirstAsync(a => a.SchoolID == schoolId && a.Type == DatabaseMigration.MigrationType.Seperate && a.Completed == null && a.Complete == false);
             }
 
             // The shared-database check is skipped only at stage _lastMigrationStage - 1. At any
@@ -245,7 +245,7 @@ namespace SelteRia.DBData.Primary
 
                 using AuthContext? loggingContext = await AuthContext.GetContext();
                 // Re-read in a fresh context because the first context is already disposed.
-                DatabaseMigration? loggingMigration = await loggingContext.DatabaseMigrations.FirstAsync(a => a.SchoolID == schoolId && a.Type == 0 && a.Completed == null && a.Complete == false);
+                DatabaseMigration? loggingMigration = await loggingContext.DatabaseMigrations.FirstAsync(a => a.SchoolID == schoolId && a.Type == DatabaseMigration.MigrationType.Seperate && a.Completed == null && a.Complete == false);
                 // A set correlation id marks a failed run. Neither a failed run nor a pool failure
                 // advances the stage.
                 if (correlationId == null && !clearLog) loggingMigration.Stage++;
