@@ -53,7 +53,7 @@ namespace SelteRia.Messaging
                 // string.
                 var messages = await context.Messaging_Messages
                     .Join(context.Messaging_Message_Distributions, a => a.Id, b => b.MessageId, (a, b) => new { a, b })
-                    .Where(a => a.a.SchoolID == schoolId && a.b.Type == 0)
+                    .Where(a => a.a.SchoolID == schoolId && a.b.Type == (int)Types.DistributionType.TDS)
                     .OrderByDescending(a => a.a.CreateOn)
                     .Select(a => new
                     {
