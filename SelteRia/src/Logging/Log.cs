@@ -572,11 +572,11 @@ namespace SelteRia.Logging
         {
             foreach (Match FieldName in fields)
             {
-                var i = FieldName.Value;
+                var matchString = FieldName.Value;
                 var value = "NULL";
                 // A dotted placeholder is a property path. "{Person.Surname}" reads item.Person
                 // and then its Surname. An empty "{}" yields no names, so the item itself is used.
-                var names = i.Replace("{", "").Replace("}", "").Split(".", StringSplitOptions.RemoveEmptyEntries);
+                var names = matchString.Replace("{", "").Replace("}", "").Split(".", StringSplitOptions.RemoveEmptyEntries);
                 object val = item;
                 foreach (var fieldItem in names)
                 {
@@ -603,7 +603,7 @@ namespace SelteRia.Logging
                 }
                 // string.Replace substitutes every occurrence of the placeholder, so a field
                 // repeated in the template is filled at each place on the first pass.
-                template = template.Replace(i, value);
+                template = template.Replace(matchString, value);
             }
             // The result is capped at 200 characters. For example, a 250-character result keeps
             // its first 200.
