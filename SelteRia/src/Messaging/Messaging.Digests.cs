@@ -147,9 +147,9 @@ namespace SelteRia.Messaging
         {
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Messaging))
             {
-                var distances = await db.Messaging_Recipient_Distributions.Where(a => messageIds.Contains(a.RecipientId) && a.UserId == requestorId).ToArrayAsync();
+                var distributions = await db.Messaging_Recipient_Distributions.Where(a => messageIds.Contains(a.RecipientId) && a.UserId == requestorId).ToArrayAsync();
 
-                foreach (var item in distances)
+                foreach (var item in distributions)
                     item.Read = true;
 
                 await db.SaveChangesAsync();
@@ -167,13 +167,13 @@ namespace SelteRia.Messaging
             {
                 var recipients = await db.Messaging_Recipients.Where(a => messageIds.Contains(a.MessageId)).ToArrayAsync();
                 var messages = await db.Messaging_Messages.Where(a => messageIds.Contains(a.MessageId)).ToArrayAsync();
-                var distances = await db.Messaging_Recipient_Distributions.Where(a => messageIds.Contains(a.RecipientId)).ToArrayAsync();
+                var distributions = await db.Messaging_Recipient_Distributions.Where(a => messageIds.Contains(a.RecipientId)).ToArrayAsync();
 
                 foreach (var recipient in recipients.Where(a => a.UserId == requestorId))
                     db.Messaging_Recipients.Remove(recipient);
 
-                foreach (var distance in distances.Where(a => a.UserId == requestorId))
-                    db.Messaging_Recipient_Distributions.Remove(distance);
+                foreach (var distribution in distributions.Where(a => a.UserId == requestorId))
+                    db.Messaging_Recipient_Distributions.Remove(distribution);
 
                 foreach (var message in messages.Where(a => a.Sender == requestorId && a.Sent == null))
                     db.Messaging_Messages.Remove(message);
