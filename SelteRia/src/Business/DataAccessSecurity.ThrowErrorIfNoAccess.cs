@@ -71,7 +71,8 @@ namespace SelteRia.Business
             {
                 using (var pcontext = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
-                    if (!await pcontext.Users.Where(a => a.UserID == requestorId).AnyAsync())
+                    var vendorIDs = await pcontext.SchoolPeople.Where(a => a.Person.Users.Any(b => b.UserID == requestorId)).Select(a => (long)a.School.LEAID).Distinct().ToArrayAsync();
+                    if (ids.Any(id => !vendorIDs.Contains(id)))
                     {
                         throw new System.UnauthorizedAccessException("You do not have access to the Vendor(LEA) " + ArrayToString(ids));
                     }
