@@ -164,10 +164,10 @@ namespace SelteRia.Business
                             (r, p) => new { r, p }).Join(db.Users,
                                 a => a.p.PersonID,
                                 u => u.PersonID,
-                                (a, u) => new { r = a.r, p = a.p, u = u }).Where(x => x.u.UserID == requestorId),
-                        c => c.SchoolClassID,
+                                (a, u) => new { r = a.r, p = a.p, u = u }),
+                        c => c.SchoolPersonID,
                         s => s.p.ID,
-                        (c, s) => new { c, s }).Where(e => ids.Contains(e.c.ID) && !e.s.p.School.SchoolPeople.Join(db.Users,
+                        (c, s) => new { c, s }).Where(e => ids.Contains(e.c.SchoolClassID) && !e.s.p.School.SchoolPeople.Join(db.Users,
                             u => u.PersonID,
                             v => v.PersonID,
                             (u, v) => new { u, v }).Where(u => u.v.UserID == requestorId).Select(u => u.u.SchoolID).Contains(e.s.p.SchoolID)).AnyAsync())
