@@ -76,16 +76,16 @@ namespace SelteRia.Business
             {
                 using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
-                    if (await db.SchoolPeople.Join(db.SchoolClassPerson,
+                    if (await db.SchoolPeople.GroupJoin(db.SchoolClassPerson,
                         p => new { p.ID },
                         e => new { ID = e.SchoolPersonID },
-                        (p, e) => new { p, e }).Join(db.SchoolClassSchedule,
+                        (p, e) => new { p, e }).SelectMany(a => a.e.DefaultIfEmpty(), (a, e) => new { p = a.p, e = e }).GroupJoin(db.SchoolClassSchedule,
                             a => new { a.p.SchoolClassID },
                             c => new { c.SchoolClassID },
-                            (a, c) => new { p = a.p, e = a.e, c = c }).Join(db.SchoolDayPeriodSchedule,
+                            (a, c) => new { p = a.p, e = a.e, c = c }).SelectMany(a => a.c.DefaultIfEmpty(), (a, c) => new { p = a.p, e = a.e, c = c }).GroupJoin(db.SchoolDayPeriodSchedule,
                                 a => new { a.c.SchoolDaySchedulePeriodID },
                                 d => new { SchoolDaySchedulePeriodID = d.ID },
-                                (a, d) => new { p = a.p, c = a.c, d = d }).Where(p => ids.Contains(p.p.ID) && !p.p.School.SchoolPeople.Join(db.Users,
+                                (a, d) => new { p = a.p, c = a.c, d = d }).SelectMany(a => a.d.DefaultIfEmpty(), (a, d) => new { p = a.p, c = a.c, d = d }).Where(p => ids.Contains(p.p.ID) && !p.p.School.SchoolPeople.Join(db.Users,
                             u => u.PersonID,
                             v => v.PersonID,
                             (u, v) => new { u, v }).Where(u => u.v.UserID == requestorId).Select(u => u.u.SchoolID).Contains(p.p.SchoolID)).AnyAsync())
