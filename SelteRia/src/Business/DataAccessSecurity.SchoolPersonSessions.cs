@@ -185,13 +185,13 @@ namespace SelteRia.Business
             {
                 using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
-                    if (await db.SchoolDaySchedule.Join(db.SchoolClassSchedule,
+                    if (await db.SchoolDaySchedule.GroupJoin(db.SchoolClassSchedule,
                             p => new { p.ID },
                             c => new { ID = c.SchoolDayScheduleID },
-                            (p, c) => new { p, c }).Join(db.SchoolDayPeriodSchedule,
+                            (p, c) => new { p, c }).SelectMany(a => a.c.DefaultIfEmpty(), (a, c) => new { p = a.p, c = c }).GroupJoin(db.SchoolDayPeriodSchedule,
                                 a => new { a.c.SchoolDaySchedulePeriodID },
                                 d => new { SchoolDaySchedulePeriodID = d.ID },
-                                (a, d) => new { p = a.p, c = a.c, d = d }).Where(p => ids.Contains(p.p.ID) && !p.p.School.SchoolPeople.Join(db.Users,
+                                (a, d) => new { p = a.p, c = a.c, d = d }).SelectMany(a => a.d.DefaultIfEmpty(), (a, d) => new { p = a.p, c = a.c, d = d }).Where(p => ids.Contains(p.p.ID) && !p.p.School.SchoolPeople.Join(db.Users,
                             u => u.PersonID,
                             v => v.PersonID,
                             (u, v) => new { u, v }).Where(u => u.v.UserID == requestorId).Select(u => u.u.SchoolID).Contains(p.p.SchoolID)).AnyAsync())
@@ -209,13 +209,13 @@ namespace SelteRia.Business
             {
                 using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
-                    if (await db.DayPeriodSchedule.Join(db.SchoolClassSchedule,
+                    if (await db.DayPeriodSchedule.GroupJoin(db.SchoolClassSchedule,
                             p => new { p.ID },
                             c => new { ID = c.SchoolDaySchedulePeriodID },
-                            (p, c) => new { p, c }).Join(db.SchoolDaySchedule,
+                            (p, c) => new { p, c }).SelectMany(a => a.c.DefaultIfEmpty(), (a, c) => new { p = a.p, c = c }).GroupJoin(db.SchoolDaySchedule,
                                 a => new { a.c.SchoolDayScheduleID },
                                 d => new { SchoolDayScheduleID = d.ID },
-                                (a, d) => new { p = a.p, c = a.c, d = d }).Where(p => ids.Contains(p.p.ID) && !p.p.School.SchoolPeople.Join(db.Users,
+                                (a, d) => new { p = a.p, c = a.c, d = d }).SelectMany(a => a.d.DefaultIfEmpty(), (a, d) => new { p = a.p, c = a.c, d = d }).Where(p => ids.Contains(p.p.ID) && !p.p.School.SchoolPeople.Join(db.Users,
                             u => u.PersonID,
                             v => v.PersonID,
                             (u, v) => new { u, v }).Where(u => u.v.UserID == requestorId).Select(u => u.u.SchoolID).Contains(p.p.SchoolID)).AnyAsync())
