@@ -89,12 +89,12 @@ namespace SelteRia.Business
 
 
 
-                        // Only training units whose SchoolID is among the given IDs are checked.
-                        // For example, with IDs {5, 9} and the user linked only to school 5, any
-                        // unit in school 9 throws. If school 9 has no units, nothing throws.
-                        if (await db.TDFXes.Where(p => ids.Contains(p.SchoolID))
+                        // Every school whose ID is among the given IDs is checked.
+                        // For example, with IDs {5, 9} and the user linked only to school 5,
+                        // school 9 throws, whether or not it has any units.
+                        if (await db.Schools.Where(p => ids.Contains(p.ID))
                                 .Where(p =>
-                                    !schoolsAccessedBylistOfOrgIds.Contains(p.SchoolID))
+                                    !schoolsAccessedBylistOfOrgIds.Contains(p.ID))
                                 .AnyAsync()
                                 )
                             throw new UnauthorizedAccessException($"You do not have access to the tdfx {ArrayToString(ids)}");
