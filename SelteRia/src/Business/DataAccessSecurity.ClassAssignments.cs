@@ -33,13 +33,13 @@ namespace SelteRia.Business
                 if (!isAdmin)
                 {
                     using var db = new TDSContext(TDSContext.ConnectionType.Primary);
-                    var accessCheck = await db.SchoolPeople.Join(db.Users,
+                    var accessCheck = await db.SchoolPeople.Where(s => ids.Contains(s.SchoolPersonLoginID) && !db.SchoolPeople.Join(db.Users,
                         u => u.PersonID,
                         v => v.PersonID,
                         (u, v) => new { u, v })
-                        .Where(p => p.v.UserID == requestorId && ids.Contains(p.u.SchoolID)).
-                        Select(p => p.u.SchoolID).FirstOrDefaultAsync();
-                    if (accessCheck == 0)
+                        .Where(p => p.v.UserID == requestorId).
+                        Select(p => p.u.SchoolID).Contains(s.SchoolID)).AnyAsync();
+                    if (accessCheck)
                         throw new UnauthorizedAccessException(string.Format("You do not have access to students {0}", ArrayToString(ids)));
                 }
             }
