@@ -46,5 +46,9 @@ public class SamlTests
         Assert.ThrowsAny<Exception>(() => SamlHelper.GetAuthenticationResponseDigest(SamlHelper.Base64Encode(response), other));
         var edited = response.Replace("ava@school.example", "eve@school.example");
         Assert.ThrowsAny<Exception>(() => SamlHelper.GetAuthenticationResponseDigest(SamlHelper.Base64Encode(edited), fingerprint));
+
+        // The same response read again once its assertion's window (31 seconds from issue) has closed is refused.
+        Thread.Sleep(TimeSpan.FromSeconds(32));
+        Assert.Contains("expired", Assert.ThrowsAny<Exception>(() => SamlHelper.GetAuthenticationResponseDigest(SamlHelper.Base64Encode(response), fingerprint)).Message);
     }
 }

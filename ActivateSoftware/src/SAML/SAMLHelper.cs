@@ -56,7 +56,7 @@ namespace ActivateSoftware.SAML
             return SAMLTypeToString<AuthnRequestType>(authRequest);
         }
 
-        public static ResponseDigest GetAuthResponse(string sAMLResponse, string fingerprint)
+        public static ResponseDigest GetAuthResponse(string sAMLResponse, string fingerprint, string issuer, string requestId)
         {
             // Get and deserialize the SAML response
             var responseXMLString = sAMLResponse;
@@ -71,6 +71,9 @@ namespace ActivateSoftware.SAML
             var assertion = assertions.FirstOrDefault();
 
             if (!ValidateCertificateFingerprint(assertion, fingerprint)) throw new Exception("The SAML assertion certificate fingerprint does not match the one resgitered");
+            if (response.InResponseTo != requestId) throw new Exception("The SAML response does not answer the authentication request sent");
+            if (assertion.Conditions == null || assertion.Conditions.NotOnOrAfter <= DateTime.Now.ToUniversalTime()) throw new Exception("The SAML assertion has expired");
+            if (assertion.Conditions.Items == null || !assertion.Conditions.Items.OfType<AudienceRestrictionType>().Any(restriction => restriction.Audience != null && restriction.Audience.Contains(issuer.Trim().ToLower()))) throw new Exception("The SAML assertion was not issued for this client");
 
             var digest = GetAssertionDigest(assertion);
             digest.SetStatus(response.Status.StatusCode.Value);

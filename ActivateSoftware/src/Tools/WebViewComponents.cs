@@ -30,6 +30,8 @@ namespace ActivateSoftware.Tools
         private Uri uri;
         public Uri Uri { get => uri; set => uri = value; }
 
+        private string requestId;
+
         public string Environment { get => AppSettings.LoginUrl;  }
 
 		public WebViewComponents(WebView2 webView)
@@ -134,7 +136,7 @@ namespace ActivateSoftware.Tools
         /// </summary>
         public async void SetAuthenticationUrl()
         {
-            string requestId = Guid.NewGuid().ToString();            
+            requestId = Guid.NewGuid().ToString();            
 			if (!string.IsNullOrEmpty(AppSettings.LoginUrl) && AppSettings.LoginUrl.Substring(AppSettings.LoginUrl.Length - 1, 1) != "/")
 			{
 				AppSettings.LoginUrl += "/";
@@ -224,7 +226,7 @@ namespace ActivateSoftware.Tools
 				// the parsed response.
 				this.webView.Visibility = System.Windows.Visibility.Hidden;
 				this.webView.Height = 0;
-				AuthenticationComplete?.Invoke(SAMLHelper.GetAuthResponse(content, AppSettings.CertFingerprint));
+				AuthenticationComplete?.Invoke(SAMLHelper.GetAuthResponse(content, AppSettings.CertFingerprint, "DesktopClient", requestId));
 			}
 		}
 

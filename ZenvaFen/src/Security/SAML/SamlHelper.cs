@@ -181,6 +181,9 @@ namespace ZenvaFen.Security.SAML {
             if (!ValidateCertificateFingerprint(assertion, fingerprint))
                 throw new SAMLCertException("The SAML assertion certificate fingerprint does not match the one registered");
 
+            if (assertion.Conditions == null || assertion.Conditions.NotOnOrAfter <= DateTime.Now.ToUniversalTime())
+                throw new Exception("The SAML assertion has expired");
+
             var digest = GetAssertionDigest(assertion);
             digest.SetStatus(response.Status.StatusCode.Value);
 
