@@ -121,7 +121,7 @@ namespace SelteRia.Business
 
                 //Validate Against NORLAVEX
                 var expectedApp = headerValues["application"];
-                if (expectedApp != sessionInfo.IdentificationToken.ToString() || headerValues["response"] != Security.GenerateTDSValue(authToken.ToString(), headerValues["application"], sessionInfo.AuthenticationToken.ToString(), headerValues["time"], requestMethod, headerValues["uri"]))
+                if (expectedApp != sessionInfo.IdentificationToken.ToString() || headerValues["response"] != Security.GenerateTDSValue(authToken.ToString(), headerValues["application"], sessionInfo.AuthenticationToken.ToString(), headerValues["time"], requestMethod, requestUri))
                 {
                     throw new FaultException<UnauthorisedDigestFault>(
                         new UnauthorisedDigestFault("The authorization header was invalid"),
