@@ -320,6 +320,8 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<IEnumerable<NORLAVEX_Student>> AddTDSStudents(IEnumerable<NORLAVEX_Student> items, int schoolId, int requestorId)
         {
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+
             //Db context
             using (TDSContext ctx = new(TDSContext.ConnectionType.Primary, false, true))
             {

@@ -16,6 +16,8 @@ namespace SelteRia.Business
     {
         public static async Task<IEnumerable<WP_Student>> AddTDSStudents(IEnumerable<WP_Student> items, int schoolId, int requestorId)
         {
+            await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+
             // establish db connection
             using (SelteRia.DBData.Primary.TDSContext ctx = new(SelteRia.DBData.Primary.TDSContext.ConnectionType.Primary, false, true))
             {
