@@ -350,6 +350,22 @@ public class ModuleTests
         Assert.Equal(subject.ID, Assert.Single(completed.Preferences).SubjectID);
     }
 
+    [Fact]
+    public async Task PreferencesFile_OfAnotherSchool_StudentImportIsRefused()
+    {
+        var session = await Server.SignIn();
+        int studentId = SeedStudent("S" + Guid.NewGuid().ToString("N")[..8]);
+        var newFile = await NewPreferencesFile(session);
+        var file = Assert.Single(await As(session, () => PreferencesManager.File_Add([newFile])));
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        db.WP_Files.Where(f => f.ID == file.Id).ExecuteUpdate(f => f.SetProperty(a => a.SchoolID, Server.OtherSchoolId));
+
+        var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => PreferencesManager.Student_Import(file.Id, [studentId])));
+
+        Assert.Contains("You do not have access to WPFile", refused.Response);
+        Assert.False(db.WP_Students.Any(s => s.WP_FileID == file.Id));
+    }
+
     /// <summary>
     /// A share's record (its report file goes to the product's storage account, which Azure's management service
     /// names: not here).

@@ -21,6 +21,7 @@ namespace SelteRia.Business.WebPreferences
         public async static Task<IEnumerable<WP_Student>> BatchAddStudents(IEnumerable<int> studentIds, int fileId, int requestorId)
         {
             await DataAccessSecurity.CheckStudentAccess(studentIds, requestorId);
+            await DataAccessSecurity.CheckWPFileAccess(fileId, requestorId);
             var context = new SelteRia.DBData.Primary.TDSContext(SelteRia.DBData.Primary.TDSContext.ConnectionType.Primary, false, true);
 
             try
