@@ -819,6 +819,8 @@ namespace SelteRia.Business
         {
             using (SelteRia.DBData.Primary.TDSContext db = new SelteRia.DBData.Primary.TDSContext(SelteRia.DBData.Primary.TDSContext.ConnectionType.Primary, false, false))
             {
+                await DataAccessSecurity.CheckFileLockAccess(await db.FileLocks.Where(p => p.GenericType == (int)type && p.GenericID == itemId).Select(p => p.ID).ToArrayAsync(), null, requestorId);
+
                 db.FileLocks.RemoveRange((await db.FileLocks.Where(p => p.GenericType == (int)type && p.GenericID == itemId
                     ).ToArrayAsync()));
 

@@ -1064,6 +1064,7 @@ namespace SelteRia.Business
         {
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
+                await DataAccessSecurity.CheckFileLockAccess(await db.FileLocks.Where(p => p.GenericType == (int)type && p.GenericID == itemId).Select(p => p.ID).ToArrayAsync(), null, requestorId);
                 db.FileLocks.RemoveRange(await db.FileLocks.Where(p => p.GenericType == (int)type && p.GenericID == itemId).ToArrayAsync());
                 await db.SaveChangesAsync();
             }
