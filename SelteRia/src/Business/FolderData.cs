@@ -558,7 +558,7 @@ namespace SelteRia.Business
 
         /// <summary>
         /// Move a folder from one parent to another. Will check that the requestor is allowed to access 
-        /// the given folder
+        /// the given folder and the target folder
         /// </summary>
         /// <param name="folderId">ID of the folder to move</param>
         /// <param name="targetFolderId">ID of the new parent folder</param>
@@ -588,6 +588,7 @@ namespace SelteRia.Business
 
             }
 
+            await DataAccessSecurity.CheckFolderAccess(targetFolderId, requestorId);
             NORLAVEX_Folder moveFolder = await GetFolder(folderId, requestorId);
 
             moveFolder.ParentID = targetFolderId;
