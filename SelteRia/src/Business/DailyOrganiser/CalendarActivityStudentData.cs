@@ -191,6 +191,8 @@ namespace SelteRia.Business.DailyOrganiser
 				#region Check
 
 				await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+				await DataAccessSecurity.CheckAccessCalendarActivityDays(items.Where(a => a.CalendarActivityDayID.HasValue).Select(a => a.CalendarActivityDayID.Value).ToArray(), requestorId);
+				await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(items.Where(a => a.CalendarActivityTeacherRoomLinkID.HasValue).Select(a => a.CalendarActivityTeacherRoomLinkID.Value).ToArray(), requestorId);
 
 				#endregion
 
@@ -253,6 +255,8 @@ namespace SelteRia.Business.DailyOrganiser
 				#region Check
 
 				await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+				await DataAccessSecurity.CheckAccessCalendarActivityDays(items.Where(a => a.CalendarActivityDayID.HasValue).Select(a => a.CalendarActivityDayID!.Value).ToArray(), requestorId);
+				await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(items.Where(a => a.CalendarActivityTeacherRoomLinkID.HasValue).Select(a => a.CalendarActivityTeacherRoomLinkID!.Value).ToArray(), requestorId);
 
 				#endregion
 
@@ -317,6 +321,8 @@ namespace SelteRia.Business.DailyOrganiser
 				#region Check
 
 				await DataAccessSecurity.ValidateAccessCalendarActivityStudentIdsAsync(items.Select(p => p.ID).ToArray(), requestorId);
+				await DataAccessSecurity.CheckAccessCalendarActivityDays(items.Where(a => a.CalendarActivityDayID.HasValue).Select(a => a.CalendarActivityDayID.Value).ToArray(), requestorId);
+				await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(items.Where(a => a.CalendarActivityTeacherRoomLinkID.HasValue).Select(a => a.CalendarActivityTeacherRoomLinkID.Value).ToArray(), requestorId);
 
 				#endregion
 
@@ -377,6 +383,8 @@ namespace SelteRia.Business.DailyOrganiser
 				#region Check
 
 				await DataAccessSecurity.ValidateAccessCalendarActivityStudentIdsAsync(items.Select(p => p.ID).ToArray(), requestorId);
+				await DataAccessSecurity.CheckAccessCalendarActivityDays(items.Where(a => a.CalendarActivityDayID.HasValue).Select(a => a.CalendarActivityDayID!.Value).ToArray(), requestorId);
+				await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(items.Where(a => a.CalendarActivityTeacherRoomLinkID.HasValue).Select(a => a.CalendarActivityTeacherRoomLinkID!.Value).ToArray(), requestorId);
 
 				#endregion
 
