@@ -578,6 +578,7 @@ namespace SelteRia.Business.DailyOrganiser
 			#region Check
 
 			await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(oldIds, requestorId);
+			await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(newId, requestorId);
 			#endregion
 
 			using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
