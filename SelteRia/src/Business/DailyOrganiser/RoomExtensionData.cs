@@ -87,6 +87,7 @@ namespace SelteRia.Business.DailyOrganiser
             if (items.Any())
             {
                 await DataAccessSecurity.ValidateRoomExtensionAccess(items.Select(p => p.ID).ToArray(), requestorId);
+                await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
 
                 int? dofId = null;
 
