@@ -1079,6 +1079,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 return await db.Archive_TDs.Where(u =>
                 u.ID == archiveId &&
+                u.SchoolID == schoolId &&
                 !u.TDF.RecycledOn.HasValue &&
                 !u.TDF.Deleted &&
                 u.TDF.Status == (short)Stateful.CurrentStatus.Normal &&
