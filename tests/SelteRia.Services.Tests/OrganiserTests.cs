@@ -460,4 +460,43 @@ public class OrganiserTests
 
         Assert.Equal(new[] { "R5", "R6" }, listed.Select(a => a.RoomCode).Order());
     }
+
+    [Fact]
+    public async Task AnotherSchoolsActivityDayLinkOrCalendar_AsTheTarget_IsRefused()
+    {
+        var (session, calendar) = await NewCalendar("their targets");
+        var activity = (await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivity_Add(new[] { new CalendarActivity { CalendarID = calendar.ID, Code = "OWN", Name = "Own" } }))).Single();
+        var day = (await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityDay_Add(new[] { new CalendarActivityDay { CalendarActivityID = activity.ID, Date = Day } }))).Single();
+        var link = (await As(session, () => BrataZo.Client.Organisers.CalendarActivityTeacherRoomLink_Add(new[] { new CalendarActivityTeacherRoomLink { CalendarActivityDayID = day.ID, TeacherCode = "TT", RoomCode = "R1" } }))).Single();
+        var student = (await As(session, () => BrataZo.Client.Organisers.CalendarActivityStudent_Add(new[] { new CalendarActivityStudent { CalendarActivityDayID = day.ID, CalendarActivityTeacherRoomLinkID = link.ID, StudentCode = "S1" } }))).Single();
+        Primary.DO_CalendarActivityTeacherRoomLink theirLink;
+        Primary.Archive_Room theirRoom;
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            // Another school's calendar with an activity day, a teacher-room link of it and an archived room, the keys
+            // checked off while seeding, as AnotherSchoolsCalendar_IsRefused seeds.
+            db.Database.OpenConnection();
+            db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
+            var now = DateTime.UtcNow;
+            var other = new Primary.DO_Calendar { SchoolID = Server.OtherSchoolId, Name = "theirs", StartDate = Day, EndDate = Day.AddDays(7), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+            var theirActivity = new Primary.DO_CalendarActivity { Calendar = other, Code = "THEIRS", Name = "Theirs", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+            var theirDay = new Primary.DO_CalendarActivityDay { CalendarActivity = theirActivity, Date = Day, CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+            theirLink = new Primary.DO_CalendarActivityTeacherRoomLink { CalendarActivityDay = theirDay, TeacherCode = "TT", RoomCode = "R9", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+            theirRoom = new Primary.Archive_Room { Code = "R9", Name = "Room 9", Notes = "" };
+            db.AddRange(theirLink, theirRoom);
+            db.SaveChanges();
+        }
+        student.CalendarActivityTeacherRoomLinkID = theirLink.Id;
+
+        // Students added onto their day or link, moved onto their link, and a room extension added to their calendar.
+        var added = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.Organisers.CalendarActivityStudent_Add(new[] { new CalendarActivityStudent { CalendarActivityDayID = theirLink.CalendarActivityDayID, StudentCode = "S2" } })));
+        var addedToTheLink = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityStudent_Add(new[] { new CalendarActivityStudent { CalendarActivityDayID = day.ID, CalendarActivityTeacherRoomLinkID = theirLink.Id, StudentCode = "S3" } })));
+        var updated = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.Organisers.CalendarActivityStudent_Update(new[] { student })));
+        var consolidated = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.Organisers.CalendarActivityStudent_Consolidate(new[] { link.ID }, theirLink.Id)));
+        var extended = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.Organisers.RoomExtension_Update(new[] { new RoomExtension { CalendarID = theirLink.CalendarActivityDay.CalendarActivity.CalendarID, RoomID = theirRoom.ID, Code = "R9", Name = "Room 9", ExamCapacity = 30 } }, theirLink.CalendarActivityDay.CalendarActivity.CalendarID)));
+
+        Assert.Contains("You do not have access to the calendar activity days", added.Response);
+        Assert.All(new[] { addedToTheLink, updated, consolidated }, e => Assert.Contains("You do not have access to the calendar activity teacher room link archive", e.Response));
+        Assert.Contains("You do not have access to the calendars", extended.Response);
+    }
 }
