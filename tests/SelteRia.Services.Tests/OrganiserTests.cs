@@ -215,6 +215,40 @@ public class OrganiserTests
     }
 
     [Fact]
+    public async Task ReasonRelocation_OntoAnotherSchoolsReason_IsRefused()
+    {
+        var (session, calendar) = await NewCalendar("foreign relocations");
+        var room = (await As(session, () => BrataZo.Client.Organisers.RoomAvailabilityReason_Add(new[] { new RoomAvailabilityReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "OURS", Name = "Ours" } }))).Single();
+        var cancellation = (await As(session, () => BrataZo.Client.Organisers.CancellationReason_Add(new[] { new CancellationReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "OURS", Name = "Ours" } }))).Single();
+        var now = DateTime.UtcNow;
+        var theirRoom = new Primary.DO_RoomAvailabilityReason { SchoolID = Server.OtherSchoolId, Code = "THEIRS", Name = "Theirs", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        var theirCancellation = new Primary.DO_CancellationReason { SchoolID = Server.OtherSchoolId, Code = "THEIRS", Name = "Theirs", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            // Another school's calendar and reasons, seeded as AnotherSchoolsCalendar_IsRefused seeds.
+            db.Database.OpenConnection();
+            db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
+            var other = new Primary.DO_Calendar { SchoolID = Server.OtherSchoolId, Name = "theirs", StartDate = Day, EndDate = Day.AddDays(7), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+            db.DO_Calendars.Add(other);
+            db.SaveChanges();
+            (theirRoom.CalendarID, theirCancellation.CalendarID) = (other.Id, other.Id);
+            db.DO_RoomAvailabilityReasons.Add(theirRoom);
+            db.DO_CancellationReasons.Add(theirCancellation);
+            db.SaveChanges();
+        }
+
+        foreach (var relocation in new Func<Task>[]
+        {
+            () => BrataZo.Client.Organisers.RoomAvailabilityReason_Reallocate(room.ID, theirRoom.Id),
+            () => BrataZo.Client.Organisers.RoomAvailabilityReason_Delete(room.ID, theirRoom.Id),
+            () => BrataZo.Client.Organisers.CancellationReason_Reallocate(cancellation.ID, theirCancellation.Id),
+            () => BrataZo.Client.Organisers.CancellationReason_Delete(cancellation.ID, theirCancellation.Id),
+            () => BrataZo.Client.OrganiserExt.CancellationReason_Delete(new[] { cancellation.ID }, theirCancellation.Id),
+        })
+            Assert.Contains("You do not have access to the", (await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, relocation))).Response);
+    }
+
+    [Fact]
     public async Task Replacement_AssignedAndCounted()
     {
         var (session, calendar) = await NewCalendar("replacements");

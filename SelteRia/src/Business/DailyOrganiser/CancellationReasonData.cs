@@ -541,6 +541,7 @@ namespace SelteRia.Business.DailyOrganiser
         public async static Task ReallocateCancellationReasons(IEnumerable<int> itemIds, int relocateItemId, int requestorId)
         {
             await DataAccessSecurity.RequestorCanAccessCancellationReasons(itemIds, requestorId);
+            await DataAccessSecurity.RequestorCanAccessCancellationReasons(relocateItemId, requestorId);
 
             using (TDSContext db = new TDSContext())
             {
@@ -602,6 +603,7 @@ namespace SelteRia.Business.DailyOrganiser
                 // use makes the delete throw.
                 if (relocateItemId != 0)
                 {
+                    await DataAccessSecurity.RequestorCanAccessCancellationReasons(relocateItemId, requestorId);
                     // move the linked lesson cancellations to the new reason
                     foreach (var item in db.DO_LessonCancellations.Where(p => itemIds.ToArray().Contains(p.CancellationReasonID)))
                     {
@@ -687,6 +689,7 @@ namespace SelteRia.Business.DailyOrganiser
             {
                 if (relocateItemId != 0)
                 {
+                    await DataAccessSecurity.RequestorCanAccessCancellationReasons(relocateItemId, requestorId);
                     // move the linked lesson cancellations to the new reason
                     foreach (var lessonCancellation in await db.DO_LessonCancellations.Where(p => itemIds.ToArray().Contains(p.CancellationReasonID)).ToArrayAsync())
                     {

@@ -440,8 +440,9 @@ namespace SelteRia.Business.DailyOrganiser
         /// <returns></returns>
         public static async Task ReallocateRoomAvailabilityReasons(IEnumerable<Int32> itemIds, Int32 relocateItemId, Int32 requestorId)
         {
-            // Access is checked for the source reasons only.
+            // Access is checked for the source reasons and for the target reason.
             await DataAccessSecurity.EnsureAccessToDoRoomAvailabilityReasons(itemIds, requestorId);
+            await DataAccessSecurity.EnsureAccessToDoRoomAvailabilityReasons(relocateItemId, requestorId);
 
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
@@ -493,6 +494,7 @@ namespace SelteRia.Business.DailyOrganiser
                 // availability then makes the check below throw.
                 if (relocateItemId != 0)
                 {
+                    await DataAccessSecurity.EnsureAccessToDoRoomAvailabilityReasons(relocateItemId, requestorId);
                     foreach (Int32 itemId in itemIds)
                     {
                         foreach (DBData.Primary.Model.DO_RoomAvailability availability in await db.DO_RoomAvailabilities.Where(p => p.RoomAvailabilityReasonID.Equals(itemId)).ToArrayAsync())
