@@ -249,6 +249,29 @@ public class OrganiserTests
     }
 
     [Fact]
+    public async Task TeacherAbsence_OnAnotherSchoolsCalendar_IsRefused()
+    {
+        var (session, calendar) = await NewCalendar("foreign absences");
+        var reason = (await As(session, () => BrataZo.Client.Organisers.TeacherAbsenceReason_Add(new[] { new TeacherAbsenceReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "SICK", Name = "Sick" } }))).Single();
+        int calendarId;
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            // Another school's calendar, seeded as AnotherSchoolsCalendar_IsRefused seeds.
+            db.Database.OpenConnection();
+            db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
+            var now = DateTime.UtcNow;
+            var other = new Primary.DO_Calendar { SchoolID = Server.OtherSchoolId, Name = "theirs", StartDate = Day, EndDate = Day.AddDays(7), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+            db.DO_Calendars.Add(other);
+            db.SaveChanges();
+            calendarId = other.Id;
+        }
+
+        var refused = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.Organisers.TeacherAbsence_Add(new[] { new TeacherAbsence { CalendarID = calendarId, Date = Day, TimeframeOrderNo = 1, TeacherCode = "AB", TeacherAbsenceReasonID = reason.ID } })));
+
+        Assert.Contains("You do not have access to the calendars", refused.Response);
+    }
+
+    [Fact]
     public async Task Replacement_AssignedAndCounted()
     {
         var (session, calendar) = await NewCalendar("replacements");

@@ -280,6 +280,7 @@ namespace SelteRia.Business.DailyOrganiser
 			if (items.Any())
 			{
 				await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+				await DataAccessSecurity.CheckCalendarAccess(items.Select(p => p.CalendarID).Distinct().ToArray(), requestorId);
 
 				// Insert new items
 				using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, false, true))

@@ -119,6 +119,7 @@ namespace SelteRia.Business.DailyOrganiser
 				{
 					/// the first time will tell it all for this set
 					await DataAccessSecurity.CheckUserHasAccessTeacherAbsencesAsync(items.Select(p => p.ID).ToArray(), requestorId);
+					await DataAccessSecurity.CheckCalendarAccess(items.Select(p => p.CalendarID).Distinct().ToArray(), requestorId);
 
 					int? dofId = null;
 					foreach (var item in items)
