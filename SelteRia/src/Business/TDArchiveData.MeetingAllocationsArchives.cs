@@ -74,7 +74,7 @@ namespace SelteRia.Business
         /// </summary>
         public static async Task<int> DoesArchiveExist(int tdArchiveId, int userId)
         {
-            await DataAccessSecurity.CheckCalendarAccess(tdArchiveId, userId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, userId);
 
             using (var context = new TDSContext(TDSContext.ConnectionType.Primary))
             {
