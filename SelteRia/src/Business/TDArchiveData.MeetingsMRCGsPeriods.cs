@@ -123,6 +123,8 @@ namespace SelteRia.Business
         }
         public static async Task<IEnumerable<TDS_MeetingTeachersArchive>> MeetingTeachers_ListForTeacher(int teacherId , int page, int pageSize, int userId)
         {
+            await DataAccessSecurity.CheckTeachersArchiveAccess(teacherId, userId);
+
             List<TDS_MeetingTeachersArchive> result = new List<TDS_MeetingTeachersArchive>();
 
             using (var db = new TDSContext())
