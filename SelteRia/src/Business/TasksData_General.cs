@@ -42,7 +42,7 @@ namespace SelteRia.Business
             .Include(a => a.Tasks_ReportActions)
             .Include(a => a.Tasks_StatusActions)
             .Include(a => a.Tasks_Occurrences)
-            .Where(a => !a.Tasks_Executions.Any(a => a.RecycledOn != null) && a.Name == name)
+            .Where(a => !a.Tasks_Executions.Any(a => a.RecycledOn != null) && a.SchoolID == schoolId && a.Name == name)
             .Select(Task.Projection)
             .FirstOrDefaultAsync();
         }
