@@ -300,6 +300,22 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
+    public async Task ScheduledTask_OfAnotherSchool_TakesNoPublishAction()
+    {
+        var session = await Server.SignIn();
+        var theirs = new Tasks_Task { SchoolID = Server.OtherSchoolId, Name = "Their task", Description = "", CreatedOn = DateTime.UtcNow, CreatedBy = Server.UserId, EditedOn = DateTime.UtcNow, EditedBy = Server.UserId };
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            db.Tasks_Tasks.Add(theirs);
+            db.SaveChanges();
+        }
+        var action = await As(session, () => BrataZo.Client.TaskActions.NewPublishAction(theirs.ID));
+
+        var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.TaskActions.AddPublishAction([action])));
+        Assert.Contains("You do not have access to the tasks", refused.Response);
+    }
+
+    [Fact]
     public async Task ChangeLog_RecordsAnAddedRoom_AndAnArchivedLogIsListedAndRead()
     {
         var session = await Server.SignIn();

@@ -627,15 +627,15 @@ namespace SelteRia.Business
 		}
 
 		/// <summary>
-		/// The access check is called with TaskID, although the update path checks an action ID
-		/// with the same method.
+		/// The access check is on the action's task, since the new action has no ID yet; the update
+		/// path checks the action ID.
 		/// </summary>
 		public static async Task<Model.ScheduledTasks.PublishAction> AddPublishAction(Model.ScheduledTasks.PublishAction action, ImportExport.FileType? fileType, int? fileId, int requestorId)
 		{
 			if (action.ID > 0)
 				throw new Exception("An existing publish action cannot be added, it must be updated");
 
-			await DataAccessSecurity.RequestorCanAccessPublishActions_Throw(action.TaskID, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(action.TaskID, requestorId);
 
 			if (!action.HasData)
 			{
