@@ -300,7 +300,7 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
-    public async Task ScheduledTask_OfAnotherSchool_TakesNoPublishAction()
+    public async Task ScheduledTask_OfAnotherSchool_TakesNoPublishActionOrOccurrence()
     {
         var session = await Server.SignIn();
         var theirs = new Tasks_Task { SchoolID = Server.OtherSchoolId, Name = "Their task", Description = "", CreatedOn = DateTime.UtcNow, CreatedBy = Server.UserId, EditedOn = DateTime.UtcNow, EditedBy = Server.UserId };
@@ -310,9 +310,14 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
             db.SaveChanges();
         }
         var action = await As(session, () => BrataZo.Client.TaskActions.NewPublishAction(theirs.ID));
+        var occurrence = await As(session, () => BrataZo.Client.TaskOccurrences.New(theirs.ID));
 
         var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.TaskActions.AddPublishAction([action])));
         Assert.Contains("You do not have access to the tasks", refused.Response);
+        refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.TaskOccurrences.Add([occurrence])));
+        Assert.Contains("You do not have access to the tasks", refused.Response);
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+            Assert.False(db.Tasks_Occurrences.Any(o => o.TaskID == theirs.ID));
     }
 
     [Fact]

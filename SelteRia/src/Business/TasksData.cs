@@ -901,7 +901,7 @@ namespace SelteRia.Business
 				throw new Exception("An existing task occurrence cannot be added, it must be updated");
 
 			// The access check is given TaskID, since the new occurrence has no ID yet.
-			await DataAccessSecurity.UserHasAccessToOccurrences(occurrence.TaskID, requestorId);
+			await DataAccessSecurity.CheckHasAccessToTasks(occurrence.TaskID, requestorId);
 
 			if (!occurrence.HasData)
 			{
