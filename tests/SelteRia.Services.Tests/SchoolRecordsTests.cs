@@ -338,6 +338,21 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
+    public async Task SystemLogSummary_OfAnotherSchoolsFile_IsNotCountedOrListed()
+    {
+        var session = await Server.SignIn();
+        const int theirFileId = 9074;
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            db.SystemLogs.Add(new SelteRia.DBData.Primary.Model.SystemLog { Operation = (int)SelteRia.Logging.Log.Operation.Add, DataType = (int)SelteRia.Logging.Log.DataType.Calendar, SchoolID = Server.OtherSchoolId, FileType = (int)ImportExport.FileType.DOF, FileID = theirFileId, DataID = 1, DataName = "Their calendar", FieldName = "Name", EndValue = "Their calendar", ActionUser = Server.UserId, ActionDate = DateTime.UtcNow });
+            db.SaveChanges();
+        }
+
+        Assert.Equal(0, await As(session, () => BrataZo.Client.Logs.CountSystemLogSummaryData(theirFileId)));
+        Assert.Empty(await As(session, () => BrataZo.Client.Logs.GetSystemLogSummaryData(theirFileId, 0, 10)));
+    }
+
+    [Fact]
     public async Task LissConsumption_AddUpdateResolutionRulesDelete()
     {
         var session = await Server.SignIn();

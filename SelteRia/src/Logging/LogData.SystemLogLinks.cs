@@ -369,7 +369,7 @@ namespace SelteRia.Logging
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 result = await filterExpression.GenerateFilteredQuery(
-                    db.SystemLogs.Where(p => p.FileType.Equals((int)fileType) && p.FileID.Equals(fileId))).CountAsync();
+                    db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && p.FileType.Equals((int)fileType) && p.FileID.Equals(fileId))).CountAsync();
             }
 
             return result;
@@ -384,7 +384,7 @@ namespace SelteRia.Logging
 
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                IQueryable<SystemLog> query = db.SystemLogs.Where(p => p.FileID.Equals(fileId) && p.FileType.Equals((int)fileType));
+                IQueryable<SystemLog> query = db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && p.FileID.Equals(fileId) && p.FileType.Equals((int)fileType));
 
                 return await GenerateLogEntries((await sortExpression.GenerateSortedQuery(filterExpression.GenerateFilteredQuery(query))
                     .Skip(pageIndex * pageSize)

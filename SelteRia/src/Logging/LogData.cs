@@ -348,7 +348,7 @@ namespace SelteRia.Logging
 
             using (TDSContext db = new TDSContext(ConnectionType.Primary, enableSensitiveLogging: false, shouldSetRequestorAndSchool: false))
             {
-                rv = await filterExpression.GenerateFilteredQuery(db.SystemLogs.Where(p => p.FileType.Equals((int)fileType) && p.FileID.Equals(fileId))).CountAsync();
+                rv = await filterExpression.GenerateFilteredQuery(db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && p.FileType.Equals((int)fileType) && p.FileID.Equals(fileId))).CountAsync();
             }
 
             return rv;
@@ -362,7 +362,7 @@ namespace SelteRia.Logging
 
             using (TDSContext db = new TDSContext(ConnectionType.Primary, enableSensitiveLogging: false, shouldSetRequestorAndSchool: false))
             {
-                IQueryable<SystemLog> query = db.SystemLogs.Where(p => p.FileID.Equals(fileId) && p.FileType.Equals((int)fileType));
+                IQueryable<SystemLog> query = db.SystemLogs.Where(p => p.SchoolID.Equals(schoolId) && p.FileID.Equals(fileId) && p.FileType.Equals((int)fileType));
                 SystemLog[] queryResults = await sortExpression.GenerateSortedQuery(filterExpression.GenerateFilteredQuery(query)).Skip(pageIndex * pageSize).Take(pageSize).ToArrayAsync();
 
                 return await GenerateLogEntries(queryResults, db, true);
