@@ -34,6 +34,21 @@ public class OrganiserTests
         return (session, added.Single());
     }
 
+    /// <summary>Another school's calendar and the rows <paramref name="add"/> hangs on it, the keys checked off while seeding, as the fixture seeds.</summary>
+    private static Primary.DO_Calendar SeedAnotherSchoolsCalendar(Action<TDSContext, Primary.DO_Calendar>? add = null)
+    {
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        db.Database.OpenConnection();
+        db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
+        var now = DateTime.UtcNow;
+        var other = new Primary.DO_Calendar { SchoolID = Server.OtherSchoolId, Name = "theirs", StartDate = Day, EndDate = Day.AddDays(7), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        db.DO_Calendars.Add(other);
+        db.SaveChanges();
+        add?.Invoke(db, other);
+        db.SaveChanges();
+        return other;
+    }
+
     [Fact]
     public async Task Calendar_AddUpdateCopyPublishDelete()
     {
@@ -223,19 +238,12 @@ public class OrganiserTests
         var now = DateTime.UtcNow;
         var theirRoom = new Primary.DO_RoomAvailabilityReason { SchoolID = Server.OtherSchoolId, Code = "THEIRS", Name = "Theirs", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
         var theirCancellation = new Primary.DO_CancellationReason { SchoolID = Server.OtherSchoolId, Code = "THEIRS", Name = "Theirs", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
-        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        SeedAnotherSchoolsCalendar((db, other) =>
         {
-            // Another school's calendar and reasons, seeded as AnotherSchoolsCalendar_IsRefused seeds.
-            db.Database.OpenConnection();
-            db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
-            var other = new Primary.DO_Calendar { SchoolID = Server.OtherSchoolId, Name = "theirs", StartDate = Day, EndDate = Day.AddDays(7), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
-            db.DO_Calendars.Add(other);
-            db.SaveChanges();
             (theirRoom.CalendarID, theirCancellation.CalendarID) = (other.Id, other.Id);
             db.DO_RoomAvailabilityReasons.Add(theirRoom);
             db.DO_CancellationReasons.Add(theirCancellation);
-            db.SaveChanges();
-        }
+        });
 
         foreach (var relocation in new Func<Task>[]
         {
@@ -253,18 +261,7 @@ public class OrganiserTests
     {
         var (session, calendar) = await NewCalendar("foreign absences");
         var reason = (await As(session, () => BrataZo.Client.Organisers.TeacherAbsenceReason_Add(new[] { new TeacherAbsenceReason { CalendarID = calendar.ID, SchoolID = Server.SchoolId, Code = "SICK", Name = "Sick" } }))).Single();
-        int calendarId;
-        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
-        {
-            // Another school's calendar, seeded as AnotherSchoolsCalendar_IsRefused seeds.
-            db.Database.OpenConnection();
-            db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
-            var now = DateTime.UtcNow;
-            var other = new Primary.DO_Calendar { SchoolID = Server.OtherSchoolId, Name = "theirs", StartDate = Day, EndDate = Day.AddDays(7), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
-            db.DO_Calendars.Add(other);
-            db.SaveChanges();
-            calendarId = other.Id;
-        }
+        int calendarId = SeedAnotherSchoolsCalendar().Id;
 
         var refused = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.Organisers.TeacherAbsence_Add(new[] { new TeacherAbsence { CalendarID = calendarId, Date = Day, TimeframeOrderNo = 1, TeacherCode = "AB", TeacherAbsenceReasonID = reason.ID } })));
 
@@ -470,18 +467,8 @@ public class OrganiserTests
     public async Task AnotherSchoolsCalendar_IsRefused()
     {
         var session = await Server.SignIn();
-        int calendarId;
-        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
-        {
-            // Another school's calendar, its archive group left out: the keys are checked off while seeding, as the fixture seeds.
-            db.Database.OpenConnection();
-            db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
-            var now = DateTime.UtcNow;
-            var other = new Primary.DO_Calendar { SchoolID = Server.OtherSchoolId, Name = "theirs", StartDate = Day, EndDate = Day.AddDays(7), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
-            db.DO_Calendars.Add(other);
-            db.SaveChanges();
-            calendarId = other.Id;
-        }
+        // Another school's calendar, its archive group left out.
+        int calendarId = SeedAnotherSchoolsCalendar().Id;
 
         var refused = await Assert.ThrowsAsync<ZenvaFen.Security.Errors.ApiException>(() => As(session, () => BrataZo.Client.Organisers.Calendar_Get(calendarId)));
         // Nor is its teachers' published timetable data given.
@@ -526,23 +513,17 @@ public class OrganiserTests
         var day = (await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityDay_Add(new[] { new CalendarActivityDay { CalendarActivityID = activity.ID, Date = Day } }))).Single();
         var link = (await As(session, () => BrataZo.Client.Organisers.CalendarActivityTeacherRoomLink_Add(new[] { new CalendarActivityTeacherRoomLink { CalendarActivityDayID = day.ID, TeacherCode = "TT", RoomCode = "R1" } }))).Single();
         var student = (await As(session, () => BrataZo.Client.Organisers.CalendarActivityStudent_Add(new[] { new CalendarActivityStudent { CalendarActivityDayID = day.ID, CalendarActivityTeacherRoomLinkID = link.ID, StudentCode = "S1" } }))).Single();
-        Primary.DO_CalendarActivityTeacherRoomLink theirLink;
-        Primary.Archive_Room theirRoom;
-        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        // Another school's calendar with an activity day, a teacher-room link of it and an archived room.
+        Primary.DO_CalendarActivityTeacherRoomLink theirLink = null!;
+        var theirRoom = new Primary.Archive_Room { Code = "R9", Name = "Room 9", Notes = "" };
+        SeedAnotherSchoolsCalendar((db, other) =>
         {
-            // Another school's calendar with an activity day, a teacher-room link of it and an archived room, the keys
-            // checked off while seeding, as AnotherSchoolsCalendar_IsRefused seeds.
-            db.Database.OpenConnection();
-            db.Database.ExecuteSqlRaw("SET session_replication_role = replica");
             var now = DateTime.UtcNow;
-            var other = new Primary.DO_Calendar { SchoolID = Server.OtherSchoolId, Name = "theirs", StartDate = Day, EndDate = Day.AddDays(7), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
             var theirActivity = new Primary.DO_CalendarActivity { Calendar = other, Code = "THEIRS", Name = "Theirs", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
             var theirDay = new Primary.DO_CalendarActivityDay { CalendarActivity = theirActivity, Date = Day, CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
             theirLink = new Primary.DO_CalendarActivityTeacherRoomLink { CalendarActivityDay = theirDay, TeacherCode = "TT", RoomCode = "R9", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
-            theirRoom = new Primary.Archive_Room { Code = "R9", Name = "Room 9", Notes = "" };
             db.AddRange(theirLink, theirRoom);
-            db.SaveChanges();
-        }
+        });
         student.CalendarActivityTeacherRoomLinkID = theirLink.Id;
 
         // Students added onto their day or link, moved onto their link, and a room extension added to their calendar.
