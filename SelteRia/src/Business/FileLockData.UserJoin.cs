@@ -819,10 +819,11 @@ namespace SelteRia.Business
         {
             using (SelteRia.DBData.Primary.TDSContext db = new SelteRia.DBData.Primary.TDSContext(SelteRia.DBData.Primary.TDSContext.ConnectionType.Primary, false, false))
             {
-                await DataAccessSecurity.CheckFileLockAccess(await db.FileLocks.Where(p => p.GenericType == (int)type && p.GenericID == itemId).Select(p => p.ID).ToArrayAsync(), null, requestorId);
+                var locks = await db.FileLocks.Where(p => p.GenericType == (int)type && p.GenericID == itemId
+                    ).ToArrayAsync();
+                await DataAccessSecurity.CheckFileLockAccess(locks.Select(p => p.ID), null, requestorId);
 
-                db.FileLocks.RemoveRange((await db.FileLocks.Where(p => p.GenericType == (int)type && p.GenericID == itemId
-                    ).ToArrayAsync()));
+                db.FileLocks.RemoveRange(locks);
 
                 await db.SaveChangesAsync();
             }

@@ -1064,8 +1064,9 @@ namespace SelteRia.Business
         {
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                await DataAccessSecurity.CheckFileLockAccess(await db.FileLocks.Where(p => p.GenericType == (int)type && p.GenericID == itemId).Select(p => p.ID).ToArrayAsync(), null, requestorId);
-                db.FileLocks.RemoveRange(await db.FileLocks.Where(p => p.GenericType == (int)type && p.GenericID == itemId).ToArrayAsync());
+                var locks = await db.FileLocks.Where(p => p.GenericType == (int)type && p.GenericID == itemId).ToArrayAsync();
+                await DataAccessSecurity.CheckFileLockAccess(locks.Select(p => p.ID), null, requestorId);
+                db.FileLocks.RemoveRange(locks);
                 await db.SaveChangesAsync();
             }
         }
