@@ -178,6 +178,15 @@ namespace SelteRia.Business.DailyOrganiser
 			return new CalendarActivityStudent(new DO_CalendarActivityStudent() { CalendarActivityDayID = 0, CalendarActivityTeacherRoomLinkID = 0, StudentCode = null, CreatedOn = DatesAndTimes.Now, CreatedBy = requestorId, EditedOn = DatesAndTimes.Now, EditedBy = requestorId, RecycledOn = null, RecycledBy = null });
 		}
 
+		/// <summary>
+		/// Checks the activity days and teacher-room links the items name, which adds and updates put the students on.
+		/// </summary>
+		private static async Task CheckDaysAndLinks(IEnumerable<CalendarActivityStudent> items, int requestorId)
+		{
+			await DataAccessSecurity.CheckAccessCalendarActivityDays(items.Where(a => a.CalendarActivityDayID.HasValue).Select(a => a.CalendarActivityDayID!.Value).ToArray(), requestorId);
+			await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(items.Where(a => a.CalendarActivityTeacherRoomLinkID.HasValue).Select(a => a.CalendarActivityTeacherRoomLinkID!.Value).ToArray(), requestorId);
+		}
+
 		public static async Task<CalendarActivityStudent?> AddCalendarActivityStudent(CalendarActivityStudent item, int schoolId, int requestorId)
 		{
 			return (await AddCalendarActivityStudents(new[] { item }, schoolId, null, null, requestorId)).FirstOrDefault();
@@ -191,8 +200,7 @@ namespace SelteRia.Business.DailyOrganiser
 				#region Check
 
 				await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-				await DataAccessSecurity.CheckAccessCalendarActivityDays(items.Where(a => a.CalendarActivityDayID.HasValue).Select(a => a.CalendarActivityDayID.Value).ToArray(), requestorId);
-				await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(items.Where(a => a.CalendarActivityTeacherRoomLinkID.HasValue).Select(a => a.CalendarActivityTeacherRoomLinkID.Value).ToArray(), requestorId);
+				await CheckDaysAndLinks(items, requestorId);
 
 				#endregion
 
@@ -255,8 +263,7 @@ namespace SelteRia.Business.DailyOrganiser
 				#region Check
 
 				await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
-				await DataAccessSecurity.CheckAccessCalendarActivityDays(items.Where(a => a.CalendarActivityDayID.HasValue).Select(a => a.CalendarActivityDayID!.Value).ToArray(), requestorId);
-				await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(items.Where(a => a.CalendarActivityTeacherRoomLinkID.HasValue).Select(a => a.CalendarActivityTeacherRoomLinkID!.Value).ToArray(), requestorId);
+				await CheckDaysAndLinks(items, requestorId);
 
 				#endregion
 
@@ -321,8 +328,7 @@ namespace SelteRia.Business.DailyOrganiser
 				#region Check
 
 				await DataAccessSecurity.ValidateAccessCalendarActivityStudentIdsAsync(items.Select(p => p.ID).ToArray(), requestorId);
-				await DataAccessSecurity.CheckAccessCalendarActivityDays(items.Where(a => a.CalendarActivityDayID.HasValue).Select(a => a.CalendarActivityDayID.Value).ToArray(), requestorId);
-				await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(items.Where(a => a.CalendarActivityTeacherRoomLinkID.HasValue).Select(a => a.CalendarActivityTeacherRoomLinkID.Value).ToArray(), requestorId);
+				await CheckDaysAndLinks(items, requestorId);
 
 				#endregion
 
@@ -383,8 +389,7 @@ namespace SelteRia.Business.DailyOrganiser
 				#region Check
 
 				await DataAccessSecurity.ValidateAccessCalendarActivityStudentIdsAsync(items.Select(p => p.ID).ToArray(), requestorId);
-				await DataAccessSecurity.CheckAccessCalendarActivityDays(items.Where(a => a.CalendarActivityDayID.HasValue).Select(a => a.CalendarActivityDayID!.Value).ToArray(), requestorId);
-				await DataAccessSecurity.ValidataUserOwnsDOCalendarActivityTeacherRoomLinkArchives(items.Where(a => a.CalendarActivityTeacherRoomLinkID.HasValue).Select(a => a.CalendarActivityTeacherRoomLinkID!.Value).ToArray(), requestorId);
+				await CheckDaysAndLinks(items, requestorId);
 
 				#endregion
 
