@@ -170,6 +170,27 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
+    public async Task ArchiveFacultyAndGroup_AreNotAddedToAnotherSchoolsArchive()
+    {
+        var session = await Server.SignIn();
+        var group = await As(session, () => BrataZo.Client.TimetablesGroups.ArchiveGroup_Add(new TDS_ArchiveGroup { CampusID = Server.CampusId, TermDatesID = Server.TermDatesId, Name = "Main_faculties" }));
+        var startDate = DateTime.SpecifyKind(new DateTime(DateTime.UtcNow.Year, 2, 10), DateTimeKind.Utc);
+        int archiveId = await As(session, () => BrataZo.Client.TimetablesPublished.TD_Publish(group.ID, UtilityMethods.CompressByteStream("faculties.tdf9", SystemIO.GetBlankTDF9()), "faculties.tdf9", TDS_SystemFileDetails.FileVersion.V9, startDate, ""));
+        // The published archive as another school's.
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+            await db.Archive_TDs.Where(a => a.ID == archiveId).ExecuteUpdateAsync(a => a.SetProperty(p => p.SchoolID, Server.OtherSchoolId));
+
+        await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, async () =>
+        {
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => TimetableData.AddArchiveFacultyGroup(new SelteRia.Model.IOMapping.FacultyGroup { FacultyGroupCode = "ARTS", FacultyGroupName = "Arts" }, Server.SchoolId, Server.UserId, archiveId, 1));
+            await Assert.ThrowsAsync<UnauthorizedAccessException>(() => TimetableData.AddArchiveFaculty(new SelteRia.Model.IOMapping.Faculty { FacultyCode = "MUS", FacultyName = "Music" }, Server.SchoolId, Server.UserId, archiveId, null, 1));
+        });
+
+        using var check = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        Assert.False(check.Archive_FacultyGroups.Any(g => g.Archive_TDID == archiveId) || check.Archive_Faculties.Any(f => f.Archive_TDID == archiveId));
+    }
+
+    [Fact]
     public async Task TermDatesList_AndACampusPastTheLimitIsRefused()
     {
         var session = await Server.SignIn();

@@ -811,6 +811,7 @@ namespace SelteRia.Business
         public async static Task<int> AddArchiveFacultyGroup(SelteRia.Model.IOMapping.FacultyGroup facultyGroup, int schoolId, int requestorId, int tdArchiveId, int order)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, requestorId);
 
             int faculyGroupId = 0;
             using (TDSContext db = new TDSContext())
@@ -834,6 +835,7 @@ namespace SelteRia.Business
         public async static Task<int> AddArchiveFaculty(SelteRia.Model.IOMapping.Faculty faculty, int schoolId, int requestorId, int tdArchiveId, int? facultyGroupId, int order)
         {
             await DataAccessSecurity.CheckSchoolAccess(schoolId, requestorId);
+            await DataAccessSecurity.CheckTDArchivesAccessAsync(tdArchiveId, requestorId);
 
             int facultyId = 0;
             using (TDSContext db = new TDSContext())
