@@ -342,6 +342,28 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
+    public async Task ScheduledTask_OfAnotherSchool_IsNotReadByItsOccurrenceOrLink()
+    {
+        var session = await Server.SignIn();
+        var now = DateTime.UtcNow;
+        var theirs = new Tasks_Task { SchoolID = Server.OtherSchoolId, LinkID = 7031, Name = "Their linked task", Description = "", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        theirs.Tasks_Occurrences.Add(new Tasks_Occurrence { Date = now, TimeZone = "UTC", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId });
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            db.Tasks_Tasks.Add(theirs);
+            db.SaveChanges();
+        }
+        var mine = await As(session, () => BrataZo.Client.Tasks.New("My occurrence"));
+        mine = (await As(session, () => BrataZo.Client.Tasks.Add([mine]))).Single();
+        var occurrence = await As(session, () => BrataZo.Client.TaskOccurrences.New(mine.ID));
+        occurrence = (await As(session, () => BrataZo.Client.TaskOccurrences.Add([occurrence]))).Single();
+
+        Assert.Equal(occurrence.ID, (await As(session, () => BrataZo.Client.TaskOccurrences.Get(occurrence.ID))).ID);
+        var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.TaskOccurrences.Get(theirs.Tasks_Occurrences.Single().ID)));
+        Assert.Contains("You do not have access to the occurrences", refused.Response);
+    }
+
+    [Fact]
     public async Task ChangeLog_RecordsAnAddedRoom_AndAnArchivedLogIsListedAndRead()
     {
         var session = await Server.SignIn();

@@ -841,11 +841,12 @@ namespace SelteRia.Business
 		}
 
 		/// <summary>
-		/// The taskId parameter is matched against the occurrence's own ID, not its TaskID.
+		/// The taskId parameter is matched against the occurrence's own ID, not its TaskID, and
+		/// access is checked on that occurrence.
 		/// </summary>
 		public static async Task<Model.ScheduledTasks.Occurrence> GetOccurrence(int taskId, bool notRecycled, int requestorId)
 		{
-			await DataAccessSecurity.CheckHasAccessToTasks(taskId, requestorId);
+			await DataAccessSecurity.UserHasAccessToOccurrences(taskId, requestorId);
 
 			using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary, contextLogging: false))
 			{
