@@ -361,6 +361,8 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
         Assert.Equal(occurrence.ID, (await As(session, () => BrataZo.Client.TaskOccurrences.Get(occurrence.ID))).ID);
         var refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.TaskOccurrences.Get(theirs.Tasks_Occurrences.Single().ID)));
         Assert.Contains("You do not have access to the occurrences", refused.Response);
+        refused = await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.Tasks.ListForLink(SelteRia.Model.ScheduledTasks.Task.LinkTypes.AdminConsole, theirs.LinkID)));
+        Assert.Contains("You do not have access to the tasks", refused.Response);
     }
 
     [Fact]

@@ -104,8 +104,8 @@ namespace SelteRia.Business
 		}
 
 		/// <summary>
-		/// Only WebPreferences links get an access check; every other link type is read without
-		/// one.
+		/// WebPreferences links are checked against their file; for every other link type the
+		/// tasks read are checked against the requestor's schools.
 		/// </summary>
 		public static async Task<IEnumerable<Model.ScheduledTasks.Task>> GetTaskListForLink(Model.ScheduledTasks.Task.LinkTypes linkType, int linkId, int requestorId)
 		{
@@ -123,6 +123,9 @@ namespace SelteRia.Business
 					.ToArrayAsync())
 					result.Add(new Model.ScheduledTasks.Task(task));
 			}
+
+			if (linkType != Model.ScheduledTasks.Task.LinkTypes.WebPreferences)
+				await DataAccessSecurity.CheckHasAccessToTasks(result.Select(a => a.ID).ToArray(), requestorId);
 
 			return result;
 		}
@@ -150,6 +153,9 @@ namespace SelteRia.Business
 					.ToArrayAsync())
 					taskList.Add(new Model.ScheduledTasks.Task(item));
 			}
+
+			if (linkType != Model.ScheduledTasks.Task.LinkTypes.WebPreferences)
+				await DataAccessSecurity.CheckHasAccessToTasks(taskList.Select(a => a.ID).ToArray(), requestorId);
 
 			return taskList;
 		}
