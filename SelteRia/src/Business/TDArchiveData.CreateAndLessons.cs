@@ -759,7 +759,7 @@ public partial class TDArchiveData
         }
     }
 
-    public async static Task<TDS_Event?> GetArchiveTDEvent(int id)
+    public async static Task<TDS_Event?> GetArchiveTDEvent(int id, int currentUserId)
     {
         TDS_Event? tdsEvent = null;
 
@@ -770,6 +770,8 @@ public partial class TDArchiveData
 
         if (eventData == null)
             return null;
+
+        await DataAccessSecurity.CheckSchoolAccess(await context.Archive_Calendars.Where(x => x.ID == eventData.Archive_CalendarID).Select(x => x.SchoolID).FirstAsync(), currentUserId);
 
         tdsEvent = new TDS_Event(eventData);
 
