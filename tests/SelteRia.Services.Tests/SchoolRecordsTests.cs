@@ -301,6 +301,27 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
+    public async Task EmailTemplateUpdate_LeavesAnotherSchoolsTemplateAttachmentAlone()
+    {
+        var session = await Server.SignIn();
+        var now = DateTime.UtcNow;
+        var theirs = new EmailTemplate { SchoolId = Server.OtherSchoolId, ClientSystemID = Server.DesktopSystemId, Name = "Their letter", Subject = "Theirs", Body = "", CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        theirs.EmailTemplateAttachments.Add(new EmailTemplateAttachment { Name = "theirs.pdf", Mime = "application/pdf", Data = [1] });
+        using (var db = new TDSContext(Server.SchoolDatabase, noRetry: true))
+        {
+            db.EmailTemplates.Add(theirs);
+            db.SaveChanges();
+        }
+        var template = (await As(session, () => BrataZo.Client.EmailTemplates.TemplateAdd([new MessageTemplate { Name = "Letter", Subject = "Letter", Body = "<p>Hi</p>", Attachments = [] }]))).Single();
+        template.Attachments = [Newtonsoft.Json.JsonConvert.DeserializeObject<MessageTemplateAttachment>($"{{\"ID\":{theirs.EmailTemplateAttachments.Single().Id},\"Name\":\"mine.pdf\",\"Mime\":\"application/pdf\",\"Data\":\"Ag==\"}}")!];
+
+        await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.EmailTemplates.TemplateUpdate([template])));
+
+        using var check = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        Assert.Equal("theirs.pdf", check.EmailTemplateAttachments.Single(a => a.EmailTemplateId == theirs.Id).Name);
+    }
+
+    [Fact]
     public async Task ScheduledTask_WithOccurrenceAndPublishAction_RecycleRestore()
     {
         var session = await Server.SignIn();

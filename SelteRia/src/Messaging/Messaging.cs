@@ -277,7 +277,7 @@ namespace SelteRia.Messaging
                     {
                         if (attachment.ID > 0)
                         {
-                            var existingAttachment = db.EmailTemplateAttachments.First(a => a.Id == attachment.ID);
+                            var existingAttachment = db.EmailTemplateAttachments.First(a => a.Id == attachment.ID && a.EmailTemplateId == existing.Id);
                             existingAttachment.Name = attachment.Name;
                             existingAttachment.Mime = attachment.Mime;
                             existingAttachment.Data = attachment.Data;
