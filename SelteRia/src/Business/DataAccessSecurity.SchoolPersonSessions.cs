@@ -252,7 +252,7 @@ namespace SelteRia.Business
             {
                 using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
                 {
-                    if (await db.Users.Join(db.SchoolPeople.Join(db.SchoolPersonRole,
+                    if (personIDs.Except(await db.Users.Join(db.SchoolPeople.Join(db.SchoolPersonRole,
                             p => new { p.SchoolPersonRoleID },
                             r => new { SchoolPersonRoleID = r.ID },
                             (p, r) => new { p, r }).Join(db.SchoolPeople,
@@ -261,7 +261,7 @@ namespace SelteRia.Business
                                 (a, s) => new { a, s }).Where(x => x.a.r.Description == "Teacher" && x.s.School.SchoolPeople.Select(x => x.PersonID).Contains(x.s.PersonID)).Select(x => x.s),
                         u => new { u.PersonID },
                         t => new { t.PersonID },
-                        (u, t) => new { u, t }).Where(u => personIDs.Contains(u.u.PersonID) && u.t.UserID == requestorId).AnyAsync())
+                        (u, t) => new { u, t }).Where(u => personIDs.Contains(u.u.PersonID) && u.t.UserID == requestorId).Select(u => u.u.PersonID).ToListAsync()).Any())
                         throw new UnauthorizedAccessException($"You do not have access to the school person {ArrayToString(personIDs)}");
                 }
             }
