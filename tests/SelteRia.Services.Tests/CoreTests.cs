@@ -395,6 +395,22 @@ public class CoreTests
     }
 
     [Fact]
+    public async Task ClientSystem_AddedForTheSchool_IsNotShared_AndTheSeededSystemsAre()
+    {
+        var session = await Server.SignIn();
+        var fresh = await As(session, () => BrataZo.Client.ClientSystems.New());
+        (fresh.Name, fresh.Description) = ("School App", "The school's own");
+
+        var added = (await As(session, () => BrataZo.Client.ClientSystems.Add([fresh]))).Single();
+        using var auth = await AuthContext.GetContext(noRetry: true);
+        var applications = await auth.Applications.Where(a => a.ApplicationID == added.ID || a.ApplicationID == Server.DesktopSystemId).ToDictionaryAsync(a => a.ApplicationID, a => a.Shared);
+        await As(session, () => BrataZo.Client.ClientSystems.Delete([added.ID]));
+
+        Assert.False(applications[added.ID]);
+        Assert.True(applications[Server.DesktopSystemId]);
+    }
+
+    [Fact]
     public async Task ExpiredProductSubscription_AddedByAnAdmin_KeepsTheDesktopLicenceShut()
     {
         int userId = await Server.SeedUser("expired@school.test");

@@ -444,7 +444,7 @@ namespace SelteRia.Business
           LogoFile = data.LogoFile != null ? Convert.ToBase64String(data.LogoFile) : null,
           StrictPaths = data.EnforceStrictPaths,
           SchoolID = data.SchoolID,
-          Shared = data.SchoolID > 0,
+          Shared = data.SchoolID == 0,
           Live = data.Live,
           Order = data.Order
         };

@@ -271,7 +271,7 @@ namespace SelteRia.DBData.Authentication
                                                                                            CertificateFingerprint = clientSystem.CertificateFingerprint,
                                                                                            CertificateExpiry = clientSystem.CertificateExpiry,
                                                                                            Order = clientSystem.Order,
-                                                                                           Shared = clientSystem.SchoolID > 0,
+                                                                                           Shared = clientSystem.SchoolID == 0,
                                                                                            Live = clientSystem.Live
                                                                                        });
 

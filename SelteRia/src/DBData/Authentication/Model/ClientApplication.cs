@@ -51,7 +51,7 @@ namespace SelteRia.DBData.Authentication.Model
 		public DateTime? CertificateExpiry { get; set; } = null!;
 		public int Order { get; set; }
 		/// <summary>
-		/// Set during seeding only when the source SchoolID is positive.
+		/// Set when the source SchoolID is 0, a system shared by every school.
 		/// </summary>
 		public bool Shared { get; set; }
 		public bool Live { get; set; }
