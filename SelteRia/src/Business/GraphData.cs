@@ -280,11 +280,9 @@ namespace SelteRia.Business
                 var displayValues = properties.ToList();
                 try
                 {
-                    // Groups are read by property position, not by name, so this depends on the
-                    // order and count of fields Graph returns for each group. A group with fewer
-                    // than 26 properties throws ArgumentOutOfRangeException, which the
-                    // FormatException catch does not stop.
-                    var userGroup = new UserGroup(displayValues[0].Value.ToString(), displayValues[1].Value.ToString(), displayValues[5].Value.ToString(), displayValues[6].Value.ToString(), displayValues[25].Value.ToString());
+                    // Groups are read by property name, so the order and count of the fields Graph
+                    // returns do not matter; a group without an id is skipped by the catch below.
+                    var userGroup = new UserGroup(GetPropertyByName(displayValues, "id"), GetPropertyByName(displayValues, "deletedDateTime"), GetPropertyByName(displayValues, "description"), GetPropertyByName(displayValues, "displayName"), GetPropertyByName(displayValues, "visibility"));
 
                     results.Add(userGroup);
                 }
