@@ -51,6 +51,15 @@ public class DataTests
     }
 
     [Fact]
+    public void CompressedTextKeepsCharsAboveLatin1()
+    {
+        Assert.Equal("Mme Nguyễn: 数学 B12", "Mme Nguyễn: 数学 B12".Compress().Decompress());
+        Assert.Equal("Mme Nguyễn: 数学 B12", "Mme Nguyễn: 数学 B12".CompressWebString().DecompressWebString());
+        // Text compressed one byte per char before still reads back.
+        Assert.Equal("Café B12", Encoding.Latin1.GetString(StringCompression.CompressByte(Encoding.Latin1.GetBytes("Café B12"))).Decompress());
+    }
+
+    [Fact]
     public void TimesConvertBetweenZonesByIanaOrWindowsName()
     {
         var utc = new DateTime(2026, 1, 15, 0, 0, 0, DateTimeKind.Utc);

@@ -9,14 +9,8 @@ namespace ZenvaFen.Compression
     {
         public static string Compress(this string value)
         {
-            // Each char becomes one byte: only chars up to U+00FF survive, and higher ones lose
-            // their upper bits.
-            byte[] inputByte = new byte[value.Length];
-            int ipb = 0;
-            foreach (char c in value.ToCharArray())
-            {
-                inputByte[ipb++] = (byte)c;
-            }
+            // The text is written as UTF-8, so chars above U+00FF survive too.
+            byte[] inputByte = Encoding.UTF8.GetBytes(value);
 
             using (var outStream = new MemoryStream())
             {
@@ -119,9 +113,18 @@ namespace ZenvaFen.Compression
             }
 
             StringBuilder sb = new StringBuilder(decompressedByte.Length);
-            for (int i = 0; i < decompressedByte.Length; i++)
+            try
             {
-                sb.Append((char)decompressedByte[i]);
+                sb.Append(new UTF8Encoding(false, true).GetString(decompressedByte));
+            }
+            catch (DecoderFallbackException)
+            {
+                // Text written one byte per char (Latin-1) before Compress wrote UTF-8 is read as
+                // it was written.
+                for (int i = 0; i < decompressedByte.Length; i++)
+                {
+                    sb.Append((char)decompressedByte[i]);
+                }
             }
 
             return sb.ToString();
