@@ -17,6 +17,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// </summary>
         public async Task<IEnumerable<CalendarActivity>> GetCalendarActivitiesByIds(int[] calendarIds, DateTime startDate, DateTime endDate,int requestorId)
         {
+            await DataAccessSecurity.CheckCalendarAccess(calendarIds, requestorId);
             TDSContext context = TDSContext.Create();
             return (await context.DO_CalendarActivity.WhereIn(t => t.Calendar_Id, calendarIds.ToList()).Select(t => t.ToDbModel<DO_CalendarActivity, CalendarActivity>()).ToArrayAsync()).ToList();
 
@@ -27,6 +28,7 @@ namespace SelteRia.Business.DailyOrganiser
         /// </summary>
         public async Task<IEnumerable<CalendarActivity>> GetCalendarActivitiesByIdType(int calendarId, int type, int requestorId)
         {
+            await DataAccessSecurity.CheckCalendarAccess(calendarId, requestorId);
             TDSContext context = TDSContext.Create();
             return (await context.DO_CalendarActivity.Where(t => t.Calendar_Id == calendarId && t.Type == type).Select(t => t.ToDbModel<DO_CalendarActivity, CalendarActivity>()).ToArrayAsync()).ToList();
 
