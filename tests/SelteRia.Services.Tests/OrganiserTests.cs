@@ -178,6 +178,21 @@ public class OrganiserTests
     }
 
     [Fact]
+    public async Task ActivityTeachers_ForADateOrARange_AreThoseOfItsDaysOnly()
+    {
+        var (session, calendar) = await NewCalendar("teachers by date");
+        var activity = (await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivity_Add(new[] { new CalendarActivity { CalendarID = calendar.ID, Code = "CMP", Name = "Camp" } }))).Single();
+        var days = await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityDay_Add(new[] { 0, 1 }.Select(d => new CalendarActivityDay { CalendarActivityID = activity.ID, Date = Day.AddDays(d) }).ToArray()));
+        await As(session, () => BrataZo.Client.OrganiserExt.CalendarActivityTeacher_Add(days.Select(d => new CalendarActivityTeacher { CalendarActivityDayID = d.ID, TeacherCode = d.Date.Date == Day ? "T1" : "T2" }).ToArray()));
+
+        var onTheDay = await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => SelteRia.Business.DailyOrganiser.CalendarActivityTeacherData.GetCalendarActivityTeacher_ListForCalendar(calendar.ID, Day, Server.UserId));
+        var inTheRange = await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => SelteRia.Business.DailyOrganiser.CalendarActivityTeacherData.GetCalendarActivityTeacher_ListForCalendar(calendar.ID, Day.AddDays(1), Day.AddDays(5), Server.UserId));
+
+        Assert.Equal("T1", Assert.Single(onTheDay).TeacherCode);
+        Assert.Equal("T2", Assert.Single(inTheRange).TeacherCode);
+    }
+
+    [Fact]
     public async Task Activity_BulkSavedWithoutDaysOrRollClasses()
     {
         var (session, calendar) = await NewCalendar("bulk save");

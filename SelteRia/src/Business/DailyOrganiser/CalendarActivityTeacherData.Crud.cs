@@ -150,7 +150,7 @@ namespace SelteRia.Business.DailyOrganiser
             using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
                 temp = await db.DO_CalendarActivityTeachers
-                    .Where(p => calendarIds.Contains(p.CalendarActivityDay.CalendarActivity.CalendarID))
+                    .Where(p => calendarIds.Contains(p.CalendarActivityDay.CalendarActivity.CalendarID) && p.CalendarActivityDay.Date.Date == date.Date)
                     .ToArrayAsync();
             }
 
@@ -180,7 +180,7 @@ namespace SelteRia.Business.DailyOrganiser
                 IQueryable<DO_CalendarActivityTeacher> query;
 
                 query = db.DO_CalendarActivityTeachers
-                    .Where(p => calendarIds.Contains(p.CalendarActivityDay.CalendarActivity.CalendarID));
+                    .Where(p => calendarIds.Contains(p.CalendarActivityDay.CalendarActivity.CalendarID) && p.CalendarActivityDay.Date.Date >= startDate.Date && p.CalendarActivityDay.Date.Date <= endDate.Date);
 
                 result = await query.Select(p => new CalendarActivityTeacher(p)).ToArrayAsync();
             }
