@@ -312,7 +312,7 @@ namespace SelteRia.Business.DailyOrganiser
                   // can read them.
                   db.DO_CalendarDayEdits.Add(nItem);
                }
-               await Logging.Log.MultiLog(Logging.Log.Operation.Add, Logging.Log.DataType.CalendarDayEdit, ImportExport.FileType.DOF, dofId, nameof(Model.Daily.CalendarDayEdit.ID), null, nameof(Model.Daily.CalendarDayEdit.Date), nameof(Model.Daily.CalendarDayEdit.ID), nameof(Model.Daily.CalendarDayEdit.DayOrderNo), result.ToArray(), requestorId, schoolId, db);
+               await Logging.Log.MultiLog(Logging.Log.Operation.Add, Logging.Log.DataType.CalendarDayEdit, ImportExport.FileType.DOF, dofId, nameof(Model.Daily.CalendarDayEdit.ID), null, nameof(Model.Daily.CalendarDayEdit.Date), nameof(Model.Daily.CalendarDayEdit.ID), nameof(Model.Daily.CalendarDayEdit.DayOrderNo), items.ToArray(), requestorId, schoolId, db);
                await db.SaveChangesAsync();
                // Calendar days are regenerated after the save so they include the new edits.
                // Linked lessons and activities are not re-applied on this path.
