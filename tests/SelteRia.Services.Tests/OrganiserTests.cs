@@ -118,6 +118,23 @@ public class OrganiserTests
     }
 
     [Fact]
+    public async Task DayEdits_AddedThenUpdatedTogether_AreEachLoggedOnce()
+    {
+        var (session, calendar) = await NewCalendar("logged day edits");
+        int before = await As(session, () => BrataZo.Client.Logs.CountLogData(BrataZo.Services.DataType.CalendarDayEdit));
+
+        var added = await As(session, () => BrataZo.Client.OrganiserExt.CalendarDayEdits_Add(calendar.ID, new[] { 10, 11 }.Select(d => new CalendarDayEdit { CalendarID = calendar.ID, Date = Day.AddDays(d), DayOrderNo = 1, Type = 4 }).ToArray()));
+        int afterAdding = await As(session, () => BrataZo.Client.Logs.CountLogData(BrataZo.Services.DataType.CalendarDayEdit));
+        foreach (var edit in added)
+            edit.DayOrderNo = 2;
+        await As(session, () => BrataZo.Client.OrganiserExt.CalendarDayEdits_Update(calendar.ID, added));
+        var log = await As(session, () => BrataZo.Client.Logs.GetLogData(BrataZo.Services.DataType.CalendarDayEdit, 0, 50));
+
+        Assert.Equal(2, afterAdding - before);
+        Assert.All(added, edit => Assert.Single(log, e => e.DataID == edit.ID));
+    }
+
+    [Fact]
     public async Task DefaultCycleStart_OfAPublishedOrganiser_StartsTheCalendarOnItsFirstDay()
     {
         var (session, calendar) = await NewCalendar("first day", timetableDays: 2);

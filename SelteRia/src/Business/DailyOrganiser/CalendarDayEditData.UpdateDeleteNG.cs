@@ -56,9 +56,8 @@ namespace SelteRia.Business.DailyOrganiser
                         item.exist.EditedOn = DatesAndTimes.Now;
                         item.exist.EditedBy = requestorId;
 
-                        await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarDayEdit, FileType.DOF, dofId, logger, requestorId, db);
-
                     }
+                    await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.CalendarDayEdit, FileType.DOF, dofId, logger, requestorId, db);
                     // One save covers every item; the cache refresh follows it so it reads the
                     // committed days.
                     await db.SaveChangesAsync();
