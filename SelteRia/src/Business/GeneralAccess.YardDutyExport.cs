@@ -1,4 +1,5 @@
 using ITfoxtec.Identity.Saml2.Schemas;
+using Nito.AsyncEx.Synchronous;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -15,12 +16,14 @@ namespace SelteRia.Business
     {
         /// <summary>
         /// Builds one CSV row per yard duty an absent teacher had in a timeframe of the day that
-        /// now falls to the replacement teacher. Parameters are passed through but never read here;
-        /// rows come from the class's loaded data sets.
+        /// now falls to the replacement teacher. Only the timeframes of the calendar's day on the
+        /// date are used; archiveId is not read, and the rows come from the class's loaded data
+        /// sets.
         /// </summary>
         private static string GetNYarddty(int calenderID, DateTime date, int archiveId, int requestorId)
         {
             StringBuilder sb = new StringBuilder();
+            int dayID = TDArchiveData.GetDayID(calenderID, date, requestorId).WaitAndUnwrapException();
             // Keyed by ArchiveTeacherID, while the emergency list is keyed by TeacherID; Add
             // throws if either source repeats a key.
             var teachList = new Dictionary<int, CodeDetails>();
@@ -57,7 +60,7 @@ namespace SelteRia.Business
             // Joins timeframe to absence by order, absence to replacement, replacement code to a
             // known teacher, then absent teacher code to the duty held in the timeframe's
             // yard-duty session.
-            var results = (from tf in Timeframes
+            var results = (from tf in Timeframes.Where(x => x.DayID == dayID)
                            join teacherAbsence in TeacherData.TeacherAbsences on tf.Order equals teacherAbsence.TimeframeOrderNo
                            join teacherReplacement in TeacherData.TeacherReplacements on teacherAbsence.ID equals teacherReplacement.TeacherAbsenceID
                            join tct in emergencyTeachList on teacherReplacement.ReplacementTeacherCode equals tct.Value.Code
