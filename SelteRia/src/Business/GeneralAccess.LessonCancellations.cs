@@ -27,12 +27,12 @@ namespace SelteRia.Business {
             // The column order here must match the cell order in the row line below.
             result.Append($"\"No\",\"Period\",\"Roll Class\",\"Class\",\"Teacher\",\"Room\",\"Reason\"");
             result.Append("\n");
-            // Inner joins drop a cancellation missing its timeframe, reason, course, class, class
-            // group or roll class. Room and teacher are left joins: a null ID becomes 0, and
-            // unless some row has ID 0 the match is null. There is no ordering, so rows come in
-            // whatever order the query yields.
+            // Inner joins drop a cancellation missing its timeframe of the day, reason, course,
+            // class, class group or roll class. Room and teacher are left joins: a null ID becomes
+            // 0, and unless some row has ID 0 the match is null. There is no ordering, so rows
+            // come in whatever order the query yields.
             foreach (var item in (from p in TeacherData.LessonCancellations
-                                  join q in Timeframes on p.TimeframeOrderNo equals q.Order
+                                  join q in Timeframes.Where(t => t.Day.Code == dayCode) on p.TimeframeOrderNo equals q.Order
                                   join t in ReasonData.CancelReasons on p.CancellationReasonID equals t.ID
                                   join x in BaseData.Courses on p.GroupRowID equals x.GroupRowID
                                   join w in BaseData.Classes on x.ClassID equals w.ID
