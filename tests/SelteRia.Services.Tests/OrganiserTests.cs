@@ -118,7 +118,7 @@ public class OrganiserTests
     }
 
     [Fact]
-    public async Task DayEdits_AddedThenUpdatedTogether_AreEachLoggedOnce()
+    public async Task DayEdits_AddedUpdatedAndDeletedTogether_AreEachLoggedOnce()
     {
         var (session, calendar) = await NewCalendar("logged day edits");
         int before = await As(session, () => BrataZo.Client.Logs.CountLogData(BrataZo.Services.DataType.CalendarDayEdit));
@@ -128,10 +128,12 @@ public class OrganiserTests
         foreach (var edit in added)
             edit.DayOrderNo = 2;
         await As(session, () => BrataZo.Client.OrganiserExt.CalendarDayEdits_Update(calendar.ID, added));
+        await As(session, () => BrataZo.Client.OrganiserExt.CalendarDayEdits_Delete(calendar.ID, added.Select(e => e.ID)));
         var log = await As(session, () => BrataZo.Client.Logs.GetLogData(BrataZo.Services.DataType.CalendarDayEdit, 0, 50));
 
         Assert.Equal(2, afterAdding - before);
-        Assert.All(added, edit => Assert.Single(log, e => e.DataID == edit.ID));
+        Assert.All(added, edit => Assert.Single(log, e => e.DataID == edit.ID && e.Message.Contains("changed from")));
+        Assert.All(added, edit => Assert.Single(log, e => e.DataID == edit.ID && e.Message.EndsWith("was deleted")));
     }
 
     [Fact]

@@ -104,7 +104,7 @@ namespace SelteRia.Business.DailyOrganiser
 
             }
 
-            await Log.MultiLog(Log.Operation.Restore, Log.DataType.CalendarDayEdit, FileType.DOF, dofId, "Id", "Date", "Id", "DayOrderNo", edits.ToArray(), requestorId);
+            await Log.MultiLog(Log.Operation.Delete, Log.DataType.CalendarDayEdit, FileType.DOF, dofId, "Id", "Date", "Id", "DayOrderNo", edits.ToArray(), requestorId);
 
 
 
