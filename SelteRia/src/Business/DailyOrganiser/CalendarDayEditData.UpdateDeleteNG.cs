@@ -63,7 +63,7 @@ namespace SelteRia.Business.DailyOrganiser
                     await db.SaveChangesAsync();
 
                     //update the shared cache
-                    CalendarDaysData.SetDOCalendarDays(calendarId);
+                    await CalendarDaysData.SetDOCalendarDays(calendarId);
 
                 }
 
@@ -100,7 +100,7 @@ namespace SelteRia.Business.DailyOrganiser
                 await db.SaveChangesAsync();
 
                 //update the shared cache
-                CalendarDaysData.SetDOCalendarDays(calendarId);
+                await CalendarDaysData.SetDOCalendarDays(calendarId);
 
             }
 
