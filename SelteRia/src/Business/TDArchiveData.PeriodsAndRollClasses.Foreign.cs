@@ -63,8 +63,7 @@ namespace SelteRia.Business
         }
 
         /// <summary>
-        /// Unpaged group overload. Its filter matches the paged version except that the extension
-        /// lookup compares PeriodID with the archive period's ID.
+        /// Unpaged group overload. Its filter matches the paged version.
         /// </summary>
         public static async Task<IEnumerable<TDS_RollClassesArchive>> GetRollClassArchives(int groupId, int userId)
         {
@@ -82,7 +81,7 @@ namespace SelteRia.Business
                                                                                          param = param.param,
                                                                                          a = param.a,
                                                                                          ap = ap,
-                                                                                         pp = context.PP_UserPeriods.FirstOrDefault(pp => pp.PeriodID == ap.ID && pp.UserID == param.param.param.ac.UserID)
+                                                                                         pp = context.PP_UserPeriods.FirstOrDefault(pp => pp.PeriodID == ap.PeriodID && pp.UserID == param.param.param.ac.UserID)
                                                                                      })
                                                .Where(param => param.ap.StartDate < DateTime.Now &&
                                                       (param.ap.EndDate >= DateTime.Now || (param.pp != null && param.pp.ArchiveExtentionDate != null && param.pp.ArchiveExtentionDate >= DateTime.Now))), p => p.Archive_TDID, q => q.a.ID, (p, q) => new { p, q })
