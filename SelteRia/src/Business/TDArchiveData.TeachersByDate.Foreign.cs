@@ -51,7 +51,7 @@ namespace SelteRia.Business
                 // Archive dates, day and timeframe all come from the first session. Areas,
                 // however, are gathered from every matching session.
                 var yardDuty = sessions.FirstOrDefault();
-                var teacher = await context.Archive_Teachers.FirstOrDefaultAsync(p => p.Archive_TDID == yardDuty.Archive_TDID);
+                var teacher = await context.Archive_Teachers.FirstOrDefaultAsync(p => p.Archive_TDID == yardDuty.Archive_TDID && p.TeacherCode == teacherCode && p.DeletedDate == null);
 
                 teacher.GetUnavailabilitySet(context);
 
