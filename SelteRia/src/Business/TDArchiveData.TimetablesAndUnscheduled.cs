@@ -50,7 +50,7 @@ namespace SelteRia.Business
 
             using (var db = new TDSContext(TDSContext.ConnectionType.Primary))
             {
-                foreach (var item in db.Archive_Timetables.Where(p => p.Archive_TDID == tdArchiveId).OrderBy(p => p.ID))
+                foreach (var item in db.Archive_Timetables.Where(p => p.Archive_TDID == tdArchiveId && p.Period.Day.Code == dayCode).OrderBy(p => p.ID).Skip(page * pageSize).Take(pageSize))
                     result.Add(new TDS_TimetablesArchive(item));
             }
 
