@@ -265,6 +265,19 @@ public class PublishedTimetableTests
             d => Client.TimetablesPublished.RollClasses_Get(d.RollClass.ID), r => r.Id, d => d.RollClass.ID);
     }
 
+    [Fact]
+    public async Task StudentOrderChange_IsLogged()
+    {
+        var data = await Published.Value;
+        var session = await Server.SignIn();
+
+        await As(session, () => Client.TimetablesPublished.Students_UpdateOrders(new[] { new SelteRia.Model.TDArchive.TDS_StudentsArchiveOrder { ID = data.Student.ID, Order = data.Student.Order + 1 } }));
+
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        Assert.True(await db.SystemLogs.AnyAsync(l => l.DataType == (int)SelteRia.Logging.Log.DataType.StudentsArchive && l.Operation == (int)SelteRia.Logging.Log.Operation.Edit
+            && l.DataID == data.Student.ID && l.FieldName == "Order"));
+    }
+
     // Folders
 
     [Fact]

@@ -187,8 +187,10 @@ namespace SelteRia.Business
                                 select d).Take(1).Single();
 
                         // The entity is tracked by this context, so SaveChangesAsync below
-                        // persists the new order.
-                        dItem.Order = item.Order;
+                        // persists the new order, and the change is logged.
+                        TypedLogChangeSet<TDS_StudentsArchive> changeSet = new TypedLogChangeSet<TDS_StudentsArchive>(dItem.ID, dItem.FirstName + " " + dItem.FamilyName, dItem.Code, new TDS_StudentsArchive(dItem));
+                        changeSet.LoggedChange(dItem, item, nameof(dItem.Order));
+                        logs.Add(changeSet);
 
                         result.Add(new TDS_StudentsArchive(dItem));
                     }
