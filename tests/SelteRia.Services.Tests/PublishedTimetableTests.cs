@@ -278,6 +278,35 @@ public class PublishedTimetableTests
             && l.DataID == data.Student.ID && l.FieldName == "Order"));
     }
 
+    [Fact]
+    public async Task TeacherUnavailables_ArePagedInPeriodOrder()
+    {
+        var session = await Server.SignIn();
+        var group = await AddGroup(session, "Unavailables_group");
+        int archiveId = await As(session, () => Client.TimetablesPublished.TD_Publish(group.ID, Timetable("unavailables.tdf9"), "unavailables.tdf9", FileVersion.V9, Start, ""));
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        var now = DateTime.UtcNow;
+        var person = new Primary.Person { Title = "Ms", FirstName = "Una", LastName = "Teacher", Gender = "F", Status = true, CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId };
+        var teacher = new Primary.Archive_Teacher { Archive_TDID = archiveId, Teacher = new Primary.Teacher { Person = person, Code = "UT", Key = Guid.NewGuid(), CreatedOn = now, CreatedBy = Server.UserId, EditedOn = now, EditedBy = Server.UserId } };
+        var day = new Primary.Archive_Day { Archive_TDID = archiveId, Code = "Mon", Name = "Monday" };
+        var periods = new[] { 1, 2 }.Select(n => new Primary.Archive_Period { Archive_TDID = archiveId, Day = day, Code = $"{n}", Name = $"Period {n}", StartTime = new TimeSpan(8 + n, 0, 0), EndTime = new TimeSpan(9 + n, 0, 0), Number = n }).ToArray();
+        db.Add(teacher);
+        db.AddRange(periods);
+        await db.SaveChangesAsync();
+        // The later period's row is stored first.
+        foreach (var period in periods.OrderByDescending(p => p.ID))
+        {
+            db.Add(new Primary.Archive_TeacherUnavailable { Teacher = teacher, Period = period, Reason = "Leave", Unavailable = true });
+            await db.SaveChangesAsync();
+        }
+
+        var first = Assert.Single(await As(session, () => Client.TimetablesPublished.TeacherUnavailables_List(archiveId, 0, 1)));
+        var second = Assert.Single(await As(session, () => Client.TimetablesPublished.TeacherUnavailables_List(archiveId, 1, 1)));
+
+        Assert.Equal(periods.Min(p => p.ID), first.PeriodID);
+        Assert.Equal(periods.Max(p => p.ID), second.PeriodID);
+    }
+
     // Folders
 
     [Fact]

@@ -288,7 +288,7 @@ namespace SelteRia.Business
                 var query = db.Archive_TeacherUnavailables.Where(p => p.Teacher.Archive_TDID.Equals(tdArchiveId));
 
                 // Pages are zero-based: page 1 with pageSize 50 skips 50 rows.
-                query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.PeriodID);
+                query = query.OrderBy(d => d.PeriodID).ThenBy(d => d.TeacherID).Skip((pageSize * (page * 1))).Take(pageSize);
 
                 // The query runs inside the using block, before the context is disposed.
                 foreach (var item in query)
@@ -318,7 +318,7 @@ namespace SelteRia.Business
                 var query = db.Archive_TeacherUnavailables.Where(p => p.TeacherID.Equals(teacherId));
 
                 // Pages are zero-based, as in the archive-wide list.
-                query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.PeriodID);
+                query = query.OrderBy(d => d.PeriodID).Skip((pageSize * (page * 1))).Take(pageSize);
 
                 foreach (var item in query)
                 {
@@ -369,7 +369,7 @@ namespace SelteRia.Business
                 var query = db.Archive_TeacherYardDutyUnavailables.Where(p => p.Teacher.Archive_TDID.Equals(tdArchiveId));
 
                 // Pages are zero-based: page 0 returns the first pageSize rows.
-                query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.YardDutySessionID);
+                query = query.OrderBy(d => d.YardDutySessionID).ThenBy(d => d.TeacherID).Skip((pageSize * (page * 1))).Take(pageSize);
 
                 foreach (var item in query)
                 {
@@ -424,7 +424,7 @@ namespace SelteRia.Business
                 var query = db.Archive_TeacherYardDutyUnavailables.Where(p => p.TeacherID.Equals(teacherId));
 
                 // Pages are zero-based, as in the archive-wide list.
-                query = query.Skip((pageSize * (page * 1))).Take(pageSize).OrderBy(d => d.YardDutySessionID);
+                query = query.OrderBy(d => d.YardDutySessionID).Skip((pageSize * (page * 1))).Take(pageSize);
 
                 foreach (var item in query)
                 {
