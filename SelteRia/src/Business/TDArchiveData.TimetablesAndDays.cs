@@ -492,7 +492,7 @@ public partial class TDArchiveData
         {
             var archives = await GetValidArchivesAll(calendarId, db);
             var prevArchive = archives.LastOrDefault(a => a.StartDate.Date <= selectedDate);
-            var nextArchive = archives.LastOrDefault(a => a.StartDate.Date > selectedDate);
+            var nextArchive = archives.Where(a => a.StartDate.Date > selectedDate).OrderBy(a => a.StartDate).FirstOrDefault();
 
             if (prevArchive != null)
             {
