@@ -266,6 +266,22 @@ public class PublishedTimetableTests
     }
 
     [Fact]
+    public async Task BaseArchiveData_SpansFromTheLatestArchiveStartedToTheDayBeforeTheNearestLaterOne()
+    {
+        var session = await Server.SignIn();
+        var group = await AddGroup(session, "Span_group");
+        // The later of two coming archives is published first.
+        foreach (int days in new[] { 0, 10, 40, 30 })
+            await As(session, () => Client.TimetablesPublished.TD_Publish(group.ID, Timetable($"span{days}.tdf9"), $"span{days}.tdf9", FileVersion.V9, Start.AddDays(days), ""));
+        int calendarId = await AddCalendar(session, group.ID, "span.dof9");
+
+        var data = await As(session, () => Client.TimetablesPublished.GetBaseArchiveData(calendarId, Start.AddDays(12)));
+
+        Assert.Equal(Start.AddDays(10).Date, data.StartDate!.Value.Date);
+        Assert.Equal(Start.AddDays(29).Date, data.EndDate!.Value.Date);
+    }
+
+    [Fact]
     public async Task StudentOrderChange_IsLogged()
     {
         var data = await Published.Value;

@@ -491,7 +491,7 @@ public partial class TDArchiveData
         using (TDSContext db = new TDSContext(TDSContext.ConnectionType.Primary))
         {
             var archives = await GetValidArchivesAll(calendarId, db);
-            var prevArchive = archives.LastOrDefault(a => a.StartDate.Date <= selectedDate);
+            var prevArchive = archives.Where(a => a.StartDate.Date <= selectedDate).OrderByDescending(a => a.StartDate).FirstOrDefault();
             var nextArchive = archives.Where(a => a.StartDate.Date > selectedDate).OrderBy(a => a.StartDate).FirstOrDefault();
 
             if (prevArchive != null)
