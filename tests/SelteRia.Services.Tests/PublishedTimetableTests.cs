@@ -282,6 +282,22 @@ public class PublishedTimetableTests
     }
 
     [Fact]
+    public async Task LessonsForADay_AreThatDaysPage()
+    {
+        var data = await Published.Value;
+        var session = await Server.SignIn();
+        // The lesson-timetable lookup, which no service operation calls, in the school's database as the server calls it.
+        Task<IEnumerable<SelteRia.Model.TDArchive.TDS_TimetablesArchive>> InArchive(string dayCode, int page) =>
+            TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => TDArchiveData.GetLessonTimetablesInArchive(data.ArchiveId, dayCode, page, 10, Server.UserId));
+
+        Assert.Equal(data.Lesson.ID, Assert.Single(await As(session, () => Client.TimetablesPublished.Timetables_List_ForDay(data.ArchiveId, "Mon", 0, 10))).Id);
+        Assert.Empty(await As(session, () => Client.TimetablesPublished.Timetables_List_ForDay(data.ArchiveId, "Mon", 1, 10)));
+        Assert.Equal(data.Lesson.ID, Assert.Single(await InArchive("Mon", 0)).ID);
+        Assert.Empty(await InArchive("Mon", 1));
+        Assert.Empty(await InArchive("Tue", 0));
+    }
+
+    [Fact]
     public async Task StudentOrderChange_IsLogged()
     {
         var data = await Published.Value;

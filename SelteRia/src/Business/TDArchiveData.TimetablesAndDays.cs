@@ -149,7 +149,7 @@ public partial class TDArchiveData
 
     public async static Task<IEnumerable<TDS_TimetablesArchive>> Timetables_List_ForDay(int tdArchiveId, string dayCode, int page, int pageSize, int userId)
     {
-        var daysList = await Days_List(tdArchiveId, page, pageSize, userId);
+        var daysList = await Days_List(tdArchiveId, null, null, userId);
         var day = daysList.FirstOrDefault(d => d.Code == dayCode);
 
         // initialise the results list
