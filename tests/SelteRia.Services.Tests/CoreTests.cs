@@ -177,6 +177,26 @@ public class CoreTests
     }
 
     [Fact]
+    public async Task Users_TwoUpdatedInOneBatch_EachKeepingTheirUsername()
+    {
+        var session = await Server.SignIn();
+        User New(string name) => new() { Username = name, Title = "Mr", FirstName = "Bo", LastName = "Batch", Gender = "M", Password = "Batch-Password-2026!", Active = true, Emails = [], Addresses = [], Numbers = [] };
+        var added = await As(session, () => BrataZo.Client.Users.Add([New("batch1@school.test"), New("batch2@school.test")]));
+        var users = new List<User>();
+        foreach (var one in added)
+        {
+            var user = await As(session, () => BrataZo.Client.Users.Get(one.ID));
+            (user.FirstName, user.Emails, user.Addresses, user.Numbers) = ("Bob", [], [], []);
+            users.Add(user);
+        }
+
+        await As(session, () => BrataZo.Client.Users.Update(users));
+
+        foreach (var one in added)
+            Assert.Equal("Bob", (await As(session, () => BrataZo.Client.Users.Get(one.ID))).FirstName);
+    }
+
+    [Fact]
     public async Task Users_SentTheirActivations_EachByEmail_WithTheirOwnLink()
     {
         var session = await Server.SignIn();

@@ -56,9 +56,8 @@ namespace SelteRia.Business
                // other stored users.
                if (usernames.GroupBy(a => a).Any(a => a.Count() > 1)) throw new InvalidInputException("Each user must have a unique username");
                // The batch is rejected if a stored auth user has one of these usernames and that
-               // user's ID differs from any item's ID. In a batch of two or more, a user keeping
-               // their own username is rejected too, because some other item has a different ID.
-               if ((await aContext.Users.Where(a => usernames.Contains(a.Username)).ToArrayAsync()).Any(a => items.Any(w => w.ID != a.UserID))) throw new InvalidInputException("Each user must have a unique username");
+               // user's ID differs from the ID of the item giving that username.
+               if ((await aContext.Users.Where(a => usernames.Contains(a.Username)).ToArrayAsync()).Any(a => items.Any(w => w.Username.Equals(a.Username, StringComparison.OrdinalIgnoreCase) && w.ID != a.UserID))) throw new InvalidInputException("Each user must have a unique username");
 
                // "Users" is always loaded with the requested roles. It stays in the user's
                // memberships only when the item's own Roles list contains it.
