@@ -197,6 +197,19 @@ public class CoreTests
     }
 
     [Fact]
+    public async Task User_WhoseSchoolRecordFailsToSave_LeavesNoAccount()
+    {
+        var session = await Server.SignIn();
+        User New(string name, string title) => new() { Username = name, Title = title, FirstName = "Al", LastName = "Added", Gender = "M", Password = "Added-Password-2026!", Active = true, Emails = [], Addresses = [], Numbers = [] };
+
+        // A title longer than the school database keeps (the sign-in database keeps it whole).
+        await Assert.ThrowsAsync<ApiException>(() => As(session, () => BrataZo.Client.Users.Add([New("failed@school.test", "Associate Professor")])));
+
+        using var auth = await AuthContext.GetContext(noRetry: true);
+        Assert.False(await auth.Users.AnyAsync(u => u.Username == "failed@school.test"));
+    }
+
+    [Fact]
     public async Task Users_SentTheirActivations_EachByEmail_WithTheirOwnLink()
     {
         var session = await Server.SignIn();

@@ -94,7 +94,7 @@ namespace SelteRia.Business
             var passwordConfig = await SettingsData.GetSetting(schoolId, "PasswordComplexity", requestorId);
             using (var ctx = new DBData.Primary.TDSContext(DBData.Primary.TDSContext.ConnectionType.Primary, false, true))
             {
-                using (var ctx2 = await AuthContext.GetContext(false))
+                using (var ctx2 = new AuthContext())
                 {
                     if (items.Any(a => a.IsLimited)) throw new InvalidInputException("Limited records cannot be inserted, they are only intended for updates");
                     if (items.Any(a => a.ID > 0)) throw new InvalidInputException("Existing records cannot be added, they must be updated");
@@ -307,11 +307,13 @@ namespace SelteRia.Business
                                 }
                             };
                         }
+                        using var transaction = await ctx2.Database.BeginTransactionAsync();
                         await ctx2.Users.AddAsync(authUser);
                         await ctx2.SaveChangesAsync();
                         primaryUser.UserID = (int)authUser.UserID;
                         await ctx.Users.AddAsync(primaryUser);
                         await ctx.SaveChangesAsync();
+                        await transaction.CommitAsync();
                         users.Add(primaryUser, authUser);
                         results.Add(item, primaryUser);
                     }
