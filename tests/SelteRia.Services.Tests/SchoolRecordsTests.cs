@@ -118,6 +118,19 @@ public class SchoolRecordsTests(SchoolRecordsSeed seed) : IClassFixture<SchoolRe
     }
 
     [Fact]
+    public async Task PersonsUpdatedInABatch_EachChangeLoggedOnce()
+    {
+        var session = await Server.SignIn();
+        var teachers = await As(session, () => BrataZo.Client.Teachers.Add([new Teacher { Code = "PB1", Title = "Ms", FirstName = "Bea", LastName = "Batch", Gender = "F", Emails = [], Addresses = [], Numbers = [] }, new Teacher { Code = "PB2", Title = "Mr", FirstName = "Ben", LastName = "Batch", Gender = "M", Emails = [], Addresses = [], Numbers = [] }]));
+        var persons = teachers.Select(t => new SelteRia.DBData.Primary.Model.Person { ID = t.PersonID, Title = t.Title, FirstName = "Batched", LastName = "Batch", Gender = t.Gender, Status = true }).ToArray();
+
+        await TDSContext.SingleDatabaseContext(Server.SchoolDatabase, () => PersonData.UpdatePersons(persons, null, null, Server.UserId));
+
+        using var db = new TDSContext(Server.SchoolDatabase, noRetry: true);
+        Assert.All(persons, p => Assert.Equal(1, db.SystemLogs.Count(l => l.DataID == p.ID && l.FieldName == "FirstName" && l.EndValue == "Batched")));
+    }
+
+    [Fact]
     public async Task Students_AddUpdateCount()
     {
         var session = await Server.SignIn();

@@ -230,17 +230,17 @@ namespace SelteRia.Business
                     dbPerson.EditedOn = DatesAndTimes.Now;
 
                     logs.Add(changeSet);
-
-                    await Log.LogTypedChangeSet<DBp.Model.Person>(
-                        Log.Operation.Edit, 
-                        Log.DataType.User, 
-                        fileType, 
-                        fileId, 
-                        logs,
-                        requestorId,
-                        db
-                    );
                 }
+
+                await Log.LogTypedChangeSet<DBp.Model.Person>(
+                    Log.Operation.Edit, 
+                    Log.DataType.User, 
+                    fileType, 
+                    fileId, 
+                    logs,
+                    requestorId,
+                    db
+                );
                 // One save at the end commits all edits made through this context together.
                 await db.SaveChangesAsync();
             }
