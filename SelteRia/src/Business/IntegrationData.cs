@@ -391,9 +391,9 @@ namespace SelteRia.Business
             });
         }
 
-        public static async Task<SIFIntegratedApplication?> AddSIFConsumption(int schoolId, int requestorId)
+        public static async Task<SIFConsumption> AddSIFConsumption(int schoolId, int requestorId)
         {
-            return await AddSIFApplication(GetNewSIFApplication(requestorId), schoolId, requestorId);
+            return await AddSIFConsumption(GetNewSIFConsumption(requestorId), schoolId, requestorId);
         }
 
         public static async Task<SIFConsumption> AddSIFConsumption(SIFConsumption consumption, int schoolId, int requestorId)
