@@ -39,16 +39,16 @@ namespace SelteRia.DBData.Primary
             // the loop finishes.
             try
             {
-                // stageProgress is set once, before the loop, and is never reset between user
-                // groups. Every threshold test therefore sees the running total of all stages
-                // already run in all earlier groups. One full pass through the five stages adds 1
-                // + 4 + 4 + 6 + 5 = 20, so the second group starts with the counter at 20.
+                // stageProgress is set back to 0 at the start of every user group, so each
+                // threshold test sees only the stages already run for that group. One full pass
+                // through the five stages adds 1 + 4 + 4 + 6 + 5 = 20.
                 stageProgress = 0;
                 // Each array yielded by GetCombinations is handled as one user group, and every
                 // filter tests membership in it. legacyContext is created and disposed per group,
                 // while newContext and its transaction last for the whole run.
                 foreach (int[] userIdGroup in Extensions.GetCombinations(userIds))
                 {
+                    stageProgress = 0;
                     using TDSContext legacyContext = new TDSContext(primaryDatabase, true, false);
 
                     //WP_File & WP_FileUser
@@ -501,20 +501,21 @@ namespace SelteRia.DBData.Primary
        )
         {
             // The stage thresholds are 20, 40 and 50, and each is compared with the total added by
-            // all earlier stages and groups.
+            // the earlier stages of the same group.
             double stageProgress;
 
             using TDSContext newContext = new TDSContext(dbName);
             using IDbContextTransaction trans = newContext.Database.BeginTransaction();
             try
             {
-                // The counter carries over from one user group to the next. One full pass adds 1.5
-                // + 2 + 8 = 11.5, so the second group starts at 11.5 and the third at 23.
+                // The counter starts again at 0 for each user group. One full pass adds 1.5 + 2 +
+                // 8 = 11.5.
                 stageProgress = 0;
                 // Each yielded array is one user group. legacyContext is renewed per group, but
                 // newContext and the transaction are shared by all groups.
                 foreach (int[] userIdGroup in Extensions.GetCombinations(userIds))
                 {
+                    stageProgress = 0;
                     using TDSContext legacyContext = new TDSContext(primaryDatabase, true, false);
 
                     //ST_File
@@ -817,20 +818,21 @@ namespace SelteRia.DBData.Primary
        )
         {
             // The stage thresholds are 20 and 40, and each is compared with the running total
-            // across groups.
+            // within the group.
             double stageProgress;
 
             using TDSContext newContext = new TDSContext(dbName);
             using IDbContextTransaction trans = newContext.Database.BeginTransaction();
             try
             {
-                // The counter is shared by all user groups. One full pass adds 1.5 + 6 = 7.5, so
-                // the third group starts at 15 and the fourth at 22.5.
+                // The counter starts again at 0 for each user group. One full pass adds 1.5 + 6 =
+                // 7.5.
                 stageProgress = 0;
                 // Each yielded array is one user group. A fresh legacyContext is opened for each
                 // group, and newContext stays the same throughout.
                 foreach (int[] userIdGroup in Extensions.GetCombinations(userIds))
                 {
+                    stageProgress = 0;
                     using TDSContext legacyContext = new TDSContext(primaryDatabase, true, false);
 
                     //SO_File
