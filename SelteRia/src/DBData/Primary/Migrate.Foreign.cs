@@ -25,8 +25,8 @@ namespace SelteRia.DBData.Primary
         /// <summary>
         /// Moves one school into its own database in numbered stages, and records the attempt in
         /// DatabaseMigrations in the auth database. Returns true only when every stage up to
-        /// _lastMigrationStage has run in this call. A run is refused within four hours of an
-        /// earlier scheduled window. After the stages run, it checks earlier attempts to decide
+        /// _lastMigrationStage has run in this call. A run is refused until the window of the
+        /// earlier scheduled attempt has come. After the stages run, it checks earlier attempts to decide
         /// whether this one is cancelled, failed or complete, and emails the school's
         /// administrators the outcome.
         /// </summary>
@@ -85,10 +85,10 @@ namespace SelteRia.DBData.Primary
                             IncludeLogs = false
                         };
 
-                    // NotBefore is always pushed to at least four hours from now. For example, if
-                    // now is 10:00 and the stored NotBefore is 12:00, the new value becomes 14:00.
-                    // If the stored value is 16:00, it stays 16:00.
-                    var notBefore = existingMigrationAttempt != null && existingMigrationAttempt.NotBefore >= DateTime.UtcNow.AddHours(4)
+                    // A stored NotBefore up to four hours from now, or already passed, is kept. For
+                    // example, if now is 10:00 and the stored NotBefore is 09:00, it stays 09:00 and
+                    // the stages run. With no attempt, or a stored value after 14:00, it becomes 14:00.
+                    var notBefore = existingMigrationAttempt != null && existingMigrationAttempt.NotBefore <= DateTime.UtcNow.AddHours(4)
                         ? existingMigrationAttempt.NotBefore
                         : DateTime.UtcNow.AddHours(4);
 
