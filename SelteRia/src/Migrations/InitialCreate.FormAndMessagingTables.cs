@@ -17,13 +17,14 @@ namespace SelteRia.Migrations
         protected override void Up(MigrationBuilder migrationBuilder)
         {
             // Down passes these same five values as old annotations. Change both lists together so
-            // that reverting restores exactly what Up set.
+            // that reverting restores exactly what Up set. Each file goes under its own logical
+            // name, as an operation holds one annotation per name.
             migrationBuilder.AlterDatabase()
-                .Annotation("SqlServer:File:/var/opt/mssql/data/telehealth_dev.mdf", "User Login Data Set,User_Login_Data_Set.ndf,0,,14336,1024,10")
-                .Annotation("SqlServer:File:/var/opt/mssql/data/telehealth_dev.mdf", "Messaging,Messaging.ndf,0,,Messaging_log,Messaging_log.ldf,0,,")
-                .Annotation("SqlServer:File:/var/opt/mssql/data/telehealth_dev.mdf", "data,telehealth_dev.mdf,0,,telehealth_dev_log,telehealth_dev_log.ldf,0,,Messaging")
-                .Annotation("SqlServer:File:/var/opt/mssql/data/telehealth_dev.mdf", "User_Login_Data_Set,User_Login_Data_Set.ndf,0,,telehealth_dev_log,telehealth_dev_log.ldf,0,,data")
-                .Annotation("SqlServer:File:/var/opt/mssql/data/telehealth_dev.mdf", "User_Login_Data_Set_log,User_Login_Data_Set_log.ldf,0,,Messaging_log,Messaging_log.ldf,0,,Messaging");
+                .Annotation("SqlServer:File:User Login Data Set", "User Login Data Set,User_Login_Data_Set.ndf,0,,14336,1024,10")
+                .Annotation("SqlServer:File:Messaging", "Messaging,Messaging.ndf,0,,Messaging_log,Messaging_log.ldf,0,,")
+                .Annotation("SqlServer:File:data", "data,telehealth_dev.mdf,0,,telehealth_dev_log,telehealth_dev_log.ldf,0,,Messaging")
+                .Annotation("SqlServer:File:User_Login_Data_Set", "User_Login_Data_Set,User_Login_Data_Set.ndf,0,,telehealth_dev_log,telehealth_dev_log.ldf,0,,data")
+                .Annotation("SqlServer:File:User_Login_Data_Set_log", "User_Login_Data_Set_log,User_Login_Data_Set_log.ldf,0,,Messaging_log,Messaging_log.ldf,0,,Messaging");
 
             // These sequences are int, start at the default of 1 and do not cycle. With an
             // increment of 10 they yield 1, 11, 21 and so on. The int limit of 2,147,483,647 is
@@ -629,11 +630,11 @@ namespace SelteRia.Migrations
 
             // These old annotations mirror the list at the start of Up, value for value.
             migrationBuilder.AlterDatabase()
-                .OldAnnotation("SqlServer:File:/var/opt/mssql/data/telehealth_dev.mdf", "User Login Data Set,User_Login_Data_Set.ndf,0,,14336,1024,10")
-                .OldAnnotation("SqlServer:File:/var/opt/mssql/data/telehealth_dev.mdf", "Messaging,Messaging.ndf,0,,Messaging_log,Messaging_log.ldf,0,,")
-                .OldAnnotation("SqlServer:File:/var/opt/mssql/data/telehealth_dev.mdf", "data,telehealth_dev.mdf,0,,telehealth_dev_log,telehealth_dev_log.ldf,0,,Messaging")
-                .OldAnnotation("SqlServer:File:/var/opt/mssql/data/telehealth_dev.mdf", "User_Login_Data_Set,User_Login_Data_Set.ndf,0,,telehealth_dev_log,telehealth_dev_log.ldf,0,,data")
-                .OldAnnotation("SqlServer:File:/var/opt/mssql/data/telehealth_dev.mdf", "User_Login_Data_Set_log,User_Login_Data_Set_log.ldf,0,,Messaging_log,Messaging_log.ldf,0,,Messaging");
+                .OldAnnotation("SqlServer:File:User Login Data Set", "User Login Data Set,User_Login_Data_Set.ndf,0,,14336,1024,10")
+                .OldAnnotation("SqlServer:File:Messaging", "Messaging,Messaging.ndf,0,,Messaging_log,Messaging_log.ldf,0,,")
+                .OldAnnotation("SqlServer:File:data", "data,telehealth_dev.mdf,0,,telehealth_dev_log,telehealth_dev_log.ldf,0,,Messaging")
+                .OldAnnotation("SqlServer:File:User_Login_Data_Set", "User_Login_Data_Set,User_Login_Data_Set.ndf,0,,telehealth_dev_log,telehealth_dev_log.ldf,0,,data")
+                .OldAnnotation("SqlServer:File:User_Login_Data_Set_log", "User_Login_Data_Set_log,User_Login_Data_Set_log.ldf,0,,Messaging_log,Messaging_log.ldf,0,,Messaging");
         }
     }
 }
