@@ -324,10 +324,13 @@ public class ModuleTests
     }
 
     /// <summary>
-    /// An options file whose student has a subject placed in a class, imported with its completed subjects asked for.
+    /// An options file whose student has a subject placed in a class, imported with its completed subjects asked for,
+    /// or imported first and its completed subjects then imported on their own.
     /// </summary>
-    [Fact]
-    public async Task PreferencesFile_ImportWithCompletedSubjects_RecordsThem()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task PreferencesFile_ImportWithCompletedSubjects_RecordsThem(bool onTheirOwn)
     {
         var session = await Server.SignIn();
         string subjectCode = "DONE" + Guid.NewGuid().ToString("N")[..4], studentCode = "S" + Guid.NewGuid().ToString("N")[..8];
@@ -340,14 +343,17 @@ public class ModuleTests
             ("<Subjects>", $"<SO_Subject><Code>{subjectCode}</Code><Name>Geography</Name><NoOfSubgrids>1</NoOfSubgrids><Key>{subjectKey}</Key></SO_Subject>"),
             ("<Options>", $"<Option><OptionID>{optionId}</OptionID><SubjectID>{subjectKey}</SubjectID><OptionCode>{subjectCode}</OptionCode><SubgridNo>1</SubgridNo></Option>"),
             ("<Students>", $"<Student><Code>{studentCode}</Code><Key>{studentKey}</Key></Student>"),
-            ("<Preferences>", $"<Preference><StudentID>{studentKey}</StudentID><OptionID>{optionId}</OptionID><ClassID>{Guid.NewGuid()}</ClassID></Preference>")));
+            ("<Preferences>", $"<Preference><StudentID>{studentKey}</StudentID><StudentCode>{studentCode}</StudentCode><OptionID>{optionId}</OptionID><ClassID>{Guid.NewGuid()}</ClassID></Preference>")));
 
-        await As(session, () => PreferencesManager.File_Import(file.Id, sofId, new BrataZo.Services.WP_ImportOptions { Students = true, Subjects = true, ImportCompletedSubjects = true }));
+        await As(session, () => PreferencesManager.File_Import(file.Id, sofId, new BrataZo.Services.WP_ImportOptions { Students = true, Subjects = true, ImportCompletedSubjects = !onTheirOwn }));
+        if (onTheirOwn) await As(session, () => PreferencesManager.File_Import_CompletedSubjects(file.Id, sofId));
 
         var subject = Assert.Single(await As(session, () => PreferencesManager.Subject_List(file.Id)));
         var student = Assert.Single(await As(session, () => PreferencesManager.Student_List(file.Id)));
         var completed = Assert.Single(student.Receipts, r => r.Type == SelteRia.Model.WebPreferences.WP_Receipt.ReceiptTypes.Completed);
         Assert.Equal(subject.ID, Assert.Single(completed.Preferences).SubjectID);
+        // A subject someone has completed is inactive in the file.
+        Assert.False(subject.Status);
     }
 
     [Fact]

@@ -148,8 +148,9 @@ namespace SelteRia.Business.WebPreferences
                     }
 
                 }
-                // Students are saved only when at least one item matched.
+                // Students and subjects are saved only when at least one item matched.
                 if (updStudents.Any()) await StudentData.UpdateWP_Students(updStudents, schoolId, requestorId, false);
+                if (updSubjects.Any()) await SubjectData.UpdateSubjects(updSubjects, schoolId, requestorId);
             }
             // Stores which options file was used, keyed by course file ID. For file 42 the key is
             // WP_Import_CompletedSubjects_Source_42. This runs even when nothing matched.
