@@ -18,13 +18,14 @@ public class LISSValidationTests
           <schema name="Default">
             <validationTypes>
               <type name="LissRow">
-                <regexValidator id="1" propertyName="Code" regex="^[A-Z0-9]+$" isMatch="false">
+                <regexValidator id="1" propertyName="Code" regex="^[A-Z0-9]+$">
                   <regexResolution id="11" propertyName="Code" regex="[^A-Z0-9]" replacement="" />
                 </regexValidator>
                 <lengthValidator id="2" propertyName="Code" minLength="2" maxLength="4">
                   <truncateExtendResolution id="21" propertyName="Code" minLength="2" maxLength="4" />
                 </lengthValidator>
                 <uniqueValidator id="3" propertyName="Name" />
+                <regexValidator id="4" propertyName="Name" regex="[0-9]" isMatch="false" />
               </type>
             </validationTypes>
           </schema>
@@ -46,13 +47,17 @@ public class LISSValidationTests
     }
 
     [Fact]
-    public void RegexWithIsMatchFalseRejectsValuesThatDoNotMatch()
+    public void RegexRejectsValuesThatDoNotMatchAndWithIsMatchFalseThoseThatDo()
     {
         var regex = Validators().Single(v => v.ID == 1);
         var bad = new LissRow { Code = "ab-1" };
         Assert.False(regex.IsValidAll([new LissRow { Code = "AB1" }, bad], out var invalid));
         Assert.Same(bad, Assert.Single(invalid));
         Assert.True(regex.IsValid(new LissRow { Code = "Z9" }));
+
+        var noDigits = Validators().Single(v => v.ID == 4);
+        Assert.False(noDigits.IsValid(new LissRow { Name = "Room 12" }));
+        Assert.True(noDigits.IsValid(new LissRow { Name = "Library" }));
     }
 
     [Fact]

@@ -40,11 +40,11 @@ public class RegexValidator : Validator
 		// else branch.
 		if (!string.IsNullOrEmpty(IsMatch) && IsMatch == "false")
 		{
-			invalidItems = items.Where(x => !rx.IsMatch((string)pi.GetValue(x))).ToArray();
+			invalidItems = items.Where(x => rx.IsMatch((string)pi.GetValue(x))).ToArray();
 		}
 		else
 		{
-			invalidItems = items.Where(x => rx.IsMatch((string)pi.GetValue(x))).ToArray();
+			invalidItems = items.Where(x => !rx.IsMatch((string)pi.GetValue(x))).ToArray();
 		}
 
 		return invalidItems.Length == 0;
