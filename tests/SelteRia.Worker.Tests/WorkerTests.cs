@@ -114,6 +114,19 @@ public class WorkerTests(WorkerStandIns standIns) : IClassFixture<WorkerStandIns
     }
 
     [Fact]
+    public async Task AMessageToAUserWithNoEmailAddressIsNotDistributedAgain()
+    {
+        SessionAccessDatabase(standIns.SchoolDatabase);
+        // The admin has no email address of its own.
+        var id = await new Message { SchoolID = WorkerStandIns.SchoolID, ClientSystemID = 1, Sender = WorkerStandIns.AdminID, Title = "No address", Content = "<p>Nobody to mail.</p>", Distribution = [Types.DistributionType.Email], Recipients = [new MessageRecipient { RecipientType = Types.RecipientType.User, RecipientID = WorkerStandIns.AdminID }], Attachments = [] }.Store();
+
+        await DistributionFactory.DistributeMessages(NullLogger.Instance, id);
+
+        using var db = new TDSContext(StandIn.Prefix + "_messaging", noRetry: true);
+        Assert.NotNull(db.Messaging_Message_Distributions.AsNoTracking().Single(a => a.MessageId == id).Sent);
+    }
+
+    [Fact]
     public async Task ASchoolsOwnMailServer_TestedAsARequestEnds_CarriesTheSchoolsMail()
     {
         using var own = new SmtpServer();

@@ -132,6 +132,11 @@ namespace SelteRia.Messaging
 
                     _logger.LogInformation($"[{message.Id}-{recipient.Id}]: using addresses {string.Join(", ", emailAddresses)}");
 
+                    // A recipient with no address cannot be sent to, so it is marked failed and
+                    // not picked up again.
+                    if (emailAddresses.Count == 0)
+                        await recipient.SetFailed(Types.DistributionType.Email);
+
                     // Every address is marked sent, including unsubscribed ones, so unsubscribed
                     // addresses are not retried.
                     foreach (string? targetEmail in emailAddresses)
