@@ -147,6 +147,27 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
     }
 
     [Fact]
+    public async Task IntensiveLockIsHeldUntilItIsUnlocked()
+    {
+        // With intensive locking on, a second taker waits for the first to unlock, and each unlock frees one hold.
+        FileManager.IntensiveLockingEnabled = true;
+        try
+        {
+            await FileManager.LockIntensiveProcessing();
+            var second = FileManager.LockIntensiveProcessing();
+            await Task.Delay(200);
+            Assert.False(second.IsCompleted);
+            await FileManager.UnlockIntensiveProcessing();
+            await second;
+            await FileManager.UnlockIntensiveProcessing();
+        }
+        finally
+        {
+            FileManager.IntensiveLockingEnabled = false;
+        }
+    }
+
+    [Fact]
     public async Task RefusedStepLeavesTheFileInError()
     {
         // A room code longer than the 40 characters a room's code holds: the room step's rows are refused.

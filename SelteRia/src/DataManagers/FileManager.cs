@@ -216,22 +216,15 @@ public abstract class FileManager : IDisposable
 
 				if (_publishThreads.Count() == 0)
 				{
-					try
-					{
-						_publishThreads.Add(Thread.CurrentThread);
-						retVal = true;
+					_publishThreads.Add(Thread.CurrentThread);
+					retVal = true;
 
-						if (_lockObject != null)
-						{
-							// The wait timeout is the "ThreadTimeout" setting in minutes, with a
-							// default of 5. If the wait times out, the finally block still calls
-							// Release.
-							await _lockObject.WaitAsync(new TimeSpan(TimeSpan.TicksPerMinute * Settings.GetSetting("ThreadTimeout", 5)));
-						}
-					}
-					finally
+					if (_lockObject != null)
 					{
-						_lockObject.Release();
+						// The wait timeout is the "ThreadTimeout" setting in minutes, with a
+						// default of 5. _lockObject stays taken until UnlockPublishProcessing
+						// releases it.
+						await _lockObject.WaitAsync(new TimeSpan(TimeSpan.TicksPerMinute * Settings.GetSetting("ThreadTimeout", 5)));
 					}
 				}
 			}
@@ -301,25 +294,16 @@ public abstract class FileManager : IDisposable
 		{
 			try
 			{
-				try
-				{
-					await _intensiveLock.WaitAsync();
-					++_intensiveCurrent;
-				}
-				finally
-				{
-					_intensiveLock.Release();
-				}
-
-				// The finally block releases _lockObject whether or not the wait succeeded, and
-				// UnlockIntensiveProcessing releases it again. Each release of a SemaphoreSlim(1,
-				// 1) that is already free throws SemaphoreFullException.
-				await _lockObject.WaitAsync(new TimeSpan(TimeSpan.TicksPerMinute * Settings.GetSetting("ThreadTimeout", 5)));
+				await _intensiveLock.WaitAsync();
+				++_intensiveCurrent;
 			}
 			finally
 			{
-				_lockObject.Release();
+				_intensiveLock.Release();
 			}
+
+			// _lockObject stays taken until UnlockIntensiveProcessing releases it.
+			await _lockObject.WaitAsync(new TimeSpan(TimeSpan.TicksPerMinute * Settings.GetSetting("ThreadTimeout", 5)));
 		}
 	}
 
