@@ -262,6 +262,15 @@ public class TimetableFileTests(TimetableSchool school) : IClassFixture<Timetabl
         Assert.Equal(["options.sfx"], tfx.ReadLinkedFiles().Select(a => a.FileName));
     }
 
+    [Fact]
+    public async Task JsonFieldWithANullValueReadsAsMissing()
+    {
+        // A room whose name is null in the JSON file is still read, with no name.
+        var tfx = new TDFFileReaderWriter(await Made("null.tfx", SystemIO.GetBlankTFX(), ("\"Rooms\": [", "{\"RoomCode\": \"R1\", \"RoomName\": null}")), NullLogger.Instance);
+        var room = Assert.Single(tfx.ReadRooms());
+        Assert.Equal(("R1", null), (room.RoomCode, room.RoomName));
+    }
+
     /// <summary>A blank file whose lists are filled: each item is put at the start of the list the blank opens with its text.</summary>
     internal static byte[] Filled(byte[] blank, params (string list, string items)[] fill)
     {

@@ -238,7 +238,8 @@ namespace SelteRia.FileIO
                         {
                             JToken selectedVal = sourceData[fieldInfo.Source];
 
-                            if (selectedVal != null)
+                            // A field whose value is null is read as a missing one.
+                            if (selectedVal != null && selectedVal.Type != JTokenType.Null)
                             {
                                 if (fieldInfo.Source.Length > 0)
                                 {
