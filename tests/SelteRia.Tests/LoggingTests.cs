@@ -84,6 +84,16 @@ public class LoggingTests : IClassFixture<LoggingSchool>
     }
 
     [Fact]
+    public async Task AnOptionsLineIsNotLoggedAsAnArea()
+    {
+        // A student options line is logged under a type of its own: the areas' log holds no line, and an area is named so.
+        await Log.AddLog(Log.Operation.Add, Log.DataType.SOLine, 6, "Senior", "SN", "Name", null, "Senior", User);
+
+        Assert.DoesNotContain(await LogData.GetLogData(School, Log.DataType.Area, 0, 10, new ChangeLogSort(), new ChangeLogFilter(), User), a => a.Message.Contains("Senior"));
+        Assert.Equal("Area", Log.GetTypeName(Log.DataType.Area));
+    }
+
+    [Fact]
     public async Task ARecordsLoggedStatesAreCountedForThatRecord()
     {
         long logId = await Log.AddLog(Log.Operation.Edit, Log.DataType.Room, 4, "Lab", "L1", "Name", "Lab", "Science Lab", User);

@@ -81,7 +81,7 @@ namespace SelteRia.Business
                 await ctx.SaveChangesAsync();
             }
             
-            await Log.MultiLog(Log.Operation.Add, Log.DataType.SOLine, "ID", "Name", "Code", "Code", items, requestorId);
+            await Log.MultiLog(Log.Operation.Add, Log.DataType.Area, "ID", "Name", "Code", "Code", items, requestorId);
             await UpdateOrders(schoolId,requestorId,items);
             return items;
         }
@@ -121,7 +121,7 @@ namespace SelteRia.Business
                     logs.Add(changeSet);
                 }
                 if (errors.Any()) throw new Exception(string.Join('\n', errors));
-                await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.SOLine, logs, requestorId, ctx);
+                await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Area, logs, requestorId, ctx);
                 await ctx.SaveChangesAsync();
             }
             await UpdateOrders(schoolId, requestorId, items);
@@ -148,7 +148,7 @@ namespace SelteRia.Business
                     Area? item = items?.FirstOrDefault(a => a.ID == dbItem.ID);
                     if (item != null) item.Number = index;
                 }
-                await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.SOLine, logs, requestorId, ctx);
+                await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Area, logs, requestorId, ctx);
                 await ctx.SaveChangesAsync();
             }
         }
@@ -168,7 +168,7 @@ namespace SelteRia.Business
                 if (errors.Any()) throw new Exception(string.Join('\n', errors));
                 await ctx.SaveChangesAsync();
             }
-            await Log.MultiLog(Log.Operation.Delete, Log.DataType.SOLine, "ID", "Name", "Code", "Code", dbItems, requestorId);
+            await Log.MultiLog(Log.Operation.Delete, Log.DataType.Area, "ID", "Name", "Code", "Code", dbItems, requestorId);
             await UpdateOrders(schoolId, requestorId);
         }
 
@@ -189,7 +189,7 @@ namespace SelteRia.Business
                 if (errors.Any()) throw new Exception(string.Join('\n', errors));
                 await ctx.SaveChangesAsync();
             }
-            await Log.MultiLog(Log.Operation.Archive, Log.DataType.SOLine, "ID", "Name", "Code", "Code", dbItems, requestorId);
+            await Log.MultiLog(Log.Operation.Archive, Log.DataType.Area, "ID", "Name", "Code", "Code", dbItems, requestorId);
             await UpdateOrders(schoolId, requestorId);
         }
 
@@ -266,8 +266,8 @@ namespace SelteRia.Business
                     }
                 }
                 await ctx.SaveChangesAsync();
-                if(addItems.Any())await Log.MultiLog(Log.Operation.Add, Log.DataType.SOLine, null, null, "ID", "Name", "Code", "Code", addItems, requestorId, ctx);
-                if (updItems.Any()) await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.SOLine, logs, requestorId, ctx);
+                if(addItems.Any())await Log.MultiLog(Log.Operation.Add, Log.DataType.Area, null, null, "ID", "Name", "Code", "Code", addItems, requestorId, ctx);
+                if (updItems.Any()) await Log.LogTypedChangeSet(Log.Operation.Edit, Log.DataType.Area, logs, requestorId, ctx);
                 await ctx.SaveChangesAsync();
 
                 result.UpsertCounts.Add(new NORLAVEX_UpsertCount() { Name = typeName, InsertCount = addItems.Count(), UpdateCount = updItems.Count(), ArchiveCount = arcItems.Count() });

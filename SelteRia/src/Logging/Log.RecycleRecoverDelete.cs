@@ -190,7 +190,7 @@ namespace SelteRia.Logging
             Dashboard, //150
             Campus = 153,
             TermDates,
-            Area,
+            Area = 161,
             Undefined = 999
         }
 
