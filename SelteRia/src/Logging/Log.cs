@@ -232,7 +232,7 @@ namespace SelteRia.Logging
             Dashboard,
             Campus = 153,
             TermDates,
-            Area,
+            Area = 161,
             /// <summary>
             /// Undefined sits apart at 999, clear of the sequential range.
             /// </summary>
