@@ -18,4 +18,14 @@ public class OrganiserFileMappingTests
         Assert.Equal(new[] { first, second }, duplicates.Select(r => r.DuplicateRoomReplacement.RoomAvailability.Date));
         Assert.All(duplicates, r => Assert.Same(r.DuplicateRoomReplacement.RoomAvailability, r.RoomAvailability));
     }
+
+    [Fact]
+    public void TeacherArchives_WithARowWhoseTeacherIsNotInTheList_MapTheOtherRows()
+    {
+        var rows = new[] { new Archive_Teacher { TeacherID = 1 }, new Archive_Teacher { TeacherID = 2 } };
+
+        var mapped = Daily_TeacherArchive.Map(rows, new[] { new SelteRia.Model.TDS_Teacher { TeacherID = 2, Code = "T2" } });
+
+        Assert.Equal("T2", Assert.Single(mapped).Code);
+    }
 }

@@ -74,14 +74,18 @@ public class Daily_TeacherArchive : TeacherDetail
     }
 
     /// <summary>
-    /// Matches each archive row to the first teacher with the same TeacherID. If there is no match,
-    /// null is passed on.
+    /// Matches each archive row to the first teacher with the same TeacherID. A row with no match is
+    /// skipped, so the other rows are still mapped.
     /// </summary>
     public static IEnumerable<Daily_TeacherArchive> Map(IEnumerable<Archive_Teacher> data, IEnumerable<TDS_Teacher> teachersLookup)
     {
         var result = new List<Daily_TeacherArchive>();
         foreach (var item in data)
-            result.Add(Map(item, teachersLookup.Where(p => p.TeacherID == item.TeacherID).FirstOrDefault()));
+        {
+            var teacher = teachersLookup.Where(p => p.TeacherID == item.TeacherID).FirstOrDefault();
+            if (teacher is null) continue;
+            result.Add(Map(item, teacher));
+        }
         
         return result;
     }
