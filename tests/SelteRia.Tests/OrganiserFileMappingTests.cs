@@ -28,4 +28,20 @@ public class OrganiserFileMappingTests
 
         Assert.Equal("T2", Assert.Single(mapped).Code);
     }
+
+    [Fact]
+    public void DailyDate_WithARoomEdit_KeepsTheEditsDate()
+    {
+        DateTime day = new(2026, 2, 3);
+        var data = new TDS_DailyDate
+        {
+            Date = day, DayCode = "Tue", LessionCancellations = [], YardDutyCancellations = [], LoadAdjustments = [], AttendanceChanges = [],
+            EmergencyTeacherAvailables = [], EmergencyTeacherYardDutyAvailable = [], RoomAvailabilities = [], TeacherAbsences = [],
+            PeriodReplacements = [], YardDutyReplacements = [], RoomReplacements = [], RoomEdits = [new RoomEdit { Date = day, TimeframeOrderNo = 1 }]
+        };
+
+        var mapped = Daily_Date.Map(data, [], [], [], [], [], [], [], [], [], [], [], [], [], [], SelteRia.Model.TDS_SystemFileDetails.FileVersion.V10);
+
+        Assert.Equal(day, Assert.Single(mapped.RoomEdits).Date);
+    }
 }

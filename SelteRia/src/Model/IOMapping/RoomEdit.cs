@@ -19,8 +19,8 @@ namespace SelteRia.Model.IOMapping
         public int TimeframeOrderNo { get; set; }
 
         /// <summary>
-        /// Resolves the codes in data against the archive lookups. Only the ID, room, archive and
-        /// timeframe fields are copied from data.
+        /// Resolves the codes in data against the archive lookups. Only the date, ID, room, archive
+        /// and timeframe fields are copied from data.
         /// </summary>
         public static RoomEdit Map(RoomEdit data,
             IEnumerable<TimeframeArchive> timeframeLookup,
@@ -51,6 +51,7 @@ namespace SelteRia.Model.IOMapping
 
             return new()
             {
+                Date = data.Date,
                 ClassCode = classAll?.Code ?? "",
                 ClassGroupRowID = data.ClassGroupRowID,
                 RollClassCode = rollClass?.Code ?? "",
