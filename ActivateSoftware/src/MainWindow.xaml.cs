@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -145,6 +146,14 @@ namespace ActivateSoftware
 
         public Tuple<DateTime, DateTime> GetDOStartAndFinishDate()
         {
+            // A V10 organiser file (.dox or .dfx) is JSON, so its dates are the first Settings
+            // record's StartDate and FinishDate, OLE Automation dates as in the XML below.
+            if (Path.GetExtension(_selectedOrganiserFile)?.ToUpper() is ".DOX" or ".DFX")
+            {
+                var settings = JObject.Parse(File.ReadAllText(_selectedOrganiserFile))["Settings"]![0]!;
+                return new Tuple<DateTime, DateTime>(DateTime.FromOADate((double)settings["StartDate"]!), DateTime.FromOADate((double)settings["FinishDate"]!));
+            }
+
             XmlDocument doc = new XmlDocument();
             doc.Load(_selectedOrganiserFile);
 
