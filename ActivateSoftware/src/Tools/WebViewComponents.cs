@@ -63,15 +63,15 @@ namespace ActivateSoftware.Tools
 			// navigation and response events is not missed.
 			webView.CoreWebView2InitializationCompleted += WebView_CoreWebView2InitializationCompleted;
 
-			var environment = await CoreWebView2Environment.CreateAsync(null, cacheFolder, null);
-
-			await webView.EnsureCoreWebView2Async(environment);
-
-			// If reading the browser version throws, the runtime is treated as missing: a bundled
-			// installer is started silently when it exists, otherwise the download page opens in
-			// the default browser.
+			// If creating the environment or the web view, or reading the browser version throws, the
+			// runtime is treated as missing: a bundled installer is started silently when it exists,
+			// otherwise the download page opens in the default browser.
 			try
 			{
+				var environment = await CoreWebView2Environment.CreateAsync(null, cacheFolder, null);
+
+				await webView.EnsureCoreWebView2Async(environment);
+
 				string version = webView.CoreWebView2.Environment.BrowserVersionString;
 				UpdateResponseText("webView Version is: " + version);
 				UpdateResponseText("InitialWebViewComponentsAsync");
