@@ -617,7 +617,9 @@ public class AngularJsReports
             foreach (KeyValuePair<string, object> keyPair in (IDictionary<string, object>)scope)
             {
                 object finalObject;
-                if (keyPair.Value is string || keyPair.Value is DateTime)
+                if (keyPair.Value is ICollection)
+                    finalObject = SetESEngineScopeArray((IEnumerable)keyPair.Value);
+                else if (keyPair.Value is string || keyPair.Value is DateTime)
                     finalObject = keyPair.Value;
                 else if (keyPair.Value.GetType().GetProperties().Length != 0 ||
                          keyPair.Value is ExpandoObject)
@@ -633,7 +635,9 @@ public class AngularJsReports
             {
                 var value = propInfo.GetValue(scope, null);
                 object finalObject;
-                if (value is string || value is DateTime)
+                if (value is ICollection)
+                    finalObject = SetESEngineScopeArray((IEnumerable)value);
+                else if (value is string || value is DateTime)
                     finalObject = value;
                 else if (value.GetType().GetProperties().Length != 0 || value is ExpandoObject)
                     finalObject = SetESEngineScopeObject(value);

@@ -28,4 +28,14 @@ public class AngularJsReportsTests
         Assert.Contains("none</em>", html);
         Assert.DoesNotContain("{{", html);
     }
+
+    [Fact]
+    public void ParseReportTemplate_RootListPropertyReadsAsArray()
+    {
+        var scope = new { students = new List<object> { new { Name = "Ava" }, new { Name = "Ben" } } };
+
+        var html = AngularJsReports.ParseReportTemplate("<p>{{students.length}}:{{students[1].Name}}</p>", scope);
+
+        Assert.Equal("<p>2:Ben</p>", html);
+    }
 }
