@@ -692,7 +692,7 @@ public class AngularJsReports
         List<object> entries = new List<object>();
         foreach (object item in scope)
         {
-            if (item.GetType().GetProperties().Length != 0 || item is ExpandoObject)
+            if (item is not string && (item.GetType().GetProperties().Length != 0 || item is ExpandoObject))
                 entries.Add(SetESEngineScopeObject(item));
             else
                 entries.Add(item);

@@ -32,10 +32,10 @@ public class AngularJsReportsTests
     [Fact]
     public void ParseReportTemplate_RootListPropertyReadsAsArray()
     {
-        var scope = new { students = new List<object> { new { Name = "Ava" }, new { Name = "Ben" } } };
+        var scope = new { students = new List<object> { new { Name = "Ava" }, new { Name = "Ben" } }, codes = new List<string> { "A", "B" } };
 
-        var html = AngularJsReports.ParseReportTemplate("<p>{{students.length}}:{{students[1].Name}}</p>", scope);
+        var html = AngularJsReports.ParseReportTemplate("<p>{{students.length}}:{{students[1].Name}}:{{codes[1]}}</p>", scope);
 
-        Assert.Equal("<p>2:Ben</p>", html);
+        Assert.Equal("<p>2:Ben:B</p>", html);
     }
 }
